@@ -950,9 +950,9 @@ namespace AddInRegistry
         }
 
         /// <summary>What a project file tells of itself without being read (a template offered for a new project): its name, the file's name without its extension; the project element holds no description or picture.</summary>
-        public static ied A(global::Containers.IContainerStore container, string fileName)
+        public static ProjectFileInfo A(global::Containers.IContainerStore container, string fileName)
         {
-            return new ied(l(fileName), null, null);
+            return new ProjectFileInfo(l(fileName), null, null);
         }
 
         /// <summary>

@@ -341,13 +341,13 @@ namespace AddInRegistry
         }
 
         /// <summary>What a project file tells of itself without being opened: its name, description and picture.</summary>
-        public sealed class ied : IDisposable
+        public sealed class ProjectFileInfo : IDisposable
         {
             private readonly string name;
             private readonly string description;
             private readonly Image image;
 
-            public ied(string name, string description, Image image)
+            public ProjectFileInfo(string name, string description, Image image)
             {
                 this.name = name;
                 this.description = description;

@@ -328,9 +328,9 @@ internal sealed partial class ProjectController : IDisposable
 		}
 	}
 
-	private List<AddInDataSource.ied> GetProjectTemplates()
+	private List<AddInDataSource.ProjectFileInfo> GetProjectTemplates()
 	{
-		List<AddInDataSource.ied> templates = new List<AddInDataSource.ied>();
+		List<AddInDataSource.ProjectFileInfo> templates = new List<AddInDataSource.ProjectFileInfo>();
 		foreach (string templatePath in host.AvailableProjectTemplates)
 		{
 			IContainerFactory factory = global::Packaging2.PackageFormatProvider.GetDefault().GetFactoryForFileName(templatePath);
@@ -359,10 +359,10 @@ internal sealed partial class ProjectController : IDisposable
 		{
 			return null;
 		}
-		List<AddInDataSource.ied> templates = GetProjectTemplates();
+		List<AddInDataSource.ProjectFileInfo> templates = GetProjectTemplates();
 		List<IMenuItem> items = new List<IMenuItem>();
 		int index = 0;
-		foreach (AddInDataSource.ied template in templates)
+		foreach (AddInDataSource.ProjectFileInfo template in templates)
 		{
 			// Each item's parameter is its position in the list, which matches the order
 			// GetProjectTemplates returns. Templates without a factory or stream are skipped

@@ -91,7 +91,7 @@ namespace App.Caching
                             {
                                 using (IContainerStore container = factory.OpenContainerForQuery(stream))
                                 {
-                                    using (AddInDataSource.ied source = AddInDataSource.A(container, fileName))
+                                    using (AddInDataSource.ProjectFileInfo source = AddInDataSource.A(container, fileName))
                                     {
                                         string key = source.A();
                                         List<AddInDataSource.SimBitInfo> list = AddInDataSource.A(container);
