@@ -619,18 +619,18 @@ namespace AddInRegistry
         public bool N(string name) => FindModel(name) == null;
 
         /// <summary>Asks of a library model whether the project may take it.</summary>
-        public delegate bool idr(global::App.Facility.FacilityModel view);
+        public delegate bool LibraryModelCheck(global::App.Facility.FacilityModel view);
 
         /// <summary>Adds a subclass of the library model of the drag-and-drop id (the value the library menus and panel give) when the check passes (null otherwise).</summary>
-        public ExperimentRunner A(string id, idr check) => FromLibrary(id, check, false);
+        public ExperimentRunner A(string id, LibraryModelCheck check) => FromLibrary(id, check, false);
 
         /// <summary>Adds a copy of the library model of the drag-and-drop id under its own name when the check passes (null otherwise).</summary>
-        public ExperimentRunner a(string id, idr check) => FromLibrary(id, check, true);
+        public ExperimentRunner a(string id, LibraryModelCheck check) => FromLibrary(id, check, true);
 
         /// <summary>Adds a copy of the library model of the drag-and-drop id to be modified when the check passes (null otherwise).</summary>
-        public ExperimentRunner B(string id, idr check) => FromLibrary(id, check, true);
+        public ExperimentRunner B(string id, LibraryModelCheck check) => FromLibrary(id, check, true);
 
-        private ExperimentRunner FromLibrary(string id, idr check, bool ownName)
+        private ExperimentRunner FromLibrary(string id, LibraryModelCheck check, bool ownName)
         {
             global::App.Facility.FacilityModel definition = GetModel().ObjectDefinitionFor(id);
             return definition != null && check(definition) ? CreateSubclass(definition, ownName ? definition.Name : null, null, SubclassMode.Default) : null;

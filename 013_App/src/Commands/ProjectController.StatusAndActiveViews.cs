@@ -884,7 +884,7 @@ namespace Commands {
             this.GetCurrentView(out from, out to);
             // The menu item's current value holds the model name. A null clone means nothing is
             // added and no undo entry is recorded.
-            ExperimentRunner clone = this.GetProjectContext().A().A(command.GetCurrentValue().ToString(), new AddInDataSource.idr(this.IsViewEditable));
+            ExperimentRunner clone = this.GetProjectContext().A().A(command.GetCurrentValue().ToString(), new AddInDataSource.LibraryModelCheck(this.IsViewEditable));
             if(clone != null) {
                 this.GetProjectContext().HUX.A((IUndoableAction)new ModelListView.AddModelAction(this, this.GetProjectContext().A(), clone, LocalizedStrings.ActionSubclassModelFromLibrary(), false), from, to);
             }
@@ -901,7 +901,7 @@ namespace Commands {
             string name = command.GetCurrentValue().ToString();
             // The copy is attempted only when this name check on the project passes.
             if(this.GetProjectContext().A().N(name)) {
-                ExperimentRunner clone = this.GetProjectContext().A().a(name, new AddInDataSource.idr(this.IsViewSelectable));
+                ExperimentRunner clone = this.GetProjectContext().A().a(name, new AddInDataSource.LibraryModelCheck(this.IsViewSelectable));
                 if(clone != null) {
                     this.GetProjectContext().HUX.A((IUndoableAction)new ModelListView.AddModelAction(this, this.GetProjectContext().A(), clone, LocalizedStrings.CopyModelFromLibrary(), false), from, to);
                 }
@@ -913,7 +913,7 @@ namespace Commands {
 
             this.GetCurrentView(out from, out to);
             string name = command.GetCurrentValue().ToString();
-            ExperimentRunner clone = this.GetProjectContext().A().B(name, new AddInDataSource.idr(this.IsViewVisible));
+            ExperimentRunner clone = this.GetProjectContext().A().B(name, new AddInDataSource.LibraryModelCheck(this.IsViewVisible));
             if(clone != null) {
                 this.GetProjectContext().HUX.A((IUndoableAction)new ModelListView.AddModelAction(this, this.GetProjectContext().A(), clone, LocalizedStrings.CopyModelFromLibraryForModification(), false), from, to);
             }
