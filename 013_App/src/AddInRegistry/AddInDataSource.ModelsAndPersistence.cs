@@ -673,9 +673,9 @@ namespace AddInRegistry
         }
 
         /// <summary>The outcome of saving a project: the warnings the save gave (null for none).</summary>
-        public sealed class ieb
+        public sealed class ProjectSaveResult
         {
-            public ieb(IEnumerable<string> warnings)
+            public ProjectSaveResult(IEnumerable<string> warnings)
             {
                 FPO = warnings;
             }
@@ -691,7 +691,7 @@ namespace AddInRegistry
         /// experiments (the handlers add the views' state of each), then the project's own lists and
         /// the items the content referred to. Refused without a licence that lets the project be saved.
         /// </summary>
-        public ieb A(System.IO.Stream stream, global::Containers.IContainerFactory factory, ModelWriteHandler writeModel, XmlWriteContext writeExperiment, iea saveMode, Func<global::Parsing.XmlWriteContext.XmlWriteModes, global::Parsing.XmlWriteContext> createContext, bool notify, bool signed, Func<IDisposable> beginScope, global::Parsing.XmlWriteContext.XmlWriteModes mode)
+        public ProjectSaveResult A(System.IO.Stream stream, global::Containers.IContainerFactory factory, ModelWriteHandler writeModel, XmlWriteContext writeExperiment, iea saveMode, Func<global::Parsing.XmlWriteContext.XmlWriteModes, global::Parsing.XmlWriteContext> createContext, bool notify, bool signed, Func<IDisposable> beginScope, global::Parsing.XmlWriteContext.XmlWriteModes mode)
         {
             if (!Bp())
                 throw new global::App.Diagnostics.WarningException();
@@ -699,7 +699,7 @@ namespace AddInRegistry
         }
 
         /// <summary>The save of the project once its licence gate has let it through.</summary>
-        internal ieb WriteProject(System.IO.Stream stream, global::Containers.IContainerFactory factory, ModelWriteHandler writeModel, XmlWriteContext writeExperiment, iea saveMode, Func<global::Parsing.XmlWriteContext.XmlWriteModes, global::Parsing.XmlWriteContext> createContext, bool signed, Func<IDisposable> beginScope, global::Parsing.XmlWriteContext.XmlWriteModes mode)
+        internal ProjectSaveResult WriteProject(System.IO.Stream stream, global::Containers.IContainerFactory factory, ModelWriteHandler writeModel, XmlWriteContext writeExperiment, iea saveMode, Func<global::Parsing.XmlWriteContext.XmlWriteModes, global::Parsing.XmlWriteContext> createContext, bool signed, Func<IDisposable> beginScope, global::Parsing.XmlWriteContext.XmlWriteModes mode)
         {
             var warnings = new List<string>();
             using (beginScope?.Invoke())
@@ -737,7 +737,7 @@ namespace AddInRegistry
                     modified = false;
                 }
             }
-            return new ieb(warnings.Count > 0 ? warnings : null);
+            return new ProjectSaveResult(warnings.Count > 0 ? warnings : null);
         }
 
         /// <summary>

@@ -657,7 +657,7 @@ internal sealed partial class ProjectController : IDisposable
 						{
 							GetProjectContext().A(path);
 						}
-						AddInDataSource.ieb saveResult = GetProjectContext().A().A(stream, factory, new AddInDataSource.ModelWriteHandler(WriteModelViewInfo), new AddInDataSource.XmlWriteContext(WriteExperimentViewInfo), (AddInDataSource.iea)(shareable ? 1 : 0), new Func<XmlWriteContext.XmlWriteModes, XmlWriteContext>(closure.A), notify, false, new Func<IDisposable>(closure.A), XmlWriteContext.XmlWriteModes.DQn);
+						AddInDataSource.ProjectSaveResult saveResult = GetProjectContext().A().A(stream, factory, new AddInDataSource.ModelWriteHandler(WriteModelViewInfo), new AddInDataSource.XmlWriteContext(WriteExperimentViewInfo), (AddInDataSource.iea)(shareable ? 1 : 0), new Func<XmlWriteContext.XmlWriteModes, XmlWriteContext>(closure.A), notify, false, new Func<IDisposable>(closure.A), XmlWriteContext.XmlWriteModes.DQn);
 						if (saveResult.FPO != null && host != null && notify)
 						{
 							host.NotifyInformation(string.Format(LocalizedStrings.SaveWithWarningsMessage, string.Join("\n", saveResult.FPO)), false);
