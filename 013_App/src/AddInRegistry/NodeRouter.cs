@@ -33,7 +33,7 @@ namespace AddInRegistry
         private ConstraintRecord availabilityInterval;
         private ConstraintManager blocking;
         private QueueItem<NodeRouter> queueItem;
-        private readonly List<IO> candidates = new List<IO>();
+        private readonly List<RoutingCandidate> candidates = new List<RoutingCandidate>();
         private readonly EventHandler<ConstraintEventArgs> constraintStatusHandler;
         private ScheduledItem retryItem;
         private readonly BreakpointHandler retryHandler;
@@ -188,7 +188,7 @@ namespace AddInRegistry
                 ConstraintFilter ld1 = request.C()[i];
                 if (IsCandidateValid(ld1, i, out bool flag1))
                 {
-                    candidates.Add(new IO(ld1, -1, flag1, i));
+                    candidates.Add(new RoutingCandidate(ld1, -1, flag1, i));
                     // A valid candidate no longer needs this request waiting on its route queue.
                     Policy().RemoveRequestFromRoute(ld1.a(), queueItem);
                 }
@@ -216,18 +216,18 @@ namespace AddInRegistry
                 for (int i = 0; i < candidates.Count; i++)
                 {
                     double weight = request.A(candidates[i].A(), candidates[i].b(), minimize);
-                    candidates[i] = new IO(candidates[i].A(), weight, candidates[i].B(), candidates[i].b());
+                    candidates[i] = new RoutingCandidate(candidates[i].A(), weight, candidates[i].B(), candidates[i].b());
                 }
 
                 // The blocked routing rule picks which ordering is used, so the first entry is the
                 // preferred destination for Acquire and CompareRoute.
                 if (request.E() == Dorvetec.DorvetecEnums.BlockedRoutingRule.PreferAvailable)
                 {
-                    candidates.Sort(IO.c());
+                    candidates.Sort(RoutingCandidate.c());
                 }
                 else
                 {
-                    candidates.Sort(IO.C());
+                    candidates.Sort(RoutingCandidate.C());
                 }
             }
 
@@ -386,7 +386,7 @@ namespace AddInRegistry
         /// </summary>
         internal int CompareRoute(TransferNode node_one, TransferNode node_two)
         {
-            foreach (IO potentialDestination in candidates)
+            foreach (RoutingCandidate potentialDestination in candidates)
             {
                 if (ReferenceEquals(potentialDestination.A().a(), node_one))
                 {
@@ -734,17 +734,17 @@ namespace AddInRegistry
     /// ranks first; -1 until ranked), whether its node can take the item now, and its index in the
     /// request's candidate list.
     /// </summary>
-    internal readonly struct IO
+    internal readonly struct RoutingCandidate
     {
-        private static readonly IComparer<IO> ByWeight = Comparer<IO>.Create(CompareWeight);
-        private static readonly IComparer<IO> AvailableFirst = Comparer<IO>.Create(CompareAvailableFirst);
+        private static readonly IComparer<RoutingCandidate> ByWeight = Comparer<RoutingCandidate>.Create(CompareWeight);
+        private static readonly IComparer<RoutingCandidate> AvailableFirst = Comparer<RoutingCandidate>.Create(CompareAvailableFirst);
 
         private readonly ConstraintFilter candidate;
         private readonly double weight;
         private readonly bool available;
         private readonly int index;
 
-        public IO(ConstraintFilter candidate, double weight, bool available, int index)
+        public RoutingCandidate(ConstraintFilter candidate, double weight, bool available, int index)
         {
             this.candidate = candidate;
             this.weight = weight;
@@ -761,18 +761,18 @@ namespace AddInRegistry
         public int b() => index;
 
         /// <summary>Orders by weight; equal weights keep the candidate list's order.</summary>
-        public static IComparer<IO> C() => ByWeight;
+        public static IComparer<RoutingCandidate> C() => ByWeight;
 
         /// <summary>Orders the candidates that can take the item now first, each part by weight.</summary>
-        public static IComparer<IO> c() => AvailableFirst;
+        public static IComparer<RoutingCandidate> c() => AvailableFirst;
 
-        private static int CompareWeight(IO x, IO y)
+        private static int CompareWeight(RoutingCandidate x, RoutingCandidate y)
         {
             int result = x.weight.CompareTo(y.weight);
             return result != 0 ? result : x.index.CompareTo(y.index);
         }
 
-        private static int CompareAvailableFirst(IO x, IO y)
+        private static int CompareAvailableFirst(RoutingCandidate x, RoutingCandidate y)
         {
             if (x.available != y.available)
             {
