@@ -297,7 +297,7 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
         // The row shows a count such as "3 Parameters". Its setter ignores input, because
         // parameters are edited through the button's dialog.
         items.Add(new PropertyGridItem(ResourceStrings.GK(), executionSettings, GetParametersSummary(), GetParametersSummary(), Dorvetec.PropertyGridFeel.button, ResourceStrings.Qm(),
-            new GridPropertyBase<string>(() => GetParametersSummary(), _ => { }, null, null, null, null, null, () => new wb(this), null)));
+            new GridPropertyBase<string>(() => GetParametersSummary(), _ => { }, null, null, null, null, null, () => new ScriptParameterCollection(this), null)));
         AddScriptSpecificGridItemProperties(items, executionSettings);
         return items;
     }
@@ -516,11 +516,11 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
 /// execution settings opens: rows are added, inserted, removed and swapped in the script's own
 /// parameter list.
 /// </summary>
-internal sealed class wb : IObjectCollection
+internal sealed class ScriptParameterCollection : IObjectCollection
 {
     private readonly ScriptObjectBase owner;
 
-    public wb(ScriptObjectBase owner)
+    public ScriptParameterCollection(ScriptObjectBase owner)
     {
         this.owner = owner;
     }
