@@ -23,7 +23,7 @@ namespace AddInContexts
         {
             // The key is a list of dictionaries, so the custom comparer is needed for value
             // equality; the default would compare references and never match.
-            FQ comparer = new FQ();
+            ParameterValuesComparer comparer = new ParameterValuesComparer();
             this.foldersByParameters = new Dictionary<List<Dictionary<string, string>>, ExportFolder>(comparer);
             List<Dictionary<string, string>> defaultParameters = model.EY()
                 .Where<ImportScriptItem>(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)

@@ -7,7 +7,7 @@ namespace AddInContexts
     /// hold as many dictionaries and each pair of dictionaries, in order, holds the same names with
     /// the same values.
     /// </summary>
-    internal sealed class FQ : IEqualityComparer<List<Dictionary<string, string>>>
+    internal sealed class ParameterValuesComparer : IEqualityComparer<List<Dictionary<string, string>>>
     {
         public bool Equals(List<Dictionary<string, string>> x, List<Dictionary<string, string>> y)
         {
