@@ -51,7 +51,7 @@ namespace AddInContexts
         }
 
         /// <summary>Reads one child element; true when it was consumed.</summary>
-        public delegate bool hxf(XmlReader reader);
+        public delegate bool ChildElementReader(XmlReader reader);
 
         /// <summary>A warning or error met while loading, with the object it concerns (or null).</summary>
         public sealed class LoadMessage
@@ -256,7 +256,7 @@ namespace AddInContexts
         /// function; an element it does not consume is skipped. The reader ends after the element.
         /// Returns false when the reader is not on an element.
         /// </summary>
-        public bool A(XmlReader reader, hxf readChild)
+        public bool A(XmlReader reader, ChildElementReader readChild)
         {
             if (reader.NodeType != XmlNodeType.Element)
                 return false;

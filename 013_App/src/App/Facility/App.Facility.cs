@@ -807,7 +807,7 @@ namespace App.Facility
 			public Action<bool> ReorderFlagSetter;
 			public Action<string> OrderSetter;
 			public Func<XmlReader, LoadContext, bool> FileRefFunc;
-			public LoadContext.hxf FileRefReader;
+			public LoadContext.ChildElementReader FileRefReader;
 			public XmlHelper.ElementHandler ItemReader;
 			public XmlHelper.ElementReadAction ExpressionFlagSetter;
 			public XmlHelper.ElementHandler ItemReaderTwo;
@@ -960,7 +960,7 @@ namespace App.Facility
 				{
 					return true;
 				}
-				return this.Context.A(this.Reader, this.FileRefReader ?? (this.FileRefReader = new LoadContext.hxf(this.ReadObjectOnly)));
+				return this.Context.A(this.Reader, this.FileRefReader ?? (this.FileRefReader = new LoadContext.ChildElementReader(this.ReadObjectOnly)));
 			}
 			internal bool ReadObjectOnly(XmlReader reader)
 			{
