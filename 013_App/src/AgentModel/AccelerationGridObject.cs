@@ -60,7 +60,7 @@ namespace AgentModel
 
       public override StateValueProperty CreateInstance(StateValueList host)
       {
-         return new aKU(this, host);
+         return new AccelerationStateInstance(this, host);
       }
 
       #region IPropertyGridObject Members
@@ -160,9 +160,9 @@ namespace AgentModel
    /// state: each running element gets the kinematic state (StateElement) whose comparer starts it
    /// from the state's value, rate, acceleration and duration.
    /// </summary>
-   internal class aKU : App.Facility.ObjectItem
+   internal class AccelerationStateInstance : App.Facility.ObjectItem
    {
-      public aKU(AccelerationGridObject definition, StateValueList host) : base(definition, host)
+      public AccelerationStateInstance(AccelerationGridObject definition, StateValueList host) : base(definition, host)
       {
       }
 
