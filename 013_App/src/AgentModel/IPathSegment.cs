@@ -141,7 +141,7 @@ namespace AgentModel
 			line.Object = this;
 			ITextBounds label = scene.CreateLabel(line);
 			label.Object = this;
-			return new kos(this, line, label, offset, at =>
+			return new LinkSegmentDisplay(this, line, label, offset, at =>
 			{
 				line.SetVertices(link.AllPoints().Select(point => GeometryConverter.FromEqVector(point) + at).ToList());
 				label.SetParameters(link.InstanceName);
@@ -152,11 +152,11 @@ namespace AgentModel
 		/// The display of a link segment: its line, and the label with the link's name, which the
 		/// facility view's rename in place edits over (g).
 		/// </summary>
-		internal sealed class kos : ElementDisplay, IDisplayInstance
+		internal sealed class LinkSegmentDisplay : ElementDisplay, IDisplayInstance
 		{
 			private ITextBounds label;
 
-			public kos(IPathSegment source, ILinkConnector line, ITextBounds label, AldaLix.Vector3 offset, System.Action<AldaLix.Vector3> redraw)
+			public LinkSegmentDisplay(IPathSegment source, ILinkConnector line, ITextBounds label, AldaLix.Vector3 offset, System.Action<AldaLix.Vector3> redraw)
 				: base(source, line, offset, redraw)
 			{
 				this.label = label;

@@ -686,7 +686,7 @@ namespace App.Containers
         if ( segment != null )
         {
           target = segment.CG();
-          var label = ((ChangeKind) this.GetFacilityHost()).G( segment ) as IPathSegment.kos;
+          var label = ((ChangeKind) this.GetFacilityHost()).G( segment ) as IPathSegment.LinkSegmentDisplay;
           if ( label != null )
           {
             bounds = label.g();
