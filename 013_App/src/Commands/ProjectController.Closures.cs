@@ -897,15 +897,15 @@ namespace Commands
 
 		private sealed class AKyHandlerClosure
 		{
-			public Action<aKy> Handler;
+			public Action<NumericDisplay> Handler;
 
 			internal void Invoke(IPositionedObject oa)
 			{
-				Handler(oa as aKy);
+				Handler(oa as NumericDisplay);
 			}
 
 			internal void A(IPositionedObject oa) => Invoke(oa);
-			internal ref Action<aKy> eCS => ref Handler;
+			internal ref Action<NumericDisplay> eCS => ref Handler;
 		}
 
 		private sealed class AKyTextScaleClosure
@@ -913,12 +913,12 @@ namespace Commands
 			public ProjectController Owner;
 			public double Value;
 
-			internal void Apply(aKy oa)
+			internal void Apply(NumericDisplay oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<double, aKy>(oa, "text scale", oa.Cg(), Value, DelegateCache.Instance.SetNumericValue);
+				Owner.GetProjectContext().HUX.ChangeValue<double, NumericDisplay>(oa, "text scale", oa.Cg(), Value, DelegateCache.Instance.SetNumericValue);
 			}
 
-			internal void A(aKy oa) => Apply(oa);
+			internal void A(NumericDisplay oa) => Apply(oa);
 			internal ref double eCT => ref Value;
 			internal ref ProjectController eCs => ref Owner;
 		}

@@ -303,8 +303,8 @@ namespace Commands
             public static App.Memory.CommonValueFinder.ValueSelector<EvlaRex.StackedBarFloorDisplayType, App.Gauges.StackedBarObject> StackedBarFloorDisplayGetter;
             public static UndoManager.ValueSetter<EvlaRex.StackedBarFloorDisplayType, App.Gauges.StackedBarObject> StackedBarFloorDisplaySetter;
             public static System.Predicate<AgentPopulations.IPositionedObject> NumericItemPredicate;
-            public static App.Memory.CommonValueFinder.ValueSelector<double, AgentModel.aKy> NumericValueGetter;
-            public static UndoManager.ValueSetter<double, AgentModel.aKy> NumericValueSetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<double, AgentModel.NumericDisplay> NumericValueGetter;
+            public static UndoManager.ValueSetter<double, AgentModel.NumericDisplay> NumericValueSetter;
             public static System.Predicate<AgentPopulations.IPositionedObject> NonAutoCreatedInstancePredicate;
             public static System.Predicate<AgentPopulations.IPositionedObject> NonAutoCreatedObjectPredicate;
             public static System.Predicate<AgentPopulations.IPositionedObject> AllChildrenNotAutoCreatedPredicate;

@@ -640,15 +640,15 @@ namespace Commands
 	
 			internal bool IsNumericItem(IPositionedObject item)
 			{
-				return item is aKy;
+				return item is NumericDisplay;
 			}
 	
-			internal double GetNumericValue(aKy numeric)
+			internal double GetNumericValue(NumericDisplay numeric)
 			{
 				return numeric.Cg();
 			}
 	
-			internal void SetNumericValue(aKy numeric, double value)
+			internal void SetNumericValue(NumericDisplay numeric, double value)
 			{
 				numeric.E(value);
 			}

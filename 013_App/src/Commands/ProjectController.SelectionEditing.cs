@@ -1321,7 +1321,7 @@ namespace Commands
 
         /// <summary>Runs the action on each selected numeric item.</summary>
         /// <param name="act">The function to be executed.</param>
-        private void ForEachSelected(Action<AgentModel.aKy> act)
+        private void ForEachSelected(Action<AgentModel.NumericDisplay> act)
         {
             AKyHandlerClosure local = new AKyHandlerClosure();
             local.eCS = act;
@@ -1350,7 +1350,7 @@ namespace Commands
             if (commandEventArgs.IsEnabled() == true)
             {
                 bool hasResult = false;
-                double value = CommonValueFinder.GetCommonValue<double, AgentModel.aKy>(new CommonValueFinder.ItemProducer<AgentModel.aKy>(this.ForEachSelected), new CommonValueFinder.ValueSelector<double, AgentModel.aKy>(DelegateCache.Instance.GetNumericValue), out hasResult);
+                double value = CommonValueFinder.GetCommonValue<double, AgentModel.NumericDisplay>(new CommonValueFinder.ItemProducer<AgentModel.NumericDisplay>(this.ForEachSelected), new CommonValueFinder.ValueSelector<double, AgentModel.NumericDisplay>(DelegateCache.Instance.GetNumericValue), out hasResult);
                 if (hasResult == true)
                 {
                     commandEventArgs.SetCurrentValue(value);
@@ -1371,7 +1371,7 @@ namespace Commands
             // unchanged.
             if (this.HasDoubleEditPredicate() == true && double.TryParse(this.ToStringOrEmpty(commandEventArgs.GetCurrentValue()), out local.eCT) == true)
             {
-                this.ForEachSelected(new Action<AgentModel.aKy>(local.A));
+                this.ForEachSelected(new Action<AgentModel.NumericDisplay>(local.A));
             }
         }
 

@@ -4,7 +4,7 @@ namespace AgentModel
 	/// A numeric display in the facility view: shows a number as text, drawn at a text scale the
 	/// property panel edits.
 	/// </summary>
-	internal class aKy
+	internal class NumericDisplay
 	{
 		private double textScale = 1.0;
 
