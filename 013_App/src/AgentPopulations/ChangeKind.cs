@@ -95,9 +95,9 @@ namespace AgentPopulations
         }
 
         /// <summary>The state a removal leaves (B), given back to put the element back (A).</summary>
-        public class khe
+        public class RemovalState
         {
-            internal khe(int index, string name, string layer)
+            internal RemovalState(int index, string name, string layer)
             {
                 Index = index;
                 Name = name;
@@ -117,7 +117,7 @@ namespace AgentPopulations
         /// <summary>A layer taken out of the container, kept to put it back.</summary>
         public class LayerRecord
         {
-            internal LayerRecord(string name, int index, bool hidden, bool locked, bool active, List<KeyValuePair<IDisplayContainer, khe>> removed)
+            internal LayerRecord(string name, int index, bool hidden, bool locked, bool active, List<KeyValuePair<IDisplayContainer, RemovalState>> removed)
             {
                 Name = name;
                 Index = index;
@@ -140,7 +140,7 @@ namespace AgentPopulations
             internal bool Active { get; }
 
             /// <summary>Its elements, in the order they were taken out, each with the state that puts it back.</summary>
-            internal List<KeyValuePair<IDisplayContainer, khe>> Removed { get; }
+            internal List<KeyValuePair<IDisplayContainer, RemovalState>> Removed { get; }
         }
 
         /// <summary>An element about to be deleted; a listener that takes the deletion over marks it handled.</summary>
@@ -533,7 +533,7 @@ namespace AgentPopulations
         public bool RemoveObject(IDisplayContainer element, bool notify) => Remove(element, notify);
 
         /// <summary>Takes an element out; the state returned puts it back where it was, under its name (see A). Null when the element is not in the container.</summary>
-        public khe B(IDisplayContainer element, RemoveKind kind)
+        public RemovalState B(IDisplayContainer element, RemoveKind kind)
         {
             int index = elements.IndexOf(element);
             if (index < 0)
@@ -547,11 +547,11 @@ namespace AgentPopulations
             SetLayer(element, null);
             deleted?.Invoke(this, element);
             NotifyChanged(element, null, true);
-            return new khe(index, name, layer);
+            return new RemovalState(index, name, layer);
         }
 
         /// <summary>Puts an element in: back at its place and under its name when given the state B left, else on top.</summary>
-        public void A(IDisplayContainer element, khe state)
+        public void A(IDisplayContainer element, RemovalState state)
         {
             if (element == null)
                 throw new ArgumentNullException(nameof(element));
@@ -611,9 +611,9 @@ namespace AgentPopulations
             int index = layerNames.IndexOf(layerName);
             if (index < 0)
                 return null;
-            List<KeyValuePair<IDisplayContainer, khe>> removed = new List<KeyValuePair<IDisplayContainer, khe>>();
+            List<KeyValuePair<IDisplayContainer, RemovalState>> removed = new List<KeyValuePair<IDisplayContainer, RemovalState>>();
             foreach (IDisplayContainer element in B(layerName).ToList())
-                removed.Add(new KeyValuePair<IDisplayContainer, khe>(element, B(element, RemoveKind.EFX)));
+                removed.Add(new KeyValuePair<IDisplayContainer, RemovalState>(element, B(element, RemoveKind.EFX)));
             LayerRecord record = new LayerRecord(layerName, index, hiddenLayers.Remove(layerName), lockedLayers.Remove(layerName), activeLayer == layerName, removed);
             layerNames.RemoveAt(index);
             if (record.Active)

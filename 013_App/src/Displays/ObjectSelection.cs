@@ -160,7 +160,7 @@ namespace Displays
 			selectedObject = iObject;
 			if ( selectedObject != null )
 			{
-				base.A( (IDisplayContainer) selectedObject, (khe) null );
+				base.A( (IDisplayContainer) selectedObject, (RemovalState) null );
 			}
 		}
 

@@ -91,7 +91,7 @@ namespace App.Drawing
 		{
 			private IDisplayContainer displayObject;
 			private ChangeKind project;
-			private ChangeKind.khe removeState;
+			private ChangeKind.RemovalState removeState;
 
 			private List<List<SurfaceAddress>> savedSubparts;
 
@@ -156,7 +156,7 @@ namespace App.Drawing
 
 			public void Do()
 			{
-				this.project.A(this.displayObject, (ChangeKind.khe)null);
+				this.project.A(this.displayObject, (ChangeKind.RemovalState)null);
 			}
 
 			public void Undo()
