@@ -144,12 +144,12 @@ namespace AgentPopulations
         }
 
         /// <summary>An element about to be deleted; a listener that takes the deletion over marks it handled.</summary>
-        public sealed class khc : EventArgs
+        public sealed class ElementDeletingEventArgs : EventArgs
         {
             private readonly IDisplayContainer element;
             private bool handled;
 
-            public khc(IDisplayContainer element)
+            public ElementDeletingEventArgs(IDisplayContainer element)
             {
                 this.element = element;
             }
@@ -192,10 +192,10 @@ namespace AgentPopulations
 
         private EventHandler<kgz> graphChanged;
 
-        private EventHandler<khc> deleting;
+        private EventHandler<ElementDeletingEventArgs> deleting;
 
         /// <summary>Calls the handler before an element is deleted; a handler that takes the deletion over marks it handled, and the element stays.</summary>
-        public void A(EventHandler<khc> handler)
+        public void A(EventHandler<ElementDeletingEventArgs> handler)
         {
             deleting += handler;
         }
@@ -516,7 +516,7 @@ namespace AgentPopulations
         {
             if (!elements.Contains(element))
                 return false;
-            khc deletingArgs = new khc(element);
+            ElementDeletingEventArgs deletingArgs = new ElementDeletingEventArgs(element);
             deleting?.Invoke(this, deletingArgs);
             if (deletingArgs.Handled)
                 return false;

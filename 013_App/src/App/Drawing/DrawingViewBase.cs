@@ -58,10 +58,10 @@ namespace App.Drawing
 
 		public DrawingViewBase(ChangeKind project) : base(project)
 		{
-			this.GetProject().A(new EventHandler<ChangeKind.khc>(this.OnObjectDeleting));
+			this.GetProject().A(new EventHandler<ChangeKind.ElementDeletingEventArgs>(this.OnObjectDeleting));
 		}
 
-		private void OnObjectDeleting(object sender, ChangeKind.khc args)
+		private void OnObjectDeleting(object sender, ChangeKind.ElementDeletingEventArgs args)
 		{
 			// When the view takes over a deletion, it is routed through the undo stack as a
 			// DeleteObjectCommand and the args are marked.
