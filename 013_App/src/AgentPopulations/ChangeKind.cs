@@ -165,7 +165,7 @@ namespace AgentPopulations
         }
 
         /// <summary>Tells a symbol's graph changed.</summary>
-        public sealed class kgz : EventArgs
+        public sealed class GraphChangedEventArgs : EventArgs
         {
         }
 
@@ -190,7 +190,7 @@ namespace AgentPopulations
 
         private EventHandler<IDisplayContainer> deleted;
 
-        private EventHandler<kgz> graphChanged;
+        private EventHandler<GraphChangedEventArgs> graphChanged;
 
         private EventHandler<ElementDeletingEventArgs> deleting;
 
@@ -201,12 +201,12 @@ namespace AgentPopulations
         }
 
         /// <summary>Calls the handler after each change of the container or its elements (see NotifyChanged).</summary>
-        public void A(EventHandler<kgz> handler)
+        public void A(EventHandler<GraphChangedEventArgs> handler)
         {
             graphChanged += handler;
         }
 
-        public void a(EventHandler<kgz> handler)
+        public void a(EventHandler<GraphChangedEventArgs> handler)
         {
             graphChanged -= handler;
         }
@@ -771,7 +771,7 @@ namespace AgentPopulations
             }
             this.changed?.Invoke(this, new ChangedEventArgs(changed, detail));
             objectsChanged?.Invoke(this, new ObjectsChangedEventArgs(element == null ? null : new[] { new ObjectChange(element) }));
-            graphChanged?.Invoke(this, new kgz());
+            graphChanged?.Invoke(this, new GraphChangedEventArgs());
         }
 
         /// <summary>A drawing operation in a view starts (z) or ends (aA): the selection handler's notices are held meanwhile (see SuspendSelection).</summary>

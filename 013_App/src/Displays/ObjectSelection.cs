@@ -39,7 +39,7 @@ namespace Displays
 			facility = iFacility;
 			externalInfo = iExternalInfo;
 			gridObject = new GridObjectAdapter( externalInfo );
-			( (ChangeKind) externalInfo ).A( new EventHandler<kgz>( OnExternalInfoChanged ) );
+			( (ChangeKind) externalInfo ).A( new EventHandler<GraphChangedEventArgs>( OnExternalInfoChanged ) );
 			UpdateCurrentSymbol();
 			AddDefaultObject();
 		}
@@ -79,7 +79,7 @@ namespace Displays
 			get { return ( (ObjectHost) externalInfo ).X(); }
 		}
 
-		private void OnExternalInfoChanged( object iSender, kgz iArgs )
+		private void OnExternalInfoChanged( object iSender, GraphChangedEventArgs iArgs )
 		{
 			// While updates are suspended, changes only mark a refresh as pending. EndSuspend or
 			// the next AddObjectFrom catches up.
@@ -234,7 +234,7 @@ namespace Displays
 
 		public void Dispose()
 		{
-			( (ChangeKind) externalInfo ).a( new EventHandler<kgz>( OnExternalInfoChanged ) );
+			( (ChangeKind) externalInfo ).a( new EventHandler<GraphChangedEventArgs>( OnExternalInfoChanged ) );
 		}
 
 		private IStaticSymbol CreateDefaultObject()

@@ -106,7 +106,7 @@ namespace Presentation
 				return null;
 			}
 			this.symbols.Add(Symbol);
-			((ChangeKind)Symbol.GetGraph()).A(new EventHandler<ChangeKind.kgz>(this.OnSymbolChanged));
+			((ChangeKind)Symbol.GetGraph()).A(new EventHandler<ChangeKind.GraphChangedEventArgs>(this.OnSymbolChanged));
 			this.OnChanged();
 			if (this.SymbolAdded != null)
 			{
@@ -236,7 +236,7 @@ namespace Presentation
 			}));
 		}
 
-		private void OnSymbolChanged(object sender, ChangeKind.kgz item)
+		private void OnSymbolChanged(object sender, ChangeKind.GraphChangedEventArgs item)
 		{
 			this.OnChanged();
 		}

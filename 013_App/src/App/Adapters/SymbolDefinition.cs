@@ -142,7 +142,7 @@ namespace App.Adapters
 			graph.a(OnOwnerChanged);
 		}
 
-		private void OnOwnerChanged(object sender, ChangeKind.kgz e)
+		private void OnOwnerChanged(object sender, ChangeKind.GraphChangedEventArgs e)
 		{
 			// When the lock is active the change comes from this object's own Name setter, so
 			// caches, bounds and the identifier are left as they are.
