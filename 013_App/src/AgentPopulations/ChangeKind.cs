@@ -170,7 +170,7 @@ namespace AgentPopulations
         }
 
         /// <summary>Tells a group of elements changed.</summary>
-        public sealed class gxd : EventArgs
+        public sealed class GroupChangedEventArgs : EventArgs
         {
         }
 

@@ -96,7 +96,7 @@ namespace Charts
 			}
 		}
 
-		private void OnGroupChanged(System.Object sender, global::AgentPopulations.ChangeKind.gxd e)
+		private void OnGroupChanged(System.Object sender, global::AgentPopulations.ChangeKind.GroupChangedEventArgs e)
 		{
 			// While updates are suspended, the refresh is only marked pending. It is run by
 			// EndUpdate, or by UpdateSymbol before the next AddItem.
