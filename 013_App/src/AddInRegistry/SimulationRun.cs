@@ -444,12 +444,12 @@ namespace AddInRegistry
             this.executionNumber = executionNumber;
             runMode = mode;
 
-            CalendarCore.itc queueContents = CalendarCore.itc.dpf;
+            CalendarCore.QueueContents queueContents = CalendarCore.QueueContents.dpf;
             // The alternate queue contents are used only for interactive runs that bypass display
             // data.
             if (GetRunMode() == ExperimentRunner.RunMode.InteractiveMode & bypassDisplayData)
             {
-                queueContents = CalendarCore.itc.dpG;
+                queueContents = CalendarCore.QueueContents.dpG;
             }
 
             modelSettings = ExportSettings.A(modelObject.aZ());

@@ -18,7 +18,7 @@ namespace AgentStatistics
         /// What the queue holds: dpf every event, dpG an interactive run that bypasses display
         /// data, where idle items may be completed at once.
         /// </summary>
-        public enum itc
+        public enum QueueContents
         {
             dpf = 0,
             dpG = 1,
@@ -52,7 +52,7 @@ namespace AgentStatistics
         private bool isInfinite;
         private double endTime;
         private readonly Func<bool> tryStartNext;
-        private readonly itc queueContents;
+        private readonly QueueContents queueContents;
 
         private readonly ScheduledItemQueue futureEvents = new ScheduledItemQueue();
         private readonly LinkedList<ScheduledItem> immediateEvents = new LinkedList<ScheduledItem>();
@@ -95,7 +95,7 @@ namespace AgentStatistics
         /// </summary>
         public readonly UpdateLock CJl = new UpdateLock(null);
 
-        public CalendarCore(DateTime startTime, DateTime endTime, bool isInfinite, Func<bool> tryStartNext, itc queueContents)
+        public CalendarCore(DateTime startTime, DateTime endTime, bool isInfinite, Func<bool> tryStartNext, QueueContents queueContents)
         {
             startDateTime = startTime;
             endDateTime = endTime;

@@ -234,10 +234,10 @@ namespace Constraints {
             }
          }
       }
-      public static void CompleteIfIdle(AgentStatistics.CalendarCore.itc kind, TaskDispatcher support, AgentStatistics.CalendarCore calendar, AgentStatistics.ScheduledItem item) {
+      public static void CompleteIfIdle(AgentStatistics.CalendarCore.QueueContents kind, TaskDispatcher support, AgentStatistics.CalendarCore calendar, AgentStatistics.ScheduledItem item) {
          // Marks the item cancelled only for kind dpG, and only when called off the owner thread
          // or when calendar.CJl.A() is true.
-         if (kind == AgentStatistics.CalendarCore.itc.dpG && (support?.IsOwnerThread() == false || calendar.CJl.A())) {
+         if (kind == AgentStatistics.CalendarCore.QueueContents.dpG && (support?.IsOwnerThread() == false || calendar.CJl.A())) {
             item.IsCancelled(true);
          }
       }
