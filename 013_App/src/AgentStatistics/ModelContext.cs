@@ -12,7 +12,7 @@ namespace AgentStatistics
     internal sealed class ModelContext : IDisposable
     {
         private readonly Dictionary<ModelKeys, object> values = new Dictionary<ModelKeys, object>();
-        private readonly HashSet<a> switches = new HashSet<a>();
+        private readonly HashSet<Switch> switches = new HashSet<Switch>();
         private readonly HashSet<Flag> flags = new HashSet<Flag>();
         private readonly HashSet<Options> options = new HashSet<Options>();
         private readonly object syncRoot = new object();
@@ -76,7 +76,7 @@ namespace AgentStatistics
         }
 
         /// <summary>On/off switches of a model context.</summary>
-        public enum a
+        public enum Switch
         {
             dqF,
             dqe,
@@ -170,7 +170,7 @@ namespace AgentStatistics
         public T FindOrCreateDefinition<T>(ModelKeys key, Func<ModelContext, T> factory) => A(key, factory);
 
         /// <summary>True when the switch is on.</summary>
-        public bool A(a key)
+        public bool A(Switch key)
         {
             lock (syncRoot)
             {
@@ -178,7 +178,7 @@ namespace AgentStatistics
             }
         }
 
-        public void A(a key, bool on)
+        public void A(Switch key, bool on)
         {
             lock (syncRoot)
             {
