@@ -503,7 +503,7 @@ namespace App.ListViews
 									else if (NameComparer.A(prefix, "RESULTS"))
 									{
 										if (Settings().an())
-											container = new alj(parent, controller, runner);
+											container = new ResultsContainerView(parent, controller, runner);
 										else showShell = false;
 									}
 									else if (NameComparer.A(prefix, "INTERACTIVELOGS"))

@@ -1315,9 +1315,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Results Container
 	//
-	class alj : ViewHostBase
+	class ResultsContainerView : ViewHostBase
 	{
-		public alj(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public ResultsContainerView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 		}
