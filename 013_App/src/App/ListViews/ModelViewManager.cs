@@ -509,7 +509,7 @@ namespace App.ListViews
 									else if (NameComparer.A(prefix, "INTERACTIVELOGS"))
 									{
 										if (Settings().aO())
-											container = new alK(parent, controller, runner);
+											container = new InteractiveLogsContainerView(parent, controller, runner);
 										else showShell = false;
 									}
 									else if (NameComparer.A(prefix, "PLANNING"))

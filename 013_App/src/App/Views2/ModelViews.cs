@@ -1351,9 +1351,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Logs Container
 	//
-	class alK : ViewHostBase
+	class InteractiveLogsContainerView : ViewHostBase
 	{
-		public alK(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public InteractiveLogsContainerView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 		}
