@@ -515,7 +515,7 @@ namespace App.ListViews
 									else if (NameComparer.A(prefix, "PLANNING"))
 									{
 										if (IsPlanningEnabled())
-											container = new alA(parent, controller, runner);
+											container = new PlanningContainerView(parent, controller, runner);
 										else showShell = false;
 									}
 									else if (NameComparer.A(prefix, "PLANNINGRESOURCES"))

@@ -1386,9 +1386,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Container
 	//
-	class alA : ViewHostBase
+	class PlanningContainerView : ViewHostBase
 	{
-		public alA(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningContainerView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 		}
