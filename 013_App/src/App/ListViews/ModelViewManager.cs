@@ -521,7 +521,7 @@ namespace App.ListViews
 									else if (NameComparer.A(prefix, "PLANNINGRESOURCES"))
 									{
 										if (IsPlanningEnabled())
-											container = new ala(parent, controller, runner);
+											container = new PlanningResourcesContainerView(parent, controller, runner);
 										else showShell = false;
 									}
 									else if (NameComparer.A(prefix, "PLANNINGOWNERS"))

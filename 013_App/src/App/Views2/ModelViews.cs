@@ -1422,9 +1422,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Resources Container
 	//
-	class ala : ViewHostBase
+	class PlanningResourcesContainerView : ViewHostBase
 	{
-		public ala(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningResourcesContainerView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 		}
