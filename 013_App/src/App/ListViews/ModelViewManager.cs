@@ -527,7 +527,7 @@ namespace App.ListViews
 									else if (NameComparer.A(prefix, "PLANNINGOWNERS"))
 									{
 										if (IsPlanningEnabled())
-											container = new alB(parent, controller, runner);
+											container = new PlanningOwnersContainerView(parent, controller, runner);
 										else showShell = false;
 									}
 									else if (NameComparer.A(prefix, "PLANNINGLOGS"))

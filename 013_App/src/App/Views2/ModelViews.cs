@@ -1457,9 +1457,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Owners Container
 	//
-	class alB : ViewHostBase
+	class PlanningOwnersContainerView : ViewHostBase
 	{
-		public alB(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningOwnersContainerView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 		}
