@@ -533,7 +533,7 @@ namespace App.ListViews
 									else if (NameComparer.A(prefix, "PLANNINGLOGS"))
 									{
 										if (IsPlanningEnabled())
-											container = new ald(parent, controller, runner);
+											container = new PlanningLogsContainerView(parent, controller, runner);
 										else showShell = false;
 									}
 									else if (NameComparer.A(prefix, "PLANNINGRESULTS"))

@@ -1492,9 +1492,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Logs Container
 	//
-	class ald : ViewHostBase
+	class PlanningLogsContainerView : ViewHostBase
 	{
-		public ald(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningLogsContainerView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 		}
