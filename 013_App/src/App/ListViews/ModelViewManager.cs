@@ -539,7 +539,7 @@ namespace App.ListViews
 									else if (NameComparer.A(prefix, "PLANNINGRESULTS"))
 									{
 										if (IsPlanningEnabled())
-											container = new alJ(parent, controller, runner);
+											container = new PlanningResultsContainerView(parent, controller, runner);
 										else showShell = false;
 									}
 									else if (NameComparer.A(prefix, "FACILITY"))

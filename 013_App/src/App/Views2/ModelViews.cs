@@ -1527,9 +1527,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Results Container
 	//
-	class alJ : ViewHostBase
+	class PlanningResultsContainerView : ViewHostBase
 	{
-		public alJ(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningResultsContainerView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 		}
