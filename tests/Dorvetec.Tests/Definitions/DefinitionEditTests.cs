@@ -176,7 +176,7 @@ namespace Dorvetec.Tests.Definitions
                 AddInDataSource project = ProjectFileTests.NewProject(controller);
                 ExperimentRunner model = project.Models[0];
                 AttachedObjectType placed = ProjectFileTests.Drop(controller, project, project.Models[1].GetFacilityModel(), 1);
-                var schedules = new alX(controller, model, null);
+                var schedules = new ScheduleDataViewHost(controller, model, null);
                 controller.GetModelViewContainer().SchedulesView = schedules.Model();
                 ShowActive(window, controller, schedules);
                 var data = model.GetModelData().GetSchedule();

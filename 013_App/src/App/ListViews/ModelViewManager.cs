@@ -740,7 +740,7 @@ namespace App.ListViews
 						{
 							if (Settings().am())
 							{
-								ScheduleDataViewBase scheduleShortCut = new alX(controller, runner, container);
+								ScheduleDataViewBase scheduleShortCut = new ScheduleDataViewHost(controller, runner, container);
 								SchedulesView = scheduleShortCut.Model();
 								viewItem = scheduleShortCut;
 							}

@@ -1622,9 +1622,9 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Schedule Data View
 	//
-	class alX : ScheduleDataViewBase
+	class ScheduleDataViewHost : ScheduleDataViewBase
 	{
-		public alX(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+		public ScheduleDataViewHost(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
 			: base(projectInfo, scenarioInfo, parent)
 		{
 		}
