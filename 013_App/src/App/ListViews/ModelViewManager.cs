@@ -749,7 +749,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								ScheduleDataViewBase scheduleShortCut = new alx(controller, runner, container);
+								ScheduleDataViewBase scheduleShortCut = new PlanningScheduleDataViewHost(controller, runner, container);
 								PlanningSchedulesView = scheduleShortCut.Model();
 								viewItem = scheduleShortCut;
 							}

@@ -1640,9 +1640,9 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Planning Schedule Data View
 	//
-	class alx : ScheduleDataViewBase
+	class PlanningScheduleDataViewHost : ScheduleDataViewBase
 	{
-		public alx(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+		public PlanningScheduleDataViewHost(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
 			: base(projectInfo, scenarioInfo, parent)
 		{
 		}
