@@ -767,7 +767,7 @@ namespace App.ListViews
 						{
 							if (Settings().am())
 							{
-								ChangeoverMatrixViewBase changeoversShortCut = new alY(controller, runner, container);
+								ChangeoverMatrixViewBase changeoversShortCut = new ChangeoverMatrixViewHost(controller, runner, container);
 								ChangeoversView = changeoversShortCut.Model();
 								viewItem = changeoversShortCut;
 							}

@@ -1798,9 +1798,9 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Changeover Matrix View
 	//
-	class alY : ChangeoverMatrixViewBase
+	class ChangeoverMatrixViewHost : ChangeoverMatrixViewBase
 	{
-		public alY(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+		public ChangeoverMatrixViewHost(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
 			: base(projectInfo, scenarioInfo, parent)
 		{
 		}
