@@ -776,7 +776,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								ChangeoverMatrixViewBase changeoverShortcut = new aly(controller, runner, container);
+								ChangeoverMatrixViewBase changeoverShortcut = new PlanningChangeoverMatrixViewHost(controller, runner, container);
 								PlanningChangeoversView = changeoverShortcut.Model();
 								viewItem = changeoverShortcut;
 							}

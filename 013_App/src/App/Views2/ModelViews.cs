@@ -1816,9 +1816,9 @@ namespace App.Containers
 	//----------------------------------------------------------------------------------------------------
 	// Planning Changeover Matrix View
 	//
-	class aly : ChangeoverMatrixViewBase
+	class PlanningChangeoverMatrixViewHost : ChangeoverMatrixViewBase
 	{
-		public aly(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
+		public PlanningChangeoverMatrixViewHost(ProjectController projectInfo, ExperimentRunner scenarioInfo, ViewHostBase parent)
 			: base(projectInfo, scenarioInfo, parent)
 		{
 		}
