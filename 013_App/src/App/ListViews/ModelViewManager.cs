@@ -895,7 +895,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								akY logShortCut = new aln(container, controller, runner);
+								TallyObservationLogViewBase logShortCut = new aln(container, controller, runner);
 								InteractiveTallyObservationLogView = logShortCut.G();
 								viewItem = logShortCut;
 							}
@@ -904,7 +904,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akY logShortCut = new alO(container, controller, runner);
+								TallyObservationLogViewBase logShortCut = new alO(container, controller, runner);
 								PlanningTallyObservationLogView = logShortCut.G();
 								viewItem = logShortCut;
 							}

@@ -2313,11 +2313,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Tally Observation Log View Base Class
 	//
-	abstract class akY : ItemViewBase
+	abstract class TallyObservationLogViewBase : ItemViewBase
 	{
 		protected ExpressionLogViewBase LogModel;
 
-		public akY(ViewHostBase parent)
+		public TallyObservationLogViewBase(ViewHostBase parent)
 			: base(parent)
 		{
 		}
@@ -2352,7 +2352,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Tally Observation Log View
 	//
-	class aln : akY
+	class aln : TallyObservationLogViewBase
 	{
 		public aln(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
@@ -2371,7 +2371,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Tally Observation Log View
 	//
-	class alO : akY
+	class alO : TallyObservationLogViewBase
 	{
 		public alO(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
