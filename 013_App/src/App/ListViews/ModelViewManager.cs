@@ -895,7 +895,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								TallyObservationLogViewBase logShortCut = new aln(container, controller, runner);
+								TallyObservationLogViewBase logShortCut = new TallyObservationLogView(container, controller, runner);
 								InteractiveTallyObservationLogView = logShortCut.G();
 								viewItem = logShortCut;
 							}

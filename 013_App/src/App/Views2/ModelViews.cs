@@ -2352,9 +2352,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Tally Observation Log View
 	//
-	class aln : TallyObservationLogViewBase
+	class TallyObservationLogView : TallyObservationLogViewBase
 	{
-		public aln(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public TallyObservationLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Commands.Tables.InteractiveResultLog(projectInfo, scenarioInfo);
