@@ -904,7 +904,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								TallyObservationLogViewBase logShortCut = new alO(container, controller, runner);
+								TallyObservationLogViewBase logShortCut = new TallyObservationDetailLogView(container, controller, runner);
 								PlanningTallyObservationLogView = logShortCut.G();
 								viewItem = logShortCut;
 							}

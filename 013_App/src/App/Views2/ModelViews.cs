@@ -2371,9 +2371,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Tally Observation Log View
 	//
-	class alO : TallyObservationLogViewBase
+	class TallyObservationDetailLogView : TallyObservationLogViewBase
 	{
-		public alO(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public TallyObservationDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Commands.Tables.PlanningResultLog(projectInfo, scenarioInfo);
