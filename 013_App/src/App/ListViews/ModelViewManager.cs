@@ -972,7 +972,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akq usageLogShortCut = new ale(container, controller, runner);
+								ResourceUsageLogViewBase usageLogShortCut = new ale(container, controller, runner);
 								PlanningResourceUsageLogView = usageLogShortCut.G();
 								viewItem = usageLogShortCut;
 							}
@@ -984,7 +984,7 @@ namespace App.ListViews
 							// whether tables are bound.
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
-								akq usageLogShortCut = new alE(container, controller, runner);
+								ResourceUsageLogViewBase usageLogShortCut = new alE(container, controller, runner);
 								InteractiveResourceUsageLogView = usageLogShortCut.G();
 								viewItem = usageLogShortCut;
 							}

@@ -2390,11 +2390,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Resource Usage Log View Base Class
 	//
-	abstract class akq : ItemViewBase
+	abstract class ResourceUsageLogViewBase : ItemViewBase
 	{
 		protected App.ResourceLogs.FilterableLogReport LogModel;
 
-		public akq(ViewHostBase parent)
+		public ResourceUsageLogViewBase(ViewHostBase parent)
 			: base(parent)
 		{
 		}
@@ -2429,7 +2429,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Resource Usage Log View
 	//
-	class ale : akq
+	class ale : ResourceUsageLogViewBase
 	{
 		public ale(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
@@ -2448,7 +2448,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Resource Usage Log View
 	//
-	class alE : akq
+	class alE : ResourceUsageLogViewBase
 	{
 		public alE(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
