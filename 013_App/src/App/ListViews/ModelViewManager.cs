@@ -984,7 +984,7 @@ namespace App.ListViews
 							// whether tables are bound.
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
-								ResourceUsageLogViewBase usageLogShortCut = new alE(container, controller, runner);
+								ResourceUsageLogViewBase usageLogShortCut = new ResourceUsageLogView(container, controller, runner);
 								InteractiveResourceUsageLogView = usageLogShortCut.G();
 								viewItem = usageLogShortCut;
 							}

@@ -2448,9 +2448,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Resource Usage Log View
 	//
-	class alE : ResourceUsageLogViewBase
+	class ResourceUsageLogView : ResourceUsageLogViewBase
 	{
-		public alE(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public ResourceUsageLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Caching.InteractiveResultsList(projectInfo, scenarioInfo);
