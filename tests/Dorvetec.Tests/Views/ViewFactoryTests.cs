@@ -171,7 +171,7 @@ namespace Dorvetec.Tests.Views
                 // Below the licence gate of the model's view layout: its planning resource usage log
                 // view, opened with the window's services, makes the log grid over the log's presenter.
                 var services = Field<ServiceHost>(window, "hostServices");
-                var usage = new DorvetecApp::App.Views2.ale(null, controller, model);
+                var usage = new DorvetecApp::App.Views2.ResourceUsageDetailLogView(null, controller, model);
                 usage.ShowView(services);
                 Application.DoEvents();
 

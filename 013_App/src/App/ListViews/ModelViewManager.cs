@@ -972,7 +972,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								ResourceUsageLogViewBase usageLogShortCut = new ale(container, controller, runner);
+								ResourceUsageLogViewBase usageLogShortCut = new ResourceUsageDetailLogView(container, controller, runner);
 								PlanningResourceUsageLogView = usageLogShortCut.G();
 								viewItem = usageLogShortCut;
 							}

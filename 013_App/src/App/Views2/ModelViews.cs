@@ -2429,9 +2429,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Resource Usage Log View
 	//
-	class ale : ResourceUsageLogViewBase
+	class ResourceUsageDetailLogView : ResourceUsageLogViewBase
 	{
-		public ale(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public ResourceUsageDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Caching.PlanningResultsList(projectInfo, scenarioInfo);
