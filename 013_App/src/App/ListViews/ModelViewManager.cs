@@ -993,7 +993,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akR stateLogShortCut = new alf(container, controller, runner);
+								ResourceStateLogViewBase stateLogShortCut = new alf(container, controller, runner);
 								PlanningResourceStateLogView = stateLogShortCut.G();
 								viewItem = stateLogShortCut;
 							}
@@ -1002,7 +1002,7 @@ namespace App.ListViews
 						{
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
-								akR stateLogShortCut = new alF(container, controller, runner);
+								ResourceStateLogViewBase stateLogShortCut = new alF(container, controller, runner);
 								InteractiveResourceStateLogView = stateLogShortCut.G();
 								viewItem = stateLogShortCut;
 							}

@@ -2467,11 +2467,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Resource State Log View Base Class
 	//
-	abstract class akR : ItemViewBase
+	abstract class ResourceStateLogViewBase : ItemViewBase
 	{
 		protected App.ResourceLogs.ResourceStateLogPresenter LogModel;
 
-		public akR(ViewHostBase parent)
+		public ResourceStateLogViewBase(ViewHostBase parent)
 			: base(parent)
 		{
 		}
@@ -2506,7 +2506,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Resource State Log View
 	//
-	class alf : akR
+	class alf : ResourceStateLogViewBase
 	{
 		public alf(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
@@ -2525,7 +2525,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Resource State Log View
 	//
-	class alF : akR
+	class alF : ResourceStateLogViewBase
 	{
 		public alF(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
