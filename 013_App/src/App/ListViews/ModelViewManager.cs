@@ -1002,7 +1002,7 @@ namespace App.ListViews
 						{
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
-								ResourceStateLogViewBase stateLogShortCut = new alF(container, controller, runner);
+								ResourceStateLogViewBase stateLogShortCut = new ResourceStateLogView(container, controller, runner);
 								InteractiveResourceStateLogView = stateLogShortCut.G();
 								viewItem = stateLogShortCut;
 							}

@@ -2525,9 +2525,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Resource State Log View
 	//
-	class alF : ResourceStateLogViewBase
+	class ResourceStateLogView : ResourceStateLogViewBase
 	{
-		public alF(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public ResourceStateLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Caching.InteractiveLogPanel(projectInfo, scenarioInfo);
