@@ -993,7 +993,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								ResourceStateLogViewBase stateLogShortCut = new alf(container, controller, runner);
+								ResourceStateLogViewBase stateLogShortCut = new ResourceStateDetailLogView(container, controller, runner);
 								PlanningResourceStateLogView = stateLogShortCut.G();
 								viewItem = stateLogShortCut;
 							}

@@ -2506,9 +2506,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Resource State Log View
 	//
-	class alf : ResourceStateLogViewBase
+	class ResourceStateDetailLogView : ResourceStateLogViewBase
 	{
-		public alf(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public ResourceStateDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Caching.PlanningLogPanel2(projectInfo, scenarioInfo);
