@@ -1011,7 +1011,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akr capacityLogShortCut = new alg(container, controller, runner);
+								ResourceCapacityLogViewBase capacityLogShortCut = new alg(container, controller, runner);
 								PlanningResourceCapacityLogView = capacityLogShortCut.G();
 								viewItem = capacityLogShortCut;
 							}
@@ -1020,7 +1020,7 @@ namespace App.ListViews
 						{
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
-								akr capacityLogShortCut = new alG(container, controller, runner);
+								ResourceCapacityLogViewBase capacityLogShortCut = new alG(container, controller, runner);
 								InteractiveResourceCapacityLogView = capacityLogShortCut.G();
 								viewItem = capacityLogShortCut;
 							}

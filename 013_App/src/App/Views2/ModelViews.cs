@@ -2544,11 +2544,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Resource Capacity Log View Base Class
 	//
-	abstract class akr : ItemViewBase
+	abstract class ResourceCapacityLogViewBase : ItemViewBase
 	{
 		protected App.ResourceLogs.ResourceCapacitySource LogModel;
 
-		public akr(ViewHostBase parent)
+		public ResourceCapacityLogViewBase(ViewHostBase parent)
 			: base(parent)
 		{
 		}
@@ -2583,7 +2583,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Resource Capacity Log View
 	//
-	class alg : akr
+	class alg : ResourceCapacityLogViewBase
 	{
 		public alg(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
@@ -2602,7 +2602,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Resource Capacity Log View
 	//
-	class alG : akr
+	class alG : ResourceCapacityLogViewBase
 	{
 		public alG(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
