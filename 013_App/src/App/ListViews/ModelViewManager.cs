@@ -1020,7 +1020,7 @@ namespace App.ListViews
 						{
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
-								ResourceCapacityLogViewBase capacityLogShortCut = new alG(container, controller, runner);
+								ResourceCapacityLogViewBase capacityLogShortCut = new ResourceCapacityLogView(container, controller, runner);
 								InteractiveResourceCapacityLogView = capacityLogShortCut.G();
 								viewItem = capacityLogShortCut;
 							}

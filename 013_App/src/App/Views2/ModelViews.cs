@@ -2602,9 +2602,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Resource Capacity Log View
 	//
-	class alG : ResourceCapacityLogViewBase
+	class ResourceCapacityLogView : ResourceCapacityLogViewBase
 	{
-		public alG(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public ResourceCapacityLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Caching.InteractiveLogList(projectInfo, scenarioInfo);
