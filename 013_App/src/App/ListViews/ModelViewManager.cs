@@ -1011,7 +1011,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								ResourceCapacityLogViewBase capacityLogShortCut = new alg(container, controller, runner);
+								ResourceCapacityLogViewBase capacityLogShortCut = new ResourceCapacityDetailLogView(container, controller, runner);
 								PlanningResourceCapacityLogView = capacityLogShortCut.G();
 								viewItem = capacityLogShortCut;
 							}

@@ -2583,9 +2583,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Resource Capacity Log View
 	//
-	class alg : ResourceCapacityLogViewBase
+	class ResourceCapacityDetailLogView : ResourceCapacityLogViewBase
 	{
-		public alg(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public ResourceCapacityDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Caching.PlanningLogList(projectInfo, scenarioInfo);
