@@ -1047,7 +1047,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								aks transporterLogShortCut = new ali(container, controller, runner);
+								TransporterUsageLogViewBase transporterLogShortCut = new ali(container, controller, runner);
 								PlanningTransporterUsageLogView = transporterLogShortCut.G();
 								viewItem = transporterLogShortCut;
 							}
@@ -1056,7 +1056,7 @@ namespace App.ListViews
 						{
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
-								aks transporterLogShortCut = new alI(container, controller, runner);
+								TransporterUsageLogViewBase transporterLogShortCut = new alI(container, controller, runner);
 								InteractiveTransporterUsageLogView = transporterLogShortCut.G();
 								viewItem = transporterLogShortCut;
 							}

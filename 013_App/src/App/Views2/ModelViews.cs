@@ -2621,11 +2621,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Transporter Usage Log View Base Class
 	//
-	abstract class aks : ItemViewBase
+	abstract class TransporterUsageLogViewBase : ItemViewBase
 	{
 		protected GroupingExpressionView LogModel;
 
-		public aks(ViewHostBase parent)
+		public TransporterUsageLogViewBase(ViewHostBase parent)
 			: base(parent)
 		{
 		}
@@ -2660,7 +2660,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Transporter Usage Log View
 	//
-	class ali : aks
+	class ali : TransporterUsageLogViewBase
 	{
 		public ali(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
@@ -2679,7 +2679,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Transporter Usage Log View
 	//
-	class alI : aks
+	class alI : TransporterUsageLogViewBase
 	{
 		public alI(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
