@@ -1056,7 +1056,7 @@ namespace App.ListViews
 						{
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
-								TransporterUsageLogViewBase transporterLogShortCut = new alI(container, controller, runner);
+								TransporterUsageLogViewBase transporterLogShortCut = new TransporterUsageLogView(container, controller, runner);
 								InteractiveTransporterUsageLogView = transporterLogShortCut.G();
 								viewItem = transporterLogShortCut;
 							}

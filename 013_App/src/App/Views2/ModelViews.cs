@@ -2679,9 +2679,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Transporter Usage Log View
 	//
-	class alI : TransporterUsageLogViewBase
+	class TransporterUsageLogView : TransporterUsageLogViewBase
 	{
-		public alI(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public TransporterUsageLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Commands.Tables.InteractiveResultsList(projectInfo, scenarioInfo);
