@@ -1047,7 +1047,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								TransporterUsageLogViewBase transporterLogShortCut = new ali(container, controller, runner);
+								TransporterUsageLogViewBase transporterLogShortCut = new TransporterUsageDetailLogView(container, controller, runner);
 								PlanningTransporterUsageLogView = transporterLogShortCut.G();
 								viewItem = transporterLogShortCut;
 							}

@@ -2660,9 +2660,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Transporter Usage Log View
 	//
-	class ali : TransporterUsageLogViewBase
+	class TransporterUsageDetailLogView : TransporterUsageLogViewBase
 	{
-		public ali(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public TransporterUsageDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Commands.Tables.PlanningResultsList(projectInfo, scenarioInfo);
