@@ -877,7 +877,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								akx logShortCut = new alm(container, controller, runner);
+								StateObservationLogViewBase logShortCut = new alm(container, controller, runner);
 								InteractiveStateObservationLogView = logShortCut.G();
 								viewItem = logShortCut;
 							}
@@ -886,7 +886,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akx logShortCut = new alN(container, controller, runner);
+								StateObservationLogViewBase logShortCut = new alN(container, controller, runner);
 								PlanningStateObservationLogView = logShortCut.G();
 								viewItem = logShortCut;
 							}

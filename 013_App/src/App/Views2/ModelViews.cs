@@ -2698,11 +2698,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// State Observation Log View Base Class
 	//
-	abstract class akx : ItemViewBase
+	abstract class StateObservationLogViewBase : ItemViewBase
 	{
 		protected StateObservationSource LogModel;
 
-		public akx(ViewHostBase parent)
+		public StateObservationLogViewBase(ViewHostBase parent)
 			: base(parent)
 		{
 		}
@@ -2737,7 +2737,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive State Observation Log View
 	//
-	class alm : akx
+	class alm : StateObservationLogViewBase
 	{
 		public alm(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
@@ -2756,7 +2756,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning State Observation Log View
 	//
-	class alN : akx
+	class alN : StateObservationLogViewBase
 	{
 		public alN(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
