@@ -877,7 +877,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								StateObservationLogViewBase logShortCut = new alm(container, controller, runner);
+								StateObservationLogViewBase logShortCut = new StateObservationLogView(container, controller, runner);
 								InteractiveStateObservationLogView = logShortCut.G();
 								viewItem = logShortCut;
 							}

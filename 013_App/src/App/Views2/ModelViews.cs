@@ -2737,9 +2737,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive State Observation Log View
 	//
-	class alm : StateObservationLogViewBase
+	class StateObservationLogView : StateObservationLogViewBase
 	{
-		public alm(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public StateObservationLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Caching.InteractiveLogView3(projectInfo, scenarioInfo);
