@@ -886,7 +886,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								StateObservationLogViewBase logShortCut = new alN(container, controller, runner);
+								StateObservationLogViewBase logShortCut = new StateObservationDetailLogView(container, controller, runner);
 								PlanningStateObservationLogView = logShortCut.G();
 								viewItem = logShortCut;
 							}

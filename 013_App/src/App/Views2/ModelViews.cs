@@ -2756,9 +2756,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning State Observation Log View
 	//
-	class alN : StateObservationLogViewBase
+	class StateObservationDetailLogView : StateObservationLogViewBase
 	{
-		public alN(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public StateObservationDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Caching.PlanningListView(projectInfo, scenarioInfo);
