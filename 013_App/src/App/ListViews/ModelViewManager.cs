@@ -1029,7 +1029,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akS constraintLogShortCut = new alh(container, controller, runner);
+								ConstraintLogViewBase constraintLogShortCut = new alh(container, controller, runner);
 								PlanningConstraintLogView = constraintLogShortCut.G();
 								viewItem = constraintLogShortCut;
 							}
@@ -1038,7 +1038,7 @@ namespace App.ListViews
 						{
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
-								akS constraintLogShortCut = new alH(container, controller, runner);
+								ConstraintLogViewBase constraintLogShortCut = new alH(container, controller, runner);
 								InteractiveConstraintLogView = constraintLogShortCut.G();
 								viewItem = constraintLogShortCut;
 							}

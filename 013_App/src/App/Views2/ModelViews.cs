@@ -2775,11 +2775,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Constraint Log View Base Class
 	//
-	abstract class akS : ItemViewBase
+	abstract class ConstraintLogViewBase : ItemViewBase
 	{
 		protected ConstraintLogGrid LogModel;
 
-		public akS(ViewHostBase parent)
+		public ConstraintLogViewBase(ViewHostBase parent)
 			: base(parent)
 		{
 		}
@@ -2814,7 +2814,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Constraint Log View
 	//
-	class alh : akS
+	class alh : ConstraintLogViewBase
 	{
 		public alh(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
@@ -2833,7 +2833,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Constraint Log View
 	//
-	class alH : akS
+	class alH : ConstraintLogViewBase
 	{
 		public alH(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
