@@ -1038,7 +1038,7 @@ namespace App.ListViews
 						{
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
-								ConstraintLogViewBase constraintLogShortCut = new alH(container, controller, runner);
+								ConstraintLogViewBase constraintLogShortCut = new ConstraintLogView(container, controller, runner);
 								InteractiveConstraintLogView = constraintLogShortCut.G();
 								viewItem = constraintLogShortCut;
 							}

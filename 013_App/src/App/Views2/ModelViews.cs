@@ -2833,9 +2833,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Constraint Log View
 	//
-	class alH : ConstraintLogViewBase
+	class ConstraintLogView : ConstraintLogViewBase
 	{
-		public alH(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public ConstraintLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Adapters.InteractiveResultsList(projectInfo, scenarioInfo);
