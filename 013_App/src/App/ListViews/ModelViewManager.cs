@@ -1029,7 +1029,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								ConstraintLogViewBase constraintLogShortCut = new alh(container, controller, runner);
+								ConstraintLogViewBase constraintLogShortCut = new ConstraintDetailLogView(container, controller, runner);
 								PlanningConstraintLogView = constraintLogShortCut.G();
 								viewItem = constraintLogShortCut;
 							}

@@ -2814,9 +2814,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Constraint Log View
 	//
-	class alh : ConstraintLogViewBase
+	class ConstraintDetailLogView : ConstraintLogViewBase
 	{
-		public alh(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public ConstraintDetailLogView(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Adapters.PlanningResultsList(projectInfo, scenarioInfo);
