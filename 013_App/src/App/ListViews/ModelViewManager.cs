@@ -841,7 +841,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								akw dashboardShortCut = new alk(container, controller, runner);
+								DashboardReportViewBase dashboardShortCut = new alk(container, controller, runner);
 								InteractiveDashboardReportsView = dashboardShortCut.G();
 								viewItem = dashboardShortCut;
 							}
@@ -850,7 +850,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akw dashboardShortCut = new alL(container, controller, runner);
+								DashboardReportViewBase dashboardShortCut = new alL(container, controller, runner);
 								PlanningDashboardReportsView = dashboardShortCut.G();
 								viewItem = dashboardShortCut;
 							}

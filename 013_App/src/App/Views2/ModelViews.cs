@@ -2852,11 +2852,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Dashboard Report View Base Class
 	//
-	abstract class akw : ItemViewBase
+	abstract class DashboardReportViewBase : ItemViewBase
 	{
 		protected App.Adapters.DashboardReportBase LogModel;
 
-		public akw(ViewHostBase parent)
+		public DashboardReportViewBase(ViewHostBase parent)
 			: base(parent)
 		{
 		}
@@ -2891,7 +2891,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Dashboard Report View
 	//
-	class alk : akw
+	class alk : DashboardReportViewBase
 	{
 		public alk(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
@@ -2910,7 +2910,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Dashboard Report View
 	//
-	class alL : akw
+	class alL : DashboardReportViewBase
 	{
 		public alL(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
