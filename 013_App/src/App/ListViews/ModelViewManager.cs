@@ -841,7 +841,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								DashboardReportViewBase dashboardShortCut = new alk(container, controller, runner);
+								DashboardReportViewBase dashboardShortCut = new InteractiveDashboardReportViewHost(container, controller, runner);
 								InteractiveDashboardReportsView = dashboardShortCut.G();
 								viewItem = dashboardShortCut;
 							}

@@ -2891,9 +2891,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Dashboard Report View
 	//
-	class alk : DashboardReportViewBase
+	class InteractiveDashboardReportViewHost : DashboardReportViewBase
 	{
-		public alk(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public InteractiveDashboardReportViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Drawing.InteractiveDashboard2(projectInfo, scenarioInfo);
