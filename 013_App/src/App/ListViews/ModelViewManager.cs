@@ -850,7 +850,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								DashboardReportViewBase dashboardShortCut = new alL(container, controller, runner);
+								DashboardReportViewBase dashboardShortCut = new PlanningDashboardReportViewHost(container, controller, runner);
 								PlanningDashboardReportsView = dashboardShortCut.G();
 								viewItem = dashboardShortCut;
 							}

@@ -2910,9 +2910,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Dashboard Report View
 	//
-	class alL : DashboardReportViewBase
+	class PlanningDashboardReportViewHost : DashboardReportViewBase
 	{
-		public alL(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningDashboardReportViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Drawing.PlanningDashboard(projectInfo, scenarioInfo);
