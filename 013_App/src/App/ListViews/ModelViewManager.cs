@@ -859,7 +859,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								akX tableReportsShortCut = new all(container, controller, runner);
+								TableReportsViewBase tableReportsShortCut = new all(container, controller, runner);
 								InteractiveTableReportsView = tableReportsShortCut.G();
 								viewItem = tableReportsShortCut;
 							}
@@ -868,7 +868,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akX tableReportsShortCut = new alM(container, controller, runner);
+								TableReportsViewBase tableReportsShortCut = new alM(container, controller, runner);
 								PlanningTableReportsView = tableReportsShortCut.G();
 								viewItem = tableReportsShortCut;
 							}

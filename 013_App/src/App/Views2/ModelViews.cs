@@ -2929,11 +2929,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Table Reports View Base Class
 	//
-	abstract class akX : ItemViewBase
+	abstract class TableReportsViewBase : ItemViewBase
 	{
 		protected TableReportController LogModel;
 
-		public akX(ViewHostBase parent)
+		public TableReportsViewBase(ViewHostBase parent)
 			: base(parent)
 		{
 		}
@@ -2968,7 +2968,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Table Reports View
 	//
-	class all : akX
+	class all : TableReportsViewBase
 	{
 		public all(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
@@ -2987,7 +2987,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Table Reports View
 	//
-	class alM : akX
+	class alM : TableReportsViewBase
 	{
 		public alM(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
