@@ -859,7 +859,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								TableReportsViewBase tableReportsShortCut = new all(container, controller, runner);
+								TableReportsViewBase tableReportsShortCut = new InteractiveTableReportsViewHost(container, controller, runner);
 								InteractiveTableReportsView = tableReportsShortCut.G();
 								viewItem = tableReportsShortCut;
 							}

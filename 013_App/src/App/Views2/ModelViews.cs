@@ -2968,9 +2968,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Table Reports View
 	//
-	class all : TableReportsViewBase
+	class InteractiveTableReportsViewHost : TableReportsViewBase
 	{
-		public all(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public InteractiveTableReportsViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Elements2.InteractiveResultsStatusView(projectInfo, scenarioInfo);
