@@ -868,7 +868,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								TableReportsViewBase tableReportsShortCut = new alM(container, controller, runner);
+								TableReportsViewBase tableReportsShortCut = new PlanningTableReportsViewHost(container, controller, runner);
 								PlanningTableReportsView = tableReportsShortCut.G();
 								viewItem = tableReportsShortCut;
 							}

@@ -2987,9 +2987,9 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Table Reports View
 	//
-	class alM : TableReportsViewBase
+	class PlanningTableReportsViewHost : TableReportsViewBase
 	{
-		public alM(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningTableReportsViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			LogModel = new App.Elements2.PlanResultsStatusView(projectInfo, scenarioInfo);
