@@ -1214,7 +1214,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akT targetSummaryShortCut = new akT(container, controller, runner);
+								PlanningTargetSummaryViewHost targetSummaryShortCut = new PlanningTargetSummaryViewHost(container, controller, runner);
 								PlanningTargetSummaryView = targetSummaryShortCut.G();
 								viewItem = targetSummaryShortCut;
 							}

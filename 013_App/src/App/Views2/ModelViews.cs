@@ -3006,11 +3006,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Target Summary View
 	//
-	class akT : ItemViewBase
+	class PlanningTargetSummaryViewHost : ItemViewBase
 	{
 		private PerformanceSummaryProvider _model;
 
-		public akT(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningTargetSummaryViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			_model = new PerformanceSummaryProvider(scenarioInfo, projectInfo);
