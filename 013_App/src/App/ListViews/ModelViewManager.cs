@@ -1223,7 +1223,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akt targetDetailShortCut = new akt(container, controller, runner);
+								PlanningTargetDetailViewHost targetDetailShortCut = new PlanningTargetDetailViewHost(container, controller, runner);
 								PlanningTargetDetailView = targetDetailShortCut.G();
 								viewItem = targetDetailShortCut;
 							}

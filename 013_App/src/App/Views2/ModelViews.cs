@@ -3054,11 +3054,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Target Detail View
 	//
-	class akt : ItemViewBase
+	class PlanningTargetDetailViewHost : ItemViewBase
 	{
 		private PerformanceDetailProvider _model;
 
-		public akt(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningTargetDetailViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			_model = new PerformanceDetailProvider(scenarioInfo, projectInfo);
