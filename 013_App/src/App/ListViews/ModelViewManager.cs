@@ -954,7 +954,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								alC ganttShortCut = new alC(container, controller, runner, this);
+								PlanningOwnerGanttViewHost ganttShortCut = new PlanningOwnerGanttViewHost(container, controller, runner, this);
 								PlanningOwnerGanttView = ganttShortCut.G();
 								viewItem = ganttShortCut;
 							}

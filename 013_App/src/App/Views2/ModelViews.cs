@@ -3102,11 +3102,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Owner Gantt View
 	//
-	class alC : ItemViewBase
+	class PlanningOwnerGanttViewHost : ItemViewBase
 	{
 		private GanttViewBase _model;
 
-		public alC(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+		public PlanningOwnerGanttViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
 			: base(parent)
 		{
 			_model = new PlanAndRiskGanttView(scenarioInfo, projectInfo, viewManager);
