@@ -963,7 +963,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								alD ganttShortCut = new alD(container, controller, runner, this);
+								PlanningResourceGanttViewHost ganttShortCut = new PlanningResourceGanttViewHost(container, controller, runner, this);
 								PlanningResourceGanttView = ganttShortCut.G();
 								viewItem = ganttShortCut;
 							}

@@ -3150,11 +3150,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Resource Gantt View
 	//
-	class alD : ItemViewBase
+	class PlanningResourceGanttViewHost : ItemViewBase
 	{
 		private ResourceGanttBase _model;
 
-		public alD(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+		public PlanningResourceGanttViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
 			: base(parent)
 		{
 			_model = new PlanRiskResultsPresenter(scenarioInfo, projectInfo, viewManager);
