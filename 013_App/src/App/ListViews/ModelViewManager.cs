@@ -823,7 +823,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								alb ganttShortCut = new alb(container, controller, runner, this);
+								InteractiveOwnerGanttViewHost ganttShortCut = new InteractiveOwnerGanttViewHost(container, controller, runner, this);
 								InteractiveOwnerGanttView = ganttShortCut.G();
 								viewItem = ganttShortCut;
 							}

@@ -3198,11 +3198,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Owner Gantt View
 	//
-	class alb : ItemViewBase
+	class InteractiveOwnerGanttViewHost : ItemViewBase
 	{
 		private GanttViewBase _model;
 
-		public alb(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+		public InteractiveOwnerGanttViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
 			: base(parent)
 		{
 			_model = new InteractiveGanttView(scenarioInfo, projectInfo, viewManager);
