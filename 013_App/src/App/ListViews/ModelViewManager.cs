@@ -832,7 +832,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								alc ganttShortCut = new alc(container, controller, runner, this);
+								InteractiveResourceGanttViewHost ganttShortCut = new InteractiveResourceGanttViewHost(container, controller, runner, this);
 								InteractiveResourceGanttView = ganttShortCut.G();
 								viewItem = ganttShortCut;
 							}

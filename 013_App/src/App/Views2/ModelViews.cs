@@ -3246,11 +3246,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Resource Gantt View
 	//
-	class alc : ItemViewBase
+	class InteractiveResourceGanttViewHost : ItemViewBase
 	{
 		private ResourceGanttBase _model;
 
-		public alc(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
+		public InteractiveResourceGanttViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo, ModelViewManager viewManager)
 			: base(parent)
 		{
 			_model = new InteractiveResultsPresenter(scenarioInfo, projectInfo, viewManager);
