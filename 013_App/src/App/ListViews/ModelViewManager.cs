@@ -936,7 +936,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akP planningTablesShortcut = new akP(container, controller, runner);
+								PlanningTablesViewHost planningTablesShortcut = new PlanningTablesViewHost(container, controller, runner);
 								PlanningTablesView = planningTablesShortcut.G();
 								viewItem = planningTablesShortcut;
 							}

@@ -3294,11 +3294,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Tables View
 	//
-	class akP : ItemViewBase
+	class PlanningTablesViewHost : ItemViewBase
 	{
 		private OperationalTableView _tables;
 
-		public akP(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningTablesViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			_tables = new OperationalTableView(projectInfo, scenarioInfo);
