@@ -202,7 +202,7 @@ namespace Dorvetec.Tests.Views
                 // results views, opened with the window's services, make the report control over
                 // the report source and the results grid.
                 var services = Field<ServiceHost>(window, "hostServices");
-                var report = new DorvetecApp::App.Views2.akv(null, controller, model);
+                var report = new DorvetecApp::App.Views2.InteractiveReportsViewHost(null, controller, model);
                 var results = new DorvetecApp::App.Views2.akW(null, controller, model);
                 report.ShowView(services);
                 results.ShowView(services);

@@ -805,7 +805,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								akv reportsShortCut = new akv(container, controller, runner);
+								InteractiveReportsViewHost reportsShortCut = new InteractiveReportsViewHost(container, controller, runner);
 								ReportsView = reportsShortCut.G();
 								viewItem = reportsShortCut;
 							}

@@ -3362,11 +3362,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Reports View
 	//
-	class akv : ItemViewBase
+	class InteractiveReportsViewHost : ItemViewBase
 	{
 		private InteractiveReportSource _model;
 
-		public akv(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public InteractiveReportsViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			_model = new InteractiveReportSource(projectInfo, scenarioInfo);
