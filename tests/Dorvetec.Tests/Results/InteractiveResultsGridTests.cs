@@ -38,7 +38,7 @@ namespace Dorvetec.Tests.Results
                 // Below the licence gate of the model's view layout: its interactive results view, opened with the
                 // window's services, makes the results grid over the run's statistics.
                 var services = Field<ServiceHost>(window, "hostServices");
-                var results = new DorvetecApp::App.Views2.akW(null, controller, model);
+                var results = new DorvetecApp::App.Views2.InteractiveResultsPivotGridViewHost(null, controller, model);
                 results.ShowView(services);
                 Application.DoEvents();
 

@@ -203,7 +203,7 @@ namespace Dorvetec.Tests.Views
                 // the report source and the results grid.
                 var services = Field<ServiceHost>(window, "hostServices");
                 var report = new DorvetecApp::App.Views2.InteractiveReportsViewHost(null, controller, model);
-                var results = new DorvetecApp::App.Views2.akW(null, controller, model);
+                var results = new DorvetecApp::App.Views2.InteractiveResultsPivotGridViewHost(null, controller, model);
                 report.ShowView(services);
                 results.ShowView(services);
                 Application.DoEvents();

@@ -814,7 +814,7 @@ namespace App.ListViews
 						{
 							if (Settings().an())
 							{
-								akW pivotGridShortCut = new akW(container, controller, runner);
+								InteractiveResultsPivotGridViewHost pivotGridShortCut = new InteractiveResultsPivotGridViewHost(container, controller, runner);
 								PivotGridView = pivotGridShortCut.G();
 								viewItem = pivotGridShortCut;
 							}

@@ -3410,11 +3410,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Interactive Results Pivot Grid View
 	//
-	class akW : ItemViewBase
+	class InteractiveResultsPivotGridViewHost : ItemViewBase
 	{
 		private ResultGridSource _model;
 
-		public akW(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public InteractiveResultsPivotGridViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			_model = new ResultGridSource(scenarioInfo);
