@@ -1241,7 +1241,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								aku detailedResultsShortCut = new aku(container, controller, runner);
+								PlanningDetailedResultsViewHost detailedResultsShortCut = new PlanningDetailedResultsViewHost(container, controller, runner);
 								DetailedResultsView = detailedResultsShortCut.G();
 								viewItem = detailedResultsShortCut;
 							}

@@ -3458,11 +3458,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Detailed Results View
 	//
-	class aku : ItemViewBase
+	class PlanningDetailedResultsViewHost : ItemViewBase
 	{
 		private PlanResultsSource _model;
 
-		public aku(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningDetailedResultsViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			_model = new PlanResultsSource(scenarioInfo);
