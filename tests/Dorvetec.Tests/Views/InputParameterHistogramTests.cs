@@ -30,7 +30,7 @@ namespace Dorvetec.Tests.Views
                 // opened with the window's services; Add Input Parameter Distribution twice (what the command calls on
                 // the view), the new Normal(1, 1) and an Exponential of mean 2.
                 var services = Field<ServiceHost>(window, "hostServices");
-                var parameters = new DorvetecApp::App.Views2.akO(null, controller, model);
+                var parameters = new DorvetecApp::App.Views2.InputParametersViewHost(null, controller, model);
                 parameters.ShowView(services);
                 Application.DoEvents();
                 parameters.G().AddParameter();

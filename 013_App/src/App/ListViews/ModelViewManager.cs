@@ -695,7 +695,7 @@ namespace App.ListViews
 						{
 							if (Settings().am())
 							{
-								akO inputParametersShortCut = new akO(container, controller, runner);
+								InputParametersViewHost inputParametersShortCut = new InputParametersViewHost(container, controller, runner);
 								InputParametersView = inputParametersShortCut.G();
 								viewItem = inputParametersShortCut;
 							}

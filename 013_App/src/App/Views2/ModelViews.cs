@@ -3506,11 +3506,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Input Parameters View
 	//
-	class akO : ItemViewBase
+	class InputParametersViewHost : ItemViewBase
 	{
 		private InputParameterSource _parameters;
 
-		public akO(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public InputParametersViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			_parameters = new InputParameterSource(projectInfo, scenarioInfo.aY().GetInputParameters(), scenarioInfo);
