@@ -1232,7 +1232,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akU targetResultsShortCut = new akU(container, controller, runner);
+								PlanningTargetResultsViewHost targetResultsShortCut = new PlanningTargetResultsViewHost(container, controller, runner);
 								TargetResultsView = targetResultsShortCut.G();
 								viewItem = targetResultsShortCut;
 							}

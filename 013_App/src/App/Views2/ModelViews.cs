@@ -3576,11 +3576,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Target Results View
 	//
-	class akU : ItemViewBase
+	class PlanningTargetResultsViewHost : ItemViewBase
 	{
 		private TargetResultsView _model;
 
-		public akU(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningTargetResultsViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			_model = new TargetResultsView(scenarioInfo, projectInfo);
