@@ -1250,7 +1250,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								akV planningReportsShortCut = new akV(container, controller, runner);
+								PlanningReportsViewHost planningReportsShortCut = new PlanningReportsViewHost(container, controller, runner);
 								PlanningReportsView = planningReportsShortCut.G();
 								viewItem = planningReportsShortCut;
 							}

@@ -3624,11 +3624,11 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Reports View
 	//
-	class akV : ItemViewBase
+	class PlanningReportsViewHost : ItemViewBase
 	{
 		private ResourceSummaryView _report;
 
-		public akV(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningReportsViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			_report = new ResourceSummaryView(projectInfo, scenarioInfo);
