@@ -945,7 +945,7 @@ namespace App.ListViews
 						{
 							if (IsPlanningEnabled())
 							{
-								ako planningFacilityShortCut = new ako(container, controller, runner);
+								PlanningFacilityViewHost planningFacilityShortCut = new PlanningFacilityViewHost(container, controller, runner);
 								PlanningFacilityView = planningFacilityShortCut.G();
 								viewItem = planningFacilityShortCut;
 							}

@@ -3672,7 +3672,7 @@ namespace App.Views2
 	//----------------------------------------------------------------------------------------------------
 	// Planning Facility View
 	//
-	class ako : ItemViewBase
+	class PlanningFacilityViewHost : ItemViewBase
 	{
 		private OperationalFacilityView _facility;
 
@@ -3680,7 +3680,7 @@ namespace App.Views2
 		/// Shares the model's ObjectView with the facility hosts, creating and storing it when the
 		/// model has none yet.
 		/// </summary>
-		public ako(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
+		public PlanningFacilityViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
 			App.Tokens.ObjectView objectView = scenarioInfo.aY().co() as App.Tokens.ObjectView;
