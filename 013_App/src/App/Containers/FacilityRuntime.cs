@@ -238,7 +238,7 @@ namespace App.ListViews
 	/// Selecting an object in a view that shows named views: a named view is selected by going to
 	/// it.
 	/// </summary>
-	internal static class Rg
+	internal static class NamedViewSelection
 	{
 		/// <summary>
 		/// Goes to the named view the object is, through the display showing the view; false when
