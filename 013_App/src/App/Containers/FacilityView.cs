@@ -1170,7 +1170,7 @@ namespace App.Containers
       // i.e. in the order the nodes were added.
       var pairs = commands
         .Where( ( command , index ) => index < commands.Count - 1 )
-        .Select( ( command , index ) => new lat<AddObjectCommand, AddObjectCommand>( commands[ index + 1 ] , command ) );
+        .Select( ( command , index ) => new FromToPair<AddObjectCommand, AddObjectCommand>( commands[ index + 1 ] , command ) );
 
       // Every link created here is recorded inside one group so a single undo removes the whole
       // chain.
@@ -2003,9 +2003,9 @@ namespace App.Containers
   /// Two items taken together as the start and the end of something made between them (a link
   /// from one added node to the next).
   /// </summary>
-  internal sealed class lat<TFrom, TTo>
+  internal sealed class FromToPair<TFrom, TTo>
   {
-    public lat( TFrom from , TTo to )
+    public FromToPair( TFrom from , TTo to )
     {
       this.From = from;
       this.To = to;
