@@ -37,7 +37,7 @@ namespace App.Containers
     /// step is recorded; undo removes it with its links (RemoveNodeWithUndo) and redo puts it back
     /// at its place (RestoreNode).
     /// </summary>
-    internal class A : global::Commands.IUndoableAction
+    internal class AddExternalNodeCommand : global::Commands.IUndoableAction
     {
       private readonly App.Facility.FacilityModel model;
 
@@ -45,7 +45,7 @@ namespace App.Containers
 
       private App.Facility.FacilityModel.NodeUndo removed;
 
-      public A( App.Facility.FacilityModel model , App.Elements.ExternalNode node )
+      public AddExternalNodeCommand( App.Facility.FacilityModel model , App.Elements.ExternalNode node )
       {
         this.model = model;
         this.node = node;

@@ -1909,7 +1909,7 @@ namespace App.Containers
       /// <summary>
       /// helper command
       /// </summary>
-      ExternalSource.A helper;
+      ExternalSource.AddExternalNodeCommand helper;
 
       string previousValue;
 
@@ -1930,7 +1930,7 @@ namespace App.Containers
           this.previousValue = previousValue;
         }
 
-        this.helper = new ExternalSource.A( ((ObjectHost) this.host).X() , this.externalNode );
+        this.helper = new ExternalSource.AddExternalNodeCommand( ((ObjectHost) this.host).X() , this.externalNode );
 
       }
 
