@@ -33,8 +33,8 @@ namespace Dorvetec.Tests.Views
                 var parameters = new DorvetecApp::App.Views2.InputParametersViewHost(null, controller, model);
                 parameters.ShowView(services);
                 Application.DoEvents();
-                parameters.G().AddParameter();
-                parameters.G().AddParameter();
+                parameters.Model().AddParameter();
+                parameters.Model().AddParameter();
                 Application.DoEvents();
                 var normal = (InputDistribution)model.GetFacilityModel().GetInputParameters()[0];
                 var exponential = (InputDistribution)model.GetFacilityModel().GetInputParameters()[1];

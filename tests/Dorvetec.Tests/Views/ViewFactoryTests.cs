@@ -181,9 +181,9 @@ namespace Dorvetec.Tests.Views
                 Assert.Equal(1, log.Count);
                 Assert.Equal(log.Cast<object>(), view.GetFilteredRows().Cast<object>());
                 // A filter on another resource's name leaves the grid no rows; cleared, the row is back.
-                usage.G().FilterByResourceName(other.Name);
+                usage.Model().FilterByResourceName(other.Name);
                 Assert.Empty(view.GetFilteredRows());
-                usage.G().ClearFilter();
+                usage.Model().ClearFilter();
                 Assert.Equal(log.Cast<object>(), view.GetFilteredRows().Cast<object>());
                 usage.CloseView(services);
                 Assert.True(view.IsDisposed);
@@ -210,7 +210,7 @@ namespace Dorvetec.Tests.Views
 
                 var reportView = (DorvetecApp::App.Grid.TimeEditors.ReportView)report.HostView;
                 var resultsView = (DorvetecApp::App.Experimentation.InteractiveResultsGridView)results.HostView;
-                Assert.Same(report.G(), reportView.ReportSource);
+                Assert.Same(report.Model(), reportView.ReportSource);
                 Assert.True(resultsView.Visible && Field<Control>(window, "viewportPanel").Contains(resultsView) && Field<Control>(window, "viewportPanel").Contains(reportView));
                 report.CloseView(services);
                 results.CloseView(services);

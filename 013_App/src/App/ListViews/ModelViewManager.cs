@@ -696,7 +696,7 @@ namespace App.ListViews
 							if (Settings().am())
 							{
 								InputParametersViewHost inputParametersShortCut = new InputParametersViewHost(container, controller, runner);
-								InputParametersView = inputParametersShortCut.G();
+								InputParametersView = inputParametersShortCut.Model();
 								viewItem = inputParametersShortCut;
 							}
 						}
@@ -806,7 +806,7 @@ namespace App.ListViews
 							if (Settings().an())
 							{
 								InteractiveReportsViewHost reportsShortCut = new InteractiveReportsViewHost(container, controller, runner);
-								ReportsView = reportsShortCut.G();
+								ReportsView = reportsShortCut.Model();
 								viewItem = reportsShortCut;
 							}
 						}
@@ -815,7 +815,7 @@ namespace App.ListViews
 							if (Settings().an())
 							{
 								InteractiveResultsPivotGridViewHost pivotGridShortCut = new InteractiveResultsPivotGridViewHost(container, controller, runner);
-								PivotGridView = pivotGridShortCut.G();
+								PivotGridView = pivotGridShortCut.Model();
 								viewItem = pivotGridShortCut;
 							}
 						}
@@ -824,7 +824,7 @@ namespace App.ListViews
 							if (Settings().an())
 							{
 								InteractiveOwnerGanttViewHost ganttShortCut = new InteractiveOwnerGanttViewHost(container, controller, runner, this);
-								InteractiveOwnerGanttView = ganttShortCut.G();
+								InteractiveOwnerGanttView = ganttShortCut.Model();
 								viewItem = ganttShortCut;
 							}
 						}
@@ -833,7 +833,7 @@ namespace App.ListViews
 							if (Settings().an())
 							{
 								InteractiveResourceGanttViewHost ganttShortCut = new InteractiveResourceGanttViewHost(container, controller, runner, this);
-								InteractiveResourceGanttView = ganttShortCut.G();
+								InteractiveResourceGanttView = ganttShortCut.Model();
 								viewItem = ganttShortCut;
 							}
 						}
@@ -842,7 +842,7 @@ namespace App.ListViews
 							if (Settings().an())
 							{
 								DashboardReportViewBase dashboardShortCut = new InteractiveDashboardReportViewHost(container, controller, runner);
-								InteractiveDashboardReportsView = dashboardShortCut.G();
+								InteractiveDashboardReportsView = dashboardShortCut.Model();
 								viewItem = dashboardShortCut;
 							}
 						}
@@ -851,7 +851,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								DashboardReportViewBase dashboardShortCut = new PlanningDashboardReportViewHost(container, controller, runner);
-								PlanningDashboardReportsView = dashboardShortCut.G();
+								PlanningDashboardReportsView = dashboardShortCut.Model();
 								viewItem = dashboardShortCut;
 							}
 						}
@@ -860,7 +860,7 @@ namespace App.ListViews
 							if (Settings().an())
 							{
 								TableReportsViewBase tableReportsShortCut = new InteractiveTableReportsViewHost(container, controller, runner);
-								InteractiveTableReportsView = tableReportsShortCut.G();
+								InteractiveTableReportsView = tableReportsShortCut.Model();
 								viewItem = tableReportsShortCut;
 							}
 						}
@@ -869,7 +869,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								TableReportsViewBase tableReportsShortCut = new PlanningTableReportsViewHost(container, controller, runner);
-								PlanningTableReportsView = tableReportsShortCut.G();
+								PlanningTableReportsView = tableReportsShortCut.Model();
 								viewItem = tableReportsShortCut;
 							}
 						}
@@ -878,7 +878,7 @@ namespace App.ListViews
 							if (Settings().an())
 							{
 								StateObservationLogViewBase logShortCut = new StateObservationLogView(container, controller, runner);
-								InteractiveStateObservationLogView = logShortCut.G();
+								InteractiveStateObservationLogView = logShortCut.Model();
 								viewItem = logShortCut;
 							}
 						}
@@ -887,7 +887,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								StateObservationLogViewBase logShortCut = new StateObservationDetailLogView(container, controller, runner);
-								PlanningStateObservationLogView = logShortCut.G();
+								PlanningStateObservationLogView = logShortCut.Model();
 								viewItem = logShortCut;
 							}
 						}
@@ -896,7 +896,7 @@ namespace App.ListViews
 							if (Settings().an())
 							{
 								TallyObservationLogViewBase logShortCut = new TallyObservationLogView(container, controller, runner);
-								InteractiveTallyObservationLogView = logShortCut.G();
+								InteractiveTallyObservationLogView = logShortCut.Model();
 								viewItem = logShortCut;
 							}
 						}
@@ -905,7 +905,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								TallyObservationLogViewBase logShortCut = new TallyObservationDetailLogView(container, controller, runner);
-								PlanningTallyObservationLogView = logShortCut.G();
+								PlanningTallyObservationLogView = logShortCut.Model();
 								viewItem = logShortCut;
 							}
 						}
@@ -937,7 +937,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								PlanningTablesViewHost planningTablesShortcut = new PlanningTablesViewHost(container, controller, runner);
-								PlanningTablesView = planningTablesShortcut.G();
+								PlanningTablesView = planningTablesShortcut.Model();
 								viewItem = planningTablesShortcut;
 							}
 						}
@@ -946,7 +946,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								PlanningFacilityViewHost planningFacilityShortCut = new PlanningFacilityViewHost(container, controller, runner);
-								PlanningFacilityView = planningFacilityShortCut.G();
+								PlanningFacilityView = planningFacilityShortCut.Model();
 								viewItem = planningFacilityShortCut;
 							}
 						}
@@ -955,7 +955,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								PlanningOwnerGanttViewHost ganttShortCut = new PlanningOwnerGanttViewHost(container, controller, runner, this);
-								PlanningOwnerGanttView = ganttShortCut.G();
+								PlanningOwnerGanttView = ganttShortCut.Model();
 								viewItem = ganttShortCut;
 							}
 						}
@@ -964,7 +964,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								PlanningResourceGanttViewHost ganttShortCut = new PlanningResourceGanttViewHost(container, controller, runner, this);
-								PlanningResourceGanttView = ganttShortCut.G();
+								PlanningResourceGanttView = ganttShortCut.Model();
 								viewItem = ganttShortCut;
 							}
 						}
@@ -973,7 +973,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								ResourceUsageLogViewBase usageLogShortCut = new ResourceUsageDetailLogView(container, controller, runner);
-								PlanningResourceUsageLogView = usageLogShortCut.G();
+								PlanningResourceUsageLogView = usageLogShortCut.Model();
 								viewItem = usageLogShortCut;
 							}
 						}
@@ -985,7 +985,7 @@ namespace App.ListViews
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
 								ResourceUsageLogViewBase usageLogShortCut = new ResourceUsageLogView(container, controller, runner);
-								InteractiveResourceUsageLogView = usageLogShortCut.G();
+								InteractiveResourceUsageLogView = usageLogShortCut.Model();
 								viewItem = usageLogShortCut;
 							}
 						}
@@ -994,7 +994,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								ResourceStateLogViewBase stateLogShortCut = new ResourceStateDetailLogView(container, controller, runner);
-								PlanningResourceStateLogView = stateLogShortCut.G();
+								PlanningResourceStateLogView = stateLogShortCut.Model();
 								viewItem = stateLogShortCut;
 							}
 						}
@@ -1003,7 +1003,7 @@ namespace App.ListViews
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
 								ResourceStateLogViewBase stateLogShortCut = new ResourceStateLogView(container, controller, runner);
-								InteractiveResourceStateLogView = stateLogShortCut.G();
+								InteractiveResourceStateLogView = stateLogShortCut.Model();
 								viewItem = stateLogShortCut;
 							}
 						}
@@ -1012,7 +1012,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								ResourceCapacityLogViewBase capacityLogShortCut = new ResourceCapacityDetailLogView(container, controller, runner);
-								PlanningResourceCapacityLogView = capacityLogShortCut.G();
+								PlanningResourceCapacityLogView = capacityLogShortCut.Model();
 								viewItem = capacityLogShortCut;
 							}
 						}
@@ -1021,7 +1021,7 @@ namespace App.ListViews
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
 								ResourceCapacityLogViewBase capacityLogShortCut = new ResourceCapacityLogView(container, controller, runner);
-								InteractiveResourceCapacityLogView = capacityLogShortCut.G();
+								InteractiveResourceCapacityLogView = capacityLogShortCut.Model();
 								viewItem = capacityLogShortCut;
 							}
 						}
@@ -1030,7 +1030,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								ConstraintLogViewBase constraintLogShortCut = new ConstraintDetailLogView(container, controller, runner);
-								PlanningConstraintLogView = constraintLogShortCut.G();
+								PlanningConstraintLogView = constraintLogShortCut.Model();
 								viewItem = constraintLogShortCut;
 							}
 						}
@@ -1039,7 +1039,7 @@ namespace App.ListViews
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
 								ConstraintLogViewBase constraintLogShortCut = new ConstraintLogView(container, controller, runner);
-								InteractiveConstraintLogView = constraintLogShortCut.G();
+								InteractiveConstraintLogView = constraintLogShortCut.Model();
 								viewItem = constraintLogShortCut;
 							}
 						}
@@ -1048,7 +1048,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								TransporterUsageLogViewBase transporterLogShortCut = new TransporterUsageDetailLogView(container, controller, runner);
-								PlanningTransporterUsageLogView = transporterLogShortCut.G();
+								PlanningTransporterUsageLogView = transporterLogShortCut.Model();
 								viewItem = transporterLogShortCut;
 							}
 						}
@@ -1057,7 +1057,7 @@ namespace App.ListViews
 							if ((Settings().aO() && AreInteractiveResourceLogsEnabled()))
 							{
 								TransporterUsageLogViewBase transporterLogShortCut = new TransporterUsageLogView(container, controller, runner);
-								InteractiveTransporterUsageLogView = transporterLogShortCut.G();
+								InteractiveTransporterUsageLogView = transporterLogShortCut.Model();
 								viewItem = transporterLogShortCut;
 							}
 						}
@@ -1215,7 +1215,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								PlanningTargetSummaryViewHost targetSummaryShortCut = new PlanningTargetSummaryViewHost(container, controller, runner);
-								PlanningTargetSummaryView = targetSummaryShortCut.G();
+								PlanningTargetSummaryView = targetSummaryShortCut.Model();
 								viewItem = targetSummaryShortCut;
 							}
 						}
@@ -1224,7 +1224,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								PlanningTargetDetailViewHost targetDetailShortCut = new PlanningTargetDetailViewHost(container, controller, runner);
-								PlanningTargetDetailView = targetDetailShortCut.G();
+								PlanningTargetDetailView = targetDetailShortCut.Model();
 								viewItem = targetDetailShortCut;
 							}
 						}
@@ -1233,7 +1233,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								PlanningTargetResultsViewHost targetResultsShortCut = new PlanningTargetResultsViewHost(container, controller, runner);
-								TargetResultsView = targetResultsShortCut.G();
+								TargetResultsView = targetResultsShortCut.Model();
 								viewItem = targetResultsShortCut;
 							}
 						}
@@ -1242,7 +1242,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								PlanningDetailedResultsViewHost detailedResultsShortCut = new PlanningDetailedResultsViewHost(container, controller, runner);
-								DetailedResultsView = detailedResultsShortCut.G();
+								DetailedResultsView = detailedResultsShortCut.Model();
 								viewItem = detailedResultsShortCut;
 							}
 						}
@@ -1251,7 +1251,7 @@ namespace App.ListViews
 							if (IsPlanningEnabled())
 							{
 								PlanningReportsViewHost planningReportsShortCut = new PlanningReportsViewHost(container, controller, runner);
-								PlanningReportsView = planningReportsShortCut.G();
+								PlanningReportsView = planningReportsShortCut.Model();
 								viewItem = planningReportsShortCut;
 							}
 						}

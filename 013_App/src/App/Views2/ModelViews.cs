@@ -2322,7 +2322,7 @@ namespace App.Views2
 		{
 		}
 
-		public ExpressionLogViewBase G()
+		public ExpressionLogViewBase Model()
 		{
 			return LogModel;
 		}
@@ -2399,7 +2399,7 @@ namespace App.Views2
 		{
 		}
 
-		public App.ResourceLogs.FilterableLogReport G()
+		public App.ResourceLogs.FilterableLogReport Model()
 		{
 			return LogModel;
 		}
@@ -2476,7 +2476,7 @@ namespace App.Views2
 		{
 		}
 
-		public App.ResourceLogs.ResourceStateLogPresenter G()
+		public App.ResourceLogs.ResourceStateLogPresenter Model()
 		{
 			return LogModel;
 		}
@@ -2553,7 +2553,7 @@ namespace App.Views2
 		{
 		}
 
-		public App.ResourceLogs.ResourceCapacitySource G()
+		public App.ResourceLogs.ResourceCapacitySource Model()
 		{
 			return LogModel;
 		}
@@ -2630,7 +2630,7 @@ namespace App.Views2
 		{
 		}
 
-		public GroupingExpressionView G()
+		public GroupingExpressionView Model()
 		{
 			return LogModel;
 		}
@@ -2707,7 +2707,7 @@ namespace App.Views2
 		{
 		}
 
-		public StateObservationSource G()
+		public StateObservationSource Model()
 		{
 			return LogModel;
 		}
@@ -2784,7 +2784,7 @@ namespace App.Views2
 		{
 		}
 
-		public ConstraintLogGrid G()
+		public ConstraintLogGrid Model()
 		{
 			return LogModel;
 		}
@@ -2861,7 +2861,7 @@ namespace App.Views2
 		{
 		}
 
-		public App.Adapters.DashboardReportBase G()
+		public App.Adapters.DashboardReportBase Model()
 		{
 			return LogModel;
 		}
@@ -2938,7 +2938,7 @@ namespace App.Views2
 		{
 		}
 
-		public TableReportController G()
+		public TableReportController Model()
 		{
 			return LogModel;
 		}
@@ -3016,7 +3016,7 @@ namespace App.Views2
 			_model = new PerformanceSummaryProvider(scenarioInfo, projectInfo);
 		}
 
-		public PerformanceSummaryProvider G()
+		public PerformanceSummaryProvider Model()
 		{
 			return _model;
 		}
@@ -3064,7 +3064,7 @@ namespace App.Views2
 			_model = new PerformanceDetailProvider(scenarioInfo, projectInfo);
 		}
 
-		public PerformanceDetailProvider G()
+		public PerformanceDetailProvider Model()
 		{
 			return _model;
 		}
@@ -3112,7 +3112,7 @@ namespace App.Views2
 			_model = new PlanAndRiskGanttView(scenarioInfo, projectInfo, viewManager);
 		}
 
-		public GanttViewBase G()
+		public GanttViewBase Model()
 		{
 			return _model;
 		}
@@ -3160,7 +3160,7 @@ namespace App.Views2
 			_model = new PlanRiskResultsPresenter(scenarioInfo, projectInfo, viewManager);
 		}
 
-		public ResourceGanttBase G()
+		public ResourceGanttBase Model()
 		{
 			return _model;
 		}
@@ -3208,7 +3208,7 @@ namespace App.Views2
 			_model = new InteractiveGanttView(scenarioInfo, projectInfo, viewManager);
 		}
 
-		public GanttViewBase G()
+		public GanttViewBase Model()
 		{
 			return _model;
 		}
@@ -3256,7 +3256,7 @@ namespace App.Views2
 			_model = new InteractiveResultsPresenter(scenarioInfo, projectInfo, viewManager);
 		}
 
-		public ResourceGanttBase G()
+		public ResourceGanttBase Model()
 		{
 			return _model;
 		}
@@ -3304,7 +3304,7 @@ namespace App.Views2
 			_tables = new OperationalTableView(projectInfo, scenarioInfo);
 		}
 
-		public OperationalTableView G()
+		public OperationalTableView Model()
 		{
 			return _tables;
 		}
@@ -3334,7 +3334,7 @@ namespace App.Views2
 		{
 			get
 			{
-				return G();
+				return Model();
 			}
 		}
 
@@ -3372,7 +3372,7 @@ namespace App.Views2
 			_model = new InteractiveReportSource(projectInfo, scenarioInfo);
 		}
 
-		public InteractiveReportSource G()
+		public InteractiveReportSource Model()
 		{
 			return _model;
 		}
@@ -3420,7 +3420,7 @@ namespace App.Views2
 			_model = new ResultGridSource(scenarioInfo);
 		}
 
-		public ResultGridSource G()
+		public ResultGridSource Model()
 		{
 			return _model;
 		}
@@ -3468,7 +3468,7 @@ namespace App.Views2
 			_model = new PlanResultsSource(scenarioInfo);
 		}
 
-		public PlanResultsSource G()
+		public PlanResultsSource Model()
 		{
 			return _model;
 		}
@@ -3516,7 +3516,7 @@ namespace App.Views2
 			_parameters = new InputParameterSource(projectInfo, scenarioInfo.aY().GetInputParameters(), scenarioInfo);
 		}
 
-		public InputParameterSource G()
+		public InputParameterSource Model()
 		{
 			return _parameters;
 		}
@@ -3586,7 +3586,7 @@ namespace App.Views2
 			_model = new TargetResultsView(scenarioInfo, projectInfo);
 		}
 
-		public TargetResultsView G()
+		public TargetResultsView Model()
 		{
 			return _model;
 		}
@@ -3634,7 +3634,7 @@ namespace App.Views2
 			_report = new ResourceSummaryView(projectInfo, scenarioInfo);
 		}
 
-		public ResourceSummaryView G()
+		public ResourceSummaryView Model()
 		{
 			return _report;
 		}
@@ -3697,7 +3697,7 @@ namespace App.Views2
 			_facility = new OperationalFacilityView(objectView);
 		}
 
-		public OperationalFacilityView G()
+		public OperationalFacilityView Model()
 		{
 			return _facility;
 		}
