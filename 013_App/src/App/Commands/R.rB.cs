@@ -1017,7 +1017,7 @@ namespace App.Drawing
         public override bool SelectObject(Object candidate, string viewName)
         {
             candidate = this.Unwrap(candidate);
-            if (App.ListViews.NamedViewSelection.A(this.RenameLayer(), this.GetViewControl(), candidate))
+            if (App.ListViews.NamedViewSelection.TryGoTo(this.RenameLayer(), this.GetViewControl(), candidate))
             {
                 return true;
             }

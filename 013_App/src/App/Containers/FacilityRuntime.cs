@@ -245,7 +245,7 @@ namespace App.ListViews
 		/// the object is not a named view or no display shows the view, so the caller selects it
 		/// itself.
 		/// </summary>
-		public static bool A(ObjectView view, IDisplayOptions displayOptions, object obj)
+		public static bool TryGoTo(ObjectView view, IDisplayOptions displayOptions, object obj)
 		{
 			NamedView namedView = obj as NamedView;
 			if (namedView == null || displayOptions == null)

@@ -860,7 +860,7 @@ namespace App.Containers
     /// <returns></returns>
     public override bool SelectObject( object obj , string index )
     {
-      if ( NamedViewSelection.A( this.GetFacilityHost() , this.GetViewControl() , obj ) )
+      if ( NamedViewSelection.TryGoTo( this.GetFacilityHost() , this.GetViewControl() , obj ) )
       {
         return true;
       }
