@@ -74,7 +74,7 @@ namespace Allocation
 
         double QuantityBackordered { get; set; }
 
-        fT Owner { get; }
+        ReplicationResultEventArgs Owner { get; }
 
         /// <summary>
         /// Nullable so null can mean the stock check has not run yet, apart from a true or false

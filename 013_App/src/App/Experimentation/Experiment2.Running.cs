@@ -776,7 +776,7 @@ namespace App.Experimentation
                 activeRun.A(new EventHandler<ft>(OnReplicationStarted));
                 activeRun.B(new EventHandler<ft>(OnReplicationCompleted));
                 activeRun.C(new EventHandler<ft>(OnReplicationCanceled));
-                activeRun.A(new EventHandler<fT>(OnRunCompleted));
+                activeRun.A(new EventHandler<ReplicationResultEventArgs>(OnRunCompleted));
                 activeRun.D(new EventHandler<ft>(OnReplicationMessage));
                 activeRun.A(new EventHandler<ProgressStatus>(OnRunFailed));
                 activeRun.A(new EventHandler<RunStartedEventArgs>(HandleRunStarted));
@@ -785,7 +785,7 @@ namespace App.Experimentation
             }
             else
             {
-                activeRun.A(new EventHandler<fT>(OnRunStopped));
+                activeRun.A(new EventHandler<ReplicationResultEventArgs>(OnRunStopped));
                 activeRun.A(new EventHandler<RunCompletedEventArgs>(HandleRunCompletedSignal));
             }
         }
@@ -806,7 +806,7 @@ namespace App.Experimentation
                 activeRun.a(new EventHandler<ft>(OnReplicationStarted));
                 activeRun.b(new EventHandler<ft>(OnReplicationCompleted));
                 activeRun.c(new EventHandler<ft>(OnReplicationCanceled));
-                activeRun.a(new EventHandler<fT>(OnRunCompleted));
+                activeRun.a(new EventHandler<ReplicationResultEventArgs>(OnRunCompleted));
                 activeRun.d(new EventHandler<ft>(OnReplicationMessage));
                 activeRun.a(new EventHandler<ProgressStatus>(OnRunFailed));
                 activeRun.a(new EventHandler<RunStartedEventArgs>(HandleRunStarted));
@@ -814,7 +814,7 @@ namespace App.Experimentation
             }
             else
             {
-                activeRun.a(new EventHandler<fT>(OnRunStopped));
+                activeRun.a(new EventHandler<ReplicationResultEventArgs>(OnRunStopped));
                 activeRun.a(new EventHandler<RunCompletedEventArgs>(HandleRunCompletedSignal));
             }
 
@@ -892,7 +892,7 @@ namespace App.Experimentation
         /// A termination reason wins over the cancel flag. The scenario only finishes when
         /// completed reaches required; a partial count leaves its status unchanged.
         /// </summary>
-        private void OnRunCompleted(object sender, fT args)
+        private void OnRunCompleted(object sender, ReplicationResultEventArgs args)
         {
             var result = args.A();
             var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == result.ScenarioName);
@@ -935,7 +935,7 @@ namespace App.Experimentation
         /// <summary>
         /// Sample responses are applied only to runs that were neither cancelled nor terminated.
         /// </summary>
-        private void OnRunStopped(object sender, fT args)
+        private void OnRunStopped(object sender, ReplicationResultEventArgs args)
         {
             var result = args.A();
             var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == result.ScenarioName);
@@ -1018,7 +1018,7 @@ namespace App.Diagnostics
         private EventHandler<ft> replicationCompleted;
         private EventHandler<ft> replicationCanceled;
         private EventHandler<ft> replicationMessage;
-        private EventHandler<fT> replicationEnded;
+        private EventHandler<ReplicationResultEventArgs> replicationEnded;
         private EventHandler<ProgressStatus> runFailed;
         private EventHandler<GalteZa.RunStartedEventArgs> runStarted;
         private EventHandler<GalteZa.RunCompletedEventArgs> runCompleted;
@@ -1038,8 +1038,8 @@ namespace App.Diagnostics
         public void c(EventHandler<ft> handler) => replicationCanceled -= handler;
         public void D(EventHandler<ft> handler) => replicationMessage += handler;
         public void d(EventHandler<ft> handler) => replicationMessage -= handler;
-        public void A(EventHandler<fT> handler) => replicationEnded += handler;
-        public void a(EventHandler<fT> handler) => replicationEnded -= handler;
+        public void A(EventHandler<ReplicationResultEventArgs> handler) => replicationEnded += handler;
+        public void a(EventHandler<ReplicationResultEventArgs> handler) => replicationEnded -= handler;
         public void A(EventHandler<ProgressStatus> handler) => runFailed += handler;
         public void a(EventHandler<ProgressStatus> handler) => runFailed -= handler;
         public void A(EventHandler<GalteZa.RunStartedEventArgs> handler) => runStarted += handler;
@@ -1169,7 +1169,7 @@ namespace App.Diagnostics
         /// <summary>The experiment takes the replication's result into its scenario.</summary>
         public void RecordReplicationResults(IReplicationResults results)
         {
-            replicationEnded?.Invoke(this, new fT((AddInRegistry.ReplicationResult)results, null, results.Status == ExperimentationStatus.Canceled));
+            replicationEnded?.Invoke(this, new ReplicationResultEventArgs((AddInRegistry.ReplicationResult)results, null, results.Status == ExperimentationStatus.Canceled));
         }
 
         public void ReportProgress(int percentComplete, string message = null)

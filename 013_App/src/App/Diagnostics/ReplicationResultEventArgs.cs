@@ -8,13 +8,13 @@ namespace App.Diagnostics
 	/// The end of one replication of an experiment run: its result, the reason the run was
 	/// terminated (null when it was not) and whether the replication was cancelled.
 	/// </summary>
-	internal class fT : EventArgs
+	internal class ReplicationResultEventArgs : EventArgs
 	{
 		private readonly ReplicationResult result;
 		private readonly string terminationReason;
 		private readonly bool cancelled;
 
-		public fT(ReplicationResult result, string terminationReason, bool cancelled)
+		public ReplicationResultEventArgs(ReplicationResult result, string terminationReason, bool cancelled)
 		{
 			this.result = result;
 			this.terminationReason = terminationReason;
