@@ -862,7 +862,7 @@ namespace App.Experimentation
 				return Csv.NameComparer.a(instance.InstanceName, this.NamePattern.A());
 			}
 
-			public App.Diagnostics.ft NamePattern;
+			public App.Diagnostics.ReplicationEventArgs NamePattern;
 		}
 
 		private sealed class InstanceNameFilterB
@@ -876,7 +876,7 @@ namespace App.Experimentation
 				return Csv.NameComparer.a(instance.InstanceName, this.NameFilterText.A());
 			}
 
-			public App.Diagnostics.ft NameFilterText;
+			public App.Diagnostics.ReplicationEventArgs NameFilterText;
 		}
 
 		private sealed class InstanceNameFilterC
@@ -890,7 +890,7 @@ namespace App.Experimentation
 				return Csv.NameComparer.a(instance.InstanceName, this.PatternB.A());
 			}
 
-			public App.Diagnostics.ft PatternB;
+			public App.Diagnostics.ReplicationEventArgs PatternB;
 		}
 
 		private sealed class InstanceNameFilterD
@@ -904,7 +904,7 @@ namespace App.Experimentation
 				return Csv.NameComparer.a(instance.InstanceName, this.PatternC.A());
 			}
 
-			public App.Diagnostics.ft PatternC;
+			public App.Diagnostics.ReplicationEventArgs PatternC;
 		}
 
 		private sealed class ListNameFilterA

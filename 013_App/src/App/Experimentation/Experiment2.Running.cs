@@ -773,11 +773,11 @@ namespace App.Experimentation
             activeRun.bqv += OnRunUpdate;
             if (rowHost == null)
             {
-                activeRun.A(new EventHandler<ft>(OnReplicationStarted));
-                activeRun.B(new EventHandler<ft>(OnReplicationCompleted));
-                activeRun.C(new EventHandler<ft>(OnReplicationCanceled));
+                activeRun.A(new EventHandler<ReplicationEventArgs>(OnReplicationStarted));
+                activeRun.B(new EventHandler<ReplicationEventArgs>(OnReplicationCompleted));
+                activeRun.C(new EventHandler<ReplicationEventArgs>(OnReplicationCanceled));
                 activeRun.A(new EventHandler<ReplicationResultEventArgs>(OnRunCompleted));
-                activeRun.D(new EventHandler<ft>(OnReplicationMessage));
+                activeRun.D(new EventHandler<ReplicationEventArgs>(OnReplicationMessage));
                 activeRun.A(new EventHandler<ProgressStatus>(OnRunFailed));
                 activeRun.A(new EventHandler<RunStartedEventArgs>(HandleRunStarted));
                 activeRun.A(new EventHandler<RunCompletedEventArgs>(HandleRunCompleted));
@@ -803,11 +803,11 @@ namespace App.Experimentation
 
             if (rowHost == null)
             {
-                activeRun.a(new EventHandler<ft>(OnReplicationStarted));
-                activeRun.b(new EventHandler<ft>(OnReplicationCompleted));
-                activeRun.c(new EventHandler<ft>(OnReplicationCanceled));
+                activeRun.a(new EventHandler<ReplicationEventArgs>(OnReplicationStarted));
+                activeRun.b(new EventHandler<ReplicationEventArgs>(OnReplicationCompleted));
+                activeRun.c(new EventHandler<ReplicationEventArgs>(OnReplicationCanceled));
                 activeRun.a(new EventHandler<ReplicationResultEventArgs>(OnRunCompleted));
-                activeRun.d(new EventHandler<ft>(OnReplicationMessage));
+                activeRun.d(new EventHandler<ReplicationEventArgs>(OnReplicationMessage));
                 activeRun.a(new EventHandler<ProgressStatus>(OnRunFailed));
                 activeRun.a(new EventHandler<RunStartedEventArgs>(HandleRunStarted));
                 activeRun.a(new EventHandler<RunCompletedEventArgs>(HandleRunCompleted));
@@ -842,7 +842,7 @@ namespace App.Experimentation
 
             rowHost = null;
         }
-        private void OnReplicationStarted(object sender, ft args)
+        private void OnReplicationStarted(object sender, ReplicationEventArgs args)
         {
             var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
@@ -850,7 +850,7 @@ namespace App.Experimentation
                 scenario.RunStatus = ExperimentationStatus.Running;
             }
         }
-        private void OnReplicationCompleted(object sender, ft args)
+        private void OnReplicationCompleted(object sender, ReplicationEventArgs args)
         {
             var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
@@ -864,7 +864,7 @@ namespace App.Experimentation
                 RaiseReplicationStarted(scenario, args.a());
             }
         }
-        private void OnReplicationCanceled(object sender, ft args)
+        private void OnReplicationCanceled(object sender, ReplicationEventArgs args)
         {
             var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
@@ -872,7 +872,7 @@ namespace App.Experimentation
                 scenario.RunStatus = ExperimentationStatus.Canceled;
             }
         }
-        private void OnReplicationMessage(object sender, ft args)
+        private void OnReplicationMessage(object sender, ReplicationEventArgs args)
         {
             var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
@@ -1014,10 +1014,10 @@ namespace App.Diagnostics
         /// <summary>Messages of the run (the experiment passes them on as posted messages).</summary>
         public EventHandler<StatusMessageEventArgs> bqv;
 
-        private EventHandler<ft> replicationStarted;
-        private EventHandler<ft> replicationCompleted;
-        private EventHandler<ft> replicationCanceled;
-        private EventHandler<ft> replicationMessage;
+        private EventHandler<ReplicationEventArgs> replicationStarted;
+        private EventHandler<ReplicationEventArgs> replicationCompleted;
+        private EventHandler<ReplicationEventArgs> replicationCanceled;
+        private EventHandler<ReplicationEventArgs> replicationMessage;
         private EventHandler<ReplicationResultEventArgs> replicationEnded;
         private EventHandler<ProgressStatus> runFailed;
         private EventHandler<GalteZa.RunStartedEventArgs> runStarted;
@@ -1030,14 +1030,14 @@ namespace App.Diagnostics
             this.forceHighFidelityStats = forceHighFidelityStats;
         }
 
-        public void A(EventHandler<ft> handler) => replicationStarted += handler;
-        public void a(EventHandler<ft> handler) => replicationStarted -= handler;
-        public void B(EventHandler<ft> handler) => replicationCompleted += handler;
-        public void b(EventHandler<ft> handler) => replicationCompleted -= handler;
-        public void C(EventHandler<ft> handler) => replicationCanceled += handler;
-        public void c(EventHandler<ft> handler) => replicationCanceled -= handler;
-        public void D(EventHandler<ft> handler) => replicationMessage += handler;
-        public void d(EventHandler<ft> handler) => replicationMessage -= handler;
+        public void A(EventHandler<ReplicationEventArgs> handler) => replicationStarted += handler;
+        public void a(EventHandler<ReplicationEventArgs> handler) => replicationStarted -= handler;
+        public void B(EventHandler<ReplicationEventArgs> handler) => replicationCompleted += handler;
+        public void b(EventHandler<ReplicationEventArgs> handler) => replicationCompleted -= handler;
+        public void C(EventHandler<ReplicationEventArgs> handler) => replicationCanceled += handler;
+        public void c(EventHandler<ReplicationEventArgs> handler) => replicationCanceled -= handler;
+        public void D(EventHandler<ReplicationEventArgs> handler) => replicationMessage += handler;
+        public void d(EventHandler<ReplicationEventArgs> handler) => replicationMessage -= handler;
         public void A(EventHandler<ReplicationResultEventArgs> handler) => replicationEnded += handler;
         public void a(EventHandler<ReplicationResultEventArgs> handler) => replicationEnded -= handler;
         public void A(EventHandler<ProgressStatus> handler) => runFailed += handler;
@@ -1135,7 +1135,7 @@ namespace App.Diagnostics
                 StartingTime = model.GetSettings().StartTime,
                 EndingTimeHours = model.GetSettings().EndTimeHours
             };
-            replicationStarted?.Invoke(this, new ft(scenario.Name, replicationNumber, userState));
+            replicationStarted?.Invoke(this, new ReplicationEventArgs(scenario.Name, replicationNumber, userState));
             dispatcher.SubmitReplication(request, cancelSource.Token, userState, results.Add);
         }
 
@@ -1152,7 +1152,7 @@ namespace App.Diagnostics
                     AddInRegistry.ReplicationResult result = results.Take(cancelSource.Token) as AddInRegistry.ReplicationResult;
                     if (result == null || result.GetStatus() == ExperimentationStatus.Running || result.GetStatus() == ExperimentationStatus.Warning)
                         continue;
-                    var args = new ft(result.ScenarioName, result.g(), result.GetUserState());
+                    var args = new ReplicationEventArgs(result.ScenarioName, result.g(), result.GetUserState());
                     if (result.GetStatus() == ExperimentationStatus.Canceled)
                         replicationCanceled?.Invoke(this, args);
                     else

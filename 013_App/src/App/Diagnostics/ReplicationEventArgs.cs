@@ -6,11 +6,11 @@ namespace App.Diagnostics
 	/// A replication's event during an experiment run: the scenario it belongs to, its number and
 	/// the state the run sends with it.
 	/// </summary>
-	internal class ft : EventArgs
+	internal class ReplicationEventArgs : EventArgs
 	{
 		private readonly int replication;
 
-		public ft(string scenarioName, int replication, object userState)
+		public ReplicationEventArgs(string scenarioName, int replication, object userState)
 		{
 			ScenarioName = scenarioName;
 			this.replication = replication;
