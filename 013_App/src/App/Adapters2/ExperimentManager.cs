@@ -34,7 +34,7 @@ using ConstraintControlDescriptor = Constraints.ExperimentControlDescriptor;
 using ExperimentResponse = global::AddInRegistry.ExperimentResponse;
 using ExperimentControl = global::AddInRegistry.ExperimentControl;
 using ExperimentConstraint = global::AddInRegistry.ExperimentConstraint;
-using ResultsResetEventArgs = global::App.Diagnostics.fm;
+using ResultsResetEventArgs = global::App.Diagnostics.ExperimentStateChangedEventArgs;
 
 namespace App.Adapters2
 {

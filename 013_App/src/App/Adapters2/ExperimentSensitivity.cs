@@ -35,7 +35,7 @@ internal class ExperimentSensitivity : App.ListViews.ISelectionProvider
         this._reportHost = reportHost;
         this._experiment = experiment;
         this._experiment.ListChanged += OnExperimentListChanged;
-        this._experiment.AddStateHandler(new EventHandler<global::App.Diagnostics.fm>(OnExperimentChanged));
+        this._experiment.AddStateHandler(new EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs>(OnExperimentChanged));
         this._experiment.AddContentChanged(OnExperimentChanged);
         this._experiment.ReplicationEnded += OnReplicationEnded;
         UpdateScenario();

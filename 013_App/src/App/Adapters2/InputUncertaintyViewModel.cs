@@ -51,7 +51,7 @@ internal class InputUncertaintyViewModel : ISelectionProvider
         this._reportHost = reportHost;
         this._experiment = experiment;
         this._experiment.ListChanged += OnExperimentListChanged;
-        this._experiment.AddStateHandler(new EventHandler<global::App.Diagnostics.fm>(OnExperimentStateChanged));
+        this._experiment.AddStateHandler(new EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs>(OnExperimentStateChanged));
         this._experiment.AddContentChanged(OnExperimentContentChanged);
         this._experiment.ReplicationEnded += OnReplicationEnded;
         // Picks the first scenario at start so the view has a selection before the user chooses

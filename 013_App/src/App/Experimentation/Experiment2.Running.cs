@@ -515,25 +515,25 @@ namespace App.Experimentation
         /// Lock-free add: retries the compare-exchange until no other thread replaced the handler
         /// list in between, so no subscription is lost.
         /// </summary>
-        public void AddStateHandler(EventHandler<fm> handler)
+        public void AddStateHandler(EventHandler<ExperimentStateChangedEventArgs> handler)
         {
-            EventHandler<fm> expected;
-            EventHandler<fm> current = runStatusHandler;
+            EventHandler<ExperimentStateChangedEventArgs> expected;
+            EventHandler<ExperimentStateChangedEventArgs> current = runStatusHandler;
             do
             {
                 expected = current;
-                EventHandler<fm> combined = (EventHandler<fm>)System.Delegate.Combine(expected, handler);
+                EventHandler<ExperimentStateChangedEventArgs> combined = (EventHandler<ExperimentStateChangedEventArgs>)System.Delegate.Combine(expected, handler);
                 current = Interlocked.CompareExchange(ref runStatusHandler, combined, expected);
             } while (current != expected);
         }
-        public void RemoveStateHandler(EventHandler<fm> handler)
+        public void RemoveStateHandler(EventHandler<ExperimentStateChangedEventArgs> handler)
         {
-            EventHandler<fm> expected;
-            EventHandler<fm> current = runStatusHandler;
+            EventHandler<ExperimentStateChangedEventArgs> expected;
+            EventHandler<ExperimentStateChangedEventArgs> current = runStatusHandler;
             do
             {
                 expected = current;
-                EventHandler<fm> remaining = (EventHandler<fm>)System.Delegate.Remove(expected, handler);
+                EventHandler<ExperimentStateChangedEventArgs> remaining = (EventHandler<ExperimentStateChangedEventArgs>)System.Delegate.Remove(expected, handler);
                 current = Interlocked.CompareExchange(ref runStatusHandler, remaining, expected);
             } while (current != expected);
         }
@@ -543,7 +543,7 @@ namespace App.Experimentation
         /// </summary>
         internal bool NotifyStateChanged(ExperimentScenario runner)
         {
-            var args = new fm();
+            var args = new ExperimentStateChangedEventArgs();
             runStatusHandler?.Invoke(this, args);
             return args.bQq;
         }

@@ -114,7 +114,7 @@ namespace App.Experimentation
 		private GalteZa.Extensions.IExperimentationAddIn addIn;
 
 
-		private System.EventHandler<global::App.Diagnostics.fm> runStatusHandler;
+		private System.EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs> runStatusHandler;
 
 
 

@@ -132,7 +132,7 @@ namespace App.Experimentation {
 					run.al().ReplicationEnded -= new EventHandler<ReplicationEndedEventArgs>(this.OnReplicationEnded);
 					run.al().RemoveContentChanged(new EventHandler(this.OnExperimentChanged));
 					run.al().PropertyChanged -= new PropertyChangedEventHandler(this.OnExperimentPropertyChanged);
-					run.al().RemoveStateHandler(new EventHandler<global::App.Diagnostics.fm>(this.OnExperimentStateChanged));
+					run.al().RemoveStateHandler(new EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs>(this.OnExperimentStateChanged));
 					// Clears the grid and chart data before the new source is assigned, so setting
 					// Run to null leaves nothing bound to the old results.
 					statisticsBindingSource.DataSource = null;
@@ -145,7 +145,7 @@ namespace App.Experimentation {
 					run.al().ReplicationEnded += new EventHandler<ReplicationEndedEventArgs>(this.OnReplicationEnded);
 					run.al().AddContentChanged(new EventHandler(this.OnExperimentChanged));
 					run.al().PropertyChanged += new PropertyChangedEventHandler(this.OnExperimentPropertyChanged);
-					run.al().AddStateHandler(new EventHandler<global::App.Diagnostics.fm>(this.OnExperimentStateChanged));
+					run.al().AddStateHandler(new EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs>(this.OnExperimentStateChanged));
 					smoreView1.TargetsComboBoxEdit.Label.Text = run.am();
 					statisticsBindingSource.DataSource = run.aN();
 					smoreView1.TargetsComboBoxEdit.DataSource = run.an();

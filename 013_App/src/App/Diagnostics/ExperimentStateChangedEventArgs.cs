@@ -5,7 +5,7 @@ namespace App.Diagnostics
 	/// <summary>
 	/// Shared args of an experiment's state change: a handler sets the flag to report back.
 	/// </summary>
-	internal class fm : EventArgs
+	internal class ExperimentStateChangedEventArgs : EventArgs
 	{
 		public bool bQq;
 
