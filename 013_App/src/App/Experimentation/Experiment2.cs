@@ -39,7 +39,7 @@ namespace App.Experimentation
 
 		private global::App.Diagnostics.StatisticsSummarizer resultsWriter;
 
-		private global::App.Diagnostics.fC statisticsSummaryBinder;
+		private global::App.Diagnostics.StatisticsSummaryBinder statisticsSummaryBinder;
 
 
 
@@ -866,12 +866,12 @@ namespace App.Experimentation
 		}
 
 
-		internal global::App.Diagnostics.fC SummaryBinder()
+		internal global::App.Diagnostics.StatisticsSummaryBinder SummaryBinder()
 		{
-			global::App.Diagnostics.fC obj = statisticsSummaryBinder;
+			global::App.Diagnostics.StatisticsSummaryBinder obj = statisticsSummaryBinder;
 			if (obj == null)
 			{
-				global::App.Diagnostics.fC obj2 = new global::App.Diagnostics.fC(Statistics());
+				global::App.Diagnostics.StatisticsSummaryBinder obj2 = new global::App.Diagnostics.StatisticsSummaryBinder(Statistics());
 				obj = obj2;
 				statisticsSummaryBinder = obj2;
 			}

@@ -9,13 +9,13 @@ namespace App.Diagnostics
 	/// Keeps an experiment's statistics summarization running while a run holds it (A): the first
 	/// holder starts the summarizer, the last release ends it.
 	/// </summary>
-	internal sealed class fC
+	internal sealed class StatisticsSummaryBinder
 	{
 		private readonly StatisticsSummarizer summarizer;
 		private readonly object sync = new object();
 		private int holders;
 
-		public fC(StatisticsSummarizer summarizer)
+		public StatisticsSummaryBinder(StatisticsSummarizer summarizer)
 		{
 			this.summarizer = summarizer;
 		}
@@ -83,16 +83,16 @@ namespace App.Diagnostics
 
 		private sealed class Hold : IDisposable
 		{
-			private fC owner;
+			private StatisticsSummaryBinder owner;
 
-			public Hold(fC owner)
+			public Hold(StatisticsSummaryBinder owner)
 			{
 				this.owner = owner;
 			}
 
 			public void Dispose()
 			{
-				fC released = this.owner;
+				StatisticsSummaryBinder released = this.owner;
 				this.owner = null;
 				released?.Release();
 			}
