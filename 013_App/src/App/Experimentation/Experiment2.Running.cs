@@ -760,7 +760,7 @@ namespace App.Experimentation
             }
 
             progressReporter = ReplicationDispatcher.Create(HXo, CX(), Cx(), StatisticsCollector(), Cw(), false, null, DiscoveryState.Idle, IsDeterministic(), new IReplicationDiscovererFactory[0]);
-            activeRun = new fS(this, progressReporter, forceHighFidelityStats);
+            activeRun = new ExperimentRunContext(this, progressReporter, forceHighFidelityStats);
             // The row host must be set before handlers are chosen here and kept until FinishRun,
             // which uses it to pick which handlers to detach.
             rowHost = r;
@@ -999,7 +999,7 @@ namespace App.Diagnostics
     /// replications, hands back their results and records them, and tells the experiment as each
     /// replication starts and ends and as the run starts and ends.
     /// </summary>
-    internal class fS : IDisposable, IExperimentationContext
+    internal class ExperimentRunContext : IDisposable, IExperimentationContext
     {
         private readonly App.Experimentation.Experiment2 experiment;
         private readonly IReplicationRunner dispatcher;
@@ -1023,7 +1023,7 @@ namespace App.Diagnostics
         private EventHandler<GalteZa.RunStartedEventArgs> runStarted;
         private EventHandler<GalteZa.RunCompletedEventArgs> runCompleted;
 
-        public fS(App.Experimentation.Experiment2 experiment, IReplicationRunner dispatcher, bool forceHighFidelityStats)
+        public ExperimentRunContext(App.Experimentation.Experiment2 experiment, IReplicationRunner dispatcher, bool forceHighFidelityStats)
         {
             this.experiment = experiment;
             this.dispatcher = dispatcher;

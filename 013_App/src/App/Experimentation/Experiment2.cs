@@ -24,7 +24,7 @@ namespace App.Experimentation
 		private const string DefaultConfidenceLabel = "95%";
 
 
-		private global::App.Diagnostics.fS activeRun;
+		private global::App.Diagnostics.ExperimentRunContext activeRun;
 
 
 
