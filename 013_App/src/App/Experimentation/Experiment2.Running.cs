@@ -877,7 +877,7 @@ namespace App.Experimentation
             var scenario = (ExperimentScenario)BX().Find(instance => instance.InstanceName == args.ScenarioName);
             if (scenario != null)
             {
-                var state = args.UserState as fw;
+                var state = args.UserState as ReplicationMessageState;
                 if (state != null && state.A() != null && state.A().GetWarning() != null)
                 {
                     this.RaiseResponseChanged(scenario.Name, args.a(), state.A().GetWarning());
@@ -1199,11 +1199,11 @@ namespace App.Diagnostics
     /// The user state a replication message carries: the replication's result, whose warning the
     /// experiment passes on for the scenario and replication.
     /// </summary>
-    internal class fw
+    internal class ReplicationMessageState
     {
         private readonly ReplicationResult result;
 
-        public fw(ReplicationResult result)
+        public ReplicationMessageState(ReplicationResult result)
         {
             this.result = result;
         }
