@@ -40,7 +40,7 @@ internal class PlaceholderElementDefinition: ElementDefinitionBase
     {
         get
         {
-            return typeof (aJl);
+            return typeof (PlaceholderElementRunSpace);
         }
     }
     public override ObjectInstance CreateInstance(string name)
@@ -71,7 +71,7 @@ internal class PlaceholderElement: Element
     }
     public override ElementRunSpace CreateElementRunSpace(ObjectRunSpace parentRunSpace, SimulationRun runSpaceSizeModifier)
     {
-        return new aJl(parentRunSpace, runSpaceSizeModifier, this);
+        return new PlaceholderElementRunSpace(parentRunSpace, runSpaceSizeModifier, this);
     }
 
     public override int IconIndex
@@ -165,9 +165,9 @@ internal class PlaceholderElement: Element
 /// The run space of an element whose type is not recognised: it holds the element's place among
 /// its parent's run spaces and does nothing while the model runs.
 /// </summary>
-internal class aJl : ElementRunSpace
+internal class PlaceholderElementRunSpace : ElementRunSpace
 {
-    public aJl(ObjectRunSpace parentRunSpace, SimulationRun run, Element element) : base(parentRunSpace, run, element)
+    public PlaceholderElementRunSpace(ObjectRunSpace parentRunSpace, SimulationRun run, Element element) : base(parentRunSpace, run, element)
     {
     }
 }
