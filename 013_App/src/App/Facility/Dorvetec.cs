@@ -170,7 +170,7 @@ namespace App.Facility
         {
             get
             {
-                return new ValueProviders.xt(this);
+                return new ValueProviders.ListPropertyValueProvider(this);
             }
         }
         /// <summary>
@@ -552,11 +552,11 @@ namespace ValueProviders
     /// list's shown items in list order, which ListPropertyInstance.CompileValue matches, with the
     /// property's NullString first. The list itself is chosen among the model's lists (GetListValues).
     /// </summary>
-    internal class xt : global::App.Expressions2.IValueSource
+    internal class ListPropertyValueProvider : global::App.Expressions2.IValueSource
     {
         private readonly global::App.Facility.ListPropertyDefinition property;
 
-        public xt(global::App.Facility.ListPropertyDefinition property)
+        public ListPropertyValueProvider(global::App.Facility.ListPropertyDefinition property)
         {
             this.property = property;
         }
