@@ -457,9 +457,9 @@ namespace App.Containers
 		/// A NaN component means "leave unchanged". Setting the length also turns the fixed-length
 		/// flag off, so the given length is used as the logical length.
 		/// </summary>
-		public void ApplySize(en size)
+		public void ApplySize(ObjectSize size)
 		{
-			en currentSize = base.Cv();
+			ObjectSize currentSize = base.Cv();
 			bool changed = false;
 			if (!double.IsNaN(size.bKx))
 			{

@@ -19,7 +19,7 @@ internal class DimensionModel : ParameterElementBase<BoxSize, BoxSizeConverter> 
 		ab();
 	}
 
-	public void ApplyBounds(en am) {
+	public void ApplyBounds(ObjectSize am) {
 		SetBounds(am.bKX, am.bKx, am.bKY);
 	}
 

@@ -607,7 +607,7 @@ namespace App.Facility
 			// ratio.
 			if (this.snapshotTakenHandler != null)
 			{
-				this.snapshotTakenHandler(this, new ObjectFlagEventArgs(element, new en(scale.X, scale.Z, scale.Y), flag));
+				this.snapshotTakenHandler(this, new ObjectFlagEventArgs(element, new ObjectSize(scale.X, scale.Z, scale.Y), flag));
 			}
 			// An element without property values has none to refresh. The notices above have still
 			// been raised.

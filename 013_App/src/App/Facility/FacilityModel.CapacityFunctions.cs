@@ -20,7 +20,7 @@ using Dorvetec.DorvetecEnums;
 using GalteZa;
 using GalteZa.Extensions;
 using ValueProviders;
-using SearchResult = App.Facility.en;
+using SearchResult = App.Facility.ObjectSize;
 
 namespace App.Facility
 {

@@ -1099,7 +1099,7 @@ namespace App.Facility
                 if (start != null && end != null && !ReferenceEquals(start, end))
                 {
                     created = AddConnector(link, start, end, Dorvetec.DorvetecEnums.ElementScope.Public, null);
-                    var size = property.ResolveSize(owner.propertyGroup, new en(double.NaN, double.NaN, double.NaN));
+                    var size = property.ResolveSize(owner.propertyGroup, new ObjectSize(double.NaN, double.NaN, double.NaN));
                     (created as NetworkLink).ApplySize(size);
                 }
             }

@@ -586,11 +586,11 @@ namespace App.Facility
 		{
 			private readonly AttachedObjectType gMR;
 
-			private readonly en gMr;
+			private readonly ObjectSize gMr;
 
 			private readonly bool gMS;
 
-			public ObjectFlagEventArgs(AttachedObjectType element, en mode, bool flag)
+			public ObjectFlagEventArgs(AttachedObjectType element, ObjectSize mode, bool flag)
 			{
 				gMR = element;
 				gMr = mode;
@@ -604,7 +604,7 @@ namespace App.Facility
 
 			public AttachedObjectType Object() => Element();
 
-			public en Mode()
+			public ObjectSize Mode()
 			{
 				return gMr;
 			}
@@ -730,14 +730,14 @@ namespace App.Facility
 
 			public AttachedObjectType Target => Element;
 
-			private en result;
+			private ObjectSize result;
 
-			public en Result()
+			public ObjectSize Result()
 			{
 				return result;
 			}
 
-			public void SetResult(en value)
+			public void SetResult(ObjectSize value)
 			{
 				result = value;
 			}
@@ -745,8 +745,8 @@ namespace App.Facility
 			public ObjectResultEventArgs(AttachedObjectType element)
 			{
 				Element = element;
-				// Result starts as en.bKy until a handler calls SetResult.
-				SetResult(en.bKy);
+				// Result starts as ObjectSize.bKy until a handler calls SetResult.
+				SetResult(ObjectSize.bKy);
 			}
 		}
 

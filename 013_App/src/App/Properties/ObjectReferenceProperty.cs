@@ -640,11 +640,11 @@ namespace App.Properties {
       this.duy.a( duy, this );
     }
 
-    public en? GetInitialSize() {
+    public ObjectSize? GetInitialSize() {
       if ( !this.length.CurrentValue.HasValue ) return null;
       if ( !this.width.CurrentValue.HasValue ) return null;
       if ( !this.height.CurrentValue.HasValue ) return null;
-      return new en( this.length.CurrentValue.Value,
+      return new ObjectSize( this.length.CurrentValue.Value,
                      this.width.CurrentValue.Value,
                      this.height.CurrentValue.Value );
     }
@@ -652,7 +652,7 @@ namespace App.Properties {
     /// <summary>
     /// Null throws InvalidOperationException through .Value.
     /// </summary>
-    public void SetInitialSize( en? value ) {
+    public void SetInitialSize( ObjectSize? value ) {
       this.length.SetValue( value.Value.bKX );
       this.width.SetValue( value.Value.bKx );
       this.height.SetValue( value.Value.bKY );
@@ -682,8 +682,8 @@ namespace App.Properties {
       return this.yaw.ResolveValue( row, fallback, 0d );
     }
 
-    public en ResolveSize( TableRow row, en fallback ) {
-      return new en( this.length.ResolveValue( row, fallback.bKX, 0d ),
+    public ObjectSize ResolveSize( TableRow row, ObjectSize fallback ) {
+      return new ObjectSize( this.length.ResolveValue( row, fallback.bKX, 0d ),
                      this.width.ResolveValue( row, fallback.bKx, 0d ),
                      this.height.ResolveValue( row, fallback.bKY, 0d ) );
     }
@@ -791,11 +791,11 @@ namespace App.Properties {
       return second;
     }
 
-    internal en CombineSize( en first, en second ) {
+    internal ObjectSize CombineSize( ObjectSize first, ObjectSize second ) {
       var firstLocation = new Location2( first.bKX, first.bKx, first.bKY );
       var secondLocation = new Location2( second.bKX, second.bKx, second.bKY );
       var combined = ObjectReferenceProperty.CombineCoordinates( this.length, this.width, this.height, firstLocation, secondLocation, ValueMode.Cmy );
-      return new en( combined.biE, combined.bie, combined.biF );
+      return new ObjectSize( combined.biE, combined.bie, combined.biF );
     }
 
     internal Location2 CombineVertex( int index, Location2 first, Location2 second ) {

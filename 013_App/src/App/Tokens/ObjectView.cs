@@ -951,7 +951,7 @@ namespace App.Tokens
 				var symbol = roundabout.GetReferenceSymbol();
 				if (symbol != null)
 				{
-					e.SetResult(new en(symbol.GetWidth(), symbol.GetDepth(), symbol.GetHeight()));
+					e.SetResult(new ObjectSize(symbol.GetWidth(), symbol.GetDepth(), symbol.GetHeight()));
 				}
 			}
 		}
