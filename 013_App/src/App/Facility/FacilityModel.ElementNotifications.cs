@@ -5,7 +5,7 @@ using Dorvetec.DorvetecEnums;
 using GalteZa;
 using GalteZa.Extensions;
 using AldaLix;
-using DataQueryKind = App.Facility.jas;
+using DataQueryKind = App.Facility.DataQueryKind;
 namespace App.Facility
 {
     internal partial class FacilityModel :

@@ -355,11 +355,11 @@ namespace App.Facility
 
 		public class DataRecordEventArgs : ChangeArgs
 		{
-			private jas mode;
+			private DataQueryKind mode;
 
 			private Dictionary<Guid, List<object>> records = new Dictionary<Guid, List<object>>();
 
-			public DataRecordEventArgs(AttachedObjectType element, jas mode) : base(element)
+			public DataRecordEventArgs(AttachedObjectType element, DataQueryKind mode) : base(element)
 			{
 				this.mode = mode;
 			}

@@ -283,7 +283,7 @@ namespace App.Facility {
 
 		private sealed class AddMemberWithType {
 			public AttachedObjectType Element;
-			public jas Kind;
+			public DataQueryKind Kind;
 
 			internal void Apply(FacilityModel model) {
 				model.QueryElementData(Element, Kind);

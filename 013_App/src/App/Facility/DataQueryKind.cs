@@ -5,7 +5,7 @@ namespace App.Facility
     /// in the default kind (0) the handlers are told of the query and nothing is recorded; in the
     /// removal kind the values they record are handed back, so a removal record can restore them.
     /// </summary>
-    internal enum jas
+    internal enum DataQueryKind
     {
         Default = 0,
         Removal = 1,
