@@ -234,7 +234,7 @@ namespace App.Facility
         /// elements share it. The visitor returns true to stop early. The Contains check makes this
         /// quadratic in the number of distinct definitions.
         /// </summary>
-        public void ForEachOfType<T>(jar<T> visitor)
+        public void ForEachOfType<T>(ItemVisitor<T> visitor)
             where T : App.Facility.FacilityModel
         {
             System.Collections.Generic.List<T> visitedList = new System.Collections.Generic.List<T>();
@@ -255,7 +255,7 @@ namespace App.Facility
         /// Visits elements, not definitions, so no deduplication is done. A true result from the
         /// visitor stops the walk.
         /// </summary>
-        public void ForEachPropertyBagOfType<T>(jar<T> visitor)
+        public void ForEachPropertyBagOfType<T>(ItemVisitor<T> visitor)
             where T : App.Facility.AttachedObjectType
         {
             foreach (App.Facility.AttachedObjectType propertyBag in this.GetElements())

@@ -4,5 +4,5 @@ namespace App.Facility
     /// Visits one item of a facility model's walk (FacilityModel.ForEachOfType and
     /// ForEachPropertyBagOfType); returning true stops the walk.
     /// </summary>
-    internal delegate bool jar<T>(T item);
+    internal delegate bool ItemVisitor<T>(T item);
 }
