@@ -179,7 +179,7 @@ namespace AgentStatistics
                     }
                 }
                 // Reallocates to the source's length before copying the slots.
-                fFW = new TL<ElementRunSpace>(other.fFW.A(), 8192L);
+                fFW = new BlockArray<ElementRunSpace>(other.fFW.A(), 8192L);
                 for (int index = 0; index < fFW.A(); index++)
                 {
                     SetValue(index, other.fFW.A((long)index));

@@ -597,7 +597,7 @@ namespace App.Expressions2
 						{
 							this.SetValue(i, ListReference2.Empty);
 						}
-					this.fFW = new TL<ListReference2>(sourceRow.fFW.A(), 8192L);
+					this.fFW = new BlockArray<ListReference2>(sourceRow.fFW.A(), 8192L);
 					for (int i = 0; i < this.fFW.A(); i++)
 					{
 						this.SetValue(i, sourceRow.fFW.A(i));

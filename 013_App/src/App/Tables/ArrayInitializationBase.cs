@@ -22,10 +22,10 @@ namespace App.Tables
         public ArrayInitializationBase(StateValueProperty property, ElementRunSpace element) : base(property, element)
         { }
 
-        protected TL<TValue> Values = null;
+        protected BlockArray<TValue> Values = null;
 
         /// <summary>The value store (<see cref="Values"/>), under its short name.</summary>
-        protected TL<TValue> fFW
+        protected BlockArray<TValue> fFW
         {
             get => Values;
             set => Values = value;
@@ -95,7 +95,7 @@ namespace App.Tables
                 return;
             }
             if (Values == null || Values.A() != size)
-                Values = new TL<TValue>(size, 8192L);
+                Values = new BlockArray<TValue>(size, 8192L);
 
             StateVariable2 element = GetElementState().Element;
             ObjectRunSpace objectRunSpace = RunSpace as ObjectRunSpace ?? RunSpace.ParentObjectRunSpace2;
@@ -215,7 +215,7 @@ namespace App.Tables
                 if (Values != null && Values.A() == Element.Values.A())
                     Values.A(Element.Values);
                 else
-                    Values = new TL<TValue>(Element.Values);
+                    Values = new BlockArray<TValue>(Element.Values);
             }
         }
 

@@ -4,13 +4,13 @@ namespace App.Tables
     /// The values of an array state, by flat index, held in blocks of a fixed size so that a large
     /// array needs no single large allocation. A new store holds the default value in every slot.
     /// </summary>
-    internal class TL<T>
+    internal class BlockArray<T>
     {
         private readonly long count;
         private readonly long blockSize;
         private readonly T[][] blocks;
 
-        public TL(long count, long blockSize)
+        public BlockArray(long count, long blockSize)
         {
             this.count = count;
             this.blockSize = blockSize;
@@ -26,7 +26,7 @@ namespace App.Tables
         /// <summary>
         /// A store of the same size and block size as the source, holding its values.
         /// </summary>
-        public TL(TL<T> source) : this(source.count, source.blockSize)
+        public BlockArray(BlockArray<T> source) : this(source.count, source.blockSize)
         {
             A(source);
         }
@@ -46,7 +46,7 @@ namespace App.Tables
         /// <summary>
         /// Takes on the values of a store of the same size, slot by slot.
         /// </summary>
-        public void A(TL<T> source)
+        public void A(BlockArray<T> source)
         {
             for (long index = 0; index < count; index++)
             {
