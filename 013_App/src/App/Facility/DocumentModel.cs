@@ -6,7 +6,7 @@ namespace App.Facility
     /// <summary>
     /// Property type whose value names a list of nodes (a step's or routing group's node list).
     /// </summary>
-    internal class DocumentModel : App.Properties.aFk, GalteZa.INodeInstanceListReferencePropertyDefinition, GalteZa.INodeInstanceListReferenceTableColumn
+    internal class DocumentModel : App.Properties.InstanceListPropertyDefinition, GalteZa.INodeInstanceListReferencePropertyDefinition, GalteZa.INodeInstanceListReferenceTableColumn
     {
         public DocumentModel(string name) : base(name)
         {

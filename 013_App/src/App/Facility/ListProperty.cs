@@ -7,7 +7,7 @@ namespace App.Facility
     /// is made (an object list, a node list): a step's resource or object list name. A row's value of
     /// it is a ViewBinding.
     /// </summary>
-    internal class ListProperty : App.Properties.aFk, GalteZa.INodeInstanceListReferencePropertyDefinition, GalteZa.INodeInstanceListReferenceTableColumn, GalteZa.IObjectInstanceListReferenceTableColumn
+    internal class ListProperty : App.Properties.InstanceListPropertyDefinition, GalteZa.INodeInstanceListReferencePropertyDefinition, GalteZa.INodeInstanceListReferenceTableColumn, GalteZa.IObjectInstanceListReferenceTableColumn
     {
         private readonly Dorvetec.ListType listType;
 

@@ -9,7 +9,7 @@ namespace App.Tokens
     /// Property type that holds a list of transporter instances in a table or grid.
     /// </summary>
     [Dorvetec.Containers.PropertyDefinitionName("TransporterListProperty")]
-    internal class TransporterListPropertyDefinition : App.Properties.aFk, GalteZa.ITransporterInstanceListReferencePropertyDefinition, GalteZa.ITransporterInstanceListReferenceTableColumn
+    internal class TransporterListPropertyDefinition : App.Properties.InstanceListPropertyDefinition, GalteZa.ITransporterInstanceListReferencePropertyDefinition, GalteZa.ITransporterInstanceListReferenceTableColumn
     {
         public TransporterListPropertyDefinition (string name) : base(name)
         {

@@ -6,9 +6,9 @@ namespace App.Properties
     /// The base of a property definition whose value names a list of the model's instances (a
     /// transporter list, ...): the kind of list it refers to.
     /// </summary>
-    internal abstract class aFk : PropertyDefinition
+    internal abstract class InstanceListPropertyDefinition : PropertyDefinition
     {
-        protected aFk(string name)
+        protected InstanceListPropertyDefinition(string name)
             : base(name)
         {
         }
