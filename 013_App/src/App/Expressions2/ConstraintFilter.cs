@@ -21,10 +21,10 @@ namespace App.Expressions2
 		public static readonly ConstraintFilter CNp = new ConstraintFilter(null, null, -4);
 
 		private readonly ObjectRunSpace candidate;
-		private readonly lf column;
+		private readonly TableColumnInfo column;
 		private readonly int rowIndex;
 
-		public ConstraintFilter(ObjectRunSpace candidate, lf column, int rowIndex)
+		public ConstraintFilter(ObjectRunSpace candidate, TableColumnInfo column, int rowIndex)
 		{
 			this.candidate = candidate;
 			this.column = column;
@@ -41,7 +41,7 @@ namespace App.Expressions2
 		/// <summary>The candidate node under its short name (the node router reads a destination candidate so).</summary>
 		public TransferNode a() => Node;
 
-		public lf Column => this.column;
+		public TableColumnInfo Column => this.column;
 
 		public int RowIndex => this.rowIndex;
 
@@ -49,7 +49,7 @@ namespace App.Expressions2
 		/// The table-column list the candidate came from (its table and owner run space), read by a
 		/// process started for the candidate as the row reference its token's table rows are fenced to.
 		/// </summary>
-		public lf GetRowReference() => Column;
+		public TableColumnInfo GetRowReference() => Column;
 
 		/// <summary>The candidate's row in that table, the fence the started token's table rows take.</summary>
 		public int GetFence() => RowIndex;

@@ -41,7 +41,7 @@ namespace App.Expressions2
 		{
 			this.listDefinition = null;
 			this.context = context;
-			this.columnInfo = new lf(table, context, property, rowIndices);
+			this.columnInfo = new TableColumnInfo(table, context, property, rowIndices);
 		}
 		/// <summary>Initializes an instance of <see cref="ListReference2"/> for a state-variable-table column in a model table.</summary>
 		/// <param name="table">Model table containing the column.</param>
@@ -52,7 +52,7 @@ namespace App.Expressions2
 		{
 			this.listDefinition = null;
 			this.context = context;
-			this.columnInfo = new lf(table, context, state, rowIndices);
+			this.columnInfo = new TableColumnInfo(table, context, state, rowIndices);
 		}
 
 		/// <summary>Static instance of <see cref="ListReference2"/> to serve as an empty or null list reference.</summary>
@@ -62,7 +62,7 @@ namespace App.Expressions2
 		private readonly ListDefinition listDefinition;
 
 		/// <summary>If the list refers to a table column this is a reference to the existing table column information, otherwise it is null.</summary>
-		private readonly lf columnInfo;
+		private readonly TableColumnInfo columnInfo;
 
 		/// <summary>Context required to help disambiguate/interpret what the list refers to when it's a table column.</summary>
 		private readonly ObjectRunSpace context;
@@ -72,7 +72,7 @@ namespace App.Expressions2
 		public readonly ListDefinition List() { return this.listDefinition; }
 
 		/// <summary>Gets the table column information that describes the table column list.</summary>
-		private readonly lf ColumnInfo { get { return this.columnInfo; } }
+		private readonly TableColumnInfo ColumnInfo { get { return this.columnInfo; } }
 
 		/// <summary>Gets the current context to define/identify where the list operation is being referenced from.</summary>
 		public readonly ObjectRunSpace Scope() { return this.context; }
@@ -333,11 +333,11 @@ namespace App.Expressions2
 			private ConstraintFilter current;
 			private int index;
 			private readonly RowCollection rows;
-			private readonly lf columnInfo;
+			private readonly TableColumnInfo columnInfo;
 			private readonly IRunSpaceContext runSpaceContext;
 			private readonly ObjectRunSpace scope;
 
-			public ColumnEnumerator(RowCollection rows, lf tableColumnInfo, IRunSpaceContext runSpaceContext, ObjectRunSpace scope)
+			public ColumnEnumerator(RowCollection rows, TableColumnInfo tableColumnInfo, IRunSpaceContext runSpaceContext, ObjectRunSpace scope)
 			{
 				this.rows = rows;
 				this.columnInfo = tableColumnInfo;
@@ -427,11 +427,11 @@ namespace App.Expressions2
 		public struct ColumnEnumerable : System.Collections.Generic.IEnumerable<ConstraintFilter>, System.Collections.IEnumerable
 		{
 			private readonly RowCollection rows;
-			private readonly lf columnInfo;
+			private readonly TableColumnInfo columnInfo;
 			private readonly IRunSpaceContext runSpaceContext;
 			private readonly ObjectRunSpace scope;
 
-			public ColumnEnumerable(RowCollection rows, lf tableColumnInfo, IRunSpaceContext runSpaceContext, ObjectRunSpace scope)
+			public ColumnEnumerable(RowCollection rows, TableColumnInfo tableColumnInfo, IRunSpaceContext runSpaceContext, ObjectRunSpace scope)
 			{
 				this.rows = rows;
 				this.columnInfo = tableColumnInfo;

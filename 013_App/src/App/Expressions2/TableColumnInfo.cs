@@ -12,7 +12,7 @@ namespace App.Expressions2
 	/// (null for all rows). Two infos are equal when they name the same table, context and column
 	/// and the same rows in the same order.
 	/// </summary>
-	internal sealed class lf : IEquatable<lf>
+	internal sealed class TableColumnInfo : IEquatable<TableColumnInfo>
 	{
 		private readonly Table2 table;
 		private readonly ObjectRunSpace context;
@@ -20,7 +20,7 @@ namespace App.Expressions2
 		private readonly StateVariable2 state;
 		private readonly int[] rowIndices;
 
-		public lf(Table2 table, ObjectRunSpace context, PropertyDefinition property, int[] rowIndices)
+		public TableColumnInfo(Table2 table, ObjectRunSpace context, PropertyDefinition property, int[] rowIndices)
 		{
 			this.table = table;
 			this.context = context;
@@ -28,7 +28,7 @@ namespace App.Expressions2
 			this.rowIndices = rowIndices;
 		}
 
-		public lf(Table2 table, ObjectRunSpace context, StateVariable2 state, int[] rowIndices)
+		public TableColumnInfo(Table2 table, ObjectRunSpace context, StateVariable2 state, int[] rowIndices)
 		{
 			this.table = table;
 			this.context = context;
@@ -66,7 +66,7 @@ namespace App.Expressions2
 		/// <summary>The list's documentation: its column's description.</summary>
 		public string d() => this.property?.Description ?? this.state?.Description;
 
-		public bool Equals(lf other)
+		public bool Equals(TableColumnInfo other)
 		{
 			if (other is null)
 				return false;
@@ -76,7 +76,7 @@ namespace App.Expressions2
 				&& (this.rowIndices == other.rowIndices || (this.rowIndices != null && other.rowIndices != null && this.rowIndices.SequenceEqual(other.rowIndices)));
 		}
 
-		public override bool Equals(object obj) => this.Equals(obj as lf);
+		public override bool Equals(object obj) => this.Equals(obj as TableColumnInfo);
 
 		public override int GetHashCode()
 		{
