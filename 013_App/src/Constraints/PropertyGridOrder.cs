@@ -13,15 +13,15 @@ using AutoCompleteProviders;
 namespace Constraints
 {
     /// <summary>
-    /// Pairs an event definition with a kb category. SetDefinition repoints it without creating a
+    /// Pairs an event definition with an EventBindingList category. SetDefinition repoints it without creating a
     /// new binding.
     /// </summary>
     internal class EventDefinitionBinding
     {
         public EventDefinition definition;
-        public kb bindingContext;
+        public EventBindingList bindingContext;
         //////////////////////////////////////////////////////////////////////////////////
-        public EventDefinitionBinding(EventDefinition gridObject, kb category)
+        public EventDefinitionBinding(EventDefinition gridObject, EventBindingList category)
         {
             definition = gridObject;
             bindingContext = category;

@@ -28,7 +28,7 @@ namespace App.Elements
 
     internal abstract partial class Element : ObjectInstance, IOwnershipCheck, IItemDescriptor, IRenameValidator, IElementObject, IPropertyObject
     {
-        public kb Events;
+        public EventBindingList Events;
         private ElementScope scope;
         public StateValueList States;
         public int RunSpaceIndex;
@@ -62,7 +62,7 @@ namespace App.Elements
         public StateValueList FWz => this.States;
 
         /// <summary>The element's event bindings under their short name.</summary>
-        public kb FWZ => this.Events;
+        public EventBindingList FWZ => this.Events;
 
         public abstract ElementRunSpace CreateElementRunSpace(ObjectRunSpace parentObjectRunSpace, SimulationRun runContext);
 
@@ -76,7 +76,7 @@ namespace App.Elements
         {
             this.scope = scope;
             this.States = new StateValueList(this);
-            this.Events = new kb(this);
+            this.Events = new EventBindingList(this);
             // Index 0 is this class's own slot in the property group; subclasses bind their slots
             // after it.
             this.BindPropertyInstanceReferences(0);

@@ -91,7 +91,7 @@ namespace App.FunctionBases
             NotifyPropertyChanged("IsPrivate");
         }
         //////////////////////////////////////////////////////////////////////////////////////////
-        public EventDefinitionBinding CreateBinding(kb formCategory)
+        public EventDefinitionBinding CreateBinding(EventBindingList formCategory)
         {
             return new EventDefinitionBinding(this, formCategory);
         }

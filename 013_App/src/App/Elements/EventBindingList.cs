@@ -8,12 +8,12 @@ namespace App.Elements
     /// (EventDefinition.CreateBinding); every run space of the element gets one event slot per
     /// binding, in list order.
     /// </summary>
-    internal class kb : List<EventDefinitionBinding>
+    internal class EventBindingList : List<EventDefinitionBinding>
     {
         private readonly Element element;
 
         /// <summary>One binding for each event its element's definition has, in the definition's order.</summary>
-        public kb(Element element)
+        public EventBindingList(Element element)
         {
             this.element = element;
             foreach (App.FunctionBases.EventDefinition eventDefinition in ((ElementDefinitionBase)element.definition).GetEvents())
