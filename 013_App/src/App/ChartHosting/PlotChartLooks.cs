@@ -29,7 +29,7 @@ namespace App.ChartHosting
         {
             get
             {
-                global::AgentModel.aKp.a plotter = new global::AgentModel.aKp.a(null, this.platformServices);
+                global::AgentModel.aKp.TimePlotChart plotter = new global::AgentModel.aKp.TimePlotChart(null, this.platformServices);
                 plotter.A(true);
                 // The time is captured once, so the setup call before the lines are filled and
                 // every call in the loop use the same time value.
@@ -121,7 +121,7 @@ namespace AgentModel
         /// since the start time, over a window of the range interval that scrolls on as values
         /// pass its end. The callback, which may be null, is told whenever the image changes.
         /// </summary>
-        internal sealed class a : IPlotChart, IDisposable, ITimeRangeSettings
+        internal sealed class TimePlotChart : IPlotChart, IDisposable, ITimeRangeSettings
         {
             private readonly Action changed;
             private IChartControl chart;
@@ -140,7 +140,7 @@ namespace AgentModel
             private double valueMin = double.MaxValue;
             private double valueMax = double.MinValue;
 
-            public a(Action changed, IPlatformServices services)
+            public TimePlotChart(Action changed, IPlatformServices services)
             {
                 this.changed = changed;
                 this.chart = services.CreateCorePlotFunc(this);
@@ -338,10 +338,10 @@ namespace AgentModel
             /// </summary>
             private sealed class PlotLine : IPlotSeries
             {
-                private readonly a owner;
+                private readonly TimePlotChart owner;
                 private IChartSeries series;
 
-                public PlotLine(a owner)
+                public PlotLine(TimePlotChart owner)
                 {
                     this.owner = owner;
                     this.series = owner.chart.CreateSeries();

@@ -2405,7 +2405,7 @@ namespace App.ChartHosting
 	internal class StatusPlotObject : DynamicTextureMoveable, IDisplayPlotChart, IDrawingElement, IDisposable
 	{
 		private static int nameCounter;
-		private global::AgentModel.aKp.a plot;
+		private global::AgentModel.aKp.TimePlotChart plot;
 
 		public StatusPlotObject(SceneDisplay scene) : base(scene)
 		{
@@ -2421,11 +2421,11 @@ namespace App.ChartHosting
 			return this.GetPlot().CreateImageGenerator(width, height);
 		}
 
-		private global::AgentModel.aKp.a GetPlot()
+		private global::AgentModel.aKp.TimePlotChart GetPlot()
 		{
 			if (this.plot == null)
 			{
-				this.plot = new global::AgentModel.aKp.a(this.OnPlotChanged, this.GetContext().GetEngine().GetHost());
+				this.plot = new global::AgentModel.aKp.TimePlotChart(this.OnPlotChanged, this.GetContext().GetEngine().GetHost());
 			}
 			return this.plot;
 		}
