@@ -689,7 +689,7 @@ namespace App.Edits
         {
             if (row == null)
             {
-                global::App.Model.TableRow newRow = list.bW().A(global::App.Properties.RepeatGroup.jrr.GUY);
+                global::App.Model.TableRow newRow = list.bW().A(global::App.Properties.RepeatGroup.RowPosition.GUY);
                 // Column 0 holds the entry name.
                 newRow[0].HXJ = entryName;
                 row = newRow;

@@ -595,7 +595,7 @@ namespace App.Inventory
 			// written to, a one-way network derives its links from the parent facility, and a link
 			// already in the list is not added twice.
 			if (!GetMemberLinks().IsAReference() && (NetworkLinksType)GetLinksType().GetRealValue() != NetworkLinksType.All && !ContainsLink(link))
-				GetMemberLinks().A(RepeatGroup.jrr.GUY)[0].HXJ = link.Name;
+				GetMemberLinks().A(RepeatGroup.RowPosition.GUY)[0].HXJ = link.Name;
 
 			// The parent is told about the new link whether or not a row was added, so one-way
 			// networks still get the notification.

@@ -63,13 +63,13 @@ namespace App.Properties
         }
 
         /// <summary>Where a row is added: GUY at the end of the group.</summary>
-        public enum jrr
+        public enum RowPosition
         {
             GUY,
         }
 
         /// <summary>Adds a row where the position says (GUY: at the end) and returns it.</summary>
-        public TableRow A(jrr position)
+        public TableRow A(RowPosition position)
         {
             return AddRow();
         }
