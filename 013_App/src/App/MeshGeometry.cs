@@ -873,12 +873,12 @@ namespace AgentPopulations
         /// speed at which it shows its motion as recorded, the distance its root bone travels
         /// over its length.
         /// </summary>
-        public struct kjp
+        public struct AnimationClipSpeed
         {
             public readonly AnimationClip EgD;
             public readonly double Egc;
 
-            public kjp(AnimationClip clip)
+            public AnimationClipSpeed(AnimationClip clip)
             {
                 EgD = clip;
                 Egc = clip != null && clip.LengthInSeconds > 0 ? clip.B() / clip.LengthInSeconds : 0;
@@ -1063,9 +1063,9 @@ namespace AgentPopulations
         /// The moving animation for a speed: of the clips that travel, the one whose recorded speed
         /// is nearest to it; an empty entry when no clip travels.
         /// </summary>
-        public kjp A(double speed)
+        public AnimationClipSpeed A(double speed)
         {
-            kjp best = new kjp(null);
+            AnimationClipSpeed best = new AnimationClipSpeed(null);
             if (HtT == null || HtT.Animations() == null)
             {
                 return best;
@@ -1076,7 +1076,7 @@ namespace AgentPopulations
                 {
                     continue;
                 }
-                kjp candidate = new kjp(clip);
+                AnimationClipSpeed candidate = new AnimationClipSpeed(clip);
                 if (best.EgD == null || Math.Abs(candidate.Egc - speed) < Math.Abs(best.Egc - speed))
                 {
                     best = candidate;

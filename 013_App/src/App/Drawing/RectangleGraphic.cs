@@ -160,7 +160,7 @@ namespace App.Drawing
                     // wall time.
                     if (speed > 0 && primary.B() > 0)
                     {
-                        movingSource = new AnimationSsource(new PenStyle.kjp(primary), speed);
+                        movingSource = new AnimationSsource(new PenStyle.AnimationClipSpeed(primary), speed);
                     }
                     else
                     {
@@ -316,7 +316,7 @@ namespace App.Drawing
             {
                 if (speed > 0 && owner.GetDefinition() != null)
                 {
-                    PenStyle.kjp candidate = owner.GetDefinition().A(speed);
+                    PenStyle.AnimationClipSpeed candidate = owner.GetDefinition().A(speed);
                     if (candidate.EgD != null)
                     {
                         return new AnimationSsource(candidate, speed);
@@ -425,7 +425,7 @@ namespace App.Drawing
                 /// Clips built from a definition entry always scale with length. The plain
                 /// constructor lets the caller choose.
                 /// </summary>
-                public AnimationSsource(PenStyle.kjp animDef, double speed)
+                public AnimationSsource(PenStyle.AnimationClipSpeed animDef, double speed)
                 {
                     this.Animation = animDef.EgD;
                     // Speed here is the clip's reference value divided by the entity's speed,
