@@ -578,7 +578,7 @@ namespace App.Facility
         /// Unlike the other notifications, the base replace call comes last, after names, listeners
         /// and derived models have all been updated.
         /// </summary>
-        public override void NotifyPropertyReplaced(App.Model.PropertyDefinitionSet propertyDefinition, int replaceIndex, App.Model.PropertyDefinition originalPropertyHolder, App.Model.PropertyDefinition propertyHolder, App.Model.PropertyDefinition.joo customPropHandler)
+        public override void NotifyPropertyReplaced(App.Model.PropertyDefinitionSet propertyDefinition, int replaceIndex, App.Model.PropertyDefinition originalPropertyHolder, App.Model.PropertyDefinition propertyHolder, App.Model.PropertyDefinition.ReplacedValueHandler customPropHandler)
         {
             PropertyRemoveNotifier notifier = new PropertyRemoveNotifier();
             notifier.oldProperty = originalPropertyHolder;

@@ -1236,7 +1236,7 @@ namespace App.Facility
 
             public PropertyDefinition newProperty;
 
-            public PropertyDefinition.joo state;
+            public PropertyDefinition.ReplacedValueHandler state;
 
             internal void NotifyListener(IParentObjectListener listener)
             {

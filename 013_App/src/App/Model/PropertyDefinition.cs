@@ -20,7 +20,7 @@ namespace App.Model
         /// Carries an object's value over when its property is replaced by another definition: it
         /// is given the old value and the new one that stands in its place.
         /// </summary>
-        public delegate void joo(PropertyInstance replacedValue, PropertyInstance replacement);
+        public delegate void ReplacedValueHandler(PropertyInstance replacedValue, PropertyInstance replacement);
 
         private string name;
         private string displayName;

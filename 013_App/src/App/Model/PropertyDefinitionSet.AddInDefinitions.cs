@@ -270,7 +270,7 @@ namespace App.Model
         /// Puts a definition in place of the one at the index and tells the definition whose
         /// properties these are, with the handler that carries each row's old value to its new one.
         /// </summary>
-        public void A(int index, PropertyDefinition replacement, PropertyDefinition.joo customPropHandler)
+        public void A(int index, PropertyDefinition replacement, PropertyDefinition.ReplacedValueHandler customPropHandler)
         {
             PropertyDefinition original = this[index];
             Replace(index, replacement, null);

@@ -151,7 +151,7 @@ namespace App.Model
         {
         }
 
-        public virtual void NotifyPropertyReplaced(PropertyDefinitionSet set, int replaceIndex, PropertyDefinition originalProperty, PropertyDefinition replacement, PropertyDefinition.joo customPropHandler)
+        public virtual void NotifyPropertyReplaced(PropertyDefinitionSet set, int replaceIndex, PropertyDefinition originalProperty, PropertyDefinition replacement, PropertyDefinition.ReplacedValueHandler customPropHandler)
         {
         }
 
