@@ -714,7 +714,7 @@ namespace App.Model
 		#endregion
 
 		#region Helper class
-		readonly struct SearchVisitor : TableRow.jqo {
+		readonly struct SearchVisitor : TableRow.IValueVisitor {
 			readonly ObjectInstance owner;
 			readonly TableRow row;
 			readonly ISearchSink sink;
@@ -727,7 +727,7 @@ namespace App.Model
 				this.runner = runner;
 			}
 
-			void TableRow.jqo.Visit(PropertyInstance property) {
+			void TableRow.IValueVisitor.Visit(PropertyInstance property) {
 				var definitions = row.dvo;
 				// Visibility is judged against the row's dvo unless property.bg() holds, in which
 				// case property.BW().dvo is used. Hidden properties are not submitted to search.

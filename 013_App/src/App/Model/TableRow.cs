@@ -74,7 +74,7 @@ namespace App.Model
         }
 
         /// <summary>Visits each value of a row.</summary>
-        public interface jqo
+        public interface IValueVisitor
         {
             void Visit(PropertyInstance property);
         }
@@ -183,9 +183,9 @@ namespace App.Model
         }
 
         /// <summary>Shows each value of the row to the visitor, in order.</summary>
-        public void A(jqo visitor) => ForEachValue(visitor.Visit);
+        public void A(IValueVisitor visitor) => ForEachValue(visitor.Visit);
 
-        public void Accept(jqo visitor)
+        public void Accept(IValueVisitor visitor)
         {
             foreach (PropertyInstance value in values)
                 visitor.Visit(value);
