@@ -73,7 +73,7 @@ namespace App.Model
             }
 
             /// <summary>Where the new value comes from.</summary>
-            public jox fbC;
+            public ChangeSource fbC;
 
             /// <summary>For a value copied from another property (fbB): the definition of the property it came from.</summary>
             public PropertyDefinition fbc;
@@ -83,7 +83,7 @@ namespace App.Model
         }
 
         /// <summary>The sources of a value change that ChangeArgs tells apart.</summary>
-        public enum jox
+        public enum ChangeSource
         {
             Unspecified,
             /// <summary>The text is copied from another property's value and is in that property's terms.</summary>

@@ -162,7 +162,7 @@ return 0;
 public override void SetCultureInvariantStringValue(string aa,App.Model.PropertyInstance.ChangeArgs ab)
 {
 EnumPropertyDefinition ac= (EnumPropertyDefinition)Bv();
-if (ab.fbC == App.Model.PropertyInstance.jox.fbB)
+if (ab.fbC == App.Model.PropertyInstance.ChangeSource.fbB)
 {
 aa= ac.A(aa,ab.fbc);
 }
