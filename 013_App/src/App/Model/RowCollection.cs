@@ -13,7 +13,7 @@ namespace App.Model
 	{
 		private readonly List<PropertyDescriptor> descriptors = new List<PropertyDescriptor>();
 
-		private EventHandler<jpl> rowRemoving;
+		private EventHandler<RowRemovingEventArgs> rowRemoving;
 
 		private readonly global::App.Properties.RepeatGroup table;
 
@@ -103,19 +103,19 @@ namespace App.Model
 		}
 
 		/// <summary>Called with each row just before it is removed.</summary>
-		public void A(EventHandler<jpl> handler)
+		public void A(EventHandler<RowRemovingEventArgs> handler)
 		{
 			rowRemoving += handler;
 		}
 
-		public void a(EventHandler<jpl> handler)
+		public void a(EventHandler<RowRemovingEventArgs> handler)
 		{
 			rowRemoving -= handler;
 		}
 
 		protected override void RemoveItem(int index)
 		{
-			rowRemoving?.Invoke(this, new jpl(this[index]));
+			rowRemoving?.Invoke(this, new RowRemovingEventArgs(this[index]));
 			base.RemoveItem(index);
 		}
 
@@ -140,11 +140,11 @@ namespace App.Model
 		public TableRow Add() => AddNew();
 
 		/// <summary>The row that is about to be removed.</summary>
-		public sealed class jpl : EventArgs
+		public sealed class RowRemovingEventArgs : EventArgs
 		{
 			private readonly TableRow row;
 
-			public jpl(TableRow row)
+			public RowRemovingEventArgs(TableRow row)
 			{
 				this.row = row;
 			}

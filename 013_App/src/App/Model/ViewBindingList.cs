@@ -282,7 +282,7 @@ namespace App.Model
             }
         }
 
-        void OnRowRemoving(object sender, RowCollection.jpl e)
+        void OnRowRemoving(object sender, RowCollection.RowRemovingEventArgs e)
         {
             // The flag makes RemoveItem drop the row from this view only. Otherwise it would try
             // to delete the row from the source a second time.
