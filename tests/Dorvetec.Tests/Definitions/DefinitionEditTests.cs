@@ -56,7 +56,7 @@ namespace Dorvetec.Tests.Definitions
             AddInDataSource project = NewProject();
             FacilityModel definition = project.Models[1].GetFacilityModel();
             UndoManager actions = controller.GetProjectContext().AppActions;
-            actions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, definition.Bw(),
+            actions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.AddPropertyAction(controller, definition.Bw(),
                 new DorvetecApp::App.Properties.NumericPropertyDefinition("RealProperty1", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real)));
 
             AttachedObjectType placed = Drop(project, definition);
@@ -75,7 +75,7 @@ namespace Dorvetec.Tests.Definitions
             FacilityModel definition = project.Models[1].GetFacilityModel();
             definition.CreateStringList("Colors").SetItems(new[] { "Red", "Green" });
             var property = new ListPropertyDefinition("Color");
-            controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, definition.Bw(), property));
+            controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.AddPropertyAction(controller, definition.Bw(), property));
             property.ListName = "Colors";
 
             AttachedObjectType placed = Drop(project, definition);
@@ -233,7 +233,7 @@ namespace Dorvetec.Tests.Definitions
             FacilityModel definition = project.Models[1].GetFacilityModel();
             var speed = new DorvetecApp::App.Properties.NumericPropertyDefinition("Speed", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real);
             UndoManager actions = controller.GetProjectContext().AppActions;
-            actions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, definition.Bw(), speed));
+            actions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.AddPropertyAction(controller, definition.Bw(), speed));
 
             PropertyGridItem row = speed.GetGridPropertyItemList(new GridItemList(), definition).Find(DorvetecApp::AddInContexts.ResourceStrings.Ps());
             actions.Do(new DorvetecApp::App.Caching.PropertyValueEdit(new DorvetecApp::App.Caching.PropertyGridController(controller), project.Models[1], speed, definition, row, DorvetecApp::App.Properties.NumericPropertyDefinition.NumericPropertyUnitType.Length, false, false));
@@ -281,7 +281,7 @@ namespace Dorvetec.Tests.Definitions
             FacilityModel definition = library.Models[1].GetFacilityModel();
             Drop(library, definition);
             definition.bO().b(new DorvetecApp::App.Model.StateVariable2("Reading", false, false));
-            controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, definition.Bw(),
+            controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.AddPropertyAction(controller, definition.Bw(),
                 new DorvetecApp::App.Properties.NumericPropertyDefinition("Level", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real) { DefaultString = "4.5" }));
             DorvetecApp::AutoCompleteProviders.FlowBuilder.StartBuilder(definition, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Private, null)
                 .Begin.Assign("Reading", "Level").End().Steps().ForEach(step => step.propertyGroup.Bz());

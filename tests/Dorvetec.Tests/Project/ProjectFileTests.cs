@@ -135,7 +135,7 @@ namespace Dorvetec.Tests.Project
             var real = new DorvetecApp::App.Properties.NumericPropertyDefinition("RealProperty1", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real) { DefaultString = "2.5" };
             var flag = new DorvetecApp::App.Storage.BooleanPropertyDefinition("Flag") { DefaultString = "True" };
             foreach (var property in new DorvetecApp::App.Model.PropertyDefinition[] { real, flag })
-                controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, project.Models[1].GetFacilityModel().Bw(), property));
+                controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.AddPropertyAction(controller, project.Models[1].GetFacilityModel().Bw(), property));
             Drop(project, 1);
 
             string path = Path.Combine(folder, "Property.spfx");

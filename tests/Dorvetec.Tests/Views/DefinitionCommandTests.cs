@@ -53,7 +53,7 @@ namespace Dorvetec.Tests.Views
                 ExperimentRunner model = NewModel(controller);
                 var definitions = model.GetFacilityModel().Bw();
                 foreach (string name in new[] { "Kept", "Deleted" })
-                    controller.GetProjectContext().AppActions.Do(new PropertySource.lqv(controller, definitions,
+                    controller.GetProjectContext().AppActions.Do(new PropertySource.AddPropertyAction(controller, definitions,
                         new DorvetecApp::App.Properties.NumericPropertyDefinition(name, DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real)));
                 var properties = new PropertyViewHost(null, controller, model);
                 controller.GetModelViewContainer().PropertiesView = properties.GetPropertyView();
@@ -137,7 +137,7 @@ namespace Dorvetec.Tests.Views
                 ExperimentRunner model = NewModel(controller);
                 var definitions = model.GetFacilityModel().Bw();
                 foreach (string name in new[] { "Kept", "Other" })
-                    controller.GetProjectContext().AppActions.Do(new PropertySource.lqv(controller, definitions,
+                    controller.GetProjectContext().AppActions.Do(new PropertySource.AddPropertyAction(controller, definitions,
                         new DorvetecApp::App.Properties.NumericPropertyDefinition(name, DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real)));
                 PropertySource source = ShowProperties(window, controller, model);
 

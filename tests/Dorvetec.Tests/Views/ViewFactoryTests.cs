@@ -127,7 +127,7 @@ namespace Dorvetec.Tests.Views
             {
                 ProjectController controller = Field<ProjectController>(window, "sessionManager");
                 ExperimentRunner model = DefinitionCommandTests.NewModel(controller);
-                controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.lqv(controller, model.GetFacilityModel().Bw(),
+                controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.AddPropertyAction(controller, model.GetFacilityModel().Bw(),
                     new DorvetecApp::App.Properties.NumericPropertyDefinition("RealProperty1", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real)));
 
                 // Below the licence gate of the model's view layout: its properties view host,

@@ -12,7 +12,7 @@ namespace App.Edits
     /// </summary>
     internal class ElementPlacementCommand : global::Commands.IUndoableAction
     {
-        private readonly global::App.ResourceLogs.PropertySource.lqv propertyEdit;
+        private readonly global::App.ResourceLogs.PropertySource.AddPropertyAction propertyEdit;
 
         private readonly global::App.Caching.PropertyValueEdit valueEdit;
 
@@ -26,7 +26,7 @@ namespace App.Edits
 
         internal ElementPlacementCommand(global::Commands.ProjectController controller, global::App.Model.PropertyDefinitionSet definitions, global::App.Model.TableRow row, global::App.Model.PropertyDefinition property, global::App.Caching.PropertyGridController gridController, global::PropertyGrid.IGridObject gridObject, global::PropertyGrid.PropertyGridItem item, string text)
         {
-            propertyEdit = new global::App.ResourceLogs.PropertySource.lqv(controller, definitions, property);
+            propertyEdit = new global::App.ResourceLogs.PropertySource.AddPropertyAction(controller, definitions, property);
             // Both inner edits are built at construction, so they capture the state before Do
             // runs.
             valueEdit = new global::App.Caching.PropertyValueEdit(gridController, controller.GetCurrentRun(), gridObject, definitions.dvG, item, property.Name, false, false);

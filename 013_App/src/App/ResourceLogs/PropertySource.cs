@@ -99,7 +99,7 @@ namespace App.ResourceLogs
         /// </summary>
         public void AddProperty(PropertyTypeFactory type)
         {
-            GetController().GetProjectContext().HUX.A(new lqv(GetController(), context.Bw(), type.Create(context)));
+            GetController().GetProjectContext().HUX.A(new AddPropertyAction(GetController(), context.Bw(), type.Create(context)));
         }
 
         /// <summary>
@@ -283,12 +283,12 @@ namespace App.ResourceLogs
         /// Adds a property definition at the end of a set of definitions (the model's properties,
         /// the list this view shows), told to the set's definition as an insert; Undo removes it.
         /// </summary>
-        internal class lqv : IUndoableAction
+        internal class AddPropertyAction : IUndoableAction
         {
             private readonly PropertyDefinitionSet definitions;
             private readonly PropertyDefinition property;
 
-            public lqv(ProjectController controller, PropertyDefinitionSet definitions, PropertyDefinition property)
+            public AddPropertyAction(ProjectController controller, PropertyDefinitionSet definitions, PropertyDefinition property)
             {
                 this.definitions = definitions;
                 this.property = property;
