@@ -753,7 +753,7 @@ namespace AgentModel
     /// points with a preview line and turns them into a line in the given container, as
     /// CurveFactory does for a curve.
     /// </summary>
-    internal class OvalShape : App.ModelHelper.zs<Displays.GraphicsContainer>
+    internal class OvalShape : App.ModelHelper.OpenCurvePointCollector<Displays.GraphicsContainer>
     {
         public OvalShape(Displays.GraphicsContainer graphic) : base(graphic)
         {

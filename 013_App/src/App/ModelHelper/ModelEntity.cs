@@ -83,7 +83,7 @@ namespace App.ModelHelper
     /// <summary>
     /// Counterpart of ClosedCurveFactory for open curves.
     /// </summary>
-    internal class CurveFactory : zs<GraphicsContainer>
+    internal class CurveFactory : OpenCurvePointCollector<GraphicsContainer>
     {
         public CurveFactory(GraphicsContainer graphic) : base(graphic)
         {
@@ -104,7 +104,7 @@ namespace App.ModelHelper
     /// Collects clicked points for an open curve, with a preview line that follows the cursor; as
     /// for any path, two points are enough (ClosedCurveFactory's base needs three).
     /// </summary>
-    internal abstract class zs<TModel> : App.Model2.ICollectionTool where TModel : AgentPopulations.ChangeKind
+    internal abstract class OpenCurvePointCollector<TModel> : App.Model2.ICollectionTool where TModel : AgentPopulations.ChangeKind
     {
         private ILinkConnector previewGraphic;
         protected TModel Host;
@@ -112,7 +112,7 @@ namespace App.ModelHelper
         /// <summary>The points collected so far.</summary>
         protected System.Collections.Generic.List<AldaLix.Vector3> EIM = new System.Collections.Generic.List<AldaLix.Vector3>();
 
-        protected zs(TModel model)
+        protected OpenCurvePointCollector(TModel model)
         {
             Host = model;
         }
