@@ -9,7 +9,7 @@ using App.ResourceLocations;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
-using MaterialList = App.Commands.Rm;
+using MaterialList = App.Commands.ListViewState;
 using MaterialItem = App.Commands.RN;
 
 namespace App.Dashboards

@@ -13,7 +13,7 @@ using App.Commands;
 using Dorvetec.Subdermal;
 using Dorvetec;
 using App.Resources;
-using MaterialList = App.Commands.Rm;
+using MaterialList = App.Commands.ListViewState;
 
 namespace App.Dashboards;
 

@@ -25,9 +25,9 @@ namespace App.Commands{
 		private T0 selectedItem;
 		private T0 itemToSelectAfterDelete;
 		private IItemSelector<T0> listView;
-		private event Action<Rm> ViewStateRequested;
-		private event Action<Rm> ViewStateRestored;
-		private Rm pendingViewState;
+		private event Action<ListViewState> ViewStateRequested;
+		private event Action<ListViewState> ViewStateRestored;
+		private ListViewState pendingViewState;
 		public virtual IBindingList ListViewItems {
 			get {
 				this.EnsureListViewItems();
@@ -237,30 +237,30 @@ namespace App.Commands{
 			}
 			return selected;
 		}
-		public void A(Action<Rm> handler) {
+		public void A(Action<ListViewState> handler) {
 			ViewStateRequested += handler;
 		}
-		public void a(Action<Rm> handler) {
+		public void a(Action<ListViewState> handler) {
 			ViewStateRequested -= handler;
 		}
 		/// <summary>
 		/// A view state that arrived before any listener is replayed as soon as one subscribes.
 		/// </summary>
-		public void C(Action<Rm> handler) {
+		public void C(Action<ListViewState> handler) {
 			ViewStateRestored += handler;
 			if (pendingViewState != null) {
 				ApplyViewState(pendingViewState);
 			}
 		}
-		public void c(Action<Rm> handler) {
+		public void c(Action<ListViewState> handler) {
 			ViewStateRestored -= handler;
 		}
 		// The names the list controls subscribe under: asked to capture their group state, and to apply it.
-		public event Action<Rm> RefreshTreeViewRequired {
+		public event Action<ListViewState> RefreshTreeViewRequired {
 			add { this.A(value); }
 			remove { this.a(value); }
 		}
-		public event Action<Rm> SelectTreeNodeRequired {
+		public event Action<ListViewState> SelectTreeNodeRequired {
 			add { this.C(value); }
 			remove { this.c(value); }
 		}
@@ -269,13 +269,13 @@ namespace App.Commands{
 		/// disposed.
 		/// </summary>
 		internal IDisposable PreserveViewState() {
-			Rm viewState = this.CreateViewState();
+			ListViewState viewState = this.CreateViewState();
 			var scope = new UpdateLock(() => this.ApplyViewState(viewState));
 			return scope.b();
 		}
-		private Rm CreateViewState() {
+		private ListViewState CreateViewState() {
 			if (ViewStateRequested != null) {
-				Rm viewState = new Rm();
+				ListViewState viewState = new ListViewState();
 				ViewStateRequested(viewState);
 				return viewState;
 			}
@@ -284,7 +284,7 @@ namespace App.Commands{
 		/// <summary>
 		/// The state is kept as pending until some listener has consumed it.
 		/// </summary>
-		private void ApplyViewState(Rm viewState) {
+		private void ApplyViewState(ListViewState viewState) {
 			pendingViewState = viewState;
 			if (ViewStateRestored != null) {
 				ViewStateRestored(viewState);
@@ -292,7 +292,7 @@ namespace App.Commands{
 			}
 		}
 		public void WriteToXml(XmlWriter writer, XmlWriteContext context) {
-			Rm viewState = this.CreateViewState();
+			ListViewState viewState = this.CreateViewState();
 			if (viewState == null) {
 				return;
 			}
@@ -334,7 +334,7 @@ namespace App.Commands{
 			// State is applied only when the element was found and at least one valid group was
 			// read.
 			if (found && groups != null) {
-				Rm viewState = new Rm();
+				ListViewState viewState = new ListViewState();
 				viewState.A(groups.ToArray());
 				this.ApplyViewState(viewState);
 			}

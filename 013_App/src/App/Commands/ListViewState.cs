@@ -3,7 +3,7 @@ namespace App.Commands
     /// <summary>
     /// The view state of a list view: its groups, each with whether it is expanded.
     /// </summary>
-    internal sealed class Rm
+    internal sealed class ListViewState
     {
         private RN[] groups;
 
