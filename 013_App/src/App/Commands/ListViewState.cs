@@ -5,20 +5,20 @@ namespace App.Commands
     /// </summary>
     internal sealed class ListViewState
     {
-        private RN[] groups;
+        private ListViewGroupState[] groups;
 
-        public RN[] A()
+        public ListViewGroupState[] A()
         {
             return groups;
         }
 
-        public void A(RN[] value)
+        public void A(ListViewGroupState[] value)
         {
             groups = value;
         }
 
-        public RN[] GetItems() => A();
+        public ListViewGroupState[] GetItems() => A();
 
-        public void SetItems(RN[] value) => A(value);
+        public void SetItems(ListViewGroupState[] value) => A(value);
     }
 }

@@ -10,7 +10,7 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using MaterialList = App.Commands.ListViewState;
-using MaterialItem = App.Commands.RN;
+using MaterialItem = App.Commands.ListViewGroupState;
 
 namespace App.Dashboards
 {

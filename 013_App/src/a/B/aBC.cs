@@ -311,7 +311,7 @@ namespace App.Commands{
 			}
 		}
 		public bool ReadFromXml(XmlReader reader, LoadContext context, object parent) {
-			List<RN> groups = null;
+			List<ListViewGroupState> groups = null;
 			bool found = XmlHelper.A(reader, this.XmlViewStateElementName, null, viewStateReader =>
 				XmlHelper.A(reader, "Groups", null, groupsReader =>
 					XmlHelper.A(reader, "Group", groupReader => {
@@ -323,9 +323,9 @@ namespace App.Commands{
 						XmlHelper.A(groupReader, "Expanded", (bool value) => expanded = value);
 						if (!String.IsNullOrWhiteSpace(name) && expanded.HasValue) {
 							if (groups == null) {
-								groups = new List<RN>();
+								groups = new List<ListViewGroupState>();
 							}
-							RN group = new RN();
+							ListViewGroupState group = new ListViewGroupState();
 							group.A(name);
 							group.A(expanded.Value);
 							groups.Add(group);

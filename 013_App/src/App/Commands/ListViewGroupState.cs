@@ -3,7 +3,7 @@ namespace App.Commands
     /// <summary>
     /// One group of a list view, by name, and whether it is expanded.
     /// </summary>
-    internal sealed class RN
+    internal sealed class ListViewGroupState
     {
         private string name;
 
