@@ -12,13 +12,13 @@ namespace AgentPopulations
     internal class PlacementContext
     {
         private readonly DisplayUpdateHandler handler;
-        private readonly Stack<App.Drawing.aHH> activeItems;
+        private readonly Stack<App.Drawing.QueueShape> activeItems;
         private readonly App.Facility.ObjectRunSpace runSpace;
 
         public PlacementContext(DisplayUpdateHandler handler)
         {
             this.handler = handler;
-            activeItems = new Stack<App.Drawing.aHH>();
+            activeItems = new Stack<App.Drawing.QueueShape>();
             runSpace = null;
         }
 
@@ -55,7 +55,7 @@ namespace AgentPopulations
 
         public void Place(AgentModel.Agent2 agent, Engine.Location2 location, Vector3 offset, Quaternion orientation, Engine.Location2[] points, IDisplayTransform group) => RaiseUpdate(agent, location, offset, orientation, points, group);
 
-        public bool IsActive(App.Drawing.aHH item)
+        public bool IsActive(App.Drawing.QueueShape item)
         {
             return activeItems.Contains(item);
         }
@@ -64,7 +64,7 @@ namespace AgentPopulations
         /// Dispose each scope exactly once, in reverse order of entry. Dispose pops whatever is on
         /// top, not necessarily this item.
         /// </summary>
-        public IDisposable Enter(App.Drawing.aHH item)
+        public IDisposable Enter(App.Drawing.QueueShape item)
         {
             return new StackScope(activeItems, item);
         }
@@ -76,9 +76,9 @@ namespace AgentPopulations
 
         private class StackScope : IDisposable
         {
-            private readonly Stack<App.Drawing.aHH> stack;
+            private readonly Stack<App.Drawing.QueueShape> stack;
 
-            public StackScope(Stack<App.Drawing.aHH> stack, App.Drawing.aHH item)
+            public StackScope(Stack<App.Drawing.QueueShape> stack, App.Drawing.QueueShape item)
             {
                 this.stack = stack;
                 this.stack.Push(item);

@@ -1006,23 +1006,23 @@ namespace Commands
 
 		private sealed class AHHHandlerClosure
 		{
-			public Action<aHH> Handler;
+			public Action<QueueShape> Handler;
 
 			internal void Invoke(IPositionedObject oa)
 			{
-				Handler(oa as aHH);
+				Handler(oa as QueueShape);
 			}
 		}
 
 		private sealed class QueueAlignmentClosure
 		{
 			public ProjectController Owner;
-			public aHH.AlignmentType Value;
+			public QueueShape.AlignmentType Value;
 
-			internal void Apply(aHH oa)
+			internal void Apply(QueueShape oa)
 			{
-				// The alignment enum is nested in aHH and is shared with the queue-set edit below.
-				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, aHH>(oa, "queue alignment", oa.CB(), Value, DelegateCache.Instance.SetAlignment);
+				// The alignment enum is nested in QueueShape and is shared with the queue-set edit below.
+				Owner.GetProjectContext().HUX.ChangeValue<QueueShape.AlignmentType, QueueShape>(oa, "queue alignment", oa.CB(), Value, DelegateCache.Instance.SetAlignment);
 			}
 		}
 
@@ -1031,9 +1031,9 @@ namespace Commands
 		/// </summary>
 		private sealed class AHHListClosure
 		{
-			public List<aHH> Items;
+			public List<QueueShape> Items;
 
-			internal void Add(aHH oa)
+			internal void Add(QueueShape oa)
 			{
 				Items.Add(oa);
 			}
@@ -1044,9 +1044,9 @@ namespace Commands
 			public ProjectController Owner;
 			public bool Value;
 
-			internal void Apply(aHH oa)
+			internal void Apply(QueueShape oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "no shift", oa.Cb(), Value, DelegateCache.Instance.SetAlignmentFlag);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueShape>(oa, "no shift", oa.Cb(), Value, DelegateCache.Instance.SetAlignmentFlag);
 			}
 		}
 
@@ -1055,9 +1055,9 @@ namespace Commands
 			public ProjectController Owner;
 			public bool Value;
 
-			internal void Apply(aHH oa)
+			internal void Apply(QueueShape oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "match animation speed of attached object", oa.CC(), Value, DelegateCache.Instance.SetAlignmentLocked);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueShape>(oa, "match animation speed of attached object", oa.CC(), Value, DelegateCache.Instance.SetAlignmentLocked);
 			}
 		}
 
@@ -1074,13 +1074,13 @@ namespace Commands
 		private sealed class QueueSetAlignmentClosure
 		{
 			public ProjectController Owner;
-			public aHH.AlignmentType Value;
+			public QueueShape.AlignmentType Value;
 
 			internal void Apply(ajy oa)
 			{
-				// Uses aHH.AlignmentType, so queue sets and queues share the same alignment
+				// Uses QueueShape.AlignmentType, so queue sets and queues share the same alignment
 				// values.
-				Owner.GetProjectContext().HUX.ChangeValue<aHH.AlignmentType, ajy>(oa, "queue set alignment", oa.CQ(), Value, DelegateCache.Instance.SetLabelAlignment);
+				Owner.GetProjectContext().HUX.ChangeValue<QueueShape.AlignmentType, ajy>(oa, "queue set alignment", oa.CQ(), Value, DelegateCache.Instance.SetLabelAlignment);
 			}
 		}
 
@@ -1232,11 +1232,11 @@ namespace Commands
 			public ProjectController Owner;
 			public bool Value;
 
-			internal void Apply(aHH oa)
+			internal void Apply(QueueShape oa)
 			{
 				// This flag is separate from the general externally visible flag above and is
 				// recorded as its own edit.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, aHH>(oa, "queue line externally visible", oa.Ci(), Value, DelegateCache.Instance.SetAlignmentHidden);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueShape>(oa, "queue line externally visible", oa.Ci(), Value, DelegateCache.Instance.SetAlignmentHidden);
 			}
 		}
 

@@ -766,57 +766,57 @@ namespace Commands
 	
 			internal bool IsAlignmentItem(IPositionedObject item)
 			{
-				return item is aHH;
+				return item is QueueShape;
 			}
 	
-			internal void SetAlignment(aHH alignment, aHH.AlignmentType value)
+			internal void SetAlignment(QueueShape alignment, QueueShape.AlignmentType value)
 			{
 				alignment.A(value);
 			}
 	
-			internal aHH.AlignmentType GetAlignment(aHH alignment)
+			internal QueueShape.AlignmentType GetAlignment(QueueShape alignment)
 			{
 				return alignment.CB();
 			}
 	
-			internal bool IsAlignmentFlag(aHH alignment)
+			internal bool IsAlignmentFlag(QueueShape alignment)
 			{
 				return alignment.Cb();
 			}
 	
-			internal void SetAlignmentFlag(aHH alignment, bool value)
+			internal void SetAlignmentFlag(QueueShape alignment, bool value)
 			{
 				alignment.f(value);
 			}
 	
-			internal bool IsInlineAlignment(aHH alignment)
+			internal bool IsInlineAlignment(QueueShape alignment)
 			{
 				// Counts both attached-to-parent and inline alignments as inline; any other
 				// alignment type gives false.
-				return alignment.CB() == aHH.AlignmentType.AttachedToParent || alignment.CB() == aHH.AlignmentType.Inline;
+				return alignment.CB() == QueueShape.AlignmentType.AttachedToParent || alignment.CB() == QueueShape.AlignmentType.Inline;
 			}
 	
-			internal bool IsAlignmentEnabled(aHH alignment)
+			internal bool IsAlignmentEnabled(QueueShape alignment)
 			{
 				return alignment.Cb();
 			}
 	
-			internal bool IsAlignmentLocked(aHH alignment)
+			internal bool IsAlignmentLocked(QueueShape alignment)
 			{
 				return alignment.CC();
 			}
 	
-			internal void SetAlignmentLocked(aHH alignment, bool value)
+			internal void SetAlignmentLocked(QueueShape alignment, bool value)
 			{
 				alignment.G(value);
 			}
 	
-			internal bool IsAttachedToKR(aHH alignment)
+			internal bool IsAttachedToKR(QueueShape alignment)
 			{
 				return alignment.AttachedObject is AgentInstance;
 			}
 	
-			internal bool IsAlignmentVisible(aHH alignment)
+			internal bool IsAlignmentVisible(QueueShape alignment)
 			{
 				return alignment.CC();
 			}
@@ -826,12 +826,12 @@ namespace Commands
 				return item is ajy;
 			}
 	
-			internal void SetLabelAlignment(ajy label, aHH.AlignmentType value)
+			internal void SetLabelAlignment(ajy label, QueueShape.AlignmentType value)
 			{
 				label.A(value);
 			}
 	
-			internal aHH.AlignmentType GetLabelAlignment(ajy label)
+			internal QueueShape.AlignmentType GetLabelAlignment(ajy label)
 			{
 				return label.CQ();
 			}
@@ -850,7 +850,7 @@ namespace Commands
 			{
 				// Uses the same two alignment types as IsInlineAlignment, read through the label's
 				// own getter.
-				return label.CQ() == aHH.AlignmentType.AttachedToParent || label.CQ() == aHH.AlignmentType.Inline;
+				return label.CQ() == QueueShape.AlignmentType.AttachedToParent || label.CQ() == QueueShape.AlignmentType.Inline;
 			}
 	
 			internal bool IsLabelHighlighted(ajy label)
@@ -1010,20 +1010,20 @@ namespace Commands
 	
 			internal bool IsAlignmentControlItem(IPositionedObject item)
 			{
-				return item is aHH;
+				return item is QueueShape;
 			}
 	
-			internal bool IsAlignmentScaled(aHH alignment)
+			internal bool IsAlignmentScaled(QueueShape alignment)
 			{
 				return alignment.Ci();
 			}
 	
-			internal bool IsAlignmentResizable(aHH alignment)
+			internal bool IsAlignmentResizable(QueueShape alignment)
 			{
 				return alignment.Ci();
 			}
 	
-			internal void SetAlignmentHidden(aHH alignment, bool value)
+			internal void SetAlignmentHidden(QueueShape alignment, bool value)
 			{
 				alignment.H(value);
 			}

@@ -9,7 +9,7 @@ namespace Commands
     using AgentPopulations;
     using App.Commands;
     using App.Drawing;
-    using QueueShape = App.Drawing.aHH;
+    using QueueShape = App.Drawing.QueueShape;
     using App.Gauges;
     using App.ListViews;
     using App.Memory;

@@ -68,7 +68,7 @@ namespace Displays
 			// element is returned.
 			if (this.points.Count >= 2)
 			{
-				aHH Element;
+				QueueShape Element;
 				// With no relationship type a plain path is built on the host; otherwise a named
 				// queue is created on the view. Owner must be the matching type for the cast.
 				if (this.relationshipType == null)

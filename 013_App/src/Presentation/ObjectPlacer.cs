@@ -1,5 +1,5 @@
 using App.Properties;
-using static App.Drawing.aHH;
+using static App.Drawing.QueueShape;
 using App.Facility;
 using App.Tokens;
 using AgentModel;

@@ -580,9 +580,9 @@ namespace App.Drawing
 		/// Adds the queue drawn along the given nodes, as the other Create methods add their
 		/// objects.
 		/// </summary>
-		public virtual aHH CreateQueue(List<Vector3> nodes, bool notify)
+		public virtual QueueShape CreateQueue(List<Vector3> nodes, bool notify)
 		{
-			return A(new aHH(nodes, this), notify);
+			return A(new QueueShape(nodes, this), notify);
 		}
 
 		public void Dispose()

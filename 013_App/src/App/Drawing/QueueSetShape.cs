@@ -9,7 +9,7 @@ namespace App.Drawing
 		/// <summary>
 		/// How the waiting objects are placed on the set's queues.
 		/// </summary>
-		public aHH.AlignmentType Alignment { get; set; }
+		public QueueShape.AlignmentType Alignment { get; set; }
 
 		/// <summary>
 		/// True when the waiting objects keep their places as others leave.

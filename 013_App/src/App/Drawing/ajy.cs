@@ -6,18 +6,18 @@ namespace App.Drawing
 	/// </summary>
 	internal class ajy
 	{
-		private aHH.AlignmentType alignment;
+		private QueueShape.AlignmentType alignment;
 		private bool noShift;
 
 		/// <summary>
 		/// The alignment of the objects in the queue set.
 		/// </summary>
-		public aHH.AlignmentType CQ()
+		public QueueShape.AlignmentType CQ()
 		{
 			return alignment;
 		}
 
-		public void A(aHH.AlignmentType value)
+		public void A(QueueShape.AlignmentType value)
 		{
 			alignment = value;
 		}

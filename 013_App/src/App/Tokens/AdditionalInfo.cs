@@ -13,8 +13,8 @@ namespace App.Tokens {
 
         public AdditionalInfo(FacilityModel facility, ISelectionHandler selectionHandler) : base(facility, selectionHandler) { }
 
-        public override aHH CreateQueue(List<Vector3> points, bool register) {
-            return A(new aHH(points, (ObjectHost)this), register);
+        public override QueueShape CreateQueue(List<Vector3> points, bool register) {
+            return A(new QueueShape(points, (ObjectHost)this), register);
         }
 
         public ObjectRunSpace ObjectRunSpace {

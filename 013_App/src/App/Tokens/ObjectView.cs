@@ -57,17 +57,17 @@ namespace App.Tokens
 		/// <param name="nodes"></param>
 		/// <param name="isFirstInSeries"></param>
 		/// <returns></returns>
-		public override aHH CreateQueue(List<AldaLix.Vector3> nodes, bool isFirstInSeries)
+		public override QueueShape CreateQueue(List<AldaLix.Vector3> nodes, bool isFirstInSeries)
 		{
-			var queue = new aHH(nodes, (ObjectHost)this) { };
-			return this.AddObject<aHH>(queue, isFirstInSeries);
+			var queue = new QueueShape(nodes, (ObjectHost)this) { };
+			return this.AddObject<QueueShape>(queue, isFirstInSeries);
 		}
 
-		public aHH CreateNamedQueue(List<AldaLix.Vector3> nodes, ChartSettings element, string Name)
+		public QueueShape CreateNamedQueue(List<AldaLix.Vector3> nodes, ChartSettings element, string Name)
 		{
-			var queue = new aHH(nodes, (ObjectHost)this, Name);
+			var queue = new QueueShape(nodes, (ObjectHost)this, Name);
 			queue.AttachedObject = element.GetObject();
-			return this.AddObject<aHH>(queue);
+			return this.AddObject<QueueShape>(queue);
 		}
 
 		public StatusLabel CreateLocatorObject(AldaLix.Vector3 fromPosition, AldaLix.Vector3 toPosition, ChartSettings element)

@@ -11,18 +11,18 @@ namespace App.Drawing
 	/// A queue drawn in the facility view: the line along which the objects waiting in a queue are
 	/// placed, with how they are aligned on it and the options the property panel and menus edit.
 	/// </summary>
-	internal class aHH : GraphicDefinitionBase
+	internal class QueueShape : GraphicDefinitionBase
 	{
 		public const string QueueElementName = "Queue";
 
-		public aHH(List<Vector3> nodes, ObjectHost host) : this(nodes, host, null)
+		public QueueShape(List<Vector3> nodes, ObjectHost host) : this(nodes, host, null)
 		{
 		}
 
 		/// <summary>
 		/// A queue named as the view's named queues are: the name they are created under.
 		/// </summary>
-		public aHH(List<Vector3> nodes, ObjectHost host, string name) : base(nodes, host)
+		public QueueShape(List<Vector3> nodes, ObjectHost host, string name) : base(nodes, host)
 		{
 			Name = name;
 		}
@@ -48,7 +48,7 @@ namespace App.Drawing
 		/// </summary>
 		private class QueueDisplay : GraphicDisplayInstanceBase<ILinkPolyline>
 		{
-			public QueueDisplay(aHH model, IModelScene scene, ChangeKind changeContext, Vector3 offset) : base(model, scene, changeContext, offset)
+			public QueueDisplay(QueueShape model, IModelScene scene, ChangeKind changeContext, Vector3 offset) : base(model, scene, changeContext, offset)
 			{
 			}
 
