@@ -1063,11 +1063,11 @@ namespace Commands
 
 		private sealed class AjyHandlerClosure
 		{
-			public Action<ajy> Handler;
+			public Action<QueueSetLabel> Handler;
 
 			internal void Invoke(IPositionedObject oa)
 			{
-				Handler(oa as ajy);
+				Handler(oa as QueueSetLabel);
 			}
 		}
 
@@ -1076,19 +1076,19 @@ namespace Commands
 			public ProjectController Owner;
 			public QueueShape.AlignmentType Value;
 
-			internal void Apply(ajy oa)
+			internal void Apply(QueueSetLabel oa)
 			{
 				// Uses QueueShape.AlignmentType, so queue sets and queues share the same alignment
 				// values.
-				Owner.GetProjectContext().HUX.ChangeValue<QueueShape.AlignmentType, ajy>(oa, "queue set alignment", oa.CQ(), Value, DelegateCache.Instance.SetLabelAlignment);
+				Owner.GetProjectContext().HUX.ChangeValue<QueueShape.AlignmentType, QueueSetLabel>(oa, "queue set alignment", oa.CQ(), Value, DelegateCache.Instance.SetLabelAlignment);
 			}
 		}
 
 		private sealed class AjyListClosure
 		{
-			public List<ajy> Items;
+			public List<QueueSetLabel> Items;
 
-			internal void Add(ajy oa)
+			internal void Add(QueueSetLabel oa)
 			{
 				Items.Add(oa);
 			}
@@ -1099,9 +1099,9 @@ namespace Commands
 			public ProjectController Owner;
 			public bool Value;
 
-			internal void Apply(ajy oa)
+			internal void Apply(QueueSetLabel oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, ajy>(oa, "no shift", oa.Cq(), Value, DelegateCache.Instance.SetLabelWrapped);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueSetLabel>(oa, "no shift", oa.Cq(), Value, DelegateCache.Instance.SetLabelWrapped);
 			}
 		}
 

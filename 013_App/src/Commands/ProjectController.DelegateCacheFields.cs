@@ -333,12 +333,12 @@ namespace Commands
             public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.QueueShape> AlignmentScaledGetter;
             public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.QueueShape> AlignmentResizableGetter;
             public static System.Predicate<AgentPopulations.IPositionedObject> LabelAlignmentItemPredicate;
-            public static UndoManager.ValueSetter<App.Drawing.QueueShape.AlignmentType, App.Drawing.ajy> LabelAlignmentSetter;
-            public static App.Memory.CommonValueFinder.ValueSelector<App.Drawing.QueueShape.AlignmentType, App.Drawing.ajy> LabelAlignmentGetter;
-            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.ajy> LabelInlineGetter;
-            public static UndoManager.ValueSetter<bool, App.Drawing.ajy> LabelWrappedSetter;
-            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.ajy> LabelWrappedGetter;
-            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.ajy> LabelHighlightedGetter;
+            public static UndoManager.ValueSetter<App.Drawing.QueueShape.AlignmentType, App.Drawing.QueueSetLabel> LabelAlignmentSetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<App.Drawing.QueueShape.AlignmentType, App.Drawing.QueueSetLabel> LabelAlignmentGetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.QueueSetLabel> LabelInlineGetter;
+            public static UndoManager.ValueSetter<bool, App.Drawing.QueueSetLabel> LabelWrappedSetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.QueueSetLabel> LabelWrappedGetter;
+            public static App.Memory.CommonValueFinder.ValueSelector<bool, App.Drawing.QueueSetLabel> LabelHighlightedGetter;
             public static System.Predicate<AgentPopulations.IPositionedObject> HeightItemPredicate;
             public static System.Predicate<AgentPopulations.IPositionedObject> LineItemPredicate;
             public static App.Memory.CommonValueFinder.ValueSelector<double, AgentPopulations.IHeightful> ShapeHeightGetter;

@@ -823,37 +823,37 @@ namespace Commands
 	
 			internal bool IsLabelAlignmentItem(IPositionedObject item)
 			{
-				return item is ajy;
+				return item is QueueSetLabel;
 			}
 	
-			internal void SetLabelAlignment(ajy label, QueueShape.AlignmentType value)
+			internal void SetLabelAlignment(QueueSetLabel label, QueueShape.AlignmentType value)
 			{
 				label.A(value);
 			}
 	
-			internal QueueShape.AlignmentType GetLabelAlignment(ajy label)
+			internal QueueShape.AlignmentType GetLabelAlignment(QueueSetLabel label)
 			{
 				return label.CQ();
 			}
 	
-			internal bool IsLabelWrapped(ajy label)
+			internal bool IsLabelWrapped(QueueSetLabel label)
 			{
 				return label.Cq();
 			}
 	
-			internal void SetLabelWrapped(ajy label, bool value)
+			internal void SetLabelWrapped(QueueSetLabel label, bool value)
 			{
 				label.f(value);
 			}
 	
-			internal bool IsLabelInline(ajy label)
+			internal bool IsLabelInline(QueueSetLabel label)
 			{
 				// Uses the same two alignment types as IsInlineAlignment, read through the label's
 				// own getter.
 				return label.CQ() == QueueShape.AlignmentType.AttachedToParent || label.CQ() == QueueShape.AlignmentType.Inline;
 			}
 	
-			internal bool IsLabelHighlighted(ajy label)
+			internal bool IsLabelHighlighted(QueueSetLabel label)
 			{
 				return label.Cq();
 			}

@@ -4,7 +4,7 @@ namespace App.Drawing
 	/// A queue set's label in the facility view: the alignment its queues use, shared with the
 	/// queue's own alignment type, and its "no shift" option.
 	/// </summary>
-	internal class ajy
+	internal class QueueSetLabel
 	{
 		private QueueShape.AlignmentType alignment;
 		private bool noShift;
