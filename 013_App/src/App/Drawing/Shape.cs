@@ -327,7 +327,7 @@ namespace App.Drawing
 			if (this.handleSet == null)
 			{
 				// Created lazily on first use and reused afterwards.
-				this.handleSet = new HandleSet(this, HandleSet.knz.EJx, HandleSet.koa.EJy);
+				this.handleSet = new HandleSet(this, HandleSet.RectangleKind.EJx, HandleSet.koa.EJy);
 			}
 			return this.handleSet;
 		}
@@ -719,7 +719,7 @@ namespace App.Drawing
 	internal sealed class HandleSet
 	{
 		/// <summary>The kind of rectangle the handles are made for: a shape (EJx) or a graphic (EJY).</summary>
-		internal enum knz
+		internal enum RectangleKind
 		{
 			EJx,
 			EJY,
@@ -740,13 +740,13 @@ namespace App.Drawing
 
 		private readonly IRectangleEditor owner;
 
-		private readonly knz kind;
+		private readonly RectangleKind kind;
 
 		private readonly koa placement;
 
 		private List<ILinkNode> handles;
 
-		public HandleSet(IRectangleEditor owner, knz kind, koa placement)
+		public HandleSet(IRectangleEditor owner, RectangleKind kind, koa placement)
 		{
 			this.owner = owner;
 			this.kind = kind;
