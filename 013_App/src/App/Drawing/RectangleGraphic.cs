@@ -599,7 +599,7 @@ namespace App.Drawing
             {
                 if (handles == null)
                 {
-                    handles = new HandleSet(this, HandleSet.RectangleKind.EJY, HandleSet.koa.EJy);
+                    handles = new HandleSet(this, HandleSet.RectangleKind.EJY, HandleSet.HandlePlacement.EJy);
                 }
                 return handles;
             }

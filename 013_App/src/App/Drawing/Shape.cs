@@ -327,7 +327,7 @@ namespace App.Drawing
 			if (this.handleSet == null)
 			{
 				// Created lazily on first use and reused afterwards.
-				this.handleSet = new HandleSet(this, HandleSet.RectangleKind.EJx, HandleSet.koa.EJy);
+				this.handleSet = new HandleSet(this, HandleSet.RectangleKind.EJx, HandleSet.HandlePlacement.EJy);
 			}
 			return this.handleSet;
 		}
@@ -726,7 +726,7 @@ namespace App.Drawing
 		}
 
 		/// <summary>Where the handles stand: on the rectangle's footprint.</summary>
-		internal enum koa
+		internal enum HandlePlacement
 		{
 			EJy,
 		}
@@ -742,11 +742,11 @@ namespace App.Drawing
 
 		private readonly RectangleKind kind;
 
-		private readonly koa placement;
+		private readonly HandlePlacement placement;
 
 		private List<ILinkNode> handles;
 
-		public HandleSet(IRectangleEditor owner, RectangleKind kind, koa placement)
+		public HandleSet(IRectangleEditor owner, RectangleKind kind, HandlePlacement placement)
 		{
 			this.owner = owner;
 			this.kind = kind;
