@@ -53,9 +53,9 @@ namespace App.FunctionBases
         /// With awaitLoad false the call blocks until loading finishes and the returned task is
         /// already complete; with true the load is awaited asynchronously.
         /// </summary>
-        public async Task<jF> LoadLibraryAsync(IResourceFile source, IContainerFactoryResolver loadOptions, bool awaitLoad = true, bool suppressUserUpdateNotification = false)
+        public async Task<LibraryAddResult> LoadLibraryAsync(IResourceFile source, IContainerFactoryResolver loadOptions, bool awaitLoad = true, bool suppressUserUpdateNotification = false)
         {
-            Task<jF> task = AddLibraryAsync(source, loadOptions, awaitLoad, suppressUserUpdateNotification);
+            Task<LibraryAddResult> task = AddLibraryAsync(source, loadOptions, awaitLoad, suppressUserUpdateNotification);
             if (!awaitLoad)
             {
                 // The task has already waited on the load synchronously inside AddLibraryAsync, so
@@ -65,7 +65,7 @@ namespace App.FunctionBases
             return await task;
         }
 
-        private async Task<jF> AddLibraryAsync(IResourceFile source, IContainerFactoryResolver loadOptions, bool awaitLoad, bool suppressUserUpdateNotification)
+        private async Task<LibraryAddResult> AddLibraryAsync(IResourceFile source, IContainerFactoryResolver loadOptions, bool awaitLoad, bool suppressUserUpdateNotification)
         {
             LoadableLibrary library = new LoadableLibrary(source, loadOptions, this, dataSource.ay());
             if (!awaitLoad)
@@ -102,14 +102,14 @@ namespace App.FunctionBases
                     {
                         libraryAdded(library);
                     }
-                    return new jF(library);
+                    return new LibraryAddResult(library);
                 }
                 (source as IDisposable)?.Dispose();
                 // On a duplicate, the source has been disposed but its Name is still read to build
                 // the message naming both libraries.
-                return new jF(string.Format(ResourceStrings.pc(), source.Name, existing.Name));
+                return new LibraryAddResult(string.Format(ResourceStrings.pc(), source.Name, existing.Name));
             }
-            return new jF((ILibrary2)null);
+            return new LibraryAddResult((ILibrary2)null);
         }
 
         public void RemoveLibrary(ILibrary2 library)

@@ -6,18 +6,18 @@ namespace App.FunctionBases
     /// The outcome of adding a library to the library manager: the library added (CHB), or null
     /// with a message telling why it was refused (another library of the same project is loaded).
     /// </summary>
-    internal class jF
+    internal class LibraryAddResult
     {
         public readonly ILibrary2 CHB;
 
         private readonly string message;
 
-        public jF(ILibrary2 library)
+        public LibraryAddResult(ILibrary2 library)
         {
             this.CHB = library;
         }
 
-        public jF(string message)
+        public LibraryAddResult(string message)
         {
             this.message = message;
         }
