@@ -847,13 +847,13 @@ namespace App.FunctionBases
         public override System.Threading.Tasks.Task LoadTask => loadTask;
 
         /// <summary>The project's models, once the project has been read.</summary>
-        protected override IEnumerable<jf> GetObjectInfos()
+        protected override IEnumerable<LibraryObjectInfo> GetObjectInfos()
         {
             if (!IsFullyLoaded)
-                return Enumerable.Empty<jf>();
+                return Enumerable.Empty<LibraryObjectInfo>();
             return project.DXe.Select(delegate (ExperimentRunner runner)
             {
-                jf info = new jf();
+                LibraryObjectInfo info = new LibraryObjectInfo();
                 info.A(runner.Name);
                 info.a(runner.Description);
                 info.A(runner.Icon);

@@ -67,11 +67,11 @@ namespace App.Elements
             }
         }
 
-        protected override IEnumerable<jf> GetObjectInfos()
+        protected override IEnumerable<LibraryObjectInfo> GetObjectInfos()
         {
             return dataSource.DXe.Select(delegate (ExperimentRunner runner)
             {
-                jf jfVar = new jf();
+                LibraryObjectInfo jfVar = new LibraryObjectInfo();
                 jfVar.A(runner.Name);
                 jfVar.a(runner.aY().Description());
                 jfVar.A(runner.Icon);

@@ -12,11 +12,11 @@ namespace App.FunctionBases
     /// </summary>
     internal class ExternalObjectAdapter : IExternalObject
     {
-        private readonly jf objectInfo;
+        private readonly LibraryObjectInfo objectInfo;
         private readonly LibraryBase library;
         private FacilityModel objectDefinition;
 
-        public ExternalObjectAdapter(jf objectInfo, LibraryBase library)
+        public ExternalObjectAdapter(LibraryObjectInfo objectInfo, LibraryBase library)
         {
             this.objectInfo = objectInfo;
             this.library = library;

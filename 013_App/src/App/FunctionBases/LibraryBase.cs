@@ -60,7 +60,7 @@ namespace App.FunctionBases
             }
         }
 
-        protected abstract IEnumerable<jf> GetObjectInfos();
+        protected abstract IEnumerable<LibraryObjectInfo> GetObjectInfos();
 
         protected internal abstract FacilityModel ResolveToObject(Guid id);
 

@@ -9,7 +9,7 @@ namespace App.FunctionBases
     /// name, description, icon (as an image and as the bytes it was read from), the definition's
     /// unique ID, its update count and its visibility in the library.
     /// </summary>
-    internal class jf
+    internal class LibraryObjectInfo
     {
         private string name;
         private string description;
