@@ -14,7 +14,7 @@ namespace App.FunctionBases
         {
             connectors = new IFileConnector[]
             {
-                new Xq(),
+                new FolderFileStore(),
                 new AzureBlobFileStore(),
                 new ItemIdentifiers()
             };
@@ -59,7 +59,7 @@ namespace App.FunctionBases
     /// File-store connector for a folder of the file system (a local folder or a network share):
     /// the locations and paths of the store are folders and files under its root folder.
     /// </summary>
-    internal class Xq : IFileConnector
+    internal class FolderFileStore : IFileConnector
     {
         public string Name => "FolderFileStore";
 
