@@ -30,7 +30,7 @@ using TransformScopes;
 using ValueProviders;
 using Properties;
 using ElementCostCenterList = global::Engine.Ey;
-using ElementFactoryList = global::App.Collections.iP;
+using ElementFactoryList = global::App.Collections.NeuralNetworkModelList;
 using ConnectorList = global::ValueProviders.xs;
 
 namespace App.Facility;

@@ -64,7 +64,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private readonly App.Elements.ExportableLogBase PeriodicStateStatisticLog;
     private readonly App.Elements.ExportableLogBase PeriodicTallyStatisticLog;
     private global::Engine.Ey ElementCostCenterSet;
-    private App.Collections.iP ElementFactory;
+    private App.Collections.NeuralNetworkModelList ElementFactory;
     private global::ValueProviders.xs ConnectorSet;
     private App.Definitions.TableCollection Tables;
     private global::Parsing.eq ProcessCollection;

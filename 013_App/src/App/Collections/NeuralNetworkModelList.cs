@@ -17,10 +17,10 @@ namespace App.Collections
 	/// Represents the neural network models of a model, in order.
 	/// </summary>
 	//====================================================================================================
-	internal class iP : BindingList<NeuralNetworkModel>, INeuralNetworkModels
+	internal class NeuralNetworkModelList : BindingList<NeuralNetworkModel>, INeuralNetworkModels
 	{
 		//================================================================================================
-		internal iP(FacilityModel module)
+		internal NeuralNetworkModelList(FacilityModel module)
 		{
 			// The owning model; every insert, remove, clear and replace is forwarded to it so its
 			// names and listeners stay in step with this list's indexes.
