@@ -1127,11 +1127,11 @@ namespace App.Experimentation
 					var myEx = (Experiment2)definition;
 					// The first answer is cached in promptDecisionCache, so a multi-cell edit
 					// prompts only once and reuses the decision for the remaining cells.
-					if (((promptDecisionCache as App.ResourceLocations.UN) != null && ((App.ResourceLocations.UN)promptDecisionCache).csb != null) ? ((App.ResourceLocations.UN)promptDecisionCache).csb.Value : myEx.NotifyStateChanged(this))
+					if (((promptDecisionCache as App.ResourceLocations.PromptAnswer) != null && ((App.ResourceLocations.PromptAnswer)promptDecisionCache).csb != null) ? ((App.ResourceLocations.PromptAnswer)promptDecisionCache).csb.Value : myEx.NotifyStateChanged(this))
 					{
 						if (promptDecisionCache == null)
 						{
-							promptDecisionCache = new App.ResourceLocations.UN(true);
+							promptDecisionCache = new App.ResourceLocations.PromptAnswer(true);
 						}
 						myEx.ClearExperiments((IEnumerable<ExperimentScenario>)new App.Interop.SingleItemList<ExperimentScenario>(this));
 					}
@@ -1139,7 +1139,7 @@ namespace App.Experimentation
 					{
 						if (promptDecisionCache == null)
 						{
-							promptDecisionCache = new App.ResourceLocations.UN(false);
+							promptDecisionCache = new App.ResourceLocations.PromptAnswer(false);
 						}
 						return false;
 					}
