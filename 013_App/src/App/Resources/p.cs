@@ -147,7 +147,7 @@ namespace App.Resources
 
     class Context
     {
-        public y Input;
+        public ContextInput Input;
         public Item Root;
         public Pair Pair;
         public Callbacks.UintCallback UintHandler;
@@ -214,7 +214,7 @@ namespace App.Resources
     /// <summary>
     /// The input a Context is given; like the other classes here it holds data only.
     /// </summary>
-    class y
+    class ContextInput
     {
     }
 }
