@@ -734,7 +734,7 @@ namespace App.Bindings
         {
             using (BeginResolve(tokenRunSpace, null))
             {
-                return ((object)element as global::a.d.adT).A(tokenRunSpace, objectRunSpace, execIndex);
+                return ((object)element as global::a.d.IntegerListProperty).A(tokenRunSpace, objectRunSpace, execIndex);
             }
         }
 

@@ -8,9 +8,9 @@ using AutoCompleteProviders;
 
 namespace a.d
 {
-    internal class adT : PropertyInstance
+    internal class IntegerListProperty : PropertyInstance
     {
-        public adT(TaskListDefinition definition, TableRow row) : base(definition, row)
+        public IntegerListProperty(TaskListDefinition definition, TableRow row) : base(definition, row)
         {
         }
 
