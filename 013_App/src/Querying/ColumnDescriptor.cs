@@ -163,7 +163,7 @@ namespace Querying
 		public override void SetValue(object aa, object ab) { }
 		public override bool ShouldSerializeValue(object aa) => false;
 
-		private static readonly Resources.tD IntegerConverter = new Resources.tD();
+		private static readonly Resources.BlankAsZeroInt32Converter IntegerConverter = new Resources.BlankAsZeroInt32Converter();
 
 		private System.ComponentModel.TypeConverter GetConverter() => this.converter;
 		private bool MatchesName(BrideLin.DTO.TableRowDataPropertyValueDTO aa) => aa.Name == this.Name;

@@ -51,7 +51,7 @@ namespace App.Properties
         {
             return new NumericProperty(this, parentObjectInstance);
         }
-        private static readonly global::Resources.tD IntegerConverter = new global::Resources.tD();
+        private static readonly global::Resources.BlankAsZeroInt32Converter IntegerConverter = new global::Resources.BlankAsZeroInt32Converter();
         private static readonly BlankAsZeroDoubleConverter RealConverter = new BlankAsZeroDoubleConverter();
 
         public override string GetGridObjectClassName()

@@ -7,7 +7,7 @@ namespace Resources
     /// Converts blank or whitespace text to 0, as the real-number columns do; other values use the
     /// standard integer parsing.
     /// </summary>
-    internal class tD : Int32Converter
+    internal class BlankAsZeroInt32Converter : Int32Converter
     {
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
