@@ -50,7 +50,7 @@ namespace App.Experimentation
 
 		private System.EventHandler contentChanged;
 
-		private readonly global::Resources.tJ refreshThrottle;
+		private readonly global::Resources.ActionThrottle refreshThrottle;
 
 
 		private readonly System.ComponentModel.BindingList<AddInRegistry.ExperimentResponse> responses = new System.ComponentModel.BindingList<AddInRegistry.ExperimentResponse>();
@@ -328,7 +328,7 @@ namespace App.Experimentation
 			Model2 = runner;
 			// Collapses bursts of refresh requests: RefreshBindings runs at most once per
 			// half-second window rather than once per change.
-			refreshThrottle = new global::Resources.tJ(new System.Action(RefreshBindings), System.TimeSpan.FromSeconds(0.5d));
+			refreshThrottle = new global::Resources.ActionThrottle(new System.Action(RefreshBindings), System.TimeSpan.FromSeconds(0.5d));
 			// Prefers the synchronization context stored in the model and falls back to the
 			// constructing thread's context, which may be null when this is created off the UI
 			// thread.

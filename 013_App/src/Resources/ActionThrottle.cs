@@ -9,7 +9,7 @@ namespace Resources
     /// posted back to the synchronization context the request came from. While the throttle is
     /// held (A), requests only mark the action as wanted; the last release runs it then.
     /// </summary>
-    internal sealed class tJ
+    internal sealed class ActionThrottle
     {
         private readonly Action action;
         private readonly TimeSpan interval;
@@ -20,7 +20,7 @@ namespace Resources
         private bool pending;
         private int holders;
 
-        public tJ(Action action, TimeSpan interval)
+        public ActionThrottle(Action action, TimeSpan interval)
         {
             this.action = action;
             this.interval = interval;
@@ -95,16 +95,16 @@ namespace Resources
 
         private sealed class Hold : IDisposable
         {
-            private tJ owner;
+            private ActionThrottle owner;
 
-            public Hold(tJ owner)
+            public Hold(ActionThrottle owner)
             {
                 this.owner = owner;
             }
 
             public void Dispose()
             {
-                tJ held = this.owner;
+                ActionThrottle held = this.owner;
                 this.owner = null;
                 held?.Release();
             }
