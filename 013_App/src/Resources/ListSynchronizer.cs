@@ -8,7 +8,7 @@ namespace Resources
     /// the list that is edited can be another one that holds the same items in the same order
     /// (a derived model's copy of its base's list, for example).
     /// </summary>
-    internal static class tH
+    internal static class ListSynchronizer
     {
         /// <summary>
         /// Items are paired with compare: a source item at the same position as an equal current
