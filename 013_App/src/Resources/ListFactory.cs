@@ -6,7 +6,7 @@ namespace Resources
     /// Makes the lists owners keep their items in (a mesh's vertices and indices): a new, empty
     /// list of the item type.
     /// </summary>
-    internal static class tO
+    internal static class ListFactory
     {
         public static IList<T> A<T>()
         {
