@@ -8,7 +8,7 @@ namespace Resources
     /// Thins a path of points: marks the points to keep so the path drawn through them strays from
     /// the full path by no more than a tolerance (in the units of the two coordinates).
     /// </summary>
-    internal static class tg<T>
+    internal static class PathSimplifier<T>
     {
         /// <summary>
         /// The mask of the points to keep, parallel to the list: the first and the last point, and
