@@ -100,7 +100,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
     {
         QueueSyncContext editor = new QueueSyncContext();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.A(current.ca(), source.ca(), (global::Engine.Ey rates) => rates.Count, (global::Engine.Ey rates, int index) => rates[index], editor.Insert, editor.Move, (RateTable x, RateTable y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Engine.Ey rates) { });
+        global::Resources.ListSynchronizer.A(current.ca(), source.ca(), (global::Engine.RateTableCollection rates) => rates.Count, (global::Engine.RateTableCollection rates, int index) => rates[index], editor.Insert, editor.Move, (RateTable x, RateTable y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Engine.RateTableCollection rates) { });
     }
 
     private static void SyncTransporterCollection(FacilityModel owner, FacilityModel source, FacilityModel current)

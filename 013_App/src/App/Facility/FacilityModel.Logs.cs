@@ -29,7 +29,7 @@ using GalteZa.Extensions;
 using TransformScopes;
 using ValueProviders;
 using Properties;
-using ElementCostCenterList = global::Engine.Ey;
+using ElementCostCenterList = global::Engine.RateTableCollection;
 using ElementFactoryList = global::App.Collections.NeuralNetworkModelList;
 using ConnectorList = global::ValueProviders.xs;
 

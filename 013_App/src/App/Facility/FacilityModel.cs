@@ -63,7 +63,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private readonly App.Elements.ExportableLogBase PeriodicOutputStatisticLog;
     private readonly App.Elements.ExportableLogBase PeriodicStateStatisticLog;
     private readonly App.Elements.ExportableLogBase PeriodicTallyStatisticLog;
-    private global::Engine.Ey ElementCostCenterSet;
+    private global::Engine.RateTableCollection ElementCostCenterSet;
     private App.Collections.NeuralNetworkModelList ElementFactory;
     private global::ValueProviders.xs ConnectorSet;
     private App.Definitions.TableCollection Tables;

@@ -14,10 +14,10 @@ namespace Engine
 	/// Represents the rate tables of a model, in order.
 	/// </summary>
 	//====================================================================================================
-	internal class Ey : BindingList<RateTable>, GalteZa.IRateTables
+	internal class RateTableCollection : BindingList<RateTable>, GalteZa.IRateTables
 	{
 		//================================================================================================
-		internal Ey(FacilityModel module)
+		internal RateTableCollection(FacilityModel module)
 		{
 			// The owning model; every insert, remove, clear and replace is forwarded to it so its
 			// names and listeners stay in step with this list's indexes.
