@@ -54,7 +54,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         // The comparer passed in decides which items are the same in the two lists.
         ListFunctionEditor editor = new ListFunctionEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.A(current.cb(), source.cb(), (global::ValueProviders.xs list) => list.Count, (global::ValueProviders.xs list, int index) => list[index], editor.Insert, editor.Move, (ListDefinition x, ListDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::ValueProviders.xs list) { });
+        global::Resources.ListSynchronizer.A(current.cb(), source.cb(), (global::ValueProviders.NamedListCollection list) => list.Count, (global::ValueProviders.NamedListCollection list, int index) => list[index], editor.Insert, editor.Move, (ListDefinition x, ListDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::ValueProviders.NamedListCollection list) { });
     }
 
     private static void SyncEdgeCollection(FacilityModel owner, FacilityModel source, FacilityModel current)

@@ -31,7 +31,7 @@ using ValueProviders;
 using Properties;
 using ElementCostCenterList = global::Engine.RateTableCollection;
 using ElementFactoryList = global::App.Collections.NeuralNetworkModelList;
-using ConnectorList = global::ValueProviders.xs;
+using ConnectorList = global::ValueProviders.NamedListCollection;
 
 namespace App.Facility;
 

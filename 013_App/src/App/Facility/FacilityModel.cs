@@ -65,7 +65,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private readonly App.Elements.ExportableLogBase PeriodicTallyStatisticLog;
     private global::Engine.RateTableCollection ElementCostCenterSet;
     private App.Collections.NeuralNetworkModelList ElementFactory;
-    private global::ValueProviders.xs ConnectorSet;
+    private global::ValueProviders.NamedListCollection ConnectorSet;
     private App.Definitions.TableCollection Tables;
     private global::Parsing.eq ProcessCollection;
     private App.Support.ChildQuery ResourceCollection;

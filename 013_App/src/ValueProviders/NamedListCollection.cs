@@ -16,10 +16,10 @@ namespace ValueProviders
 	/// Represents the named lists of a model, in order.
 	/// </summary>
 	//====================================================================================================
-	internal class xs : BindingList<ListDefinition>, GalteZa.INamedLists
+	internal class NamedListCollection : BindingList<ListDefinition>, GalteZa.INamedLists
 	{
 		//================================================================================================
-		internal xs(FacilityModel module)
+		internal NamedListCollection(FacilityModel module)
 		{
 			// The owning model; every insert, remove, clear and replace is forwarded to it so its
 			// names and listeners stay in step with this list's indexes.
