@@ -114,7 +114,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
     {
         TokenListEditor editor = new TokenListEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.A(current.cc(), source.cc(), (global::Parsing.eq tokens) => tokens.Count, (global::Parsing.eq tokens, int index) => tokens[index], editor.Insert, editor.Move, (TokenDefinition x, TokenDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Parsing.eq tokens) { });
+        global::Resources.ListSynchronizer.A(current.cc(), source.cc(), (global::Parsing.TokenDefinitionCollection tokens) => tokens.Count, (global::Parsing.TokenDefinitionCollection tokens, int index) => tokens[index], editor.Insert, editor.Move, (TokenDefinition x, TokenDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Parsing.TokenDefinitionCollection tokens) { });
     }
 
     private static void SyncResourceCollection(FacilityModel owner, FacilityModel source, FacilityModel current)

@@ -311,7 +311,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return Tables ??= new(this);
 	}
 
-	public Parsing.eq GetTokenDefinitions()
+	public Parsing.TokenDefinitionCollection GetTokenDefinitions()
 	{
 		return ProcessCollection ??= new(this);
 	}
@@ -323,7 +323,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public ConnectorList cb() => GetLists();
 
-	public Parsing.eq cc() => GetTokenDefinitions();
+	public Parsing.TokenDefinitionCollection cc() => GetTokenDefinitions();
 
 	public ElementFactoryList GetNeuralNetworkModels() => GetNeuralNetworks();
 
@@ -374,7 +374,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public App.Expressions2.LogExpressionContainer<App.Experimentation.StateObservationLogExpression> StateObservationExpressionEvents => StateObservations;
 
-	public Parsing.eq GetTokens() => GetTokenDefinitions();
+	public Parsing.TokenDefinitionCollection GetTokens() => GetTokenDefinitions();
 
 	public ExportableLogBase GetResourceUsageExportBindings() => GetResourceUsageLog();
 
@@ -622,7 +622,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public ConnectorList GetNamedLists() => GetLists();
 
-	public Parsing.eq GetTokenClasses() => GetTokenDefinitions();
+	public Parsing.TokenDefinitionCollection GetTokenClasses() => GetTokenDefinitions();
 
 	public ResourceLogExpressionList GetResourceUsageLogs() => GetResourceLogExpressions();
 

@@ -67,7 +67,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private App.Collections.NeuralNetworkModelList ElementFactory;
     private global::ValueProviders.NamedListCollection ConnectorSet;
     private App.Definitions.TableCollection Tables;
-    private global::Parsing.eq ProcessCollection;
+    private global::Parsing.TokenDefinitionCollection ProcessCollection;
     private App.Support.ChildQuery ResourceCollection;
     private global::PropertyGrid.InputParameterList ArrivalCollection;
     private App.Support.ImportDataConnectorCollection ScheduleCollection;

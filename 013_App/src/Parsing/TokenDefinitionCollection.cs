@@ -17,10 +17,10 @@ namespace Parsing
 	/// Represents the token definitions of a model, in order; expressions look them up by name.
 	/// </summary>
 	//====================================================================================================
-	internal class eq : BindingList<TokenDefinition>
+	internal class TokenDefinitionCollection : BindingList<TokenDefinition>
 	{
 		//================================================================================================
-		internal eq(FacilityModel module)
+		internal TokenDefinitionCollection(FacilityModel module)
 		{
 			// The owning model; every insert, remove, clear and replace is forwarded to it so its
 			// names and listeners stay in step with this list's indexes.
