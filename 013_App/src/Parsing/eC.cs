@@ -17,13 +17,13 @@ namespace Parsing
 		//================================================================================================
 		internal eC(FacilityModel module)
 		{
-			mDayPatterns = new eg(module);
+			mDayPatterns = new DayPatternCollection(module);
 			mWorkSchedules = new WorkScheduleCollection(module);
 			mTableSchedules = new TableScheduleList(module);
 		}
 
 		//================================================================================================
-		internal eg GetDayPatterns()
+		internal DayPatternCollection GetDayPatterns()
 		{
 			return mDayPatterns;
 		}
@@ -42,7 +42,7 @@ namespace Parsing
 
 		//================================================================================================
 		// The short names and GetSchedules are the same three lists under the names other callers use.
-		internal eg a() => GetDayPatterns();
+		internal DayPatternCollection a() => GetDayPatterns();
 
 		internal WorkScheduleCollection A() => GetWorkSchedules();
 
@@ -57,7 +57,7 @@ namespace Parsing
 		internal IWorkSchedules WorkSchedules() => mWorkSchedules;
 
 		//================================================================================================
-		private readonly eg mDayPatterns;
+		private readonly DayPatternCollection mDayPatterns;
 		private readonly WorkScheduleCollection mWorkSchedules;
 		private readonly TableScheduleList mTableSchedules;
 	}

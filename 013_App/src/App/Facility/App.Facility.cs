@@ -287,11 +287,11 @@ namespace App.Facility
 			internal void DoNothingWithLinks(ChangeoverMatrixCollection ec)
 			{
 			}
-			internal int CountDayPatterns(Parsing.eg ec)
+			internal int CountDayPatterns(Parsing.DayPatternCollection ec)
 			{
 				return ec.Count;
 			}
-			internal DayPattern2 DayPatternAt(Parsing.eg ec, int ed)
+			internal DayPattern2 DayPatternAt(Parsing.DayPatternCollection ec, int ed)
 			{
 				return ec[ed];
 			}
@@ -299,7 +299,7 @@ namespace App.Facility
 			{
 				return ec.Name.CompareTo(ed.Name);
 			}
-			internal void DoNothingWithDayPatterns(Parsing.eg ec)
+			internal void DoNothingWithDayPatterns(Parsing.DayPatternCollection ec)
 			{
 			}
 			internal int CountWorkSchedules(WorkScheduleCollection ec)

@@ -17,10 +17,10 @@ namespace Parsing
 	/// Represents the day patterns of a model's work schedules, in order.
 	/// </summary>
 	//====================================================================================================
-	internal class eg : BindingList<DayPattern2>, IDayPatterns
+	internal class DayPatternCollection : BindingList<DayPattern2>, IDayPatterns
 	{
 		//================================================================================================
-		internal eg(FacilityModel module)
+		internal DayPatternCollection(FacilityModel module)
 		{
 			// The owning model; every insert, remove, clear and replace is forwarded to it so its
 			// names and listeners stay in step with this list's indexes.
