@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using ScheduleDataSet = Parsing.eC;
+using ScheduleDataSet = Parsing.ModelSchedules;
 
 namespace App.Caching
 {

@@ -459,10 +459,10 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public IList<App.Containers.FacilityNode> Ce() => GetProcesses();
 
-	public Parsing.eC CG() => GetEnvironment();
+	public Parsing.ModelSchedules CG() => GetEnvironment();
 
 	/// <summary>The schedules of the model, as the schedule views take them.</summary>
-	public Parsing.eC GetSchedule() => GetEnvironment();
+	public Parsing.ModelSchedules GetSchedule() => GetEnvironment();
 
 	public IEnumerable<ExportableLogBase> Cr() => EnumerateElements();
 

@@ -24,7 +24,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private Dorvetec.DorvetecEnums.ViewNetworksMode ViewNetworksMode;
     private double Scale;
     private bool resourceLogicEnabled;
-    private global::Parsing.eC Environment;
+    private global::Parsing.ModelSchedules Environment;
     private global::Constraints.ChangeoverMatrixCollection ElementPropertyHelper;
     private global::Engine.UserFunctionTableCollection ObjectInstanceHelper;
     private readonly App.Expressions2.EventScheduler Scheduler;
@@ -307,11 +307,11 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     /// Created lazily on first request and then reused, so every caller shares one instance bound
     /// to this model.
     /// </summary>
-    public global::Parsing.eC GetEnvironment()
+    public global::Parsing.ModelSchedules GetEnvironment()
     {
         if (Environment == null)
         {
-            Environment = new global::Parsing.eC(this);
+            Environment = new global::Parsing.ModelSchedules(this);
         }
         return Environment;
     }

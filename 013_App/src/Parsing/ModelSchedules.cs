@@ -12,10 +12,10 @@ namespace Parsing
 	/// list bound to the model.
 	/// </summary>
 	//====================================================================================================
-	internal class eC
+	internal class ModelSchedules
 	{
 		//================================================================================================
-		internal eC(FacilityModel module)
+		internal ModelSchedules(FacilityModel module)
 		{
 			mDayPatterns = new DayPatternCollection(module);
 			mWorkSchedules = new WorkScheduleCollection(module);
