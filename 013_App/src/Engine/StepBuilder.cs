@@ -48,7 +48,7 @@ namespace Engine
             {  typeof(ReleaseStepInstance), "Release"},
             {  typeof(PlanVisitInstance), "PlanVisit"},
             {  typeof(SetRowInstance), "SetRow"},
-            {  typeof(hf), "Seize"},
+            {  typeof(SeizeStepInstance), "Seize"},
             {  typeof(TallyStepInstance), "Tally"},
             {  typeof(TravelInstance), "Travel"},
             {  typeof(UnBatchInstance), "UnBatch"},
@@ -294,7 +294,7 @@ namespace Engine
         /// Specific, three for FromList with the middle one empty, and one for ParentObject.
         /// Other target types add no row.
         /// </summary>
-        public void AddSeize(OwnerType ownerType, ObjectSeizeType objectType, string seizeTargetName) => AddStep<hf, SeizeStep>(stepObj =>
+        public void AddSeize(OwnerType ownerType, ObjectSeizeType objectType, string seizeTargetName) => AddStep<SeizeStepInstance, SeizeStep>(stepObj =>
 		{
             stepObj.P().HXJ = ownerType.ToString();
             switch( objectType)

@@ -412,11 +412,11 @@ namespace Steps
             base.Bw().Add(seizeOperationResources);
         }
         /// <summary>
-        /// Every instance created by this step is an hf built from the given name and HXo.
+        /// Every instance created by this step is a SeizeStepInstance built from the given name and HXo.
         /// </summary>
         public override global::App.Model.ObjectInstance CreateInstance(string name)
         {
-            return new hf(name, this.HXo);
+            return new SeizeStepInstance(name, this.HXo);
         }
     }
 }
@@ -432,7 +432,7 @@ namespace Steps
     /// checkers back when capacity frees. The seized units are recorded on the owner by
     /// SeizeUnits, where the Release step finds them.
     /// </summary>
-    internal class hf : global::App.Facility.DefinitionBase<SeizeStep>
+    internal class SeizeStepInstance : global::App.Facility.DefinitionBase<SeizeStep>
     {
         private global::App.Storage.EnumPropertyItem ownerType;
         private global::App.Elements.ObjectReferenceProperty ownerObject;
@@ -443,7 +443,7 @@ namespace Steps
         private global::App.Storage.ExpressionProperty seizedResourcesFilterTask;
         private global::App.Storage.BooleanProperty immediatelyTrySeize;
 
-        public hf(string name, global::AgentStatistics.ModelContext context) : base(name, context)
+        public SeizeStepInstance(string name, global::AgentStatistics.ModelContext context) : base(name, context)
         {
         }
 
@@ -530,7 +530,7 @@ namespace Steps
         /// </summary>
         private sealed class SeizeStepRequest : global::App.FunctionBases.IResourceRequestContext
         {
-            private readonly hf step;
+            private readonly SeizeStepInstance step;
             private readonly global::App.Tokens.TokenRunSpace token;
             private readonly global::App.Facility.ObjectRunSpace owner;
             private readonly global::Containers.SeizeRequest request;
@@ -541,7 +541,7 @@ namespace Steps
             private bool started;
             private bool done;
 
-            public SeizeStepRequest(hf step, global::App.Tokens.TokenRunSpace token, global::App.Facility.ObjectRunSpace owner, global::Containers.SeizeRequest request, bool simultaneous)
+            public SeizeStepRequest(SeizeStepInstance step, global::App.Tokens.TokenRunSpace token, global::App.Facility.ObjectRunSpace owner, global::Containers.SeizeRequest request, bool simultaneous)
             {
                 this.step = step;
                 this.token = token;
