@@ -8,7 +8,7 @@ namespace App.Caching
     /// Runs a request to a replication runner node. A request the channel fails or times out on is
     /// traced and reported as false, so the caller gives up on the file instead of waiting for it.
     /// </summary>
-    internal static class C
+    internal static class ReplicationRunnerRequest
     {
         public static bool A(Action request)
         {
