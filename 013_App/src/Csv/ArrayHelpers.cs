@@ -5,7 +5,7 @@ namespace Csv
     /// <summary>
     /// Array helpers.
     /// </summary>
-    internal static class TK
+    internal static class ArrayHelpers
     {
         /// <summary>
         /// Shuffles the array in place (Fisher-Yates), drawing from the given generator, so the
