@@ -944,7 +944,7 @@ namespace App.Properties {
                                        string.Empty,
                                        Dorvetec.PropertyGridFeel.list,
                                        ResourceStrings.Zh(),
-                                       new YC<string>( () => this.ObjectTypeName,
+                                       new RestorableGridProperty<string>( () => this.ObjectTypeName,
                                                        value => this.ObjectTypeName = value,
                                                        null,
                                                        () => this.GetObjectTypeNames(),
@@ -964,7 +964,7 @@ namespace App.Properties {
                                        GalteZa.DefaultValueInstantiation.None.ToString(),
                                        Dorvetec.PropertyGridFeel.list,
                                        instantiationDescription,
-                                       new YC<string>( () => this.DefaultValueInstantiation.ToString(),
+                                       new RestorableGridProperty<string>( () => this.DefaultValueInstantiation.ToString(),
                                                        value => {
                                                          if ( Enum.TryParse( value, out GalteZa.DefaultValueInstantiation parsed ) )
                                                            this.DefaultValueInstantiation = parsed;
@@ -1150,7 +1150,7 @@ namespace App.Properties {
     /// context. Any other commit returns null.
     /// </summary>
     private static IGridProperty CreateNodeGridProperty( NodeReferenceProperty node ) {
-      return new YC<string>( () => node.GetNodeName(),
+      return new RestorableGridProperty<string>( () => node.GetNodeName(),
                              value => node.SetNodeName( value ),
                              null,
                              () => node.GetOwner().GetNodeNames(),

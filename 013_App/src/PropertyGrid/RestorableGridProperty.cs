@@ -9,11 +9,11 @@ namespace PropertyGrid
     /// and the state the previous set returned to the restoring delegate, and returns the state it
     /// gives back (null when the row has no restoring delegate).
     /// </summary>
-    internal class YC<T> : GridPropertyBase<T>, IRestorableProperty
+    internal class RestorableGridProperty<T> : GridPropertyBase<T>, IRestorableProperty
     {
         private readonly Func<object, object, object> restorableSetter;
 
-        public YC(Func<T> getter, Action<T> setter, PropertyValidator<T> validator, Func<string[]> displayedValuesNeeded, Func<string> errorTextSource, Func<bool> visibilityCondition, Func<bool> enabledCondition, Func<IObjectCollection> collFunc, Func<Color> colorSource, Func<object, object, object> restorableSetter)
+        public RestorableGridProperty(Func<T> getter, Action<T> setter, PropertyValidator<T> validator, Func<string[]> displayedValuesNeeded, Func<string> errorTextSource, Func<bool> visibilityCondition, Func<bool> enabledCondition, Func<IObjectCollection> collFunc, Func<Color> colorSource, Func<object, object, object> restorableSetter)
             : base(getter, setter, validator, displayedValuesNeeded, errorTextSource, visibilityCondition, enabledCondition, collFunc, colorSource)
         {
             this.restorableSetter = restorableSetter;
