@@ -6,7 +6,7 @@ namespace Engine
 	/// Picks, among the exits that lead into a step, the one a step inserted before it takes over:
 	/// the main line from the process's begin step rather than an alternate exit or a loop back.
 	/// </summary>
-	internal static class EH
+	internal static class IncomingExitChooser
 	{
 		/// <summary>
 		/// The first primary exit, not looping to its own source, whose sources lead back to the
