@@ -74,13 +74,13 @@ namespace Engine
         /// </summary>
         private struct ChainStep
         {
-            public EE ResultObject;
+            public ElementPathLink ResultObject;
             public string ErrorMessage;
         }
 
         public struct ObjectPathResult
         {
-            public EE Result;
+            public ElementPathLink Result;
             public string Error;
         }
 
@@ -108,7 +108,7 @@ namespace Engine
         /// </summary>
         private static ChainStep ResolveChainStep(FacilityModel owner, ReferenceFlags flags, Token2[] tokens, ref int nextIndex, bool requirePublic)
         {
-            EE path = EE.Empty;
+            ElementPathLink path = ElementPathLink.Empty;
             if (owner != null)
             {
                 if (tokens.Length <= nextIndex) return new ChainStep() { ErrorMessage = ResourceStrings.IncompleteReference() };
@@ -189,9 +189,9 @@ namespace Engine
         /// AttachedObjectType. Each object passed through is handed to addChild before moving into
         /// its child, so the chain ends up listing the outer objects in order.
         /// </summary>
-        public static ObjectPathResult ResolveObjectPath(EE path, Token2[] tokens, ReferenceFlags flags, Action<EE> addChild, ref int nextIndex)
+        public static ObjectPathResult ResolveObjectPath(ElementPathLink path, Token2[] tokens, ReferenceFlags flags, Action<ElementPathLink> addChild, ref int nextIndex)
         {
-            EE current = EE.Empty;
+            ElementPathLink current = ElementPathLink.Empty;
 
             // A path that is not an attached object is returned unchanged without reading any
             // tokens.
@@ -226,13 +226,13 @@ namespace Engine
                     }
                     else
                     {
-                        current = EE.Empty;
+                        current = ElementPathLink.Empty;
                     }
                 }
                 else
                 {
                     path = current;
-                    current = EE.Empty;
+                    current = ElementPathLink.Empty;
                 }
             }
 
@@ -317,7 +317,7 @@ namespace Engine
                         SubscriptResult subscriptInfo = ResolveSubscript(parentObjectDefinition, flags, tokens, ref nextIdx);
                         if (subscriptInfo.Subscript != null)
                         {
-                            state.SetPath(new EE() { index = subscriptInfo.Subscript });
+                            state.SetPath(new ElementPathLink() { index = subscriptInfo.Subscript });
                         }
                     }
                 }
@@ -330,7 +330,7 @@ namespace Engine
                         if ((flags & ReferenceFlags.AllowDefinition) == ReferenceFlags.AllowDefinition || state.HasSpecifier())
                         {
                             state.SetDefinition((ElementDefinitionBase)parentObjectDefinition.GetDefinitionRegistry().GetDefinitionByName(token));
-                            state.SetPath(EE.Empty);
+                            state.SetPath(ElementPathLink.Empty);
                         }
                     }
 
@@ -370,7 +370,7 @@ namespace Engine
                         {
                             if (state.GetChain() == null)
                             {
-                                state.SetChain(new List<EE>());
+                                state.SetChain(new List<ElementPathLink>());
                             }
                             state.GetChain().Add(child);
                         }, ref nextIdx);
@@ -594,12 +594,12 @@ namespace Engine
     /// One link of an element path in an expression: the element named and, for an agent
     /// population, the expression of the subscript that picks the member.
     /// </summary>
-    internal struct EE
+    internal struct ElementPathLink
     {
         public Element element;
         public IExpressionEvaluator index;
 
-        public static readonly EE Empty = default(EE);
+        public static readonly ElementPathLink Empty = default(ElementPathLink);
 
         /// <summary>The element the path names, and the subscript that picks a population member.</summary>
         public Element Owner => element;

@@ -298,8 +298,8 @@ namespace Engine
         private App.Elements.ElementDefinitionBase definition;
         private Dorvetec.ElementType elementType;
         private string specifier;
-        private EE path;
-        private System.Collections.Generic.List<EE> chain;
+        private ElementPathLink path;
+        private System.Collections.Generic.List<ElementPathLink> chain;
 
         public App.Elements.ElementDefinitionBase GetDefinition() => definition;
         public void SetDefinition(App.Elements.ElementDefinitionBase value) => definition = value;
@@ -307,13 +307,13 @@ namespace Engine
         public void SetElementType(Dorvetec.ElementType value) => elementType = value;
         public void SetSpecifier(string value) => specifier = value;
         public bool HasSpecifier() => !string.IsNullOrEmpty(specifier);
-        public EE GetPath() => path;
-        public void SetPath(EE value) => path = value;
-        public System.Collections.Generic.List<EE> GetChain() => chain;
-        public void SetChain(System.Collections.Generic.List<EE> value) => chain = value;
+        public ElementPathLink GetPath() => path;
+        public void SetPath(ElementPathLink value) => path = value;
+        public System.Collections.Generic.List<ElementPathLink> GetChain() => chain;
+        public void SetChain(System.Collections.Generic.List<ElementPathLink> value) => chain = value;
 
         /// <summary>The element path the reference ends at.</summary>
-        public EE GetReference() => path;
+        public ElementPathLink GetReference() => path;
 
         /// <summary>
         /// The text of the path: the specifier, the definition a reference starts from, then the
@@ -329,7 +329,7 @@ namespace Engine
             }
             if (chain != null)
             {
-                foreach (EE link in chain)
+                foreach (ElementPathLink link in chain)
                 {
                     parts.Add(link.element?.Name);
                 }
@@ -348,7 +348,7 @@ namespace Engine
             App.Facility.ObjectRunSpace owner = runSpace;
             if (chain != null)
             {
-                foreach (EE link in chain)
+                foreach (ElementPathLink link in chain)
                 {
                     owner = ResolveLink(link, context, owner, errorReporter) as App.Facility.ObjectRunSpace;
                     if (owner == null)
@@ -364,7 +364,7 @@ namespace Engine
             return ResolveLink(path, context, owner, errorReporter);
         }
 
-        private static App.Elements.ElementRunSpace ResolveLink(EE link, AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace owner, App.Bindings.IRuleReporter errorReporter)
+        private static App.Elements.ElementRunSpace ResolveLink(ElementPathLink link, AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace owner, App.Bindings.IRuleReporter errorReporter)
         {
             App.Elements.ElementRunSpace result = link.element.GetRunSpace(owner);
             if (link.index != null)
