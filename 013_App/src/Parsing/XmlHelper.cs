@@ -76,7 +76,7 @@ namespace Parsing
         /// reader): its attributes, the scope its body is read in, each child, and the end of an
         /// empty or a full body.
         /// </summary>
-        public interface c
+        public interface IElementReadSteps
         {
             void ReadAttributesAction(XmlReader reader);
 
@@ -93,7 +93,7 @@ namespace Parsing
         /// Reads the element named elementName through the steps of the reader given: as A with
         /// delegates, an empty element getting ReadEmptyBodyAction in place of the body's steps.
         /// </summary>
-        public static bool A<T>(XmlReader reader, string elementName, in T steps) where T : struct, c
+        public static bool A<T>(XmlReader reader, string elementName, in T steps) where T : struct, IElementReadSteps
         {
             if (reader == null || reader.NodeType != XmlNodeType.Element || (reader.Name != elementName && reader.LocalName != elementName))
                 return false;

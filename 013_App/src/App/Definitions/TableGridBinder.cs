@@ -663,7 +663,7 @@ namespace App.Definitions
         /// Row reading state; InitialCount is the row count when reading starts and tells whether a
         /// row has been added since.
         /// </summary>
-        private readonly struct RowReader(LoadContext XmlContext, Table2 ParentElement, RowCollection Rows) : XmlHelper.c
+        private readonly struct RowReader(LoadContext XmlContext, Table2 ParentElement, RowCollection Rows) : XmlHelper.IElementReadSteps
         {
             private LoadContext Context { get; } = XmlContext;
             private Table2 Table { get; } = ParentElement;
