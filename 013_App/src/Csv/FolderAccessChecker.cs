@@ -58,7 +58,7 @@ namespace Csv
         public static string C(string path) => NormalizePath(path);
 
         /// <summary>The files the application writes outside its install folder.</summary>
-        internal enum lya
+        internal enum ApplicationFile
         {
             /// <summary>The renderer's log file.</summary>
             euz,
@@ -68,7 +68,7 @@ namespace Csv
         /// The path of one of the application's own files, in the user's temporary folder (the
         /// render engine hands the renderer its log file path from here).
         /// </summary>
-        public static string A(lya file)
+        public static string A(ApplicationFile file)
         {
             return NormalizePath(Path.Combine(Path.GetTempPath(), "Ogre.log"));
         }
