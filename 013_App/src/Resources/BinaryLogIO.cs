@@ -52,7 +52,7 @@ namespace Resources
         public delegate T ResourceUsageSource<T>(string resourceId, string resourceName, string displayCategory, string ownerId, string ownerName, int taskId, bool showInGantt, bool showOwnerInGantt, DateTime startTime, DateTime endTime, Color ownerColor, Color ownerBorderColor, string ownerItemText, double averageUnitsOwned, double maximumUnitsOwned, double minimumUnitsOwned, Color resourceColor, int currentUnitsOwned, double timeWeightedCumulativeUnits, DateTime lastUpdateTime, string resourceListName, string nodeListName, string routingGroupName, string seizeLocationName, bool includeInPlanResourceConstraints);
 
         /// <summary>Makes the list a record's table rows are collected in.</summary>
-        public delegate TRows lym<T, TRows>(T record);
+        public delegate TRows TableRowsFactory<T, TRows>(T record);
 
         /// <summary>Adds one stored table row (table name and row number) to the record's list.</summary>
         public delegate void lyl<T, TRows>(T record, TRows rows, string tableName, int row);
@@ -211,12 +211,12 @@ namespace Resources
 
         #region Resource usage and transporter rides, with their table rows
 
-        public static IEnumerable<T> Read<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        public static IEnumerable<T> Read<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, TableRowsFactory<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
             return A(reader, onStartTime, createRecord, onStateChange, createRows, addRow, setRows, onExpressionValue, filter, copyTo);
         }
 
-        public static IEnumerable<T> ReadRecords<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        public static IEnumerable<T> ReadRecords<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, TableRowsFactory<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
             return A(reader, onStartTime, createRecord, onStateChange, createRows, addRow, setRows, onExpressionValue, filter, copyTo);
         }
@@ -227,7 +227,7 @@ namespace Resources
         /// interval a marker, start, end, state, automatic state and state value), then the table
         /// rows (a marker, the count, and per row the table name and row number).
         /// </summary>
-        public static IEnumerable<T> A<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        public static IEnumerable<T> A<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, TableRowsFactory<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
             return ReadLog(reader, onStartTime, r =>
             {
@@ -277,7 +277,7 @@ namespace Resources
             onExpressionValue, filter, copyTo);
         }
 
-        public static IEnumerable<T> ReadRecords<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, TransporterUsageSource<T> createRecord, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        public static IEnumerable<T> ReadRecords<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, TransporterUsageSource<T> createRecord, TableRowsFactory<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
             return A(reader, onStartTime, createRecord, createRows, addRow, setRows, onExpressionValue, filter, copyTo);
         }
@@ -286,7 +286,7 @@ namespace Resources
         /// Transporter ride records: the four times, transporter and rider with their colours, task,
         /// resource logic, from and to nodes and the Gantt flag, then the table rows.
         /// </summary>
-        public static IEnumerable<T> A<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, TransporterUsageSource<T> createRecord, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        public static IEnumerable<T> A<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, TransporterUsageSource<T> createRecord, TableRowsFactory<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
             return ReadLog(reader, onStartTime, r =>
             {
@@ -312,7 +312,7 @@ namespace Resources
         }
 
         /// <summary>A marker, the row count, then per row its table name and row number.</summary>
-        private static void ReadRows<T, TRows>(BinaryReader reader, T record, lym<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows)
+        private static void ReadRows<T, TRows>(BinaryReader reader, T record, TableRowsFactory<T, TRows> createRows, lyl<T, TRows> addRow, lyn<T, TRows> setRows)
         {
             reader.ReadInt32();
             int count = reader.ReadInt32();
