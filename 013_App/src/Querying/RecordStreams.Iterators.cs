@@ -735,7 +735,7 @@ namespace Querying {
               }
               // The three null stages are skipped by this overload; only the source, the buffer
               // and the Matches filter shape each record.
-              IEnumerable<TransporterUsageRecordDTO> records = BinaryLogIO.A<TransporterUsageRecordDTO, List<object>>(this.reader, (Action<DateTime>) null, source, (BinaryLogIO.TableRowsFactory<TransporterUsageRecordDTO, List<object>>) null, (BinaryLogIO.TableRowAdder<TransporterUsageRecordDTO, List<object>>) null, (BinaryLogIO.lyn<TransporterUsageRecordDTO, List<object>>) null, buffer, new BinaryLogIO.RecordWriter<TransporterUsageRecordDTO>(context.Matches), this.writer);
+              IEnumerable<TransporterUsageRecordDTO> records = BinaryLogIO.A<TransporterUsageRecordDTO, List<object>>(this.reader, (Action<DateTime>) null, source, (BinaryLogIO.TableRowsFactory<TransporterUsageRecordDTO, List<object>>) null, (BinaryLogIO.TableRowAdder<TransporterUsageRecordDTO, List<object>>) null, (BinaryLogIO.TableRowsSetter<TransporterUsageRecordDTO, List<object>>) null, buffer, new BinaryLogIO.RecordWriter<TransporterUsageRecordDTO>(context.Matches), this.writer);
               this.inner = records.GetEnumerator();
               this.state = -3;
               break;

@@ -58,7 +58,7 @@ namespace Resources
         public delegate void TableRowAdder<T, TRows>(T record, TRows rows, string tableName, int row);
 
         /// <summary>Hands the record its collected rows.</summary>
-        public delegate void lyn<T, TRows>(T record, TRows rows);
+        public delegate void TableRowsSetter<T, TRows>(T record, TRows rows);
 
         private const byte NoValue = 0xFF;
 
@@ -211,12 +211,12 @@ namespace Resources
 
         #region Resource usage and transporter rides, with their table rows
 
-        public static IEnumerable<T> Read<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        public static IEnumerable<T> Read<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, TableRowsSetter<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
             return A(reader, onStartTime, createRecord, onStateChange, createRows, addRow, setRows, onExpressionValue, filter, copyTo);
         }
 
-        public static IEnumerable<T> ReadRecords<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        public static IEnumerable<T> ReadRecords<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, TableRowsSetter<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
             return A(reader, onStartTime, createRecord, onStateChange, createRows, addRow, setRows, onExpressionValue, filter, copyTo);
         }
@@ -227,7 +227,7 @@ namespace Resources
         /// interval a marker, start, end, state, automatic state and state value), then the table
         /// rows (a marker, the count, and per row the table name and row number).
         /// </summary>
-        public static IEnumerable<T> A<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        public static IEnumerable<T> A<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, ResourceUsageSource<T> createRecord, Action<T, DateTime, DateTime, string, string, int> onStateChange, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, TableRowsSetter<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
             return ReadLog(reader, onStartTime, r =>
             {
@@ -277,7 +277,7 @@ namespace Resources
             onExpressionValue, filter, copyTo);
         }
 
-        public static IEnumerable<T> ReadRecords<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, TransporterUsageSource<T> createRecord, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        public static IEnumerable<T> ReadRecords<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, TransporterUsageSource<T> createRecord, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, TableRowsSetter<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
             return A(reader, onStartTime, createRecord, createRows, addRow, setRows, onExpressionValue, filter, copyTo);
         }
@@ -286,7 +286,7 @@ namespace Resources
         /// Transporter ride records: the four times, transporter and rider with their colours, task,
         /// resource logic, from and to nodes and the Gantt flag, then the table rows.
         /// </summary>
-        public static IEnumerable<T> A<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, TransporterUsageSource<T> createRecord, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, lyn<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
+        public static IEnumerable<T> A<T, TRows>(BinaryReader reader, Action<DateTime> onStartTime, TransporterUsageSource<T> createRecord, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, TableRowsSetter<T, TRows> setRows, RecordBuffer<T> onExpressionValue, RecordWriter<T> filter, BinaryWriter copyTo)
         {
             return ReadLog(reader, onStartTime, r =>
             {
@@ -312,7 +312,7 @@ namespace Resources
         }
 
         /// <summary>A marker, the row count, then per row its table name and row number.</summary>
-        private static void ReadRows<T, TRows>(BinaryReader reader, T record, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, lyn<T, TRows> setRows)
+        private static void ReadRows<T, TRows>(BinaryReader reader, T record, TableRowsFactory<T, TRows> createRows, TableRowAdder<T, TRows> addRow, TableRowsSetter<T, TRows> setRows)
         {
             reader.ReadInt32();
             int count = reader.ReadInt32();
