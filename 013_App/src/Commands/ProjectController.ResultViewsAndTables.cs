@@ -283,7 +283,7 @@ namespace Commands
 						char separatorChar = this.GetProjectContext().A().bB();
 						using (StreamWriter streamWriter = File.CreateText(saveFileName))
 						{
-							lho state = new lho();
+							ScenarioResponses state = new ScenarioResponses();
 							List<string> list = new List<string>();
 							foreach (ExperimentResponse response in experiment.Responses())
 							{
@@ -1287,7 +1287,7 @@ namespace Commands
 		}
 
 		/// <summary>The response values of every scenario, by scenario name and replication (ExportResponseDetail).</summary>
-		private sealed class lho
+		private sealed class ScenarioResponses
 		{
 			public Dictionary<LookupKey, Dictionary<string, double>> eEF;
 		}
@@ -1295,7 +1295,7 @@ namespace Commands
 		/// <summary>Files one scenario's replication responses into the shared table.</summary>
 		private sealed class lhp
 		{
-			public lho eEG;
+			public ScenarioResponses eEG;
 			public ExperimentScenario eEf;
 
 			internal void A(int replicationNumber, FenleVio.RunReplicationResponseResult result)
