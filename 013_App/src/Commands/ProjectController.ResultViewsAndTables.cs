@@ -304,7 +304,7 @@ namespace Commands
 							state.eEF = new Dictionary<LookupKey, Dictionary<string, double>>();
 							foreach (ObjectInstance instance in experiment.BX())
 							{
-								lhp scenarioState = new lhp();
+								ScenarioResponseCollector scenarioState = new ScenarioResponseCollector();
 								scenarioState.eEG = state;
 								scenarioState.eEf = (ExperimentScenario)instance;
 								scenarioState.eEf.ForwardReplicationResponses(new ExperimentScenario.ResultCallback(scenarioState.A));
@@ -1293,7 +1293,7 @@ namespace Commands
 		}
 
 		/// <summary>Files one scenario's replication responses into the shared table.</summary>
-		private sealed class lhp
+		private sealed class ScenarioResponseCollector
 		{
 			public ScenarioResponses eEG;
 			public ExperimentScenario eEf;
