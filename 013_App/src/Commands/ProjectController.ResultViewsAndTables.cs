@@ -647,7 +647,7 @@ namespace Commands
 						char separatorChar = GetProjectContext().A().bB();
 						using (StreamWriter streamWriter = File.CreateText(saveFileName))
 						{
-							lhq state = new lhq();
+							StatisticsGatherer state = new StatisticsGatherer();
 							streamWriter.WriteLine(string.Format("Scenario{0}Replication{0}Object Type{0}Object Name{0}Data Source{0}Time Period{0}Category{0}Data Item{0}Statistic Type{0}Value", separatorChar));
 							StringBuilder stringBuilder = new StringBuilder();
 							state.eEg = new List<StatisticsReturnValue>();
@@ -1312,7 +1312,7 @@ namespace Commands
 		}
 
 		/// <summary>Gathers the statistics the experiment reports.</summary>
-		private sealed class lhq
+		private sealed class StatisticsGatherer
 		{
 			public List<StatisticsReturnValue> eEg;
 
