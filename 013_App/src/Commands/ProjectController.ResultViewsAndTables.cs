@@ -957,7 +957,7 @@ namespace Commands
 
 		private List<IMenuItem> GetViewCommands(NamedViewsHolder holder, DorvetecCommand commandId)
 		{
-			lhs state = new lhs();
+			NamedViewCommandLister state = new NamedViewCommandLister();
 			state.eEh = holder;
 			state.eEJ = commandId;
 			state.eEI = new List<IMenuItem>();
@@ -1326,7 +1326,7 @@ namespace Commands
 		/// Lists the public named views of the model's other view holders as commands (GetViewCommands);
 		/// a name that stands more than once in the model is shown with its origin.
 		/// </summary>
-		private sealed class lhs
+		private sealed class NamedViewCommandLister
 		{
 			public NamedViewsHolder eEh;
 			public DorvetecCommand eEJ;
