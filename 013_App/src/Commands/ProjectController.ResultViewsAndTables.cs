@@ -779,7 +779,7 @@ namespace Commands
 
 		private Dictionary<string, int> CountViewNamesByModel(ExperimentRunner runner)
 		{
-			lhr state = new lhr();
+			NamedViewCounter state = new NamedViewCounter();
 			state.eEH = new Dictionary<string, int>();
 			ForEachViewInModel(runner, new Action<NamedViewsHolder>(state.A));
 			return state.eEH;
@@ -1353,7 +1353,7 @@ namespace Commands
 		}
 
 		/// <summary>Counts the named views of a model by name (CountViewNamesByModel).</summary>
-		private sealed class lhr
+		private sealed class NamedViewCounter
 		{
 			public Dictionary<string, int> eEH;
 
