@@ -531,7 +531,7 @@ internal sealed partial class ProjectController : IDisposable
 
 	internal bool SaveProject(string path, bool promptForPath, bool saveCopy, string progressText = null, bool includeViewState = true, bool notify = true, bool showProgress = true)
 	{
-		lhy closure = new lhy();
+		SaveProjectState closure = new SaveProjectState();
 		closure.eEp = includeViewState;
 		closure.eEQ = this;
 		if (!GetProjectContext().A().Bp())
@@ -1075,7 +1075,7 @@ internal sealed partial class ProjectController : IDisposable
 	/// symbols and path decorators the models use) and holds the controller's update lock while
 	/// the project is written, so the views refresh once when the save is done.
 	/// </summary>
-	private sealed class lhy
+	private sealed class SaveProjectState
 	{
 		/// <summary>Whether the save writes the view state, as the caller asked.</summary>
 		public bool eEp;
