@@ -829,7 +829,7 @@ internal sealed partial class ProjectController : IDisposable
 
 	public void WriteModelViewInfo(ExperimentRunner run, XmlWriter writer, XmlWriteContext context)
 	{
-		lhz closure = new lhz();
+		ModelViewInfoWriter closure = new ModelViewInfoWriter();
 		closure.eEq = this;
 		closure.eER = run;
 		// View info is written only for runs that have recorded state; other runs produce no
@@ -1093,7 +1093,7 @@ internal sealed partial class ProjectController : IDisposable
 	}
 
 	/// <summary>Writes one model's view state into its ViewInfos part (WriteModelViewInfo).</summary>
-	private sealed class lhz
+	private sealed class ModelViewInfoWriter
 	{
 		public ProjectController eEq;
 		public ExperimentRunner eER;
