@@ -848,7 +848,7 @@ internal sealed partial class ProjectController : IDisposable
 
 	private void WriteViewInfo(ExperimentRunner run, ModelViewManager viewManager, XmlWriter writer, XmlWriteContext context)
 	{
-		lia closure = new lia();
+		ModelViewStateWriter closure = new ModelViewStateWriter();
 		closure.eES = viewManager;
 		closure.eEs = writer;
 		closure.eET = context;
@@ -1109,7 +1109,7 @@ internal sealed partial class ProjectController : IDisposable
 	/// Writes the cached routes and each persistable view of a model (WriteViewInfo); the view
 	/// state restorer reads them back in the same way.
 	/// </summary>
-	private sealed class lia
+	private sealed class ModelViewStateWriter
 	{
 		public ModelViewManager eES;
 		public XmlWriter eEs;
