@@ -876,7 +876,7 @@ internal sealed partial class ProjectController : IDisposable
 
 	public void WriteExperimentViewInfo(Experiment2 experiment, XmlWriter writer, XmlWriteContext context)
 	{
-		lib closure = new lib();
+		ExperimentViewInfoWriter closure = new ExperimentViewInfoWriter();
 		closure.eEt = this;
 		closure.eEU = experiment;
 		if (this.runResults != null)
@@ -1131,7 +1131,7 @@ internal sealed partial class ProjectController : IDisposable
 	}
 
 	/// <summary>Writes one experiment's view state into its ViewInfos part (WriteExperimentViewInfo).</summary>
-	private sealed class lib
+	private sealed class ExperimentViewInfoWriter
 	{
 		public ProjectController eEt;
 		public Experiment2 eEU;
