@@ -893,7 +893,7 @@ internal sealed partial class ProjectController : IDisposable
 
 	private void WriteExperimentViewState(Experiment2 experiment, ExperimentViewSet viewSet, XmlWriter writer, XmlWriteContext context)
 	{
-		lic closure = new lic();
+		ExperimentViewStateWriter closure = new ExperimentViewStateWriter();
 		closure.eEV = writer;
 		closure.eEv = context;
 		closure.eEV.WriteStartElement("ViewInfo");
@@ -1144,7 +1144,7 @@ internal sealed partial class ProjectController : IDisposable
 	}
 
 	/// <summary>Writes each persistable view of an experiment (WriteExperimentViewState).</summary>
-	private sealed class lic
+	private sealed class ExperimentViewStateWriter
 	{
 		public XmlWriter eEV;
 		public XmlWriteContext eEv;
