@@ -301,7 +301,7 @@ namespace Commands
 							// dictionary through the callback, keyed by scenario label and
 							// replication index. Rows from different scenarios that share a key
 							// end up in the same entry.
-							state.eEF = new Dictionary<LookupKey, Dictionary<string, double>>();
+							state.ValuesByKey = new Dictionary<LookupKey, Dictionary<string, double>>();
 							foreach (ObjectInstance instance in experiment.BX())
 							{
 								ScenarioResponseCollector scenarioState = new ScenarioResponseCollector();
@@ -310,7 +310,7 @@ namespace Commands
 								scenarioState.eEf.ForwardReplicationResponses(new ExperimentScenario.ResultCallback(scenarioState.A));
 							}
 							List<Tuple<LookupKey, Dictionary<string, double>>> list2 = new List<Tuple<LookupKey, Dictionary<string, double>>>();
-							foreach (KeyValuePair<LookupKey, Dictionary<string, double>> keyValuePair in state.eEF)
+							foreach (KeyValuePair<LookupKey, Dictionary<string, double>> keyValuePair in state.ValuesByKey)
 							{
 								list2.Add(new Tuple<LookupKey, Dictionary<string, double>>(keyValuePair.Key, keyValuePair.Value));
 							}
@@ -1289,7 +1289,7 @@ namespace Commands
 		/// <summary>The response values of every scenario, by scenario name and replication (ExportResponseDetail).</summary>
 		private sealed class ScenarioResponses
 		{
-			public Dictionary<LookupKey, Dictionary<string, double>> eEF;
+			public Dictionary<LookupKey, Dictionary<string, double>> ValuesByKey;
 		}
 
 		/// <summary>Files one scenario's replication responses into the shared table.</summary>
@@ -1302,10 +1302,10 @@ namespace Commands
 			{
 				LookupKey key = new LookupKey(eEf.Name, replicationNumber);
 				Dictionary<string, double> values;
-				if (!eEG.eEF.TryGetValue(key, out values))
+				if (!eEG.ValuesByKey.TryGetValue(key, out values))
 				{
 					values = new Dictionary<string, double>();
-					eEG.eEF[key] = values;
+					eEG.ValuesByKey[key] = values;
 				}
 				values[result.Name] = result.Value;
 			}
