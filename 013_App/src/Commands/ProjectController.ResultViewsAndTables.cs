@@ -305,9 +305,9 @@ namespace Commands
 							foreach (ObjectInstance instance in experiment.BX())
 							{
 								ScenarioResponseCollector scenarioState = new ScenarioResponseCollector();
-								scenarioState.eEG = state;
-								scenarioState.eEf = (ExperimentScenario)instance;
-								scenarioState.eEf.ForwardReplicationResponses(new ExperimentScenario.ResultCallback(scenarioState.A));
+								scenarioState.Responses = state;
+								scenarioState.Scenario = (ExperimentScenario)instance;
+								scenarioState.Scenario.ForwardReplicationResponses(new ExperimentScenario.ResultCallback(scenarioState.A));
 							}
 							List<Tuple<LookupKey, Dictionary<string, double>>> list2 = new List<Tuple<LookupKey, Dictionary<string, double>>>();
 							foreach (KeyValuePair<LookupKey, Dictionary<string, double>> keyValuePair in state.ValuesByKey)
@@ -1295,17 +1295,17 @@ namespace Commands
 		/// <summary>Files one scenario's replication responses into the shared table.</summary>
 		private sealed class ScenarioResponseCollector
 		{
-			public ScenarioResponses eEG;
-			public ExperimentScenario eEf;
+			public ScenarioResponses Responses;
+			public ExperimentScenario Scenario;
 
 			internal void A(int replicationNumber, FenleVio.RunReplicationResponseResult result)
 			{
-				LookupKey key = new LookupKey(eEf.Name, replicationNumber);
+				LookupKey key = new LookupKey(Scenario.Name, replicationNumber);
 				Dictionary<string, double> values;
-				if (!eEG.ValuesByKey.TryGetValue(key, out values))
+				if (!Responses.ValuesByKey.TryGetValue(key, out values))
 				{
 					values = new Dictionary<string, double>();
-					eEG.ValuesByKey[key] = values;
+					Responses.ValuesByKey[key] = values;
 				}
 				values[result.Name] = result.Value;
 			}
