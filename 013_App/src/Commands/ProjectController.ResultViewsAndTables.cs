@@ -650,10 +650,10 @@ namespace Commands
 							StatisticsGatherer state = new StatisticsGatherer();
 							streamWriter.WriteLine(string.Format("Scenario{0}Replication{0}Object Type{0}Object Name{0}Data Source{0}Time Period{0}Category{0}Data Item{0}Statistic Type{0}Value", separatorChar));
 							StringBuilder stringBuilder = new StringBuilder();
-							state.eEg = new List<StatisticsReturnValue>();
+							state.Values = new List<StatisticsReturnValue>();
 							experiment.ExecuteOrDefer(new Action<StatisticsReturnValue>(state.A));
-							state.eEg.Sort();
-							foreach (StatisticsReturnValue statisticsReturnValue in state.eEg)
+							state.Values.Sort();
+							foreach (StatisticsReturnValue statisticsReturnValue in state.Values)
 							{
 								stringBuilder.Length = 0;
 								stringBuilder.Append(CsvEscaping.Escape(statisticsReturnValue.ScenarioName, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.ReplicationNumber.ToString(), separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.ObjectType, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.ObjectName, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.DataSource, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.TimePeriodForDisplay, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.StatisticCategory, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.DataItem, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.StatisticType, separatorChar)).Append(separatorChar).Append(CsvEscaping.Escape(statisticsReturnValue.Value.ToString(), separatorChar));
@@ -1314,11 +1314,11 @@ namespace Commands
 		/// <summary>Gathers the statistics the experiment reports.</summary>
 		private sealed class StatisticsGatherer
 		{
-			public List<StatisticsReturnValue> eEg;
+			public List<StatisticsReturnValue> Values;
 
 			internal void A(StatisticsReturnValue value)
 			{
-				eEg.Add(value);
+				Values.Add(value);
 			}
 		}
 
