@@ -958,14 +958,14 @@ namespace Commands
 		private List<IMenuItem> GetViewCommands(NamedViewsHolder holder, DorvetecCommand commandId)
 		{
 			NamedViewCommandLister state = new NamedViewCommandLister();
-			state.eEh = holder;
-			state.eEJ = commandId;
-			state.eEI = new List<IMenuItem>();
+			state.ExcludedHolder = holder;
+			state.CommandId = commandId;
+			state.Items = new List<IMenuItem>();
 			ExperimentRunner runner = ActiveRun ?? GetActiveExperiment()?.ModelDocument();
-			state.eEi = CountViewNamesByModel(runner);
+			state.NameCounts = CountViewNamesByModel(runner);
 			ForEachViewInModel(runner, new Action<NamedViewsHolder>(state.A));
-			state.eEI.Sort(DelegateCache.Instance.CompareTextDescending);
-			return state.eEI;
+			state.Items.Sort(DelegateCache.Instance.CompareTextDescending);
+			return state.Items;
 		}
 
 		/// <summary>
@@ -1328,15 +1328,15 @@ namespace Commands
 		/// </summary>
 		private sealed class NamedViewCommandLister
 		{
-			public NamedViewsHolder eEh;
-			public DorvetecCommand eEJ;
-			public List<IMenuItem> eEI;
-			public Dictionary<string, int> eEi;
+			public NamedViewsHolder ExcludedHolder;
+			public DorvetecCommand CommandId;
+			public List<IMenuItem> Items;
+			public Dictionary<string, int> NameCounts;
 
 			internal void A(NamedViewsHolder holder)
 			{
 				IList<NamedView> views = holder.GetNamedViews();
-				if (holder == eEh || views == null)
+				if (holder == ExcludedHolder || views == null)
 				{
 					return;
 				}
@@ -1345,8 +1345,8 @@ namespace Commands
 					if (view.Public)
 					{
 						int count;
-						eEi.TryGetValue(view.Name, out count);
-						eEI.Add(new CommandMenuItem(view.GetDisplayName(count > 1), eEJ, view));
+						NameCounts.TryGetValue(view.Name, out count);
+						Items.Add(new CommandMenuItem(view.GetDisplayName(count > 1), CommandId, view));
 					}
 				}
 			}
