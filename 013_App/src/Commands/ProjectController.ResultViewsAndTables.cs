@@ -780,9 +780,9 @@ namespace Commands
 		private Dictionary<string, int> CountViewNamesByModel(ExperimentRunner runner)
 		{
 			NamedViewCounter state = new NamedViewCounter();
-			state.eEH = new Dictionary<string, int>();
+			state.Counts = new Dictionary<string, int>();
 			ForEachViewInModel(runner, new Action<NamedViewsHolder>(state.A));
-			return state.eEH;
+			return state.Counts;
 		}
 
 		/// <summary>
@@ -1355,7 +1355,7 @@ namespace Commands
 		/// <summary>Counts the named views of a model by name (CountViewNamesByModel).</summary>
 		private sealed class NamedViewCounter
 		{
-			public Dictionary<string, int> eEH;
+			public Dictionary<string, int> Counts;
 
 			internal void A(NamedViewsHolder holder)
 			{
@@ -1367,8 +1367,8 @@ namespace Commands
 				foreach (NamedView view in views)
 				{
 					int count;
-					eEH.TryGetValue(view.Name, out count);
-					eEH[view.Name] = count + 1;
+					Counts.TryGetValue(view.Name, out count);
+					Counts[view.Name] = count + 1;
 				}
 			}
 		}
