@@ -532,8 +532,8 @@ internal sealed partial class ProjectController : IDisposable
 	internal bool SaveProject(string path, bool promptForPath, bool saveCopy, string progressText = null, bool includeViewState = true, bool notify = true, bool showProgress = true)
 	{
 		SaveProjectState closure = new SaveProjectState();
-		closure.eEp = includeViewState;
-		closure.eEQ = this;
+		closure.IncludeViewState = includeViewState;
+		closure.Controller = this;
 		if (!GetProjectContext().A().Bp())
 		{
 			if (host != null && notify)
@@ -1078,8 +1078,8 @@ internal sealed partial class ProjectController : IDisposable
 	private sealed class SaveProjectState
 	{
 		/// <summary>Whether the save writes the view state, as the caller asked.</summary>
-		public bool eEp;
-		public ProjectController eEQ;
+		public bool IncludeViewState;
+		public ProjectController Controller;
 
 		internal XmlWriteContext A(XmlWriteContext.XmlWriteModes mode)
 		{
@@ -1088,7 +1088,7 @@ internal sealed partial class ProjectController : IDisposable
 
 		internal IDisposable A()
 		{
-			return eEQ.BeginBatchUpdate();
+			return Controller.BeginBatchUpdate();
 		}
 	}
 
