@@ -830,17 +830,17 @@ internal sealed partial class ProjectController : IDisposable
 	public void WriteModelViewInfo(ExperimentRunner run, XmlWriter writer, XmlWriteContext context)
 	{
 		ModelViewInfoWriter closure = new ModelViewInfoWriter();
-		closure.eEq = this;
-		closure.eER = run;
+		closure.Controller = this;
+		closure.Run = run;
 		// View info is written only for runs that have recorded state; other runs produce no
 		// ModelViewInfo element.
 		if (this.elementStates != null)
 		{
-			closure.eEr = null;
-			if (this.elementStates.TryGetValue(closure.eER, out closure.eEr))
+			closure.ViewManager = null;
+			if (this.elementStates.TryGetValue(closure.Run, out closure.ViewManager))
 			{
 				writer.WriteStartElement("ModelViewInfo");
-				XmlHelper.A(writer, context, "ViewInfos\\" + closure.eER.Name + "_ModelViewInfo.xml", new Action<XmlWriter, XmlWriteContext>(closure.A));
+				XmlHelper.A(writer, context, "ViewInfos\\" + closure.Run.Name + "_ModelViewInfo.xml", new Action<XmlWriter, XmlWriteContext>(closure.A));
 				writer.WriteEndElement();
 			}
 		}
@@ -1095,13 +1095,13 @@ internal sealed partial class ProjectController : IDisposable
 	/// <summary>Writes one model's view state into its ViewInfos part (WriteModelViewInfo).</summary>
 	private sealed class ModelViewInfoWriter
 	{
-		public ProjectController eEq;
-		public ExperimentRunner eER;
-		public ModelViewManager eEr;
+		public ProjectController Controller;
+		public ExperimentRunner Run;
+		public ModelViewManager ViewManager;
 
 		internal void A(XmlWriter writer, XmlWriteContext context)
 		{
-			eEq.WriteViewInfo(eER, eEr, writer, context);
+			Controller.WriteViewInfo(Run, ViewManager, writer, context);
 		}
 	}
 
