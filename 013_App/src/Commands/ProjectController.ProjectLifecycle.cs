@@ -849,29 +849,29 @@ internal sealed partial class ProjectController : IDisposable
 	private void WriteViewInfo(ExperimentRunner run, ModelViewManager viewManager, XmlWriter writer, XmlWriteContext context)
 	{
 		ModelViewStateWriter closure = new ModelViewStateWriter();
-		closure.eES = viewManager;
-		closure.eEs = writer;
-		closure.eET = context;
-		closure.eEs.WriteStartElement("ViewInfo");
+		closure.ViewManager = viewManager;
+		closure.Writer = writer;
+		closure.Context = context;
+		closure.Writer.WriteStartElement("ViewInfo");
 		// The active run and its view are recorded only for the run that is currently active.
 		if (ActiveRun == run)
 		{
-			XmlHelper.a(closure.eEs, "ActiveModel", "True");
-			Dorvetec.DorvetecEnums.ModelViewType activeView = closure.eES.b(this.activeViewKey);
+			XmlHelper.a(closure.Writer, "ActiveModel", "True");
+			Dorvetec.DorvetecEnums.ModelViewType activeView = closure.ViewManager.b(this.activeViewKey);
 			if (activeView != Dorvetec.DorvetecEnums.ModelViewType.None)
 			{
-				XmlHelper.a(closure.eEs, "ActiveView", activeView.ToString());
+				XmlHelper.a(closure.Writer, "ActiveView", activeView.ToString());
 			}
 		}
 		// Cached routes are skipped in G mode and when there are none.
-		if (!closure.eET.G() && closure.eES.GetGeographicTools().B() > 0)
+		if (!closure.Context.G() && closure.ViewManager.GetGeographicTools().B() > 0)
 		{
-			closure.eEs.WriteStartElement("CachedRoutes");
-			XmlHelper.A(closure.eEs, closure.eET, "ViewInfos\\" + closure.eES.GetModel().Name + "\\CachedRoutes.dat", new Action<Stream>(closure.A));
-			closure.eEs.WriteEndElement();
+			closure.Writer.WriteStartElement("CachedRoutes");
+			XmlHelper.A(closure.Writer, closure.Context, "ViewInfos\\" + closure.ViewManager.GetModel().Name + "\\CachedRoutes.dat", new Action<Stream>(closure.A));
+			closure.Writer.WriteEndElement();
 		}
-		((EnumSelectorBase<Dorvetec.DorvetecEnums.ModelViewType>)closure.eES).A(new Action<ISelectionProvider>(closure.A));
-		closure.eEs.WriteEndElement();
+		((EnumSelectorBase<Dorvetec.DorvetecEnums.ModelViewType>)closure.ViewManager).A(new Action<ISelectionProvider>(closure.A));
+		closure.Writer.WriteEndElement();
 	}
 
 	public void WriteExperimentViewInfo(Experiment2 experiment, XmlWriter writer, XmlWriteContext context)
@@ -1111,13 +1111,13 @@ internal sealed partial class ProjectController : IDisposable
 	/// </summary>
 	private sealed class ModelViewStateWriter
 	{
-		public ModelViewManager eES;
-		public XmlWriter eEs;
-		public XmlWriteContext eET;
+		public ModelViewManager ViewManager;
+		public XmlWriter Writer;
+		public XmlWriteContext Context;
 
 		internal void A(Stream stream)
 		{
-			eES.GetGeographicTools().SaveCache(stream);
+			ViewManager.GetGeographicTools().SaveCache(stream);
 		}
 
 		internal void A(ISelectionProvider view)
@@ -1125,7 +1125,7 @@ internal sealed partial class ProjectController : IDisposable
 			IViewPersistable persistable = view as IViewPersistable;
 			if (persistable != null)
 			{
-				persistable.WriteToXml(eEs, eET);
+				persistable.WriteToXml(Writer, Context);
 			}
 		}
 	}
