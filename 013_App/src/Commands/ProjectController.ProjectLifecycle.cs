@@ -877,15 +877,15 @@ internal sealed partial class ProjectController : IDisposable
 	public void WriteExperimentViewInfo(Experiment2 experiment, XmlWriter writer, XmlWriteContext context)
 	{
 		ExperimentViewInfoWriter closure = new ExperimentViewInfoWriter();
-		closure.eEt = this;
-		closure.eEU = experiment;
+		closure.Controller = this;
+		closure.Experiment = experiment;
 		if (this.runResults != null)
 		{
-			closure.eEu = null;
-			if (this.runResults.TryGetValue(closure.eEU, out closure.eEu))
+			closure.ViewSet = null;
+			if (this.runResults.TryGetValue(closure.Experiment, out closure.ViewSet))
 			{
 				writer.WriteStartElement("ExperimentViewInfo");
-				XmlHelper.A(writer, context, $"ViewInfos\\{closure.eEU.Model.Name}_{closure.eEU.Name}_ExperimentViewInfo.xml", new Action<XmlWriter, XmlWriteContext>(closure.A));
+				XmlHelper.A(writer, context, $"ViewInfos\\{closure.Experiment.Model.Name}_{closure.Experiment.Name}_ExperimentViewInfo.xml", new Action<XmlWriter, XmlWriteContext>(closure.A));
 				writer.WriteEndElement();
 			}
 		}
@@ -1133,13 +1133,13 @@ internal sealed partial class ProjectController : IDisposable
 	/// <summary>Writes one experiment's view state into its ViewInfos part (WriteExperimentViewInfo).</summary>
 	private sealed class ExperimentViewInfoWriter
 	{
-		public ProjectController eEt;
-		public Experiment2 eEU;
-		public ExperimentViewSet eEu;
+		public ProjectController Controller;
+		public Experiment2 Experiment;
+		public ExperimentViewSet ViewSet;
 
 		internal void A(XmlWriter writer, XmlWriteContext context)
 		{
-			eEt.WriteExperimentViewState(eEU, eEu, writer, context);
+			Controller.WriteExperimentViewState(Experiment, ViewSet, writer, context);
 		}
 	}
 
