@@ -894,20 +894,20 @@ internal sealed partial class ProjectController : IDisposable
 	private void WriteExperimentViewState(Experiment2 experiment, ExperimentViewSet viewSet, XmlWriter writer, XmlWriteContext context)
 	{
 		ExperimentViewStateWriter closure = new ExperimentViewStateWriter();
-		closure.eEV = writer;
-		closure.eEv = context;
-		closure.eEV.WriteStartElement("ViewInfo");
+		closure.Writer = writer;
+		closure.Context = context;
+		closure.Writer.WriteStartElement("ViewInfo");
 		if (GetActiveExperiment() == experiment)
 		{
-			XmlHelper.a(closure.eEV, "ActiveExperiment", "True");
+			XmlHelper.a(closure.Writer, "ActiveExperiment", "True");
 			Dorvetec.DorvetecEnums.ExperimentViewType experimentViewType = viewSet.b(this.activeViewKey);
 			if (experimentViewType != Dorvetec.DorvetecEnums.ExperimentViewType.None)
 			{
-				XmlHelper.a(closure.eEV, "ActiveView", experimentViewType.ToString());
+				XmlHelper.a(closure.Writer, "ActiveView", experimentViewType.ToString());
 			}
 		}
 		viewSet.A(new Action<ISelectionProvider>(closure.A));
-		closure.eEV.WriteEndElement();
+		closure.Writer.WriteEndElement();
 	}
 
 	private void RaiseFileSaved(string path)
@@ -1146,15 +1146,15 @@ internal sealed partial class ProjectController : IDisposable
 	/// <summary>Writes each persistable view of an experiment (WriteExperimentViewState).</summary>
 	private sealed class ExperimentViewStateWriter
 	{
-		public XmlWriter eEV;
-		public XmlWriteContext eEv;
+		public XmlWriter Writer;
+		public XmlWriteContext Context;
 
 		internal void A(ISelectionProvider view)
 		{
 			IViewPersistable persistable = view as IViewPersistable;
 			if (persistable != null)
 			{
-				persistable.WriteToXml(eEV, eEv);
+				persistable.WriteToXml(Writer, Context);
 			}
 		}
 	}
