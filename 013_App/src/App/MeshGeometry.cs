@@ -16,9 +16,9 @@ namespace App
         /// </summary>
         public MeshGeometry()
         {
-            Vertices = new MeshGeometry.ChangeTrackingList<PNTCVert>(this, global::Resources.ListFactory.A<PNTCVert>());
-            SkeletalVertices = new MeshGeometry.ChangeTrackingList<SkeletalVert>(this, global::Resources.ListFactory.A<SkeletalVert>());
-            Indices = new MeshGeometry.ChangeTrackingList<UInt16>(this, global::Resources.ListFactory.A<UInt16>());
+            Vertices = new MeshGeometry.ChangeTrackingList<PNTCVert>(this, global::Resources.ListFactory.Create<PNTCVert>());
+            SkeletalVertices = new MeshGeometry.ChangeTrackingList<SkeletalVert>(this, global::Resources.ListFactory.Create<SkeletalVert>());
+            Indices = new MeshGeometry.ChangeTrackingList<UInt16>(this, global::Resources.ListFactory.Create<UInt16>());
         }
 
         public void MarkBoundsDirty()

@@ -8,7 +8,7 @@ namespace Resources
     /// </summary>
     internal static class ListFactory
     {
-        public static IList<T> A<T>()
+        public static IList<T> Create<T>()
         {
             return new List<T>();
         }
