@@ -18,7 +18,7 @@ namespace Editing
 		/// </summary>
 		public static IEnumerable<GeographicPoint> Densify(this IList<GeographicPoint> points, double maxSegmentLength)
 		{
-			BitArray bitArray = Resources.PathSimplifier<GeographicPoint>.A(points, maxSegmentLength, (GeographicPoint point) => point.Latitude, (GeographicPoint point) => point.Longitude);
+			BitArray bitArray = Resources.PathSimplifier<GeographicPoint>.GetPointsToKeep(points, maxSegmentLength, (GeographicPoint point) => point.Latitude, (GeographicPoint point) => point.Longitude);
 			for (int i = 0; i < points.Count; i++)
 			{
 				if (bitArray.Get(i))

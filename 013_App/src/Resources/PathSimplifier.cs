@@ -15,7 +15,7 @@ namespace Resources
         /// each point that lies further than the tolerance from the segment between the kept points
         /// around it. A tolerance of 0 or less keeps every point.
         /// </summary>
-        public static BitArray A(IList<T> points, double tolerance, Func<T, double> getX, Func<T, double> getY)
+        public static BitArray GetPointsToKeep(IList<T> points, double tolerance, Func<T, double> getX, Func<T, double> getY)
         {
             BitArray keep = new BitArray(points.Count, tolerance <= 0.0);
             if (points.Count == 0 || tolerance <= 0.0)
