@@ -11,7 +11,7 @@ namespace Csv
         /// Shuffles the array in place (Fisher-Yates), drawing from the given generator, so the
         /// same seed gives the same order.
         /// </summary>
-        internal static void A<T>(T[] array, Random random)
+        internal static void Shuffle<T>(T[] array, Random random)
         {
             for (int i = array.Length - 1; i > 0; i--)
             {

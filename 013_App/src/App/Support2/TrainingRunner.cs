@@ -93,7 +93,7 @@ namespace App.Support2
 
       // The shuffle must come before the copies, otherwise the slices would keep the original
       // order of the data.
-      Csv.ArrayHelpers.A(dataset, random);
+      Csv.ArrayHelpers.Shuffle(dataset, random);
       Array.Copy(dataset, 0, trainingSet, 0, trainingSet.Length);
       Array.Copy(dataset, trainingSet.Length, validationSet, 0, validationSet.Length);
       Array.Copy(dataset, trainingSet.Length + validationSet.Length, testSet, 0, testSet.Length);
