@@ -10,7 +10,7 @@ namespace App.Caching
     /// </summary>
     internal static class ReplicationRunnerRequest
     {
-        public static bool A(Action request)
+        public static bool TryRun(Action request)
         {
             try
             {

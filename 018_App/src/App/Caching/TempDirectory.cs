@@ -84,8 +84,8 @@ namespace App.Caching
             if (!File.Exists(path: filePath))
             {
                 Trace.WriteLine(message: $"{filePath} does not exist, initiating model/file send request");
-                // A false result from ReplicationRunnerRequest.A ends with null and no wait takes place.
-                if (!ReplicationRunnerRequest.A(
+                // A false result from ReplicationRunnerRequest.TryRun ends with null and no wait takes place.
+                if (!ReplicationRunnerRequest.TryRun(
                         () => requestAction(
                             client,
                             fileName,
