@@ -13,7 +13,7 @@ namespace Engine
 		/// begin step; else the first primary exit that does not loop; else the first exit. Null
 		/// when there are none.
 		/// </summary>
-		public static IExitInfo A(IList<IExitInfo> exits)
+		public static IExitInfo Choose(IList<IExitInfo> exits)
 		{
 			if (exits.Count == 0)
 				return null;

@@ -442,12 +442,12 @@ namespace App.Facility
         }
 
         /// <summary>
-        /// Only one incoming exit can be chosen for a relink. The choice is made by IncomingExitChooser.A through
+        /// Only one incoming exit can be chosen for a relink. The choice is made by IncomingExitChooser.Choose through
         /// the IExitInfo adapter, and the chosen item is unwrapped back to its Connector.
         /// </summary>
         private Connector ChooseExit(List<Connector> exits)
         {
-            return ((ExitConnectorAdapter)IncomingExitChooser.A(exits.ConvertAll<IExitInfo>(exit => new ExitConnectorAdapter(exit)))).GetExit();
+            return ((ExitConnectorAdapter)IncomingExitChooser.Choose(exits.ConvertAll<IExitInfo>(exit => new ExitConnectorAdapter(exit)))).GetExit();
         }
 
         public StepLinkState ConnectStepExitOfType(StepBase step, StepBase predecessorStep, StepExitType exitType)

@@ -254,7 +254,7 @@ namespace App.Model2
 
         private static FlowLink FirstIncoming(FlowNode node)
         {
-            return (FlowLink)IncomingExitChooser.A(node.exits.ConvertAll<IExitInfo>(env => env));
+            return (FlowLink)IncomingExitChooser.Choose(node.exits.ConvertAll<IExitInfo>(env => env));
         }
 
         /// <summary>
