@@ -19,7 +19,7 @@ namespace Resources
         /// the source items and are removed from the end. The last call gets the current list once
         /// all edits are made.
         /// </summary>
-        public static void A<T, TL>(TL current, TL source, Func<TL, int> count, Func<TL, int, T> item, Action<int, T> insert, Action<int, int> move, Comparison<T> compare, Action<int> remove, Action<T, int> replace, Action<TL> finish)
+        public static void Synchronize<T, TL>(TL current, TL source, Func<TL, int> count, Func<TL, int, T> item, Action<int, T> insert, Action<int, int> move, Comparison<T> compare, Action<int> remove, Action<T, int> replace, Action<TL> finish)
         {
             int currentCount = count(current);
             int sourceCount = count(source);

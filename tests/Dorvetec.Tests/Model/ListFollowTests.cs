@@ -26,7 +26,7 @@ namespace Dorvetec.Tests.Model
             List<Item> derived = new List<Item>(oldBase);
             derived.Add(new Item { Name = "Cart", Owner = "derived" });
 
-            ListSynchronizer.A(oldBase, newBase, list => list.Count, (list, index) => list[index],
+            ListSynchronizer.Synchronize(oldBase, newBase, list => list.Count, (list, index) => list[index],
                 (index, item) => derived.Insert(index, item),
                 (from, to) => { Item moved = derived[from]; derived.RemoveAt(from); derived.Insert(to, moved); },
                 (x, y) => string.CompareOrdinal(x.Name, y.Name),

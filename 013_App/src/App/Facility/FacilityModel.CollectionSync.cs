@@ -54,7 +54,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         // The comparer passed in decides which items are the same in the two lists.
         ListFunctionEditor editor = new ListFunctionEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.A(current.cb(), source.cb(), (global::ValueProviders.NamedListCollection list) => list.Count, (global::ValueProviders.NamedListCollection list, int index) => list[index], editor.Insert, editor.Move, (ListDefinition x, ListDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::ValueProviders.NamedListCollection list) { });
+        global::Resources.ListSynchronizer.Synchronize(current.cb(), source.cb(), (global::ValueProviders.NamedListCollection list) => list.Count, (global::ValueProviders.NamedListCollection list, int index) => list[index], editor.Insert, editor.Move, (ListDefinition x, ListDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::ValueProviders.NamedListCollection list) { });
     }
 
     private static void SyncEdgeCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -65,7 +65,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         {
             ResourceSyncContext editor = new ResourceSyncContext();
             editor.Owner = owner;
-            global::Resources.ListSynchronizer.A(current.GetStates(), source.GetStates(), (StateCollection states) => states.Count, (StateCollection states, int index) => states.GetAt(index), editor.Insert, editor.Move, (StateVariable2 x, StateVariable2 y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(StateCollection states) { });
+            global::Resources.ListSynchronizer.Synchronize(current.GetStates(), source.GetStates(), (StateCollection states) => states.Count, (StateCollection states, int index) => states.GetAt(index), editor.Insert, editor.Move, (StateVariable2 x, StateVariable2 y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(StateCollection states) { });
         }
     }
 
@@ -78,7 +78,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
             editor.Owner = owner;
             // Event names are compared with the current culture and ignoring case, so two
             // events whose names differ only in case sort as equal.
-            global::Resources.ListSynchronizer.A(current.GetEvents(), source.GetEvents(), (EventCollection events) => events.Count, (EventCollection events, int index) => events[index], editor.Insert, editor.Move, (EventDefinition x, EventDefinition y) => string.Compare(x.Name, y.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, delegate(EventCollection events) { });
+            global::Resources.ListSynchronizer.Synchronize(current.GetEvents(), source.GetEvents(), (EventCollection events) => events.Count, (EventCollection events, int index) => events[index], editor.Insert, editor.Move, (EventDefinition x, EventDefinition y) => string.Compare(x.Name, y.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, delegate(EventCollection events) { });
         }
     }
 
@@ -86,35 +86,35 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
     {
         ExpressionListEditor editor = new ExpressionListEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.A(current.cD(), source.cD(), (ChildQuery functions) => functions.Count, (ChildQuery functions, int index) => functions[index], editor.Insert, editor.Move, (ExpressionFunctionItem x, ExpressionFunctionItem y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(ChildQuery functions) { });
+        global::Resources.ListSynchronizer.Synchronize(current.cD(), source.cD(), (ChildQuery functions) => functions.Count, (ChildQuery functions, int index) => functions[index], editor.Insert, editor.Move, (ExpressionFunctionItem x, ExpressionFunctionItem y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(ChildQuery functions) { });
     }
 
     private static void SyncServerCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
         InputParameterListEditor editor = new InputParameterListEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.A(current.cd(), source.cd(), (InputParameterList parameters) => parameters.Count, (InputParameterList parameters, int index) => parameters[index], editor.Insert, editor.Move, (InputParameter2 x, InputParameter2 y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(InputParameterList parameters) { });
+        global::Resources.ListSynchronizer.Synchronize(current.cd(), source.cd(), (InputParameterList parameters) => parameters.Count, (InputParameterList parameters, int index) => parameters[index], editor.Insert, editor.Move, (InputParameter2 x, InputParameter2 y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(InputParameterList parameters) { });
     }
 
     private static void SyncQueueCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
         QueueSyncContext editor = new QueueSyncContext();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.A(current.ca(), source.ca(), (global::Engine.RateTableCollection rates) => rates.Count, (global::Engine.RateTableCollection rates, int index) => rates[index], editor.Insert, editor.Move, (RateTable x, RateTable y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Engine.RateTableCollection rates) { });
+        global::Resources.ListSynchronizer.Synchronize(current.ca(), source.ca(), (global::Engine.RateTableCollection rates) => rates.Count, (global::Engine.RateTableCollection rates, int index) => rates[index], editor.Insert, editor.Move, (RateTable x, RateTable y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Engine.RateTableCollection rates) { });
     }
 
     private static void SyncTransporterCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
         NeuralNetworkListEditor editor = new NeuralNetworkListEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.A(current.cB(), source.cB(), (global::App.Collections.NeuralNetworkModelList networks) => networks.Count, (global::App.Collections.NeuralNetworkModelList networks, int index) => networks[index], editor.Insert, editor.Move, (NeuralNetworkModel x, NeuralNetworkModel y) => string.Compare(x.CC(), y.CC(), StringComparison.Ordinal), editor.Remove, editor.Replace, delegate(global::App.Collections.NeuralNetworkModelList networks) { });
+        global::Resources.ListSynchronizer.Synchronize(current.cB(), source.cB(), (global::App.Collections.NeuralNetworkModelList networks) => networks.Count, (global::App.Collections.NeuralNetworkModelList networks, int index) => networks[index], editor.Insert, editor.Move, (NeuralNetworkModel x, NeuralNetworkModel y) => string.Compare(x.CC(), y.CC(), StringComparison.Ordinal), editor.Remove, editor.Replace, delegate(global::App.Collections.NeuralNetworkModelList networks) { });
     }
 
     private static void SyncVehicleCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
         TokenListEditor editor = new TokenListEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.A(current.cc(), source.cc(), (global::Parsing.TokenDefinitionCollection tokens) => tokens.Count, (global::Parsing.TokenDefinitionCollection tokens, int index) => tokens[index], editor.Insert, editor.Move, (TokenDefinition x, TokenDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Parsing.TokenDefinitionCollection tokens) { });
+        global::Resources.ListSynchronizer.Synchronize(current.cc(), source.cc(), (global::Parsing.TokenDefinitionCollection tokens) => tokens.Count, (global::Parsing.TokenDefinitionCollection tokens, int index) => tokens[index], editor.Insert, editor.Move, (TokenDefinition x, TokenDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Parsing.TokenDefinitionCollection tokens) { });
     }
 
     private static void SyncResourceCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -122,7 +122,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         RateListEditor editor = new RateListEditor();
         editor.Owner = owner;
         editor.ReindexTarget = owner;
-        global::Resources.ListSynchronizer.A<Element, BindingList<Element>>(current.Elements3, source.Elements3, (BindingList<Element> list) => list.Count, (BindingList<Element> list, int index) => list[index], editor.Insert, editor.Move, (Element x, Element y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
+        global::Resources.ListSynchronizer.Synchronize<Element, BindingList<Element>>(current.Elements3, source.Elements3, (BindingList<Element> list) => list.Count, (BindingList<Element> list, int index) => list[index], editor.Insert, editor.Move, (Element x, Element y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncCrewCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -130,7 +130,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         CrewSyncContext editor = new CrewSyncContext();
         editor.Owner = owner;
         editor.ReindexTarget = owner;
-        global::Resources.ListSynchronizer.A(current.GetProcesses(), source.GetProcesses(), (IList<FacilityNode> list) => list.Count, (IList<FacilityNode> list, int index) => list[index], editor.Insert, editor.Move, (FacilityNode x, FacilityNode y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
+        global::Resources.ListSynchronizer.Synchronize(current.GetProcesses(), source.GetProcesses(), (IList<FacilityNode> list) => list.Count, (IList<FacilityNode> list, int index) => list[index], editor.Insert, editor.Move, (FacilityNode x, FacilityNode y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncSchedulerCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -138,7 +138,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         ModelObjectListEditor editor = new ModelObjectListEditor();
         editor.Owner = owner;
         editor.ReindexTarget = owner;
-        global::Resources.ListSynchronizer.A(current.GetElements(), source.GetElements(), (IList<AttachedObjectType> list) => list.Count, (IList<AttachedObjectType> list, int index) => list[index], editor.Insert, editor.Move, (AttachedObjectType x, AttachedObjectType y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
+        global::Resources.ListSynchronizer.Synchronize(current.GetElements(), source.GetElements(), (IList<AttachedObjectType> list) => list.Count, (IList<AttachedObjectType> list, int index) => list[index], editor.Insert, editor.Move, (AttachedObjectType x, AttachedObjectType y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncGroupCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -146,7 +146,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         GroupSyncContext editor = new GroupSyncContext();
         editor.Owner = owner;
         editor.ReindexTarget = owner;
-        global::Resources.ListSynchronizer.A(current.GetObjects(), source.GetObjects(), (IList<ExternalNode> list) => list.Count, (IList<ExternalNode> list, int index) => list[index], editor.Insert, editor.Move, (ExternalNode x, ExternalNode y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
+        global::Resources.ListSynchronizer.Synchronize(current.GetObjects(), source.GetObjects(), (IList<ExternalNode> list) => list.Count, (IList<ExternalNode> list, int index) => list[index], editor.Insert, editor.Move, (ExternalNode x, ExternalNode y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncSubmodelCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -154,12 +154,12 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         ProcessObjectListEditor editor = new ProcessObjectListEditor();
         editor.Owner = owner;
         editor.ReindexTarget = owner;
-        global::Resources.ListSynchronizer.A(current.Experiments2, source.Experiments2, (List<ProcessElement> list) => list.Count, (List<ProcessElement> list, int index) => list[index], editor.Insert, editor.Move, (ProcessElement x, ProcessElement y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
+        global::Resources.ListSynchronizer.Synchronize(current.Experiments2, source.Experiments2, (List<ProcessElement> list) => list.Count, (List<ProcessElement> list, int index) => list[index], editor.Insert, editor.Move, (ProcessElement x, ProcessElement y) => string.Compare(x.definition.Name, y.definition.Name, StringComparison.CurrentCultureIgnoreCase), editor.Remove, editor.Replace, editor.Reindex);
     }
 
     private static void SyncConnectorCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.A(current.CH(), source.CH(), DelegateCache.Instance.CountItems, DelegateCache.Instance.ItemAt, delegate(int index, UserFunctionTable item)
+        global::Resources.ListSynchronizer.Synchronize(current.CH(), source.CH(), DelegateCache.Instance.CountItems, DelegateCache.Instance.ItemAt, delegate(int index, UserFunctionTable item)
         {
             owner.CH().Insert(index, item);
         }, delegate(int from, int to)
@@ -178,7 +178,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncFlowCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.A(current.cC(), source.cC(), DelegateCache.Instance.CountNodes, DelegateCache.Instance.NodeAt, delegate(int index, Table2 item)
+        global::Resources.ListSynchronizer.Synchronize(current.cC(), source.cC(), DelegateCache.Instance.CountNodes, DelegateCache.Instance.NodeAt, delegate(int index, Table2 item)
         {
             owner.cC().Insert(index, item);
         }, delegate(int from, int to)
@@ -197,7 +197,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncStationCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.A(current.Cg(), source.Cg(), DelegateCache.Instance.CountLinks, DelegateCache.Instance.LinkAt, delegate(int index, ChangeoverMatrix2 item)
+        global::Resources.ListSynchronizer.Synchronize(current.Cg(), source.Cg(), DelegateCache.Instance.CountLinks, DelegateCache.Instance.LinkAt, delegate(int index, ChangeoverMatrix2 item)
         {
             owner.Cg().Insert(index, item);
         }, delegate(int from, int to)
@@ -216,7 +216,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncProcessCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.A(current.GetEnvironment().a(), source.GetEnvironment().a(), DelegateCache.Instance.CountDayPatterns, DelegateCache.Instance.DayPatternAt, delegate(int index, DayPattern2 item)
+        global::Resources.ListSynchronizer.Synchronize(current.GetEnvironment().a(), source.GetEnvironment().a(), DelegateCache.Instance.CountDayPatterns, DelegateCache.Instance.DayPatternAt, delegate(int index, DayPattern2 item)
         {
             owner.GetEnvironment().a().Insert(index, item);
         }, delegate(int from, int to)
@@ -235,7 +235,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncRouteCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.A(current.GetEnvironment().A(), source.GetEnvironment().A(), DelegateCache.Instance.CountWorkSchedules, DelegateCache.Instance.WorkScheduleAt, delegate(int index, WorkSchedule item)
+        global::Resources.ListSynchronizer.Synchronize(current.GetEnvironment().A(), source.GetEnvironment().A(), DelegateCache.Instance.CountWorkSchedules, DelegateCache.Instance.WorkScheduleAt, delegate(int index, WorkSchedule item)
         {
             owner.GetEnvironment().A().Insert(index, item);
         }, delegate(int from, int to)
@@ -254,7 +254,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncSensorCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.A(current.GetEnvironment().B(), source.GetEnvironment().B(), DelegateCache.Instance.CountTableSchedules, DelegateCache.Instance.TableScheduleAt, delegate(int index, TableSchedule item)
+        global::Resources.ListSynchronizer.Synchronize(current.GetEnvironment().B(), source.GetEnvironment().B(), DelegateCache.Instance.CountTableSchedules, DelegateCache.Instance.TableScheduleAt, delegate(int index, TableSchedule item)
         {
             owner.GetEnvironment().B().Insert(index, item);
         }, delegate(int from, int to)

@@ -908,7 +908,7 @@ namespace App.Facility
       // Groups are matched between the old and the new base by name. Edits are made through the
       // editor, whose target is the derived model, so neither base is modified here. The sort step
       // does nothing.
-      global::Resources.ListSynchronizer.A<PropertyGroup, List<PropertyGroup>>( oldBase.GetPropertyDefinitions().GetGroups(), newBase.GetPropertyDefinitions().GetGroups(), DelegateCache.Instance.CountObjects, DelegateCache.Instance.GetItemAt, editor.Insert, editor.Move, DelegateCache.Instance.CompareByName, editor.Remove, editor.Replace, DelegateCache.Instance.NoOpSort );
+      global::Resources.ListSynchronizer.Synchronize<PropertyGroup, List<PropertyGroup>>( oldBase.GetPropertyDefinitions().GetGroups(), newBase.GetPropertyDefinitions().GetGroups(), DelegateCache.Instance.CountObjects, DelegateCache.Instance.GetItemAt, editor.Insert, editor.Move, DelegateCache.Instance.CompareByName, editor.Remove, editor.Replace, DelegateCache.Instance.NoOpSort );
     }
 
     /// <summary>
@@ -949,7 +949,7 @@ namespace App.Facility
         // definitions are matched by type and name from the old base to the new base.
         using ( new InstanceUpdateScope( editor.Source, editor.Destination, editor.Target.AllAssociatedInstancesOfThisPropertyBagList.Cast<AttachedObjectType>() ) )
         {
-          global::Resources.ListSynchronizer.A<PropertyDefinition, PropertyDefinitionSet>( editor.Source.GetPropertyDefinitions(), editor.Destination.GetPropertyDefinitions(), DelegateCache.Instance.CountDefinitions, DelegateCache.Instance.DefinitionAt, editor.Insert, editor.Move, DelegateCache.Instance.CompareByTypeName, editor.Remove, editor.Replace, DelegateCache.Instance.NoOpDefinitions );
+          global::Resources.ListSynchronizer.Synchronize<PropertyDefinition, PropertyDefinitionSet>( editor.Source.GetPropertyDefinitions(), editor.Destination.GetPropertyDefinitions(), DelegateCache.Instance.CountDefinitions, DelegateCache.Instance.DefinitionAt, editor.Insert, editor.Move, DelegateCache.Instance.CompareByTypeName, editor.Remove, editor.Replace, DelegateCache.Instance.NoOpDefinitions );
         }
       }
     }
