@@ -27,7 +27,7 @@ namespace Resources
         }
 
         /// <summary>Asks for the action to run.</summary>
-        public void a()
+        public void Request()
         {
             lock (this.sync)
             {

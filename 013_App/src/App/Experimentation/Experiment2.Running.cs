@@ -300,7 +300,7 @@ namespace App.Experimentation
             // of changes there collapses into fewer row updates.
             if (object.ReferenceEquals(runner.GetSynchronizationContext(), SynchronizationContext.Current))
             {
-                refreshThrottle.a();
+                refreshThrottle.Request();
                 return;
             }
 
