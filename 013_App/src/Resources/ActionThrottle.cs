@@ -7,7 +7,7 @@ namespace Resources
     /// Runs an action at most once per interval however often it is asked for: the first request
     /// starts the interval and later requests within it are folded into that one run, which is
     /// posted back to the synchronization context the request came from. While the throttle is
-    /// held (A), requests only mark the action as wanted; the last release runs it then.
+    /// held (BeginHold), requests only mark the action as wanted; the last release runs it then.
     /// </summary>
     internal sealed class ActionThrottle
     {
@@ -41,7 +41,7 @@ namespace Resources
         }
 
         /// <summary>Holds back the action until the returned scope is disposed.</summary>
-        public IDisposable A()
+        public IDisposable BeginHold()
         {
             lock (this.sync)
             {

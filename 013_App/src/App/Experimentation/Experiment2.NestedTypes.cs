@@ -433,7 +433,7 @@ namespace App.Experimentation
 							// Both locks are held for the whole run and are released in reverse
 							// order. They are disposed only when the method is not suspended,
 							// which happens when the state is negative.
-							pendingLock = owner.refreshThrottle.A();
+							pendingLock = owner.refreshThrottle.BeginHold();
 						}
 					}
 					if (!alreadyRunning)
