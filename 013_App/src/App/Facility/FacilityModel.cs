@@ -134,7 +134,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
     private EventHandler<ChangeArgs> ElementActivated;
     private EventHandler<ChangeArgs> ElementDeactivated;
     private EventHandler<DataRecordEventArgs> ElementDataQuerying;
-    // LinkAdded … NodeRefreshed stand with their Add/Remove pairs in 2aahzny4.2fj.cs.
+    // LinkAdded … NodeRefreshed stand with their Add/Remove pairs in FacilityModel.EventAccessors.cs.
     private EventHandler<ElementPairEventArgs> ElementReplaced;
     private EventHandler<ElementPairEventArgs> ElementSwapped;
     private EventHandler<ObjectFlagEventArgs> ElementFlagChanged;
