@@ -40,16 +40,16 @@ internal partial class BandedGridHost : ResizingUserControl {
         this.b(gridView);
         ITypedList typedList = gridView.DataSource as ITypedList;
         // The registration is disposed when this block ends, before EndUpdate runs.
-        using (ColumnRegistration columnRegistration = new ColumnRegistration(gridView, HVY)) {
+        using (ColumnRegistration columnRegistration = new ColumnRegistration(gridView, columnDescriptors)) {
             if (typedList != null) {
                 PropertyDescriptorCollection columnsToUse = typedList.GetItemProperties(null);
                 if (columnsToUse != null) {
                     // foreach column we should create
                     foreach (PropertyDescriptor propertyDescriptor in columnsToUse) {
-                        // This descriptor is not a column. It is kept per view in DGl and skipped,
+                        // This descriptor is not a column. It is kept per view in inheritedDescriptors and skipped,
                         // so it never reaches column setup or registration.
                         if (propertyDescriptor.Name.Equals("_Is_Inherited_")) {
-                            DGl[gridView] = propertyDescriptor;
+                            inheritedDescriptors[gridView] = propertyDescriptor;
                             continue;
                         }
                         // and the col i sthere
@@ -75,7 +75,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 DevExpress.XtraEditors.Repository.RepositoryItemImageComboBox repositoryItemComboBox =
                                     this.v();
                                 repositoryItemComboBox.Items.AddEnum(propertyDescriptor.PropertyType);
-                                DGU.RepositoryItems.Add(
+                                gridControl.RepositoryItems.Add(
                                     repositoryItemComboBox);
                                 gridColumn.ColumnEdit = repositoryItemComboBox;
                             }
@@ -86,7 +86,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                     new DevExpress.Utils.ImageCollection();
                                 imageCollection.AddImage(ImageResources.ToggleTableColumnKeySmall);
                                 repositoryItemClassificationComboBox.SmallImages = imageCollection;
-                                DGU.RepositoryItems.Add(
+                                gridControl.RepositoryItems.Add(
                                     repositoryItemClassificationComboBox);
                                 // This editor goes into the column Tag, not ColumnEdit, so the
                                 // cell does not use it directly. The other Tag branches below
@@ -98,7 +98,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                     repositoryItemClassificationComboBox = new RepositoryItemTextEdit();
                                 repositoryItemClassificationComboBox.ContextImageOptions.Image =
                                     ImageResources.ToggleTableColumnKeySmall;
-                                DGU.RepositoryItems.Add(
+                                gridControl.RepositoryItems.Add(
                                     repositoryItemClassificationComboBox);
                                 gridColumn.ColumnEdit = repositoryItemClassificationComboBox;
                             }
@@ -108,7 +108,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 DevExpress.XtraEditors.Repository.RepositoryItemComboBox repositoryItemComboBox =
                                     this.V();
                                 repositoryItemComboBox.TextEditStyle = TextEditStyles.Standard;
-                                DGU.RepositoryItems.Add(
+                                gridControl.RepositoryItems.Add(
                                     repositoryItemComboBox);
                                 gridColumn.Tag = repositoryItemComboBox;
                             }
@@ -121,7 +121,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 // Searching in this combo tells upper and lower case apart, unlike
                                 // the Member0 combo.
                                 repositoryItemComboBox.CaseSensitiveSearch = true;
-                                DGU.RepositoryItems.Add(
+                                gridControl.RepositoryItems.Add(
                                     repositoryItemComboBox);
                                 gridColumn.Tag = repositoryItemComboBox;
                             }
@@ -133,7 +133,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 // HideTextEditor allows picking from the list only; typing is not
                                 // possible.
                                 repositoryItemComboBox.TextEditStyle = TextEditStyles.HideTextEditor;
-                                DGU.RepositoryItems.Add(
+                                gridControl.RepositoryItems.Add(
                                     repositoryItemComboBox);
                                 gridColumn.Tag = repositoryItemComboBox;
                             }
@@ -144,14 +144,14 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 // "t" is the short-time pattern, so only hours and minutes are
                                 // edited.
                                 repositoryItemTimeEdit.EditMask = "t";
-                                DGU.RepositoryItems.Add(repositoryItemTimeEdit);
+                                gridControl.RepositoryItems.Add(repositoryItemTimeEdit);
                                 gridColumn.ColumnEdit = repositoryItemTimeEdit;
                             }
                             else if (propertyDescriptor.Attributes.Matches(
                                          new SpecialEditorAttribute(VisitStage.COS))) {
                                 // its a special editor category
                                 RepositoryItemDateEdit repositoryItemDateEdit = new RepositoryItemDateEdit();
-                                DGU.RepositoryItems.Add(repositoryItemDateEdit);
+                                gridControl.RepositoryItems.Add(repositoryItemDateEdit);
                                 gridColumn.ColumnEdit = repositoryItemDateEdit;
                             }
                             else if (propertyDescriptor.Attributes.Matches(new SpecialEditorAttribute(VisitStage.Member8)) ||
@@ -184,7 +184,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                     editor.Buttons.Add(btn);
                                 }
 
-                                DGU.RepositoryItems.Add(editor);
+                                gridControl.RepositoryItems.Add(editor);
                                 gridColumn.ColumnEdit = editor;
                             }
                             else if (propertyDescriptor.Attributes.Matches(new SpecialEditorAttribute(VisitStage.Member10))) {
@@ -194,7 +194,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 var f = propertyDescriptor.Name;
                                 btn.Click += (x, y) => { this.BrowseForFile(gridView, f); };
 
-                                DGU.RepositoryItems.Add(editor);
+                                gridControl.RepositoryItems.Add(editor);
                                 gridColumn.ColumnEdit = editor;
                             }
                             else if (propertyDescriptor.Attributes.Matches(
@@ -204,7 +204,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 var f = propertyDescriptor.Name;
                                 btn.Click += (x, y) => { this.ShowCollectionOf(gridView, f); };
 
-                                DGU.RepositoryItems.Add(editor);
+                                gridControl.RepositoryItems.Add(editor);
                                 gridColumn.ColumnEdit = editor;
                             }
                             else if (propertyDescriptor.Attributes.Matches(new SpecialEditorAttribute(VisitStage.Member12))) {
@@ -214,7 +214,7 @@ internal partial class BandedGridHost : ResizingUserControl {
 
                                 var f = propertyDescriptor.Name;
                                 btn.Click += (x, y) => { this.EditAdditionalString(gridView, f); };
-                                DGU.RepositoryItems.Add(editor);
+                                gridControl.RepositoryItems.Add(editor);
                                 gridColumn.ColumnEdit = editor;
                             }
                             else if (propertyDescriptor.Attributes.Matches(new SpecialEditorAttribute(VisitStage.Member13))) {
@@ -224,7 +224,7 @@ internal partial class BandedGridHost : ResizingUserControl {
 
                                 var f = propertyDescriptor.Name;
                                 btn.Click += (x, y) => { this.EditCellValue(gridView, f); };
-                                DGU.RepositoryItems.Add(editor);
+                                gridControl.RepositoryItems.Add(editor);
                                 gridColumn.ColumnEdit = editor;
                             }
                             else if (propertyDescriptor.PropertyType == typeof(DateTime) ||
@@ -242,7 +242,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 repositoryItemDateEdit.Mask.EditMask = "G";
                                 repositoryItemDateEdit.Mask.UseMaskAsDisplayFormat = true;
 
-                                DGU.RepositoryItems.Add(
+                                gridControl.RepositoryItems.Add(
                                     repositoryItemDateEdit);
                                 gridColumn.ColumnEdit = repositoryItemDateEdit;
 
@@ -255,7 +255,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 // if it's a time span
                                 DevExpress.XtraScheduler.UI.RepositoryItemDuration repositoryItemDuration =
                                     new DevExpress.XtraScheduler.UI.RepositoryItemDuration();
-                                DGU.RepositoryItems.Add(
+                                gridControl.RepositoryItems.Add(
                                     repositoryItemDuration);
                                 gridColumn.ColumnEdit = repositoryItemDuration;
                             }
@@ -265,7 +265,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 // Hides the system colour tab, leaving only custom and web
                                 // colours.
                                 repositoryItemColorEdit.ShowSystemColors = false;
-                                DGU.RepositoryItems.Add(
+                                gridControl.RepositoryItems.Add(
                                     repositoryItemColorEdit);
                                 gridColumn.ColumnEdit = repositoryItemColorEdit;
                             }
@@ -290,21 +290,21 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 repositoryItemCheckEdit.EditValueChanged += (sender, args) => {
                                     gridView.PostEditor();
                                 };
-                                DGU.RepositoryItems.Add(
+                                gridControl.RepositoryItems.Add(
                                     repositoryItemCheckEdit);
                                 gridColumn.ColumnEdit = repositoryItemCheckEdit;
                             }
                             else if (propertyDescriptor.Attributes.Matches(
                                          new SpecialEditorAttribute(VisitStage.Member6))) {
                                 DevExpress.XtraEditors.Repository.RepositoryItemProgressBar repositoryItemProgressBar = this.W();
-                                DGU.RepositoryItems.Add(repositoryItemProgressBar);
+                                gridControl.RepositoryItems.Add(repositoryItemProgressBar);
                                 gridColumn.ColumnEdit = repositoryItemProgressBar;
                             }
                             else if (propertyDescriptor.Attributes.Matches(
                                          new SpecialEditorAttribute(VisitStage.Member14))) {
                                 DevExpress.XtraEditors.Repository.RepositoryItemTextEdit repositoryItemTextEdit =
                                     new RepositoryItemTextEdit { UseSystemPasswordChar = true };
-                                DGU.RepositoryItems.Add(repositoryItemTextEdit);
+                                gridControl.RepositoryItems.Add(repositoryItemTextEdit);
                                 gridColumn.ColumnEdit = repositoryItemTextEdit;
                             }
 
@@ -467,7 +467,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     }
 
     public void AddCollectionRequestedHandler(Action<IObjectCollection> value) {
-        Action<IObjectCollection> action1 = this.DGD;
+        Action<IObjectCollection> action1 = this.collectionRequested;
         Action<IObjectCollection> action2;
         do {
             action2 = action1;
@@ -475,19 +475,19 @@ internal partial class BandedGridHost : ResizingUserControl {
             // Lock-free add: if another thread replaced the handler field between the read and the
             // exchange, CompareExchange returns that newer value and the loop retries the combine
             // on top of it, so no subscription is lost.
-            action1 = System.Threading.Interlocked.CompareExchange(ref DGD, a, action2);
+            action1 = System.Threading.Interlocked.CompareExchange(ref collectionRequested, a, action2);
         } while ((object)action1 != (object)action2);
     }
 
     public void RemoveCollectionRequestedHandler(Action<IObjectCollection> value) {
-        Action<IObjectCollection> action1 = DGD;
+        Action<IObjectCollection> action1 = collectionRequested;
         Action<IObjectCollection> action2;
         do {
             action2 = action1;
             Action<IObjectCollection> a = (Action<IObjectCollection>)Delegate.Remove(action2, value);
             // Same retry loop as the add. Removing a handler that was never added leaves the list
             // unchanged and still exits on the first pass.
-            action1 = System.Threading.Interlocked.CompareExchange(ref DGD, a, action2);
+            action1 = System.Threading.Interlocked.CompareExchange(ref collectionRequested, a, action2);
         } while ((object)action1 != (object)action2);
     }
 
@@ -499,7 +499,7 @@ internal partial class BandedGridHost : ResizingUserControl {
             // The editor is still closed and the row updated when no collection comes back or no
             // handler is attached.
             if (collectionOf != null) {
-                DGD?.Invoke(collectionOf);
+                collectionRequested?.Invoke(collectionOf);
             }
 
             aH().CloseEditor();
@@ -508,22 +508,22 @@ internal partial class BandedGridHost : ResizingUserControl {
     }
 
     public void AddCollectionRequestedHandler(Action<XsdGenerationArgs> value) {
-        Action<XsdGenerationArgs> action1 = this.DGd;
+        Action<XsdGenerationArgs> action1 = this.xsdGenerationRequested;
         Action<XsdGenerationArgs> action2;
         do {
             action2 = action1;
             Action<XsdGenerationArgs> a = (Action<XsdGenerationArgs>)Delegate.Combine(action2, value);
-            action1 = System.Threading.Interlocked.CompareExchange(ref DGd, a, action2);
+            action1 = System.Threading.Interlocked.CompareExchange(ref xsdGenerationRequested, a, action2);
         } while ((object)action1 != (object)action2);
     }
 
     public void RemoveCollectionRequestedHandler(Action<XsdGenerationArgs> value) {
-        Action<XsdGenerationArgs> action1 = DGd;
+        Action<XsdGenerationArgs> action1 = xsdGenerationRequested;
         Action<XsdGenerationArgs> action2;
         do {
             action2 = action1;
             Action<XsdGenerationArgs> a = (Action<XsdGenerationArgs>)Delegate.Remove(action2, value);
-            action1 = System.Threading.Interlocked.CompareExchange(ref DGd, a, action2);
+            action1 = System.Threading.Interlocked.CompareExchange(ref xsdGenerationRequested, a, action2);
         } while ((object)action1 != (object)action2);
     }
 
@@ -541,7 +541,7 @@ internal partial class BandedGridHost : ResizingUserControl {
 
                 XsdGenerationArgs args =
                     new XsdGenerationArgs(valueParent, value, defaultValue, defaultName);
-                DGd?.Invoke(args);
+                xsdGenerationRequested?.Invoke(args);
 
                 // The cell is overwritten only when a handler produced a result. Otherwise the
                 // typed value stays.
@@ -556,22 +556,22 @@ internal partial class BandedGridHost : ResizingUserControl {
     }
 
     public void AddCollectionRequestedHandler(Action<ValueEditArgs> value) {
-        Action<ValueEditArgs> action1 = this.DGE;
+        Action<ValueEditArgs> action1 = this.valueEditRequested;
         Action<ValueEditArgs> action2;
         do {
             action2 = action1;
             Action<ValueEditArgs> a = (Action<ValueEditArgs>)Delegate.Combine(action2, value);
-            action1 = System.Threading.Interlocked.CompareExchange(ref DGE, a, action2);
+            action1 = System.Threading.Interlocked.CompareExchange(ref valueEditRequested, a, action2);
         } while ((object)action1 != (object)action2);
     }
 
     public void RemoveCollectionRequestedHandler(Action<ValueEditArgs> value) {
-        Action<ValueEditArgs> action1 = DGE;
+        Action<ValueEditArgs> action1 = valueEditRequested;
         Action<ValueEditArgs> action2;
         do {
             action2 = action1;
             Action<ValueEditArgs> a = (Action<ValueEditArgs>)Delegate.Remove(action2, value);
-            action1 = System.Threading.Interlocked.CompareExchange(ref DGE, a, action2);
+            action1 = System.Threading.Interlocked.CompareExchange(ref valueEditRequested, a, action2);
         } while ((object)action1 != (object)action2);
     }
 
@@ -580,7 +580,7 @@ internal partial class BandedGridHost : ResizingUserControl {
         // own button.
         string value = aH().ActiveEditor.EditValue?.ToString() ?? string.Empty;
         ValueEditArgs valueEditArgs = new ValueEditArgs(value);
-        DGE?.Invoke(valueEditArgs);
+        valueEditRequested?.Invoke(valueEditArgs);
         // A null result leaves the edited value unchanged.
         if (valueEditArgs.A() != null) {
             aH().ActiveEditor.EditValue = valueEditArgs.A();
@@ -596,15 +596,15 @@ internal partial class BandedGridHost : ResizingUserControl {
     [Editor("System.Windows.Forms.Design.DataMemberListEditor, System.Design, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", typeof(UITypeEditor))]
     [DefaultValue("")]
     public string DataMemberName {
-        get { return DGU.DataMember; }
-        set { DGU.DataMember = value; }
+        get { return gridControl.DataMember; }
+        set { gridControl.DataMember = value; }
     }
 
     [DefaultValue("")]
     [RefreshProperties(RefreshProperties.Repaint)]
     [AttributeProvider(typeof(IListSource))]
     public object BoundDataSource {
-        get { return DGU.DataSource; }
+        get { return gridControl.DataSource; }
         set {
             // Reference comparison: assigning the same source again does nothing, so no rebind or
             // best-fit happens.
@@ -613,9 +613,9 @@ internal partial class BandedGridHost : ResizingUserControl {
                 this.s();
                 // Teardown runs before the new source is set. Column setup, best-fit and the
                 // new-row check run after it.
-                DGU.DataSource = value;
-                this.A(DGu, null, false);
-                DGu.BestFitColumns();
+                gridControl.DataSource = value;
+                this.A(mainView, null, false);
+                mainView.BestFitColumns();
                 aB();
                 ab();
                 this.x();
@@ -634,12 +634,12 @@ internal partial class BandedGridHost : ResizingUserControl {
             }
         }
 
-        DGu.OptionsView.NewItemRowPosition = flag ? NewItemRowPosition.Bottom : NewItemRowPosition.None;
+        mainView.OptionsView.NewItemRowPosition = flag ? NewItemRowPosition.Bottom : NewItemRowPosition.None;
     }
 
     public void RefreshViews() {
         List<GridView> viewsToAddColumn = new List<GridView>();
-        foreach (var item in DGU.ViewCollection) {
+        foreach (var item in gridControl.ViewCollection) {
             if (item is GridView gv) {
                 viewsToAddColumn.Add(gv);
             }
@@ -653,14 +653,14 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// The bound source whose list changes this control follows.
     /// </summary>
-    private IBindingList HVw;
+    private IBindingList followedList;
 
     /// <summary>
     /// Drops what the last column setup kept for the view, before its columns are set up again.
     /// </summary>
     private void b(GridView gridView) {
-        DGl.Remove(gridView);
-        HVY.Remove(gridView);
+        inheritedDescriptors.Remove(gridView);
+        columnDescriptors.Remove(gridView);
     }
 
     /// <summary>
@@ -668,19 +668,19 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// without the old source's columns.
     /// </summary>
     private void s() {
-        DGu.Columns.Clear();
-        DGU.RepositoryItems.Clear();
-        DGl.Clear();
-        HVY.Clear();
+        mainView.Columns.Clear();
+        gridControl.RepositoryItems.Clear();
+        inheritedDescriptors.Clear();
+        columnDescriptors.Clear();
     }
 
     /// <summary>
     /// Stops following the old source's list changes.
     /// </summary>
     private void aC() {
-        if (HVw != null) {
-            HVw.ListChanged -= OnSourceListChanged;
-            HVw = null;
+        if (followedList != null) {
+            followedList.ListChanged -= OnSourceListChanged;
+            followedList = null;
         }
     }
 
@@ -688,9 +688,9 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// Follows the new source's list changes.
     /// </summary>
     private void ab() {
-        HVw = BoundDataSource as IBindingList;
-        if (HVw != null) {
-            HVw.ListChanged += OnSourceListChanged;
+        followedList = BoundDataSource as IBindingList;
+        if (followedList != null) {
+            followedList.ListChanged += OnSourceListChanged;
         }
     }
 
@@ -698,8 +698,8 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// Focuses the first row of the new source, when it has one.
     /// </summary>
     private void aB() {
-        if (DGu.RowCount > 0) {
-            DGu.FocusedRowHandle = 0;
+        if (mainView.RowCount > 0) {
+            mainView.FocusedRowHandle = 0;
         }
     }
 

@@ -19,33 +19,33 @@ using PropertyGrid;
 /// set up from the source's property descriptors in the other half of this class.
 /// </summary>
 internal partial class BandedGridHost : ResizingUserControl {
-    private readonly GridControl DGU;
-    private readonly BandedGridView DGu;
+    private readonly GridControl gridControl;
+    private readonly BandedGridView mainView;
 
     /// <summary>
     /// The "_Is_Inherited_" descriptor of each view's source, which is kept here instead of
     /// becoming a column.
     /// </summary>
-    private readonly Dictionary<GridView, PropertyDescriptor> DGl = new Dictionary<GridView, PropertyDescriptor>();
+    private readonly Dictionary<GridView, PropertyDescriptor> inheritedDescriptors = new Dictionary<GridView, PropertyDescriptor>();
 
     /// <summary>
     /// The descriptor behind each registered column, per view. Column setup registers a view's
     /// columns here anew each time it runs.
     /// </summary>
-    private readonly Dictionary<GridView, Dictionary<GridColumn, PropertyDescriptor>> HVY =
+    private readonly Dictionary<GridView, Dictionary<GridColumn, PropertyDescriptor>> columnDescriptors =
         new Dictionary<GridView, Dictionary<GridColumn, PropertyDescriptor>>();
 
-    private Action<IObjectCollection> DGD;
-    private Action<XsdGenerationArgs> DGd;
-    private Action<ValueEditArgs> DGE;
+    private Action<IObjectCollection> collectionRequested;
+    private Action<XsdGenerationArgs> xsdGenerationRequested;
+    private Action<ValueEditArgs> valueEditRequested;
     private EventHandler<ItemArgs> itemRequested;
 
     public BandedGridHost() {
-        DGU = new GridControl();
-        DGu = new BandedGridView(DGU);
-        DGU.Dock = DockStyle.Fill;
-        Controls.Add(DGU);
-        DGu.DoubleClick += OnViewDoubleClick;
+        gridControl = new GridControl();
+        mainView = new BandedGridView(gridControl);
+        gridControl.Dock = DockStyle.Fill;
+        Controls.Add(gridControl);
+        mainView.DoubleClick += OnViewDoubleClick;
     }
 
     /// <summary>
@@ -53,8 +53,8 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// </summary>
     [DefaultValue(false)]
     public bool ReadOnly {
-        get { return DGu.OptionsBehavior.ReadOnly; }
-        set { DGu.OptionsBehavior.ReadOnly = value; }
+        get { return mainView.OptionsBehavior.ReadOnly; }
+        set { mainView.OptionsBehavior.ReadOnly = value; }
     }
 
     [Browsable(false)]
@@ -78,50 +78,50 @@ internal partial class BandedGridHost : ResizingUserControl {
 
     [DefaultValue(true)]
     public bool AllowEditing {
-        get { return DGu.OptionsBehavior.Editable; }
-        set { DGu.OptionsBehavior.Editable = value; }
+        get { return mainView.OptionsBehavior.Editable; }
+        set { mainView.OptionsBehavior.Editable = value; }
     }
 
     [DefaultValue(true)]
     public bool AutoFitColumns {
-        get { return DGu.OptionsView.ColumnAutoWidth; }
-        set { DGu.OptionsView.ColumnAutoWidth = value; }
+        get { return mainView.OptionsView.ColumnAutoWidth; }
+        set { mainView.OptionsView.ColumnAutoWidth = value; }
     }
 
     [DefaultValue(true)]
     public bool AutoGenerateColumns {
-        get { return DGu.OptionsBehavior.AutoPopulateColumns; }
-        set { DGu.OptionsBehavior.AutoPopulateColumns = value; }
+        get { return mainView.OptionsBehavior.AutoPopulateColumns; }
+        set { mainView.OptionsBehavior.AutoPopulateColumns = value; }
     }
 
     [DefaultValue(false)]
     public bool FullRowSelect {
-        get { return DGu.FocusRectStyle == DrawFocusRectStyle.RowFocus; }
+        get { return mainView.FocusRectStyle == DrawFocusRectStyle.RowFocus; }
         set {
-            DGu.FocusRectStyle = value ? DrawFocusRectStyle.RowFocus : DrawFocusRectStyle.CellFocus;
-            DGu.OptionsSelection.EnableAppearanceFocusedCell = !value;
+            mainView.FocusRectStyle = value ? DrawFocusRectStyle.RowFocus : DrawFocusRectStyle.CellFocus;
+            mainView.OptionsSelection.EnableAppearanceFocusedCell = !value;
         }
     }
 
     [DefaultValue(true)]
     public bool ShowEditingIcon {
-        get { return DGu.OptionsView.ShowIndicator; }
-        set { DGu.OptionsView.ShowIndicator = value; }
+        get { return mainView.OptionsView.ShowIndicator; }
+        set { mainView.OptionsView.ShowIndicator = value; }
     }
 
     /// <summary>
     /// The view whose cell editor is open: the focused one, the main view or a detail view.
     /// </summary>
     private ColumnView aH() {
-        return DGU.FocusedView as ColumnView;
+        return gridControl.FocusedView as ColumnView;
     }
 
     public object GetRow(int rowHandle) {
-        return DGu.GetRow(rowHandle);
+        return mainView.GetRow(rowHandle);
     }
 
     public void AddPopupMenuShowingHandler(PopupMenuShowingEventHandler handler) {
-        DGu.PopupMenuShowing += handler;
+        mainView.PopupMenuShowing += handler;
     }
 
     /// <summary>
@@ -132,9 +132,9 @@ internal partial class BandedGridHost : ResizingUserControl {
     }
 
     private void OnViewDoubleClick(object sender, EventArgs e) {
-        GridHitInfo hitInfo = DGu.CalcHitInfo(DGU.PointToClient(Control.MousePosition));
+        GridHitInfo hitInfo = mainView.CalcHitInfo(gridControl.PointToClient(Control.MousePosition));
         if (hitInfo.InDataRow) {
-            itemRequested?.Invoke(this, new ItemArgs(DGu.GetRow(hitInfo.RowHandle)));
+            itemRequested?.Invoke(this, new ItemArgs(mainView.GetRow(hitInfo.RowHandle)));
         }
     }
 
@@ -144,7 +144,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// selection is cleared first. An item the view does not show changes nothing.
     /// </summary>
     public void A(object item, GridColumn column, bool addToSelection, ColumnView view) {
-        ColumnView target = view ?? DGu;
+        ColumnView target = view ?? mainView;
         for (int rowHandle = 0; rowHandle < target.RowCount; rowHandle++) {
             if (Equals(target.GetRow(rowHandle), item)) {
                 if (!addToSelection) {
@@ -166,7 +166,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// Scrolls the main view so its focused row is in sight.
     /// </summary>
     public void h() {
-        DGu.MakeRowVisible(DGu.FocusedRowHandle);
+        mainView.MakeRowVisible(mainView.FocusedRowHandle);
     }
 
     /// <summary>
@@ -174,16 +174,16 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// the source lets rows go.
     /// </summary>
     public bool ad() {
-        if (ReadOnly || DGu.SelectedRowsCount == 0) {
+        if (ReadOnly || mainView.SelectedRowsCount == 0) {
             return false;
         }
 
-        IBindingList bindingList = DGU.DataSource as IBindingList;
+        IBindingList bindingList = gridControl.DataSource as IBindingList;
         if (bindingList != null) {
             return bindingList.AllowRemove;
         }
 
-        IList list = DGU.DataSource as IList;
+        IList list = gridControl.DataSource as IList;
         return list != null && !list.IsFixedSize && !list.IsReadOnly;
     }
 
@@ -192,7 +192,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// </summary>
     public void ae() {
         if (ad()) {
-            DGu.DeleteSelectedRows();
+            mainView.DeleteSelectedRows();
         }
     }
 
@@ -200,7 +200,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// Closes the focused view's editor and posts its value to the row.
     /// </summary>
     public void FinishEditing() {
-        BaseView focusedView = DGU.FocusedView;
+        BaseView focusedView = gridControl.FocusedView;
         if (focusedView != null) {
             focusedView.CloseEditor();
             focusedView.UpdateCurrentRow();
