@@ -414,9 +414,9 @@ internal partial class BandedGridHost : ResizingUserControl {
                     selectedPath = selectedPath?.TrimEnd(Path.DirectorySeparatorChar);
                     // The editor is closed and the row is updated so the value reaches the data
                     // source at once.
-                    aH().ActiveEditor.EditValue = selectedPath ?? string.Empty;
-                    aH().CloseEditor();
-                    aH().UpdateCurrentRow();
+                    GetFocusedView().ActiveEditor.EditValue = selectedPath ?? string.Empty;
+                    GetFocusedView().CloseEditor();
+                    GetFocusedView().UpdateCurrentRow();
                 }
             }
         }
@@ -458,9 +458,9 @@ internal partial class BandedGridHost : ResizingUserControl {
                         fileName = fileName.Substring(preferredDirectory.Length);
                     }
 
-                    aH().ActiveEditor.EditValue = fileName;
-                    aH().CloseEditor();
-                    aH().UpdateCurrentRow();
+                    GetFocusedView().ActiveEditor.EditValue = fileName;
+                    GetFocusedView().CloseEditor();
+                    GetFocusedView().UpdateCurrentRow();
                 }
             }
         }
@@ -502,8 +502,8 @@ internal partial class BandedGridHost : ResizingUserControl {
                 collectionRequested?.Invoke(collectionOf);
             }
 
-            aH().CloseEditor();
-            aH().UpdateCurrentRow();
+            GetFocusedView().CloseEditor();
+            GetFocusedView().UpdateCurrentRow();
         }
     }
 
@@ -535,7 +535,7 @@ internal partial class BandedGridHost : ResizingUserControl {
             // the number of pieces should be 3
             if (stringArray != null) {
                 string valueParent = stringArray[0];
-                string value = aH().ActiveEditor?.EditValue?.ToString() ?? String.Empty;
+                string value = GetFocusedView().ActiveEditor?.EditValue?.ToString() ?? String.Empty;
                 string defaultValue = stringArray[1] ?? "Unable to create XSD for given XML.";
                 string defaultName = stringArray[2] ?? "TargetTable";
 
@@ -546,12 +546,12 @@ internal partial class BandedGridHost : ResizingUserControl {
                 // The cell is overwritten only when a handler produced a result. Otherwise the
                 // typed value stays.
                 if (args.a() != null) {
-                    aH().ActiveEditor.EditValue = args.a();
+                    GetFocusedView().ActiveEditor.EditValue = args.a();
                 }
             }
 
-            aH().CloseEditor();
-            aH().UpdateCurrentRow();
+            GetFocusedView().CloseEditor();
+            GetFocusedView().UpdateCurrentRow();
         }
     }
 
@@ -578,16 +578,16 @@ internal partial class BandedGridHost : ResizingUserControl {
     private void EditCellValue(DevExpress.XtraGrid.Views.Grid.GridView gridView, string fieldName) {
         // This assumes an editor is active, which holds because the call comes from the editor's
         // own button.
-        string value = aH().ActiveEditor.EditValue?.ToString() ?? string.Empty;
+        string value = GetFocusedView().ActiveEditor.EditValue?.ToString() ?? string.Empty;
         ValueEditArgs valueEditArgs = new ValueEditArgs(value);
         valueEditRequested?.Invoke(valueEditArgs);
         // A null result leaves the edited value unchanged.
         if (valueEditArgs.A() != null) {
-            aH().ActiveEditor.EditValue = valueEditArgs.A();
+            GetFocusedView().ActiveEditor.EditValue = valueEditArgs.A();
         }
 
-        aH().CloseEditor();
-        aH().UpdateCurrentRow();
+        GetFocusedView().CloseEditor();
+        GetFocusedView().UpdateCurrentRow();
     }
 
     /// <summary>

@@ -112,7 +112,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// The view whose cell editor is open: the focused one, the main view or a detail view.
     /// </summary>
-    private ColumnView aH() {
+    private ColumnView GetFocusedView() {
         return gridControl.FocusedView as ColumnView;
     }
 
