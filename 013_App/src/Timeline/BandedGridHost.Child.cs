@@ -35,7 +35,7 @@ using MessageBox = DevExpress.XtraEditors.XtraMessageBox;
 using IFileDialogProvider = Configuration.IFileDialogHints;
 
 internal partial class BandedGridHost : ResizingUserControl {
-    private void C(GridView gridView) {
+    private void SetUpColumnEditors(GridView gridView) {
         gridView.BeginUpdate();
         this.b(gridView);
         ITypedList typedList = gridView.DataSource as ITypedList;
@@ -723,7 +723,7 @@ internal partial class BandedGridHost : ResizingUserControl {
             gridView.PopulateColumns();
         }
 
-        C(gridView);
+        SetUpColumnEditors(gridView);
     }
 
     /// <summary>
