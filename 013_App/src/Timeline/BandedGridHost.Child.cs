@@ -37,7 +37,7 @@ using IFileDialogProvider = Configuration.IFileDialogHints;
 internal partial class BandedGridHost : ResizingUserControl {
     private void SetUpColumnEditors(GridView gridView) {
         gridView.BeginUpdate();
-        this.b(gridView);
+        this.ClearColumnSetup(gridView);
         ITypedList typedList = gridView.DataSource as ITypedList;
         // The registration is disposed when this block ends, before EndUpdate runs.
         using (ColumnRegistration columnRegistration = new ColumnRegistration(gridView, columnDescriptors)) {
@@ -658,7 +658,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// Drops what the last column setup kept for the view, before its columns are set up again.
     /// </summary>
-    private void b(GridView gridView) {
+    private void ClearColumnSetup(GridView gridView) {
         inheritedDescriptors.Remove(gridView);
         columnDescriptors.Remove(gridView);
     }
