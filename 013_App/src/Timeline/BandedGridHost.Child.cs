@@ -610,7 +610,7 @@ internal partial class BandedGridHost : ResizingUserControl {
             // best-fit happens.
             if (value != BoundDataSource) {
                 aC();
-                this.s();
+                this.ClearColumns();
                 // Teardown runs before the new source is set. Column setup, best-fit and the
                 // new-row check run after it.
                 gridControl.DataSource = value;
@@ -667,7 +667,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// Clears the main view's columns and the editors made for them, so a new source starts
     /// without the old source's columns.
     /// </summary>
-    private void s() {
+    private void ClearColumns() {
         mainView.Columns.Clear();
         gridControl.RepositoryItems.Clear();
         inheritedDescriptors.Clear();
