@@ -609,7 +609,7 @@ internal partial class BandedGridHost : ResizingUserControl {
             // Reference comparison: assigning the same source again does nothing, so no rebind or
             // best-fit happens.
             if (value != BoundDataSource) {
-                aC();
+                StopFollowingSource();
                 this.ClearColumns();
                 // Teardown runs before the new source is set. Column setup, best-fit and the
                 // new-row check run after it.
@@ -677,7 +677,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// Stops following the old source's list changes.
     /// </summary>
-    private void aC() {
+    private void StopFollowingSource() {
         if (followedList != null) {
             followedList.ListChanged -= OnSourceListChanged;
             followedList = null;
