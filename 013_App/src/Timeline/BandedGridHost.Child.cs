@@ -617,7 +617,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                 this.A(mainView, null, false);
                 mainView.BestFitColumns();
                 aB();
-                ab();
+                FollowSource();
                 this.x();
             }
         }
@@ -687,7 +687,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// Follows the new source's list changes.
     /// </summary>
-    private void ab() {
+    private void FollowSource() {
         followedList = BoundDataSource as IBindingList;
         if (followedList != null) {
             followedList.ListChanged += OnSourceListChanged;
