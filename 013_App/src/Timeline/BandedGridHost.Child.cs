@@ -616,7 +616,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                 gridControl.DataSource = value;
                 this.A(mainView, null, false);
                 mainView.BestFitColumns();
-                aB();
+                FocusFirstRow();
                 FollowSource();
                 this.x();
             }
@@ -697,7 +697,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// Focuses the first row of the new source, when it has one.
     /// </summary>
-    private void aB() {
+    private void FocusFirstRow() {
         if (mainView.RowCount > 0) {
             mainView.FocusedRowHandle = 0;
         }
