@@ -618,12 +618,12 @@ internal partial class BandedGridHost : ResizingUserControl {
                 mainView.BestFitColumns();
                 FocusFirstRow();
                 FollowSource();
-                this.x();
+                this.UpdateNewItemRow();
             }
         }
     }
 
-    private void x() {
+    private void UpdateNewItemRow() {
         bool flag = false;
         if (BoundDataSource != null) {
             IBindingList bindingList = BoundDataSource as IBindingList;
