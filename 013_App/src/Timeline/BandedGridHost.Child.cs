@@ -614,7 +614,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                 // Teardown runs before the new source is set. Column setup, best-fit and the
                 // new-row check run after it.
                 gridControl.DataSource = value;
-                this.A(mainView, null, false);
+                this.SetUpColumns(mainView, null, false);
                 mainView.BestFitColumns();
                 FocusFirstRow();
                 FollowSource();
@@ -718,7 +718,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// Sets up the view's columns: the columns are made from the source unless keepColumns is
     /// set, then each gets its editor and options from its descriptor.
     /// </summary>
-    private void A(GridView gridView, GridView parentView, bool keepColumns) {
+    private void SetUpColumns(GridView gridView, GridView parentView, bool keepColumns) {
         if (!keepColumns) {
             gridView.PopulateColumns();
         }
@@ -730,7 +730,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// Sets up the view's columns again from its source.
     /// </summary>
     private void d(GridView gridView) {
-        this.A(gridView, null, false);
+        this.SetUpColumns(gridView, null, false);
     }
 
     /// <summary>
