@@ -647,7 +647,7 @@ internal partial class BandedGridHost : ResizingUserControl {
 
         // Views are collected into a list first, so changes to ViewCollection made while
         // processing do not disturb the enumeration.
-        viewsToAddColumn.ForEach(x => this.d(x));
+        viewsToAddColumn.ForEach(x => this.RefreshColumns(x));
     }
 
     /// <summary>
@@ -729,7 +729,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// Sets up the view's columns again from its source.
     /// </summary>
-    private void d(GridView gridView) {
+    private void RefreshColumns(GridView gridView) {
         this.SetUpColumns(gridView, null, false);
     }
 
