@@ -73,7 +73,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                             if (propertyDescriptor.PropertyType.IsEnum) {
                                 // set it up to be a text box/combo box for the enum
                                 DevExpress.XtraEditors.Repository.RepositoryItemImageComboBox repositoryItemComboBox =
-                                    this.v();
+                                    this.CreateImageComboBox();
                                 repositoryItemComboBox.Items.AddEnum(propertyDescriptor.PropertyType);
                                 gridControl.RepositoryItems.Add(
                                     repositoryItemComboBox);
@@ -81,7 +81,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                             }
                             else if (propertyDescriptor.Attributes.Matches(new ClassificationAttribute(RuleSeverity.COz))) {
                                 DevExpress.XtraEditors.Repository.RepositoryItemImageComboBox
-                                    repositoryItemClassificationComboBox = this.v();
+                                    repositoryItemClassificationComboBox = this.CreateImageComboBox();
                                 DevExpress.Utils.ImageCollection imageCollection =
                                     new DevExpress.Utils.ImageCollection();
                                 imageCollection.AddImage(ImageResources.ToggleTableColumnKeySmall);
@@ -736,7 +736,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// A new image combo box editor, for a column whose items the caller adds.
     /// </summary>
-    private RepositoryItemImageComboBox v() {
+    private RepositoryItemImageComboBox CreateImageComboBox() {
         return new RepositoryItemImageComboBox();
     }
 
