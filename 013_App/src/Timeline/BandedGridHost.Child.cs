@@ -106,7 +106,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                          new SpecialEditorAttribute(VisitStage.Member0))) {
                                 // its a special editor category
                                 DevExpress.XtraEditors.Repository.RepositoryItemComboBox repositoryItemComboBox =
-                                    this.V();
+                                    this.CreateComboBox();
                                 repositoryItemComboBox.TextEditStyle = TextEditStyles.Standard;
                                 gridControl.RepositoryItems.Add(
                                     repositoryItemComboBox);
@@ -116,7 +116,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                          new SpecialEditorAttribute(VisitStage.Member7))) {
                                 // its a special editor category
                                 DevExpress.XtraEditors.Repository.RepositoryItemComboBox repositoryItemComboBox =
-                                    this.V();
+                                    this.CreateComboBox();
                                 repositoryItemComboBox.TextEditStyle = TextEditStyles.Standard;
                                 // Searching in this combo tells upper and lower case apart, unlike
                                 // the Member0 combo.
@@ -129,7 +129,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                          new SpecialEditorAttribute(VisitStage.Member5))) {
                                 // its a special editor category
                                 DevExpress.XtraEditors.Repository.RepositoryItemComboBox repositoryItemComboBox =
-                                    this.V();
+                                    this.CreateComboBox();
                                 // HideTextEditor allows picking from the list only; typing is not
                                 // possible.
                                 repositoryItemComboBox.TextEditStyle = TextEditStyles.HideTextEditor;
@@ -164,7 +164,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 // reuses the default button of a new button editor. Both open the
                                 // folder browser.
                                 if (propertyDescriptor.Attributes.Matches(new SpecialEditorAttribute(VisitStage.Member8))) {
-                                    editor = this.V();
+                                    editor = this.CreateComboBox();
                                     btn = new EditorButton(DevExpress.XtraEditors.Controls.ButtonPredefines.Ellipsis);
                                     isFolder = true;
                                 }
@@ -743,7 +743,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// A new combo box editor, for a column whose items and text style the caller sets.
     /// </summary>
-    private RepositoryItemComboBox V() {
+    private RepositoryItemComboBox CreateComboBox() {
         return new RepositoryItemComboBox();
     }
 
