@@ -296,7 +296,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                             }
                             else if (propertyDescriptor.Attributes.Matches(
                                          new SpecialEditorAttribute(VisitStage.Member6))) {
-                                DevExpress.XtraEditors.Repository.RepositoryItemProgressBar repositoryItemProgressBar = this.W();
+                                DevExpress.XtraEditors.Repository.RepositoryItemProgressBar repositoryItemProgressBar = this.CreateProgressBar();
                                 gridControl.RepositoryItems.Add(repositoryItemProgressBar);
                                 gridColumn.ColumnEdit = repositoryItemProgressBar;
                             }
@@ -750,7 +750,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// A new progress bar editor.
     /// </summary>
-    private RepositoryItemProgressBar W() {
+    private RepositoryItemProgressBar CreateProgressBar() {
         return new RepositoryItemProgressBar();
     }
 }
