@@ -367,7 +367,7 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 gridColumn.DisplayFormat.FormatString = format;
                             }
 
-                            columnRegistration.A(gridColumn, propertyDescriptor);
+                            columnRegistration.Register(gridColumn, propertyDescriptor);
                         }
                     }
                 }
@@ -770,7 +770,7 @@ internal sealed class ColumnRegistration : IDisposable {
         this.registry = registry;
     }
 
-    public void A(GridColumn gridColumn, PropertyDescriptor propertyDescriptor) {
+    public void Register(GridColumn gridColumn, PropertyDescriptor propertyDescriptor) {
         columns[gridColumn] = propertyDescriptor;
     }
 
