@@ -143,7 +143,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// given), and the given column when there is one. Without addToSelection the earlier
     /// selection is cleared first. An item the view does not show changes nothing.
     /// </summary>
-    public void A(object item, GridColumn column, bool addToSelection, ColumnView view) {
+    public void SelectItem(object item, GridColumn column, bool addToSelection, ColumnView view) {
         ColumnView target = view ?? mainView;
         for (int rowHandle = 0; rowHandle < target.RowCount; rowHandle++) {
             if (Equals(target.GetRow(rowHandle), item)) {

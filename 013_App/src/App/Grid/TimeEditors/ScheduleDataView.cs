@@ -83,7 +83,7 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 
 	public void SelectWorkSchedule(WorkSchedule workSchedule)
 	{
-		workSchedulesGrid.A(workSchedule, null, false, null);
+		workSchedulesGrid.SelectItem(workSchedule, null, false, null);
 		workSchedulesGrid.h();
 	}
 
@@ -94,7 +94,7 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 
 	public void SelectDayPattern(AutoCompleteProviders.DayPattern2 dayPattern)
 	{
-		dayPatternsGrid.A(dayPattern, null, false, null);
+		dayPatternsGrid.SelectItem(dayPattern, null, false, null);
 		dayPatternsGrid.h();
 	}
 
