@@ -165,7 +165,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// Scrolls the main view so its focused row is in sight.
     /// </summary>
-    public void h() {
+    public void MakeFocusedRowVisible() {
         mainView.MakeRowVisible(mainView.FocusedRowHandle);
     }
 

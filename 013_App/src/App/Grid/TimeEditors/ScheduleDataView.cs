@@ -51,8 +51,8 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 			// This cast throws if TableSchedules does not return a ListViewBase<IItemDescriptor>.
 			tableSchedulesView.CurrentItems = (ListViewBase<IItemDescriptor>)model.TableSchedules;
 			model.TableSchedules.A((IItemSelector<IItemDescriptor>)tableSchedulesView);
-			workSchedulesGrid.h();
-			dayPatternsGrid.h();
+			workSchedulesGrid.MakeFocusedRowVisible();
+			dayPatternsGrid.MakeFocusedRowVisible();
 		}
 	}
 
@@ -84,7 +84,7 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 	public void SelectWorkSchedule(WorkSchedule workSchedule)
 	{
 		workSchedulesGrid.SelectItem(workSchedule, null, false, null);
-		workSchedulesGrid.h();
+		workSchedulesGrid.MakeFocusedRowVisible();
 	}
 
 	public void SelectTableWorkSchedule(TableSchedule schedule)
@@ -95,7 +95,7 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 	public void SelectDayPattern(AutoCompleteProviders.DayPattern2 dayPattern)
 	{
 		dayPatternsGrid.SelectItem(dayPattern, null, false, null);
-		dayPatternsGrid.h();
+		dayPatternsGrid.MakeFocusedRowVisible();
 	}
 
 	/// <summary>
