@@ -173,7 +173,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// Whether the selected rows can be removed: the grid is not read-only, a row is selected and
     /// the source lets rows go.
     /// </summary>
-    public bool ad() {
+    public bool CanRemoveSelectedRows() {
         if (ReadOnly || mainView.SelectedRowsCount == 0) {
             return false;
         }
@@ -188,10 +188,10 @@ internal partial class BandedGridHost : ResizingUserControl {
     }
 
     /// <summary>
-    /// Removes the selected rows from the source, when ad() allows it.
+    /// Removes the selected rows from the source, when CanRemoveSelectedRows() allows it.
     /// </summary>
     public void ae() {
-        if (ad()) {
+        if (CanRemoveSelectedRows()) {
             mainView.DeleteSelectedRows();
         }
     }

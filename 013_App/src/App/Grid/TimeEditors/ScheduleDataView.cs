@@ -153,9 +153,9 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 		// ad().
 		if (VisiblePage == PageKind.WorkSchedules)
 		{
-			if (!workSchedulesGrid.ad())
+			if (!workSchedulesGrid.CanRemoveSelectedRows())
 			{
-				return dayPatternsGrid.ad();
+				return dayPatternsGrid.CanRemoveSelectedRows();
 			}
 			return true;
 		}
