@@ -190,7 +190,7 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// <summary>
     /// Removes the selected rows from the source, when CanRemoveSelectedRows() allows it.
     /// </summary>
-    public void ae() {
+    public void RemoveSelectedRows() {
         if (CanRemoveSelectedRows()) {
             mainView.DeleteSelectedRows();
         }

@@ -170,11 +170,11 @@ internal class ScheduleDataView : XtraUserControl, ITableEditor
 			// child; if neither has focus, nothing is removed.
 			if (workSchedulesGrid.Focused || workSchedulesGrid.ActiveControl?.Focused == true)
 			{
-				workSchedulesGrid.ae();
+				workSchedulesGrid.RemoveSelectedRows();
 			}
 			else if (dayPatternsGrid.Focused || dayPatternsGrid.ActiveControl?.Focused == true)
 			{
-				dayPatternsGrid.ae();
+				dayPatternsGrid.RemoveSelectedRows();
 			}
 		}
 	}
