@@ -308,9 +308,9 @@ internal partial class BandedGridHost : ResizingUserControl {
                                 gridColumn.ColumnEdit = repositoryItemTextEdit;
                             }
 
-                            // The checked-list filter popup applies only when HVt is set and the
+                            // The checked-list filter popup applies only when UseCheckedListFilters is set and the
                             // column is not a date column.
-                            if (this.HVt && !shouldShowFooterAmount) {
+                            if (this.UseCheckedListFilters && !shouldShowFooterAmount) {
                                 gridColumn.OptionsFilter.FilterPopupMode = FilterPopupMode.CheckedList;
                             }
 

@@ -68,12 +68,12 @@ internal partial class BandedGridHost : ResizingUserControl {
     /// keep the default popup.
     /// </summary>
     [DefaultValue(false)]
-    public bool HVt { get; set; }
+    public bool UseCheckedListFilters { get; set; }
 
     [Browsable(false)]
     public bool Hvb {
-        get { return HVt; }
-        set { HVt = value; }
+        get { return UseCheckedListFilters; }
+        set { UseCheckedListFilters = value; }
     }
 
     [DefaultValue(true)]
