@@ -15,58 +15,58 @@ namespace App.Tables.Columns
     /// </summary>
     class ResourceRecordAdapter : IResourceRecord
     {
-        readonly BindingList<ResourceRecordScheduleWorkDayException> mq = new BindingList<ResourceRecordScheduleWorkDayException>();
-        readonly BindingList<ResourceRecordScheduleWorkPeriodException> mR = new BindingList<ResourceRecordScheduleWorkPeriodException>();
-        readonly ResourceRecord mQ;
+        readonly BindingList<ResourceRecordScheduleWorkDayException> workDayExceptions = new BindingList<ResourceRecordScheduleWorkDayException>();
+        readonly BindingList<ResourceRecordScheduleWorkPeriodException> workPeriodExceptions = new BindingList<ResourceRecordScheduleWorkPeriodException>();
+        readonly ResourceRecord record;
         public ResourceRecordAdapter(ResourceRecord dimension, DayExceptionDTO[] dayExceptions, GeneralExceptionDTO[] generalExceptions)
         {
-            mQ = dimension;
+            record = dimension;
             // A null dayExceptions array means the server sent none, so the record's own day
             // exceptions are used; an empty array yields an empty list instead.
             if (dayExceptions == null)
             {
-                foreach (var i in mQ.WorkDayExceptions)
-                    mq.Add(i);
+                foreach (var i in record.WorkDayExceptions)
+                    workDayExceptions.Add(i);
             }
             else
             {
                 foreach (var i in dayExceptions)
-                    mq.Add(new ResourceRecordScheduleWorkDayException(i.Day, i.DayPattern, i.Description));
+                    workDayExceptions.Add(new ResourceRecordScheduleWorkDayException(i.Day, i.DayPattern, i.Description));
             }
             // Same rule for period exceptions: null falls back to the record, an empty array gives
             // an empty list.
             if (generalExceptions == null)
             {
-                foreach (var i in mQ.WorkPeriodExceptions)
-                    mR.Add(i);
+                foreach (var i in record.WorkPeriodExceptions)
+                    workPeriodExceptions.Add(i);
             }
             else
             {
                 // Only OneTime maps to 1; every other exception type maps to 0.
                 foreach (var i in generalExceptions)
-                    mR.Add(new ResourceRecordScheduleWorkPeriodException(i.Start, i.End, i.Type == WorkPeriodExceptionType.OneTime ? 1 : 0, i.Value, i.CostMultiplier, i.Description));
+                    workPeriodExceptions.Add(new ResourceRecordScheduleWorkPeriodException(i.Start, i.End, i.Type == WorkPeriodExceptionType.OneTime ? 1 : 0, i.Value, i.CostMultiplier, i.Description));
             }
         }
-        public string ObjectName { get { return mQ.ObjectName; } }
+        public string ObjectName { get { return record.ObjectName; } }
 
-        public bool IsTransporter { get { return mQ.IsTransporter; } }
+        public bool IsTransporter { get { return record.IsTransporter; } }
 
-        public string StaticDisplayName { get { return mQ.StaticDisplayName; } }
+        public string StaticDisplayName { get { return record.StaticDisplayName; } }
 
-        public string DisplayCategory { get { return mQ.Category; } }
+        public string DisplayCategory { get { return record.Category; } }
 
-        public bool IsAgent { get { return mQ.IsAgent; } }
+        public bool IsAgent { get { return record.IsAgent; } }
 
         /// <summary>
         /// Always true, since every adapted record describes a resource.
         /// </summary>
         public bool IsResource { get { return true; } }
 
-        public bool? CapacityTypeIsWorkSchedule { get { return mQ.UsesWorkSchedule; } }
+        public bool? CapacityTypeIsWorkSchedule { get { return record.UsesWorkSchedule; } }
 
-        public IBindingList WorkDayExceptions { get { return mq; } }
+        public IBindingList WorkDayExceptions { get { return workDayExceptions; } }
 
-        public IBindingList WorkPeriodExceptions { get { return mR; } }
+        public IBindingList WorkPeriodExceptions { get { return workPeriodExceptions; } }
         /// <summary>
         /// Node names are not exposed by this adapter and are always null.
         /// </summary>
@@ -79,11 +79,11 @@ namespace App.Tables.Columns
     /// </summary>
     class StubResource : IResourceRecord
     {
-        readonly string mn;
-        readonly bool mO;
-        bool mo;
-        readonly string mP;
-        readonly string mp;
+        readonly string category;
+        readonly bool isAgent;
+        bool isTransporter;
+        readonly string objectName;
+        readonly string staticDisplayName;
 
         /// <summary>
         /// The transporter flag starts false and is the only value that can change after
@@ -91,23 +91,23 @@ namespace App.Tables.Columns
         /// </summary>
         public StubResource(string objectName, string staticDisplayName, string category, bool isAgent)
         {
-            mP = objectName;
-            mp = staticDisplayName;
-            mn = category;
-            mO = isAgent;
+            this.objectName = objectName;
+            this.staticDisplayName = staticDisplayName;
+            this.category = category;
+            this.isAgent = isAgent;
             SetIsTransporter(false);
         }
-        public string ObjectName { get { return mP; } }
+        public string ObjectName { get { return objectName; } }
 
-        public bool IsTransporter { get { return mo; } }
+        public bool IsTransporter { get { return isTransporter; } }
 
-        public void SetIsTransporter(bool value) { mo = value; }
+        public void SetIsTransporter(bool value) { isTransporter = value; }
 
-        public string StaticDisplayName { get { return mp; } }
+        public string StaticDisplayName { get { return staticDisplayName; } }
 
-        public string DisplayCategory { get { return mn; } }
+        public string DisplayCategory { get { return category; } }
 
-        public bool IsAgent { get { return mO; } }
+        public bool IsAgent { get { return isAgent; } }
 
         public bool IsResource { get { return true; } }
 
