@@ -19,7 +19,7 @@ namespace Properties;
 
 internal class ColorProperty : DataElement
 {
-    private Color DOC = Color.Empty;
+    private Color color = Color.Empty;
 
     ////////////////////////////////Constructor///////////////
     public ColorProperty(ColorContext owner, ElementOwner container) : base(owner, container)
@@ -28,7 +28,7 @@ internal class ColorProperty : DataElement
     ///////////////////////////////Class Methods//////////////
     public override object GetNativeObject()
     {
-        return DOC;
+        return color;
     }
 
     public override bool SetNativeObject(object nativeObject)
@@ -36,12 +36,12 @@ internal class ColorProperty : DataElement
         // Accept a Color directly
         if (nativeObject is Color)
         {
-            DOC = (Color)nativeObject;
+            color = (Color)nativeObject;
         }
         // Also accept a string and let string parsing determine the color
         else if (nativeObject is string)
         {
-            DOC = ColorConverter.getRelaxedColorFromString((string)nativeObject);
+            color = ColorConverter.getRelaxedColorFromString((string)nativeObject);
         }
         else
         {
@@ -50,16 +50,16 @@ internal class ColorProperty : DataElement
         }
         Color newColor;
         // If the converter supplies a replacement color, keep that instead of the value just set.
-        if (ColorConverter.walkColorTree(DOC, out newColor))
+        if (ColorConverter.walkColorTree(color, out newColor))
         {
-            DOC = newColor;
+            color = newColor;
         }
         return true;
     }
 
     public override object GetObjectValue
     {
-        get { return DOC; }
+        get { return color; }
     }
 
     public override string CompileValue()
@@ -67,7 +67,7 @@ internal class ColorProperty : DataElement
         ClearPartialChanges();
         // Reset first so a blank value, an expression or unparsable text all leave the stored
         // color empty.
-        DOC = Color.Empty;
+        color = Color.Empty;
 
         // Fetch the raw text from the owner object
         string stringRepresentation = GetRawText(StoredText);
@@ -93,9 +93,9 @@ internal class ColorProperty : DataElement
         }
 
         //  Otherwise, see if we can parse it as a color
-        DOC = ColorConverter.getRelaxedColorFromString(stringRepresentation);
+        color = ColorConverter.getRelaxedColorFromString(stringRepresentation);
         // An empty result is the only sign that the text was not a color.
-        if (DOC != Color.Empty)
+        if (color != Color.Empty)
         {
             return null;
         }
@@ -107,15 +107,15 @@ internal class ColorProperty : DataElement
     {
         get
         {
-            if (ColorConverter.walkColorTree(DOC))
+            if (ColorConverter.walkColorTree(color))
             {
-                return DOC.Name;
+                return color.Name;
             }
-            if (!(DOC.IsEmpty))
+            if (!(color.IsEmpty))
             {
                 // Alpha is left out, so a translucent color shows the same as its opaque form,
                 // e.g. "255, 128, 0".
-                return $"{DOC.R}, {DOC.G}, {DOC.B}";
+                return $"{color.R}, {color.G}, {color.B}";
             }
             return base.StringValue;
         }
@@ -127,21 +127,21 @@ internal class ColorProperty : DataElement
     {
         // Packs the color into one 32-bit ARGB integer and returns it as a double. For example,
         // opaque red is 0xFFFF0000, which gives -65536, and an empty color gives 0.
-        return (double)DOC.ToArgb();
+        return (double)color.ToArgb();
     }
 
     public Color ResolveColor(IObjectRunContext model, AssociatedObject info)
     {
         if (this.ValueExpression == null || this.GetExpressionMode() == Operational.No)
         {
-            return DOC;
+            return color;
         }
         // Only a ColorProperty result is used. Anything else falls back to the compiled color.
         if (this.EvaluateValue(model, info, -1, true, false) is ColorProperty advancedValue)
         {
-            return advancedValue.DOC;
+            return advancedValue.color;
         }
-        return DOC;
+        return color;
     }
 
     public override GridItem GetGridItemProperties(ChildWriteScope context)
