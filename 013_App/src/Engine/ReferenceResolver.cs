@@ -629,9 +629,9 @@ namespace Engine
         public IExpressionEvaluator indexExpressionForIndexedProperty;
 
         /// <summary>The table, the object run space and the repeat group a Table[row, column] call reads.</summary>
-        public Table2 bHk;
-        public ObjectRunSpace bHL;
-        public RepeatingPropertyDefinition bHl;
+        public Table2 table;
+        public ObjectRunSpace runSpace;
+        public RepeatingPropertyDefinition repeatGroup;
 
         /// <summary>
         /// Reads the cell at a 1-based row and column of the table, else of the repeat group of
@@ -639,15 +639,15 @@ namespace Engine
         /// </summary>
         public InvokeState A(AutoCompleteProviders.IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, ElementRunSpace contextElement, bool strict, IRuleReporter errorReporter, int row, int column)
         {
-            RowCollection rows = bHk != null ? bHk.bz().d() : ((bHL ?? objectRunSpace).Definition.dVz[bHl.dup] as RepeatGroup)?.Rows;
+            RowCollection rows = table != null ? table.bz().d() : ((runSpace ?? objectRunSpace).Definition.dVz[repeatGroup.dup] as RepeatGroup)?.Rows;
             if (rows == null || row < 1 || row > rows.Count || column < 1 || column > rows[row - 1].Count)
             {
-                errorReporter.ReportError(string.Format(ResourceStrings.aHg(), row, bHk != null ? bHk.Name : bHl.Name, rows?.Count ?? 0), tokenRunSpace, objectRunSpace, contextElement);
+                errorReporter.ReportError(string.Format(ResourceStrings.aHg(), row, table != null ? table.Name : repeatGroup.Name, rows?.Count ?? 0), tokenRunSpace, objectRunSpace, contextElement);
                 return new InvokeState(new ExpressionValue(0.0), NumericPropertyDefinition.NumericPropertyUnitType.Unspecified);
             }
             PropertyInstance cell = rows[row - 1][column - 1];
             var numeric = cell.GetDefinition() as NumericPropertyDefinition;
-            return new InvokeState((ExpressionValue)cell.A(tokenRunSpace, bHL ?? objectRunSpace, elementRunSpace, contextElement, strict), numeric != null ? numeric.GetUnitType() : NumericPropertyDefinition.NumericPropertyUnitType.Unspecified);
+            return new InvokeState((ExpressionValue)cell.A(tokenRunSpace, runSpace ?? objectRunSpace, elementRunSpace, contextElement, strict), numeric != null ? numeric.GetUnitType() : NumericPropertyDefinition.NumericPropertyUnitType.Unspecified);
         }
 
         /// <summary>The value read from a cell and the unit type of its column.</summary>
