@@ -637,7 +637,7 @@ namespace Engine
         /// Reads the cell at a 1-based row and column of the table, else of the repeat group of
         /// the object run space, with the unit type of the column it was read from.
         /// </summary>
-        public InvokeState A(AutoCompleteProviders.IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, ElementRunSpace contextElement, bool strict, IRuleReporter errorReporter, int row, int column)
+        public InvokeState ReadCell(AutoCompleteProviders.IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace, ElementRunSpace contextElement, bool strict, IRuleReporter errorReporter, int row, int column)
         {
             RowCollection rows = table != null ? table.bz().d() : ((runSpace ?? objectRunSpace).Definition.dVz[repeatGroup.dup] as RepeatGroup)?.Rows;
             if (rows == null || row < 1 || row > rows.Count || column < 1 || column > rows[row - 1].Count)

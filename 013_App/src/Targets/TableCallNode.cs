@@ -43,7 +43,7 @@ internal class TableCallNode : App.ModelHelper.ExpressionNode, App.ModelHelper.I
                         table = tableSource.Table,
                         runSpace = tableSource.RunSpace,
                         repeatGroup = tableSource.DataTable != null ? tableSource.DataTable.Bv() as App.Properties.RepeatingPropertyDefinition : null
-                    }.A(engineOptions, objectRunSpace, contextElementInstance, originalContextElementInstance, expressionIsInSystemDefinedState, errorReporter, arg4, arg2);
+                    }.ReadCell(engineOptions, objectRunSpace, contextElementInstance, originalContextElementInstance, expressionIsInSystemDefinedState, errorReporter, arg4, arg2);
                     Engine.ExpressionValue result;
                     // Only results of type 0 with a nonzero state flag are run through the model
                     // length unit conversion before they are pushed.
