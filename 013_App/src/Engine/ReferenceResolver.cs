@@ -664,7 +664,7 @@ namespace Engine
 
             public ExpressionValue A() => value;
 
-            public void A(ExpressionValue newValue) => value = newValue;
+            public void SetValue(ExpressionValue newValue) => value = newValue;
 
             public NumericPropertyDefinition.NumericPropertyUnitType a() => unitType;
         }

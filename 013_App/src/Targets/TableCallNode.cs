@@ -50,7 +50,7 @@ internal class TableCallNode : App.ModelHelper.ExpressionNode, App.ModelHelper.I
                     if ((int)state.a() != 0 && (int)state.A().ResultType == 0)
                     {
                         Engine.InvokeContext.InvokeState converted = state;
-                        converted.A((Engine.ExpressionValue)Csv.UnitConverter.a(modelLengthUnitType, modelLengthUnitTypeAxis, objectRunSpace != null ? ((App.Elements.ElementRunSpace)objectRunSpace).GetRunSpaceContext().p() : null, (double)state.A()));
+                        converted.SetValue((Engine.ExpressionValue)Csv.UnitConverter.a(modelLengthUnitType, modelLengthUnitTypeAxis, objectRunSpace != null ? ((App.Elements.ElementRunSpace)objectRunSpace).GetRunSpaceContext().p() : null, (double)state.A()));
                         state = converted;
                     }
                     result = state.A();
