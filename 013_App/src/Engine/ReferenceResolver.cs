@@ -662,7 +662,7 @@ namespace Engine
                 this.unitType = unitType;
             }
 
-            public ExpressionValue A() => value;
+            public ExpressionValue GetValue() => value;
 
             public void SetValue(ExpressionValue newValue) => value = newValue;
 

@@ -47,13 +47,13 @@ internal class TableCallNode : App.ModelHelper.ExpressionNode, App.ModelHelper.I
                     Engine.ExpressionValue result;
                     // Only results of type 0 with a nonzero state flag are run through the model
                     // length unit conversion before they are pushed.
-                    if ((int)state.a() != 0 && (int)state.A().ResultType == 0)
+                    if ((int)state.a() != 0 && (int)state.GetValue().ResultType == 0)
                     {
                         Engine.InvokeContext.InvokeState converted = state;
-                        converted.SetValue((Engine.ExpressionValue)Csv.UnitConverter.a(modelLengthUnitType, modelLengthUnitTypeAxis, objectRunSpace != null ? ((App.Elements.ElementRunSpace)objectRunSpace).GetRunSpaceContext().p() : null, (double)state.A()));
+                        converted.SetValue((Engine.ExpressionValue)Csv.UnitConverter.a(modelLengthUnitType, modelLengthUnitTypeAxis, objectRunSpace != null ? ((App.Elements.ElementRunSpace)objectRunSpace).GetRunSpaceContext().p() : null, (double)state.GetValue()));
                         state = converted;
                     }
-                    result = state.A();
+                    result = state.GetValue();
                     // Writes the result over the object slot. With two required parameters: sp-3
                     // equals top-2, and sp becomes sp-2.
                     valueStack[sp - (this.NumberRequiredParameters + 1)] = result;
