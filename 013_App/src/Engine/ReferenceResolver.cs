@@ -666,7 +666,7 @@ namespace Engine
 
             public void SetValue(ExpressionValue newValue) => value = newValue;
 
-            public NumericPropertyDefinition.NumericPropertyUnitType a() => unitType;
+            public NumericPropertyDefinition.NumericPropertyUnitType GetUnitType() => unitType;
         }
     }
 }

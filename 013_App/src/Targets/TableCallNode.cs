@@ -47,7 +47,7 @@ internal class TableCallNode : App.ModelHelper.ExpressionNode, App.ModelHelper.I
                     Engine.ExpressionValue result;
                     // Only results of type 0 with a nonzero state flag are run through the model
                     // length unit conversion before they are pushed.
-                    if ((int)state.a() != 0 && (int)state.GetValue().ResultType == 0)
+                    if ((int)state.GetUnitType() != 0 && (int)state.GetValue().ResultType == 0)
                     {
                         Engine.InvokeContext.InvokeState converted = state;
                         converted.SetValue((Engine.ExpressionValue)Csv.UnitConverter.a(modelLengthUnitType, modelLengthUnitTypeAxis, objectRunSpace != null ? ((App.Elements.ElementRunSpace)objectRunSpace).GetRunSpaceContext().p() : null, (double)state.GetValue()));
