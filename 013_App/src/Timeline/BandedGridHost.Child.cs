@@ -582,8 +582,8 @@ internal partial class BandedGridHost : ResizingUserControl {
         ValueEditArgs valueEditArgs = new ValueEditArgs(value);
         valueEditRequested?.Invoke(valueEditArgs);
         // A null result leaves the edited value unchanged.
-        if (valueEditArgs.A() != null) {
-            GetFocusedView().ActiveEditor.EditValue = valueEditArgs.A();
+        if (valueEditArgs.GetValue() != null) {
+            GetFocusedView().ActiveEditor.EditValue = valueEditArgs.GetValue();
         }
 
         GetFocusedView().CloseEditor();

@@ -18,7 +18,7 @@ namespace Timeline
 		/// <summary>
 		/// The value for the cell; null leaves the cell as it is.
 		/// </summary>
-		public string A()
+		public string GetValue()
 		{
 			return value;
 		}
