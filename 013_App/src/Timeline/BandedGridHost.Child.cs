@@ -545,8 +545,8 @@ internal partial class BandedGridHost : ResizingUserControl {
 
                 // The cell is overwritten only when a handler produced a result. Otherwise the
                 // typed value stays.
-                if (args.a() != null) {
-                    GetFocusedView().ActiveEditor.EditValue = args.a();
+                if (args.GetResult() != null) {
+                    GetFocusedView().ActiveEditor.EditValue = args.GetResult();
                 }
             }
 

@@ -26,7 +26,7 @@ namespace Timeline
 		/// <summary>
 		/// The value for the cell; null leaves the cell as it is.
 		/// </summary>
-		public string a()
+		public string GetResult()
 		{
 			return result;
 		}
