@@ -11,26 +11,26 @@ namespace Dorvetec.Containers
 /// </summary>
 internal sealed class ResultKey : IEquatable< ResultKey >, IComparable< ResultKey >
 {
-    public readonly string CQY;
-    public readonly string CqC;
-    public readonly string Cqb;
-    public readonly string CqB;
-    public readonly string Cqa;
+    public readonly string ScenarioName;
+    public readonly string DataItem;
+    public readonly string StatisticType;
+    public readonly string StatisticCategory;
+    public readonly string TimePeriod;
     public readonly string CqA;
-    public readonly string CQZ;
-    public readonly string CQy;
+    public readonly string ObjectName;
+    public readonly string ObjectType;
     private readonly string _displayName;
 
     public ResultKey( string scenarioName, string dataItem, string statisticType, string statisticCategory, string timePeriod, string dataSource, string objectName, string objectType, string displayName )
     {
-        CQY = scenarioName;
-        CqC = dataItem;
-        Cqb = statisticType;
-        CqB = statisticCategory;
-        Cqa = timePeriod;
+        ScenarioName = scenarioName;
+        DataItem = dataItem;
+        StatisticType = statisticType;
+        StatisticCategory = statisticCategory;
+        TimePeriod = timePeriod;
         CqA = dataSource;
-        CQZ = objectName;
-        CQy = objectType;
+        ObjectName = objectName;
+        ObjectType = objectType;
         _displayName = displayName;
     }
 
@@ -51,7 +51,7 @@ internal sealed class ResultKey : IEquatable< ResultKey >, IComparable< ResultKe
 
     public static string A( string statisticType, string timePeriod, string displayName ) => SeriesDisplayString( statisticType, timePeriod, displayName );
 
-    private string[] Names() => new[] { CQY, CQy, CQZ, CqA, Cqa, CqB, CqC, Cqb };
+    private string[] Names() => new[] { ScenarioName, ObjectType, ObjectName, CqA, TimePeriod, StatisticCategory, DataItem, StatisticType };
 
     public int CompareTo( ResultKey other )
     {

@@ -53,16 +53,16 @@ internal class StatisticsReturnValue : IScenarioResult, IComparable< StatisticsR
     public IScenario? Scenario { get; internal set; }
 
     [DisplayName( "Scenario" )]
-    public string? ScenarioName => _identifier.CQY;
+    public string? ScenarioName => _identifier.ScenarioName;
 
     [DisplayName( "Replication" )]
     public int ReplicationNumber { get; }
 
     [DisplayName( "Object Type" )]
-    public string ObjectType => _identifier.CQy;
+    public string ObjectType => _identifier.ObjectType;
 
     [DisplayName( "Object Name" )]
-    public string ObjectName => _identifier.CQZ;
+    public string ObjectName => _identifier.ObjectName;
 
     [DisplayName( "Display Name" )]
     public string? DisplayName => _identifier.A();
@@ -71,18 +71,18 @@ internal class StatisticsReturnValue : IScenarioResult, IComparable< StatisticsR
     public string DataSource => _identifier.CqA;
 
     [DisplayName( "Time Period" )]
-    public string TimePeriod => _identifier.Cqa;
+    public string TimePeriod => _identifier.TimePeriod;
 
     public string TimePeriodForDisplay => string.IsNullOrWhiteSpace( TimePeriod ) ? "Run" : TimePeriod;
 
     [DisplayName( "Category" )]
-    public string StatisticCategory => _identifier.CqB;
+    public string StatisticCategory => _identifier.StatisticCategory;
 
     [DisplayName( "Statistic" )]
-    public string StatisticType => _identifier.Cqb;
+    public string StatisticType => _identifier.StatisticType;
 
     [DisplayName( "Data Item" )]
-    public string DataItem => _identifier.CqC;
+    public string DataItem => _identifier.DataItem;
 
     [Browsable( false )]
     public UnitType UnitType { get; }

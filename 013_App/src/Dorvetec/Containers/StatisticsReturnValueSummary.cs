@@ -98,13 +98,13 @@ internal class StatisticsReturnValueSummary( ResultKey identifier ) : IStatistic
     internal ResultKey Identifier => _identifier;
 
     [DisplayName( "Scenario" )]
-    public string? ScenarioName => _identifier.CQY;
+    public string? ScenarioName => _identifier.ScenarioName;
 
     [DisplayName( "Object Type" )]
-    public string ObjectType => _identifier.CQy;
+    public string ObjectType => _identifier.ObjectType;
 
     [DisplayName( "Object Name" )]
-    public string ObjectName => _identifier.CQZ;
+    public string ObjectName => _identifier.ObjectName;
 
     [DisplayName( "Display Name" )]
     public string? DisplayName => _identifier.A();
@@ -113,10 +113,10 @@ internal class StatisticsReturnValueSummary( ResultKey identifier ) : IStatistic
     public string DataSource => _identifier.CqA;
 
     [DisplayName( "Time Period" )]
-    public string TimePeriod => _identifier.Cqa;
+    public string TimePeriod => _identifier.TimePeriod;
 
     [DisplayName( "Category" )]
-    public string StatisticCategory => _identifier.CqB;
+    public string StatisticCategory => _identifier.StatisticCategory;
     
     [DisplayName("Statistic")]
     public string StatisticType
@@ -126,14 +126,14 @@ internal class StatisticsReturnValueSummary( ResultKey identifier ) : IStatistic
             // Only a non-default unit type gets a unit label; the default leaves the raw statistic
             // name.
             if ( this.UnitType != default( DorvetecEnums.UnitType ) )
-                return string.Format( "{0} ({1})", _identifier.Cqb, UnitConverter.A( this.UnitType, GetUnitsFor( this.UnitType ) ) );
+                return string.Format( "{0} ({1})", _identifier.StatisticType, UnitConverter.A( this.UnitType, GetUnitsFor( this.UnitType ) ) );
 
-            return _identifier.Cqb;
+            return _identifier.StatisticType;
         }
     }
 
     [DisplayName( "Data Item" )]
-    public string DataItem => _identifier.CqC;
+    public string DataItem => _identifier.DataItem;
 
     [DisplayName("Average")]
     public double Average { get { DoSummary(); return CorrectedForUnits( _average ); } }
