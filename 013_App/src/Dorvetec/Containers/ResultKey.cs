@@ -39,7 +39,7 @@ internal sealed class ResultKey : IEquatable< ResultKey >, IComparable< ResultKe
     /// <summary>
     /// The name shown for the statistic's series.
     /// </summary>
-    public string A() => _displayName;
+    public string GetDisplayName() => _displayName;
 
     /// <summary>
     /// The name shown for a series: its display name where it has one, else its statistic.

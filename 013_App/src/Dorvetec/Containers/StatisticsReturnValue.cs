@@ -65,7 +65,7 @@ internal class StatisticsReturnValue : IScenarioResult, IComparable< StatisticsR
     public string ObjectName => _identifier.ObjectName;
 
     [DisplayName( "Display Name" )]
-    public string? DisplayName => _identifier.A();
+    public string? DisplayName => _identifier.GetDisplayName();
 
     [DisplayName( "Data Source" )]
     public string DataSource => _identifier.CqA;

@@ -107,7 +107,7 @@ internal class StatisticsReturnValueSummary( ResultKey identifier ) : IStatistic
     public string ObjectName => _identifier.ObjectName;
 
     [DisplayName( "Display Name" )]
-    public string? DisplayName => _identifier.A();
+    public string? DisplayName => _identifier.GetDisplayName();
 
     [DisplayName( "Data Source" )]
     public string DataSource => _identifier.CqA;
