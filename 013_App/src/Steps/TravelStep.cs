@@ -192,7 +192,7 @@ namespace Steps
         }
 
         /// <summary>The steering behaviour: its name and the values of the behaviour's own properties.</summary>
-        public global::App.Definitions.BehaviorRuleStore Q()
+        public global::App.Definitions.BehaviorRuleStore GetSteeringBehavior()
         {
             return steeringBehavior;
         }

@@ -637,18 +637,18 @@ namespace App.Drawing
                 .BranchTo(branch => branch.Step<TravelInstance, TravelStep>(travel =>
                 {
                     travel.InstanceName = "FollowNetworkPath";
-                    travel.Q().SetStringValue("Follow Network Path", null, PropertyInstance.ChangeArgs.A());
-                    travel.Q().c().A("NetworkName", "CurrentNetwork");
-                    travel.Q().c().A("StartingNode", "PreviousNode");
-                    travel.Q().c().A("EndingNode", "DestinationNode");
-                    travel.Q().c().A("UpdateTimeInterval", "FreeSpaceSteeringUpdateInterval");
-                    travel.Q().c().A("AvoidCollisions", "FreeSpaceSteeringAvoidCollisions");
+                    travel.GetSteeringBehavior().SetStringValue("Follow Network Path", null, PropertyInstance.ChangeArgs.A());
+                    travel.GetSteeringBehavior().c().A("NetworkName", "CurrentNetwork");
+                    travel.GetSteeringBehavior().c().A("StartingNode", "PreviousNode");
+                    travel.GetSteeringBehavior().c().A("EndingNode", "DestinationNode");
+                    travel.GetSteeringBehavior().c().A("UpdateTimeInterval", "FreeSpaceSteeringUpdateInterval");
+                    travel.GetSteeringBehavior().c().A("AvoidCollisions", "FreeSpaceSteeringAvoidCollisions");
                 }).GoTo("TransferToDestinationNode"))
                 // Otherwise travel directly to the destination
                 .Step<TravelInstance, TravelStep>(travel =>
                 {
                     travel.InstanceName = "DirectToDestination";
-                    travel.Q().StringValue = "Direct To Destination";
+                    travel.GetSteeringBehavior().StringValue = "Direct To Destination";
                     travel.R().StringValue = default(TravelDestinationType).ToString();
                     travel.r().StringValue = "DestinationNode";
                     travel.V().StringValue = "DesiredSpeed";
