@@ -198,7 +198,7 @@ namespace Steps
         }
 
         /// <summary>The chosen steering behaviour's destination type (its DestinationType property).</summary>
-        public PropertyInstance R()
+        public PropertyInstance GetDestinationType()
         {
             return steeringBehavior.c()["DestinationType"];
         }

@@ -649,7 +649,7 @@ namespace App.Drawing
                 {
                     travel.InstanceName = "DirectToDestination";
                     travel.GetSteeringBehavior().StringValue = "Direct To Destination";
-                    travel.R().StringValue = default(TravelDestinationType).ToString();
+                    travel.GetDestinationType().StringValue = default(TravelDestinationType).ToString();
                     travel.r().StringValue = "DestinationNode";
                     travel.V().StringValue = "DesiredSpeed";
                 })
