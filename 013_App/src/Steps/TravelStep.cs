@@ -204,7 +204,7 @@ namespace Steps
         }
 
         /// <summary>The chosen steering behaviour's destination object (its DestinationObject property).</summary>
-        public PropertyInstance r()
+        public PropertyInstance GetDestinationObject()
         {
             return steeringBehavior.c()["DestinationObject"];
         }

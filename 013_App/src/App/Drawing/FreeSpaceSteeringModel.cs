@@ -650,7 +650,7 @@ namespace App.Drawing
                     travel.InstanceName = "DirectToDestination";
                     travel.GetSteeringBehavior().StringValue = "Direct To Destination";
                     travel.GetDestinationType().StringValue = default(TravelDestinationType).ToString();
-                    travel.r().StringValue = "DestinationNode";
+                    travel.GetDestinationObject().StringValue = "DestinationNode";
                     travel.V().StringValue = "DesiredSpeed";
                 })
                 .Label("TransferToDestinationNode")
