@@ -210,7 +210,7 @@ namespace Steps
         }
 
         /// <summary>The chosen steering behaviour's desired speed (its DesiredSpeed property).</summary>
-        public PropertyInstance V()
+        public PropertyInstance GetDesiredSpeed()
         {
             return steeringBehavior.c()["DesiredSpeed"];
         }

@@ -651,7 +651,7 @@ namespace App.Drawing
                     travel.GetSteeringBehavior().StringValue = "Direct To Destination";
                     travel.GetDestinationType().StringValue = default(TravelDestinationType).ToString();
                     travel.GetDestinationObject().StringValue = "DestinationNode";
-                    travel.V().StringValue = "DesiredSpeed";
+                    travel.GetDesiredSpeed().StringValue = "DesiredSpeed";
                 })
                 .Label("TransferToDestinationNode")
                 .Step<TransferStep2, TransferStep>(transfer =>
