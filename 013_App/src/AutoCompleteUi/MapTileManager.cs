@@ -99,8 +99,8 @@ internal class MapTileManager : IDisposable
 				{
 					continue;
 				}
-				Vector3 vector = projection.B(request.MinPoint);
-				Vector3 vector2 = projection.B(request.MaxPoint);
+				Vector3 vector = projection.GeographicToWorld(request.MinPoint);
+				Vector3 vector2 = projection.GeographicToWorld(request.MaxPoint);
 				// Only x and z of the projected points are used, giving the tile's corners on the
 				// ground plane.
 				ViewportMapLayer value = new ViewportMapLayer(this.sceneDisplay, this.sceneManager, new Vector2(vector.x, vector.z), new Vector2(vector2.x, vector2.z), this, request);

@@ -54,7 +54,7 @@ namespace Commands
 
             if (host != null && host.PromptWithObject(coordinate, LocalizedStrings.MoveObjectToAddressTitle()))
             {
-                AldaLix.Vector3 location = run.W().B(new AldaLix.GeographicPoint(coordinate.Latitude, coordinate.Longitude));
+                AldaLix.Vector3 location = run.W().GeographicToWorld(new AldaLix.GeographicPoint(coordinate.Latitude, coordinate.Longitude));
                 ((DrawingViewBase)GetActiveLink()).MoveSingleObjectTo(location);
             }
         }
@@ -92,7 +92,7 @@ namespace Commands
                     return;
                 }
 
-                AldaLix.Vector3 location = ActiveRun.Bp().W().B(new AldaLix.GeographicPoint(point.Value.Latitude, point.Value.Longitude));
+                AldaLix.Vector3 location = ActiveRun.Bp().W().GeographicToWorld(new AldaLix.GeographicPoint(point.Value.Latitude, point.Value.Longitude));
 
                 ((DrawingViewBase)GetActiveLink()).MoveSingleObjectTo(location);
             }

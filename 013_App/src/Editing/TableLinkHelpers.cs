@@ -163,7 +163,7 @@ namespace Editing
 								{
 									// Each kept point is turned back into model coordinates so the
 									// stored values match the node locations.
-									Vector3 vector = runner.GetSettings().W().B(point);
+									Vector3 vector = runner.GetSettings().W().GeographicToWorld(point);
 									TableRow newRow = vertexTable.GetNameStore().d().AddNew();
 									newRow[parentKey.dup].HXJ = keyValue.HXJ;
 									if (lat != null)

@@ -16,7 +16,7 @@ namespace Engine
 		/// <summary>
 		/// The world point of a geographic point.
 		/// </summary>
-		Vector3 B(GeographicPoint point);
+		Vector3 GeographicToWorld(GeographicPoint point);
 
 		GeographicPoint WorldToGeographic(Vector3 world);
 

@@ -341,7 +341,7 @@ namespace EntityTokens
 				double dLat = valueStack[tos - 2].GetNumber(), dLon = valueStack[tos - 1].GetNumber();
 				if (System.Math.Abs(dLat) <= 90 && System.Math.Abs(dLon) <= 180)
 				{
-					pt = ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().Cq().B(new AldaLix.GeographicPoint(dLat, dLon));
+					pt = ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().Cq().GeographicToWorld(new AldaLix.GeographicPoint(dLat, dLon));
 				}
 			}
 			// Two arguments become one vector, so the stack shrinks by one. The result replaces

@@ -33,7 +33,7 @@ namespace Dorvetec.Tests.Model
             // A kilometre north (z is south) and east of the origin.
             GeographicPoint point = projection.WorldToGeographic(new Vector3(1000.0, 0.0, -1000.0));
             Assert.True(point.Latitude > 45.0 && point.Longitude > 7.0);
-            Vector3 back = projection.B(point);
+            Vector3 back = projection.GeographicToWorld(point);
             Assert.Equal(1000.0, back.x, 6);
             Assert.Equal(-1000.0, back.z, 6);
 

@@ -1355,7 +1355,7 @@ namespace App.Containers
       points.Add( start );
       points.AddRange( route.Points );
       points.Add( end );
-      var interiorPoints = route.Points.Select( point => settings.W().B( point ) ).Select( vector => new Location2( vector.x , vector.y , vector.z ) ).ToArray();
+      var interiorPoints = route.Points.Select( point => settings.W().GeographicToWorld( point ) ).Select( vector => new Location2( vector.x , vector.y , vector.z ) ).ToArray();
 
       link.A( interiorPoints );
 

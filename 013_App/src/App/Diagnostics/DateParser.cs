@@ -460,14 +460,14 @@ namespace App.Diagnostics
 
             private static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
 
-            public AldaLix.Vector3 B(AldaLix.GeographicPoint point)
+            public AldaLix.Vector3 GeographicToWorld(AldaLix.GeographicPoint point)
             {
                 double east = ToRadians(point.Longitude - setup.longitude) * EarthRadius * Math.Cos(ToRadians(setup.latitude));
                 double south = -ToRadians(point.Latitude - setup.latitude) * EarthRadius;
                 return new AldaLix.Vector3(east, 0.0, south);
             }
 
-            public AldaLix.Vector3 OffsetOfPoint(AldaLix.GeographicPoint point) => B(point);
+            public AldaLix.Vector3 OffsetOfPoint(AldaLix.GeographicPoint point) => GeographicToWorld(point);
 
             public AldaLix.GeographicPoint WorldToGeographic(AldaLix.Vector3 world)
             {

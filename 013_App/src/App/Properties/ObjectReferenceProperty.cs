@@ -674,7 +674,7 @@ namespace App.Properties {
       var lat = this.latitude.ResolveValue( row, 0d, 0d );
       var lon = this.longitude.ResolveValue( row, 0d, 0d );
       var elev = this.elevation.ResolveValue( row, 0d, 0d );
-      var position = runSetup.W().B( new AldaLix.GeographicPoint( lat, lon ) );
+      var position = runSetup.W().GeographicToWorld( new AldaLix.GeographicPoint( lat, lon ) );
       return new DoubleVector3( position.x, elev, position.z );
     }
 
@@ -846,7 +846,7 @@ namespace App.Properties {
         if ( IsGeographic() ) {
           var runSetup = this.GetRunSetup( link );
           if ( runSetup != null ) {
-            var position = runSetup.W().B( new AldaLix.GeographicPoint( vertex.biE, vertex.biF ) );
+            var position = runSetup.W().GeographicToWorld( new AldaLix.GeographicPoint( vertex.biE, vertex.biF ) );
             vertex = new Location2( position.x, vertex.bie, position.z );
           }
         }
@@ -1716,7 +1716,7 @@ namespace App.Properties {
             var location = GetLocationAt( index, latitudes, elevations, longitudes );
             // Without a run setup, the latitude and longitude are returned unprojected as x and z.
             if ( runSetup != null ) {
-              var position = runSetup.W().B( new AldaLix.GeographicPoint( location.biE, location.biF ) );
+              var position = runSetup.W().GeographicToWorld( new AldaLix.GeographicPoint( location.biE, location.biF ) );
               location = new Location2( position.x, location.bie, position.z );
             }
             results[ index ] = new AssociatedNodeLocationResult( names[ index ], location );
