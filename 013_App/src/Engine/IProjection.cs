@@ -25,7 +25,7 @@ namespace Engine
 		/// <summary>
 		/// The distance between two geographic points over the earth's surface, in metres.
 		/// </summary>
-		double A(GeographicPoint from, GeographicPoint to);
+		double DistanceBetween(GeographicPoint from, GeographicPoint to);
 
 		/// <summary>
 		/// The world offset of a geographic point from the model origin.

@@ -1364,7 +1364,7 @@ namespace App.Containers
       link.LengthIsFixedProperty().HXJ = false.ToString();
       // Sums the distance of each consecutive pair of points, start through route points to end;
       // for four points this adds three legs.
-      double distance = points.Skip( 1 ).Zip( points , ( current , previous ) => settings.W().A( current , previous ) ).Sum();
+      double distance = points.Skip( 1 ).Zip( points , ( current , previous ) => settings.W().DistanceBetween( current , previous ) ).Sum();
       link.LengthProperty().HXJ = distance.ToString( CultureInfo.InvariantCulture );
 
       var command = new AddLinkCommand( link , ((ObjectHost) this.GetFacilityHost()).X() );

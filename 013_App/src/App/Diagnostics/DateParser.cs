@@ -481,7 +481,7 @@ namespace App.Diagnostics
             /// <summary>
             /// The great-circle distance between two points, in meters.
             /// </summary>
-            public double A(AldaLix.GeographicPoint from, AldaLix.GeographicPoint to)
+            public double DistanceBetween(AldaLix.GeographicPoint from, AldaLix.GeographicPoint to)
             {
                 double latitudeChange = ToRadians(to.Latitude - from.Latitude);
                 double longitudeChange = ToRadians(to.Longitude - from.Longitude);
