@@ -77,7 +77,7 @@ namespace ValueProviders
 		/// <summary>
 		/// The holding property was renamed: bound views read the values again.
 		/// </summary>
-		public void f()
+		public void NotifyRenamed()
 		{
 			ResetBindings();
 			CollectionNameChanged?.Invoke(this, EventArgs.Empty);
@@ -115,7 +115,7 @@ namespace ValueProviders
 		}
 
 		/// <summary>
-		/// Raised when the holding property was renamed (f).
+		/// Raised when the holding property was renamed (NotifyRenamed).
 		/// </summary>
 		public event EventHandler CollectionNameChanged;
 

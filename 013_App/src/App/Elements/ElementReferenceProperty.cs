@@ -123,7 +123,7 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 			base.Name = value;
 			// The pending initial values receive the owner name through GetOwnerName, so they are
 			// told when it changes.
-			initialValues?.f();
+			initialValues?.NotifyRenamed();
 		}
 	}
 
