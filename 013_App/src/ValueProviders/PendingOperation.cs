@@ -86,7 +86,7 @@ namespace ValueProviders
 		/// <summary>
 		/// The holding property was removed.
 		/// </summary>
-		public void G()
+		public void NotifyRemoved()
 		{
 			Removed?.Invoke(this, EventArgs.Empty);
 		}

@@ -315,7 +315,7 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 
 	public override void NotifyPropertyRemoved()
 	{
-		initialValues?.G();
+		initialValues?.NotifyRemoved();
 	}
 
 	public GalteZa.ElementReferenceType ReferenceType
