@@ -101,7 +101,7 @@ namespace ValueProviders
 		/// <summary>
 		/// The values, in list order.
 		/// </summary>
-		public IEnumerable<NameValueProperty> d()
+		public IEnumerable<NameValueProperty> GetValues()
 		{
 			return Items;
 		}
@@ -292,7 +292,7 @@ namespace ValueProviders
 		{
 			if (other != null)
 			{
-				A(other.d().ToArray());
+				A(other.GetValues().ToArray());
 			}
 		}
 

@@ -504,7 +504,7 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 			ElementDefinitionBase definition = GetCachedDefinition();
 			if (definition != null)
 			{
-				foreach (ValueProviders.NameValueProperty current in GetInitialPropertyValues().d())
+				foreach (ValueProviders.NameValueProperty current in GetInitialPropertyValues().GetValues())
 				{
 					App.Model.PropertyDefinition propertyForLoad = definition.GetPropertyForLoad(current.GetPropertyName(), context);
 					if (propertyForLoad != null)

@@ -437,7 +437,7 @@ namespace App.Elements
         {
             // Rows with blank property names are skipped. A name is either "Prop" or "Group.Prop",
             // and any other depth is ignored.
-            foreach (NameValueProperty item in ownValues.d().Where(value => !string.IsNullOrWhiteSpace(value.GetPropertyName())))
+            foreach (NameValueProperty item in ownValues.GetValues().Where(value => !string.IsNullOrWhiteSpace(value.GetPropertyName())))
             {
                 string[] pathParts = item.GetPropertyName().Split('.');
                 PropertyInstance property = null;
@@ -471,7 +471,7 @@ namespace App.Elements
                 {
                     // What the node is expected to hold now: the source's value for the same name,
                     // or the property's default when the source has none.
-                    NameValueProperty sourceItem = sourceValues.d().FirstOrDefault(candidate => NameComparer.a(candidate.GetPropertyName(), item.GetPropertyName()));
+                    NameValueProperty sourceItem = sourceValues.GetValues().FirstOrDefault(candidate => NameComparer.a(candidate.GetPropertyName(), item.GetPropertyName()));
                     string expected;
                     if (sourceItem != null)
                     {

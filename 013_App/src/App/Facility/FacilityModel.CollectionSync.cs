@@ -449,7 +449,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                 PendingOperation currentValues = b(externalNode, true);
                 // The original values are copied into an array before E() runs on the live set, so
                 // the record stored at the end still holds the state from before the capture.
-                NameValueProperty[] originalValues = currentValues.d().ToArray();
+                NameValueProperty[] originalValues = currentValues.GetValues().ToArray();
                 currentValues.E();
                 PendingOperation nodeDefaults = new PendingOperation();
                 foreach (PropertyInstance property in node.propertyGroup.BY())
@@ -485,7 +485,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                         // it is not at the default and differs from the node defaults, or when it
                         // is at the default but differs from them. In both cases the result comes
                         // down to whether the values differ from the node defaults.
-                        if (currentValues.d().FirstOrDefault((NameValueProperty o) => o.B(property)) == null)
+                        if (currentValues.GetValues().FirstOrDefault((NameValueProperty o) => o.B(property)) == null)
                         {
                             changed = property.b(instanceNode.propertyGroup.dvo) == property.HXJ;
                             bool matchesDefaults = values.A(nodeDefaults);
@@ -522,7 +522,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                 }
                 // For each external node the snapshot stores the values from before and after the
                 // capture.
-                snapshot.glZ[externalNode] = Tuple.Create(originalValues, currentValues.d().ToArray());
+                snapshot.glZ[externalNode] = Tuple.Create(originalValues, currentValues.GetValues().ToArray());
                 index++;
             }
             // An extra defaults update is applied only when the secondary context can load

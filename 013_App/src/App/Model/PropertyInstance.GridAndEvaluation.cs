@@ -73,7 +73,7 @@ namespace App.Model
         public object A(PendingOperation values)
         {
             object previous = GetCultureInvariantStringValue();
-            foreach (NameValueProperty item in new System.Collections.Generic.List<NameValueProperty>(values.d()))
+            foreach (NameValueProperty item in new System.Collections.Generic.List<NameValueProperty>(values.GetValues()))
             {
                 if (item.B(this))
                     ApplyInitialPropertyValue(item, null, TableRow.ApplyMode.Replace);

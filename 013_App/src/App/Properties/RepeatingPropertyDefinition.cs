@@ -436,7 +436,7 @@ namespace App.Properties {
 
             // Each collected name and value is stored on the tuple, so the tuple mirrors the row's
             // starting values.
-            foreach (global::ValueProviders.NameValueProperty item_local in operation.d()) {
+            foreach (global::ValueProviders.NameValueProperty item_local in operation.GetValues()) {
                 tuple.SetValueFor(item_local.GetPropertyName(), item_local.PropertyValue);
             }
 

@@ -86,7 +86,7 @@ namespace App.Tables
             DefaultSubPropertyValue[] old = defaultVals.ToArray();
             defaultVals.Clear();
 
-            foreach (NameValueProperty prop in innerProps.d())
+            foreach (NameValueProperty prop in innerProps.GetValues())
             {
                defaultVals.Add(new DefaultSubPropertyValue(this, context) { Name = prop.GetPropertyName(), Value = prop.PropertyValue });
             }

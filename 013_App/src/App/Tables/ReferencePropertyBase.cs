@@ -163,7 +163,7 @@ namespace App.Tables
                 }
 
                 // Now add any args that were in the output but not in the arguments.
-                foreach ( NameValueProperty output in ruleTree.d() )
+                foreach ( NameValueProperty output in ruleTree.GetValues() )
                 {
                     // Only names not yet tracked are applied, so values the user has edited are
                     // not reset to the defaults.
