@@ -212,7 +212,7 @@ namespace ValueProviders
 		/// <summary>
 		/// Removes all values.
 		/// </summary>
-		public void E()
+		public void ClearValues()
 		{
 			Clear();
 		}

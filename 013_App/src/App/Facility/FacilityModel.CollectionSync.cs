@@ -450,7 +450,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                 // The original values are copied into an array before E() runs on the live set, so
                 // the record stored at the end still holds the state from before the capture.
                 NameValueProperty[] originalValues = currentValues.GetValues().ToArray();
-                currentValues.E();
+                currentValues.ClearValues();
                 PendingOperation nodeDefaults = new PendingOperation();
                 foreach (PropertyInstance property in node.propertyGroup.BY())
                 {

@@ -89,7 +89,7 @@ namespace App.Facility
                             var values = previous.glY.GetInitialValues(node, true);
                             if (values != null)
                             {
-                                values.E();
+                                values.ClearValues();
                                 values.A(before);
                             }
                         }
