@@ -76,7 +76,7 @@ namespace ValueProviders
 
 		string[] GetNameOptions()
 		{
-			return pendingOperation.F().ToArray();
+			return pendingOperation.GetAllowedNames().ToArray();
 		}
 
 		public GridItemList GetGridPropertyItemList(GridItemList Items, PropertyGridContext PropInfo)

@@ -220,7 +220,7 @@ namespace ValueProviders
 		/// <summary>
 		/// The names a value may be given.
 		/// </summary>
-		public IEnumerable<string> F()
+		public IEnumerable<string> GetAllowedNames()
 		{
 			if (nameSource == null)
 			{
