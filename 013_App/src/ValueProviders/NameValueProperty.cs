@@ -49,9 +49,9 @@ namespace ValueProviders
 				propertyValue = value;
 				// With no owner or no Hwr the value is still stored, just without notifying
 				// anyone.
-				if (pendingOperation != null && pendingOperation.Hwr != null)
+				if (pendingOperation != null && pendingOperation.Owner != null)
 				{
-					pendingOperation.Hwr.Update(FacilityModel.ChangeKind.glt);
+					pendingOperation.Owner.Update(FacilityModel.ChangeKind.glt);
 				}
 			}
 		}

@@ -69,7 +69,7 @@ namespace ValueProviders
 		/// <summary>
 		/// The model that is told when a value changes; null for a list nobody edits.
 		/// </summary>
-		public FacilityModel Hwr
+		public FacilityModel Owner
 		{
 			get { return owner; }
 		}
