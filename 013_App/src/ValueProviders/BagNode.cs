@@ -37,7 +37,7 @@ namespace ValueProviders
 		}
 
 		/// <summary>The node of the owner this node's owner inherits from; null at the top.</summary>
-		public BagNode l()
+		public BagNode GetParent()
 		{
 			return parent;
 		}

@@ -383,7 +383,7 @@ namespace App.Properties
         public int GetDefaultUnitSubTypeFor(PropertyDefinitionSet owner)
         {
             // Start checking at the lowest level
-            for (var scope = base.A(dup, owner); scope != null; scope = scope.l())
+            for (var scope = base.A(dup, owner); scope != null; scope = scope.GetParent())
             {
                 if (scope.aB() != null)
                 {

@@ -291,7 +291,7 @@ namespace App.Properties {
                     return owner.aG();
                 }
 
-                owner = owner.l();
+                owner = owner.GetParent();
             }
 
             return this.GetDefaultTupleList();

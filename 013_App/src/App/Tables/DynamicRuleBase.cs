@@ -34,7 +34,7 @@ namespace App.Tables
       {
          // Walks up from the context's node and returns the first bag that is not empty. If none
          // is found it falls back to the shared bag.
-         for (BagNode activeBag = A(dup, relevantContext); activeBag !=null ; activeBag = activeBag.l())
+         for (BagNode activeBag = A(dup, relevantContext); activeBag !=null ; activeBag = activeBag.GetParent())
          {
             if (activeBag.ag() != null && activeBag.ag().Count > 0)
                return activeBag.ag();
