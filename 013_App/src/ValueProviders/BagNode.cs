@@ -43,7 +43,7 @@ namespace ValueProviders
 		}
 
 		/// <summary>The default values of a rule property for this owner (made empty on first use, so callers may fill it).</summary>
-		public DynamicPropertyDefaultValueList ag()
+		public DynamicPropertyDefaultValueList GetDefaultValues()
 		{
 			if (defaultValues == null)
 				defaultValues = new DynamicPropertyDefaultValueList(definition as DynamicRuleBase, owner);
@@ -87,8 +87,8 @@ namespace ValueProviders
 				defaultValues = null;
 			else
 			{
-				ag().Clear();
-				ag().AddRange(source.defaultValues);
+				GetDefaultValues().Clear();
+				GetDefaultValues().AddRange(source.defaultValues);
 			}
 			if (source.defaultTuples == null)
 				defaultTuples = null;

@@ -36,8 +36,8 @@ namespace App.Tables
          // is found it falls back to the shared bag.
          for (BagNode activeBag = A(dup, relevantContext); activeBag !=null ; activeBag = activeBag.GetParent())
          {
-            if (activeBag.ag() != null && activeBag.ag().Count > 0)
-               return activeBag.ag();
+            if (activeBag.GetDefaultValues() != null && activeBag.GetDefaultValues().Count > 0)
+               return activeBag.GetDefaultValues();
          }
 
          return GetBag();
@@ -55,7 +55,7 @@ namespace App.Tables
 
          BagNode defFound = A(dup, relevantContext);
          if (defFound != null)
-            return defFound.ag();
+            return defFound.GetDefaultValues();
 
          return GetBag();
       }
