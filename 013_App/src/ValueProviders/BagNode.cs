@@ -51,7 +51,7 @@ namespace ValueProviders
 		}
 
 		/// <summary>The default tuples of a repeat group for this owner (made empty on first use).</summary>
-		public DefaultTupleCollection aG()
+		public DefaultTupleCollection GetDefaultTuples()
 		{
 			if (defaultTuples == null)
 				defaultTuples = new DefaultTupleCollection(definition as RepeatingPropertyDefinition);
@@ -94,9 +94,9 @@ namespace ValueProviders
 				defaultTuples = null;
 			else
 			{
-				aG().Clear();
+				GetDefaultTuples().Clear();
 				foreach (DefaultTupleRow row in source.defaultTuples)
-					aG().Add(row);
+					GetDefaultTuples().Add(row);
 			}
 			defaultUnitSubType = source.defaultUnitSubType;
 			if (source.defaultIndices == null)

@@ -287,8 +287,8 @@ namespace App.Properties {
                 // An owner with an empty tuple list counts as defining defaults only if it uses
                 // zero tuples. Without that check, a deliberately empty list would fall through to
                 // an ancestor's rows.
-                if (owner.aG() != null && (owner.aG().Count > 0 || owner.aG().UseZeroTuples)) {
-                    return owner.aG();
+                if (owner.GetDefaultTuples() != null && (owner.GetDefaultTuples().Count > 0 || owner.GetDefaultTuples().UseZeroTuples)) {
+                    return owner.GetDefaultTuples();
                 }
 
                 owner = owner.GetParent();
@@ -310,7 +310,7 @@ namespace App.Properties {
 
             var node = this.A(this.dup, group);
             if (node != null) {
-                return node.aG();
+                return node.GetDefaultTuples();
             }
 
             return this.GetDefaultTupleList();
