@@ -59,7 +59,7 @@ namespace ValueProviders
 		}
 
 		/// <summary>The default indices of a state reference for this owner (made empty on first use).</summary>
-		public DefaultIndexCollection aH()
+		public DefaultIndexCollection GetDefaultIndices()
 		{
 			if (defaultIndices == null)
 				defaultIndices = new DefaultIndexCollection(definition as StateReferenceProperty);
@@ -103,8 +103,8 @@ namespace ValueProviders
 				defaultIndices = null;
 			else
 			{
-				aH().Clear();
-				aH().AddRange(source.defaultIndices);
+				GetDefaultIndices().Clear();
+				GetDefaultIndices().AddRange(source.defaultIndices);
 			}
 		}
 

@@ -390,7 +390,7 @@ namespace App.Facility
 				return this.StatePropertyIndexDefaultValue;
 			BagNode node = this.A(dup, context);
 			if (node != null)
-				return node.aH();
+				return node.GetDefaultIndices();
 			return this.StatePropertyIndexDefaultValue;
 		}
 
