@@ -67,7 +67,7 @@ namespace ValueProviders
 		}
 
 		/// <summary>The default unit subtype a numeric property takes for this owner; null when the owner gives none.</summary>
-		public int? aB()
+		public int? GetDefaultUnitSubType()
 		{
 			return defaultUnitSubType;
 		}

@@ -385,9 +385,9 @@ namespace App.Properties
             // Start checking at the lowest level
             for (var scope = base.A(dup, owner); scope != null; scope = scope.GetParent())
             {
-                if (scope.aB() != null)
+                if (scope.GetDefaultUnitSubType() != null)
                 {
-                    return scope.aB().Value;
+                    return scope.GetDefaultUnitSubType().Value;
                 }
             }
             // Didn't find existing value - return the default unit subtype value.
