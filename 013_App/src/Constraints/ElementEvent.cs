@@ -245,7 +245,7 @@ namespace App.Elements
 		/// The event the value names: the event of that name among the events of the model the row
 		/// belongs to; null when the value names none.
 		/// </summary>
-		public App.FunctionBases.EventDefinition bh()
+		public App.FunctionBases.EventDefinition GetEventDefinition()
 		{
 			string name = HXJ?.Trim();
 			if (string.IsNullOrEmpty(name) || HXm == null)
@@ -260,7 +260,7 @@ namespace App.Elements
 		/// </summary>
 		public Constraints.ElementEvent GetEvent(AutoCompleteProviders.IRunSpaceContext context, App.Facility.ObjectRunSpace objectRunSpace, int index)
 		{
-			App.FunctionBases.EventDefinition definition = bh();
+			App.FunctionBases.EventDefinition definition = GetEventDefinition();
 			ElementRunSpace runSpace = objectRunSpace ?? context?.ParentObjectRunSpace;
 			// "Element.Event" names the event of one of the object's elements (a timer's Event).
 			string name = HXJ?.Trim();

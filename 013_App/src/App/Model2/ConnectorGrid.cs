@@ -131,7 +131,7 @@ namespace App.Model2
         /// </summary>
         public int ReferenceFlag()
         {
-            if (this.process.EntryLink().bh() != null || this.process.EntryLink().IsAReference())
+            if (this.process.EntryLink().GetEventDefinition() != null || this.process.EntryLink().IsAReference())
             {
                 return 1;
             }
