@@ -86,7 +86,7 @@ internal partial class ElementListModel
 
 		internal bool MatchesElement(ElementItem item)
 		{
-			return (object)item.e() == element;
+			return (object)item.GetElement() == element;
 		}
 	}
 
@@ -96,7 +96,7 @@ internal partial class ElementListModel
 
 		internal bool MatchesElementKey(ElementItem item)
 		{
-			return (object)item.e() == element;
+			return (object)item.GetElement() == element;
 		}
 	}
 
@@ -481,7 +481,7 @@ internal class ElementItem : TreeItemBase
 	/// <summary>
 	/// The element this row shows.
 	/// </summary>
-	public Element e()
+	public Element GetElement()
 	{
 		return element;
 	}
