@@ -61,7 +61,7 @@ internal class StateTimeAccumulator
     private readonly ConstraintLogicRunSpace _accessor;
 
     private double ratioOfTime;
-    private int n;
+    private int count;
 
     private double lastActiveTime;
     private double ratioOfTimeTimesTime;
@@ -76,7 +76,7 @@ internal class StateTimeAccumulator
     /// </summary>
     internal void Update()
     {
-        n = _accessor.CurrentDepth();
+        count = _accessor.CurrentDepth();
         ratioOfTimeTimesTime = 0;
         lastActiveTime = Time;
         ratioOfTime = Time;
@@ -84,7 +84,7 @@ internal class StateTimeAccumulator
 
     public double Average => ratioOfTime;
 
-    public int Count => n;
+    public int Count => count;
 
     /// <summary>
     /// Includes the interval since the last event at the current depth, so the value is correct
@@ -94,7 +94,7 @@ internal class StateTimeAccumulator
 
     public void RecordArrival()
     {
-        n = Count + 1;
+        count = Count + 1;
         // Depth is read after it has already risen, so the depth that held over the elapsed
         // interval is depth minus one. Example: depth now 3, 2 time units since last event, adds
         // 4.
