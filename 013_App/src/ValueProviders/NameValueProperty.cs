@@ -170,7 +170,7 @@ namespace ValueProviders
 		/// Whether this value is one of the given property's: its name, before any '.' part, is the
 		/// property's name ("Prop", "Prop.Units"), as PendingOperation.Apply hands values to a row.
 		/// </summary>
-		public bool B(PropertyInstance property)
+		public bool BelongsTo(PropertyInstance property)
 		{
 			return Csv.NameComparer.a((GetPropertyName() ?? string.Empty).Split('.')[0], property.Name);
 		}

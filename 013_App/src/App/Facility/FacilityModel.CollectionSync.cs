@@ -485,7 +485,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                         // it is not at the default and differs from the node defaults, or when it
                         // is at the default but differs from them. In both cases the result comes
                         // down to whether the values differ from the node defaults.
-                        if (currentValues.GetValues().FirstOrDefault((NameValueProperty o) => o.B(property)) == null)
+                        if (currentValues.GetValues().FirstOrDefault((NameValueProperty o) => o.BelongsTo(property)) == null)
                         {
                             changed = property.b(instanceNode.propertyGroup.dvo) == property.HXJ;
                             bool matchesDefaults = values.A(nodeDefaults);

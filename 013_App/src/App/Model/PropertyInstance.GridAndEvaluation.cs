@@ -75,7 +75,7 @@ namespace App.Model
             object previous = GetCultureInvariantStringValue();
             foreach (NameValueProperty item in new System.Collections.Generic.List<NameValueProperty>(values.GetValues()))
             {
-                if (item.B(this))
+                if (item.BelongsTo(this))
                     ApplyInitialPropertyValue(item, null, TableRow.ApplyMode.Replace);
             }
             return previous;
