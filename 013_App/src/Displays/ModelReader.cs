@@ -383,7 +383,7 @@ namespace Displays
         /// Brackets a read of items outside ReadItems, as a paste does: BeforeReadXml now and
         /// AfterReadXml on Dispose.
         /// </summary>
-        public IDisposable j()
+        public IDisposable BeginItemRead()
         {
             BeforeReadXml();
             return new ReadLease(this);

@@ -1846,7 +1846,7 @@ namespace App.Drawing
 									{
 										using (this.GetProject().V())
 										{
-											using (readContext.j())
+											using (readContext.BeginItemRead())
 											{
 												bool readObject;
 												do
