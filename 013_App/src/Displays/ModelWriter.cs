@@ -30,7 +30,7 @@ namespace Displays
         #endregion
 
         /// <summary>Marks the writer as writing a fragment for the clipboard (true) or the project file (false); set before the content is written.</summary>
-        public void C(bool clipboard)
+        public void SetForClipboard(bool clipboard)
         {
             Mode = clipboard ? XmlWriteContext.XmlWriteModes.Clipboard : XmlWriteContext.XmlWriteModes.DQn;
         }

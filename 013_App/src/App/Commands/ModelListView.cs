@@ -427,7 +427,7 @@ namespace App.ListViews {
 
                     // Must be set before the model is written, because the writer is then used to
                     // serialize the model and is flushed with writer.A after it.
-                    writer.C(true);
+                    writer.SetForClipboard(true);
                     using (var output = eIB.OpenOutputWriter(useFile, ref fileName)) {
                         using (var buffer = new ew(output)) {
                             using (var xmlWriter = System.Xml.XmlWriter.Create(buffer, XmlSettings.FragmentWriterSettings)) {
