@@ -176,15 +176,15 @@ internal class StatisticsReturnValueSummary( ResultKey identifier ) : IStatistic
 
     public string TimePeriodForDisplay => string.IsNullOrWhiteSpace( TimePeriod ) ? "Run" : TimePeriod;
 
-    public decimal AverageForDisplay => StatisticsRounding.A( Average );
+    public decimal AverageForDisplay => StatisticsRounding.ToDisplayDecimal( Average );
 
-    public decimal MinimumForDisplay => StatisticsRounding.A( Minimum );
+    public decimal MinimumForDisplay => StatisticsRounding.ToDisplayDecimal( Minimum );
 
-    public decimal MaximumForDisplay => StatisticsRounding.A( Maximum );
+    public decimal MaximumForDisplay => StatisticsRounding.ToDisplayDecimal( Maximum );
 
-    public decimal HalfWidthForDisplay => StatisticsRounding.A( HalfWidth );
+    public decimal HalfWidthForDisplay => StatisticsRounding.ToDisplayDecimal( HalfWidth );
 
-    public decimal StandardDeviationForDisplay => StatisticsRounding.A( StandardDeviation );
+    public decimal StandardDeviationForDisplay => StatisticsRounding.ToDisplayDecimal( StandardDeviation );
 
     #endregion
 

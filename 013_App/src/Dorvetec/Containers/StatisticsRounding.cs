@@ -10,7 +10,7 @@ namespace Dorvetec.Containers
 /// </summary>
 internal static class StatisticsRounding
 {
-    public static decimal A( double value )
+    public static decimal ToDisplayDecimal( double value )
     {
         if ( double.IsNaN( value ) )
             return 400000000000000000000m;
