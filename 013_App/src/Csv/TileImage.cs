@@ -30,7 +30,7 @@ namespace Csv
         /// Copies the stream into a temporary file whose extension the given function picks from
         /// the image data.
         /// </summary>
-        public static TileImage a(Stream stream, Func<byte[], string> extensionFor)
+        public static TileImage FromStream(Stream stream, Func<byte[], string> extensionFor)
         {
             using (MemoryStream buffer = new MemoryStream())
             {

@@ -28,7 +28,7 @@ namespace Presentation
 			string extension = Path.GetExtension(path);
 			// The extension is taken from the path, not from the data, so a misnamed file reports
 			// the wrong format.
-			return new ImageAsset(TileImage.a(stream, delegate(byte[] data)
+			return new ImageAsset(TileImage.FromStream(stream, delegate(byte[] data)
 			{
 				return extension;
 			}), isLinearColorSpace);
