@@ -136,7 +136,7 @@ namespace ValueProviders
 							string path = (source as T0).GetPropertyValue(schema)?.ToString();
 							if (!string.IsNullOrEmpty(GetDataSource()?.HWl))
 							{
-								string combined = PathResolver.B(path, GetDataSource()?.HWl, null);
+								string combined = PathResolver.Resolve(path, GetDataSource()?.HWl, null);
 								if (Directory.Exists(combined))
 									return combined;
 							}
@@ -229,7 +229,7 @@ namespace ValueProviders
 		/// A rooted path as it is; a relative one joined to the folder of sourceFile. A blank path
 		/// gives defaultPath.
 		/// </summary>
-		public static string B(string path, string sourceFile, string defaultPath)
+		public static string Resolve(string path, string sourceFile, string defaultPath)
 		{
 			if (string.IsNullOrEmpty(path))
 			{
