@@ -37,7 +37,7 @@ namespace Csv
         /// <summary>
         /// The file name with each character a file name may not hold replaced by '_'.
         /// </summary>
-        public static string A(string fileName)
+        public static string ReplaceInvalidFileNameChars(string fileName)
         {
             if (string.IsNullOrEmpty(fileName))
             {

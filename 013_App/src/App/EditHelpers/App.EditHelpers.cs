@@ -124,7 +124,7 @@ namespace App.EditHelpers
                         // Used as a fallback name when the response gave no file name.
                         fileName = "SketchupDownload.skp";
                     }
-                    fileName = DirectoryWriteCheck.A(fileName);
+                    fileName = DirectoryWriteCheck.ReplaceInvalidFileNameChars(fileName);
                     // The copy is made before the importer is created. The importer itself reads
                     // the temporary download.
                     CopyToDownloadsFolder(form.DestinationPath, fileName);
