@@ -988,7 +988,7 @@ namespace App.ResourceLocations
 			this.hostFactory = hostFactory;
 			this.engine = engine;
 			this.renderTimer = renderTimer;
-			this.renderTimer.Tick += A;
+			this.renderTimer.Tick += DrawFrame;
 			idleBinder = new App.Resources.IdleBinder(this);
 			viewHost = hostFactory.CreatePrimary();
 		}
@@ -1018,7 +1018,7 @@ namespace App.ResourceLocations
 		/// <summary>
 		/// One idle pass or timer tick: draws the frame.
 		/// </summary>
-		public void A(object sender, EventArgs e)
+		public void DrawFrame(object sender, EventArgs e)
 		{
 			if (engine.IsDeviceLost() == false)
 				engine.UpdateFrame();

@@ -38,7 +38,7 @@ namespace App.Resources
                 IIdleTarget target = this.targetReference.Target as IIdleTarget;
                 if (target != null)
                 {
-                    target.A(sender, e);
+                    target.DrawFrame(sender, e);
                     return;
                 }
             }
