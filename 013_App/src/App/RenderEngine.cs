@@ -362,7 +362,7 @@ namespace App
 
 		internal string GetOgrePluginsPath()
 		{
-			return FolderAccessChecker.A(FolderAccessChecker.ApplicationFile.euz);
+			return FolderAccessChecker.GetApplicationFilePath(FolderAccessChecker.ApplicationFile.euz);
 		}
 
 		/// <summary>

@@ -68,7 +68,7 @@ namespace Csv
         /// The path of one of the application's own files, in the user's temporary folder (the
         /// render engine hands the renderer its log file path from here).
         /// </summary>
-        public static string A(ApplicationFile file)
+        public static string GetApplicationFilePath(ApplicationFile file)
         {
             return NormalizePath(Path.Combine(Path.GetTempPath(), "Ogre.log"));
         }
