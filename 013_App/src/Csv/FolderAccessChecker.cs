@@ -78,7 +78,7 @@ namespace Csv
         /// packed under: it is not rooted, and no part of it is empty, "." or "..", or holds a
         /// character a file name cannot have.
         /// </summary>
-        public static bool A(string path, char separator)
+        public static bool StaysInsideFolder(string path, char separator)
         {
             if (string.IsNullOrEmpty(path))
             {

@@ -260,7 +260,7 @@ namespace Querying {
                 }
                 // Paths are checked with '\\' as the separator here, matching the backslash form
                 // restored on read.
-                if (!FolderAccessChecker.A(file.RelativePath, '\\')) {
+                if (!FolderAccessChecker.StaysInsideFolder(file.RelativePath, '\\')) {
                   Trace.WriteLine("Cannot use file with path " + file.RelativePath);
                   continue;
                 }
@@ -380,7 +380,7 @@ namespace Querying {
       using (var archive = new ZipArchive(source, ZipArchiveMode.Read, true)) {
         foreach (var zipEntry in archive.Entries) {
           var fullName = zipEntry.FullName;
-          if (!FolderAccessChecker.A(fullName, '/')) {
+          if (!FolderAccessChecker.StaysInsideFolder(fullName, '/')) {
             Trace.WriteLine("Could not unzip file with path '" + fullName + "'");
             continue;
           }

@@ -323,7 +323,7 @@ namespace RecordExport
                 foreach (var entry in archive.Entries)
                 {
                     var fullName = entry.FullName;
-                    if (!Csv.FolderAccessChecker.A(fullName, '/'))
+                    if (!Csv.FolderAccessChecker.StaysInsideFolder(fullName, '/'))
                     {
                         Trace.WriteLine("Could not unzip file with path '" + fullName + "'");
                         continue;
@@ -463,7 +463,7 @@ namespace RecordExport
                                     Trace.WriteLine("File given with null or whitespace path.");
                                     continue;
                                 }
-                                if (!Csv.FolderAccessChecker.A(dto.RelativePath, '\\'))
+                                if (!Csv.FolderAccessChecker.StaysInsideFolder(dto.RelativePath, '\\'))
                                 {
                                     Trace.WriteLine("Cannot use file with path " + dto.RelativePath);
                                     continue;
