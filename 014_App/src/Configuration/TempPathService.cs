@@ -13,7 +13,7 @@ namespace Configuration
         /// <summary>
         /// The shared instance.
         /// </summary>
-        internal static TempPathService a() => instance;
+        internal static TempPathService GetInstance() => instance;
 
         /// <summary>
         /// A path in the system temp folder that names no file yet; the file is not created.
