@@ -18,7 +18,7 @@ namespace Configuration
         /// <summary>
         /// A path in the system temp folder that names no file yet; the file is not created.
         /// </summary>
-        internal string B()
+        internal string GetNewTempPath()
         {
             return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".tmp");
         }

@@ -60,7 +60,7 @@ namespace Containers
 
         private static Tuple<Stream, string> CreateTempCopy(Stream sourceStream)
         {
-            string fileName = TempPathService.GetInstance().B();
+            string fileName = TempPathService.GetInstance().GetNewTempPath();
 
             FileStream newStream = new FileStream(fileName, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.ReadWrite, 512, FileOptions.DeleteOnClose);
             // Copies from the source's current position; Position is reset so the new copy can be
