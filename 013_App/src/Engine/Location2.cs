@@ -61,7 +61,7 @@ namespace Engine
         public double DistanceTo(Location2 other) => (this - other).Length();
 
         /// <summary>Reads "x y z" (invariant culture, separated by blanks or commas).</summary>
-        public static bool A(string text, out Location2 location)
+        public static bool TryParse(string text, out Location2 location)
         {
             location = Zero;
             if (string.IsNullOrWhiteSpace(text))
@@ -103,7 +103,7 @@ namespace Engine
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", x, y, z);
 
-        /// <summary>The text A(string, out Location2) reads back, as a node's Location attribute is saved.</summary>
+        /// <summary>The text TryParse(string, out Location2) reads back, as a node's Location attribute is saved.</summary>
         public string A() => ToString();
 
         /// <summary>The location as a value of its own, as a link keeps each interior point it is given.</summary>

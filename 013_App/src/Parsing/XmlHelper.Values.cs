@@ -57,7 +57,7 @@ namespace Parsing
 
         private static bool TryParse(string text, out Guid value) => Guid.TryParse(text, out value);
 
-        private static bool TryParse(string text, out Location2 value) => Location2.A(text, out value);
+        private static bool TryParse(string text, out Location2 value) => Location2.TryParse(text, out value);
 
         /// <summary>A vector as its three numbers, the way DoubleVector3 writes itself.</summary>
         private static bool TryParse(string text, out DoubleVector3 value)

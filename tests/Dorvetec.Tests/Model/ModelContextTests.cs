@@ -28,12 +28,12 @@ namespace Dorvetec.Tests.Model
         [Fact]
         public void A_saved_location_reads_back_and_text_that_is_not_three_numbers_does_not_convert()
         {
-            Assert.True(Location2.A("1.5 -2 3e2", out Location2 location));
+            Assert.True(Location2.TryParse("1.5 -2 3e2", out Location2 location));
             Assert.Equal(new Location2(1.5, -2, 300), location);
 
-            Assert.False(Location2.A("1.5 north 3", out Location2 rejected));
+            Assert.False(Location2.TryParse("1.5 north 3", out Location2 rejected));
             Assert.Equal(Location2.Zero, rejected);
-            Assert.False(Location2.A("1 2", out _));
+            Assert.False(Location2.TryParse("1 2", out _));
             Assert.True(Location2.Unset == Location2.Unknown);
             Assert.False(Location2.Unset == Location2.Zero);
         }

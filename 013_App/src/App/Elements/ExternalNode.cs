@@ -357,7 +357,7 @@ namespace App.Elements
                 if (!string.IsNullOrEmpty(locationText))
                 {
                     Location2 parsed = Location2.bif;
-                    if (Location2.A(locationText, out parsed))
+                    if (Location2.TryParse(locationText, out parsed))
                         SetLocation(parsed);
                 }
                 // Files without an ID attribute fall back to the name that was just loaded.

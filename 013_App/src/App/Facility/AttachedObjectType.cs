@@ -530,7 +530,7 @@ namespace App.Facility
         /// <summary>Reads where the object stands, as WriteAttributesToXml saved it.</summary>
         protected override void ReadAttributesFromXml(XmlReader reader, LoadContext context, Dictionary<string, string> readOnlyItems)
         {
-            global::Parsing.XmlHelper.ReadAttribute(reader, "Location", (string text) => { if (global::Engine.Location2.A(text, out global::Engine.Location2 saved)) a(saved, global::PropertyGrid.ValueMode.Alternate); });
+            global::Parsing.XmlHelper.ReadAttribute(reader, "Location", (string text) => { if (global::Engine.Location2.TryParse(text, out global::Engine.Location2 saved)) a(saved, global::PropertyGrid.ValueMode.Alternate); });
         }
 
         /// <summary>Writes the child elements a kind of object saves: the base writes what the kind of save keeps beside the object.</summary>
