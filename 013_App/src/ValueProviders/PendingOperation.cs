@@ -193,7 +193,7 @@ namespace ValueProviders
 		/// <summary>
 		/// Writes the values as an element of the list name holding one element of the item name each.
 		/// </summary>
-		public void A(System.Xml.XmlWriter writer, string listName, string itemName)
+		public void WriteXml(System.Xml.XmlWriter writer, string listName, string itemName)
 		{
 			writer.WriteStartElement(listName);
 			foreach (NameValueProperty item in Items)

@@ -488,7 +488,7 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 	protected override void WriteXmlBody(System.Xml.XmlWriter writer, global::Parsing.XmlWriteContext context)
 	{
 		base.WriteXmlBody(writer, context);
-		GetInitialPropertyValues().A(writer, InitialValuesElementName, InitialValueElementName);
+		GetInitialPropertyValues().WriteXml(writer, InitialValuesElementName, InitialValueElementName);
 	}
 
 	protected override bool ReadXmlBody(System.Xml.XmlReader reader, global::AddInContexts.LoadContext context, global::Parsing.INameValidator validator)

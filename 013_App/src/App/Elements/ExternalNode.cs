@@ -333,7 +333,7 @@ namespace App.Elements
                 XmlHelper.a(writer, "RotationChangesLocation", GetRotationChangesLocation());
             propertyGroup.C(writer, context);
             PendingOperation values = GetInitialValues();
-            values?.A(writer, InitialValuesTag, InitialValueTag);
+            values?.WriteXml(writer, InitialValuesTag, InitialValueTag);
             writer.WriteEndElement();
         }
 
