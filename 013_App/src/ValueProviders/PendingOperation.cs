@@ -204,7 +204,7 @@ namespace ValueProviders
 		/// <summary>
 		/// Adds the values of the list element the reader is on; false when it is on another element.
 		/// </summary>
-		public bool A(System.Xml.XmlReader reader, string listName, string itemName)
+		public bool ReadXml(System.Xml.XmlReader reader, string listName, string itemName)
 		{
 			return Parsing.XmlHelper.A(reader, listName, null, child => NameValueProperty.ReadXmlElement(child, itemName, this) != null);
 		}

@@ -499,7 +499,7 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 		}
 		// Names read from older files are mapped through GetPropertyForLoad so the rows point at
 		// the current property names; unmatched names are kept unchanged.
-		if (GetInitialPropertyValues().A(reader, InitialValuesElementName, InitialValueElementName))
+		if (GetInitialPropertyValues().ReadXml(reader, InitialValuesElementName, InitialValueElementName))
 		{
 			ElementDefinitionBase definition = GetCachedDefinition();
 			if (definition != null)

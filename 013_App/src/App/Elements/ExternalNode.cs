@@ -377,7 +377,7 @@ namespace App.Elements
                 // Returning false marks the element as not handled here.
                 if (propertyGroup.c(reader, context))
                     return true;
-                if (GetInitialValues() != null && GetInitialValues().A(reader, InitialValuesTag, InitialValueTag))
+                if (GetInitialValues() != null && GetInitialValues().ReadXml(reader, InitialValuesTag, InitialValueTag))
                     return true;
                 return false;
             });

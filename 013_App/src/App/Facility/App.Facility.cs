@@ -1100,7 +1100,7 @@ namespace App.Facility
 					return false;
 				}
 				ExternalNode v = this.Reader.Model.Nodes[this.EntityIndex];
-				return this.Reader.Reader.Name == "InitialValues" && this.Reader.Model.b(v, true).A(r, "InitialValues", "InitialValue");
+				return this.Reader.Reader.Name == "InitialValues" && this.Reader.Model.b(v, true).ReadXml(r, "InitialValues", "InitialValue");
 			}
 		}
 		private sealed class NameFilter
