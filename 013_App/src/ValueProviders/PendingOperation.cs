@@ -238,7 +238,7 @@ namespace ValueProviders
 		/// Lays the given values over this list: a value whose name is already here replaces that
 		/// value's text; any other is added.
 		/// </summary>
-		public void A(NameValueProperty[] values)
+		public void MergeValues(NameValueProperty[] values)
 		{
 			foreach (NameValueProperty value in values)
 			{
@@ -286,13 +286,13 @@ namespace ValueProviders
 		}
 
 		/// <summary>
-		/// Lays the other list's values over this one, as A(values) does.
+		/// Lays the other list's values over this one, as MergeValues(values) does.
 		/// </summary>
 		public void AddValues(PendingOperation other)
 		{
 			if (other != null)
 			{
-				A(other.GetValues().ToArray());
+				MergeValues(other.GetValues().ToArray());
 			}
 		}
 
@@ -305,11 +305,11 @@ namespace ValueProviders
 		}
 
 		/// <summary>
-		/// Lays the given values over this list, as A(values) does.
+		/// Lays the given values over this list, as MergeValues(values) does.
 		/// </summary>
 		public void SetValue(NameValueProperty[] values)
 		{
-			A(values);
+			MergeValues(values);
 		}
 
 		/// <summary>

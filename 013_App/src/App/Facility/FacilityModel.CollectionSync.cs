@@ -458,7 +458,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                 }
                 // The node defaults are overlaid with the original values, so a value that was
                 // already set counts as the default in the comparisons below.
-                nodeDefaults.A(originalValues);
+                nodeDefaults.MergeValues(originalValues);
                 Dictionary<PropertyDefinition, PendingOperation> nodeValues = new Dictionary<PropertyDefinition, PendingOperation>();
                 foreach (PropertyInstance property in node.propertyGroup.BY())
                 {

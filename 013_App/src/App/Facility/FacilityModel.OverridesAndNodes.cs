@@ -90,7 +90,7 @@ namespace App.Facility
                             if (values != null)
                             {
                                 values.ClearValues();
-                                values.A(before);
+                                values.MergeValues(before);
                             }
                         }
                         restored.glZ[node] = Tuple.Create(after, before);

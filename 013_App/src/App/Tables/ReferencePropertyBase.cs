@@ -153,7 +153,7 @@ namespace App.Tables
                      return property;
                  } ).ToArray();
 
-                ruleTree.A( results );
+                ruleTree.MergeValues( results );
 
                 // Remove any properties that were in the default argument list but are not in the output arguments.
                 foreach ( var prop in _outputProperties.ToArray() )
