@@ -260,7 +260,7 @@ namespace ValueProviders
 		/// <summary>
 		/// The text of the value with the given name; null when the list holds none by that name.
 		/// </summary>
-		public string a(string name)
+		public string GetValueText(string name)
 		{
 			return Items.FirstOrDefault(item => NameComparer.a(item.GetPropertyName(), name))?.PropertyValue;
 		}
@@ -271,7 +271,7 @@ namespace ValueProviders
 		/// </summary>
 		public string GetValue(PropertyInstance property, TableRow row, string name)
 		{
-			return a(property.Name + "." + name);
+			return GetValueText(property.Name + "." + name);
 		}
 
 		/// <summary>

@@ -254,7 +254,7 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
             global::ValueProviders.PendingOperation overrides = ((global::App.Facility.FacilityModel)this.AttachedObject.definition).b(this.BoundExternalNode, false);
             if (overrides != null)
             {
-                string value = overrides.a(property.Name);
+                string value = overrides.GetValueText(property.Name);
                 if (value != null)
                     return value;
             }
@@ -408,7 +408,7 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
             global::ValueProviders.PendingOperation overrides = ((global::App.Facility.FacilityModel)AttachedObject.definition).b(BoundExternalNode, false);
             // Properties that the owner's definition overrides for this node are always written
             // out, so the saved value does not depend on that override.
-            if (overrides != null && overrides.a(property.Name) != null) return true;
+            if (overrides != null && overrides.GetValueText(property.Name) != null) return true;
         }
         return base.ShouldAlwaysWriteOutPropertyValue(property);
     }
