@@ -332,7 +332,7 @@ namespace ValueProviders
 		/// <summary>
 		/// True when the other list holds the same names with the same values, in the same order.
 		/// </summary>
-		public bool A(PendingOperation other)
+		public bool HasSameValues(PendingOperation other)
 		{
 			if (other == null || other.Count != Count)
 			{

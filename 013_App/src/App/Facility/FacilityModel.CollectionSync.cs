@@ -428,7 +428,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                     {
                         PendingOperation rows = new PendingOperation();
                         repeating.AppendRowsTo(subFacility.Bw(), rows, path);
-                        if (!rows.A(defaultValues))
+                        if (!rows.HasSameValues(defaultValues))
                         {
                             repeating.LoadDefaultValueFrom(item, subFacility.Bw());
                         }
@@ -488,7 +488,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                         if (currentValues.GetValues().FirstOrDefault((NameValueProperty o) => o.BelongsTo(property)) == null)
                         {
                             changed = property.b(instanceNode.propertyGroup.dvo) == property.HXJ;
-                            bool matchesDefaults = values.A(nodeDefaults);
+                            bool matchesDefaults = values.HasSameValues(nodeDefaults);
                             if (matchesDefaults && changed)
                             {
                                 changed = false;
@@ -503,8 +503,8 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                             // A value that matches the current set but not the defaults also
                             // counts as changed, which catches values that were set on the element
                             // and carried through to the instance.
-                            bool matchesCurrent = values.A(currentValues);
-                            bool differsFromDefaults = !values.A(nodeDefaults);
+                            bool matchesCurrent = values.HasSameValues(currentValues);
+                            bool differsFromDefaults = !values.HasSameValues(nodeDefaults);
                             if (matchesCurrent && differsFromDefaults)
                             {
                                 changed = true;
@@ -545,7 +545,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         PropertyInstance property = instance.propertyGroup[propertyDefinition.dup];
         PendingOperation values = new PendingOperation();
         property.LoadInitialPropertyValue(values, string.Empty, PropertyInstance.InitialValueSource.fbK);
-        if (!values.A(defaultValues))
+        if (!values.HasSameValues(defaultValues))
         {
             object restored = property.A(initialDefaults);
             snapshot.glz[Tuple.Create(propertyDefinition, instance)] = Tuple.Create(values, initialDefaults, restored);
