@@ -73,7 +73,7 @@ namespace ValueProviders
 		}
 
 		/// <summary>Sets (or, with null, clears) the default unit subtype this owner gives the numeric property.</summary>
-		public void A(int? unitSubType)
+		public void SetDefaultUnitSubType(int? unitSubType)
 		{
 			defaultUnitSubType = unitSubType;
 		}

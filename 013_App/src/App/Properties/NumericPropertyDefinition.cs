@@ -365,13 +365,13 @@ namespace App.Properties
             {
                 // Change applies to owner
                 SetDefaultUnitSubType(value);
-                owner.dvF[dup].A(null);
+                owner.dvF[dup].SetDefaultUnitSubType(null);
             }
             else
             {
                 // The owner is dereferenced here before the null check below, so a null owner
                 // throws at this line rather than skipping the registration.
-                owner.dvF[dup].A(value);
+                owner.dvF[dup].SetDefaultUnitSubType(value);
                 if (owner != null)
                 {
                     // Register owner-specific version
