@@ -11,7 +11,7 @@ namespace Dorvetec
         /// True when <paramref name="value"/> is a <typeparamref name="T"/> for which
         /// <paramref name="predicate"/> holds; false for null or any other type.
         /// </summary>
-        public static bool A<T>(object value, Func<T, bool> predicate)
+        public static bool Matches<T>(object value, Func<T, bool> predicate)
         {
             return value is T t && predicate(t);
         }

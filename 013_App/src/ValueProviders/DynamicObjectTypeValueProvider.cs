@@ -96,7 +96,7 @@ namespace ValueProviders
 
         private bool IsMatchingReference(ElementReferenceProperty2 propDef)
         {
-            return TypeMatcher.A<FacilityModel>(propDef.Definition(), IsValidType);
+            return TypeMatcher.Matches<FacilityModel>(propDef.Definition(), IsValidType);
         }
         private bool IsValidType(FacilityModel definition)
         {
@@ -138,7 +138,7 @@ namespace ValueProviders
 
         private bool IsMatchingAgentReference(ElementReferenceProperty2 propDef)
         {
-            return TypeMatcher.A<FacilityModel>(propDef.Definition(), IsValidAgentType);
+            return TypeMatcher.Matches<FacilityModel>(propDef.Definition(), IsValidAgentType);
         }
         private bool IsValidAgentType(FacilityModel definition)
         {
@@ -153,7 +153,7 @@ namespace ValueProviders
         }
         private bool IsMatchingTokenReference(ElementReferenceProperty2 propDef)
         {
-            return TypeMatcher.A<FacilityModel>(propDef.Definition(), IsValidTokenType);
+            return TypeMatcher.Matches<FacilityModel>(propDef.Definition(), IsValidTokenType);
         }
 
         private bool IsValidTokenType(FacilityModel definition)

@@ -934,7 +934,7 @@ namespace App.Containers
 
       if ( this.GetProject().O().a() && this.GetProject().O().B() )
       {
-        if ( TypeMatcher.A<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
         {
           var selected = this.GetProject().O().b() as ChartSettings;
           var node = selected.Cm() as FacilityNode;
@@ -963,7 +963,7 @@ namespace App.Containers
 
       if ( this.GetProject().O().a() && this.GetProject().O().B() )
       {
-        if ( TypeMatcher.A<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
         {
           var selected = this.GetProject().O().b() as ChartSettings;
           var node = selected.Cm() as FacilityNode;
@@ -999,7 +999,7 @@ namespace App.Containers
 
       if ( this.GetProject().O().a() && this.GetProject().O().B() )
       {
-        if ( TypeMatcher.A<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
         {
           return true;
         }
@@ -1016,7 +1016,7 @@ namespace App.Containers
     {
       if ( this.GetProject().O().a() )
       {
-        if ( this.GetProject().O().a( selected => TypeMatcher.A<ChartSettings>( selected , item => !item.CQ() && item.cL() ) ) )
+        if ( this.GetProject().O().a( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.CQ() && item.cL() ) ) )
         {
           return true;
         }
@@ -1032,7 +1032,7 @@ namespace App.Containers
     {
       if ( this.GetProject().O().a() )
       {
-        if ( this.GetProject().O().a( selected => TypeMatcher.A<ChartSettings>( selected , item => !item.CQ() ) ) )
+        if ( this.GetProject().O().a( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.CQ() ) ) )
         {
           return true;
         }
