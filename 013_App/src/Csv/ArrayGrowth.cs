@@ -12,7 +12,7 @@ namespace Csv
         /// array starts empty (NodeSearchState.Resize relies on it for a new path search): a null or
         /// shorter array is replaced by a new one of that length.
         /// </summary>
-        public static void A<T>(ref T[] array, int size)
+        public static void ResizeAndClear<T>(ref T[] array, int size)
         {
             if (array == null || array.Length < size)
             {

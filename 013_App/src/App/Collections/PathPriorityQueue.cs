@@ -126,8 +126,8 @@ namespace App.Collections {
 		/// new search.
 		/// </summary>
 		public void Resize(int size) {
-			Csv.ArrayGrowth.A<bool>(ref visited, size);
-			Csv.ArrayGrowth.A<HeapEntry>(ref entries, size);
+			Csv.ArrayGrowth.ResizeAndClear<bool>(ref visited, size);
+			Csv.ArrayGrowth.ResizeAndClear<HeapEntry>(ref entries, size);
 			GetQueue().b();
 		}
 		public bool[] GetVisited() {

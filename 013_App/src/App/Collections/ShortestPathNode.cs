@@ -173,7 +173,7 @@ namespace App.Collections
             var traversalVertexes = nNetwork.GetEntries();
             var iNetwork = wNetwork.GetStatisticsCollector();
             // data must cover every node index before the loop writes to it.
-            ArrayGrowth.A(ref this.data, numBlockingNodes);
+            ArrayGrowth.ResizeAndClear(ref this.data, numBlockingNodes);
 
             if (!this.GetNetwork().IsReady())
             {

@@ -381,8 +381,8 @@ namespace App.Collections
                 // type, because the comparison below indexes them by position in resolvedRules.
                 if (resolveRulesByRankValue)
                 {
-                    ArrayGrowth.A(ref candidateValues, resolvedRules.Count);
-                    ArrayGrowth.A(ref selectedValues, resolvedRules.Count);
+                    ArrayGrowth.ResizeAndClear(ref candidateValues, resolvedRules.Count);
+                    ArrayGrowth.ResizeAndClear(ref selectedValues, resolvedRules.Count);
                 }
 
                 foreach (var container in candidates)
