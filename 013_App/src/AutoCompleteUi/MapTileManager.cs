@@ -115,7 +115,7 @@ internal class MapTileManager : IDisposable
 		try
 		{
 			TileImage val;
-			if (this.cache.A(request.Key, out val))
+			if (this.cache.TryGetValue(request.Key, out val))
 			{
 				return (request, val);
 			}

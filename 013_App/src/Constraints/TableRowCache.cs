@@ -19,7 +19,7 @@ internal class TableRowCache
 	internal object[] GetRowValues(int row, Func<Microsoft.Data.Sqlite.SqliteConnection> conFactory, string table, Func<ColumnDefinition[]> getColumns)
 	{
 		// One snapshot is kept per table, up to 100 tables in LRU order.
-		if (!this.GetSnapshots().A(table, out RowChunk snapshot))
+		if (!this.GetSnapshots().TryGetValue(table, out RowChunk snapshot))
 		{
 			snapshot = new RowChunk(table, getColumns.Invoke());
 			this.GetSnapshots().A(table, snapshot);
@@ -33,7 +33,7 @@ internal class TableRowCache
 	/// </summary>
 	internal void Invalidate(string table, bool removeSnapshot = false)
 	{
-		if (this.GetSnapshots().A(table, out RowChunk snapshot))
+		if (this.GetSnapshots().TryGetValue(table, out RowChunk snapshot))
 			snapshot.Reset();
 		if (removeSnapshot)
 			this.GetSnapshots().a(table);

@@ -24,7 +24,7 @@ namespace Resources
         }
 
         /// <summary>Gets the value kept for the key, making it the most recent; false when there is none.</summary>
-        public bool A(TKey key, out TValue value)
+        public bool TryGetValue(TKey key, out TValue value)
         {
             lock (syncRoot)
             {
@@ -97,7 +97,7 @@ namespace Resources
         /// </summary>
         public TValue GetOrAdd<TArgument>(TKey key, Func<TArgument, TValue> factory, TArgument argument, Func<TValue, bool> doNotKeep)
         {
-            if (A(key, out TValue value))
+            if (TryGetValue(key, out TValue value))
                 return value;
             value = factory(argument);
             if (doNotKeep == null || !doNotKeep(value))
