@@ -130,7 +130,7 @@ internal class MapTileManager : IDisposable
 			{
 				return (request, null);
 			}
-			this.cache.A(request.Key, val);
+			this.cache.Set(request.Key, val);
 			return (request, val);
 		}
 		catch

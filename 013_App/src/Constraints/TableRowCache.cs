@@ -22,7 +22,7 @@ internal class TableRowCache
 		if (!this.GetSnapshots().TryGetValue(table, out RowChunk snapshot))
 		{
 			snapshot = new RowChunk(table, getColumns.Invoke());
-			this.GetSnapshots().A(table, snapshot);
+			this.GetSnapshots().Set(table, snapshot);
 		}
 		return snapshot.GetRow(row, conFactory);
 	}

@@ -41,7 +41,7 @@ namespace Resources
         }
 
         /// <summary>Keeps the value for the key, replacing any kept before.</summary>
-        public void A(TKey key, TValue value)
+        public void Set(TKey key, TValue value)
         {
             lock (syncRoot)
             {
@@ -49,7 +49,7 @@ namespace Resources
             }
         }
 
-        public void Add(TKey key, TValue value) => A(key, value);
+        public void Add(TKey key, TValue value) => Set(key, value);
 
         /// <summary>Forgets the key.</summary>
         public void a(TKey key)
@@ -101,7 +101,7 @@ namespace Resources
                 return value;
             value = factory(argument);
             if (doNotKeep == null || !doNotKeep(value))
-                A(key, value);
+                Set(key, value);
             return value;
         }
 
