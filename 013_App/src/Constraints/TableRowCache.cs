@@ -36,7 +36,7 @@ internal class TableRowCache
 		if (this.GetSnapshots().TryGetValue(table, out RowChunk snapshot))
 			snapshot.Reset();
 		if (removeSnapshot)
-			this.GetSnapshots().a(table);
+			this.GetSnapshots().Remove(table);
 	}
 }
 

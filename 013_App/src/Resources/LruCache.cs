@@ -52,7 +52,7 @@ namespace Resources
         public void Add(TKey key, TValue value) => Set(key, value);
 
         /// <summary>Forgets the key.</summary>
-        public void a(TKey key)
+        public void Remove(TKey key)
         {
             lock (syncRoot)
             {
