@@ -150,7 +150,7 @@ internal class MapTileManager : IDisposable
 			}
 			this.layers.Clear();
 		}
-		this.cache.B();
+		this.cache.Clear();
 	}
 
 	public void Dispose()

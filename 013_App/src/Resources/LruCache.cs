@@ -65,7 +65,7 @@ namespace Resources
         }
 
         /// <summary>Forgets every key.</summary>
-        public void B()
+        public void Clear()
         {
             lock (syncRoot)
             {
