@@ -24,7 +24,7 @@ namespace Resources
         }
 
         /// <summary>The wall-clock time since the run's profiling began.</summary>
-        public TimeSpan C()
+        public TimeSpan GetElapsed()
         {
             return wallClock.Elapsed;
         }

@@ -90,7 +90,7 @@ namespace App.Collections
 				// A due time of 0 marks the first firing; it only sets the wall-clock baseline.
 				if (@event.DueTime() == 0.0)//start
 				{
-					lastWallClockTime = callBacks.C();
+					lastWallClockTime = callBacks.GetElapsed();
 				}
 				else
 				{
@@ -118,7 +118,7 @@ namespace App.Collections
 		/// </summary>
 		private void RecordSample(CalendarCore executive, PerformanceMonitor callBacks)
 		{
-			var now = callBacks.C();
+			var now = callBacks.GetElapsed();
 			this.AddRecord(executive.e(), now - lastWallClockTime, this.IsAnimating());
 			lastWallClockTime = now;
 		}
