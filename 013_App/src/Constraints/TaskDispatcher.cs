@@ -211,7 +211,7 @@ namespace Constraints {
          if (IsOwnerThread()) {
             action();
          } else {
-            using (calendar.HTx?.c()) {
+            using (calendar.HTx?.StartRunThreadWait()) {
                SendCommand(new Command2(CommandKind.RunAction, action));
             }
          }
@@ -229,7 +229,7 @@ namespace Constraints {
       }
       public void Flush() {
          if (!IsOwnerThread()) {
-            using (calendar.HTx?.c()) {
+            using (calendar.HTx?.StartRunThreadWait()) {
                SendCommand(new Command2(CommandKind.Flush));
             }
          }

@@ -51,7 +51,7 @@ namespace Resources
         /// Times the wait of a thread that hands work to the run's own thread (the task
         /// dispatcher's posts and flushes), under one section for all such waits.
         /// </summary>
-        public ProfilerScope c() => Open("Waiting for the run thread", null);
+        public ProfilerScope StartRunThreadWait() => Open("Waiting for the run thread", null);
 
         private ProfilerScope Open(string name, object definition)
         {
