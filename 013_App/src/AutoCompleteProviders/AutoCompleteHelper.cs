@@ -485,7 +485,7 @@ namespace App.Memory
 					// Types for which FactoryBuilder.A returns true are left out of top-level
 					// listings, in both branches.
 					foreach (ElementDefinitionBase definition in from x in ElementDefinitionBase.GetAllDefinitions(ctx.HXo)
-					where !FactoryBuilder.A(x.GetType())
+					where !FactoryBuilder.IsObsolete(x.GetType())
 					select x)
 					{
 						if (definition.HasStatisticsOrFunctions())
@@ -534,7 +534,7 @@ namespace App.Memory
 			if (context == null)
 			{
 				foreach (ElementDefinitionBase definition in from x in ElementDefinitionBase.GetAllDefinitions(ctx.HXo)
-				where !FactoryBuilder.A(x.GetType())
+				where !FactoryBuilder.IsObsolete(x.GetType())
 				select x)
 				{
 					AutoCompleteChoice choice = new AutoCompleteChoice(definition.Name, definition.AutoCompleteChoiceType, (int)definition.AutoCompleteChoiceIconIndex, definition.Description);

@@ -14,7 +14,7 @@ namespace Resources
         /// True for a type marked [Obsolete] (also when inherited): the step and element lists
         /// leave it out, as the design add-in menu does with such add-ins.
         /// </summary>
-        public static bool A(Type type) => type.GetCustomAttributes(typeof(ObsoleteAttribute), true).Length > 0;
+        public static bool IsObsolete(Type type) => type.GetCustomAttributes(typeof(ObsoleteAttribute), true).Length > 0;
 
         /// <summary>A factory calling a constructor that takes one argument.</summary>
         public static Func<T, TResult> A<T, TResult>(ConstructorInfo constructor, string name)

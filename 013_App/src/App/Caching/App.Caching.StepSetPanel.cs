@@ -294,7 +294,7 @@ namespace App.Caching
             else
             {
                 list = (from step in global::App.Tables.Step2.LoadSteps(this.Host.GetServices())
-                        where !global::Resources.FactoryBuilder.A(step.GetType())
+                        where !global::Resources.FactoryBuilder.IsObsolete(step.GetType())
                         select step).ToList();
             }
             return list;
