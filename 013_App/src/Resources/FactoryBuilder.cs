@@ -17,7 +17,7 @@ namespace Resources
         public static bool IsObsolete(Type type) => type.GetCustomAttributes(typeof(ObsoleteAttribute), true).Length > 0;
 
         /// <summary>A factory calling a constructor that takes one argument.</summary>
-        public static Func<T, TResult> A<T, TResult>(ConstructorInfo constructor, string name)
+        public static Func<T, TResult> BuildFactory<T, TResult>(ConstructorInfo constructor, string name)
         {
             ParameterExpression argument = Expression.Parameter(typeof(T), "argument");
             return Expression.Lambda<Func<T, TResult>>(Expression.Convert(Expression.New(constructor, argument), typeof(TResult)), name, new[] { argument }).Compile();

@@ -63,7 +63,7 @@ internal static class InstructionRegistry
                             {
                                 // Dots are removed so the generated factory name stays a single
                                 // identifier.
-                                System.Func<int, ExpressionNode> create = global::Resources.FactoryBuilder.A<int, ExpressionNode>(constructor, instructionName.Replace(".", string.Empty) + "Factory");
+                                System.Func<int, ExpressionNode> create = global::Resources.FactoryBuilder.BuildFactory<int, ExpressionNode>(constructor, instructionName.Replace(".", string.Empty) + "Factory");
                                 factory = stackPointer => create(stackPointer);
                             }
                             else
