@@ -24,7 +24,7 @@ namespace Resources
         }
 
         /// <summary>A factory calling a parameterless constructor.</summary>
-        public static Func<TResult> a<TResult>(ConstructorInfo constructor, string name)
+        public static Func<TResult> BuildParameterlessFactory<TResult>(ConstructorInfo constructor, string name)
         {
             return Expression.Lambda<Func<TResult>>(Expression.Convert(Expression.New(constructor), typeof(TResult)), name, Array.Empty<ParameterExpression>()).Compile();
         }

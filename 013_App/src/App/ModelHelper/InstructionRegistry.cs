@@ -69,7 +69,7 @@ internal static class InstructionRegistry
                             else
                             {
                                 System.Reflection.ConstructorInfo defaultConstructor = type.GetConstructor(System.Type.EmptyTypes);
-                                System.Func<ExpressionNode> create = global::Resources.FactoryBuilder.a<ExpressionNode>(defaultConstructor, instructionName.Replace(".", string.Empty) + "Factory");
+                                System.Func<ExpressionNode> create = global::Resources.FactoryBuilder.BuildParameterlessFactory<ExpressionNode>(defaultConstructor, instructionName.Replace(".", string.Empty) + "Factory");
                                 factory = stackPointer => create();
                             }
                             foreach (string name in attribute.GetInstructionNames())
