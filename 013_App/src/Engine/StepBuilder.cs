@@ -296,7 +296,7 @@ namespace Engine
         /// </summary>
         public void AddSeize(OwnerType ownerType, ObjectSeizeType objectType, string seizeTargetName) => AddStep<SeizeStepInstance, SeizeStep>(stepObj =>
 		{
-            stepObj.P().HXJ = ownerType.ToString();
+            stepObj.GetOwnerType().HXJ = ownerType.ToString();
             switch( objectType)
             {
                 case ObjectSeizeType.Specific:

@@ -461,7 +461,7 @@ namespace Steps
         }
 
         /// <summary>The OwnerType property, whose text StepBuilder.AddSeize sets.</summary>
-        public global::App.Storage.EnumPropertyItem P() => ownerType;
+        public global::App.Storage.EnumPropertyItem GetOwnerType() => ownerType;
 
         /// <summary>The ResourceSeizes rows, which StepBuilder.AddSeize fills.</summary>
         public global::App.Properties.RepeatGroup Q() => resourceSeizes;
