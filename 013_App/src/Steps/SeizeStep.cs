@@ -464,7 +464,7 @@ namespace Steps
         public global::App.Storage.EnumPropertyItem GetOwnerType() => ownerType;
 
         /// <summary>The ResourceSeizes rows, which StepBuilder.AddSeize fills.</summary>
-        public global::App.Properties.RepeatGroup Q() => resourceSeizes;
+        public global::App.Properties.RepeatGroup GetResourceSeizes() => resourceSeizes;
 
         public override void Execute(global::App.Tokens.TokenRunSpace token)
         {
