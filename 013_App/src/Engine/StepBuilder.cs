@@ -316,7 +316,7 @@ namespace Engine
         /// </summary>
         public void AddRelease(OwnerType ownerType, ObjectSeizeType objectType, string seizeTargetName) => AddStep<ReleaseStepInstance, ReleaseStep>(stepObj =>
         {
-            stepObj.P().HXJ = ownerType.ToString();
+            stepObj.GetOwnerType().HXJ = ownerType.ToString();
             switch (objectType)
             {
                 case ObjectSeizeType.Specific:

@@ -360,7 +360,7 @@ namespace ProcessSteps
     }
 
     /// <summary>The OwnerType property, whose text StepBuilder.AddRelease sets.</summary>
-    public EnumPropertyItem P() => ownerType;
+    public EnumPropertyItem GetOwnerType() => ownerType;
 
     /// <summary>The ResourceReleases rows, which StepBuilder.AddRelease fills.</summary>
     public App.Properties.RepeatGroup Q() => resourceReleases;
