@@ -320,13 +320,13 @@ namespace Engine
             switch (objectType)
             {
                 case ObjectSeizeType.Specific:
-                    stepObj.Q().A(new string[,] { { objectType.ToString(), seizeTargetName } });
+                    stepObj.GetResourceReleases().A(new string[,] { { objectType.ToString(), seizeTargetName } });
                     break;
                 case ObjectSeizeType.FromList:
-                    stepObj.Q().A(new string[,] { { objectType.ToString(), string.Empty, seizeTargetName } });
+                    stepObj.GetResourceReleases().A(new string[,] { { objectType.ToString(), string.Empty, seizeTargetName } });
                     break;
                 case ObjectSeizeType.ParentObject:
-                    stepObj.Q().A(new string[,] { { objectType.ToString() } });
+                    stepObj.GetResourceReleases().A(new string[,] { { objectType.ToString() } });
                     break;
             }
         });

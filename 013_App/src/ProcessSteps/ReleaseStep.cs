@@ -363,7 +363,7 @@ namespace ProcessSteps
     public EnumPropertyItem GetOwnerType() => ownerType;
 
     /// <summary>The ResourceReleases rows, which StepBuilder.AddRelease fills.</summary>
-    public App.Properties.RepeatGroup Q() => resourceReleases;
+    public App.Properties.RepeatGroup GetResourceReleases() => resourceReleases;
 
     public override void Execute(App.Tokens.TokenRunSpace token)
     {
