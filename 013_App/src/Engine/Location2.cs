@@ -107,6 +107,6 @@ namespace Engine
         public string A() => ToString();
 
         /// <summary>The location as a value of its own, as a link keeps each interior point it is given.</summary>
-        public Location2 b() => new Location2(x, y, z);
+        public Location2 Copy() => new Location2(x, y, z);
     }
 }

@@ -503,7 +503,7 @@ namespace App.Containers
 				this.InteriorPoints?.CopyTo(points, 0);
 				this.InteriorPoints = points;
 			}
-			this.InteriorPoints[index] = location.b();
+			this.InteriorPoints[index] = location.Copy();
 			this.CZ()?.A(this);
 			this.RefreshRunSpaces();
 		}
@@ -552,7 +552,7 @@ namespace App.Containers
 				locations.CopyTo(this.InteriorPoints, 0);
 				for (int j = 0; j < this.InteriorPoints.Length; j++)
 				{
-					this.InteriorPoints[j] = this.InteriorPoints[j].b();
+					this.InteriorPoints[j] = this.InteriorPoints[j].Copy();
 				}
 			}
 			// Clearing points that were already null neither refreshes nor reselects. A changed
