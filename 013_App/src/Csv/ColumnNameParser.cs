@@ -14,17 +14,17 @@ namespace Csv
 		public const string WithinBoundsHint = "_WithinBoundsProbability";
 
 		/// <summary>The status column's suffix.</summary>
-		public const string cqC = "_Status";
+		public const string StatusHint = "_Status";
 
 		/// <summary>The interactive run's value and status, the two columns written without targets.</summary>
 		public const string InteractiveSuffix = ValueHint;
 
-		public const string InteractiveStatusSuffix = cqC;
+		public const string InteractiveStatusSuffix = StatusHint;
 
 		/// <summary>The plan's value and status, the mean and the in-bounds probability, the four columns written with targets.</summary>
 		public const string PlanSuffix = ValueHint;
 
-		public const string PlanStatusSuffix = cqC;
+		public const string PlanStatusSuffix = StatusHint;
 
 		public const string MeanSuffix = ExpectedValueHint;
 

@@ -10,7 +10,7 @@ namespace App.Drawing
 		/// The column name adds a suffix to the target name so it does not clash with other columns
 		/// of the same target.
 		/// </summary>
-		public TargetStatusDescriptor(BrideLin.DTO.TableTargetSchemaDTO aa) : base(aa, aa.Name + Csv.ColumnNameParser.cqC) { }
+		public TargetStatusDescriptor(BrideLin.DTO.TableTargetSchemaDTO aa) : base(aa, aa.Name + Csv.ColumnNameParser.StatusHint) { }
 
 		public override string DisplayName => "Status";
 		public override Type PropertyType => typeof(string);
