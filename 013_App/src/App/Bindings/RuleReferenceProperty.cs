@@ -20,7 +20,7 @@ namespace App.Bindings
 
         protected override Guid GuidOf( ReferencedItem nodeType )
         {
-            return nodeType.CB();
+            return nodeType.GetIdentifier();
         }
 
         public ReferencedItem GetTypedItem() { return base.GetCurrentItem(); }

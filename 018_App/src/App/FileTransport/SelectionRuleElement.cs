@@ -17,7 +17,7 @@ namespace App.Inventory
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public System.Guid CB()
+        public System.Guid GetIdentifier()
         {
             return (this.definition as global::App.Experimentation.SelectionRuleType).UniqueId;
         }
