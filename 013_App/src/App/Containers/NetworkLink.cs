@@ -461,23 +461,23 @@ namespace App.Containers
 		{
 			ObjectSize currentSize = base.Cv();
 			bool changed = false;
-			if (!double.IsNaN(size.bKx))
+			if (!double.IsNaN(size.Width))
 			{
-				currentSize.bKx = size.bKx;
+				currentSize.Width = size.Width;
 				changed = true;
 			}
-			if (!double.IsNaN(size.bKY))
+			if (!double.IsNaN(size.Height))
 			{
-				currentSize.bKY = size.bKY;
+				currentSize.Height = size.Height;
 				changed = true;
 			}
 			if (changed)
 			{
-				base.A(currentSize.bKX, currentSize.bKx, currentSize.bKY);
+				base.A(currentSize.Length, currentSize.Width, currentSize.Height);
 			}
-			if (!double.IsNaN(size.bKX))
+			if (!double.IsNaN(size.Length))
 			{
-				this.LengthProperty().HXJ = size.bKX.ToString();
+				this.LengthProperty().HXJ = size.Length.ToString();
 				this.LengthIsFixedProperty().HXJ = "False";
 			}
 		}

@@ -20,7 +20,7 @@ internal class DimensionModel : ParameterElementBase<BoxSize, BoxSizeConverter> 
 	}
 
 	public void ApplyBounds(ObjectSize am) {
-		SetBounds(am.bKX, am.bKx, am.bKY);
+		SetBounds(am.Length, am.Width, am.Height);
 	}
 
 	/// <summary>

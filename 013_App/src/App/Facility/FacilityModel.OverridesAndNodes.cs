@@ -1112,7 +1112,7 @@ namespace App.Facility
                 // Size is set only when it differs from the placed object's current size.
                 if (size != created.Cv())
                 {
-                    created.A(size.bKX, size.bKx, size.bKY);
+                    created.A(size.Length, size.Width, size.Height);
                 }
             }
             if (created != null)

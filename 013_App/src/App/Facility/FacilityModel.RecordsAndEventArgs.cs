@@ -745,8 +745,8 @@ namespace App.Facility
 			public ObjectResultEventArgs(AttachedObjectType element)
 			{
 				Element = element;
-				// Result starts as ObjectSize.bKy until a handler calls SetResult.
-				SetResult(ObjectSize.bKy);
+				// Result starts as ObjectSize.None until a handler calls SetResult.
+				SetResult(ObjectSize.None);
 			}
 		}
 

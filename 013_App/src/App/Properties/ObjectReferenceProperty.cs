@@ -653,9 +653,9 @@ namespace App.Properties {
     /// Null throws InvalidOperationException through .Value.
     /// </summary>
     public void SetInitialSize( ObjectSize? value ) {
-      this.length.SetValue( value.Value.bKX );
-      this.width.SetValue( value.Value.bKx );
-      this.height.SetValue( value.Value.bKY );
+      this.length.SetValue( value.Value.Length );
+      this.width.SetValue( value.Value.Width );
+      this.height.SetValue( value.Value.Height );
       base.A( ResourceStrings.ZH(), (PropertyDefinitionSet)null );
       this.duy.a( duy, this );
     }
@@ -683,9 +683,9 @@ namespace App.Properties {
     }
 
     public ObjectSize ResolveSize( TableRow row, ObjectSize fallback ) {
-      return new ObjectSize( this.length.ResolveValue( row, fallback.bKX, 0d ),
-                     this.width.ResolveValue( row, fallback.bKx, 0d ),
-                     this.height.ResolveValue( row, fallback.bKY, 0d ) );
+      return new ObjectSize( this.length.ResolveValue( row, fallback.Length, 0d ),
+                     this.width.ResolveValue( row, fallback.Width, 0d ),
+                     this.height.ResolveValue( row, fallback.Height, 0d ) );
     }
 
     internal void ApplyLocation( AttachedObjectType attached, ObjectNameProperty instance ) {
@@ -792,8 +792,8 @@ namespace App.Properties {
     }
 
     internal ObjectSize CombineSize( ObjectSize first, ObjectSize second ) {
-      var firstLocation = new Location2( first.bKX, first.bKx, first.bKY );
-      var secondLocation = new Location2( second.bKX, second.bKx, second.bKY );
+      var firstLocation = new Location2( first.Length, first.Width, first.Height );
+      var secondLocation = new Location2( second.Length, second.Width, second.Height );
       var combined = ObjectReferenceProperty.CombineCoordinates( this.length, this.width, this.height, firstLocation, secondLocation, ValueMode.Cmy );
       return new ObjectSize( combined.biE, combined.bie, combined.biF );
     }
