@@ -1777,16 +1777,16 @@ namespace App.Containers
         {
           writer.WriteStartElement( "Libraries" );
 
-          XmlHelper.A( writer , "Width" , this.layout.ehj , 0 );
+          XmlHelper.A( writer , "Width" , this.layout.Width , 0 );
 
-          if ( this.layout.ehK?.Length > 0 )
+          if ( this.layout.Groups?.Length > 0 )
           {
-            foreach ( var lib in this.layout.ehK )
+            foreach ( var lib in this.layout.Groups )
             {
               writer.WriteStartElement( "Library" );
-              XmlHelper.B( writer , "Name" , lib.ehk );
-              XmlHelper.A( writer , "Size" , lib.ehL , 0 );
-              XmlHelper.A( writer , "Expanded" , lib.ehl );
+              XmlHelper.B( writer , "Name" , lib.Name );
+              XmlHelper.A( writer , "Size" , lib.Size , 0 );
+              XmlHelper.A( writer , "Expanded" , lib.Expanded );
               writer.WriteEndElement();
             }
           }
@@ -1830,7 +1830,7 @@ namespace App.Containers
             {
               libraries = new List<LibraryManager.SavedGroupState>();
             }
-            libraries.Add( new LibraryManager.SavedGroupState() { ehk = name , ehL = size , ehl = expanded } );
+            libraries.Add( new LibraryManager.SavedGroupState() { Name = name , Size = size , Expanded = expanded } );
             return true;
           }
 
@@ -1843,10 +1843,10 @@ namespace App.Containers
           if ( width != 0 || libraries?.Count > 0 )
           {
             this.layout = new LibraryManager.LayoutState();
-            this.layout.ehj = width;
+            this.layout.Width = width;
             if ( libraries != null )
             {
-              this.layout.ehK = libraries.ToArray();
+              this.layout.Groups = libraries.ToArray();
             }
           }
 

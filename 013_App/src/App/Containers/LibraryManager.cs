@@ -31,8 +31,8 @@ namespace App.Containers
     /// </summary>
     public class LayoutState
     {
-      public int ehj;
-      public SavedGroupState[] ehK;
+      public int Width;
+      public SavedGroupState[] Groups;
     }
 
     /// <summary>
@@ -40,9 +40,9 @@ namespace App.Containers
     /// </summary>
     public class SavedGroupState
     {
-      public string ehk;
-      public int ehL;
-      public bool ehl;
+      public string Name;
+      public int Size;
+      public bool Expanded;
     }
 
     public LibraryManager( ILibraryCollection libraries , FacilityView view )

@@ -548,10 +548,10 @@ namespace App.Dashboards {
             foreach (var kvp in libraryGroups) {
                 if (kvp.Key.IsInternal) continue;
 
-                savedGroups.Add(new LibraryManager.SavedGroupState { ehk = kvp.Key.Name, ehL = kvp.Value.GetGroup().Height, ehl = kvp.Value.GetGroup().Expanded });
+                savedGroups.Add(new LibraryManager.SavedGroupState { Name = kvp.Key.Name, Size = kvp.Value.GetGroup().Height, Expanded = kvp.Value.GetGroup().Expanded });
             }
 
-            return new LibraryManager.LayoutState { ehj = Width, ehK = savedGroups.ToArray() };
+            return new LibraryManager.LayoutState { Width = Width, Groups = savedGroups.ToArray() };
         }
 
         private void SetLayoutState(LibraryManager.LayoutState layoutState) {
@@ -563,10 +563,10 @@ namespace App.Dashboards {
         private bool ApplyPendingLayout() {
             if (pendingLayout == null) return false;
 
-            if (pendingLayout.ehj != 0) {
-                Width = pendingLayout.ehj;
+            if (pendingLayout.Width != 0) {
+                Width = pendingLayout.Width;
 
-                pendingLayout.ehj = 0;
+                pendingLayout.Width = 0;
 
                 if (hostWindow != null) {
                     hostWindow.ViewportWidth().ai();
@@ -575,13 +575,13 @@ namespace App.Dashboards {
 
             if (!libraryGroups.Any(pair => !pair.Key.IsInternal)) return false;
 
-            if (pendingLayout.ehK != null) {
-                foreach (var savedGroup in pendingLayout.ehK) {
-                    var group = libraryGroups.Values.FirstOrDefault(libraryGroup => NameComparer.a(libraryGroup.GetGroup().Name, savedGroup.ehk));
+            if (pendingLayout.Groups != null) {
+                foreach (var savedGroup in pendingLayout.Groups) {
+                    var group = libraryGroups.Values.FirstOrDefault(libraryGroup => NameComparer.a(libraryGroup.GetGroup().Name, savedGroup.Name));
                     
                     if (group != null) {
-                        group.GetGroup().Items[0].BestFitWeight = savedGroup.ehL;
-                        group.GetGroup().Expanded = savedGroup.ehl;
+                        group.GetGroup().Items[0].BestFitWeight = savedGroup.Size;
+                        group.GetGroup().Expanded = savedGroup.Expanded;
                     }
                 }
 
