@@ -392,7 +392,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         using (UpdateLock.UpdateScope scope = ReadOnlyGuard.b())
         {
             InitialValueSnapshot snapshot = new InitialValueSnapshot();
-            snapshot.glY = element.definition as FacilityModel;
+            snapshot.Model = element.definition as FacilityModel;
             PropertyDefinitionSet definitions = Bw();
             foreach (PropertyInstance item in element.propertyGroup.BY())
             {
@@ -412,7 +412,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                 {
                     continue;
                 }
-                snapshot.gly.Add(Tuple.Create(propertyDefinition, value));
+                snapshot.DefaultValues.Add(Tuple.Create(propertyDefinition, value));
                 PendingOperation initialDefaults = new PendingOperation();
                 item.GetDefaultInitialPropertyValue(initialDefaults);
                 foreach (ObjectInstance instance in BX())
@@ -516,13 +516,13 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                         if (changed && nodeValues.TryGetValue(property.Bv(), out var nodeValue))
                         {
                             object restored = property.A(nodeValue);
-                            snapshot.glz[Tuple.Create<PropertyDefinition, ObjectInstance>(property.Bv(), instanceNode)] = Tuple.Create(values, nodeValue, restored);
+                            snapshot.InstanceValues[Tuple.Create<PropertyDefinition, ObjectInstance>(property.Bv(), instanceNode)] = Tuple.Create(values, nodeValue, restored);
                         }
                     }
                 }
                 // For each external node the snapshot stores the values from before and after the
                 // capture.
-                snapshot.glZ[externalNode] = Tuple.Create(originalValues, currentValues.GetValues().ToArray());
+                snapshot.NodeValues[externalNode] = Tuple.Create(originalValues, currentValues.GetValues().ToArray());
                 index++;
             }
             // An extra defaults update is applied only when the secondary context can load
@@ -548,7 +548,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         if (!values.HasSameValues(defaultValues))
         {
             object restored = property.A(initialDefaults);
-            snapshot.glz[Tuple.Create(propertyDefinition, instance)] = Tuple.Create(values, initialDefaults, restored);
+            snapshot.InstanceValues[Tuple.Create(propertyDefinition, instance)] = Tuple.Create(values, initialDefaults, restored);
         }
     }
 }

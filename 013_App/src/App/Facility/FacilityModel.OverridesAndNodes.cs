@@ -41,9 +41,9 @@ namespace App.Facility
                 {
                     var restored = new InitialValueSnapshot
                     {
-                        glY = previous.glY,
+                        Model = previous.Model,
                     };
-                    var enumerator = SequenceHelper.A(previous.gly).A();
+                    var enumerator = SequenceHelper.A(previous.DefaultValues).A();
                     try
                     {
                         while (enumerator.MoveNext())
@@ -54,7 +54,7 @@ namespace App.Facility
                             var defaultValue = value.Item1.RestoreDefaultValue(value.Item2);
                             if (defaultValue != null)
                             {
-                                restored.gly.Add(Tuple.Create(value.Item1, defaultValue));
+                                restored.DefaultValues.Add(Tuple.Create(value.Item1, defaultValue));
                             }
                         }
                     }
@@ -62,7 +62,7 @@ namespace App.Facility
                     {
                         enumerator.Dispose();
                     }
-                    foreach (var entry in previous.glz)
+                    foreach (var entry in previous.InstanceValues)
                     {
                         var definition = entry.Key.Item1;
                         var property = entry.Key.Item2.propertyGroup[definition.dup];
@@ -72,9 +72,9 @@ namespace App.Facility
                         // The property is set back to the current value and the state it returns
                         // is kept, with current and original swapped for the reverse step.
                         state = property.A(current, state);
-                        restored.glz[entry.Key] = Tuple.Create(original, current, state);
+                        restored.InstanceValues[entry.Key] = Tuple.Create(original, current, state);
                     }
-                    foreach (var entry in previous.glZ)
+                    foreach (var entry in previous.NodeValues)
                     {
                         var node = entry.Key;
                         var before = entry.Value.Item1;
@@ -86,14 +86,14 @@ namespace App.Facility
                             // Values are fetched with create set, so an override list is made for
                             // the node if it had none before the old values are written back into
                             // it.
-                            var values = previous.glY.GetInitialValues(node, true);
+                            var values = previous.Model.GetInitialValues(node, true);
                             if (values != null)
                             {
                                 values.ClearValues();
                                 values.MergeValues(before);
                             }
                         }
-                        restored.glZ[node] = Tuple.Create(after, before);
+                        restored.NodeValues[node] = Tuple.Create(after, before);
                     }
                     if (GetSecondaryContext() is IDefaultsLoader loader && previous.A() != null)
                     {

@@ -15,23 +15,23 @@ namespace App.Facility
         /// <summary>
         /// The model the element's definition is, whose node values the snapshot holds.
         /// </summary>
-        public FacilityModel glY;
+        public FacilityModel Model;
 
         /// <summary>
         /// Each property definition with the default value it had before the capture.
         /// </summary>
-        public readonly List<Tuple<PropertyDefinition, object>> gly = new List<Tuple<PropertyDefinition, object>>();
+        public readonly List<Tuple<PropertyDefinition, object>> DefaultValues = new List<Tuple<PropertyDefinition, object>>();
 
         /// <summary>
         /// Per property definition and instance: the values before, the values set, and what
         /// setting them returned (needed to set them back).
         /// </summary>
-        public readonly Dictionary<Tuple<PropertyDefinition, ObjectInstance>, Tuple<PendingOperation, PendingOperation, object>> glz = new Dictionary<Tuple<PropertyDefinition, ObjectInstance>, Tuple<PendingOperation, PendingOperation, object>>();
+        public readonly Dictionary<Tuple<PropertyDefinition, ObjectInstance>, Tuple<PendingOperation, PendingOperation, object>> InstanceValues = new Dictionary<Tuple<PropertyDefinition, ObjectInstance>, Tuple<PendingOperation, PendingOperation, object>>();
 
         /// <summary>
         /// Per external node: its initial values before and after the capture.
         /// </summary>
-        public readonly Dictionary<ExternalNode, Tuple<NameValueProperty[], NameValueProperty[]>> glZ = new Dictionary<ExternalNode, Tuple<NameValueProperty[], NameValueProperty[]>>();
+        public readonly Dictionary<ExternalNode, Tuple<NameValueProperty[], NameValueProperty[]>> NodeValues = new Dictionary<ExternalNode, Tuple<NameValueProperty[], NameValueProperty[]>>();
 
         /// <summary>
         /// What the defaults loader returned when it updated the defaults; null when it had none.
