@@ -529,7 +529,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
             // defaults.
             if (GetSecondaryContext() is IDefaultsLoader loader)
             {
-                snapshot.A(loader.UpdateDefaultsFromInstance(element, null));
+                snapshot.SetDefaults(loader.UpdateDefaultsFromInstance(element, null));
             }
             return snapshot;
         }

@@ -95,9 +95,9 @@ namespace App.Facility
                         }
                         restored.NodeValues[node] = Tuple.Create(after, before);
                     }
-                    if (GetSecondaryContext() is IDefaultsLoader loader && previous.A() != null)
+                    if (GetSecondaryContext() is IDefaultsLoader loader && previous.GetDefaults() != null)
                     {
-                        restored.A(loader.UpdateDefaultsFromInstance(null, previous.A()));
+                        restored.SetDefaults(loader.UpdateDefaultsFromInstance(null, previous.GetDefaults()));
                     }
                     return restored;
                 }

@@ -38,12 +38,12 @@ namespace App.Facility
         /// </summary>
         private object defaults;
 
-        public object A()
+        public object GetDefaults()
         {
             return defaults;
         }
 
-        public void A(object value)
+        public void SetDefaults(object value)
         {
             defaults = value;
         }
