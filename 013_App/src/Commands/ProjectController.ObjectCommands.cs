@@ -276,13 +276,13 @@ namespace Commands
 
                     GetProjectContext().HUX.Record(new PlaceObjectCommand(this, selected, GetProjectContext().A(), definition), null, null);
                     FacilityModel.ConnectorResult result = facility.ReplaceElement(selected, definition.aY(), true);
-                    AttachedObjectType replacement = result.gME;
+                    AttachedObjectType replacement = result.Replacement;
                     List<IUndoableAction> actions = new List<IUndoableAction>();
                     // ReplaceElement can return no replacement. In that case no replace action is
                     // recorded, but the new definition stays placed.
                     if (replacement != null)
                     {
-                        actions.Add(new ReplaceObjectCommand(this, facility, result.gMe, selected, definition.aY()));
+                        actions.Add(new ReplaceObjectCommand(this, facility, result.UndoRecord, selected, definition.aY()));
                         replacements.Add(replacement);
                     }
 
@@ -1564,10 +1564,10 @@ namespace Commands
             {
                 Items.Add(item);
                 FacilityModel.ConnectorResult result = Connector.ReplaceElement(item, Link, Flag);
-                if (result.gME != null)
+                if (result.Replacement != null)
                 {
-                    Commands.Add(new ReplaceObjectCommand(Owner, Connector, result.gMe, item, Link));
-                    Results.Add(result.gME);
+                    Commands.Add(new ReplaceObjectCommand(Owner, Connector, result.UndoRecord, item, Link));
+                    Results.Add(result.Replacement);
                 }
             }
 

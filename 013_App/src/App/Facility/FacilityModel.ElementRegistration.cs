@@ -240,15 +240,15 @@ namespace App.Facility
         public ConnectorResult ReplaceElement(AttachedObjectType toClone, FacilityModel newElementList, bool cloneChildObject = false)
         {
             // Elements bound through CZ can be replaced only while that reference has an
-            // unresolved definition. Otherwise the result is gMF.
+            // unresolved definition. Otherwise the result is None.
             if (toClone.CZ() != null && !(toClone.CZ().Bv() as ObjectReferenceProperty).HasUnresolvedDefinition())
-                return ConnectorResult.gMF;
+                return ConnectorResult.None;
             newElementList = this.GetDefinitionRegistry().B(newElementList);
             // Replacing an element with its own definition is a no-op that reports the element
             // itself.
             if (ReferenceEquals(toClone.definition, newElementList))
             {
-                return new ConnectorResult{gME = toClone};
+                return new ConnectorResult{Replacement = toClone};
             }
 
             var node = toClone as FacilityNode;
@@ -273,7 +273,7 @@ namespace App.Facility
                     return CloneElement(toClone, newElementList, cloneChildObject);
             }
 
-            return ConnectorResult.gMF;
+            return ConnectorResult.None;
         }
 
         /// <summary>
@@ -418,7 +418,7 @@ namespace App.Facility
 
         /// <summary>
         /// Swaps an element for a new instance of another fixed or agent definition. Nodes are
-        /// paired first; without a full pairing nothing changes and gMF is returned. The steps run
+        /// paired first; without a full pairing nothing changes and None is returned. The steps run
         /// in order: rewire matched nodes, carry their properties over, then extra pairs, then the
         /// element itself, then remove the old one. The returned CleanupWrapper holds what
         /// RestoreState needs to undo this.
@@ -427,7 +427,7 @@ namespace App.Facility
         {
             var storedHeapItemH = new CloneClosure();
             if (!this.TryMatchAll(toClone, newElementList, out storedHeapItemH.Mapping))
-                return ConnectorResult.gMF;
+                return ConnectorResult.None;
             var primaryKey = this.A(newElementList, toClone.GetScope(), toClone.GRb, null);
             string text = null;
             // A name that is only a numbered variant of the parent name is not carried over, so
@@ -499,8 +499,8 @@ namespace App.Facility
 
             return new ConnectorResult
             {
-                gME = primaryKey,
-                gMe = new CleanupWrapper
+                Replacement = primaryKey,
+                UndoRecord = new CleanupWrapper
                 {
                     Inner = result5,
                     HHh = primaryKey,
@@ -538,8 +538,8 @@ namespace App.Facility
 
             return new ConnectorResult
             {
-                gME = eerMergedVec,
-                gMe = new CleanupWrapper
+                Replacement = eerMergedVec,
+                UndoRecord = new CleanupWrapper
                 {
                     Inner = result,
                     HHh = eerMergedVec
@@ -590,8 +590,8 @@ namespace App.Facility
 
             return new ConnectorResult
             {
-                gME = eer2MergedVec,
-                gMe = new CleanupWrapper
+                Replacement = eer2MergedVec,
+                UndoRecord = new CleanupWrapper
                 {
                     Inner = result,
                     HHh = eer2MergedVec
@@ -641,8 +641,8 @@ namespace App.Facility
             var result = this.RemoveObjectInstance(cleanup.HHh);
             return new ConnectorResult
             {
-                gME = restored,
-                gMe = new CleanupWrapper
+                Replacement = restored,
+                UndoRecord = new CleanupWrapper
                 {
                     Inner = result,
                     HHh = restored,

@@ -810,15 +810,15 @@ namespace App.Facility
                                 copy.Context = NodeObject.GetFromContext(HXo);
                             }
                             var result = owner.ReplaceElement((AttachedObjectType)connector, owner.GetDefinitionRegistry().B((FacilityModel)copy.Context), false);
-                            replacement = result.gME as FacilityNode;
-                            copy.Values[GetModelId()] = result.gMe;
+                            replacement = result.Replacement as FacilityNode;
+                            copy.Values[GetModelId()] = result.UndoRecord;
                             ((ObjectInstance)connector).RemoveInstance(replacement);
                         }
                         else
                         {
                             var result = owner.RestoreState(saved[GetModelId()]);
-                            replacement = result.gME as FacilityNode;
-                            copy.Values[GetModelId()] = result.gMe;
+                            replacement = result.Replacement as FacilityNode;
+                            copy.Values[GetModelId()] = result.UndoRecord;
                         }
                         replacement.HIw = copy.Element;
                         replacement.HIX = element;
