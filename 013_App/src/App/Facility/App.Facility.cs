@@ -46,14 +46,14 @@ namespace App.Facility
 			public static readonly DelegateCache Instance = new DelegateCache();
 			public static Action<IParentObjectListener> refreshAction;
 			public static Converter<ChangeDescription, string> textConverter;
-			public static ConnectorHandler gof;
-			public static ConnectorHandler goG;
-			public static Func<FacilityNode, bool> gog;
-			public static Func<ExternalNode, bool> goH;
-			public static Func<ExternalNode, bool> goh;
-			public static Func<FacilityNode, ExternalNode> goI;
-			public static Func<FacilityNode, ExternalNode> goi;
-			public static Func<AttachedObjectType, bool> goJ;
+			public static ConnectorHandler attachEndNodeHandler;
+			public static ConnectorHandler attachBeginNodeHandler;
+			public static Func<FacilityNode, bool> hasLinksFilter;
+			public static Func<ExternalNode, bool> hasInputLogicFilter;
+			public static Func<ExternalNode, bool> inputLogicUnsetFilter;
+			public static Func<FacilityNode, ExternalNode> externalNodeSelector;
+			public static Func<FacilityNode, ExternalNode> linkExternalNodeSelector;
+			public static Func<AttachedObjectType, bool> notNodeFilter;
 			public static Func<RouterDefinition, string> SelectorCache;
 			internal string A(ChangeDescription change)
 			{

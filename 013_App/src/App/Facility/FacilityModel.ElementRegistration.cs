@@ -193,7 +193,7 @@ namespace App.Facility
         {
             foreach (NetworkLink link in nodeArg.InboundLinkList)
             {
-                this.RunConnectorHandlers(link, toDeleteToNode, DelegateCache.gof ?? (DelegateCache.gof = new ConnectorHandler(DelegateCache.Instance.AttachEndNode)));
+                this.RunConnectorHandlers(link, toDeleteToNode, DelegateCache.attachEndNodeHandler ?? (DelegateCache.attachEndNodeHandler = new ConnectorHandler(DelegateCache.Instance.AttachEndNode)));
             }
 
             // The list is cleared only after the loop, not during it. Removing items from it
@@ -201,7 +201,7 @@ namespace App.Facility
             nodeArg.InboundLinkList.Clear();
             foreach (NetworkLink outboundLink in nodeArg.OutboundLinkList)
             {
-                this.RunConnectorHandlers(outboundLink, toDeleteToNode, DelegateCache.goG ?? (DelegateCache.goG = new ConnectorHandler(DelegateCache.Instance.AttachBeginNode)));
+                this.RunConnectorHandlers(outboundLink, toDeleteToNode, DelegateCache.attachBeginNodeHandler ?? (DelegateCache.attachBeginNodeHandler = new ConnectorHandler(DelegateCache.Instance.AttachBeginNode)));
             }
 
             nodeArg.OutboundLinkList.Clear();
@@ -333,7 +333,7 @@ namespace App.Facility
             matcher.Predicate = tableChecker;
             FacilityNode[] localTables = elementToClone.Gqx
                 .Where(new Func<FacilityNode, bool>(matcher.Matches))
-                .Where(DelegateCache.gog ?? (DelegateCache.gog = new Func<FacilityNode, bool>(DelegateCache.Instance.HasLinks)))
+                .Where(DelegateCache.hasLinksFilter ?? (DelegateCache.hasLinksFilter = new Func<FacilityNode, bool>(DelegateCache.Instance.HasLinks)))
                 .ToArray();
             ExternalNode[] baseTables = newElementList.Nodes
                 .Where(matcher.Predicate)
@@ -354,9 +354,9 @@ namespace App.Facility
         private bool TryMatchAll(AttachedObjectType elementToClone, FacilityModel newElementList, out Dictionary<FacilityNode, ExternalNode> tableMap)
         {
             tableMap = new Dictionary<FacilityNode, ExternalNode>();
-            if (!this.TryMatchInstances(tableMap, DelegateCache.goH ?? (DelegateCache.goH = new Func<ExternalNode, bool>(DelegateCache.Instance.HasInputLogic)), elementToClone, newElementList))
+            if (!this.TryMatchInstances(tableMap, DelegateCache.hasInputLogicFilter ?? (DelegateCache.hasInputLogicFilter = new Func<ExternalNode, bool>(DelegateCache.Instance.HasInputLogic)), elementToClone, newElementList))
                 return false;
-            if (!this.TryMatchInstances(tableMap, DelegateCache.goh ?? (DelegateCache.goh = new Func<ExternalNode, bool>(DelegateCache.Instance.IsInputLogicUnset)), elementToClone, newElementList))
+            if (!this.TryMatchInstances(tableMap, DelegateCache.inputLogicUnsetFilter ?? (DelegateCache.inputLogicUnsetFilter = new Func<ExternalNode, bool>(DelegateCache.Instance.IsInputLogicUnset)), elementToClone, newElementList))
                 return false;
             return true;
         }
@@ -438,7 +438,7 @@ namespace App.Facility
                 text = toClone.InstanceName;
             }
 
-            primaryKey.Gqx.ToDictionary(DelegateCache.goI ?? (DelegateCache.goI = new Func<FacilityNode, ExternalNode>(DelegateCache.Instance.SelectExternalNode)));
+            primaryKey.Gqx.ToDictionary(DelegateCache.externalNodeSelector ?? (DelegateCache.externalNodeSelector = new Func<FacilityNode, ExternalNode>(DelegateCache.Instance.SelectExternalNode)));
             List<Tuple<FacilityNode, FacilityNode>> list = new List<Tuple<FacilityNode, FacilityNode>>();
             foreach (KeyValuePair<FacilityNode, ExternalNode> keyValuePair in storedHeapItemH.Mapping)
             {
@@ -459,7 +459,7 @@ namespace App.Facility
             var dictionary2 = new Dictionary<FacilityNode, ExternalNode>();
             // Nodes left out of the first mapping get a second, looser match. These pairs only
             // copy properties; their links are not moved.
-            this.MatchInstances(dictionary2, toClone.Gqx.Where(new Func<FacilityNode, bool>(storedHeapItemH.IsUnmappedKey)).ToArray(), primaryKey.Gqx.Where(new Func<FacilityNode, bool>(storedHeapItemH.IsUnmappedValue)).Select(DelegateCache.goi ?? (DelegateCache.goi = new Func<FacilityNode, ExternalNode>(DelegateCache.Instance.SelectExternalNodeForLink))).ToArray());
+            this.MatchInstances(dictionary2, toClone.Gqx.Where(new Func<FacilityNode, bool>(storedHeapItemH.IsUnmappedKey)).ToArray(), primaryKey.Gqx.Where(new Func<FacilityNode, bool>(storedHeapItemH.IsUnmappedValue)).Select(DelegateCache.linkExternalNodeSelector ?? (DelegateCache.linkExternalNodeSelector = new Func<FacilityNode, ExternalNode>(DelegateCache.Instance.SelectExternalNodeForLink))).ToArray());
             foreach (KeyValuePair<FacilityNode, ExternalNode> keyValuePair2 in dictionary2)
             {
                 var fixMatch = new CloneFixClosure();
@@ -912,7 +912,7 @@ namespace App.Facility
         {
             // Only elements that pass the cached filter are returned. The first match wins, and
             // null is returned when none pass.
-            return this.GetNameRegistry().C(instanceName).OfType<AttachedObjectType>().Where(DelegateCache.goJ ?? (DelegateCache.goJ = new Func<AttachedObjectType, bool>(DelegateCache.Instance.IsNotNode))).FirstOrDefault();
+            return this.GetNameRegistry().C(instanceName).OfType<AttachedObjectType>().Where(DelegateCache.notNodeFilter ?? (DelegateCache.notNodeFilter = new Func<AttachedObjectType, bool>(DelegateCache.Instance.IsNotNode))).FirstOrDefault();
         }
 
         public AttachedObjectType FindElement2(string instanceName)
