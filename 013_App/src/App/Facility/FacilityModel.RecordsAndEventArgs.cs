@@ -395,25 +395,25 @@ namespace App.Facility
 
 		public class ObjectPairEventArgs : EventArgs
 		{
-			private readonly AttachedObjectType gMj;
+			private readonly AttachedObjectType first;
 
-			private readonly AttachedObjectType gMK;
+			private readonly AttachedObjectType second;
 
-			private readonly bool gMk;
+			private readonly bool flag;
 
 			public AttachedObjectType First()
 			{
-				return gMj;
+				return first;
 			}
 
 			public AttachedObjectType Second()
 			{
-				return gMK;
+				return second;
 			}
 
 			public bool Flag()
 			{
-				return gMk;
+				return flag;
 			}
 
 			public bool IsValid() => Flag();
@@ -426,88 +426,88 @@ namespace App.Facility
 
 			public ObjectPairEventArgs(AttachedObjectType first, AttachedObjectType second, bool flag)
 			{
-				gMj = first;
-				gMK = second;
-				gMk = flag;
+				this.first = first;
+				this.second = second;
+				this.flag = flag;
 			}
 		}
 
 		public class ObjectSettingEventArgs : EventArgs
 		{
-			private AttachedObjectType gML;
+			private AttachedObjectType element;
 
-			private Location2 gMl;
+			private Location2 location;
 
-			private DoubleVector3 gMM;
+			private DoubleVector3 offset;
 
 			public ObjectSettingEventArgs(AttachedObjectType elementObject, Location2 location, DoubleVector3 offset)
 			{
-				gML = elementObject;
-				gMl = location;
-				gMM = offset;
+				element = elementObject;
+				this.location = location;
+				this.offset = offset;
 			}
 
 			public AttachedObjectType Element()
 			{
-				return gML;
+				return element;
 			}
 
 			public AttachedObjectType Object() => Element();
 
 			public Location2 Location()
 			{
-				return gMl;
+				return location;
 			}
 
 			public DoubleVector3 Offset()
 			{
-				return gMM;
+				return offset;
 			}
 		}
 
 		public class ObjectValueEventArgs : EventArgs
 		{
-			private readonly AttachedObjectType gMm;
+			private readonly AttachedObjectType element;
 
-			private readonly double gMN;
+			private readonly double value;
 
 			public AttachedObjectType Element()
 			{
-				return gMm;
+				return element;
 			}
 
 			public AttachedObjectType Object() => Element();
 
 			public double Value()
 			{
-				return gMN;
+				return value;
 			}
 
 			public ObjectValueEventArgs(AttachedObjectType element, double value)
 			{
-				gMm = element;
-				gMN = value;
+				this.element = element;
+				this.value = value;
 			}
 		}
 
 		public class ObjectTextEventArgs : EventArgs
 		{
-			private AttachedObjectType gMn;
+			private AttachedObjectType element;
 
-			private string gMO;
+			private string oldName;
 
-			private string gMo;
+			private string newName;
 
 			public ObjectTextEventArgs(AttachedObjectType element, string oldName, string newName)
 			{
-				gMn = element;
-				gMO = oldName;
-				gMo = newName;
+				this.element = element;
+				this.oldName = oldName;
+				this.newName = newName;
 			}
 
 			public AttachedObjectType Element()
 			{
-				return gMn;
+				return element;
 			}
 
 			public AttachedObjectType Object() => Element();
@@ -518,27 +518,27 @@ namespace App.Facility
 
 			public string OldName()
 			{
-				return gMO;
+				return oldName;
 			}
 
 			public string NewName()
 			{
-				return gMo;
+				return newName;
 			}
 		}
 
 		public class ObjectOnlyEventArgs : EventArgs
 		{
-			private AttachedObjectType gMP;
+			private AttachedObjectType element;
 
 			public ObjectOnlyEventArgs(AttachedObjectType element)
 			{
-				gMP = element;
+				this.element = element;
 			}
 
 			public AttachedObjectType Element()
 			{
-				return gMP;
+				return element;
 			}
 
 			public AttachedObjectType Object() => Element();
@@ -546,72 +546,72 @@ namespace App.Facility
 
 		public class ExpressionEventArgs : EventArgs
 		{
-			private ExternalNode gMp;
+			private ExternalNode node;
 
 			public ExpressionEventArgs(ExternalNode node)
 			{
-				gMp = node;
+				this.node = node;
 			}
 
 			public ExternalNode Node()
 			{
-				return gMp;
+				return node;
 			}
 		}
 
 		public class ElementPairEventArgs : EventArgs
 		{
-			private NetworkElementInstance gMQ;
+			private NetworkElementInstance networkElement;
 
-			private NetworkLink gMq;
+			private NetworkLink link;
 
 			public ElementPairEventArgs(NetworkElementInstance element, NetworkLink link)
 			{
-				gMQ = element;
-				gMq = link;
+				networkElement = element;
+				this.link = link;
 			}
 
 			public NetworkElementInstance NetworkElement()
 			{
-				return gMQ;
+				return networkElement;
 			}
 
 			public NetworkLink Link()
 			{
-				return gMq;
+				return link;
 			}
 		}
 
 		public class ObjectFlagEventArgs : EventArgs
 		{
-			private readonly AttachedObjectType gMR;
+			private readonly AttachedObjectType element;
 
-			private readonly ObjectSize gMr;
+			private readonly ObjectSize mode;
 
-			private readonly bool gMS;
+			private readonly bool flag;
 
 			public ObjectFlagEventArgs(AttachedObjectType element, ObjectSize mode, bool flag)
 			{
-				gMR = element;
-				gMr = mode;
-				gMS = flag;
+				this.element = element;
+				this.mode = mode;
+				this.flag = flag;
 			}
 
 			public AttachedObjectType Element()
 			{
-				return gMR;
+				return element;
 			}
 
 			public AttachedObjectType Object() => Element();
 
 			public ObjectSize Mode()
 			{
-				return gMr;
+				return mode;
 			}
 
 			public bool Flag()
 			{
-				return gMS;
+				return flag;
 			}
 		}
 
@@ -632,16 +632,16 @@ namespace App.Facility
 
 		public class ModelChangedArgs : EventArgs
 		{
-			private Agent2 gMt;
+			private Agent2 agent;
 
 			public ModelChangedArgs(Agent2 agent)
 			{
-				gMt = agent;
+				this.agent = agent;
 			}
 
 			public Agent2 Agent()
 			{
-				return gMt;
+				return agent;
 			}
 
 			public Agent2 Object() => Agent();
@@ -651,24 +651,24 @@ namespace App.Facility
 
 		public class PairChangedArgs : EventArgs
 		{
-			private ProcessElement gMU;
+			private ProcessElement first;
 
-			private ProcessElement gMu;
+			private ProcessElement second;
 
 			public PairChangedArgs(ProcessElement first, ProcessElement second)
 			{
-				gMU = first;
-				gMu = second;
+				this.first = first;
+				this.second = second;
 			}
 
 			public ProcessElement First()
 			{
-				return gMU;
+				return first;
 			}
 
 			public ProcessElement Second()
 			{
-				return gMu;
+				return second;
 			}
 
 			// The replaced process is the first of the pair, its replacement the second.
@@ -683,16 +683,16 @@ namespace App.Facility
 
 		public class FunctionEventArgs : EventArgs
 		{
-			private StepBase gMV;
+			private StepBase step;
 
 			public FunctionEventArgs(StepBase step)
 			{
-				gMV = step;
+				this.step = step;
 			}
 
 			public StepBase Step()
 			{
-				return gMV;
+				return step;
 			}
 
 			public StepBase A() => Step();
@@ -752,16 +752,16 @@ namespace App.Facility
 
 		public class PropertyEventArgs : EventArgs
 		{
-			private readonly ListDefinition gMx;
+			private readonly ListDefinition definition;
 
 			public PropertyEventArgs(ListDefinition definition)
 			{
-				gMx = definition;
+				this.definition = definition;
 			}
 
 			public ListDefinition Definition()
 			{
-				return gMx;
+				return definition;
 			}
 		}
 
@@ -1192,16 +1192,16 @@ namespace App.Facility
 
 		public class ChangeEventArgs : EventArgs
 		{
-			private PropertyInstance gmJ;
+			private PropertyInstance property;
 
 			public ChangeEventArgs(PropertyInstance property)
 			{
-				gmJ = property;
+				this.property = property;
 			}
 
 			public PropertyInstance Property()
 			{
-				return gmJ;
+				return property;
 			}
 		}
 
@@ -1246,82 +1246,82 @@ namespace App.Facility
 
 		public class ElementRenamedArgs : EventArgs
 		{
-			private IGridObject gmM;
+			private IGridObject item;
 
-			private string gmm;
+			private string name;
 
 			public ElementRenamedArgs(IGridObject item, string name)
 			{
-				gmM = item;
-				gmm = name;
+				this.item = item;
+				this.name = name;
 			}
 
 			public IGridObject Item()
 			{
-				return gmM;
+				return item;
 			}
 
 			public string Name()
 			{
-				return gmm;
+				return name;
 			}
 		}
 
 		public class ElementAddedArgs : EventArgs
 		{
-			private TableRow gmN;
+			private TableRow row;
 
 			public ElementAddedArgs(TableRow row)
 			{
-				gmN = row;
+				this.row = row;
 			}
 
 			public TableRow Row()
 			{
-				return gmN;
+				return row;
 			}
 		}
 
 		public class ConnectorEventArgs : EventArgs
 		{
-			private RowCollection gmn;
+			private RowCollection rows;
 
 			public ConnectorEventArgs(RowCollection rows)
 			{
-				gmn = rows;
+				this.rows = rows;
 			}
 
 			public RowCollection Rows()
 			{
-				return gmn;
+				return rows;
 			}
 		}
 
 		public class ElementRemovedArgs : EventArgs
 		{
-			private IGridObject gmO;
+			private IGridObject item;
 
 			public ElementRemovedArgs(IGridObject item)
 			{
-				gmO = item;
+				this.item = item;
 			}
 
 			public IGridObject Item()
 			{
-				return gmO;
+				return item;
 			}
 		}
 
 		public class ExportOutcome : IEquatable<ExportOutcome>
 		{
-			private string gmo;
+			private string errorMessage;
 
-			private string gmP;
+			private string warningMessage;
 
 			public ExportOutcome(string errorMessage, string warningMessage)
 			{
-				gmo = errorMessage;
-				gmP = warningMessage;
+				this.errorMessage = errorMessage;
+				this.warningMessage = warningMessage;
 			}
 
 			protected virtual Type ValueType
@@ -1334,22 +1334,22 @@ namespace App.Facility
 
 			public string ErrorMessage()
 			{
-				return gmo;
+				return errorMessage;
 			}
 
 			public void SetErrorMessage(string value)
 			{
-				gmo = value;
+				errorMessage = value;
 			}
 
 			public string WarningMessage()
 			{
-				return gmP;
+				return warningMessage;
 			}
 
 			public void SetWarningMessage(string value)
 			{
-				gmP = value;
+				warningMessage = value;
 			}
 
 			public override string ToString()
@@ -1395,7 +1395,7 @@ namespace App.Facility
 			{
 				// Hash combines ValueType and both messages with the same multiplier, in line with
 				// Equals; null messages hash without throwing.
-				return (EqualityComparer<Type>.Default.GetHashCode(ValueType) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(gmo)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(gmP);
+				return (EqualityComparer<Type>.Default.GetHashCode(ValueType) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(errorMessage)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(warningMessage);
 			}
 
 			public override bool Equals(object obj)
@@ -1409,7 +1409,7 @@ namespace App.Facility
 			/// </summary>
 			public virtual bool Equals(ExportOutcome other)
 			{
-				return (object)this == other || (other != (object)null && ValueType == other.ValueType && EqualityComparer<string>.Default.Equals(gmo, other.gmo) && EqualityComparer<string>.Default.Equals(gmP, other.gmP));
+				return (object)this == other || (other != (object)null && ValueType == other.ValueType && EqualityComparer<string>.Default.Equals(errorMessage, other.errorMessage) && EqualityComparer<string>.Default.Equals(warningMessage, other.warningMessage));
 			}
 
 			public virtual ExportOutcome Clone()
@@ -1422,8 +1422,8 @@ namespace App.Facility
 			/// </summary>
 			protected ExportOutcome(ExportOutcome original)
 			{
-				gmo = original.gmo;
-				gmP = original.gmP;
+				errorMessage = original.errorMessage;
+				warningMessage = original.warningMessage;
 			}
 
 			public void Deconstruct(out string errorMessage, out string warningMessage)
