@@ -503,8 +503,8 @@ namespace App.Facility
                 UndoRecord = new CleanupWrapper
                 {
                     Inner = result5,
-                    HHh = primaryKey,
-                    HHI = list
+                    Replacement = primaryKey,
+                    MovedLinks = list
                 }
             };
         }
@@ -542,7 +542,7 @@ namespace App.Facility
                 UndoRecord = new CleanupWrapper
                 {
                     Inner = result,
-                    HHh = eerMergedVec
+                    Replacement = eerMergedVec
                 }
             };
         }
@@ -594,7 +594,7 @@ namespace App.Facility
                 UndoRecord = new CleanupWrapper
                 {
                     Inner = result,
-                    HHh = eer2MergedVec
+                    Replacement = eer2MergedVec
                 }
             };
         }
@@ -612,15 +612,15 @@ namespace App.Facility
             var cleanup = group as CleanupWrapper;
             var restored = this.RestoreObjectInstance(cleanup.Inner);
             var list = new List<Tuple<FacilityNode, FacilityNode>>();
-            if (cleanup.HHh is FacilityNode)
+            if (cleanup.Replacement is FacilityNode)
             {
-                var node = cleanup.HHh as FacilityNode;
+                var node = cleanup.Replacement as FacilityNode;
                 var restoredNode = restored as FacilityNode;
                 this.DetachNodeConnectors(node, restoredNode);
             }
-            else if ((cleanup.HHI?.Count ?? 0) > 0)
+            else if ((cleanup.MovedLinks?.Count ?? 0) > 0)
             {
-                var enumerator = global::Csv.SequenceHelper.A<Tuple<FacilityNode, FacilityNode>>(cleanup.HHI).A();
+                var enumerator = global::Csv.SequenceHelper.A<Tuple<FacilityNode, FacilityNode>>(cleanup.MovedLinks).A();
                 try
                 {
                     while (enumerator.MoveNext())
@@ -638,15 +638,15 @@ namespace App.Facility
                 }
             }
 
-            var result = this.RemoveObjectInstance(cleanup.HHh);
+            var result = this.RemoveObjectInstance(cleanup.Replacement);
             return new ConnectorResult
             {
                 Replacement = restored,
                 UndoRecord = new CleanupWrapper
                 {
                     Inner = result,
-                    HHh = restored,
-                    HHI = list
+                    Replacement = restored,
+                    MovedLinks = list
                 }
             };
         }

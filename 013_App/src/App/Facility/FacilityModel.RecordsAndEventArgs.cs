@@ -32,9 +32,9 @@ namespace App.Facility
 			// the (old node, new node) pairs whose links were moved.
 			public RemovalRecord Inner;
 
-			public AttachedObjectType HHh;
+			public AttachedObjectType Replacement;
 
-			public List<Tuple<FacilityNode, FacilityNode>> HHI;
+			public List<Tuple<FacilityNode, FacilityNode>> MovedLinks;
 
 			public void DoneWithObjects()
 			{
