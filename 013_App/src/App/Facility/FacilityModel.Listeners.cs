@@ -204,7 +204,7 @@ namespace App.Facility
       {
         using (Runtime?.GetValidationErrors()?.b())
         {
-          ProcessListeners(DelegateCache.refreshAction ?? (DelegateCache.refreshAction = new Action<IParentObjectListener>(DelegateCache.Instance.RefreshIndirect)), ListenerScope.gMH, false, null, ContainsActiveItem, ListenerFilter.gMh);
+          ProcessListeners(DelegateCache.refreshAction ?? (DelegateCache.refreshAction = new Action<IParentObjectListener>(DelegateCache.Instance.RefreshIndirect)), ListenerScope.OwnedOnly, false, null, ContainsActiveItem, ListenerFilter.gMh);
         }
       }
       return;
@@ -226,7 +226,7 @@ namespace App.Facility
       return ExecutionGate.A();
     }
 
-    private void ProcessListeners(Action<IParentObjectListener> action, ListenerScope scope = ListenerScope.gMg, bool recurse = true, Func<FacilityModel, IDisposable> childScope = null, Func<PropertyDefinitionSet, bool> repeatCondition = null, ListenerFilter filter = ListenerFilter.gMh)
+    private void ProcessListeners(Action<IParentObjectListener> action, ListenerScope scope = ListenerScope.IncludingInherited, bool recurse = true, Func<FacilityModel, IDisposable> childScope = null, Func<PropertyDefinitionSet, bool> repeatCondition = null, ListenerFilter filter = ListenerFilter.gMh)
     {
       if (ExecutionGate.A())
       {
@@ -278,7 +278,7 @@ namespace App.Facility
       }
     }
 
-    private void CollectListeners(Action<IParentObjectListener> action, ListenerScope scope = ListenerScope.gMg, Func<PropertyDefinitionSet, bool> repeatCondition = null, ListenerFilter filter = ListenerFilter.gMh)
+    private void CollectListeners(Action<IParentObjectListener> action, ListenerScope scope = ListenerScope.IncludingInherited, Func<PropertyDefinitionSet, bool> repeatCondition = null, ListenerFilter filter = ListenerFilter.gMh)
     {
       EventDispatcher dispatcher = new EventDispatcher();
       dispatcher.Handler = action;
@@ -297,7 +297,7 @@ namespace App.Facility
       ForEachDefinition(new Action<TableRow>(dispatcher.Dispatch), repeatCondition);
       foreach (ProcessElement process in Experiments2)
       {
-        if (scope == ListenerScope.gMg || process.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || process.IsOwnedBy(this))
         {
           foreach (StepBase step in process.Steps())
           {
@@ -311,33 +311,33 @@ namespace App.Facility
       }
       foreach (ChangeoverMatrix2 matrix in Cg())
       {
-        if (scope == ListenerScope.gMg || matrix.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || matrix.IsOwnedBy(this))
         {
           action(matrix);
         }
       }
       foreach (StateVariable2 state in GetStates())
       {
-        if (scope == ListenerScope.gMg || state.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || state.IsOwnedBy(this))
         {
           action(state);
         }
       }
       foreach (Table2 table in cC())
       {
-        if (scope == ListenerScope.gMg || table.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || table.IsOwnedBy(this))
         {
           table.GetScopeContext().A(dispatcher.UpdateHandler ?? (dispatcher.UpdateHandler = new Action<StateVariable2>(dispatcher.Dispatch)));
         }
       }
       foreach (WorkSchedule schedule in GetEnvironment().A())
       {
-        if (scope == ListenerScope.gMg || schedule.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || schedule.IsOwnedBy(this))
         {
           action(schedule);
           foreach (WorkPeriodException exception in schedule.WorkPeriodExceptions)
           {
-            if (scope == ListenerScope.gMg || exception.IsOwnedBy(this))
+            if (scope == ListenerScope.IncludingInherited || exception.IsOwnedBy(this))
             {
               foreach (IParentObjectListener listener in exception.EnumerateBindings())
               {
@@ -352,7 +352,7 @@ namespace App.Facility
       }
       foreach (TableSchedule tableSchedule in GetEnvironment().B())
       {
-        if (scope == ListenerScope.gMg || tableSchedule.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || tableSchedule.IsOwnedBy(this))
         {
           action(tableSchedule);
           NotifyNested(tableSchedule, action);
@@ -360,11 +360,11 @@ namespace App.Facility
       }
       foreach (DayPattern2 pattern in GetEnvironment().a())
       {
-        if (scope == ListenerScope.gMg || pattern.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || pattern.IsOwnedBy(this))
         {
           foreach (WorkPeriod period in pattern.WorkPeriods)
           {
-            if (scope == ListenerScope.gMg || period.IsOwnedBy(this))
+            if (scope == ListenerScope.IncludingInherited || period.IsOwnedBy(this))
             {
               foreach (IParentObjectListener listener in period.aw())
               {
@@ -379,112 +379,112 @@ namespace App.Facility
       }
       foreach (ResourceUsageLogExpression expression in Ci())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (ResourceStateLogExpression expression in GetProcessDefinitions())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (CapacityLogExpression expression in Ck())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (TaskLogExpression expression in GetExperimentsStore())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (ProcessCollection expression in GetCatalog())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (InfoLogExpression expression in GetObjectRegistry())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (ConstraintLogExpression expression in GetInitialSetup())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (TransporterUsageLogExpression expression in GetRunSetup())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (MaterialUsageExpression expression in GetQueueSet())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (InventoryReviewExpression expression in GetStateSet())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (StateObservationLogExpression expression in GetTaskSet())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (TallyObservationLogExpression expression in GetCapacitySet())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (PeriodicOutputStatisticLogExpression expression in GetDelaySet())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (PeriodicStateLogExpression expression in GetWorkSet())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (PeriodicTallyLogExpression expression in GetElementSet())
       {
-        if (scope == ListenerScope.gMg || expression.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
           action(expression);
         }
       }
       foreach (ExpressionFunctionItem function in cD())
       {
-        if (scope == ListenerScope.gMg || function.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || function.IsOwnedBy(this))
         {
           IParentObjectListener listener = function.CreateEditor();
           if (listener != null)
@@ -495,7 +495,7 @@ namespace App.Facility
       }
       foreach (InputParameter2 parameter in cd())
       {
-        if (scope == ListenerScope.gMg || parameter.IsOwnedBy(this))
+        if (scope == ListenerScope.IncludingInherited || parameter.IsOwnedBy(this))
         {
           IParentObjectListener listener = parameter.ChildObjectChangeListener;
           if (listener != null)
@@ -543,7 +543,7 @@ namespace App.Facility
     {
       MemberElementNotifier notifier = new MemberElementNotifier();
       notifier.Element = element;
-      ProcessListeners(new Action<IParentObjectListener>(notifier.Notify), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
+      ProcessListeners(new Action<IParentObjectListener>(notifier.Notify), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
     }
 
     public override Type ElementType => null;
@@ -945,7 +945,7 @@ namespace App.Facility
 
     private void NotifyMemberElementChanged(Element element)
     {
-      ProcessListeners(listener => listener.UpdateForParentObjectMemberElementChange(element, PropertyGrid.ChangeKind.Changed), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
+      ProcessListeners(listener => listener.UpdateForParentObjectMemberElementChange(element, PropertyGrid.ChangeKind.Changed), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
     }
 
     /// <summary>
@@ -954,7 +954,7 @@ namespace App.Facility
     /// </summary>
     public void NotifyNameConflict(FacilityModel definition)
     {
-      ProcessListeners(listener => listener.UpdateForParentObjectLibraryDefinitionChange(definition, PropertyGrid.ChangeKind.Renamed), ListenerScope.gMg, true, null, null, ListenerFilter.gMh);
+      ProcessListeners(listener => listener.UpdateForParentObjectLibraryDefinitionChange(definition, PropertyGrid.ChangeKind.Renamed), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
     }
 
     /// <summary>

@@ -442,13 +442,13 @@ namespace App.Facility
 		private enum ListenerScope
 		{
 			// Every listener, whether this model owns the item or takes it from its base.
-			gMg,
+			IncludingInherited,
 			// Only the items this model owns.
-			gMH,
+			OwnedOnly,
 			// The same default scope under the names the other pieces call it.
-			All = gMg,
-			Derived = gMg,
-			Generic = gMg
+			All = IncludingInherited,
+			Derived = IncludingInherited,
+			Generic = IncludingInherited
 		}
 
 		public enum ReadContext
