@@ -859,7 +859,7 @@ namespace App.Facility
                 }
             }
 
-            this.ProcessListeners(new Action<global::PropertyGrid.IParentObjectListener>(changer.Notify), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
+            this.ProcessListeners(new Action<global::PropertyGrid.IParentObjectListener>(changer.Notify), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
             this.RequestUpdate();
             this.ForEachObject(new Action<FacilityModel>(changer.Replace));
         }
@@ -1013,7 +1013,7 @@ namespace App.Facility
             this.GetProcesses()[changer.Index7] = changer.Target;
             this.UnregisterName(changer.Element.InstanceName, changer.Element);
             this.RegisterName(changer.Target.InstanceName, changer.Target);
-            this.ProcessListeners(new Action<global::PropertyGrid.IParentObjectListener>(changer.Notify), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
+            this.ProcessListeners(new Action<global::PropertyGrid.IParentObjectListener>(changer.Notify), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
             this.RequestUpdate();
             this.ForEachObject(new Action<FacilityModel>(changer.Replace));
         }

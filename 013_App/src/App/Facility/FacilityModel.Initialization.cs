@@ -507,7 +507,7 @@ namespace App.Facility
             {
                 this.UnregisterName(propertyHolder.Name, propertyHolder);
             }
-            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
+            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
             if (propertyDefinition.C())
             {
                 this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
@@ -592,7 +592,7 @@ namespace App.Facility
                 this.UnregisterName(originalPropertyHolder.Name, originalPropertyHolder);
                 this.RegisterName(propertyHolder.Name, propertyHolder);
             }
-            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
+            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
             this.RefreshOwner(propertyHolder);
             this.RequestUpdate();
             if (propertyDefinition.C())
@@ -688,7 +688,7 @@ namespace App.Facility
             notifier.property = instance;
             notifier.definitions = hostPropertyDefinition;
             base.NotifyObjectInstanceObjectTypeChanged(instance, hostPropertyDefinition);
-            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
+            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
             this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             this.RequestUpdate();
             if (ReferenceEquals(hostPropertyDefinition.dvG, this))
@@ -763,7 +763,7 @@ namespace App.Facility
             StateRemoveOnlyNotifier notifier = new StateRemoveOnlyNotifier();
             notifier.state = state;
             this.UnregisterName(state.Name, state);
-            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
+            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
             this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             base.NotifyStateRemoved(hostEntity, state);
             this.Runtime.GetValidationErrors().a(state);
@@ -796,7 +796,7 @@ namespace App.Facility
             notifier.newState = state;
             this.UnregisterName(originalState.Name, originalState);
             this.RegisterName(state.Name, state);
-            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
+            this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
             this.RequestUpdate();
             this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             base.NotifyStateReplaced(hostEntity, replaceIndex, originalState, state);

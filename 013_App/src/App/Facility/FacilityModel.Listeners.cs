@@ -204,7 +204,7 @@ namespace App.Facility
       {
         using (Runtime?.GetValidationErrors()?.b())
         {
-          ProcessListeners(DelegateCache.refreshAction ?? (DelegateCache.refreshAction = new Action<IParentObjectListener>(DelegateCache.Instance.RefreshIndirect)), ListenerScope.OwnedOnly, false, null, ContainsActiveItem, ListenerFilter.gMh);
+          ProcessListeners(DelegateCache.refreshAction ?? (DelegateCache.refreshAction = new Action<IParentObjectListener>(DelegateCache.Instance.RefreshIndirect)), ListenerScope.OwnedOnly, false, null, ContainsActiveItem, ListenerFilter.IncludeOwn);
         }
       }
       return;
@@ -226,7 +226,7 @@ namespace App.Facility
       return ExecutionGate.A();
     }
 
-    private void ProcessListeners(Action<IParentObjectListener> action, ListenerScope scope = ListenerScope.IncludingInherited, bool recurse = true, Func<FacilityModel, IDisposable> childScope = null, Func<PropertyDefinitionSet, bool> repeatCondition = null, ListenerFilter filter = ListenerFilter.gMh)
+    private void ProcessListeners(Action<IParentObjectListener> action, ListenerScope scope = ListenerScope.IncludingInherited, bool recurse = true, Func<FacilityModel, IDisposable> childScope = null, Func<PropertyDefinitionSet, bool> repeatCondition = null, ListenerFilter filter = ListenerFilter.IncludeOwn)
     {
       if (ExecutionGate.A())
       {
@@ -278,13 +278,13 @@ namespace App.Facility
       }
     }
 
-    private void CollectListeners(Action<IParentObjectListener> action, ListenerScope scope = ListenerScope.IncludingInherited, Func<PropertyDefinitionSet, bool> repeatCondition = null, ListenerFilter filter = ListenerFilter.gMh)
+    private void CollectListeners(Action<IParentObjectListener> action, ListenerScope scope = ListenerScope.IncludingInherited, Func<PropertyDefinitionSet, bool> repeatCondition = null, ListenerFilter filter = ListenerFilter.IncludeOwn)
     {
       EventDispatcher dispatcher = new EventDispatcher();
       dispatcher.Handler = action;
       dispatcher.Mode = scope;
       dispatcher.Owner = this;
-      if (filter != ListenerFilter.gMI)
+      if (filter != ListenerFilter.ExcludeOwn)
       {
         ForEachObject(dispatcher.Handler);
       }
@@ -543,7 +543,7 @@ namespace App.Facility
     {
       MemberElementNotifier notifier = new MemberElementNotifier();
       notifier.Element = element;
-      ProcessListeners(new Action<IParentObjectListener>(notifier.Notify), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
+      ProcessListeners(new Action<IParentObjectListener>(notifier.Notify), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
     }
 
     public override Type ElementType => null;
@@ -945,7 +945,7 @@ namespace App.Facility
 
     private void NotifyMemberElementChanged(Element element)
     {
-      ProcessListeners(listener => listener.UpdateForParentObjectMemberElementChange(element, PropertyGrid.ChangeKind.Changed), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
+      ProcessListeners(listener => listener.UpdateForParentObjectMemberElementChange(element, PropertyGrid.ChangeKind.Changed), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
     }
 
     /// <summary>
@@ -954,7 +954,7 @@ namespace App.Facility
     /// </summary>
     public void NotifyNameConflict(FacilityModel definition)
     {
-      ProcessListeners(listener => listener.UpdateForParentObjectLibraryDefinitionChange(definition, PropertyGrid.ChangeKind.Renamed), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
+      ProcessListeners(listener => listener.UpdateForParentObjectLibraryDefinitionChange(definition, PropertyGrid.ChangeKind.Renamed), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
     }
 
     /// <summary>

@@ -555,14 +555,14 @@ namespace App.Facility
 		private enum ListenerFilter
 		{
 			// The model's own listeners are told as well.
-			gMh,
+			IncludeOwn,
 			// The model's own listeners are left out.
-			gMI,
+			ExcludeOwn,
 			// The same default filter under the names the other pieces call it.
-			None = gMh,
-			All = gMh,
-			Any = gMh,
-			Default = gMh
+			None = IncludeOwn,
+			All = IncludeOwn,
+			Any = IncludeOwn,
+			Default = IncludeOwn
 		}
 
 		public enum FacilityRelation

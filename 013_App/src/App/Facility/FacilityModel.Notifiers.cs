@@ -743,7 +743,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.gMh);
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.IncludeOwn);
             }
 
             internal void UpdateListener(IParentObjectListener listener)
@@ -767,7 +767,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.gMh);
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.IncludeOwn);
             }
 
             internal void UpdateListener(IParentObjectListener listener)
@@ -795,7 +795,7 @@ namespace App.Facility
             /// </summary>
             internal void Apply(FacilityModel model)
             {
-                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.gMh);
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.IncludeOwn);
                 model.RequestUpdate();
             }
 
@@ -818,7 +818,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.gMh);
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.IncludeOwn);
             }
 
             internal void UpdateListener(IParentObjectListener listener)
@@ -843,7 +843,7 @@ namespace App.Facility
             /// </summary>
             internal void Apply(FacilityModel model)
             {
-                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.gMh);
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.IncludeOwn);
                 model.RequestUpdate();
             }
 
@@ -870,7 +870,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.gMh);
+                model.ProcessListeners(listenerAction ??= UpdateListener, FacilityModel.ListenerScope.IncludingInherited, true, null, null, FacilityModel.ListenerFilter.IncludeOwn);
             }
 
             internal void UpdateListener(IParentObjectListener listener)

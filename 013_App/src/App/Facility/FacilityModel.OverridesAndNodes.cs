@@ -839,7 +839,7 @@ namespace App.Facility
         {
             var notifier = new ParentTransferNotifier();
             notifier.Element = node;
-            ProcessListeners(new Action<IParentObjectListener>(notifier.Notify), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.gMh);
+            ProcessListeners(new Action<IParentObjectListener>(notifier.Notify), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
         }
 
         /// <summary>
