@@ -349,7 +349,7 @@ namespace App.Containers
         [Dorvetec.Containers.ElementFunction("PreviousNode", ElementReferenceReturnType = typeof(NodeObject))]
         public static global::Engine.ExpressionValue TotalDistanceTraveled(global::App.Elements.ElementRunSpace expressible, global::AutoCompleteProviders.IRunSpaceContext context)
         {
-            return ((TravelingEntity)expressible).bJ();
+            return ((TravelingEntity)expressible).PreviousNode();
         }
 
         [Dorvetec.Containers.ElementFunction("DestinationNode", ElementReferenceReturnType = typeof(NodeObject))]

@@ -349,7 +349,7 @@ namespace App.Containers
         }
 
         /// <summary>The node the traveler was at before its current node (PreviousNode); null while it has been at one node at most.</summary>
-        public TransferNode bJ() => previousNode;
+        public TransferNode PreviousNode() => previousNode;
 
         /// <summary>The tracer that follows this traveler along its planned path.</summary>
         public LinkDirectionTracer TraversalHandler { get; set; }
