@@ -899,7 +899,7 @@ namespace App.Containers
         [Dorvetec.Containers.ElementFunction("LastStationBalkedEntering", ElementReferenceReturnType = typeof(global::App.Facility.StationDefinition))]
         public static global::Engine.ExpressionValue MinimumNumberInSystem(global::App.Elements.ElementRunSpace expressible, global::AutoCompleteProviders.IRunSpaceContext context)
         {
-            return ((TravelingEntity)expressible).bh();
+            return ((TravelingEntity)expressible).LastStationBalked();
         }
 
         [Dorvetec.Containers.ElementFunction("LastStationReneged", ElementReferenceReturnType = typeof(global::App.Facility.StationDefinition))]

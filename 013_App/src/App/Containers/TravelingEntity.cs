@@ -421,7 +421,7 @@ namespace App.Containers
             lastStationBalked = station;
         }
 
-        public Station2 bh() => lastStationBalked;
+        public Station2 LastStationBalked() => lastStationBalked;
 
         /// <summary>The traveler left a station's queue before its turn: it is the last station it reneged from.</summary>
         public void OnReneged(Station2 station)
