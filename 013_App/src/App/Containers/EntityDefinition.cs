@@ -905,7 +905,7 @@ namespace App.Containers
         [Dorvetec.Containers.ElementFunction("LastStationReneged", ElementReferenceReturnType = typeof(global::App.Facility.StationDefinition))]
         public static global::Engine.ExpressionValue AverageNumberInSystem(global::App.Elements.ElementRunSpace expressible, global::AutoCompleteProviders.IRunSpaceContext context)
         {
-            return ((TravelingEntity)expressible).bI();
+            return ((TravelingEntity)expressible).LastStationReneged();
         }
 
         #endregion

@@ -429,7 +429,7 @@ namespace App.Containers
             lastStationReneged = station;
         }
 
-        public Station2 bI() => lastStationReneged;
+        public Station2 LastStationReneged() => lastStationReneged;
 
         /// <summary>The container the traveler is in; null when it is in none.</summary>
         public global::App.Storage.ContainerRunSpace bg() => currentContainer;
