@@ -681,7 +681,7 @@ namespace Steps
             }
 
             entity.bH()?.a(entity);
-            entity.bg()?.A(entity);
+            entity.CurrentContainer()?.A(entity);
 
             // Set the entity's new location
             entity.SetNewLocation(transferToLocation, Dorvetec.EntityLocationType.FreeSpace, travelEndpoint);

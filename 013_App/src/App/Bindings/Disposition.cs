@@ -47,7 +47,7 @@ namespace App.Bindings
         protected abstract void OnStarvingVolumeFlow(double? oldFlow, double newFlow);
         protected abstract void OnStarvingWeightFlow(double? oldFlow, double newFlow);
         /// <summary>
-        /// Tries bj, then bl, then bg, and uses the first non-null element. It falls back to a
+        /// Tries bj, then bl, then CurrentContainer, and uses the first non-null element. It falls back to a
         /// resource string when the entity is null or all three are null, so trace formatting never
         /// receives null here.
         /// </summary>
@@ -59,7 +59,7 @@ namespace App.Bindings
                 element = entity?.bl();
                 if (element == null)
                 {
-                    element = entity?.bg();
+                    element = entity?.CurrentContainer();
                 }
             }
             return element?.HierarchicalName ?? ResourceStrings.ash();

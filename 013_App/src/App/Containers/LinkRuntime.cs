@@ -1080,7 +1080,7 @@ internal class LinkRuntime : BreakpointRunSpace
                     PendingEntity().A(0, 0, ((ElementRunSpace)this).GetRunSpaceContext().GetRootRunSpace());
                 }
 
-                PendingEntity().bg()?.A(PendingEntity());
+                PendingEntity().CurrentContainer()?.A(PendingEntity());
             }
 
             PendingEntity().GetHierarchicalDisplayName().A(PendingEntity());

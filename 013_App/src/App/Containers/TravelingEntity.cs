@@ -432,9 +432,9 @@ namespace App.Containers
         public Station2 LastStationReneged() => lastStationReneged;
 
         /// <summary>The container the traveler is in; null when it is in none.</summary>
-        public global::App.Storage.ContainerRunSpace bg() => currentContainer;
+        public global::App.Storage.ContainerRunSpace CurrentContainer() => currentContainer;
 
-        public void A(global::App.Storage.ContainerRunSpace container)
+        public void SetCurrentContainer(global::App.Storage.ContainerRunSpace container)
         {
             currentContainer = container;
         }
@@ -1263,8 +1263,8 @@ namespace App.Containers
             return points.ToArray();
         }
 
-        /// <summary>The container the traveler is in (bg), the location object it leaves when it enters a station; null when it is in none.</summary>
-        public global::App.Storage.ContainerRunSpace CurrentLocationObject() => bg();
+        /// <summary>The container the traveler is in (CurrentContainer), the location object it leaves when it enters a station; null when it is in none.</summary>
+        public global::App.Storage.ContainerRunSpace CurrentLocationObject() => CurrentContainer();
 
         #endregion
 

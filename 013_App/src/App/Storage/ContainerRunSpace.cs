@@ -188,7 +188,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 	{
 		// An entity already in this container is only repositioned; it must not leave and
 		// re-enter, or exit and entry events and flow counts would repeat.
-		if (entity.bg() == this)
+		if (entity.CurrentContainer() == this)
 		{
 			this.ReenterEntity(entity, debugContext);
 		}
@@ -238,9 +238,9 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		//
 		// Let the old parent know that this entity is going away.
 		//
-		if (entity.bg() != null)
+		if (entity.CurrentContainer() != null)
 		{
-			entity.bg().Leave(entity);
+			entity.CurrentContainer().Leave(entity);
 		}
 
 		if (entity.bH() != null)
@@ -267,7 +267,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			this.UpdateLevelStatus();
 		}
 
-		entity.A(this);
+		entity.SetCurrentContainer(this);
 
 		this.ContentQueue().InsertItem(base.GetRunSpaceContext().EntitySet.A(entity), this.GetTimeSource().d());
 
@@ -286,9 +286,9 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 	/// <param name="entity">Entity that is done with this element.</param>
 	public void Leave(TravelingEntity entity)
 	{
-		if (entity.bg() == this)
+		if (entity.CurrentContainer() == this)
 		{
-			entity.A((ContainerRunSpace)null);
+			entity.SetCurrentContainer((ContainerRunSpace)null);
 		}
 
 		// The queue item is removed before the status update so that an empty event can fire when
@@ -415,7 +415,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 	public bool CanAccept(TravelingEntity entity)
 	{
 		// If the entity is already inside this element, allow it.
-		if (entity.bg() == this)
+		if (entity.CurrentContainer() == this)
 		{
 			return true;
 		}

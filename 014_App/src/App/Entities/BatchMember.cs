@@ -168,7 +168,7 @@ namespace ValueProviders
             Entity?.aS().A((global::App.Facility.ObjectRunSpace)Entity);
             Entity?.Bj();
             Entity?.bH()?.a(Entity);
-            Entity?.bg()?.A(Entity);
+            Entity?.CurrentContainer()?.A(Entity);
             // The waiting token resumes and the member's release is scheduled even if the join
             // below fails, because the member has already left the queue.
             RunSpaceToken().dSI.DOV.A(RunSpaceToken());
