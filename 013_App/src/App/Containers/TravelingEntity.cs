@@ -451,9 +451,9 @@ namespace App.Containers
         }
 
         /// <summary>True from the start of loading onto a transporter until the traveler is in its ride station.</summary>
-        public bool bb() => loadingOntoTransporter;
+        public bool IsLoadingOntoTransporter() => loadingOntoTransporter;
 
-        public void i(bool value)
+        public void SetLoadingOntoTransporter(bool value)
         {
             loadingOntoTransporter = value;
         }

@@ -61,7 +61,7 @@ namespace App.Transporters
         public void StartLoading (TokenRunSpace token, TransferToken transfer)
         {
             transfer.GetAssociatedRunSpace().A(EntityLocationTransitionState.WaitingToTransferToStation);
-            transfer.GetAssociatedRunSpace().i(true);
+            transfer.GetAssociatedRunSpace().SetLoadingOntoTransporter(true);
             transfer.GetAssociatedRunSpace().A(this);
             numberRidersLoading++;
             ((ElementRunSpace)this.ParentObjectRunSpace2).GetRunSpaceContext().LogResourceAllocation(this, transfer.GetAssociatedRunSpace(), token.GetValidTimeStep()?.C() ?? 0);
@@ -111,9 +111,9 @@ namespace App.Transporters
             if (ReferenceEquals(station, IsReportable()))
             {
                 entity.A((TransporterRunSpace)null);
-                if (entity.bb())
+                if (entity.IsLoadingOntoTransporter())
                 {
-                    entity.i(false);
+                    entity.SetLoadingOntoTransporter(false);
                     // Balances the increment made in StartLoading; only riders still flagged as
                     // loading are decremented.
                     numberRidersLoading--;
@@ -241,9 +241,9 @@ namespace App.Transporters
             if (ReferenceEquals(station, this.IsReportable()))
             {
                 entity.A((TransporterRunSpace)null);
-                if (entity.bb())
+                if (entity.IsLoadingOntoTransporter())
                 {
-                    entity.i(false);
+                    entity.SetLoadingOntoTransporter(false);
                     numberRidersLoading--;
                     ((ElementRunSpace)this.ParentObjectRunSpace2).GetRunSpaceContext().LogResourceRelease(this, entity);
                 }
