@@ -190,7 +190,7 @@ namespace StepDefinitions
                     while (riders.MoveNext())
                     {
                         rider = riders.Current.E();
-                        if (!rider.bC())
+                        if (!rider.IsUnloadingFromTransporter())
                         {
                             if (rider.DestinationNode == node || rider.DestinationNode == null)
                             {

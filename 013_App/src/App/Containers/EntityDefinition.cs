@@ -1044,7 +1044,7 @@ namespace App.Containers
         [Dorvetec.Containers.DeprecatedElementFunction("IsUnloadingFromTransporter")]
         public static double IsUnloadingFromTransporter(global::App.Elements.ElementRunSpace expressible, global::AutoCompleteProviders.IRunSpaceContext context)
         {
-            return ((TravelingEntity)expressible).bC() ? 1 : 0;
+            return ((TravelingEntity)expressible).IsUnloadingFromTransporter() ? 1 : 0;
         }
 
         [Dorvetec.Containers.DeprecatedElementFunction("IsWaitingRide")]

@@ -459,12 +459,12 @@ namespace App.Containers
         }
 
         /// <summary>True from the start of unloading from a transporter until the traveler has left its ride station.</summary>
-        public bool bC() => unloadingFromTransporter;
+        public bool IsUnloadingFromTransporter() => unloadingFromTransporter;
 
-        /// <summary>True while the rider is already unloading (bC), so a drop-off choice passes it over, as the drop-off step and the riders-to-drop-off count do.</summary>
-        public bool IsSkipped() => bC();
+        /// <summary>True while the rider is already unloading (IsUnloadingFromTransporter), so a drop-off choice passes it over, as the drop-off step and the riders-to-drop-off count do.</summary>
+        public bool IsSkipped() => IsUnloadingFromTransporter();
 
-        public void J(bool value)
+        public void SetUnloadingFromTransporter(bool value)
         {
             unloadingFromTransporter = value;
         }

@@ -240,7 +240,7 @@ namespace App.Transporters
                     TravelingEntity entity = enumerator.Current.E();
                     // Riders that are already unloading are skipped; the rest count when their
                     // destination is the current node or when they have no destination.
-                    if (!entity.bC())
+                    if (!entity.IsUnloadingFromTransporter())
                         if (ReferenceEquals(entity.DestinationNode, transporter.OutgoingNode) || (entity.DestinationNode == null))
                             count++;
                 }

@@ -130,7 +130,7 @@ namespace App.Transporters
         {
             transfer.GetAssociatedRunSpace().DestinationNode = transfer.GetDestination();
             transfer.GetAssociatedRunSpace().A(EntityLocationTransitionState.WaitingToTransferToNode);
-            transfer.GetAssociatedRunSpace().J(true);
+            transfer.GetAssociatedRunSpace().SetUnloadingFromTransporter(true);
             numberRidersUnloading++;
             ((ElementRunSpace)this.ParentObjectRunSpace2).GetRunSpaceContext().LogTokenStart(this, transfer.GetAssociatedRunSpace());
             this.FireRiderUnloading(transfer.GetAssociatedRunSpace());
@@ -188,9 +188,9 @@ namespace App.Transporters
         }
         internal override void NotifyEntityExitedStation (TravelingEntity entity, Station2 station)
         {
-            if (ReferenceEquals(station, this.IsReportable()) && entity.bC())
+            if (ReferenceEquals(station, this.IsReportable()) && entity.IsUnloadingFromTransporter())
             {
-                entity.J(false);
+                entity.SetUnloadingFromTransporter(false);
                 numberRidersUnloading--;
                 ((ElementRunSpace)this.ParentObjectRunSpace2).GetRunSpaceContext().LogTokenStop(this, entity);
             }
@@ -247,9 +247,9 @@ namespace App.Transporters
                     numberRidersLoading--;
                     ((ElementRunSpace)this.ParentObjectRunSpace2).GetRunSpaceContext().LogResourceRelease(this, entity);
                 }
-                if (entity.bC())
+                if (entity.IsUnloadingFromTransporter())
                 {
-                    entity.J(false);
+                    entity.SetUnloadingFromTransporter(false);
                     numberRidersUnloading--;
                 }
             }
