@@ -450,15 +450,15 @@ internal class TransferNode : BreakpointRunSpace
 
     /// <summary>
     /// Counts entities routed into the input logic. The "to enter" count only includes entities
-    /// whose bA() flag is set, and exits must mirror this exactly.
+    /// whose IsRoutingInToEnter() flag is set, and exits must mirror this exactly.
     /// </summary>
     internal void OnInputEntered(TravelingEntity entity)
     {
         var count = ReleaseChildrenOnRun();
         SetRoutingInCount(count + 1);
-        entity.H(NeedsDefaultCostCenter() && entity.A(IsTracked()!.GetParentElement()));
+        entity.SetRoutingInToEnter(NeedsDefaultCostCenter() && entity.A(IsTracked()!.GetParentElement()));
 
-        if (entity.bA()) { count = ResetStateFlags(); SetRoutingInToEnterCount(count + 1); }
+        if (entity.IsRoutingInToEnter()) { count = ResetStateFlags(); SetRoutingInToEnterCount(count + 1); }
 
         IsTracked()?.RefreshState();
 
@@ -471,7 +471,7 @@ internal class TransferNode : BreakpointRunSpace
         SetRoutingInCount(count - 1);
 
         // Clears the flag set on input entry, so a later entry recomputes it.
-        if (entity.bA()) { count = ResetStateFlags(); SetRoutingInToEnterCount(count - 1); entity.H(false); }
+        if (entity.IsRoutingInToEnter()) { count = ResetStateFlags(); SetRoutingInToEnterCount(count - 1); entity.SetRoutingInToEnter(false); }
 
         IsTracked()?.RefreshState();
 

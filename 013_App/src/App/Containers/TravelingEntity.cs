@@ -473,9 +473,9 @@ namespace App.Containers
         /// True while the traveler, routed into a node's input logic, counts among those routed in to
         /// enter; the node sets it on the traveler's input entry and clears it on its exit.
         /// </summary>
-        public bool bA() => routingInToEnter;
+        public bool IsRoutingInToEnter() => routingInToEnter;
 
-        public void H(bool value)
+        public void SetRoutingInToEnter(bool value)
         {
             routingInToEnter = value;
         }
