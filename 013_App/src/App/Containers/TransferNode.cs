@@ -49,7 +49,7 @@ internal class TransferNode : BreakpointRunSpace
     private EventHandler<NodeOccupancyChangedEventArgs> _occupancyChanged;
     private int _occupantCount;
     /// <summary>
-    /// Occupants whose Bz() flag was set on entry. ComputeForwardDistance subtracts them from the
+    /// Occupants whose IsAdmittedRegardlessOfCapacity() flag was set on entry. ComputeForwardDistance subtracts them from the
     /// occupant count before comparing against capacity.
     /// </summary>
     private int _uncountedOccupantCount;
@@ -171,9 +171,9 @@ internal class TransferNode : BreakpointRunSpace
         // Sets the entity's flag from the forward-distance expression, evaluated through a route
         // proxy. A value above zero sets it, and TryAccept then admits the entity whatever the
         // capacity.
-        using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRouteManager()!.A(entity, this, ParentObjectRunSpace2, null)) { entity.g((double) _definition.GetForwardDistanceSource()!.F(proxy, ParentObjectRunSpace2)! > 0d); }
+        using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRouteManager()!.A(entity, this, ParentObjectRunSpace2, null)) { entity.SetAdmittedRegardlessOfCapacity((double) _definition.GetForwardDistanceSource()!.F(proxy, ParentObjectRunSpace2)! > 0d); }
         // A flagged entity skips the capacity and ranking check in ComputeForwardDistance.
-        if (entity.Bz() || ComputeForwardDistance(entity))
+        if (entity.IsAdmittedRegardlessOfCapacity() || ComputeForwardDistance(entity))
         {
             // A queued traveler is taken off the waiting queue before the entity is handed to the
             // node, so it can't be admitted twice.
@@ -343,7 +343,7 @@ internal class TransferNode : BreakpointRunSpace
         _occupantCount += 1;
         // Must match the wasUncounted argument later passed to RecordExit, or the uncounted count
         // drifts.
-        if (entity.Bz()) { _uncountedOccupantCount += 1; }
+        if (entity.IsAdmittedRegardlessOfCapacity()) { _uncountedOccupantCount += 1; }
         _occupancyChanged?.Invoke(this, new NodeOccupancyChangedEventArgs(entity, Dorvetec.Nodes.NodeOccupancyChangeType.EnteredNode));
     }
 

@@ -484,13 +484,13 @@ namespace App.Containers
         /// Marks that a node admits the traveler whatever its capacity (the node's forward-distance
         /// expression was above zero for it); the node keeps such a traveler among its uncounted occupants.
         /// </summary>
-        public void g(bool value)
+        public void SetAdmittedRegardlessOfCapacity(bool value)
         {
             admittedRegardlessOfCapacity = value;
         }
 
-        /// <summary>True when the node the traveler enters admits it whatever its capacity (see g).</summary>
-        public bool Bz() => admittedRegardlessOfCapacity;
+        /// <summary>True when the node the traveler enters admits it whatever its capacity (see SetAdmittedRegardlessOfCapacity).</summary>
+        public bool IsAdmittedRegardlessOfCapacity() => admittedRegardlessOfCapacity;
 
         /// <summary>True when the traveler is the output a flow regulator made.</summary>
         public bool IsRegulatorOutput()
@@ -1145,7 +1145,7 @@ namespace App.Containers
         {
             if (nodeQueue.Remove(node))
             {
-                node.RecordExit(this, Bz());
+                node.RecordExit(this, IsAdmittedRegardlessOfCapacity());
                 node.FireOnExited(this);
             }
         }
