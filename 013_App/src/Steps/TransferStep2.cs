@@ -1464,11 +1464,11 @@ namespace Steps
             {
                 // A turnaround not marked IgnoreRule is judged by the entity's own check. Every
                 // other case is judged by whether the link can take the entity in.
-                if (movable.By() && movable.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.IgnoreRule ? !movable.GetNominalSize() : !someLink.CanTransferIn(movable))
+                if (movable.IsTurnedAround() && movable.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.IgnoreRule ? !movable.GetNominalSize() : !someLink.CanTransferIn(movable))
                 {
                     if (exc.TraceFlag)
                     {
-                        if (movable.By())
+                        if (movable.IsTurnedAround())
                         {
                             string partialTraceMessage = string.Format(ResourceStrings.avE(), movable.HierarchicalName,
                                 movable.CurrentLocationDescriptionString);

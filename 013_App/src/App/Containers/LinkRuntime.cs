@@ -603,12 +603,12 @@ internal class LinkRuntime : BreakpointRunSpace
             QueueItem<LinkTraversal> tooklink = null;
             if (ConnectionType() == Dorvetec.DorvetecEnums.LinkType.Bidirectional)
             {
-                // On bidirectional links, the first queued traveller for which By() holds gets
+                // On bidirectional links, the first queued traveller for which IsTurnedAround() holds gets
                 // priority. If that traveller cannot be admitted, the scan stops and falls through
                 // to the general pass.
                 foreach (QueueItem<LinkTraversal> ce in this.GetNameWithDisplay().GetItemList().Enumerate())
                 {
-                    if (ce.E().GetRunSpace().By())
+                    if (ce.E().GetRunSpace().IsTurnedAround())
                     {
                         if (this.CanAdmit(ce.E()) == false)
                             break;
@@ -749,7 +749,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
                         if (t.bG() != EntityLocationTransitionState.WaitingToTransferToLink)
                         {
-                            if (isTrafficOwner == false || this.GetNameWithDisplay().GetItemList().First().E().GetRunSpace().By())
+                            if (isTrafficOwner == false || this.GetNameWithDisplay().GetItemList().First().E().GetRunSpace().IsTurnedAround())
                             {
                                 // A newcomer may jump the queue only if the ranking favours it
                                 // over the head item. Under FirstInFirstOut it never may, under
@@ -834,17 +834,17 @@ internal class LinkRuntime : BreakpointRunSpace
     #region Implement Moveable interface
 
     /// <summary>
-    /// Starts a traveller's move onto this link. For By() travellers not turning within the link,
+    /// Starts a traveller's move onto this link. For IsTurnedAround() travellers not turning within the link,
     /// readiness comes from GetNominalSize instead of CanTransferIn.
     /// </summary>
     public void BeginTransfer(TravelingEntity traveler,
                 TokenRunSpace token)
     {
-        bool requiresDelayAtNodeA = traveler.By() && traveler.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.Reverse
+        bool requiresDelayAtNodeA = traveler.IsTurnedAround() && traveler.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.Reverse
                     ? !traveler.GetNominalSize()
                     : !this.CanTransferIn(traveler);
 
-        if (traveler.By())
+        if (traveler.IsTurnedAround())
         {
             if (token.TraceFlag)
             {
@@ -907,9 +907,9 @@ internal class LinkRuntime : BreakpointRunSpace
 
             this.GetNameWithDisplay().InsertItem(((ElementRunSpace)token).GetRunSpaceContext().TaskSet.A(csTraveler), token.GetTimeSource().d());
 
-            // A By() traveller may have been queued behind others, so an admission pass runs right
+            // An IsTurnedAround() traveller may have been queued behind others, so an admission pass runs right
             // away.
-            if (traveler.By())
+            if (traveler.IsTurnedAround())
                 TryAdmitNextEntity();
 
             if (traveler.bG() == EntityLocationTransitionState.WaitingToTransferToLink)
@@ -1586,8 +1586,8 @@ internal class LinkRuntime : BreakpointRunSpace
 
         this.UpdateFlowTotals(t);
 
-        // Admission is retried only for travellers where By() is false.
-        if (t.By() == false)
+        // Admission is retried only for travellers where IsTurnedAround() is false.
+        if (t.IsTurnedAround() == false)
             this.TryAdmitNextEntity();
     }
 

@@ -770,7 +770,7 @@ namespace App.Containers
         public void f(bool value) => SetTurnedAround(value);
 
         /// <summary>True while the traveler is turned around to go back the way it came.</summary>
-        public bool By() => turnedAround;
+        public bool IsTurnedAround() => turnedAround;
 
         /// <summary>
         /// The traveler's network turnaround method, as the population of its kind read it from its
@@ -1115,8 +1115,8 @@ namespace App.Containers
             autoClearDestination = value;
         }
 
-        /// <summary>True while the traveler is turned around to go back along its link (By): it travels in reverse.</summary>
-        public bool BZ() => By();
+        /// <summary>True while the traveler is turned around to go back along its link (IsTurnedAround): it travels in reverse.</summary>
+        public bool BZ() => IsTurnedAround();
 
         /// <summary>The station the traveler is in (CurrentStation); null while it is in none, as when it is still on its way to a node.</summary>
         public Station2 BB() => CurrentStation();
