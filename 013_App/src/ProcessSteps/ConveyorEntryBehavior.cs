@@ -122,7 +122,7 @@ namespace ProcessSteps
 			// Engaging sets the speed to the link's value and refreshes bindings; it runs only
 			// when no hold was needed.
 			entity.SetParentCostCenterStale(true);
-			if (entity.BX())
+			if (entity.IsAtEndOfLink())
 			{
 				if (!entity.Ch())
 					entity.B(link);

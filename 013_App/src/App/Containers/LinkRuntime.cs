@@ -962,7 +962,7 @@ internal class LinkRuntime : BreakpointRunSpace
         bool traffic_wasTransferring = false;
         // The old link's state is captured before removal, because these flags decide the
         // follow-up calls at the end of this method.
-        if (oLink != null && t.BX())
+        if (oLink != null && t.IsAtEndOfLink())
         {
             outboundMovementTrafficExists = t.BW();
             traffic_wasTransferring = t.bM() != null;
@@ -977,7 +977,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
         this.MovementItems().Enqueue(t.GetIsInitialized(), this.GetTimeSource().d());
 
-        t.E(false);
+        t.SetAtEndOfLink(false);
         t.SetParentCostCenterStale(false);
 
         this.UpdateFlowTotals(t); // Check link level entity counters
@@ -1320,7 +1320,7 @@ internal class LinkRuntime : BreakpointRunSpace
         if (link_Data.GetEntity().Ch() && link_Data.GetEntity().bj() == this && link_Data.GetEntity().Cc() > this.GetTimeSource().d())
             link_Data.GetEntity().GetRunSpaceOwner().A(0);
 
-        if (link_Data.GetEntity().Ch() && link_Data.GetEntity().bj() == this && link_Data.GetEntity().BX())
+        if (link_Data.GetEntity().Ch() && link_Data.GetEntity().bj() == this && link_Data.GetEntity().IsAtEndOfLink())
             this.RemoveOutboundMovement(link_Data.GetEntity());
 
         TravelingEntity csLeadTraveler = null;
@@ -1381,7 +1381,7 @@ internal class LinkRuntime : BreakpointRunSpace
         else
             t.OutgoingNode = StartNode();
 
-        t.E(true);
+        t.SetAtEndOfLink(true);
 
         double travelDistance = ((Agent2)t).IsReportable().j();
 
@@ -1459,7 +1459,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
     private void CompleteEndOfLink(TravelingEntity t, double travelDistance)
     {
-        if (t.bj() == this && t.BX())
+        if (t.bj() == this && t.IsAtEndOfLink())
         {
             if (t.BW())
             {
@@ -1488,7 +1488,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
         // A traveller held at the end goes on into the node there, as a transfer from the end of a
         // link takes it.
-        if (t.bj() == this && t.BX() && !t.BW())
+        if (t.bj() == this && t.IsAtEndOfLink() && !t.BW())
         {
             t.C(this);
             t.OutgoingNode.AcceptEntity(t, t.LinkToken);
@@ -1506,7 +1506,7 @@ internal class LinkRuntime : BreakpointRunSpace
             if (movement?.GetEntity() == null)
                 ErrorReporter.Report(this, string.Format(ResourceStrings.kz(), ((ElementRunSpace)this).GetHierarchicalDisplayName())); // Traveler null object check
 
-            if (movement.GetEntity().BX() && movement.GetEdgeType() == TravelerEdgeType.LeadingEdge)
+            if (movement.GetEntity().IsAtEndOfLink() && movement.GetEdgeType() == TravelerEdgeType.LeadingEdge)
             {
                 item = item.g();
 

@@ -1071,7 +1071,7 @@ namespace App.Containers
 				if (item.E().GetEdgeType() == TravelerEdgeType.LeadingEdge)
 				{
 					TravelingEntity traveler = item.E().GetEntity();
-					if (traveler.BX())
+					if (traveler.IsAtEndOfLink())
 					{
 						((Agent2)traveler).IsReportable().A(((ObjectRunSpace)runtime).GetMaximumSize());
 						traveler.linkIndex = exitSegment;

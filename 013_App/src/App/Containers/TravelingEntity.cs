@@ -921,13 +921,13 @@ namespace App.Containers
         private LinkRuntime heldOnLink;
 
         /// <summary>Marks whether the traveler's leading edge has reached the end of its link (its movement item then waits there, unscheduled).</summary>
-        public void E(bool value)
+        public void SetAtEndOfLink(bool value)
         {
             atEndOfLink = value;
         }
 
         /// <summary>True while the traveler's leading edge is at the end of its link.</summary>
-        public bool BX() => atEndOfLink;
+        public bool IsAtEndOfLink() => atEndOfLink;
 
         /// <summary>The traveler's wait flag, which the transporter load step passes to its primary exit.</summary>
         public bool GetWaitFlag() => waitFlag;
@@ -978,7 +978,7 @@ namespace App.Containers
         /// <summary>The link's rate stayed as it was: a traveler stopped on the way (not at the link's end) may go on.</summary>
         public void CH()
         {
-            if (Ch() && !BX())
+            if (Ch() && !IsAtEndOfLink())
             {
                 b(bj());
             }
