@@ -124,7 +124,7 @@ namespace ProcessSteps
 			entity.SetParentCostCenterStale(true);
 			if (entity.IsAtEndOfLink())
 			{
-				if (!entity.Ch())
+				if (!entity.HasCollided())
 					entity.B(link);
 				else
 					entity.b((LinkRuntime)null);

@@ -1317,10 +1317,10 @@ internal class LinkRuntime : BreakpointRunSpace
             return;
         }
 
-        if (link_Data.GetEntity().Ch() && link_Data.GetEntity().bj() == this && link_Data.GetEntity().Cc() > this.GetTimeSource().d())
+        if (link_Data.GetEntity().HasCollided() && link_Data.GetEntity().bj() == this && link_Data.GetEntity().CollisionTime() > this.GetTimeSource().d())
             link_Data.GetEntity().GetRunSpaceOwner().A(0);
 
-        if (link_Data.GetEntity().Ch() && link_Data.GetEntity().bj() == this && link_Data.GetEntity().IsAtEndOfLink())
+        if (link_Data.GetEntity().HasCollided() && link_Data.GetEntity().bj() == this && link_Data.GetEntity().IsAtEndOfLink())
             this.RemoveOutboundMovement(link_Data.GetEntity());
 
         TravelingEntity csLeadTraveler = null;
@@ -1436,9 +1436,9 @@ internal class LinkRuntime : BreakpointRunSpace
     private bool DeferEndOfLink(TravelingEntity t, double travelDistance)
     {
         TravelingEntity csLeadTraveler = this.MovementItems().First()?.E().GetEntity();
-        if (csLeadTraveler != null && csLeadTraveler.Ch() && csLeadTraveler != t && csLeadTraveler.BW())
+        if (csLeadTraveler != null && csLeadTraveler.HasCollided() && csLeadTraveler != t && csLeadTraveler.BW())
         {
-            double leaderTime = csLeadTraveler.Cc();
+            double leaderTime = csLeadTraveler.CollisionTime();
             if (leaderTime > 0
                 && leaderTime >= this.GetTimeSource().d())
             {
@@ -1463,7 +1463,7 @@ internal class LinkRuntime : BreakpointRunSpace
         {
             if (t.BW())
             {
-                if (t.Ch() == false)
+                if (t.HasCollided() == false)
                     t.B(this);
                 else
                     t.b(this);

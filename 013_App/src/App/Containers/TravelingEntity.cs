@@ -951,10 +951,10 @@ namespace App.Containers
         }
 
         /// <summary>True while the traveler has stopped against the one ahead of it or against the end of its link.</summary>
-        public bool Ch() => collided;
+        public bool HasCollided() => collided;
 
-        /// <summary>The time the traveler last stopped or went on again (see Ch).</summary>
-        public double Cc() => collisionTime;
+        /// <summary>The time the traveler last stopped or went on again (see HasCollided).</summary>
+        public double CollisionTime() => collisionTime;
 
         /// <summary>The traveler stops on the link: against the one ahead of it, or against its end.</summary>
         public void B(LinkRuntime link)
@@ -978,7 +978,7 @@ namespace App.Containers
         /// <summary>The link's rate stayed as it was: a traveler stopped on the way (not at the link's end) may go on.</summary>
         public void CH()
         {
-            if (Ch() && !IsAtEndOfLink())
+            if (HasCollided() && !IsAtEndOfLink())
             {
                 b(bj());
             }
