@@ -274,7 +274,7 @@ namespace ProcessSteps
             // transporter source has been checked.
             et.EnqueueEntity(iet);
 
-            if (et.BY())
+            if (et.GetAutoClearDestination())
             {
                 et.DestinationNode = null;
             }

@@ -223,7 +223,7 @@ internal class PooledStepRun : IDisposable
 		Element().DestinationNode = node;
 		// Auto-clear is enabled only when a destination exists and the property evaluates above
 		// zero.
-		Element().L(Element().DestinationNode != null && (double)instance.AutoClearIfVisitDifferentNodeProperty.F(Token(), Token().ParentObjectRunSpace2) > 0.0);
+		Element().SetAutoClearDestination(Element().DestinationNode != null && (double)instance.AutoClearIfVisitDifferentNodeProperty.F(Token(), Token().ParentObjectRunSpace2) > 0.0);
 		// Constraints are applied only after the destination is stored, and only for a non-null
 		// node.
 		if (node != null && Connector() != null)

@@ -973,9 +973,9 @@ namespace Steps
                 return;
             }
 
-            // A destination node is passed to the link selection only while BY() is false.
+            // A destination node is passed to the link selection only while GetAutoClearDestination() is false.
             // Otherwise the selection runs as if there were no destination.
-            TransferNode destinationNode = itemToTransfer.DestinationNode != null && !itemToTransfer.BY() ? itemToTransfer.DestinationNode : null;
+            TransferNode destinationNode = itemToTransfer.DestinationNode != null && !itemToTransfer.GetAutoClearDestination() ? itemToTransfer.DestinationNode : null;
 
             Dorvetec.DorvetecEnums.NodeOutputFlowStrategy flowStrategy = Dorvetec.DorvetecEnums.NodeOutputFlowStrategy.SingleFlow;
             Dorvetec.DorvetecEnums.NodeSplitAllocationRule flowAllocationRule = Dorvetec.DorvetecEnums.NodeSplitAllocationRule.EvenlyIfPossible;

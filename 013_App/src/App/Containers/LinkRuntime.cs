@@ -989,7 +989,7 @@ internal class LinkRuntime : BreakpointRunSpace
             if (link.SegmentCount > 0)
                 ((Agent2)t).IsReportable().a(link.SegmentDirections[0]);
 
-            if (t.DestinationNode == null || t.BY())
+            if (t.DestinationNode == null || t.GetAutoClearDestination())
                 t.DestinationNode = EndNode();
         }
         else
@@ -1005,7 +1005,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 ((Agent2)t).IsReportable().a(transferVelocity);
             }
 
-            if (t.DestinationNode == null || t.BY())
+            if (t.DestinationNode == null || t.GetAutoClearDestination())
                 t.DestinationNode = StartNode();
         }
 
@@ -1194,7 +1194,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 else
                     newLocation = link.InteriorPoints[t.linkIndex - 1] + ((Agent2)t).IsReportable().m() * positionAlongLink;
 
-                if (t.DestinationNode == null || t.BY())
+                if (t.DestinationNode == null || t.GetAutoClearDestination())
                     t.DestinationNode = EndNode();
             }
             else
@@ -1219,7 +1219,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 else
                     newLocation = link.InteriorPoints[t.linkIndex] + ((Agent2)t).IsReportable().m() * positionAlongLink;
 
-                if (t.DestinationNode == null || t.BY())
+                if (t.DestinationNode == null || t.GetAutoClearDestination())
                     t.DestinationNode = StartNode();
             }
 

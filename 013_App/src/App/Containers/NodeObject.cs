@@ -673,9 +673,9 @@ namespace App.Containers
       TransferNode node = (TransferNode) elementObjectAccessor;
       if (entity != null)
       {
-        // The destination is passed only when the entity has one and the BY check is false;
+        // The destination is passed only when the entity has one and the GetAutoClearDestination check is false;
         // otherwise the selection runs with no destination.
-        TransferNode destination = entity.DestinationNode != null && !entity.BY() ? entity.DestinationNode : (TransferNode) null;
+        TransferNode destination = entity.DestinationNode != null && !entity.GetAutoClearDestination() ? entity.DestinationNode : (TransferNode) null;
         LinkSelector.SelectionCriteria options = LinkSelector.CreateSelection(LinkSelector.SelectionReason.DiscreteTransfer, entity, node, destination);
         return (ExpressionValue) LinkSelector.SelectLink(entity, node, options);
       }

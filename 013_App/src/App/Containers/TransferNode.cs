@@ -218,7 +218,7 @@ internal class TransferNode : BreakpointRunSpace
             RouteEntity(token, entity, null);
             return;
         }
-        var selection = LinkSelector.CreateSelection(LinkSelector.SelectionReason.DiscreteTransfer, entity, this, entity.BY() ? null : entity.DestinationNode);
+        var selection = LinkSelector.CreateSelection(LinkSelector.SelectionReason.DiscreteTransfer, entity, this, entity.GetAutoClearDestination() ? null : entity.DestinationNode);
         LinkSelector.SelectLink(entity, this, selection)?.BeginTransfer(entity, token);
     }
 
@@ -231,7 +231,7 @@ internal class TransferNode : BreakpointRunSpace
             var message = string.Format(ResourceStrings.aVZ(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, IsTracked()!.GetParentElement().HierarchicalName);
             token.traceMethod(token, ExperimentPhase.Member0, message);
         }
-        if (entity.BY()) { entity.DestinationNode = null; }
+        if (entity.GetAutoClearDestination()) { entity.DestinationNode = null; }
         switch (IsTracked()!.GetLogicType())
         {
         case NodeInputLogicType.Node: IsTracked()!.GetLogicNode()!.A(entity, token); break;

@@ -1110,7 +1110,7 @@ namespace App.Containers
         }
 
         /// <summary>Sets whether the traveler's destination is cleared when it visits another node than it (the set-destination step's auto-clear).</summary>
-        public void L(bool value)
+        public void SetAutoClearDestination(bool value)
         {
             autoClearDestination = value;
         }
@@ -1121,8 +1121,8 @@ namespace App.Containers
         /// <summary>The station the traveler is in (CurrentStation); null while it is in none, as when it is still on its way to a node.</summary>
         public Station2 BB() => CurrentStation();
 
-        /// <summary>True when the traveler's destination is cleared as it visits another node (see L).</summary>
-        public bool BY() => autoClearDestination;
+        /// <summary>True when the traveler's destination is cleared as it visits another node (see SetAutoClearDestination).</summary>
+        public bool GetAutoClearDestination() => autoClearDestination;
 
         /// <summary>Marks that a transporter's rider, unloaded at a node that routes it, is routed on from there.</summary>
         public void F(bool value)
