@@ -1125,7 +1125,7 @@ namespace App.Containers
         public bool GetAutoClearDestination() => autoClearDestination;
 
         /// <summary>Marks that a transporter's rider, unloaded at a node that routes it, is routed on from there.</summary>
-        public void F(bool value)
+        public void SetRoutedOnFromNode(bool value)
         {
             routedOnFromNode = value;
         }

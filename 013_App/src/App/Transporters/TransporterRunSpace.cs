@@ -169,7 +169,7 @@ namespace App.Transporters
             if (transfer.GetDestination().NeedsDefaultCostCenter() && transfer.GetAssociatedRunSpace().A(transfer.GetDestination().IsTracked().A()))
             {
                 transfer.GetAssociatedRunSpace().OutgoingNode = transfer.GetDestination();
-                transfer.GetAssociatedRunSpace().F(true);
+                transfer.GetAssociatedRunSpace().SetRoutedOnFromNode(true);
                 transfer.GetDestination().RouteEntity(transfer.GetTokenRunSpace(), transfer.GetAssociatedRunSpace(), null);
             }
             else
