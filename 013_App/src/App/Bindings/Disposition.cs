@@ -456,7 +456,7 @@ namespace App.Model
         /// </summary>
         protected override void UpdateDonorAndReceiverRates()
         {
-            if (entity != null && !entity.IsAgentPopulationMemberOnFreeList && !entity.CC() && entity.bX() != GetCurrentWeightRate())
+            if (entity != null && !entity.IsAgentPopulationMemberOnFreeList && !entity.CC() && entity.GetOutflowRate() != GetCurrentWeightRate())
             {
                 entity.G(GetCurrentWeightRate());
                 entity?.a(this);

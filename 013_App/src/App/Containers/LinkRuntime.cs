@@ -2396,7 +2396,7 @@ internal class LinkRuntime : BreakpointRunSpace
         if (this.IsInTransfer())
         {
             var entityArea = t.bY();
-            var entityDimen = t.bX();
+            var entityDimen = t.GetOutflowRate();
 
             n = entityArea;
             n2 = entityArea * t.br();
@@ -2414,7 +2414,7 @@ internal class LinkRuntime : BreakpointRunSpace
                     t = outboundMovement.GetEntity();
 
                     var entityArea = t.bY();
-                    var entityDimen = t.bX();
+                    var entityDimen = t.GetOutflowRate();
 
                     n += entityArea;
                     n2 += entityArea * t.br();

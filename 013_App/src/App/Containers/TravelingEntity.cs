@@ -1182,7 +1182,7 @@ namespace App.Containers
         public double bY() => GetCurrentVolume();
 
         /// <summary>The rate at which the traveler's flow leaves it.</summary>
-        public double bX() => outflowRate;
+        public double GetOutflowRate() => outflowRate;
 
         /// <summary>Sets the rate at which the traveler's flow leaves it (SetOutflowRate).</summary>
         public void G(double rate) => SetOutflowRate(rate);
