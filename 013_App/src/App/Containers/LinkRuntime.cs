@@ -386,7 +386,7 @@ internal class LinkRuntime : BreakpointRunSpace
             ? TrafficDirection.Forward
             : TrafficDirection.Reverse);
 
-        if (t.bc())
+        if (t.IsFlowPiece())
             this.SetTransferBlocked(true);
     }
 
@@ -1336,7 +1336,7 @@ internal class LinkRuntime : BreakpointRunSpace
             {
                 ((Agent2)csLeadTraveler).IsReportable().d(base.GetMaximumSize());
 
-                if (csLeadTraveler.bc())
+                if (csLeadTraveler.IsFlowPiece())
                     csLeadTraveler.d(this);
             }
 
@@ -1407,9 +1407,9 @@ internal class LinkRuntime : BreakpointRunSpace
         }
 
         bool found = false;
-        // A moving traveller that is flagged by bc() may have to wait for its leader;
+        // A moving traveller that is flagged by IsFlowPiece() may have to wait for its leader;
         // DeferEndOfLink decides.
-        if (t.BW() && t.bc())
+        if (t.BW() && t.IsFlowPiece())
             found = this.DeferEndOfLink(t, travelDistance);
 
         if (found == false)

@@ -1194,7 +1194,7 @@ namespace App.Containers
         public bool CC() => IsDestroyed();
 
         /// <summary>True while the traveler is a piece of a flow (SetFlowPiece): it keeps its link's transfer blocked and waits for the piece ahead at the link's end.</summary>
-        public bool bc() => flowPiece;
+        public bool IsFlowPiece() => flowPiece;
 
         /// <summary>True once the traveler may be transferred on (SetReadyToTransfer).</summary>
         public bool Bx() => readyToTransfer;
