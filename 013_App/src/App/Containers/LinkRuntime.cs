@@ -1044,7 +1044,7 @@ internal class LinkRuntime : BreakpointRunSpace
             t.B(oLink);
         }
 
-        if (traffic_wasTransferring && t.Bx())
+        if (traffic_wasTransferring && t.IsReadyToTransfer())
         {
             t.D(this);
         }
@@ -1332,7 +1332,7 @@ internal class LinkRuntime : BreakpointRunSpace
         this.MovementItems().Remove(link_Data.GetEntity().ApplyPendingCostTransfers());
         if (csLeadTraveler != null && csLeadTraveler.bj() == link_Data.GetEntity().bK())
         {
-            if (csLeadTraveler.Bx())
+            if (csLeadTraveler.IsReadyToTransfer())
             {
                 ((Agent2)csLeadTraveler).IsReportable().d(base.GetMaximumSize());
 

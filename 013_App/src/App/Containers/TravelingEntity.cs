@@ -1197,7 +1197,7 @@ namespace App.Containers
         public bool IsFlowPiece() => flowPiece;
 
         /// <summary>True once the traveler may be transferred on (SetReadyToTransfer).</summary>
-        public bool Bx() => readyToTransfer;
+        public bool IsReadyToTransfer() => readyToTransfer;
 
         /// <summary>The link whose flow fills the traveler (AssignDonorLink); null when none does.</summary>
         public LinkRuntime bM() => donorLink;
