@@ -1378,7 +1378,7 @@ namespace App.Containers
         public double GetPendingVolume() => GetInflowVolumeRate();
 
         /// <summary>The volume inflow rate the traveler asks for (a container shares its room out by it).</summary>
-        public double Cl() => inflowRate;
+        public double GetInflowRate() => inflowRate;
 
         /// <summary>The weight inflow rate the traveler asks for.</summary>
         public double CM() => inflowRate * GetDensity();

@@ -753,7 +753,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 	}
 
 	/// <summary>
-	/// Spreads the amount over the queue in order: each entity takes up to Cl(), and the remainder
+	/// Spreads the amount over the queue in order: each entity takes up to GetInflowRate(), and the remainder
 	/// never drops below 0. For example, 10 over entities allowing 6 and 8 gives 6 and 4.
 	/// </summary>
 	private void AdjustPrimaryLoading(double containifiable)
@@ -766,7 +766,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList().ToList())
 		{
 			var activeEntity = q.E();
-			var adjust = Math.Min(activeEntity.Cl(), containifiable);
+			var adjust = Math.Min(activeEntity.GetInflowRate(), containifiable);
 			activeEntity.g(adjust);
 			containifiable = Math.Max(0.0, containifiable - adjust);
 		}
@@ -865,7 +865,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList())
 		{
 			var m = q.E();
-			total += m.Cl();
+			total += m.GetInflowRate();
 		}
 		return total;
 	}
