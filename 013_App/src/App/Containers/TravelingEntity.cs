@@ -1384,14 +1384,14 @@ namespace App.Containers
         public double CM() => inflowRate * GetDensity();
 
         /// <summary>The container lets the traveler take volume at no more than the given rate.</summary>
-        public void g(double rate)
+        public void SetVolumeInflowLimit(double rate)
         {
             primaryInflowLimit = rate;
             UpdateFlowRates();
         }
 
         /// <summary>The container lets the traveler take weight at no more than the given rate.</summary>
-        public void H(double rate)
+        public void SetWeightInflowLimit(double rate)
         {
             secondaryInflowLimit = rate;
             UpdateFlowRates();

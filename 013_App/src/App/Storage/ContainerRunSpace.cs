@@ -767,7 +767,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		{
 			var activeEntity = q.E();
 			var adjust = Math.Min(activeEntity.GetInflowRate(), containifiable);
-			activeEntity.g(adjust);
+			activeEntity.SetVolumeInflowLimit(adjust);
 			containifiable = Math.Max(0.0, containifiable - adjust);
 		}
 
@@ -795,7 +795,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		{
 			var activeEntity = q.E();
 			var adjust = Math.Min(activeEntity.CM(), containifiable);
-			activeEntity.H(adjust);
+			activeEntity.SetWeightInflowLimit(adjust);
 			containifiable = Math.Max(0.0, containifiable - adjust);
 		}
 
