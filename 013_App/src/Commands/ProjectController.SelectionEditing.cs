@@ -443,7 +443,7 @@ namespace Commands
                     }
 
                     // May still return null if the runtime itself provides no factory.
-                    factory = layoutView.aL();
+                    factory = layoutView.GetNamedViews();
                 }
 
                 return factory;

@@ -32,7 +32,7 @@ namespace App.Containers
 		/// <summary>
 		/// The named views of the facility.
 		/// </summary>
-		public NamedViewsFactory aL() => namedViews;
+		public NamedViewsFactory GetNamedViews() => namedViews;
 	}
 }
 
