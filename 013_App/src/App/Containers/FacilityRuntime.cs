@@ -67,7 +67,7 @@ namespace App.ListViews
 		/// <summary>
 		/// The named views of the view.
 		/// </summary>
-		public SceneView.INamedViews K() => namedViews;
+		public SceneView.INamedViews GetNamedViews() => namedViews;
 
 		/// <summary>
 		/// The object view the named views belong to (its selection is the view's).

@@ -768,7 +768,7 @@ namespace App.Containers
     {
       get
       {
-        return this.GetViewHelper().K();
+        return this.GetViewHelper().GetNamedViews();
       }
     }
 
