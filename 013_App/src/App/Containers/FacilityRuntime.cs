@@ -85,9 +85,9 @@ namespace App.ListViews
 		/// <summary>
 		/// The follow distance ratio the view saves with its layout (FollowDistanceRatio) and sets again when read.
 		/// </summary>
-		public double j() => followDistanceRatio;
+		public double GetFollowDistanceRatio() => followDistanceRatio;
 
-		public void A(double ratio)
+		public void SetFollowDistanceRatio(double ratio)
 		{
 			followDistanceRatio = ratio;
 		}

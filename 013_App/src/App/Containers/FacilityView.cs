@@ -789,7 +789,7 @@ namespace App.Containers
     /// <remarks>This does NOT write out the X, Y, zoom, etc that the base class has already done.</remarks>
     protected override void WriteXmlAttributes( XmlWriter writer )
     {
-      XmlHelper.A( writer , "FollowDistanceRatio" , this.GetViewHelper().j() , 0.0 );
+      XmlHelper.A( writer , "FollowDistanceRatio" , this.GetViewHelper().GetFollowDistanceRatio() , 0.0 );
       XmlHelper.A( writer , "ShowFilter" , this.libraryManager.C() );
       base.WriteXmlAttributes(writer);
     }
@@ -1410,7 +1410,7 @@ namespace App.Containers
 
     private void SetFollowDistanceRatio( double ratio )
     {
-      this.GetViewHelper().A( ratio );
+      this.GetViewHelper().SetFollowDistanceRatio( ratio );
     }
     private void SetShowFilter( bool show )
     {
