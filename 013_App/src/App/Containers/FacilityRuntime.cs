@@ -96,7 +96,7 @@ namespace App.ListViews
 		/// A key pressed in the view: the named view whose hot key it is is gone to; false when no
 		/// view has it, so the view handles the key itself.
 		/// </summary>
-		public bool A(char key, ColumnFlags keyCode, ColumnFlags modifiers, App.Model2.IConstructionHost host)
+		public bool HandleKey(char key, ColumnFlags keyCode, ColumnFlags modifiers, App.Model2.IConstructionHost host)
 		{
 			return namedViews.HandleKey(key);
 		}

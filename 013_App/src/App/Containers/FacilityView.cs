@@ -1096,7 +1096,7 @@ namespace App.Containers
       // This key opens the rename editor unless the view helper consumed it first.
       if ( keyCode == ColumnFlags.cIA )
       {
-        if ( this.GetViewHelper().A( key , keyCode , modifiers , view ) )
+        if ( this.GetViewHelper().HandleKey( key , keyCode , modifiers , view ) )
         {
           return true;
         }
@@ -1106,7 +1106,7 @@ namespace App.Containers
         return true;
       }
 
-      if ( this.GetViewHelper().A( key , keyCode , modifiers , view ) )
+      if ( this.GetViewHelper().HandleKey( key , keyCode , modifiers , view ) )
       {
         return true;
       }
