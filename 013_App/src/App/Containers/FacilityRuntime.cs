@@ -117,7 +117,7 @@ namespace App.ListViews
 		/// A mouse-down in the view, before selection: the named views have nothing in the view to
 		/// hit, so it is left to the view.
 		/// </summary>
-		public bool A(AldaLix.Ray ray, SceneView.SelectionModifiers modifiers, App.Model2.IConstructionHost host)
+		public bool HandleMouseDownBeforeSelection(AldaLix.Ray ray, SceneView.SelectionModifiers modifiers, App.Model2.IConstructionHost host)
 		{
 			return false;
 		}

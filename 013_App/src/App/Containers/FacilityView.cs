@@ -125,7 +125,7 @@ namespace App.Containers
     /// </summary>
     protected override bool HandleMouseDownBeforeSelection( Ray ray , SceneView.SelectionModifiers modifiers , IConstructionHost host )
     {
-      this.GetViewHelper().A( ray , modifiers , host );
+      this.GetViewHelper().HandleMouseDownBeforeSelection( ray , modifiers , host );
       this.TryStartPendingDrawing();
       return base.HandleMouseDownBeforeSelection( ray , modifiers , host );
     }
