@@ -106,7 +106,7 @@ namespace App.ListViews
 		/// definition shows it instead of creating a new instance, and leaving the view hides it
 		/// again. Null while none is kept.
 		/// </summary>
-		public App.Facility.AttachedObjectType HUu { get; set; }
+		public App.Facility.AttachedObjectType DragInstance { get; set; }
 
 		/// <summary>
 		/// The agents the view shows.
@@ -136,7 +136,7 @@ namespace App.ListViews
 		/// </summary>
 		public void Dispose()
 		{
-			HUu = null;
+			DragInstance = null;
 		}
 
 		/// <summary>

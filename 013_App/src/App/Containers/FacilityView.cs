@@ -351,11 +351,11 @@ namespace App.Containers
               this.GetFacilityHost().z();
               // If the helper's prepared entity instance matches the dragged definition and is not
               // in the view, it is reused by making it visible instead of creating a new instance.
-              if ( definition is EntityDefinition && this.GetViewHelper().HUu != null && this.GetViewHelper().HUu.definition == definition &&
-                !this.GetFacilityHost().ContainsObject( (AttachedObjectType) this.GetViewHelper().HUu ) )
+              if ( definition is EntityDefinition && this.GetViewHelper().DragInstance != null && this.GetViewHelper().DragInstance.definition == definition &&
+                !this.GetFacilityHost().ContainsObject( (AttachedObjectType) this.GetViewHelper().DragInstance ) )
               {
-                this.GetFacilityHost().SetObjectVisible( (AttachedObjectType) this.GetViewHelper().HUu , true );
-                this.draggedInstance = this.GetViewHelper().HUu;
+                this.GetFacilityHost().SetObjectVisible( (AttachedObjectType) this.GetViewHelper().DragInstance , true );
+                this.draggedInstance = this.GetViewHelper().DragInstance;
               }
               else if ( this.CanCreateInstanceOf( definition ) )
               {
@@ -467,9 +467,9 @@ namespace App.Containers
       if ( this.draggedInstance != null )
       {
         // The reused helper instance is only hidden again; a newly created instance is destroyed.
-        if ( this.draggedInstance != null && this.draggedInstance == this.GetViewHelper().HUu )
+        if ( this.draggedInstance != null && this.draggedInstance == this.GetViewHelper().DragInstance )
         {
-          this.GetFacilityHost().SetObjectVisible( (AttachedObjectType) this.GetViewHelper().HUu , false );
+          this.GetFacilityHost().SetObjectVisible( (AttachedObjectType) this.GetViewHelper().DragInstance , false );
         }
         else
         {
@@ -513,7 +513,7 @@ namespace App.Containers
         AttachedObjectType instance = this.draggedInstance;
         // Checked before draggedInstance is cleared, since the undo entry differs: a reused helper
         // instance records a visibility change, a new one records an addition.
-        var isHelperInstance = this.draggedInstance == this.GetViewHelper().HUu;
+        var isHelperInstance = this.draggedInstance == this.GetViewHelper().DragInstance;
         this.GetFacilityHost().RefreshObject( this.draggedInstance );
         this.draggedInstance = null;
         if ( this.EditorContext != null )
@@ -521,7 +521,7 @@ namespace App.Containers
           this.EditorContext.bJ();
           if ( isHelperInstance )
           {
-            this.EditorContext.GetProjectContext().HUX.Record( new SetVisibilityCommand( this.GetFacilityHost() , this.GetViewHelper().HUu , true ) , null , null );
+            this.EditorContext.GetProjectContext().HUX.Record( new SetVisibilityCommand( this.GetFacilityHost() , this.GetViewHelper().DragInstance , true ) , null , null );
           }
           else
           {
