@@ -111,7 +111,7 @@ namespace App.ListViews
 		/// <summary>
 		/// The agents the view shows.
 		/// </summary>
-		public IEnumerable<AgentModel.Agent2> HUV => view.GetActiveAgents();
+		public IEnumerable<AgentModel.Agent2> ActiveAgents => view.GetActiveAgents();
 
 		/// <summary>
 		/// A mouse-down in the view, before selection: the named views have nothing in the view to

@@ -93,7 +93,7 @@ namespace App.Containers
     {
       get
       {
-        return this.GetViewHelper().HUV;
+        return this.GetViewHelper().ActiveAgents;
       }
     }
 
