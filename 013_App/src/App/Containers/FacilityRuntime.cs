@@ -126,7 +126,7 @@ namespace App.ListViews
 		/// The camera is about to be moved by the user: it leaves the named view it was cycled to,
 		/// so the next cycle starts again from the first view.
 		/// </summary>
-		public void k()
+		public void OnCameraMoving()
 		{
 			namedViews.ResetCycle();
 		}

@@ -1116,7 +1116,7 @@ namespace App.Containers
 
     protected override void OnChangeViewCamera()
     {
-      this.GetViewHelper().k();
+      this.GetViewHelper().OnCameraMoving();
 
       base.OnChangeViewCamera();
     }
