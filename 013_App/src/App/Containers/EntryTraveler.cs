@@ -19,13 +19,13 @@ namespace App.Containers
         }
 
         /// <summary>The waiting traveler; null once reset.</summary>
-        public TravelingEntity u()
+        public TravelingEntity GetEntity()
         {
             return entity;
         }
 
         /// <summary>The token that moves the traveler; null once reset.</summary>
-        public TokenRunSpace U()
+        public TokenRunSpace GetToken()
         {
             return token;
         }

@@ -164,7 +164,7 @@ internal class TransferNode : BreakpointRunSpace
 
     private bool TryAccept(TravelingEntity entity, TokenRunSpace token) => TryAccept(entity, token, null);
 
-    private bool TryAcceptQueued(QueueItem<EntryTraveler> item) => TryAccept(item.E()!.u()!, item.E()!.U()!, item);
+    private bool TryAcceptQueued(QueueItem<EntryTraveler> item) => TryAccept(item.E()!.GetEntity()!, item.E()!.GetToken()!, item);
 
     private bool TryAccept(TravelingEntity entity, TokenRunSpace token, QueueItem<EntryTraveler>? queuedItem)
     {
@@ -278,7 +278,7 @@ internal class TransferNode : BreakpointRunSpace
         }
         else
         {
-            return ReferenceEquals(entity, GetHierarchicalDisplayName().GetItemList()!.B()!.E()!.u());
+            return ReferenceEquals(entity, GetHierarchicalDisplayName().GetItemList()!.B()!.E()!.GetEntity());
         }
         return true;
     }
@@ -327,13 +327,13 @@ internal class TransferNode : BreakpointRunSpace
         // Removes the item without the usual queue callback before the traveler is detached from
         // both contexts. The entity's transition state is then reset to None.
         item.RemoveFromParentQueueState(false);
-        traveler.u()!.GetRunSpaceContext()!.a((IRunSpaceContext) traveler.U()!);
-        traveler.u()!.GetHierarchicalDisplayName()!.a((IRunSpaceContext) traveler.U()!);
-        traveler.U()!.aO()!.d(traveler.U()!);
-        traveler.u()!.A(EntityLocationTransitionState.None);
-        if (traveler.u()!.bH() is not null)
+        traveler.GetEntity()!.GetRunSpaceContext()!.a((IRunSpaceContext) traveler.GetToken()!);
+        traveler.GetEntity()!.GetHierarchicalDisplayName()!.a((IRunSpaceContext) traveler.GetToken()!);
+        traveler.GetToken()!.aO()!.d(traveler.GetToken()!);
+        traveler.GetEntity()!.A(EntityLocationTransitionState.None);
+        if (traveler.GetEntity()!.bH() is not null)
         {
-            traveler.u()!.bH()!.C(traveler.u()!);
+            traveler.GetEntity()!.bH()!.C(traveler.GetEntity()!);
         }
         traveler.W();
     }
