@@ -31,7 +31,7 @@ namespace App.Containers
         }
 
         /// <summary>Drops the traveler and its token, after the traveler has left the queue.</summary>
-        public void W()
+        public void Clear()
         {
             entity = null;
             token = null;

@@ -181,7 +181,7 @@ internal class TransferNode : BreakpointRunSpace
             {
                 var traveler = queuedItem.E();
                 GetHierarchicalDisplayName().RemoveItem(queuedItem);
-                traveler!.W();
+                traveler!.Clear();
             }
             if (token.TraceFlag)
             {
@@ -335,7 +335,7 @@ internal class TransferNode : BreakpointRunSpace
         {
             traveler.GetEntity()!.bH()!.C(traveler.GetEntity()!);
         }
-        traveler.W();
+        traveler.Clear();
     }
 
     internal void ComputeReverseDistance(TravelingEntity entity)
