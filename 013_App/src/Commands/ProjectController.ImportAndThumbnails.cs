@@ -410,17 +410,17 @@ namespace Commands
 
             if (ThumbnailView() != null)
             {
-                var found = SequenceHelper.A(ThumbnailView().ao(), IsDefaultElement);
+                var found = SequenceHelper.A(ThumbnailView().GetSymbols(), IsDefaultElement);
 
                 // A negative result, meaning no default element was found, is clamped to the first
                 // position.
                 index = Math.Max(0, found);
                 // Count is at least 1, so the caption never reads "x of 0".
-                count = Math.Max(1, ThumbnailView().ao().Count());
+                count = Math.Max(1, ThumbnailView().GetSymbols().Count());
 
-                if (ThumbnailView().ao().Count() > index)
+                if (ThumbnailView().GetSymbols().Count() > index)
                 {
-                    var image = ThumbnailView().aP().A(outputBuffer, 128, 128);
+                    var image = ThumbnailView().GetShownSymbol().A(outputBuffer, 128, 128);
                     // The preview is scaled down again only when the rendered image is a different
                     // instance, so an unchanged image is not reprocessed on every refresh.
                     if (ReferenceEquals(image, thumbnail) == false)
@@ -442,7 +442,7 @@ namespace Commands
             if (ThumbnailView() != null)
             {
                 var index = 0;
-                foreach (var symbol in ThumbnailView().ao())
+                foreach (var symbol in ThumbnailView().GetSymbols())
                 {
                     var image = symbol.A(outputBuffer, 128, 128);
                     image = image.GetThumbnailImage(ThumbnailSize, ThumbnailSize, null, IntPtr.Zero);
@@ -462,7 +462,7 @@ namespace Commands
             if (ThumbnailView() != null)
             {
                 // An index past the end yields null, and nothing is selected.
-                var symbol = ThumbnailView().ao().Skip((int)command.GetCurrentValue()).FirstOrDefault();
+                var symbol = ThumbnailView().GetSymbols().Skip((int)command.GetCurrentValue()).FirstOrDefault();
                 if (symbol != null)
                 {
                     ThumbnailView().A(symbol);

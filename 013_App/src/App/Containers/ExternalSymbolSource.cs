@@ -17,13 +17,13 @@ namespace App.Containers
     }
 
     /// <summary>The symbols of the selection, in order.</summary>
-    public IEnumerable<IStaticSymbol> ao()
+    public IEnumerable<IStaticSymbol> GetSymbols()
     {
       return ( (ObjectSelection)GetProject() ).Objects;
     }
 
     /// <summary>The symbol shown now (the one the list's caption counts and previews).</summary>
-    public IStaticSymbol aP()
+    public IStaticSymbol GetShownSymbol()
     {
       return ( (ObjectSelection)GetProject() ).SelectedObject;
     }
