@@ -369,7 +369,7 @@ namespace Commands
         {
             if (ThumbnailView() != null)
             {
-                ThumbnailView().aN();
+                ThumbnailView().AddDefaultSymbol();
             }
         }
 
@@ -380,7 +380,7 @@ namespace Commands
             {
                 // ThumbnailView() is not null here, because UpdateThumbnailState enabled the
                 // command only in that case.
-                command.SetEnabled(ThumbnailView().an());
+                command.SetEnabled(ThumbnailView().CanRemoveShownSymbol());
             }
         }
 
@@ -388,7 +388,7 @@ namespace Commands
         {
             if (ThumbnailView() != null)
             {
-                ThumbnailView().aO();
+                ThumbnailView().RemoveShownSymbol();
             }
         }
 

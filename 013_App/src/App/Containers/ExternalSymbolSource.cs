@@ -32,7 +32,7 @@ namespace App.Containers
     /// Add Additional External Symbol: a new default symbol is added and shown, as one undoable
     /// step.
     /// </summary>
-    public void aN()
+    public void AddDefaultSymbol()
     {
       Record( new AddSymbolCommand( (ObjectSelection)GetProject() ) );
     }
@@ -41,7 +41,7 @@ namespace App.Containers
     /// Whether Remove Active Additional External Symbol can run: the selection keeps at least one
     /// symbol, so there must be more than one.
     /// </summary>
-    public bool an()
+    public bool CanRemoveShownSymbol()
     {
       return ( (ObjectSelection)GetProject() ).HasMultipleObjects;
     }
@@ -50,7 +50,7 @@ namespace App.Containers
     /// Remove Active Additional External Symbol: the symbol shown now is removed, as one undoable
     /// step; the selection refuses to remove its last symbol.
     /// </summary>
-    public void aO()
+    public void RemoveShownSymbol()
     {
       Record( new RemoveSymbolCommand( (ObjectSelection)GetProject() ) );
     }
