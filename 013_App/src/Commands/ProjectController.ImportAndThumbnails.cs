@@ -465,7 +465,7 @@ namespace Commands
                 var symbol = ThumbnailView().GetSymbols().Skip((int)command.GetCurrentValue()).FirstOrDefault();
                 if (symbol != null)
                 {
-                    ThumbnailView().A(symbol);
+                    ThumbnailView().ShowSymbol(symbol);
                 }
             }
         }
@@ -1190,7 +1190,7 @@ namespace Commands
             // on the active object.
             if (ThumbnailView() != null)
             {
-                ThumbnailView().A(symbol, name);
+                ThumbnailView().ChangeShownSymbol(symbol, name);
             }
             else if (GetActiveObject() != null)
             {

@@ -56,7 +56,7 @@ namespace App.Containers
     }
 
     /// <summary>Shows a symbol of the selection (the one the additional symbols menu picked).</summary>
-    public void A( IStaticSymbol symbol )
+    public void ShowSymbol( IStaticSymbol symbol )
     {
       ( (ObjectSelection)GetProject() ).SelectObject( symbol );
     }
@@ -65,7 +65,7 @@ namespace App.Containers
     /// A symbol chosen in a symbol gallery goes to the symbol shown now, with the materials of its
     /// look named <paramref name="lookName"/> (when given and found), as one undoable step.
     /// </summary>
-    public void A( SymbolDefinition symbol, string lookName )
+    public void ChangeShownSymbol( SymbolDefinition symbol, string lookName )
     {
       IStaticSymbol shown = ( (ObjectSelection)GetProject() ).SelectedObject;
       if ( shown != null )
