@@ -28,9 +28,9 @@ namespace App.Commands2
             ExternalSource view = projectController.ActiveModelView();
             // For a link element, the commands are shown only when exactly one container is
             // selected, it is a line, and that line has a decorator.
-            if ((object)view?.aN()?.X() is LinkElement)
+            if ((object)view?.GetExternalInfo()?.X() is LinkElement)
             {
-                IList<IDisplayContainer> list = view?.aN()?.l();
+                IList<IDisplayContainer> list = view?.GetExternalInfo()?.l();
                 command.SetVisible(list != null && list.Count == 1 && list[0] is Line2 line && line.Decorator != null);
             }
             else

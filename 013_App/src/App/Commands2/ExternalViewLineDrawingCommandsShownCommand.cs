@@ -22,7 +22,7 @@ namespace App.Commands2
         private void ShowExternalViewLineDrawing(CommandItem command)
         {
             ProjectController projectController = command.GetCommandManager().A();
-            command.SetVisible(!((object)projectController.ActiveModelView()?.aN()?.X() is LinkElement));
+            command.SetVisible(!((object)projectController.ActiveModelView()?.GetExternalInfo()?.X() is LinkElement));
         }
     }
 }

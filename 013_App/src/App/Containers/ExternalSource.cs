@@ -14,7 +14,7 @@ namespace App.Containers
     }
 
     /// <summary>The external view graphics the view edits.</summary>
-    public ExternalInfo aN()
+    public ExternalInfo GetExternalInfo()
     {
       return GetProject() as ExternalInfo;
     }
@@ -22,13 +22,13 @@ namespace App.Containers
     /// <summary>Whether the external view can be reset: it has graphics to take out.</summary>
     public bool an()
     {
-      return aN().GetItems().Count > 0;
+      return GetExternalInfo().GetItems().Count > 0;
     }
 
     /// <summary>Resets the external view: every graphic is taken out of it.</summary>
     public void aO()
     {
-      aN().Clear();
+      GetExternalInfo().Clear();
     }
 
     /// <summary>
