@@ -212,7 +212,7 @@ namespace Commands
             {
                 // ActiveModelView() is not null here, because enabled from the selection check
                 // implies an active logical view.
-                command.SetEnabled(ActiveModelView().an());
+                command.SetEnabled(ActiveModelView().CanResetGraphics());
             }
         }
 
@@ -220,7 +220,7 @@ namespace Commands
         {
             if (ActiveModelView() != null)
             {
-                ActiveModelView().aO();
+                ActiveModelView().ResetGraphics();
             }
         }
 

@@ -20,13 +20,13 @@ namespace App.Containers
     }
 
     /// <summary>Whether the external view can be reset: it has graphics to take out.</summary>
-    public bool an()
+    public bool CanResetGraphics()
     {
       return GetExternalInfo().GetItems().Count > 0;
     }
 
     /// <summary>Resets the external view: every graphic is taken out of it.</summary>
-    public void aO()
+    public void ResetGraphics()
     {
       GetExternalInfo().Clear();
     }
