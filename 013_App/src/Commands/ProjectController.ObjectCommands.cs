@@ -58,7 +58,7 @@ namespace Commands
             if (HasMatchingItem())
             {
                 items = new List<IMenuItem>();
-                foreach (LinkElement link in GetActiveLink().aN().B().ListOfAll<LinkElement>(false, false))
+                foreach (LinkElement link in GetActiveLink().aN().GetLibraries().ListOfAll<LinkElement>(false, false))
                 {
                     LinkMatchCounter counter = new LinkMatchCounter();
                     counter.Owner = this;
@@ -80,7 +80,7 @@ namespace Commands
             else if (HasMatchingOwner())
             {
                 items = new List<IMenuItem>();
-                foreach (NodeObject node in GetActiveLink().aN().B().ListOfAll<NodeObject>(false, false))
+                foreach (NodeObject node in GetActiveLink().aN().GetLibraries().ListOfAll<NodeObject>(false, false))
                 {
                     ObjectMatchCounter counter = new ObjectMatchCounter();
                     counter.Owner = this;
@@ -101,7 +101,7 @@ namespace Commands
                 items = new List<IMenuItem>();
                 // Only definitions that pass the delegate filter and are not the model root are
                 // considered.
-                foreach (FacilityModel definition in GetActiveLink().aN().B().ListOfAll<FacilityModel>(false, false)
+                foreach (FacilityModel definition in GetActiveLink().aN().GetLibraries().ListOfAll<FacilityModel>(false, false)
                              .Where(new Func<FacilityModel, bool>(DelegateCache.Instance.IsFilteredObject))
                              .Where(new Func<FacilityModel, bool>(IsNotModelRoot)))
                 {
@@ -1703,7 +1703,7 @@ namespace Commands
         /// <summary>The link definitions of the libraries, each item carrying its definition to the given command.</summary>
         private List<IMenuItem> BuildLinkDefinitionItems(DorvetecCommand command)
         {
-            return GetActiveLink()?.aN().B().ListOfAll<LinkElement>(false, false).Where(link => !link.IsRootClass()).Select(link => (IMenuItem)new CommandMenuItem(link.Name, command, link)).ToList();
+            return GetActiveLink()?.aN().GetLibraries().ListOfAll<LinkElement>(false, false).Where(link => !link.IsRootClass()).Select(link => (IMenuItem)new CommandMenuItem(link.Name, command, link)).ToList();
         }
 
         private object BuildPlacedNodesLinkItems(CommandItem command) => BuildLinkDefinitionItems(DorvetecCommand.CreateLinksBetweenPlacedNodes);

@@ -1504,7 +1504,7 @@ namespace Commands
             List<IMenuItem> items = new List<IMenuItem>();
             // Not null-guarded; it relies on the command being available only while a facility
             // view is active. Root classes are left out, as the replace menu leaves them out.
-            foreach (NodeObject node in this.GetActiveLink().GetLibraryManager().B().ListOfAll<NodeObject>(false, false))
+            foreach (NodeObject node in this.GetActiveLink().GetLibraryManager().GetLibraries().ListOfAll<NodeObject>(false, false))
             {
                 if (!node.IsRootClass())
                 {

@@ -339,7 +339,7 @@ namespace App.Containers
         }
         if ( libraryManager != null )
         {
-          var definition = libraryManager.B().ObjectDefinitionFor( definitionName );
+          var definition = libraryManager.GetLibraries().ObjectDefinitionFor( definitionName );
           if ( definition != null )
           {
             if ( !(definition is LinkElement) )

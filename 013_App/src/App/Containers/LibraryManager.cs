@@ -55,7 +55,7 @@ namespace App.Containers
     /// <summary>
     /// The view the panel belongs to
     /// </summary>
-    public FacilityView A()
+    public FacilityView GetView()
     {
       return this.view;
     }
@@ -63,7 +63,7 @@ namespace App.Containers
     /// <summary>
     /// The libraries the panel shows
     /// </summary>
-    public ILibraryCollection B()
+    public ILibraryCollection GetLibraries()
     {
       return this.libraries;
     }

@@ -81,7 +81,7 @@ namespace App.Dashboards {
                 messageFilter = null;
             }
 
-            var libraries = libraryManager?.B();
+            var libraries = libraryManager?.GetLibraries();
 
             if (libraries != null) {
                 libraries.LibraryAdded -= OnLibraryAdded;
@@ -102,7 +102,7 @@ namespace App.Dashboards {
         public void BindLibraryManager(LibraryManager manager) {
             libraryManager = manager;
 
-            var libraries = manager.B();
+            var libraries = manager.GetLibraries();
 
             searchControl1.Visible = libraryManager.C();
 
@@ -703,7 +703,7 @@ namespace App.Dashboards {
         }
 
         private void OnContextMenuOpening(object sender, System.ComponentModel.CancelEventArgs e) {
-            if (!libraryManager.A().b().V()) {
+            if (!libraryManager.GetView().b().V()) {
                 e.Cancel = true;
             }
 
