@@ -790,7 +790,7 @@ namespace App.Containers
     protected override void WriteXmlAttributes( XmlWriter writer )
     {
       XmlHelper.A( writer , "FollowDistanceRatio" , this.GetViewHelper().GetFollowDistanceRatio() , 0.0 );
-      XmlHelper.A( writer , "ShowFilter" , this.libraryManager.C() );
+      XmlHelper.A( writer , "ShowFilter" , this.libraryManager.GetShowFilter() );
       base.WriteXmlAttributes(writer);
     }
 
@@ -1414,7 +1414,7 @@ namespace App.Containers
     }
     private void SetShowFilter( bool show )
     {
-      this.libraryManager.A( show );
+      this.libraryManager.SetShowFilter( show );
     }
 
     private void CreateExplicitExternalNode( IPositionedObject item )

@@ -71,12 +71,12 @@ namespace App.Containers
     /// <summary>
     /// Whether the panel shows its filter box
     /// </summary>
-    public bool C()
+    public bool GetShowFilter()
     {
       return this.showFilter;
     }
 
-    public void A( bool show )
+    public void SetShowFilter( bool show )
     {
       this.showFilter = show;
     }

@@ -104,7 +104,7 @@ namespace App.Dashboards {
 
             var libraries = manager.GetLibraries();
 
-            searchControl1.Visible = libraryManager.C();
+            searchControl1.Visible = libraryManager.GetShowFilter();
 
             for (var index = 0; index < libraries.NumberOfLibraries; index++) {
                 var library = libraries[index];
@@ -699,7 +699,7 @@ namespace App.Dashboards {
             }
 
             searchControl1.Visible = !searchControl1.Visible;
-            libraryManager.A(searchControl1.Visible);
+            libraryManager.SetShowFilter(searchControl1.Visible);
         }
 
         private void OnContextMenuOpening(object sender, System.ComponentModel.CancelEventArgs e) {
