@@ -84,7 +84,7 @@ namespace App.Containers
     /// <summary>
     /// An object pressed in the panel becomes the definition the view places next.
     /// </summary>
-    public void A( IExternalObject externalObject )
+    public void SelectForPlacement( IExternalObject externalObject )
     {
       var definition = externalObject.ObjectDefinition;
       if ( definition != null )
@@ -96,7 +96,7 @@ namespace App.Containers
     /// <summary>
     /// Subclasses the library object into the project, as the project's subclass-from-library command does.
     /// </summary>
-    public void a( IExternalObject externalObject )
+    public void SubclassObject( IExternalObject externalObject )
     {
       this.view.v()?.SetCommandValue( DorvetecCommand.SubclassModelFromLibrary , externalObject.DragDropID );
     }
@@ -104,7 +104,7 @@ namespace App.Containers
     /// <summary>
     /// Asks for a library to load, through the project's open-library command.
     /// </summary>
-    public void b()
+    public void OpenLibrary()
     {
       this.view.v()?.RunCommand( DorvetecCommand.OpenLibrary );
     }
@@ -112,7 +112,7 @@ namespace App.Containers
     /// <summary>
     /// Unloads a library from the project's libraries.
     /// </summary>
-    public void A( ILibrary2 library )
+    public void RemoveLibrary( ILibrary2 library )
     {
       (this.libraries as App.FunctionBases.LibraryManager)?.RemoveLibrary( library );
     }

@@ -525,7 +525,7 @@ namespace App.Dashboards {
 
         private void OnLibraryMouseUp(object sender, System.Windows.Forms.MouseEventArgs e) {
             if (pressedObject != null) {
-                libraryManager.A(pressedObject);
+                libraryManager.SelectForPlacement(pressedObject);
             }
 
             pressedObject = null;
@@ -633,7 +633,7 @@ namespace App.Dashboards {
                     var extObj = hitInfo.ItemInfo?.Row?.RowKey as Dorvetec.Engine.Libraries.IExternalObject;
 
                     if (extObj != null)
-                        libraryManager.a(extObj);
+                        libraryManager.SubclassObject(extObj);
                 }
             }
 
@@ -641,7 +641,7 @@ namespace App.Dashboards {
         }
 
         private void OnLoadLibraryClick(object sender, EventArgs e) {
-            libraryManager.b();
+            libraryManager.OpenLibrary();
         }
 
         private ILibrary2 GetContextLibrary() {
@@ -672,7 +672,7 @@ namespace App.Dashboards {
             var library = GetContextLibrary();
 
             if (library != null) {
-                libraryManager.A(library);
+                libraryManager.RemoveLibrary(library);
             }
 
             contextMenuSource = null;
