@@ -120,7 +120,7 @@ namespace App.Containers
     /// <summary>
     /// Whether the panel shows the library's deprecated objects; no value when the library has none.
     /// </summary>
-    public bool? a( ILibrary2 library )
+    public bool? GetShowDeprecated( ILibrary2 library )
     {
       if ( !library.Objects.Any( item => item.ObjectDefinitionLibraryVisibility == LibraryVisibility.Deprecated ) )
       {
@@ -131,7 +131,7 @@ namespace App.Containers
       return this.showDeprecated.TryGetValue( library , out show ) && show;
     }
 
-    public void A( ILibrary2 library , bool show )
+    public void SetShowDeprecated( ILibrary2 library , bool show )
     {
       this.showDeprecated[library] = show;
     }

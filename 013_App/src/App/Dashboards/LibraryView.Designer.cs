@@ -682,10 +682,10 @@ namespace App.Dashboards {
             var library = GetContextLibrary();
 
             if (library != null) {
-                var showDeprecated = libraryManager.a(library);
+                var showDeprecated = libraryManager.GetShowDeprecated(library);
                 
                 if (showDeprecated.HasValue) {
-                    libraryManager.A(library, !showDeprecated.Value);
+                    libraryManager.SetShowDeprecated(library, !showDeprecated.Value);
                 }
             }
 
@@ -734,8 +734,8 @@ namespace App.Dashboards {
             showDeprecatedObjectsToolStripMenuItem.Enabled = false;
 
             if (externalLibrary != null) {
-                showDeprecatedObjectsToolStripMenuItem.Checked = libraryManager.a(externalLibrary) ?? false;
-                showDeprecatedObjectsToolStripMenuItem.Enabled = libraryManager.a(externalLibrary).HasValue;
+                showDeprecatedObjectsToolStripMenuItem.Checked = libraryManager.GetShowDeprecated(externalLibrary) ?? false;
+                showDeprecatedObjectsToolStripMenuItem.Enabled = libraryManager.GetShowDeprecated(externalLibrary).HasValue;
             }
         }
 
