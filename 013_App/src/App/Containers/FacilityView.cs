@@ -1863,7 +1863,7 @@ namespace App.Containers
       /// </summary>
       public override void FromView( IDisplayOptions options , SceneView view )
       {
-        this.layout = (view as FacilityView)?.GetLibraryManager()?.c();
+        this.layout = (view as FacilityView)?.GetLibraryManager()?.GetLayout();
 
         base.FromView( options , view );
       }
@@ -1875,7 +1875,7 @@ namespace App.Containers
       {
         if ( this.layout != null )
         {
-          (view as FacilityView)?.GetLibraryManager()?.A( this.layout );
+          (view as FacilityView)?.GetLibraryManager()?.SetLayout( this.layout );
         }
 
         base.UpdateView( options , view );

@@ -139,7 +139,7 @@ namespace App.Containers
     /// <summary>
     /// The panel's layout, from the panel that provides it
     /// </summary>
-    public LayoutState c()
+    public LayoutState GetLayout()
     {
       return this.layoutProvider?.Invoke();
     }
@@ -147,7 +147,7 @@ namespace App.Containers
     /// <summary>
     /// Hands a layout to the panel
     /// </summary>
-    public void A( LayoutState layout )
+    public void SetLayout( LayoutState layout )
     {
       this.layoutReceiver?.Invoke( layout );
     }
