@@ -152,12 +152,12 @@ namespace App.Containers
       this.layoutReceiver?.Invoke( layout );
     }
 
-    public void A( Action<DrawingViewBase.DrawState> handler )
+    public void AddDrawStateChangedHandler( Action<DrawingViewBase.DrawState> handler )
     {
       this.drawStateChanged = (Action<DrawingViewBase.DrawState>) Delegate.Combine( this.drawStateChanged , handler );
     }
 
-    public void a( Action<DrawingViewBase.DrawState> handler )
+    public void RemoveDrawStateChangedHandler( Action<DrawingViewBase.DrawState> handler )
     {
       this.drawStateChanged = (Action<DrawingViewBase.DrawState>) Delegate.Remove( this.drawStateChanged , handler );
     }

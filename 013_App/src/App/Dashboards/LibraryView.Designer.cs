@@ -91,7 +91,7 @@ namespace App.Dashboards {
             }
 
             if (libraryManager != null) {
-                libraryManager.a(OnDrawStateChanged);
+                libraryManager.RemoveDrawStateChangedHandler(OnDrawStateChanged);
                 libraryManager.a(GetLayoutState);
                 libraryManager.a(SetLayoutState);
             }
@@ -117,7 +117,7 @@ namespace App.Dashboards {
             libraries.LibraryRemoved += OnLibraryRemoved;
             libraries.LibraryActivated += OnLibraryActivated;
 
-            libraryManager.A(OnDrawStateChanged);
+            libraryManager.AddDrawStateChangedHandler(OnDrawStateChanged);
             libraryManager.A(GetLayoutState);
             libraryManager.A(SetLayoutState);
         }
