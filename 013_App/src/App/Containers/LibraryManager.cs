@@ -162,12 +162,12 @@ namespace App.Containers
       this.drawStateChanged = (Action<DrawingViewBase.DrawState>) Delegate.Remove( this.drawStateChanged , handler );
     }
 
-    public void A( Func<LayoutState> provider )
+    public void SetLayoutProvider( Func<LayoutState> provider )
     {
       this.layoutProvider = provider;
     }
 
-    public void a( Func<LayoutState> provider )
+    public void RemoveLayoutProvider( Func<LayoutState> provider )
     {
       if ( this.layoutProvider == provider )
       {
@@ -175,12 +175,12 @@ namespace App.Containers
       }
     }
 
-    public void A( Action<LayoutState> receiver )
+    public void SetLayoutReceiver( Action<LayoutState> receiver )
     {
       this.layoutReceiver = receiver;
     }
 
-    public void a( Action<LayoutState> receiver )
+    public void RemoveLayoutReceiver( Action<LayoutState> receiver )
     {
       if ( this.layoutReceiver == receiver )
       {

@@ -92,8 +92,8 @@ namespace App.Dashboards {
 
             if (libraryManager != null) {
                 libraryManager.RemoveDrawStateChangedHandler(OnDrawStateChanged);
-                libraryManager.a(GetLayoutState);
-                libraryManager.a(SetLayoutState);
+                libraryManager.RemoveLayoutProvider(GetLayoutState);
+                libraryManager.RemoveLayoutReceiver(SetLayoutState);
             }
 
             DevExpress.LookAndFeel.UserLookAndFeel.Default.StyleChanged -= OnLookAndFeelStyleChanged;
@@ -118,8 +118,8 @@ namespace App.Dashboards {
             libraries.LibraryActivated += OnLibraryActivated;
 
             libraryManager.AddDrawStateChangedHandler(OnDrawStateChanged);
-            libraryManager.A(GetLayoutState);
-            libraryManager.A(SetLayoutState);
+            libraryManager.SetLayoutProvider(GetLayoutState);
+            libraryManager.SetLayoutReceiver(SetLayoutState);
         }
 
         private void OnDrawStateChanged(DrawingViewBase.DrawState state) {
