@@ -1376,7 +1376,7 @@ namespace App.Containers
     /// </summary>
     public void NotifyClosing()
     {
-      this.libraryManager.a();
+      this.libraryManager.Detach();
       this.GetViewHelper().Dispose();
     }
 

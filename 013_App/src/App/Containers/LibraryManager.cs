@@ -191,7 +191,7 @@ namespace App.Containers
     /// <summary>
     /// The view is closing: stop listening to it.
     /// </summary>
-    public void a()
+    public void Detach()
     {
       this.view.RemoveStateChangedHandler( this.OnDrawStateChanged );
     }
