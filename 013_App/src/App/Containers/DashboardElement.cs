@@ -7,7 +7,7 @@ namespace App.Containers {
 		/// The info passed to the constructor is read back as a dashboard view; the cast throws if
 		/// it is another type.
 		/// </summary>
-		public AdditionalInfo GetDashboardView() => (AdditionalInfo) efw;
+		public AdditionalInfo GetDashboardView() => (AdditionalInfo) host;
 
 		public DashboardElement(AdditionalInfo info) : base(info) { }
 		public override string Description => LocalizedStrings.DashboardViewDescription();

@@ -9,10 +9,10 @@ namespace App.Containers {
 		/// <summary>
 		/// The host the view was created over; subclasses read it back as their own kind of host.
 		/// </summary>
-		protected readonly ObjectHost efw;
+		protected readonly ObjectHost host;
 
 		protected DashboardElementBase(ObjectHost host) : base(host) {
-			efw = host;
+			this.host = host;
 		}
 
 		/// <summary>
