@@ -1248,7 +1248,7 @@ namespace App.Definitions
             /// </summary>
             public void CollectRows(HashSet<int> rows)
             {
-                if (PotentialRows().a())
+                if (PotentialRows().IsEmpty())
                 {
                     return;
                 }

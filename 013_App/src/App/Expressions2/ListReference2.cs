@@ -178,7 +178,7 @@ namespace App.Expressions2
 						if (keyRow != null)
 						{
 							RowSet<int> keyRows = this.ColumnInfo.A().GetRowSet(keyRow.dvP, foreignKey);
-							if (!keyRows.a())
+							if (!keyRows.IsEmpty())
 								if (keyRows.Count == this.ColumnInfo.C().Length)
 									if (keyRows.A(this.ColumnInfo.C()))
 									{

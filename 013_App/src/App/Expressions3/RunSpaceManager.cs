@@ -107,7 +107,7 @@ namespace App.Expressions3
                     var key = new StateKey(fkStateDef, stateValue);
                     // A key with no cached set, or an empty one, is rebuilt by a full scan if it
                     // is tracked. Otherwise it starts as a set holding only the new index.
-                    if ((!this.rowSetCache.TryGetValue(key, out var table)) || (table.a()))
+                    if ((!this.rowSetCache.TryGetValue(key, out var table)) || (table.IsEmpty()))
                     {
                         if (this.trackedKeys.Contains(key))
                         {
@@ -300,7 +300,7 @@ namespace App.Expressions3
                 set = this.FindStateRunSpaces(fkStateDef, stateValue);
                 this.rowSetCache[lookup] = set;
                 // A key whose set is non-empty becomes tracked, and an empty result untracks it.
-                if (!set.a())
+                if (!set.IsEmpty())
                 {
                     this.trackedKeys.Add(lookup);
                 }

@@ -24,7 +24,7 @@ namespace App.Facility
 		/// <summary>
 		/// True when the set holds no row.
 		/// </summary>
-		public bool a() => this.items.Count == 0;
+		public bool IsEmpty() => this.items.Count == 0;
 
 		/// <summary>
 		/// True when the row is in the set.
