@@ -180,7 +180,7 @@ namespace App.Expressions2
 							RowSet<int> keyRows = this.ColumnInfo.A().GetRowSet(keyRow.dvP, foreignKey);
 							if (!keyRows.IsEmpty())
 								if (keyRows.Count == this.ColumnInfo.C().Length)
-									if (keyRows.A(this.ColumnInfo.C()))
+									if (keyRows.SetEquals(this.ColumnInfo.C()))
 									{
 										key = new RowRef(foreignKey.ParentTable, keyRow.dvP);
 										return true;

@@ -34,7 +34,7 @@ namespace App.Facility
 		/// <summary>
 		/// True when the set holds exactly the given rows.
 		/// </summary>
-		public bool A(IEnumerable<T> rows) => this.items.SetEquals(rows);
+		public bool SetEquals(IEnumerable<T> rows) => this.items.SetEquals(rows);
 
 		public bool Contains(T item) => this.items.Contains(item);
 
