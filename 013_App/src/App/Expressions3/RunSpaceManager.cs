@@ -122,7 +122,7 @@ namespace App.Expressions3
                     }
                     else
                     {
-                        table.A().Add(this.runSpaces.Count - 1);
+                        table.GetItems().Add(this.runSpaces.Count - 1);
                     }
                 }
             }

@@ -43,7 +43,7 @@ namespace App.Facility
 		/// <summary>
 		/// The set's own rows, which a caller building the set adds to.
 		/// </summary>
-		public HashSet<T> A() => this.items;
+		public HashSet<T> GetItems() => this.items;
 
 		public HashSet<T>.Enumerator B() => this.items.GetEnumerator();
 

@@ -463,7 +463,7 @@ namespace App.Tables
               TablePair ng = new TablePair(dysc.ParentTable, tableRef, new RowSet<int>(new HashSet<int>()));
               ngList.Add(ng);
             }
-            ngList[ngList.Count - 1].Rows.A().Add(position);
+            ngList[ngList.Count - 1].Rows.GetItems().Add(position);
           }
           else
           {
@@ -471,7 +471,7 @@ namespace App.Tables
             dictionary[cqv] = resultSpecialTableStateRowLinks;
             TablePair ng = new TablePair(dysc.ParentTable, tableRef, new RowSet<int>(new HashSet<int>()));
             resultSpecialTableStateRowLinks.Add(ng);
-            ng.Rows.A().Add(position);
+            ng.Rows.GetItems().Add(position);
           }
         }
       }
