@@ -7,7 +7,7 @@ namespace App.Facility
 	/// </summary>
 	internal static class SetFactory
 	{
-		public static RowSet<T> A<T>(HashSet<T> items)
+		public static RowSet<T> Create<T>(HashSet<T> items)
 		{
 			return new RowSet<T>(items);
 		}

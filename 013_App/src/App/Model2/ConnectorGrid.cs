@@ -560,7 +560,7 @@ namespace App.Model2
                 return false;
             }
 
-            RowSet<StepBase> aCanvasSelectedStepInstanceSet = SetFactory.A(new HashSet<StepBase>(this.selectionManager.GetSelectedSteps()));
+            RowSet<StepBase> aCanvasSelectedStepInstanceSet = SetFactory.Create(new HashSet<StepBase>(this.selectionManager.GetSelectedSteps()));
 
             var aHashSetOfStepInstances = new HashSet<StepBase>();
             this.CollectConnected(aCanvasSelectedStepInstanceSet.First(), aCanvasSelectedStepInstanceSet, aHashSetOfStepInstances);
