@@ -708,7 +708,7 @@ namespace App.Facility
 
     public void SetDescriptionText(string value) => SetDescription(value);
 
-    public string Localize(string text) => GetNameRegistry().d(text);
+    public string Localize(string text) => GetNameRegistry().GetDuplicateNameError(text);
 
     public UpdateLock.UpdateScope BeginSuspendListChanges()
     {

@@ -103,7 +103,7 @@ namespace App.Facility
         /// The error of a name carried by more than one object, named as IsValidIdentifier names
         /// it; null while at most one object carries it.
         /// </summary>
-        internal string d(string name)
+        internal string GetDuplicateNameError(string name)
         {
             if (name != null && items.TryGetValue(name, out List<object> list) && list.Count > 1)
             {
