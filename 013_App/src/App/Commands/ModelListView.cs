@@ -320,7 +320,7 @@ namespace App.ListViews {
                         new ChangeNameCommand(model, newValue), null, null);
                 }
 
-                if (!string.IsNullOrWhiteSpace(model.aY().EF())) {
+                if (!string.IsNullOrWhiteSpace(model.aY().GetProtectedViews())) {
                     aD().ReleaseRun(model);
                 }
             }
@@ -339,12 +339,12 @@ namespace App.ListViews {
                 ?.Item as ExperimentRunner;
             if (model != null && aD().TryPromptForName(model)) {
                 string views = aD().GetHostWindow().PromptForText(LocalizedStrings.SetProtectedViewsTitle, LocalizedStrings.SetProtectedViewsPrompt,
-                    model.aY().EF(), ModelViewManager.FullLayout, LocalizedStrings.SetProtectedViewsResetDescription);
+                    model.aY().GetProtectedViews(), ModelViewManager.FullLayout, LocalizedStrings.SetProtectedViewsResetDescription);
                 if (views != null) {
                     // The setter delegate is created once and cached in a static field, so every
                     // undo entry shares the same instance.
                     aD().GetProjectContext().HUX.ChangeValue<string, ExperimentRunner>(model, "protected views",
-                        model.aY().EF(), views,
+                        model.aY().GetProtectedViews(), views,
                         (ProtectedViewsHolder.setterDelegate ?? (ProtectedViewsHolder.setterDelegate =
                             ProtectedViewsHolder.Instance.SetProtectedView)));
                 }
@@ -709,7 +709,7 @@ namespace App.ListViews {
             }
 
             internal void SetProtectedView(ExperimentRunner model, System.String views) {
-                model.aY().aE(views);
+                model.aY().SetProtectedViews(views);
             }
         }
 

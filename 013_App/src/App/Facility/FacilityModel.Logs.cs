@@ -516,9 +516,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	}
 
 	/// <summary>The views a protected model shows, as the layout text the views prompt edits.</summary>
-	public string EF() => protectedViews;
+	public string GetProtectedViews() => protectedViews;
 
-	public void aE(string views)
+	public void SetProtectedViews(string views)
 	{
 		protectedViews = views;
 	}

@@ -1297,9 +1297,9 @@ namespace App.ListViews
 				string configuration = null;
 
 				// If the model has a configuration already set, we use that first.
-				if ((experimentRunner.IsEditable()) && (!String.IsNullOrWhiteSpace(experimentRunner.aY().EF())))
+				if ((experimentRunner.IsEditable()) && (!String.IsNullOrWhiteSpace(experimentRunner.aY().GetProtectedViews())))
 				{
-					configuration = experimentRunner.aY().EF();
+					configuration = experimentRunner.aY().GetProtectedViews();
 				}
 
 				// Only reached when the model has no stored configuration; a non-blank model
