@@ -36,7 +36,7 @@ namespace App.Commands2
             if (runner != null)
             {
                 command.SetEnabled(true);
-                command.SetCurrentValue(runner.aY().Ew());
+                command.SetCurrentValue(runner.aY().IsNetworkAccessEnabled());
             }
         }
     
@@ -48,9 +48,9 @@ namespace App.Commands2
             {
                 // The flag is changed through the undoable changer first, so the branch below
                 // reads the updated value.
-                command.GetCommandManager().A().GetProjectContext().HUX.ChangeValue(runner.aY(), LocalizedStrings.EnablePythonNetworkAccess(), runner.aY().Ew(), !runner.aY().Ew(), (FacilityModel facility, bool enabled) =>
+                command.GetCommandManager().A().GetProjectContext().HUX.ChangeValue(runner.aY(), LocalizedStrings.EnablePythonNetworkAccess(), runner.aY().IsNetworkAccessEnabled(), !runner.aY().IsNetworkAccessEnabled(), (FacilityModel facility, bool enabled) =>
                 {
-                    facility.l(enabled);
+                    facility.SetNetworkAccessEnabled(enabled);
                 });
                 // Applying the new state is attempted after the flag change. A failure is only
                 // written to the console and does not roll the flag back.
@@ -58,7 +58,7 @@ namespace App.Commands2
                 {
                     // The new value picks the path: enabled runs the facility setup, and disabled
                     // passes the facility's value to the run's other component.
-                    if (runner.aY().Ew())
+                    if (runner.aY().IsNetworkAccessEnabled())
                     {
                         runner.aY().Ex();
                         ReadOnlyGuard.A("", runner.aY());

@@ -6,7 +6,7 @@ using Commands;
 namespace App.EditHelpers
 {
     /// <summary>
-    /// Undoable removal of an import script. It also refreshes the model when Ew reports that this
+    /// Undoable removal of an import script. It also refreshes the model when IsNetworkAccessEnabled reports that this
     /// is needed.
     /// </summary>
     internal class ScriptRemoveAndRefreshCommand : IUndoableAction
@@ -30,8 +30,8 @@ namespace App.EditHelpers
             model.EY().Remove(script);
             // The returned file content is kept so that undo can recreate the backing file.
             savedContent = script.RemoveBackingScriptFile();
-            // Ex runs only when Ew is true after the removal.
-            if (model.Ew())
+            // Ex runs only when IsNetworkAccessEnabled is true after the removal.
+            if (model.IsNetworkAccessEnabled())
                 model.Ex();
         }
 

@@ -45,8 +45,8 @@ namespace App.Edits
                 script.RemoveBackingScriptFile();
                 removedIndex = model.EY().IndexOf(script);
                 model.EY().Remove(script);
-                // After removal the model is refreshed through Ex, but only when Ew is true.
-                if (model.Ew())
+                // After removal the model is refreshed through Ex, but only when IsNetworkAccessEnabled is true.
+                if (model.IsNetworkAccessEnabled())
                 {
                     model.Ex();
                 }

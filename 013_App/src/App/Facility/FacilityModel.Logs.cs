@@ -528,9 +528,9 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public void L(bool value) => SetDebuggingEnabled(value);
 
 	/// <summary>Whether the model's scripts may reach the network.</summary>
-	public bool Ew() => networkAccessEnabled;
+	public bool IsNetworkAccessEnabled() => networkAccessEnabled;
 
-	public void l(bool value)
+	public void SetNetworkAccessEnabled(bool value)
 	{
 		networkAccessEnabled = value;
 	}
@@ -538,7 +538,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	/// <summary>The hash of the model's script files, taken while its scripts may reach the network.</summary>
 	private string scriptsHash;
 
-	public bool UsesScriptsHash() => Ew();
+	public bool UsesScriptsHash() => IsNetworkAccessEnabled();
 
 	/// <summary>Takes the hash of the model's step, import and export script files anew.</summary>
 	public void EditScriptsHash()
