@@ -555,7 +555,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public void Ex() => EditScriptsHash();
 
-	public string EX() => scriptsHash;
+	public string GetScriptsHash() => scriptsHash;
 
 	/// <summary>
 	/// Whether replacing a table's rows (an import, a rebuilt link table) keeps the old rows so the
