@@ -410,10 +410,10 @@ namespace Commands
 		}
 		private void ApplyPlanningSetting(CommandItem command)
 		{
-			// importAll defaults to true and becomes false only when the run exists and EK()
+			// importAll defaults to true and becomes false only when the run exists and IsTableImportUndoEnabled()
 			// returns false. A missing run therefore imports everything.
 			bool importAll = true;
-			if (ActiveRun?.aY().EK() == false)
+			if (ActiveRun?.aY().IsTableImportUndoEnabled() == false)
 			{
 				importAll = false;
 			}
@@ -508,7 +508,7 @@ namespace Commands
 		private void ApplyOperationalPlanningSetting(CommandItem command)
 		{
 			bool importAll = true;
-			if (ActiveRun?.aY().EK() == false)
+			if (ActiveRun?.aY().IsTableImportUndoEnabled() == false)
 			{
 				importAll = false;
 			}
@@ -753,7 +753,7 @@ namespace Commands
 			}
 
 			bool importAll = true;
-			if (ActiveRun?.aY().EK() == false)
+			if (ActiveRun?.aY().IsTableImportUndoEnabled() == false)
 			{
 				importAll = false;
 			}

@@ -113,7 +113,7 @@ namespace Editing
 					}
 					string errors = string.Empty;
 					bool recordUndo = true;
-					if (!runner.aY().EK())
+					if (!runner.aY().IsTableImportUndoEnabled())
 					{
 						recordUndo = false;
 					}

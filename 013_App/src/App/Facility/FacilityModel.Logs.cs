@@ -563,7 +563,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	/// </summary>
 	private bool tableImportUndoEnabled = true;
 
-	public bool EK() => tableImportUndoEnabled;
+	public bool IsTableImportUndoEnabled() => tableImportUndoEnabled;
 
 	public ImportDataConnectorCollection GetDataConnectors() => GetImportDataConnectors();
 

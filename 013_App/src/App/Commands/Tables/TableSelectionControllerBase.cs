@@ -1355,8 +1355,8 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         if (ShouldAutoImportAverageDailyUsage())
         {
             // The second argument records an undo entry when no run is active, or when the active
-            // run reports EK().
-            ImportSelectedTable(GetTables().FindTable(AverageDailyUsageTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().EK());
+            // run reports IsTableImportUndoEnabled().
+            ImportSelectedTable(GetTables().FindTable(AverageDailyUsageTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().IsTableImportUndoEnabled());
         }
     }
 
@@ -1374,7 +1374,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     {
         if (ShouldAutoImportDecoupledLeadTimes())
         {
-            ImportSelectedTable(GetTables().FindTable(DecoupledLeadTimesTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().EK());
+            ImportSelectedTable(GetTables().FindTable(DecoupledLeadTimesTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().IsTableImportUndoEnabled());
         }
     }
 
@@ -1392,7 +1392,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     {
         if (ShouldAutoImportBufferZoneSizes())
         {
-            ImportSelectedTable(GetTables().FindTable(BufferZoneSizesTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().EK());
+            ImportSelectedTable(GetTables().FindTable(BufferZoneSizesTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().IsTableImportUndoEnabled());
         }
     }
 
@@ -1410,7 +1410,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     {
         if (ShouldAutoImportQualifiedSpikeDemand())
         {
-            ImportSelectedTable(GetTables().FindTable(QualifiedSpikeDemandTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().EK());
+            ImportSelectedTable(GetTables().FindTable(QualifiedSpikeDemandTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().IsTableImportUndoEnabled());
         }
     }
 
