@@ -750,7 +750,7 @@ namespace App.ListViews {
                             new ModelListView.AddModelAction(owner.eIB,
                                 (AddInDataSource)collectionTarget, model, "Paste model", false),
                             null, null);
-                        if (model.aY().dF()) {
+                        if (model.aY().IsSavedInFutureVersion()) {
                             owner.eIB?.GetHostWindow()?.NotifyInformation(LocalizedStrings.jl(), false);
                         }
 

@@ -649,7 +649,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	}
 
 	/// <summary>Whether the model was saved by a later version than this one (read from its file's header).</summary>
-	public bool dF() => savedInFutureVersion;
+	public bool IsSavedInFutureVersion() => savedInFutureVersion;
 
 	/// <summary>Whether the model's table states were read from its file's table-state store.</summary>
 	private bool tableStatesLoaded;
