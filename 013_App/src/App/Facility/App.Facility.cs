@@ -1042,7 +1042,7 @@ namespace App.Facility
 				// element does not leak the first. The model is then flagged through k(true).
 				this.Model.tableStateStore?.Dispose();
 				this.Model.tableStateStore = KhExtensions.ToItem(this.Model.HXo).CreateTempDbStoreFromStream(stream);
-				this.Model.k(true);
+				this.Model.SetTableStatesLoaded(true);
 			}
 		}
 		private sealed class ExplicitSelectionFlag

@@ -654,7 +654,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	/// <summary>Whether the model's table states were read from its file's table-state store.</summary>
 	private bool tableStatesLoaded;
 
-	public void k(bool value)
+	public void SetTableStatesLoaded(bool value)
 	{
 		tableStatesLoaded = value;
 	}
