@@ -836,13 +836,13 @@ namespace App.Facility
 				bool result = XmlHelper.A(reader, this.Context, out fileRefBytes, this.ImageSetter ?? (this.ImageSetter = new Action<Image>(this.SetImage)));
 				if (fileRefBytes != null)
 				{
-					this.Model.hAE = fileRefBytes;
+					this.Model.LoadedIconData = fileRefBytes;
 				}
 				return result;
 			}
 			internal void SetImage(Image image)
 			{
-				this.Model.hAd = image;
+				this.Model.LoadedIcon = image;
 			}
 			internal void ReadParseFlags(XmlReader reader)
 			{

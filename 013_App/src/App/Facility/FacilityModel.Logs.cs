@@ -695,13 +695,13 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	}
 
 	/// <summary>The icon read with the model.</summary>
-	public System.Drawing.Image hAd
+	public System.Drawing.Image LoadedIcon
 	{
 		set => IconImage = value;
 	}
 
 	/// <summary>The icon's file bytes read with it.</summary>
-	public byte[] hAE
+	public byte[] LoadedIconData
 	{
 		set => imageData = value;
 	}
