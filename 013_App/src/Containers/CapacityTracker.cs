@@ -141,7 +141,7 @@ internal class CapacityTracker
 			switch (CapacityType)
 			{
 			case CapacityType.Fixed:
-				InitialCapacity = Math.Floor((double)Resource.Cn().F(Owner, Owner.ParentObjectRunSpace2));
+				InitialCapacity = Math.Floor((double)Resource.InitialCapacityProperty().F(Owner, Owner.ParentObjectRunSpace2));
 				break;
 			case CapacityType.WorkSchedule:
 			{

@@ -139,8 +139,8 @@ namespace App.Facility
 
         public global::App.Model.PropertyInstance Capacity() => Cl();
 
-        /// <summary>The object's initial capacity (used with a fixed capacity type), under its short name.</summary>
-        public global::App.Storage.ExpressionProperty Cn() => propertyGroup[FacilityModel.InitialCapacity] as global::App.Storage.ExpressionProperty;
+        /// <summary>The object's initial capacity (used with a fixed capacity type).</summary>
+        public global::App.Storage.ExpressionProperty InitialCapacityProperty() => propertyGroup[FacilityModel.InitialCapacity] as global::App.Storage.ExpressionProperty;
 
         /// <summary>The state whose value picks the object's current entry of its size list while it runs (CurrentSizeIndex), under its short name.</summary>
         public StateReference Cp() => propertyGroup["CurrentSizeIndex"] as StateReference;
