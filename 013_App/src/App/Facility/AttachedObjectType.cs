@@ -142,8 +142,8 @@ namespace App.Facility
         /// <summary>The object's initial capacity (used with a fixed capacity type).</summary>
         public global::App.Storage.ExpressionProperty InitialCapacityProperty() => propertyGroup[FacilityModel.InitialCapacity] as global::App.Storage.ExpressionProperty;
 
-        /// <summary>The state whose value picks the object's current entry of its size list while it runs (CurrentSizeIndex), under its short name.</summary>
-        public StateReference Cp() => propertyGroup["CurrentSizeIndex"] as StateReference;
+        /// <summary>The state whose value picks the object's current entry of its size list while it runs (CurrentSizeIndex).</summary>
+        public StateReference CurrentSizeIndexProperty() => propertyGroup["CurrentSizeIndex"] as StateReference;
 
         /// <summary>The object's size state (its model's Size state, as the object holds its value); null when it has none.</summary>
         public DimensionState Cq() => States?.Find(state => state is DimensionState) as DimensionState;
