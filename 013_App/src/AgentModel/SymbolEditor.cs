@@ -722,7 +722,7 @@ namespace AgentModel
             public void Do()
             {
                 // The create symbol calls will write over the node locations.
-                DimensionState location = this.group.Cm().Cq();
+                DimensionState location = this.group.Cm().GetSizeState();
                 // The location is copied into a fresh value so later writes to the live state
                 // cannot alter what Undo restores.
                 this.previousLocation = new Location2(location.c(), location.D(), location.d());

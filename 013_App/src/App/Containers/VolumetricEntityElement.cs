@@ -149,7 +149,7 @@ class VolumetricEntityElement : AgentInstance
         // Ratio of the explicit volume to the size-derived volume, e.g. 6 over a size volume of 3
         // gives 2.0. A size volume of zero yields infinity or NaN rather than an exception, since
         // this is floating-point division.
-        return GetVolume().Value / Cq().GetVolume();
+        return GetVolume().Value / GetSizeState().GetVolume();
     }
 
     [System.Runtime.CompilerServices.SpecialName]
@@ -265,7 +265,7 @@ class VolumetricEntityElement : AgentInstance
         // explicit volume is left untouched by size changes.
         if (!volumeSpecified)
         {
-            GetVolumeStatistic().SetNumericValue(Cq().GetVolume());
+            GetVolumeStatistic().SetNumericValue(GetSizeState().GetVolume());
         }
         // Weight is always derived from whatever the volume statistic now holds, so this runs
         // after the size-based refresh above. With volume 2.5 and density 4, weight is 10.

@@ -302,10 +302,10 @@ namespace App.Drawing
                 if (_flowMaterialEllipse != null)
                 {
                     _flowMaterialEllipse.MoveTo(GeometryConverter.FromEqVector(this.GetAnchorLocation(animation, run_space)) + Offset);
-                    var ellipse_size = Math.Min(ModelObject.Cm().Cq().c(), ModelObject.Cm().Cq().D());
+                    var ellipse_size = Math.Min(ModelObject.Cm().GetSizeState().c(), ModelObject.Cm().GetSizeState().D());
                     // Axes are the c() and D() sizes times 1.5 and the line width 5% of the
                     // smaller one; e.g. sizes 4 and 2 give axes 6 and 3 and width 0.1.
-                    _flowMaterialEllipse.SetParameters(ModelObject.Cm().Cq().c() * _flowMaterialEllipseScale, ModelObject.Cm().Cq().D() * _flowMaterialEllipseScale,
+                    _flowMaterialEllipse.SetParameters(ModelObject.Cm().GetSizeState().c() * _flowMaterialEllipseScale, ModelObject.Cm().GetSizeState().D() * _flowMaterialEllipseScale,
                         System.UInt32.MaxValue, (double)0.0, ellipse_size * 0.05, EvlaRex.LineStyle.Solid, System.UInt32.MinValue, (double)0.0,
                         true);
                     var flow_mat_dis = _flowMaterialEllipse as IMaterialAssigner;
@@ -351,7 +351,7 @@ namespace App.Drawing
                 }
                 // flow material mode should adjust scale:
                 AldaLix.Vector3 s_prime = ModelObject.gDq?.a(
-                    ModelObject.Cm().Cq().c(), ModelObject.Cm().Cq().D(), ModelObject.Cm().Cq().d()) ?? CurrentScale;
+                    ModelObject.Cm().GetSizeState().c(), ModelObject.Cm().GetSizeState().D(), ModelObject.Cm().GetSizeState().d()) ?? CurrentScale;
                 // Scale is reapplied only on change to avoid redundant transform updates.
                 if (CurrentScale != s_prime)
                 {

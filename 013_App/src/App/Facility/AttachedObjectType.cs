@@ -146,7 +146,7 @@ namespace App.Facility
         public StateReference CurrentSizeIndexProperty() => propertyGroup["CurrentSizeIndex"] as StateReference;
 
         /// <summary>The object's size state (its model's Size state, as the object holds its value); null when it has none.</summary>
-        public DimensionState Cq() => States?.Find(state => state is DimensionState) as DimensionState;
+        public DimensionState GetSizeState() => States?.Find(state => state is DimensionState) as DimensionState;
 
         /// <summary>The object's size list: the sizes its current size index picks among while it runs; a copy of the object takes the same list.</summary>
         public List<global::Engine.ValueKey> CV() => sizeList;

@@ -563,10 +563,10 @@ namespace App.Facility
 
             eer2MergedVec.A(toClone.InteriorPoints);
             var linkDefinition = toClone.definition as LinkElement;
-            if (linkDefinition == null || toClone.Cq().D() != linkDefinition.GetDefaultWidth() || toClone.Cq().d() != linkDefinition.GetDefaultHeight())
+            if (linkDefinition == null || toClone.GetSizeState().D() != linkDefinition.GetDefaultWidth() || toClone.GetSizeState().d() != linkDefinition.GetDefaultHeight())
             {
-                eer2MergedVec.Cq().a(toClone.Cq().D());
-                eer2MergedVec.Cq().B(toClone.Cq().d());
+                eer2MergedVec.GetSizeState().a(toClone.GetSizeState().D());
+                eer2MergedVec.GetSizeState().B(toClone.GetSizeState().d());
             }
 
             var heapC = ((FacilityModel)toClone.definition).FindCommonAncestor((FacilityModel)eer2MergedVec.definition);

@@ -582,8 +582,8 @@ namespace App.Facility
 			{
 				// The ratio depends only on element and scale, so every child gets the same
 				// factor. The element's own location and scale are never changed here.
-				global::Parsing.Scale ratio = element.Cq().GetDimensions() / scale;
-				global::Parsing.Scale childScale = ratio * child.Cq().GetDimensions();
+				global::Parsing.Scale ratio = element.GetSizeState().GetDimensions() / scale;
+				global::Parsing.Scale childScale = ratio * child.GetSizeState().GetDimensions();
 				// The offset is measured from the element's location, so that location is the
 				// fixed point of the scaling. Children move toward or away from it, never past it
 				// unless a ratio component is negative.
