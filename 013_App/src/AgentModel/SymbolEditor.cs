@@ -466,7 +466,7 @@ namespace AgentModel
                                     var networkCount = network.Cs().Select(r => r.Hzm).Distinct().Count();
 
                                     //Get the unique number of net types
-                                    var networkTypeCount = network.Cm().CV().Distinct().Count();
+                                    var networkTypeCount = network.Cm().GetSizeList().Distinct().Count();
 
                                     // The symbol is copied into every slot only when all slots
                                     // share one network and one type; otherwise only the current

@@ -149,7 +149,7 @@ namespace App.Facility
         public DimensionState GetSizeState() => States?.Find(state => state is DimensionState) as DimensionState;
 
         /// <summary>The object's size list: the sizes its current size index picks among while it runs; a copy of the object takes the same list.</summary>
-        public List<global::Engine.ValueKey> CV() => sizeList;
+        public List<global::Engine.ValueKey> GetSizeList() => sizeList;
 
         /// <summary>The work schedule the object's capacity follows when its capacity type is by work schedule, under its short name.</summary>
         public global::App.Tables.PropertyAccessor CM() => propertyGroup["InitialWorkSchedule"] as global::App.Tables.PropertyAccessor;

@@ -476,10 +476,10 @@ namespace App.Facility
             this.RaiseElementConnected(toClone, primaryKey, cloneChildObject);
             if (cloneChildObject)
             {
-                primaryKey.CV().Clear();
-                foreach (ValueKey tlgtKey in toClone.CV())
+                primaryKey.GetSizeList().Clear();
+                foreach (ValueKey tlgtKey in toClone.GetSizeList())
                 {
-                    primaryKey.CV().Add(tlgtKey);
+                    primaryKey.GetSizeList().Add(tlgtKey);
                 }
             }
 

@@ -867,7 +867,7 @@ namespace App.Facility
             {
                 // The size index is watched only when there is more than one size entry. With one
                 // entry the expression just sets hasSizeExpression.
-                if (theIntelligentObjectDefinition.CV().Count > 1)
+                if (theIntelligentObjectDefinition.GetSizeList().Count > 1)
                 {
                     // This state is a size index.  Provide ability to change the size during simulation.
                     if ((object)aDisplay == (object)this.GetHierarchicalNameWithDisplay())
@@ -889,7 +889,7 @@ namespace App.Facility
             var methodDefinition = Definition as AttachedObjectType;
             // Mirrors the subscribe condition in EvaluateSizeIndex so only a callback that could
             // have been added is removed.
-            if (methodDefinition.CV().Count > 1)
+            if (methodDefinition.GetSizeList().Count > 1)
             {
                 global::App.Model.StateRunSpace aDisplay = null;
                 try
@@ -1496,10 +1496,10 @@ namespace App.Facility
                 // value such as 7 with 3 entries uses entry 2 and -4 uses entry 0. The range test
                 // after it can therefore only fail when the list is empty, where the clamp gives
                 // -1.
-                double theSizeIndex = System.Math.Max(0, System.Math.Min((int)aa.ExpressionValue.GetNumber(), ((App.Facility.AttachedObjectType)Definition).CV().Count - 1));
-                if (theSizeIndex >= 0 && theSizeIndex < ((App.Facility.AttachedObjectType)Definition).CV().Count)
+                double theSizeIndex = System.Math.Max(0, System.Math.Min((int)aa.ExpressionValue.GetNumber(), ((App.Facility.AttachedObjectType)Definition).GetSizeList().Count - 1));
+                if (theSizeIndex >= 0 && theSizeIndex < ((App.Facility.AttachedObjectType)Definition).GetSizeList().Count)
                 {
-                    ab = ((App.Facility.AttachedObjectType)Definition).CV()[(int)theSizeIndex]; // Found it, return directly
+                    ab = ((App.Facility.AttachedObjectType)Definition).GetSizeList()[(int)theSizeIndex]; // Found it, return directly
                     return true;
 
                 }
