@@ -145,7 +145,7 @@ internal class CapacityTracker
 				break;
 			case CapacityType.WorkSchedule:
 			{
-				WorkSchedule schedule = Resource.CM().FindSchedule((IRunSpaceContext)null, Owner.ParentObjectRunSpace2);
+				WorkSchedule schedule = Resource.InitialWorkScheduleProperty().FindSchedule((IRunSpaceContext)null, Owner.ParentObjectRunSpace2);
 				AttachSchedule(schedule);
 				InitialCapacity = CapacityDefinition != null ? Math.Floor(CapacityDefinition.C()) : 0.0;
 				break;

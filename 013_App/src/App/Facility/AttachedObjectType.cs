@@ -151,8 +151,8 @@ namespace App.Facility
         /// <summary>The object's size list: the sizes its current size index picks among while it runs; a copy of the object takes the same list.</summary>
         public List<global::Engine.ValueKey> GetSizeList() => sizeList;
 
-        /// <summary>The work schedule the object's capacity follows when its capacity type is by work schedule, under its short name.</summary>
-        public global::App.Tables.PropertyAccessor CM() => propertyGroup["InitialWorkSchedule"] as global::App.Tables.PropertyAccessor;
+        /// <summary>The work schedule the object's capacity follows when its capacity type is by work schedule.</summary>
+        public global::App.Tables.PropertyAccessor InitialWorkScheduleProperty() => propertyGroup["InitialWorkSchedule"] as global::App.Tables.PropertyAccessor;
 
         /// <summary>The days that differ from the object's work schedule (date and day pattern per row), under its short name.</summary>
         public global::App.Properties.RepeatGroup Cm() => propertyGroup["WorkDayExceptions"] as global::App.Properties.RepeatGroup;
