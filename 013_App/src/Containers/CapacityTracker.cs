@@ -159,9 +159,9 @@ internal class CapacityTracker
 				candidateSet = new CandidateSet(Owner, SelectionRule, proxy);
 			}
 			Owner.UpdateLogResourceUsage();
-			hasCapacityCost = !Resource.Ch().a((IRunSpaceContext)Owner, Owner.ParentObjectRunSpace2);
-			hasSecondaryCost = !Resource.CI().a((IRunSpaceContext)Owner, Owner.ParentObjectRunSpace2);
-			hasUsageCost = !Resource.Ci().a((IRunSpaceContext)Owner, Owner.ParentObjectRunSpace2);
+			hasCapacityCost = !Resource.ResourceIdleCostRateProperty().a((IRunSpaceContext)Owner, Owner.ParentObjectRunSpace2);
+			hasSecondaryCost = !Resource.ResourceCostPerUseProperty().a((IRunSpaceContext)Owner, Owner.ParentObjectRunSpace2);
+			hasUsageCost = !Resource.ResourceUsageCostRateProperty().a((IRunSpaceContext)Owner, Owner.ParentObjectRunSpace2);
 			hasActivityUsageCost = false;
 			if (Owner.ElementRunSpaces != null)
 			{
@@ -1474,10 +1474,10 @@ internal class CapacityTracker
 	{
 		if (hasCapacityCost)
 		{
-			double cost = (double)Resource.Ch().F(Owner, Owner.ParentObjectRunSpace2);
+			double cost = (double)Resource.ResourceIdleCostRateProperty().F(Owner, Owner.ParentObjectRunSpace2);
 			if (cost < 0.0)
 			{
-				ErrorReporter.Report((IRunSpaceContext)Owner, string.Format(ResourceStrings.lm(), cost, Resource.Ch().bD()));
+				ErrorReporter.Report((IRunSpaceContext)Owner, string.Format(ResourceStrings.lm(), cost, Resource.ResourceIdleCostRateProperty().bD()));
 			}
 			return cost * CostMultiplier;
 		}
@@ -1488,10 +1488,10 @@ internal class CapacityTracker
 	{
 		if (hasSecondaryCost)
 		{
-			double cost = (double)Resource.CI().A((IRunSpaceContext)proxy, Owner.ParentObjectRunSpace2, (ElementRunSpace)Owner, (ElementRunSpace)null);
+			double cost = (double)Resource.ResourceCostPerUseProperty().A((IRunSpaceContext)proxy, Owner.ParentObjectRunSpace2, (ElementRunSpace)Owner, (ElementRunSpace)null);
 			if (cost < 0.0)
 			{
-				ErrorReporter.Report((IRunSpaceContext)Owner, string.Format(ResourceStrings.lm(), cost, Resource.CI().bD()));
+				ErrorReporter.Report((IRunSpaceContext)Owner, string.Format(ResourceStrings.lm(), cost, Resource.ResourceCostPerUseProperty().bD()));
 			}
 			return cost;
 		}
@@ -1503,10 +1503,10 @@ internal class CapacityTracker
 		double cost = 0.0;
 		if (hasUsageCost)
 		{
-			cost = (double)Resource.Ci().A((IRunSpaceContext)proxy, Owner.ParentObjectRunSpace2, (ElementRunSpace)Owner, (ElementRunSpace)null);
+			cost = (double)Resource.ResourceUsageCostRateProperty().A((IRunSpaceContext)proxy, Owner.ParentObjectRunSpace2, (ElementRunSpace)Owner, (ElementRunSpace)null);
 			if (cost < 0.0)
 			{
-				ErrorReporter.Report((IRunSpaceContext)Owner, string.Format(ResourceStrings.lm(), cost, Resource.Ci().bD()));
+				ErrorReporter.Report((IRunSpaceContext)Owner, string.Format(ResourceStrings.lm(), cost, Resource.ResourceUsageCostRateProperty().bD()));
 			}
 		}
 		if (hasActivityUsageCost && proxy.AssociatedObjectRunSpace is TravelingEntity traveler && traveler.NeedsDefaultCostCenter()?.b().aa() == Owner)

@@ -779,7 +779,7 @@ namespace Steps
                     }
                     else
                     {
-                        partialTraceMessage = string.Format(ResourceStrings.aVv(), loc.IsTracked().A().IsReportable().Ch().e(exc, exc.ParentObjectRunSpace2));
+                        partialTraceMessage = string.Format(ResourceStrings.aVv(), loc.IsTracked().A().IsReportable().ResourceIdleCostRateProperty().e(exc, exc.ParentObjectRunSpace2));
                     }
                     exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                     partialTraceMessage = string.Format(ResourceStrings.avL(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, loc.HierarchicalName);

@@ -164,14 +164,14 @@ namespace App.Facility
 
         public global::App.Properties.RepeatGroup WorkPeriodExceptions() => CN();
 
-        /// <summary>The cost rate of the object's idle capacity (its capacity not utilized), under its short name.</summary>
-        public global::App.Storage.ExpressionProperty Ch() => propertyGroup["ResourceIdleCostRate"] as global::App.Storage.ExpressionProperty;
+        /// <summary>The cost rate of the object's idle capacity (its capacity not utilized).</summary>
+        public global::App.Storage.ExpressionProperty ResourceIdleCostRateProperty() => propertyGroup["ResourceIdleCostRate"] as global::App.Storage.ExpressionProperty;
 
-        /// <summary>The cost charged each time the object is used, under its short name.</summary>
-        public global::App.Storage.ExpressionProperty CI() => propertyGroup["ResourceCostPerUse"] as global::App.Storage.ExpressionProperty;
+        /// <summary>The cost charged each time the object is used.</summary>
+        public global::App.Storage.ExpressionProperty ResourceCostPerUseProperty() => propertyGroup["ResourceCostPerUse"] as global::App.Storage.ExpressionProperty;
 
-        /// <summary>The cost rate while the object's capacity is utilized, under its short name.</summary>
-        public global::App.Storage.ExpressionProperty Ci() => propertyGroup["ResourceUsageCostRate"] as global::App.Storage.ExpressionProperty;
+        /// <summary>The cost rate while the object's capacity is utilized.</summary>
+        public global::App.Storage.ExpressionProperty ResourceUsageCostRateProperty() => propertyGroup["ResourceUsageCostRate"] as global::App.Storage.ExpressionProperty;
 
         /// <summary>Whether the object's resource usage is logged, under its short name.</summary>
         public global::App.Storage.BooleanProperty CJ() => propertyGroup["LogResourceUsage"] as global::App.Storage.BooleanProperty;
