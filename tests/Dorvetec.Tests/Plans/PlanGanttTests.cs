@@ -151,7 +151,7 @@ namespace Dorvetec.Tests.Plans
                 DateTime start = new DateTime(2026, 3, 2, 8, 0, 0);
                 runner.GetSettings().StartTime = start;
                 AttachedObjectType resource = ProjectFileTests.Drop(controller, project, project.Models[1].GetFacilityModel(), 1);
-                resource.CJ().HXJ = "True";
+                resource.LogResourceUsageProperty().HXJ = "True";
                 resource.propertyGroup.Bz();
                 FlowBuilder.StartBuilder(runner.GetFacilityModel(), ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
                     .Seize(Dorvetec.DorvetecEnums.OwnerType.ParentObject, Dorvetec.DorvetecEnums.ObjectSeizeType.Specific, resource.Name).Delay("3")

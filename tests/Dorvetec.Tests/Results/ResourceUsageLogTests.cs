@@ -80,7 +80,7 @@ namespace Dorvetec.Tests.Results
             // The resource logs its usage; the model's process seizes it as the run starts and releases
             // it two hours later.
             AttachedObjectType resource = model.FindElements2("Model2_1").Single();
-            resource.CJ().HXJ = "True";
+            resource.LogResourceUsageProperty().HXJ = "True";
             resource.propertyGroup.Bz();
             FlowBuilder.StartBuilder(model, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
                 .Seize(OwnerType.ParentObject, ObjectSeizeType.Specific, "Model2_1").Delay("2").Release(OwnerType.ParentObject, ObjectSeizeType.Specific, "Model2_1").End()

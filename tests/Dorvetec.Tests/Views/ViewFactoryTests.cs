@@ -159,7 +159,7 @@ namespace Dorvetec.Tests.Views
                 ExperimentRunner model = project.Models[0];
                 AttachedObjectType resource = Drop(controller, project, project.Models[1].GetFacilityModel(), 1);
                 AttachedObjectType other = Drop(controller, project, project.Models[1].GetFacilityModel(), 2);
-                resource.CJ().HXJ = "True";
+                resource.LogResourceUsageProperty().HXJ = "True";
                 resource.propertyGroup.Bz();
                 DorvetecApp::AutoCompleteProviders.FlowBuilder.StartBuilder(model.GetFacilityModel(), ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Private, null).Begin
                     .Seize(Dorvetec.DorvetecEnums.OwnerType.ParentObject, Dorvetec.DorvetecEnums.ObjectSeizeType.Specific, resource.Name).Delay("2")

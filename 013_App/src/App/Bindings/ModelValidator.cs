@@ -498,11 +498,11 @@ namespace App.Bindings
     }
 
     /// <summary>
-    /// Counts elements and connectors whose CJ().bK() is true and whose definition sets
+    /// Counts elements and connectors whose LogResourceUsageProperty().bK() is true and whose definition sets
     /// ResourceLogic. Every connector is cast to AttachedObjectType.
     /// </summary>
     private static int CountResourceLogicObjects(FacilityModel model) => 
-      model.Elements2.Count((x) => x.CJ().bK() && ((FacilityModel)x.definition).ResourceLogic) + model.Connectors.Count((x) => ((AttachedObjectType)x).CJ().bK() && ((FacilityModel)((AttachedObjectType)x).definition).ResourceLogic);
+      model.Elements2.Count((x) => x.LogResourceUsageProperty().bK() && ((FacilityModel)x.definition).ResourceLogic) + model.Connectors.Count((x) => ((AttachedObjectType)x).LogResourceUsageProperty().bK() && ((FacilityModel)((AttachedObjectType)x).definition).ResourceLogic);
 
     private int GetResourceLogicCount(ValidationContext context = null)
     {

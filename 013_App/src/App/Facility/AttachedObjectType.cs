@@ -173,11 +173,11 @@ namespace App.Facility
         /// <summary>The cost rate while the object's capacity is utilized.</summary>
         public global::App.Storage.ExpressionProperty ResourceUsageCostRateProperty() => propertyGroup["ResourceUsageCostRate"] as global::App.Storage.ExpressionProperty;
 
-        /// <summary>Whether the object's resource usage is logged, under its short name.</summary>
-        public global::App.Storage.BooleanProperty CJ() => propertyGroup["LogResourceUsage"] as global::App.Storage.BooleanProperty;
+        /// <summary>Whether the object's resource usage is logged.</summary>
+        public global::App.Storage.BooleanProperty LogResourceUsageProperty() => propertyGroup["LogResourceUsage"] as global::App.Storage.BooleanProperty;
 
         /// <summary>Whether the object's resource usage is logged (and so shown in the schedule), under the name the schedule's object descriptor uses.</summary>
-        public global::App.Storage.BooleanProperty GridOptions() => CJ();
+        public global::App.Storage.BooleanProperty GridOptions() => LogResourceUsageProperty();
 
         /// <summary>Whether the object's resource usage counts among the plan's resource constraints (IncludeInPlanResourceConstraints).</summary>
         public global::App.Storage.BooleanProperty GetProjectSymbolType() => propertyGroup["IncludeInPlanResourceConstraints"] as global::App.Storage.BooleanProperty;

@@ -1329,7 +1329,7 @@ namespace App.Facility
             // when there is no parent.
             return ((this.ParentObjectRunSpace2 != null) && (this.ParentObjectRunSpace2 != this) && (!((global::App.Elements.ElementRunSpace)this.ParentObjectRunSpace2).IsRoot()) && (this.ParentObjectRunSpace2.GetResourceState() != null) && (!this.ParentObjectRunSpace2.GetLogResourceUsageSetting())) ?
             false : // Some other object is the tracker.  Don't log here.
-            ((this.ParentObjectRunSpace2 != null) ? ((App.Facility.AttachedObjectType)this.Definition).CJ().A(null, this.ParentObjectRunSpace2) : ((App.Facility.AttachedObjectType)this.Definition).CJ().bK());
+            ((this.ParentObjectRunSpace2 != null) ? ((App.Facility.AttachedObjectType)this.Definition).LogResourceUsageProperty().A(null, this.ParentObjectRunSpace2) : ((App.Facility.AttachedObjectType)this.Definition).LogResourceUsageProperty().bK());
         }
         internal void UpdateLogResourceUsage()
         {
