@@ -182,8 +182,8 @@ namespace App.Facility
         /// <summary>Whether the object's resource usage counts among the plan's resource constraints (IncludeInPlanResourceConstraints).</summary>
         public global::App.Storage.BooleanProperty GetProjectSymbolType() => propertyGroup["IncludeInPlanResourceConstraints"] as global::App.Storage.BooleanProperty;
 
-        /// <summary>The expression giving the name the object shows while it runs (its custom display name), under its short name.</summary>
-        public global::App.Storage.ExpressionProperty Cj() => propertyGroup["DisplayName"] as global::App.Storage.ExpressionProperty;
+        /// <summary>The expression giving the name the object shows while it runs (its custom display name).</summary>
+        public global::App.Storage.ExpressionProperty DisplayNameProperty() => propertyGroup["DisplayName"] as global::App.Storage.ExpressionProperty;
 
         /// <summary>The rule the object ranks the requests waiting for it by, under its short name.</summary>
         public global::App.Model.PropertyInstance CO() => propertyGroup["RankingRule"];

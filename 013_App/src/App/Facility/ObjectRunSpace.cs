@@ -366,7 +366,7 @@ namespace App.Facility
                     {
                         try
                         {
-                            global::App.Storage.ExpressionProperty custEvalContext = ((App.Facility.AttachedObjectType)this.Definition).Cj();
+                            global::App.Storage.ExpressionProperty custEvalContext = ((App.Facility.AttachedObjectType)this.Definition).DisplayNameProperty();
                             // The custom display name is used only when the first evaluation
                             // returns exactly 1.0 and the value evaluates to a string. Otherwise
                             // the base display name is returned.
