@@ -151,8 +151,8 @@ internal class CapacityTracker
 				break;
 			}
 			}
-			Owner.IsRoot().SetRanking((QueueRanking)Resource.CO().A((IRunSpaceContext)Owner, Owner.ParentObjectRunSpace2), Resource.Co(), ForceReleaseQueueItem);
-			SelectionRule = SelectionRuleEntry.Create((IRunSpaceContext)Owner, Resource.CP());
+			Owner.IsRoot().SetRanking((QueueRanking)Resource.RankingRuleProperty().A((IRunSpaceContext)Owner, Owner.ParentObjectRunSpace2), Resource.RankingExpressionProperty(), ForceReleaseQueueItem);
+			SelectionRule = SelectionRuleEntry.Create((IRunSpaceContext)Owner, Resource.DynamicSelectionRuleProperty());
 			if (SelectionRule.GetRule() != null)
 			{
 				ElementRunSpaceProxy proxy = ((ElementRunSpace)Owner).GetRunSpaceContext().an().A(Owner, (ElementRunSpace)null, SelectionRule.GetRunSpace(), (RefSetCache)null);

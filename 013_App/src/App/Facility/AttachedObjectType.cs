@@ -185,14 +185,14 @@ namespace App.Facility
         /// <summary>The expression giving the name the object shows while it runs (its custom display name).</summary>
         public global::App.Storage.ExpressionProperty DisplayNameProperty() => propertyGroup["DisplayName"] as global::App.Storage.ExpressionProperty;
 
-        /// <summary>The rule the object ranks the requests waiting for it by, under its short name.</summary>
-        public global::App.Model.PropertyInstance CO() => propertyGroup["RankingRule"];
+        /// <summary>The rule the object ranks the requests waiting for it by.</summary>
+        public global::App.Model.PropertyInstance RankingRuleProperty() => propertyGroup["RankingRule"];
 
-        /// <summary>The expression the ranking rule ranks the waiting requests by, under its short name.</summary>
-        public global::App.Storage.ExpressionProperty Co() => propertyGroup["RankingExpression"] as global::App.Storage.ExpressionProperty;
+        /// <summary>The expression the ranking rule ranks the waiting requests by.</summary>
+        public global::App.Storage.ExpressionProperty RankingExpressionProperty() => propertyGroup["RankingExpression"] as global::App.Storage.ExpressionProperty;
 
-        /// <summary>The rule the object chooses among waiting requests by while it runs, under its short name.</summary>
-        public global::App.Bindings.RuleReferenceProperty CP() => propertyGroup["DynamicSelectionRule"] as global::App.Bindings.RuleReferenceProperty;
+        /// <summary>The rule the object chooses among waiting requests by while it runs.</summary>
+        public global::App.Bindings.RuleReferenceProperty DynamicSelectionRuleProperty() => propertyGroup["DynamicSelectionRule"] as global::App.Bindings.RuleReferenceProperty;
 
         /// <summary>The cost the object starts a run with, under its short name.</summary>
         public global::App.Storage.ExpressionProperty Cg() => propertyGroup["InitialCost"] as global::App.Storage.ExpressionProperty;
