@@ -1124,7 +1124,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
     /// A non-null value from GOG's check takes priority. Otherwise the interactive results are
     /// stale only when a revision has been recorded (not -1) and it differs from the current one.
     /// </summary>
-    public string InteractiveStaleReason => aY().ParentElement != null && aY().ParentElement.bU() ? ResourceStrings.rV() : selectedIndex != -1 && selectedIndex != aY().cL() ? ResourceStrings.rv() : null;
+    public string InteractiveStaleReason => aY().ParentElement != null && aY().ParentElement.HasDefinitionChanges() ? ResourceStrings.rV() : selectedIndex != -1 && selectedIndex != aY().cL() ? ResourceStrings.rv() : null;
 
     /// <summary>
     /// Unique ID of the last interactive run.

@@ -201,7 +201,7 @@ namespace App.Facility
         public global::App.Storage.ExpressionProperty CH() => propertyGroup["InitialCostRate"] as global::App.Storage.ExpressionProperty;
 
         /// <summary>Whether the object's definition has changed (is dirty), so an interactive run of it is stale.</summary>
-        public bool bU() => definition != null && definition.HasChanges();
+        public bool HasDefinitionChanges() => definition != null && definition.HasChanges();
 
         /// <summary>The user's notes on the object (its description), shown with its symbol's user data.</summary>
         public string cA() => Description;
