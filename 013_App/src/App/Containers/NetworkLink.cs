@@ -459,7 +459,7 @@ namespace App.Containers
 		/// </summary>
 		public void ApplySize(ObjectSize size)
 		{
-			ObjectSize currentSize = base.Cv();
+			ObjectSize currentSize = base.GetObjectSize();
 			bool changed = false;
 			if (!double.IsNaN(size.Width))
 			{

@@ -376,7 +376,7 @@ namespace App.Facility
         }
 
         /// <summary>The object's length, width and height, as the model's own size.</summary>
-        public ObjectSize Cv() => new ObjectSize(size.Length, size.Width, size.Height);
+        public ObjectSize GetObjectSize() => new ObjectSize(size.Length, size.Width, size.Height);
 
         /// <summary>Sizes the object (as <see cref="SetSize"/>), under its short name.</summary>
         public void A(double length, double width, double height)

@@ -1108,9 +1108,9 @@ namespace App.Facility
                 created = PlaceObject(definition, scope, location + property.ResolveOffset(owner.propertyGroup, DoubleVector3.bGm), owner);
                 var willBeRotated = property.ResolveYaw(owner.propertyGroup, created.Yaw);
                 created.E(willBeRotated);
-                var size = property.ResolveSize(owner.propertyGroup, created.Cv());
+                var size = property.ResolveSize(owner.propertyGroup, created.GetObjectSize());
                 // Size is set only when it differs from the placed object's current size.
-                if (size != created.Cv())
+                if (size != created.GetObjectSize())
                 {
                     created.A(size.Length, size.Width, size.Height);
                 }
