@@ -2337,7 +2337,7 @@ namespace AddInRegistry
 
                 // Suppression by a definition ends processing before any deduplication or
                 // notification takes place.
-                if (definition?.a(warning) == true)
+                if (definition?.HasRuntimeWarning(warning) == true)
                 {
                     return;
                 }

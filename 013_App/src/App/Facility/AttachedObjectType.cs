@@ -423,7 +423,7 @@ namespace App.Facility
         }
 
         /// <summary>Whether the object keeps the warning, so a run does not report it for the object.</summary>
-        public bool a(RuntimeWarning warning)
+        public bool HasRuntimeWarning(RuntimeWarning warning)
         {
             return runtimeWarnings.Contains(warning);
         }
