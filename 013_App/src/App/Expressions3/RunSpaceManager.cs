@@ -326,7 +326,7 @@ namespace App.Expressions3
             }
             if (set != null) { return new RowSet<int>(set); }
             // With no matches, the shared empty set is returned, so no new set is allocated.
-            return RowSet<int>.cry;
+            return RowSet<int>.Empty;
         }
     }
 }

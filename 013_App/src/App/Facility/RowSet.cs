@@ -5,12 +5,12 @@ namespace App.Facility
 {
 	/// <summary>
 	/// A set of rows (row indices, or the items standing for rows such as selected steps) over a
-	/// hash set. cry is the shared empty set that callers get when nothing matches; it is never
+	/// hash set. Empty is the shared empty set that callers get when nothing matches; it is never
 	/// added to.
 	/// </summary>
 	internal sealed class RowSet<T> : IEnumerable<T>
 	{
-		public static readonly RowSet<T> cry = new RowSet<T>(new HashSet<T>());
+		public static readonly RowSet<T> Empty = new RowSet<T>(new HashSet<T>());
 
 		private readonly HashSet<T> items;
 

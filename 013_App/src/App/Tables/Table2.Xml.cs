@@ -359,7 +359,7 @@ namespace App.Tables
               // A related table that has no rows pointing at this row still gets an entry, with
               // the empty row set, so callers see every relation, not only populated ones.
               if (relatedTable != null && !relatedTable.TryAddRowReferences(rowIndex, afb, ngList))
-                ngList.Add(new TablePair(this, relatedTable, RowSet<int>.cry));
+                ngList.Add(new TablePair(this, relatedTable, RowSet<int>.Empty));
             }
             this.rowBindings[rowIndex] = ngList;
           }
@@ -414,7 +414,7 @@ namespace App.Tables
             return ng.Rows;
         }
       }
-      return RowSet<int>.cry;
+      return RowSet<int>.Empty;
     }
 
     /// <summary>
