@@ -88,7 +88,7 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
 
     /// <summary>
     /// The object reference property that made the node (an owner's auto-created default
-    /// reference naming it in the owner's row; see NetworkLink.CZ); null for a node no such
+    /// reference naming it in the owner's row; see NetworkLink.GetCreatingProperty); null for a node no such
     /// property made.
     /// </summary>
     public global::App.Properties.ObjectNameProperty CZ() => global::App.Properties.ObjectNameProperty.For(this);

@@ -361,7 +361,7 @@ namespace App.Containers
 		/// vertices back to that row and takes its vertices as the row's columns allow. Null for a
 		/// link no such property made.
 		/// </summary>
-		public ObjectNameProperty CZ()
+		public ObjectNameProperty GetCreatingProperty()
 		{
 			return ObjectNameProperty.For(this);
 		}
@@ -386,7 +386,7 @@ namespace App.Containers
 				}
 				else if (property == this.LengthProperty() && !this.LengthProperty().IsAReference())
 				{
-					this.CZ()?.f(this);
+					this.GetCreatingProperty()?.f(this);
 				}
 			}
 			return base.PropertyUpdated(property, isLoading, value);
@@ -489,11 +489,11 @@ namespace App.Containers
 		/// <param name="location">The coordinates in the local coordinate system.</param>
 		public void SetInteriorPoint(int index, Location2 location)
 		{
-			// While an existing point is replaced, the new location first goes through CZ().A with
+			// While an existing point is replaced, the new location first goes through GetCreatingProperty().CombineVertex with
 			// the old location for that index.
-			if (this.CZ() != null && this.InteriorPoints != null && index < this.InteriorPoints.Length)
+			if (this.GetCreatingProperty() != null && this.InteriorPoints != null && index < this.InteriorPoints.Length)
 			{
-				location = this.CZ().A(index, location, this.InteriorPoints[index]);
+				location = this.GetCreatingProperty().A(index, location, this.InteriorPoints[index]);
 			}
 			// An index past the end grows the array to index + 1. Any gap slots between the old
 			// end and the index keep the default location.
@@ -504,7 +504,7 @@ namespace App.Containers
 				this.InteriorPoints = points;
 			}
 			this.InteriorPoints[index] = location.Copy();
-			this.CZ()?.A(this);
+			this.GetCreatingProperty()?.A(this);
 			this.RefreshRunSpaces();
 		}
 
@@ -515,8 +515,8 @@ namespace App.Containers
 		public void SetInteriorPoints(Location2[] locations)
 		{
 			bool countChanged = false;
-			// When CZ() exists and returns false for the new points, nothing changes.
-			if (this.CZ()?.A(locations) == false)
+			// When GetCreatingProperty() exists and returns false for the new points, nothing changes.
+			if (this.GetCreatingProperty()?.A(locations) == false)
 			{
 				return;
 			}
@@ -535,13 +535,13 @@ namespace App.Containers
 			{
 				// Adjusted values are written back into the caller's array before it is copied, so
 				// the caller's array holds the adjusted locations afterwards.
-				if (this.CZ() != null && this.InteriorPoints != null)
+				if (this.GetCreatingProperty() != null && this.InteriorPoints != null)
 				{
 					for (int i = 0; i < locations.Length && i < this.InteriorPoints.Length; i++)
 					{
 						Location2 newLocation = locations[i];
 						Location2 oldLocation = this.InteriorPoints[i];
-						newLocation = this.CZ().A(i, newLocation, oldLocation);
+						newLocation = this.GetCreatingProperty().A(i, newLocation, oldLocation);
 						locations[i] = newLocation;
 					}
 				}
@@ -559,7 +559,7 @@ namespace App.Containers
 			// point count also raises Reselect, so the grid rebuilds its vertex rows.
 			if (this.InteriorPoints != null || countChanged)
 			{
-				this.CZ()?.A(this);
+				this.GetCreatingProperty()?.A(this);
 				this.RefreshRunSpaces();
 			}
 			if (countChanged)
@@ -1264,9 +1264,9 @@ namespace App.Containers
 					list.Add(moreItem);
 				}
 			}
-			// When the ObjectReferenceProperty reached through CZ().Bv() has length text, the
+			// When the ObjectReferenceProperty reached through GetCreatingProperty().Bv() has length text, the
 			// fixed-length row gets a(true).
-			if (!string.IsNullOrWhiteSpace((this.CZ()?.Bv() as ObjectReferenceProperty)?.GetLengthText()))
+			if (!string.IsNullOrWhiteSpace((this.GetCreatingProperty()?.Bv() as ObjectReferenceProperty)?.GetLengthText()))
 			{
 				PropertyGridItem lengthItem = items.Find((PropertyGridItem gridItem) => gridItem.Cmf == this.LengthIsFixedProperty().Name);
 				if (lengthItem != null)

@@ -239,7 +239,7 @@ namespace App.Facility
 
         public ConnectorResult ReplaceElement(AttachedObjectType toClone, FacilityModel newElementList, bool cloneChildObject = false)
         {
-            // Elements bound through CZ can be replaced only while that reference has an
+            // Elements bound through GetCreatingProperty can be replaced only while that reference has an
             // unresolved definition. Otherwise the result is None.
             if (toClone.CZ() != null && !(toClone.CZ().Bv() as ObjectReferenceProperty).HasUnresolvedDefinition())
                 return ConnectorResult.None;
@@ -491,7 +491,7 @@ namespace App.Facility
                 primaryKey.InstanceName = text;
             }
 
-            // Anything bound through CZ is redirected to the new element.
+            // Anything bound through GetCreatingProperty is redirected to the new element.
             if (toClone.CZ() != null)
             {
                 toClone.CZ().b(primaryKey);
@@ -583,9 +583,9 @@ namespace App.Facility
                 eer2MergedVec.InstanceName = text;
             }
 
-            if (toClone.CZ() != null)
+            if (toClone.GetCreatingProperty() != null)
             {
-                toClone.CZ().b(eer2MergedVec);
+                toClone.GetCreatingProperty().b(eer2MergedVec);
             }
 
             return new ConnectorResult
