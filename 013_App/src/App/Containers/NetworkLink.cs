@@ -386,7 +386,7 @@ namespace App.Containers
 				}
 				else if (property == this.LengthProperty() && !this.LengthProperty().IsAReference())
 				{
-					this.GetCreatingProperty()?.f(this);
+					this.GetCreatingProperty()?.OnLinkLengthChanged(this);
 				}
 			}
 			return base.PropertyUpdated(property, isLoading, value);
@@ -504,7 +504,7 @@ namespace App.Containers
 				this.InteriorPoints = points;
 			}
 			this.InteriorPoints[index] = location.Copy();
-			this.GetCreatingProperty()?.A(this);
+			this.GetCreatingProperty()?.OnLinkVerticesChanged(this);
 			this.RefreshRunSpaces();
 		}
 
@@ -559,7 +559,7 @@ namespace App.Containers
 			// point count also raises Reselect, so the grid rebuilds its vertex rows.
 			if (this.InteriorPoints != null || countChanged)
 			{
-				this.GetCreatingProperty()?.A(this);
+				this.GetCreatingProperty()?.OnLinkVerticesChanged(this);
 				this.RefreshRunSpaces();
 			}
 			if (countChanged)
@@ -1984,7 +1984,7 @@ namespace App.Properties
 		}
 
 		/// <summary>The link's length was set: it is written to the row as the object's size (ObjectReferenceProperty.ApplySize).</summary>
-		public void f(NetworkLink link)
+		public void OnLinkLengthChanged(NetworkLink link)
 		{
 			Owner.ApplySize(link, this);
 		}
@@ -1999,7 +1999,7 @@ namespace App.Properties
 		}
 
 		/// <summary>The link's vertices changed: they are written to the row's vertex columns (ObjectReferenceProperty.ApplyNodeCoordinates).</summary>
-		public void A(NetworkLink link)
+		public void OnLinkVerticesChanged(NetworkLink link)
 		{
 			Owner.ApplyNodeCoordinates(link, this);
 		}
