@@ -98,7 +98,7 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
         // The attached object's transform is used only when the object, its transform and the
         // bound external node are all present; otherwise the base placement applies.
         if (this.AttachedObject != null && global::App.Properties.ObjectNameProperty.For(this.AttachedObject) != null && this.BoundExternalNode != null)
-            return global::App.Properties.ObjectNameProperty.For(this.AttachedObject).A(this, location, base.GRb, mode);
+            return global::App.Properties.ObjectNameProperty.For(this.AttachedObject).CombineNodeLocation(this, location, base.GRb, mode);
         return base.TransformSetFacilityLocation(location, mode);
     }
 

@@ -493,7 +493,7 @@ namespace App.Containers
 			// the old location for that index.
 			if (this.GetCreatingProperty() != null && this.InteriorPoints != null && index < this.InteriorPoints.Length)
 			{
-				location = this.GetCreatingProperty().A(index, location, this.InteriorPoints[index]);
+				location = this.GetCreatingProperty().CombineVertex(index, location, this.InteriorPoints[index]);
 			}
 			// An index past the end grows the array to index + 1. Any gap slots between the old
 			// end and the index keep the default location.
@@ -541,7 +541,7 @@ namespace App.Containers
 					{
 						Location2 newLocation = locations[i];
 						Location2 oldLocation = this.InteriorPoints[i];
-						newLocation = this.GetCreatingProperty().A(i, newLocation, oldLocation);
+						newLocation = this.GetCreatingProperty().CombineVertex(i, newLocation, oldLocation);
 						locations[i] = newLocation;
 					}
 				}
@@ -1993,7 +1993,7 @@ namespace App.Properties
 		/// The location a vertex moved from <paramref name="previous"/> to <paramref name="location"/>
 		/// takes: per axis the row's vertex column decides (ObjectReferenceProperty.CombineVertex).
 		/// </summary>
-		public Location2 A(int index, Location2 location, Location2 previous)
+		public Location2 CombineVertex(int index, Location2 location, Location2 previous)
 		{
 			return Owner.CombineVertex(index, location, previous);
 		}
@@ -2015,7 +2015,7 @@ namespace App.Properties
 		/// <paramref name="location"/> takes, as the row's associated node columns decide
 		/// (ObjectReferenceProperty.CombineAssociatedNodeLocation for the node's external node).
 		/// </summary>
-		public Location2 A(FacilityNode node, Location2 location, Location2 previous, PropertyGrid.ValueMode mode)
+		public Location2 CombineNodeLocation(FacilityNode node, Location2 location, Location2 previous, PropertyGrid.ValueMode mode)
 		{
 			return Owner.CombineAssociatedNodeLocation(this, node.BoundExternalNode, location, previous, mode);
 		}
