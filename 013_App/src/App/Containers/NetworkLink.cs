@@ -516,7 +516,7 @@ namespace App.Containers
 		{
 			bool countChanged = false;
 			// When GetCreatingProperty() exists and returns false for the new points, nothing changes.
-			if (this.GetCreatingProperty()?.A(locations) == false)
+			if (this.GetCreatingProperty()?.CanTakeVertices(locations) == false)
 			{
 				return;
 			}
@@ -2005,7 +2005,7 @@ namespace App.Properties
 		}
 
 		/// <summary>Whether the link may take these vertices: as many as the row gives (ObjectReferenceProperty.HasVertexCount).</summary>
-		public bool A(Location2[] vertices)
+		public bool CanTakeVertices(Location2[] vertices)
 		{
 			return Owner.HasVertexCount(this, vertices);
 		}
