@@ -2024,7 +2024,7 @@ namespace App.Properties
 		/// The object the property made was replaced by <paramref name="replacement"/>: the value
 		/// names the new object, as it named the one it made (FacilityModel.CreateDefaultReference).
 		/// </summary>
-		public void b(AttachedObjectType replacement)
+		public void OnObjectReplaced(AttachedObjectType replacement)
 		{
 			HXJ = replacement.InstanceName;
 		}

@@ -533,7 +533,7 @@ namespace App.Facility
 
             if (toClone.CZ() != null)
             {
-                toClone.CZ().b(eerMergedVec);
+                toClone.CZ().OnObjectReplaced(eerMergedVec);
             }
 
             return new ConnectorResult
@@ -585,7 +585,7 @@ namespace App.Facility
 
             if (toClone.GetCreatingProperty() != null)
             {
-                toClone.GetCreatingProperty().b(eer2MergedVec);
+                toClone.GetCreatingProperty().OnObjectReplaced(eer2MergedVec);
             }
 
             return new ConnectorResult
