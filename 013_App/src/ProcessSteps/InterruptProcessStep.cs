@@ -149,7 +149,7 @@ namespace ProcessSteps
             {
                 try
                 {
-                    StateVariable2 remainingTimeState = saveRemainingTime.bl();
+                    StateVariable2 remainingTimeState = saveRemainingTime.GetStateVariable();
                     if (remainingTimeState != null)
                     {
                         remainingTimeState.SetUnitType(UnitType.Time);

@@ -1085,7 +1085,7 @@ namespace App.Facility
 		/// ("[...]"), looked up among the states of the model the row belongs to; null when there
 		/// is no such state or the row belongs to no model.
 		/// </summary>
-		public StateVariable2 bl()
+		public StateVariable2 GetStateVariable()
 		{
 			string name = HXJ?.Trim();
 			if (string.IsNullOrEmpty(name))
@@ -1188,7 +1188,7 @@ namespace App.Facility
 		public StateRunSpace ResolveStateRunSpace(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, int parameterIndex, out ObjectRunSpace owner, App.Elements.ElementRunSpace element)
 		{
 			owner = objectRunSpace;
-			StateVariable2 state = bl();
+			StateVariable2 state = GetStateVariable();
 			App.Elements.ElementRunSpace holder = objectRunSpace;
 			string name = HXJ?.Trim() ?? string.Empty;
 			int dot = name.IndexOf('.');

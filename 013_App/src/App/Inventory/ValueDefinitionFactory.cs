@@ -21,7 +21,7 @@ namespace App.Inventory {
         /// </summary>
         protected override global::App.Model.PropertyDefinition CreateDefinition(global::App.Model.TableRow row) {
             global::App.Model.PropertyDefinition definition = default;
-            global::App.Model.StateVariable2 state = ((global::App.Facility.StateReference)(row[2])).bl();
+            global::App.Model.StateVariable2 state = ((global::App.Facility.StateReference)(row[2])).GetStateVariable();
             if ((state != null)) {
                 global::App.Elements.ElementReferenceProperty2 elementReference = (state as global::App.Elements.ElementReferenceProperty2);
                 if ((elementReference != null)) {
@@ -91,7 +91,7 @@ namespace App.Inventory {
         protected override void UpdateDefinition(global::App.Model.PropertyDefinition definition, global::App.Model.TableRow row) {
             definition.Name = row[0].HXJ;
             this.ApplyDisplayText(definition, row);
-            global::App.Model.StateVariable2 state = ((global::App.Facility.StateReference)(row[2])).bl();
+            global::App.Model.StateVariable2 state = ((global::App.Facility.StateReference)(row[2])).GetStateVariable();
             if ((state != null)) {
                 // These defaults match the ones CreateDefinition sets, so an updated definition
                 // looks the same as a newly created one.
@@ -112,7 +112,7 @@ namespace App.Inventory {
         /// one it has, so the caller can replace it.
         /// </summary>
         protected override bool NeedsDifferentType(global::App.Model.TableRow row, global::App.Model.PropertyDefinition definition) {
-            global::App.Model.StateVariable2 state = ((global::App.Facility.StateReference)(row[2])).bl();
+            global::App.Model.StateVariable2 state = ((global::App.Facility.StateReference)(row[2])).GetStateVariable();
             if ((state != null)) {
                 global::App.Elements.ElementReferenceProperty2 elementReference = (state as global::App.Elements.ElementReferenceProperty2);
                 if ((elementReference != null)) {

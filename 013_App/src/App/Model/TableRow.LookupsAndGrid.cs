@@ -57,7 +57,7 @@ namespace App.Model
             PropertyInstance value = unitTypeProperty == null ? null : GetProperty(unitTypeProperty.Name);
             if (value is App.Facility.StateReference stateReference)
             {
-                StateVariable2 state = stateReference.bl();
+                StateVariable2 state = stateReference.GetStateVariable();
                 if (state == null)
                     return false;
                 unitType = state.GetUnitTypeForParameter(-1);
