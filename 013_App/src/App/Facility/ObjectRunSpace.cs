@@ -862,7 +862,7 @@ namespace App.Facility
         {
             AttachedObjectType theIntelligentObjectDefinition = this.Definition as AttachedObjectType;
 
-            global::App.Model.StateRunSpace aDisplay = theIntelligentObjectDefinition.CurrentSizeIndexProperty().A(this, this.ParentObjectRunSpace2, null);
+            global::App.Model.StateRunSpace aDisplay = theIntelligentObjectDefinition.CurrentSizeIndexProperty().GetStateRunSpace(this, this.ParentObjectRunSpace2, null);
             if (aDisplay != null)
             {
                 // The size index is watched only when there is more than one size entry. With one
@@ -894,7 +894,7 @@ namespace App.Facility
                 global::App.Model.StateRunSpace aDisplay = null;
                 try
                 {
-                    aDisplay = methodDefinition.CurrentSizeIndexProperty().A(this, this.ParentObjectRunSpace2, null);
+                    aDisplay = methodDefinition.CurrentSizeIndexProperty().GetStateRunSpace(this, this.ParentObjectRunSpace2, null);
                 } catch (GalteZa.DorvetecRuntimeException)
                 {
                     // The size index may not be resolvable here; there is then no callback to remove.
@@ -1595,7 +1595,7 @@ namespace App.Facility
             get
             {
                 var aIntelligentObjectSchema = (App.Facility.AttachedObjectType)Definition;
-                global::App.Model.StateRunSpace aExpr = aIntelligentObjectSchema.CurrentSizeIndexProperty().A(this, this.ParentObjectRunSpace2, null);
+                global::App.Model.StateRunSpace aExpr = aIntelligentObjectSchema.CurrentSizeIndexProperty().GetStateRunSpace(this, this.ParentObjectRunSpace2, null);
                 global::Engine.ValueKey aSizeIndexData;
                 // When the size index gives data, the yaw comes from that size entry; otherwise
                 // the definition's Yaw is used.

@@ -1100,7 +1100,7 @@ namespace App.Facility
 		/// The run space of the state the value names, as the object run space resolves it (the
 		/// state's own value, no parameter); null when the name resolves to no state.
 		/// </summary>
-		public StateRunSpace A(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, App.Elements.ElementRunSpace element)
+		public StateRunSpace GetStateRunSpace(AutoCompleteProviders.IRunSpaceContext context, ObjectRunSpace objectRunSpace, App.Elements.ElementRunSpace element)
 		{
 			return new App.Expressions3.StateReference(this, context, objectRunSpace, -1, element).Variable;
 		}
