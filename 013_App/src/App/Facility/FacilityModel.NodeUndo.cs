@@ -29,17 +29,17 @@ internal partial class FacilityModel
             this.links = links;
         }
 
-        public FacilityModel a()
+        public FacilityModel GetModel()
         {
             return model;
         }
 
-        public ExternalNode A()
+        public ExternalNode GetNode()
         {
             return node;
         }
 
-        public List<NodeLink> B()
+        public List<NodeLink> GetLinks()
         {
             return links;
         }

@@ -586,14 +586,14 @@ namespace App.Facility
         public ExternalNode RestoreNode(NodeUndo undo)
         {
             var wrap = undo as NodeWrap;
-            if (wrap.a() == this)
+            if (wrap.GetModel() == this)
             {
-                ((ObjectInstance)wrap.A()).Parent = this;
+                ((ObjectInstance)wrap.GetNode()).Parent = this;
                 // The node goes back at its saved index with the saved links, so connectors
                 // removed with it are reattached to their former owners.
-                InsertNodeAt(wrap.A(), wrap.A().elementIndex, wrap.B());
-                AddNode(wrap.A());
-                return wrap.A();
+                InsertNodeAt(wrap.GetNode(), wrap.GetNode().elementIndex, wrap.GetLinks());
+                AddNode(wrap.GetNode());
+                return wrap.GetNode();
             }
             return null;
         }
