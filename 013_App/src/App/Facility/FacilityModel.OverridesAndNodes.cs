@@ -153,9 +153,9 @@ namespace App.Facility
             var wrap = undo as ProcessWrap;
             // An undo made by another model is ignored and yields null, so each undo has to be
             // replayed on the model that made it.
-            if (wrap.a() == this)
+            if (wrap.GetModel() == this)
             {
-                return OverrideProcess(wrap.b(), wrap.B(), false, true);
+                return OverrideProcess(wrap.GetInherited(), wrap.GetOverride(), false, true);
             }
             return null;
         }
@@ -460,7 +460,7 @@ namespace App.Facility
                 // added.
                 foreach (ProcessWrap undo in undos)
                 {
-                    undo.a().UndoProcessRevert(undo);
+                    undo.GetModel().UndoProcessRevert(undo);
                 }
             }
         }

@@ -62,19 +62,19 @@ namespace App.Facility
 				this.inherited = inherited;
 			}
 
-			public FacilityModel a()
+			public FacilityModel GetModel()
 			{
 				return model;
 			}
 
 			// The inherited process now in the slot.
-			public ProcessElement b()
+			public ProcessElement GetInherited()
 			{
 				return inherited;
 			}
 
 			// The override that was taken out.
-			public ProcessElement B()
+			public ProcessElement GetOverride()
 			{
 				return process;
 			}
