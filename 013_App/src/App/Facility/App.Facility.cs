@@ -55,7 +55,7 @@ namespace App.Facility
 			public static Func<FacilityNode, ExternalNode> linkExternalNodeSelector;
 			public static Func<AttachedObjectType, bool> notNodeFilter;
 			public static Func<RouterDefinition, string> SelectorCache;
-			internal string A(ChangeDescription change)
+			internal string DescribeChange(ChangeDescription change)
 			{
 				return change.GetDescription();
 			}

@@ -838,7 +838,7 @@ namespace App.Facility
     {
       SecondThresholdMatcher matcher = new SecondThresholdMatcher();
       matcher.Threshold = version;
-      List<string> texts = changeDescriptions.FindAll(new Predicate<ChangeDescription>(matcher.Matches)).ConvertAll(DelegateCache.textConverter ?? (DelegateCache.textConverter = new Converter<ChangeDescription, string>(DelegateCache.Instance.A)));
+      List<string> texts = changeDescriptions.FindAll(new Predicate<ChangeDescription>(matcher.Matches)).ConvertAll(DelegateCache.textConverter ?? (DelegateCache.textConverter = new Converter<ChangeDescription, string>(DelegateCache.Instance.DescribeChange)));
       if (texts.Count > 0)
       {
         return texts;
