@@ -106,7 +106,7 @@ namespace App.Collections
                 {
                     this.loadNode.ReleaseChildrenOnRun().UnsubscribeStateChange(this.onUpdateDelNodesHandler);
                     this.loadNode.ResetStateFlags().UnsubscribeStateChange(this.onUpdateInsNodesHandler);
-                    this.loadNode.a(this.onUpdateLoadHand);
+                    this.loadNode.RemoveDestinationChangedHandler(this.onUpdateLoadHand);
                     ((Agent2)this.loadNode).RemoveInitializedHandler(this.onUpdateRepCntHandler);
                 }
 
@@ -116,7 +116,7 @@ namespace App.Collections
                 {
                     this.loadNode.ReleaseChildrenOnRun().A(this.onUpdateDelNodesHandler);
                     this.loadNode.ResetStateFlags().A(this.onUpdateInsNodesHandler);
-                    this.loadNode.A(this.onUpdateLoadHand);
+                    this.loadNode.AddDestinationChangedHandler(this.onUpdateLoadHand);
                     ((Agent2)this.loadNode).AddInitializedHandler(this.onUpdateRepCntHandler);
                 }
             }

@@ -257,12 +257,12 @@ namespace App.Containers
         }
 
         /// <summary>Adds a handler that hears when the traveler's destination node changes.</summary>
-        public void A(Action<TravelingEntity> handler)
+        public void AddDestinationChangedHandler(Action<TravelingEntity> handler)
         {
             destinationChanged += handler;
         }
 
-        public void a(Action<TravelingEntity> handler)
+        public void RemoveDestinationChangedHandler(Action<TravelingEntity> handler)
         {
             destinationChanged -= handler;
         }

@@ -135,14 +135,14 @@ namespace App.FunctionBases {
 					if (travelingEntity != null) {
 						travelingEntity.ReleaseChildrenOnRun().UnsubscribeStateChange(entityStateHandler, default(StateRunSpace.ArrayIndex?));
 						travelingEntity.ResetStateFlags().UnsubscribeStateChange(networkStateHandler, default(StateRunSpace.ArrayIndex?));
-						travelingEntity.a(destinationChangedHandler);
+						travelingEntity.RemoveDestinationChangedHandler(destinationChangedHandler);
 						((Agent2)travelingEntity).RemoveInitializedHandler(entityInitializedHandler);
 					}
 					travelingEntity = value;
 					if (travelingEntity != null) {
 						travelingEntity.ReleaseChildrenOnRun().A(entityStateHandler, default(StateRunSpace.ArrayIndex?));
 						travelingEntity.ResetStateFlags().A(networkStateHandler, default(StateRunSpace.ArrayIndex?));
-						travelingEntity.A(destinationChangedHandler);
+						travelingEntity.AddDestinationChangedHandler(destinationChangedHandler);
 						((Agent2)travelingEntity).AddInitializedHandler(entityInitializedHandler);
 					}
 				}
