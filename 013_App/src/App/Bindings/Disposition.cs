@@ -539,7 +539,7 @@ namespace App.Model
             {
                 entity.RegisterCallback(this, releasedCallback);
                 entity.GetHierarchicalDisplayName().A(GetFiredHandler());
-                entity.A(GetLinkChangedHandler());
+                entity.AddLinkChangedHandler(GetLinkChangedHandler());
                 entity.A(this);
                 currentLink = entity.bj();
             }
@@ -667,7 +667,7 @@ namespace App.Model
                 // The same cached handler instances used for subscribing are passed here, so the
                 // unsubscribe matches them.
                 entity.GetHierarchicalDisplayName().a(GetFiredHandler());
-                entity.a(GetLinkChangedHandler());
+                entity.RemoveLinkChangedHandler(GetLinkChangedHandler());
                 entity.b(this);
             }
             SetActive(active);

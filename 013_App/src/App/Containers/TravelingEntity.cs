@@ -324,12 +324,12 @@ namespace App.Containers
         }
 
         /// <summary>Adds a handler that hears when the traveler moves onto another link.</summary>
-        public void A(EventHandler<LinkEventArgs> handler)
+        public void AddLinkChangedHandler(EventHandler<LinkEventArgs> handler)
         {
             linkChanged += handler;
         }
 
-        public void a(EventHandler<LinkEventArgs> handler)
+        public void RemoveLinkChangedHandler(EventHandler<LinkEventArgs> handler)
         {
             linkChanged -= handler;
         }
