@@ -392,7 +392,7 @@ namespace App.Containers
         public global::App.Transporters.TransporterRunSpace GetAssignedTransporter() => IsParentCostCenterStale();
 
         /// <summary>Reserves the given transporter to pick the traveler up.</summary>
-        public void A(global::App.Transporters.TransporterRunSpace transporter)
+        public void ReserveTransporter(global::App.Transporters.TransporterRunSpace transporter)
         {
             reservedTransporter = transporter;
         }

@@ -363,7 +363,7 @@ namespace App.Model
 			TransporterRunSpace touchpoint = candidate as TransporterRunSpace;
 			if (touchpoint != null)
 			{
-				this.entity.A(touchpoint);
+				this.entity.ReserveTransporter(touchpoint);
 				((ObjectRunSpace)touchpoint).GetResourceState()?.A((ObjectRunSpace)this.entity, double.PositiveInfinity, traceToken, false, false, true);
 				if (traceToken.TraceFlag)
 				{

@@ -62,7 +62,7 @@ namespace App.Transporters
         {
             transfer.GetAssociatedRunSpace().A(EntityLocationTransitionState.WaitingToTransferToStation);
             transfer.GetAssociatedRunSpace().SetLoadingOntoTransporter(true);
-            transfer.GetAssociatedRunSpace().A(this);
+            transfer.GetAssociatedRunSpace().ReserveTransporter(this);
             numberRidersLoading++;
             ((ElementRunSpace)this.ParentObjectRunSpace2).GetRunSpaceContext().LogResourceAllocation(this, transfer.GetAssociatedRunSpace(), token.GetValidTimeStep()?.C() ?? 0);
             this.FireRiderLoading(transfer.GetAssociatedRunSpace());
@@ -110,7 +110,7 @@ namespace App.Transporters
         {
             if (ReferenceEquals(station, IsReportable()))
             {
-                entity.A((TransporterRunSpace)null);
+                entity.ReserveTransporter((TransporterRunSpace)null);
                 if (entity.IsLoadingOntoTransporter())
                 {
                     entity.SetLoadingOntoTransporter(false);
@@ -240,7 +240,7 @@ namespace App.Transporters
         {
             if (ReferenceEquals(station, this.IsReportable()))
             {
-                entity.A((TransporterRunSpace)null);
+                entity.ReserveTransporter((TransporterRunSpace)null);
                 if (entity.IsLoadingOntoTransporter())
                 {
                     entity.SetLoadingOntoTransporter(false);
