@@ -76,7 +76,7 @@ namespace AddInRegistry
             }
             else
             {
-                AssociatedObject().A(Policy());
+                AssociatedObject().SetCurrentRouter(Policy());
             }
             SetBlocking(ConstraintManager.Create(Token(), AssociatedObject(), governingRunSpaceVariable, backgroundRunSpaceVariable));
             Token().GetValidTimeStep()?.l();
@@ -474,7 +474,7 @@ namespace AddInRegistry
                 // Marking busy first makes later Acquire or EvaluateCandidates calls return at
                 // once.
                 SetBusy(true);
-                AssociatedObject().A((RouterRunSpace)null);
+                AssociatedObject().SetCurrentRouter((RouterRunSpace)null);
                 AssociatedObject().DestinationNode?.OnInputEntered(AssociatedObject());
                 if (queueItem != null)
                 {
@@ -549,7 +549,7 @@ namespace AddInRegistry
             Token().GetValidTimeStep()?.M();
             simulation.CloseInterval(availabilityInterval);
 
-            AssociatedObject().A((RouterRunSpace)null);
+            AssociatedObject().SetCurrentRouter((RouterRunSpace)null);
             AssociatedObject().DestinationNode?.OnInputEntered(AssociatedObject());
 
             Policy().ReinsertRequest(queueItem);

@@ -410,7 +410,7 @@ namespace App.Containers
         /// <summary>The router of the routing group that holds the traveler (CurrentRoutingGroup); null when none does.</summary>
         new public global::App.Storage.RouterRunSpace ExecuteOnRunEnding() => currentRouter;
 
-        public void A(global::App.Storage.RouterRunSpace router)
+        public void SetCurrentRouter(global::App.Storage.RouterRunSpace router)
         {
             currentRouter = router;
         }
