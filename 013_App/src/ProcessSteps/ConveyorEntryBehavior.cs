@@ -125,9 +125,9 @@ namespace ProcessSteps
 			if (entity.IsAtEndOfLink())
 			{
 				if (!entity.HasCollided())
-					entity.B(link);
+					entity.StopOnLink(link);
 				else
-					entity.b((LinkRuntime)null);
+					entity.ResumeOnLink((LinkRuntime)null);
 			}
 			((Agent2)entity).IsReportable().a(link.GetHierarchicalDisplayName().K());
 			entity.IsReportable().A((ObjectRunSpace)entity);

@@ -1041,7 +1041,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
         if (outboundMovementTrafficExists && ((Agent2)t).IsReportable().j() == 0.0)
         {
-            t.B(oLink);
+            t.StopOnLink(oLink);
         }
 
         if (traffic_wasTransferring && t.IsReadyToTransfer())
@@ -1464,9 +1464,9 @@ internal class LinkRuntime : BreakpointRunSpace
             if (t.BW())
             {
                 if (t.HasCollided() == false)
-                    t.B(this);
+                    t.StopOnLink(this);
                 else
-                    t.b(this);
+                    t.ResumeOnLink(this);
             }
             else
             {

@@ -957,7 +957,7 @@ namespace App.Containers
         public double CollisionTime() => collisionTime;
 
         /// <summary>The traveler stops on the link: against the one ahead of it, or against its end.</summary>
-        public void B(LinkRuntime link)
+        public void StopOnLink(LinkRuntime link)
         {
             collided = true;
             collisionTime = this.GetTimeSource().d();
@@ -966,7 +966,7 @@ namespace App.Containers
         }
 
         /// <summary>The traveler goes on after a stop: at its link's rate while engaged to it, else at its desired speed.</summary>
-        public void b(LinkRuntime link)
+        public void ResumeOnLink(LinkRuntime link)
         {
             collided = false;
             collisionTime = this.GetTimeSource().d();
@@ -980,7 +980,7 @@ namespace App.Containers
         {
             if (HasCollided() && !IsAtEndOfLink())
             {
-                b(bj());
+                ResumeOnLink(bj());
             }
         }
 
