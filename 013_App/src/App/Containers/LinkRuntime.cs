@@ -1990,7 +1990,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 && csOutboundMovement.GetEntity().BW()
                 && csOutboundMovement.GetEntity().bj() == this)
             {
-                csOutboundMovement.GetEntity().CH();
+                csOutboundMovement.GetEntity().OnLinkRateUnchanged();
 
                 if (csOutboundMovement.GetEntity().CI())
                 {

@@ -976,7 +976,7 @@ namespace App.Containers
         }
 
         /// <summary>The link's rate stayed as it was: a traveler stopped on the way (not at the link's end) may go on.</summary>
-        public void CH()
+        public void OnLinkRateUnchanged()
         {
             if (HasCollided() && !IsAtEndOfLink())
             {
