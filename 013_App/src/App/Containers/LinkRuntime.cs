@@ -1046,7 +1046,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
         if (traffic_wasTransferring && t.IsReadyToTransfer())
         {
-            t.D(this);
+            t.HoldAtLinkEnd(this);
         }
     }
 
@@ -1337,7 +1337,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 ((Agent2)csLeadTraveler).IsReportable().d(base.GetMaximumSize());
 
                 if (csLeadTraveler.IsFlowPiece())
-                    csLeadTraveler.d(this);
+                    csLeadTraveler.ReleaseFromLinkEnd(this);
             }
 
             csLeadTraveler.BU();
@@ -1470,7 +1470,7 @@ internal class LinkRuntime : BreakpointRunSpace
             }
             else
             {
-                t.D(this);
+                t.HoldAtLinkEnd(this);
             }
         }
 
@@ -1572,7 +1572,7 @@ internal class LinkRuntime : BreakpointRunSpace
         t.a(this);
 
         if (inboundMovementNext != null && inboundMovementNext.GetEdgeType() == TravelerEdgeType.LeadingEdge)
-            inboundMovementNext.GetEntity().d(this);
+            inboundMovementNext.GetEntity().ReleaseFromLinkEnd(this);
 
         AdvanceHead();
 

@@ -984,15 +984,15 @@ namespace App.Containers
             }
         }
 
-        /// <summary>The traveler waits at the end of the link until it is sent on (see d).</summary>
-        public void D(LinkRuntime link)
+        /// <summary>The traveler waits at the end of the link until it is sent on (see ReleaseFromLinkEnd).</summary>
+        public void HoldAtLinkEnd(LinkRuntime link)
         {
             heldOnLink = link;
             ((Agent2)this).IsReportable().SetVelocity(0d);
         }
 
-        /// <summary>The way ahead on the link has cleared: a traveler waiting on it (see D) goes on.</summary>
-        public void d(LinkRuntime link)
+        /// <summary>The way ahead on the link has cleared: a traveler waiting on it (see HoldAtLinkEnd) goes on.</summary>
+        public void ReleaseFromLinkEnd(LinkRuntime link)
         {
             if (heldOnLink == link)
             {
