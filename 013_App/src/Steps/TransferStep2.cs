@@ -799,7 +799,7 @@ namespace Steps
             // arrival is off the link even if it ends up waiting at the node.
             if (fromType == Dorvetec.DorvetecEnums.TransferFromType.EndOfLink)
             {
-                entity.C(entity.bj());
+                entity.TakeOffLink(entity.bj());
             }
 
             // If the node queues the entity, the transfer is finished later. The entity keeps its

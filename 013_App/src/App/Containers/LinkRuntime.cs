@@ -1490,7 +1490,7 @@ internal class LinkRuntime : BreakpointRunSpace
         // link takes it.
         if (t.bj() == this && t.IsAtEndOfLink() && !t.BW())
         {
-            t.C(this);
+            t.TakeOffLink(this);
             t.OutgoingNode.AcceptEntity(t, t.LinkToken);
         }
     }

@@ -1003,7 +1003,7 @@ namespace App.Containers
         }
 
         /// <summary>Takes the traveler off the link it has reached the end of (the end-of-link transfer unhooks it first).</summary>
-        public void C(LinkRuntime link)
+        public void TakeOffLink(LinkRuntime link)
         {
             link?.FinishLinkExit(this);
         }
