@@ -937,7 +937,7 @@ internal class LinkRuntime : BreakpointRunSpace
             this.headItem = traveler.GetIsInitialized().G();
 
         if (leader != null && leader != traveler)
-            leader.BU();
+            leader.RescheduleHeadCrossing();
 
         this.UpdateFlowTotals(traveler); // Check link level entity counters
     }
@@ -1035,9 +1035,9 @@ internal class LinkRuntime : BreakpointRunSpace
 
         if (t.bK() != t.bj())
             t.bK().AdvanceHead();
-        t.BU();
+        t.RescheduleHeadCrossing();
 
-        t.Bs();
+        t.RescheduleTailCrossing();
 
         if (outboundMovementTrafficExists && ((Agent2)t).IsReportable().j() == 0.0)
         {
@@ -1227,7 +1227,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
             // The remaining distance is the link length minus the distance already covered.
             this.ScheduleMovement(base.GetMaximumSize() - ((Agent2)t).IsReportable().i(), -((Agent2)t).IsReportable().j(), t.GetIsInitialized());
-            t.BU();
+            t.RescheduleHeadCrossing();
             this.SetPendingEntity(t);
 
             this.IsReportable().SetIntegerValue(1);
@@ -1340,7 +1340,7 @@ internal class LinkRuntime : BreakpointRunSpace
                     csLeadTraveler.ReleaseFromLinkEnd(this);
             }
 
-            csLeadTraveler.BU();
+            csLeadTraveler.RescheduleHeadCrossing();
         }
 
         link_Data.GetEntity().a(this);
@@ -1353,7 +1353,7 @@ internal class LinkRuntime : BreakpointRunSpace
             this.AdvanceHead();
 
         if (link_Data.GetEntity().linkList.Count > 0)
-            link_Data.GetEntity().Bt();
+            link_Data.GetEntity().ScheduleTailCrossing();
         else
             link_Data.GetEntity().GetDepthLevel();
 
@@ -1480,8 +1480,8 @@ internal class LinkRuntime : BreakpointRunSpace
         // recomputed.
         if (((Agent2)t).IsReportable().j() != travelDistance)
         {
-            t.BU();
-            t.Bs();
+            t.RescheduleHeadCrossing();
+            t.RescheduleTailCrossing();
         }
 
         this.ClearDeferred(t);
@@ -1577,9 +1577,9 @@ internal class LinkRuntime : BreakpointRunSpace
         AdvanceHead();
 
         if (outboundMovementNext is not null && outboundMovementNext.GetEntity() != null && outboundMovementNext.GetEntity() != t)
-            outboundMovementNext.GetEntity().BU();
+            outboundMovementNext.GetEntity().RescheduleHeadCrossing();
         if (inboundMovementNext is not null && inboundMovementNext.GetEntity() != t && inboundMovementNext != outboundMovementNext)
-            inboundMovementNext.GetEntity().BU();
+            inboundMovementNext.GetEntity().RescheduleHeadCrossing();
 
         if (this.PendingEntity() == t)
             this.SetPendingEntity(null);
@@ -1769,11 +1769,11 @@ internal class LinkRuntime : BreakpointRunSpace
 
                         if (num != 0)
                         {
-                            link_Data.GetEntity().BU();
+                            link_Data.GetEntity().RescheduleHeadCrossing();
                         }
                         else
                         {
-                            link_Data.GetEntity().BU();
+                            link_Data.GetEntity().RescheduleHeadCrossing();
                         }
 
                         needAggregateUpdate = true;
@@ -1782,7 +1782,7 @@ internal class LinkRuntime : BreakpointRunSpace
                     {
                         if (needAggregateUpdate)
                         {
-                            link_Data.GetEntity().BU();
+                            link_Data.GetEntity().RescheduleHeadCrossing();
                         }
 
                         needAggregateUpdate = false;

@@ -1200,10 +1200,10 @@ namespace App.Containers
 							}
 						}
 					}
-					// BU() and Bs() run for every front-edge traveler, whether it was pinned to
+					// RescheduleHeadCrossing() and RescheduleTailCrossing() run for every front-edge traveler, whether it was pinned to
 					// the exit or placed along the link.
-					traveler.BU();
-					traveler.Bs();
+					traveler.RescheduleHeadCrossing();
+					traveler.RescheduleTailCrossing();
 				}
 				item = item.G();
 			}

@@ -998,7 +998,7 @@ namespace App.Containers
             {
                 heldOnLink = null;
                 ((Agent2)this).IsReportable().SetVelocity(BW() ? link.GetHierarchicalDisplayName().K() : GetDesiredSpeed());
-                BU();
+                RescheduleHeadCrossing();
             }
         }
 
@@ -1009,13 +1009,13 @@ namespace App.Containers
         }
 
         /// <summary>The traveler's movement changed: its leading edge's crossing on its head link is scheduled again.</summary>
-        public void BU()
+        public void RescheduleHeadCrossing()
         {
             bj()?.AdvanceHead();
         }
 
         /// <summary>The traveler's movement changed: its trailing edge's crossing on its tail link (when another than the head's) is scheduled again.</summary>
-        public void Bs()
+        public void RescheduleTailCrossing()
         {
             LinkRuntime tail = bK();
             if (tail != null && tail != bj())
@@ -1025,7 +1025,7 @@ namespace App.Containers
         }
 
         /// <summary>The traveler's tail has moved onto the next link it lies on: its crossing there is scheduled.</summary>
-        public void Bt()
+        public void ScheduleTailCrossing()
         {
             bK()?.AdvanceHead();
         }
