@@ -1394,7 +1394,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
         this.FireOnReachedEnd(t);
 
-        t.bV();
+        t.TouchMovement();
 
         if (this.GetTimeSource().s())
         {
@@ -1788,7 +1788,7 @@ internal class LinkRuntime : BreakpointRunSpace
                         needAggregateUpdate = false;
                     }
 
-                    link_Data.GetEntity().bV();
+                    link_Data.GetEntity().TouchMovement();
                 }
             }
         }

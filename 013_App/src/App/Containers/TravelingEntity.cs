@@ -1031,7 +1031,7 @@ namespace App.Containers
         }
 
         /// <summary>The traveler's movement state takes up the changed link rate or position.</summary>
-        public void bV()
+        public void TouchMovement()
         {
             ((Agent2)this).IsReportable().Touch();
         }
