@@ -1025,7 +1025,7 @@ internal class LinkRuntime : BreakpointRunSpace
         if (t.bj() != this)
             return;
 
-        if (t.BS())
+        if (t.IsMoving())
         {
             this.ScheduleMovement(base.GetMaximumSize(), -((Agent2)t).IsReportable().j(), t.GetIsInitialized());
             this.ScheduleTrailingEdgeEntered(t);

@@ -1194,7 +1194,7 @@ namespace App.Containers
 							traveler.linkIndex = segment;
 							((Agent2)traveler).IsReportable().A(direction);
 							((Agent2)traveler).IsReportable().A(location);
-							if (traveler.BS())
+							if (traveler.IsMoving())
 							{
 								runtime.GetHierarchicalNameWithDisplay().a(((ObjectRunSpace)runtime).GetMaximumSize() - ((Agent2)traveler).IsReportable().i(), -((Agent2)traveler).IsReportable().j());
 							}

@@ -1037,7 +1037,7 @@ namespace App.Containers
         }
 
         /// <summary>True while the traveler moves (its velocity is not zero): only then is a crossing scheduled for it.</summary>
-        public bool BS() => ((Agent2)this).IsReportable().GetVelocity() != 0d;
+        public bool IsMoving() => ((Agent2)this).IsReportable().GetVelocity() != 0d;
 
         /// <summary>The traveler turns around at its node to go back the way it came, as its turnaround method asks.</summary>
         public void BJ()
