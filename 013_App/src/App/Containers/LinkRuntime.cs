@@ -853,7 +853,7 @@ internal class LinkRuntime : BreakpointRunSpace
             }
 
             // Travellers that turn some other way either raise a deadlock warning when they must
-            // wait, or hand off through BJ(); neither continues to CompleteTransfer.
+            // wait, or hand off through TurnAround(); neither continues to CompleteTransfer.
             if (traveler.GetMinimumSize() != Dorvetec.DorvetecEnums.NetworkTurnaroundMethod.Reverse)
             {
                 if (requiresDelayAtNodeA)
@@ -862,7 +862,7 @@ internal class LinkRuntime : BreakpointRunSpace
                     return;
                 }
 
-                traveler.BJ();
+                traveler.TurnAround();
                 return;
             }
 

@@ -1040,7 +1040,7 @@ namespace App.Containers
         public bool IsMoving() => ((Agent2)this).IsReportable().GetVelocity() != 0d;
 
         /// <summary>The traveler turns around at its node to go back the way it came, as its turnaround method asks.</summary>
-        public void BJ()
+        public void TurnAround()
         {
             SetTurnedAround(true);
         }
