@@ -1513,7 +1513,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 continue;
             }
 
-            this.ScheduleMovement(movement.GetEntity().A(movement.GetEdgeType()), -((Agent2)movement.GetEntity()).IsReportable().j(), item);
+            this.ScheduleMovement(movement.GetEntity().GetDistanceToLinkEnd(movement.GetEdgeType()), -((Agent2)movement.GetEntity()).IsReportable().j(), item);
             this.headItem = item.G();
 
             break;

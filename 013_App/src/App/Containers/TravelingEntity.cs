@@ -1046,7 +1046,7 @@ namespace App.Containers
         }
 
         /// <summary>The distance the given edge of the traveler still has to go on its link before it crosses the link's end.</summary>
-        public double A(TravelerEdgeType edge)
+        public double GetDistanceToLinkEnd(TravelerEdgeType edge)
         {
             double position = ((Agent2)this).IsReportable().i();
             if (edge == TravelerEdgeType.LeadingEdge)
