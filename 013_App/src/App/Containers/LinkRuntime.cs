@@ -1164,11 +1164,11 @@ internal class LinkRuntime : BreakpointRunSpace
 
         if (t.bj() == this)
         {
-            // With more than one link in its list, the traveller's distance is shortened by bQ().
+            // With more than one link in its list, the traveller's distance is shortened by GetLengthBehindHeadLink().
             if (t.linkList.Count == 1)
                 ((Agent2)t).IsReportable().c(((ObjectRunSpace)t).GetMaximumSize());
             else
-                ((Agent2)t).IsReportable().c(((ObjectRunSpace)t).GetMaximumSize() - t.bQ());
+                ((Agent2)t).IsReportable().c(((ObjectRunSpace)t).GetMaximumSize() - t.GetLengthBehindHeadLink());
 
             int hops = link.SegmentCount - 1;
             Location2 newLocation;
@@ -2535,13 +2535,13 @@ internal class LinkRuntime : BreakpointRunSpace
 
     /// <summary>
     /// The traveller's trailing edge enters the link once its head has moved the length of it that
-    /// still lies behind the link (bQ) at its speed: then it has left where it came from, the link
+    /// still lies behind the link (GetLengthBehindHeadLink) at its speed: then it has left where it came from, the link
     /// takes the next traveller from its entry queue and the link's OnTrailingEdgeEntered process runs.
     /// </summary>
     private void ScheduleTrailingEdgeEntered(TravelingEntity t)
     {
         ScheduledItem csPendingEvent = this.GetTimeSource().a().A();
-        csPendingEvent.DueTime(this.GetTimeSource().d() + t.bQ() / ((Agent2)t).IsReportable().GetVelocity());
+        csPendingEvent.DueTime(this.GetTimeSource().d() + t.GetLengthBehindHeadLink() / ((Agent2)t).IsReportable().GetVelocity());
         csPendingEvent.State(t);
         csPendingEvent.Handler(new BreakpointHandler(this.OnTrailingEdgeEntered));
         this.GetTimeSource().A(csPendingEvent);

@@ -1062,7 +1062,7 @@ namespace App.Containers
         }
 
         /// <summary>The length of the traveler that lies on links behind its head link: its length less the distance its head is into the head link; 0 when it all lies on the head link.</summary>
-        public double bQ()
+        public double GetLengthBehindHeadLink()
         {
             return Math.Max(0d, ((ObjectRunSpace)this).GetMaximumSize() - ((Agent2)this).IsReportable().i());
         }
