@@ -409,7 +409,7 @@ namespace App.Containers
         [Dorvetec.Containers.ElementFunction("NextEntityAheadOnLink", ElementReferenceReturnType = typeof(EntityDefinition))]
         public static global::Engine.ExpressionValue PopulationTimeInSystemAverage(global::App.Elements.ElementRunSpace expressible, global::AutoCompleteProviders.IRunSpaceContext context)
         {
-            return ((TravelingEntity)expressible).Bg();
+            return ((TravelingEntity)expressible).NextEntityAhead();
         }
 
         [Dorvetec.Containers.ElementFunction("NextEntityBehindOnLink", ElementReferenceReturnType = typeof(EntityDefinition))]
@@ -809,7 +809,7 @@ namespace App.Containers
         public static double PopulationName(global::App.Elements.ElementRunSpace expressible, global::AutoCompleteProviders.IRunSpaceContext context)
         {
             TravelingEntity entity = (TravelingEntity)expressible;
-            double aheadDist = entity.bq();
+            double aheadDist = entity.GetGapAhead();
 
             // A NaN distance, which can occur with no entity ahead, becomes positive infinity only
             // when ba() holds on the run-space context. Otherwise NaN is returned to the
@@ -826,7 +826,7 @@ namespace App.Containers
         public static double MemberIndex(global::App.Elements.ElementRunSpace expressible, global::AutoCompleteProviders.IRunSpaceContext context)
         {
             TravelingEntity entity = (TravelingEntity)expressible;
-            double behindDist = entity.bR();
+            double behindDist = entity.GetGapBehind();
 
             // This uses the same NaN-to-infinity rule as the distance to the entity ahead.
             if (((global::App.Elements.ElementRunSpace)entity).GetRunSpaceContext().ba() && double.IsNaN(behindDist))

@@ -1068,7 +1068,7 @@ namespace App.Containers
         }
 
         /// <summary>The next traveler ahead on the traveler's links; null when none is.</summary>
-        public TravelingEntity Bg()
+        public TravelingEntity NextEntityAhead()
         {
             for (global::App.FunctionBases.QueueItem<EdgeNode> item = GetIsInitialized().g(); item != null; item = item.g())
             {
@@ -1092,16 +1092,16 @@ namespace App.Containers
         }
 
         /// <summary>The gap between the traveler's leading edge and the trailing edge of the next traveler ahead on the same link; NaN when none is.</summary>
-        public double bq()
+        public double GetGapAhead()
         {
-            TravelingEntity ahead = Bg();
+            TravelingEntity ahead = NextEntityAhead();
             if (ahead == null || ahead.bj() != bj())
                 return double.NaN;
             return ((Agent2)ahead).IsReportable().i() - ((ObjectRunSpace)ahead).GetMaximumSize() - ((Agent2)this).IsReportable().i();
         }
 
         /// <summary>The gap between the traveler's trailing edge and the leading edge of the next traveler behind on the same link; NaN when none is.</summary>
-        public double bR()
+        public double GetGapBehind()
         {
             TravelingEntity behind = NextEntityBehind();
             if (behind == null || behind.bj() != bj())
