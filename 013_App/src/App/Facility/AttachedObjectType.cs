@@ -243,7 +243,7 @@ namespace App.Facility
         /// recursive, the connector is also removed from the model and the link holds the record
         /// that brings it back; otherwise it stays in the model, found again by its name.
         /// </summary>
-        internal void A(ExternalNode node, bool recursive, List<FacilityModel.NodeLink> links)
+        internal void OnNodeDetached(ExternalNode node, bool recursive, List<FacilityModel.NodeLink> links)
         {
             for (int index = AttachedNodes.Count - 1; index >= 0; index--)
             {
@@ -265,7 +265,7 @@ namespace App.Facility
         }
 
         /// <summary>The definition put another node in the place of one (ReplaceExternalNodeAt): the object's connector bound to the old node is bound to the new one.</summary>
-        internal void A(ExternalNode previous, ExternalNode replacement)
+        internal void OnNodeReplaced(ExternalNode previous, ExternalNode replacement)
         {
             foreach (App.Containers.FacilityNode attached in AttachedNodes)
             {

@@ -669,7 +669,7 @@ namespace App.Facility
             foreach (var instance in BX())
             {
                 var element = (AttachedObjectType)instance;
-                element.A(node, recursive, links);
+                element.OnNodeDetached(node, recursive, links);
             }
             // After removal the remaining nodes are renumbered so each node's index again matches
             // its position and its slots in the per-node lists.
@@ -709,7 +709,7 @@ namespace App.Facility
                 foreach (var instance in BX())
                 {
                     var element = (AttachedObjectType)instance;
-                    element.A(previous, adder.Element);
+                    element.OnNodeReplaced(previous, adder.Element);
                 }
             }
             ForEachObject(adder.Add8);
