@@ -284,7 +284,7 @@ namespace App.Facility
         public FacilityModel HXP => Parent;
 
         /// <summary>Places the object on another (null: on the facility itself); that object keeps it among its attached objects.</summary>
-        public void B(AttachedObjectType parent)
+        public void SetAttachmentParent(AttachedObjectType parent)
         {
             attachmentParent = parent;
             parent?.AttachedObjects.Add(this);

@@ -39,7 +39,7 @@ namespace App.Facility
             if (byReferenceList != null)
                 return this.AddNode(byReferenceList, name, accessScope, parentObject);
             var newElement = (AttachedObjectType) finalList.CreateInstance(name);
-            newElement.B(parentObject);
+            newElement.SetAttachmentParent(parentObject);
             // Registration runs inside the scope returned by b() and ends when it is disposed.
             using (newElement.Cu().b())
             {
@@ -98,7 +98,7 @@ namespace App.Facility
             finalList = (NodeObject) this.GetDefinitionRegistry().B(finalList);
             var newTable = (FacilityNode)finalList.CreateInstance(name);
             newTable.SetScope(accessScope);
-            newTable.B(parentObject);
+            newTable.SetAttachmentParent(parentObject);
             this.RegisterNode(newTable, true, -1);
             this.RefreshElement(newTable);
             this.RaiseElementActivated(newTable);
