@@ -271,7 +271,7 @@ namespace App.Containers
           // Each placed instance that has a parent is refreshed so it picks up the new look;
           // instances without a parent are skipped.
           if (node.Parent != null)
-            node.Parent.B(node);
+            node.Parent.NotifyElementRefreshed(node);
         }
       }
       // The handler is copied to a local first, so a handler removed on another thread between the
@@ -294,7 +294,7 @@ namespace App.Containers
         foreach (FacilityNode node in this.BX())
         {
           if (node.Parent != null)
-            node.Parent.B(node);
+            node.Parent.NotifyElementRefreshed(node);
         }
       }
       EventHandler handler = this.changed;

@@ -924,7 +924,7 @@ namespace App.Facility
     /// An element's look changed in place (its node class's fill colour or shape, say): the
     /// ElementRefreshed listeners are told, so they redraw it.
     /// </summary>
-    public void B(AttachedObjectType element)
+    public void NotifyElementRefreshed(AttachedObjectType element)
     {
       ElementRefreshed?.Invoke(this, new ChangeArgs(element));
     }
