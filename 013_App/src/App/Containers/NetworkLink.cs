@@ -1510,7 +1510,7 @@ namespace App.Containers
 		protected override void ReadFromXmlDone(XmlReader reader, LoadContext context, Dictionary<string, string> values)
 		{
 			base.ReadFromXmlDone(reader, context, values);
-			IEnumerable<NetworkElementInstance> elements = context.b(this.InstanceName);
+			IEnumerable<NetworkElementInstance> elements = context.GetNetworkElementsNamingLink(this.InstanceName);
 			if (elements != null)
 			{
 				foreach (NetworkElementInstance element in from item in elements
@@ -2090,7 +2090,7 @@ namespace App.Containers
 		/// The network elements that named the link of the given name while it was not read yet
 		/// (NetworkElementInstance hands them to the load context); null when none did.
 		/// </summary>
-		internal static IEnumerable<NetworkElementInstance> b(this LoadContext context, string linkName)
+		internal static IEnumerable<NetworkElementInstance> GetNetworkElementsNamingLink(this LoadContext context, string linkName)
 		{
 			return context.GetLinkReferrers(linkName)?.OfType<NetworkElementInstance>();
 		}
