@@ -1566,7 +1566,7 @@ internal class LinkRuntime : BreakpointRunSpace
                               ? StartNode()
                               : EndNode();
 
-            t.b(newLocation);
+            t.LeaveNode(newLocation);
         }
 
         t.a(this);

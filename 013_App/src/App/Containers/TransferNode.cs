@@ -188,7 +188,7 @@ internal class TransferNode : BreakpointRunSpace
                 var message = string.Format(ResourceStrings.aVy(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, HierarchicalName);
                 token.traceMethod(token, ExperimentPhase.Member0, message);
             }
-            entity.B(this);
+            entity.OccupyNode(this);
             CrossNode(entity, token);
             return true;
         }

@@ -1131,7 +1131,7 @@ namespace App.Containers
         }
 
         /// <summary>The traveler is at the node: it occupies it.</summary>
-        public void B(TransferNode node)
+        public void OccupyNode(TransferNode node)
         {
             if (!nodeQueue.Contains(node))
             {
@@ -1141,7 +1141,7 @@ namespace App.Containers
         }
 
         /// <summary>The traveler's tail has left the node: it no longer occupies it.</summary>
-        public void b(TransferNode node)
+        public void LeaveNode(TransferNode node)
         {
             if (nodeQueue.Remove(node))
             {
