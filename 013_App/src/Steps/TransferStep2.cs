@@ -671,7 +671,7 @@ namespace Steps
 
             // Remove the entity from the previous location
             entity.GetRunSpaceContext().A((ObjectRunSpace)entity);
-            entity.Bj();
+            entity.LeaveNetwork();
 
             // An agent population member put back on the free list by the removal above is not
             // placed anywhere. The method returns with its transition state still set.

@@ -1151,7 +1151,7 @@ namespace App.Containers
         }
 
         /// <summary>The traveler leaves its location on the network: off every link it lies on, out of the nodes it occupies.</summary>
-        public void Bj()
+        public void LeaveNetwork()
         {
             while (linkList.Count > 0)
             {

@@ -214,7 +214,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 
 		((ElementRunSpace)entity).GetRunSpaceContext().LogObjectExit(entity);
 
-		entity.Bj();
+		entity.LeaveNetwork();
 		entity.A(this.ParentObjectRunSpace2, EntityLocationType.Container, entity.Location, 0.0, 0.0);
 
 		entity.GetHierarchicalDisplayName().A(entity);
@@ -248,7 +248,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			entity.bH().a(entity);
 		}
 
-		entity.Bj();
+		entity.LeaveNetwork();
 		this.PlaceEntity(entity, debugContext);
 	}
 

@@ -166,7 +166,7 @@ namespace ValueProviders
             Location().aB().a(ListNode());
 
             Entity?.aS().A((global::App.Facility.ObjectRunSpace)Entity);
-            Entity?.Bj();
+            Entity?.LeaveNetwork();
             Entity?.bH()?.a(Entity);
             Entity?.CurrentContainer()?.A(Entity);
             // The waiting token resumes and the member's release is scheduled even if the join
