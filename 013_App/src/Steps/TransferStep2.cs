@@ -688,7 +688,7 @@ namespace Steps
 
             entity.GetHierarchicalDisplayName().A((ObjectRunSpace)entity);
             entity.A(Dorvetec.EntityLocationTransitionState.None);
-            entity.bf();
+            entity.ClearLinkMovementFlags();
             entity.EnterFreeSpace();
         }
 

@@ -1163,7 +1163,7 @@ namespace App.Containers
         }
 
         /// <summary>The traveler is now in free space: its link movement flags are cleared.</summary>
-        public void bf()
+        public void ClearLinkMovementFlags()
         {
             atEndOfLink = false;
             collided = false;
