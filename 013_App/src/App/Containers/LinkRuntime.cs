@@ -2386,7 +2386,7 @@ internal class LinkRuntime : BreakpointRunSpace
     /// </summary>
     public void UpdateFlowTotals(TravelingEntity t)
     {
-        if (t.CJ() == false)
+        if (t.IsVolumetric() == false)
             return;
 
         double n = 0;

@@ -1173,10 +1173,10 @@ namespace App.Containers
         }
 
         /// <summary>True while the traveler is a volumetric one (its definition gives it volume, weight and a density): a flow entity whose volume counts on links.</summary>
-        public bool CJ() => Definition is VolumetricEntityElement;
+        public bool IsVolumetric() => Definition is VolumetricEntityElement;
 
-        /// <summary>True when the traveler's flow is held back by a link's cross-section (a volumetric traveler, see CJ).</summary>
-        public bool bD() => CJ();
+        /// <summary>True when the traveler's flow is held back by a link's cross-section (a volumetric traveler, see IsVolumetric).</summary>
+        public bool bD() => IsVolumetric();
 
         /// <summary>The volume the traveler holds now (GetCurrentVolume).</summary>
         public double bY() => GetCurrentVolume();
@@ -1222,7 +1222,7 @@ namespace App.Containers
         public bool A(ObjectRunSpace target) => a(target);
 
         /// <summary>True when the traveler is not drawn while it holds nothing off the links: a volumetric (flow) traveler.</summary>
-        public bool IsHidden() => CJ();
+        public bool IsHidden() => IsVolumetric();
 
         /// <summary>The traveler's runtime data, as the API's entity data.</summary>
         public GalteZa.IEntityRuntimeData Cx() => ((global::App.Elements.ElementRunSpace)this).GetElementData() as GalteZa.IEntityRuntimeData;
