@@ -765,7 +765,7 @@ namespace Steps
         {
             // Entry constraints are checked only for the parent external node, where the node
             // belongs to an associated object. Plain nodes take no constraint check.
-            if (toType == Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode && !entity.a(loc.IsTracked().A()))
+            if (toType == Dorvetec.DorvetecEnums.TransferToType.ParentExternalNode && !entity.CanEnterObject(loc.IsTracked().A()))
             {
                 // Entry constraint for the entity failed.
                 if (exc.TraceFlag)
@@ -1141,7 +1141,7 @@ namespace Steps
             }
 
             associatedObject = entity.OutgoingNode.IsTracked().A();
-            if (!entity.a(associatedObject))
+            if (!entity.CanEnterObject(associatedObject))
             {
                 // Entry constraint for the entity failed.
                 if (exc.TraceFlag)

@@ -1213,13 +1213,13 @@ namespace App.Containers
         /// a transporter to ride, a touchpoint): as its population read the entity's
         /// CanTransferInAndOutOfObjects ("CanEnterObjects") setting; always when there is no object.
         /// </summary>
-        public bool a(ObjectRunSpace target)
+        public bool CanEnterObject(ObjectRunSpace target)
         {
             return target == null || ((Agent2)this).GetHierarchicalDisplayName().GetNetworkEnabled();
         }
 
-        /// <summary>True when the traveler may enter the given object (see a).</summary>
-        public bool A(ObjectRunSpace target) => a(target);
+        /// <summary>True when the traveler may enter the given object (see CanEnterObject).</summary>
+        public bool A(ObjectRunSpace target) => CanEnterObject(target);
 
         /// <summary>True when the traveler is not drawn while it holds nothing off the links: a volumetric (flow) traveler.</summary>
         public bool IsHidden() => IsVolumetric();

@@ -167,7 +167,7 @@ namespace App.Model
 				}
 				return false;
 			}
-			if (!this.entity.a(transporter))
+			if (!this.entity.CanEnterObject(transporter))
 			{
 				if (traceToken.TraceFlag)
 				{
@@ -303,7 +303,7 @@ namespace App.Model
 				}
 				return false;
 			}
-			if (!this.entity.a(touchpoint))
+			if (!this.entity.CanEnterObject(touchpoint))
 			{
 				if (traceToken.TraceFlag)
 				{
