@@ -95,7 +95,7 @@ namespace ValueProviders
 							{
 								continue;
 							}
-							yield return item.E().GetEntity().Cx();
+							yield return item.E().GetEntity().GetEntityRuntimeData();
 						}
 					}
 					finally

@@ -1225,7 +1225,7 @@ namespace App.Containers
         public bool IsHidden() => IsVolumetric();
 
         /// <summary>The traveler's runtime data, as the API's entity data.</summary>
-        public GalteZa.IEntityRuntimeData Cx() => ((global::App.Elements.ElementRunSpace)this).GetElementData() as GalteZa.IEntityRuntimeData;
+        public GalteZa.IEntityRuntimeData GetEntityRuntimeData() => ((global::App.Elements.ElementRunSpace)this).GetElementData() as GalteZa.IEntityRuntimeData;
 
         protected override GalteZa.IElementData CreateElementData()
         {
