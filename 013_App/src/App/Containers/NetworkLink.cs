@@ -1021,7 +1021,7 @@ namespace App.Containers
 							// the unit direction; for a size of 2.0 the center is 1.0 behind the
 							// front edge.
 							Location2 location = frontEdgeLocation - direction.B() * (double)((float)(((ObjectRunSpace)traveler).GetMaximumSize() / 2.0));
-							handler(traveler, location, direction, traveler.A(offset));
+							handler(traveler, location, direction, traveler.GetSegmentLocations(offset));
 						}
 					}
 				}

@@ -1252,7 +1252,7 @@ namespace App.Containers
         }
 
         /// <summary>The points of the traveler's body along its links (AddSegmentLocations), each moved by the offset; none while it lies on one link at most.</summary>
-        public Location2[] A(global::App.Memory.DoubleVector3 offset)
+        public Location2[] GetSegmentLocations(global::App.Memory.DoubleVector3 offset)
         {
             List<Location2> points = new List<Location2>();
             AddSegmentLocations(points);
