@@ -424,7 +424,7 @@ namespace App.Model
         }
         protected override void OnConstraintChanged()
         {
-            entity?.B(this);
+            entity?.OnDonorConstraintChanged(this);
         }
         protected override void OnStarvingVolumeFlow(double? oldFlow, double newFlow)
         {
@@ -459,7 +459,7 @@ namespace App.Model
             if (entity != null && !entity.IsAgentPopulationMemberOnFreeList && !entity.CC() && entity.GetOutflowRate() != GetCurrentWeightRate())
             {
                 entity.G(GetCurrentWeightRate());
-                entity?.a(this);
+                entity?.OnDonorRateChanged(this);
             }
             if (regulator != null)
             {
@@ -479,7 +479,7 @@ namespace App.Model
         {
             this.regulator = regulator;
             this.entity = entity;
-            this.entity.A(this);
+            this.entity.SetFlowDonor(this);
             this.entity.RegisterCallback(this, releasedCallback);
             transfer.SetDonorLink(this);
             this.regulator.OnAllocationAdded(transfer, this);
@@ -505,7 +505,7 @@ namespace App.Model
                 return;
             }
             ((Agent2)entity).UnregisterCallback(this);
-            entity.b(this);
+            entity.ReleaseFlowDonor(this);
             regulator?.OnAllocationRemoved(this);
             if (ensureCurrentInput)
             {

@@ -1299,25 +1299,25 @@ namespace App.Containers
         }
 
         /// <summary>The traveler's flow leaves it through the given donor link.</summary>
-        public void A(global::App.Model.DonorLink donor)
+        public void SetFlowDonor(global::App.Model.DonorLink donor)
         {
             flowDonor = donor;
         }
 
         /// <summary>The donor link's rate changed: the traveler's volume follows it.</summary>
-        public void a(global::App.Model.DonorLink donor)
+        public void OnDonorRateChanged(global::App.Model.DonorLink donor)
         {
             UpdateFlowRates();
         }
 
         /// <summary>The donor link's constraint changed: the traveler's volume follows it.</summary>
-        public void B(global::App.Model.DonorLink donor)
+        public void OnDonorConstraintChanged(global::App.Model.DonorLink donor)
         {
             UpdateFlowRates();
         }
 
         /// <summary>The donor link is released: no flow leaves the traveler through it.</summary>
-        public void b(global::App.Model.DonorLink donor)
+        public void ReleaseFlowDonor(global::App.Model.DonorLink donor)
         {
             if (flowDonor == donor)
             {
