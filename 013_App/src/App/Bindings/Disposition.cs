@@ -540,7 +540,7 @@ namespace App.Model
                 entity.RegisterCallback(this, releasedCallback);
                 entity.GetHierarchicalDisplayName().A(GetFiredHandler());
                 entity.AddLinkChangedHandler(GetLinkChangedHandler());
-                entity.A(this);
+                entity.SetFlowReceiver(this);
                 currentLink = entity.bj();
             }
         }
@@ -596,7 +596,7 @@ namespace App.Model
         {
             if (entity != null)
             {
-                entity.B(this);
+                entity.OnReceiverStarvationChanged(this);
             }
         }
         /// <summary>
@@ -607,9 +607,9 @@ namespace App.Model
         protected override void UpdateDonorAndReceiverRates()
         {
             regulator.OnFlowSourceChanged(this);
-            if (!entity.IsAgentPopulationMemberOnFreeList && entity.A(this, GetCurrentWeightRate()) && entity != null)
+            if (!entity.IsAgentPopulationMemberOnFreeList && entity.SetReceiverInflowRate(this, GetCurrentWeightRate()) && entity != null)
             {
-                entity.a(this);
+                entity.OnReceiverRateChanged(this);
             }
         }
         static readonly Action<object, Agent2> releasedCallback = OnAgentReleased;
@@ -668,7 +668,7 @@ namespace App.Model
                 // unsubscribe matches them.
                 entity.GetHierarchicalDisplayName().a(GetFiredHandler());
                 entity.RemoveLinkChangedHandler(GetLinkChangedHandler());
-                entity.b(this);
+                entity.ReleaseFlowReceiver(this);
             }
             SetActive(active);
             regulator?.OnFlowSourceRemoved(this);

@@ -1328,13 +1328,13 @@ namespace App.Containers
         }
 
         /// <summary>The traveler is filled through the given receiver link.</summary>
-        public void A(global::App.Model.ReceiverLink receiver)
+        public void SetFlowReceiver(global::App.Model.ReceiverLink receiver)
         {
             flowReceiver = receiver;
         }
 
         /// <summary>Sets the rate flowing into the traveler through the receiver link; true when it changed.</summary>
-        public bool A(global::App.Model.ReceiverLink receiver, double rate)
+        public bool SetReceiverInflowRate(global::App.Model.ReceiverLink receiver, double rate)
         {
             if (inflowRate == rate)
                 return false;
@@ -1343,19 +1343,19 @@ namespace App.Containers
         }
 
         /// <summary>The receiver link's rate changed: the traveler's volume follows it.</summary>
-        public void a(global::App.Model.ReceiverLink receiver)
+        public void OnReceiverRateChanged(global::App.Model.ReceiverLink receiver)
         {
             UpdateFlowRates();
         }
 
         /// <summary>The receiver link's starvation changed: the traveler's volume follows it.</summary>
-        public void B(global::App.Model.ReceiverLink receiver)
+        public void OnReceiverStarvationChanged(global::App.Model.ReceiverLink receiver)
         {
             UpdateFlowRates();
         }
 
         /// <summary>The receiver link is released: nothing flows into the traveler through it.</summary>
-        public void b(global::App.Model.ReceiverLink receiver)
+        public void ReleaseFlowReceiver(global::App.Model.ReceiverLink receiver)
         {
             if (flowReceiver == receiver)
             {
