@@ -77,10 +77,10 @@ namespace StepDefinitions
             if (entity != null)
             {
                 // During a location transition, only flow through a regulator that has a link (bj)
-                // and where CI is false can end a transfer. Any other state is just traced.
+                // and where HasFlowReceiver is false can end a transfer. Any other state is just traced.
                 if (entity.bG() != Dorvetec.EntityLocationTransitionState.None)
                 {
-                    if (entity.bG() == Dorvetec.EntityLocationTransitionState.FlowingThroughRegulator && entity.bj() != null && !entity.CI())
+                    if (entity.bG() == Dorvetec.EntityLocationTransitionState.FlowingThroughRegulator && entity.bj() != null && !entity.HasFlowReceiver())
                     {
                         this.EndLinkTransfer(token, entity);
                     }
@@ -98,9 +98,9 @@ namespace StepDefinitions
                             this.EndStationTransfer(token, entity);
                             break;
                         case Dorvetec.EntityLocationType.Link:
-                            // A link entity where CI is true and j is 0 is only traced, and no
+                            // A link entity where HasFlowReceiver is true and j is 0 is only traced, and no
                             // transfer is ended.
-                            if (entity.CI() && entity.GetRunSpaceOwner().j() == 0.0)
+                            if (entity.HasFlowReceiver() && entity.GetRunSpaceOwner().j() == 0.0)
                             {
                                 if (token.TraceFlag)
                                 {

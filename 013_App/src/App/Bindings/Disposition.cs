@@ -715,12 +715,12 @@ namespace App.Model
         }
         bool active;
         /// <summary>
-        /// The link is kept only when CI() is true, owner j() is exactly 0.0, and no commit is in
+        /// The link is kept only when HasFlowReceiver() is true, owner j() is exactly 0.0, and no commit is in
         /// progress. Any other combination, including a null entity, releases it.
         /// </summary>
         void OnTriggerFired(object sender, EventFiredArgs e)
         {
-            if (entity != null && entity.CI() && entity.GetRunSpaceOwner().j() == 0.0 && !updateLock.A())
+            if (entity != null && entity.HasFlowReceiver() && entity.GetRunSpaceOwner().j() == 0.0 && !updateLock.A())
             {
                 return;
             }

@@ -711,8 +711,8 @@ internal class LinkRuntime : BreakpointRunSpace
         }
 
         if (t.GetRunSpaceOwner().j() == 0
-            && t.CI()
-            && t.Co() == false)
+            && t.HasFlowReceiver()
+            && t.IsFlowReceiverActive() == false)
         {
             return false;
         }
@@ -1992,7 +1992,7 @@ internal class LinkRuntime : BreakpointRunSpace
             {
                 csOutboundMovement.GetEntity().OnLinkRateUnchanged();
 
-                if (csOutboundMovement.GetEntity().CI())
+                if (csOutboundMovement.GetEntity().HasFlowReceiver())
                 {
                     csOutboundMovement.GetEntity().Ci().ClearConstrainingVolumeFlow().OnFlowSourceChanged(csOutboundMovement.GetEntity().Ci());
                 }

@@ -1369,10 +1369,10 @@ namespace App.Containers
         public global::App.Model.ReceiverLink Ci() => flowReceiver;
 
         /// <summary>True while a receiver link fills the traveler.</summary>
-        public bool CI() => flowReceiver != null;
+        public bool HasFlowReceiver() => flowReceiver != null;
 
         /// <summary>True while the receiver link filling the traveler is active.</summary>
-        public bool Co() => flowReceiver != null && flowReceiver.HasConstraint();
+        public bool IsFlowReceiverActive() => flowReceiver != null && flowReceiver.HasConstraint();
 
         /// <summary>The volume still to flow into the traveler per unit of time (its inflow rate).</summary>
         public double GetPendingVolume() => GetInflowVolumeRate();
