@@ -1381,7 +1381,7 @@ namespace App.Containers
         public double GetInflowRate() => inflowRate;
 
         /// <summary>The weight inflow rate the traveler asks for.</summary>
-        public double CM() => inflowRate * GetDensity();
+        public double GetRequestedWeightInflowRate() => inflowRate * GetDensity();
 
         /// <summary>The container lets the traveler take volume at no more than the given rate.</summary>
         public void SetVolumeInflowLimit(double rate)

@@ -794,7 +794,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList().ToList())
 		{
 			var activeEntity = q.E();
-			var adjust = Math.Min(activeEntity.CM(), containifiable);
+			var adjust = Math.Min(activeEntity.GetRequestedWeightInflowRate(), containifiable);
 			activeEntity.SetWeightInflowLimit(adjust);
 			containifiable = Math.Max(0.0, containifiable - adjust);
 		}
@@ -887,7 +887,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList())
 		{
 			var m = q.E();
-			total += m.CM();
+			total += m.GetRequestedWeightInflowRate();
 		}
 		return total;
 	}
