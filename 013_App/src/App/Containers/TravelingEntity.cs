@@ -1398,14 +1398,14 @@ namespace App.Containers
         }
 
         /// <summary>The container no longer limits the traveler's volume inflow.</summary>
-        public void CR()
+        public void ClearVolumeInflowLimit()
         {
             primaryInflowLimit = double.PositiveInfinity;
             UpdateFlowRates();
         }
 
         /// <summary>The container no longer limits the traveler's weight inflow.</summary>
-        public void CT()
+        public void ClearWeightInflowLimit()
         {
             secondaryInflowLimit = double.PositiveInfinity;
             UpdateFlowRates();

@@ -781,7 +781,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList().ToList())
 		{
 			var activeEntity = q.E();
-			activeEntity.CR();
+			activeEntity.ClearVolumeInflowLimit();
 		}
 
 		this.isAdjusting = false;
@@ -809,7 +809,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList().ToList())
 		{
 			var activeEntity = q.E();
-			activeEntity.CT();
+			activeEntity.ClearWeightInflowLimit();
 		}
 
 		this.isAdjusting = false;
