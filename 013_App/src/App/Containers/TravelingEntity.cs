@@ -1424,14 +1424,14 @@ namespace App.Containers
         public double Cm() => GetInflowWeightRate();
 
         /// <summary>The rate at which volume flows out of the traveler: its volume's rate while it falls, else 0.</summary>
-        public double CL()
+        public double GetVolumeOutflowRate()
         {
             global::App.Support.AccumulatedValue volume = VolumeState();
             return volume != null ? Math.Max(0d, -volume.GetCurrentRate()) : 0d;
         }
 
         /// <summary>The rate at which weight flows out of the traveler: its weight's rate while it falls, else 0.</summary>
-        public double CN()
+        public double GetWeightOutflowRate()
         {
             global::App.Support.AccumulatedValue weight = WeightState();
             return weight != null ? Math.Max(0d, -weight.GetCurrentRate()) : 0d;

@@ -843,7 +843,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList())
 		{
 			var m = q.E();
-			total += m.CL();
+			total += m.GetVolumeOutflowRate();
 		}
 		return total;
 	}
@@ -854,7 +854,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList())
 		{
 			var m = q.E();
-			total += m.CN();
+			total += m.GetWeightOutflowRate();
 		}
 		return total;
 	}
