@@ -705,7 +705,7 @@ namespace App.Model
                 using (updateLock.b())
                 {
                     TravelingEntity current = entity;
-                    current.bW();
+                    current.CommitFilling();
                     if (current.Cj())
                     {
                         current.GetHierarchicalDisplayName().A((ObjectRunSpace)current);

@@ -1438,7 +1438,7 @@ namespace App.Containers
         }
 
         /// <summary>The traveler's filling is committed: its volume and weight start a new segment from where they stand.</summary>
-        public void bW()
+        public void CommitFilling()
         {
             VolumeState()?.RebaseState();
             WeightState()?.RebaseState();
