@@ -706,7 +706,7 @@ namespace App.Model
                 {
                     TravelingEntity current = entity;
                     current.CommitFilling();
-                    if (current.Cj())
+                    if (current.IsEmptyFlowPiece())
                     {
                         current.GetHierarchicalDisplayName().A((ObjectRunSpace)current);
                     }

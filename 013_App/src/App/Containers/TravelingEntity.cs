@@ -1445,7 +1445,7 @@ namespace App.Containers
         }
 
         /// <summary>True when, its filling committed, the traveler is a flow piece left empty (to be destroyed).</summary>
-        public bool Cj() => flowPiece && GetCurrentVolume() <= 0d;
+        public bool IsEmptyFlowPiece() => flowPiece && GetCurrentVolume() <= 0d;
 
         #endregion
 
