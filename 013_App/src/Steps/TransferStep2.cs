@@ -591,7 +591,7 @@ namespace Steps
         /// <param name="throughRegulator">Whether the entity leaves through a flow regulator.</param>
         private void LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType fromType, TravelingEntity entity, TokenRunSpace exc, bool throughRegulator)
         {
-            entity.A(exc, throughRegulator, false);
+            entity.LeaveCurrentLocation(exc, throughRegulator, false);
             if (fromType == Dorvetec.DorvetecEnums.TransferFromType.CurrentStation)
             {
                 entity.bH().b(entity);

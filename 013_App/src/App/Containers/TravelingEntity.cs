@@ -127,7 +127,7 @@ namespace App.Containers
         /// LeaveCurrentLocation): one leaving through a flow regulator is flowing through it, any
         /// other ends the transfer it waited in.
         /// </summary>
-        public void A(global::App.Tokens.TokenRunSpace token, bool throughRegulator, bool waiting) => SetLocationState(throughRegulator ? EntityLocationTransitionState.FlowingThroughRegulator : EntityLocationTransitionState.None);
+        public void LeaveCurrentLocation(global::App.Tokens.TokenRunSpace token, bool throughRegulator, bool waiting) => SetLocationState(throughRegulator ? EntityLocationTransitionState.FlowingThroughRegulator : EntityLocationTransitionState.None);
 
         /// <summary>Takes the traveler out of its batch parent's members queue to where the parent is: into free space when enterFreeSpace is set, else at the parent's own location type.</summary>
         public void A(TravelingEntity parent, bool enterFreeSpace)
