@@ -194,7 +194,7 @@ namespace Steps
 						// The member is enqueued on the token before being detached from the
 						// parent. The second argument to A passes the free-space flag.
 						member.EnqueueEntity(token);
-						member.A(parentEntity, enterFreeSpace);
+						member.LeaveBatchParent(parentEntity, enterFreeSpace);
 						// A member token is created only when the alternate exit reports it can be
 						// used. Members are still removed and counted when it cannot.
 						if (this.AlternateExit.bI())

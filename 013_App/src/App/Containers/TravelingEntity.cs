@@ -130,7 +130,7 @@ namespace App.Containers
         public void LeaveCurrentLocation(global::App.Tokens.TokenRunSpace token, bool throughRegulator, bool waiting) => SetLocationState(throughRegulator ? EntityLocationTransitionState.FlowingThroughRegulator : EntityLocationTransitionState.None);
 
         /// <summary>Takes the traveler out of its batch parent's members queue to where the parent is: into free space when enterFreeSpace is set, else at the parent's own location type.</summary>
-        public void A(TravelingEntity parent, bool enterFreeSpace)
+        public void LeaveBatchParent(TravelingEntity parent, bool enterFreeSpace)
         {
             parent.au().RemoveQueueItem(this);
             SetNewLocation(parent.ParentObjectRunSpace2, enterFreeSpace ? EntityLocationType.FreeSpace : parent.CurrentLocationType, parent.Location);
