@@ -132,7 +132,7 @@ namespace App.Containers
         /// <summary>Takes the traveler out of its batch parent's members queue to where the parent is: into free space when enterFreeSpace is set, else at the parent's own location type.</summary>
         public void LeaveBatchParent(TravelingEntity parent, bool enterFreeSpace)
         {
-            parent.au().RemoveQueueItem(this);
+            parent.GetBatchQueue().RemoveQueueItem(this);
             SetNewLocation(parent.ParentObjectRunSpace2, enterFreeSpace ? EntityLocationType.FreeSpace : parent.CurrentLocationType, parent.Location);
             if (enterFreeSpace)
                 EnterFreeSpace();
@@ -175,10 +175,10 @@ namespace App.Containers
         new public QueueState<global::App.Expressions2.IVisitRequest> IsRoot() => (QueueState<global::App.Expressions2.IVisitRequest>)StateRunSpaces[9];
 
         /// <summary>The traveler's batch members queue (the BatchQueue state), the fourth of the states an entity adds, holding the members batched to it.</summary>
-        public QueueState<TravelingEntity> au() => (QueueState<TravelingEntity>)StateRunSpaces[10];
+        public QueueState<TravelingEntity> GetBatchQueue() => (QueueState<TravelingEntity>)StateRunSpaces[10];
 
-        /// <summary>The traveler's batch members queue (au), under the name the unbatch step reads it by.</summary>
-        new public QueueState<TravelingEntity> GetElementData() => au();
+        /// <summary>The traveler's batch members queue (GetBatchQueue), under the name the unbatch step reads it by.</summary>
+        new public QueueState<TravelingEntity> GetElementData() => GetBatchQueue();
 
         /// <summary>The traveler's Engaged event, the first of the events an entity adds after the agent's Destroyed event.</summary>
         new public global::Constraints.ElementEvent IsReportable() => EventRunSpaces[2];

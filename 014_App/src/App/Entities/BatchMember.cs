@@ -178,7 +178,7 @@ namespace ValueProviders
             // that case the member counts as handled but not joined.
             if (Entity != null && batchMembersQueue.LocationObject != null)
             {
-                batchMembersQueue.LocationObject.au().A(owner.btQ.A(Entity), Location().r().d());
+                batchMembersQueue.LocationObject.GetBatchQueue().A(owner.btQ.A(Entity), Location().r().d());
                 Entity?.SetNewLocation(batchMembersQueue.LocationObject, Dorvetec.EntityLocationType.BatchMembersQueue,
                   global::Engine.Location2.Zero);
                 Entity?.GetHierarchicalDisplayName().A((global::App.Facility.ObjectRunSpace)Entity);
