@@ -95,7 +95,7 @@ namespace ProcessSteps
 					
 					entity.SetSizeBindingPending(true);
 					((Agent2)entity).IsReportable().a(0);
-					entity.A(disToNext, -link.GetHierarchicalDisplayName().K(), (object)token);
+					entity.StartCellRange(disToNext, -link.GetHierarchicalDisplayName().K(), (object)token);
 					// Completion here depends on the entity's own state, not on a fixed false,
 					// because the entity is still moving the remaining distance.
 					PrimaryExit.A(token, entity.IsReportable());

@@ -1077,7 +1077,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 if (PendingEntity().bH() != null && PendingEntity().bH().aR() != PendingEntity())
                 {
                     PendingEntity().bH().a(PendingEntity());
-                    PendingEntity().A(0, 0, ((ElementRunSpace)this).GetRunSpaceContext().GetRootRunSpace());
+                    PendingEntity().StartCellRange(0, 0, ((ElementRunSpace)this).GetRunSpaceContext().GetRootRunSpace());
                 }
 
                 PendingEntity().CurrentContainer()?.A(PendingEntity());

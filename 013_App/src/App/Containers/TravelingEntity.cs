@@ -209,7 +209,7 @@ namespace App.Containers
         /// it falls to 0 the traveler's movement event fires (a token held on it goes on), the state
         /// going with the pending crossing, as a link schedules its own movement.
         /// </summary>
-        public void A(double distance, double rate, object state)
+        public void StartCellRange(double distance, double rate, object state)
         {
             GetHierarchicalNameWithDisplay().B(distance, rate);
             cellRangeTracker ??= new global::App.Expressions3.CrossTimeTracker(GetHierarchicalNameWithDisplay());
