@@ -169,7 +169,7 @@ internal class PooledStepRun : IDisposable
 			{
 				rowIndex = 0;
 			}
-			node = Element().D(rowIndex);
+			node = Element().GetSequenceNode(rowIndex);
 			break;
 		}
 		case Dorvetec.DorvetecEnums.DestinationModes.Condition:

@@ -639,7 +639,7 @@ namespace App.Containers
                 return global::Engine.ExpressionValue.ElementReferenceValue;
             }
 
-            return entity.D(0);
+            return entity.GetSequenceNode(0);
         }
 
         [Dorvetec.Containers.ElementFunction("Sequence.DestinationNodes.LastItem", ElementReferenceReturnType = typeof(NodeObject))]
@@ -651,7 +651,7 @@ namespace App.Containers
             {
                 int count = entity.TableRows.a(entity.TableRows.B(), entity.TableRows.C());
 
-                return entity.D(count - 1);
+                return entity.GetSequenceNode(count - 1);
             }
 
             return global::Engine.ExpressionValue.ElementReferenceValue;
@@ -666,7 +666,7 @@ namespace App.Containers
 
             // The index is one-based for the caller. Whether a missing node raises an error
             // depends on bE(), the same way as PlannedPath.Links.ItemAtIndex.
-            TransferNode result = entity.D(index - 1);
+            TransferNode result = entity.GetSequenceNode(index - 1);
 
             if (result != null)
             {
@@ -697,7 +697,7 @@ namespace App.Containers
                     {
                         // This is a linear scan returning the first one-based match. If the node
                         // appears more than once, only the earliest position is reported.
-                        if (entity.D(i) == node)
+                        if (entity.GetSequenceNode(i) == node)
                         {
                             return i + 1;
                         }
@@ -723,7 +723,7 @@ namespace App.Containers
                     for (int i = 0; i < count; i++)
                     {
                         // This returns 1 on the first match; a null node or no table gives 0.
-                        if (entity.D(i) == node)
+                        if (entity.GetSequenceNode(i) == node)
                         {
                             return 1d;
                         }

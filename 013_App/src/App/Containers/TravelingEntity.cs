@@ -672,7 +672,7 @@ namespace App.Containers
         /// the nodes beside the traveler; null past the rows, with no table, or when the row names
         /// no node.
         /// </summary>
-        public TransferNode D(int row)
+        public TransferNode GetSequenceNode(int row)
         {
             global::App.Tables.Table2 table = TableRows.PrimaryTable;
             ObjectRunSpace owner = TableRows.PrimaryRunSpace;
@@ -711,7 +711,7 @@ namespace App.Containers
                 int count = TableRows.CountRowsOf(table, TableRows.PrimaryRunSpace);
                 for (int row = System.Math.Max(ExecuteOnRunInitialized(), 0); row < count; row++)
                 {
-                    TransferNode node = D(row);
+                    TransferNode node = GetSequenceNode(row);
                     if (node != null)
                         total += node.MeasureLevel(this);
                 }
