@@ -1994,7 +1994,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
                 if (csOutboundMovement.GetEntity().HasFlowReceiver())
                 {
-                    csOutboundMovement.GetEntity().Ci().ClearConstrainingVolumeFlow().OnFlowSourceChanged(csOutboundMovement.GetEntity().Ci());
+                    csOutboundMovement.GetEntity().GetFlowReceiver().ClearConstrainingVolumeFlow().OnFlowSourceChanged(csOutboundMovement.GetEntity().GetFlowReceiver());
                 }
             }
         }

@@ -1366,7 +1366,7 @@ namespace App.Containers
         }
 
         /// <summary>The receiver link filling the traveler; null when none does.</summary>
-        public global::App.Model.ReceiverLink Ci() => flowReceiver;
+        public global::App.Model.ReceiverLink GetFlowReceiver() => flowReceiver;
 
         /// <summary>True while a receiver link fills the traveler.</summary>
         public bool HasFlowReceiver() => flowReceiver != null;
