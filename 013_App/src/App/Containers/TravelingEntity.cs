@@ -1412,10 +1412,10 @@ namespace App.Containers
         }
 
         /// <summary>The volume inflow rate the traveler takes, as the container's limits let it.</summary>
-        public double Cn() => EffectiveInflowRate();
+        public double GetEffectiveVolumeInflowRate() => EffectiveInflowRate();
 
         /// <summary>The weight inflow rate the traveler takes, as the container's limits let it.</summary>
-        public double CO() => EffectiveInflowRate() * GetDensity();
+        public double GetEffectiveWeightInflowRate() => EffectiveInflowRate() * GetDensity();
 
         /// <summary>The rate at which volume flows into the traveler (GetInflowVolumeRate).</summary>
         public double Ck() => GetInflowVolumeRate();

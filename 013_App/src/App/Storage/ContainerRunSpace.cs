@@ -876,7 +876,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList())
 		{
 			var m = q.E();
-			total += m.Cn();
+			total += m.GetEffectiveVolumeInflowRate();
 		}
 		return total;
 	}
@@ -898,7 +898,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList())
 		{
 			var m = q.E();
-			total += m.CO();
+			total += m.GetEffectiveWeightInflowRate();
 		}
 		return total;
 	}
