@@ -2437,9 +2437,9 @@ internal class LinkRuntime : BreakpointRunSpace
             return 0;
         if (this.IsMovementAllowed())
         {
-            // Flow = limit × cross-section area at full depth × BM(). A rate that is not limited
+            // Flow = limit × cross-section area at full depth × GetCrossSectionShare(). A rate that is not limited
             // returns infinity.
-            double n = movementLimit * this.GetAreaForHeight(((ObjectRunSpace)this).GetHierarchicalNameWithDisplay().N()) * t.BM();
+            double n = movementLimit * this.GetAreaForHeight(((ObjectRunSpace)this).GetHierarchicalNameWithDisplay().N()) * t.GetCrossSectionShare();
             switch (flowUnitType)
             {
                 case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:

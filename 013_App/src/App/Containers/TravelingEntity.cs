@@ -1188,7 +1188,7 @@ namespace App.Containers
         public void G(double rate) => SetOutflowRate(rate);
 
         /// <summary>The share of the link's cross-section the traveler's flow fills: all of it.</summary>
-        public double BM() => 1d;
+        public double GetCrossSectionShare() => 1d;
 
         /// <summary>True once the traveler has been destroyed (IsDestroyed): its rates are no longer updated.</summary>
         public bool CC() => IsDestroyed();
