@@ -1257,7 +1257,7 @@ namespace Steps
                 return;
             }
 
-            if (entity.bD() && this.IsLinkFull(null, someLink, exc, entity))
+            if (entity.IsHeldByLinkCrossSection() && this.IsLinkFull(null, someLink, exc, entity))
             {
                 // Link is blocked
                 AlternateExit.A(exc, false);
@@ -1512,7 +1512,7 @@ namespace Steps
                                 blockedLink.HierarchicalName, transferRouteForNode.HierarchicalName);
                             exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                         }
-                        else if (itemToTransfer.bD())
+                        else if (itemToTransfer.IsHeldByLinkCrossSection())
                         {
                             partialTraceMessage = string.Format(ResourceStrings.aVX(), itemToTransfer.HierarchicalName,
                                 blockedLink.HierarchicalName);

@@ -1176,7 +1176,7 @@ namespace App.Containers
         public bool IsVolumetric() => Definition is VolumetricEntityElement;
 
         /// <summary>True when the traveler's flow is held back by a link's cross-section (a volumetric traveler, see IsVolumetric).</summary>
-        public bool bD() => IsVolumetric();
+        public bool IsHeldByLinkCrossSection() => IsVolumetric();
 
         /// <summary>The volume the traveler holds now (GetCurrentVolume).</summary>
         public double bY() => GetCurrentVolume();
