@@ -69,7 +69,7 @@ namespace App.Bindings
       facilityModel.AddConnectorRemoved(new EventHandler<FacilityModel.CommitArgs>(this.OnCommitRemoved));
       facilityModel.AddChangedHandler(new EventHandler<FacilityModel.ChangeArgs>(this.OnObjectChanged));
       facilityModel.AddChangedHandler(new EventHandler<FacilityModel.DataRecordEventArgs>(this.OnDataRecordChanged));
-      facilityModel.A(new Action<AttachedObjectType>(this.OnAttachedObjectChanged));
+      facilityModel.AddElementNotifiedHandler(new Action<AttachedObjectType>(this.OnAttachedObjectChanged));
       facilityModel.A(new Action<Table2>(this.OnTableChanged));
       facilityModel.AddItemUpdated(new Action<Table2>(this.OnTableUpdated));
       facilityModel.A(new Action<TableTarget>(this.OnTargetChanged));

@@ -310,7 +310,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
     /// </summary>
     public void A(Action<Table2> handler) => ItemAdded += handler;
     public void A(Action<TableTarget> handler) => AddItemAdded(handler);
-    public void A(Action<AttachedObjectType> handler) => ElementNotified += handler;
+    public void AddElementNotifiedHandler(Action<AttachedObjectType> handler) => ElementNotified += handler;
     public void B(Action<Table2> handler) => ItemUpdated += handler;
     public void C(Action<Table2> handler) => ItemDeleted += handler;
     public void A(Action<Table2, string> handler) => AddTableNameChangedHandler(handler);
