@@ -362,7 +362,7 @@ namespace App.Experimentation
 			Model2.aY().A(new System.Action<global::App.Tables.Table2, string>(OnNodeNameChanged));
 			Model2.aY().A(new System.Action<global::App.Tables.Table2, int, int>(OnNodeCountChanged));
 			Model2.aY().A(new System.Action<App.Definitions.NamedDataBinding, global::App.Tables.Table2, string>(OnNodeAttributeChanged));
-			Model2.aY().C(new System.Action<global::App.Tables.Table2>(OnNodeChanged));
+			Model2.aY().AddItemDeletedHandler(new System.Action<global::App.Tables.Table2>(OnNodeChanged));
 			Model2.aY().A(new System.Action<global::App.Properties.DataImporter>(OnResponseAdded));
 			Model2.aY().B(new System.Action<global::App.Properties.DataImporter>(OnResponseRemoved));
 			Model2.aY().A(new System.Action<global::App.Properties.DataImporter, string>(OnResponseRenamed));

@@ -312,7 +312,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
     public void A(Action<TableTarget> handler) => AddItemAdded(handler);
     public void AddElementNotifiedHandler(Action<AttachedObjectType> handler) => ElementNotified += handler;
     public void B(Action<Table2> handler) => ItemUpdated += handler;
-    public void C(Action<Table2> handler) => ItemDeleted += handler;
+    public void AddItemDeletedHandler(Action<Table2> handler) => ItemDeleted += handler;
     public void A(Action<Table2, string> handler) => AddTableNameChangedHandler(handler);
     public void A(Action<Table2, int, int> handler) => AddTablePositionChangedHandler(handler);
     public void A(Action<NamedDataBinding, Table2, string> handler) => AddBindingNameChangedHandler(handler);
