@@ -363,10 +363,10 @@ namespace App.Experimentation
 			Model2.aY().A(new System.Action<global::App.Tables.Table2, int, int>(OnNodeCountChanged));
 			Model2.aY().A(new System.Action<App.Definitions.NamedDataBinding, global::App.Tables.Table2, string>(OnNodeAttributeChanged));
 			Model2.aY().AddItemDeletedHandler(new System.Action<global::App.Tables.Table2>(OnNodeChanged));
-			Model2.aY().A(new System.Action<global::App.Properties.DataImporter>(OnResponseAdded));
-			Model2.aY().B(new System.Action<global::App.Properties.DataImporter>(OnResponseRemoved));
-			Model2.aY().A(new System.Action<global::App.Properties.DataImporter, string>(OnResponseRenamed));
-			Model2.aY().A(new System.Action<global::App.Properties.DataImporter, int, int>(OnResponseCountChanged));
+			Model2.aY().AddDataImporterAddedHandler(new System.Action<global::App.Properties.DataImporter>(OnResponseAdded));
+			Model2.aY().AddDataImporterRemovedHandler(new System.Action<global::App.Properties.DataImporter>(OnResponseRemoved));
+			Model2.aY().AddDataImporterNamedHandler(new System.Action<global::App.Properties.DataImporter, string>(OnResponseRenamed));
+			Model2.aY().AddDataImporterMovedHandler(new System.Action<global::App.Properties.DataImporter, int, int>(OnResponseCountChanged));
 			Model2.aY().A(new System.Action<global::App.Support.Configuration2, ValueProviders.ImporterBase, string>(OnParameterChanged));
 			Model2.aY().A(new System.Action<App.Model.PropertyDefinition, int, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Expressions2.IPropertyStringSource>>(OnControlAdded));
 			Model2.aY().B(new System.Action<App.Model.PropertyDefinition, int, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Expressions2.IPropertyStringSource>>(OnControlReplaced));

@@ -316,10 +316,10 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
     public void A(Action<Table2, string> handler) => AddTableNameChangedHandler(handler);
     public void A(Action<Table2, int, int> handler) => AddTablePositionChangedHandler(handler);
     public void A(Action<NamedDataBinding, Table2, string> handler) => AddBindingNameChangedHandler(handler);
-    public void A(Action<DataImporter> handler) => DataImporterAdded += handler;
-    public void B(Action<DataImporter> handler) => DataImporterRemoved += handler;
-    public void A(Action<DataImporter, string> handler) => NodeNamed += handler;
-    public void A(Action<DataImporter, int, int> handler) => DataImporterMoved += handler;
+    public void AddDataImporterAddedHandler(Action<DataImporter> handler) => DataImporterAdded += handler;
+    public void AddDataImporterRemovedHandler(Action<DataImporter> handler) => DataImporterRemoved += handler;
+    public void AddDataImporterNamedHandler(Action<DataImporter, string> handler) => NodeNamed += handler;
+    public void AddDataImporterMovedHandler(Action<DataImporter, int, int> handler) => DataImporterMoved += handler;
     public void A(Action<App.Support.Configuration2, global::ValueProviders.ImporterBase, string> handler) => ForEachObject(handler);
     public void A(Action<PropertyDefinition, int, Dictionary<TableRow, App.Expressions2.IPropertyStringSource>> handler) => ForEachObject(handler);
     public void B(Action<PropertyDefinition, int, Dictionary<TableRow, App.Expressions2.IPropertyStringSource>> handler) => AddItemUpdated(handler);
