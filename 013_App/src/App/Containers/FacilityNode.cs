@@ -91,7 +91,7 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
     /// reference naming it in the owner's row; see NetworkLink.GetCreatingProperty); null for a node no such
     /// property made.
     /// </summary>
-    public global::App.Properties.ObjectNameProperty CZ() => global::App.Properties.ObjectNameProperty.For(this);
+    public global::App.Properties.ObjectNameProperty GetCreatingProperty() => global::App.Properties.ObjectNameProperty.For(this);
 
     protected override global::Engine.Location2 TransformSetFacilityLocation(global::Engine.Location2 location, global::PropertyGrid.ValueMode mode)
     {

@@ -531,9 +531,9 @@ namespace App.Facility
                 eerMergedVec.InstanceName = text;
             }
 
-            if (toClone.CZ() != null)
+            if (toClone.GetCreatingProperty() != null)
             {
-                toClone.CZ().OnObjectReplaced(eerMergedVec);
+                toClone.GetCreatingProperty().OnObjectReplaced(eerMergedVec);
             }
 
             return new ConnectorResult
