@@ -215,8 +215,8 @@ namespace AddInRegistry
                 int minimize = (request.c() == NodeSelectionGoal.Cyclic) ? request.e() : -1;
                 for (int i = 0; i < candidates.Count; i++)
                 {
-                    double weight = request.A(candidates[i].A(), candidates[i].b(), minimize);
-                    candidates[i] = new RoutingCandidate(candidates[i].A(), weight, candidates[i].B(), candidates[i].b());
+                    double weight = request.A(candidates[i].GetCandidate(), candidates[i].b(), minimize);
+                    candidates[i] = new RoutingCandidate(candidates[i].GetCandidate(), weight, candidates[i].B(), candidates[i].b());
                 }
 
                 // The blocked routing rule picks which ordering is used, so the first entry is the
@@ -388,11 +388,11 @@ namespace AddInRegistry
         {
             foreach (RoutingCandidate potentialDestination in candidates)
             {
-                if (ReferenceEquals(potentialDestination.A().a(), node_one))
+                if (ReferenceEquals(potentialDestination.GetCandidate().a(), node_one))
                 {
                     return -1;
                 }
-                if (ReferenceEquals(potentialDestination.A().a(), node_two))
+                if (ReferenceEquals(potentialDestination.GetCandidate().a(), node_two))
                 {
                     return 1;
                 }
@@ -420,7 +420,7 @@ namespace AddInRegistry
                 // exits after one pass.
                 while ((desinationNode == null) && (i < candidates.Count))
                 {
-                    desinationNode = candidates[i].A().a();
+                    desinationNode = candidates[i].GetCandidate().a();
 
                     if (Policy().HasConfirmingDestinationProcess)
                     {
@@ -429,7 +429,7 @@ namespace AddInRegistry
                             string trace = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.b().b());
                             Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                         }
-                        if (!Policy().TryConfirmDestination(AssociatedObject(), candidates[i].A()))
+                        if (!Policy().TryConfirmDestination(AssociatedObject(), candidates[i].GetCandidate()))
                         {
                             if (Token().TraceFlag)
                             {
@@ -752,7 +752,7 @@ namespace AddInRegistry
             this.index = index;
         }
 
-        public ConstraintFilter A() => candidate;
+        public ConstraintFilter GetCandidate() => candidate;
 
         public double a() => weight;
 
