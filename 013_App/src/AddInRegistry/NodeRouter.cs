@@ -754,7 +754,7 @@ namespace AddInRegistry
 
         public ConstraintFilter GetCandidate() => candidate;
 
-        public double a() => weight;
+        public double GetWeight() => weight;
 
         public bool B() => available;
 
