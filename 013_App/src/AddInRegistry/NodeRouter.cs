@@ -216,7 +216,7 @@ namespace AddInRegistry
                 for (int i = 0; i < candidates.Count; i++)
                 {
                     double weight = request.A(candidates[i].GetCandidate(), candidates[i].b(), minimize);
-                    candidates[i] = new RoutingCandidate(candidates[i].GetCandidate(), weight, candidates[i].B(), candidates[i].b());
+                    candidates[i] = new RoutingCandidate(candidates[i].GetCandidate(), weight, candidates[i].IsAvailable(), candidates[i].b());
                 }
 
                 // The blocked routing rule picks which ordering is used, so the first entry is the
@@ -756,7 +756,7 @@ namespace AddInRegistry
 
         public double GetWeight() => weight;
 
-        public bool B() => available;
+        public bool IsAvailable() => available;
 
         public int b() => index;
 
