@@ -215,8 +215,8 @@ namespace AddInRegistry
                 int minimize = (request.c() == NodeSelectionGoal.Cyclic) ? request.e() : -1;
                 for (int i = 0; i < candidates.Count; i++)
                 {
-                    double weight = request.A(candidates[i].GetCandidate(), candidates[i].b(), minimize);
-                    candidates[i] = new RoutingCandidate(candidates[i].GetCandidate(), weight, candidates[i].IsAvailable(), candidates[i].b());
+                    double weight = request.A(candidates[i].GetCandidate(), candidates[i].GetIndex(), minimize);
+                    candidates[i] = new RoutingCandidate(candidates[i].GetCandidate(), weight, candidates[i].IsAvailable(), candidates[i].GetIndex());
                 }
 
                 // The blocked routing rule picks which ordering is used, so the first entry is the
@@ -758,7 +758,7 @@ namespace AddInRegistry
 
         public bool IsAvailable() => available;
 
-        public int b() => index;
+        public int GetIndex() => index;
 
         /// <summary>Orders by weight; equal weights keep the candidate list's order.</summary>
         public static IComparer<RoutingCandidate> C() => ByWeight;
