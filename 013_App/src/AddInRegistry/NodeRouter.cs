@@ -227,7 +227,7 @@ namespace AddInRegistry
                 }
                 else
                 {
-                    candidates.Sort(RoutingCandidate.C());
+                    candidates.Sort(RoutingCandidate.GetByWeightComparer());
                 }
             }
 
@@ -761,7 +761,7 @@ namespace AddInRegistry
         public int GetIndex() => index;
 
         /// <summary>Orders by weight; equal weights keep the candidate list's order.</summary>
-        public static IComparer<RoutingCandidate> C() => ByWeight;
+        public static IComparer<RoutingCandidate> GetByWeightComparer() => ByWeight;
 
         /// <summary>Orders the candidates that can take the item now first, each part by weight.</summary>
         public static IComparer<RoutingCandidate> c() => AvailableFirst;
