@@ -223,7 +223,7 @@ namespace AddInRegistry
                 // preferred destination for Acquire and CompareRoute.
                 if (request.E() == Dorvetec.DorvetecEnums.BlockedRoutingRule.PreferAvailable)
                 {
-                    candidates.Sort(RoutingCandidate.c());
+                    candidates.Sort(RoutingCandidate.GetAvailableFirstComparer());
                 }
                 else
                 {
@@ -764,7 +764,7 @@ namespace AddInRegistry
         public static IComparer<RoutingCandidate> GetByWeightComparer() => ByWeight;
 
         /// <summary>Orders the candidates that can take the item now first, each part by weight.</summary>
-        public static IComparer<RoutingCandidate> c() => AvailableFirst;
+        public static IComparer<RoutingCandidate> GetAvailableFirstComparer() => AvailableFirst;
 
         private static int CompareWeight(RoutingCandidate x, RoutingCandidate y)
         {
