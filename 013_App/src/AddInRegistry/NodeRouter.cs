@@ -112,7 +112,7 @@ namespace AddInRegistry
 
         public TokenRunSpace Token()
         {
-            return request.A();
+            return request.GetToken();
         }
 
         public TravelingEntity AssociatedObject()
@@ -841,7 +841,7 @@ namespace AddInRegistry
             }
         }
 
-        public TokenRunSpace A() => token;
+        public TokenRunSpace GetToken() => token;
 
         public TravelingEntity a() => entity;
 
