@@ -117,7 +117,7 @@ namespace AddInRegistry
 
         public TravelingEntity AssociatedObject()
         {
-            return request.a();
+            return request.GetEntity();
         }
 
         public RouterRunSpace Policy()
@@ -843,7 +843,7 @@ namespace AddInRegistry
 
         public TokenRunSpace GetToken() => token;
 
-        public TravelingEntity a() => entity;
+        public TravelingEntity GetEntity() => entity;
 
         public RouterRunSpace B() => routingGroup;
 
