@@ -122,7 +122,7 @@ namespace AddInRegistry
 
         public RouterRunSpace Policy()
         {
-            return request.B();
+            return request.GetRoutingGroup();
         }
 
         public Dorvetec.DorvetecEnums.BlockedRoutingRule RoutingRule()
@@ -290,7 +290,7 @@ namespace AddInRegistry
 
             if (simulation.HasRoutingContext())
             {
-                if (!simulation.CanRoute(((App.Elements.ElementRunSpace)AssociatedObject()).GetHierarchicalDisplayName(), request.b().b(), request.B().HierarchicalName))
+                if (!simulation.CanRoute(((App.Elements.ElementRunSpace)AssociatedObject()).GetHierarchicalDisplayName(), request.b().b(), request.GetRoutingGroup().HierarchicalName))
                 {
                     if (Token().TraceFlag)
                     {
@@ -303,7 +303,7 @@ namespace AddInRegistry
 
             if (simulation.HasNodeRoutingContext())
             {
-                if (!simulation.CanUseNode(((App.Elements.ElementRunSpace)AssociatedObject()).GetHierarchicalDisplayName(), request.b().b(), ((App.Elements.ElementRunSpace)destinationNode).GetHierarchicalDisplayName(), request.B().HierarchicalName))
+                if (!simulation.CanUseNode(((App.Elements.ElementRunSpace)AssociatedObject()).GetHierarchicalDisplayName(), request.b().b(), ((App.Elements.ElementRunSpace)destinationNode).GetHierarchicalDisplayName(), request.GetRoutingGroup().HierarchicalName))
                 {
                     if (Token().TraceFlag)
                     {
@@ -845,7 +845,7 @@ namespace AddInRegistry
 
         public TravelingEntity GetEntity() => entity;
 
-        public RouterRunSpace B() => routingGroup;
+        public RouterRunSpace GetRoutingGroup() => routingGroup;
 
         /// <summary>The node list the routing group resolved for the entity.</summary>
         public ListReference2 b() => list;
