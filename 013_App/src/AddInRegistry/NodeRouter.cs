@@ -83,7 +83,7 @@ namespace AddInRegistry
 
             if (simulation.HasUsageLog())
             {
-                availabilityInterval = simulation.OpenInterval(AssociatedObject(), Token().GetValidTimeStep()?.C() ?? 0, "Destination Availability", originalMaster.b().b(), request.b().DisplayName(), string.IsNullOrWhiteSpace(request.b().Description()) ? request.b().DisplayName() : request.b().Description());
+                availabilityInterval = simulation.OpenInterval(AssociatedObject(), Token().GetValidTimeStep()?.C() ?? 0, "Destination Availability", originalMaster.GetNodeList().b(), request.GetNodeList().DisplayName(), string.IsNullOrWhiteSpace(request.GetNodeList().Description()) ? request.GetNodeList().DisplayName() : request.GetNodeList().Description());
                 // Constraint status is only watched when the usage log and reports are both on;
                 // otherwise no retry is ever scheduled from constraint changes.
                 if ((Blocking()?.AllConstraints.Count ?? 0) > 0 &&
@@ -158,7 +158,7 @@ namespace AddInRegistry
             {
                 if (Token().TraceFlag)
                 {
-                    string trace = string.Format(ResourceStrings.ata(), AssociatedObject().HierarchicalName, request.b().b());
+                    string trace = string.Format(ResourceStrings.ata(), AssociatedObject().HierarchicalName, request.GetNodeList().b());
                     Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                 }
                 bool flag1 = Blocking().ArePrimaryConstraintsSatisfied();
@@ -169,7 +169,7 @@ namespace AddInRegistry
                 {
                     if (Token().TraceFlag)
                     {
-                        string trace = string.Format(ResourceStrings.atC(), AssociatedObject().HierarchicalName, request.b().b());
+                        string trace = string.Format(ResourceStrings.atC(), AssociatedObject().HierarchicalName, request.GetNodeList().b());
                         Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                     }
 
@@ -179,7 +179,7 @@ namespace AddInRegistry
 
             if (Token().TraceFlag)
             {
-                string trace = string.Format(ResourceStrings.aTz(), AssociatedObject().HierarchicalName, request.C().Count.ToString(), request.b().b());
+                string trace = string.Format(ResourceStrings.aTz(), AssociatedObject().HierarchicalName, request.C().Count.ToString(), request.GetNodeList().b());
                 Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
             }
 
@@ -203,7 +203,7 @@ namespace AddInRegistry
 
             if (Token().TraceFlag)
             {
-                string trace = string.Format(ResourceStrings.atb(), AssociatedObject().HierarchicalName, candidates.Count.ToString(), request.b().b());
+                string trace = string.Format(ResourceStrings.atb(), AssociatedObject().HierarchicalName, candidates.Count.ToString(), request.GetNodeList().b());
                 Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
             }
 
@@ -245,7 +245,7 @@ namespace AddInRegistry
             isCandidateAvailable = false;
             if (Token().TraceFlag)
             {
-                string trace = string.Format(ResourceStrings.aTu(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                string trace = string.Format(ResourceStrings.aTu(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.GetNodeList().b());
                 Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
             }
 
@@ -254,7 +254,7 @@ namespace AddInRegistry
             {
                 if (Token().TraceFlag)
                 {
-                    string trace = string.Format(ResourceStrings.aTw(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                    string trace = string.Format(ResourceStrings.aTw(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.GetNodeList().b());
                     Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                 }
                 return false;
@@ -271,7 +271,7 @@ namespace AddInRegistry
                 {
                     if (Token().TraceFlag)
                     {
-                        string trace = string.Format(ResourceStrings.aTX(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                        string trace = string.Format(ResourceStrings.aTX(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.GetNodeList().b());
                         Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                     }
                     return false;
@@ -282,7 +282,7 @@ namespace AddInRegistry
             {
                 if (Token().TraceFlag)
                 {
-                    string trace = string.Format(ResourceStrings.aTv(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                    string trace = string.Format(ResourceStrings.aTv(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.GetNodeList().b());
                     Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                 }
                 return false;
@@ -290,11 +290,11 @@ namespace AddInRegistry
 
             if (simulation.HasRoutingContext())
             {
-                if (!simulation.CanRoute(((App.Elements.ElementRunSpace)AssociatedObject()).GetHierarchicalDisplayName(), request.b().b(), request.GetRoutingGroup().HierarchicalName))
+                if (!simulation.CanRoute(((App.Elements.ElementRunSpace)AssociatedObject()).GetHierarchicalDisplayName(), request.GetNodeList().b(), request.GetRoutingGroup().HierarchicalName))
                 {
                     if (Token().TraceFlag)
                     {
-                        string trace = string.Format(ResourceStrings.aTZ(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                        string trace = string.Format(ResourceStrings.aTZ(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.GetNodeList().b());
                         Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                     }
                     return false;
@@ -303,11 +303,11 @@ namespace AddInRegistry
 
             if (simulation.HasNodeRoutingContext())
             {
-                if (!simulation.CanUseNode(((App.Elements.ElementRunSpace)AssociatedObject()).GetHierarchicalDisplayName(), request.b().b(), ((App.Elements.ElementRunSpace)destinationNode).GetHierarchicalDisplayName(), request.GetRoutingGroup().HierarchicalName))
+                if (!simulation.CanUseNode(((App.Elements.ElementRunSpace)AssociatedObject()).GetHierarchicalDisplayName(), request.GetNodeList().b(), ((App.Elements.ElementRunSpace)destinationNode).GetHierarchicalDisplayName(), request.GetRoutingGroup().HierarchicalName))
                 {
                     if (Token().TraceFlag)
                     {
-                        string trace = string.Format(ResourceStrings.aTy(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                        string trace = string.Format(ResourceStrings.aTy(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.GetNodeList().b());
                         Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                     }
                     return false;
@@ -318,7 +318,7 @@ namespace AddInRegistry
             {
                 if (Token().TraceFlag)
                 {
-                    string trace = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                    string trace = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.GetNodeList().b());
                     Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                 }
 
@@ -330,7 +330,7 @@ namespace AddInRegistry
                 {
                     if (Token().TraceFlag)
                     {
-                        string trace = string.Format(ResourceStrings.aTY(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                        string trace = string.Format(ResourceStrings.aTY(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.GetNodeList().b());
                         Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                     }
 
@@ -342,14 +342,14 @@ namespace AddInRegistry
             {
                 if (Token().TraceFlag)
                 {
-                    string trace = string.Format(ResourceStrings.aTW(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                    string trace = string.Format(ResourceStrings.aTW(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.GetNodeList().b());
                     Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                 }
                 if (!Policy().CanReachDestination(AssociatedObject(), destinationCandidate))
                 {
                     if (Token().TraceFlag)
                     {
-                        string trace = string.Format(ResourceStrings.aTx(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                        string trace = string.Format(ResourceStrings.aTx(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.GetNodeList().b());
                         Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                     }
                     return false;
@@ -358,7 +358,7 @@ namespace AddInRegistry
 
             if (Token().TraceFlag)
             {
-                string trace = string.Format(ResourceStrings.atB(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.b().b());
+                string trace = string.Format(ResourceStrings.atB(), AssociatedObject().HierarchicalName, destinationNode.HierarchicalName, request.GetNodeList().b());
                 Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
             }
             return true;
@@ -426,14 +426,14 @@ namespace AddInRegistry
                     {
                         if (Token().TraceFlag)
                         {
-                            string trace = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.b().b());
+                            string trace = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.GetNodeList().b());
                             Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                         }
                         if (!Policy().TryConfirmDestination(AssociatedObject(), candidates[i].GetCandidate()))
                         {
                             if (Token().TraceFlag)
                             {
-                                string trace = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.b().b());
+                                string trace = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.GetNodeList().b());
                                 Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                             }
 
@@ -447,7 +447,7 @@ namespace AddInRegistry
             {
                 if (Token().TraceFlag)
                 {
-                    string trace = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.b().b());
+                    string trace = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.GetNodeList().b());
                     Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                 }
                 request.A(desinationNode, out ConstraintFilter balanceCandidate);
@@ -455,7 +455,7 @@ namespace AddInRegistry
                 {
                     if (Token().TraceFlag)
                     {
-                        string trace = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.b().b());
+                        string trace = string.Format(ResourceStrings.atD(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.GetNodeList().b());
                         Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                     }
                     desinationNode = null;
@@ -485,13 +485,13 @@ namespace AddInRegistry
                     Policy().RouteQueue.an();
                 }
 
-                Policy().AssignDestination(Token(), AssociatedObject(), desinationNode, request.b());
+                Policy().AssignDestination(Token(), AssociatedObject(), desinationNode, request.GetNodeList());
 
                 if (Blocking() != null)
                 {
                     if (Token().TraceFlag)
                     {
-                        string trace = string.Format(ResourceStrings.atA(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.b().b());
+                        string trace = string.Format(ResourceStrings.atA(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.GetNodeList().b());
                         Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                     }
                     request.A(desinationNode, out ConstraintFilter receivingTerm);
@@ -512,7 +512,7 @@ namespace AddInRegistry
             {
                 if (Token().TraceFlag)
                 {
-                    string trace = string.Format(ResourceStrings.atd(), AssociatedObject().HierarchicalName, request.b().b());
+                    string trace = string.Format(ResourceStrings.atd(), AssociatedObject().HierarchicalName, request.GetNodeList().b());
                     Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                 }
 
@@ -542,7 +542,7 @@ namespace AddInRegistry
 
             if (Token().TraceFlag)
             {
-                string trace = string.Format(ResourceStrings.aTU(), AssociatedObject().HierarchicalName, request.b().b());
+                string trace = string.Format(ResourceStrings.aTU(), AssociatedObject().HierarchicalName, request.GetNodeList().b());
                 Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
             }
 
@@ -600,7 +600,7 @@ namespace AddInRegistry
                 {
                     if (Token().TraceFlag)
                     {
-                        string trace = string.Format(ResourceStrings.ata(), AssociatedObject().HierarchicalName, request.b().b());
+                        string trace = string.Format(ResourceStrings.ata(), AssociatedObject().HierarchicalName, request.GetNodeList().b());
                         Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                     }
                     Blocking().ArePrimaryConstraintsSatisfied();
@@ -616,7 +616,7 @@ namespace AddInRegistry
                     {
                         if (Token().TraceFlag)
                         {
-                            string trace = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, request.C()[i].a().HierarchicalName, request.b().b());
+                            string trace = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, request.C()[i].a().HierarchicalName, request.GetNodeList().b());
                             Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                         }
                         Blocking().AreConstraintsSatisfied(request.C()[i].a(), request.C()[i]);
@@ -848,7 +848,7 @@ namespace AddInRegistry
         public RouterRunSpace GetRoutingGroup() => routingGroup;
 
         /// <summary>The node list the routing group resolved for the entity.</summary>
-        public ListReference2 b() => list;
+        public ListReference2 GetNodeList() => list;
 
         public List<ConstraintFilter> C() => candidates;
 
