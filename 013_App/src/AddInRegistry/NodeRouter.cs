@@ -179,13 +179,13 @@ namespace AddInRegistry
 
             if (Token().TraceFlag)
             {
-                string trace = string.Format(ResourceStrings.aTz(), AssociatedObject().HierarchicalName, request.C().Count.ToString(), request.GetNodeList().b());
+                string trace = string.Format(ResourceStrings.aTz(), AssociatedObject().HierarchicalName, request.GetCandidates().Count.ToString(), request.GetNodeList().b());
                 Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
             }
 
-            for (int i = 0; i < request.C().Count; i++)
+            for (int i = 0; i < request.GetCandidates().Count; i++)
             {
-                ConstraintFilter ld1 = request.C()[i];
+                ConstraintFilter ld1 = request.GetCandidates()[i];
                 if (IsCandidateValid(ld1, i, out bool flag1))
                 {
                     candidates.Add(new RoutingCandidate(ld1, -1, flag1, i));
@@ -608,18 +608,18 @@ namespace AddInRegistry
                 }
             }
 
-            if (Blocking().SecondaryConstraints.Count > 0 && evaluatedSecondaryIndices.Count < request.C().Count)
+            if (Blocking().SecondaryConstraints.Count > 0 && evaluatedSecondaryIndices.Count < request.GetCandidates().Count)
             {
-                for (int i = 0; i < request.C().Count; i++)
+                for (int i = 0; i < request.GetCandidates().Count; i++)
                 {
                     if (!evaluatedSecondaryIndices.Contains(i))
                     {
                         if (Token().TraceFlag)
                         {
-                            string trace = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, request.C()[i].a().HierarchicalName, request.GetNodeList().b());
+                            string trace = string.Format(ResourceStrings.aTV(), AssociatedObject().HierarchicalName, request.GetCandidates()[i].a().HierarchicalName, request.GetNodeList().b());
                             Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                         }
-                        Blocking().AreConstraintsSatisfied(request.C()[i].a(), request.C()[i]);
+                        Blocking().AreConstraintsSatisfied(request.GetCandidates()[i].a(), request.GetCandidates()[i]);
                         evaluatedSecondaryIndices.Add(i);
                     }
                 }
@@ -850,7 +850,7 @@ namespace AddInRegistry
         /// <summary>The node list the routing group resolved for the entity.</summary>
         public ListReference2 GetNodeList() => list;
 
-        public List<ConstraintFilter> C() => candidates;
+        public List<ConstraintFilter> GetCandidates() => candidates;
 
         public List<ConstraintFilter> GetCandidateNodes() => candidates;
 
