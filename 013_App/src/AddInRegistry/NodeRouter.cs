@@ -212,7 +212,7 @@ namespace AddInRegistry
             {
                 // Only the Cyclic goal passes the request's last-used index to scoring; every
                 // other goal passes -1.
-                int minimize = (request.c() == NodeSelectionGoal.Cyclic) ? request.e() : -1;
+                int minimize = (request.GetSelectionGoal() == NodeSelectionGoal.Cyclic) ? request.e() : -1;
                 for (int i = 0; i < candidates.Count; i++)
                 {
                     double weight = request.A(candidates[i].GetCandidate(), candidates[i].GetIndex(), minimize);
@@ -854,7 +854,7 @@ namespace AddInRegistry
 
         public List<ConstraintFilter> GetCandidateNodes() => candidates;
 
-        public NodeSelectionGoal c() => goal;
+        public NodeSelectionGoal GetSelectionGoal() => goal;
 
         public BlockedRoutingRule E() => blockedRule;
 
