@@ -127,7 +127,7 @@ namespace AddInRegistry
 
         public Dorvetec.DorvetecEnums.BlockedRoutingRule RoutingRule()
         {
-            return request.E();
+            return request.GetBlockedRule();
         }
 
         public ConstraintManager Blocking()
@@ -221,7 +221,7 @@ namespace AddInRegistry
 
                 // The blocked routing rule picks which ordering is used, so the first entry is the
                 // preferred destination for Acquire and CompareRoute.
-                if (request.E() == Dorvetec.DorvetecEnums.BlockedRoutingRule.PreferAvailable)
+                if (request.GetBlockedRule() == Dorvetec.DorvetecEnums.BlockedRoutingRule.PreferAvailable)
                 {
                     candidates.Sort(RoutingCandidate.GetAvailableFirstComparer());
                 }
@@ -265,7 +265,7 @@ namespace AddInRegistry
 
             // Under SelectAvailableOnly a candidate this check flags is dropped; under the other
             // rules it stays and carries the flag into sorting.
-            if (request.E() == Dorvetec.DorvetecEnums.BlockedRoutingRule.SelectAvailableOnly)
+            if (request.GetBlockedRule() == Dorvetec.DorvetecEnums.BlockedRoutingRule.SelectAvailableOnly)
             {
                 if (isCandidateAvailable)
                 {
@@ -856,7 +856,7 @@ namespace AddInRegistry
 
         public NodeSelectionGoal GetSelectionGoal() => goal;
 
-        public BlockedRoutingRule E() => blockedRule;
+        public BlockedRoutingRule GetBlockedRule() => blockedRule;
 
         /// <summary>
         /// The index among the candidates of the node the routing group last assigned from this
