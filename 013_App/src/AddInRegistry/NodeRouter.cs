@@ -212,7 +212,7 @@ namespace AddInRegistry
             {
                 // Only the Cyclic goal passes the request's last-used index to scoring; every
                 // other goal passes -1.
-                int minimize = (request.GetSelectionGoal() == NodeSelectionGoal.Cyclic) ? request.e() : -1;
+                int minimize = (request.GetSelectionGoal() == NodeSelectionGoal.Cyclic) ? request.GetLastAssignedIndex() : -1;
                 for (int i = 0; i < candidates.Count; i++)
                 {
                     double weight = request.A(candidates[i].GetCandidate(), candidates[i].GetIndex(), minimize);
@@ -862,7 +862,7 @@ namespace AddInRegistry
         /// The index among the candidates of the node the routing group last assigned from this
         /// list, or -1; the cyclic goal goes on after it.
         /// </summary>
-        public int e()
+        public int GetLastAssignedIndex()
         {
             TransferNode last = routingGroup.GetRouteForEntity(list);
             return last == null ? -1 : candidates.FindIndex(candidate => ReferenceEquals(candidate.a(), last));
