@@ -215,7 +215,7 @@ namespace AddInRegistry
                 int minimize = (request.GetSelectionGoal() == NodeSelectionGoal.Cyclic) ? request.GetLastAssignedIndex() : -1;
                 for (int i = 0; i < candidates.Count; i++)
                 {
-                    double weight = request.A(candidates[i].GetCandidate(), candidates[i].GetIndex(), minimize);
+                    double weight = request.GetWeight(candidates[i].GetCandidate(), candidates[i].GetIndex(), minimize);
                     candidates[i] = new RoutingCandidate(candidates[i].GetCandidate(), weight, candidates[i].IsAvailable(), candidates[i].GetIndex());
                 }
 
@@ -873,7 +873,7 @@ namespace AddInRegistry
         /// negated, the cyclic goal ranks the candidates after the last assigned one first, and a
         /// weight that is not a number ranks last.
         /// </summary>
-        public double A(ConstraintFilter candidate, int index, int lastIndex)
+        public double GetWeight(ConstraintFilter candidate, int index, int lastIndex)
         {
             double weight;
             switch (goal)
