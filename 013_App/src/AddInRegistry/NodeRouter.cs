@@ -278,7 +278,7 @@ namespace AddInRegistry
                 }
             }
 
-            if (!request.A(destinationCandidate))
+            if (!request.MeetsCondition(destinationCandidate))
             {
                 if (Token().TraceFlag)
                 {
@@ -915,7 +915,7 @@ namespace AddInRegistry
         /// condition every candidate does. The condition is evaluated with the executing token as
         /// its context when the run says so, otherwise with the entity.
         /// </summary>
-        public bool A(ConstraintFilter candidate)
+        public bool MeetsCondition(ConstraintFilter candidate)
         {
             ResolvedSlot<App.Storage.ExpressionProperty> condition = new ResolvedSlot<App.Storage.ExpressionProperty>(selectionCondition);
             if (!condition.HasValue())
