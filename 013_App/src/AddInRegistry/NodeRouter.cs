@@ -450,7 +450,7 @@ namespace AddInRegistry
                     string trace = string.Format(ResourceStrings.atc(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.GetNodeList().b());
                     Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                 }
-                request.A(desinationNode, out ConstraintFilter balanceCandidate);
+                request.TryGetCandidate(desinationNode, out ConstraintFilter balanceCandidate);
                 if (!Policy().TryConfirmDestination(AssociatedObject(), balanceCandidate))
                 {
                     if (Token().TraceFlag)
@@ -494,7 +494,7 @@ namespace AddInRegistry
                         string trace = string.Format(ResourceStrings.atA(), AssociatedObject().HierarchicalName, desinationNode.HierarchicalName, request.GetNodeList().b());
                         Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
                     }
-                    request.A(desinationNode, out ConstraintFilter receivingTerm);
+                    request.TryGetCandidate(desinationNode, out ConstraintFilter receivingTerm);
                     Blocking()?.ApplyConstraints(desinationNode, receivingTerm);
                 }
 
@@ -931,7 +931,7 @@ namespace AddInRegistry
         /// The candidate entry of the node; false, with a filter of the node alone, when the node
         /// is none of the candidates.
         /// </summary>
-        public bool A(TransferNode node, out ConstraintFilter candidate)
+        public bool TryGetCandidate(TransferNode node, out ConstraintFilter candidate)
         {
             int index = candidates.FindIndex(entry => ReferenceEquals(entry.a(), node));
             candidate = index >= 0 ? candidates[index] : new ConstraintFilter(node, null, -1);
