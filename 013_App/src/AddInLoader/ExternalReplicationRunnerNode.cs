@@ -851,17 +851,17 @@ namespace AddInRegistry
                     exportStarted, (name, result) => exportCompleted(name, result), null, outputWindowMessage);
                 outcome.InputParameters = GetInputParameterResults();
                 outcome.EndSimulationTime = endSimulationTime;
-                outcome.RowFilter = HWN;
+                outcome.RowFilter = PlanResults;
                 // The table target results the request asks for, evaluated at the run's end.
-                HWn = wr.GetGenerateTableTargetData() ? new ResultsBody() : null;
-                if (HWn != null)
+                TableTargetResults = wr.GetGenerateTableTargetData() ? new ResultsBody() : null;
+                if (TableTargetResults != null)
                     foreach (Table2 table in ResultTables.GetFacility().GetTables())
-                        HWn.Add(table, ResultTables.ActiveModel.GetRootRunSpace());
-                outcome.ResultsBody = HWn;
+                        TableTargetResults.Add(table, ResultTables.ActiveModel.GetRootRunSpace());
+                outcome.ResultsBody = TableTargetResults;
                 // The ended run's statistics, reported into an archive of the scenario's replication.
                 outcome.StatisticsArchive = archiveFactory.CreateArchive(wr.ScenarioName, wr.ReplicationNumber);
                 ResultTables.ActiveModel.GetRootRunSpace().GetReportedStatistics(outcome.StatisticsArchive);
-                outcome.WrittenFiles = dAd;
+                outcome.WrittenFiles = WrittenFiles;
             }
             catch (Exception ex)
             {

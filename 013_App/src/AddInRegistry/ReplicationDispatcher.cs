@@ -557,8 +557,8 @@ namespace AddInRegistry
             {
                 RunReplicationRequest request = infoForCallback.Request;
                 ReplicationResult result = new ReplicationResult(request.ExperimentName, request.ScenarioName, request.ReplicationNumber);
-                result.A(ExperimentationStatus.Running);
-                result.A(infoForCallback.UserState);
+                result.SetStatus(ExperimentationStatus.Running);
+                result.SetUserState(infoForCallback.UserState);
                 infoForCallback.ResultCallback(result);
             }
         }
@@ -610,12 +610,12 @@ namespace AddInRegistry
             {
                 RunReplicationRequest request = infoForCallback.Request;
                 ReplicationResult result = new ReplicationResult(request.ExperimentName, request.ScenarioName, request.ReplicationNumber);
-                result.A(ExperimentationStatus.Warning);
-                result.A(infoForCallback.UserState);
+                result.SetStatus(ExperimentationStatus.Warning);
+                result.SetUserState(infoForCallback.UserState);
                 // Warning text that doesn't parse becomes a warning with time 0 and the raw text
                 // as its message.
                 WarningEventArgs warning = WarningEventArgs.Parse(warningText) ?? new WarningEventArgs(0.0, null, string.Empty, warningText, string.Empty);
-                result.A(warning);
+                result.SetWarning(warning);
                 infoForCallback.ResultCallback(result);
             }
         }
@@ -641,9 +641,9 @@ namespace AddInRegistry
             {
                 RunReplicationRequest request = pending.Request;
                 ReplicationResult result = new ReplicationResult(request.ExperimentName, request.ScenarioName, request.ReplicationNumber);
-                result.A(ExperimentationStatus.Failed);
-                result.A(pending.UserState);
-                result.HWO = errorMessage;
+                result.SetStatus(ExperimentationStatus.Failed);
+                result.SetUserState(pending.UserState);
+                result.FaultMessage = errorMessage;
                 pending.FinalResult.Set(result);
                 pending.ResultCallback(result);
             }
@@ -666,8 +666,8 @@ namespace AddInRegistry
             {
                 RunReplicationRequest request = pending.Request;
                 ReplicationResult result = new ReplicationResult(request.ExperimentName, request.ScenarioName, request.ReplicationNumber);
-                result.A(ExperimentationStatus.Cancelled);
-                result.A(pending.UserState);
+                result.SetStatus(ExperimentationStatus.Cancelled);
+                result.SetUserState(pending.UserState);
                 pending.FinalResult.Set(result);
                 pending.ResultCallback(result);
             }
@@ -753,11 +753,11 @@ namespace AddInRegistry
                     collector.A(recieveStatisticsMessage.StatisticsStream, pending.CancellationToken);
                     if (pending.CancellationToken.IsCancellationRequested)
                     {
-                        result.A(ExperimentationStatus.Cancelled);
+                        result.SetStatus(ExperimentationStatus.Cancelled);
                     }
                     else
                     {
-                        result.A(collector);
+                        result.SetStatistics(collector);
                     }
 
                     recieveStatisticsMessage.StatisticsStream.Dispose();
@@ -785,11 +785,11 @@ namespace AddInRegistry
                     planResults.A(recievePlanResultsMessage.PlanResultsStream, pending.CancellationToken);
                     if (pending.CancellationToken.IsCancellationRequested)
                     {
-                        result.A(ExperimentationStatus.Cancelled);
+                        result.SetStatus(ExperimentationStatus.Cancelled);
                     }
                     else
                     {
-                        result.HWN = planResults;
+                        result.PlanResults = planResults;
                     }
 
                     recievePlanResultsMessage.PlanResultsStream.Dispose();
@@ -817,11 +817,11 @@ namespace AddInRegistry
                     tableTargetResults.A(recieveTableTargetResultsMessage.TableTargetResultsStream, pending.CancellationToken);
                     if (pending.CancellationToken.IsCancellationRequested)
                     {
-                        result.A(ExperimentationStatus.Cancelled);
+                        result.SetStatus(ExperimentationStatus.Cancelled);
                     }
                     else
                     {
-                        result.HWn = tableTargetResults;
+                        result.TableTargetResults = tableTargetResults;
                     }
 
                     recieveTableTargetResultsMessage.TableTargetResultsStream.Dispose();
@@ -936,14 +936,14 @@ namespace AddInRegistry
                 if (pending.FinalResult.Get() == null)
                 {
                     ReplicationResult result = new ReplicationResult(request.ExperimentName, request.ScenarioName, request.ReplicationNumber);
-                    result.A(ExperimentationStatus.Completed);
-                    result.A(pending.UserState);
-                    result.A(pending.StartTime.Get());
-                    result.A(replicationResult.EndSimulationTime);
-                    result.A(replicationResult.Responses.ToList());
-                    result.A(replicationResult.InputParameters.ToList());
-                    result.A(replicationResult.InputParameterSamplesIndex);
-                    result.dAd = replicationResult.WrittenFiles;
+                    result.SetStatus(ExperimentationStatus.Completed);
+                    result.SetUserState(pending.UserState);
+                    result.SetStartTime(pending.StartTime.Get());
+                    result.SetEndSimulationTime(replicationResult.EndSimulationTime);
+                    result.SetResponseResults(replicationResult.Responses.ToList());
+                    result.SetInputParameterResults(replicationResult.InputParameters.ToList());
+                    result.SetInputParameterSamplesIndex(replicationResult.InputParameterSamplesIndex);
+                    result.WrittenFiles = replicationResult.WrittenFiles;
                     if (replicationResult.StatisticsID != null)
                     {
                         if (replicationResult.StatisticsRepositoryAddress == null)
@@ -953,17 +953,17 @@ namespace AddInRegistry
                             resultSinks.TryRemove(replicationResult.StatisticsID, out var sinks);
                             if (sinks.Statistics != null)
                             {
-                                result.A(sinks.Statistics);
+                                result.SetStatistics(sinks.Statistics);
                             }
 
                             if (sinks.PlanResultsSink != null)
                             {
-                                result.HWN = sinks.PlanResultsSink;
+                                result.PlanResults = sinks.PlanResultsSink;
                             }
 
                             if (sinks.TableTargetResultsSink != null)
                             {
-                                result.HWn = sinks.TableTargetResultsSink;
+                                result.TableTargetResults = sinks.TableTargetResultsSink;
                             }
                         }
                         else if (replicationResult.StatisticsRepositoryAddress != null)
@@ -977,11 +977,11 @@ namespace AddInRegistry
                     }
 
                     pending.IsCompleted.Set(true);
-                    result.a(DateTime.Now);
+                    result.SetEndTime(DateTime.Now);
                     completedCount++;
                     // Wall-clock duration from the start the dispatcher recorded to now. For
                     // example, 3 completions totalling 90 s give an average of 30 s.
-                    totalReplicationTime += result.E() - result.d();
+                    totalReplicationTime += result.GetEndTime() - result.GetStartTime();
                     pending.FinalResult.Set(result);
                     pending.ResultCallback(result);
                 }

@@ -30,16 +30,16 @@ internal partial class ReplicationResult : RunnerEvent, IReplicationResults
     private IStatisticsArchive statistics;
 
     /// <summary>The plan results of the replication.</summary>
-    public IRowFilter HWN;
+    public IRowFilter PlanResults;
 
     /// <summary>The table target results of the replication.</summary>
-    public ResultsBody HWn;
+    public ResultsBody TableTargetResults;
 
     /// <summary>The error message of a faulted replication.</summary>
-    public string HWO;
+    public string FaultMessage;
 
     /// <summary>The files the replication wrote.</summary>
-    public RunReplicationWrittenFiles[] dAd;
+    public RunReplicationWrittenFiles[] WrittenFiles;
 
     public ReplicationResult(string experimentName, string scenarioName, int replicationNumber)
     {
@@ -51,12 +51,12 @@ internal partial class ReplicationResult : RunnerEvent, IReplicationResults
     public string ExperimentName => experimentName;
 
     /// <summary>The name of the scenario.</summary>
-    public string G() => scenarioName;
+    public string GetScenarioName() => scenarioName;
 
     public string ScenarioName => scenarioName;
 
     /// <summary>The replication number, from 1.</summary>
-    public int g() => replicationNumber;
+    public int GetReplicationNumber() => replicationNumber;
 
     public ExperimentationStatus GetStatus() => status;
 
@@ -64,63 +64,63 @@ internal partial class ReplicationResult : RunnerEvent, IReplicationResults
 
     public int ReplicationNumber => replicationNumber;
 
-    public void A(ExperimentationStatus value) => status = value;
+    public void SetStatus(ExperimentationStatus value) => status = value;
 
     /// <summary>The state the caller passed with the request.</summary>
     public object GetUserState() => userState;
 
-    public void A(object value) => userState = value;
+    public void SetUserState(object value) => userState = value;
 
     public WarningEventArgs GetWarning() => warning;
 
-    public void A(WarningEventArgs value) => warning = value;
+    public void SetWarning(WarningEventArgs value) => warning = value;
 
     /// <summary>The error message, for a faulted replication.</summary>
-    public string GetMessage() => HWO;
+    public string GetMessage() => FaultMessage;
 
     /// <summary>When the replication started.</summary>
-    public DateTime d() => startTime;
+    public DateTime GetStartTime() => startTime;
 
-    public void A(DateTime value) => startTime = value;
+    public void SetStartTime(DateTime value) => startTime = value;
 
     /// <summary>When the replication's results were taken in.</summary>
-    public DateTime E() => endTime;
+    public DateTime GetEndTime() => endTime;
 
-    public void a(DateTime value) => endTime = value;
+    public void SetEndTime(DateTime value) => endTime = value;
 
     public double GetEndSimulationTime() => endSimulationTime;
 
     public double e() => GetEndSimulationTime();
 
     /// <summary>How long the replication took, from its start to when its results were taken in.</summary>
-    public TimeSpan H() => E() - d();
+    public TimeSpan GetDuration() => GetEndTime() - GetStartTime();
 
-    public void A(double value) => endSimulationTime = value;
+    public void SetEndSimulationTime(double value) => endSimulationTime = value;
 
     /// <summary>The values of the experiment's responses.</summary>
     public List<RunReplicationResponseResult> I() => responseResults;
 
     public List<RunReplicationResponseResult> GetResponseResults() => responseResults;
 
-    public void A(List<RunReplicationResponseResult> value) => responseResults = value;
+    public void SetResponseResults(List<RunReplicationResponseResult> value) => responseResults = value;
 
     /// <summary>The values the input parameters were sampled at.</summary>
     public List<RunReplicationInputParameterResult> i() => inputParameterResults;
 
     public List<RunReplicationInputParameterResult> GetInputParameterResults() => inputParameterResults;
 
-    public void A(List<RunReplicationInputParameterResult> value) => inputParameterResults = value;
+    public void SetInputParameterResults(List<RunReplicationInputParameterResult> value) => inputParameterResults = value;
 
     /// <summary>The 1-based row of the input parameter samples the replication ran with; 0 for none.</summary>
-    public int h() => inputParameterSamplesIndex;
+    public int GetInputParameterSamplesIndex() => inputParameterSamplesIndex;
 
-    public void A(int value) => inputParameterSamplesIndex = value;
+    public void SetInputParameterSamplesIndex(int value) => inputParameterSamplesIndex = value;
 
     /// <summary>The statistics of the replication.</summary>
-    public IStatisticsArchive A() => statistics;
+    public IStatisticsArchive GetStatistics() => statistics;
 
-    public void A(IStatisticsArchive value) => statistics = value;
+    public void SetStatistics(IStatisticsArchive value) => statistics = value;
 
     /// <summary>The table target results, by table.</summary>
-    public ResultsBody TableResults => HWn;
+    public ResultsBody TableResults => TableTargetResults;
 }

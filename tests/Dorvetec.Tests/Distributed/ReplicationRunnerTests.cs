@@ -165,7 +165,7 @@ namespace Dorvetec.Tests.Distributed
 
             // The Sink's input buffer took in, in the runner's replication, the entities a single run destroys.
             Assert.Equal(ExperimentationStatus.Completed, result.GetStatus());
-            Assert.Equal(SimulationRunTests.Destroyed(line), ((ArchiveBase)result.A()).GetResults()
+            Assert.Equal(SimulationRunTests.Destroyed(line), ((ArchiveBase)result.GetStatistics()).GetResults()
                 .Single(r => r.ObjectName == "Sink1" && r.DataSource == "InputBuffer" && r.DataItem == "NumberEntered").Value);
         }
 

@@ -915,7 +915,7 @@ namespace App.Experimentation
 
 			internal bool MatchesName(App.Model.ObjectInstance instance)
 			{
-				return Csv.NameComparer.a(instance.InstanceName, this.ListSource.G());
+				return Csv.NameComparer.a(instance.InstanceName, this.ListSource.GetScenarioName());
 			}
 
 			public AddInRegistry.ReplicationResult ListSource;
@@ -929,7 +929,7 @@ namespace App.Experimentation
 
 			internal bool MatchesName(App.Model.ObjectInstance instance)
 			{
-				return Csv.NameComparer.a(instance.InstanceName, this.ListSourceB.G());
+				return Csv.NameComparer.a(instance.InstanceName, this.ListSourceB.GetScenarioName());
 			}
 
 			public AddInRegistry.ReplicationResult ListSourceB;

@@ -300,7 +300,7 @@ namespace App.Experimentation
                             replicationResponseResult.Name)
                         .AddObservation(
                             replicationResponseResult.Value,
-                            result.g());
+                            result.GetReplicationNumber());
                 }
             }
             QueueRefresh(scenario);
@@ -318,7 +318,7 @@ namespace App.Experimentation
                             replicationInputParameterResult.Name)
                         .AddObservation(
                             replicationInputParameterResult.Value,
-                            result.g());
+                            result.GetReplicationNumber());
                 }
             }
         }
@@ -330,10 +330,10 @@ namespace App.Experimentation
                 InputUncertaintyAnalysis analysis = GetOrAddExperimentInput(scenario);
                 // h() is treated as a 1-based bootstrap index. Out-of-range values, including 0,
                 // are ignored rather than throwing.
-                if (result.h() > 0
-                 && result.h() <= analysis.GetEntries().Count)
+                if (result.GetInputParameterSamplesIndex() > 0
+                 && result.GetInputParameterSamplesIndex() <= analysis.GetEntries().Count)
                 {
-                    BootstrapEntry entry = analysis.GetEntries()[result.h()
+                    BootstrapEntry entry = analysis.GetEntries()[result.GetInputParameterSamplesIndex()
                                          - 1];
                     foreach (RunReplicationResponseResult
                              replicationResponseResult in result.I())

@@ -921,10 +921,10 @@ namespace App.Experimentation
                 scenario.RunStatus = ExperimentationStatus.Completed;
             }
 
-            scenario.SetReplicationResult(result.g(), result);
+            scenario.SetReplicationResult(result.GetReplicationNumber(), result);
             ApplyReplicationResponses(result, scenario);
             ApplyInputParameterResults(result, scenario);
-            RaiseReplicationEnded(scenario, result.g(), result.e(), result.H().TotalSeconds, status, args.a());
+            RaiseReplicationEnded(scenario, result.GetReplicationNumber(), result.e(), result.GetDuration().TotalSeconds, status, args.a());
             if (scenario.ReplicationsCompleted >= scenario.ReplicationsRequired)
             {
                 // Runs once the scenario has all its required replications, after results and
@@ -1152,7 +1152,7 @@ namespace App.Diagnostics
                     AddInRegistry.ReplicationResult result = results.Take(cancelSource.Token) as AddInRegistry.ReplicationResult;
                     if (result == null || result.GetStatus() == ExperimentationStatus.Running || result.GetStatus() == ExperimentationStatus.Warning)
                         continue;
-                    var args = new ReplicationEventArgs(result.ScenarioName, result.g(), result.GetUserState());
+                    var args = new ReplicationEventArgs(result.ScenarioName, result.GetReplicationNumber(), result.GetUserState());
                     if (result.GetStatus() == ExperimentationStatus.Canceled)
                         replicationCanceled?.Invoke(this, args);
                     else

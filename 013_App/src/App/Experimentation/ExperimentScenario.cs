@@ -613,9 +613,9 @@ namespace App.Experimentation
 			// The statistics archive is tied to this scenario and handed to the experiment. It is
 			// then cleared from the replication result, so the stored result does not keep the
 			// archive alive after it has been subscribed.
-			if (replication.A() != null)
+			if (replication.GetStatistics() != null)
 			{
-				replication.A().SetScenario(this);
+				replication.GetStatistics().SetScenario(this);
 			}
 
             lock (this.lockReplications)
@@ -625,8 +625,8 @@ namespace App.Experimentation
                 this.replications[replicationNumber] = replication;
             }
 
-			((Experiment2)definition).Subscribe(replication.A());
-			replication.A((App.Expressions3.IStatisticsArchive)null);
+			((Experiment2)definition).Subscribe(replication.GetStatistics());
+			replication.SetStatistics((App.Expressions3.IStatisticsArchive)null);
 			((Experiment2)definition).QueueRefresh(this);
         }
 
@@ -930,7 +930,7 @@ namespace App.Experimentation
 					{
 						if (replicationKeyPair.Value != null && replicationKeyPair.Value.I() != null)
 						{
-							replicationKeyPair.Value.I().ForEach(rrr9 => svrScenarioVisitor(replicationKeyPair.Value.g(), rrr9));
+							replicationKeyPair.Value.I().ForEach(rrr9 => svrScenarioVisitor(replicationKeyPair.Value.GetReplicationNumber(), rrr9));
 						}
 					}
 				}
