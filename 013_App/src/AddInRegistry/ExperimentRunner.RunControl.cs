@@ -185,7 +185,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
             if (run is null)
                 return;
 
-            run.GetRunClock().Q();
+            run.GetRunClock().EndRun();
         }
         finally
         {
@@ -418,8 +418,8 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
         {
             if (ActiveModel?.GetRunClock() != null)
             {
-                ActiveModel.GetRunClock().A(calendarEventsBetweenCallbacks);
-                ActiveModel.GetRunClock().A(interactiveExecutionMode);
+                ActiveModel.GetRunClock().SetEventsBetweenCallbacks(calendarEventsBetweenCallbacks);
+                ActiveModel.GetRunClock().SetModelingMode(interactiveExecutionMode);
                 ActiveModel.ReportInfo(runningMode);
             }
 
@@ -464,12 +464,12 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
                         ActiveModel.SetCurrentPhase(SimulationRun.RunPhase.Completed);
                 }
 
-                if (ActiveModel != null && (!testRunConditions || !ActiveModel.GetRunClock().s()))
+                if (ActiveModel != null && (!testRunConditions || !ActiveModel.GetRunClock().IsStopRequested()))
                 {
                     ActiveModel.ReportInfo(runningMode);
                     // A MinCallbacksPerSecond of zero or less passes no interval. For example, a
                     // value of 4 gives a callback at least every 0.25 seconds.
-                    ActiveModel.GetRunClock().A(R.InvokeAndRefresh, calendarEventsBetweenCallbacks, default(CancellationToken), GetSettings().MinCallbacksPerSecond <= 0 ? (TimeSpan?)null : TimeSpan.FromSeconds(1d / GetSettings().MinCallbacksPerSecond), interactiveExecutionMode);
+                    ActiveModel.GetRunClock().RunWithCallbacks(R.InvokeAndRefresh, calendarEventsBetweenCallbacks, default(CancellationToken), GetSettings().MinCallbacksPerSecond <= 0 ? (TimeSpan?)null : TimeSpan.FromSeconds(1d / GetSettings().MinCallbacksPerSecond), interactiveExecutionMode);
                 }
             }
             finally
@@ -511,7 +511,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 
         if (!validRun) return;
 
-        ActiveModel?.GetRunClock().b(simulationTime);
+        ActiveModel?.GetRunClock().RunUntil(simulationTime);
         NotifyStateChanged();
     }
 
@@ -559,7 +559,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
             if (ActiveModel != null)
             {
                 ActiveModel.SetCurrentPhase(SimulationRun.RunPhase.Running);
-                ActiveModel.GetRunClock().R();
+                ActiveModel.GetRunClock().StepOnce();
             }
         }
         finally
@@ -598,7 +598,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
         if (!IsRunActive())
             return;
 
-        ActiveModel?.GetRunClock().a(null);
+        ActiveModel?.GetRunClock().PostOrPause(null);
         NotifyStateChanged();
     }
 
@@ -657,7 +657,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
         }
     }
 
-    public bool IsRunEnding() => IsRunning2() || (ActiveModel != null && ActiveModel.GetRunClock().S());
+    public bool IsRunEnding() => IsRunning2() || (ActiveModel != null && ActiveModel.GetRunClock().IsRunning());
 
     /// <summary>
     /// Determines if the model can be changed.

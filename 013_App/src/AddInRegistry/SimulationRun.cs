@@ -1213,15 +1213,15 @@ namespace AddInRegistry
 
         public void ResetRun(ModelingMode mode = ModelingMode.Standard)
         {
-            GetRunClock().A(mode);
+            GetRunClock().SetModelingMode(mode);
 
             // The reset runs inside the clock's update scope. Breakpoint hit counts are zeroed,
             // but the breakpoint entries themselves are kept.
-            using (UpdateLock.UpdateScope scope = GetRunClock().CJl.b())
+            using (UpdateLock.UpdateScope scope = GetRunClock().SetupLock.b())
             {
                 agentCount = 0;
 
-                GetRunClock().A(new Action(RunRootInitialization));
+                GetRunClock().RunHeld(new Action(RunRootInitialization));
 
                 foreach (BreakpointHitState hitState in keyedCounters.Values)
                 {
@@ -1954,7 +1954,7 @@ namespace AddInRegistry
             // clock flag. Intermediate counts leave it unchanged.
             if (agentCount == 1)
             {
-                GetRunClock().a(true);
+                GetRunClock().SetHasAgents(true);
             }
 
             // The warning fires only when the count lands exactly on 20000. WarnHighAgentCount
@@ -1978,7 +1978,7 @@ namespace AddInRegistry
 
             if (agentCount == 0)
             {
-                GetRunClock().a(false);
+                GetRunClock().SetHasAgents(false);
             }
         }
 
@@ -2313,7 +2313,7 @@ namespace AddInRegistry
         {
             // Delivery is deferred through the run clock. The time is captured now, so the warning
             // carries the time of the call rather than the time of delivery.
-            GetRunClock().a(new Action(() =>
+            GetRunClock().PostOrPause(new Action(() =>
             {
                 RaiseWarning(objectRunSpace, warning, time, tokenRunSpace, heading, content, details);
             }));
@@ -2434,7 +2434,7 @@ namespace AddInRegistry
                 }
             }
 
-            GetRunClock().a(new Action(() =>
+            GetRunClock().PostOrPause(new Action(() =>
             {
                 // The queued error receives the original message, not the cleaned one.
                 RaiseError(time, runSpaceContext, instance, property, message, foreignElementRunSpace);

@@ -253,13 +253,13 @@ namespace AgentModel
                         if (elementEvent != null)
                         {
                             CalendarCore calendar = elementEvent.GetRunSpace().GetTimeSource();
-                            if (calendar.k())
+                            if (calendar.CanChangeFromThisThread())
                             {
                                 elementEvent.Fire(runSpace);
                             }
                             else
                             {
-                                calendar.B(delegate
+                                calendar.Post(delegate
                                 {
                                     elementEvent.Fire(runSpace);
                                 });

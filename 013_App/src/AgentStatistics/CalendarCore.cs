@@ -83,7 +83,7 @@ namespace AgentStatistics
         /// <summary>
         /// The item whose handler is running; the item pool never hands it out while it runs.
         /// </summary>
-        public ScheduledItem HTw;
+        public ScheduledItem RunningItem;
 
         /// <summary>
         /// The run's performance monitor, or null when the run is not profiled.
@@ -93,7 +93,7 @@ namespace AgentStatistics
         /// <summary>
         /// Held while the run is reset or set up.
         /// </summary>
-        public readonly UpdateLock CJl = new UpdateLock(null);
+        public readonly UpdateLock SetupLock = new UpdateLock(null);
 
         public CalendarCore(DateTime startTime, DateTime endTime, bool isInfinite, Func<bool> tryStartNext, QueueContents queueContents)
         {
@@ -160,7 +160,7 @@ namespace AgentStatistics
         /// <summary>
         /// Sets the ending time in hours from the start; no event due after it runs.
         /// </summary>
-        public void a(double time)
+        public void SetEndTime(double time)
         {
             endTime = time;
         }
@@ -168,7 +168,7 @@ namespace AgentStatistics
         /// <summary>
         /// Sets whether the run has no ending time; a finite run ends at its ending time.
         /// </summary>
-        public void A(bool isInfinite)
+        public void SetInfinite(bool isInfinite)
         {
             this.isInfinite = isInfinite;
         }
@@ -224,7 +224,7 @@ namespace AgentStatistics
         /// <summary>
         /// True while the event loop runs.
         /// </summary>
-        public bool S() => running;
+        public bool IsRunning() => running;
 
         /// <summary>
         /// True once the run reached its ending time or ran out of events.
@@ -236,7 +236,7 @@ namespace AgentStatistics
         /// <summary>
         /// True once a stop was requested; the run does not go on after it.
         /// </summary>
-        public bool s() => stopRequested;
+        public bool IsStopRequested() => stopRequested;
 
         public bool IsPauseRequested() => pauseRequested;
 
@@ -251,7 +251,7 @@ namespace AgentStatistics
 
         public bool IsStepping() => mode != ClockMode.Run;
 
-        public ModelingMode n() => modelingMode;
+        public ModelingMode GetModelingMode() => modelingMode;
 
         public Resources.PerformanceMonitor Profiler => HTx;
 
@@ -259,7 +259,7 @@ namespace AgentStatistics
         /// True when the calendar may be changed from this thread now: the loop is not running, or
         /// runs on this thread.
         /// </summary>
-        public bool k() => !running || runThreadId == Thread.CurrentThread.ManagedThreadId;
+        public bool CanChangeFromThisThread() => !running || runThreadId == Thread.CurrentThread.ManagedThreadId;
 
         /// <summary>
         /// Throws TException when the calendar is reached from another thread while it runs,
@@ -267,7 +267,7 @@ namespace AgentStatistics
         /// </summary>
         public void l<TException>() where TException : Exception, new()
         {
-            if (!k() && scriptDepth == 0)
+            if (!CanChangeFromThisThread() && scriptDepth == 0)
             {
                 throw new TException();
             }
@@ -281,7 +281,7 @@ namespace AgentStatistics
         /// <summary>
         /// Allows reaching the calendar from a script's thread until the scope is disposed.
         /// </summary>
-        public IDisposable K()
+        public IDisposable BeginScriptScope()
         {
             Interlocked.Increment(ref scriptDepth);
             return new ScriptScope(this);
@@ -483,9 +483,9 @@ namespace AgentStatistics
         /// Runs the action at the current time from the calendar's loop; it runs at once when the
         /// calendar may be changed from this thread. Always accepted.
         /// </summary>
-        public bool B(Action action)
+        public bool Post(Action action)
         {
-            if (k())
+            if (CanChangeFromThisThread())
             {
                 action();
                 return true;
@@ -498,17 +498,17 @@ namespace AgentStatistics
         }
 
         /// <summary>
-        /// Hands the action to the calendar's loop, as B does. Without an action the run is asked
+        /// Hands the action to the calendar's loop, as Post does. Without an action the run is asked
         /// to pause at the current time.
         /// </summary>
-        public void a(Action action)
+        public void PostOrPause(Action action)
         {
             if (action == null)
             {
                 pauseRequested = true;
                 return;
             }
-            B(action);
+            Post(action);
         }
 
         /// <summary>
@@ -552,7 +552,7 @@ namespace AgentStatistics
         /// <summary>
         /// Sets the modelling mode of the run.
         /// </summary>
-        public void A(ModelingMode modelingMode)
+        public void SetModelingMode(ModelingMode modelingMode)
         {
             this.modelingMode = modelingMode;
         }
@@ -560,7 +560,7 @@ namespace AgentStatistics
         /// <summary>
         /// Sets how many events run between two callbacks.
         /// </summary>
-        public void A(int eventsBetweenCallbacks)
+        public void SetEventsBetweenCallbacks(int eventsBetweenCallbacks)
         {
             this.eventsBetweenCallbacks = eventsBetweenCallbacks <= 0 ? int.MaxValue : eventsBetweenCallbacks;
         }
@@ -568,7 +568,7 @@ namespace AgentStatistics
         /// <summary>
         /// Empties every queue and puts the time back to zero.
         /// </summary>
-        public void i()
+        public void Reset()
         {
             foreach (ScheduledItem item in new List<ScheduledItem>(currentNodes.Keys))
             {
@@ -597,7 +597,7 @@ namespace AgentStatistics
         /// Tells the clock whether the run has agents. An infinite run without agents is over once
         /// its calendar is empty; one with agents waits for them.
         /// </summary>
-        public void a(bool hasAgents)
+        public void SetHasAgents(bool hasAgents)
         {
             this.hasAgents = hasAgents;
         }
@@ -627,7 +627,7 @@ namespace AgentStatistics
         /// <summary>
         /// Clears a pending pause so the run can go on.
         /// </summary>
-        public void O()
+        public void ClearPause()
         {
             pauseRequested = false;
             breakSource = null;
@@ -639,12 +639,12 @@ namespace AgentStatistics
         /// <summary>
         /// Runs one event, or all the events of the current time when none is due now, then pauses.
         /// </summary>
-        public void R()
+        public void StepOnce()
         {
             mode = ClockMode.Step;
             try
             {
-                O();
+                ClearPause();
                 RunLoop(null, 1, CancellationToken.None, null, 1);
             }
             finally
@@ -656,9 +656,9 @@ namespace AgentStatistics
         /// <summary>
         /// Runs until the given time, then pauses there.
         /// </summary>
-        public void b(double time)
+        public void RunUntil(double time)
         {
-            O();
+            ClearPause();
             RunLoop(null, int.MaxValue, CancellationToken.None, null, int.MaxValue, time);
         }
 
@@ -666,11 +666,11 @@ namespace AgentStatistics
         /// Runs the calendar until the run ends, a pause is requested or the token is cancelled,
         /// calling back every eventsBetweenCallbacks events and at least once per interval.
         /// </summary>
-        public void A(Callback callback, int eventsBetweenCallbacks, CancellationToken cancellationToken, TimeSpan? minimumCallbackInterval, ModelingMode modelingMode)
+        public void RunWithCallbacks(Callback callback, int eventsBetweenCallbacks, CancellationToken cancellationToken, TimeSpan? minimumCallbackInterval, ModelingMode modelingMode)
         {
             this.modelingMode = modelingMode;
-            A(eventsBetweenCallbacks);
-            O();
+            SetEventsBetweenCallbacks(eventsBetweenCallbacks);
+            ClearPause();
             RunLoop(callback, this.eventsBetweenCallbacks, cancellationToken, minimumCallbackInterval, int.MaxValue);
         }
 
@@ -678,7 +678,7 @@ namespace AgentStatistics
         /// Runs the calendar on the calling thread until the run ends, pauses or the token is
         /// cancelled.
         /// </summary>
-        public void A(CancellationToken cancellationToken)
+        public void RunOnCurrentThread(CancellationToken cancellationToken)
         {
             RunLoop(null, eventsBetweenCallbacks, cancellationToken, null, int.MaxValue);
         }
@@ -686,9 +686,9 @@ namespace AgentStatistics
         /// <summary>
         /// Runs the action with the clock held for set-up; no event runs during it.
         /// </summary>
-        public void A(Action action)
+        public void RunHeld(Action action)
         {
-            using (CJl.b())
+            using (SetupLock.b())
             {
                 action();
             }
@@ -697,7 +697,7 @@ namespace AgentStatistics
         /// <summary>
         /// Ends the run: nothing further runs and the queues are emptied.
         /// </summary>
-        public void Q()
+        public void EndRun()
         {
             stopRequested = true;
             finished = true;
@@ -716,7 +716,7 @@ namespace AgentStatistics
         /// </summary>
         public void Yield()
         {
-            if (k())
+            if (CanChangeFromThisThread())
             {
                 RunPostedActions();
             }
@@ -824,8 +824,8 @@ namespace AgentStatistics
             {
                 return;
             }
-            ScheduledItem previous = HTw;
-            HTw = item;
+            ScheduledItem previous = RunningItem;
+            RunningItem = item;
             try
             {
                 generation++;
@@ -837,7 +837,7 @@ namespace AgentStatistics
             }
             finally
             {
-                HTw = previous;
+                RunningItem = previous;
                 if (item.IsPooled() && !item.IsLinked())
                 {
                     itemPool.Return(item);

@@ -14,7 +14,7 @@ namespace AgentStatistics {
          ScheduledItem item;
          // A new item is made when the top of the stack is calendar.HTw, so that item is never
          // given out again.
-         if (items.Count == 0 || items.Peek() == calendar.HTw) {
+         if (items.Count == 0 || items.Peek() == calendar.RunningItem) {
             item = new ScheduledItem(calendar);
          } else {
             item = items.Pop();

@@ -81,7 +81,7 @@ namespace Constraints {
                // Tells the owner the start action is done; with stopOnResume the owner keeps this
                // command pending and returns without replying.
                SendCommand(new Command2(CommandKind.Resume));
-               calendar.A(cancellation.Token);
+               calendar.RunOnCurrentThread(cancellation.Token);
             } finally {
                // Always tells the owner the worker has ended, even on error, so ProcessCommands
                // stops waiting.
@@ -116,7 +116,7 @@ namespace Constraints {
 
                   break;
                case CommandKind.Reset:
-                  calendar.i();
+                  calendar.Reset();
 
                   break;
                case CommandKind.RunAction:
@@ -131,7 +131,7 @@ namespace Constraints {
                break;
             }
 
-            if (!calendar.S() || command.Kind() is CommandKind.Flush || command.Kind() is CommandKind.Resume && stopOnResume) {
+            if (!calendar.IsRunning() || command.Kind() is CommandKind.Flush || command.Kind() is CommandKind.Resume && stopOnResume) {
                pendingCommand = command;
 
                break;
@@ -141,7 +141,7 @@ namespace Constraints {
          }
          // Stops the worker and returns true only when calendar.S() is false and calendar.r() is
          // true.
-         if (!calendar.S() && calendar.r()) {
+         if (!calendar.IsRunning() && calendar.r()) {
             StopWorker();
 
             return true;
@@ -159,7 +159,7 @@ namespace Constraints {
          // A pending command means the worker is blocked waiting for its reply; replying lets it
          // go on. With nothing pending a new worker is started.
          if (workerTask != null && pendingCommand != null) {
-            calendar.O();
+            calendar.ClearPause();
             var command = pendingCommand.Value;
             pendingCommand = null;
 
@@ -237,7 +237,7 @@ namespace Constraints {
       public static void CompleteIfIdle(AgentStatistics.CalendarCore.QueueContents kind, TaskDispatcher support, AgentStatistics.CalendarCore calendar, AgentStatistics.ScheduledItem item) {
          // Marks the item cancelled only for kind dpG, and only when called off the owner thread
          // or when calendar.CJl.A() is true.
-         if (kind == AgentStatistics.CalendarCore.QueueContents.dpG && (support?.IsOwnerThread() == false || calendar.CJl.A())) {
+         if (kind == AgentStatistics.CalendarCore.QueueContents.dpG && (support?.IsOwnerThread() == false || calendar.SetupLock.A())) {
             item.IsCancelled(true);
          }
       }

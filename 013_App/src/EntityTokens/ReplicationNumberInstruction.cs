@@ -330,7 +330,7 @@ namespace EntityTokens
 		public override Handle Execute(ObjectRunSpace objectRunSpace, IRunSpaceContext referenceLocation, ElementRunSpace elementRunSpace, ElementRunSpace callerRunSpace, ref int indx, ExpressionValue[] valueStack, UnitType modelUnitType, int unitsPerTimeUnit, UnitConversionsSet timeUnit, bool noEvalForSRC, IRuleReporter errorReporter)
 		{
 			// Pushes 1.0 only when the run clock reports ModelingMode.Advanced, otherwise 0.0.
-			valueStack[indx++] = ((ElementRunSpace) objectRunSpace).GetRunSpaceContext().GetRunClock().n() == ModelingMode.Advanced ? 1.0 : 0.0;
+			valueStack[indx++] = ((ElementRunSpace) objectRunSpace).GetRunSpaceContext().GetRunClock().GetModelingMode() == ModelingMode.Advanced ? 1.0 : 0.0;
 
 			return Handle.Zero;
 		}

@@ -376,8 +376,8 @@ namespace ProcessSteps {
 				}
 				// The time source is set back from its current value and restarted before the
 				// context is marked for restart.
-				token.GetTimeSource().a(token.GetTimeSource().d());
-				token.GetTimeSource().A(false);
+				token.GetTimeSource().SetEndTime(token.GetTimeSource().d());
+				token.GetTimeSource().SetInfinite(false);
 				((App.Elements.ElementRunSpace) token).GetRunSpaceContext().B(true);
 			}
 			else {

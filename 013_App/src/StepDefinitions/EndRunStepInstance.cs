@@ -33,8 +33,8 @@ namespace StepDefinitions
             }
             // The run's end time is set to the current time, then the clock is switched off. The
             // token still leaves through the primary exit afterwards.
-            token.GetTimeSource().a(token.GetTimeSource().d());
-            token.GetTimeSource().A(false);
+            token.GetTimeSource().SetEndTime(token.GetTimeSource().d());
+            token.GetTimeSource().SetInfinite(false);
             PrimaryExit.A(token, false);
         }
     }

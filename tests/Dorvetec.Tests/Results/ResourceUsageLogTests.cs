@@ -70,7 +70,7 @@ namespace Dorvetec.Tests.Results
             release.DueTime(2.0);
             release.Handler(_ => run.LogObjectMove(resource, owner, 1, ListReference2.Empty));
             run.GetRunClock().A(release);
-            run.GetRunClock().b(3.0);
+            run.GetRunClock().RunUntil(3.0);
             return run;
         }
 

@@ -871,7 +871,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
             // When the time source asks for deferral, the rest runs as an event due at the current
             // time, carrying the traveller, token and blocking decision.
-            if (this.GetTimeSource().s())
+            if (this.GetTimeSource().IsStopRequested())
             {
                 ScheduledItem csPendingEvent = this.GetTimeSource().a().A();
                 csPendingEvent.DueTime(this.GetTimeSource().d());
@@ -1396,7 +1396,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
         t.TouchMovement();
 
-        if (this.GetTimeSource().s())
+        if (this.GetTimeSource().IsStopRequested())
         {
             ScheduledItem csPendingEvent = this.GetTimeSource().a().A();
             csPendingEvent.DueTime(this.GetTimeSource().d());

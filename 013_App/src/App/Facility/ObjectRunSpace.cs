@@ -791,7 +791,7 @@ namespace App.Facility
         {
             // Skipped when the time source reports s(). The run-ending process is the only one
             // started with the true flag.
-            if (onRunEndingProcess != null && onRunEndingProcess.HasRoutableExits && !this.GetTimeSource().s())
+            if (onRunEndingProcess != null && onRunEndingProcess.HasRoutableExits && !this.GetTimeSource().IsStopRequested())
             {
                 onRunEndingProcess.ExecuteProcess(this, null, default(global::StepDefinitions.Entity2), null, null, default(global::App.Expressions2.ConstraintFilter), true, false);
                 // Tokens left in the process mean it did not finish before run end. The

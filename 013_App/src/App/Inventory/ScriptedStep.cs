@@ -161,7 +161,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
             WeltaNor.RunStepScriptResult executeResult;
             // The time-source scope is disposed before the callback check, so the script runs
             // inside it but the wrapper registration happens outside it.
-            using (((ExecutionContextBase)executionObj).GetParentObject().GetTimeSource().K())
+            using (((ExecutionContextBase)executionObj).GetParentObject().GetTimeSource().BeginScriptScope())
             {
                 // The authority scope is optional: when the run-space context yields null, the
                 // using declaration disposes nothing and the script still runs.
@@ -187,7 +187,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
                         return compileSettings.A().NotifyScriptCallback(compileSettings.a().Value);
                     }
 
-                    return timeSource.K();
+                    return timeSource.BeginScriptScope();
                 });
             }
 

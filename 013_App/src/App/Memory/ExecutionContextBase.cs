@@ -424,14 +424,14 @@ namespace App.Memory
 			{
 				// When k() is true the event is scheduled at once and always reports success;
 				// otherwise the result of B decides WasScheduled.
-				if (core.k()) {
+				if (core.CanChangeFromThisThread()) {
 					ScheduleEvent(core.d(), data, handler);
 					return new CalendarScheduleResult(true);
 				}
 				else {
 					// The deferred action reads the time again when it runs, not when it was
 					// queued.
-					return new CalendarScheduleResult(core.B(() => { ScheduleEvent(core.d(), data, handler); }));
+					return new CalendarScheduleResult(core.Post(() => { ScheduleEvent(core.d(), data, handler); }));
 				}
 			}
 		}
