@@ -34,7 +34,7 @@ namespace AgentStatistics
         /// <summary>
         /// The model whose dashboards these are.
         /// </summary>
-        protected ExperimentRunner a()
+        protected ExperimentRunner GetModel()
         {
             return model;
         }
@@ -65,7 +65,7 @@ namespace AgentStatistics
         /// <summary>
         /// Drops the data sources, so the next use names them again from the model as it is now.
         /// </summary>
-        protected void e()
+        protected void ClearDataSources()
         {
             nameToDataSourceMap = null;
         }
@@ -87,24 +87,24 @@ namespace AgentStatistics
         }
 
         /// <summary>A data source's value for an interactive run, asked for the given object (null for an unknown name).</summary>
-        public object A(string name, object key) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.GetInteractive(key) : null;
+        public object GetInteractiveValue(string name, object key) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.GetInteractive(key) : null;
 
         /// <summary>A data source's value for a planning run, asked for the given object (null for an unknown name).</summary>
-        public object a(string name, object key) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.GetPlanning(key) : null;
+        public object GetPlanningValue(string name, object key) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.GetPlanning(key) : null;
 
         /// <summary>A data source's cache info for an interactive run.</summary>
-        public string d(string name) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.InteractiveCacheInfo : null;
+        public string GetInteractiveCacheInfo(string name) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.InteractiveCacheInfo : null;
 
         /// <summary>A data source's cache info for a planning run.</summary>
-        public string E(string name) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.PlanningCacheInfo : null;
+        public string GetPlanningCacheInfo(string name) => GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source) ? source.PlanningCacheInfo : null;
 
-        public void a(string name, string cacheInfo)
+        public void SetInteractiveCacheInfo(string name, string cacheInfo)
         {
             if (GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source))
                 source.InteractiveCacheInfo = cacheInfo;
         }
 
-        public void B(string name, string cacheInfo)
+        public void SetPlanningCacheInfo(string name, string cacheInfo)
         {
             if (GetNameToDataSourceMap().TryGetValue(name, out ICacheStore source))
                 source.PlanningCacheInfo = cacheInfo;
@@ -113,7 +113,7 @@ namespace AgentStatistics
         #endregion
 
         /// <summary>The data sources the dashboard designer offers to bind to: all of them.</summary>
-        public IEnumerable<string> F() => GetDataSourceNames();
+        public IEnumerable<string> GetBindableDataSourceNames() => GetDataSourceNames();
 
         /// <summary>
         /// Writes the dashboards with the model's settings, under the element of their kind: each
@@ -179,7 +179,7 @@ namespace AgentStatistics
         /// <summary>
         /// The dashboards' names, in the order the list shows them.
         /// </summary>
-        public IEnumerable<string> b()
+        public IEnumerable<string> GetDashboardNames()
         {
             return dashboardNames;
         }
@@ -187,7 +187,7 @@ namespace AgentStatistics
         /// <summary>
         /// The number of dashboards.
         /// </summary>
-        public int C()
+        public int GetDashboardCount()
         {
             return dashboards.Count;
         }
@@ -195,7 +195,7 @@ namespace AgentStatistics
         /// <summary>
         /// Puts the dashboards' names in the given order.
         /// </summary>
-        public void a(List<string> names)
+        public void SetDashboardOrder(List<string> names)
         {
             dashboardNames.Clear();
             dashboardNames.AddRange(names);
@@ -205,11 +205,11 @@ namespace AgentStatistics
         /// Stores a dashboard under the name, replacing the one there, and returns the one it
         /// replaced (null if there was none). A null definition removes the dashboard.
         /// </summary>
-        public DashboardDefinition A(string name, DashboardDefinition definition)
+        public DashboardDefinition SetDashboard(string name, DashboardDefinition definition)
         {
             if (definition == null)
             {
-                return A(name);
+                return RemoveDashboard(name);
             }
             DashboardDefinition previous;
             if (dashboards.TryGetValue(name, out previous))
@@ -227,7 +227,7 @@ namespace AgentStatistics
         /// <summary>
         /// The named dashboard, left in place; null when there is none.
         /// </summary>
-        public DashboardDefinition b(string name)
+        public DashboardDefinition GetDashboard(string name)
         {
             DashboardDefinition definition;
             return dashboards.TryGetValue(name, out definition) ? definition : null;
@@ -236,7 +236,7 @@ namespace AgentStatistics
         /// <summary>
         /// Removes the named dashboard and returns it (null if there was none).
         /// </summary>
-        public DashboardDefinition A(string name)
+        public DashboardDefinition RemoveDashboard(string name)
         {
             DashboardDefinition previous;
             if (dashboards.TryGetValue(name, out previous))
@@ -250,7 +250,7 @@ namespace AgentStatistics
         /// <summary>
         /// Gives the named dashboard new traits, keeping its layout and data fields.
         /// </summary>
-        public void A(string name, string[] traits)
+        public void SetTraits(string name, string[] traits)
         {
             DashboardDefinition definition;
             if (dashboards.TryGetValue(name, out definition))
@@ -263,7 +263,7 @@ namespace AgentStatistics
         /// The named dashboard's layout to read, or null when there is no such dashboard or it has
         /// no layout.
         /// </summary>
-        public Stream a(string name)
+        public Stream GetLayoutStream(string name)
         {
             DashboardDefinition definition;
             if (name == null || !dashboards.TryGetValue(name, out definition) || definition.Layout == null)
@@ -276,7 +276,7 @@ namespace AgentStatistics
         /// <summary>
         /// The named dashboard's data fields, or null.
         /// </summary>
-        public Dictionary<string, DashboardChartItem> B(string name)
+        public Dictionary<string, DashboardChartItem> GetDataFields(string name)
         {
             DashboardDefinition definition;
             return name != null && dashboards.TryGetValue(name, out definition) ? definition.DataFields : null;
@@ -285,7 +285,7 @@ namespace AgentStatistics
         /// <summary>
         /// The named dashboard's traits, or null.
         /// </summary>
-        public string[] C(string name)
+        public string[] GetTraits(string name)
         {
             DashboardDefinition definition;
             return name != null && dashboards.TryGetValue(name, out definition) ? definition.Traits : null;
@@ -294,7 +294,7 @@ namespace AgentStatistics
         /// <summary>
         /// The name of the dashboard shown.
         /// </summary>
-        public string c()
+        public string GetShownDashboardName()
         {
             return dashboardName;
         }
@@ -303,7 +303,7 @@ namespace AgentStatistics
         /// Shows the named dashboard; tells the listeners even when the name is the same, so views
         /// redraw an edited dashboard.
         /// </summary>
-        public void c(string name)
+        public void ShowDashboard(string name)
         {
             dashboardName = name;
             NameChanged?.Invoke(this, EventArgs.Empty);
@@ -313,32 +313,32 @@ namespace AgentStatistics
 
         #region Listeners
 
-        public void A(EventHandler handler)
+        public void AddNameChanged(EventHandler handler)
         {
             NameChanged += handler;
         }
 
-        public void a(EventHandler handler)
+        public void RemoveNameChanged(EventHandler handler)
         {
             NameChanged -= handler;
         }
 
-        public void A(EventHandler<DataSourceRenamedArgs> handler)
+        public void AddDataSourceRenamed(EventHandler<DataSourceRenamedArgs> handler)
         {
             DataSourceRenamed += handler;
         }
 
-        public void a(EventHandler<DataSourceRenamedArgs> handler)
+        public void RemoveDataSourceRenamed(EventHandler<DataSourceRenamedArgs> handler)
         {
             DataSourceRenamed -= handler;
         }
 
-        public void A(EventHandler<FieldRenamedArgs> handler)
+        public void AddFieldRenamed(EventHandler<FieldRenamedArgs> handler)
         {
             FieldRenamed += handler;
         }
 
-        public void a(EventHandler<FieldRenamedArgs> handler)
+        public void RemoveFieldRenamed(EventHandler<FieldRenamedArgs> handler)
         {
             FieldRenamed -= handler;
         }
@@ -369,13 +369,13 @@ namespace AgentStatistics
         /// </summary>
         internal class DataSourceRenamedArgs
         {
-            public readonly string dRE;
-            public readonly string dRe;
+            public readonly string OldName;
+            public readonly string NewName;
 
             public DataSourceRenamedArgs(string oldName, string newName)
             {
-                dRE = oldName;
-                dRe = newName;
+                OldName = oldName;
+                NewName = newName;
             }
         }
 
@@ -384,15 +384,15 @@ namespace AgentStatistics
         /// </summary>
         internal class FieldRenamedArgs
         {
-            public readonly string dRF;
-            public readonly string dRf;
-            public readonly string dRG;
+            public readonly string DataSourceName;
+            public readonly string OldName;
+            public readonly string NewName;
 
             public FieldRenamedArgs(string dataSourceName, string oldName, string newName)
             {
-                dRF = dataSourceName;
-                dRf = oldName;
-                dRG = newName;
+                DataSourceName = dataSourceName;
+                OldName = oldName;
+                NewName = newName;
             }
         }
 

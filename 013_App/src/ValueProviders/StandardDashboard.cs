@@ -29,23 +29,23 @@ namespace ValueProviders
         {
             // Adding, removing or renaming tables changes the "Table." entries, so any list change
             // triggers a refresh.
-            this.a().aY().cC().ListChanged += new ListChangedEventHandler(this.ListChangedHandler);
+            this.GetModel().aY().cC().ListChanged += new ListChangedEventHandler(this.ListChangedHandler);
             modelEntity.AddStateChanged2(new System.EventHandler(this.Model_ModelStateChanged));
         }
 
         /// <summary>
         /// The run options of the model, which say which logs are kept.
         /// </summary>
-        private ExportSettings d() => this.a().GetOptions();
+        private ExportSettings d() => this.GetModel().GetOptions();
 
         private void ListChangedHandler(object sender, ListChangedEventArgs e)
         {
-            this.e();
+            this.ClearDataSources();
         }
 
         private void Model_ModelStateChanged(object sender, System.EventArgs e)
         {
-            this.e();
+            this.ClearDataSources();
         }
 
 
@@ -61,50 +61,50 @@ namespace ValueProviders
         {
             // Each adapter takes two getters, one reading the Cs() side and one the CS() side of
             // the same log.
-            nameToDataSourceMap["State Observation Log"] = new DashboardDataStore.DatasourceAdapter<StateLog>(objSenderObj => this.a().Cs().e(), objSenderObj => this.a().CS().e());
+            nameToDataSourceMap["State Observation Log"] = new DashboardDataStore.DatasourceAdapter<StateLog>(objSenderObj => this.GetModel().Cs().e(), objSenderObj => this.GetModel().CS().e());
             GroupedTimeViews<StateLog, StateRecord>.AddViews(nameToDataSourceMap, "State Observation Log");
-            nameToDataSourceMap["Tally Observation Log"] = new DashboardDataStore.DatasourceAdapter<TallyObservationLog>(objSenderObj => this.a().Cs().F(), objSenderObj => this.a().CS().F());
+            nameToDataSourceMap["Tally Observation Log"] = new DashboardDataStore.DatasourceAdapter<TallyObservationLog>(objSenderObj => this.GetModel().Cs().F(), objSenderObj => this.GetModel().CS().F());
             // Only registered when ShouldLog says so, so a dashboard may find this source missing.
-            if (MaterialUsageLog.ShouldLog(this.d(), this.a().Model))
+            if (MaterialUsageLog.ShouldLog(this.d(), this.GetModel().Model))
             {
-                nameToDataSourceMap["Material Usage Log"] = new DashboardDataStore.DatasourceAdapter<MaterialUsageLog>(objSenderObj => this.a().Cs().f(), objSenderObj => this.a().CS().f());
+                nameToDataSourceMap["Material Usage Log"] = new DashboardDataStore.DatasourceAdapter<MaterialUsageLog>(objSenderObj => this.GetModel().Cs().f(), objSenderObj => this.GetModel().CS().f());
             }
-            if (d().aV() || a().Model?.BW() == true)
+            if (d().aV() || GetModel().Model?.BW() == true)
             {
-                nameToDataSourceMap["Periodic Output Statistic Log"] = new DashboardDataStore.DatasourceAdapter<PeriodicStatisticLog>(objSenderObj => this.a().Cs().I(), objSenderObj => this.a().CS().I());
+                nameToDataSourceMap["Periodic Output Statistic Log"] = new DashboardDataStore.DatasourceAdapter<PeriodicStatisticLog>(objSenderObj => this.GetModel().Cs().I(), objSenderObj => this.GetModel().CS().I());
                 GroupedTimeViews<PeriodicStatisticLog, PeriodicStatisticRecord>.AddViews(nameToDataSourceMap, "Periodic Output Statistic Log");
-                nameToDataSourceMap["Periodic State Statistic Log"] = new DashboardDataStore.DatasourceAdapter<PeriodicStateStatisticLog>(objSenderObj => this.a().Cs().i(), objSenderObj => this.a().CS().i());
+                nameToDataSourceMap["Periodic State Statistic Log"] = new DashboardDataStore.DatasourceAdapter<PeriodicStateStatisticLog>(objSenderObj => this.GetModel().Cs().i(), objSenderObj => this.GetModel().CS().i());
                 GroupedTimeViews<PeriodicStateStatisticLog, PeriodicStateStatisticRecord>.AddViews(nameToDataSourceMap, "Periodic State Statistic Log");
-                nameToDataSourceMap["Periodic Tally Statistic Log"] = new DashboardDataStore.DatasourceAdapter<PeriodicTallyLog>(objSenderObj => this.a().Cs().J(), objSenderObj => this.a().CS().J());
+                nameToDataSourceMap["Periodic Tally Statistic Log"] = new DashboardDataStore.DatasourceAdapter<PeriodicTallyLog>(objSenderObj => this.GetModel().Cs().J(), objSenderObj => this.GetModel().CS().J());
                 GroupedTimeViews<PeriodicTallyLog, PeriodicTallyRecord>.AddViews(nameToDataSourceMap, "Periodic Tally Statistic Log");
             }
-            if (d().aT() || a().Model?.Bu() == true)
+            if (d().aT() || GetModel().Model?.Bu() == true)
             {
-                nameToDataSourceMap["Resource Usage Log"] = new DashboardDataStore.DatasourceAdapter<ResourceUsageLog>(objSenderObj => this.a().Cs().C(), objSenderObj => this.a().CS().C());
+                nameToDataSourceMap["Resource Usage Log"] = new DashboardDataStore.DatasourceAdapter<ResourceUsageLog>(objSenderObj => this.GetModel().Cs().C(), objSenderObj => this.GetModel().CS().C());
                 GroupedTimeViews<ResourceUsageLog, ResourceUsageRecord>.AddViews(nameToDataSourceMap, "Resource Usage Log");
-                nameToDataSourceMap["Resource State Log"] = new DashboardDataStore.DatasourceAdapter<ResourceStateLog>(objSenderObj => this.a().Cs().c(), objSenderObj => this.a().CS().c());
+                nameToDataSourceMap["Resource State Log"] = new DashboardDataStore.DatasourceAdapter<ResourceStateLog>(objSenderObj => this.GetModel().Cs().c(), objSenderObj => this.GetModel().CS().c());
                 GroupedTimeViews<ResourceStateLog, IResourceStateRecordImpl>.AddViews(nameToDataSourceMap, "Resource State Log");
-                nameToDataSourceMap["Resource Capacity Log"] = new DashboardDataStore.DatasourceAdapter<ResourceCapacityLog>(objSenderObj => this.a().Cs().D(), objSenderObj => this.a().CS().D());
+                nameToDataSourceMap["Resource Capacity Log"] = new DashboardDataStore.DatasourceAdapter<ResourceCapacityLog>(objSenderObj => this.GetModel().Cs().D(), objSenderObj => this.GetModel().CS().D());
                 GroupedTimeViews<ResourceCapacityLog, ResourceCapacityRecord>.AddViews(nameToDataSourceMap, "Resource Capacity Log");
-                nameToDataSourceMap["Constraint Log"] = new DashboardDataStore.DatasourceAdapter<ConstraintLogList>(objSenderObj => this.a().Cs().d(), objSenderObj => this.a().CS().d());
+                nameToDataSourceMap["Constraint Log"] = new DashboardDataStore.DatasourceAdapter<ConstraintLogList>(objSenderObj => this.GetModel().Cs().d(), objSenderObj => this.GetModel().CS().d());
                 GroupedTimeViews<ConstraintLogList, ConstraintRecord>.AddViews(nameToDataSourceMap, "Constraint Log");
-                nameToDataSourceMap["Transporter Usage Log"] = new DashboardDataStore.DatasourceAdapter<TransporterUsageLog>(objSenderObj => this.a().Cs().E(), objSenderObj => this.a().CS().E());
+                nameToDataSourceMap["Transporter Usage Log"] = new DashboardDataStore.DatasourceAdapter<TransporterUsageLog>(objSenderObj => this.GetModel().Cs().E(), objSenderObj => this.GetModel().CS().E());
                 GroupedTimeViews<TransporterUsageLog, TransporterRideRecord>.AddViews(nameToDataSourceMap, "Transporter Usage Log");
-                nameToDataSourceMap["Inventory Review Log"] = new DashboardDataStore.DatasourceAdapter<InventoryReviewLog>(objSenderObj => this.a().Cs().G(), objSenderObj => this.a().CS().G());
-                nameToDataSourceMap["Task Log"] = new DashboardDataStore.DatasourceAdapter<TaskLog>(objSenderObj => this.a().Cs().g(), objSenderObj => this.a().CS().g());
+                nameToDataSourceMap["Inventory Review Log"] = new DashboardDataStore.DatasourceAdapter<InventoryReviewLog>(objSenderObj => this.GetModel().Cs().G(), objSenderObj => this.GetModel().CS().G());
+                nameToDataSourceMap["Task Log"] = new DashboardDataStore.DatasourceAdapter<TaskLog>(objSenderObj => this.GetModel().Cs().g(), objSenderObj => this.GetModel().CS().g());
                 GroupedTimeViews<TaskLog, TaskRecord>.AddViews(nameToDataSourceMap, "Task Log");
-                nameToDataSourceMap["Task State Log"] = new DashboardDataStore.DatasourceAdapter<TaskStateLog>(objSenderObj => this.a().Cs().H(), objSenderObj => this.a().CS().H());
+                nameToDataSourceMap["Task State Log"] = new DashboardDataStore.DatasourceAdapter<TaskStateLog>(objSenderObj => this.GetModel().Cs().H(), objSenderObj => this.GetModel().CS().H());
                 GroupedTimeViews<TaskStateLog, TaskStateRecord>.AddViews(nameToDataSourceMap, "Task State Log");
-                nameToDataSourceMap["Resource Information Log"] = new DashboardDataStore.DatasourceAdapter<ResourceRecordList2>(objSenderObj => this.a().Cs().h(), objSenderObj => this.a().CS().h());
+                nameToDataSourceMap["Resource Information Log"] = new DashboardDataStore.DatasourceAdapter<ResourceRecordList2>(objSenderObj => this.GetModel().Cs().h(), objSenderObj => this.GetModel().CS().h());
                 // interactive results
                 if (d().f() == ProcessState.Cancelled)
                 {
-                    nameToDataSourceMap["Interactive Results"] = new DashboardDataStore.DatasourceAdapter<BindingList<StatisticsReturnValue>>(objSenderObj => this.a().GetPrimaryDispatcher().a(), objSenderObj => this.a().GetSecondaryDispatcher().a());
+                    nameToDataSourceMap["Interactive Results"] = new DashboardDataStore.DatasourceAdapter<BindingList<StatisticsReturnValue>>(objSenderObj => this.GetModel().GetPrimaryDispatcher().a(), objSenderObj => this.GetModel().GetSecondaryDispatcher().a());
                 }
             }
             // Keys are "Table." plus the table name, so two tables with the same name leave only
             // the last one in the map.
-            foreach (Table2 table in this.a().aY().cC())
+            foreach (Table2 table in this.GetModel().aY().cC())
             {
                 nameToDataSourceMap["Table." + table.Name] = new DashboardDataStore.DatasourceAdapter<TableInnerJoinView>(objSenderObj => new TableInnerJoinView(table, DefinitionVisibility.CrM), objSenderObj => new TableInnerJoinView(table, DefinitionVisibility.Crm));
             }

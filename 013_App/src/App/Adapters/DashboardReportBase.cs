@@ -56,9 +56,9 @@ namespace App.Adapters
             dashboardStore = dashboardService;
 
             dashboardStore.N(Instance_NewModelLoaded);
-            dashboardStore.A(DashboardType).A(Instance_NameChanged);
-            dashboardStore.A(DashboardType).A(Instance_RenameDataSources);
-            dashboardStore.A(DashboardType).A(Instance_RenameDataFields);
+            dashboardStore.A(DashboardType).AddNameChanged(Instance_NameChanged);
+            dashboardStore.A(DashboardType).AddDataSourceRenamed(Instance_RenameDataSources);
+            dashboardStore.A(DashboardType).AddFieldRenamed(Instance_RenameDataFields);
             dashboardStore.AddReplacementRequested(Instance_DashboardDataRegistered);
             dashboardStore.D(Instance_ModelLoadAttempted);
             dashboardStore.AddStateChanged2(Instance_NewDashboardCreated);
@@ -225,9 +225,9 @@ namespace App.Adapters
         public void Dispose()
         {
             dashboardStore.n(Instance_NewModelLoaded);
-            dashboardStore.A(DashboardType).a(Instance_NameChanged);
-            dashboardStore.A(DashboardType).a(Instance_RenameDataSources);
-            dashboardStore.A(DashboardType).a(Instance_RenameDataFields);
+            dashboardStore.A(DashboardType).RemoveNameChanged(Instance_NameChanged);
+            dashboardStore.A(DashboardType).RemoveDataSourceRenamed(Instance_RenameDataSources);
+            dashboardStore.A(DashboardType).RemoveFieldRenamed(Instance_RenameDataFields);
             dashboardStore.RemoveReplacementRequested(Instance_DashboardDataRegistered);
             dashboardStore.d(Instance_ModelLoadAttempted);
             dashboardStore.RemoveStateChanged2(Instance_NewDashboardCreated);
@@ -236,17 +236,17 @@ namespace App.Adapters
 
         public string GetDashboardName()
         {
-            return dashboardStore.A(DashboardType).c();
+            return dashboardStore.A(DashboardType).GetShownDashboardName();
         }
 
         public void SetDashboardName(string dashboardName)
         {
-            dashboardStore.A(DashboardType).c(dashboardName);
+            dashboardStore.A(DashboardType).ShowDashboard(dashboardName);
         }
 
         public IEnumerable<string> GetDataSourceNames()
         {
-            return dashboardStore.A(DashboardType).b();
+            return dashboardStore.A(DashboardType).GetDashboardNames();
         }
 
         ExportSettings GetSettings()
@@ -279,12 +279,12 @@ namespace App.Adapters
 
             var provider = dashboardStore.A(DashboardType);
 
-            var dataFields = provider.B(GetDashboardName());
+            var dataFields = provider.GetDataFields(GetDashboardName());
 
             var assetPath = host.GetProjectContext().A().HWl;
             // The designer receives a callback for live values and may change dataFields through
             // the ref argument. A null layout means the user cancelled.
-            var layout = host.GetHostWindow().OpenDashboardDesigner(null, dashboardName, n => GetDataValue(n), provider.F(), ref dataFields, assetPath);
+            var layout = host.GetHostWindow().OpenDashboardDesigner(null, dashboardName, n => GetDataValue(n), provider.GetBindableDataSourceNames(), ref dataFields, assetPath);
 
             if (layout == null)
             {
@@ -306,16 +306,16 @@ namespace App.Adapters
             }
 
             var provider = dashboardStore.A(DashboardType);
-            var dashboardStream = provider.a(GetDashboardName());
+            var dashboardStream = provider.GetLayoutStream(GetDashboardName());
             if (dashboardStream == null)
             {
                 return;
             }
 
-            var dataFields = provider.B(GetDashboardName());
+            var dataFields = provider.GetDataFields(GetDashboardName());
 
             var assetFilesFolder = host.GetProjectContext().A().HWl;
-            var layout = host.GetHostWindow().OpenDashboardDesigner(dashboardStream, GetDashboardName(), n => GetDataValue(n), provider.F(), ref dataFields, assetFilesFolder);
+            var layout = host.GetHostWindow().OpenDashboardDesigner(dashboardStream, GetDashboardName(), n => GetDataValue(n), provider.GetBindableDataSourceNames(), ref dataFields, assetFilesFolder);
 
             if (layout == null)
             {
@@ -324,7 +324,7 @@ namespace App.Adapters
 
             // Keeps the dashboard's current traits, and takes the new layout together with the
             // fields returned by the designer.
-            DashboardDataStore.DashboardDefinition definition = new DashboardDataStore.DashboardDefinition(layout, provider.C(GetDashboardName()), dataFields);
+            DashboardDataStore.DashboardDefinition definition = new DashboardDataStore.DashboardDefinition(layout, provider.GetTraits(GetDashboardName()), dataFields);
             host.GetProjectContext().HUX.A(new ReplaceDashboardCommand(dashboardStore, GetDashboardName(), definition, this));
         }
         public void DeleteDashboard()
@@ -386,7 +386,7 @@ namespace App.Adapters
                 return;
             }
 
-            var originalTraits = dashboardStore.A(DashboardType).C(GetDashboardName());
+            var originalTraits = dashboardStore.A(DashboardType).GetTraits(GetDashboardName());
 
             if (originalTraits == null)
             {
@@ -434,7 +434,7 @@ namespace App.Adapters
                 return new string[0];
             }
 
-            return dashboardStore.A(DashboardType).C(GetDashboardName());
+            return dashboardStore.A(DashboardType).GetTraits(GetDashboardName());
         }
 
         public void NotifyDashboardChanged()
@@ -469,7 +469,7 @@ namespace App.Adapters
                 return;
             }
 
-            var original = dashboardStore.A(DashboardType).b(GetDashboardName());
+            var original = dashboardStore.A(DashboardType).GetDashboard(GetDashboardName());
             // A definition without a layout is not copied.
             if (original.Layout == null)
             {
@@ -510,7 +510,7 @@ namespace App.Adapters
                 return;
             }
 
-            var dashboardStream = dashboardStore.A(DashboardType).a(GetDashboardName());
+            var dashboardStream = dashboardStore.A(DashboardType).GetLayoutStream(GetDashboardName());
             if (dashboardStream == null)
             {
                 return;
@@ -625,9 +625,9 @@ namespace App.Adapters
         void Instance_RenameDataSources(object s, DashboardDataStore.DataSourceRenamedArgs npDataSources)
         {
             var dataSources = dashboardStore.A(DashboardType);
-            foreach (var dashboardName in dataSources.b())
+            foreach (var dashboardName in dataSources.GetDashboardNames())
             {
-                var stream = dataSources.a(dashboardName);
+                var stream = dataSources.GetLayoutStream(dashboardName);
 
                 if (stream == null)
                 {
@@ -636,9 +636,9 @@ namespace App.Adapters
 
                 var renamed = host.GetHostWindow().RenameDashboardDataSourceReferences(stream, name =>
                 {
-                    if (NameComparer.a(name, npDataSources.dRE))
+                    if (NameComparer.a(name, npDataSources.OldName))
                     {
-                        return npDataSources.dRe;
+                        return npDataSources.NewName;
                     }
 
                     return null;
@@ -650,11 +650,11 @@ namespace App.Adapters
                     continue;
                 }
 
-                var traits = dataSources.C(dashboardName);
-                var dataFields = dataSources.B(dashboardName);
+                var traits = dataSources.GetTraits(dashboardName);
+                var dataFields = dataSources.GetDataFields(dashboardName);
 
                 // The rewritten layout is stored with the dashboard's existing traits and fields.
-                dataSources.A(dashboardName, new DashboardDataStore.DashboardDefinition(renamed, traits, dataFields));
+                dataSources.SetDashboard(dashboardName, new DashboardDataStore.DashboardDefinition(renamed, traits, dataFields));
             }
         }
 
@@ -665,20 +665,20 @@ namespace App.Adapters
         void Instance_RenameDataFields(object s, DashboardDataStore.FieldRenamedArgs npDataFields)
         {
             var dataSources = dashboardStore.A(DashboardType);
-            foreach (var dashboardName in dataSources.b())
+            foreach (var dashboardName in dataSources.GetDashboardNames())
             {
-                var stream = dataSources.a(dashboardName);
+                var stream = dataSources.GetLayoutStream(dashboardName);
 
                 if (stream == null)
                 {
                     continue;
                 }
 
-                var renamed = host.GetHostWindow().RenameDashboardFieldReferences(stream, npDataFields.dRF, field =>
+                var renamed = host.GetHostWindow().RenameDashboardFieldReferences(stream, npDataFields.DataSourceName, field =>
                 {
-                    if (NameComparer.a(field, npDataFields.dRf))
+                    if (NameComparer.a(field, npDataFields.OldName))
                     {
-                        return npDataFields.dRG;
+                        return npDataFields.NewName;
                     }
 
                     return null;
@@ -689,10 +689,10 @@ namespace App.Adapters
                     continue;
                 }
 
-                var traits = dataSources.C(dashboardName);
-                var dataFields = dataSources.B(dashboardName);
+                var traits = dataSources.GetTraits(dashboardName);
+                var dataFields = dataSources.GetDataFields(dashboardName);
 
-                dataSources.A(dashboardName, new DashboardDataStore.DashboardDefinition(renamed, traits, dataFields));
+                dataSources.SetDashboard(dashboardName, new DashboardDataStore.DashboardDefinition(renamed, traits, dataFields));
             }
         }
 
@@ -738,7 +738,7 @@ namespace App.Adapters
                 return null;
             }
 
-            return dashboardStore.A(DashboardType).a(GetDashboardName());
+            return dashboardStore.A(DashboardType).GetLayoutStream(GetDashboardName());
         }
 
         public Dorvetec.Containers.DashboardChartItem GetChartItem(string filterKey)
@@ -748,7 +748,7 @@ namespace App.Adapters
                 return null;
             }
 
-            var allDataFields = dashboardStore.A(DashboardType).B(GetDashboardName());
+            var allDataFields = dashboardStore.A(DashboardType).GetDataFields(GetDashboardName());
 
             // Returns null when the dashboard has no fields or the key is absent.
             if (allDataFields != null && allDataFields.Count > 0)
@@ -862,14 +862,14 @@ namespace App.Adapters
 
             public void Do()
             {
-                service.A(owner.DashboardType).A(name, definition ?? new DashboardDataStore.DashboardDefinition(content, null, null));
+                service.A(owner.DashboardType).SetDashboard(name, definition ?? new DashboardDataStore.DashboardDefinition(content, null, null));
                 owner.SetDashboardName(name);
             }
 
             public void Undo()
             {
-                // A(name) with a single argument removes the dashboard added by Do.
-                service.A(owner.DashboardType).A(name);
+                // RemoveDashboard(name) removes the dashboard added by Do.
+                service.A(owner.DashboardType).RemoveDashboard(name);
                 owner.SetDashboardName(oldName);
             }
 
@@ -881,12 +881,12 @@ namespace App.Adapters
 
         private bool DashboardExists(string dashboardName)
         {
-            return dashboardStore.A(DashboardType).b().Contains(dashboardName);
+            return dashboardStore.A(DashboardType).GetDashboardNames().Contains(dashboardName);
         }
 
         private string ValidateNewName(string name)
         {
-            if (!dashboardStore.A(DashboardType).b().Contains(name))
+            if (!dashboardStore.A(DashboardType).GetDashboardNames().Contains(name))
             {
                 return null; //you can rename, no problem
             }
@@ -912,15 +912,15 @@ namespace App.Adapters
 
             public void Do()
             {
-                // A(name, definition) returns the definition it replaced. Do keeps it for Undo,
+                // SetDashboard(name, definition) returns the definition it replaced. Do keeps it for Undo,
                 // and Undo keeps the replaced one so a redo re-applies it.
-                previous = service.A(owner.DashboardType).A(name, definition);
+                previous = service.A(owner.DashboardType).SetDashboard(name, definition);
                 owner.SetDashboardName(owner.GetDashboardName());
             }
 
             public void Undo()
             {
-                definition = service.A(owner.DashboardType).A(name, previous);
+                definition = service.A(owner.DashboardType).SetDashboard(name, previous);
                 owner.SetDashboardName(owner.GetDashboardName());
             }
 
@@ -932,7 +932,7 @@ namespace App.Adapters
 
         private string ValidateRename(string newName)
         {
-            if (!dashboardStore.A(DashboardType).b().Contains(newName))
+            if (!dashboardStore.A(DashboardType).GetDashboardNames().Contains(newName))
             {
                 return null; //you can rename, no problem
             }
@@ -942,7 +942,7 @@ namespace App.Adapters
 
         private string ValidateCloneName(string newName)
         {
-            if (!dashboardStore.A(DashboardType).b().Contains(newName))
+            if (!dashboardStore.A(DashboardType).GetDashboardNames().Contains(newName))
             {
                 return null;
             }
@@ -952,12 +952,12 @@ namespace App.Adapters
 
         private bool ImportNameExists(string dashboardName)
         {
-            return dashboardStore.A(DashboardType).b().Contains(dashboardName);
+            return dashboardStore.A(DashboardType).GetDashboardNames().Contains(dashboardName);
         }
 
         private string ValidateImportName(string newName)
         {
-            if (!dashboardStore.A(DashboardType).b().Contains(newName))
+            if (!dashboardStore.A(DashboardType).GetDashboardNames().Contains(newName))
             {
                 return null;
             }
@@ -982,13 +982,13 @@ namespace App.Adapters
             public void Do()
             {
                 // Removal returns the definition, which Undo puts back under the same name.
-                previous = service.A(owner.DashboardType).A(name);
+                previous = service.A(owner.DashboardType).RemoveDashboard(name);
                 owner.SetDashboardName(null);
             }
 
             public void Undo()
             {
-                service.A(owner.DashboardType).A(name, previous);
+                service.A(owner.DashboardType).SetDashboard(name, previous);
                 owner.SetDashboardName(name);
             }
 
@@ -1017,13 +1017,13 @@ namespace App.Adapters
             {
                 // The definition is removed under the old name and stored under the new one, so
                 // content, traits and fields move unchanged.
-                service.A(owner.DashboardType).A(@new, service.A(owner.DashboardType).A(current));
+                service.A(owner.DashboardType).SetDashboard(@new, service.A(owner.DashboardType).RemoveDashboard(current));
                 owner.SetDashboardName(@new);
             }
 
             public void Undo()
             {
-                service.A(owner.DashboardType).A(current, service.A(owner.DashboardType).A(@new));
+                service.A(owner.DashboardType).SetDashboard(current, service.A(owner.DashboardType).RemoveDashboard(@new));
                 owner.SetDashboardName(current);
             }
 
@@ -1049,12 +1049,12 @@ namespace App.Adapters
                 this.owner = owner;
                 // The traits are read when the command is created, before Do runs, so Undo
                 // restores the state seen at that point.
-                original = service.A(this.owner.DashboardType).C(this.name);
+                original = service.A(this.owner.DashboardType).GetTraits(this.name);
             }
 
             public void Do()
             {
-                service.A(owner.DashboardType).A(name, updated);
+                service.A(owner.DashboardType).SetTraits(name, updated);
                 // Reassigns the current name and then raises both change notifications, so views
                 // redraw with the edited traits.
                 owner.SetDashboardName(owner.GetDashboardName());
@@ -1063,7 +1063,7 @@ namespace App.Adapters
 
             public void Undo()
             {
-                service.A(owner.DashboardType).A(name, original);
+                service.A(owner.DashboardType).SetTraits(name, original);
                 owner.SetDashboardName(owner.GetDashboardName());
                 owner.NotifyDashboardChanged();
             }
@@ -1133,13 +1133,13 @@ namespace App.Adapters
             {
                 // The copy reuses the source's definition object under the new name. Undo removes
                 // only the copy and reselects the source.
-                service.A(owner.DashboardType).A(draft, original);
+                service.A(owner.DashboardType).SetDashboard(draft, original);
                 owner.SetDashboardName(draft);
             }
 
             public void Undo()
             {
-                service.A(owner.DashboardType).A(draft);
+                service.A(owner.DashboardType).RemoveDashboard(draft);
                 owner.SetDashboardName(name);
             }
 
@@ -1167,12 +1167,12 @@ namespace App.Adapters
             {
                 // Do stores the user's list. Undo stores the list that existed when the command
                 // was created.
-                service.A(type).a( parsed);
+                service.A(type).SetDashboardOrder( parsed);
             }
 
             public void Undo()
             {
-                service.A(type).a( traits);
+                service.A(type).SetDashboardOrder( traits);
             }
 
             public override string ToString()

@@ -493,7 +493,7 @@ namespace App.Bindings
     private int GetSectionCount()
     {
       if (facilityModel?.Runtime != null)
-        return facilityModel.Runtime.A(ExperimentRunner.SectionKind.Fnr).C() + facilityModel.Runtime.A(ExperimentRunner.SectionKind.FnS).C();
+        return facilityModel.Runtime.A(ExperimentRunner.SectionKind.Fnr).GetDashboardCount() + facilityModel.Runtime.A(ExperimentRunner.SectionKind.FnS).GetDashboardCount();
       return 0;
     }
 

@@ -23,12 +23,12 @@ namespace App.Drawing {
 
 		public override ExperimentRunner.SectionKind DashboardType => ExperimentRunner.SectionKind.Interactive;
 
-		protected override object GetDataCore(string name) => dashboardStore.A(DashboardType).A(name, experiment);
+		protected override object GetDataCore(string name) => dashboardStore.A(DashboardType).GetInteractiveValue(name, experiment);
 
-		public override string GetDataCacheInfo(string name) => dashboardStore.A(DashboardType).d(name);
+		public override string GetDataCacheInfo(string name) => dashboardStore.A(DashboardType).GetInteractiveCacheInfo(name);
 
 		public override void SetDataCacheInfo(string name, string cacheInfo) {
-			dashboardStore.A(DashboardType).a(name, cacheInfo);
+			dashboardStore.A(DashboardType).SetInteractiveCacheInfo(name, cacheInfo);
 		}
 
 		public override string DashboardIdPrefix => $"{dashboardStore.Name}_{experiment.Name}_Interactive";

@@ -27,17 +27,17 @@ namespace App.Drawing
         {
             // The section view is looked up again on each call, so data and cache info always
             // follow DashboardType.
-            return dashboardStore.GetSectionView(DashboardType).A(dataSourceName, (object)dashboardStore);
+            return dashboardStore.GetSectionView(DashboardType).GetInteractiveValue(dataSourceName, (object)dashboardStore);
         }
 
         public override string GetDataCacheInfo(string dataSourceName)
         {
-            return dashboardStore.GetSectionView(DashboardType).d(dataSourceName);
+            return dashboardStore.GetSectionView(DashboardType).GetInteractiveCacheInfo(dataSourceName);
         }
 
         public override void SetDataCacheInfo(string dataSourceName, string cacheInfo)
         {
-            dashboardStore.GetSectionView(DashboardType).a(dataSourceName, cacheInfo);
+            dashboardStore.GetSectionView(DashboardType).SetInteractiveCacheInfo(dataSourceName, cacheInfo);
         }
 
         public override string DashboardIdPrefix

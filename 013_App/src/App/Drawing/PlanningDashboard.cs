@@ -20,17 +20,17 @@ namespace App.Drawing
 
         protected override object GetDataCore(string dataSourceName)
         {
-            return dashboardStore.GetSectionView(DashboardType).a(dataSourceName, (object)dashboardStore);
+            return dashboardStore.GetSectionView(DashboardType).GetPlanningValue(dataSourceName, (object)dashboardStore);
         }
 
         public override string GetDataCacheInfo(string dataSourceName)
         {
-            return dashboardStore.GetSectionView(DashboardType).E(dataSourceName);
+            return dashboardStore.GetSectionView(DashboardType).GetPlanningCacheInfo(dataSourceName);
         }
 
         public override void SetDataCacheInfo(string dataSourceName, string cacheInfo)
         {
-            dashboardStore.GetSectionView(DashboardType).B(dataSourceName, cacheInfo);
+            dashboardStore.GetSectionView(DashboardType).SetPlanningCacheInfo(dataSourceName, cacheInfo);
         }
 
         public override string DashboardIdPrefix
