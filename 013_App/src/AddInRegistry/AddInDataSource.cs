@@ -292,26 +292,26 @@ namespace AddInRegistry
                 this.contributors = contributors;
             }
 
-            public string A() => name;
+            public string GetName() => name;
 
-            public void A(string value)
+            public void SetName(string value)
             {
                 name = value;
             }
 
-            public string a() => projectName;
+            public string GetProjectName() => projectName;
 
-            public string B() => fileName;
+            public string GetFileName() => fileName;
 
-            public string b() => description;
+            public string GetDescription() => description;
 
-            public string C() => key;
+            public string GetKey() => key;
 
-            public string c() => version;
+            public string GetVersion() => version;
 
-            public IEnumerable<string> e() => keywords;
+            public IEnumerable<string> GetKeywords() => keywords;
 
-            public IEnumerable<string> E() => contributors;
+            public IEnumerable<string> GetContributors() => contributors;
         }
 
         /// <summary>An entry of a project file's list of reusable pieces: the two keys a SimBitEntry is matched by.</summary>
@@ -326,9 +326,9 @@ namespace AddInRegistry
                 this.version = version;
             }
 
-            public string A() => key;
+            public string GetKey() => key;
 
-            public string a() => version;
+            public string GetVersion() => version;
 
             public void Dispose()
             {
@@ -354,11 +354,11 @@ namespace AddInRegistry
                 this.image = image;
             }
 
-            public string A() => name;
+            public string GetName() => name;
 
-            public string a() => description;
+            public string GetDescription() => description;
 
-            public Image C() => image;
+            public Image GetImage() => image;
 
             public void Dispose()
             {

@@ -367,7 +367,7 @@ internal sealed partial class ProjectController : IDisposable
 			// Each item's parameter is its position in the list, which matches the order
 			// GetProjectTemplates returns. Templates without a factory or stream are skipped
 			// there, so an index counts only loadable templates.
-			items.Add(new App.Commands.CommandMenuItem(template.A(), Dorvetec.Subdermal.DorvetecCommand.NewProjectFromTemplate, (object)index, template.a(), template.C()));
+			items.Add(new App.Commands.CommandMenuItem(template.GetName(), Dorvetec.Subdermal.DorvetecCommand.NewProjectFromTemplate, (object)index, template.GetDescription(), template.GetImage()));
 			index++;
 		}
 		return items;

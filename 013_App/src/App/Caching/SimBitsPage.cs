@@ -48,22 +48,22 @@ namespace App.Caching
                 {
                     var rowFields = new List<string>();
 
-                    rowFields.Add(CsvEscaping.A(sim.C().ToString(), ',') ?? "");
-                    rowFields.Add((sim.A() != null ? CsvEscaping.A(sim.A(), ',') : null) ?? "");
+                    rowFields.Add(CsvEscaping.A(sim.GetKey().ToString(), ',') ?? "");
+                    rowFields.Add((sim.GetName() != null ? CsvEscaping.A(sim.GetName(), ',') : null) ?? "");
                     
                     // Multi-value fields are joined with ", " and then escaped as one field, so
                     // their commas stay inside the cell.
-                    var keywordsJoined = string.Join(", ", sim.e() ?? Enumerable.Empty<string>());
+                    var keywordsJoined = string.Join(", ", sim.GetKeywords() ?? Enumerable.Empty<string>());
                     rowFields.Add(CsvEscaping.A(keywordsJoined, ',') ?? "");
 
-                    var contributorsJoined = string.Join(", ", sim.E() ?? Enumerable.Empty<string>());
+                    var contributorsJoined = string.Join(", ", sim.GetContributors() ?? Enumerable.Empty<string>());
                     rowFields.Add(CsvEscaping.A(contributorsJoined, ',') ?? "") ;
 
-                    rowFields.Add((sim.b() != null ? CsvEscaping.A(sim.b(), ',') : null) ?? "");
+                    rowFields.Add((sim.GetDescription() != null ? CsvEscaping.A(sim.GetDescription(), ',') : null) ?? "");
                     
-                    rowFields.Add((sim.a() != null ? CsvEscaping.A(sim.a(), ',') : null) ?? "");
+                    rowFields.Add((sim.GetProjectName() != null ? CsvEscaping.A(sim.GetProjectName(), ',') : null) ?? "");
 
-                    rowFields.Add(CsvEscaping.A(sim.c().ToString(), ',') ?? "");
+                    rowFields.Add(CsvEscaping.A(sim.GetVersion().ToString(), ',') ?? "");
                     
                     var line = string.Join(",", rowFields);
                     writer.WriteLine(line);
@@ -93,11 +93,11 @@ namespace App.Caching
                                 {
                                     using (AddInDataSource.ProjectFileInfo source = AddInDataSource.A(container, fileName))
                                     {
-                                        string key = source.A();
+                                        string key = source.GetName();
                                         List<AddInDataSource.SimBitInfo> list = AddInDataSource.A(container);
                                         foreach (AddInDataSource.SimBitEntry entry in AddInDataSource.A(container, key, fileName, true))
                                         {
-                                            if (list.FindIndex(info => info.A() == entry.C() && info.a() == entry.c()) != -1 && entry.A() != null)
+                                            if (list.FindIndex(info => info.GetKey() == entry.GetKey() && info.GetVersion() == entry.GetVersion()) != -1 && entry.GetName() != null)
                                             {
                                                 yield return entry;
                                             }
@@ -130,25 +130,25 @@ namespace App.Caching
         {
             ExportSimBitsCsv();
             StringBuilder stringBuilder = new StringBuilder();
-            IOrderedEnumerable<IGrouping<string, CatalogRow<string, string, string, IEnumerable<string>, string>>> source = SequenceHelper.A(this.EnumerateSimBits(), t => reportFileName(Path.GetFileName(t.B())))
-                .Where(t => t.e() != null && t.e().Count() > 0)
-                .GroupBy(t => t.a())
+            IOrderedEnumerable<IGrouping<string, CatalogRow<string, string, string, IEnumerable<string>, string>>> source = SequenceHelper.A(this.EnumerateSimBits(), t => reportFileName(Path.GetFileName(t.GetFileName())))
+                .Where(t => t.GetKeywords() != null && t.GetKeywords().Count() > 0)
+                .GroupBy(t => t.GetProjectName())
                 .SelectMany(group => group.Select(t =>
                 {
                     // When several entries share a name, one whose other name differs is shown
                     // with "(from project ...)" so they can be told apart; underscores are
                     // stripped from both.
-                    if (group.Count() > 1 && t.A() != t.a())
+                    if (group.Count() > 1 && t.GetName() != t.GetProjectName())
                     {
-                        t.A(string.Format("{0} (from project {1})", CsvEscaping.A(t.A().Replace("_", string.Empty)), CsvEscaping.A(t.a().Replace("_", string.Empty))));
+                        t.SetName(string.Format("{0} (from project {1})", CsvEscaping.A(t.GetName().Replace("_", string.Empty)), CsvEscaping.A(t.GetProjectName().Replace("_", string.Empty))));
                     }
                     else
                     {
-                        t.A(CsvEscaping.A(t.a().Replace("_", string.Empty)));
+                        t.SetName(CsvEscaping.A(t.GetProjectName().Replace("_", string.Empty)));
                     }
                     return t;
                 }))
-                .SelectMany(t => t.e().Select(category => new CatalogRow<string, string, string, IEnumerable<string>, string>(t.A(), t.B(), t.b(), t.E(), category)))
+                .SelectMany(t => t.GetKeywords().Select(category => new CatalogRow<string, string, string, IEnumerable<string>, string>(t.GetName(), t.GetFileName(), t.GetDescription(), t.GetContributors(), category)))
                 .OrderBy(t => t.Name)
                 .GroupBy(t => t.Category)
                 .OrderBy(t => t.Key);
