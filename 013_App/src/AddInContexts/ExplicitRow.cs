@@ -40,7 +40,7 @@ namespace AddInContexts
 		public ElementResolver ResolveRow(IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, int? column, IRuleReporter errorReporter)
 		{
 			int index = row - 1;
-			ObjectRunSpace owner = info.b() ?? objectRunSpace;
+			ObjectRunSpace owner = info.GetRunSpace() ?? objectRunSpace;
 			TableRow found = null;
 			if (info.a() != null)
 			{
@@ -51,7 +51,7 @@ namespace AddInContexts
 			}
 			else if (owner != null)
 			{
-				found = ((RepeatGroup)owner.Definition.propertyGroup[info.B().dup]).FindRow(index);
+				found = ((RepeatGroup)owner.Definition.propertyGroup[info.GetRepeatingProperty().dup]).FindRow(index);
 			}
 			return found != null ? new ElementResolver(found, owner, index) : new ElementResolver(null, null);
 		}
@@ -62,7 +62,7 @@ namespace AddInContexts
 		public ElementRunSpace ResolveElement(IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, IRuleReporter errorReporter)
 		{
 			Table2 table = info.a();
-			ObjectRunSpace owner = info.b() ?? objectRunSpace;
+			ObjectRunSpace owner = info.GetRunSpace() ?? objectRunSpace;
 			if (table == null || owner?.ObjectProcesses == null || row < 1)
 			{
 				return null;
@@ -72,7 +72,7 @@ namespace AddInContexts
 
 		public override bool Equals(object obj)
 		{
-			return obj is ExplicitRow other && other.row == row && other.info.a() == info.a() && other.info.B() == info.B() && other.info.b() == info.b();
+			return obj is ExplicitRow other && other.row == row && other.info.a() == info.a() && other.info.GetRepeatingProperty() == info.GetRepeatingProperty() && other.info.GetRunSpace() == info.GetRunSpace();
 		}
 
 		public override int GetHashCode() => row;

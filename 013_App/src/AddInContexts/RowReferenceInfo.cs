@@ -40,17 +40,17 @@ namespace AddInContexts
 		/// <summary>
 		/// The object run space the rows are read in.
 		/// </summary>
-		public ObjectRunSpace b() => this.objectRunSpace;
+		public ObjectRunSpace GetRunSpace() => this.objectRunSpace;
 
 		/// <summary>
 		/// The repeat-group property, or null for a table.
 		/// </summary>
-		public RepeatingPropertyDefinition B() => this.repeatingProperty;
+		public RepeatingPropertyDefinition GetRepeatingProperty() => this.repeatingProperty;
 
 		/// <summary>
 		/// The element run space holding the table's rows, or null.
 		/// </summary>
-		public ElementRunSpace C() => this.elementRunSpace;
+		public ElementRunSpace GetElementRunSpace() => this.elementRunSpace;
 
 		public void SetRunSpace(ObjectRunSpace runSpace)
 		{

@@ -81,12 +81,12 @@ internal class LinkedRowColumnFunction : TableColumnFunction
             return entity.a().bz().d().Count;
         }
 
-        if (entity.C() != null)
+        if (entity.GetElementRunSpace() != null)
         {
-            return entity.a().A(entity.C().TableRows, entity.b());
+            return entity.a().A(entity.GetElementRunSpace().TableRows, entity.GetRunSpace());
         }
 
-        return entity.a().A(tokenRunSpace, tableElementRunSpace, entity.b());
+        return entity.a().A(tokenRunSpace, tableElementRunSpace, entity.GetRunSpace());
     }
 
     protected override void ForEachRow(Action<double> action, RowReferenceInfo tableBase, IRunSpaceContext tokenRunSpace, ObjectRunSpace element,
@@ -99,19 +99,19 @@ internal class LinkedRowColumnFunction : TableColumnFunction
             foreach (TableRow row in tableBase.a().bz().d())
             {
                 NumericProperty f = (NumericProperty)row[GetPrecedence()];
-                action(f.A(tokenRunSpace, tableBase.b(), tableElementRunSpace, null, isForwardPathOnly));
+                action(f.A(tokenRunSpace, tableBase.GetRunSpace(), tableElementRunSpace, null, isForwardPathOnly));
             }
         }
         else
         {
             int rows;
-            if (tableBase.C() != null)
+            if (tableBase.GetElementRunSpace() != null)
             {
-                rows = tableBase.a().A(tableBase.C().TableRows, tableBase.b());
+                rows = tableBase.a().A(tableBase.GetElementRunSpace().TableRows, tableBase.GetRunSpace());
             }
             else
             {
-                rows = tableBase.a().A(tokenRunSpace, tableElementRunSpace, tableBase.b());
+                rows = tableBase.a().A(tokenRunSpace, tableElementRunSpace, tableBase.GetRunSpace());
             }
 
             // Stays null unless the context's Cc() holds, so the fence only gets a parent element
@@ -128,10 +128,10 @@ internal class LinkedRowColumnFunction : TableColumnFunction
             {
                 // The fence is opened per row and disposed before the next one. The table row read
                 // is the one it reports through Count, not the loop index.
-                using (RowFence rowIdentifier = ((ElementRunSpace)element).GetRunSpaceContext().aA().Initialize(tokenRunSpace, tableBase.C(), tableBase.C() != null, tableBase.a(), element, parentEntity, null, (FenceSpec)(index - 1)))
+                using (RowFence rowIdentifier = ((ElementRunSpace)element).GetRunSpaceContext().aA().Initialize(tokenRunSpace, tableBase.GetElementRunSpace(), tableBase.GetElementRunSpace() != null, tableBase.a(), element, parentEntity, null, (FenceSpec)(index - 1)))
                 {
                     NumericProperty f = (NumericProperty)tableBase.a().bz().d()[rowIdentifier.Count][GetPrecedence()];
-                    action(f.A(tokenRunSpace, tableBase.b(), tableElementRunSpace, null, isForwardPathOnly));
+                    action(f.A(tokenRunSpace, tableBase.GetRunSpace(), tableElementRunSpace, null, isForwardPathOnly));
                 }
             }
         }
@@ -167,18 +167,18 @@ internal class RangeColumnFunction : TableColumnFunction
     protected override int RowCount(RowReferenceInfo tableBase, IRunSpaceContext tokenRunSpace, ObjectRunSpace element, ElementRunSpace tableElementRunSpace,
         bool isForwardPathOnly)
     {
-        RepeatGroup dt = (RepeatGroup)tableBase.b().Definition.dVz[tableBase.B().dup];
+        RepeatGroup dt = (RepeatGroup)tableBase.GetRunSpace().Definition.dVz[tableBase.GetRepeatingProperty().dup];
         // The caller's element is replaced: the group is sized against ParentObjectRunSpace2, or
         // tableBase.b() when that is null.
-        element = tableBase.b().ParentObjectRunSpace2 ?? tableBase.b();
+        element = tableBase.GetRunSpace().ParentObjectRunSpace2 ?? tableBase.GetRunSpace();
         return dt.A(tokenRunSpace, element, tableElementRunSpace);
     }
 
     protected override void ForEachRow(Action<double> action, RowReferenceInfo tableBase, IRunSpaceContext tokenRunSpace, ObjectRunSpace element,
         ElementRunSpace tableElementRunSpace, bool isForwardPathOnly)
     {
-        RepeatGroup dt = (RepeatGroup)tableBase.b().Definition.dVz[tableBase.B().dup];
-        element = tableBase.b().ParentObjectRunSpace2 ?? tableBase.b();
+        RepeatGroup dt = (RepeatGroup)tableBase.GetRunSpace().Definition.dVz[tableBase.GetRepeatingProperty().dup];
+        element = tableBase.GetRunSpace().ParentObjectRunSpace2 ?? tableBase.GetRunSpace();
         int rows = dt.A(tokenRunSpace, element, tableElementRunSpace);
         // Row indexes here are zero-based and the same r goes to the cursor and to Evaluate.
         for (int r = 0; r < rows; ++r)
@@ -193,7 +193,7 @@ internal class RangeColumnFunction : TableColumnFunction
 
     protected override string GetTableName(RowReferenceInfo tableBase)
     {
-        return tableBase.B().Name;
+        return tableBase.GetRepeatingProperty().Name;
     }
 
     public override string ToInfixString(Func<string> popFunc, ExpressionNode parameters)

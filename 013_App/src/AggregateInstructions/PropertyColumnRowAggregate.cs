@@ -64,7 +64,7 @@ namespace AggregateInstructions
 
 			// The row count comes from the rows visible to the referenced object, not from the
 			// whole name store.
-			var totalObjectCount = fj.a().FindRowIndex( runSpaceContext, elementRunSpace, fj.b() );
+			var totalObjectCount = fj.a().FindRowIndex( runSpaceContext, elementRunSpace, fj.GetRunSpace() );
 			// An empty row set is reported and ends execution of this node.
 			if( totalObjectCount == 0 )
 			{
@@ -79,8 +79,8 @@ namespace AggregateInstructions
 				etc_to_use = elementRunSpace;
 
 			// The fence translates the 1-based drawn row into the index passed to the name store.
-			using( RowFence objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.b(), etc_to_use, ( FenceSpec )( object_index_to_get - 1 ) ) )
-				eb = ( ExpressionValue )fj.a().GetNameStore().d()[objstatus.Count][this.property.dup].A( runSpaceContext, fj.b(), elementRunSpace, contextElement, isEquationEvaluation );
+			using( RowFence objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( object_index_to_get - 1 ) ) )
+				eb = ( ExpressionValue )fj.a().GetNameStore().d()[objstatus.Count][this.property.dup].A( runSpaceContext, fj.GetRunSpace(), elementRunSpace, contextElement, isEquationEvaluation );
 
 			//if equation evaluation Then do aggregation
 			if( isEquationEvaluation && eb.ResultType == ExpressionResultType.Number )
@@ -88,10 +88,10 @@ namespace AggregateInstructions
 				var aggregateValue = 0.0d;
 				for( var i = 1; i <= totalObjectCount; ++i )
 				{
-					using( var objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.b(), etc_to_use, ( FenceSpec )( i - 1 ) ) )
+					using( var objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( i - 1 ) ) )
 					{
 						PropertyInstance otherreference = fj.a().GetNameStore().d()[objstatus.Count][this.property.dup];
-						aggregateValue += ( double )otherreference.A( runSpaceContext, fj.b(), elementRunSpace, contextElement, isEquationEvaluation );
+						aggregateValue += ( double )otherreference.A( runSpaceContext, fj.GetRunSpace(), elementRunSpace, contextElement, isEquationEvaluation );
 					}
 				}
 				eb = ( ExpressionValue )( aggregateValue / totalObjectCount );

@@ -63,13 +63,13 @@ namespace AggregateInstructions
 
 			// The state is read through the row's owner object, so both the table and that object
 			// must be present.
-			if( fj == null || fj.a() == null || fj.b() == null )
+			if( fj == null || fj.a() == null || fj.GetRunSpace() == null )
 			{
 				errorReporter.ReportError( ResourceStrings.ki(), runSpaceContext, objectRunSpace, contextElement );
 				return Handle.Zero;
 			}
 
-			var totalObjectCount = fj.a().FindRowIndex( runSpaceContext, elementRunSpace, fj.b() );
+			var totalObjectCount = fj.a().FindRowIndex( runSpaceContext, elementRunSpace, fj.GetRunSpace() );
 			// An empty row set is reported and evaluation stops.
 			if( totalObjectCount == 0 )
 			{
@@ -81,13 +81,13 @@ namespace AggregateInstructions
 
 			// ObjectProcesses holds one run space manager per table; without it no row state can
 			// be reached.
-			if( fj.b().ObjectProcesses == null )
+			if( fj.GetRunSpace().ObjectProcesses == null )
 			{
 				errorReporter.ReportError( ResourceStrings.ki(), runSpaceContext, objectRunSpace, contextElement );
 				return Handle.Zero;
 			}
 
-			RunSpaceManager objRef = fj.b().ObjectProcesses[fj.a().GetRunIndex()];
+			RunSpaceManager objRef = fj.GetRunSpace().ObjectProcesses[fj.a().GetRunIndex()];
 
 			ElementRunSpace etc_to_use = null;
 			// Rows are fenced against the calling element only when the run space context uses the
@@ -97,7 +97,7 @@ namespace AggregateInstructions
 
 			// The fence maps the drawn 1-based row to its position in the run space; it is
 			// disposed before the next access.
-			using( RowFence objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.b(), etc_to_use, ( FenceSpec )( object_index_to_get - 1 ) ) )
+			using( RowFence objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( object_index_to_get - 1 ) ) )
 			{
 				var sf = objRef.GetRunSpace( objstatus.Count ).StateRunSpaces[this.state.IntegerValue];
 				eb = sf.ExpressionValue;
@@ -111,7 +111,7 @@ namespace AggregateInstructions
 				var aggregateValue = 0.0d;
 				for( var i = 1; i <= totalObjectCount; ++i )
 				{
-					using( var objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.b(), etc_to_use, ( FenceSpec )( i - 1 ) ) )
+					using( var objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( i - 1 ) ) )
 					{
 						StateRunSpace sf = objRef.GetRunSpace( objstatus.Count ).StateRunSpaces[this.state.IntegerValue];
 						aggregateValue += sf.ExpressionValue.GetNumber();

@@ -310,7 +310,7 @@ namespace Engine
 				case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference:
 					// A table row shows the table name if there is one, otherwise the repeat group
 					// name.
-					text=AsTableRow()!=null?(AsTableRow().a()?.Name??AsTableRow().B()?.Name):NothingText;
+					text=AsTableRow()!=null?(AsTableRow().a()?.Name??AsTableRow().GetRepeatingProperty()?.Name):NothingText;
 					break;
 				case ExpressionResultType.ExplicitRowReference:
 					text=(AsExplicitRow()!=null)?AsExplicitRow().Row().ToString():NothingText;
@@ -1146,7 +1146,7 @@ namespace Engine
 				case ExpressionResultType.StockReplenishmentOrderReference:
 					return AsStockOrder()?.ToString()??PropertyNames.NothingName;
 				case ExpressionResultType.TableOrRepeatGroupOrImplicitRowReference:
-					return AsTableRow()?.a()?.Name??AsTableRow()?.B()?.Name??PropertyNames.NothingName;
+					return AsTableRow()?.a()?.Name??AsTableRow()?.GetRepeatingProperty()?.Name??PropertyNames.NothingName;
 				case ExpressionResultType.ExplicitRowReference:
 					return AsExplicitRow()?.Row().ToString()??PropertyNames.NothingName;
 				case ExpressionResultType.StockRequirementReference:

@@ -50,9 +50,9 @@ namespace Targets
 			{
 				RefSetCache references = null;
 				int[] array;
-				if( rowReference.C() != null )
+				if( rowReference.GetElementRunSpace() != null )
 				{
-					references = rowReference.C().TableRows;
+					references = rowReference.GetElementRunSpace().TableRows;
 				}
 				else
 				{

@@ -42,20 +42,20 @@ namespace Targets
 
 			// The state is read through the row's owner object, so both the table and that object
 			// are required.
-			if( rowReference?.a() == null || rowReference?.b() == null )
+			if( rowReference?.a() == null || rowReference?.GetRunSpace() == null )
 			{
 				errorReporter.ReportError( ResourceStrings.ki(), runSpaceContext, objectRunSpace, contextElement );
 				return Handle.Zero;
 			}
 
-			int rowIndex = rowReference.a().GetIntervalCountFor( rowReference.b(), this.state, eb );
+			int rowIndex = rowReference.a().GetIntervalCountFor( rowReference.GetRunSpace(), this.state, eb );
 			if( rowReference.a().GetScopeContext().aL() )
 			{
 				RefSetCache references = null;
 				int[] array;
-				if( rowReference.C() != null )
+				if( rowReference.GetElementRunSpace() != null )
 				{
-					references = rowReference.C().TableRows;
+					references = rowReference.GetElementRunSpace().TableRows;
 				}
 				else
 				{

@@ -33,7 +33,7 @@ internal class DynamicMemberNode : Targets.FunctionNode
             return App.ModelHelper.Handle.Zero;
         }
 
-        App.Facility.ObjectRunSpace osp = varWithRun.b();
+        App.Facility.ObjectRunSpace osp = varWithRun.GetRunSpace();
         if (osp == null)
         {
             errorReporter.ReportError(AddInContexts.ResourceStrings.kI(), engineOptions, objectRunSpace, originalContextElementInstance);
@@ -42,7 +42,7 @@ internal class DynamicMemberNode : Targets.FunctionNode
 
         AddInRegistry.SimulationRun ctxOfVar = App.ModelHelper.VariateStreamResolver.ResolveStreamSet(objectRunSpace, engineOptions);
 
-        if (varWithRun.C() != null)
+        if (varWithRun.GetElementRunSpace() != null)
         {
             // The row's own container is consulted only when there is no stream set or it searches
             // the associated object. Otherwise control falls through to the general evaluation
@@ -50,16 +50,16 @@ internal class DynamicMemberNode : Targets.FunctionNode
             if (ctxOfVar == null || ctxOfVar.IsAssociatedObjectSearched())
             {
                 // See if its a var of the output object
-                if (varWithRun.C()?.TableRows.A(varWithRun.a(), objectRunSpace, App.Definitions.DefinitionFlags.CRB) ?? false)
+                if (varWithRun.GetElementRunSpace()?.TableRows.A(varWithRun.a(), objectRunSpace, App.Definitions.DefinitionFlags.CRB) ?? false)
                 {
                     // It's a variable in the out object
-                    valueStack[top] = (Engine.ExpressionValue)(double)varWithRun.C().TableRows.a(varWithRun.a(), osp);
+                    valueStack[top] = (Engine.ExpressionValue)(double)varWithRun.GetElementRunSpace().TableRows.a(varWithRun.a(), osp);
                     return App.ModelHelper.Handle.Zero;
                 }
                 else
                 {
                     // See if its a state of the out object
-                    AgentModel.BreakpointRunSpace kga = (varWithRun.C() as App.Containers.TransferNode)?.IsTracked()?.A();
+                    AgentModel.BreakpointRunSpace kga = (varWithRun.GetElementRunSpace() as App.Containers.TransferNode)?.IsTracked()?.A();
                     if (kga != null && kga.TableRows.A(varWithRun.a(), objectRunSpace, App.Definitions.DefinitionFlags.CRB))
                     {
                         // It is
@@ -75,7 +75,7 @@ internal class DynamicMemberNode : Targets.FunctionNode
 
         // General path. When the reference carries its own element, that element becomes the
         // evaluation context instead of the caller's.
-        if (varWithRun.C() != null) contextElementInstance = varWithRun.C();
+        if (varWithRun.GetElementRunSpace() != null) contextElementInstance = varWithRun.GetElementRunSpace();
         valueStack[top] = (Engine.ExpressionValue)(double)varWithRun.a().A(engineOptions, contextElementInstance, osp);
         return App.ModelHelper.Handle.Zero;
     }
@@ -116,20 +116,20 @@ internal class ObjectCallNode : Targets.FunctionNode
         AddInContexts.RowReferenceInfo varWithRun = valueStack[last].GetTableRef();
 
         // Do we have a thing and a val reference
-        if (varWithRun == null || varWithRun.B() == null)
+        if (varWithRun == null || varWithRun.GetRepeatingProperty() == null)
         {
             errorReporter.ReportError(AddInContexts.ResourceStrings.kh(), engineOptions, objectRunSpace, originalContextElementInstance);
             return App.ModelHelper.Handle.Zero;
         }
 
-        App.Facility.ObjectRunSpace osp = varWithRun.b();
+        App.Facility.ObjectRunSpace osp = varWithRun.GetRunSpace();
         if (osp == null)
         {
             errorReporter.ReportError(AddInContexts.ResourceStrings.kH(), engineOptions, objectRunSpace, originalContextElementInstance);
             return App.ModelHelper.Handle.Zero;
         }
 
-        valueStack[last] = (Engine.ExpressionValue)varWithRun.B().EvaluateNumber(engineOptions, osp);
+        valueStack[last] = (Engine.ExpressionValue)varWithRun.GetRepeatingProperty().EvaluateNumber(engineOptions, osp);
         return App.ModelHelper.Handle.Zero;
     }
 

@@ -126,7 +126,7 @@ namespace App.Tables
                 errorReporter.ReportError(String.Format(ResourceStrings.Ly(), objectReference.a().Name, this.dur.Name + "." + PropertyNames.TimeIndexedValueName), tokenRunSpace, objectRunSpace, globalToken);
             }
 
-            int recordNumber = objectReference.a().A(objectReference.b(), tokenRunSpace, tableElementRunSpace, destinationTimeReference);
+            int recordNumber = objectReference.a().A(objectReference.GetRunSpace(), tokenRunSpace, tableElementRunSpace, destinationTimeReference);
             // A negative row is reported and a zero value is pushed instead.
             if (recordNumber < 0)
             {
@@ -138,9 +138,9 @@ namespace App.Tables
             if (objectReference.a().bZ().aX())
 			{
 				RefSetCache rti = null;
-				if (objectReference.C()!=null)
+				if (objectReference.GetElementRunSpace()!=null)
 				{
-					rti = objectReference.C()!.TableRows;
+					rti = objectReference.GetElementRunSpace()!.TableRows;
 				}
 				else
 				{
@@ -156,7 +156,7 @@ namespace App.Tables
                     recordNumber = streamOverride[recordNumber];
 				}
 			}
-			var result = (ExpressionValue)objectReference.a().bz().d()[recordNumber][this.dur.dup].A(tokenRunSpace, objectReference.b(), tableElementRunSpace, globalToken, internalUse);
+			var result = (ExpressionValue)objectReference.a().bz().d()[recordNumber][this.dur.dup].A(tokenRunSpace, objectReference.GetRunSpace(), tableElementRunSpace, globalToken, internalUse);
             NumericPropertyDefinition duration = (object)this.dur as NumericPropertyDefinition;
             // Unit-bearing numeric columns are converted into the requested units; other values
             // are pushed as read.

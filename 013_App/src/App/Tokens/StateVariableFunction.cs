@@ -39,15 +39,15 @@ namespace App.Tokens
 
         protected override int RowCount(RowReferenceInfo ftok, IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, ElementRunSpace tableElementRunSpace, bool internalUse)
         {
-            return ftok.a().A(tokenRunSpace, tableElementRunSpace, ftok.b());
+            return ftok.a().A(tokenRunSpace, tableElementRunSpace, ftok.GetRunSpace());
         }
 
         protected override void ForEachRow(Action<double> call, RowReferenceInfo ftok, IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace,
                                                ElementRunSpace tableElementRunSpace, bool internalUse)
         {
-            var ktRecordCount = ftok.a().A(tokenRunSpace, tableElementRunSpace, ftok.b());
+            var ktRecordCount = ftok.a().A(tokenRunSpace, tableElementRunSpace, ftok.GetRunSpace());
             // The run space manager is found from the table's position within its parent's list.
-            RunSpaceManager tableTuple = ftok.b().ObjectProcesses[ftok.a().Parent.cC().IndexOf(ftok.a())];
+            RunSpaceManager tableTuple = ftok.GetRunSpace().ObjectProcesses[ftok.a().Parent.cC().IndexOf(ftok.a())];
 
             ElementRunSpace tableNestedElementRunSpace = null;
             // The nested element run space is passed on only when the context uses the property
@@ -59,7 +59,7 @@ namespace App.Tokens
             // Record numbers are 0-based, but clients are using 1-based numbers
             for (var recordNumber = 1; recordNumber <= ktRecordCount; recordNumber++)
             {
-                using (var vs = ((ElementRunSpace)objectRunSpace!).GetRunSpaceContext().GetStateAccessor().A(tokenRunSpace, ftok.a(), ftok.b(), tableNestedElementRunSpace, (FenceSpec)(recordNumber - 1)))
+                using (var vs = ((ElementRunSpace)objectRunSpace!).GetRunSpaceContext().GetStateAccessor().A(tokenRunSpace, ftok.a(), ftok.GetRunSpace(), tableNestedElementRunSpace, (FenceSpec)(recordNumber - 1)))
                 {
                     // Rows whose state value is not a number are skipped, so the running total gets
                     // no entry for them. Chosen row numbers then count only the rows that were
