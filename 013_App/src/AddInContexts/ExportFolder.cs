@@ -27,7 +27,7 @@ internal class ExportFolder : IDisposable
     /// <summary>
     /// The folder's full path, for the scripts to use.
     /// </summary>
-    public string A() => path;
+    public string GetPath() => path;
 
     /// <summary>
     /// Deletes the folder with its contents; a folder already gone or still in use is left as it is.

@@ -49,7 +49,7 @@ namespace AddInContexts
             ExportFolder folder;
             if (this.foldersByScenario.TryGetValue(scenario, out folder))
             {
-                path = folder?.A() ?? experiment.ModelDocument().aY().GetImportDirectory();
+                path = folder?.GetPath() ?? experiment.ModelDocument().aY().GetImportDirectory();
                 return true;
             }
             List<Dictionary<string, string>> parameters = experiment.ModelDocument().aY().EY()
@@ -61,7 +61,7 @@ namespace AddInContexts
                 // The scenario is remembered so the next lookup skips rebuilding its parameter
                 // list.
                 this.foldersByScenario[scenario] = folder;
-                path = folder?.A() ?? experiment.ModelDocument().aY().GetImportDirectory();
+                path = folder?.GetPath() ?? experiment.ModelDocument().aY().GetImportDirectory();
                 return true;
             }
             path = null;
@@ -79,7 +79,7 @@ namespace AddInContexts
             // Later scenarios with the same parameter values reuse this folder.
             this.foldersByParameters[parameters] = folder;
             this.foldersByScenario[scenario] = folder;
-            return folder.A();
+            return folder.GetPath();
         }
 
         /// <summary>
