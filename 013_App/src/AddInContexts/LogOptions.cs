@@ -20,13 +20,13 @@ namespace AddInContexts
 		}
 
 		/// <summary>Whether the model's scripts may run.</summary>
-		public bool a() => scriptsRunnable;
+		public bool AreScriptsRunnable() => scriptsRunnable;
 
 		/// <summary>Whether debug-level messages are written.</summary>
-		public bool b() => debugMessages;
+		public bool AreDebugMessagesWritten() => debugMessages;
 
 		/// <summary>The options the context's factory gives now, or null when the context has no factory.</summary>
-		public static LogOptions A(ModelContext context) => context.A<Func<LogOptions>>(ModelContext.ModelKeys.dqB)?.Invoke();
+		public static LogOptions FromContext(ModelContext context) => context.A<Func<LogOptions>>(ModelContext.ModelKeys.dqB)?.Invoke();
 	}
 
 	/// <summary>
@@ -36,6 +36,6 @@ namespace AddInContexts
 	internal static class LogFactory
 	{
 		/// <summary>The log kept in the context, or null when the context has none.</summary>
-		public static global::Resources.ILogSink A(ModelContext context) => context.A<global::Resources.ILogSink>(ModelContext.ModelKeys.LogSink);
+		public static global::Resources.ILogSink GetLogSink(ModelContext context) => context.A<global::Resources.ILogSink>(ModelContext.ModelKeys.LogSink);
 	}
 }

@@ -95,8 +95,8 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
         // LogMessage3 writes nothing.
         if (parentObjDef != null)
         {
-            logger = LogFactory.A(parentObjDef.HXo);
-            SetLogOptions(LogOptions.A(parentObjDef.HXo));
+            logger = LogFactory.GetLogSink(parentObjDef.HXo);
+            SetLogOptions(LogOptions.FromContext(parentObjDef.HXo));
         }
     }
 
@@ -114,7 +114,7 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
     {
         // Debug messages are written only when the log options allow them. Any level above Debug
         // is always written.
-        if (GetLogOptions()?.b() == true || level > LogLevel.Debug)
+        if (GetLogOptions()?.AreDebugMessagesWritten() == true || level > LogLevel.Debug)
         {
             logger?.LogMessage(message);
         }

@@ -69,12 +69,12 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
     {
         mModelContext = modelContext;
         mParentObjDef = parentObjDef;
-        mLogSink = LogFactory.A(mModelContext);
-        mLogOptions = LogOptions.A(modelContext);
+        mLogSink = LogFactory.GetLogSink(mModelContext);
+        mLogOptions = LogOptions.FromContext(modelContext);
 
         // The runnable flag is set once here from the log options and never changes afterwards;
         // the field initializer value is always overwritten.
-        if (mLogOptions.a())
+        if (mLogOptions.AreScriptsRunnable())
         {
             _scriptIsRunnable = true;
         }
@@ -116,7 +116,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
     {
         // Debug messages are written only when the trace option is on; any level above Debug is
         // always written.
-        if (mLogOptions.b() || (int)level > (int)LogLevel.Debug)
+        if (mLogOptions.AreDebugMessagesWritten() || (int)level > (int)LogLevel.Debug)
         {
             mLogSink?.LogMessage(message);
         }
