@@ -147,7 +147,7 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
     {
         // Names must be unique. Reading from XML goes through ReadParameter, which skips this
         // check, so duplicates can still arrive that way.
-        if (parameters.Any(parameter => parameter.aY() == name))
+        if (parameters.Any(parameter => parameter.GetName() == name))
         {
             throw new Exception("_parameters already contains key '" + name + "'");
         }
@@ -163,8 +163,8 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
         var values = new Dictionary<string, string>();
         foreach (var parameter in GetParameters())
         {
-            string name = parameter.aY();
-            string value = parameter.ay();
+            string name = parameter.GetName();
+            string value = parameter.GetValue();
             // Tokens are expanded only when a lookup is supplied. Without one the raw value is
             // returned.
             if (TemplateExpander.ContainsTokens(value) && getPropertValueFromName != null)
@@ -392,7 +392,7 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
             foreach (var parameter in GetParameters())
             {
                 writer.WriteStartElement("DataScriptParameter");
-                parameter.a(writer);
+                parameter.WriteXml(writer);
                 writer.WriteEndElement();
             }
 
@@ -505,7 +505,7 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
         var parameter = new ScriptParameter(this);
         // The parameter is added before its content is read, with no check for duplicate names.
         parameters.Add(parameter);
-        parameter.B(reader);
+        parameter.ReadXml(reader);
     }
 
     #endregion Private methods
@@ -550,7 +550,7 @@ internal sealed class ScriptParameterCollection : IObjectCollection
     /// <summary>A new last parameter, named "Parameter" with the first number no other parameter's name uses, with no value.</summary>
     public IGridObject AddNew()
     {
-        var parameter = new ScriptParameter(owner, NameValidator.MakeUniqueName("Parameter", name => owner.parameters.Any(p => p.aY() == name)), string.Empty);
+        var parameter = new ScriptParameter(owner, NameValidator.MakeUniqueName("Parameter", name => owner.parameters.Any(p => p.GetName() == name)), string.Empty);
         owner.parameters.Add(parameter);
         RowInserted?.Invoke(this, new RowInsertedArgs(parameter, owner.parameters.Count - 1));
         return parameter;

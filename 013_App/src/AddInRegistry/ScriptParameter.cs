@@ -34,17 +34,17 @@ internal class ScriptParameter : IGridObject
     /// <summary>
     /// The parameter's name
     /// </summary>
-    public string aY() => name;
+    public string GetName() => name;
 
     /// <summary>
     /// The parameter's value, which may hold tokens the owner expands
     /// </summary>
-    public string ay() => value;
+    public string GetValue() => value;
 
     /// <summary>
     /// Writes the name and value as attributes of the element the owner has opened
     /// </summary>
-    public void a(XmlWriter writer)
+    public void WriteXml(XmlWriter writer)
     {
         XmlHelper.B(writer, "Name", name);
         XmlHelper.B(writer, "Value", value);
@@ -53,7 +53,7 @@ internal class ScriptParameter : IGridObject
     /// <summary>
     /// Reads the name and value from the attributes of the current element
     /// </summary>
-    public void B(XmlReader reader)
+    public void ReadXml(XmlReader reader)
     {
         XmlHelper.A(reader, "Name", (string text) => name = text);
         XmlHelper.A(reader, "Value", (string text) => value = text);
