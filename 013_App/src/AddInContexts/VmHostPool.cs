@@ -56,8 +56,8 @@ internal class VmHostPool : IDisposable
             if (!_vms.Any(vm => vm.allowNetworkAccess == allowNetworkAccess))
             {
                 var vm = StartVm(_environment, allowNetworkAccess);
-                var vmMessageTransport = new ScriptHostConnection(ScriptHostConnection.ConnectionKind.gee, vm.A(), true);
-                foreach (var socket in vm.mdt())
+                var vmMessageTransport = new ScriptHostConnection(ScriptHostConnection.ConnectionKind.gee, vm.GetControlSocket(), true);
+                foreach (var socket in vm.GetSockets())
                 {
                     // All of the VM's sockets go into the free list before the READY wait, so a
                     // timeout below leaves the VM and its sockets registered.
@@ -104,13 +104,13 @@ internal class VmHostPool : IDisposable
 
             // The socket's id is sent as UTF-8 over the VM's primary transport, asking the VM to
             // start a script host bound to that socket.
-            var startMessage = Encoding.UTF8.GetBytes(socketInfo.socketToInternalId.a());
+            var startMessage = Encoding.UTF8.GetBytes(socketInfo.socketToInternalId.GetGuestName());
             socketInfo.vmMessageTransport.PutMessage(startMessage);
 
             // wait for home vm to relay message 
             // startup timeout 
 
-            using var scriptHostTransport = new ScriptHostConnection(ScriptHostConnection.ConnectionKind.gee, socketInfo.socketToInternalId.A(), true);
+            using var scriptHostTransport = new ScriptHostConnection(ScriptHostConnection.ConnectionKind.gee, socketInfo.socketToInternalId.GetSocketPath(), true);
 
             scriptHostTransport.Connect();
             
@@ -299,7 +299,7 @@ internal class VmHostPool : IDisposable
             _socketInfo = socketInfo;
         }
 
-        public string GetSocketKey() => _socketInfo.socketToInternalId.A();
+        public string GetSocketKey() => _socketInfo.socketToInternalId.GetSocketPath();
 
         public void Dispose()
         {

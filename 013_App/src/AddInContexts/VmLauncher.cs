@@ -139,12 +139,12 @@ internal static class VmLauncher
         /// <summary>
         /// The socket of the VM's control port.
         /// </summary>
-        public string A() => controlSocket;
+        public string GetControlSocket() => controlSocket;
 
         /// <summary>
         /// The sockets of the VM's script ports.
         /// </summary>
-        public IReadOnlyList<VmSocket> mdt() => sockets;
+        public IReadOnlyList<VmSocket> GetSockets() => sockets;
 
         public void Dispose()
         {
@@ -172,7 +172,7 @@ internal static class VmLauncher
     }
 
     /// <summary>
-    /// One script port: a() is the name the guest sees it under, A() the socket this machine
+    /// One script port: GetGuestName() is the name the guest sees it under, GetSocketPath() the socket this machine
     /// reaches it through.
     /// </summary>
     internal sealed class VmSocket
@@ -186,8 +186,8 @@ internal static class VmLauncher
             this.socketPath = socketPath;
         }
 
-        public string a() => guestName;
+        public string GetGuestName() => guestName;
 
-        public string A() => socketPath;
+        public string GetSocketPath() => socketPath;
     }
 }
