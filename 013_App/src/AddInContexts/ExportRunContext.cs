@@ -125,7 +125,7 @@ internal class ExportRunContext : IDisposable
         disposed = true;
         foreach (ExportRunState state in states.Values)
         {
-            if (state.a() is int id && id != -1)
+            if (state.GetId() is int id && id != -1)
             {
                 scriptRunner?.DoneWithScript(id);
             }
@@ -146,19 +146,19 @@ internal class ExportRunContext : IDisposable
 
         private readonly int? id;
 
-        public readonly string HWE;
+        public readonly string Error;
 
         public ExportRunState(IScriptRunner runner, int? id, string error)
         {
             this.runner = runner;
             this.id = id;
-            HWE = error;
+            Error = error;
         }
 
         /// <summary>The script host that runs the script.</summary>
-        public IScriptRunner A() => runner;
+        public IScriptRunner GetRunner() => runner;
 
         /// <summary>The script's id in the host; -1 when it did not compile.</summary>
-        public int? a() => id;
+        public int? GetId() => id;
     }
 }

@@ -252,17 +252,17 @@ internal class ExportScript : ScriptObjectBase
         string error = null;
         // An id of -1 means the script could not be prepared. The stored message, or an empty
         // string when there is none, is returned as the error.
-        if (state.a().GetValueOrDefault() == -1)
+        if (state.GetId().GetValueOrDefault() == -1)
         {
-            error = state.HWE ?? string.Empty;
+            error = state.Error ?? string.Empty;
         }
-        else if (state.a().HasValue)
+        else if (state.GetId().HasValue)
         {
             try
             {
                 // A missing scenario name becomes empty, and a missing replication number becomes
                 // -1.
-                state.A().RunExportScript(state.a().Value, parameters, new ExportContext(dataFolder, exportedDataSources, scenarioName ?? string.Empty, replicationNumber.GetValueOrDefault(-1)));
+                state.GetRunner().RunExportScript(state.GetId().Value, parameters, new ExportContext(dataFolder, exportedDataSources, scenarioName ?? string.Empty, replicationNumber.GetValueOrDefault(-1)));
             }
             catch (Exception ex)
             {

@@ -161,13 +161,13 @@ def TablesImporting(parameters: dict[str, str], context: IImportContext):
             string str2 = (string)null;
             // An id of -1 marks a script that failed to compile, so it is reported without being
             // run.
-            if (state.a().GetValueOrDefault() == -1)
-                str2 = string.Format(ResourceStrings.LA(), (object)this.Name, (object)(state.HWE ?? string.Empty));
-            else if (state.a().HasValue)
+            if (state.GetId().GetValueOrDefault() == -1)
+                str2 = string.Format(ResourceStrings.LA(), (object)this.Name, (object)(state.Error ?? string.Empty));
+            else if (state.GetId().HasValue)
             {
                 try
                 {
-                    state.A().RunImportScript(state.a().Value, (IDictionary<string, string>)parameters, (IImportContext)new ImportContext(tableName, sAbsoluteParentDirectoryPath));
+                    state.GetRunner().RunImportScript(state.GetId().Value, (IDictionary<string, string>)parameters, (IImportContext)new ImportContext(tableName, sAbsoluteParentDirectoryPath));
                 }
                 catch (Exception ex)
                 {

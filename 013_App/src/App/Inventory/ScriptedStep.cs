@@ -156,7 +156,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
         var compileSettings = compiledSteps.A(this);
         // Runs only when the compiled settings hold a script id other than -1 and a script host;
         // any other state falls through to the exception below.
-        if (compileSettings.a() is { } scriptId && scriptId != -1 && compileSettings.A() is not null)
+        if (compileSettings.GetId() is { } scriptId && scriptId != -1 && compileSettings.GetRunner() is not null)
         {
             WeltaNor.RunStepScriptResult executeResult;
             // The time-source scope is disposed before the callback check, so the script runs
@@ -167,7 +167,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
                 // using declaration disposes nothing and the script still runs.
                 using var scriptAuthorityScope = ((ElementRunSpace)executionScriptContext).GetRunSpaceContext().CK()?.a(
                     "[User Code (Scripted Step Execution)]", useWaitHbl);
-                executeResult = compileSettings.A().RunStepScript(compileSettings.a().Value,
+                executeResult = compileSettings.GetRunner().RunStepScript(compileSettings.GetId().Value,
                     (IPropertyReaders)useWaitHbl.propertyGroup,
                     (IStepExecutionContext)executionObj);
             }
@@ -184,7 +184,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
                     // callbacks back into the script host.
                     if (!_scriptIsRunnable)
                     {
-                        return compileSettings.A().NotifyScriptCallback(compileSettings.a().Value);
+                        return compileSettings.GetRunner().NotifyScriptCallback(compileSettings.GetId().Value);
                     }
 
                     return timeSource.BeginScriptScope();
@@ -197,9 +197,9 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
         // A non-blank parse message replaces the generic "not initialized" text, so the user sees
         // why the script could not be compiled.
         var message = "Scripted step '" + this.Name + "' is not initialized";
-        if (!string.IsNullOrWhiteSpace(compileSettings.HWE))
+        if (!string.IsNullOrWhiteSpace(compileSettings.Error))
         {
-            message = "Scripted step '" + this.Name + "' has an invalid script: " + compileSettings.HWE;
+            message = "Scripted step '" + this.Name + "' has an invalid script: " + compileSettings.Error;
         }
 
         throw new DorvetecRuntimeException(message);
