@@ -136,9 +136,9 @@ namespace ProcessSteps
 		{
 			// Runs when a waited-for token completes. It merges that token's statistics into the
 			// parent, copies return values and table rows to the parent, then sends the parent on.
-			TokenRunSpace parentToken = e.bsm.ParentTokenRunSpace;
-			TokenRunSpace completedToken = e.bsm;
-			ProcessFlow process = e.bsm.aO();
+			TokenRunSpace parentToken = e.Token.ParentTokenRunSpace;
+			TokenRunSpace completedToken = e.Token;
+			ProcessFlow process = e.Token.aO();
 
 			parentToken.GetStatistics().a(completedToken.GetStatistics().N());
 			ExpressionValue[] outputs = process.EvaluateOutputs(completedToken);

@@ -386,7 +386,7 @@ namespace StepDefinitions
 
         private void OnTokenCompleted(object sender, AddInLoader.ElementEventArgs e)
         {
-            if (!ReferenceEquals(e.bsm, primaryToken))
+            if (!ReferenceEquals(e.Token, primaryToken))
             {
                 return;
             }

@@ -278,7 +278,7 @@ namespace App.Tokens
         private void OnSubscriptionCompleted(object sender, ElementEventArgs e)
         {
             // An unknown sender yields the bsj fallback, whose bsJ handler is invoked through ?. .
-            RemoveSubscription(e.bsm).bsJ?.Invoke(sender, e);
+            RemoveSubscription(e.Token).bsJ?.Invoke(sender, e);
 
             // A completed token waiting on others moves on only once the last subscription ends;
             // the Complete flag is cleared first so this runs once.
