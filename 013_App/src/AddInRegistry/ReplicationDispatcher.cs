@@ -178,9 +178,9 @@ namespace AddInRegistry
             nodePool = new NodePool(this, factories, discoveryState, modelContext);
             // A node becoming available pulls one queued request. When all nodes go away, the
             // whole queue is failed.
-            nodePool.A(new EventHandler(OnNodeAvailable));
-            nodePool.B(new EventHandler(OnNodesUnavailable));
-            nodePool.a();
+            nodePool.AddNodeAvailable(new EventHandler(OnNodeAvailable));
+            nodePool.AddNodesUnavailable(new EventHandler(OnNodesUnavailable));
+            nodePool.StartDiscovery();
         }
         
         private bool IsVerboseLogging()
@@ -291,7 +291,7 @@ namespace AddInRegistry
                 CompleteCancelled(request);
                 return false;
             }
-            RunNode node = nodePool.A(request.Request.ID);
+            RunNode node = nodePool.TakeFreeSlot(request.Request.ID);
             if (node != null)
             {
                 request.Node.Set(node);
@@ -305,13 +305,13 @@ namespace AddInRegistry
                 // pool as failed and the request goes back to the queue.
                 request.AckTimer.Set(TimerFactory.Create(TimeSpan.FromSeconds(30.0), delegate
                 {
-                    nodePool.A(node.A(), $"Runner failed to start replication request for scenario '{text}' replication {numberOfReplications} within 30 seconds.");
+                    nodePool.RemoveNode(node.A(), $"Runner failed to start replication request for scenario '{text}' replication {numberOfReplications} within 30 seconds.");
                     RequeueRequest(request);
                 }));
 
                 // If the node goes away, its request is requeued. RequeueRequest does nothing if
                 // the request is no longer running, so duplicate triggers are harmless.
-                node.A((sender, e) => RequeueRequest(request));
+                node.AddLost((sender, e) => RequeueRequest(request));
                 if (IsVerboseLogging())
                 {
                     WriteMessage($"[{DateTime.UtcNow.ToString("HH:mm:ss.fff")}] Calling RunReplication() for scenario '{text}' replication {numberOfReplications}");
@@ -322,7 +322,7 @@ namespace AddInRegistry
                 }
                 catch (Exception ex)
                 {
-                    nodePool.A(node.A(), OperationResultFactory.A(ex));
+                    nodePool.RemoveNode(node.A(), OperationResultFactory.GetFailureText(ex));
                     this.RequeueRequest(request);
                 }
                 return true;
@@ -401,7 +401,7 @@ namespace AddInRegistry
         {
             lock (queueLock)
             {
-                if (nodePool.C())
+                if (nodePool.NoUsableNodeLeft())
                 {
                     FailNoNodes(request);
                 }
@@ -438,7 +438,7 @@ namespace AddInRegistry
                 RunReplicationRequest replicationRequest = request.Request;
                 if (node != null)
                 {
-                    if (!node.A().b() && !nodePool.C())
+                    if (!node.A().b() && !nodePool.NoUsableNodeLeft())
                     {
                         node.A().A().CancelReplication(replicationRequest);
                         return;
@@ -503,7 +503,7 @@ namespace AddInRegistry
         /// <summary>
         /// Never less than 1, even with no pool or zero nodes, so callers can size work from it.
         /// </summary>
-        public int NumberOfSimultaneousReplications => Math.Max(1, nodePool?.B() ?? 0);
+        public int NumberOfSimultaneousReplications => Math.Max(1, nodePool?.GetUsableSlotCount() ?? 0);
 
         public void Dispose()
         {
@@ -1051,7 +1051,7 @@ namespace AddInRegistry
         public ReplicationNode A() => Node;
 
         /// <summary>Adds a handler raised when the node is lost while running the slot's request.</summary>
-        public void A(EventHandler handler) => lost += handler;
+        public void AddLost(EventHandler handler) => lost += handler;
 
         internal void RaiseLost()
         {
@@ -1097,13 +1097,13 @@ namespace AddInRegistry
         }
 
         /// <summary>Adds a handler raised once for each slot that becomes free.</summary>
-        public void A(EventHandler handler) => nodeAvailable += handler;
+        public void AddNodeAvailable(EventHandler handler) => nodeAvailable += handler;
 
         /// <summary>Adds a handler raised when no usable node is left.</summary>
-        public void B(EventHandler handler) => nodesUnavailable += handler;
+        public void AddNodesUnavailable(EventHandler handler) => nodesUnavailable += handler;
 
         /// <summary>Starts discovery on every factory's discoverer.</summary>
-        public void a()
+        public void StartDiscovery()
         {
             foreach (IReplicationDiscovererFactory factory in factories)
             {
@@ -1122,7 +1122,7 @@ namespace AddInRegistry
         }
 
         /// <summary>Hands out a free slot on a usable node for the request; null when none is free.</summary>
-        public RunNode A(string requestId)
+        public RunNode TakeFreeSlot(string requestId)
         {
             lock (nodesLock)
             {
@@ -1142,7 +1142,7 @@ namespace AddInRegistry
         /// The node did not answer: it is marked failed, its slots leave the pool and the requests
         /// they ran are told the node is lost.
         /// </summary>
-        public void A(ReplicationNode node, string reason)
+        public void RemoveNode(ReplicationNode node, string reason)
         {
             if (node == null)
                 return;
@@ -1159,7 +1159,7 @@ namespace AddInRegistry
                         slots.RemoveAt(i);
                     }
                 }
-                noneLeft = C();
+                noneLeft = NoUsableNodeLeft();
             }
             dispatcher.WriteMessage($"Runner at '{node.Address}' removed: {reason}");
             foreach (RunNode slot in removed)
@@ -1172,7 +1172,7 @@ namespace AddInRegistry
         /// True when no usable node is held and discovery can find no more, so a queued request
         /// would never start.
         /// </summary>
-        public bool C()
+        public bool NoUsableNodeLeft()
         {
             lock (nodesLock)
             {
@@ -1186,7 +1186,7 @@ namespace AddInRegistry
         }
 
         /// <summary>The number of slots on usable nodes, the replications that can run at once.</summary>
-        public int B()
+        public int GetUsableSlotCount()
         {
             lock (nodesLock)
             {
@@ -1252,7 +1252,7 @@ namespace AddInRegistry
             lock (nodesLock)
             {
                 completedDiscoverers++;
-                noneLeft = C();
+                noneLeft = NoUsableNodeLeft();
             }
             if (noneLeft)
                 nodesUnavailable?.Invoke(this, EventArgs.Empty);
@@ -1361,7 +1361,7 @@ namespace AddInRegistry
     /// <summary>The failure text a node failure is reported with, made from the exception the call threw.</summary>
     internal static class OperationResultFactory
     {
-        public static string A(Exception ex) => ex.Message;
+        public static string GetFailureText(Exception ex) => ex.Message;
     }
 }
 
