@@ -130,7 +130,7 @@ namespace AgentStatistics {
         /// True when the population has no members: the watch tree then shows the population
         /// parent's own values, and a seize refuses the population as a resource.
         /// </summary>
-        public bool C() {
+        public bool IsEmpty() {
             return runSpaceList.Count == 0;
         }
 

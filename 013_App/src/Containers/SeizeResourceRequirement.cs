@@ -1084,7 +1084,7 @@ namespace Containers
 				return false;
 			}
 			AgentModel.Agent2 agent = resource as AgentModel.Agent2;
-			if (agent != null && agent.GetHierarchicalDisplayName().C())
+			if (agent != null && agent.GetHierarchicalDisplayName().IsEmpty())
 			{
 				ErrorReporter.Report(this.runSpaceContext, resourceListNamePropertyInstance.GetValue(), string.Format(AddInContexts.ResourceStrings.Mp(), resource.HierarchicalName, this.ResourceList().Name()));
 				return false;

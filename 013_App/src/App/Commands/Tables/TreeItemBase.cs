@@ -199,7 +199,7 @@ internal abstract class TreeItemBase : IValueNode, INotifyPropertyChanged
 		Agent2 agent = runSpace as Agent2;
 		// A population parent with members lists only the member connectors, and none of the other
 		// sections.
-		if (agent != null && agent.IsAgentPopulationStaticParent && !agent.GetHierarchicalDisplayName().C())
+		if (agent != null && agent.IsAgentPopulationStaticParent && !agent.GetHierarchicalDisplayName().IsEmpty())
 		{
 			using (ReadOnlyList<Agent2>.ItemEnumerator enumerator = agent.GetHierarchicalDisplayName().Cjv.A())
 			{
