@@ -42,10 +42,10 @@ namespace AgentModel
 		}
 
 		/// <summary>The segment's on/off setting, as the selection commands read it (IsPathSegmentFlagSet, IsPathSegmentFlagChecked).</summary>
-		public bool Cm() => flagged;
+		public bool IsFlagged() => flagged;
 
 		/// <summary>Sets the segment's on/off setting (SetPathSegmentFlag).</summary>
-		public void f(bool value) => flagged = value;
+		public void SetFlagged(bool value) => flagged = value;
 
 		/// <summary>The link under the name the command code uses.</summary>
 		public NetworkLink ObjectInstance
@@ -163,7 +163,7 @@ namespace AgentModel
 			}
 
 			/// <summary>The label with the link's name; null once the display is destroyed.</summary>
-			public ITextBounds g() => label;
+			public ITextBounds GetLabel() => label;
 
 			/// <summary>The label goes with the line.</summary>
 			public new void DestroyGraphics(IDisplayTransform transform)

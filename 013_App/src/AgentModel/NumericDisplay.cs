@@ -11,12 +11,12 @@ namespace AgentModel
 		/// <summary>
 		/// The scale the number's text is drawn at.
 		/// </summary>
-		public double Cg()
+		public double GetTextScale()
 		{
 			return textScale;
 		}
 
-		public void E(double value)
+		public void SetTextScale(double value)
 		{
 			textScale = value;
 		}

@@ -437,17 +437,17 @@ namespace Commands
 
 			internal bool IsPathSegmentFlagSet(IPathSegment oa)
 			{
-				return oa.Cm();
+				return oa.IsFlagged();
 			}
 
 			internal void SetPathSegmentFlag(IPathSegment oa, bool ob)
 			{
-				oa.f(ob);
+				oa.SetFlagged(ob);
 			}
 
 			internal bool IsPathSegmentFlagChecked(IPathSegment oa)
 			{
-				return oa.Cm();
+				return oa.IsFlagged();
 			}
 		}
 
@@ -915,7 +915,7 @@ namespace Commands
 
 			internal void Apply(NumericDisplay oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<double, NumericDisplay>(oa, "text scale", oa.Cg(), Value, DelegateCache.Instance.SetNumericValue);
+				Owner.GetProjectContext().HUX.ChangeValue<double, NumericDisplay>(oa, "text scale", oa.GetTextScale(), Value, DelegateCache.Instance.SetNumericValue);
 			}
 
 			internal void A(NumericDisplay oa) => Apply(oa);

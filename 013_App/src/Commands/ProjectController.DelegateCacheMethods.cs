@@ -645,12 +645,12 @@ namespace Commands
 	
 			internal double GetNumericValue(NumericDisplay numeric)
 			{
-				return numeric.Cg();
+				return numeric.GetTextScale();
 			}
 	
 			internal void SetNumericValue(NumericDisplay numeric, double value)
 			{
-				numeric.E(value);
+				numeric.SetTextScale(value);
 			}
 	
 			internal bool IsEditableItem(IPositionedObject item)

@@ -689,7 +689,7 @@ namespace App.Containers
           var label = ((ChangeKind) this.GetFacilityHost()).G( segment ) as IPathSegment.LinkSegmentDisplay;
           if ( label != null )
           {
-            bounds = label.g();
+            bounds = label.GetLabel();
           }
         }
 
