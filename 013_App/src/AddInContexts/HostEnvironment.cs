@@ -64,10 +64,10 @@ internal class HostEnvironment
     /// The VM reads the virtual environment, at the same path, without writing it; packages are
     /// installed from this side.
     /// </summary>
-    public MountTable E()
+    public MountTable GetMountTable()
     {
         var mounts = new MountTable();
-        mounts.A("IxriZoEnvironment", new MountEntry(workingDirectory, false));
+        mounts.SetEntry("IxriZoEnvironment", new MountEntry(workingDirectory, false));
         return mounts;
     }
 

@@ -39,14 +39,14 @@ internal class HostPaths
     /// The VM sees the host's install and the Python library read-only; a data path that is a file
     /// shares its directory.
     /// </summary>
-    public MountTable a()
+    public MountTable GetMountTable()
     {
         var mounts = new MountTable();
-        mounts.A("IxriZoHost", new MountEntry(hostDirectory, false));
+        mounts.SetEntry("IxriZoHost", new MountEntry(hostDirectory, false));
         string dataPath = Directory.Exists(dataDirectory) ? dataDirectory : Path.GetDirectoryName(dataDirectory);
         if (!string.IsNullOrEmpty(dataPath))
         {
-            mounts.A("IxriZoData", new MountEntry(dataPath, false));
+            mounts.SetEntry("IxriZoData", new MountEntry(dataPath, false));
         }
         return mounts;
     }

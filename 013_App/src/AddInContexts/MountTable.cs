@@ -10,7 +10,7 @@ internal class MountTable : IEnumerable<KeyValuePair<string, MountEntry>>
 {
     private readonly Dictionary<string, MountEntry> entries = new Dictionary<string, MountEntry>();
 
-    public void A(string name, MountEntry entry)
+    public void SetEntry(string name, MountEntry entry)
     {
         entries[name] = entry;
     }

@@ -191,7 +191,7 @@ internal class VmHostPool : IDisposable
 
         var mounts = new MountTable();
 
-        mounts.A("IxriZo4", new MountEntry(dataPath, true));
+        mounts.SetEntry("IxriZo4", new MountEntry(dataPath, true));
 
         // The -1 is passed to the host as it stands, and debug logging is added only when the
         // option is set.
@@ -223,8 +223,8 @@ internal class VmHostPool : IDisposable
             new MountTable[]
             {
                 mounts,
-                environment.E(),
-                environment.a().a()
+                environment.GetMountTable(),
+                environment.a().GetMountTable()
             });
     }
 
