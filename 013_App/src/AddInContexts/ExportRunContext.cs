@@ -42,7 +42,7 @@ internal class ExportRunContext : IDisposable
     /// them). A simulation run calls this while it is built, so a host that cannot start stops the
     /// run before it begins.
     /// </summary>
-    public void B()
+    public void StartScriptHostIfUsed()
     {
         if (model.EY().Any<ImportScriptItem>(item => item.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
             || model.Eu().Any(step => step.ParentObjDef != null && Enumerable.Any(step.ParentObjDef.Experiments2, process => process.Steps().Any(instance => (object)instance.definition == step))))
@@ -53,7 +53,7 @@ internal class ExportRunContext : IDisposable
     /// The compiled state of a script for this run; the script is compiled on the first call. A
     /// script that fails to compile gets the id -1 and the error text.
     /// </summary>
-    public ExportRunState A(IScriptedObject script)
+    public ExportRunState GetRunState(IScriptedObject script)
     {
         if (disposed)
         {
@@ -70,7 +70,7 @@ internal class ExportRunContext : IDisposable
     /// <summary>Compiles the script for this run ahead of its first use.</summary>
     public void SetScript(IScriptedObject script)
     {
-        A(script);
+        GetRunState(script);
     }
 
     private ExportRunState Prepare(IScriptedObject script)

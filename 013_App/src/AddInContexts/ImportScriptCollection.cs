@@ -80,7 +80,7 @@ class ImportScriptCollection : BindingList<ImportScriptItem>, IImportScripts
         {
             // A read-only parent cannot take imported data, so the import is refused before any
             // script runs.
-            if (ReadOnlyGuard.A(parent))
+            if (ReadOnlyGuard.IsReadOnly(parent))
             {
                 if (throwExceptionsOnFail)
                     throw new ExperimentRunner.PlanningException(ResourceStrings.MD());

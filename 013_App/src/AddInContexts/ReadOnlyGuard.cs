@@ -19,7 +19,7 @@ namespace AddInContexts {
         /// <summary>
         /// True while the model is held read-only.
         /// </summary>
-        public static bool A(FacilityModel model) {
+        public static bool IsReadOnly(FacilityModel model) {
             ReadOnlyGuard guard;
             return model != null && guards.TryGetValue(model, out guard);
         }
@@ -27,7 +27,7 @@ namespace AddInContexts {
         /// <summary>
         /// Holds the model read-only for the reason given, or releases it when the reason is empty.
         /// </summary>
-        public static void A(string reason, FacilityModel model) {
+        public static void SetReadOnly(string reason, FacilityModel model) {
             if (model == null)
                 return;
             guards.Remove(model);

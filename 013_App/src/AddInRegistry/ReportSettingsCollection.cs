@@ -11,7 +11,7 @@ internal class ReportSettingsCollection
     /// settings. The settings hold no profile data of their own: each monitor keeps its section
     /// totals and starts empty, so there is nothing left from an earlier run to clear.
     /// </summary>
-    public void B()
+    public void ResetProfileData()
     {
     }
 }

@@ -472,7 +472,7 @@ namespace AddInRegistry
             // so that nothing is left open by a run that was never constructed.
             try
             {
-                GetExecutionHost().B();
+                GetExecutionHost().StartScriptHostIfUsed();
             }
             catch
             {
@@ -731,7 +731,7 @@ namespace AddInRegistry
                     // setting to allow it.
                     if (IsProfilingEnabled())
                     {
-                        modelObject.GetReportSettings().B();
+                        modelObject.GetReportSettings().ResetProfileData();
                         profileTimer = new PerformanceMonitor(modelObject.GetReportSettings(), new Func<double>(() => GetRunClock().d()));
                         GetRunClock().HTx = GetProfileTimer();
                     }

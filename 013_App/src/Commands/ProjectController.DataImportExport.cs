@@ -641,7 +641,7 @@ namespace Commands
 					if (ActiveRun.aY().Ey().Count > 0)
 					{
 						runContext = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, ActiveRun.aY());
-						runContext.A(ActiveRun.aY().Ey()[0]);
+						runContext.GetRunState(ActiveRun.aY().Ey()[0]);
 						ActiveRun.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
 					}
 				}
@@ -806,7 +806,7 @@ namespace Commands
 					if (ActiveRun.aY().Ey().Count > 0)
 					{
 						runContext = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, ActiveRun.aY());
-						runContext.A(ActiveRun.aY().Ey()[0]);
+						runContext.GetRunState(ActiveRun.aY().Ey()[0]);
 						ActiveRun.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
 					}
 				}

@@ -61,7 +61,7 @@ namespace App.Commands2
                     if (runner.aY().IsNetworkAccessEnabled())
                     {
                         runner.aY().Ex();
-                        ReadOnlyGuard.A("", runner.aY());
+                        ReadOnlyGuard.SetReadOnly("", runner.aY());
                     }
                     else
                     {

@@ -69,7 +69,7 @@ namespace App.Commands2
                 // switched to interactive mode before the script runs.
                 if (facility.EW())
                 {
-                    context.A(script);
+                    context.GetRunState(script);
                     facility.Runtime.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
                 }
 
@@ -110,7 +110,7 @@ namespace App.Commands2
             {
                 if (facility.EW())
                 {
-                    context.A(script);
+                    context.GetRunState(script);
                     facility.Runtime.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
                 }
 

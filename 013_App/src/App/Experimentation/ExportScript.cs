@@ -248,7 +248,7 @@ internal class ExportScript : ScriptObjectBase
     /// <returns>The error message, or null if the script ran without error</returns>
     public string RunExport(ExportRunContext runContext, Dictionary<string, string> parameters, string dataFolder, string[] exportedDataSources, string scenarioName, int? replicationNumber)
     {
-        var state = runContext.A(this);
+        var state = runContext.GetRunState(this);
         string error = null;
         // An id of -1 means the script could not be prepared. The stored message, or an empty
         // string when there is none, is returned as the error.

@@ -157,7 +157,7 @@ def TablesImporting(parameters: dict[str, str], context: IImportContext):
         /// </summary>
         public string ExecuteScript(ExportRunContext aewSim, string sAbsoluteParentDirectoryPath, string tableName, Dictionary<string, string> parameters)
         {
-            ExportRunContext.ExportRunState state = aewSim.A((ScriptObjectBase)this);
+            ExportRunContext.ExportRunState state = aewSim.GetRunState((ScriptObjectBase)this);
             string str2 = (string)null;
             // An id of -1 marks a script that failed to compile, so it is reported without being
             // run.

@@ -153,7 +153,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
         StepRunner executionObj, ScriptedStepBinding useWaitHbl)
     {
         var compiledSteps = ((ElementRunSpace)executionScriptContext).GetRunSpaceContext().R();
-        var compileSettings = compiledSteps.A(this);
+        var compileSettings = compiledSteps.GetRunState(this);
         // Runs only when the compiled settings hold a script id other than -1 and a script host;
         // any other state falls through to the exception below.
         if (compileSettings.GetId() is { } scriptId && scriptId != -1 && compileSettings.GetRunner() is not null)

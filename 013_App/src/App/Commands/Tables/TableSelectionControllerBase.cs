@@ -593,7 +593,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             return null; // Model is not loaded
         }
 
-        if (app.ActiveRun != null && ReadOnlyGuard.A(app.ActiveRun.aY()))
+        if (app.ActiveRun != null && ReadOnlyGuard.IsReadOnly(app.ActiveRun.aY()))
         {
             return null; // Table are not enabled for the primary data source.
         }
@@ -834,7 +834,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                             if (alltables.Key.EW() && alltables.Key.Ey().Count > 0)
                             {
                                 contextHelpResponse_ = new(ExperimentRunner.RunMode.InteractiveMode, alltables.Key);
-                                contextHelpResponse_.A(alltables.Key.Ey()[0]);
+                                contextHelpResponse_.GetRunState(alltables.Key.Ey()[0]);
                                 alltables.Key.Runtime.a(ExperimentRunner.RunMode.InteractiveMode);
                             }
 
@@ -978,7 +978,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
         using (ExportRunContext cc = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, t.Parent))
         {
-            if (ReadOnlyGuard.A(GetModel().aY()))
+            if (ReadOnlyGuard.IsReadOnly(GetModel().aY()))
             {
                 return; // Table are not enabled for the primary data source.
             }
@@ -990,7 +990,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                 ImportScriptItem jY = t.Parent.EY().FirstOrDefault<ImportScriptItem>(it => it.GetRunFrequency() != RunFrequency.Never);
                 if (jY != null)
                 {
-                    cc.A(jY);
+                    cc.GetRunState(jY);
                     t.Parent.Runtime.a(ExperimentRunner.RunMode.InteractiveMode);
                 }
             }
@@ -1101,7 +1101,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                     if (t.Parent.EW() && t.Parent.Ey().Count > 0)
                     {
                         cc = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, t.Parent);
-                        cc.A(t.Parent.Ey()[0]);
+                        cc.GetRunState(t.Parent.Ey()[0]);
                         t.Parent.Runtime.a(ExperimentRunner.RunMode.InteractiveMode);
                     }
                     string err = t.Parent.A(exportType, [t.Name], null, cc);
