@@ -14,7 +14,7 @@ namespace AddInContexts
         private global::ValueProviders.ReferenceStore definitionRegistry;
 
         /// <summary>Sets the registry of definitions the objects read refer to (FacilityView gives its model's for a paste).</summary>
-        public void A(global::ValueProviders.ReferenceStore registry)
+        public void SetDefinitionRegistry(global::ValueProviders.ReferenceStore registry)
         {
             definitionRegistry = registry;
         }
@@ -23,7 +23,7 @@ namespace AddInContexts
         private global::AgentStatistics.IDefinitionLookup definitionLookup;
 
         /// <summary>Sets the names the read references resolve against besides the definitions read (a paste into a facility view gives its model's registry).</summary>
-        public void A(global::AgentStatistics.IDefinitionLookup lookup)
+        public void SetDefinitionLookup(global::AgentStatistics.IDefinitionLookup lookup)
         {
             definitionLookup = lookup;
         }

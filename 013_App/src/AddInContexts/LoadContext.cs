@@ -122,7 +122,7 @@ namespace AddInContexts
         /// True when what is read is pasted content (from the clipboard or a paste): a pasted
         /// object's names are converted, and a pasted part that fails to read is dropped.
         /// </summary>
-        public bool K() => format == ExperimentFormat.Clipboard || format == ExperimentFormat.Paste;
+        public bool IsPastedContent() => format == ExperimentFormat.Clipboard || format == ExperimentFormat.Paste;
 
         /// <summary>The services of the model being loaded: those the context was made with, else those of the project it reads into.</summary>
         public ModelContext GetContext() => modelContext ?? project?.ay();
@@ -132,7 +132,7 @@ namespace AddInContexts
         public ModelContext C() => GetContext();
 
         /// <summary>Sets the project the load reads into.</summary>
-        public void A(global::AddInRegistry.AddInDataSource project)
+        public void SetProject(global::AddInRegistry.AddInDataSource project)
         {
             this.project = project;
         }
@@ -173,19 +173,19 @@ namespace AddInContexts
         public void C(string text) => ReportError(text, null);
 
         /// <summary>Records that the object saved under the old name was read in under the new one.</summary>
-        public void A(string oldName, string newName) => objectRenames[oldName] = newName;
+        public void RecordRename(string oldName, string newName) => objectRenames[oldName] = newName;
 
         /// <summary>
         /// The name the object saved under the given name was read in under (recorded by
-        /// A(oldName, newName)); the given name when the object was not renamed.
+        /// RecordRename(oldName, newName)); the given name when the object was not renamed.
         /// </summary>
-        public string A(string name) => objectRenames.TryGetValue(name, out string newName) ? newName : name;
+        public string GetNewName(string name) => objectRenames.TryGetValue(name, out string newName) ? newName : name;
 
         /// <summary>
         /// Records that the object names a link that was not read yet (a network's member link),
         /// so the link can join it when it is read.
         /// </summary>
-        public void A(string linkName, object referrer)
+        public void AddLinkReferrer(string linkName, object referrer)
         {
             if (!linkReferrers.TryGetValue(linkName, out List<object> referrers))
             {
@@ -210,7 +210,7 @@ namespace AddInContexts
             BeforeReadXml();
             try
             {
-                A(reader, PrepareItemsFromXml);
+                ReadChildElements(reader, PrepareItemsFromXml);
             }
             finally
             {
@@ -256,7 +256,7 @@ namespace AddInContexts
         /// function; an element it does not consume is skipped. The reader ends after the element.
         /// Returns false when the reader is not on an element.
         /// </summary>
-        public bool A(XmlReader reader, ChildElementReader readChild)
+        public bool ReadChildElements(XmlReader reader, ChildElementReader readChild)
         {
             if (reader.NodeType != XmlNodeType.Element)
                 return false;

@@ -868,7 +868,7 @@ namespace AddInRegistry
         internal LoadResult ReadProject(global::Containers.IContainerStore container, ExtraReaderDelegate readModel, CustomReaderHandler readExperiment, GalteZa.Extensions.ModelAddInEnvironment environment)
         {
             LoadContext context = CreateReadingContext();
-            context.A(this);
+            context.SetProject(this);
             context.SetStreamStore(container.StreamStore);
             bool read;
             using (System.IO.Stream mainStream = container.OpenMainStream())

@@ -373,7 +373,7 @@ namespace Displays
         public bool IsImporting()
         {
             AddInContexts.LoadContext.ExperimentFormat format = d();
-            return K() || format == AddInContexts.LoadContext.ExperimentFormat.Fragment || format == AddInContexts.LoadContext.ExperimentFormat.Merge;
+            return IsPastedContent() || format == AddInContexts.LoadContext.ExperimentFormat.Fragment || format == AddInContexts.LoadContext.ExperimentFormat.Merge;
         }
 
         /// <summary>Whether an element a paste's object reader passes over is read as a fragment's item instead: so while importing.</summary>

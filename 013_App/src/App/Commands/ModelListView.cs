@@ -508,7 +508,7 @@ namespace App.ListViews {
                         pasteContext.collectionTarget = dataSource as FreeSpaceSteeringModel;
                         pasteContext.importHandler = ModelReader.Create(pasteContext.collectionTarget);
                         ((LoadContext)pasteContext.importHandler).A(LoadContext.ExperimentFormat.DQw);
-                        ((LoadContext)pasteContext.importHandler).A((AddInDataSource)pasteContext.collectionTarget);
+                        ((LoadContext)pasteContext.importHandler).SetProject((AddInDataSource)pasteContext.collectionTarget);
                         using (System.IO.TextReader materialsReader = eIB.OpenInputReader(text)) {
                             using (var xmlReader = System.Xml.XmlReader.Create(materialsReader, XmlSettings.ReaderSettings)) {
                                 xmlReader.MoveToContent();

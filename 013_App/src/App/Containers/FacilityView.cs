@@ -547,7 +547,7 @@ namespace App.Containers
     {
       base.SetupReadContext( reader );
 
-      ((LoadContext) reader).A( ((ObjectHost) this.GetFacilityHost()).X().GetDefinitionRegistry() );
+      ((LoadContext) reader).SetDefinitionRegistry( ((ObjectHost) this.GetFacilityHost()).X().GetDefinitionRegistry() );
     }
 
     protected override void BeforePasteObject()

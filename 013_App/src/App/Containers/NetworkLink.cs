@@ -1395,20 +1395,20 @@ namespace App.Containers
 		/// </summary>
 		private static string ConvertLinkedName(string name, LoadContext context)
 		{
-			if (context.K())
+			if (context.IsPastedContent())
 			{
 				if (FacilityNode.HasInstanceSeparator(name))
 				{
 					string[] parts = FacilityNode.SplitInstanceName(name);
 					if (parts.Length == 2)
 					{
-						string converted = context.A(parts[1]);
+						string converted = context.GetNewName(parts[1]);
 						return FacilityNode.JoinInstanceName(parts[0], converted);
 					}
 				}
 				else
 				{
-					return context.A(name);
+					return context.GetNewName(name);
 				}
 			}
 			return name;

@@ -1866,7 +1866,7 @@ namespace App.Drawing
 														else if (readContext.i())
 														{
 															readAny = true;
-															readContext.A(xmlReader, new LoadContext.ChildElementReader(ReadFragmentObject));
+															readContext.ReadChildElements(xmlReader, new LoadContext.ChildElementReader(ReadFragmentObject));
 															readObject = true;
 														}
 													}

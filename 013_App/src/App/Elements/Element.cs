@@ -597,7 +597,7 @@ namespace App.Elements
                     if (TrackReadInObjectRenames)
                     {
                         // Records the old-to-new name pair even when the name did not change.
-                        documentConversionInfo.A(copiedInstanceName, InstanceName);
+                        documentConversionInfo.RecordRename(copiedInstanceName, InstanceName);
                     }
                     Parsing.XmlHelper.A(reader, AutoCreatedXmlName, val => AutoCreated = val);
 

@@ -960,7 +960,7 @@ namespace App.Facility
 				{
 					return true;
 				}
-				return this.Context.A(this.Reader, this.FileRefReader ?? (this.FileRefReader = new LoadContext.ChildElementReader(this.ReadObjectOnly)));
+				return this.Context.ReadChildElements(this.Reader, this.FileRefReader ?? (this.FileRefReader = new LoadContext.ChildElementReader(this.ReadObjectOnly)));
 			}
 			internal bool ReadObjectOnly(XmlReader reader)
 			{

@@ -1374,7 +1374,7 @@ namespace App.Facility
                 {
                     throw;
                 }
-                catch (Exception ex) when (context.K())
+                catch (Exception ex) when (context.IsPastedContent())
                 {
                     Trace.TraceError("Problem pasting process. Message: " + ex.Message);
                     if (process != null)

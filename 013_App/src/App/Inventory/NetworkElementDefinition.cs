@@ -837,7 +837,7 @@ namespace App.Inventory
 					if (link != null)
 						OnLinkAdded(link);
 					else
-						loadContext.A(linkName, this);
+						loadContext.AddLinkReferrer(linkName, this);
 				}
 			}, null));
 		}
