@@ -75,7 +75,7 @@ namespace AgentModel
 		}
 
 		/// <summary>True when the graphic's object is a node.</summary>
-		public bool CQ() => element is App.Containers.FacilityNode;
+		public bool IsNode() => element is App.Containers.FacilityNode;
 
 		/// <summary>The view the graphic belongs to.</summary>
 		public ObjectView Context
@@ -424,17 +424,17 @@ namespace AgentModel
 		/// showed before: its symbol, its surface materials and, for a link, the link's vertices, which
 		/// the add-symbol undo puts back.
 		/// </summary>
-		public SymbolRecord A(SymbolDefinition symbol, string lookName, List<SurfaceAddress> surfaces)
+		public SymbolRecord ReplaceLookSymbol(SymbolDefinition symbol, string lookName, List<SurfaceAddress> surfaces)
 		{
 			global::App.Containers.NetworkLink link = element as global::App.Containers.NetworkLink;
 			List<AldaLix.Vector3> vertices = link?.InteriorPoints != null ? new List<AldaLix.Vector3>(Array.ConvertAll(link.InteriorPoints, point => point.ToVector3())) : null;
-			SymbolRecord replaced = new SymbolRecord(hAj, null, vertices, currentLook != null ? new List<SurfaceAddress>(currentLook.GetSurfaces()) : null);
+			SymbolRecord replaced = new SymbolRecord(CurrentLookSymbol, null, vertices, currentLook != null ? new List<SurfaceAddress>(currentLook.GetSurfaces()) : null);
 			SetLookSymbol(symbol, lookName, surfaces);
 			return replaced;
 		}
 
 		/// <summary>Puts a link's vertices back as a symbol record saved them; nothing for an object that is no link or a record without vertices.</summary>
-		public void A(List<AldaLix.Vector3> vertices)
+		public void RestoreVertices(List<AldaLix.Vector3> vertices)
 		{
 			global::App.Containers.NetworkLink link = element as global::App.Containers.NetworkLink;
 			if (link != null && vertices != null)
@@ -459,7 +459,7 @@ namespace AgentModel
 		}
 
 		/// <summary>The symbol of the look shown now; null when no look is selected or the look shows no symbol of its own.</summary>
-		public SymbolDefinition hAj
+		public SymbolDefinition CurrentLookSymbol
 		{
 			get
 			{
@@ -467,11 +467,11 @@ namespace AgentModel
 			}
 		}
 
-		/// <summary>True when the look shown now shows a symbol of its own (<see cref="hAj"/>), whose center then places the graphic.</summary>
-		public bool CK() => hAj != null;
+		/// <summary>True when the look shown now shows a symbol of its own (<see cref="CurrentLookSymbol"/>), whose center then places the graphic.</summary>
+		public bool HasOwnSymbol() => CurrentLookSymbol != null;
 
 		/// <summary>True when the look shown now already shows the object's external symbol (its definition's external view symbol), so there is nothing to reset it to.</summary>
-		public bool CL() => hAj != null && hAj == (element?.Definition?.GetSecondaryContext() as ExternalInfo)?.GetReferenceSymbol();
+		public bool ShowsExternalSymbol() => CurrentLookSymbol != null && CurrentLookSymbol == (element?.Definition?.GetSecondaryContext() as ExternalInfo)?.GetReferenceSymbol();
 
 		/// <summary>
 		/// The animations of the animated geometry in the symbol of the look shown now, as each
@@ -481,7 +481,7 @@ namespace AgentModel
 		{
 			get
 			{
-				RectangleGraphic geometry = hAj?.GetDisplayObjects().OfType<RectangleGraphic>().FirstOrDefault(graphic => graphic.IsAnimated);
+				RectangleGraphic geometry = CurrentLookSymbol?.GetDisplayObjects().OfType<RectangleGraphic>().FirstOrDefault(graphic => graphic.IsAnimated);
 				AnimationClip[] animations = geometry?.GetDefinition().HtT.Animations();
 				return animations?.Select((animation, index) => Tuple.Create(index, animation.Name)).ToList();
 			}
@@ -539,7 +539,7 @@ namespace AgentModel
 		public bool cM() => GetShowFlowShape();
 
 		/// <summary>Sets whether the flow shape is shown (the value GetShowFlowShape reads).</summary>
-		public void I(bool value)
+		public void SetShowFlowShape(bool value)
 		{
 			showFlowShape = value;
 			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
@@ -550,10 +550,10 @@ namespace AgentModel
 		#region Parking queue
 
 		/// <summary>Whether the node's parking queue is animated (the Animate Node Parking Queue command reads it).</summary>
-		public bool cB() => animateParkingQueue;
+		public bool GetAnimateParkingQueue() => animateParkingQueue;
 
-		/// <summary>Sets whether the node's parking queue is animated (the value cB reads).</summary>
-		public void G(bool value)
+		/// <summary>Sets whether the node's parking queue is animated (the value GetAnimateParkingQueue reads).</summary>
+		public void SetAnimateParkingQueue(bool value)
 		{
 			animateParkingQueue = value;
 			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
@@ -564,7 +564,7 @@ namespace AgentModel
 		#region Node link merge
 
 		/// <summary>Sets whether the node is merged with the links using it (the merge and clear node link commands set it).</summary>
-		public void A(EvlaRex.NodeLinkMergeType value)
+		public void SetNodeLinkMergeType(EvlaRex.NodeLinkMergeType value)
 		{
 			nodeLinkMergeType = value;
 			((ChangeKind)view).NotifyChanged(this, ChangeKind.ObjectChangeKind.Updated, true);
@@ -585,13 +585,13 @@ namespace AgentModel
 		/// names first), the queues the attached-queue menu offers to draw with the object; null
 		/// when the object has no model.
 		/// </summary>
-		public string[] hAQ => GetModelStateNames(Dorvetec.DorvetecEnums.StateReferenceType.QueueState);
+		public string[] QueueStateNames => GetModelStateNames(Dorvetec.DorvetecEnums.StateReferenceType.QueueState);
 
 		/// <summary>
 		/// The names of the list states of the object's model, the states the attached status pie
 		/// and bar menus offer; null when the object has no model.
 		/// </summary>
-		public string[] hAq => GetModelStateNames(Dorvetec.DorvetecEnums.StateReferenceType.ListState);
+		public string[] ListStateNames => GetModelStateNames(Dorvetec.DorvetecEnums.StateReferenceType.ListState);
 
 		private string[] GetModelStateNames(Dorvetec.DorvetecEnums.StateReferenceType kind)
 		{
@@ -605,11 +605,11 @@ namespace AgentModel
 		/// <summary>
 		/// True when the look shown now shows a symbol of its own whose size differs from the
 		/// object's size, so the object can be resized to its graphic (the facility view's resize
-		/// command moves it to <see cref="cl"/>).
+		/// command moves it to <see cref="GetSymbolSize"/>).
 		/// </summary>
-		public bool cL()
+		public bool CanResizeToSymbol()
 		{
-			SymbolDefinition symbol = hAj;
+			SymbolDefinition symbol = CurrentLookSymbol;
 			if (symbol == null)
 				return false;
 			GalteZa.FacilitySize size = element.Size;
@@ -620,9 +620,9 @@ namespace AgentModel
 		/// The size of the symbol of the look shown now, as width, height and length in x, y and z
 		/// (the order the resize command reads it in); zero when the look shows no symbol of its own.
 		/// </summary>
-		public AldaLix.Vector3 cl()
+		public AldaLix.Vector3 GetSymbolSize()
 		{
-			SymbolDefinition symbol = hAj;
+			SymbolDefinition symbol = CurrentLookSymbol;
 			if (symbol == null)
 				return AldaLix.Vector3.ZERO;
 			return new AldaLix.Vector3(symbol.GetWidth(), symbol.GetHeight(), symbol.GetDepth());
@@ -745,7 +745,7 @@ namespace AgentModel
 		/// <summary>
 		/// True when a look is shown, so the look commands (switch, list) have a look to act on.
 		/// </summary>
-		public bool CU()
+		public bool HasCurrentLook()
 		{
 			return currentLook != null;
 		}
@@ -754,7 +754,7 @@ namespace AgentModel
 		/// The "Object.DataRow" name whose values name the looks in the switch-look menu; null
 		/// when the looks go by their index only.
 		/// </summary>
-		public string Cv()
+		public string GetLookNamesSource()
 		{
 			return lookNamesSource;
 		}
@@ -787,7 +787,7 @@ namespace AgentModel
 		}
 
 		/// <summary>The material and intensity of the flow shape ellipse (set through the ellipse's material sink).</summary>
-		public FlowMaterialSetting hAM
+		public FlowMaterialSetting FlowMaterial
 		{
 			get
 			{
@@ -801,16 +801,16 @@ namespace AgentModel
 			private bool intensity;
 
 			/// <summary>The material; null draws the ellipse with the default material.</summary>
-			public MaterialBase HzN { get; set; }
+			public MaterialBase Material { get; set; }
 
 			/// <summary>Whether the material is drawn intensified.</summary>
-			public bool bm()
+			public bool IsIntensified()
 			{
 				return intensity;
 			}
 
-			/// <summary>Sets whether the material is drawn intensified (the value bm reads).</summary>
-			public void G(bool value)
+			/// <summary>Sets whether the material is drawn intensified (the value IsIntensified reads).</summary>
+			public void SetIntensified(bool value)
 			{
 				intensity = value;
 			}

@@ -423,7 +423,7 @@ namespace AgentModel
                 {
                     this.looks = new List<IStaticSymbol>(group.Looks());
                     this.index = group.CurrentSymbolIndex;
-                    this.symbol = group.hAj;
+                    this.symbol = group.CurrentLookSymbol;
                 }
 
                 public void Restore(ChartSettings group)
@@ -511,7 +511,7 @@ namespace AgentModel
                             {
                                 // Without an editor context the symbol is applied directly and
                                 // nothing is recorded for undo.
-                                network.A(symbol, name, null);
+                                network.ReplaceLookSymbol(symbol, name, null);
                             }
                         }
                     }
@@ -726,16 +726,16 @@ namespace AgentModel
                 // The location is copied into a fresh value so later writes to the live state
                 // cannot alter what Undo restores.
                 this.previousLocation = new Location2(location.c(), location.D(), location.d());
-                this.record = this.group.A(this.symbol, this.name, null);
+                this.record = this.group.ReplaceLookSymbol(this.symbol, this.name, null);
             }
 
             public void Undo()
             {
                 // Undo order: restore the record, then the saved location, then the last record
                 // value.
-                this.group.A(this.record.CVA, this.record.CVa, this.record.CVb);
+                this.group.ReplaceLookSymbol(this.record.CVA, this.record.CVa, this.record.CVb);
                 this.group.Cm().A(this.previousLocation.biE, this.previousLocation.bie, this.previousLocation.biF);
-                this.group.A(this.record.CVB);
+                this.group.RestoreVertices(this.record.CVB);
             }
 
             public override string ToString()

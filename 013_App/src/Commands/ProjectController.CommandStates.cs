@@ -367,7 +367,7 @@ namespace Commands
             oa.SetEnabled(false);
             return;
         }
-        if (((ChartSettings)this.aY().V().O().b()).CU() == false)
+        if (((ChartSettings)this.aY().V().O().b()).HasCurrentLook() == false)
         {
             oa.SetEnabled(false);
             return;
@@ -386,7 +386,7 @@ namespace Commands
         if (oa.IsEnabled() == true)
         {
             ChartSettings aKBView = (ChartSettings)this.aY().V().O().b();
-            oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.CU())));
+            oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
         int index = 0;
         int total = 1;
@@ -452,7 +452,7 @@ namespace Commands
 
         ChartSettings aKBView = (ChartSettings)aY().V().O().b();
         string[] mappedSymbols = null;
-        string stypeName = aKBView.Cv();
+        string stypeName = aKBView.GetLookNamesSource();
         if (string.IsNullOrWhiteSpace(stypeName) == false && aKBView.Cm() != null)
         {
             // The property contains the name of the object and data row that can be used
@@ -524,7 +524,7 @@ namespace Commands
         if (oa.IsEnabled() == true)
         {
             ChartSettings aKBView = (ChartSettings)this.aY().V().O().b();
-            oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.CU())));
+            oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
     }
 
@@ -544,7 +544,7 @@ namespace Commands
         if (oa.IsEnabled() == true)
         {
             ChartSettings aKBView = (ChartSettings)this.aY().V().O().b();
-            oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.CU())));
+            oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
     }
 
@@ -567,8 +567,8 @@ namespace Commands
         if (oa.IsEnabled() == true)
         {
             ChartSettings aKBView = (ChartSettings)this.aY().V().O().b();
-            oa.SetVisible((aKBView.hAj != null));
-            oa.SetEnabled(((aKBView.hAj != null) && (!aKBView.CL())));
+            oa.SetVisible((aKBView.CurrentLookSymbol != null));
+            oa.SetEnabled(((aKBView.CurrentLookSymbol != null) && (!aKBView.ShowsExternalSymbol())));
         }
     }
 

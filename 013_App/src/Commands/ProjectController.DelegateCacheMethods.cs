@@ -1105,29 +1105,29 @@ namespace Commands
 	
 			internal bool IsCopyable(ChartSettings settings)
 			{
-				return settings.cB();
+				return settings.GetAnimateParkingQueue();
 			}
 	
 			internal bool IsCopyableFlag(ChartSettings settings)
 			{
-				return settings.cB();
+				return settings.GetAnimateParkingQueue();
 			}
 	
 			internal void SetCopyable(ChartSettings settings, bool value)
 			{
-				// The copyable flag is stored through G; this getter and setter pair goes through
-				// cB and G.
-				settings.G(value);
+				// The copyable flag is stored through SetAnimateParkingQueue; this getter and setter pair goes through
+				// GetAnimateParkingQueue and SetAnimateParkingQueue.
+				settings.SetAnimateParkingQueue(value);
 			}
 	
 			internal void SetNodeLinkMergeType(ChartSettings settings, NodeLinkMergeType value)
 			{
-				settings.A(value);
+				settings.SetNodeLinkMergeType(value);
 			}
 	
 			internal void SetNodeLinkIncluded(ChartSettings settings, bool value)
 			{
-				settings.I(value);
+				settings.SetShowFlowShape(value);
 			}
 	
 			internal bool IsHighlightItem(IPositionedObject item)

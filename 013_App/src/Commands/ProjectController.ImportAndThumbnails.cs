@@ -256,7 +256,7 @@ namespace Commands
             if (settings != null)
             {
                 var items = new List<IMenuItem>();
-                var names = settings.hAQ;
+                var names = settings.QueueStateNames;
 
                 if (names != null)
                 {
@@ -290,7 +290,7 @@ namespace Commands
             if (settings != null)
             {
                 var items = new List<IMenuItem>();
-                var names = settings.hAq;
+                var names = settings.ListStateNames;
 
                 if (names != null)
                 {
@@ -323,7 +323,7 @@ namespace Commands
             if (settings != null)
             {
                 var items = new List<IMenuItem>();
-                var names = settings.hAq;
+                var names = settings.ListStateNames;
 
                 if (names != null)
                 {

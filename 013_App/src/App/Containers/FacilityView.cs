@@ -934,7 +934,7 @@ namespace App.Containers
 
       if ( this.GetProject().O().a() && this.GetProject().O().B() )
       {
-        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.IsNode() ) )
         {
           var selected = this.GetProject().O().b() as ChartSettings;
           var node = selected.Cm() as FacilityNode;
@@ -963,7 +963,7 @@ namespace App.Containers
 
       if ( this.GetProject().O().a() && this.GetProject().O().B() )
       {
-        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.IsNode() ) )
         {
           var selected = this.GetProject().O().b() as ChartSettings;
           var node = selected.Cm() as FacilityNode;
@@ -999,7 +999,7 @@ namespace App.Containers
 
       if ( this.GetProject().O().a() && this.GetProject().O().B() )
       {
-        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.CQ() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.IsNode() ) )
         {
           return true;
         }
@@ -1016,7 +1016,7 @@ namespace App.Containers
     {
       if ( this.GetProject().O().a() )
       {
-        if ( this.GetProject().O().a( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.CQ() && item.cL() ) ) )
+        if ( this.GetProject().O().a( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.IsNode() && item.CanResizeToSymbol() ) ) )
         {
           return true;
         }
@@ -1032,7 +1032,7 @@ namespace App.Containers
     {
       if ( this.GetProject().O().a() )
       {
-        if ( this.GetProject().O().a( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.CQ() ) ) )
+        if ( this.GetProject().O().a( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.IsNode() ) ) )
         {
           return true;
         }
@@ -1286,7 +1286,7 @@ namespace App.Containers
     {
       // Exactly two objects must be selected and all must be nodes of this kind, so First and
       // Skip(1) below always find two items.
-      if ( this.Project.O().c() == 2 && this.Project.O().A( item => item is ChartSettings && (item as ChartSettings).CQ() ) )
+      if ( this.Project.O().c() == 2 && this.Project.O().A( item => item is ChartSettings && (item as ChartSettings).IsNode() ) )
       {
         return true;
       }
@@ -1522,11 +1522,11 @@ namespace App.Containers
       var selected = item as ChartSettings;
       if ( selected != null )
       {
-        if ( !selected.CQ() )
+        if ( !selected.IsNode() )
         {
-          if ( selected.cL() )
+          if ( selected.CanResizeToSymbol() )
           {
-            this.EditorContext.GetProjectContext().HUX.Execute( new MoveNodeCommand( selected , selected.cl() ) );
+            this.EditorContext.GetProjectContext().HUX.Execute( new MoveNodeCommand( selected , selected.GetSymbolSize() ) );
           }
         }
       }

@@ -309,11 +309,11 @@ namespace App.Drawing
                         System.UInt32.MaxValue, (double)0.0, ellipse_size * 0.05, EvlaRex.LineStyle.Solid, System.UInt32.MinValue, (double)0.0,
                         true);
                     var flow_mat_dis = _flowMaterialEllipse as IMaterialAssigner;
-                    if (flow_mat_dis != null && ModelObject.hAM != null)
+                    if (flow_mat_dis != null && ModelObject.FlowMaterial != null)
                     {
-                        if (ModelObject.hAM.HzN != null)
+                        if (ModelObject.FlowMaterial.Material != null)
                         {
-                            flow_mat_dis.SetMaterial(null, 0, ModelObject.hAM.HzN.GetMaterial(host.MaterialProvider));
+                            flow_mat_dis.SetMaterial(null, 0, ModelObject.FlowMaterial.Material.GetMaterial(host.MaterialProvider));
                         }
                         else
                         {
@@ -484,10 +484,10 @@ namespace App.Drawing
         /// </summary>
         internal new AldaLix.Vector3 GetGroup()
         {
-            var _symbol_angle = ModelObject.hAj != null
-                ? -ModelObject.hAj.GetCenter()
+            var _symbol_angle = ModelObject.CurrentLookSymbol != null
+                ? -ModelObject.CurrentLookSymbol.GetCenter()
                 : -this._symbol?.Hzm?.GetCenter() ?? AldaLix.Vector3.ZERO;
-            if (!ModelObject.CK())
+            if (!ModelObject.HasOwnSymbol())
             {
                 if (_symbol != null)
                     if (_symbol.Hzm != null)
@@ -555,16 +555,16 @@ namespace App.Drawing
 
             public Nullable<ObjectHandle> SetMaterial(System.Collections.Generic.IList<IDisplayContainer> graphicPath, int startIndex, ObjectHandle value)
             {
-                if (_entityRef.hAM != null)
+                if (_entityRef.FlowMaterial != null)
                 {
-                    bool old_intensity = _entityRef.hAM.bm();
-                    MaterialBase old_c = _entityRef.hAM.HzN;
+                    bool old_intensity = _entityRef.FlowMaterial.IsIntensified();
+                    MaterialBase old_c = _entityRef.FlowMaterial.Material;
                     // The previous material and intensity are returned so the change can be
                     // undone; null is returned when hAM is absent.
-                    _entityRef.hAM.HzN = value.Material;
+                    _entityRef.FlowMaterial.Material = value.Material;
                     if (value.Tag != null)
                     {
-                        _entityRef.hAM.G((bool)value.Tag);
+                        _entityRef.FlowMaterial.SetIntensified((bool)value.Tag);
                     }
                     ((ChangeKind)_entityRef.gDN).A(_entityRef, ChangeKind.ObjectChangeKind.EfD, true);
                     return new Nullable<ObjectHandle>(new ObjectHandle(old_c, old_intensity)); ;
