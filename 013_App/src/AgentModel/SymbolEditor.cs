@@ -287,7 +287,7 @@ namespace AgentModel
         /// <summary>
         /// Add Additional Symbol: the selected graphic gets a new look, which is shown.
         /// </summary>
-        public void aT()
+        public void AddAdditionalSymbol()
         {
             this.ChangeSelectedLooks(LocalizedStrings.AddSymbol(), group =>
             {
@@ -300,7 +300,7 @@ namespace AgentModel
         /// Remove Active Symbol: the look the selected graphic shows is removed and the one now at
         /// its place (the last, when it was the last) is shown; a graphic keeps at least one look.
         /// </summary>
-        public void at()
+        public void RemoveActiveSymbol()
         {
             ChartSettings selected = this.ToggleLayerLock().O().b() as ChartSettings;
             if (selected == null || selected.Ct() <= 1 || selected.CurrentSymbolIndex < 0)
@@ -319,7 +319,7 @@ namespace AgentModel
         /// Reset Active Symbol To External: the look the selected graphic shows goes back to showing
         /// no symbol of its own.
         /// </summary>
-        public void aU()
+        public void ResetActiveSymbolToExternal()
         {
             this.ChangeSelectedLooks(LocalizedStrings.ApplySymbol(), group => group.ResetSymbol());
         }
@@ -329,7 +329,7 @@ namespace AgentModel
         /// gives (as the look lists carry it), as one undoable step (SelectSymbolCommand); nothing
         /// without a selected graphic or for a value that is no number.
         /// </summary>
-        public void E(string value)
+        public void SelectActiveLook(string value)
         {
             ChartSettings selected = this.ToggleLayerLock().O().b() as ChartSettings;
             int index;

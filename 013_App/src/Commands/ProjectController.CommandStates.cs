@@ -346,7 +346,7 @@ namespace Commands
             return;
         }
 
-        aY().aT();
+        aY().AddAdditionalSymbol();
     }
 
     private void EnableWhenSymbolsAvailable(CommandItem oa)
@@ -515,7 +515,7 @@ namespace Commands
             return;
         }
 
-        aY().E(((int)oa.GetCurrentValue()).ToString(System.Globalization.CultureInfo.InvariantCulture));
+        aY().SelectActiveLook(((int)oa.GetCurrentValue()).ToString(System.Globalization.CultureInfo.InvariantCulture));
     }
 
     private void EnableWhenMultiSymbol(CommandItem oa)
@@ -535,7 +535,7 @@ namespace Commands
             return;
         }
 
-        aY().at();
+        aY().RemoveActiveSymbol();
     }
 
     private void EnableWhenSymbolCountAbove(CommandItem oa)
@@ -555,7 +555,7 @@ namespace Commands
             return;
         }
 
-        aY().aU();
+        aY().ResetActiveSymbolToExternal();
     }
 
     private void UpdateSymbolMetadata(CommandItem oa)

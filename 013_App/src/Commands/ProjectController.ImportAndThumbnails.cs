@@ -140,7 +140,7 @@ namespace Commands
 
         private void RunNamedCommandE(CommandItem command)
         {
-            GetActiveObject().E(command.GetCurrentValue().ToString());
+            GetActiveObject().SelectActiveLook(command.GetCurrentValue().ToString());
         }
 
         private void RunCommandAt(CommandItem command)
@@ -165,17 +165,17 @@ namespace Commands
 
         private void RunCommandAw(CommandItem command)
         {
-            GetActiveObject().at();
+            GetActiveObject().RemoveActiveSymbol();
         }
 
         private void RunCommandAx(CommandItem command)
         {
-            GetActiveObject().aU();
+            GetActiveObject().ResetActiveSymbolToExternal();
         }
 
         private void RunCommandAy(CommandItem command)
         {
-            GetActiveObject().aT();
+            GetActiveObject().AddAdditionalSymbol();
         }
 
         private void UpdateImportEnabled(CommandItem command)
