@@ -448,7 +448,7 @@ namespace AgentModel
         {
             // With no editor context the null-conditional yields a null resource, which the using
             // statement skips.
-            using (this.GetEditorContext()?.GetProjectContext().HUX.A(() => this.ToggleLayerLock().V(), (string)null))
+            using (this.GetEditorContext()?.GetProjectContext().HUX.A(() => this.ToggleLayerLock().BeginChangeBatch(), (string)null))
             {
                 //Check if we are actually replacing the selected network or not.
                 this.ToggleLayerLock().O().A(

@@ -539,7 +539,7 @@ namespace AgentPopulations
             if (index < 0)
                 return null;
             string name = GetObjectName(element);
-            string layer = E(element);
+            string layer = GetLayer(element);
             OnObjectRemoving(element, kind);
             elements.RemoveAt(index);
             B((IPositionedObject)element);
@@ -583,7 +583,7 @@ namespace AgentPopulations
 
         public string GetActiveLayerName() => x();
 
-        public void C(string layerName)
+        public void SetActiveLayer(string layerName)
         {
             activeLayer = layerName;
         }
@@ -612,7 +612,7 @@ namespace AgentPopulations
             if (index < 0)
                 return null;
             List<KeyValuePair<IDisplayContainer, RemovalState>> removed = new List<KeyValuePair<IDisplayContainer, RemovalState>>();
-            foreach (IDisplayContainer element in B(layerName).ToList())
+            foreach (IDisplayContainer element in GetElementsOnLayer(layerName).ToList())
                 removed.Add(new KeyValuePair<IDisplayContainer, RemovalState>(element, B(element, RemoveKind.EFX)));
             LayerRecord record = new LayerRecord(layerName, index, hiddenLayers.Remove(layerName), lockedLayers.Remove(layerName), activeLayer == layerName, removed);
             layerNames.RemoveAt(index);
@@ -653,7 +653,7 @@ namespace AgentPopulations
                 lockedLayers.Add(newName);
             if (activeLayer == oldName)
                 activeLayer = newName;
-            foreach (IDisplayContainer element in B(oldName).ToList())
+            foreach (IDisplayContainer element in GetElementsOnLayer(oldName).ToList())
                 elementLayers[element] = newName;
             NotifyChanged(null, null, true);
         }
@@ -697,22 +697,22 @@ namespace AgentPopulations
         }
 
         /// <summary>Whether a layer of this name exists (the default layer has none).</summary>
-        public bool b(string layerName) => layerNames.Contains(layerName);
+        public bool HasLayer(string layerName) => layerNames.Contains(layerName);
 
         /// <summary>Whether an element's layer is shown.</summary>
-        public bool f(IDisplayContainer element) => !hiddenLayers.Contains(E(element));
+        public bool IsOnVisibleLayer(IDisplayContainer element) => !hiddenLayers.Contains(GetLayer(element));
 
         /// <summary>Whether an element is on a locked layer, which locks its edits.</summary>
-        public bool F(IDisplayContainer element) => lockedLayers.Contains(E(element));
+        public bool IsOnLockedLayer(IDisplayContainer element) => lockedLayers.Contains(GetLayer(element));
 
         /// <summary>The elements on a layer (null: the default one), in drawing order.</summary>
-        public IEnumerable<IDisplayContainer> B(string layerName)
+        public IEnumerable<IDisplayContainer> GetElementsOnLayer(string layerName)
         {
-            return elements.Where(element => E(element) == layerName);
+            return elements.Where(element => GetLayer(element) == layerName);
         }
 
         /// <summary>The layer an element is on; null for the default layer.</summary>
-        public string E(IDisplayContainer element)
+        public string GetLayer(IDisplayContainer element)
         {
             elementLayers.TryGetValue(element, out string layerName);
             return layerName;
@@ -792,7 +792,7 @@ namespace AgentPopulations
         /// <summary>Whether a handle may be dragged: it is one a view is working with and its element is not on a locked layer.</summary>
         public bool A(global::App.Drawing.ILinkNode handle)
         {
-            return handle != null && currentHandles.Contains(handle) && (handle.ReferencedNode == null || !F(handle.ReferencedNode));
+            return handle != null && currentHandles.Contains(handle) && (handle.ReferencedNode == null || !IsOnLockedLayer(handle.ReferencedNode));
         }
 
         private bool modifierFlag;
@@ -808,13 +808,13 @@ namespace AgentPopulations
         /// <summary>Moves every element to the active layer.</summary>
         public void u()
         {
-            A(elements.Select(element => Tuple.Create(element, E(element))).ToArray(), x());
+            A(elements.Select(element => Tuple.Create(element, GetLayer(element))).ToArray(), x());
         }
 
         private DrawingDefaults drawingDefaults;
 
         /// <summary>The defaults new drawing takes in the container's views (material, dimension, layer) and its auto setting.</summary>
-        public DrawingDefaults aD() => drawingDefaults ?? (drawingDefaults = new DrawingDefaults(this));
+        public DrawingDefaults GetDrawingDefaults() => drawingDefaults ?? (drawingDefaults = new DrawingDefaults(this));
 
         /// <summary>What new drawing in a container takes: the material, the dimension and the layer; the auto setting the command toggles.</summary>
         public sealed class DrawingDefaults
@@ -832,38 +832,38 @@ namespace AgentPopulations
             public double? Dimension { get; private set; }
 
             /// <summary>Whether the auto setting may be changed.</summary>
-            public bool a() => true;
+            public bool CanChangeAuto() => true;
 
-            public bool A() => auto;
+            public bool IsAuto() => auto;
 
-            public void A(bool value)
+            public void SetAuto(bool value)
             {
                 auto = value;
             }
 
-            public void A(Displays.MaterialBase material)
+            public void SetMaterial(Displays.MaterialBase material)
             {
                 Material = material;
             }
 
-            public void A(double dimension)
+            public void SetDimension(double dimension)
             {
                 Dimension = dimension;
             }
 
             /// <summary>Puts the material and the dimension back to none set.</summary>
-            public void c()
+            public void Clear()
             {
                 Material = null;
                 Dimension = null;
             }
 
             /// <summary>Moves the selected elements to a layer, which becomes the layer new elements go on.</summary>
-            public void A(string layerName)
+            public void MoveSelectionToLayer(string layerName)
             {
-                Tuple<IDisplayContainer, string>[] items = owner.GetSelection().GetItems().OfType<IDisplayContainer>().Select(element => Tuple.Create(element, owner.E(element))).ToArray();
+                Tuple<IDisplayContainer, string>[] items = owner.GetSelection().GetItems().OfType<IDisplayContainer>().Select(element => Tuple.Create(element, owner.GetLayer(element))).ToArray();
                 owner.A(items, layerName);
-                owner.C(layerName);
+                owner.SetActiveLayer(layerName);
             }
         }
 
@@ -871,7 +871,7 @@ namespace AgentPopulations
         private bool changedInBatch;
 
         /// <summary>Opens a batch of changes: listeners hear of them as one change of the container when the last batch is disposed.</summary>
-        public IDisposable V()
+        public IDisposable BeginChangeBatch()
         {
             changeBatchCount++;
             return new ChangeBatch(this);
@@ -906,7 +906,7 @@ namespace AgentPopulations
         private readonly DateTime createdAt = DateTime.Now;
 
         /// <summary>The time the animated elements are drawn at, in seconds since the container was made.</summary>
-        public double ad() => (AnimationCurrentTime - createdAt).TotalSeconds;
+        public double GetAnimationSeconds() => (AnimationCurrentTime - createdAt).TotalSeconds;
 
         /// <summary>Builds an element's graphic again, then hands the element to the callback.</summary>
         public void RebuildObject(IDisplayContainer element, Action<IDisplayContainer> rebuilt)

@@ -322,11 +322,11 @@ namespace Commands
         // when an active view exists.
         if (oa.IsEnabled() == true)
         {
-            oa.SetEnabled(this.GetActiveView().GetProject().aD().a());
+            oa.SetEnabled(this.GetActiveView().GetProject().GetDrawingDefaults().CanChangeAuto());
         }
         if (oa.IsEnabled() == true)
         {
-            oa.SetCurrentValue(this.GetActiveView().GetProject().aD().A());
+            oa.SetCurrentValue(this.GetActiveView().GetProject().GetDrawingDefaults().IsAuto());
         }
     }
 
@@ -336,7 +336,7 @@ namespace Commands
         {
             return;
         }
-        this.GetActiveView().GetProject().aD().A(!GetActiveView().GetProject().aD().A());
+        this.GetActiveView().GetProject().GetDrawingDefaults().SetAuto(!GetActiveView().GetProject().GetDrawingDefaults().IsAuto());
     }
 
     private void CommitView(CommandItem oa)

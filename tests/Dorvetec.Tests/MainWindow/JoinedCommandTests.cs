@@ -155,13 +155,13 @@ namespace Dorvetec.Tests.MainWindow
                     scene.MoveAllObjectsToLayer();
                 }
                 string layer = view.GetProject().GetLayerNames().Single();
-                Assert.Equal(layer, view.GetProject().E(source));
+                Assert.Equal(layer, view.GetProject().GetLayer(source));
 
                 objects.SelectObject(sink);
                 IMenuItem named = Open(controller, DorvetecCommand.BuildMenuForMoveSelectedObjectsToLayer).Single(i => i.Text == layer);
                 Assert.Equal(DorvetecCommand.MoveSelectedObjectsToSpecificLayer, named.Command);
                 scene.MoveSelectedToLayer((string)named.CommandParameter);
-                Assert.Equal(layer, view.GetProject().E(sink));
+                Assert.Equal(layer, view.GetProject().GetLayer(sink));
                 // The window stays subscribed to the application's idle updates when it is closed: nothing is left
                 // selected for them to draw the symbol of in the tests that follow.
                 objects.ClearSelection();

@@ -617,7 +617,7 @@ namespace App.Adapters2
 				return true;
 			}
 			IDisplayContainer container = item as IDisplayContainer;
-			if (container != null && Project.F(container))
+			if (container != null && Project.IsOnLockedLayer(container))
 			{
 				return true;
 			}
@@ -790,7 +790,7 @@ namespace App.Adapters2
 					if (lockable == null || !lockable.EditsLocked)
 					{
 						IDisplayContainer container = candidate as IDisplayContainer;
-						if (container == null || !Project.F(container))
+						if (container == null || !Project.IsOnLockedLayer(container))
 						{
 							hits.Add(candidate);
 						}
@@ -1094,7 +1094,7 @@ namespace App.Adapters2
 			}
 			// Confirmation is asked only when the layer has content. An empty layer is deleted at
 			// once.
-			if (Enumerable.Any(GetProject().B(GetProject().x())) && !EditorContext.GetHostWindow().AskYesNoQuestionAndPreferNo(string.Format(LocalizedStrings.KB(), GetProject().x()), null, null))
+			if (Enumerable.Any(GetProject().GetElementsOnLayer(GetProject().x())) && !EditorContext.GetHostWindow().AskYesNoQuestionAndPreferNo(string.Format(LocalizedStrings.KB(), GetProject().x()), null, null))
 			{
 				return;
 			}
@@ -1132,7 +1132,7 @@ namespace App.Adapters2
 			{
 				layerName = null;
 			}
-			else if (!Project.b(layerName))
+			else if (!Project.HasLayer(layerName))
 			{
 				return;
 			}
@@ -1443,11 +1443,11 @@ namespace App.Adapters2
 
 			public void Do()
 			{
-				project.C(layerName);
+				project.SetActiveLayer(layerName);
 			}
 			public void Undo()
 			{
-				project.C(previousLayerName);
+				project.SetActiveLayer(previousLayerName);
 			}
 
 			public override string ToString()
@@ -1474,11 +1474,11 @@ namespace App.Adapters2
 			public void Do()
 			{
 				project.A(layerName);
-				project.C(layerName);
+				project.SetActiveLayer(layerName);
 			}
 			public void Undo()
 			{
-				project.C(previousLayerName);
+				project.SetActiveLayer(previousLayerName);
 				project.a(layerName);
 			}
 
@@ -1642,7 +1642,7 @@ namespace App.Adapters2
 
 			private Tuple<IDisplayContainer, string> CaptureLayer(IDisplayContainer item)
 			{
-				return new Tuple<IDisplayContainer, string>(item, project.E(item));
+				return new Tuple<IDisplayContainer, string>(item, project.GetLayer(item));
 			}
 
 		}

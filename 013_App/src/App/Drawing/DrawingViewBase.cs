@@ -962,7 +962,7 @@ namespace App.Drawing
 				return false;
 			}
 			IDisplayContainer displayObject = movable as IDisplayContainer;
-			if (displayObject != null && this.Project.F(displayObject))
+			if (displayObject != null && this.Project.IsOnLockedLayer(displayObject))
 			{
 				return false;
 			}
@@ -1505,22 +1505,22 @@ namespace App.Drawing
 
 		public void SetDefaultMaterial(MaterialBase material)
 		{
-			this.GetProject().aD().A(material);
+			this.GetProject().GetDrawingDefaults().SetMaterial(material);
 		}
 
 		public void SetDefaultDimension(float value)
 		{
-			this.GetProject().aD().A((double)value);
+			this.GetProject().GetDrawingDefaults().SetDimension((double)value);
 		}
 
 		public void ResetDefaults()
 		{
-			this.GetProject().aD().c();
+			this.GetProject().GetDrawingDefaults().Clear();
 		}
 
 		public void MoveSelectedToLayer(string layerName)
 		{
-			this.GetProject().aD().A(layerName);
+			this.GetProject().GetDrawingDefaults().MoveSelectionToLayer(layerName);
 		}
 
 		public override bool HandleKey(ColumnFlags key, ColumnFlags modifierKeys, IConstructionHost host)
@@ -1844,7 +1844,7 @@ namespace App.Drawing
 									bool readAny = false;
 									using (this.GetProject().aB())
 									{
-										using (this.GetProject().V())
+										using (this.GetProject().BeginChangeBatch())
 										{
 											using (readContext.BeginItemRead())
 											{

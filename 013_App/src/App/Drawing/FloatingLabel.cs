@@ -153,7 +153,7 @@ namespace App.Drawing
         {
             writer.WriteStartElement(ElementName);
             XmlHelper.a(writer, "Center", GeometryConverter.FormatVector(Center));
-            XmlHelper.B(writer, "Layer", owner.E(this));
+            XmlHelper.B(writer, "Layer", owner.GetLayer(this));
             XmlHelper.A(writer, "Locked", EditsLocked);
             // Empty text is not written. On read, a missing Text element leaves the default text.
             if (!string.IsNullOrEmpty(Text))

@@ -482,7 +482,7 @@ namespace App.Drawing
 			Parsing.XmlHelper.A(writer, "Width", this.width, 0d);
 			Parsing.XmlHelper.A(writer, "Height", this.length, 0d);
 			Parsing.XmlHelper.A(writer, "Rotation", this.rotation, 0d);
-			Parsing.XmlHelper.B(writer, "Layer", this.context.E(this));
+			Parsing.XmlHelper.B(writer, "Layer", this.context.GetLayer(this));
 			Parsing.XmlHelper.A(writer, "ExternallyVisible", this.UseInExternalView);
 			Parsing.XmlHelper.A(writer, "Locked", this.EditsLocked);
 		}

@@ -133,7 +133,7 @@ namespace App.Drawing
                     // being drawn.
                     if (ModelObject.Context == context)
                     {
-                        Group?.SetUserLayerVisible(context.f(ModelObject));
+                        Group?.SetUserLayerVisible(context.IsOnVisibleLayer(ModelObject));
                     }
                 }
                         
