@@ -42,7 +42,7 @@ namespace AddInRegistry
         /// A model was validated: its counts go into the counts of the project's models with an
         /// element made from it, so those are validated again, sharing the pass's counts.
         /// </summary>
-        public void A(global::App.Facility.FacilityModel validated, global::App.Bindings.ModelValidator.ValidationContext context)
+        public void RevalidateModelsUsing(global::App.Facility.FacilityModel validated, global::App.Bindings.ModelValidator.ValidationContext context)
         {
             foreach (ExperimentRunner runner in models.ToArray())
             {
@@ -68,7 +68,7 @@ namespace AddInRegistry
         public ExperimentRunner FindModel(string name) => models.Find(model => global::Csv.NameComparer.AreEqual(model.Name, name));
 
         /// <summary>Moves one of the project's models to the index and tells those listening for moved models.</summary>
-        public void B(ExperimentRunner model, int index)
+        public void MoveModel(ExperimentRunner model, int index)
         {
             int current = models.IndexOf(model);
             if (current < 0)
@@ -119,7 +119,7 @@ namespace AddInRegistry
         /// project counts as changed (it refers to the library when saved) and, unless the user is
         /// not to be told, those listening for changes of the project are told.
         /// </summary>
-        public async System.Threading.Tasks.Task A(ILibrary2 library, bool suppressUserUpdateNotification)
+        public async System.Threading.Tasks.Task TakeInLibrary(ILibrary2 library, bool suppressUserUpdateNotification)
         {
             await library.LoadTask;
             MarkModified();
@@ -141,7 +141,7 @@ namespace AddInRegistry
         /// library is announced as changed to those listening on the project's libraries, then the
         /// project counts as changed and its listeners are told.
         /// </summary>
-        public void A(IEnumerable<ReferenceItem> items, global::Parsing.ExportChoice choice)
+        public void ApplyReferenceUpdates(IEnumerable<ReferenceItem> items, global::Parsing.ExportChoice choice)
         {
             foreach (ReferenceItem item in items)
             {
@@ -222,14 +222,14 @@ namespace AddInRegistry
             return removal.Model;
         }
 
-        public RemovedModel E(ExperimentRunner model)
+        public RemovedModel RemoveModelUndoably(ExperimentRunner model)
         {
             ModelRemoval removal = RemoveModel(model);
             return removal == null ? null : new RemovedModel { Model = removal.Model, Index = removal.Index };
         }
 
-        /// <summary>Undoes a removal E recorded; nothing for no record.</summary>
-        public ExperimentRunner A(RemovedModel removal)
+        /// <summary>Undoes a removal RemoveModelUndoably recorded; nothing for no record.</summary>
+        public ExperimentRunner UndoModelRemoval(RemovedModel removal)
         {
             return removal == null ? null : RestoreModel(new ModelRemoval { Model = removal.Model, Index = removal.Index });
         }
@@ -293,7 +293,7 @@ namespace AddInRegistry
         /// the model that runs it, set up as the project sets up new models; the handler is told
         /// of it once it is in the project.
         /// </summary>
-        public ExperimentRunner A(global::Dorvetec.ObjectClass objectClass, string name, Action<ExperimentRunner> created)
+        public ExperimentRunner CreateModel(global::Dorvetec.ObjectClass objectClass, string name, Action<ExperimentRunner> created)
         {
             string baseName = !string.IsNullOrEmpty(name) ? name : objectClass == global::Dorvetec.ObjectClass.Entity ? DefaultEntityName : DXJ;
             return AddNewModel(objectClass, baseName, null, created);
@@ -315,7 +315,7 @@ namespace AddInRegistry
         /// under the name (made unique among the project's models), set up as the project sets up
         /// new models; the caller puts the object of the new class in the placed one's stead.
         /// </summary>
-        public ExperimentRunner A(global::App.Facility.AttachedObjectType instance, string name)
+        public ExperimentRunner CreateSubclassFromInstance(global::App.Facility.AttachedObjectType instance, string name)
         {
             return CreateSubclass((global::App.Facility.FacilityModel)instance.Definition, name, null, SubclassMode.Default);
         }
@@ -361,24 +361,24 @@ namespace AddInRegistry
         /// (createPair tells whether it was added). The entity (or null) comes first, the model
         /// second.
         /// </summary>
-        public ExperimentRunner[] A(Action<ExperimentRunner> created, out bool createPair, string name)
+        public ExperimentRunner[] CreateModelWithEntity(Action<ExperimentRunner> created, out bool createPair, string name)
         {
             ExperimentRunner entity = null;
             createPair = !models.Exists(model => model.GetFacilityModel() is global::App.Containers.EntityDefinition);
             if (createPair)
             {
-                entity = A(global::Dorvetec.ObjectClass.Entity, null, null);
+                entity = CreateModel(global::Dorvetec.ObjectClass.Entity, null, null);
                 SetupDefaultEntityDefinition((global::App.Containers.EntityDefinition)entity.GetFacilityModel());
             }
-            ExperimentRunner model = A(global::Dorvetec.ObjectClass.Fixed, name, created);
+            ExperimentRunner model = CreateModel(global::Dorvetec.ObjectClass.Fixed, name, created);
             return new[] { entity, model };
         }
 
         /// <summary>Gives a new project its first model (and the entity class it starts with); the handler is told of the model.</summary>
-        public void C(Action<ExperimentRunner> created)
+        public void CreateFirstModel(Action<ExperimentRunner> created)
         {
             bool createPair;
-            A(created, out createPair, null);
+            CreateModelWithEntity(created, out createPair, null);
         }
 
         /// <summary>Sets up a model newly added to the project; a kind of project adds what its models carry.</summary>
@@ -428,9 +428,9 @@ namespace AddInRegistry
 
             public IEnumerable<ReferenceItem> GetItems() => items;
 
-            public ReferenceKind a() => kind;
+            public ReferenceKind GetKind() => kind;
 
-            public ExportChoice B() => choice;
+            public ExportChoice GetChoice() => choice;
         }
 
         /// <summary>What removing a model from the project took away, so that the removal can be undone.</summary>
@@ -616,7 +616,7 @@ namespace AddInRegistry
         public bool Bg() => BE().IsLicenseValid();
 
         /// <summary>Whether a model from a library may be copied into the project under this name: no model of the project has it yet.</summary>
-        public bool N(string name) => FindModel(name) == null;
+        public bool IsModelNameFree(string name) => FindModel(name) == null;
 
         /// <summary>Asks of a library model whether the project may take it.</summary>
         public delegate bool LibraryModelCheck(global::App.Facility.FacilityModel view);
@@ -950,7 +950,7 @@ namespace AddInRegistry
         }
 
         /// <summary>What a project file tells of itself without being read (a template offered for a new project): its name, the file's name without its extension; the project element holds no description or picture.</summary>
-        public static ProjectFileInfo A(global::Containers.IContainerStore container, string fileName)
+        public static ProjectFileInfo ReadProjectFileInfo(global::Containers.IContainerStore container, string fileName)
         {
             return new ProjectFileInfo(l(fileName), null, null);
         }
@@ -960,7 +960,7 @@ namespace AddInRegistry
         /// definition element under the project element, keyed by the definition's name and
         /// version.
         /// </summary>
-        public static List<SimBitInfo> A(global::Containers.IContainerStore container)
+        public static List<SimBitInfo> ReadSimBitInfos(global::Containers.IContainerStore container)
         {
             var list = new List<SimBitInfo>();
             foreach (string[] definition in ReadDefinitionHeaders(container))
@@ -974,7 +974,7 @@ namespace AddInRegistry
         /// matched with the file's list by, no keywords (the save keeps none) and its author as the
         /// contributor. With <paramref name="withDescriptions"/> off the descriptions are left out.
         /// </summary>
-        public static IEnumerable<SimBitEntry> A(global::Containers.IContainerStore container, string projectName, string fileName, bool withDescriptions)
+        public static IEnumerable<SimBitEntry> ReadSimBitEntries(global::Containers.IContainerStore container, string projectName, string fileName, bool withDescriptions)
         {
             foreach (string[] definition in ReadDefinitionHeaders(container))
             {

@@ -271,7 +271,7 @@ namespace Commands
                     {
                         // Creating the definition runs inside a batch update. The placement is
                         // recorded only after the batch closes.
-                        definition = GetProjectContext().A().A(selected, name);
+                        definition = GetProjectContext().A().CreateSubclassFromInstance(selected, name);
                     }
 
                     GetProjectContext().HUX.Record(new PlaceObjectCommand(this, selected, GetProjectContext().A(), definition), null, null);

@@ -270,7 +270,7 @@ internal sealed partial class ProjectController : IDisposable
 		{
 			using (UpdateLock.UpdateScope scope = busyIndicator.b())
 			{
-				((AddInDataSource)project).C((Action<ExperimentRunner>)null);
+				((AddInDataSource)project).CreateFirstModel((Action<ExperimentRunner>)null);
 			}
 		}
 	}
@@ -342,7 +342,7 @@ internal sealed partial class ProjectController : IDisposable
 					{
 						using (IContainerStore container = factory.OpenContainerForRead(stream))
 						{
-							templates.Add(AddInDataSource.A(container, templatePath));
+							templates.Add(AddInDataSource.ReadProjectFileInfo(container, templatePath));
 						}
 					}
 				}

@@ -900,7 +900,7 @@ namespace Commands {
             this.GetCurrentView(out from, out to);
             string name = command.GetCurrentValue().ToString();
             // The copy is attempted only when this name check on the project passes.
-            if(this.GetProjectContext().A().N(name)) {
+            if(this.GetProjectContext().A().IsModelNameFree(name)) {
                 ExperimentRunner clone = this.GetProjectContext().A().a(name, new AddInDataSource.LibraryModelCheck(this.IsViewSelectable));
                 if(clone != null) {
                     this.GetProjectContext().HUX.A((IUndoableAction)new ModelListView.AddModelAction(this, this.GetProjectContext().A(), clone, LocalizedStrings.CopyModelFromLibrary(), false), from, to);

@@ -1270,7 +1270,7 @@ namespace Commands
             {
                 if (!GetProjectContext().View.B() || host.AskYesNoQuestion(LocalizedStrings.UpdateIsNotUndoableQuestion()))
                 {
-                    (source as AddInDataSource).A((IEnumerable<AddInDataSource.ReferenceItem>)items, choice);
+                    (source as AddInDataSource).ApplyReferenceUpdates((IEnumerable<AddInDataSource.ReferenceItem>)items, choice);
                 }
             }
         }

@@ -123,7 +123,7 @@ namespace Commands {
             // The cast result is used directly, so the argument is expected to be an
             // AddInDataSource; any other type fails here. This branch asks a single yes or no
             // question and applies every item, not a selection.
-            if (!(argument as AddInDataSource).Bg() && libraries.B() != ExportChoice.Member1)
+            if (!(argument as AddInDataSource).Bg() && libraries.GetChoice() != ExportChoice.Member1)
             {
                 if (!host.AskYesNoQuestion(string.Format(LocalizedStrings.UpdatesAvailableQuestion(), names)))
                     return;
@@ -139,7 +139,7 @@ namespace Commands {
 
             // For this reference kind the user is only informed and nothing is applied, not even
             // the accepted items.
-            if (libraries.a() == AddInDataSource.ReferenceKind.Fpc)
+            if (libraries.GetKind() == AddInDataSource.ReferenceKind.Fpc)
             {
                 host.NotifyInformation(string.Format(LocalizedStrings.UpdatesAvailableButModelHasOverriddenProcesses(), names), false);
                 return;
@@ -170,7 +170,7 @@ namespace Commands {
                     if (row.IsSelected)
                         selected.Add(row.GetChangeInfo());
                 }
-                ConfirmAndApply(argument, selected, libraries.B());
+                ConfirmAndApply(argument, selected, libraries.GetChoice());
             }
         }
 

@@ -56,9 +56,9 @@ namespace Dorvetec.Tests.AddIns
         {
             var project = new AddInDataSource(context);
             DorvetecApp::AddInRegistry.ExperimentRunner model = null;
-            project.C(created => model = created);
+            project.CreateFirstModel(created => model = created);
             var definition = model.GetFacilityModel();
-            var box = project.A(ObjectClass.Fixed, "Box", null).GetFacilityModel();
+            var box = project.CreateModel(ObjectClass.Fixed, "Box", null).GetFacilityModel();
             var placed = definition.PlaceObject(box, ElementScope.Public, new Location2(0, 0, 0));
             var process = definition.GetOrCreateInterfaceProcess(ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized);
 
@@ -95,10 +95,10 @@ namespace Dorvetec.Tests.AddIns
             ReplenishmentPolicyFactory.SetDefinitionList(context, new LoadedPolicies(AddIns<IReplenishmentPolicyDefinition>("DorvetecReplenishmentPolicies")));
             var project = new AddInDataSource(context);
             DorvetecApp::AddInRegistry.ExperimentRunner created = null;
-            project.C(made => created = made);
+            project.CreateFirstModel(made => created = made);
             model = created;
             var definition = model.GetFacilityModel();
-            var site = definition.PlaceObject(project.A(ObjectClass.Fixed, "Warehouse", null).GetFacilityModel(), ElementScope.Public, new Location2(0, 0, 0));
+            var site = definition.PlaceObject(project.CreateModel(ObjectClass.Fixed, "Warehouse", null).GetFacilityModel(), ElementScope.Public, new Location2(0, 0, 0));
             Element material = definition.CreateElement(ElementDefinitionBase.GetDefinition<MaterialElement>(context), "Material1", ElementScope.Public);
             material.propertyGroup["LocationBasedInventory"].HXJ = "True";
             material.propertyGroup.Bz();

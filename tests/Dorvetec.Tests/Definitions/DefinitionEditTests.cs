@@ -132,7 +132,7 @@ namespace Dorvetec.Tests.Definitions
         {
             var project = new AddInDataSource(new ModelContext());
             ExperimentRunner model = null;
-            project.C(created => model = created);
+            project.CreateFirstModel(created => model = created);
             FacilityModel definition = model.GetFacilityModel();
             var pattern = new DorvetecApp::AutoCompleteProviders.DayPattern2(definition, "DayShift");
             pattern.WorkPeriods.Add(new DorvetecApp::AutoCompleteProviders.WorkPeriod(definition) { Start = TimeSpan.FromHours(8), End = TimeSpan.FromHours(16), Value = 3 });
@@ -152,7 +152,7 @@ namespace Dorvetec.Tests.Definitions
         {
             var project = new AddInDataSource(new ModelContext());
             ExperimentRunner model = null;
-            project.C(created => model = created);
+            project.CreateFirstModel(created => model = created);
             FacilityModel definition = model.GetFacilityModel();
             DorvetecApp::App.Tables.Table2 table = definition.AddNewTable();
             table.Name = "Shifts";

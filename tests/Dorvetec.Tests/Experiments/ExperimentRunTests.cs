@@ -45,7 +45,7 @@ namespace Dorvetec.Tests.Experiments
         public void Without_a_licence_an_experiment_of_two_scenarios_is_refused_its_run()
         {
             var project = new FreeSpaceSteeringModel(new ModelContext());
-            project.A(DorvetecApp::Dorvetec.ObjectClass.Fixed, null, null);
+            project.CreateModel(DorvetecApp::Dorvetec.ObjectClass.Fixed, null, null);
             IModel model = project.Models.Last().GetFacility();
             IExperiment experiment = ((INamedMutableDorvetecCollection<IExperiment>)model.Experiments).Create("Experiment1");
             experiment.Scenarios.Create("Low");

@@ -108,8 +108,8 @@ namespace Dorvetec.Tests.Experiments
         /// </summary>
         IIntelligentObject PressListedWithDowntime(DorvetecApp::AddInRegistry.AddInDataSource project, out IModel facility)
         {
-            string machine = project.A(DorvetecApp::Dorvetec.ObjectClass.Fixed, "Machine", null).Name;
-            project.A(DorvetecApp::Dorvetec.ObjectClass.Fixed, null, null);
+            string machine = project.CreateModel(DorvetecApp::Dorvetec.ObjectClass.Fixed, "Machine", null).Name;
+            project.CreateModel(DorvetecApp::Dorvetec.ObjectClass.Fixed, null, null);
             var model = project.Models.Last().GetFacility();
             Table2 table = model.AddNewTable();
             table.Name = "Ents";
@@ -156,7 +156,7 @@ namespace Dorvetec.Tests.Experiments
         public void Export_schedule_sends_each_planned_job_to_MES_with_its_entity_and_times()
         {
             var project = new FreeSpaceSteeringModel(context);
-            project.A(DorvetecApp::Dorvetec.ObjectClass.Fixed, null, null);
+            project.CreateModel(DorvetecApp::Dorvetec.ObjectClass.Fixed, null, null);
             var model = project.Models.Last().GetFacility();
             Table2 table = model.AddNewTable();
             table.Name = "Jobs";

@@ -33,7 +33,7 @@ namespace Dorvetec.Tests.Plans
                     var controller = MainWindowTests.Field<ProjectController>(window, "sessionManager");
                     // A new project's model, added as the export's own tests add it (no undo history for the add-in's run to ask about).
                     controller.RunCommand(DorvetecCommand.NewProject);
-                    controller.GetProjectContext().A().A(ObjectClass.Fixed, null, null);
+                    controller.GetProjectContext().A().CreateModel(ObjectClass.Fixed, null, null);
                     var model = controller.GetProjectContext().A().Models.Last();
                     FacilityModel definition = model.GetFacilityModel();
                     // The job table the add-in reads, its planned start and finish as date-and-time state columns.

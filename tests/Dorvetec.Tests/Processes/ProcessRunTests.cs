@@ -39,7 +39,7 @@ namespace Dorvetec.Tests.Processes
         {
             project = new AddInDataSource(new ModelContext());
             DorvetecApp::AddInRegistry.ExperimentRunner model = null;
-            project.C(created => model = created);
+            project.CreateFirstModel(created => model = created);
             return model;
         }
 

@@ -196,7 +196,7 @@ namespace Dorvetec.Tests.Project
             controller.RunCommand(DorvetecCommand.NewProject);
             AddInDataSource project = controller.GetProjectContext().A();
             project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
-            project.C(null);
+            project.CreateFirstModel(null);
 
             Assert.Equal(new[] { "ModelEntity1", "Model1" }, project.Models.Select(model => model.Name));
         }

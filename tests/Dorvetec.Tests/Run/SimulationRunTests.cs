@@ -35,7 +35,7 @@ namespace Dorvetec.Tests.Run
         {
             var context = new ModelContext();
             var project = new AddInDataSource(context);
-            project.C(null);
+            project.CreateFirstModel(null);
             return Build(project.c(project.Bh() - 1), triggeringEvent);
         }
 
@@ -287,7 +287,7 @@ namespace Dorvetec.Tests.Run
             controller.RunCommand(DorvetecCommand.NewProject);
             AddInDataSource project = controller.GetProjectContext().A();
             project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
-            project.C(null);
+            project.CreateFirstModel(null);
             ExperimentRunner model = project.Models.Single(m => m.Name == "Model1");
             FacilityModel facility = model.aY();
             ((IIntelligentObjects)facility).CreateObject("Sink", new FacilityLocation(30, 0, 40));
@@ -335,7 +335,7 @@ namespace Dorvetec.Tests.Run
             var controller = NewController();
             ModelContext context = controller.GetServices();
             controller.RunCommand(DorvetecCommand.NewProject);
-            controller.GetProjectContext().A().C(null);
+            controller.GetProjectContext().A().CreateFirstModel(null);
             controller.RunCommand(DorvetecCommand.AddNewNodeModel);
             controller.RunCommand(DorvetecCommand.AddNewNodeModel);
             ExperimentRunner model = controller.GetProjectContext().A().Models.Single(m => m.Name == "Model1");
@@ -393,7 +393,7 @@ namespace Dorvetec.Tests.Run
             // size (1 m high), and its distance travelled counts both links.
             var controller = NewController();
             controller.RunCommand(DorvetecCommand.NewProject);
-            controller.GetProjectContext().A().C(null);
+            controller.GetProjectContext().A().CreateFirstModel(null);
             controller.RunCommand(DorvetecCommand.AddNewNodeModel);
             ExperimentRunner model = controller.GetProjectContext().A().Models.Single(m => m.Name == "Model1");
             var classes = controller.GetProjectContext().A().Models.Select(m => m.aY()).ToList();

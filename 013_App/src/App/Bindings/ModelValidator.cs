@@ -363,7 +363,7 @@ namespace App.Bindings
           editionText = ResourceStrings.aHT();
 
         facilityModel.Runtime?.Model?.PassivelyNotify(editionNotificationKey, editionText, passive, null);
-        facilityModel.Runtime?.Model?.A(facilityModel, context);
+        facilityModel.Runtime?.Model?.RevalidateModelsUsing(facilityModel, context);
       }
     }
 

@@ -91,11 +91,11 @@ namespace App.Caching
                             {
                                 using (IContainerStore container = factory.OpenContainerForQuery(stream))
                                 {
-                                    using (AddInDataSource.ProjectFileInfo source = AddInDataSource.A(container, fileName))
+                                    using (AddInDataSource.ProjectFileInfo source = AddInDataSource.ReadProjectFileInfo(container, fileName))
                                     {
                                         string key = source.GetName();
-                                        List<AddInDataSource.SimBitInfo> list = AddInDataSource.A(container);
-                                        foreach (AddInDataSource.SimBitEntry entry in AddInDataSource.A(container, key, fileName, true))
+                                        List<AddInDataSource.SimBitInfo> list = AddInDataSource.ReadSimBitInfos(container);
+                                        foreach (AddInDataSource.SimBitEntry entry in AddInDataSource.ReadSimBitEntries(container, key, fileName, true))
                                         {
                                             if (list.FindIndex(info => info.GetKey() == entry.GetKey() && info.GetVersion() == entry.GetVersion()) != -1 && entry.GetName() != null)
                                             {

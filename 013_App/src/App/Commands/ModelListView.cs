@@ -563,7 +563,7 @@ namespace App.ListViews {
                         (ExperimentRunner candidate) => candidate.IsChildOf(targetModel));
                 removedDependentsData = new System.Collections.Generic.List<AddInDataSource.RemovedModel>();
                 foreach (var dependent in System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Reverse(dependents))) {
-                    removedDependentsData.Add(controller.GetProjectContext().A().E(dependent));
+                    removedDependentsData.Add(controller.GetProjectContext().A().RemoveModelUndoably(dependent));
                 }
 
                 // The index is found before removal. After removal the same index points to the
@@ -572,7 +572,7 @@ namespace App.ListViews {
                     controller.GetProjectContext().A().DXe,
                     (ExperimentRunner candidate) =>
                         NameComparer.a(candidate.Name, modelName));
-                removedModelData = controller.GetProjectContext().A().E(targetModel);
+                removedModelData = controller.GetProjectContext().A().RemoveModelUndoably(targetModel);
                 // If the deleted model was active, its parent run becomes active when it has one.
                 // Otherwise the model now at the old index becomes active, clamped to the last
                 // model. For example, deleting index 3 of 4 models leaves 3 models, so index 2 is
@@ -620,11 +620,11 @@ namespace App.ListViews {
             public void Undo() {
                 ExperimentRunner restoredModel;
                 using (controller.BeginBatchUpdate()) {
-                    restoredModel = ((AddInDataSource)controller.GetProjectContext().A()).A(removedModelData);
+                    restoredModel = ((AddInDataSource)controller.GetProjectContext().A()).UndoModelRemoval(removedModelData);
                     using (var enumerator = SequenceHelper.A(removedDependentsData).A()) {
                         while (enumerator.MoveNext()) {
                             AddInDataSource.RemovedModel dependentData = enumerator.Current;
-                            ((AddInDataSource)controller.GetProjectContext().A()).A(dependentData);
+                            ((AddInDataSource)controller.GetProjectContext().A()).UndoModelRemoval(dependentData);
                         }
                     }
                 }
@@ -667,10 +667,10 @@ namespace App.ListViews {
             public void Do() {
                 if (batchUpdate) {
                     using (controller.BeginBatchUpdate()) {
-                        dataSource.A(modelData);
+                        dataSource.UndoModelRemoval(modelData);
                     }
                 } else {
-                    dataSource.A(modelData);
+                    dataSource.UndoModelRemoval(modelData);
                 }
 
                 // The saved data is cleared after re-adding, because the next Undo captures fresh
@@ -679,7 +679,7 @@ namespace App.ListViews {
             }
 
             public void Undo() {
-                modelData = dataSource.E(model);
+                modelData = dataSource.RemoveModelUndoably(model);
             }
 
             public override System.String ToString() {

@@ -30,12 +30,12 @@ namespace App.Commands
 
         public void Do()
         {
-            this.node.Model.B(this.run, this.newIndex);
+            this.node.Model.MoveModel(this.run, this.newIndex);
         }
 
         public void Undo()
         {
-            this.node.Model.B(this.run, this.oldIndex);
+            this.node.Model.MoveModel(this.run, this.oldIndex);
         }
 
         public override string ToString()
@@ -64,12 +64,12 @@ namespace App.Commands
 
         public void Do()
         {
-            owner.Model.B(resource, newIndex);
+            owner.Model.MoveModel(resource, newIndex);
         }
 
         public void Undo()
         {
-            owner.Model.B(resource, oldIndex);
+            owner.Model.MoveModel(resource, oldIndex);
         }
 
         public override string ToString()

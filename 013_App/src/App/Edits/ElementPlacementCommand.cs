@@ -367,34 +367,34 @@ namespace App.Edits
                     // The source may change createPair through the out parameter, and Undo and
                     // redo then follow the new value. Index 0 holds the paired runner and index 1
                     // holds the created one.
-                    global::AddInRegistry.ExperimentRunner[] runners = source.A(createdHandler, out createPair, name);
+                    global::AddInRegistry.ExperimentRunner[] runners = source.CreateModelWithEntity(createdHandler, out createPair, name);
                     pairedRunner = runners[0];
                     createdRunner = runners[1];
                 }
                 else
                 {
-                    createdRunner = source.A(objectClass, name, createdHandler);
+                    createdRunner = source.CreateModel(objectClass, name, createdHandler);
                 }
             }
             else if (createPair)
             {
                 // The paired runner is restored before the created one, the reverse of the order
                 // Undo removes them in.
-                pairedRunner = source.A(pairedState);
-                createdRunner = source.A(createdState);
+                pairedRunner = source.UndoModelRemoval(pairedState);
+                createdRunner = source.UndoModelRemoval(createdState);
             }
             else
             {
-                createdRunner = source.A(createdState);
+                createdRunner = source.UndoModelRemoval(createdState);
             }
         }
 
         public void Undo()
         {
-            createdState = source.E(createdRunner);
+            createdState = source.RemoveModelUndoably(createdRunner);
             if (createPair)
             {
-                pairedState = source.E(pairedRunner);
+                pairedState = source.RemoveModelUndoably(pairedRunner);
             }
         }
 
@@ -440,13 +440,13 @@ namespace App.Edits
         {
             using (controller.BeginBatchUpdate())
             {
-                runner = source.A(removedState);
+                runner = source.UndoModelRemoval(removedState);
             }
         }
 
         public void Undo()
         {
-            removedState = source.E(runner);
+            removedState = source.RemoveModelUndoably(runner);
         }
 
         public override string ToString()

@@ -92,11 +92,11 @@ namespace App.FunctionBases
                     {
                         // The data source is told about the library before LibraryAdded fires, so
                         // handlers can expect the host to know it already.
-                        await dataSource.A(library, suppressUserUpdateNotification);
+                        await dataSource.TakeInLibrary(library, suppressUserUpdateNotification);
                     }
                     else
                     {
-                        dataSource.A(library, suppressUserUpdateNotification);
+                        dataSource.TakeInLibrary(library, suppressUserUpdateNotification);
                     }
                     if (libraryAdded != null)
                     {
