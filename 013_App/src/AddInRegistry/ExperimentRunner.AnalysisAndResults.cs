@@ -1397,7 +1397,7 @@ namespace AddInRegistry
 		/// already follows the candidate has its count lowered and the others come to follow it;
 		/// inherited, the same with the candidate and the related items in swapped roles.
 		/// </summary>
-		public void A(string candidateName, IEnumerable<string> processNames, string nodeListName, string routingGroup, RuleScope scopeMode)
+		public void ApplyRescheduledOrder(string candidateName, IEnumerable<string> processNames, string nodeListName, string routingGroup, RuleScope scopeMode)
 		{
 			if (!System.Linq.Enumerable.Any(processNames))
 			{
@@ -1530,7 +1530,7 @@ namespace AddInRegistry
 		/// the new one, or a requirement is added when there was none; moving to the node the plan
 		/// chose on its own (plannedNode) takes the requirement away instead.
 		/// </summary>
-		public void A(string candidateEntity, string plannedNode, string oldNode, string newNode, string nodeListName, string routingGroup)
+		public void MovePlannedEntity(string candidateEntity, string plannedNode, string oldNode, string newNode, string nodeListName, string routingGroup)
 		{
 			NodeListRequirement requirement = null;
 			foreach (NodeListRequirement row in this)

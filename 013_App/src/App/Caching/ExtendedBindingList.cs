@@ -96,7 +96,7 @@ namespace App.Caching
             if (firstTable != null)
                 runner.GetEntityLists().A(itemName, firstKey, firstOldValue, firstNewValue, firstTable, firstColumn);
             if (secondTable != null)
-                runner.GetReportViews().A(itemName, secondKey, secondOldValue, secondNewValue, secondTable, secondColumn);
+                runner.GetReportViews().MovePlannedEntity(itemName, secondKey, secondOldValue, secondNewValue, secondTable, secondColumn);
             // The Gantt control is updated after the data writes, in Do and in Undo alike.
             ganttControl.MoveRowItemToNewRow(rowItem, newRow);
         }
@@ -108,7 +108,7 @@ namespace App.Caching
             if (firstTable != null)
                 runner.GetEntityLists().A(itemName, firstKey, firstNewValue, firstOldValue, firstTable, firstColumn);
             if (secondTable != null)
-                runner.GetReportViews().A(itemName, secondKey, secondNewValue, secondOldValue, secondTable, secondColumn);
+                runner.GetReportViews().MovePlannedEntity(itemName, secondKey, secondNewValue, secondOldValue, secondTable, secondColumn);
             ganttControl.MoveRowItemToNewRow(rowItem, originalRow);
         }
 
@@ -160,7 +160,7 @@ namespace App.Caching
             ganttControl.MoveRowItemTo(rowItem, newStart);
             if (tableName != null)
             {
-                runner.GetDataTables().A(itemName, relatedItems, tableName, tableKey, scope);
+                runner.GetDataTables().ApplyRescheduledOrder(itemName, relatedItems, tableName, tableKey, scope);
             }
             else
             {
@@ -175,7 +175,7 @@ namespace App.Caching
             ganttControl.MoveRowItemTo(rowItem, originalStart);
             if (tableName != null)
             {
-                runner.GetDataTables().A(itemName, relatedItems, tableName, tableKey, scope == RuleScope.eeQ ? RuleScope.Cov : RuleScope.eeQ);
+                runner.GetDataTables().ApplyRescheduledOrder(itemName, relatedItems, tableName, tableKey, scope == RuleScope.eeQ ? RuleScope.Cov : RuleScope.eeQ);
             }
             else
             {
