@@ -480,7 +480,7 @@ internal sealed partial class ExperimentRunner
 
 	public bool Bb() => this.IsTraceOn();
 
-	public void d(bool value)
+	public void SetTraceOn(bool value)
 	{
 		this.traceOn = value;
 	}
@@ -492,7 +492,7 @@ internal sealed partial class ExperimentRunner
 
 	public TraceType BC() => this.GetTraceType();
 
-	public void A(TraceType value)
+	public void SetTraceType(TraceType value)
 	{
 		this.traceType = value;
 	}
@@ -504,7 +504,7 @@ internal sealed partial class ExperimentRunner
 
 	public bool Bc() => this.GetTraceResolveTableRow();
 
-	public void E(bool value)
+	public void SetTraceResolveTableRow(bool value)
 	{
 		this.traceResolveTableRow = value;
 	}
@@ -640,7 +640,7 @@ internal sealed partial class ExperimentRunner
 	/// <summary>
 	/// Adds a handler asked before each run starts; setting Cancel stops the run (ConfirmRun).
 	/// </summary>
-	public void A(System.ComponentModel.CancelEventHandler value)
+	public void AddRunStarting(System.ComponentModel.CancelEventHandler value)
 	{
 		this.runStarting += new EventHandler<System.ComponentModel.CancelEventArgs>(value);
 	}
@@ -723,7 +723,7 @@ internal sealed partial class ExperimentRunner
 
 	public global::Dorvetec.WarningNotificationLevel GetResourceState() => this.BE();
 
-	public void A(global::Dorvetec.WarningNotificationLevel value)
+	public void SetWarningLevel(global::Dorvetec.WarningNotificationLevel value)
 	{
 		this.warningLevel = value;
 	}

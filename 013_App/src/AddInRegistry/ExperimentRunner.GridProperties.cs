@@ -1214,9 +1214,9 @@ namespace AddInRegistry {
             /// leaves the option as it is.
             /// </summary>
             public void BindReaderSettings(System.Xml.XmlReader r) {
-                global::Parsing.XmlHelper.ReadElement(r, "Trace", (bool value) => this.owner.d(value));
-                global::Parsing.XmlHelper.ReadElement<TraceType>(r, "TypeOfTrace", value => this.owner.A(value));
-                global::Parsing.XmlHelper.ReadElement(r, "TraceResolveTableRow", (bool value) => this.owner.E(value));
+                global::Parsing.XmlHelper.ReadElement(r, "Trace", (bool value) => this.owner.SetTraceOn(value));
+                global::Parsing.XmlHelper.ReadElement<TraceType>(r, "TypeOfTrace", value => this.owner.SetTraceType(value));
+                global::Parsing.XmlHelper.ReadElement(r, "TraceResolveTableRow", (bool value) => this.owner.SetTraceResolveTableRow(value));
                 global::Parsing.XmlHelper.ReadAttribute(r, "UseStepLevelTrace", (bool value) => this.owner.SetUseStepLevelTrace(value));
                 global::Parsing.XmlHelper.ReadAttribute(r, "UseProcessLevelTrace", (bool value) => this.owner.SetUseProcessLevelTrace(value));
                 global::Parsing.XmlHelper.ReadElement(r, "DisableTrace", (bool value) => this.owner.SetInteractionEnabled(value));

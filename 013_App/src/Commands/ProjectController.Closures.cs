@@ -241,22 +241,22 @@ namespace Commands
 
 			internal void SetRunFlag(ExperimentRunner oa, bool ob)
 			{
-				oa.d(ob);
+				oa.SetTraceOn(ob);
 			}
 
 			internal void SetTraceType(ExperimentRunner oa, ExperimentRunner.TraceType ob)
 			{
-				oa.A(ob);
+				oa.SetTraceType(ob);
 			}
 
 			internal void ApplyTraceType(ExperimentRunner oa, ExperimentRunner.TraceType ob)
 			{
-				oa.A(ob);
+				oa.SetTraceType(ob);
 			}
 
 			internal void SetRunOption(ExperimentRunner oa, bool ob)
 			{
-				oa.E(ob);
+				oa.SetTraceResolveTableRow(ob);
 			}
 
 			internal void AssignFixedInstance(FixedDefinition oa, VolumetricEntityElement ob)

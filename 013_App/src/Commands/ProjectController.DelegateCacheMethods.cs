@@ -379,22 +379,22 @@ namespace Commands
 
 			internal void A(AddInRegistry.ExperimentRunner runner, bool value)
 			{
-				runner.d(value);
+				runner.SetTraceOn(value);
 			}
 
 			internal void A(AddInRegistry.ExperimentRunner runner, AddInRegistry.ExperimentRunner.TraceType value)
 			{
-				runner.A(value);
+				runner.SetTraceType(value);
 			}
 
 			internal void a(AddInRegistry.ExperimentRunner runner, AddInRegistry.ExperimentRunner.TraceType value)
 			{
-				runner.A(value);
+				runner.SetTraceType(value);
 			}
 
 			internal void a(AddInRegistry.ExperimentRunner runner, bool value)
 			{
-				runner.E(value);
+				runner.SetTraceResolveTableRow(value);
 			}
 
 			internal void A(FixedDefinition definition, VolumetricEntityElement entity)

@@ -57,7 +57,7 @@ namespace Commands
                     else
                     {
                         oa(string.Format("Running {0}", of));
-                        od.A((WarningNotificationLevel)(ob ? 3 : 1));
+                        od.SetWarningLevel((WarningNotificationLevel)(ob ? 3 : 1));
                         DateTime og = DateTime.Now;
                         od.A(null, ExperimentRunner.RunMode.InteractiveMode, int.MaxValue, true, true);
                         if (od.GetSettings().EndTimeHours == od.ActiveModel.o().d())

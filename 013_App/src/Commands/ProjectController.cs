@@ -1368,7 +1368,7 @@ namespace Commands
             hooks.eEj = this;
             hooks.eEK = runner;
             hooks.eEK.AddCompleted(new Action<ExperimentRunner>(hooks.OnLockChanged));
-            hooks.eEK.A(new CancelEventHandler(hooks.OnRunStarting));
+            hooks.eEK.AddRunStarting(new CancelEventHandler(hooks.OnRunStarting));
             hooks.eEK.AddReplacementRequested(new EventHandler(hooks.OnRunBuilt));
             hooks.eEK.B(new EventHandler(hooks.OnRunReleased));
             hooks.eEK.AddCompleted(new ExperimentHandler(hooks.OnWarning));

@@ -57,7 +57,7 @@ namespace App.Model2
             ExperimentRunner runner = this.process.Parent.GoR;
             if (runner != null)
             {
-                runner.A(new System.ComponentModel.CancelEventHandler(this.OnRefreshing));
+                runner.AddRunStarting(new System.ComponentModel.CancelEventHandler(this.OnRefreshing));
                 runner.C(new EventHandler(this.OnRefreshNeeded));
                 runner.G(new EventHandler(this.OnRepaintNeeded));
                 runner.AddStateChanged2(new EventHandler(this.OnStateChanged));
