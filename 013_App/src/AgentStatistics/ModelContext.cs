@@ -96,14 +96,14 @@ namespace AgentStatistics
         }
 
         /// <summary>Where a model's scripts hash is handed when its scripts' network access is turned off.</summary>
-        public ScriptsHashRecord CjM { get; } = new ScriptsHashRecord();
+        public ScriptsHashRecord ScriptsHash { get; } = new ScriptsHashRecord();
 
         /// <summary>Keeps the last scripts hash handed to it.</summary>
         public sealed class ScriptsHashRecord
         {
             private string hash;
 
-            public void a(string value)
+            public void SetHash(string value)
             {
                 hash = value;
             }
@@ -170,7 +170,7 @@ namespace AgentStatistics
         public T FindOrCreateDefinition<T>(ModelKeys key, Func<ModelContext, T> factory) => A(key, factory);
 
         /// <summary>True when the switch is on.</summary>
-        public bool A(Switch key)
+        public bool IsOn(Switch key)
         {
             lock (syncRoot)
             {
@@ -178,7 +178,7 @@ namespace AgentStatistics
             }
         }
 
-        public void A(Switch key, bool on)
+        public void SetSwitch(Switch key, bool on)
         {
             lock (syncRoot)
             {

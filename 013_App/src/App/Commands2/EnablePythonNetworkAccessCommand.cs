@@ -65,7 +65,7 @@ namespace App.Commands2
                     }
                     else
                     {
-                        runner.aZ().CjM.a(runner.aY().GetScriptsHash());
+                        runner.aZ().ScriptsHash.SetHash(runner.aY().GetScriptsHash());
                     }
                 }
                 catch (Exception ex)

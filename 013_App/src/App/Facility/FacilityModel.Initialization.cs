@@ -79,11 +79,11 @@ namespace App.Facility
 
         public static void SetFlag(AgentStatistics.ModelContext ec, bool ed)
         {
-            ec.A(AgentStatistics.ModelContext.Switch.dqe, ed);
+            ec.SetSwitch(AgentStatistics.ModelContext.Switch.dqe, ed);
         }
         public static bool GetFlag(AgentStatistics.ModelContext ec)
         {
-            return ec.A(AgentStatistics.ModelContext.Switch.dqe);
+            return ec.IsOn(AgentStatistics.ModelContext.Switch.dqe);
         }
         protected override bool DefineSchemaInConstructor => false;
         public virtual bool DefaultRunnable

@@ -479,12 +479,12 @@ namespace App.Facility
 
         public static void SetProcessReplaceFlag(ModelContext context, bool value)
         {
-            context.A(ModelContext.Switch.dqF, value);
+            context.SetSwitch(ModelContext.Switch.dqF, value);
         }
 
         public static bool GetProcessReplaceFlag(ModelContext context)
         {
-            return context.A(ModelContext.Switch.dqF);
+            return context.IsOn(ModelContext.Switch.dqF);
         }
 
         internal void B(ProcessElement oldProcess, ProcessElement newProcess) => ApplyProcessReplacement(oldProcess, newProcess);

@@ -196,7 +196,7 @@ namespace App.Properties
                 // The full stack trace goes into the result only when the model context enables
                 // this option. Otherwise only the message is returned, though the trace is always
                 // written to Trace output.
-                bool includeDetails = GetModelContext()?.HXo?.A(ModelContext.Switch.dqg) ?? false;
+                bool includeDetails = GetModelContext()?.HXo?.IsOn(ModelContext.Switch.dqg) ?? false;
                 String details = $"Exception exporting from '{sourceName}'. Message: {ex.Message}.\nStack trace: {ex.StackTrace}";
                 System.Diagnostics.Trace.WriteLine(details);
 
