@@ -302,7 +302,7 @@ namespace AgentModel
         /// </summary>
         public void RemoveActiveSymbol()
         {
-            ChartSettings selected = this.ToggleLayerLock().O().b() as ChartSettings;
+            ChartSettings selected = this.ToggleLayerLock().O().GetFirst() as ChartSettings;
             if (selected == null || selected.Ct() <= 1 || selected.CurrentSymbolIndex < 0)
             {
                 return;
@@ -331,7 +331,7 @@ namespace AgentModel
         /// </summary>
         public void SelectActiveLook(string value)
         {
-            ChartSettings selected = this.ToggleLayerLock().O().b() as ChartSettings;
+            ChartSettings selected = this.ToggleLayerLock().O().GetFirst() as ChartSettings;
             int index;
             if (selected == null || !int.TryParse(value, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out index))
             {
@@ -354,7 +354,7 @@ namespace AgentModel
         /// </summary>
         private void ChangeSelectedLooks(string text, Action<ChartSettings> change)
         {
-            ChartSettings selected = this.ToggleLayerLock().O().b() as ChartSettings;
+            ChartSettings selected = this.ToggleLayerLock().O().GetFirst() as ChartSettings;
             if (selected == null)
             {
                 return;

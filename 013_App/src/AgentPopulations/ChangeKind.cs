@@ -315,7 +315,7 @@ namespace AgentPopulations
         /// <summary>Empties the selection.</summary>
         public void ClearSelection()
         {
-            if (selection.D())
+            if (selection.IsEmpty())
                 return;
             IPositionedObject[] items = selection.GetItems().ToArray();
             selection.Clear();

@@ -15,13 +15,13 @@ namespace AgentPopulations
         public bool a() => HasItems();
 
         /// <summary>True when nothing is selected.</summary>
-        public bool D() => items.Count == 0;
+        public bool IsEmpty() => items.Count == 0;
 
         /// <summary>True when exactly one object is selected.</summary>
-        public bool B() => items.Count == 1;
+        public bool IsSingle() => items.Count == 1;
 
         /// <summary>The first selected object, or null when nothing is selected.</summary>
-        public IPositionedObject b() => items.Count > 0 ? items[0] : null;
+        public IPositionedObject GetFirst() => items.Count > 0 ? items[0] : null;
 
         public int GetCount() => items.Count;
 

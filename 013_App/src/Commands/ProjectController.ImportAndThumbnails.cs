@@ -185,7 +185,7 @@ namespace Commands
             // selected item is chart settings.
             if (command.IsEnabled())
             {
-                command.SetEnabled(GetActiveNode() != null && GetActiveNode().GetProject().O().B() && GetActiveNode().GetProject().O().b() is ChartSettings);
+                command.SetEnabled(GetActiveNode() != null && GetActiveNode().GetProject().O().IsSingle() && GetActiveNode().GetProject().O().GetFirst() is ChartSettings);
             }
         }
 
@@ -233,7 +233,7 @@ namespace Commands
 
             if (GetActiveNode() != null)
             {
-                settings = GetActiveNode().GetProject().O().b() as ChartSettings;
+                settings = GetActiveNode().GetProject().O().GetFirst() as ChartSettings;
             }
 
             if (settings != null)
@@ -250,7 +250,7 @@ namespace Commands
 
             if (GetActiveNode() != null)
             {
-                settings = GetActiveNode().GetProject().O().b() as ChartSettings;
+                settings = GetActiveNode().GetProject().O().GetFirst() as ChartSettings;
             }
 
             if (settings != null)
@@ -284,7 +284,7 @@ namespace Commands
 
             if (GetActiveNode() != null)
             {
-                settings = GetActiveNode().GetProject().O().b() as ChartSettings;
+                settings = GetActiveNode().GetProject().O().GetFirst() as ChartSettings;
             }
 
             if (settings != null)
@@ -317,7 +317,7 @@ namespace Commands
 
             if (GetActiveNode() != null)
             {
-                settings = GetActiveNode().GetProject().O().b() as ChartSettings;
+                settings = GetActiveNode().GetProject().O().GetFirst() as ChartSettings;
             }
 
             if (settings != null)

@@ -253,13 +253,13 @@ namespace Commands
 		{
 			command.SetCurrentValue(false);
 			this.SetLayerFromFilter(command);
-			if (this.GetActiveNode() == null || !this.GetActiveNode().GetProject().GetSelection().B() || !(this.GetActiveNode().GetProject().GetSelection().b() is ChartSettings) || !((this.GetActiveNode().GetProject().GetSelection().b() as ChartSettings).GetElement() is VolumetricEntityElement))
+			if (this.GetActiveNode() == null || !this.GetActiveNode().GetProject().GetSelection().IsSingle() || !(this.GetActiveNode().GetProject().GetSelection().GetFirst() is ChartSettings) || !((this.GetActiveNode().GetProject().GetSelection().GetFirst() as ChartSettings).GetElement() is VolumetricEntityElement))
 			{
 				command.SetEnabled(false);
 			}
 			if (command.IsEnabled())
 			{
-				ChartSettings settings = this.GetActiveNode().GetProject().GetSelection().b() as ChartSettings;
+				ChartSettings settings = this.GetActiveNode().GetProject().GetSelection().GetFirst() as ChartSettings;
 				command.SetCurrentValue(settings.GetShowFlowShape());
 			}
 		}
@@ -270,11 +270,11 @@ namespace Commands
 		/// </summary>
 		private void ExecuteToggleShowFlowShape(CommandItem command)
 		{
-			if (this.GetActiveNode() == null || !this.GetActiveNode().GetProject().GetSelection().B() || !(this.GetActiveNode().GetProject().GetSelection().b() is ChartSettings) || !((this.GetActiveNode().GetProject().GetSelection().b() as ChartSettings).GetElement() is VolumetricEntityElement))
+			if (this.GetActiveNode() == null || !this.GetActiveNode().GetProject().GetSelection().IsSingle() || !(this.GetActiveNode().GetProject().GetSelection().GetFirst() is ChartSettings) || !((this.GetActiveNode().GetProject().GetSelection().GetFirst() as ChartSettings).GetElement() is VolumetricEntityElement))
 			{
 				return;
 			}
-			ChartSettings settings = this.GetActiveNode().GetProject().GetSelection().b() as ChartSettings;
+			ChartSettings settings = this.GetActiveNode().GetProject().GetSelection().GetFirst() as ChartSettings;
 			this.GetProjectContext().UndoManager.ChangeValue<bool, ChartSettings>(settings, "show flow shape", settings.GetShowFlowShape(), !settings.GetShowFlowShape(), DelegateCache.Instance.SetNodeLinkIncluded);
 		}
 

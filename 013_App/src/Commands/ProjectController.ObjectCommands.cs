@@ -211,13 +211,13 @@ namespace Commands
         private void UpdateCanEditState(CommandItem command)
         {
             command.SetEnabled(false);
-            if (GetActiveLink() != null && GetActiveLink().V().O().B() &&
-                ResolveTarget(GetActiveLink().V().O().b()) != null)
+            if (GetActiveLink() != null && GetActiveLink().V().O().IsSingle() &&
+                ResolveTarget(GetActiveLink().V().O().GetFirst()) != null)
             {
                 command.SetEnabled(true);
                 // The as-cast assumes the selected object's dVy is a FacilityModel. Any other type
                 // makes this call fail on null.
-                if ((ResolveTarget(GetActiveLink().V().O().b()).dVy as FacilityModel).HasPendingName())
+                if ((ResolveTarget(GetActiveLink().V().O().GetFirst()).dVy as FacilityModel).HasPendingName())
                 {
                     command.SetEnabled(false);
                 }
@@ -238,13 +238,13 @@ namespace Commands
                 return;
             }
 
-            if (GetActiveLink() == null || !GetActiveLink().V().O().B() ||
-                ResolveTarget(GetActiveLink().V().O().b()) == null)
+            if (GetActiveLink() == null || !GetActiveLink().V().O().IsSingle() ||
+                ResolveTarget(GetActiveLink().V().O().GetFirst()) == null)
             {
                 return;
             }
 
-            AttachedObjectType selected = ResolveTarget(GetActiveLink().V().O().b());
+            AttachedObjectType selected = ResolveTarget(GetActiveLink().V().O().GetFirst());
             if ((selected.dVy as FacilityModel).HasPendingName())
             {
                 return;
@@ -308,10 +308,10 @@ namespace Commands
         private void UpdateHasReferencesState(CommandItem command)
         {
             command.SetEnabled(false);
-            if (GetActiveLink() != null && GetActiveLink().V().O().B())
+            if (GetActiveLink() != null && GetActiveLink().V().O().IsSingle())
             {
                 ReferenceCheckContext context = new ReferenceCheckContext();
-                context.Node = ResolveTarget(GetActiveLink().V().O().b());
+                context.Node = ResolveTarget(GetActiveLink().V().O().GetFirst());
                 if (context.Node != null && Enumerable.Any<ExperimentRunner>(GetProjectContext().A().DXe, new Func<ExperimentRunner, bool>(context.IsSameParent)))
                 {
                     command.SetCaption(string.Format(LocalizedStrings.UpdateDefinitionPropertyDefaultsFromInstanceCaption(), context.Node.dVy.Name));
@@ -343,13 +343,13 @@ namespace Commands
 
         private void ShowSelectedProperties(CommandItem command)
         {
-            if (GetActiveLink() == null || !GetActiveLink().V().O().B() ||
-                ResolveTarget(GetActiveLink().V().O().b()) == null)
+            if (GetActiveLink() == null || !GetActiveLink().V().O().IsSingle() ||
+                ResolveTarget(GetActiveLink().V().O().GetFirst()) == null)
             {
                 return;
             }
 
-            AttachedObjectType selected = ResolveTarget(GetActiveLink().V().O().b());
+            AttachedObjectType selected = ResolveTarget(GetActiveLink().V().O().GetFirst());
             // The update-lock scope is optional. It is disposed in the finally block even if the
             // command throws.
             UpdateLock.UpdateScope? scope = bF()?.refreshGuard.b();
@@ -373,10 +373,10 @@ namespace Commands
         private void UpdateHasDependentsState(CommandItem command)
         {
             command.SetEnabled(false);
-            if (GetActiveLink() != null && GetActiveLink().V().O().B())
+            if (GetActiveLink() != null && GetActiveLink().V().O().IsSingle())
             {
                 DependencyCheckContext context = new DependencyCheckContext();
-                context.Node = ResolveTarget(GetActiveLink().V().O().b());
+                context.Node = ResolveTarget(GetActiveLink().V().O().GetFirst());
                 if (context.Node != null)
                 {
                     FacilityModel definition = context.Node.dVy as FacilityModel;
@@ -399,12 +399,12 @@ namespace Commands
         private void ReplaceInstancesOfDefinition(CommandItem command)
         {
             ReplaceDefinitionContext context = new ReplaceDefinitionContext();
-            if (GetActiveLink() == null || !GetActiveLink().V().O().B())
+            if (GetActiveLink() == null || !GetActiveLink().V().O().IsSingle())
             {
                 return;
             }
 
-            context.Node = ResolveTarget(GetActiveLink().V().O().b());
+            context.Node = ResolveTarget(GetActiveLink().V().O().GetFirst());
             if (context.Node == null)
             {
                 return;
@@ -568,9 +568,9 @@ namespace Commands
             command.SetEnabled(IsModelViewActive(ModelViewType.Facility)
                                && GetActiveLink() != null
                                && ((ObjectHost)GetActiveLink().ao()).X().GetType() == typeof(FixedDefinition)
-                               && GetActiveLink().V().O().B()
-                               && GetActiveLink().V().O().b() is ChartSettings
-                               && ((ChartSettings)GetActiveLink().V().O().b()).Cm() is VolumetricEntityElement);
+                               && GetActiveLink().V().O().IsSingle()
+                               && GetActiveLink().V().O().GetFirst() is ChartSettings
+                               && ((ChartSettings)GetActiveLink().V().O().GetFirst()).Cm() is VolumetricEntityElement);
             command.SetVisible(command.IsEnabled());
         }
 
@@ -582,9 +582,9 @@ namespace Commands
                 if (definition != null)
                 {
                     VolumetricEntityElement entity = null;
-                    if (GetActiveLink().V().O().B() && GetActiveLink().V().O().b() is ChartSettings)
+                    if (GetActiveLink().V().O().IsSingle() && GetActiveLink().V().O().GetFirst() is ChartSettings)
                     {
-                        entity = ((ChartSettings)GetActiveLink().V().O().b()).Cm() as VolumetricEntityElement;
+                        entity = ((ChartSettings)GetActiveLink().V().O().GetFirst()).Cm() as VolumetricEntityElement;
                     }
 
                     if (entity != null)
@@ -1654,7 +1654,7 @@ namespace Commands
 
         private void UpdateRenameSelectedFacilityObject(CommandItem command)
         {
-            command.SetEnabled(GetActiveLink() != null && GetActiveLink().GetProject().O().B() && ResolveTarget(GetActiveLink().GetProject().O().b())?.CanChangeName == true);
+            command.SetEnabled(GetActiveLink() != null && GetActiveLink().GetProject().O().IsSingle() && ResolveTarget(GetActiveLink().GetProject().O().GetFirst())?.CanChangeName == true);
         }
 
         private void BindToExternalInputNode(CommandItem command) => GetActiveLink()?.HookCreateNamingHandler();

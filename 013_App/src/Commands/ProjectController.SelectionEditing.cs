@@ -1476,7 +1476,7 @@ namespace Commands
         {
             // Requires B() on the selection, and then that a selected object passes the instance
             // predicate.
-            if (this.GetActiveLink() != null && this.GetActiveLink().V().O().B())
+            if (this.GetActiveLink() != null && this.GetActiveLink().V().O().IsSingle())
             {
                 return this.GetActiveLink().V().O().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsNonAutoCreatedInstance));
             }
@@ -1536,7 +1536,7 @@ namespace Commands
         /// <returns>True if the Remove Node and Join Links command is enabled</returns>
         private bool HasRemoveNodePredicate()
         {
-            if (this.GetActiveLink() != null && this.GetActiveLink().V().O().B())
+            if (this.GetActiveLink() != null && this.GetActiveLink().V().O().IsSingle())
             {
                 return this.GetActiveLink().V().O().A(new Predicate<IPositionedObject>(DelegateCache.Instance.AllChildrenNotAutoCreated));
             }
@@ -1561,9 +1561,9 @@ namespace Commands
         private object GetRemoveNodeChoices(CommandItem commandEventArgs)
         {
             List<IMenuItem> items = new List<IMenuItem>();
-            if (this.GetActiveLink()?.V().O().B() ?? false)
+            if (this.GetActiveLink()?.V().O().IsSingle() ?? false)
             {
-                ChartSettings settings = this.GetActiveLink().V().O().b() as ChartSettings;
+                ChartSettings settings = this.GetActiveLink().V().O().GetFirst() as ChartSettings;
                 if (settings != null)
                 {
                     FacilityNode node = settings.ObjectInstance as FacilityNode;

@@ -1174,9 +1174,9 @@ namespace Commands
                 NamedViewsFactory views = this.ResolvedViewContent;
                 // Needs exactly one selected object that is not null. Multiple selection or none
                 // disables the move commands.
-                if (views != null && views.GetCurrentView().GetSelection().B() && views.GetCurrentView().GetSelection().b() != null)
+                if (views != null && views.GetCurrentView().GetSelection().IsSingle() && views.GetCurrentView().GetSelection().GetFirst() != null)
                 {
-                    return views.GetCurrentView().GetSelection().b();
+                    return views.GetCurrentView().GetSelection().GetFirst();
                 }
                 return null;
             }

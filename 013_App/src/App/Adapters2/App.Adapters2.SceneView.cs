@@ -668,7 +668,7 @@ namespace App.Adapters2
 				target = clicked.Object;
 				// A multi-select click on an already selected object deselects it, but only when
 				// the first condition holds and the second does not.
-				bool deselectOnClick = (Project.O().a() && !Project.O().B() && IsMultiSelect(modifiers));
+				bool deselectOnClick = (Project.O().a() && !Project.O().IsSingle() && IsMultiSelect(modifiers));
 				// A locked object under a multi-select click starts a box selection instead of
 				// being selected.
 				if (IsEditLocked(target) && IsMultiSelect(modifiers))
@@ -690,7 +690,7 @@ namespace App.Adapters2
 						Project.B((IPositionedObject)((ILinkNode)target).ReferencedNode);
 						return true;
 					}
-					if (Project.O().A(target) && (Project.O().B() || IsMultiSelect(modifiers)))
+					if (Project.O().A(target) && (Project.O().IsSingle() || IsMultiSelect(modifiers)))
 					{
 						if (deselectOnClick)
 						{

@@ -174,7 +174,7 @@ namespace App.Containers
 
       // A plain additive click on the single already-selected item arms a rename that fires on
       // mouse-up unless the mouse moves first.
-      if ( this.GetProject().O().B() && item == this.GetProject().O().b() && modifiers == SceneView.SelectionModifiers.Additive )
+      if ( this.GetProject().O().IsSingle() && item == this.GetProject().O().GetFirst() && modifiers == SceneView.SelectionModifiers.Additive )
       {
         this.pendingRename = true;
       }
@@ -581,22 +581,22 @@ namespace App.Containers
 
     public void AddNamedNode( string text )
     {
-      this.StartDrawing( new PolylineCollector( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings , text ) );
+      this.StartDrawing( new PolylineCollector( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings , text ) );
     }
 
     public void AddDisplayNode()
     {
-      this.StartDrawing( new StatusLabelFactory( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
+      this.StartDrawing( new StatusLabelFactory( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings ) );
     }
 
     public void AddPlacementNode()
     {
-      this.StartDrawing( new RectangleAdapter( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
+      this.StartDrawing( new RectangleAdapter( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings ) );
     }
 
     public void AddAnchor()
     {
-      this.StartDrawing( new StatusChartElement( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
+      this.StartDrawing( new StatusChartElement( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings ) );
     }
 
     public void AddLinkDefault()
@@ -606,7 +606,7 @@ namespace App.Containers
 
     public void AddLinkNamed( string text )
     {
-      this.StartDrawing( new StatusChartFactory( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings , text ) );
+      this.StartDrawing( new StatusChartFactory( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings , text ) );
     }
 
     public void AddJoinDefault()
@@ -616,32 +616,32 @@ namespace App.Containers
 
     public void AddJoinNamed( string text )
     {
-      this.StartDrawing( new StatusChartRectangle( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings , text ) );
+      this.StartDrawing( new StatusChartRectangle( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings , text ) );
     }
 
     public void AddRouteNode()
     {
-      this.StartDrawing( new CircleGaugeFactory( GetFacilityHost() , GetProject().O().b() as ChartSettings ) );
+      this.StartDrawing( new CircleGaugeFactory( GetFacilityHost() , GetProject().O().GetFirst() as ChartSettings ) );
     }
 
     public void AddSplitNode()
     {
-      this.StartDrawing( new LinearGaugeFactory( this.GetFacilityHost() , this.GetProject().O().b() as ChartSettings ) );
+      this.StartDrawing( new LinearGaugeFactory( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings ) );
     }
 
     public void AddMergeNode()
     {
-      this.StartDrawing( new RichLabelFactory( GetFacilityHost() , GetProject().O().b() as ChartSettings ) );
+      this.StartDrawing( new RichLabelFactory( GetFacilityHost() , GetProject().O().GetFirst() as ChartSettings ) );
     }
 
     public void AddSignalNode()
     {
-      this.StartDrawing( new ButtonObjectFactory( GetFacilityHost() , GetProject().O().b() as ChartSettings ) );
+      this.StartDrawing( new ButtonObjectFactory( GetFacilityHost() , GetProject().O().GetFirst() as ChartSettings ) );
     }
 
     public void AddGateNode()
     {
-      this.StartDrawing( new VolumeBarFactory( GetFacilityHost() , GetProject().O().b() as ChartSettings ) );
+      this.StartDrawing( new VolumeBarFactory( GetFacilityHost() , GetProject().O().GetFirst() as ChartSettings ) );
     }
 
     /// <summary>
@@ -671,7 +671,7 @@ namespace App.Containers
 
       if ( this.EditorContext != null && EditorContext.GetHostWindow() != null )
       {
-        var node = this.GetProject().O().b() as ChartSettings;
+        var node = this.GetProject().O().GetFirst() as ChartSettings;
         if ( node != null )
         {
           target = node.Cm();
@@ -682,7 +682,7 @@ namespace App.Containers
           }
         }
 
-        var segment = this.GetProject().O().b() as IPathSegment;
+        var segment = this.GetProject().O().GetFirst() as IPathSegment;
         if ( segment != null )
         {
           target = segment.CG();
@@ -932,11 +932,11 @@ namespace App.Containers
         return false;
       }
 
-      if ( this.GetProject().O().a() && this.GetProject().O().B() )
+      if ( this.GetProject().O().a() && this.GetProject().O().IsSingle() )
       {
-        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.IsNode() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().GetFirst() , item => item.IsNode() ) )
         {
-          var selected = this.GetProject().O().b() as ChartSettings;
+          var selected = this.GetProject().O().GetFirst() as ChartSettings;
           var node = selected.Cm() as FacilityNode;
           if ( ((ObjectHost) this.GetFacilityHost()).X().GetObjects() != null )
           {
@@ -961,11 +961,11 @@ namespace App.Containers
         return false;
       }
 
-      if ( this.GetProject().O().a() && this.GetProject().O().B() )
+      if ( this.GetProject().O().a() && this.GetProject().O().IsSingle() )
       {
-        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.IsNode() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().GetFirst() , item => item.IsNode() ) )
         {
-          var selected = this.GetProject().O().b() as ChartSettings;
+          var selected = this.GetProject().O().GetFirst() as ChartSettings;
           var node = selected.Cm() as FacilityNode;
           if ( node != null )
           {
@@ -997,9 +997,9 @@ namespace App.Containers
         return false;
       }
 
-      if ( this.GetProject().O().a() && this.GetProject().O().B() )
+      if ( this.GetProject().O().a() && this.GetProject().O().IsSingle() )
       {
-        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().b() , item => item.IsNode() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().GetFirst() , item => item.IsNode() ) )
         {
           return true;
         }

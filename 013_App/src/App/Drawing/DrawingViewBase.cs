@@ -1032,7 +1032,7 @@ namespace App.Drawing
 			}
 			if (!this.isPaintingMaterial && !this.suppressMove && (modifiers & SceneView.SelectionModifiers.Additive) != 0)
 			{
-				if ((this.activeHandle == null && !this.Project.O().D()) || this.Project.A(this.activeHandle))
+				if ((this.activeHandle == null && !this.Project.O().IsEmpty()) || this.Project.A(this.activeHandle))
 				{
 					Pair<bool, double> pair = ray.Intersects(new Plane(Vector3.UNIT_Y, this.hitPoint.y));
 					// A vertical drag uses a plane through hitPoint that faces the camera
@@ -1577,7 +1577,7 @@ namespace App.Drawing
 					return false;
 			}
 			// The nudge is refused when the selection is empty and the handle check fails.
-			if (this.Project.O().D() && !this.Project.A(this.RenameLayer()))
+			if (this.Project.O().IsEmpty() && !this.Project.A(this.RenameLayer()))
 			{
 				return false;
 			}
@@ -1611,7 +1611,7 @@ namespace App.Drawing
 		{
 			// Only acts when the project reports exactly the condition checked here; otherwise
 			// nothing moves.
-			IPositionedObject movable = this.GetProject().O().B() ? this.GetProject().O().b() : null;
+			IPositionedObject movable = this.GetProject().O().IsSingle() ? this.GetProject().O().GetFirst() : null;
 			if (movable == null)
 			{
 				return;
