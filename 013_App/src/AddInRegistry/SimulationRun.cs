@@ -1998,7 +1998,7 @@ namespace AddInRegistry
 
         public void CheckMemoryUsage()
         {
-            switch (MemoryCheck.A())
+            switch (MemoryCheck.CheckMemory())
             {
                 case MemoryCheck.MemoryState.eyE:
                     // In this state the run is aborted with an exception. The other handled state
@@ -3755,12 +3755,12 @@ namespace AddInRegistry
             requirement.ResourceListName = resourceListName;
             requirement.RequiredResource = requiredResource;
             requirement.SeizeLocation = seizeLocation;
-            GetReleaseRuleLookup().A(requirement);
+            GetReleaseRuleLookup().AddRule(requirement);
         }
 
         public bool CanRelease(string candidateEntity, string resourceListName, string requiredResource, string seizeLocation)
         {
-            return releaseRuleLookup == null || releaseRuleLookup.A(candidateEntity, resourceListName, requiredResource, seizeLocation);
+            return releaseRuleLookup == null || releaseRuleLookup.IsAllowed(candidateEntity, resourceListName, requiredResource, seizeLocation);
         }
 
         public bool HasRoutingContext()
@@ -3791,19 +3791,19 @@ namespace AddInRegistry
             rule.FollowsEntity = followsEntity;
             rule.PriorUsageCount = priorUsageCount;
             rule.RoutingGroup = routingGroup;
-            GetRouteRuleLookup().A(rule, true);
+            GetRouteRuleLookup().AddRule(rule, true);
         }
 
         public bool CanRoute(string nodeListName, string candidateEntity, string followsEntity)
         {
-            return routeRuleLookup == null || routeRuleLookup.B(nodeListName, candidateEntity, followsEntity);
+            return routeRuleLookup == null || routeRuleLookup.IsSatisfied(nodeListName, candidateEntity, followsEntity);
         }
 
         public VisitPhase SelectRoute(ObjectRunSpace candidate, ListReference2 list, ElementRunSpace routingGroup)
         {
             if (routeRuleLookup != null)
             {
-                return routeRuleLookup.b(((ElementRunSpace)candidate).GetHierarchicalDisplayName(), list.Name(), routingGroup.HierarchicalName);
+                return routeRuleLookup.RecordRoute(((ElementRunSpace)candidate).GetHierarchicalDisplayName(), list.Name(), routingGroup.HierarchicalName);
             }
             return VisitPhase.Member0;
         }
@@ -3834,12 +3834,12 @@ namespace AddInRegistry
             rule.NodeListName = nodeListName;
             rule.RequiredNode = requiredNode;
             rule.RoutingGroup = routingGroup;
-            GetNodeRuleLookup().A(rule);
+            GetNodeRuleLookup().AddRule(rule);
         }
 
         public bool CanUseNode(string candidateEntity, string nodeListName, string requiredNode, string routingGroup)
         {
-            return nodeRuleLookup == null || nodeRuleLookup.A(candidateEntity, nodeListName, requiredNode, routingGroup);
+            return nodeRuleLookup == null || nodeRuleLookup.IsAllowed(candidateEntity, nodeListName, requiredNode, routingGroup);
         }
 
         public ContextPool GetNodeManager()
@@ -4503,7 +4503,7 @@ namespace AddInRegistry
     /// </summary>
     internal class EntryTravelerFactory
     {
-        public EntryTraveler A(TokenRunSpace token, TravelingEntity entity, TransferNode node) => new EntryTraveler(entity, token);
+        public EntryTraveler Create(TokenRunSpace token, TravelingEntity entity, TransferNode node) => new EntryTraveler(entity, token);
     }
 
     /// <summary>
@@ -4519,7 +4519,7 @@ namespace AddInRegistry
             this.run = run;
         }
 
-        public EntityStockRequirements A(TravelingEntity entity) => new EntityStockRequirements(entity);
+        public EntityStockRequirements Create(TravelingEntity entity) => new EntityStockRequirements(entity);
     }
 
     /// <summary>
@@ -4535,7 +4535,7 @@ namespace AddInRegistry
             this.run = run;
         }
 
-        internal Marker A(TokenRunSpace entity, Dorvetec.Engine.Materials.Storage.StockReservationType reservationType, double quantity, App.Collections.StockRequirement requirement, StockQuant2 stockQuant)
+        internal Marker Create(TokenRunSpace entity, Dorvetec.Engine.Materials.Storage.StockReservationType reservationType, double quantity, App.Collections.StockRequirement requirement, StockQuant2 stockQuant)
         {
             Marker reservation = new Marker(run);
             reservation.Start(entity, reservationType, quantity, requirement, stockQuant);
@@ -4590,7 +4590,7 @@ namespace AddInRegistry
         {
             foreach (ResourceListRequirement rule in rules)
             {
-                A(rule);
+                AddRule(rule);
             }
         }
 
@@ -4598,13 +4598,13 @@ namespace AddInRegistry
         {
             foreach (NodeListRequirement rule in rules)
             {
-                A(rule);
+                AddRule(rule);
             }
         }
 
-        public void A(ResourceListRequirement rule) => Add(rule.ResourceListName, rule.CandidateEntity, rule.RequiredResource, rule.SeizeLocation);
+        public void AddRule(ResourceListRequirement rule) => Add(rule.ResourceListName, rule.CandidateEntity, rule.RequiredResource, rule.SeizeLocation);
 
-        public void A(NodeListRequirement rule) => Add(rule.NodeListName, rule.CandidateEntity, rule.RequiredNode, rule.RoutingGroup);
+        public void AddRule(NodeListRequirement rule) => Add(rule.NodeListName, rule.CandidateEntity, rule.RequiredNode, rule.RoutingGroup);
 
         /// <summary>
         /// Rules with a blank list, candidate or member are not indexed.
@@ -4627,7 +4627,7 @@ namespace AddInRegistry
         /// <summary>
         /// Checks the rule at the location first, then the location-free rule.
         /// </summary>
-        public bool A(string candidateEntity, string listName, string member, string location)
+        public bool IsAllowed(string candidateEntity, string listName, string member, string location)
         {
             if (required.TryGetValue(Key(candidateEntity, listName, location), out HashSet<string> members))
             {
@@ -4664,7 +4664,7 @@ namespace AddInRegistry
         {
             foreach (NodeListRoutingDependency rule in rules)
             {
-                A(rule, false);
+                AddRule(rule, false);
             }
         }
 
@@ -4672,7 +4672,7 @@ namespace AddInRegistry
         /// Rules with a blank node list, candidate or followed entity are not indexed. A rule
         /// added twice adds its names twice.
         /// </summary>
-        public void A(NodeListRoutingDependency rule, bool fromRun)
+        public void AddRule(NodeListRoutingDependency rule, bool fromRun)
         {
             if (string.IsNullOrWhiteSpace(rule.NodeListName) || string.IsNullOrWhiteSpace(rule.CandidateEntity) || string.IsNullOrWhiteSpace(rule.FollowsEntity))
             {
@@ -4700,7 +4700,7 @@ namespace AddInRegistry
         /// Checks the rule within the routing group first, then the group-free rule. Having no
         /// rule at either level counts as satisfied.
         /// </summary>
-        public bool B(string candidateEntity, string nodeListName, string routingGroup)
+        public bool IsSatisfied(string candidateEntity, string nodeListName, string routingGroup)
         {
             if (followers.TryGetValue(Key(candidateEntity, nodeListName, routingGroup), out List<string> names))
             {
@@ -4718,7 +4718,7 @@ namespace AddInRegistry
         /// from every list waiting on it within the routing group and, when a group is named, from
         /// those waiting on it anywhere. Member1 when some list became empty.
         /// </summary>
-        public VisitPhase b(string candidateEntity, string nodeListName, string routingGroup)
+        public VisitPhase RecordRoute(string candidateEntity, string nodeListName, string routingGroup)
         {
             bool released = RemoveFollower(candidateEntity, nodeListName, routingGroup);
             if (!string.IsNullOrWhiteSpace(routingGroup))
@@ -4773,7 +4773,7 @@ namespace AddInRegistry
         private const ulong WarningMarginBytes = 1024UL * 1024 * 1024;
         private const ulong FailureMarginBytes = 128UL * 1024 * 1024;
 
-        public static MemoryState A()
+        public static MemoryState CheckMemory()
         {
             ulong available = new Microsoft.VisualBasic.Devices.ComputerInfo().AvailablePhysicalMemory;
             if (available < FailureMarginBytes)

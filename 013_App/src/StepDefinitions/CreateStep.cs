@@ -637,7 +637,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
             }
             if (entity.ElementData == null)
             {
-                entity.ElementData = ((ElementRunSpace)entity).GetRunSpaceContext().au().A(entity);
+                entity.ElementData = ((ElementRunSpace)entity).GetRunSpaceContext().au().Create(entity);
             }
             entity.ElementData.A(id, material, quantity);
         }

@@ -611,7 +611,7 @@ namespace App.Collections
                 if (stockQuantRunSpace == null)
                     stockQuantRunSpace = container.CreateQuant(entity, destinationEntity.b());
 
-                reservation = ((ElementRunSpace)entity).GetRunSpaceContext().av().A(entity, GetLocation().ReservationType(), corrected, destinationEntity, stockQuantRunSpace);
+                reservation = ((ElementRunSpace)entity).GetRunSpaceContext().av().Create(entity, GetLocation().ReservationType(), corrected, destinationEntity, stockQuantRunSpace);
                 return true;
             }
             else
