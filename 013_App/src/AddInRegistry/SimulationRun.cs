@@ -922,7 +922,7 @@ namespace AddInRegistry
 
             if (objectExitTracker != null)
             {
-                objectExitTracker.A(GetRootRunSpace(), runSpace, GetRunClock().e(), conversionContext, false);
+                objectExitTracker.UpdateState(GetRootRunSpace(), runSpace, GetRunClock().e(), conversionContext, false);
             }
 
             if (capacityTracker != null)
@@ -1183,7 +1183,7 @@ namespace AddInRegistry
         {
             if (objectEventRecorder != null)
             {
-                objectEventRecorder.A(runSpace);
+                objectEventRecorder.LogResource(runSpace);
             }
         }
 
@@ -4966,7 +4966,7 @@ namespace AddInRegistry
         /// <summary>
         /// Records the resource once; an object that logs itself again keeps its first record.
         /// </summary>
-        public void A(ObjectRunSpace resource)
+        public void LogResource(ObjectRunSpace resource)
         {
             if (records.ContainsKey(resource))
             {
@@ -4991,7 +4991,7 @@ namespace AddInRegistry
     /// <summary>
     /// Keeps the resource state log of a run: each tracked resource's current state (its name, its
     /// automatic state and its value) as a record from the time it was entered until the next
-    /// change, as the capacity tracker keeps the capacity records. The run calls A whenever a
+    /// change, as the capacity tracker keeps the capacity records. The run calls UpdateState whenever a
     /// resource's state may have changed; a record opened and changed at the same time is
     /// replaced; the records still open are closed when the run ends.
     /// </summary>
@@ -5009,7 +5009,7 @@ namespace AddInRegistry
             this.unitContext = unitContext;
         }
 
-        public void A(ObjectRunSpace source, ObjectRunSpace resource, DateTime time, ConversionContext context, bool force)
+        public void UpdateState(ObjectRunSpace source, ObjectRunSpace resource, DateTime time, ConversionContext context, bool force)
         {
             Containers.CapacityTracker state = resource.GetResourceState();
             string stateName = state.CurrentStateName();
