@@ -76,16 +76,16 @@ namespace AddInContexts
                 foreach (ExportScript script in array)
                 {
                     if (outputWindowExportMessageCallback != null)
-                        outputWindowExportMessageCallback(ExportMessages.A.mdu(script, scenarioName, replicationNumber));
+                        outputWindowExportMessageCallback(ExportMessages.Export.RunningExportScript(script, scenarioName, replicationNumber));
                     string str1 = script.RunExport(aewSim, script.GetParameterValuesFrom((ObjectInstance)null), exportFolder, exportedDataSources, scenarioName, replicationNumber);
                     if (!string.IsNullOrEmpty(str1))
                     {
                         if (outputWindowExportMessageCallback != null)
-                            outputWindowExportMessageCallback(ExportMessages.A.mdu(script, scenarioName, replicationNumber, str1));
+                            outputWindowExportMessageCallback(ExportMessages.Export.ExportScriptFailed(script, scenarioName, replicationNumber, str1));
                         scriptFailed = true;
                     }
                     else if (outputWindowExportMessageCallback != null)
-                        outputWindowExportMessageCallback(ExportMessages.A.a(script, scenarioName, replicationNumber));
+                        outputWindowExportMessageCallback(ExportMessages.Export.ExportScriptCompleted(script, scenarioName, replicationNumber));
                 }
             }
             finally

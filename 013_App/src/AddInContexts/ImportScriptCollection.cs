@@ -71,7 +71,7 @@ class ImportScriptCollection : BindingList<ImportScriptItem>, IImportScripts
         {
             string str1 = string.Join("\n", ((IEnumerable<ImportScriptItem>)aenArray).Select<ImportScriptItem, string>((Func<ImportScriptItem, string>)(a => "'" + a.Name + "'")));
             string str2 = string.Format(ResourceStrings.La(), (object)str1);
-            ExportMessages.a.A(this.GetModel(), str2);
+            ExportMessages.ImportTrace.ImportScriptsFailed(this.GetModel(), str2);
             if (throwExceptionsOnFail)
                 throw new ExperimentRunner.PlanningException(str2);
             return str2;
@@ -98,16 +98,16 @@ class ImportScriptCollection : BindingList<ImportScriptItem>, IImportScripts
                 {
                     if (logFn != null)
                         logFn(script.Name);
-                    ExportMessages.a.A(script, sTableName, instance);
+                    ExportMessages.ImportTrace.ImportScriptStarting(script, sTableName, instance);
                     string str1 = script.ExecuteScript(fe, str, sTableName, script.GetParameterValuesFrom(yf?.dvn as ObjectInstance));
                     if (!string.IsNullOrEmpty(str1))
                     {
-                        ExportMessages.a.A(this.GetModel(), str1);
+                        ExportMessages.ImportTrace.ImportScriptsFailed(this.GetModel(), str1);
                         if (throwExceptionsOnFail)
                             throw new ExperimentRunner.PlanningException(str1);
                         return str1;
                     }
-                    ExportMessages.a.mdv(script, sTableName, instance);
+                    ExportMessages.ImportTrace.ImportScriptCompleted(script, sTableName, instance);
                 }
             }
             finally

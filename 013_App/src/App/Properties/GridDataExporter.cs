@@ -152,7 +152,7 @@ namespace App.Properties
             {
                 if (log != null)
                 {
-                    log(ExportMessages.A.mdu(exportType, sourceName, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, replicationContext));
+                    log(ExportMessages.Export.Exporting(exportType, sourceName, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, replicationContext));
                 }
 
                 // The cache comes from the facility runtime, so facility.Runtime must be set. A
@@ -164,7 +164,7 @@ namespace App.Properties
                     case GridDataOperationResult.Failure:
                         if (log != null)
                         {
-                            log(ExportMessages.A.mdu(exportType, sourceName, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, replicationContext, result.Message));
+                            log(ExportMessages.Export.ExportFailed(exportType, sourceName, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, replicationContext, result.Message));
                         }
 
                         // A failure with a blank message is given "Export failure", so the caller
@@ -180,7 +180,7 @@ namespace App.Properties
                     default:
                         if (log != null)
                         {
-                            log(ExportMessages.A.a(exportType, sourceName, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, replicationContext));
+                            log(ExportMessages.Export.Exported(exportType, sourceName, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, replicationContext));
                         }
 
                         return new ExportResult(result.Result, result.Message, false);
@@ -190,7 +190,7 @@ namespace App.Properties
             {
                 if (log != null)
                 {
-                    log(ExportMessages.A.mdu(exportType, sourceName, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, replicationContext, ex.Message));
+                    log(ExportMessages.Export.ExportFailed(exportType, sourceName, Name, GetActiveConfiguration()?.a() ?? DefaultConfigurationLabel, replicationContext, ex.Message));
                 }
 
                 // The full stack trace goes into the result only when the model context enables
