@@ -47,7 +47,7 @@ internal class StatisticCollector : INotifyPropertyChanged, IDisposable
     private readonly List<ObservationRecord> _observationList = new ();
 
     private const string ObservationListName = "Observations";
-    private PropertyChangedEventHandler _dp;
+    private PropertyChangedEventHandler _propertyChanged;
 
     private int _updating;
     private bool _dirty;
@@ -529,8 +529,8 @@ internal class StatisticCollector : INotifyPropertyChanged, IDisposable
 
     public event PropertyChangedEventHandler PropertyChanged
     {
-        add => _dp += value;
-        remove => _dp -= value;
+        add => _propertyChanged += value;
+        remove => _propertyChanged -= value;
     }
 
     private bool IsUpdating() => _updating > 0;
@@ -555,7 +555,7 @@ internal class StatisticCollector : INotifyPropertyChanged, IDisposable
             return;
         }
 
-        _dp?.Invoke(this, new (s));
+        _propertyChanged?.Invoke(this, new (s));
 
         // Each notification outside an update also queues a scenario refresh on the experiment.
         if (Scenario != null)
