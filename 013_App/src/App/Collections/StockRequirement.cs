@@ -31,7 +31,7 @@ internal class StockRequirement
 	/// <summary>
 	/// The stock requirements of the entity this requirement belongs to.
 	/// </summary>
-	public EntityStockRequirements A()
+	public EntityStockRequirements GetEntityRequirements()
 	{
 		return holder;
 	}

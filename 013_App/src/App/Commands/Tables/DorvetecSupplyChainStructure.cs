@@ -490,7 +490,7 @@ namespace App.Commands.Tables
                     _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "UnreservedQuantity", (t) => t.c().ToString(), Unit.b().r()));
                     // Goes through two calls, so an error in either is caught by PropertyNode only
                     // if it is a runtime exception.
-                    _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "Entity", (t) => t.A().A().ToString(), Unit.b().r()));
+                    _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "Entity", (t) => t.GetEntityRequirements().A().ToString(), Unit.b().r()));
                 }
                 return _SubItems;
             }
