@@ -39,7 +39,7 @@ internal class StockRequirement
 	/// <summary>
 	/// The requirement's ID number.
 	/// </summary>
-	public int a()
+	public int GetId()
 	{
 		return id;
 	}

@@ -35,7 +35,7 @@ namespace App.Elements {
 
         protected override ExpressionValue GetValue(StockRequirement requirement, ExpressionValue[] arguments, ObjectRunSpace objectRunSpace, IRunSpaceContext tokenRunSpace, UnitType unitType, int expressionIndex, UnitConversionsSet unitConversions, IRuleReporter errorReporter) {
             // Converted to double because expression values hold numbers as doubles.
-            return (ExpressionValue)(double)requirement.a();
+            return (ExpressionValue)(double)requirement.GetId();
         }
     }
     /// <summary>

@@ -484,7 +484,7 @@ namespace App.Commands.Tables
                 if (_SubItems == null)
                 {
                     _SubItems = new System.Collections.Generic.List<IValueNode>();
-                    _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "IDNumber", (t) => t.a().ToString(), Unit.b().r()));
+                    _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "IDNumber", (t) => t.GetId().ToString(), Unit.b().r()));
                     _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "Material", (t) => t.b().ToString(), Unit.b().r()));
                     _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "Quantity", (t) => t.C().ToString(), Unit.b().r()));
                     _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "UnreservedQuantity", (t) => t.c().ToString(), Unit.b().r()));
