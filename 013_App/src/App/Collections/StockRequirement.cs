@@ -58,7 +58,7 @@ internal class StockRequirement
 	/// <summary>
 	/// The required material.
 	/// </summary>
-	public InventoryElementRunSpace b()
+	public InventoryElementRunSpace GetMaterial()
 	{
 		return material;
 	}

@@ -71,7 +71,7 @@ namespace App.Collections
             {
                 string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.aUr() : ResourceStrings.auc();
                 ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message,
-                    destinationEntity.GetEntityRequirements().A().HierarchicalName, GetStorageArea().HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName));
+                    destinationEntity.GetEntityRequirements().A().HierarchicalName, GetStorageArea().HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName));
             }
 
             reservation = null;
@@ -222,7 +222,7 @@ namespace App.Collections
                 {
                     string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.auo() : ResourceStrings.auP();
                     ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message,
-                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName));
+                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName));
                 }
             }
 
@@ -294,7 +294,7 @@ namespace App.Collections
             {
                 string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.aUZ() : ResourceStrings.auK();
                 ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message,
-                    destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, bestRuleCount + freeRuleCount + anyRuleCount, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName, bestRuleCount, freeRuleCount, anyRuleCount));
+                    destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, bestRuleCount + freeRuleCount + anyRuleCount, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName, bestRuleCount, freeRuleCount, anyRuleCount));
             }
         }
 
@@ -326,7 +326,7 @@ namespace App.Collections
                 if (ruleType == StockSelectionRuleType.Area && hasBestMatch)
                 {
                     message = string.Format(isDelivery ? ResourceStrings.aUS() : ResourceStrings.auD(),
-                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
+                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName);
                 }
                 else if (ruleType == StockSelectionRuleType.Bin && hasFreeMatch)
                 {
@@ -334,7 +334,7 @@ namespace App.Collections
                         ? isDelivery ? ResourceStrings.aUT() : ResourceStrings.auE()
                         : isDelivery ? ResourceStrings.aUu() : ResourceStrings.auf();
                     message = string.Format(format,
-                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
+                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName);
                 }
                 else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch && hasFreeMatch)
                 {
@@ -347,7 +347,7 @@ namespace App.Collections
                         ? currentStorageArea!.HasChildItem(container) ? ResourceStrings.aUs() : ResourceStrings.aUU()
                         : currentStorageArea!.HasChildItem(container) ? ResourceStrings.aud() : ResourceStrings.auF();
                     message = string.Format(format,
-                        destinationEntity.GetEntityRequirements().A().HierarchicalName, container.HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
+                        destinationEntity.GetEntityRequirements().A().HierarchicalName, container.HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName);
                 }
                 else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch)
                 {
@@ -355,7 +355,7 @@ namespace App.Collections
                         ? isDelivery ? ResourceStrings.aUt() : ResourceStrings.aue()
                         : isDelivery ? ResourceStrings.aUV() : ResourceStrings.auG();
                     message = string.Format(format,
-                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
+                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName);
                 }
                 else
                 {
@@ -463,7 +463,7 @@ namespace App.Collections
                     if (ruleType == StockSelectionRuleType.Area && hasBestMatch)
                     {
                         message = string.Format(isDelivery ? ResourceStrings.aUv() : ResourceStrings.aug(),
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName, reason);
+                            destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName, reason);
                     }
                     else if (ruleType == StockSelectionRuleType.Bin && hasFreeMatch)
                     {
@@ -471,7 +471,7 @@ namespace App.Collections
                             ? isDelivery ? ResourceStrings.aUw() : ResourceStrings.auh()
                             : isDelivery ? ResourceStrings.aUY() : ResourceStrings.auJ();
                         message = string.Format(format,
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName, reason);
+                            destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName, reason);
                     }
                     else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch && hasFreeMatch)
                     {
@@ -480,7 +480,7 @@ namespace App.Collections
                             ? currentStorageArea!.HasChildItem(container) ? ResourceStrings.aUW() : ResourceStrings.aUx()
                             : currentStorageArea!.HasChildItem(container) ? ResourceStrings.auH() : ResourceStrings.aui();
                         message = string.Format(format,
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, container.HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName, reason);
+                            destinationEntity.GetEntityRequirements().A().HierarchicalName, container.HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName, reason);
                     }
                     else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch)
                     {
@@ -488,7 +488,7 @@ namespace App.Collections
                             ? isDelivery ? ResourceStrings.aUX() : ResourceStrings.auI()
                             : isDelivery ? ResourceStrings.aUy() : ResourceStrings.auj();
                         message = string.Format(format,
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName, reason);
+                            destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName, reason);
                     }
                     else
                     {
@@ -500,7 +500,7 @@ namespace App.Collections
                     if (ruleType == StockSelectionRuleType.Area && hasBestMatch)
                     {
                         message = string.Format(isDelivery ? ResourceStrings.aUz() : ResourceStrings.auk(),
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, selection.HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
+                            destinationEntity.GetEntityRequirements().A().HierarchicalName, selection.HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName);
                     }
                     else if (ruleType == StockSelectionRuleType.Bin && hasFreeMatch)
                     {
@@ -510,7 +510,7 @@ namespace App.Collections
                                 ? currentStorageArea!.HasChildItem((StorageRunSpaceBase)selection) ? ResourceStrings.auA() : ResourceStrings.auB()
                                 : currentStorageArea!.HasChildItem((StorageRunSpaceBase)selection) ? ResourceStrings.auL() : ResourceStrings.auM();
                         message = string.Format(format,
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, selection.HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
+                            destinationEntity.GetEntityRequirements().A().HierarchicalName, selection.HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName);
                     }
                     else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch)
                     {
@@ -520,7 +520,7 @@ namespace App.Collections
                             ? currentStorageArea!.HasChildItem(quant.aB()) ? ResourceStrings.aua() : ResourceStrings.aub()
                             : currentStorageArea!.HasChildItem(quant.aB()) ? ResourceStrings.aul() : ResourceStrings.aum();
                         message = string.Format(format,
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, quant.aa(), quant.aB().HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.b().HierarchicalName);
+                            destinationEntity.GetEntityRequirements().A().HierarchicalName, quant.aa(), quant.aB().HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.c(), destinationEntity.GetMaterial().HierarchicalName);
                     }
                     else
                     {
@@ -597,7 +597,7 @@ namespace App.Collections
 
             // determine how much can be delivered to the container or removed from the stock quant
             double corrected = Math.Min((GetLocation().ReservationType() == StockReservationType.Putaway) ?
-                            (container.CanReserveOnHand(destinationEntity.b(), destinationEntity.c(), out double maxNotExceeding, 0d, 0d, 0d))
+                            (container.CanReserveOnHand(destinationEntity.GetMaterial(), destinationEntity.c(), out double maxNotExceeding, 0d, 0d, 0d))
                             ? destinationEntity.c() : maxNotExceeding :
                             Math.Min(destinationEntity.c(), stockQuantRunSpace?.aD() ?? double.PositiveInfinity), rateGroupQuantity);
 
@@ -609,7 +609,7 @@ namespace App.Collections
                 // A quant is created only after the quantity check passes, so a failed attempt
                 // never adds an empty quant to the container.
                 if (stockQuantRunSpace == null)
-                    stockQuantRunSpace = container.CreateQuant(entity, destinationEntity.b());
+                    stockQuantRunSpace = container.CreateQuant(entity, destinationEntity.GetMaterial());
 
                 reservation = ((ElementRunSpace)entity).GetRunSpaceContext().av().Create(entity, GetLocation().ReservationType(), corrected, destinationEntity, stockQuantRunSpace);
                 return true;
@@ -619,7 +619,7 @@ namespace App.Collections
                 if (entity.TraceFlag)
                 {
                     string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.auC() : ResourceStrings.auN();
-                    ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message, destinationEntity.GetEntityRequirements().A().HierarchicalName, destinationEntity.GetId(), corrected, destinationEntity.b().HierarchicalName, stockQuantRunSpace?.aa().ToString() ?? "<unspecified>", container.HierarchicalName));
+                    ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message, destinationEntity.GetEntityRequirements().A().HierarchicalName, destinationEntity.GetId(), corrected, destinationEntity.GetMaterial().HierarchicalName, stockQuantRunSpace?.aa().ToString() ?? "<unspecified>", container.HierarchicalName));
                 }
 
             }
@@ -639,22 +639,22 @@ namespace App.Collections
         /// Math.Max with double.Epsilon turns a zero or negative request into the smallest positive
         /// amount, so a capacity check never runs with a zero quantity.
         /// </summary>
-        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> AreaCanFulfill = (request, candidate, quantity) => ((StorageGroup)candidate).CanTakeWithLimits(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d);
-        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> ObjectCanFulfill = (request, candidate, quantity) => ((StorageRunSpaceBase)candidate).CanReserveOnHand(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d);
-        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> RunSpaceCanFulfill = (request, candidate, quantity) => { StockQuant2 quant = (StockQuant2)candidate; return ReferenceEquals(quant.ab(), request.b()) && quant.aB().CanReserveOnHand(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d); };
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> AreaCanFulfill = (request, candidate, quantity) => ((StorageGroup)candidate).CanTakeWithLimits(request.GetMaterial(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d);
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> ObjectCanFulfill = (request, candidate, quantity) => ((StorageRunSpaceBase)candidate).CanReserveOnHand(request.GetMaterial(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d);
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> RunSpaceCanFulfill = (request, candidate, quantity) => { StockQuant2 quant = (StockQuant2)candidate; return ReferenceEquals(quant.ab(), request.GetMaterial()) && quant.aB().CanReserveOnHand(request.GetMaterial(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d); };
         /// <summary>
         /// The HasQuantity variants also require stock already present: received in the area, or on
         /// hand in the item.
         /// </summary>
-        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> AreaHasQuantity = (request, candidate, quantity) => { StorageGroup group = (StorageGroup)candidate; return group.CanTakeWithLimits(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d) && group.GetReceived(request.b()) > 0; };
-        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> ObjectHasQuantity = (request, candidate, quantity) => { StorageRunSpaceBase item = (StorageRunSpaceBase)candidate; return item.CanReserveOnHand(request.b(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d) && item.GetOnHandQuantity(request.b()) > 0; };
-        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> AreaCanReserve = (request, candidate, quantity) => ((StorageGroup)candidate).CanTake(request.b(), Math.Max(quantity, double.Epsilon), out _);
-        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> ObjectCanReserve = (request, candidate, quantity) => ((StorageRunSpaceBase)candidate).CanReserveWithin(request.b(), Math.Max(quantity, double.Epsilon), out _);
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> AreaHasQuantity = (request, candidate, quantity) => { StorageGroup group = (StorageGroup)candidate; return group.CanTakeWithLimits(request.GetMaterial(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d) && group.GetReceived(request.GetMaterial()) > 0; };
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> ObjectHasQuantity = (request, candidate, quantity) => { StorageRunSpaceBase item = (StorageRunSpaceBase)candidate; return item.CanReserveOnHand(request.GetMaterial(), Math.Max(quantity, double.Epsilon), out _, 0d, 0d, 0d) && item.GetOnHandQuantity(request.GetMaterial()) > 0; };
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> AreaCanReserve = (request, candidate, quantity) => ((StorageGroup)candidate).CanTake(request.GetMaterial(), Math.Max(quantity, double.Epsilon), out _);
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> ObjectCanReserve = (request, candidate, quantity) => ((StorageRunSpaceBase)candidate).CanReserveWithin(request.GetMaterial(), Math.Max(quantity, double.Epsilon), out _);
         /// <summary>
         /// The quant must hold the requested item and cover the quantity within the same tolerance
         /// that TryCreateReservation uses.
         /// </summary>
-        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> RunSpaceCanReserve = (request, candidate, quantity) => { StockQuant2 quant = (StockQuant2)candidate; return ReferenceEquals(quant.ab(), request.b()) && quant.aD() > 0 && (quant.aD() > quantity || FloatComparer.A(quant.aD(), quantity, 1e-9, 1e-12)); };
+        private static readonly Func<StockRequirement, ElementRunSpace, double, bool> RunSpaceCanReserve = (request, candidate, quantity) => { StockQuant2 quant = (StockQuant2)candidate; return ReferenceEquals(quant.ab(), request.GetMaterial()) && quant.aD() > 0 && (quant.aD() > quantity || FloatComparer.A(quant.aD(), quantity, 1e-9, 1e-12)); };
         /// <summary>
         /// This keeps only quants whose owning container is a direct child item of the area, so a
         /// lone any match inside best-rule descent stays within the area's own containers.
