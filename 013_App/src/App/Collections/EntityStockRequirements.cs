@@ -44,7 +44,7 @@ internal class EntityStockRequirements
 	{
 		double total = 0d;
 		foreach (StockRequirement requirement in requirements)
-			total += requirement.C();
+			total += requirement.GetQuantity();
 		return total;
 	}
 

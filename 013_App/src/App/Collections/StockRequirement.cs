@@ -66,7 +66,7 @@ internal class StockRequirement
 	/// <summary>
 	/// The required quantity.
 	/// </summary>
-	public double C()
+	public double GetQuantity()
 	{
 		return quantity;
 	}

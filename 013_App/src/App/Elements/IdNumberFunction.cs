@@ -91,7 +91,7 @@ namespace App.Elements {
         }
 
         protected override ExpressionValue GetValue(StockRequirement requirement, ExpressionValue[] arguments, ObjectRunSpace objectRunSpace, IRunSpaceContext tokenRunSpace, UnitType unitType, int expressionIndex, UnitConversionsSet unitConversions, IRuleReporter errorReporter) {
-            return (ExpressionValue)requirement.C();
+            return (ExpressionValue)requirement.GetQuantity();
         }
     }
     /// <summary>
