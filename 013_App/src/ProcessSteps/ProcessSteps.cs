@@ -304,7 +304,7 @@ namespace ProcessSteps {
 					// Items whose value is zero or negative are skipped without calling
 					// TryReserve, and a success that returns a null reservation counts as a miss,
 					// so the index moves on instead of looping forever.
-					if(entity.ElementData.a()[index].c() > 0d && reserver.TryReserve(entity.ElementData.a()[index], SavePhaseNumber(), SaveStartingAreaReference(), MinimumReservationQuantity(), MaximumReservationQuantity(), out reservation) && reservation != null) {
+					if(entity.ElementData.a()[index].GetUnreservedQuantity() > 0d && reserver.TryReserve(entity.ElementData.a()[index], SavePhaseNumber(), SaveStartingAreaReference(), MinimumReservationQuantity(), MaximumReservationQuantity(), out reservation) && reservation != null) {
 						SaveReservation(token, reservation);
 						// After each successful reservation the scan restarts from the first item,
 						// because a reservation can change the quantities of earlier items; the

@@ -149,7 +149,7 @@ class ReserveBinsInstance : DefinitionBase<ReserveBinsDefinition>
             while (entityRoute == reservationSelectionProcess.Storage && ruleIndex < entityRoute.ElementData.a().Count)
             {
                 // A rule only takes part while its c() value is above zero.
-                if (entityRoute.ElementData.a()[ruleIndex].c() > 0d
+                if (entityRoute.ElementData.a()[ruleIndex].GetUnreservedQuantity() > 0d
                     && reservationSelectionProcess.TryReserve(entityRoute.ElementData.a()[ruleIndex], SavePhaseNumber(), SaveStartingStorageAreaReference(), MinimumStockReservationQuantity(), MaximumStockReservationQuantity(), out var result)
                     && result is not null)
                 {

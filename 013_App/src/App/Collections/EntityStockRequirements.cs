@@ -55,7 +55,7 @@ internal class EntityStockRequirements
 	{
 		double total = 0d;
 		foreach (StockRequirement requirement in requirements)
-			total += requirement.c();
+			total += requirement.GetUnreservedQuantity();
 		return total;
 	}
 
@@ -67,7 +67,7 @@ internal class EntityStockRequirements
 	{
 		foreach (StockRequirement requirement in requirements)
 		{
-			if (requirement.c() > 0d)
+			if (requirement.GetUnreservedQuantity() > 0d)
 				return false;
 		}
 		return true;

@@ -74,7 +74,7 @@ internal class StockRequirement
 	/// <summary>
 	/// The part of the required quantity that is not reserved.
 	/// </summary>
-	public double c()
+	public double GetUnreservedQuantity()
 	{
 		return unreservedQuantity;
 	}

@@ -114,7 +114,7 @@ namespace App.Elements {
         }
 
         protected override ExpressionValue GetValue(StockRequirement requirement, ExpressionValue[] arguments, ObjectRunSpace objectRunSpace, IRunSpaceContext tokenRunSpace, UnitType unitType, int expressionIndex, UnitConversionsSet unitConversions, IRuleReporter errorReporter) {
-            return (ExpressionValue)requirement.c();
+            return (ExpressionValue)requirement.GetUnreservedQuantity();
         }
     }
     /// <summary>

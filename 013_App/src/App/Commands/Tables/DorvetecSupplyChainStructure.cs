@@ -487,7 +487,7 @@ namespace App.Commands.Tables
                     _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "IDNumber", (t) => t.GetId().ToString(), Unit.GetMaterial().r()));
                     _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "Material", (t) => t.GetMaterial().ToString(), Unit.GetMaterial().r()));
                     _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "Quantity", (t) => t.GetQuantity().ToString(), Unit.GetMaterial().r()));
-                    _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "UnreservedQuantity", (t) => t.c().ToString(), Unit.GetMaterial().r()));
+                    _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "UnreservedQuantity", (t) => t.GetUnreservedQuantity().ToString(), Unit.GetMaterial().r()));
                     // Goes through two calls, so an error in either is caught by PropertyNode only
                     // if it is a runtime exception.
                     _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "Entity", (t) => t.GetEntityRequirements().A().ToString(), Unit.GetMaterial().r()));
