@@ -81,7 +81,7 @@ internal class EntityStockRequirements
 	{
 		double hits = 0d;
 		foreach (StockRequirement requirement in requirements)
-			hits += requirement.A(reservationType, area);
+			hits += requirement.GetHitCount(reservationType, area);
 		return hits;
 	}
 
@@ -92,7 +92,7 @@ internal class EntityStockRequirements
 	{
 		double hits = 0d;
 		foreach (StockRequirement requirement in requirements)
-			hits += requirement.A(reservationType, bin);
+			hits += requirement.GetHitCount(reservationType, bin);
 		return hits;
 	}
 

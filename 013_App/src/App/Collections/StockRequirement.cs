@@ -83,7 +83,7 @@ internal class StockRequirement
 	/// The requirement's hit count on a storage area: how many reservations of the type made for
 	/// it the area holds (the StockRequirement.HitCount function's value).
 	/// </summary>
-	public double A(StockReservationType reservationType, StorageGroup area)
+	public double GetHitCount(StockReservationType reservationType, StorageGroup area)
 	{
 		return CountHits(area.Markers(), reservationType);
 	}
@@ -92,7 +92,7 @@ internal class StockRequirement
 	/// The requirement's hit count on a single storage: how many reservations of the type made
 	/// for it the storage holds.
 	/// </summary>
-	public double A(StockReservationType reservationType, StorageRunSpaceBase bin)
+	public double GetHitCount(StockReservationType reservationType, StorageRunSpaceBase bin)
 	{
 		return CountHits(bin.Allocations, reservationType);
 	}

@@ -145,10 +145,10 @@ namespace App.Elements {
                 ElementRunSpace target = arguments[1].GetElement();
                 // A storage group is tested before single storage so each takes its own overload.
                 if (target is StorageGroup group) {
-                    return (ExpressionValue)requirement.A(reservationType, group);
+                    return (ExpressionValue)requirement.GetHitCount(reservationType, group);
                 }
                 if (target is StorageRunSpaceBase storage) {
-                    return (ExpressionValue)requirement.A(reservationType, storage);
+                    return (ExpressionValue)requirement.GetHitCount(reservationType, storage);
                 }
             }
             // An unknown type or a target that is not storage gives 0, not an error.
