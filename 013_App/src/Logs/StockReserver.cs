@@ -169,7 +169,7 @@ internal class StockReserver
         if (Entity().TraceFlag)
         {
             var format = ReservationType() == StockReservationType.Putaway ? ResourceStrings.aup() : ResourceStrings.auq();
-            string message = string.Format(format, requirement.GetEntityRequirements().A().HierarchicalName, requirement.GetId(), requirement.GetUnreservedQuantity(), requirement.GetMaterial().HierarchicalName);
+            string message = string.Format(format, requirement.GetEntityRequirements().GetEntity().HierarchicalName, requirement.GetId(), requirement.GetUnreservedQuantity(), requirement.GetMaterial().HierarchicalName);
             Entity().GetRunSpaceContext().traceMethod(Entity(), ExperimentPhase.Member0, message);
         }
 
@@ -184,7 +184,7 @@ internal class StockReserver
             if (Entity().TraceFlag)
             {
                 var format = ReservationType() == StockReservationType.Putaway ? ResourceStrings.auS() : ResourceStrings.aus();
-                string message = string.Format(format, requirement.GetEntityRequirements().A().HierarchicalName, requirement.GetId(), requirement.GetUnreservedQuantity(), requirement.GetMaterial().HierarchicalName);
+                string message = string.Format(format, requirement.GetEntityRequirements().GetEntity().HierarchicalName, requirement.GetId(), requirement.GetUnreservedQuantity(), requirement.GetMaterial().HierarchicalName);
                 Entity().GetRunSpaceContext().traceMethod(Entity(), ExperimentPhase.Member0, message);
             }
         }
@@ -305,7 +305,7 @@ internal class StockReserver
             var format = ReservationType() == StockReservationType.Putaway ? ResourceStrings.auQ() : ResourceStrings.auR();
             // The total is the sum of the three counted types. For example, 2 preferred, 1
             // immediate and 0 deferred gives 3.
-            string message = string.Format(format, requirement.GetEntityRequirements().A().HierarchicalName, _preferredCount + _immediateUseCount + _deferredUseCount, requirement.GetId(), requirement.GetUnreservedQuantity(), requirement.GetMaterial().HierarchicalName, _preferredCount, _immediateUseCount, _deferredUseCount);
+            string message = string.Format(format, requirement.GetEntityRequirements().GetEntity().HierarchicalName, _preferredCount + _immediateUseCount + _deferredUseCount, requirement.GetId(), requirement.GetUnreservedQuantity(), requirement.GetMaterial().HierarchicalName, _preferredCount, _immediateUseCount, _deferredUseCount);
             Entity().GetRunSpaceContext().traceMethod(Entity(), ExperimentPhase.Member0, message);
         }
     }

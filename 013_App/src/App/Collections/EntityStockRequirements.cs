@@ -24,7 +24,7 @@ internal class EntityStockRequirements
 	/// <summary>
 	/// The entity the requirements belong to.
 	/// </summary>
-	public TravelingEntity A()
+	public TravelingEntity GetEntity()
 	{
 		return entity;
 	}

@@ -71,7 +71,7 @@ namespace App.Collections
             {
                 string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.aUr() : ResourceStrings.auc();
                 ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message,
-                    destinationEntity.GetEntityRequirements().A().HierarchicalName, GetStorageArea().HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName));
+                    destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, GetStorageArea().HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName));
             }
 
             reservation = null;
@@ -222,7 +222,7 @@ namespace App.Collections
                 {
                     string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.auo() : ResourceStrings.auP();
                     ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message,
-                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName));
+                        destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName));
                 }
             }
 
@@ -294,7 +294,7 @@ namespace App.Collections
             {
                 string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.aUZ() : ResourceStrings.auK();
                 ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message,
-                    destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, bestRuleCount + freeRuleCount + anyRuleCount, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName, bestRuleCount, freeRuleCount, anyRuleCount));
+                    destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, currentStorageArea!.HierarchicalName, bestRuleCount + freeRuleCount + anyRuleCount, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName, bestRuleCount, freeRuleCount, anyRuleCount));
             }
         }
 
@@ -326,7 +326,7 @@ namespace App.Collections
                 if (ruleType == StockSelectionRuleType.Area && hasBestMatch)
                 {
                     message = string.Format(isDelivery ? ResourceStrings.aUS() : ResourceStrings.auD(),
-                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
+                        destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
                 }
                 else if (ruleType == StockSelectionRuleType.Bin && hasFreeMatch)
                 {
@@ -334,7 +334,7 @@ namespace App.Collections
                         ? isDelivery ? ResourceStrings.aUT() : ResourceStrings.auE()
                         : isDelivery ? ResourceStrings.aUu() : ResourceStrings.auf();
                     message = string.Format(format,
-                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
+                        destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
                 }
                 else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch && hasFreeMatch)
                 {
@@ -347,7 +347,7 @@ namespace App.Collections
                         ? currentStorageArea!.HasChildItem(container) ? ResourceStrings.aUs() : ResourceStrings.aUU()
                         : currentStorageArea!.HasChildItem(container) ? ResourceStrings.aud() : ResourceStrings.auF();
                     message = string.Format(format,
-                        destinationEntity.GetEntityRequirements().A().HierarchicalName, container.HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
+                        destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, container.HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
                 }
                 else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch)
                 {
@@ -355,7 +355,7 @@ namespace App.Collections
                         ? isDelivery ? ResourceStrings.aUt() : ResourceStrings.aue()
                         : isDelivery ? ResourceStrings.aUV() : ResourceStrings.auG();
                     message = string.Format(format,
-                        destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
+                        destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
                 }
                 else
                 {
@@ -463,7 +463,7 @@ namespace App.Collections
                     if (ruleType == StockSelectionRuleType.Area && hasBestMatch)
                     {
                         message = string.Format(isDelivery ? ResourceStrings.aUv() : ResourceStrings.aug(),
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName, reason);
+                            destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName, reason);
                     }
                     else if (ruleType == StockSelectionRuleType.Bin && hasFreeMatch)
                     {
@@ -471,7 +471,7 @@ namespace App.Collections
                             ? isDelivery ? ResourceStrings.aUw() : ResourceStrings.auh()
                             : isDelivery ? ResourceStrings.aUY() : ResourceStrings.auJ();
                         message = string.Format(format,
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName, reason);
+                            destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName, reason);
                     }
                     else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch && hasFreeMatch)
                     {
@@ -480,7 +480,7 @@ namespace App.Collections
                             ? currentStorageArea!.HasChildItem(container) ? ResourceStrings.aUW() : ResourceStrings.aUx()
                             : currentStorageArea!.HasChildItem(container) ? ResourceStrings.auH() : ResourceStrings.aui();
                         message = string.Format(format,
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, container.HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName, reason);
+                            destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, container.HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName, reason);
                     }
                     else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch)
                     {
@@ -488,7 +488,7 @@ namespace App.Collections
                             ? isDelivery ? ResourceStrings.aUX() : ResourceStrings.auI()
                             : isDelivery ? ResourceStrings.aUy() : ResourceStrings.auj();
                         message = string.Format(format,
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName, reason);
+                            destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName, reason);
                     }
                     else
                     {
@@ -500,7 +500,7 @@ namespace App.Collections
                     if (ruleType == StockSelectionRuleType.Area && hasBestMatch)
                     {
                         message = string.Format(isDelivery ? ResourceStrings.aUz() : ResourceStrings.auk(),
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, selection.HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
+                            destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, selection.HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
                     }
                     else if (ruleType == StockSelectionRuleType.Bin && hasFreeMatch)
                     {
@@ -510,7 +510,7 @@ namespace App.Collections
                                 ? currentStorageArea!.HasChildItem((StorageRunSpaceBase)selection) ? ResourceStrings.auA() : ResourceStrings.auB()
                                 : currentStorageArea!.HasChildItem((StorageRunSpaceBase)selection) ? ResourceStrings.auL() : ResourceStrings.auM();
                         message = string.Format(format,
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, selection.HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
+                            destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, selection.HierarchicalName, currentStorageArea!.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
                     }
                     else if (ruleType == StockSelectionRuleType.Quant && hasAnyMatch)
                     {
@@ -520,7 +520,7 @@ namespace App.Collections
                             ? currentStorageArea!.HasChildItem(quant.aB()) ? ResourceStrings.aua() : ResourceStrings.aub()
                             : currentStorageArea!.HasChildItem(quant.aB()) ? ResourceStrings.aul() : ResourceStrings.aum();
                         message = string.Format(format,
-                            destinationEntity.GetEntityRequirements().A().HierarchicalName, quant.aa(), quant.aB().HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
+                            destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, quant.aa(), quant.aB().HierarchicalName, currentStorageArea.HierarchicalName, destinationEntity.GetId(), destinationEntity.GetUnreservedQuantity(), destinationEntity.GetMaterial().HierarchicalName);
                     }
                     else
                     {
@@ -619,7 +619,7 @@ namespace App.Collections
                 if (entity.TraceFlag)
                 {
                     string message = GetLocation().ReservationType() == StockReservationType.Putaway ? ResourceStrings.auC() : ResourceStrings.auN();
-                    ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message, destinationEntity.GetEntityRequirements().A().HierarchicalName, destinationEntity.GetId(), corrected, destinationEntity.GetMaterial().HierarchicalName, stockQuantRunSpace?.aa().ToString() ?? "<unspecified>", container.HierarchicalName));
+                    ((ElementRunSpace)entity).GetRunSpaceContext().traceMethod(entity, ExperimentPhase.Member0, string.Format(message, destinationEntity.GetEntityRequirements().GetEntity().HierarchicalName, destinationEntity.GetId(), corrected, destinationEntity.GetMaterial().HierarchicalName, stockQuantRunSpace?.aa().ToString() ?? "<unspecified>", container.HierarchicalName));
                 }
 
             }

@@ -184,7 +184,7 @@ namespace App.Elements {
         }
 
         protected override ExpressionValue GetValue(StockRequirement requirement, ExpressionValue[] arguments, ObjectRunSpace objectRunSpace, IRunSpaceContext tokenRunSpace, UnitType unitType, int expressionIndex, UnitConversionsSet unitConversions, IRuleReporter errorReporter) {
-            return (ExpressionValue)(ElementRunSpace)requirement.GetEntityRequirements().A();
+            return (ExpressionValue)(ElementRunSpace)requirement.GetEntityRequirements().GetEntity();
         }
     }
 }

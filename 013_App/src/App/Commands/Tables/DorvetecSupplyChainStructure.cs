@@ -490,7 +490,7 @@ namespace App.Commands.Tables
                     _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "UnreservedQuantity", (t) => t.GetUnreservedQuantity().ToString(), Unit.GetMaterial().r()));
                     // Goes through two calls, so an error in either is caught by PropertyNode only
                     // if it is a runtime exception.
-                    _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "Entity", (t) => t.GetEntityRequirements().A().ToString(), Unit.GetMaterial().r()));
+                    _SubItems.Add(new PropertyNode<StockRequirement>(Unit, "Entity", (t) => t.GetEntityRequirements().GetEntity().ToString(), Unit.GetMaterial().r()));
                 }
                 return _SubItems;
             }
