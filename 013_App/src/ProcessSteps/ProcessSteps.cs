@@ -299,12 +299,12 @@ namespace ProcessSteps {
 				// The loop runs only while the reserver's Storage is this same entity instance and
 				// the index is inside the entity's list; if the reserver ends up holding any other
 				// storage, no reservation is attempted at all.
-				while((object) entity == (object) reserver.Storage && index < entity.ElementData.a().Count) {
+				while((object) entity == (object) reserver.Storage && index < entity.ElementData.GetRequirements().Count) {
 					App.Collections.Marker reservation;
 					// Items whose value is zero or negative are skipped without calling
 					// TryReserve, and a success that returns a null reservation counts as a miss,
 					// so the index moves on instead of looping forever.
-					if(entity.ElementData.a()[index].GetUnreservedQuantity() > 0d && reserver.TryReserve(entity.ElementData.a()[index], SavePhaseNumber(), SaveStartingAreaReference(), MinimumReservationQuantity(), MaximumReservationQuantity(), out reservation) && reservation != null) {
+					if(entity.ElementData.GetRequirements()[index].GetUnreservedQuantity() > 0d && reserver.TryReserve(entity.ElementData.GetRequirements()[index], SavePhaseNumber(), SaveStartingAreaReference(), MinimumReservationQuantity(), MaximumReservationQuantity(), out reservation) && reservation != null) {
 						SaveReservation(token, reservation);
 						// After each successful reservation the scan restarts from the first item,
 						// because a reservation can change the quantities of earlier items; the

@@ -146,11 +146,11 @@ class ReserveBinsInstance : DefinitionBase<ReserveBinsDefinition>
             var ruleIndex = 0;
             // The loop stops when the reserver no longer points to this entity or when every rule
             // has been tried without success.
-            while (entityRoute == reservationSelectionProcess.Storage && ruleIndex < entityRoute.ElementData.a().Count)
+            while (entityRoute == reservationSelectionProcess.Storage && ruleIndex < entityRoute.ElementData.GetRequirements().Count)
             {
                 // A rule only takes part while its c() value is above zero.
-                if (entityRoute.ElementData.a()[ruleIndex].GetUnreservedQuantity() > 0d
-                    && reservationSelectionProcess.TryReserve(entityRoute.ElementData.a()[ruleIndex], SavePhaseNumber(), SaveStartingStorageAreaReference(), MinimumStockReservationQuantity(), MaximumStockReservationQuantity(), out var result)
+                if (entityRoute.ElementData.GetRequirements()[ruleIndex].GetUnreservedQuantity() > 0d
+                    && reservationSelectionProcess.TryReserve(entityRoute.ElementData.GetRequirements()[ruleIndex], SavePhaseNumber(), SaveStartingStorageAreaReference(), MinimumStockReservationQuantity(), MaximumStockReservationQuantity(), out var result)
                     && result is not null)
                 {
                     SaveStockReservation(context, result);

@@ -32,7 +32,7 @@ internal class EntityStockRequirements
 	/// <summary>
 	/// The requirements, in the order they were added.
 	/// </summary>
-	public List<StockRequirement> a()
+	public List<StockRequirement> GetRequirements()
 	{
 		return requirements;
 	}

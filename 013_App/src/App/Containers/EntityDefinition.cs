@@ -978,7 +978,7 @@ namespace App.Containers
         {
             TravelingEntity entity = (TravelingEntity)expressible;
 
-            return entity.ElementData != null ? entity.ElementData.a().Count : 0;
+            return entity.ElementData != null ? entity.ElementData.GetRequirements().Count : 0;
         }
 
         [Dorvetec.Containers.ElementFunction("StockRequirements.FirstItem", ExpressionResultTypeHint = Dorvetec.ExpressionResultType.StockRequirementReference)]
@@ -988,7 +988,7 @@ namespace App.Containers
 
             // When ElementData is null, the null-conditional comparison is false, so both a null
             // ElementData and an empty list give the default value.
-            return entity.ElementData?.a().Count > 0 ? entity.ElementData.a()[0] : default;
+            return entity.ElementData?.GetRequirements().Count > 0 ? entity.ElementData.GetRequirements()[0] : default;
         }
 
         [Dorvetec.Containers.ElementFunction("StockRequirements.LastItem", ExpressionResultTypeHint = Dorvetec.ExpressionResultType.StockRequirementReference)]
@@ -998,7 +998,7 @@ namespace App.Containers
 
             // The last element is Count - 1; this is guarded by the same null-or-empty check as
             // FirstItem.
-            return entity.ElementData?.a().Count > 0 ? entity.ElementData.a()[entity.ElementData.a().Count - 1] : default;
+            return entity.ElementData?.GetRequirements().Count > 0 ? entity.ElementData.GetRequirements()[entity.ElementData.GetRequirements().Count - 1] : default;
         }
 
         [Dorvetec.Containers.ElementFunction("StockRequirements.ItemAtIndex", new string[] { "index" }, ExpressionResultTypeHint = Dorvetec.ExpressionResultType.StockRequirementReference)]
@@ -1011,12 +1011,12 @@ namespace App.Containers
             // Unlike the planned-path and destination lookups, an out-of-range index here always
             // throws, whatever the context flags. The message names the entity's hierarchical
             // name.
-            if (entity.ElementData == null || entity.ElementData.a().Count < index || index < 1)
+            if (entity.ElementData == null || entity.ElementData.GetRequirements().Count < index || index < 1)
             {
                 throw new global::Engine.ExpressionException(string.Format(global::AddInContexts.ResourceStrings.MV(), entity.HierarchicalName + ".StockRequirements.ItemAtIndex"));
             }
 
-            return entity.ElementData.a()[index - 1];
+            return entity.ElementData.GetRequirements()[index - 1];
         }
 
         [Dorvetec.Containers.ElementFunction("StockRequirements.IndexOfItem", new string[] { "requirement" })]
@@ -1031,7 +1031,7 @@ namespace App.Containers
                 if (requirement != null)
                 {
                     // A requirement not in the list gives IndexOf -1, so the result is 0.
-                    return entity.ElementData.a().IndexOf(requirement) + 1;
+                    return entity.ElementData.GetRequirements().IndexOf(requirement) + 1;
                 }
             }
 
