@@ -40,7 +40,7 @@ internal class EntityStockRequirements
 	/// <summary>
 	/// The total required quantity of all requirements.
 	/// </summary>
-	public double B()
+	public double GetTotalQuantity()
 	{
 		double total = 0d;
 		foreach (StockRequirement requirement in requirements)

@@ -924,7 +924,7 @@ namespace App.Containers
                 return 0;
             }
 
-            return entity.ElementData.B();
+            return entity.ElementData.GetTotalQuantity();
         }
 
         [Dorvetec.Containers.ElementFunction("StockRequirements.UnreservedQuantity")]
