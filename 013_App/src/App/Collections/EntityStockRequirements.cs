@@ -51,7 +51,7 @@ internal class EntityStockRequirements
 	/// <summary>
 	/// The total unreserved quantity of all requirements.
 	/// </summary>
-	public double b()
+	public double GetTotalUnreservedQuantity()
 	{
 		double total = 0d;
 		foreach (StockRequirement requirement in requirements)

@@ -937,7 +937,7 @@ namespace App.Containers
                 return 0;
             }
 
-            return entity.ElementData.b();
+            return entity.ElementData.GetTotalUnreservedQuantity();
         }
 
         [Dorvetec.Containers.ElementFunction("StockRequirements.Reserved")]
