@@ -63,7 +63,7 @@ internal class EntityStockRequirements
 	/// Whether the requirements are reserved: no requirement has an unreserved quantity left (the
 	/// StockRequirements.Reserved function gives it as 1 or 0).
 	/// </summary>
-	public bool C()
+	public bool IsReserved()
 	{
 		foreach (StockRequirement requirement in requirements)
 		{

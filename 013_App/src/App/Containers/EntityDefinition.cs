@@ -945,7 +945,7 @@ namespace App.Containers
         {
             TravelingEntity entity = (TravelingEntity)expressible;
 
-            return entity.ElementData != null ? Convert.ToInt32(entity.ElementData.C()) : 0;
+            return entity.ElementData != null ? Convert.ToInt32(entity.ElementData.IsReserved()) : 0;
         }
 
         [Dorvetec.Containers.ElementFunction("StockRequirements.HitCount", new string[] { "type", "areaOrBin" })]
