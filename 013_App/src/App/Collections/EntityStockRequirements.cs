@@ -77,7 +77,7 @@ internal class EntityStockRequirements
 	/// The hit count of all requirements on a storage area: how many reservations of the type
 	/// made for them the area holds (the entity's StockRequirements.HitCount function).
 	/// </summary>
-	public double A(StockReservationType reservationType, StorageGroup area)
+	public double GetHitCount(StockReservationType reservationType, StorageGroup area)
 	{
 		double hits = 0d;
 		foreach (StockRequirement requirement in requirements)
@@ -88,7 +88,7 @@ internal class EntityStockRequirements
 	/// <summary>
 	/// The hit count of all requirements on a single storage.
 	/// </summary>
-	public double A(StockReservationType reservationType, StorageRunSpaceBase bin)
+	public double GetHitCount(StockReservationType reservationType, StorageRunSpaceBase bin)
 	{
 		double hits = 0d;
 		foreach (StockRequirement requirement in requirements)

@@ -962,11 +962,11 @@ namespace App.Containers
                 // Overload based on argument -- area or bin
                 if (areaOrBinArgument is global::App.Storage.StorageGroup area)
                 {
-                    return entity.ElementData.A(type, area);
+                    return entity.ElementData.GetHitCount(type, area);
                 }
                 else if (areaOrBinArgument is global::App.Storage.StorageRunSpaceBase bin)
                 {
-                    return entity.ElementData.A(type, bin);
+                    return entity.ElementData.GetHitCount(type, bin);
                 }
             }
 
