@@ -639,7 +639,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
             {
                 entity.ElementData = ((ElementRunSpace)entity).GetRunSpaceContext().au().Create(entity);
             }
-            entity.ElementData.A(id, material, quantity);
+            entity.ElementData.AddRequirement(id, material, quantity);
         }
     }
 

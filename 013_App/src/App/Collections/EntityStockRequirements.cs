@@ -99,7 +99,7 @@ internal class EntityStockRequirements
 	/// <summary>
 	/// Adds a requirement for a quantity of a material under an ID number.
 	/// </summary>
-	internal void A(int id, InventoryElementRunSpace material, double quantity)
+	internal void AddRequirement(int id, InventoryElementRunSpace material, double quantity)
 	{
 		requirements.Add(new StockRequirement(this, id, material, quantity));
 	}
