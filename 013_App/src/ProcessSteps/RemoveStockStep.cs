@@ -284,7 +284,7 @@ namespace ProcessSteps
                             else
                             {
                                 //write a warning
-                                ErrorReporter.Report(token, reservationSlot.GetValue(), string.Format(ResourceStrings.TheElementStepWasAskedToRemoveStockFromItsAssignedStockReservationReferenceButTheReservationsTypeWasNotRemoval, reservation.A()));
+                                ErrorReporter.Report(token, reservationSlot.GetValue(), string.Format(ResourceStrings.TheElementStepWasAskedToRemoveStockFromItsAssignedStockReservationReferenceButTheReservationsTypeWasNotRemoval, reservation.GetId()));
                             }
                         }
                     }

@@ -825,7 +825,7 @@ namespace StepDefinitions
                         }
                         else
                         {
-                            ErrorReporter.Report(token, reservationSlot.GetValue(), string.Format(ResourceStrings.Kw(), (object)reservation.A()));
+                            ErrorReporter.Report(token, reservationSlot.GetValue(), string.Format(ResourceStrings.Kw(), (object)reservation.GetId()));
                         }
                     }
                 }

@@ -45,7 +45,7 @@ internal class Marker
 	/// <summary>
 	/// The unique ID of this reservation.
 	/// </summary>
-	public int A()
+	public int GetId()
 	{
 		return id;
 	}

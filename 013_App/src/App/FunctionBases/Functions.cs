@@ -123,8 +123,8 @@ namespace App.Elements // function implementations
         protected override ExpressionValue GetValue(Marker valueObj, ExpressionValue[] parameters, ObjectRunSpace objectRunSpace, IRunSpaceContext tokenRunSpace, UnitType unitType, int unitTypeCount,
             UnitConversionsSet unitConversions, IRuleReporter errorReporter)
         {
-            // The marker's A value is returned as a double.
-            return (ExpressionValue)(double)valueObj.A();
+            // The marker's ID is returned as a double.
+            return (ExpressionValue)(double)valueObj.GetId();
         }
     }
     //////////////////////////////////////////////////////////////////////////////////////

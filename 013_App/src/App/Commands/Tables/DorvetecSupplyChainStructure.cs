@@ -229,7 +229,7 @@ namespace App.Commands.Tables
                     _SubItems = new System.Collections.Generic.List<IValueNode>();
                     // Every leaf shares the same calendar, taken once here; the accessors
                     // themselves run later against the live unit.
-                    _SubItems.Add(new PropertyNode<Marker>(Unit, "IDNumber", (t) => t.A().ToString(), Unit.c().r()));
+                    _SubItems.Add(new PropertyNode<Marker>(Unit, "IDNumber", (t) => t.GetId().ToString(), Unit.c().r()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "Type", (t) => t.B().ToString(), Unit.c().r()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "Quantity", (t) => t.b().ToString(), Unit.c().r()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "StockQuant", (t) => t.c().Name, Unit.c().r()));
@@ -409,7 +409,7 @@ namespace App.Commands.Tables
                 if (_SubItems == null)
                 {
                     _SubItems = new System.Collections.Generic.List<IValueNode>();
-                    _SubItems.Add(new PropertyNode<Marker>(Unit, "IDNumber", (t) => t.A().ToString(), Unit.c().r()));
+                    _SubItems.Add(new PropertyNode<Marker>(Unit, "IDNumber", (t) => t.GetId().ToString(), Unit.c().r()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "Type", (t) => t.B().ToString(), Unit.c().r()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "Quantity", (t) => t.b().ToString(), Unit.c().r()));
                     // The requirement is fetched once when the children are built; if the unit
