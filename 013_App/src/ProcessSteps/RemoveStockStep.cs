@@ -276,7 +276,7 @@ namespace ProcessSteps
                         {
                             // Only reservations of type Removal are carried out; any other type
                             // raises a warning and leaves the reservation untouched.
-                            if (reservation.B() == StockReservationType.Removal)
+                            if (reservation.GetReservationType() == StockReservationType.Removal)
                             {
 
                                 reservation.c().aB().ReturnAllocation(token, reservation);

@@ -818,7 +818,7 @@ namespace StepDefinitions
                     {
                         // Only a reservation whose B() is 0 is processed; any other value is
                         // reported as an error with the reservation's A() in the message.
-                        if (reservation.B() == 0)
+                        if (reservation.GetReservationType() == 0)
                         {
                             reservation.c().aB()
                                            .ConsumeAllocation(token, reservation);

@@ -53,7 +53,7 @@ internal class Marker
 	/// <summary>
 	/// Whether the reservation puts stock away, removes it or delivers it.
 	/// </summary>
-	public StockReservationType B()
+	public StockReservationType GetReservationType()
 	{
 		return reservationType;
 	}

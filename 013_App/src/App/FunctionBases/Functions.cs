@@ -141,7 +141,7 @@ namespace App.Elements // function implementations
         {
             // The value passes through int before double, so it always reaches the expression as a
             // whole number.
-            return (ExpressionValue)(double)(int)valueObj.B();
+            return (ExpressionValue)(double)(int)valueObj.GetReservationType();
         }
     }
     //////////////////////////////////////////////////////////////////////////////////////

@@ -147,7 +147,7 @@ namespace App.Inventory
             }
             foreach (Marker marker in storage.Allocations)
             {
-                if (ReferenceEquals(marker.GetStockQuant(), this) && marker.B() == reservationType)
+                if (ReferenceEquals(marker.GetStockQuant(), this) && marker.GetReservationType() == reservationType)
                 {
                     total += marker.GetQuantity();
                 }

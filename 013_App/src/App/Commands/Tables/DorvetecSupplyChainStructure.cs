@@ -230,7 +230,7 @@ namespace App.Commands.Tables
                     // Every leaf shares the same calendar, taken once here; the accessors
                     // themselves run later against the live unit.
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "IDNumber", (t) => t.GetId().ToString(), Unit.c().r()));
-                    _SubItems.Add(new PropertyNode<Marker>(Unit, "Type", (t) => t.B().ToString(), Unit.c().r()));
+                    _SubItems.Add(new PropertyNode<Marker>(Unit, "Type", (t) => t.GetReservationType().ToString(), Unit.c().r()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "Quantity", (t) => t.b().ToString(), Unit.c().r()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "StockQuant", (t) => t.c().Name, Unit.c().r()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "StockRequirement", (t) => t.C().B(), Unit.c().r()));
@@ -410,7 +410,7 @@ namespace App.Commands.Tables
                 {
                     _SubItems = new System.Collections.Generic.List<IValueNode>();
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "IDNumber", (t) => t.GetId().ToString(), Unit.c().r()));
-                    _SubItems.Add(new PropertyNode<Marker>(Unit, "Type", (t) => t.B().ToString(), Unit.c().r()));
+                    _SubItems.Add(new PropertyNode<Marker>(Unit, "Type", (t) => t.GetReservationType().ToString(), Unit.c().r()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "Quantity", (t) => t.b().ToString(), Unit.c().r()));
                     // The requirement is fetched once when the children are built; if the unit
                     // later refers to a different requirement, this child keeps the original one.
