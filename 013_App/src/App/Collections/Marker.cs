@@ -87,7 +87,7 @@ internal class Marker
 	/// <summary>
 	/// The stock requirement the reservation was made for.
 	/// </summary>
-	public StockRequirement C()
+	public StockRequirement GetRequirement()
 	{
 		return requirement;
 	}

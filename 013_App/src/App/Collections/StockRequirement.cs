@@ -102,7 +102,7 @@ internal class StockRequirement
 		int hits = 0;
 		foreach (Marker reservation in reservations)
 		{
-			if (ReferenceEquals(reservation.C(), this) && reservation.GetReservationType() == reservationType)
+			if (ReferenceEquals(reservation.GetRequirement(), this) && reservation.GetReservationType() == reservationType)
 				hits++;
 		}
 		return hits;

@@ -201,7 +201,7 @@ namespace App.Elements // function implementations
         protected override ExpressionValue GetValue(Marker valueObj, ExpressionValue[] parameters, ObjectRunSpace objectRunSpace, IRunSpaceContext tokenRunSpace, UnitType unitType, int unitTypeCount,
             UnitConversionsSet unitConversions, IRuleReporter errorReporter)
         {
-            return (ExpressionValue)valueObj.C();
+            return (ExpressionValue)valueObj.GetRequirement();
         }
     }
     //////////////////////////////////////////////////////////////////////////////////////

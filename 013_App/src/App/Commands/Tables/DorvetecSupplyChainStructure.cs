@@ -233,7 +233,7 @@ namespace App.Commands.Tables
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "Type", (t) => t.GetReservationType().ToString(), Unit.c().r()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "Quantity", (t) => t.b().ToString(), Unit.c().r()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "StockQuant", (t) => t.c().Name, Unit.c().r()));
-                    _SubItems.Add(new PropertyNode<Marker>(Unit, "StockRequirement", (t) => t.C().B(), Unit.c().r()));
+                    _SubItems.Add(new PropertyNode<Marker>(Unit, "StockRequirement", (t) => t.GetRequirement().B(), Unit.c().r()));
                 }
                 return _SubItems; 
             }
@@ -414,7 +414,7 @@ namespace App.Commands.Tables
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "Quantity", (t) => t.b().ToString(), Unit.c().r()));
                     // The requirement is fetched once when the children are built; if the unit
                     // later refers to a different requirement, this child keeps the original one.
-                    _SubItems.Add(new StockRequirementNode(Unit.C()));
+                    _SubItems.Add(new StockRequirementNode(Unit.GetRequirement()));
                     _SubItems.Add(new PropertyNode<Marker>(Unit, "StockQuant", (t) => t.c().ToString(), Unit.c().r()));
                 }
                 return _SubItems; 
