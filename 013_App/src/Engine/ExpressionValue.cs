@@ -322,7 +322,7 @@ namespace Engine
 					text=AsInventoryReservation()!=null?AsInventoryReservation().BuildKey():NothingText;
 					break;
 				case ExpressionResultType.StorageStockReservationReference:
-					text=AsStorageReservation()!=null?AsStorageReservation().a():NothingText;
+					text=AsStorageReservation()!=null?AsStorageReservation().GetLabel():NothingText;
 					break;
 				// Any, and every type not listed, leaves the text empty in the message.
 				case ExpressionResultType.Nothing:
@@ -1154,7 +1154,7 @@ namespace Engine
 				case ExpressionResultType.InventoryStockReservationReference:
 					return AsInventoryReservation()?.BuildKey()??PropertyNames.NothingName;
 				case ExpressionResultType.StorageStockReservationReference:
-					return AsStorageReservation()?.a()??PropertyNames.NothingName;
+					return AsStorageReservation()?.GetLabel()??PropertyNames.NothingName;
 				case ExpressionResultType.Nothing:
 					return PropertyNames.NothingName;
 			}

@@ -95,7 +95,7 @@ internal class Marker
 	/// <summary>
 	/// The label a watch shows for the reservation.
 	/// </summary>
-	public string a()
+	public string GetLabel()
 	{
 		return $"StorageReservation.{id}";
 	}
@@ -113,7 +113,7 @@ internal class Marker
 
 	public override string ToString()
 	{
-		return string.Format("{0} ({1} {2} at {3} for {4})", a(), reservationType, quantity, stockQuant?.ToString() ?? "<none>", entity?.HierarchicalName ?? "<none>");
+		return string.Format("{0} ({1} {2} at {3} for {4})", GetLabel(), reservationType, quantity, stockQuant?.ToString() ?? "<none>", entity?.HierarchicalName ?? "<none>");
 	}
 }
 
@@ -136,7 +136,7 @@ internal class MarkerValueComparer : App.Expressions3.IValueComparer<Marker>, Sy
 
 	public string FormattedValue(App.Expressions3.IUnitContext context, Marker value, int index, App.Model.StateRunSpace state)
 	{
-		return value == null ? "[None]" : value.a();
+		return value == null ? "[None]" : value.GetLabel();
 	}
 
 	public Marker GetInitialValue(App.Model.StateRunSpace state, ObjectRunSpace runSpace)
@@ -170,7 +170,7 @@ internal class ReferenceItem : App.Tables.ExpressionResultConverter<Marker, Mark
 
 	public override object TableValue(App.Expressions3.IUnitContext context)
 	{
-		return Value == null ? "[None]" : Value.a();
+		return Value == null ? "[None]" : Value.GetLabel();
 	}
 
 	/// <summary>A reservation is made at run time only, never typed into a table.</summary>

@@ -64,7 +64,7 @@ namespace App.Commands.Tables
             // moment of the call.
             var contents = Requirement.I();
             if (contents != null)
-                return contents.a();
+                return contents.GetLabel();
             else
                 return "[None]";
         }
