@@ -19,7 +19,7 @@ namespace App.Properties
 		private static readonly Guid QualifiedSpikeDemandCalculator = new Guid("{85a62051-5d9a-4ce6-8366-7537b8fcfbbc}");
 
 		/// <summary>True for the average daily usage calculator.</summary>
-		public static bool a(IGridDataImporterDefinition definition) => definition.UniqueID == AverageDailyUsageCalculator;
+		public static bool IsAverageDailyUsageCalculator(IGridDataImporterDefinition definition) => definition.UniqueID == AverageDailyUsageCalculator;
 
 		/// <summary>True for the decoupled lead times calculator.</summary>
 		public static bool B(IGridDataImporterDefinition definition) => definition.UniqueID == DecoupledLeadTimesCalculator;
@@ -31,7 +31,7 @@ namespace App.Properties
 		public static bool C(IGridDataImporterDefinition definition) => definition.UniqueID == QualifiedSpikeDemandCalculator;
 
 		/// <summary>True for any of the four calculators.</summary>
-		public static bool A(IGridDataImporterDefinition definition) => a(definition) || B(definition) || b(definition) || C(definition);
+		public static bool A(IGridDataImporterDefinition definition) => IsAverageDailyUsageCalculator(definition) || B(definition) || b(definition) || C(definition);
 
 		/// <summary>The calculators, under the name the import binding menu uses.</summary>
 		public static bool IsRestricted(IGridDataImporterDefinition definition) => A(definition);

@@ -1347,7 +1347,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             return false;
         }
         IGridDataImporterDefinition definition = bindFile_.GetDefinition().Hta;
-        return definition != null && ImportDefinitionHelper.a(definition);
+        return definition != null && ImportDefinitionHelper.IsAverageDailyUsageCalculator(definition);
     }
 
     public void AutoImportAverageDailyUsage()
