@@ -22,7 +22,7 @@ namespace App.Properties
 		public static bool IsAverageDailyUsageCalculator(IGridDataImporterDefinition definition) => definition.UniqueID == AverageDailyUsageCalculator;
 
 		/// <summary>True for the decoupled lead times calculator.</summary>
-		public static bool B(IGridDataImporterDefinition definition) => definition.UniqueID == DecoupledLeadTimesCalculator;
+		public static bool IsDecoupledLeadTimesCalculator(IGridDataImporterDefinition definition) => definition.UniqueID == DecoupledLeadTimesCalculator;
 
 		/// <summary>True for the buffer zone sizes calculator.</summary>
 		public static bool b(IGridDataImporterDefinition definition) => definition.UniqueID == BufferZoneSizesCalculator;
@@ -31,7 +31,7 @@ namespace App.Properties
 		public static bool C(IGridDataImporterDefinition definition) => definition.UniqueID == QualifiedSpikeDemandCalculator;
 
 		/// <summary>True for any of the four calculators.</summary>
-		public static bool A(IGridDataImporterDefinition definition) => IsAverageDailyUsageCalculator(definition) || B(definition) || b(definition) || C(definition);
+		public static bool A(IGridDataImporterDefinition definition) => IsAverageDailyUsageCalculator(definition) || IsDecoupledLeadTimesCalculator(definition) || b(definition) || C(definition);
 
 		/// <summary>The calculators, under the name the import binding menu uses.</summary>
 		public static bool IsRestricted(IGridDataImporterDefinition definition) => A(definition);

@@ -1367,7 +1367,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             return false;
         }
         IGridDataImporterDefinition definition = bindFile_.GetDefinition().Hta;
-        return definition != null && ImportDefinitionHelper.B(definition);
+        return definition != null && ImportDefinitionHelper.IsDecoupledLeadTimesCalculator(definition);
     }
 
     public void AutoImportDecoupledLeadTimes()
