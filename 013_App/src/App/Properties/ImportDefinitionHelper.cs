@@ -25,13 +25,13 @@ namespace App.Properties
 		public static bool IsDecoupledLeadTimesCalculator(IGridDataImporterDefinition definition) => definition.UniqueID == DecoupledLeadTimesCalculator;
 
 		/// <summary>True for the buffer zone sizes calculator.</summary>
-		public static bool b(IGridDataImporterDefinition definition) => definition.UniqueID == BufferZoneSizesCalculator;
+		public static bool IsBufferZoneSizesCalculator(IGridDataImporterDefinition definition) => definition.UniqueID == BufferZoneSizesCalculator;
 
 		/// <summary>True for the qualified spike demand calculator.</summary>
 		public static bool C(IGridDataImporterDefinition definition) => definition.UniqueID == QualifiedSpikeDemandCalculator;
 
 		/// <summary>True for any of the four calculators.</summary>
-		public static bool A(IGridDataImporterDefinition definition) => IsAverageDailyUsageCalculator(definition) || IsDecoupledLeadTimesCalculator(definition) || b(definition) || C(definition);
+		public static bool A(IGridDataImporterDefinition definition) => IsAverageDailyUsageCalculator(definition) || IsDecoupledLeadTimesCalculator(definition) || IsBufferZoneSizesCalculator(definition) || C(definition);
 
 		/// <summary>The calculators, under the name the import binding menu uses.</summary>
 		public static bool IsRestricted(IGridDataImporterDefinition definition) => A(definition);

@@ -1385,7 +1385,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             return false;
         }
         IGridDataImporterDefinition definition = bindFile_.GetDefinition().Hta;
-        return definition != null && ImportDefinitionHelper.b(definition);
+        return definition != null && ImportDefinitionHelper.IsBufferZoneSizesCalculator(definition);
     }
 
     public void AutoImportBufferZoneSizes()
