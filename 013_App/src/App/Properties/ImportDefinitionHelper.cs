@@ -28,10 +28,10 @@ namespace App.Properties
 		public static bool IsBufferZoneSizesCalculator(IGridDataImporterDefinition definition) => definition.UniqueID == BufferZoneSizesCalculator;
 
 		/// <summary>True for the qualified spike demand calculator.</summary>
-		public static bool C(IGridDataImporterDefinition definition) => definition.UniqueID == QualifiedSpikeDemandCalculator;
+		public static bool IsQualifiedSpikeDemandCalculator(IGridDataImporterDefinition definition) => definition.UniqueID == QualifiedSpikeDemandCalculator;
 
 		/// <summary>True for any of the four calculators.</summary>
-		public static bool A(IGridDataImporterDefinition definition) => IsAverageDailyUsageCalculator(definition) || IsDecoupledLeadTimesCalculator(definition) || IsBufferZoneSizesCalculator(definition) || C(definition);
+		public static bool A(IGridDataImporterDefinition definition) => IsAverageDailyUsageCalculator(definition) || IsDecoupledLeadTimesCalculator(definition) || IsBufferZoneSizesCalculator(definition) || IsQualifiedSpikeDemandCalculator(definition);
 
 		/// <summary>The calculators, under the name the import binding menu uses.</summary>
 		public static bool IsRestricted(IGridDataImporterDefinition definition) => A(definition);

@@ -1403,7 +1403,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             return false;
         }
         IGridDataImporterDefinition definition = bindFile_.GetDefinition().Hta;
-        return definition != null && ImportDefinitionHelper.C(definition);
+        return definition != null && ImportDefinitionHelper.IsQualifiedSpikeDemandCalculator(definition);
     }
 
     public void AutoImportQualifiedSpikeDemand()
