@@ -132,7 +132,7 @@ namespace Commands
 								// Definitions matched by ImportDefinitionHelper.A are collected
 								// and appended after a separator, so they always follow the
 								// ungrouped definitions in the menu.
-								if (ImportDefinitionHelper.A(definition))
+								if (ImportDefinitionHelper.IsDemandDrivenCalculator(definition))
 								{
 									groupedItems.Add(menuItem);
 								}

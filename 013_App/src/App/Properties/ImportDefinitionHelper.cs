@@ -31,9 +31,9 @@ namespace App.Properties
 		public static bool IsQualifiedSpikeDemandCalculator(IGridDataImporterDefinition definition) => definition.UniqueID == QualifiedSpikeDemandCalculator;
 
 		/// <summary>True for any of the four calculators.</summary>
-		public static bool A(IGridDataImporterDefinition definition) => IsAverageDailyUsageCalculator(definition) || IsDecoupledLeadTimesCalculator(definition) || IsBufferZoneSizesCalculator(definition) || IsQualifiedSpikeDemandCalculator(definition);
+		public static bool IsDemandDrivenCalculator(IGridDataImporterDefinition definition) => IsAverageDailyUsageCalculator(definition) || IsDecoupledLeadTimesCalculator(definition) || IsBufferZoneSizesCalculator(definition) || IsQualifiedSpikeDemandCalculator(definition);
 
 		/// <summary>The calculators, under the name the import binding menu uses.</summary>
-		public static bool IsRestricted(IGridDataImporterDefinition definition) => A(definition);
+		public static bool IsRestricted(IGridDataImporterDefinition definition) => IsDemandDrivenCalculator(definition);
 	}
 }
