@@ -111,7 +111,7 @@ namespace AgentStatistics
             // are detached and removal notifications fire for the old values.
             if (fFW != null)
             {
-                for (int index = 0; index < fFW.A(); index++)
+                for (int index = 0; index < fFW.GetCount(); index++)
                 {
                     SetValue(index, null);
                 }
@@ -163,9 +163,9 @@ namespace AgentStatistics
                 // When both arrays have the same length, slots are copied in place. Otherwise all
                 // old slots are cleared first, so their handlers detach before the array is
                 // replaced.
-                if (fFW != null && fFW.A() == other.fFW.A())
+                if (fFW != null && fFW.GetCount() == other.fFW.GetCount())
                 {
-                    for (int index = 0; index < fFW.A(); index++)
+                    for (int index = 0; index < fFW.GetCount(); index++)
                     {
                         SetValue(index, other.fFW.A((long)index));
                     }
@@ -173,14 +173,14 @@ namespace AgentStatistics
                 }
                 if (fFW != null)
                 {
-                    for (int index = 0; index < fFW.A(); index++)
+                    for (int index = 0; index < fFW.GetCount(); index++)
                     {
                         SetValue(index, null);
                     }
                 }
                 // Reallocates to the source's length before copying the slots.
-                fFW = new BlockArray<ElementRunSpace>(other.fFW.A(), 8192L);
-                for (int index = 0; index < fFW.A(); index++)
+                fFW = new BlockArray<ElementRunSpace>(other.fFW.GetCount(), 8192L);
+                for (int index = 0; index < fFW.GetCount(); index++)
                 {
                     SetValue(index, other.fFW.A((long)index));
                 }

@@ -526,7 +526,7 @@ namespace App.Expressions2
 		{
 			if (fFW != null)
 			{
-				for (int i = 0; i < this.fFW.A(); i++)
+				for (int i = 0; i < this.fFW.GetCount(); i++)
 				{
 					this.SetValue(i, ListReference2.Empty);
 				}
@@ -581,9 +581,9 @@ namespace App.Expressions2
 			var sourceRow = (ListValueStore) source;
 			if (sourceRow.fFW != null)
 			{
-				if (this.fFW != null && this.fFW.A() == sourceRow.fFW.A())
+				if (this.fFW != null && this.fFW.GetCount() == sourceRow.fFW.GetCount())
 				{
-					for (int i = 0; i < this.fFW.A(); i++)
+					for (int i = 0; i < this.fFW.GetCount(); i++)
 					{
 						this.SetValue(i, sourceRow.fFW.A(i));
 					}
@@ -593,12 +593,12 @@ namespace App.Expressions2
 					// The old slots are cleared first so their handlers are detached before the
 					// storage is replaced.
 					if (this.fFW != null)
-						for (int i = 0; i < this.fFW.A(); i++)
+						for (int i = 0; i < this.fFW.GetCount(); i++)
 						{
 							this.SetValue(i, ListReference2.Empty);
 						}
-					this.fFW = new BlockArray<ListReference2>(sourceRow.fFW.A(), 8192L);
-					for (int i = 0; i < this.fFW.A(); i++)
+					this.fFW = new BlockArray<ListReference2>(sourceRow.fFW.GetCount(), 8192L);
+					for (int i = 0; i < this.fFW.GetCount(); i++)
 					{
 						this.SetValue(i, sourceRow.fFW.A(i));
 					}

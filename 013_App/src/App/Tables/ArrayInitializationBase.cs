@@ -94,7 +94,7 @@ namespace App.Tables
                 Values = null;
                 return;
             }
-            if (Values == null || Values.A() != size)
+            if (Values == null || Values.GetCount() != size)
                 Values = new BlockArray<TValue>(size, 8192L);
 
             StateVariable2 element = GetElementState().Element;
@@ -212,7 +212,7 @@ namespace App.Tables
                 // The existing store is reused when both report the same A() result; otherwise a
                 // new store is built from the source's. A source without values leaves this one
                 // untouched.
-                if (Values != null && Values.A() == Element.Values.A())
+                if (Values != null && Values.GetCount() == Element.Values.GetCount())
                     Values.A(Element.Values);
                 else
                     Values = new BlockArray<TValue>(Element.Values);

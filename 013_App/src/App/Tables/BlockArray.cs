@@ -32,7 +32,7 @@ namespace App.Tables
         }
 
         /// <summary>The number of slots.</summary>
-        public long A() => count;
+        public long GetCount() => count;
 
         /// <summary>The value at a flat index.</summary>
         public T A(long index) => blocks[index / blockSize][index % blockSize];
