@@ -128,9 +128,9 @@ namespace AgentStatistics
             // Setting the same instance again does nothing, so handlers and notifications stay
             // balanced. The order matters: detach from the old agent, send the removed notice,
             // store the value, attach to the new agent, then send the added notice.
-            if ((object)fFW.A((long)index) != (object)value)
+            if ((object)fFW.GetValue((long)index) != (object)value)
             {
-                var previousAgent = ElementReferenceResolver.ResolveReference(fFW.A((long)index));
+                var previousAgent = ElementReferenceResolver.ResolveReference(fFW.GetValue((long)index));
                 if (previousAgent != null)
                 {
                     ReferenceChangeHandler handler = null;
@@ -142,16 +142,16 @@ namespace AgentStatistics
                         handlers[index] = null;
                     }
                 }
-                fFW.A((long)index)?.NotifyReferenceRemoved();
+                fFW.GetValue((long)index)?.NotifyReferenceRemoved();
                 fFW.A((long)index, value);
-                var newAgent = ElementReferenceResolver.ResolveReference(fFW.A((long)index));
+                var newAgent = ElementReferenceResolver.ResolveReference(fFW.GetValue((long)index));
                 if (newAgent != null)
                 {
                     var newHandler = new ReferenceChangeHandler(index, this);
                     newAgent.AddSizeIndexChangedHandler(new EventHandler(newHandler.OnReferenceChanged));
                     handlers[index] = newHandler;
                 }
-                fFW.A((long)index)?.NotifyReferenceAdded();
+                fFW.GetValue((long)index)?.NotifyReferenceAdded();
             }
         }
 
@@ -167,7 +167,7 @@ namespace AgentStatistics
                 {
                     for (int index = 0; index < fFW.GetCount(); index++)
                     {
-                        SetValue(index, other.fFW.A((long)index));
+                        SetValue(index, other.fFW.GetValue((long)index));
                     }
                     return;
                 }
@@ -182,7 +182,7 @@ namespace AgentStatistics
                 fFW = new BlockArray<ElementRunSpace>(other.fFW.GetCount(), 8192L);
                 for (int index = 0; index < fFW.GetCount(); index++)
                 {
-                    SetValue(index, other.fFW.A((long)index));
+                    SetValue(index, other.fFW.GetValue((long)index));
                 }
             }
         }

@@ -542,10 +542,10 @@ namespace App.Expressions2
 
 			// Handlers are swapped only when the scope object changes; a new value with the same
 			// scope keeps the handler it already has.
-			var newList = !ReferenceEquals(this.fFW.A(index).Scope(), value.Scope());
+			var newList = !ReferenceEquals(this.fFW.GetValue(index).Scope(), value.Scope());
 			if (newList)
 			{
-				var agent = ElementReferenceResolver.ResolveReference(this.fFW.A(index).Scope());
+				var agent = ElementReferenceResolver.ResolveReference(this.fFW.GetValue(index).Scope());
 				if (agent != null)
 				{
 					ValueChangeHandler handler;
@@ -564,7 +564,7 @@ namespace App.Expressions2
 
 			if (newList)
 			{
-				var agent = ElementReferenceResolver.ResolveReference(this.fFW.A(index).Scope());
+				var agent = ElementReferenceResolver.ResolveReference(this.fFW.GetValue(index).Scope());
 				if (agent != null)
 				{
 					var handler = new ValueChangeHandler(index, this);
@@ -585,7 +585,7 @@ namespace App.Expressions2
 				{
 					for (int i = 0; i < this.fFW.GetCount(); i++)
 					{
-						this.SetValue(i, sourceRow.fFW.A(i));
+						this.SetValue(i, sourceRow.fFW.GetValue(i));
 					}
 				}
 				else
@@ -600,7 +600,7 @@ namespace App.Expressions2
 					this.fFW = new BlockArray<ListReference2>(sourceRow.fFW.GetCount(), 8192L);
 					for (int i = 0; i < this.fFW.GetCount(); i++)
 					{
-						this.SetValue(i, sourceRow.fFW.A(i));
+						this.SetValue(i, sourceRow.fFW.GetValue(i));
 					}
 				}
 			}

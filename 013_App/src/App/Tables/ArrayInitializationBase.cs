@@ -115,7 +115,7 @@ namespace App.Tables
                     for (int column = 0; column < columns.Count && column < columnCount; column++)
                     {
                         int index = row * columnCount + column;
-                        SetValue(index, helper.FromExpressionResult(Values.A(index), GetTableValueForArrayInitialization(rows[row][columns[column].Name], objectRunSpace), -1, this));
+                        SetValue(index, helper.FromExpressionResult(Values.GetValue(index), GetTableValueForArrayInitialization(rows[row][columns[column].Name], objectRunSpace), -1, this));
                     }
                 }
                 return;
@@ -139,7 +139,7 @@ namespace App.Tables
                         for (int column = 0; column < columns.Count && column < columnCount; column++)
                         {
                             int index = row * columnCount + column;
-                            SetValue(index, helper.FromExpressionResult(Values.A(index), GetRepeatGroupValueForArrayInitialization(cursor.GetSlot<PropertyInstance>(columns[column]), row, objectRunSpace), -1, this));
+                            SetValue(index, helper.FromExpressionResult(Values.GetValue(index), GetRepeatGroupValueForArrayInitialization(cursor.GetSlot<PropertyInstance>(columns[column]), row, objectRunSpace), -1, this));
                         }
                     }
                 }
@@ -296,7 +296,7 @@ namespace App.Tables
             if (Values == null)
                 throw new GalteZa.DorvetecRuntimeException(string.Format(ResourceStrings.kC(), this.Name));
 
-            return helper.ToExpressionResult(Values.A(index.Index), unitIndex, this);
+            return helper.ToExpressionResult(Values.GetValue(index.Index), unitIndex, this);
         }
 
         public override void SetValueAt(StateRunSpace.ArrayIndex index, int unitIndex, ExpressionValue value)
@@ -306,7 +306,7 @@ namespace App.Tables
                 throw new GalteZa.DorvetecRuntimeException(string.Format(ResourceStrings.kD(), this.Name));
 
             // Base the conversion of the specific type
-            TValue currentVal = Values.A(index.Index);
+            TValue currentVal = Values.GetValue(index.Index);
             // The current entry is passed in so the helper can base the conversion on it.
             // Listeners are notified only after the write.
             Values.A(index.Index, helper.FromExpressionResult(currentVal, value, unitIndex, this));
@@ -318,14 +318,14 @@ namespace App.Tables
         public override void SetValueWithoutRunSpaceNotificationsAt(StateRunSpace.ArrayIndex index, int unitIndex, ExpressionValue value)
         {
             // Base the conversion of the specific type
-            TValue currentVal = Values.A(index.Index);
+            TValue currentVal = Values.GetValue(index.Index);
             Values.A(index.Index, helper.FromExpressionResult(currentVal, value, unitIndex, this));
         }
 
         public override string FormattedValueAt(IUnitContext Context, uint[] indices, int unitIndex)
         {
             int index = GetFlatIndex(indices, this);
-            return helper.FormattedValue(Context, Values.A(index), unitIndex, this);
+            return helper.FormattedValue(Context, Values.GetValue(index), unitIndex, this);
         }
     }
 }

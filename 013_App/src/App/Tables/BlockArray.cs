@@ -35,7 +35,7 @@ namespace App.Tables
         public long GetCount() => count;
 
         /// <summary>The value at a flat index.</summary>
-        public T A(long index) => blocks[index / blockSize][index % blockSize];
+        public T GetValue(long index) => blocks[index / blockSize][index % blockSize];
 
         /// <summary>Stores a value at a flat index.</summary>
         public void A(long index, T value)
@@ -50,7 +50,7 @@ namespace App.Tables
         {
             for (long index = 0; index < count; index++)
             {
-                A(index, source.A(index));
+                A(index, source.GetValue(index));
             }
         }
     }
