@@ -143,7 +143,7 @@ namespace AgentStatistics
                     }
                 }
                 fFW.GetValue((long)index)?.NotifyReferenceRemoved();
-                fFW.A((long)index, value);
+                fFW.SetValue((long)index, value);
                 var newAgent = ElementReferenceResolver.ResolveReference(fFW.GetValue((long)index));
                 if (newAgent != null)
                 {

@@ -560,7 +560,7 @@ namespace App.Expressions2
 			}
 
 			// The new value has to be stored before the second resolve, which reads the new scope.
-			this.fFW.A(index, value);
+			this.fFW.SetValue(index, value);
 
 			if (newList)
 			{

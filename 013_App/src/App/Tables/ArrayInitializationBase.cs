@@ -201,7 +201,7 @@ namespace App.Tables
                 return;
 
             // Base the conversion of the specific type
-            Values.A(index, Value);
+            Values.SetValue(index, Value);
         }
 
         protected override void CopyFromCore(StateRunSpace src)
@@ -309,7 +309,7 @@ namespace App.Tables
             TValue currentVal = Values.GetValue(index.Index);
             // The current entry is passed in so the helper can base the conversion on it.
             // Listeners are notified only after the write.
-            Values.A(index.Index, helper.FromExpressionResult(currentVal, value, unitIndex, this));
+            Values.SetValue(index.Index, helper.FromExpressionResult(currentVal, value, unitIndex, this));
 
             // Notify run space listeners
             NotifySubscribersWithKey(index, StateRunSpace.ChangeKind.None, -1);
@@ -319,7 +319,7 @@ namespace App.Tables
         {
             // Base the conversion of the specific type
             TValue currentVal = Values.GetValue(index.Index);
-            Values.A(index.Index, helper.FromExpressionResult(currentVal, value, unitIndex, this));
+            Values.SetValue(index.Index, helper.FromExpressionResult(currentVal, value, unitIndex, this));
         }
 
         public override string FormattedValueAt(IUnitContext Context, uint[] indices, int unitIndex)

@@ -38,7 +38,7 @@ namespace App.Tables
         public T GetValue(long index) => blocks[index / blockSize][index % blockSize];
 
         /// <summary>Stores a value at a flat index.</summary>
-        public void A(long index, T value)
+        public void SetValue(long index, T value)
         {
             blocks[index / blockSize][index % blockSize] = value;
         }
@@ -50,7 +50,7 @@ namespace App.Tables
         {
             for (long index = 0; index < count; index++)
             {
-                A(index, source.GetValue(index));
+                SetValue(index, source.GetValue(index));
             }
         }
     }
