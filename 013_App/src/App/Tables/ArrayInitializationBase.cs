@@ -213,7 +213,7 @@ namespace App.Tables
                 // new store is built from the source's. A source without values leaves this one
                 // untouched.
                 if (Values != null && Values.GetCount() == Element.Values.GetCount())
-                    Values.A(Element.Values);
+                    Values.CopyFrom(Element.Values);
                 else
                     Values = new BlockArray<TValue>(Element.Values);
             }

@@ -28,7 +28,7 @@ namespace App.Tables
         /// </summary>
         public BlockArray(BlockArray<T> source) : this(source.count, source.blockSize)
         {
-            A(source);
+            CopyFrom(source);
         }
 
         /// <summary>The number of slots.</summary>
@@ -46,7 +46,7 @@ namespace App.Tables
         /// <summary>
         /// Takes on the values of a store of the same size, slot by slot.
         /// </summary>
-        public void A(BlockArray<T> source)
+        public void CopyFrom(BlockArray<T> source)
         {
             for (long index = 0; index < count; index++)
             {
