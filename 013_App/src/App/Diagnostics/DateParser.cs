@@ -66,7 +66,7 @@ namespace App.Diagnostics
         /// The start a time indexed table takes when there are no run settings to seed it from:
         /// today's date.
         /// </summary>
-        public static DateTime A() => ToDate(DateTime.Now);
+        public static DateTime GetDefaultStartDate() => ToDate(DateTime.Now);
 
         #region Start and end
 

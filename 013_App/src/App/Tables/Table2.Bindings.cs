@@ -855,7 +855,7 @@ namespace App.Tables
                 lastUpdate = val switch
                 {
                     Dorvetec.Engine.Tables.TableStartTimeType.SameAsRun => DateTime.MinValue,
-                    _ => Parent?.Runtime?.GetSettings().StartTime ?? DateParser.A()
+                    _ => Parent?.Runtime?.GetSettings().StartTime ?? DateParser.GetDefaultStartDate()
                 };
             }
         }
