@@ -206,7 +206,7 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
                 RuleOrigin.Cod)?.HXj;
         }
 
-        return GetParameterValues(lookup, ParentObjDef?.Runtime?.GetSettings().b());
+        return GetParameterValues(lookup, ParentObjDef?.Runtime?.GetSettings().GetTimeZoneId());
     }
 
     public string ProjectItemName()

@@ -487,7 +487,7 @@ namespace AddInRegistry
 
                 // An empty zone id falls back to the machine's local time zone. An unknown id
                 // throws from FindSystemTimeZoneById.
-                SetTimeZone(!String.IsNullOrEmpty(runSetup.b()) ? TimeZoneInfo.FindSystemTimeZoneById(runSetup.b()) : TimeZoneInfo.Local);
+                SetTimeZone(!String.IsNullOrEmpty(runSetup.GetTimeZoneId()) ? TimeZoneInfo.FindSystemTimeZoneById(runSetup.GetTimeZoneId()) : TimeZoneInfo.Local);
 
                 // Experiment replication values override the start and end times from the run
                 // setup. An infinite ending time makes the run open-ended at DateTime.MaxValue.

@@ -29,9 +29,9 @@ namespace App.Commands2
                 // meaning the device zone, is shown instead.
                 try
                 {
-                    if (runner != null && !String.IsNullOrWhiteSpace(runner.GetSettings().b()))
+                    if (runner != null && !String.IsNullOrWhiteSpace(runner.GetSettings().GetTimeZoneId()))
                     {
-                        TimeZoneInfo timeZone = TimeZoneInfo.FindSystemTimeZoneById(runner.GetSettings().b());
+                        TimeZoneInfo timeZone = TimeZoneInfo.FindSystemTimeZoneById(runner.GetSettings().GetTimeZoneId());
                         timeZoneItem.SetTimeZone(timeZone);
                     }
                 }
@@ -60,7 +60,7 @@ namespace App.Commands2
 
                     // ChangeValue records the old and new id so the choice can be undone.
                     item.GetCommandManager().A().GetProjectContext().HUX.ChangeValue<string, DateParser>
-                    (runner.GetSettings(), "run start current time zone", runner.GetSettings().b(), timeZoneId,
+                    (runner.GetSettings(), "run start current time zone", runner.GetSettings().GetTimeZoneId(), timeZoneId,
                      static (settings, value) => settings.A(value));
                 }
             };

@@ -303,7 +303,7 @@ namespace App.Definitions
                             PropertyInstance pv = scenario?.propertyGroup.Find(v => NameComparer.AreEqual(v.Name, propertyName),
                                 RuleOrigin.All);
                             return pv?.StringValue;
-                        }, GetModel()?.Runtime?.GetSettings().b());
+                        }, GetModel()?.Runtime?.GetSettings().GetTimeZoneId());
                 }
 
                 return o;

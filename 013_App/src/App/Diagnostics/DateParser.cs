@@ -109,7 +109,7 @@ namespace App.Diagnostics
         /// <summary>
         /// The time zone id the current time is read in; null or empty means the machine's own zone.
         /// </summary>
-        public string b()
+        public string GetTimeZoneId()
         {
             return timeZoneId;
         }
