@@ -61,7 +61,7 @@ namespace App.Commands2
                     // ChangeValue records the old and new id so the choice can be undone.
                     item.GetCommandManager().A().GetProjectContext().HUX.ChangeValue<string, DateParser>
                     (runner.GetSettings(), "run start current time zone", runner.GetSettings().GetTimeZoneId(), timeZoneId,
-                     static (settings, value) => settings.A(value));
+                     static (settings, value) => settings.SetTimeZoneId(value));
                 }
             };
 

@@ -114,7 +114,7 @@ namespace App.Diagnostics
             return timeZoneId;
         }
 
-        public void A(string value)
+        public void SetTimeZoneId(string value)
         {
             timeZoneId = value;
         }
