@@ -381,7 +381,7 @@ namespace App.Diagnostics
         /// <summary>
         /// The run's compatibility settings.
         /// </summary>
-        public CompatibilitySettings a()
+        public CompatibilitySettings GetCompatibilitySettings()
         {
             return compatibilitySettings;
         }
