@@ -219,7 +219,7 @@ namespace Displays
 
 		internal void BeginSuspend()
 		{
-			updateLock.a();
+			updateLock.Take();
 		}
 
 		internal void EndSuspend()

@@ -138,7 +138,7 @@ namespace App.Properties {
             if (snapshot != null) {
                 // The lock taken here is not released in this method; CommitAdd releases it. Until
                 // then, ItemAdded events for the restored row are ignored.
-                addLock.a();
+                addLock.Take();
                 Bw().a(snapshot.Index, snapshot.Definition, snapshot.Values);
             }
         }
@@ -176,7 +176,7 @@ namespace App.Properties {
         internal void SavePendingSnapshot(object item, int index) {
             // The remove lock stays held until TakePendingSnapshot. The ItemDeleted raised for the
             // row in between must not remove a second definition.
-            removeLock.a();
+            removeLock.Take();
             pendingSnapshot = this.CaptureSnapshot(index);
         }
 
@@ -201,7 +201,7 @@ namespace App.Properties {
         internal void SwapItems(int first, int second) {
             // The change lock stays held until CommitChange. ItemChanged events raised by the row
             // swap must not update definitions by index while the two lists are being reordered.
-            changeLock.a();
+            changeLock.Take();
             Bw().A(first, second);
         }
 

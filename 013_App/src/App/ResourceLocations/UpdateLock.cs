@@ -31,12 +31,12 @@ namespace App.ResourceLocations
         public bool IsNested() => A();
 
         /// <summary>Takes the lock; the release action runs when the matching B() brings the count back to zero.</summary>
-        public void a()
+        public void Take()
         {
             count++;
         }
 
-        /// <summary>Lets go of the lock taken with a(); the last release runs the release action.</summary>
+        /// <summary>Lets go of the lock taken with Take(); the last release runs the release action.</summary>
         public void B()
         {
             if (count == 0)
@@ -53,7 +53,7 @@ namespace App.ResourceLocations
         /// <summary>Takes the lock for the life of the returned scope (use it in a using block).</summary>
         public UpdateScope b()
         {
-            a();
+            Take();
             return new UpdateScope(this);
         }
 

@@ -194,7 +194,7 @@ namespace App.Tables
         }
         internal void BeginDeferredUpdates()
         {
-            DeferLock.a();
+            DeferLock.Take();
         }
         internal void EndDeferredUpdates()
         {

@@ -1641,7 +1641,7 @@ namespace App.Grid.TimeEditors {
             this.GanttControl.SuspendLayout();
             // The selection lock is taken after layout is suspended. EndUpdate releases it in the
             // reverse order.
-            this.lock_ganttRow.a();
+            this.lock_ganttRow.Take();
         }
 
         public void EndUpdate() {
