@@ -36,7 +36,7 @@ namespace Containers
             // call.
             if(this.baseSeed != 1U)
                 {
-                stream.a(this.baseSeed);
+                stream.Reseed(this.baseSeed);
                 }
 
             return stream;
@@ -106,7 +106,7 @@ namespace Containers
                 RandomNumberSource stream = streams[i];
                 if(stream != null)
                     {
-                    stream.a(seed);
+                    stream.Reseed(seed);
                     }
                 }
 
@@ -117,7 +117,7 @@ namespace Containers
                     KeyValuePair<int, RandomNumberSource> keyValuePair = enumerator.Current;
                     if(keyValuePair.Value != null)
                         {
-                        keyValuePair.Value.a(seed);
+                        keyValuePair.Value.Reseed(seed);
                         }
                     }
                 }

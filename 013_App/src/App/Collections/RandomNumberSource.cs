@@ -28,7 +28,7 @@ namespace App.Collections
 		/// <summary>
 		/// Restarts the stream from its own seed combined with the run's base seed.
 		/// </summary>
-		public void a(uint baseSeed)
+		public void Reseed(uint baseSeed)
 		{
 			this.generator = CreateGenerator(unchecked(this.streamSeed ^ ((baseSeed - 1U) * 2654435761U)));
 		}
