@@ -873,7 +873,7 @@ namespace App
                         Triangulator triangulator = new Triangulator(outline);
                         foreach (Triangulator.TriangleEdge edge in triangulator.B())
                         {
-                            PointF edgeStart = GeometryConverter.ToPointF(edge.a());
+                            PointF edgeStart = GeometryConverter.ToPointF(edge.GetStart());
                             PointF edgeEnd = GeometryConverter.ToPointF(edge.b());
                             buffer.Points.Add(edgeStart);
                             buffer.Points.Add(edgeEnd);

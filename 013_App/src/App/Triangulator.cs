@@ -23,7 +23,7 @@ namespace App
 				this.end = end;
 			}
 
-			public Vector3 a()
+			public Vector3 GetStart()
 			{
 				return start;
 			}
