@@ -874,7 +874,7 @@ namespace App
                         foreach (Triangulator.TriangleEdge edge in triangulator.B())
                         {
                             PointF edgeStart = GeometryConverter.ToPointF(edge.GetStart());
-                            PointF edgeEnd = GeometryConverter.ToPointF(edge.b());
+                            PointF edgeEnd = GeometryConverter.ToPointF(edge.GetEnd());
                             buffer.Points.Add(edgeStart);
                             buffer.Points.Add(edgeEnd);
                         }

@@ -28,7 +28,7 @@ namespace App
 				return start;
 			}
 
-			public Vector3 b()
+			public Vector3 GetEnd()
 			{
 				return end;
 			}
