@@ -871,7 +871,7 @@ namespace App
                         GeometryBuffer buffer = new GeometryBuffer();
                         layer.Buffers.Add(buffer);
                         Triangulator triangulator = new Triangulator(outline);
-                        foreach (Triangulator.TriangleEdge edge in triangulator.B())
+                        foreach (Triangulator.TriangleEdge edge in triangulator.GetEdges())
                         {
                             PointF edgeStart = GeometryConverter.ToPointF(edge.GetStart());
                             PointF edgeEnd = GeometryConverter.ToPointF(edge.GetEnd());

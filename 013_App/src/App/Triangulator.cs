@@ -69,7 +69,7 @@ namespace App
 		/// <summary>
 		/// The edges of all triangles, an edge shared by two triangles given once.
 		/// </summary>
-		public IEnumerable<TriangleEdge> B()
+		public IEnumerable<TriangleEdge> GetEdges()
 		{
 			var seen = new HashSet<long>();
 			for (int i = 0; i + 2 < triangles.Count; i += 3)
