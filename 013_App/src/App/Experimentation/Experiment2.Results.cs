@@ -121,14 +121,14 @@ namespace App.Experimentation
                         // separately, so the pair's half-width is sqrt(c1²·s1²/n1 + c2²·s2²/n2)
                         // rather than a pooled estimate.
                         double firstCritical =
-                            ConfidenceCalculator.A(
+                            ConfidenceCalculator.GetStudentTCriticalValue(
                                 alpha,
                                 first.DoubleObservations.Count
                               - 1);
                         double firstTerm = firstCritical * firstCritical * first.Variance
                                     / (double)first.DoubleObservations.Count;
                         double secondCritical =
-                            ConfidenceCalculator.A(
+                            ConfidenceCalculator.GetStudentTCriticalValue(
                                 alpha,
                                 second.DoubleObservations.Count
                               - 1);

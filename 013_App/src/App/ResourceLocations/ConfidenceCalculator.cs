@@ -94,7 +94,7 @@ namespace App.ResourceLocations
         /// The two-sided Student t critical value for the significance alpha with the given degrees
         /// of freedom; NaN with fewer than one degree of freedom.
         /// </summary>
-        public static double A(double alpha, int degreesOfFreedom)
+        public static double GetStudentTCriticalValue(double alpha, int degreesOfFreedom)
         {
             if (degreesOfFreedom < 1)
                 return double.NaN;
@@ -117,7 +117,7 @@ namespace App.ResourceLocations
             }
             result.Variance = sumOfSquares / (count - 1);
             result.StandardDeviation = Math.Sqrt(result.Variance);
-            result.HalfWidth = A(1.0 - Level(type), count - 1) * result.StandardDeviation / Math.Sqrt(count);
+            result.HalfWidth = GetStudentTCriticalValue(1.0 - Level(type), count - 1) * result.StandardDeviation / Math.Sqrt(count);
             return result;
         }
 

@@ -96,7 +96,7 @@ namespace App.Storage
 		{
 			if (this.intervalType == StatisticConfidenceIntervalType.None || this.count < 2)
 				return double.NaN;
-			double critical = ConfidenceCalculator.A(1.0 - ConfidenceCalculator.Level(this.intervalType), this.count - 1);
+			double critical = ConfidenceCalculator.GetStudentTCriticalValue(1.0 - ConfidenceCalculator.Level(this.intervalType), this.count - 1);
 			return critical * this.StandardDeviation() / Math.Sqrt(this.count);
 		}
 
