@@ -104,7 +104,7 @@ namespace App.ResourceLocations
         /// <summary>
         /// The interval around the mean of the valid (non-NaN) observations, count of them.
         /// </summary>
-        public static MeanIntervalResult A(IEnumerable<double> observations, int count, double mean, StatisticConfidenceIntervalType type)
+        public static MeanIntervalResult GetMeanInterval(IEnumerable<double> observations, int count, double mean, StatisticConfidenceIntervalType type)
         {
             MeanIntervalResult result = new MeanIntervalResult();
             if (observations == null || count < 2)
@@ -153,7 +153,7 @@ namespace App.ResourceLocations
         /// </summary>
         public static ConfidenceResult Compute(IEnumerable<double> observations, int count, double mean, StatisticConfidenceIntervalType type)
         {
-            MeanIntervalResult interval = A(observations, count, mean, type);
+            MeanIntervalResult interval = GetMeanInterval(observations, count, mean, type);
             return new ConfidenceResult
             {
                 Estimate = mean,

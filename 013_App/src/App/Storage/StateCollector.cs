@@ -140,7 +140,7 @@ namespace App.Storage
 				sum += batchAverages[i];
 				previousArea = nextArea;
 			}
-			return ConfidenceCalculator.A(batchAverages, HalfWidthBatchCount, sum / HalfWidthBatchCount, this.intervalType).HalfWidth;
+			return ConfidenceCalculator.GetMeanInterval(batchAverages, HalfWidthBatchCount, sum / HalfWidthBatchCount, this.intervalType).HalfWidth;
 		}
 
 		/// <summary>

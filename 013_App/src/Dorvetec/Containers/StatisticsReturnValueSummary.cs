@@ -335,7 +335,7 @@ internal class StatisticsReturnValueSummary( ResultKey identifier ) : IStatistic
 
                     // The full observation list, NaN entries included, goes to the calculator
                     // together with the count of valid ones.
-                    var calcVals = ConfidenceCalculator.A( _observations.Select( obs => obs.Value ), numValid, _average, ConfidenceLevel );
+                    var calcVals = ConfidenceCalculator.GetMeanInterval( _observations.Select( obs => obs.Value ), numValid, _average, ConfidenceLevel );
                     _stddev = calcVals.eZX;
                     _halfWidth = calcVals.eZx;
                 }
