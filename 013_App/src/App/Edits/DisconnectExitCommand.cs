@@ -29,7 +29,7 @@ namespace App.Edits
             var exit = connector;
             // The exit is disconnected only when FXK has more than one entry in FXe. Otherwise Do
             // does nothing, and undo has nothing to restore.
-            if (exit != null && exit.FXK != null && connector.FXK.FXe.Count > 1)
+            if (exit != null && exit.LinkedEntryPoint != null && connector.LinkedEntryPoint.FXe.Count > 1)
             {
                 // The returned previous target is kept so undo can reconnect to it.
                 removedTarget = process.A(step, connector, (StepBase)null);

@@ -20,7 +20,7 @@ namespace App.Elements
         /// <summary>
         /// The entry point this exit is linked to; null when the exit is open.
         /// </summary>
-        public EntryPointPropertyInstance FXK;
+        public EntryPointPropertyInstance LinkedEntryPoint;
 
         /// <summary>
         /// The step this exit belongs to (the owner of the step's property row).
@@ -36,7 +36,7 @@ namespace App.Elements
         public void A(EntryPointPropertyInstance target)
         {
             bh();
-            FXK = target;
+            LinkedEntryPoint = target;
             if (target != null && !target.ElementItems.Contains(this))
             {
                 target.ElementItems.Add(this);
@@ -56,10 +56,10 @@ namespace App.Elements
         /// </summary>
         public void bh()
         {
-            if (FXK != null)
+            if (LinkedEntryPoint != null)
             {
-                FXK.ElementItems.Remove(this);
-                FXK = null;
+                LinkedEntryPoint.ElementItems.Remove(this);
+                LinkedEntryPoint = null;
             }
         }
 
@@ -68,12 +68,12 @@ namespace App.Elements
         /// </summary>
         public EntryPointPropertyInstance GetEntryPoint()
         {
-            return FXK;
+            return LinkedEntryPoint;
         }
 
         public EntryPointPropertyInstance Destination
         {
-            get { return FXK; }
+            get { return LinkedEntryPoint; }
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace App.Elements
         /// </summary>
         public bool IsConnected()
         {
-            return FXK != null;
+            return LinkedEntryPoint != null;
         }
 
         public bool bI() => IsConnected();
@@ -106,7 +106,7 @@ namespace App.Elements
             }
             else
             {
-                next = FXK?.Source;
+                next = LinkedEntryPoint?.Source;
             }
 
             // An open exit ends the token: it goes to the process's end step.

@@ -467,7 +467,7 @@ namespace App.Facility
                     state.Exit = predecessorStep.SecondAlternateExit;
                     break;
             }
-            state.Target = state.Exit.FXK;
+            state.Target = state.Exit.LinkedEntryPoint;
             state.Exit.A(step);
             NotifyStepsChanged();
             return state;
@@ -559,15 +559,15 @@ namespace App.Facility
         /// </summary>
         public void DetachStep(StepBase step)
         {
-            EntryPointPropertyInstance successor = step.PrimaryExit.FXK;
+            EntryPointPropertyInstance successor = step.PrimaryExit.LinkedEntryPoint;
             if (successor != null)
             {
                 successor.ElementItems.Remove(step.PrimaryExit);
-                step.PrimaryExit.FXK = null;
+                step.PrimaryExit.LinkedEntryPoint = null;
             }
             foreach (Connector incoming in step.InputPort.ElementItems)
             {
-                incoming.FXK = successor;
+                incoming.LinkedEntryPoint = successor;
                 if (successor != null)
                 {
                     successor.ElementItems.Add(incoming);
@@ -578,14 +578,14 @@ namespace App.Facility
 
         private void DisconnectExit(Connector exit, bool removeOrphans, RemovalMode mode, List<StepStateSnapshot> snapshots)
         {
-            if (exit != null && exit.FXK != null)
+            if (exit != null && exit.LinkedEntryPoint != null)
             {
-                exit.FXK.ElementItems.Remove(exit);
-                if (removeOrphans && exit.FXK.ElementItems.Count == 0)
+                exit.LinkedEntryPoint.ElementItems.Remove(exit);
+                if (removeOrphans && exit.LinkedEntryPoint.ElementItems.Count == 0)
                 {
-                    RemoveStepCore(exit.FXK.Source, removeOrphans, mode, snapshots);
+                    RemoveStepCore(exit.LinkedEntryPoint.Source, removeOrphans, mode, snapshots);
                 }
-                exit.FXK = null;
+                exit.LinkedEntryPoint = null;
             }
         }
 
@@ -608,11 +608,11 @@ namespace App.Facility
             }
             else
             {
-                successor = step.PrimaryExit.FXK;
+                successor = step.PrimaryExit.LinkedEntryPoint;
                 if (successor != null)
                 {
                     successor.ElementItems.Remove(step.PrimaryExit);
-                    step.PrimaryExit.FXK = null;
+                    step.PrimaryExit.LinkedEntryPoint = null;
                     if (successor.Source == step)
                     {
                         successor = null;
@@ -621,7 +621,7 @@ namespace App.Facility
             }
             foreach (Connector incoming in step.InputPort.ElementItems)
             {
-                incoming.FXK = successor;
+                incoming.LinkedEntryPoint = successor;
                 if (successor != null)
                 {
                     successor.ElementItems.Add(incoming);
@@ -726,7 +726,7 @@ namespace App.Facility
         private StepLinkState UnlinkStep(StepBase step)
         {
             StepLinkState state = default(StepLinkState);
-            state.Target = step.PrimaryExit.FXK;
+            state.Target = step.PrimaryExit.LinkedEntryPoint;
             step.PrimaryExit.bh();
             state.Exit = ChooseExit(step.InputPort.ElementItems);
             state.Exit.A(state.Target);
@@ -784,9 +784,9 @@ namespace App.Facility
             StepBase oldSuccessorStep = null;
             if (exit != null)
             {
-                if (exit.FXK != null)
+                if (exit.LinkedEntryPoint != null)
                 {
-                    oldSuccessorStep = exit.FXK.Source;
+                    oldSuccessorStep = exit.LinkedEntryPoint.Source;
                 }
                 exit.A(newSuccessorStep);
             }
@@ -1032,9 +1032,9 @@ namespace App.Facility
                 }
             }
             // Assumes a begin step exists. BeginStep() returns null otherwise.
-            if (BeginStep().PrimaryExit.FXK != null)
+            if (BeginStep().PrimaryExit.LinkedEntryPoint != null)
             {
-                XmlHelper.a(writer, "BeginStepID", Steps().IndexOf(BeginStep().PrimaryExit.FXK.Source).ToString());
+                XmlHelper.a(writer, "BeginStepID", Steps().IndexOf(BeginStep().PrimaryExit.LinkedEntryPoint.Source).ToString());
             }
             if (GetScope() == ElementScope.Public)
             {
@@ -1266,17 +1266,17 @@ namespace App.Facility
             {
                 action(step);
                 processedSteps.Add(step);
-                if (step.PrimaryExit != null && step.PrimaryExit.FXK != null)
+                if (step.PrimaryExit != null && step.PrimaryExit.LinkedEntryPoint != null)
                 {
-                    VisitSteps(step.PrimaryExit.FXK.Source, action, processedSteps);
+                    VisitSteps(step.PrimaryExit.LinkedEntryPoint.Source, action, processedSteps);
                 }
-                if (step.AlternateExit != null && step.AlternateExit.FXK != null)
+                if (step.AlternateExit != null && step.AlternateExit.LinkedEntryPoint != null)
                 {
-                    VisitSteps(step.AlternateExit.FXK.Source, action, processedSteps);
+                    VisitSteps(step.AlternateExit.LinkedEntryPoint.Source, action, processedSteps);
                 }
-                if (step.SecondAlternateExit != null && step.SecondAlternateExit.FXK != null)
+                if (step.SecondAlternateExit != null && step.SecondAlternateExit.LinkedEntryPoint != null)
                 {
-                    VisitSteps(step.SecondAlternateExit.FXK.Source, action, processedSteps);
+                    VisitSteps(step.SecondAlternateExit.LinkedEntryPoint.Source, action, processedSteps);
                 }
             }
         }
@@ -1722,14 +1722,14 @@ namespace App.Facility
             {
                 this.step = step;
                 this.process = process;
-                primaryTarget = this.step.PrimaryExit.FXK;
+                primaryTarget = this.step.PrimaryExit.LinkedEntryPoint;
                 if (this.step.AlternateExit != null)
                 {
-                    alternateTarget = this.step.AlternateExit.FXK;
+                    alternateTarget = this.step.AlternateExit.LinkedEntryPoint;
                 }
                 if (this.step.SecondAlternateExit != null)
                 {
-                    secondAlternateTarget = this.step.SecondAlternateExit.FXK;
+                    secondAlternateTarget = this.step.SecondAlternateExit.LinkedEntryPoint;
                 }
                 incomingExits = new List<Connector>(this.step.InputPort.ElementItems);
             }

@@ -586,7 +586,7 @@ namespace App.Model2
                 {
                     return false;
                 }
-                StepBase aStepInstance1 = aStepInstance.PrimaryExit.FXK?.FXF;
+                StepBase aStepInstance1 = aStepInstance.PrimaryExit.LinkedEntryPoint?.FXF;
                 if (aStepInstance1 != null && !aCanvasSelectedStepInstanceSet.A(aStepInstance1))
                 {
                     if (!allowMultiple && endStep != null)
@@ -595,7 +595,7 @@ namespace App.Model2
                     }
                     endStep = aStepInstance1;
                 }
-                aStepInstance1 = aStepInstance.AlternateExit?.FXK?.FXF;
+                aStepInstance1 = aStepInstance.AlternateExit?.LinkedEntryPoint?.FXF;
                 if (aStepInstance1 != null && !aCanvasSelectedStepInstanceSet.A(aStepInstance1))
                 {
                     if (!allowMultiple && endStep != null)
@@ -639,13 +639,13 @@ namespace App.Model2
                         this.CollectConnected(aExit.FXN, selectSteps, visited);
                     }
                 }
-                if (step.PrimaryExit.FXK != null)
+                if (step.PrimaryExit.LinkedEntryPoint != null)
                 {
-                    this.CollectConnected(step.PrimaryExit.FXK.FXF, selectSteps, visited);
+                    this.CollectConnected(step.PrimaryExit.LinkedEntryPoint.FXF, selectSteps, visited);
                 }
-                if (step.AlternateExit?.FXK != null)
+                if (step.AlternateExit?.LinkedEntryPoint != null)
                 {
-                    this.CollectConnected(step.AlternateExit?.FXK.FXF, selectSteps, visited);
+                    this.CollectConnected(step.AlternateExit?.LinkedEntryPoint.FXF, selectSteps, visited);
                 }
             }
         }
@@ -708,7 +708,7 @@ namespace App.Model2
         public void Traverse(VisitOrder order, Action<StepBase> action)
         {
             HashSet<StepBase> stepInstances = new HashSet<StepBase>();
-            StepBase startStepInstance = this.process.BeginStep().PrimaryExit?.FXK?.FXF;
+            StepBase startStepInstance = this.process.BeginStep().PrimaryExit?.LinkedEntryPoint?.FXF;
 
             if (startStepInstance != null)
             {
@@ -732,7 +732,7 @@ namespace App.Model2
             {
                 action(step);
             }
-            StepBase aNextDecoratorStepInstance = step.AlternateExit?.FXK?.FXF;
+            StepBase aNextDecoratorStepInstance = step.AlternateExit?.LinkedEntryPoint?.FXF;
             if (aNextDecoratorStepInstance != null)
             {
                 Visit(aNextDecoratorStepInstance, order, action, ref stepInstances);
@@ -741,7 +741,7 @@ namespace App.Model2
             {
                 action(step);
             }
-            aNextDecoratorStepInstance = step.PrimaryExit?.FXK?.FXF;
+            aNextDecoratorStepInstance = step.PrimaryExit?.LinkedEntryPoint?.FXF;
             if (aNextDecoratorStepInstance != null)
             {
                 Visit(aNextDecoratorStepInstance, order, action, ref stepInstances);
@@ -1154,7 +1154,7 @@ namespace App.Model2
                         }
                         break;
                     case RouteKind.Unrouted:
-                        return this.Target().PrimaryExit.FXK == this.Destination().InputPort;
+                        return this.Target().PrimaryExit.LinkedEntryPoint == this.Destination().InputPort;
                 }
                 return false;
             }

@@ -153,9 +153,9 @@ namespace App.Model2
                 // The exit name is kept only when the owning step's index is above 2; otherwise
                 // the link has no label.
                 var name = ((Step2)exit.FXN.dVy).GetIndex() > 2 ? exit.Name : null;
-                if (exit.FXK != null)
+                if (exit.LinkedEntryPoint != null)
                 {
-                    StepBase dest = (StepBase)exit.FXK.BW().dvn;
+                    StepBase dest = (StepBase)exit.LinkedEntryPoint.BW().dvn;
                     // A step reached by several exits shares one node, and each of those links is
                     // added to that node's incoming list.
                     if (nodesLookup.ContainsKey(dest))

@@ -865,15 +865,15 @@ namespace App.Tables
         {
             // Links to an EndStepInstance and unconnected exits are not saved. With a selection,
             // links to steps outside it are dropped as well.
-            if (exitPort != null && exitPort.FXK != null && !(exitPort.FXK.Source is EndStepInstance))
+            if (exitPort != null && exitPort.LinkedEntryPoint != null && !(exitPort.LinkedEntryPoint.Source is EndStepInstance))
             {
                 //if we are only serializing selected steps then only output the step if it was selected
-                if( selectedSteps == null || selectedSteps.Contains(exitPort.FXK.Source))
+                if( selectedSteps == null || selectedSteps.Contains(exitPort.LinkedEntryPoint.Source))
                 {
                     xmlWriter.WriteStartElement(ExitElementName);
                     XmlHelper.a(xmlWriter, "Name", exitPort.Name);
                     XmlHelper.A<ExitType>(xmlWriter, "Type", exitType);
-                    XmlHelper.a(xmlWriter, "NextID", Process.Steps().IndexOf(exitPort.FXK.Source).ToString());
+                    XmlHelper.a(xmlWriter, "NextID", Process.Steps().IndexOf(exitPort.LinkedEntryPoint.Source).ToString());
                     xmlWriter.WriteEndElement();
                 }
             }
@@ -1083,11 +1083,11 @@ namespace App.Tables
                 {
                     // The main exit is assumed to exist whenever Step is set; only the alternate
                     // exit may be null.
-                    return Step?.PrimaryExit.FXK?.Source;
+                    return Step?.PrimaryExit.LinkedEntryPoint?.Source;
                 }
                 else if (Kind == StepExitType.Alternate)
                 {
-                    return Step?.AlternateExit?.FXK?.Source;
+                    return Step?.AlternateExit?.LinkedEntryPoint?.Source;
                 }
 
                 return null;
@@ -1146,7 +1146,7 @@ namespace App.Tables
         internal static ExitRoute FindRouteTo(StepBase source, Connector exitPort, RowSet<StepBase> selectedSteps,
                 HashSet<StepBase> visitedSteps, bool alwaysReturnNextStep)
         {
-            StepBase step = exitPort.FXK?.Source;
+            StepBase step = exitPort.LinkedEntryPoint?.Source;
             if (step == null)
             {
                 if (alwaysReturnNextStep)
