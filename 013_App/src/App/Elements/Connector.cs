@@ -25,7 +25,7 @@ namespace App.Elements
         /// <summary>
         /// The step this exit belongs to (the owner of the step's property row).
         /// </summary>
-        public StepBase FXN
+        public StepBase OwnerStep
         {
             get { return GetRow()?.Owner as StepBase; }
         }
@@ -94,7 +94,7 @@ namespace App.Elements
         public void A(TokenRunSpace token, bool resumed)
         {
             ProcessFlow flow = token.GetProcessFlow();
-            StepBase step = FXN;
+            StepBase step = OwnerStep;
             StepBase next;
             if (step != null && ReferenceEquals(step.PrimaryExit, this))
             {

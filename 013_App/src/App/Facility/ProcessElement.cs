@@ -682,8 +682,8 @@ namespace App.Facility
             {
                 successorStep = ReconnectExit(lastStepToRemove, lastStepExitType, null);
             }
-            Connector incomingExit = firstStepToRemove.InputPort.ElementItems.First(exit => !stepsToRemove.Contains(exit.FXN));
-            StepBase predecessorStep = incomingExit.FXN;
+            Connector incomingExit = firstStepToRemove.InputPort.ElementItems.First(exit => !stepsToRemove.Contains(exit.OwnerStep));
+            StepBase predecessorStep = incomingExit.OwnerStep;
             if (ReconnectExit(predecessorStep, incomingExit, successorStep) != firstStepToRemove)
             {
                 throw new InvalidOperationException();
@@ -1650,7 +1650,7 @@ namespace App.Facility
                 {
                     // True when this exit is one of its source step's alternate exits, as opposed
                     // to the primary exit.
-                    return GetExit().FXN.AlternateExit == GetExit() || GetExit().FXN.SecondAlternateExit == GetExit();
+                    return GetExit().OwnerStep.AlternateExit == GetExit() || GetExit().OwnerStep.SecondAlternateExit == GetExit();
                 }
             }
 
@@ -1666,7 +1666,7 @@ namespace App.Facility
             {
                 get
                 {
-                    return GetExit().FXN.InputPort.ElementItems.Count;
+                    return GetExit().OwnerStep.InputPort.ElementItems.Count;
                 }
             }
 
@@ -1674,7 +1674,7 @@ namespace App.Facility
             {
                 get
                 {
-                    return GetExit().FXN.GetType() == typeof(BeginStepInstance);
+                    return GetExit().OwnerStep.GetType() == typeof(BeginStepInstance);
                 }
             }
 
@@ -1683,7 +1683,7 @@ namespace App.Facility
                 get
                 {
                     // True when the exit feeds back into the input of its own source step.
-                    return GetExit().FXN.InputPort.ElementItems.Contains(GetExit());
+                    return GetExit().OwnerStep.InputPort.ElementItems.Contains(GetExit());
                 }
             }
 
@@ -1691,7 +1691,7 @@ namespace App.Facility
             {
                 get
                 {
-                    return GetExit().FXN.InputPort.ElementItems.ConvertAll<IExitInfo>(item => new ExitConnectorAdapter(item));
+                    return GetExit().OwnerStep.InputPort.ElementItems.ConvertAll<IExitInfo>(item => new ExitConnectorAdapter(item));
                 }
             }
 

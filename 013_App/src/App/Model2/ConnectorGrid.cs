@@ -634,9 +634,9 @@ namespace App.Model2
                 visited.Add(step);
                 foreach (Connector aExit in step.InputPort.FXe)
                 {
-                    if (aExit.FXN != null)
+                    if (aExit.OwnerStep != null)
                     {
-                        this.CollectConnected(aExit.FXN, selectSteps, visited);
+                        this.CollectConnected(aExit.OwnerStep, selectSteps, visited);
                     }
                 }
                 if (step.PrimaryExit.LinkedEntryPoint != null)
@@ -658,7 +658,7 @@ namespace App.Model2
         private StepBase FindFirstStep(RowSet<StepBase> selectedSteps)
         {
             // Start with a step that has no inputs coming from other selected steps
-            var aStepWithNoInputSelected = selectedSteps.Where(t => t.InputPort.FXe.TrueForAll(e => !selectedSteps.A(e.FXN))).ToArray();
+            var aStepWithNoInputSelected = selectedSteps.Where(t => t.InputPort.FXe.TrueForAll(e => !selectedSteps.A(e.OwnerStep))).ToArray();
             if (aStepWithNoInputSelected.Count() == 1)
             {
                 return aStepWithNoInputSelected.First();
@@ -674,7 +674,7 @@ namespace App.Model2
                     AStepWithPlusOneInputs.Add(s, 0);
                 } else
                 {
-                    StepBase aStepInstance0 = s.InputPort.FXe.Where(e => AStepWithPlusOneInputs.ContainsKey(e.FXN)).First().FXN;
+                    StepBase aStepInstance0 = s.InputPort.FXe.Where(e => AStepWithPlusOneInputs.ContainsKey(e.OwnerStep)).First().OwnerStep;
                     AStepWithPlusOneInputs.Add(s, AStepWithPlusOneInputs[aStepInstance0] + 1);
                 }
             });
@@ -697,8 +697,8 @@ namespace App.Model2
         /// </summary>
         private StepBase FindNextOutside(RowSet<StepBase> stepInstances, StepBase step)
         {
-            return step.InputPort.FXe.FirstOrDefault(this.IsUnselectedMainExit)?.FXN ??
-            step.InputPort.FXe.FirstOrDefault(this.IsUnselectedAlternateExit)?.FXN;
+            return step.InputPort.FXe.FirstOrDefault(this.IsUnselectedMainExit)?.OwnerStep ??
+            step.InputPort.FXe.FirstOrDefault(this.IsUnselectedAlternateExit)?.OwnerStep;
         }
 
         /// <summary>
@@ -1025,12 +1025,12 @@ namespace App.Model2
 
         private bool IsUnselectedMainExit(Connector link)
         {
-            return !this.selectionManager.GetSelectedSteps().Contains(link.FXN) && link.FXN?.GetExitType(link) == StepExitType.Main;
+            return !this.selectionManager.GetSelectedSteps().Contains(link.OwnerStep) && link.OwnerStep?.GetExitType(link) == StepExitType.Main;
         }
 
         private bool IsUnselectedAlternateExit(Connector link)
         {
-            return !this.selectionManager.GetSelectedSteps().Contains(link.FXN) && link.FXN?.GetExitType(link) == StepExitType.Alternate;
+            return !this.selectionManager.GetSelectedSteps().Contains(link.OwnerStep) && link.OwnerStep?.GetExitType(link) == StepExitType.Alternate;
         }
 
         public enum RouteMode

@@ -152,7 +152,7 @@ namespace App.Model2
             {
                 // The exit name is kept only when the owning step's index is above 2; otherwise
                 // the link has no label.
-                var name = ((Step2)exit.FXN.dVy).GetIndex() > 2 ? exit.Name : null;
+                var name = ((Step2)exit.OwnerStep.dVy).GetIndex() > 2 ? exit.Name : null;
                 if (exit.LinkedEntryPoint != null)
                 {
                     StepBase dest = (StepBase)exit.LinkedEntryPoint.BW().dvn;

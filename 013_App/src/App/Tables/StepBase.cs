@@ -1011,7 +1011,7 @@ namespace App.Tables
             List<Connector> inputsOtherThanExitPort = new List<Connector>(InputPort.ElementItems);
             inputsOtherThanExitPort.Remove(exitPort);
 
-            if (inputsOtherThanExitPort.Any(connector => connector.FXN.IsImplicitlyRootedFrom(visited)))
+            if (inputsOtherThanExitPort.Any(connector => connector.OwnerStep.IsImplicitlyRootedFrom(visited)))
             {
                 return true;
             }
@@ -1037,7 +1037,7 @@ namespace App.Tables
 
             visited.Add(this);
 
-            if (new List<Connector>(InputPort.ElementItems).Any(connector => connector.FXN.IsImplicitlyRootedFrom(visited)))
+            if (new List<Connector>(InputPort.ElementItems).Any(connector => connector.OwnerStep.IsImplicitlyRootedFrom(visited)))
             {
                 return true;
             }
