@@ -35,7 +35,7 @@ namespace App.Elements
         /// </summary>
         public void A(EntryPointPropertyInstance target)
         {
-            bh();
+            Disconnect();
             LinkedEntryPoint = target;
             if (target != null && !target.ElementItems.Contains(this))
             {
@@ -54,7 +54,7 @@ namespace App.Elements
         /// <summary>
         /// Unlinks this exit from the entry point it leads to.
         /// </summary>
-        public void bh()
+        public void Disconnect()
         {
             if (LinkedEntryPoint != null)
             {

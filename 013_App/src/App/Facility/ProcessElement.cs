@@ -727,7 +727,7 @@ namespace App.Facility
         {
             StepLinkState state = default(StepLinkState);
             state.Target = step.PrimaryExit.LinkedEntryPoint;
-            step.PrimaryExit.bh();
+            step.PrimaryExit.Disconnect();
             state.Exit = ChooseExit(step.InputPort.ElementItems);
             state.Exit.A(state.Target);
             return state;
