@@ -854,7 +854,7 @@ namespace App.FunctionBases
             return project.DXe.Select(delegate (ExperimentRunner runner)
             {
                 LibraryObjectInfo info = new LibraryObjectInfo();
-                info.A(runner.Name);
+                info.SetName(runner.Name);
                 info.a(runner.Description);
                 info.A(runner.Icon);
                 info.A(runner.IconBytes);

@@ -72,7 +72,7 @@ namespace App.Elements
             return dataSource.DXe.Select(delegate (ExperimentRunner runner)
             {
                 LibraryObjectInfo jfVar = new LibraryObjectInfo();
-                jfVar.A(runner.Name);
+                jfVar.SetName(runner.Name);
                 jfVar.a(runner.aY().Description());
                 jfVar.A(runner.Icon);
                 jfVar.A(runner.IconBytes);

@@ -26,7 +26,7 @@ namespace App.FunctionBases
         {
             get
             {
-                return objectInfo.A();
+                return objectInfo.GetName();
             }
         }
 

@@ -19,9 +19,9 @@ namespace App.FunctionBases
         private int updateCount;
         private LibraryVisibility visibility;
 
-        public string A() => this.name;
+        public string GetName() => this.name;
 
-        public void A(string value) => this.name = value;
+        public void SetName(string value) => this.name = value;
 
         public string a() => this.description;
 
