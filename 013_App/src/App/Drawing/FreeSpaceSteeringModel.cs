@@ -855,7 +855,7 @@ namespace App.FunctionBases
             {
                 LibraryObjectInfo info = new LibraryObjectInfo();
                 info.SetName(runner.Name);
-                info.a(runner.Description);
+                info.SetDescription(runner.Description);
                 info.A(runner.Icon);
                 info.A(runner.IconBytes);
                 info.A(runner.aY().GetModelId());

@@ -73,7 +73,7 @@ namespace App.Elements
             {
                 LibraryObjectInfo jfVar = new LibraryObjectInfo();
                 jfVar.SetName(runner.Name);
-                jfVar.a(runner.aY().Description());
+                jfVar.SetDescription(runner.aY().Description());
                 jfVar.A(runner.Icon);
                 jfVar.A(runner.IconBytes);
                 jfVar.A(runner.aY().GetModelId());

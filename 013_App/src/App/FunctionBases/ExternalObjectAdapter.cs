@@ -34,7 +34,7 @@ namespace App.FunctionBases
         {
             get
             {
-                return objectInfo.a();
+                return objectInfo.GetDescription();
             }
         }
 

@@ -23,9 +23,9 @@ namespace App.FunctionBases
 
         public void SetName(string value) => this.name = value;
 
-        public string a() => this.description;
+        public string GetDescription() => this.description;
 
-        public void a(string value) => this.description = value;
+        public void SetDescription(string value) => this.description = value;
 
         public Image B() => this.icon;
 
