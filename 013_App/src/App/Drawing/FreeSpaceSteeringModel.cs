@@ -856,7 +856,7 @@ namespace App.FunctionBases
                 LibraryObjectInfo info = new LibraryObjectInfo();
                 info.SetName(runner.Name);
                 info.SetDescription(runner.Description);
-                info.A(runner.Icon);
+                info.SetIcon(runner.Icon);
                 info.A(runner.IconBytes);
                 info.A(runner.aY().GetModelId());
                 info.A(runner.aY().GetUpdateCount());

@@ -74,7 +74,7 @@ namespace App.Elements
                 LibraryObjectInfo jfVar = new LibraryObjectInfo();
                 jfVar.SetName(runner.Name);
                 jfVar.SetDescription(runner.aY().Description());
-                jfVar.A(runner.Icon);
+                jfVar.SetIcon(runner.Icon);
                 jfVar.A(runner.IconBytes);
                 jfVar.A(runner.aY().GetModelId());
                 jfVar.A(runner.aY().GetUpdateCount());

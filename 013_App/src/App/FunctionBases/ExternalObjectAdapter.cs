@@ -42,7 +42,7 @@ namespace App.FunctionBases
         {
             get
             {
-                return objectInfo.B();
+                return objectInfo.GetIcon();
             }
         }
 

@@ -27,9 +27,9 @@ namespace App.FunctionBases
 
         public void SetDescription(string value) => this.description = value;
 
-        public Image B() => this.icon;
+        public Image GetIcon() => this.icon;
 
-        public void A(Image value) => this.icon = value;
+        public void SetIcon(Image value) => this.icon = value;
 
         public void A(byte[] value) => this.iconBytes = value;
 
