@@ -857,7 +857,7 @@ namespace App.FunctionBases
                 info.SetName(runner.Name);
                 info.SetDescription(runner.Description);
                 info.SetIcon(runner.Icon);
-                info.A(runner.IconBytes);
+                info.SetIconBytes(runner.IconBytes);
                 info.A(runner.aY().GetModelId());
                 info.A(runner.aY().GetUpdateCount());
                 info.A(runner.aY().GetVisibility());

@@ -75,7 +75,7 @@ namespace App.Elements
                 jfVar.SetName(runner.Name);
                 jfVar.SetDescription(runner.aY().Description());
                 jfVar.SetIcon(runner.Icon);
-                jfVar.A(runner.IconBytes);
+                jfVar.SetIconBytes(runner.IconBytes);
                 jfVar.A(runner.aY().GetModelId());
                 jfVar.A(runner.aY().GetUpdateCount());
                 jfVar.A(runner.aY().GetVisibility());

@@ -31,7 +31,7 @@ namespace App.FunctionBases
 
         public void SetIcon(Image value) => this.icon = value;
 
-        public void A(byte[] value) => this.iconBytes = value;
+        public void SetIconBytes(byte[] value) => this.iconBytes = value;
 
         public Guid C() => this.modelId;
 
