@@ -858,7 +858,7 @@ namespace App.FunctionBases
                 info.SetDescription(runner.Description);
                 info.SetIcon(runner.Icon);
                 info.SetIconBytes(runner.IconBytes);
-                info.A(runner.aY().GetModelId());
+                info.SetModelId(runner.aY().GetModelId());
                 info.A(runner.aY().GetUpdateCount());
                 info.A(runner.aY().GetVisibility());
                 return info;

@@ -76,7 +76,7 @@ namespace App.Elements
                 jfVar.SetDescription(runner.aY().Description());
                 jfVar.SetIcon(runner.Icon);
                 jfVar.SetIconBytes(runner.IconBytes);
-                jfVar.A(runner.aY().GetModelId());
+                jfVar.SetModelId(runner.aY().GetModelId());
                 jfVar.A(runner.aY().GetUpdateCount());
                 jfVar.A(runner.aY().GetVisibility());
                 return jfVar;

@@ -72,7 +72,7 @@ namespace App.FunctionBases
         {
             get
             {
-                return objectInfo.C();
+                return objectInfo.GetModelId();
             }
         }
 

@@ -33,9 +33,9 @@ namespace App.FunctionBases
 
         public void SetIconBytes(byte[] value) => this.iconBytes = value;
 
-        public Guid C() => this.modelId;
+        public Guid GetModelId() => this.modelId;
 
-        public void A(Guid value) => this.modelId = value;
+        public void SetModelId(Guid value) => this.modelId = value;
 
         public int c() => this.updateCount;
 
