@@ -859,7 +859,7 @@ namespace App.FunctionBases
                 info.SetIcon(runner.Icon);
                 info.SetIconBytes(runner.IconBytes);
                 info.SetModelId(runner.aY().GetModelId());
-                info.A(runner.aY().GetUpdateCount());
+                info.SetUpdateCount(runner.aY().GetUpdateCount());
                 info.A(runner.aY().GetVisibility());
                 return info;
             }).ToList();

@@ -77,7 +77,7 @@ namespace App.Elements
                 jfVar.SetIcon(runner.Icon);
                 jfVar.SetIconBytes(runner.IconBytes);
                 jfVar.SetModelId(runner.aY().GetModelId());
-                jfVar.A(runner.aY().GetUpdateCount());
+                jfVar.SetUpdateCount(runner.aY().GetUpdateCount());
                 jfVar.A(runner.aY().GetVisibility());
                 return jfVar;
             });

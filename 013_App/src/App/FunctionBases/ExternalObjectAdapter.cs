@@ -82,7 +82,7 @@ namespace App.FunctionBases
             {
                 // Uses the live update count once the definition resolves; before that, it falls
                 // back to the count stored in the description.
-                return TryGetObjectDefinition()?.GetUpdateCount() ?? objectInfo.c();
+                return TryGetObjectDefinition()?.GetUpdateCount() ?? objectInfo.GetUpdateCount();
             }
         }
 

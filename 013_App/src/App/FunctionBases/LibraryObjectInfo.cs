@@ -37,9 +37,9 @@ namespace App.FunctionBases
 
         public void SetModelId(Guid value) => this.modelId = value;
 
-        public int c() => this.updateCount;
+        public int GetUpdateCount() => this.updateCount;
 
-        public void A(int value) => this.updateCount = value;
+        public void SetUpdateCount(int value) => this.updateCount = value;
 
         public LibraryVisibility D() => this.visibility;
 
