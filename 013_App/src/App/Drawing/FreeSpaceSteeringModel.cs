@@ -860,7 +860,7 @@ namespace App.FunctionBases
                 info.SetIconBytes(runner.IconBytes);
                 info.SetModelId(runner.aY().GetModelId());
                 info.SetUpdateCount(runner.aY().GetUpdateCount());
-                info.A(runner.aY().GetVisibility());
+                info.SetVisibility(runner.aY().GetVisibility());
                 return info;
             }).ToList();
         }

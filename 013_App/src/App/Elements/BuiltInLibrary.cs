@@ -78,7 +78,7 @@ namespace App.Elements
                 jfVar.SetIconBytes(runner.IconBytes);
                 jfVar.SetModelId(runner.aY().GetModelId());
                 jfVar.SetUpdateCount(runner.aY().GetUpdateCount());
-                jfVar.A(runner.aY().GetVisibility());
+                jfVar.SetVisibility(runner.aY().GetVisibility());
                 return jfVar;
             });
         }

@@ -90,7 +90,7 @@ namespace App.FunctionBases
         {
             get
             {
-                return objectInfo.D();
+                return objectInfo.GetVisibility();
             }
         }
 

@@ -41,8 +41,8 @@ namespace App.FunctionBases
 
         public void SetUpdateCount(int value) => this.updateCount = value;
 
-        public LibraryVisibility D() => this.visibility;
+        public LibraryVisibility GetVisibility() => this.visibility;
 
-        public void A(LibraryVisibility value) => this.visibility = value;
+        public void SetVisibility(LibraryVisibility value) => this.visibility = value;
     }
 }
