@@ -165,7 +165,7 @@ namespace App.FunctionBases
 		/// Adds one observed sample: the inputs saved for an entity and the actual value that later
 		/// arrived for it.
 		/// </summary>
-		internal void A(double[] inputs, double actualValue)
+		internal void AddSample(double[] inputs, double actualValue)
 		{
 			samples.Add(new SampleRecord(Array.ConvertAll(inputs, value => (float)value), (float)actualValue));
 		}

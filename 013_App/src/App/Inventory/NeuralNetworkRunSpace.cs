@@ -198,7 +198,7 @@ internal class NeuralNetworkRunSpace : ElementRunSpace
         // afterward.
         _observations.Remove(key);
 
-        GetNetwork().A(observations, output);
+        GetNetwork().AddSample(observations, output);
 
         if (GetRunSpaceContext().GetRunMode() == ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData)
         {
