@@ -33,7 +33,7 @@ namespace App.Edits
             // A snapshot is taken before Be clears the data. Each Do takes a new snapshot, so a
             // redo keeps whatever is current.
             samples = model.BD();
-            model.Be();
+            model.ClearSamples();
             // The property grid is refreshed so the shown sample data matches the model.
             controller.A((IGridObject)model, (PropertyGridContext)model.HWs, null);
         }

@@ -186,7 +186,7 @@ namespace App.FunctionBases
 		/// <summary>
 		/// Clears the training samples.
 		/// </summary>
-		internal void Be()
+		internal void ClearSamples()
 		{
 			samples.Clear();
 			RaisePropertyChanged(TrainingDataElement);
