@@ -28,7 +28,7 @@ namespace App.Collections
             {
                 if (network.Bf())
                 {
-                    collected += network.Bd();
+                    collected += network.GetSampleCount();
                     wanted += network.Bc();
                 }
             }

@@ -208,7 +208,7 @@ namespace App.FunctionBases
 		/// <summary>
 		/// The number of training samples collected so far.
 		/// </summary>
-		internal int Bd()
+		internal int GetSampleCount()
 		{
 			return samples.Count;
 		}
