@@ -29,7 +29,7 @@ namespace App.Collections
                 if (network.Bf())
                 {
                     collected += network.GetSampleCount();
-                    wanted += network.Bc();
+                    wanted += network.GetTrainingDataCount();
                 }
             }
             return wanted > 0 ? 100.0 * collected / wanted : 0.0;

@@ -216,7 +216,7 @@ namespace App.FunctionBases
 		/// <summary>
 		/// The number of samples a training data generation run collects.
 		/// </summary>
-		internal int Bc()
+		internal int GetTrainingDataCount()
 		{
 			return generateTrainingDataCount;
 		}

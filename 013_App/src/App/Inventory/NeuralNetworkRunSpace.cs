@@ -204,7 +204,7 @@ internal class NeuralNetworkRunSpace : ElementRunSpace
         {
             // When generating training data, listeners stop once the two network counts are equal,
             // so no further samples are collected for the rest of the run.
-            if(GetNetwork().GetSampleCount() == GetNetwork().Bc())
+            if(GetNetwork().GetSampleCount() == GetNetwork().GetTrainingDataCount())
                 ClearObservationOutputtables();
         }
     }
@@ -293,7 +293,7 @@ internal class NeuralNetworkRunSpace : ElementRunSpace
             _featureVals = GetNetwork() != null ? new double[GetNetwork().BB()] : new double[0];
             // When generating training data, listeners are added only while the first count is
             // below the second; in other modes the network's BC flag alone decides.
-            if ((GetRunSpaceContext().GetRunMode() == ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData && (GetNetwork()?.Bf() ?? false) && GetNetwork().GetSampleCount() < GetNetwork().Bc())
+            if ((GetRunSpaceContext().GetRunMode() == ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData && (GetNetwork()?.Bf() ?? false) && GetNetwork().GetSampleCount() < GetNetwork().GetTrainingDataCount())
                 || (GetRunSpaceContext().GetRunMode() != ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData && (GetNetwork()?.BC() ?? false)))
             {
                 AddObservationOutputtables();
