@@ -240,7 +240,7 @@ namespace App.FunctionBases
 		/// <summary>
 		/// Whether normal runs collect training samples.
 		/// </summary>
-		internal bool BC()
+		internal bool IsCollectingTrainingData()
 		{
 			return collectTrainingData;
 		}

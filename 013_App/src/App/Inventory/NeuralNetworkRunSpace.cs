@@ -294,7 +294,7 @@ internal class NeuralNetworkRunSpace : ElementRunSpace
             // When generating training data, listeners are added only while the first count is
             // below the second; in other modes the network's BC flag alone decides.
             if ((GetRunSpaceContext().GetRunMode() == ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData && (GetNetwork()?.Bf() ?? false) && GetNetwork().GetSampleCount() < GetNetwork().GetTrainingDataCount())
-                || (GetRunSpaceContext().GetRunMode() != ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData && (GetNetwork()?.BC() ?? false)))
+                || (GetRunSpaceContext().GetRunMode() != ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData && (GetNetwork()?.IsCollectingTrainingData() ?? false)))
             {
                 AddObservationOutputtables();
             }
