@@ -212,7 +212,7 @@ namespace App.ResourceLogs
         {
             foreach (App.FunctionBases.NeuralNetworkModel nnm in facility.cB())
             {
-                nnm.BF();
+                nnm.OnInstanceNamesChanged();
             }
         }
 

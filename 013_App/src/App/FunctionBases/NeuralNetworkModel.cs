@@ -248,7 +248,7 @@ namespace App.FunctionBases
 		/// <summary>
 		/// Called when instance names of the model change; the shown properties are refreshed.
 		/// </summary>
-		internal void BF()
+		internal void OnInstanceNamesChanged()
 		{
 			RaisePropertyChanged(null);
 		}
