@@ -107,7 +107,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
     {
         NeuralNetworkListEditor editor = new NeuralNetworkListEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.Synchronize(current.cB(), source.cB(), (global::App.Collections.NeuralNetworkModelList networks) => networks.Count, (global::App.Collections.NeuralNetworkModelList networks, int index) => networks[index], editor.Insert, editor.Move, (NeuralNetworkModel x, NeuralNetworkModel y) => string.Compare(x.CC(), y.CC(), StringComparison.Ordinal), editor.Remove, editor.Replace, delegate(global::App.Collections.NeuralNetworkModelList networks) { });
+        global::Resources.ListSynchronizer.Synchronize(current.cB(), source.cB(), (global::App.Collections.NeuralNetworkModelList networks) => networks.Count, (global::App.Collections.NeuralNetworkModelList networks, int index) => networks[index], editor.Insert, editor.Move, (NeuralNetworkModel x, NeuralNetworkModel y) => string.Compare(x.GetName(), y.GetName(), StringComparison.Ordinal), editor.Remove, editor.Replace, delegate(global::App.Collections.NeuralNetworkModelList networks) { });
     }
 
     private static void SyncVehicleCollection(FacilityModel owner, FacilityModel source, FacilityModel current)

@@ -276,7 +276,7 @@ namespace App.FunctionBases
 			}
 		}
 
-		internal string CC()
+		internal string GetName()
 		{
 			return Name;
 		}
