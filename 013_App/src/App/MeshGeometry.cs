@@ -875,12 +875,12 @@ namespace AgentPopulations
         /// </summary>
         public struct AnimationClipSpeed
         {
-            public readonly AnimationClip EgD;
+            public readonly AnimationClip Clip;
             public readonly double Egc;
 
             public AnimationClipSpeed(AnimationClip clip)
             {
-                EgD = clip;
+                Clip = clip;
                 Egc = clip != null && clip.LengthInSeconds > 0 ? clip.B() / clip.LengthInSeconds : 0;
             }
         }
@@ -1077,7 +1077,7 @@ namespace AgentPopulations
                     continue;
                 }
                 AnimationClipSpeed candidate = new AnimationClipSpeed(clip);
-                if (best.EgD == null || Math.Abs(candidate.Egc - speed) < Math.Abs(best.Egc - speed))
+                if (best.Clip == null || Math.Abs(candidate.Egc - speed) < Math.Abs(best.Egc - speed))
                 {
                     best = candidate;
                 }

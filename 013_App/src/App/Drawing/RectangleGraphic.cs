@@ -317,7 +317,7 @@ namespace App.Drawing
                 if (speed > 0 && owner.GetDefinition() != null)
                 {
                     PenStyle.AnimationClipSpeed candidate = owner.GetDefinition().A(speed);
-                    if (candidate.EgD != null)
+                    if (candidate.Clip != null)
                     {
                         return new AnimationSsource(candidate, speed);
                     }
@@ -427,7 +427,7 @@ namespace App.Drawing
                 /// </summary>
                 public AnimationSsource(PenStyle.AnimationClipSpeed animDef, double speed)
                 {
-                    this.Animation = animDef.EgD;
+                    this.Animation = animDef.Clip;
                     // Speed here is the clip's reference value divided by the entity's speed,
                     // which is then used as a divisor of elapsed time. Example: reference 1.5 at
                     // speed 3 gives 0.5, so 1 second of elapsed time advances the clip by 2
