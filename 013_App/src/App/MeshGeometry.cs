@@ -876,12 +876,12 @@ namespace AgentPopulations
         public struct AnimationClipSpeed
         {
             public readonly AnimationClip Clip;
-            public readonly double Egc;
+            public readonly double Speed;
 
             public AnimationClipSpeed(AnimationClip clip)
             {
                 Clip = clip;
-                Egc = clip != null && clip.LengthInSeconds > 0 ? clip.B() / clip.LengthInSeconds : 0;
+                Speed = clip != null && clip.LengthInSeconds > 0 ? clip.B() / clip.LengthInSeconds : 0;
             }
         }
 
@@ -1077,7 +1077,7 @@ namespace AgentPopulations
                     continue;
                 }
                 AnimationClipSpeed candidate = new AnimationClipSpeed(clip);
-                if (best.Clip == null || Math.Abs(candidate.Egc - speed) < Math.Abs(best.Egc - speed))
+                if (best.Clip == null || Math.Abs(candidate.Speed - speed) < Math.Abs(best.Speed - speed))
                 {
                     best = candidate;
                 }

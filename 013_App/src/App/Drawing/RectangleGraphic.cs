@@ -432,7 +432,7 @@ namespace App.Drawing
                     // which is then used as a divisor of elapsed time. Example: reference 1.5 at
                     // speed 3 gives 0.5, so 1 second of elapsed time advances the clip by 2
                     // seconds.
-                    this.Speed = animDef.Egc / speed;
+                    this.Speed = animDef.Speed / speed;
                     this.UsesLengthScaling = true;
                 }
 
