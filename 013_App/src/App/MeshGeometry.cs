@@ -888,7 +888,7 @@ namespace AgentPopulations
         /// <summary>
         /// The number of bones of the skeleton; 0 without one.
         /// </summary>
-        public int c()
+        public int GetBoneCount()
         {
             return HtT != null && HtT.ParentIndices() != null ? HtT.ParentIndices().Length : 0;
         }

@@ -983,8 +983,8 @@ namespace Commands
 
                     // Bone counts are read before F() runs, so the limit checks below use the
                     // counts from the importer.
-                    var boneCount = result.Data != null ? result.Data.c() : 0;
-                    var backfaceBoneCount = result.BackfaceData != null ? result.BackfaceData.c() : 0;
+                    var boneCount = result.Data != null ? result.Data.GetBoneCount() : 0;
+                    var backfaceBoneCount = result.BackfaceData != null ? result.BackfaceData.GetBoneCount() : 0;
 
                     result.Data.F();
 
@@ -993,13 +993,13 @@ namespace Commands
                     if (boneCount > 255)
                     {
                         result.Data.d();
-                        boneCount = result.Data != null ? result.Data.c() : 0;
+                        boneCount = result.Data != null ? result.Data.GetBoneCount() : 0;
                     }
 
                     if (backfaceBoneCount > 255)
                     {
                         result.BackfaceData.d();
-                        backfaceBoneCount = result.BackfaceData != null ? result.BackfaceData.c() : 0;
+                        backfaceBoneCount = result.BackfaceData != null ? result.BackfaceData.GetBoneCount() : 0;
                     }
 
                     // If either part still exceeds 255 bones after the reduction, animation is
