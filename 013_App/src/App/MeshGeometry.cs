@@ -896,7 +896,7 @@ namespace AgentPopulations
         /// <summary>
         /// Removes the animation: the skeleton and the pieces' skeletal vertices.
         /// </summary>
-        public void b()
+        public void RemoveAnimation()
         {
             HtT = null;
             foreach (GeometryBuffer buffer in Buffers)
@@ -914,7 +914,7 @@ namespace AgentPopulations
         {
             if (HtT != null && !h())
             {
-                b();
+                RemoveAnimation();
             }
         }
 

@@ -1009,8 +1009,8 @@ namespace Commands
                     {
                         host.NotifyInformation(string.Format("This object was imported with {0} animation bones. We only support up to 255 bones. Animations have therefore been removed.", Math.Max(boneCount, backfaceBoneCount)), false);
 
-                        result.Data?.b();
-                        result.BackfaceData?.b();
+                        result.Data?.RemoveAnimation();
+                        result.BackfaceData?.RemoveAnimation();
                     }
 
                     // A target is created and returned even when the user declines the import
@@ -1856,7 +1856,7 @@ namespace App.ListViews
             {
                 selected = null;
                 graphic.SetAnimation(null);
-                data.b();
+                data.RemoveAnimation();
                 graphic.SetDefinition(data);
             }
 
