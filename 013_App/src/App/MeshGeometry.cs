@@ -910,7 +910,7 @@ namespace AgentPopulations
         /// Readies imported geometry: a skeleton without any animation is removed with its
         /// skeletal vertices.
         /// </summary>
-        public void F()
+        public void PrepareImported()
         {
             if (HtT != null && !h())
             {

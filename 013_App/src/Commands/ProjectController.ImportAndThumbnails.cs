@@ -986,7 +986,7 @@ namespace Commands
                     var boneCount = result.Data != null ? result.Data.GetBoneCount() : 0;
                     var backfaceBoneCount = result.BackfaceData != null ? result.BackfaceData.GetBoneCount() : 0;
 
-                    result.Data.F();
+                    result.Data.PrepareImported();
 
                     // More than 255 bones gets one reduction attempt through d(), and then the
                     // count is read again. Main data and backface data are checked separately.
