@@ -923,7 +923,7 @@ namespace AgentPopulations
         /// vertex gives a weight to (the others' motion passes to the kept descendants), and the
         /// skeletal vertices are renumbered to the kept bones.
         /// </summary>
-        public void d()
+        public void ReduceBones()
         {
             if (HtT == null || HtT.ParentIndices() == null)
             {

@@ -992,13 +992,13 @@ namespace Commands
                     // count is read again. Main data and backface data are checked separately.
                     if (boneCount > 255)
                     {
-                        result.Data.d();
+                        result.Data.ReduceBones();
                         boneCount = result.Data != null ? result.Data.GetBoneCount() : 0;
                     }
 
                     if (backfaceBoneCount > 255)
                     {
-                        result.BackfaceData.d();
+                        result.BackfaceData.ReduceBones();
                         backfaceBoneCount = result.BackfaceData != null ? result.BackfaceData.GetBoneCount() : 0;
                     }
 
