@@ -1015,7 +1015,7 @@ namespace AgentPopulations
         /// The version, moved on when the skeleton changes, which graphics compare to know when to
         /// refresh their cached sizes and definitions.
         /// </summary>
-        public int g()
+        public int GetVersion()
         {
             return version;
         }

@@ -552,7 +552,7 @@ namespace App.Drawing
         {
             // A changed definition version refreshes the sizes and marks the bounding box stale,
             // so sizes stay current after the definition is edited elsewhere.
-            if (definition != null && definition.g() != definitionVersion)
+            if (definition != null && definition.GetVersion() != definitionVersion)
             {
                 CacheSizes();
                 boundingBoxValid = false;
@@ -566,7 +566,7 @@ namespace App.Drawing
         {
             if (definition != null)
             {
-                definitionVersion = definition.g();
+                definitionVersion = definition.GetVersion();
                 Vector3 size = definition.GetSize();
                 unscaledWidth = size.x;
                 unscaledHeight = size.y;
