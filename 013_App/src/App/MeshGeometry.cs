@@ -912,7 +912,7 @@ namespace AgentPopulations
         /// </summary>
         public void PrepareImported()
         {
-            if (HtT != null && !h())
+            if (HtT != null && !HasAnimation())
             {
                 RemoveAnimation();
             }
@@ -1023,7 +1023,7 @@ namespace AgentPopulations
         /// <summary>
         /// True when the geometry has a skeleton with at least one animation.
         /// </summary>
-        public bool h()
+        public bool HasAnimation()
         {
             return HtT != null && HtT.Animations() != null && HtT.Animations().Length > 0;
         }

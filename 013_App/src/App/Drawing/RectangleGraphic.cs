@@ -1092,7 +1092,7 @@ namespace App.Drawing
         /// <summary>
         /// False when there is no definition.
         /// </summary>
-        public bool IsAnimated => definition?.h() ?? false;
+        public bool IsAnimated => definition?.HasAnimation() ?? false;
 
         #endregion
     }
