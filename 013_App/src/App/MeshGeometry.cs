@@ -1063,7 +1063,7 @@ namespace AgentPopulations
         /// The moving animation for a speed: of the clips that travel, the one whose recorded speed
         /// is nearest to it; an empty entry when no clip travels.
         /// </summary>
-        public AnimationClipSpeed A(double speed)
+        public AnimationClipSpeed GetMovingAnimation(double speed)
         {
             AnimationClipSpeed best = new AnimationClipSpeed(null);
             if (HtT == null || HtT.Animations() == null)

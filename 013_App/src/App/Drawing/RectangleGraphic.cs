@@ -316,7 +316,7 @@ namespace App.Drawing
             {
                 if (speed > 0 && owner.GetDefinition() != null)
                 {
-                    PenStyle.AnimationClipSpeed candidate = owner.GetDefinition().A(speed);
+                    PenStyle.AnimationClipSpeed candidate = owner.GetDefinition().GetMovingAnimation(speed);
                     if (candidate.Clip != null)
                     {
                         return new AnimationSsource(candidate, speed);
