@@ -1089,7 +1089,7 @@ namespace AgentPopulations
         /// An idle animation drawn with the given generator from the clips that do not travel;
         /// null when there is none.
         /// </summary>
-        public AnimationClip A(Random random)
+        public AnimationClip GetIdleAnimation(Random random)
         {
             if (HtT == null || HtT.Animations() == null)
             {

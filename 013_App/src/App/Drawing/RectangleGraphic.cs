@@ -335,7 +335,7 @@ namespace App.Drawing
                 {
                     if (owner.GetDefinition() != null)
                     {
-                        return owner.GetDefinition().A(random);
+                        return owner.GetDefinition().GetIdleAnimation(random);
                     }
                 }
                 return null;
