@@ -1107,7 +1107,7 @@ namespace AgentPopulations
         /// The definition the scene draws this geometry with. It is made once per scene and made
         /// again after the geometry changes.
         /// </summary>
-        public DefinitionBase a(IModelScene scene)
+        public DefinitionBase GetDefinition(IModelScene scene)
         {
             if (definition == null || definitionScene != scene || definitionVersion != version)
             {

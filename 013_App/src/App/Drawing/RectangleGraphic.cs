@@ -68,7 +68,7 @@ namespace App.Drawing
 
                 if (owner.definition != null)
                 {
-                    display.Definition = owner.definition.a(graphicContext);
+                    display.Definition = owner.definition.GetDefinition(graphicContext);
                 }
                 display.MoveTo(owner.center + Offset);
                 display.SetParameters(owner.scale, owner.rotation);
