@@ -66,13 +66,13 @@ namespace AgentPopulations
             // leaves the field at its prior value.
             if ( Data != null ) {
                 xWriter.WriteStartElement("Data");
-                Data.A(xWriter, helper, Name);
+                Data.Write(xWriter, helper, Name);
                 xWriter.WriteEndElement();
             }
 
             if ( BackfaceData != null ) {
                 xWriter.WriteStartElement("BackfaceData");
-                BackfaceData.A(xWriter, helper, Name);
+                BackfaceData.Write(xWriter, helper, Name);
                 xWriter.WriteEndElement();
             }
 

@@ -1145,7 +1145,7 @@ namespace AgentPopulations
         /// reference, vertices, skeletal vertices and indices, then the skeleton. a(reader,
         /// context) reads it back.
         /// </summary>
-        public void A(XmlWriter writer, ModelWriter context, string modelName)
+        public void Write(XmlWriter writer, ModelWriter context, string modelName)
         {
             writer.WriteStartElement(GeometryElement);
             foreach (GeometryBuffer buffer in Buffers)
@@ -1178,7 +1178,7 @@ namespace AgentPopulations
         }
 
         /// <summary>
-        /// Reads a GeometryData element written by A(writer, context, modelName). Null, with the
+        /// Reads a GeometryData element written by Write(writer, context, modelName). Null, with the
         /// reader left where it was, when the reader is on another element.
         /// </summary>
         public static PenStyle a(XmlReader reader, ModelReader context)

@@ -970,7 +970,7 @@ namespace App.Drawing
             {
                 // The selected object's name, when the container offers one, is written along with
                 // the definition.
-                definition.A(xtr, context, modelName);
+                definition.Write(xtr, context, modelName);
             }
 
             if (decorations != null && decorations.Count > 0)
