@@ -103,11 +103,11 @@ namespace AgentPopulations
                     // The child handler returns true for the children it recognizes, so the reader
                     // consumes them; it returns false for anything else.
                     if(Parsing.XmlHelper.A(o, "Data", null, delegate(XmlReader innerO){
-                        data = PenStyle.a(innerO, work);
+                        data = PenStyle.Read(innerO, work);
                         return data != null;
                     })) return true;
                     if(Parsing.XmlHelper.A(o, "BackfaceData", null, delegate(XmlReader innerO){
-                        backfaceData = PenStyle.a(innerO, work);
+                        backfaceData = PenStyle.Read(innerO, work);
                         return innerO != null;
                     }))return true;
                     return false;

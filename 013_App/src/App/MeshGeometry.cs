@@ -1142,7 +1142,7 @@ namespace AgentPopulations
 
         /// <summary>
         /// Writes the geometry as one GeometryData element: each piece with its kind, material
-        /// reference, vertices, skeletal vertices and indices, then the skeleton. a(reader,
+        /// reference, vertices, skeletal vertices and indices, then the skeleton. Read(reader,
         /// context) reads it back.
         /// </summary>
         public void Write(XmlWriter writer, ModelWriter context, string modelName)
@@ -1181,7 +1181,7 @@ namespace AgentPopulations
         /// Reads a GeometryData element written by Write(writer, context, modelName). Null, with the
         /// reader left where it was, when the reader is on another element.
         /// </summary>
-        public static PenStyle a(XmlReader reader, ModelReader context)
+        public static PenStyle Read(XmlReader reader, ModelReader context)
         {
             List<GeometryBuffer> buffers = new List<GeometryBuffer>();
             Skeleton skeleton = null;

@@ -1011,7 +1011,7 @@ namespace App.Drawing
                     // A child element that parses as a definition replaces the current one and
                     // rebuilds the decorations from its slots. Decorations read after it then
                     // override those slots.
-                    PenStyle geo = PenStyle.a(xtr, context);
+                    PenStyle geo = PenStyle.Read(xtr, context);
                     if (geo != null)
                     {
                         definition = geo;
