@@ -68,8 +68,8 @@ namespace App.Containers
         public TravelingEntity(ObjectRunSpace parentObject, SimulationRun run, AttachedObjectType instance, RunSpaceManager manager)
             : base(parentObject, run, instance, manager)
         {
-            leadingEdgeItem.A(new EdgeNode(this, TravelerEdgeType.LeadingEdge));
-            trailingEdgeItem.A(new EdgeNode(this, TravelerEdgeType.TrailingEdge));
+            leadingEdgeItem.SetValue(new EdgeNode(this, TravelerEdgeType.LeadingEdge));
+            trailingEdgeItem.SetValue(new EdgeNode(this, TravelerEdgeType.TrailingEdge));
         }
 
         /// <summary>The item of the traveler's leading edge in the movement queue of its head link.</summary>

@@ -39,7 +39,7 @@ namespace App.FunctionBases
 				item.a((QueueItem<T0>)null);
 			}
 			// The value is set on every rent, fresh or recycled.
-			item.A(value);
+			item.SetValue(value);
 			return item;
 		}
 

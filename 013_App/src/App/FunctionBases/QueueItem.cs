@@ -30,7 +30,7 @@ namespace App.FunctionBases
 
         public T0 Value => value;
 
-        public void A(T0 item)
+        public void SetValue(T0 item)
         {
             value = item;
         }
