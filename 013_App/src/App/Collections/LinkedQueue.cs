@@ -186,7 +186,7 @@ namespace App.Collections
 			{
 				// Ascending order stops at the first item with rank <= k. With flag -1
 				// (descending) it stops at the first item with rank >= k.
-				if ((k - nd.F()) * flag >= 0.0)
+				if ((k - nd.GetOrderingRank()) * flag >= 0.0)
 					return nd;
 			}
 			return null;
@@ -211,7 +211,7 @@ namespace App.Collections
 				tail = element;
 				return;
 			}
-			var insertPlaceElement = this.FindByKey(element.F());
+			var insertPlaceElement = this.FindByKey(element.GetOrderingRank());
 			if (insertPlaceElement != null)
 			{
 				element.A(insertPlaceElement);

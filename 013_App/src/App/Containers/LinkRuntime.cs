@@ -773,7 +773,7 @@ internal class LinkRuntime : BreakpointRunSpace
                                         using (ElementRunSpaceProxy inputs = ((ElementRunSpace)this).GetRunSpaceContext().GetRouteManager().A(t, this, ParentObjectRunSpace2, null))
                                         {
                                             double tRank = (double)link.GetReverseDistanceSource().F(inputs, ParentObjectRunSpace2);
-                                            double sRank = this.GetNameWithDisplay().GetItemList().First().F();
+                                            double sRank = this.GetNameWithDisplay().GetItemList().First().GetOrderingRank();
 
                                             // Example: HighestRankFirst, newcomer rank 3 and head
                                             // rank 5 gives 3 < 5, so the newcomer is admitted.

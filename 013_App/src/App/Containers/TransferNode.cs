@@ -267,7 +267,7 @@ internal class TransferNode : BreakpointRunSpace
                     using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRouteManager()!.A(entity, this, ParentObjectRunSpace2, null))
                     {
                         var entityValue = (double) _definition.GetOutputDistanceSource()!.F(proxy, ParentObjectRunSpace2)!;
-                        var firstValue = GetHierarchicalDisplayName().GetItemList()!.B()!.F();
+                        var firstValue = GetHierarchicalDisplayName().GetItemList()!.B()!.GetOrderingRank();
                         // Lowest ranking admits the newcomer only when its value is strictly below
                         // the head's value, highest only when it is strictly above. A tie stays
                         // behind the queue.

@@ -117,9 +117,9 @@ namespace App.Facility
                             double rank = GetRankingExpressionValue( item.TokenRunSpace , item.AssociatedObjectRunSpace );
                             // Exact comparison: any difference, however small, marks the list for
                             // reordering.
-                            if( rank != item.F() )
+                            if( rank != item.GetOrderingRank() )
                             {
-                                item.B( rank );
+                                item.SetOrderingRank( rank );
                                 bolValuesChanged = true;
                             }
                         }
@@ -175,7 +175,7 @@ namespace App.Facility
             {
                 // The item's rank comes from the queue's own ranking expression before enqueueing,
                 // whatever rankValue is.
-                allocInstance.B( GetRankingExpressionValue( allocInstance.TokenRunSpace , allocInstance.AssociatedObjectRunSpace ) );
+                allocInstance.SetOrderingRank( GetRankingExpressionValue( allocInstance.TokenRunSpace , allocInstance.AssociatedObjectRunSpace ) );
                 GetItemList().Enqueue( allocInstance , rankValue );
                 InsertObjectToQueueCore( allocInstance );
             }
@@ -215,7 +215,7 @@ namespace App.Facility
 
                     case QueueRanking.LargestValueFirst:
                     case QueueRanking.SmallestValueFirst:
-                        allocInstance.B( rank );
+                        allocInstance.SetOrderingRank( rank );
                         GetItemList().Enqueue( allocInstance , rankValue );
                         break;
                 }

@@ -36,9 +36,9 @@ namespace App.FunctionBases
         }
 
         /// <summary>The rank the queue orders the value by.</summary>
-        public double F() => rank;
+        public double GetOrderingRank() => rank;
 
-        public void B(double itemRank)
+        public void SetOrderingRank(double itemRank)
         {
             rank = itemRank;
         }
