@@ -204,7 +204,7 @@ namespace App.Collections
 			var i = this.Count() + 1;
 			this.SetCount(i);
 			element.A(this);
-			element.a(rank);
+			element.SetEntryTime(rank);
 			if (head == null)
 			{
 				head = element;
@@ -261,7 +261,7 @@ namespace App.Collections
 				var i = this.Count() + 1;
 				this.SetCount(i);
 				element.A(this);
-				element.a(rank);
+				element.SetEntryTime(rank);
 				return;
 			}
 			// The element goes right behind the item at index - 1, so it ends up at position
@@ -293,7 +293,7 @@ namespace App.Collections
 			var i = this.Count() + 1;
 			this.SetCount(i);
 			element.A(this);
-			element.a(rank);
+			element.SetEntryTime(rank);
 		}
 
 		/// <summary>
@@ -318,7 +318,7 @@ namespace App.Collections
 			var i = this.Count() + 1;
 			this.SetCount(i);
 			element.A(this);
-			element.a(rank);
+			element.SetEntryTime(rank);
 		}
 
 		/// <summary>
@@ -416,7 +416,7 @@ namespace App.Collections
 				for (var i = 0; i < items.Length; i++)
 				{
 					var nd = items[i];
-					this.Enqueue(nd, nd.e());
+					this.Enqueue(nd, nd.GetEntryTime());
 				}
 				// Reports true when the rebuilt order differs from the old head-to-tail order.
 				return !this.SequenceEqual(items);

@@ -259,7 +259,7 @@ namespace App.Collections
 			if (this.queueState.GetItemList().Count() < this.MinimumLength())
 				this.SetMinimumLength((double)this.queueState.GetItemList().Count());
 			// Wait is the current time minus e(), the rank value set at insertion.
-			var num = this.CurrentTime() - element.e();
+			var num = this.CurrentTime() - element.GetEntryTime();
 			this.totalDuration += num;
 			var num2 = element.CostValue;
 			this.totalCost += num2;

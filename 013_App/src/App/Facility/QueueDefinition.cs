@@ -261,7 +261,7 @@ namespace App.Facility
                 {
                     // Wait equals current time minus the item's recorded entry time; entered at
                     // 4.0 and now 10.5 gives 6.5.
-                    return queueState.GetRunSpace().GetTimeSource().d() - item.e();
+                    return queueState.GetRunSpace().GetTimeSource().d() - item.GetEntryTime();
                 }
             }
 

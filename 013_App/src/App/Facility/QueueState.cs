@@ -705,7 +705,7 @@ namespace App.Facility
             QueueItem<T> item = GetItemList().FindByRunSpace( ( context as ExecutionContextBase ).GetForeignObject() as ObjectRunSpace );
             if( item != null )
             {
-                return GetRunSpace().GetTimeSource().d() - item.e();
+                return GetRunSpace().GetTimeSource().d() - item.GetEntryTime();
             }
 
             return double.NaN;

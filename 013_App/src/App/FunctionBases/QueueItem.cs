@@ -44,9 +44,9 @@ namespace App.FunctionBases
         }
 
         /// <summary>The time the value entered the queue; its wait is measured from it.</summary>
-        public double e() => entryTime;
+        public double GetEntryTime() => entryTime;
 
-        public void a(double time)
+        public void SetEntryTime(double time)
         {
             entryTime = time;
         }
