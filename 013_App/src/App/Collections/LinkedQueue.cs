@@ -203,7 +203,7 @@ namespace App.Collections
 			// check does not use it.
 			var i = this.Count() + 1;
 			this.SetCount(i);
-			element.A(this);
+			element.SetQueue(this);
 			element.SetEntryTime(rank);
 			if (head == null)
 			{
@@ -260,7 +260,7 @@ namespace App.Collections
 				}
 				var i = this.Count() + 1;
 				this.SetCount(i);
-				element.A(this);
+				element.SetQueue(this);
 				element.SetEntryTime(rank);
 				return;
 			}
@@ -292,7 +292,7 @@ namespace App.Collections
 				this.tail = element;
 			var i = this.Count() + 1;
 			this.SetCount(i);
-			element.A(this);
+			element.SetQueue(this);
 			element.SetEntryTime(rank);
 		}
 
@@ -317,7 +317,7 @@ namespace App.Collections
 				this.head = element;
 			var i = this.Count() + 1;
 			this.SetCount(i);
-			element.A(this);
+			element.SetQueue(this);
 			element.SetEntryTime(rank);
 		}
 
@@ -343,7 +343,7 @@ namespace App.Collections
 			// enqueued again.
 			item.A((QueueItem<T0>)null);
 			item.a((QueueItem<T0>)null);
-			item.A((LinkedQueue<T0>)null);
+			item.SetQueue((LinkedQueue<T0>)null);
 			return item;
 		}
 
@@ -366,7 +366,7 @@ namespace App.Collections
 			this.SetCount(i);
 			item.A((QueueItem<T0>)null);
 			item.a((QueueItem<T0>)null);
-			item.A((LinkedQueue<T0>)null);
+			item.SetQueue((LinkedQueue<T0>)null);
 			return item;
 		}
 
@@ -395,7 +395,7 @@ namespace App.Collections
 			this.SetCount(i);
 			element.A((QueueItem<T0>)null);
 			element.a((QueueItem<T0>)null);
-			element.A((LinkedQueue<T0>)null);
+			element.SetQueue((LinkedQueue<T0>)null);
 		}
 
 		/// <summary>

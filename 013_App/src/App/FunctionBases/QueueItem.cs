@@ -121,7 +121,7 @@ namespace App.FunctionBases
         /// <summary>The queue the node is in, or null.</summary>
         public LinkedQueue<T0> GetQueue() => queue;
 
-        public void A(LinkedQueue<T0> owner)
+        public void SetQueue(LinkedQueue<T0> owner)
         {
             queue = owner;
         }
