@@ -141,7 +141,7 @@ namespace App.Collections
 			{
 				nd = this.tail;
 				for (var i = this.Count() - 1; i > index; i--)
-					nd = nd.G();
+					nd = nd.GetPrevious();
 			}
 			else
 			{
@@ -182,7 +182,7 @@ namespace App.Collections
 
 			// Scans from the tail toward the head, so equal ranks land behind existing ones and
 			// keep their arrival order.
-			for (var nd = this.tail; nd != null; nd = nd.G())
+			for (var nd = this.tail; nd != null; nd = nd.GetPrevious())
 			{
 				// Ascending order stops at the first item with rank <= k. With flag -1
 				// (descending) it stops at the first item with rank >= k.
@@ -214,13 +214,13 @@ namespace App.Collections
 			var insertPlaceElement = this.FindByKey(element.GetOrderingRank());
 			if (insertPlaceElement != null)
 			{
-				element.A(insertPlaceElement);
+				element.SetPrevious(insertPlaceElement);
 				// Splices the element between the found item and that item's successor, then
 				// repairs the successor's back link.
 				element.a(insertPlaceElement.g());
 				insertPlaceElement.a(element);
 				if (element.g() != null)
-					element.g().A(element);
+					element.g().SetPrevious(element);
 				if (insertPlaceElement == tail)
 					tail = element;
 			}
@@ -230,7 +230,7 @@ namespace App.Collections
 				// new head.
 				element.a(head);
 				if (head != null)
-					head.A(element);
+					head.SetPrevious(element);
 				head = element;
 			}
 		}
@@ -255,7 +255,7 @@ namespace App.Collections
 				else
 				{
 					element.a(head);
-					head.A(element);
+					head.SetPrevious(element);
 					head = element;
 				}
 				var i = this.Count() + 1;
@@ -285,8 +285,8 @@ namespace App.Collections
 			// is pointed at the element.
 			element.a(target.g());
 			if (element.g() != null)
-				element.g().A(element);
-			element.A(target);
+				element.g().SetPrevious(element);
+			element.SetPrevious(target);
 			target.a(element);
 			if (this.tail == target)
 				this.tail = element;
@@ -308,11 +308,11 @@ namespace App.Collections
 				throw new SystemException(ResourceStrings.mp());
 			// This is the mirror of InsertBefore: the element takes the target's old predecessor
 			// and becomes the head if the target was the head.
-			element.A(target.G());
-			if (element.G() != null)
-				element.G().a(element);
+			element.SetPrevious(target.GetPrevious());
+			if (element.GetPrevious() != null)
+				element.GetPrevious().a(element);
 			element.a(target);
-			target.A(element);
+			target.SetPrevious(element);
 			if (this.head == target)
 				this.head = element;
 			var i = this.Count() + 1;
@@ -336,12 +336,12 @@ namespace App.Collections
 			if (this.head == null)
 				this.tail = null;
 			else
-				this.head.A((QueueItem<T0>)null);
+				this.head.SetPrevious((QueueItem<T0>)null);
 			var i = this.Count() - 1;
 			this.SetCount(i);
 			// The removed item is fully detached from links and owner so it can be pooled or
 			// enqueued again.
-			item.A((QueueItem<T0>)null);
+			item.SetPrevious((QueueItem<T0>)null);
 			item.a((QueueItem<T0>)null);
 			item.SetQueue((LinkedQueue<T0>)null);
 			return item;
@@ -357,14 +357,14 @@ namespace App.Collections
 			if (this.tail == null)
 				return null;
 			var item = this.tail;
-			this.tail = this.tail.G();
+			this.tail = this.tail.GetPrevious();
 			if (this.tail == null)
 				this.head = null;
 			else
 				this.tail.a((QueueItem<T0>)null);
 			var i = this.Count() - 1;
 			this.SetCount(i);
-			item.A((QueueItem<T0>)null);
+			item.SetPrevious((QueueItem<T0>)null);
 			item.a((QueueItem<T0>)null);
 			item.SetQueue((LinkedQueue<T0>)null);
 			return item;
@@ -389,11 +389,11 @@ namespace App.Collections
 			}
 			// The element is unlinked from its neighbours. It must belong to this queue, since no
 			// ownership check is made.
-			element.G().a(element.g());
-			element.g().A(element.G());
+			element.GetPrevious().a(element.g());
+			element.g().SetPrevious(element.GetPrevious());
 			var i = this.Count() - 1;
 			this.SetCount(i);
-			element.A((QueueItem<T0>)null);
+			element.SetPrevious((QueueItem<T0>)null);
 			element.a((QueueItem<T0>)null);
 			element.SetQueue((LinkedQueue<T0>)null);
 		}

@@ -1061,7 +1061,7 @@ namespace App.Containers
 
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                var leadEntityConvoy = entity.GetIsInitialized().G();
+                var leadEntityConvoy = entity.GetIsInitialized().GetPrevious();
 
                 if (leadEntityConvoy != null)
                 {
@@ -1085,7 +1085,7 @@ namespace App.Containers
             // Front traffic is considered only while on a link; anywhere else reports 0.
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                var leadEntityConvoy = entity.GetIsInitialized().G();
+                var leadEntityConvoy = entity.GetIsInitialized().GetPrevious();
 
                 if (leadEntityConvoy != null)
                 {
@@ -1103,7 +1103,7 @@ namespace App.Containers
 
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                var leadEntityConvoy = entity.GetIsInitialized().G();
+                var leadEntityConvoy = entity.GetIsInitialized().GetPrevious();
 
                 if (leadEntityConvoy != null)
                 {
@@ -1124,7 +1124,7 @@ namespace App.Containers
 
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                var leadEntityConvoy = entity.GetIsInitialized().G();
+                var leadEntityConvoy = entity.GetIsInitialized().GetPrevious();
 
                 if (leadEntityConvoy != null)
                 {
@@ -1158,7 +1158,7 @@ namespace App.Containers
 
             if (entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {
-                var leadEntityConvoy = entity.GetIsInitialized().G();
+                var leadEntityConvoy = entity.GetIsInitialized().GetPrevious();
 
                 if (leadEntityConvoy != null)
                 {

@@ -934,7 +934,7 @@ internal class LinkRuntime : BreakpointRunSpace
         this.MovementItems().Remove(traveler.GetIsInitialized());
 
         if (this.headItem == traveler.GetIsInitialized())
-            this.headItem = traveler.GetIsInitialized().G();
+            this.headItem = traveler.GetIsInitialized().GetPrevious();
 
         if (leader != null && leader != traveler)
             leader.RescheduleHeadCrossing();
@@ -1514,7 +1514,7 @@ internal class LinkRuntime : BreakpointRunSpace
             }
 
             this.ScheduleMovement(movement.GetEntity().GetDistanceToLinkEnd(movement.GetEdgeType()), -((Agent2)movement.GetEntity()).IsReportable().j(), item);
-            this.headItem = item.G();
+            this.headItem = item.GetPrevious();
 
             break;
         }

@@ -994,7 +994,7 @@ namespace App.Containers
 			// dividing by that size.
 			if (((ObjectRunSpace)runtime).GetMaximumSize() > 0.0)
 			{
-				for (QueueItem<EdgeNode> item = runtime.MovementItems().b(); item != null; item = item.G())
+				for (QueueItem<EdgeNode> item = runtime.MovementItems().b(); item != null; item = item.GetPrevious())
 				{
 					if (item.E().GetEdgeType() == TravelerEdgeType.LeadingEdge)
 					{
@@ -1205,7 +1205,7 @@ namespace App.Containers
 					traveler.RescheduleHeadCrossing();
 					traveler.RescheduleTailCrossing();
 				}
-				item = item.G();
+				item = item.GetPrevious();
 			}
 		}
 

@@ -1082,7 +1082,7 @@ namespace App.Containers
         /// <summary>The next traveler behind on the traveler's links; null when none is.</summary>
         private TravelingEntity NextEntityBehind()
         {
-            for (global::App.FunctionBases.QueueItem<EdgeNode> item = ApplyPendingCostTransfers().G(); item != null; item = item.G())
+            for (global::App.FunctionBases.QueueItem<EdgeNode> item = ApplyPendingCostTransfers().GetPrevious(); item != null; item = item.GetPrevious())
             {
                 EdgeNode edge = item.E();
                 if (edge != null && edge.GetEntity() != this && edge.GetEdgeType() == TravelerEdgeType.LeadingEdge)

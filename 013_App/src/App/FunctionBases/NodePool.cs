@@ -35,7 +35,7 @@ namespace App.FunctionBases
 				item = freeList;
 				freeList = item.g();
 				// Clears both links so a recycled item comes out detached from its old neighbours.
-				item.A((QueueItem<T0>)null);
+				item.SetPrevious((QueueItem<T0>)null);
 				item.a((QueueItem<T0>)null);
 			}
 			// The value is set on every rent, fresh or recycled.

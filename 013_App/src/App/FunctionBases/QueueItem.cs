@@ -127,9 +127,9 @@ namespace App.FunctionBases
         }
 
         /// <summary>The node before this one (towards the head), or null.</summary>
-        public QueueItem<T0> G() => previous;
+        public QueueItem<T0> GetPrevious() => previous;
 
-        public void A(QueueItem<T0> node)
+        public void SetPrevious(QueueItem<T0> node)
         {
             previous = node;
         }
