@@ -217,8 +217,8 @@ namespace App.Collections
 				element.SetPrevious(insertPlaceElement);
 				// Splices the element between the found item and that item's successor, then
 				// repairs the successor's back link.
-				element.a(insertPlaceElement.g());
-				insertPlaceElement.a(element);
+				element.SetNext(insertPlaceElement.g());
+				insertPlaceElement.SetNext(element);
 				if (element.g() != null)
 					element.g().SetPrevious(element);
 				if (insertPlaceElement == tail)
@@ -228,7 +228,7 @@ namespace App.Collections
 			{
 				// A null position means the element ranks ahead of every item, so it becomes the
 				// new head.
-				element.a(head);
+				element.SetNext(head);
 				if (head != null)
 					head.SetPrevious(element);
 				head = element;
@@ -254,7 +254,7 @@ namespace App.Collections
 				}
 				else
 				{
-					element.a(head);
+					element.SetNext(head);
 					head.SetPrevious(element);
 					head = element;
 				}
@@ -283,11 +283,11 @@ namespace App.Collections
 				throw new SystemException(ResourceStrings.mp());
 			// Link order matters: the element takes the target's old successor before the target
 			// is pointed at the element.
-			element.a(target.g());
+			element.SetNext(target.g());
 			if (element.g() != null)
 				element.g().SetPrevious(element);
 			element.SetPrevious(target);
-			target.a(element);
+			target.SetNext(element);
 			if (this.tail == target)
 				this.tail = element;
 			var i = this.Count() + 1;
@@ -310,8 +310,8 @@ namespace App.Collections
 			// and becomes the head if the target was the head.
 			element.SetPrevious(target.GetPrevious());
 			if (element.GetPrevious() != null)
-				element.GetPrevious().a(element);
-			element.a(target);
+				element.GetPrevious().SetNext(element);
+			element.SetNext(target);
 			target.SetPrevious(element);
 			if (this.head == target)
 				this.head = element;
@@ -342,7 +342,7 @@ namespace App.Collections
 			// The removed item is fully detached from links and owner so it can be pooled or
 			// enqueued again.
 			item.SetPrevious((QueueItem<T0>)null);
-			item.a((QueueItem<T0>)null);
+			item.SetNext((QueueItem<T0>)null);
 			item.SetQueue((LinkedQueue<T0>)null);
 			return item;
 		}
@@ -361,11 +361,11 @@ namespace App.Collections
 			if (this.tail == null)
 				this.head = null;
 			else
-				this.tail.a((QueueItem<T0>)null);
+				this.tail.SetNext((QueueItem<T0>)null);
 			var i = this.Count() - 1;
 			this.SetCount(i);
 			item.SetPrevious((QueueItem<T0>)null);
-			item.a((QueueItem<T0>)null);
+			item.SetNext((QueueItem<T0>)null);
 			item.SetQueue((LinkedQueue<T0>)null);
 			return item;
 		}
@@ -389,12 +389,12 @@ namespace App.Collections
 			}
 			// The element is unlinked from its neighbours. It must belong to this queue, since no
 			// ownership check is made.
-			element.GetPrevious().a(element.g());
+			element.GetPrevious().SetNext(element.g());
 			element.g().SetPrevious(element.GetPrevious());
 			var i = this.Count() - 1;
 			this.SetCount(i);
 			element.SetPrevious((QueueItem<T0>)null);
-			element.a((QueueItem<T0>)null);
+			element.SetNext((QueueItem<T0>)null);
 			element.SetQueue((LinkedQueue<T0>)null);
 		}
 

@@ -36,7 +36,7 @@ namespace App.FunctionBases
 				freeList = item.g();
 				// Clears both links so a recycled item comes out detached from its old neighbours.
 				item.SetPrevious((QueueItem<T0>)null);
-				item.a((QueueItem<T0>)null);
+				item.SetNext((QueueItem<T0>)null);
 			}
 			// The value is set on every rent, fresh or recycled.
 			item.SetValue(value);
@@ -63,7 +63,7 @@ namespace App.FunctionBases
 		{
 			// Resets the item before its link is reused to chain it into the free list.
 			item.H();
-			item.a(freeList);
+			item.SetNext(freeList);
 			freeList = item;
 		}
 

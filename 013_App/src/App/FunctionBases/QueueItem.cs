@@ -141,7 +141,7 @@ namespace App.FunctionBases
 
         public QueueItem<T0> GetNext() => next;
 
-        public void a(QueueItem<T0> node)
+        public void SetNext(QueueItem<T0> node)
         {
             next = node;
         }
