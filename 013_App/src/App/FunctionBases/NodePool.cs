@@ -62,7 +62,7 @@ namespace App.FunctionBases
 		public void Return(QueueItem<T0> item)
 		{
 			// Resets the item before its link is reused to chain it into the free list.
-			item.H();
+			item.Reset();
 			item.SetNext(freeList);
 			freeList = item;
 		}

@@ -147,7 +147,7 @@ namespace App.FunctionBases
         }
 
         /// <summary>Clears the node (value, rank, times, queue and links) before it goes back to its pool.</summary>
-        public void H()
+        public void Reset()
         {
             value = default(T0);
             rank = 0.0;
