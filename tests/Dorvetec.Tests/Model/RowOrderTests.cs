@@ -38,8 +38,8 @@ namespace Dorvetec.Tests.Model
 
             Assert.Same(second, stops.FindRow(0));
             Assert.Equal(new[] { 0, 1 }, new[] { second.dvP, first.dvP });
-            Assert.Equal(new[] { "Yard", "Dock" }, new string[] { stops.Rows[0].O("Station"), stops.Rows[1].O("Station") });
-            Assert.Null((string)first.O("Berth"));
+            Assert.Equal(new[] { "Yard", "Dock" }, new string[] { stops.Rows[0].GetStringValue("Station"), stops.Rows[1].GetStringValue("Station") });
+            Assert.Null((string)first.GetStringValue("Berth"));
             Assert.Throws<KeyNotFoundException>(() => first.A("Berth", "B1"));
         }
 

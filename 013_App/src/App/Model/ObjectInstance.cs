@@ -363,7 +363,7 @@ namespace App.Model
 		}
 
 		public LabelValue this[string name] {
-			get { return propertyGroup.O(name); }
+			get { return propertyGroup.GetStringValue(name); }
 			set { propertyGroup.A(name, value); }
 		}
 

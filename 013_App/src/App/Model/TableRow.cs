@@ -143,7 +143,7 @@ namespace App.Model
         }
 
         /// <summary>The text of the named property's value, or null when the row has no such property.</summary>
-        public LabelValue O(string name) => GetProperty(name)?.StringValue;
+        public LabelValue GetStringValue(string name) => GetProperty(name)?.StringValue;
 
         /// <summary>Sets the text of the named property's value.</summary>
         public void A(string name, LabelValue value)

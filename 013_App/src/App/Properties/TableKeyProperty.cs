@@ -251,7 +251,7 @@ using AgentStatistics;
                 {
                     try
                     {
-                        return (string) this.ParentTable.GetNameStore().d()[index].O(this.Column.Name);
+                        return (string) this.ParentTable.GetNameStore().d()[index].GetStringValue(this.Column.Name);
                     }
                     catch (ArgumentException)
                     {

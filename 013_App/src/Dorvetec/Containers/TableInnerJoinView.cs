@@ -726,7 +726,7 @@ namespace Dorvetec.Containers
 						for (var i = 0; i < rowTable.GetNameStore().d().Count; ++i)
 						{
 							//Slow!
-							if (string.Equals(Convert.ToString(rowTable.GetNameStore().d()[i].O(fkPropName), CultureInfo.InvariantCulture) ?? string.Empty, fkValueStr, StringComparison.Ordinal))
+							if (string.Equals(Convert.ToString(rowTable.GetNameStore().d()[i].GetStringValue(fkPropName), CultureInfo.InvariantCulture) ?? string.Empty, fkValueStr, StringComparison.Ordinal))
 							{
 								return rowTable.GetNameStore().d()[i];
 							}
