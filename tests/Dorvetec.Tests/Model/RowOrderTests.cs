@@ -31,8 +31,8 @@ namespace Dorvetec.Tests.Model
             var stops = (RepeatGroup)new TableRow(definitions, null, null, 0)["Stops"];
             TableRow first = stops.AddRow();
             TableRow second = stops.AddRow();
-            first.A("Station", "Dock");
-            second.A("Station", "Yard");
+            first.SetStringValue("Station", "Dock");
+            second.SetStringValue("Station", "Yard");
 
             stops.SwapRows(0, 1);
 
@@ -40,7 +40,7 @@ namespace Dorvetec.Tests.Model
             Assert.Equal(new[] { 0, 1 }, new[] { second.dvP, first.dvP });
             Assert.Equal(new[] { "Yard", "Dock" }, new string[] { stops.Rows[0].GetStringValue("Station"), stops.Rows[1].GetStringValue("Station") });
             Assert.Null((string)first.GetStringValue("Berth"));
-            Assert.Throws<KeyNotFoundException>(() => first.A("Berth", "B1"));
+            Assert.Throws<KeyNotFoundException>(() => first.SetStringValue("Berth", "B1"));
         }
 
         [Fact]

@@ -295,8 +295,8 @@ namespace Dorvetec.Tests.Run
             facility.GetStates().Add(new StateVariable2("Arrived", false, false));
             RunCreating(model, entity.ObjectName, 30, created => created.Step<DorvetecApp::Steps.TravelInstance, DorvetecApp::Steps.TravelStep>(travel =>
             {
-                travel.GetSteeringBehavior().c().A("DestinationObject", "Input@Sink1");
-                travel.GetSteeringBehavior().c().A("DesiredSpeed", "2");
+                travel.GetSteeringBehavior().c().SetStringValue("DestinationObject", "Input@Sink1");
+                travel.GetSteeringBehavior().c().SetStringValue("DesiredSpeed", "2");
             }).Assign("Arrived", "Run.TimeNow").GoTo("End"));
 
             var traveller = ((DorvetecApp::AgentModel.Agent2)model.ActiveModel.GetRootRunSpace().ChildRunSpaces.Single(o => o.Name == entity.ObjectName)).GetHierarchicalDisplayName().Members.Single();

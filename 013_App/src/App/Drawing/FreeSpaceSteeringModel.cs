@@ -638,11 +638,11 @@ namespace App.Drawing
                 {
                     travel.InstanceName = "FollowNetworkPath";
                     travel.GetSteeringBehavior().SetStringValue("Follow Network Path", null, PropertyInstance.ChangeArgs.A());
-                    travel.GetSteeringBehavior().c().A("NetworkName", "CurrentNetwork");
-                    travel.GetSteeringBehavior().c().A("StartingNode", "PreviousNode");
-                    travel.GetSteeringBehavior().c().A("EndingNode", "DestinationNode");
-                    travel.GetSteeringBehavior().c().A("UpdateTimeInterval", "FreeSpaceSteeringUpdateInterval");
-                    travel.GetSteeringBehavior().c().A("AvoidCollisions", "FreeSpaceSteeringAvoidCollisions");
+                    travel.GetSteeringBehavior().c().SetStringValue("NetworkName", "CurrentNetwork");
+                    travel.GetSteeringBehavior().c().SetStringValue("StartingNode", "PreviousNode");
+                    travel.GetSteeringBehavior().c().SetStringValue("EndingNode", "DestinationNode");
+                    travel.GetSteeringBehavior().c().SetStringValue("UpdateTimeInterval", "FreeSpaceSteeringUpdateInterval");
+                    travel.GetSteeringBehavior().c().SetStringValue("AvoidCollisions", "FreeSpaceSteeringAvoidCollisions");
                 }).GoTo("TransferToDestinationNode"))
                 // Otherwise travel directly to the destination
                 .Step<TravelInstance, TravelStep>(travel =>

@@ -364,7 +364,7 @@ namespace App.Model
 
 		public LabelValue this[string name] {
 			get { return propertyGroup.GetStringValue(name); }
-			set { propertyGroup.A(name, value); }
+			set { propertyGroup.SetStringValue(name, value); }
 		}
 
 		public LabelValue SetId(string name) => this[name];

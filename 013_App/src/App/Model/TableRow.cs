@@ -146,7 +146,7 @@ namespace App.Model
         public LabelValue GetStringValue(string name) => GetProperty(name)?.StringValue;
 
         /// <summary>Sets the text of the named property's value.</summary>
-        public void A(string name, LabelValue value)
+        public void SetStringValue(string name, LabelValue value)
         {
             PropertyInstance property = GetProperty(name);
             if (property == null)

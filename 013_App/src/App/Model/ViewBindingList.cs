@@ -139,7 +139,7 @@ namespace App.Model
             TableRow row = this.rows.AddNew();
             // The row's key column is set to the current key so that the new row matches this
             // view.
-            row.A(this.keyColumn != null ? this.keyColumn.Name : this.keyState.Name, this.keyValue.HXJ);
+            row.SetStringValue(this.keyColumn != null ? this.keyColumn.Name : this.keyState.Name, this.keyValue.HXJ);
             return row;
         }
 
