@@ -967,7 +967,7 @@ namespace App.Facility
     public InstanceUpdateScope( FacilityModel oldBase, FacilityModel newBase, IEnumerable<AttachedObjectType> instances )
     {
       foreach ( AttachedObjectType instance in instances )
-        saved.Add( Tuple.Create( instance, instance.propertyGroup.bc() ) );
+        saved.Add( Tuple.Create( instance, instance.propertyGroup.SaveValueTexts() ) );
     }
 
     public void Dispose()

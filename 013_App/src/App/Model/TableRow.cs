@@ -230,7 +230,7 @@ namespace App.Model
         /// The values' saved texts by property name, taken before the row is replaced; b(token)
         /// gives them to the same-named properties of the new row.
         /// </summary>
-        public object bc()
+        public object SaveValueTexts()
         {
             Dictionary<string, string> texts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (PropertyInstance value in values)
@@ -238,7 +238,7 @@ namespace App.Model
             return texts;
         }
 
-        /// <summary>Sets each value whose property name the token of bc() holds to the text it held.</summary>
+        /// <summary>Sets each value whose property name the token of SaveValueTexts() holds to the text it held.</summary>
         public void b(object token)
         {
             if (!(token is Dictionary<string, string> texts))

@@ -209,7 +209,7 @@ namespace App.Tables
                 {
                     // The old rule's parameter state is captured before clearing, so matching
                     // parameters carry over to the new rule.
-                    restoreToken = _rule.propertyGroup.bc();
+                    restoreToken = _rule.propertyGroup.SaveValueTexts();
                     ClearRule();
                 }
                 var newS = (T0) (object) newPropertyOptions.CreateInstance( Name );
