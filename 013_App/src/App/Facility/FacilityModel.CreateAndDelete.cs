@@ -973,7 +973,7 @@ namespace App.Facility
     public void Dispose()
     {
       foreach ( Tuple<AttachedObjectType, object> entry in saved )
-        entry.Item1.propertyGroup.b( entry.Item2 );
+        entry.Item1.propertyGroup.RestoreValueTexts( entry.Item2 );
       saved.Clear();
     }
   }

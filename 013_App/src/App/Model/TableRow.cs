@@ -227,7 +227,7 @@ namespace App.Model
         public void Initialize() => Bz();
 
         /// <summary>
-        /// The values' saved texts by property name, taken before the row is replaced; b(token)
+        /// The values' saved texts by property name, taken before the row is replaced; RestoreValueTexts(token)
         /// gives them to the same-named properties of the new row.
         /// </summary>
         public object SaveValueTexts()
@@ -239,7 +239,7 @@ namespace App.Model
         }
 
         /// <summary>Sets each value whose property name the token of SaveValueTexts() holds to the text it held.</summary>
-        public void b(object token)
+        public void RestoreValueTexts(object token)
         {
             if (!(token is Dictionary<string, string> texts))
                 return;

@@ -129,7 +129,7 @@ namespace App.Tables
             // previous rule override these defaults.
             AddOutputs();
             if ( restoremetoken != null )
-                _rule.propertyGroup.b( restoremetoken );
+                _rule.propertyGroup.RestoreValueTexts( restoremetoken );
 
             _rule.propertyGroup.Bz();
             if ( _rule != null )
