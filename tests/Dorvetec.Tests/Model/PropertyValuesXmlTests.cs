@@ -36,7 +36,7 @@ namespace Dorvetec.Tests.Model
             using (var reader = XmlReader.Create(new StringReader(xml)))
             {
                 reader.MoveToContent();
-                return row.c(reader, context);
+                return row.ReadXml(reader, context);
             }
         }
 
@@ -76,9 +76,9 @@ namespace Dorvetec.Tests.Model
             {
                 reader.MoveToContent();
                 reader.Read();
-                Assert.True(row.c(reader, context));
+                Assert.True(row.ReadXml(reader, context));
                 Assert.Equal("Symbol", reader.Name);
-                Assert.False(row.c(reader, context));
+                Assert.False(row.ReadXml(reader, context));
                 Assert.Equal("Symbol", reader.Name);
             }
             Assert.Equal("7", row["InitialCapacity"].HXJ);

@@ -695,7 +695,7 @@ namespace App.Definitions
                             // if none has been added yet, since the count still equals the count
                             // on entry, a new row is created first.
                             Row = Rows.Count == InitialCount ? Rows.d() : Rows[Rows.Count - 1];
-                            return Row.c(Reader, Context);
+                            return Row.ReadXml(Reader, Context);
                         }
                     }
                     if (Reader.Name == "TargetResults")

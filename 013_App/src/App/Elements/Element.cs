@@ -519,7 +519,7 @@ namespace App.Elements
 
         protected virtual bool ReadWholeBodyFromXml(XmlReader reader, LoadContext documentConversionInfo, string elementName)
         {
-            if (this.propertyGroup.c(reader, documentConversionInfo))
+            if (this.propertyGroup.ReadXml(reader, documentConversionInfo))
             {
                 return true;
             }

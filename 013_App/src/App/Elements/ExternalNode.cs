@@ -375,7 +375,7 @@ namespace App.Elements
             {
                 // Child elements go first to the property group and then to the initial values.
                 // Returning false marks the element as not handled here.
-                if (propertyGroup.c(reader, context))
+                if (propertyGroup.ReadXml(reader, context))
                     return true;
                 if (GetInitialValues() != null && GetInitialValues().ReadXml(reader, InitialValuesTag, InitialValueTag))
                     return true;

@@ -1337,7 +1337,7 @@ namespace App.Experimentation
                 },
                 (XmlReader elV) =>
                 {
-                    if (this.propertyGroup.c(elV, callbackDelegate))
+                    if (this.propertyGroup.ReadXml(elV, callbackDelegate))
                     {
                         // After the property values load, each numeric property whose unit type is
                         // not property-referenced is given its definition's default unit subtype.

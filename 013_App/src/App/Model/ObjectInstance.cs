@@ -495,7 +495,7 @@ namespace App.Model
 
 		public bool ReadXml(XmlReader reader, LoadContext context)
 		{
-			return propertyGroup.c(reader, context);
+			return propertyGroup.ReadXml(reader, context);
 		}
 
 		#endregion

@@ -289,7 +289,7 @@ namespace App.Model
         /// returns false, consuming nothing, for any other element. A saved property that the row
         /// does not have is reported to the load context and skipped.
         /// </summary>
-        public bool c(XmlReader reader, LoadContext context)
+        public bool ReadXml(XmlReader reader, LoadContext context)
         {
             if (reader.NodeType != XmlNodeType.Element || !NameComparer.AreEqual(reader.Name, "Properties"))
                 return false;

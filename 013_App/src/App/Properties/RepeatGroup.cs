@@ -263,7 +263,7 @@ namespace App.Properties
                 reader.Read();
                 while (!reader.EOF && reader.Depth > depth)
                 {
-                    if (reader.NodeType == XmlNodeType.Element && added.c(reader, loader))
+                    if (reader.NodeType == XmlNodeType.Element && added.ReadXml(reader, loader))
                         continue;
                     if (reader.NodeType == XmlNodeType.Element)
                         reader.Skip();

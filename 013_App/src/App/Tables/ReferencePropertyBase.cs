@@ -395,7 +395,7 @@ namespace App.Tables
             {
                 // The body is read only into a rule that already exists; without one the body is
                 // not consumed.
-                if ( m_owner._rule != null && m_owner._rule.propertyGroup.c( reader , loader ) )
+                if ( m_owner._rule != null && m_owner._rule.propertyGroup.ReadXml( reader , loader ) )
                 {
                     return true;
                 }
