@@ -26,7 +26,7 @@ namespace Dorvetec.Tests.Model
 
             PropertyDescriptor first = TypeDescriptor.GetProperties(typeof(string))["Length"];
             PropertyDescriptor flagged = TypeDescriptor.GetProperties(typeof(Array))["Length"];
-            rows.A(first);
+            rows.AddDescriptor(first);
             rows.a(flagged);
             Assert.Same(flagged, rows.GetItemProperties(null)["Length"]);
             Assert.Equal(1, rows.GetItemProperties(null).Count);

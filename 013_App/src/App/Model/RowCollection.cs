@@ -33,7 +33,7 @@ namespace App.Model
 		public global::App.Properties.RepeatGroup D() => GetTable();
 
 		/// <summary>Adds a column's descriptor; bound views are told a column was added.</summary>
-		public void A(PropertyDescriptor descriptor)
+		public void AddDescriptor(PropertyDescriptor descriptor)
 		{
 			descriptors.Add(descriptor);
 			OnListChanged(new ListChangedEventArgs(ListChangedType.PropertyDescriptorAdded, descriptor));
@@ -48,7 +48,7 @@ namespace App.Model
 			int index = IndexOfDescriptor(descriptor.Name);
 			if (index == -1)
 			{
-				A(descriptor);
+				AddDescriptor(descriptor);
 				return;
 			}
 			descriptors[index] = descriptor;

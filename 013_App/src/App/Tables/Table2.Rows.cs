@@ -43,7 +43,7 @@ namespace App.Tables
             // The tracker is updated before descriptors are added and the model is notified, so
             // both already see the target at this index.
             this.GetExportTracker().A(target, index);
-            target.AddPropertyDescriptors(this.GetExportTracker(), this.GetNameStore().d().A);
+            target.AddPropertyDescriptors(this.GetExportTracker(), this.GetNameStore().d().AddDescriptor);
             if (this.model != null)
             {
                 this.model.RaiseStateChanged(target);

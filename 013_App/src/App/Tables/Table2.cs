@@ -514,7 +514,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             // The new row descriptor is flagged when at least one relation already shares the key.
             // For example, adding a second relation with the same key gives a length of 1, so it
             // is flagged.
-            GetNameStore().Rows.A(new TableListDescriptor(matcher.Key, array.Length >= 1));
+            GetNameStore().Rows.AddDescriptor(new TableListDescriptor(matcher.Key, array.Length >= 1));
             // When exactly one relation existed before, that earlier relation is flagged too, so
             // both duplicates end up marked. A third duplicate finds the earlier ones already
             // flagged.
@@ -542,8 +542,8 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             // Links use a threshold of 2 matches, not 1, before their descriptors are flagged.
             TableKeyProperty[] array = GetLinks().Where(matcher.MatchesFirstId).ToArray();
             GetLinks().Add(matcher.Id);
-            GetNameStore().Rows.A(new PrimaryListDescriptor(matcher.Id, array.Length >= 2));
-            GetNameStore().Rows.A(new PlanListDescriptor(matcher.Id, array.Length >= 2));
+            GetNameStore().Rows.AddDescriptor(new PrimaryListDescriptor(matcher.Id, array.Length >= 2));
+            GetNameStore().Rows.AddDescriptor(new PlanListDescriptor(matcher.Id, array.Length >= 2));
             if (array.Length == 2)
             {
                 GetNameStore().Rows.a(new PrimaryListDescriptor(array[0], true));
@@ -909,7 +909,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
     internal void OnColumnAddedAt(StateVariable2 state, int index)
     {
         GetChildCollection().A(state, index);
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.A));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.AddDescriptor));
         if (model != null)
         {
             model.RaiseModelObjectAdded(state, this, index);
