@@ -27,7 +27,7 @@ namespace Dorvetec.Tests.Model
             PropertyDescriptor first = TypeDescriptor.GetProperties(typeof(string))["Length"];
             PropertyDescriptor flagged = TypeDescriptor.GetProperties(typeof(Array))["Length"];
             rows.AddDescriptor(first);
-            rows.a(flagged);
+            rows.ReplaceDescriptor(flagged);
             Assert.Same(flagged, rows.GetItemProperties(null)["Length"]);
             Assert.Equal(1, rows.GetItemProperties(null).Count);
 

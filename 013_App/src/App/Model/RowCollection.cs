@@ -43,7 +43,7 @@ namespace App.Model
 		/// Puts the descriptor in place of the one with the same name (for example one flagged
 		/// anew); a descriptor with no namesake is added.
 		/// </summary>
-		public void a(PropertyDescriptor descriptor)
+		public void ReplaceDescriptor(PropertyDescriptor descriptor)
 		{
 			int index = IndexOfDescriptor(descriptor.Name);
 			if (index == -1)

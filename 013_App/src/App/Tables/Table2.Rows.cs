@@ -107,7 +107,7 @@ namespace App.Tables
 
         internal void Refresh2(TableTarget target)
         {
-            target.AddPropertyDescriptors(this.GetExportTracker(), this.GetNameStore().d().a);
+            target.AddPropertyDescriptors(this.GetExportTracker(), this.GetNameStore().d().ReplaceDescriptor);
             foreach (NamedDataBinding binding in this.importBindings)
             {
                 foreach (object column in this.EnumerateColumnValues(target))
@@ -138,7 +138,7 @@ namespace App.Tables
 
         internal void RefreshDescriptors(TableTarget target)
         {
-            target.AddPropertyDescriptors(this.GetExportTracker(), this.GetNameStore().d().a);
+            target.AddPropertyDescriptors(this.GetExportTracker(), this.GetNameStore().d().ReplaceDescriptor);
         }
 
         internal void ResetTableRows(PropertyDefinition definition)

@@ -520,7 +520,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             // flagged.
             if (array.Length == 1)
             {
-                GetNameStore().Rows.a(new TableListDescriptor(array[0], true));
+                GetNameStore().Rows.ReplaceDescriptor(new TableListDescriptor(array[0], true));
             }
         }
 
@@ -546,8 +546,8 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             GetNameStore().Rows.AddDescriptor(new PlanListDescriptor(matcher.Id, array.Length >= 2));
             if (array.Length == 2)
             {
-                GetNameStore().Rows.a(new PrimaryListDescriptor(array[0], true));
-                GetNameStore().Rows.a(new PlanListDescriptor(array[1], true));
+                GetNameStore().Rows.ReplaceDescriptor(new PrimaryListDescriptor(array[0], true));
+                GetNameStore().Rows.ReplaceDescriptor(new PlanListDescriptor(array[1], true));
             }
         }
 
@@ -574,7 +574,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             {
                 if (other != locals.Key)
                 {
-                    GetNameStore().Rows.a(new TableListDescriptor(other, false));
+                    GetNameStore().Rows.ReplaceDescriptor(new TableListDescriptor(other, false));
                 }
             }
         }
@@ -605,8 +605,8 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             {
                 if (other != locals.Id)
                 {
-                    GetNameStore().Rows.a(new PrimaryListDescriptor(other, false));
-                    GetNameStore().Rows.a(new PlanListDescriptor(other, false));
+                    GetNameStore().Rows.ReplaceDescriptor(new PrimaryListDescriptor(other, false));
+                    GetNameStore().Rows.ReplaceDescriptor(new PlanListDescriptor(other, false));
                 }
             }
         }
@@ -655,7 +655,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         // This recomputes the duplicate flag from the current count, with a threshold of 1, as in
         // AddRelation.
         int num = GetRelations().Where(counter.MatchesThirdKey).Count();
-        GetNameStore().Rows.a(new TableListDescriptor(counter.Key, num >= 1));
+        GetNameStore().Rows.ReplaceDescriptor(new TableListDescriptor(counter.Key, num >= 1));
     }
 
     private void UpdateLinkProperties(TableKeyProperty link)
@@ -664,8 +664,8 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         counter.Id = link;
         // This recomputes the flags with a threshold of 2, as in AddLink.
         int num = GetLinks().Where(counter.MatchesThirdId).Count();
-        GetNameStore().Rows.a(new PrimaryListDescriptor(counter.Id, num >= 2));
-        GetNameStore().Rows.a(new PlanListDescriptor(counter.Id, num >= 2));
+        GetNameStore().Rows.ReplaceDescriptor(new PrimaryListDescriptor(counter.Id, num >= 2));
+        GetNameStore().Rows.ReplaceDescriptor(new PlanListDescriptor(counter.Id, num >= 2));
     }
 
     public object GetOwnerObject()
@@ -934,7 +934,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
     {
         GetChildCollection().a(state);
         ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.B));
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.a));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.ReplaceDescriptor));
         foreach (NamedDataBinding item in importBindings)
         {
             item.DetachColumn(this, state);
@@ -971,7 +971,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
 
     internal void OnColumnUpdating(StateVariable2 state)
     {
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.a));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.ReplaceDescriptor));
         if (model != null)
         {
             model.RemoveModelObject(state, this);
@@ -980,7 +980,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
 
     internal void OnColumnChanged(StateVariable2 state, string oldName)
     {
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.a));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.ReplaceDescriptor));
         if (model != null)
         {
             model.A(state, this, oldName);
