@@ -31,7 +31,7 @@ namespace Dorvetec.Tests.Model
             Assert.Same(flagged, rows.GetItemProperties(null)["Length"]);
             Assert.Equal(1, rows.GetItemProperties(null).Count);
 
-            rows.b(first);
+            rows.RemoveDescriptor(first);
             Assert.Equal(0, rows.GetItemProperties(null).Count);
         }
     }

@@ -56,7 +56,7 @@ namespace App.Model
 		}
 
 		/// <summary>Removes the descriptor with the same name; bound views are told a column went.</summary>
-		public void b(PropertyDescriptor descriptor)
+		public void RemoveDescriptor(PropertyDescriptor descriptor)
 		{
 			int index = IndexOfDescriptor(descriptor.Name);
 			if (index != -1)

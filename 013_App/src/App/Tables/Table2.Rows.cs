@@ -81,7 +81,7 @@ namespace App.Tables
             // Null-conditional because the set may never have been created. Removing a target that
             // is absent is harmless.
             this.columnSetEntries?.Remove(target);
-            target.AddPropertyDescriptors(this.GetExportTracker(), this.GetNameStore().d().b);
+            target.AddPropertyDescriptors(this.GetExportTracker(), this.GetNameStore().d().RemoveDescriptor);
             if (this.model != null)
             {
                 this.model.RaiseStateReset(target);

@@ -562,7 +562,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         ForeignKeyProperty[] array = GetRelations().Where(locals.MatchesSecondKey).ToArray();
         if (GetRelations().Remove(locals.Key))
         {
-            GetNameStore().Rows.b(new TableListDescriptor(locals.Key, array.Length >= 1));
+            GetNameStore().Rows.RemoveDescriptor(new TableListDescriptor(locals.Key, array.Length >= 1));
         }
 
         // With 2 matches, removing one leaves a single relation with that key, so the remaining
@@ -594,8 +594,8 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         TableKeyProperty[] array = GetLinks().Where(locals.MatchesSecondId).ToArray();
         if (GetLinks().Remove(locals.Id))
         {
-            GetNameStore().Rows.b(new PrimaryListDescriptor(locals.Id, array.Length >= 2));
-            GetNameStore().Rows.b(new PlanListDescriptor(locals.Id, array.Length >= 2));
+            GetNameStore().Rows.RemoveDescriptor(new PrimaryListDescriptor(locals.Id, array.Length >= 2));
+            GetNameStore().Rows.RemoveDescriptor(new PlanListDescriptor(locals.Id, array.Length >= 2));
         }
 
         if (array.Length == 4)
@@ -952,7 +952,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         // removed column.
         columnEntries?.Remove(state);
         GetChildCollection().A(state);
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.b));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.RemoveDescriptor));
         if (model != null)
         {
             model.AddModelObject(state, this);
