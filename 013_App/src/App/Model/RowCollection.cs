@@ -70,7 +70,7 @@ namespace App.Model
 		/// Puts the descriptor in place of its namesake (adding it when there is none) after a
 		/// column's values were reset; bound views are told to reread the whole list.
 		/// </summary>
-		public void B(PropertyDescriptor descriptor)
+		public void ResetDescriptor(PropertyDescriptor descriptor)
 		{
 			int index = IndexOfDescriptor(descriptor.Name);
 			if (index == -1)

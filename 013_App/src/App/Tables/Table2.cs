@@ -789,7 +789,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
 
     internal void OnRecordInserted(PropertyDefinition property)
     {
-        GetNameStore().Rows.B(new ColumnPropertyDescriptor(property));
+        GetNameStore().Rows.ResetDescriptor(new ColumnPropertyDescriptor(property));
         foreach (NamedDataBinding item in importBindings)
         {
             item.DetachColumn(this, property);
@@ -933,7 +933,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
     internal void OnColumnInserted(StateVariable2 state)
     {
         GetChildCollection().a(state);
-        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.B));
+        ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.ResetDescriptor));
         ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.ReplaceDescriptor));
         foreach (NamedDataBinding item in importBindings)
         {
