@@ -81,7 +81,7 @@ namespace App.Model
 		}
 
 		/// <summary>Numbers each row by its place in the list again (as a repeat group renumbers its rows).</summary>
-		public void i()
+		public void Renumber()
 		{
 			for (int index = 0; index < Count; index++)
 				this[index].dvP = index;

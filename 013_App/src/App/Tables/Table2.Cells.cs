@@ -441,7 +441,7 @@ namespace App.Tables
             bool childMoved = GetChildCollection().A(fromIndex, toIndex, count);
             if ((exportMoved && GetScopeContext().bG().Count > 0) || (childMoved && GetScopeContext().bF() > 0))
             {
-                GetNameStore().Rows.i();
+                GetNameStore().Rows.Renumber();
             }
         }
 
