@@ -103,12 +103,12 @@ namespace App.Model
 		}
 
 		/// <summary>Called with each row just before it is removed.</summary>
-		public void A(EventHandler<RowRemovingEventArgs> handler)
+		public void AddRowRemovingHandler(EventHandler<RowRemovingEventArgs> handler)
 		{
 			rowRemoving += handler;
 		}
 
-		public void a(EventHandler<RowRemovingEventArgs> handler)
+		public void RemoveRowRemovingHandler(EventHandler<RowRemovingEventArgs> handler)
 		{
 			rowRemoving -= handler;
 		}

@@ -60,7 +60,7 @@ namespace App.Model
             // The view subscribes to the source rows here. Dispose or the finalizer must
             // unsubscribe, or the source keeps this view alive.
             this.rows.ListChanged += OnRowsListChanged;
-            this.rows.A(OnRowRemoving);
+            this.rows.AddRowRemovingHandler(OnRowRemoving);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace App.Model
             this.rows = this.table.GetNameStore().d();
             this.Populate();
             this.rows.ListChanged += OnRowsListChanged;
-            this.rows.A(OnRowRemoving);
+            this.rows.AddRowRemovingHandler(OnRowRemoving);
         }
 
         ~ViewBindingList()
@@ -99,7 +99,7 @@ namespace App.Model
         private void Unsubscribe(bool disposing)
         {
             this.rows.ListChanged -= OnRowsListChanged;
-            this.rows.a(OnRowRemoving);
+            this.rows.RemoveRowRemovingHandler(OnRowRemoving);
         }
 
         public Table2 GetTableView()
