@@ -17,7 +17,7 @@ namespace Dorvetec.Tests.Model
             rows.Add(row);
             TableRow announced = null;
             int countWhenAnnounced = -1;
-            rows.AddRowRemovingHandler((sender, e) => { announced = e.A(); countWhenAnnounced = rows.Count; });
+            rows.AddRowRemovingHandler((sender, e) => { announced = e.GetRow(); countWhenAnnounced = rows.Count; });
 
             rows.RemoveAt(0);
 

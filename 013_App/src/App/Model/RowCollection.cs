@@ -149,7 +149,7 @@ namespace App.Model
 				this.row = row;
 			}
 
-			public TableRow A()
+			public TableRow GetRow()
 			{
 				return row;
 			}

@@ -287,7 +287,7 @@ namespace App.Model
             // The flag makes RemoveItem drop the row from this view only. Otherwise it would try
             // to delete the row from the source a second time.
             this.removingFromSource = true;
-            if (this.Contains(e.A()))
+            if (this.Contains(e.GetRow()))
             {
                 bool oldV = this.AllowRemove;
                 // AllowRemove is turned on for a moment, because read-only key-state views still
@@ -295,7 +295,7 @@ namespace App.Model
                 this.AllowRemove = true;
                 try
                 {
-                    this.Remove(e.A());
+                    this.Remove(e.GetRow());
                 }
                 finally
                 {
