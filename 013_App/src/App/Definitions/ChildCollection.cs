@@ -28,7 +28,7 @@ namespace App.Definitions
 		}
 
 		/// <summary>The table whose state values these are.</summary>
-		public Table2 a()
+		public Table2 GetTable()
 		{
 			return owner;
 		}

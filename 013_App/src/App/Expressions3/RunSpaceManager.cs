@@ -63,9 +63,9 @@ namespace App.Expressions3
             this.run = scope;
             this.updateLock = new UpdateLock(OnUpdated);
             // When the scope asks for it, one run space is created for each existing table row.
-            if (GetModel().a().GetScopeContext().q())
+            if (GetModel().GetTable().GetScopeContext().q())
             {
-                foreach(var r in GetModel().a().GetNameStore().d())
+                foreach(var r in GetModel().GetTable().GetNameStore().d())
                 {
                     AddRunSpace();
                 }
@@ -99,7 +99,7 @@ namespace App.Expressions3
         private void OnUpdated()
         {
             var lastRunSpace = this.runSpaces[this.runSpaces.Count - 1];
-            foreach (var state in this.GetModel().a().GetScopeContext().be())
+            foreach (var state in this.GetModel().GetTable().GetScopeContext().be())
             {
                 if (state is TableKeyProperty fkStateDef)
                 {
@@ -162,9 +162,9 @@ namespace App.Expressions3
             if (modelEvent == ResultKind.Member2)
             {
                 this.Clear();
-                if (GetModel().a().GetScopeContext().q())
+                if (GetModel().GetTable().GetScopeContext().q())
                 {
-                    foreach (var r in GetModel().a().GetNameStore().d())
+                    foreach (var r in GetModel().GetTable().GetNameStore().d())
                     {
                         AddRunSpace();
                     }

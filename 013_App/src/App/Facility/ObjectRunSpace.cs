@@ -960,7 +960,7 @@ namespace App.Facility
                     var t = this.ObjectProcesses[i];
                     if (t != null)
                     {
-                        global::App.Tables.Table2 def = t.GetModel().a();
+                        global::App.Tables.Table2 def = t.GetModel().GetTable();
                         // Table values survive between runs only when the definition keeps values
                         // for this execution number.
                         if (def.ShouldKeepValues(base.GetRunSpaceContext().GetExecutionNumber()))
