@@ -37,7 +37,7 @@ namespace App.Definitions
 		/// The element each of the table's rows runs as (a run space per row): made once, from the
 		/// definition that holds the table's state columns as its states.
 		/// </summary>
-		public TableStateElement b()
+		public TableStateElement GetRowElement()
 		{
 			if (rowElement == null)
 			{

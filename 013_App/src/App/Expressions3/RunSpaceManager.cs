@@ -132,7 +132,7 @@ namespace App.Expressions3
 
         public int AddRunSpace()
         {
-            this.runSpaces.Add(this.GetModel().b().CreateElementRunSpace(this.GetRunContext(), run) as RunSpaceInfo);
+            this.runSpaces.Add(this.GetModel().GetRowElement().CreateElementRunSpace(this.GetRunContext(), run) as RunSpaceInfo);
             this.version += 1;
             // Inside an update scope the row-set cache is kept, and OnUpdated adds the new index
             // to it. Outside a scope the cache is cleared.
