@@ -176,7 +176,7 @@ namespace App.Definitions
 		}
 
 		/// <summary>The table's rows were cleared: every column keeps no values.</summary>
-		public void D()
+		public void ClearRows()
 		{
 			lock (lockObject)
 			{
@@ -195,7 +195,7 @@ namespace App.Definitions
 		}
 
 		/// <summary>The table's repeat group was reset (its rows cleared), as Table2.OnReset tells it.</summary>
-		public void c() => D();
+		public void c() => ClearRows();
 
 		/// <summary>A run starts: the current values start as copies of the stored ones.</summary>
 		public void E()

@@ -270,7 +270,7 @@ namespace App.Tables
             this.ClearRowCache();
             // The child collection and the export tracker are cleared before the model is
             // notified, so listeners only see the emptied state.
-            this.childCollection.D();
+            this.childCollection.ClearRows();
             this.GetExportTracker().e();
             if (this.model != null)
             {
