@@ -198,7 +198,7 @@ namespace App.Definitions
 		public void c() => ClearRows();
 
 		/// <summary>A run starts: the current values start as copies of the stored ones.</summary>
-		public void E()
+		public void StartRun()
 		{
 			lock (lockObject)
 			{
@@ -236,7 +236,7 @@ namespace App.Definitions
 		/// The run's state values are harvested (as the runner does each time the run's state
 		/// changes, in whatever mode it runs): the values the run's rows hold become the current
 		/// values the table shows, row by row, in every column. A planning run's values are the
-		/// plan values: they start (see E) when no Reset Plan started them, as Run Plan resets
+		/// plan values: they start (see StartRun) when no Reset Plan started them, as Run Plan resets
 		/// without applying the tables' role.
 		/// </summary>
 		public void A(RunSpaceManager runSpaces, AddInRegistry.ExperimentRunner.RunMode runMode)
@@ -245,7 +245,7 @@ namespace App.Definitions
 			{
 				if (runValues == null && runMode == AddInRegistry.ExperimentRunner.RunMode.OperationalPlanningMode)
 				{
-					E();
+					StartRun();
 				}
 				if (runValues != null)
 				{
@@ -367,8 +367,8 @@ namespace App.Definitions
 			}
 		}
 
-		/// <summary>A planning run starts with the tables imported in the given role: its values start from the stored ones (see E).</summary>
-		public void ApplyRole(Table2.ColumnRole role) => E();
+		/// <summary>A planning run starts with the tables imported in the given role: its values start from the stored ones (see StartRun).</summary>
+		public void ApplyRole(Table2.ColumnRole role) => StartRun();
 
 		/// <summary>The planning run's values are let go again (see d).</summary>
 		public void ReleaseRole(Table2.ColumnRole role) => d();

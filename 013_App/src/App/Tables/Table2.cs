@@ -746,7 +746,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             }
         }
 
-        GetChildCollection().E();
+        GetChildCollection().StartRun();
     }
 
     internal void OnRecordRemoved(PropertyDefinition property)
