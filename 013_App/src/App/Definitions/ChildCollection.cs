@@ -211,7 +211,7 @@ namespace App.Definitions
 		}
 
 		/// <summary>The run has ended: its values are dropped.</summary>
-		public void d()
+		public void EndRun()
 		{
 			lock (lockObject)
 			{
@@ -370,8 +370,8 @@ namespace App.Definitions
 		/// <summary>A planning run starts with the tables imported in the given role: its values start from the stored ones (see StartRun).</summary>
 		public void ApplyRole(Table2.ColumnRole role) => StartRun();
 
-		/// <summary>The planning run's values are let go again (see d).</summary>
-		public void ReleaseRole(Table2.ColumnRole role) => d();
+		/// <summary>The planning run's values are let go again (see EndRun).</summary>
+		public void ReleaseRole(Table2.ColumnRole role) => EndRun();
 
 		/// <summary>The table's rows with their state values, as the add-in interface shows them.</summary>
 		public GalteZa.ITableStateValueRows C() => new StateValueRows(this);

@@ -718,7 +718,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             }
         }
 
-        GetChildCollection().d();
+        GetChildCollection().EndRun();
     }
 
     /// <summary>
