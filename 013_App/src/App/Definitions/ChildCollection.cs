@@ -338,13 +338,13 @@ namespace App.Definitions
 		}
 
 		/// <summary>Holds the values while rows are read, so a run does not see a row half read; disposing lets go.</summary>
-		public IDisposable e()
+		public IDisposable HoldValues()
 		{
 			return new LockScope(lockObject);
 		}
 
-		/// <summary>As e: the scope a row's element is read in.</summary>
-		public IDisposable F() => e();
+		/// <summary>As HoldValues: the scope a row's element is read in.</summary>
+		public IDisposable F() => HoldValues();
 
 		private sealed class LockScope : IDisposable
 		{

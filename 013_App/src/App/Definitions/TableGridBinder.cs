@@ -684,7 +684,7 @@ namespace App.Definitions
             {
                 // Child-collection changes are only suspended while the owning model reports that
                 // state; otherwise the using block holds null and suspends nothing.
-                using (Table.Parent.EQ() ? Table.GetChildCollection().e() : null)
+                using (Table.Parent.EQ() ? Table.GetChildCollection().HoldValues() : null)
                 {
                     TableRow Row;
                     if (Reader.Name == "Properties")
