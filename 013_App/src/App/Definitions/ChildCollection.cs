@@ -374,7 +374,7 @@ namespace App.Definitions
 		public void ReleaseRole(Table2.ColumnRole role) => EndRun();
 
 		/// <summary>The table's rows with their state values, as the add-in interface shows them.</summary>
-		public GalteZa.ITableStateValueRows C() => new StateValueRows(this);
+		public GalteZa.ITableStateValueRows GetStateValueRows() => new StateValueRows(this);
 
 		private sealed class StateValueRows : GalteZa.ITableStateValueRows
 		{

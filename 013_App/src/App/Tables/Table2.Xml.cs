@@ -683,7 +683,7 @@ namespace App.Tables
 
     /// <summary>Gets the state rows of data of 'this' table</summary>
     /// <value>The state rows of data of 'this' table.</value>
-    public ITableStateValueRows StateRows => (ITableStateValueRows) this.GetChildCollection().C();
+    public ITableStateValueRows StateRows => (ITableStateValueRows) this.GetChildCollection().GetStateValueRows();
 
     /// <summary>
     /// Obanain targets to enable matching between rows and objects in order to link rows and values to objects based on matching design time properties
