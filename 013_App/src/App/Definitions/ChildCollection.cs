@@ -135,7 +135,7 @@ namespace App.Definitions
 		/// Moves count rows from fromIndex to toIndex in every column. Returns true when any column
 		/// held values, so the rows' indexes must be refreshed.
 		/// </summary>
-		public bool A(int fromIndex, int toIndex, int count)
+		public bool MoveRowValues(int fromIndex, int toIndex, int count)
 		{
 			bool moved = false;
 			lock (lockObject)

@@ -438,7 +438,7 @@ namespace App.Tables
             // Row indexes are refreshed only when a tracker actually moved rows and there are
             // targets or states that depend on those indexes.
             bool exportMoved = GetExportTracker().A(fromIndex, toIndex, count);
-            bool childMoved = GetChildCollection().A(fromIndex, toIndex, count);
+            bool childMoved = GetChildCollection().MoveRowValues(fromIndex, toIndex, count);
             if ((exportMoved && GetScopeContext().bG().Count > 0) || (childMoved && GetScopeContext().bF() > 0))
             {
                 GetNameStore().Rows.Renumber();
