@@ -117,7 +117,7 @@ namespace App.Expressions2
 		{
 			var list = this.List();
 			if (list == null)
-				return ColumnInfo?.B()?.TableColumnListType ?? ColumnInfo?.b()?.TableColumnListType;
+				return ColumnInfo?.GetProperty()?.TableColumnListType ?? ColumnInfo?.b()?.TableColumnListType;
 			else
 				return list.ListType;
 		}
@@ -396,7 +396,7 @@ namespace App.Expressions2
 					}
 					else
 					{
-						tableProperty = this.columnInfo.A().GetNameStore().d()[rowIndex][this.columnInfo.B().dup];
+						tableProperty = this.columnInfo.A().GetNameStore().d()[rowIndex][this.columnInfo.GetProperty().dup];
 					}
 				}
 

@@ -49,7 +49,7 @@ namespace App.Expressions2
 		public ObjectRunSpace GetRunSpace() => a();
 
 		/// <summary>The column's property, or null for a state column.</summary>
-		public PropertyDefinition B() => this.property;
+		public PropertyDefinition GetProperty() => this.property;
 
 		/// <summary>The column's state variable, or null for a property column.</summary>
 		public StateVariable2 b() => this.state;
