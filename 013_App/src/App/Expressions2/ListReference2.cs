@@ -117,7 +117,7 @@ namespace App.Expressions2
 		{
 			var list = this.List();
 			if (list == null)
-				return ColumnInfo?.GetProperty()?.TableColumnListType ?? ColumnInfo?.b()?.TableColumnListType;
+				return ColumnInfo?.GetProperty()?.TableColumnListType ?? ColumnInfo?.GetState()?.TableColumnListType;
 			else
 				return list.ListType;
 		}
@@ -386,12 +386,12 @@ namespace App.Expressions2
 
 					// For a state column the value comes from the row element's run-time state,
 					// not from stored cells.
-					if (this.columnInfo.b() != null)
+					if (this.columnInfo.GetState() != null)
 					{
 						ElementRunSpace mdlObj = this.columnInfo.A().GetRowElement(this.columnInfo.a(), rowIndex);
 						if (mdlObj != null)
 						{
-							resultExpressionOfProperty = (mdlObj.StateRunSpaces[this.columnInfo.b().IntegerValue].ExpressionValue.GetElement() as ObjectRunSpace);
+							resultExpressionOfProperty = (mdlObj.StateRunSpaces[this.columnInfo.GetState().IntegerValue].ExpressionValue.GetElement() as ObjectRunSpace);
 						}
 					}
 					else

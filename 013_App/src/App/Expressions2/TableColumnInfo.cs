@@ -52,7 +52,7 @@ namespace App.Expressions2
 		public PropertyDefinition GetProperty() => this.property;
 
 		/// <summary>The column's state variable, or null for a property column.</summary>
-		public StateVariable2 b() => this.state;
+		public StateVariable2 GetState() => this.state;
 
 		/// <summary>The rows making up the list, or null for all rows.</summary>
 		public int[] C() => this.rowIndices;
