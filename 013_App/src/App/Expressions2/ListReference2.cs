@@ -154,8 +154,8 @@ namespace App.Expressions2
 			{
 				// Explicit row indices take precedence; without them the count comes from the
 				// table.
-				if (this.ColumnInfo.C() != null)
-					return this.ColumnInfo.C().Length;
+				if (this.ColumnInfo.GetRowIndices() != null)
+					return this.ColumnInfo.GetRowIndices().Length;
 				return this.ColumnInfo.A().FindRowIndex(runSpaceContext, (ElementRunSpace)null, this.Scope());
 			}
 			else
@@ -166,7 +166,7 @@ namespace App.Expressions2
 		{
 			key = new RowRef((string)null, -1);
 			// A key is only looked for when the list has at least one explicit row index.
-			if ((this.ColumnInfo?.C()?.Length ?? 0) > 0)
+			if ((this.ColumnInfo?.GetRowIndices()?.Length ?? 0) > 0)
 			{
 				if (this.ColumnInfo?.A() != null)
 				{
@@ -174,13 +174,13 @@ namespace App.Expressions2
 					{
 						// The foreign key value in the first listed row names the candidate parent
 						// row.
-						var keyRow = (this.ColumnInfo.A().GetNameStore().d()[this.ColumnInfo.C()[0]][foreignKey.dup] as IGanttRowInfo)?.bh();
+						var keyRow = (this.ColumnInfo.A().GetNameStore().d()[this.ColumnInfo.GetRowIndices()[0]][foreignKey.dup] as IGanttRowInfo)?.bh();
 						if (keyRow != null)
 						{
 							RowSet<int> keyRows = this.ColumnInfo.A().GetRowSet(keyRow.dvP, foreignKey);
 							if (!keyRows.IsEmpty())
-								if (keyRows.Count == this.ColumnInfo.C().Length)
-									if (keyRows.SetEquals(this.ColumnInfo.C()))
+								if (keyRows.Count == this.ColumnInfo.GetRowIndices().Length)
+									if (keyRows.SetEquals(this.ColumnInfo.GetRowIndices()))
 									{
 										key = new RowRef(foreignKey.ParentTable, keyRow.dvP);
 										return true;
@@ -373,7 +373,7 @@ namespace App.Expressions2
 				}
 				else
 				{
-					int[] rowIndices = this.columnInfo.C();
+					int[] rowIndices = this.columnInfo.GetRowIndices();
 					// Without explicit row indices every row of the table in the column's scope is
 					// enumerated, and the position is used as the row index.
 					int count = rowIndices?.Length ?? this.columnInfo.A().CountRows(this.columnInfo.a());

@@ -55,7 +55,7 @@ namespace App.Expressions2
 		public StateVariable2 GetState() => this.state;
 
 		/// <summary>The rows making up the list, or null for all rows.</summary>
-		public int[] C() => this.rowIndices;
+		public int[] GetRowIndices() => this.rowIndices;
 
 		/// <summary>The list's name: its column's name.</summary>
 		public string c() => this.property?.Name ?? this.state?.Name;
