@@ -80,7 +80,7 @@ namespace App.Expressions2
 		/// <summary>Gets the name of the list.</summary>
 		public string Name()
 		{
-			return this.List()?.InstanceName ?? this.ColumnInfo?.c();
+			return this.List()?.InstanceName ?? this.ColumnInfo?.GetName();
 		}
 
 		/// <summary>Gets the display name of the list.</summary>

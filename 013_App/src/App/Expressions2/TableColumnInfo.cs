@@ -58,7 +58,7 @@ namespace App.Expressions2
 		public int[] GetRowIndices() => this.rowIndices;
 
 		/// <summary>The list's name: its column's name.</summary>
-		public string c() => this.property?.Name ?? this.state?.Name;
+		public string GetName() => this.property?.Name ?? this.state?.Name;
 
 		/// <summary>The list's display name: its column's display name.</summary>
 		public string D() => this.property?.DisplayName ?? this.state?.DisplayName;
