@@ -86,7 +86,7 @@ namespace App.Expressions2
 		/// <summary>Gets the display name of the list.</summary>
 		public string DisplayName()
 		{
-			return this.List()?.DisplayName ?? this.ColumnInfo?.D();
+			return this.List()?.DisplayName ?? this.ColumnInfo?.GetDisplayName();
 		}
 
 		/// <summary>Gets a value indicating whether the list is null.</summary>

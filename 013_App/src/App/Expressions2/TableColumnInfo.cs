@@ -61,7 +61,7 @@ namespace App.Expressions2
 		public string GetName() => this.property?.Name ?? this.state?.Name;
 
 		/// <summary>The list's display name: its column's display name.</summary>
-		public string D() => this.property?.DisplayName ?? this.state?.DisplayName;
+		public string GetDisplayName() => this.property?.DisplayName ?? this.state?.DisplayName;
 
 		/// <summary>The list's documentation: its column's description.</summary>
 		public string d() => this.property?.Description ?? this.state?.Description;
