@@ -109,7 +109,7 @@ namespace App.Expressions2
 		/// <summary>Gets the list documentation, or a null reference if there is no documentation.</summary>
 		public string Description()
 		{
-			return this.List()?.Description ?? this.ColumnInfo?.d();
+			return this.List()?.Description ?? this.ColumnInfo?.GetDescription();
 		}
 
 		/// <summary>Gets the list type.</summary>

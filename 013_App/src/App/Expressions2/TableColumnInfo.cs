@@ -64,7 +64,7 @@ namespace App.Expressions2
 		public string GetDisplayName() => this.property?.DisplayName ?? this.state?.DisplayName;
 
 		/// <summary>The list's documentation: its column's description.</summary>
-		public string d() => this.property?.Description ?? this.state?.Description;
+		public string GetDescription() => this.property?.Description ?? this.state?.Description;
 
 		public bool Equals(TableColumnInfo other)
 		{
