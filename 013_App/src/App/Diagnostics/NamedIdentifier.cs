@@ -40,7 +40,7 @@ namespace App.Diagnostics
 			return m_name;
 		}
 
-		public void A(string name)
+		public void SetName(string name)
 		{
 			m_name = name;
 		}

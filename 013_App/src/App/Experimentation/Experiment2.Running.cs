@@ -469,7 +469,7 @@ namespace App.Experimentation
                     if (definition != null)
                     {
                         addInReference.A(definition.CreateExperimentationAddIn(this));
-                        addInReference.A(definition.Name);
+                        addInReference.SetName(definition.Name);
                     }
                 }
 
