@@ -181,7 +181,7 @@ namespace Dorvetec.Tests.Experiments
             Type type = AssemblyLoader.LoadTypes(BuiltOutput.App("UserExtensions", "BiPass", "BiPass.dll"), null).Item2.Single(t => t.Name == definitionType);
             var definition = (IExperimentationAddInDefinition)Activator.CreateInstance(type, true);
             var chosen = new NamedIdentifier(definition.UniqueID, definition.Name);
-            chosen.A(definition.CreateExperimentationAddIn(experiment));
+            chosen.SetAddIn(definition.CreateExperimentationAddIn(experiment));
             experiment.SwapAddInSource(chosen);
         }
 

@@ -45,12 +45,12 @@ namespace App.Diagnostics
 			m_name = name;
 		}
 
-		public IExperimentationAddIn B()
+		public IExperimentationAddIn GetAddIn()
 		{
 			return m_addIn;
 		}
 
-		public void A(IExperimentationAddIn addIn)
+		public void SetAddIn(IExperimentationAddIn addIn)
 		{
 			m_addIn = addIn;
 		}

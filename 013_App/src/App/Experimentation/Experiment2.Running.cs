@@ -456,7 +456,7 @@ namespace App.Experimentation
             {
                 // Loading is tried once per reference; if no definition matches, later calls do
                 // not search the registry again.
-                if (addInReference.B() == null && !addInLoaded)
+                if (addInReference.GetAddIn() == null && !addInLoaded)
                 {
                     addInLoaded = true;
                     IExperimentationAddInDefinition definition = null;
@@ -468,12 +468,12 @@ namespace App.Experimentation
 
                     if (definition != null)
                     {
-                        addInReference.A(definition.CreateExperimentationAddIn(this));
+                        addInReference.SetAddIn(definition.CreateExperimentationAddIn(this));
                         addInReference.SetName(definition.Name);
                     }
                 }
 
-                addIn = addInReference.B();
+                addIn = addInReference.GetAddIn();
                 if (addIn != null)
                 {
                     ConfigureAddIn();
