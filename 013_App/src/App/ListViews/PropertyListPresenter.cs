@@ -32,7 +32,7 @@ namespace App.ListViews
             this.project = project;
 
             // The handler stays subscribed for the presenter's lifetime; no unsubscribe is shown.
-            this.project.GetValidationErrors().A().ListChanged += this.OnListChanged;
+            this.project.GetValidationErrors().GetEntries().ListChanged += this.OnListChanged;
 
         }
 
@@ -63,7 +63,7 @@ namespace App.ListViews
         /// </summary>
         public BindingList<ErrorListEntry> Properties()
         {
-            return project.GetValidationErrors().A();
+            return project.GetValidationErrors().GetEntries();
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace App.Memory {
 		/// <summary>
 		/// The entries, as the error list view binds them.
 		/// </summary>
-		public BindingList<ErrorListEntry> A() {
+		public BindingList<ErrorListEntry> GetEntries() {
 			return entries;
 		}
 
