@@ -1056,13 +1056,13 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 
         UnsubscribeTable(experiment);
         foreach (ObjectInstance wrapper in experiment.BX())
-            GetValidationErrors().a((IGridObject)wrapper);
+            GetValidationErrors().RemoveEntries((IGridObject)wrapper);
 
         foreach (ExperimentResponse wrapper in experiment.Responses())
-            GetValidationErrors().a((IGridObject)wrapper);
+            GetValidationErrors().RemoveEntries((IGridObject)wrapper);
 
         foreach (ExperimentConstraint wrapper in experiment.Parameters())
-            GetValidationErrors().a((IGridObject)wrapper);
+            GetValidationErrors().RemoveEntries((IGridObject)wrapper);
 
         experiment.Bw().b();
         return new ExperimentRemoval(this, experiment, index);

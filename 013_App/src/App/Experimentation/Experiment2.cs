@@ -377,7 +377,7 @@ namespace App.Experimentation
 		public override void DestroyInstance(App.Model.ObjectInstance instance)
 {
 	base.DestroyInstance(instance);
-	Model2.GetValidationErrors().a((global::PropertyGrid.IGridObject)instance);
+	Model2.GetValidationErrors().RemoveEntries((global::PropertyGrid.IGridObject)instance);
 }
 
 
@@ -784,7 +784,7 @@ namespace App.Experimentation
 				case System.ComponentModel.ListChangedType.ItemDeleted:
 					if (removedResponse != null)
 					{
-						Model2.GetValidationErrors().a((global::PropertyGrid.IGridObject)removedResponse);
+						Model2.GetValidationErrors().RemoveEntries((global::PropertyGrid.IGridObject)removedResponse);
 						if (addIn != null)
 						{
 							addIn.ResponseRemoved(removedResponse);
@@ -827,7 +827,7 @@ namespace App.Experimentation
 				case System.ComponentModel.ListChangedType.ItemDeleted:
 					if (removedConstraint != null)
 					{
-						Model2.GetValidationErrors().a((global::PropertyGrid.IGridObject)removedConstraint);
+						Model2.GetValidationErrors().RemoveEntries((global::PropertyGrid.IGridObject)removedConstraint);
 					}
 					break;
 				case System.ComponentModel.ListChangedType.ItemChanged:

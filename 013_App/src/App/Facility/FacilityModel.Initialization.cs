@@ -516,7 +516,7 @@ namespace App.Facility
             this.PropertyRemovedHandlers?.Invoke(propertyHolder, removedIndex, removedCategories);
             // Runtime is dereferenced without a null check here, unlike RefreshOwner, so this path
             // assumes the model is attached to a runtime.
-            this.Runtime.GetValidationErrors().a(propertyHolder);
+            this.Runtime.GetValidationErrors().RemoveEntries(propertyHolder);
             if (this.Runtime.Model != null)
             {
                 // Every entry in the model's DXe collection is passed to the shared
@@ -766,7 +766,7 @@ namespace App.Facility
             this.ProcessListeners(new System.Action<PropertyGrid.IParentObjectListener>(notifier.NotifyListener), ListenerScope.IncludingInherited, true, null, null, ListenerFilter.IncludeOwn);
             this.ForEachObject(new System.Action<App.Facility.FacilityModel>(notifier.Apply));
             base.NotifyStateRemoved(hostEntity, state);
-            this.Runtime.GetValidationErrors().a(state);
+            this.Runtime.GetValidationErrors().RemoveEntries(state);
             if (hostEntity != null && ReferenceEquals(hostEntity.Model, this))
             {
                 this.Update(ChangeKind.glt);

@@ -520,7 +520,7 @@ namespace App.Facility
         void DetachProcess(ProcessElement process)
         {
             process.Steps().ForEach(RaiseObjectDeleted);
-            Runtime.GetValidationErrors().a((IGridObject)process);
+            Runtime.GetValidationErrors().RemoveEntries((IGridObject)process);
         }
 
         public bool GetSuspended()

@@ -103,7 +103,7 @@ namespace App.Memory {
 		/// <summary>
 		/// Drops every entry of the object, so its errors do not outlive it.
 		/// </summary>
-		public void a(PropertyGrid.IGridObject item) {
+		public void RemoveEntries(PropertyGrid.IGridObject item) {
 			pendingChecks.Remove(item);
 			for (int index = entries.Count - 1; index >= 0; --index) {
 				if (entries[index].MatchesObject(item, runner))
@@ -113,7 +113,7 @@ namespace App.Memory {
 
 		/// <summary>The same removal, under the name removed lists, tables and columns reach it by.</summary>
 		public void Remove(PropertyGrid.IGridObject item) {
-			a(item);
+			RemoveEntries(item);
 		}
 
 		/// <summary>
