@@ -1014,7 +1014,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		// missing process leaves its field null and disables that callback.
 		if (forFirstTimeInSimulation)
 		{
-			((QueueState<TravelingEntity>) this.ContentQueue()).SetRanking((QueueRanking) this.containerDefinition.GetRankingRule().A(this, this.ParentObjectRunSpace2), this.containerDefinition.CD());
+			((QueueState<TravelingEntity>) this.ContentQueue()).SetRanking((QueueRanking) this.containerDefinition.GetRankingRule().A(this, this.ParentObjectRunSpace2), this.containerDefinition.GetRankingExpression());
 
 			this.onFullProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, this.containerDefinition.Cb(), false, false);
 			this.onEmptyProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, this.containerDefinition.CC(), false, false);
@@ -1166,7 +1166,7 @@ internal class Container2 : Element
 	public EnumPropertyItem GetRankingRule() => rankingRule;
 
 	/// <summary>The ranking expression of the content queue.</summary>
-	public ExpressionProperty CD() => rankingExpression;
+	public ExpressionProperty GetRankingExpression() => rankingExpression;
 
 	/// <summary>The process run when the container becomes full.</summary>
 	public ObjectReferenceProperty Cb() => onFullProcess;
