@@ -1016,7 +1016,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		{
 			((QueueState<TravelingEntity>) this.ContentQueue()).SetRanking((QueueRanking) this.containerDefinition.GetRankingRule().A(this, this.ParentObjectRunSpace2), this.containerDefinition.GetRankingExpression());
 
-			this.onFullProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, this.containerDefinition.Cb(), false, false);
+			this.onFullProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, this.containerDefinition.GetOnFullProcess(), false, false);
 			this.onEmptyProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, this.containerDefinition.CC(), false, false);
 
 			// Initialize the capacity amounts.
@@ -1169,7 +1169,7 @@ internal class Container2 : Element
 	public ExpressionProperty GetRankingExpression() => rankingExpression;
 
 	/// <summary>The process run when the container becomes full.</summary>
-	public ObjectReferenceProperty Cb() => onFullProcess;
+	public ObjectReferenceProperty GetOnFullProcess() => onFullProcess;
 
 	/// <summary>The process run when the container becomes empty.</summary>
 	public ObjectReferenceProperty CC() => onEmptyProcess;
