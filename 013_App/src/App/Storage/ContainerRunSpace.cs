@@ -1017,7 +1017,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			((QueueState<TravelingEntity>) this.ContentQueue()).SetRanking((QueueRanking) this.containerDefinition.GetRankingRule().A(this, this.ParentObjectRunSpace2), this.containerDefinition.GetRankingExpression());
 
 			this.onFullProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, this.containerDefinition.GetOnFullProcess(), false, false);
-			this.onEmptyProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, this.containerDefinition.CC(), false, false);
+			this.onEmptyProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, this.containerDefinition.GetOnEmptyProcess(), false, false);
 
 			// Initialize the capacity amounts.
 			this.primaryCapacity = (double) this.containerDefinition.Ca().F(this, this.ParentObjectRunSpace2);
@@ -1172,7 +1172,7 @@ internal class Container2 : Element
 	public ObjectReferenceProperty GetOnFullProcess() => onFullProcess;
 
 	/// <summary>The process run when the container becomes empty.</summary>
-	public ObjectReferenceProperty CC() => onEmptyProcess;
+	public ObjectReferenceProperty GetOnEmptyProcess() => onEmptyProcess;
 
 	/// <summary>The initial primary capacity.</summary>
 	public ExpressionProperty Ca() => primaryCapacity;
