@@ -1020,7 +1020,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			this.onEmptyProcess = ElementResolver.ResolveSpecificElement<ProcessFlow>(this, this.containerDefinition.GetOnEmptyProcess(), false, false);
 
 			// Initialize the capacity amounts.
-			this.primaryCapacity = (double) this.containerDefinition.Ca().F(this, this.ParentObjectRunSpace2);
+			this.primaryCapacity = (double) this.containerDefinition.GetPrimaryCapacity().F(this, this.ParentObjectRunSpace2);
 			// The field is set before SetValue, so the change notification finds the value equal
 			// and skips a status update.
 			this.PrimaryCapacity().SetValue(this.primaryCapacity);
@@ -1175,7 +1175,7 @@ internal class Container2 : Element
 	public ObjectReferenceProperty GetOnEmptyProcess() => onEmptyProcess;
 
 	/// <summary>The initial primary capacity.</summary>
-	public ExpressionProperty Ca() => primaryCapacity;
+	public ExpressionProperty GetPrimaryCapacity() => primaryCapacity;
 
 	/// <summary>The initial secondary capacity.</summary>
 	public ExpressionProperty CB() => secondaryCapacity;
