@@ -1025,7 +1025,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			// and skips a status update.
 			this.PrimaryCapacity().SetValue(this.primaryCapacity);
 
-			this.secondaryCapacity = (double) this.containerDefinition.CB().F(this, this.ParentObjectRunSpace2);
+			this.secondaryCapacity = (double) this.containerDefinition.GetSecondaryCapacity().F(this, this.ParentObjectRunSpace2);
 			this.SecondaryCapacity().SetValue(this.secondaryCapacity);
 		}
 
@@ -1178,7 +1178,7 @@ internal class Container2 : Element
 	public ExpressionProperty GetPrimaryCapacity() => primaryCapacity;
 
 	/// <summary>The initial secondary capacity.</summary>
-	public ExpressionProperty CB() => secondaryCapacity;
+	public ExpressionProperty GetSecondaryCapacity() => secondaryCapacity;
 
 	protected override int BindPropertyInstanceReferences(int index)
 	{
