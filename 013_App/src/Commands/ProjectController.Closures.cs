@@ -1022,7 +1022,7 @@ namespace Commands
 			internal void Apply(QueueShape oa)
 			{
 				// The alignment enum is nested in QueueShape and is shared with the queue-set edit below.
-				Owner.GetProjectContext().HUX.ChangeValue<QueueShape.AlignmentType, QueueShape>(oa, "queue alignment", oa.CB(), Value, DelegateCache.Instance.SetAlignment);
+				Owner.GetProjectContext().HUX.ChangeValue<QueueShape.AlignmentType, QueueShape>(oa, "queue alignment", oa.GetAlignment(), Value, DelegateCache.Instance.SetAlignment);
 			}
 		}
 

@@ -771,12 +771,12 @@ namespace Commands
 	
 			internal void SetAlignment(QueueShape alignment, QueueShape.AlignmentType value)
 			{
-				alignment.A(value);
+				alignment.SetAlignment(value);
 			}
 	
 			internal QueueShape.AlignmentType GetAlignment(QueueShape alignment)
 			{
-				return alignment.CB();
+				return alignment.GetAlignment();
 			}
 	
 			internal bool IsAlignmentFlag(QueueShape alignment)
@@ -793,7 +793,7 @@ namespace Commands
 			{
 				// Counts both attached-to-parent and inline alignments as inline; any other
 				// alignment type gives false.
-				return alignment.CB() == QueueShape.AlignmentType.AttachedToParent || alignment.CB() == QueueShape.AlignmentType.Inline;
+				return alignment.GetAlignment() == QueueShape.AlignmentType.AttachedToParent || alignment.GetAlignment() == QueueShape.AlignmentType.Inline;
 			}
 	
 			internal bool IsAlignmentEnabled(QueueShape alignment)

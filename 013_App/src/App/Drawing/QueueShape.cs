@@ -89,12 +89,12 @@ namespace App.Drawing
 		/// <summary>
 		/// The alignment of the waiting objects on the queue.
 		/// </summary>
-		public AlignmentType CB()
+		public AlignmentType GetAlignment()
 		{
 			return alignment;
 		}
 
-		public void A(AlignmentType value)
+		public void SetAlignment(AlignmentType value)
 		{
 			alignment = value;
 		}
@@ -140,8 +140,8 @@ namespace App.Drawing
 
 		public AlignmentType Alignment
 		{
-			get { return CB(); }
-			set { A(value); }
+			get { return GetAlignment(); }
+			set { SetAlignment(value); }
 		}
 
 		public bool NoShift
