@@ -1046,7 +1046,7 @@ namespace Commands
 
 			internal void Apply(QueueShape oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueShape>(oa, "no shift", oa.Cb(), Value, DelegateCache.Instance.SetAlignmentFlag);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueShape>(oa, "no shift", oa.GetNoShift(), Value, DelegateCache.Instance.SetAlignmentFlag);
 			}
 		}
 

@@ -781,12 +781,12 @@ namespace Commands
 	
 			internal bool IsAlignmentFlag(QueueShape alignment)
 			{
-				return alignment.Cb();
+				return alignment.GetNoShift();
 			}
 	
 			internal void SetAlignmentFlag(QueueShape alignment, bool value)
 			{
-				alignment.f(value);
+				alignment.SetNoShift(value);
 			}
 	
 			internal bool IsInlineAlignment(QueueShape alignment)
@@ -798,7 +798,7 @@ namespace Commands
 	
 			internal bool IsAlignmentEnabled(QueueShape alignment)
 			{
-				return alignment.Cb();
+				return alignment.GetNoShift();
 			}
 	
 			internal bool IsAlignmentLocked(QueueShape alignment)

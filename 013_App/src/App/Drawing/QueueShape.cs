@@ -102,12 +102,12 @@ namespace App.Drawing
 		/// <summary>
 		/// True when the waiting objects keep their places as others leave ("no shift").
 		/// </summary>
-		public bool Cb()
+		public bool GetNoShift()
 		{
 			return noShift;
 		}
 
-		public void f(bool value)
+		public void SetNoShift(bool value)
 		{
 			noShift = value;
 		}
@@ -146,8 +146,8 @@ namespace App.Drawing
 
 		public bool NoShift
 		{
-			get { return Cb(); }
-			set { f(value); }
+			get { return GetNoShift(); }
+			set { SetNoShift(value); }
 		}
 
 		public bool MatchAnimationSpeed
