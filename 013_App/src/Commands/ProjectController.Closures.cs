@@ -1057,7 +1057,7 @@ namespace Commands
 
 			internal void Apply(QueueShape oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueShape>(oa, "match animation speed of attached object", oa.CC(), Value, DelegateCache.Instance.SetAlignmentLocked);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueShape>(oa, "match animation speed of attached object", oa.GetMatchAnimationSpeed(), Value, DelegateCache.Instance.SetAlignmentLocked);
 			}
 		}
 

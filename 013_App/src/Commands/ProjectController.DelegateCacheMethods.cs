@@ -803,12 +803,12 @@ namespace Commands
 	
 			internal bool IsAlignmentLocked(QueueShape alignment)
 			{
-				return alignment.CC();
+				return alignment.GetMatchAnimationSpeed();
 			}
 	
 			internal void SetAlignmentLocked(QueueShape alignment, bool value)
 			{
-				alignment.G(value);
+				alignment.SetMatchAnimationSpeed(value);
 			}
 	
 			internal bool IsAttachedToKR(QueueShape alignment)
@@ -818,7 +818,7 @@ namespace Commands
 	
 			internal bool IsAlignmentVisible(QueueShape alignment)
 			{
-				return alignment.CC();
+				return alignment.GetMatchAnimationSpeed();
 			}
 	
 			internal bool IsLabelAlignmentItem(IPositionedObject item)

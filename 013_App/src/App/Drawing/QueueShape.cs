@@ -115,12 +115,12 @@ namespace App.Drawing
 		/// <summary>
 		/// True when the objects move along the queue at the animation speed of the attached object.
 		/// </summary>
-		public bool CC()
+		public bool GetMatchAnimationSpeed()
 		{
 			return matchAnimationSpeed;
 		}
 
-		public void G(bool value)
+		public void SetMatchAnimationSpeed(bool value)
 		{
 			matchAnimationSpeed = value;
 		}
@@ -152,8 +152,8 @@ namespace App.Drawing
 
 		public bool MatchAnimationSpeed
 		{
-			get { return CC(); }
-			set { G(value); }
+			get { return GetMatchAnimationSpeed(); }
+			set { SetMatchAnimationSpeed(value); }
 		}
 
 		/// <summary>
