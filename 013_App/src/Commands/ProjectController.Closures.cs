@@ -1236,7 +1236,7 @@ namespace Commands
 			{
 				// This flag is separate from the general externally visible flag above and is
 				// recorded as its own edit.
-				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueShape>(oa, "queue line externally visible", oa.Ci(), Value, DelegateCache.Instance.SetAlignmentHidden);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueShape>(oa, "queue line externally visible", oa.GetExternallyVisible(), Value, DelegateCache.Instance.SetAlignmentHidden);
 			}
 		}
 

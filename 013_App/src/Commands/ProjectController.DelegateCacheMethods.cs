@@ -1015,17 +1015,17 @@ namespace Commands
 	
 			internal bool IsAlignmentScaled(QueueShape alignment)
 			{
-				return alignment.Ci();
+				return alignment.GetExternallyVisible();
 			}
 	
 			internal bool IsAlignmentResizable(QueueShape alignment)
 			{
-				return alignment.Ci();
+				return alignment.GetExternallyVisible();
 			}
 	
 			internal void SetAlignmentHidden(QueueShape alignment, bool value)
 			{
-				alignment.H(value);
+				alignment.SetExternallyVisible(value);
 			}
 	
 			internal bool IsLookIndexItem(IPositionedObject item)

@@ -128,12 +128,12 @@ namespace App.Drawing
 		/// <summary>
 		/// True when the queue line is shown in external views.
 		/// </summary>
-		public bool Ci()
+		public bool GetExternallyVisible()
 		{
 			return externallyVisible;
 		}
 
-		public void H(bool value)
+		public void SetExternallyVisible(bool value)
 		{
 			externallyVisible = value;
 		}
@@ -166,8 +166,8 @@ namespace App.Drawing
 
 		public bool QueueLineExternallyVisible
 		{
-			get { return Ci(); }
-			set { H(value); }
+			get { return GetExternallyVisible(); }
+			set { SetExternallyVisible(value); }
 		}
 	}
 }
