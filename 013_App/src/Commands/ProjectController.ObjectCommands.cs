@@ -670,7 +670,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (ad() != null && ad().m())
+            else if (ad() != null && ad().CanCut())
             {
                 command.SetEnabled(true);
             }

@@ -377,7 +377,7 @@ namespace Commands
         /// </summary>
         private void UpdatePropertyOwnership(CommandItem state)
         {
-            state.SetEnabled(ad() != null && ad().m());
+            state.SetEnabled(ad() != null && ad().CanCut());
             state.SetVisible(state.IsEnabled());
         }
         private void RenameProperty(CommandItem state)

@@ -61,7 +61,7 @@ namespace App.ResourceLogs
         /// <summary>
         /// Cut is offered for a selected property of this context, which cut removes.
         /// </summary>
-        public bool m()
+        public bool CanCut()
         {
             IItemDescriptor item = GetSelectedItem();
             return item?.Item is PropertyDefinition && CanRenameItem(item);
@@ -88,7 +88,7 @@ namespace App.ResourceLogs
         /// </summary>
         public void DeleteSelectedProperty()
         {
-            if (m() && GetSelectedItem().Item is PropertyDefinition definition)
+            if (CanCut() && GetSelectedItem().Item is PropertyDefinition definition)
             {
                 GetController().GetProjectContext().HUX.A(new PropertyListEdit(definition.Owner, definition, false));
             }
@@ -108,7 +108,7 @@ namespace App.ResourceLogs
         /// </summary>
         public bool CanMoveSelectedProperty(int offset)
         {
-            int index = m() ? context.Bw().IndexOf((PropertyDefinition)GetSelectedItem().Item) + offset : -1;
+            int index = CanCut() ? context.Bw().IndexOf((PropertyDefinition)GetSelectedItem().Item) + offset : -1;
             return index >= 0 && index < context.Bw().Count && context.Bw()[index].IsOwnedBy(context);
         }
 
