@@ -888,7 +888,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (ad() != null && ad().N())
+            else if (ad() != null && ad().CanCopy())
             {
                 command.SetEnabled(true);
             }

@@ -70,7 +70,7 @@ namespace App.ResourceLogs
         /// <summary>
         /// Copy is offered for any selected property.
         /// </summary>
-        public bool N()
+        public bool CanCopy()
         {
             return GetSelectedItem()?.Item is PropertyDefinition;
         }
