@@ -1107,7 +1107,7 @@ namespace Commands {
         void ApplyLayoutChanges(CommandItem command) {
             TextureMaterialView dataControl = this.ActiveLayoutView();
             if(dataControl != null) {
-                dataControl.K();
+                dataControl.RemoveSelectedMaterial();
             }
         }
 
@@ -1136,7 +1136,7 @@ namespace Commands {
         void RefreshDataView(CommandItem command) {
             SkyBoxCollection textControl = this.ActiveDataView();
             if(textControl != null) {
-                textControl.K();
+                textControl.RemoveSelectedMaterial();
             }
         }
 

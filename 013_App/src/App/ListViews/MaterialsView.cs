@@ -55,7 +55,7 @@ namespace App.ListViews
         /// Removes the selected material from the set as one undoable action. Nothing happens
         /// when nothing is selected or the selection is not a material.
         /// </summary>
-        public void K()
+        public void RemoveSelectedMaterial()
         {
             MaterialBase material = GetSelectedItem()?.Item as MaterialBase;
             if (material != null)
