@@ -714,7 +714,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveLayoutView() != null && ActiveLayoutView().k())
+            else if (ActiveLayoutView() != null && ActiveLayoutView().CanCut())
             {
                 command.SetEnabled(true);
             }

@@ -65,7 +65,7 @@ namespace App.ListViews
         }
 
         /// <summary>Cut is offered for a selected material, which cut removes from the set.</summary>
-        public bool k()
+        public bool CanCut()
         {
             return GetSelectedItem()?.Item is MaterialBase;
         }
