@@ -932,7 +932,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (ActiveLayoutView() != null && ActiveLayoutView().L())
+            else if (ActiveLayoutView() != null && ActiveLayoutView().CanCopy())
             {
                 command.SetEnabled(true);
             }

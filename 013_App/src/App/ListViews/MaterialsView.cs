@@ -71,7 +71,7 @@ namespace App.ListViews
         }
 
         /// <summary>Copy is offered for a selected material.</summary>
-        public bool L()
+        public bool CanCopy()
         {
             return GetSelectedItem()?.Item is MaterialBase;
         }
