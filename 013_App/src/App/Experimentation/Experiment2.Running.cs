@@ -764,7 +764,7 @@ namespace App.Experimentation
             // The row host must be set before handlers are chosen here and kept until FinishRun,
             // which uses it to pick which handlers to detach.
             rowHost = r;
-            if (!activeRun.E())
+            if (!activeRun.HasReplicationsToRun())
             {
                 this.Q(ResourceStrings.OZ());
             }
@@ -1048,7 +1048,7 @@ namespace App.Diagnostics
         public void a(EventHandler<GalteZa.RunCompletedEventArgs> handler) => runCompleted -= handler;
 
         /// <summary>True when some active scenario has replications still to run (else the experiment warns there is nothing to run).</summary>
-        public bool E()
+        public bool HasReplicationsToRun()
         {
             return ScenariosToRun(null).Any();
         }
