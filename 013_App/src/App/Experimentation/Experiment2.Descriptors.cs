@@ -786,7 +786,7 @@ namespace App.Experimentation
 			{
 				// Runs with no configurations, no scenario and a count of 0, unlike the sample run
 				// below.
-				this.Owner.activeRun.A(this.Token, null, null, 0);
+				this.Owner.activeRun.RunReplications(this.Token, null, null, 0);
 			}
 
 			public Experiment2 Owner;
@@ -837,7 +837,7 @@ namespace App.Experimentation
 			{
 				// Passes the captured configurations, scenario and count into the active run
 				// together with the token.
-				this.Owner.activeRun.A(this.Token, this.Configurations, this.Instance, this.Count);
+				this.Owner.activeRun.RunReplications(this.Token, this.Configurations, this.Instance, this.Count);
 			}
 
 			public Experiment2 Owner;

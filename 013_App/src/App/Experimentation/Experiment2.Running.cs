@@ -570,7 +570,7 @@ namespace App.Experimentation
             isCancelRequested = true;
             // Execute blocks until the run returns, so the async-running check reads false for its
             // whole duration; the flag is reset right after so later calls see the true state.
-            activeRun.A(CancellationToken.None, null, null, 0);
+            activeRun.RunReplications(CancellationToken.None, null, null, 0);
             isCancelRequested = false;
             // Statistics come back from a background thread; this waits up to 10000 ms. The run is
             // still finished and its handlers removed before the timeout is reported, so a
@@ -1066,7 +1066,7 @@ namespace App.Diagnostics
         /// given scenario, <paramref name="count"/> of it, else those the experiment's add-in
         /// runner submits. The configurations are the input samples the caller passes for the run.
         /// </summary>
-        public void A(CancellationToken token, ParameterItem[] configurations, App.Experimentation.ExperimentScenario scenario, int count)
+        public void RunReplications(CancellationToken token, ParameterItem[] configurations, App.Experimentation.ExperimentScenario scenario, int count)
         {
             cancelSource = CancellationTokenSource.CreateLinkedTokenSource(token);
             results = new System.Collections.Concurrent.BlockingCollection<RunnerEvent>(new System.Collections.Concurrent.ConcurrentQueue<RunnerEvent>());
