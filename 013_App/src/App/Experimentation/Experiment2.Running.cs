@@ -795,7 +795,7 @@ namespace App.Experimentation
         /// </summary>
         private void FinishRun()
         {
-            activeRun.j();
+            activeRun.Stop();
             if (activeRun != null)
             {
                 activeRun.bqV = (EventHandler<StatusMessageEventArgs>)System.Delegate.Remove(activeRun.bqV, new EventHandler<StatusMessageEventArgs>(OnRunProgress));
@@ -1183,7 +1183,7 @@ namespace App.Diagnostics
         }
 
         /// <summary>Stops the run: replications not yet ended are cancelled.</summary>
-        public void j()
+        public void Stop()
         {
             cancelSource?.Cancel();
         }
