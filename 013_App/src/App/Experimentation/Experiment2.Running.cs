@@ -878,9 +878,9 @@ namespace App.Experimentation
             if (scenario != null)
             {
                 var state = args.UserState as ReplicationMessageState;
-                if (state != null && state.A() != null && state.A().GetWarning() != null)
+                if (state != null && state.GetResult() != null && state.GetResult().GetWarning() != null)
                 {
-                    this.RaiseResponseChanged(scenario.Name, args.a(), state.A().GetWarning());
+                    this.RaiseResponseChanged(scenario.Name, args.a(), state.GetResult().GetWarning());
                 }
             }
         }
@@ -1208,6 +1208,6 @@ namespace App.Diagnostics
             this.result = result;
         }
 
-        public ReplicationResult A() => result;
+        public ReplicationResult GetResult() => result;
     }
 }
