@@ -1080,7 +1080,7 @@ namespace Commands
 			{
 				// Uses QueueShape.AlignmentType, so queue sets and queues share the same alignment
 				// values.
-				Owner.GetProjectContext().HUX.ChangeValue<QueueShape.AlignmentType, QueueSetLabel>(oa, "queue set alignment", oa.CQ(), Value, DelegateCache.Instance.SetLabelAlignment);
+				Owner.GetProjectContext().HUX.ChangeValue<QueueShape.AlignmentType, QueueSetLabel>(oa, "queue set alignment", oa.GetAlignment(), Value, DelegateCache.Instance.SetLabelAlignment);
 			}
 		}
 

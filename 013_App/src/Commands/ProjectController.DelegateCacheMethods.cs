@@ -828,12 +828,12 @@ namespace Commands
 	
 			internal void SetLabelAlignment(QueueSetLabel label, QueueShape.AlignmentType value)
 			{
-				label.A(value);
+				label.SetAlignment(value);
 			}
 	
 			internal QueueShape.AlignmentType GetLabelAlignment(QueueSetLabel label)
 			{
-				return label.CQ();
+				return label.GetAlignment();
 			}
 	
 			internal bool IsLabelWrapped(QueueSetLabel label)
@@ -850,7 +850,7 @@ namespace Commands
 			{
 				// Uses the same two alignment types as IsInlineAlignment, read through the label's
 				// own getter.
-				return label.CQ() == QueueShape.AlignmentType.AttachedToParent || label.CQ() == QueueShape.AlignmentType.Inline;
+				return label.GetAlignment() == QueueShape.AlignmentType.AttachedToParent || label.GetAlignment() == QueueShape.AlignmentType.Inline;
 			}
 	
 			internal bool IsLabelHighlighted(QueueSetLabel label)

@@ -12,12 +12,12 @@ namespace App.Drawing
 		/// <summary>
 		/// The alignment of the objects in the queue set.
 		/// </summary>
-		public QueueShape.AlignmentType CQ()
+		public QueueShape.AlignmentType GetAlignment()
 		{
 			return alignment;
 		}
 
-		public void A(QueueShape.AlignmentType value)
+		public void SetAlignment(QueueShape.AlignmentType value)
 		{
 			alignment = value;
 		}
