@@ -1101,7 +1101,7 @@ namespace Commands
 
 			internal void Apply(QueueSetLabel oa)
 			{
-				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueSetLabel>(oa, "no shift", oa.Cq(), Value, DelegateCache.Instance.SetLabelWrapped);
+				Owner.GetProjectContext().HUX.ChangeValue<bool, QueueSetLabel>(oa, "no shift", oa.GetNoShift(), Value, DelegateCache.Instance.SetLabelWrapped);
 			}
 		}
 

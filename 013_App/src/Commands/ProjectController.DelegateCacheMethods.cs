@@ -838,12 +838,12 @@ namespace Commands
 	
 			internal bool IsLabelWrapped(QueueSetLabel label)
 			{
-				return label.Cq();
+				return label.GetNoShift();
 			}
 	
 			internal void SetLabelWrapped(QueueSetLabel label, bool value)
 			{
-				label.f(value);
+				label.SetNoShift(value);
 			}
 	
 			internal bool IsLabelInline(QueueSetLabel label)
@@ -855,7 +855,7 @@ namespace Commands
 	
 			internal bool IsLabelHighlighted(QueueSetLabel label)
 			{
-				return label.Cq();
+				return label.GetNoShift();
 			}
 	
 			internal bool IsLineItem(IPositionedObject item)

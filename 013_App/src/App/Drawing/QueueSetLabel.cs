@@ -25,12 +25,12 @@ namespace App.Drawing
 		/// <summary>
 		/// True when the objects keep their places as others leave ("no shift").
 		/// </summary>
-		public bool Cq()
+		public bool GetNoShift()
 		{
 			return noShift;
 		}
 
-		public void f(bool value)
+		public void SetNoShift(bool value)
 		{
 			noShift = value;
 		}
