@@ -614,7 +614,7 @@ namespace App.Model
             double number = 0;
             if (switchDefinition is App.Storage.EnumPropertyDefinition enumDefinition)
             {
-                string[] labels = enumDefinition.Cb();
+                string[] labels = enumDefinition.GetLabels();
                 int[] numbers = enumDefinition.Cc();
                 for (int i = 0; i < labels.Length && i < numbers.Length; i++)
                 {

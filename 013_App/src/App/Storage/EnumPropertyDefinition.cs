@@ -78,9 +78,9 @@ namespace App.Storage {
         public string A(string text, PropertyDefinition source) {
             if (!(source is EnumPropertyDefinition from))
                 return text;
-            string[] fromLabels = from.Cb();
+            string[] fromLabels = from.GetLabels();
             int[] fromValues = from.Cc();
-            string[] labels = Cb();
+            string[] labels = GetLabels();
             for (int i = 0; i < fromLabels.Length && i < fromValues.Length; i++) {
                 if (!NameComparer.AreEqual(text, fromLabels[i]))
                     continue;
@@ -91,14 +91,14 @@ namespace App.Storage {
         }
 
         /// <summary>The labels of the values, parallel to Cc().</summary>
-        public string[] Cb() {
+        public string[] GetLabels() {
             return labelsOverride ?? (enumType == null ? new string[0] : Enum.GetNames(enumType));
         }
 
         /// <summary>The texts the property offers (its labels).</summary>
-        public string[] CD() => Cb();
+        public string[] CD() => GetLabels();
 
-        /// <summary>The enum's numeric values, in the enum's order, parallel to Cb().</summary>
+        /// <summary>The enum's numeric values, in the enum's order, parallel to GetLabels().</summary>
         public int[] Cc() {
             return values;
         }
@@ -110,7 +110,7 @@ namespace App.Storage {
         public Enum CB() {
             if (enumType == null)
                 return null;
-            string[] labels = Cb();
+            string[] labels = GetLabels();
             for (int i = 0; i < labels.Length && i < values.Length; i++) {
                 if (NameComparer.AreEqual(DefaultString, labels[i]))
                     return (Enum)Enum.ToObject(enumType, values[i]);

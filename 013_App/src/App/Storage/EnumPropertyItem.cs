@@ -61,9 +61,9 @@ if (IsAReference()==false && RealValue >= 0)
 EnumPropertyDefinition ac= (EnumPropertyDefinition)Bv();
 // The name is found by the value's position in the value array, which is bounds-checked because RealValue may come from a definition that has since changed.
 int ae= System.Array.IndexOf(ac.Cc(),(int)RealValue);
-if (ae >= 0 && ae < ac.Cb().Length)
+if (ae >= 0 && ae < ac.GetLabels().Length)
 {
-string ad= ac.Cb()[ae];
+string ad= ac.GetLabels()[ae];
 if (string.IsNullOrEmpty(ad)==false)
 return ad;
 }
@@ -83,7 +83,7 @@ RealValue= -1;
 EnumPropertyDefinition ac= (EnumPropertyDefinition)Bv();
 int[] ab= ac.Cc();
 int ad= 0;
-foreach (string at in ac.Cb())
+foreach (string at in ac.GetLabels())
 {
 // A match at position ad takes its numeric value from the same position of the parallel value
 // array.
