@@ -615,7 +615,7 @@ namespace App.Model
             if (switchDefinition is App.Storage.EnumPropertyDefinition enumDefinition)
             {
                 string[] labels = enumDefinition.GetLabels();
-                int[] numbers = enumDefinition.Cc();
+                int[] numbers = enumDefinition.GetEnumValues();
                 for (int i = 0; i < labels.Length && i < numbers.Length; i++)
                 {
                     if (Csv.NameComparer.AreEqual(labels[i], switchValue.HXJ))

@@ -79,7 +79,7 @@ namespace App.Storage {
             if (!(source is EnumPropertyDefinition from))
                 return text;
             string[] fromLabels = from.GetLabels();
-            int[] fromValues = from.Cc();
+            int[] fromValues = from.GetEnumValues();
             string[] labels = GetLabels();
             for (int i = 0; i < fromLabels.Length && i < fromValues.Length; i++) {
                 if (!NameComparer.AreEqual(text, fromLabels[i]))
@@ -90,7 +90,7 @@ namespace App.Storage {
             return text;
         }
 
-        /// <summary>The labels of the values, parallel to Cc().</summary>
+        /// <summary>The labels of the values, parallel to GetEnumValues().</summary>
         public string[] GetLabels() {
             return labelsOverride ?? (enumType == null ? new string[0] : Enum.GetNames(enumType));
         }
@@ -99,7 +99,7 @@ namespace App.Storage {
         public string[] CD() => GetLabels();
 
         /// <summary>The enum's numeric values, in the enum's order, parallel to GetLabels().</summary>
-        public int[] Cc() {
+        public int[] GetEnumValues() {
             return values;
         }
 

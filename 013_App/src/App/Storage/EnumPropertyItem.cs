@@ -60,7 +60,7 @@ if (IsAReference()==false && RealValue >= 0)
 {
 EnumPropertyDefinition ac= (EnumPropertyDefinition)Bv();
 // The name is found by the value's position in the value array, which is bounds-checked because RealValue may come from a definition that has since changed.
-int ae= System.Array.IndexOf(ac.Cc(),(int)RealValue);
+int ae= System.Array.IndexOf(ac.GetEnumValues(),(int)RealValue);
 if (ae >= 0 && ae < ac.GetLabels().Length)
 {
 string ad= ac.GetLabels()[ae];
@@ -81,7 +81,7 @@ bc();
 // Reset to -1 first so every failing or reference path leaves the value marked unresolved.
 RealValue= -1;
 EnumPropertyDefinition ac= (EnumPropertyDefinition)Bv();
-int[] ab= ac.Cc();
+int[] ab= ac.GetEnumValues();
 int ad= 0;
 foreach (string at in ac.GetLabels())
 {
