@@ -107,7 +107,7 @@ namespace App.Storage {
         /// The value the default text names: a label, else an enum name; the enum's zero value when
         /// it names neither.
         /// </summary>
-        public Enum CB() {
+        public Enum GetDefaultEnumValue() {
             if (enumType == null)
                 return null;
             string[] labels = GetLabels();

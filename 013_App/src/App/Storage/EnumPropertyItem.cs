@@ -12,7 +12,7 @@ public System.Enum SelectedEnumValue;
 public EnumPropertyItem(EnumPropertyDefinition aa,App.Model.TableRow ab): base(aa,ab)
 {
 EnumPropertyDefinition ac= (EnumPropertyDefinition)Bv();
-SelectedEnumValue= ac.CB();
+SelectedEnumValue= ac.GetDefaultEnumValue();
 }
 public override global::PropertyGrid.PropertyGridItem GetGridItemProperties(App.Model.PropertyDefinitionSet aa)
 {
