@@ -30,13 +30,13 @@ internal class ExperimentInitializationContext : IExperimentationAddInInitializa
 	internal void ApplyParameterValues()
 	{
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		foreach (ExperimentParameter item in experiment.Ct())
+		foreach (ExperimentParameter item in experiment.GetExperimentParameters())
 		{
 			dictionary.Add(item.Name, item.Value);
 		}
-		experiment.Ct().Clear();
+		experiment.GetExperimentParameters().Clear();
 		addIn.Initialize(this);
-		foreach (ExperimentParameter item2 in experiment.Ct())
+		foreach (ExperimentParameter item2 in experiment.GetExperimentParameters())
 		{
 			if (dictionary.TryGetValue(item2.Name, out var value))
 			{
@@ -60,7 +60,7 @@ internal class ExperimentInitializationContext : IExperimentationAddInInitializa
 		{
 			Value = defaultValue
 		};
-		experiment.Ct().Add(value);
+		experiment.GetExperimentParameters().Add(value);
 		return value;
 	}
 }

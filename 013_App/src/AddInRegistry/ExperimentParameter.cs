@@ -48,7 +48,7 @@ internal class ExperimentParameter : ExperimentParameterBase
 		{
 			ExperimentParameter parameter = new ExperimentParameter(experiment);
 			parameter.ReadXml(reader);
-			experiment.Ct().Add(parameter);
+			experiment.GetExperimentParameters().Add(parameter);
 			return parameter;
 		}
 		return null;

@@ -262,7 +262,7 @@ namespace App.Experimentation
 
 		public void SetModified(bool value) => SetShowProgress(value);
 
-		public List<GalteZa.IExperimentParameter> Ct() => experimentParameters;
+		public List<GalteZa.IExperimentParameter> GetExperimentParameters() => experimentParameters;
 
 		public bool CY() => showStatistics;
 
