@@ -70,12 +70,12 @@ namespace App.Experimentation
 
 		private bool GetGenerateStatistics()
 		{
-			return this.CY();
+			return this.GetShowStatistics();
 		}
 
 		private void SetGenerateStatistics(bool value)
 		{
-			this.e(value);
+			this.SetShowStatistics(value);
 		}
 
 		private string GetName()
@@ -1261,7 +1261,7 @@ namespace App.Experimentation
 
 			internal void SetGenerateStatistics(bool value)
 			{
-				this.Model3.e(value);
+				this.Model3.SetShowStatistics(value);
 			}
 
 			internal void SetBootstrapReplications(int value)

@@ -264,9 +264,9 @@ namespace App.Experimentation
 
 		public List<GalteZa.IExperimentParameter> GetExperimentParameters() => experimentParameters;
 
-		public bool CY() => showStatistics;
+		public bool GetShowStatistics() => showStatistics;
 
-		public void e(bool value) => showStatistics = value;
+		public void SetShowStatistics(bool value) => showStatistics = value;
 
 
 		private Dictionary<App.Model.ObjectInstance, ExperimentDataLists> SampleCache = new Dictionary<App.Model.ObjectInstance, ExperimentDataLists>();
