@@ -361,7 +361,7 @@ namespace Commands
 			List<string> list = new List<string>();
 			if (CurrentStatisticsView() != null)
 			{
-				list.AddRange(CurrentStatisticsView().v());
+				list.AddRange(CurrentStatisticsView().GetScenarioNames());
 			}
 			return list;
 		}

@@ -102,7 +102,7 @@ internal class ExperimentSensitivity : App.ListViews.ISelectionProvider
     /// <summary>
     /// The names of the experiment's scenarios, any of which can be analysed.
     /// </summary>
-    public IEnumerable<string> v() => this._experiment.GetScenarios().Select(x => x.InstanceName);
+    public IEnumerable<string> GetScenarioNames() => this._experiment.GetScenarios().Select(x => x.InstanceName);
 
     /// <summary>
     /// The name of the analysed scenario, or null when none is.
