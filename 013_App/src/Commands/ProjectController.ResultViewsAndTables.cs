@@ -371,7 +371,7 @@ namespace Commands
 			UpdateHasStatisticsView(command);
 			if (command.IsEnabled())
 			{
-				command.SetCurrentValue(CurrentStatisticsView().W());
+				command.SetCurrentValue(CurrentStatisticsView().GetScenarioName());
 			}
 		}
 

@@ -107,7 +107,7 @@ internal class ExperimentSensitivity : App.ListViews.ISelectionProvider
     /// <summary>
     /// The name of the analysed scenario, or null when none is.
     /// </summary>
-    public string? W() => this._scenario?.InstanceName;
+    public string? GetScenarioName() => this._scenario?.InstanceName;
 
     /// <summary>
     /// Analyses the scenario with this name; an unknown or null name leaves none analysed, which
