@@ -381,7 +381,7 @@ namespace Commands
 			string text = command.GetCurrentValue().ToString();
 			if (CurrentStatisticsView() != null)
 			{
-				CurrentStatisticsView().D(text);
+				CurrentStatisticsView().AnalyseScenario(text);
 			}
 		}
 		private void UpdateStatisticsViewHasItems(CommandItem command)

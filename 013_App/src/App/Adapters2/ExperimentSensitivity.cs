@@ -113,7 +113,7 @@ internal class ExperimentSensitivity : App.ListViews.ISelectionProvider
     /// Analyses the scenario with this name; an unknown or null name leaves none analysed, which
     /// empties the records.
     /// </summary>
-    public void D(string name)
+    public void AnalyseScenario(string name)
     {
         this._scenario = null;
         if (name != null)
