@@ -126,7 +126,7 @@ internal class ExperimentSensitivity : App.ListViews.ISelectionProvider
     /// <summary>
     /// Why the sensitivity could not be computed, or null when the records hold it.
     /// </summary>
-    public string? x() => this._error;
+    public string? GetError() => this._error;
 
     /// <summary>
     /// The records the charts show.

@@ -92,8 +92,8 @@ namespace App.Grid.TimeEditors
                 // covered. A non-null x() hides the tabs and shows the label with that text. This
                 // runs on every idle pass so the view is right when first shown, not only when its
                 // visibility changes.
-                xtraTabControl1.Visible = sensitivityData.x() == null;
-                labelControl1.Text = sensitivityData.x();
+                xtraTabControl1.Visible = sensitivityData.GetError() == null;
+                labelControl1.Text = sensitivityData.GetError();
             }
         }
 
