@@ -131,7 +131,7 @@ internal class ExperimentSensitivity : App.ListViews.ISelectionProvider
     /// <summary>
     /// The records the charts show.
     /// </summary>
-    public BindingList<ExperimentInputSensitivityRecord> w() => _records;
+    public BindingList<ExperimentInputSensitivityRecord> GetChartRecords() => _records;
 
     /// <summary>
     /// The records the raw data grid shows.

@@ -121,7 +121,7 @@ namespace App.Grid.TimeEditors
                 {
                     // Set first chart data to the results.
 
-                    recordBindingSource.DataSource = sensitivityData.w();
+                    recordBindingSource.DataSource = sensitivityData.GetChartRecords();
                     dorvetecDataGridView1.BoundDataSource = sensitivityData.X();
                 }
                 else
@@ -417,7 +417,7 @@ namespace App.Grid.TimeEditors
             set
             {
                 sensitivity = value;
-                DataSource = value?.w();
+                DataSource = value?.GetChartRecords();
             }
         }
     }
