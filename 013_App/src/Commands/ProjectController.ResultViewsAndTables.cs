@@ -386,7 +386,7 @@ namespace Commands
 		}
 		private void UpdateStatisticsViewHasItems(CommandItem command)
 		{
-			command.SetEnabled(CurrentStatisticsView() != null && CurrentStatisticsView().X().Count > 0);
+			command.SetEnabled(CurrentStatisticsView() != null && CurrentStatisticsView().GetGridRecords().Count > 0);
 		}
 
 

@@ -136,7 +136,7 @@ internal class ExperimentSensitivity : App.ListViews.ISelectionProvider
     /// <summary>
     /// The records the raw data grid shows.
     /// </summary>
-    public BindingList<ExperimentInputSensitivityRecord> X() => _records;
+    public BindingList<ExperimentInputSensitivityRecord> GetGridRecords() => _records;
 
     /// <summary>
     /// Empties the records (the clear command of the statistics view, enabled while X() holds

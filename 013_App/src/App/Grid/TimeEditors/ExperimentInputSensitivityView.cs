@@ -122,7 +122,7 @@ namespace App.Grid.TimeEditors
                     // Set first chart data to the results.
 
                     recordBindingSource.DataSource = sensitivityData.GetChartRecords();
-                    dorvetecDataGridView1.BoundDataSource = sensitivityData.X();
+                    dorvetecDataGridView1.BoundDataSource = sensitivityData.GetGridRecords();
                 }
                 else
                 {
