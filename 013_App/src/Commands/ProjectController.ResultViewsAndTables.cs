@@ -394,7 +394,7 @@ namespace Commands
 		{
 			if (CurrentStatisticsView() != null)
 			{
-				CurrentStatisticsView().y();
+				CurrentStatisticsView().ClearRecords();
 			}
 		}
 

@@ -142,7 +142,7 @@ internal class ExperimentSensitivity : App.ListViews.ISelectionProvider
     /// Empties the records (the clear command of the statistics view, enabled while X() holds
     /// any); the next finished replication or scenario choice computes them again.
     /// </summary>
-    public void y() => _records.Clear();
+    public void ClearRecords() => _records.Clear();
 
     /// <summary>
     /// As the experiment's response view: nothing of the view is selected, and the property grid
