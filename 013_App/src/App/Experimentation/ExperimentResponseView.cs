@@ -129,10 +129,10 @@ namespace App.Experimentation {
 				// or disposed source no longer calls back into this control. Each removal here
 				// mirrors one subscription below and the two lists must stay in step.
 				if (run != null) {
-					run.al().ReplicationEnded -= new EventHandler<ReplicationEndedEventArgs>(this.OnReplicationEnded);
-					run.al().RemoveContentChanged(new EventHandler(this.OnExperimentChanged));
-					run.al().PropertyChanged -= new PropertyChangedEventHandler(this.OnExperimentPropertyChanged);
-					run.al().RemoveStateHandler(new EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs>(this.OnExperimentStateChanged));
+					run.GetExperiment().ReplicationEnded -= new EventHandler<ReplicationEndedEventArgs>(this.OnReplicationEnded);
+					run.GetExperiment().RemoveContentChanged(new EventHandler(this.OnExperimentChanged));
+					run.GetExperiment().PropertyChanged -= new PropertyChangedEventHandler(this.OnExperimentPropertyChanged);
+					run.GetExperiment().RemoveStateHandler(new EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs>(this.OnExperimentStateChanged));
 					// Clears the grid and chart data before the new source is assigned, so setting
 					// Run to null leaves nothing bound to the old results.
 					statisticsBindingSource.DataSource = null;
@@ -142,10 +142,10 @@ namespace App.Experimentation {
 				if (run != null) {
 					// Every source event triggers a chart refresh, keeping the chart current while
 					// replications finish or the experiment changes.
-					run.al().ReplicationEnded += new EventHandler<ReplicationEndedEventArgs>(this.OnReplicationEnded);
-					run.al().AddContentChanged(new EventHandler(this.OnExperimentChanged));
-					run.al().PropertyChanged += new PropertyChangedEventHandler(this.OnExperimentPropertyChanged);
-					run.al().AddStateHandler(new EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs>(this.OnExperimentStateChanged));
+					run.GetExperiment().ReplicationEnded += new EventHandler<ReplicationEndedEventArgs>(this.OnReplicationEnded);
+					run.GetExperiment().AddContentChanged(new EventHandler(this.OnExperimentChanged));
+					run.GetExperiment().PropertyChanged += new PropertyChangedEventHandler(this.OnExperimentPropertyChanged);
+					run.GetExperiment().AddStateHandler(new EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs>(this.OnExperimentStateChanged));
 					smoreView1.TargetsComboBoxEdit.Label.Text = run.am();
 					statisticsBindingSource.DataSource = run.aN();
 					smoreView1.TargetsComboBoxEdit.DataSource = run.an();

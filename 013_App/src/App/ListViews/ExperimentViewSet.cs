@@ -263,7 +263,7 @@ internal sealed class ExperimentResponseSource : SMOREViewBase, IDisposable
     public override string ViewStateXmlElementName => "ExperimentResponseView";
 
     /// <summary>The experiment whose responses are shown.</summary>
-    public Experiment2 al() => _experiment;
+    public Experiment2 GetExperiment() => _experiment;
 
     /// <summary>The caption of the response combo above the plots: the experiment's name.</summary>
     public string am() => _experiment.Name;
