@@ -146,7 +146,7 @@ namespace App.Experimentation {
 					run.GetExperiment().AddContentChanged(new EventHandler(this.OnExperimentChanged));
 					run.GetExperiment().PropertyChanged += new PropertyChangedEventHandler(this.OnExperimentPropertyChanged);
 					run.GetExperiment().AddStateHandler(new EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs>(this.OnExperimentStateChanged));
-					smoreView1.TargetsComboBoxEdit.Label.Text = run.am();
+					smoreView1.TargetsComboBoxEdit.Label.Text = run.GetExperimentName();
 					statisticsBindingSource.DataSource = run.aN();
 					smoreView1.TargetsComboBoxEdit.DataSource = run.an();
 				}

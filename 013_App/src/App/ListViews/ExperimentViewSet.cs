@@ -266,7 +266,7 @@ internal sealed class ExperimentResponseSource : SMOREViewBase, IDisposable
     public Experiment2 GetExperiment() => _experiment;
 
     /// <summary>The caption of the response combo above the plots: the experiment's name.</summary>
-    public string am() => _experiment.Name;
+    public string GetExperimentName() => _experiment.Name;
 
     /// <summary>The responses, one plot each.</summary>
     public BindingList<ExperimentResponse> an() => _experiment.Responses();
