@@ -148,7 +148,7 @@ namespace App.Experimentation {
 					run.GetExperiment().AddStateHandler(new EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs>(this.OnExperimentStateChanged));
 					smoreView1.TargetsComboBoxEdit.Label.Text = run.GetExperimentName();
 					statisticsBindingSource.DataSource = run.aN();
-					smoreView1.TargetsComboBoxEdit.DataSource = run.an();
+					smoreView1.TargetsComboBoxEdit.DataSource = run.GetResponses();
 				}
 			}
 		}

@@ -269,7 +269,7 @@ internal sealed class ExperimentResponseSource : SMOREViewBase, IDisposable
     public string GetExperimentName() => _experiment.Name;
 
     /// <summary>The responses, one plot each.</summary>
-    public BindingList<ExperimentResponse> an() => _experiment.Responses();
+    public BindingList<ExperimentResponse> GetResponses() => _experiment.Responses();
 
     /// <summary>The statistics of every response in every scenario, the rows of the grid.</summary>
     public BindingList<StatisticCollector> aN() => _experiment.GetResponseStatistics();
