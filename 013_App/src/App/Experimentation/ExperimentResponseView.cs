@@ -147,7 +147,7 @@ namespace App.Experimentation {
 					run.GetExperiment().PropertyChanged += new PropertyChangedEventHandler(this.OnExperimentPropertyChanged);
 					run.GetExperiment().AddStateHandler(new EventHandler<global::App.Diagnostics.ExperimentStateChangedEventArgs>(this.OnExperimentStateChanged));
 					smoreView1.TargetsComboBoxEdit.Label.Text = run.GetExperimentName();
-					statisticsBindingSource.DataSource = run.aN();
+					statisticsBindingSource.DataSource = run.GetResponseStatistics();
 					smoreView1.TargetsComboBoxEdit.DataSource = run.GetResponses();
 				}
 			}
@@ -655,7 +655,7 @@ namespace App.Experimentation {
 			ResponseFilter filter = new ResponseFilter();
 			filter.Response = response as ExperimentResponse;
 			if (run != null) {
-				return SequenceHelper.A(run.aN().Where(filter.MatchesResponse));
+				return SequenceHelper.A(run.GetResponseStatistics().Where(filter.MatchesResponse));
 			}
 			return null;
 		}

@@ -272,7 +272,7 @@ internal sealed class ExperimentResponseSource : SMOREViewBase, IDisposable
     public BindingList<ExperimentResponse> GetResponses() => _experiment.Responses();
 
     /// <summary>The statistics of every response in every scenario, the rows of the grid.</summary>
-    public BindingList<StatisticCollector> aN() => _experiment.GetResponseStatistics();
+    public BindingList<StatisticCollector> GetResponseStatistics() => _experiment.GetResponseStatistics();
 
     /// <summary>
     /// Sets the order of the scenarios in the plots, as the design view lists them; nothing
