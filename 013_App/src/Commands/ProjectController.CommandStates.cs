@@ -224,7 +224,7 @@ namespace Commands
         {
             return;
         }
-        ResolvedViewContent.C().g(!ResolvedViewContent.C().bg());
+        ResolvedViewContent.C().SetFlagState(!ResolvedViewContent.C().GetFlagState());
     }
 
     private void UpdateFlagState(CommandItem oa)
@@ -238,7 +238,7 @@ namespace Commands
         }
         if (oa.IsEnabled() == true)
         {
-            oa.SetCurrentValue(ResolvedViewContent.C().bg());
+            oa.SetCurrentValue(ResolvedViewContent.C().GetFlagState());
         }
     }
 

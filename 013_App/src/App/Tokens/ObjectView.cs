@@ -298,10 +298,10 @@ namespace App.Tokens
 		private bool flagState;
 
 		/// <summary>The view's on/off setting the controller's flag command shows checked (UpdateFlagState).</summary>
-		public bool bg() => this.flagState;
+		public bool GetFlagState() => this.flagState;
 
 		/// <summary>Sets the view's on/off setting (the controller's ToggleFlagState).</summary>
-		public void g(bool value) => this.flagState = value;
+		public void SetFlagState(bool value) => this.flagState = value;
 
 		/// <summary>
 		/// Tells whoever shows the view that it changed as a whole, as after a link is drawn and
