@@ -67,7 +67,7 @@ namespace Targets
         }
 
         /// <summary>The table definition whose hidden row group holds the property columns; its instance is the table's rows.</summary>
-        public TableDefinition p()
+        public TableDefinition GetTableDefinition()
         {
             return definition;
         }

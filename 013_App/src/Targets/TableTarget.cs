@@ -1000,7 +1000,7 @@ namespace Targets
         /// </summary>
         public bool IsOwnedBy(App.Model.PropertyGridContext context)
         {
-            return context == this.parentTable.GetScopeContext().p();
+            return context == this.parentTable.GetScopeContext().GetTableDefinition();
         }
 
         #endregion

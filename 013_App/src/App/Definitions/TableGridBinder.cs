@@ -38,7 +38,7 @@ namespace App.Definitions
         /// </summary>
         internal TableGridBinder(ElementCollection ElementDefinition, string Name, FacilityModel Model)
         {
-            table = ElementDefinition.p().CreateInstance(Name) as TableEditor;
+            table = ElementDefinition.GetTableDefinition().CreateInstance(Name) as TableEditor;
             table.Parent = Model;
             rows = (table.propertyGroup[0] as RepeatGroup).fdk;
         }

@@ -663,7 +663,7 @@ namespace App.Edits
         {
             // The description uses the first element of the collection's owner list. An empty list
             // throws here.
-            return string.Format(global::App.Support2.LocalizedStrings.AddTableProperty(), property.Name, collection.p().BX()[0].InstanceName);
+            return string.Format(global::App.Support2.LocalizedStrings.AddTableProperty(), property.Name, collection.GetTableDefinition().BX()[0].InstanceName);
         }
     }
 

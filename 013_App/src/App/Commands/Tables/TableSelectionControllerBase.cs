@@ -291,7 +291,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         if (DoAppUISelectionOfDefinitionalObjects && ad() != null)
         {
             // Check if UI selection of definition is enabled and then set the selection.
-            eIB.A(ad().GetPropertyWrapper(selectedProperty), ad()?.GetScopeContext().p(), ad()?.IsOwnedBy(GetModel().aY()) == false);
+            eIB.A(ad().GetPropertyWrapper(selectedProperty), ad()?.GetScopeContext().GetTableDefinition(), ad()?.IsOwnedBy(GetModel().aY()) == false);
         }
 
         PropertyDefinition[] hold = [selectedProperty];
@@ -326,7 +326,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
         if (DoAppUISelectionOfDefinitionalObjects)
         {
-            eIB.A(ad().GetColumnWrapper(selectedTarget), ad()?.GetScopeContext().p(), ad()?.IsOwnedBy(GetModel().aY()) == false);
+            eIB.A(ad().GetColumnWrapper(selectedTarget), ad()?.GetScopeContext().GetTableDefinition(), ad()?.IsOwnedBy(GetModel().aY()) == false);
         }
 
         TableTarget[] hold = [selectedTarget];
@@ -353,7 +353,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
         resolvedSelection = selObjects;
 
-        eIB.A(resolvedSelection, ad() is not null ? ad().GetScopeContext().p() : null);
+        eIB.A(resolvedSelection, ad() is not null ? ad().GetScopeContext().GetTableDefinition() : null);
         ApplySelection(resolvedSelection); // passing the selected object to the event
 
         selectedProperty = null;
