@@ -143,7 +143,7 @@ namespace StepDefinitions
         /// </summary>
         public void ClearRows(ElementCollection elements, bool clearAll = true)
         {
-            Table2 table = elements.ax();
+            Table2 table = elements.GetOwnerTable();
 
             if (clearAll && table.IsTopLevel() && table.GetKeepValuesOption() != default)
                 return;

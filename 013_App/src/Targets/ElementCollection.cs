@@ -80,14 +80,14 @@ namespace Targets
             owner = table;
         }
 
-        public Table2 ax()
+        public Table2 GetOwnerTable()
         {
             return owner;
         }
 
-        public Table2 GetParentTable() => ax();
+        public Table2 GetParentTable() => GetOwnerTable();
 
-        public Table2 GetTable() => ax();
+        public Table2 GetTable() => GetOwnerTable();
 
         /// <summary>Whether the table holds rows (a record checks this before it reads a row by index).</summary>
         public bool HasRows()

@@ -13,7 +13,7 @@ namespace Targets
         /// </summary>
         protected internal override object GetValueFrom(TableDefinition world, int inRecordIndex, StateVariable2 column)
         {
-            return world.Engine.ax().GetChildCollection().a(inRecordIndex, column);
+            return world.Engine.GetOwnerTable().GetChildCollection().a(inRecordIndex, column);
         }
 
         public static readonly string PlanSuffix = "_Plan";

@@ -12,7 +12,7 @@ namespace Targets
         /// </summary>
         protected internal override object GetValueFrom(TableDefinition world, int inRecordIndex, StateVariable2 column)
         {
-            return world.Engine.ax().GetChildCollection().A(inRecordIndex, column);
+            return world.Engine.GetOwnerTable().GetChildCollection().A(inRecordIndex, column);
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Targets
                 return StateValueGetter(inRecordIndex, column);
             }
             else
-                return world.Engine.ax().GetChildCollection().a(inRecordIndex, column);
+                return world.Engine.GetOwnerTable().GetChildCollection().a(inRecordIndex, column);
         }
         #endregion Functions: protected internal override object GetValueFrom(TableDefinition world, int inRecordIndex, StateVariable2 column)
 

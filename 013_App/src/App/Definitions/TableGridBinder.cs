@@ -146,7 +146,7 @@ namespace App.Definitions
         public void AttachValueHandlers(GridItemList GridPropertyItemList, PropertyGridContext Schema, int RowNumber, string CategoryRoot, ValueMode AnalysisType, ref int UID)
         {
             ElementCollection KnownValuesStore = (table.definition as TableDefinition).Engine;
-            ExperimentRunner Units = KnownValuesStore.ax().Parent.Runtime;
+            ExperimentRunner Units = KnownValuesStore.GetOwnerTable().Parent.Runtime;
 
             KnownValuesStore.A((PropertyDefinition K) =>
             {
@@ -227,11 +227,11 @@ namespace App.Definitions
                 switch (AnalysisType)
                 {
                     case ValueMode.Plan:
-                        Value = KnownValuesStore.ax().GetChildCollection().a(RowNumber, K);
+                        Value = KnownValuesStore.GetOwnerTable().GetChildCollection().a(RowNumber, K);
                         break;
 
                     case ValueMode.Interactive:
-                        Value = KnownValuesStore.ax().GetChildCollection().A(RowNumber, K);
+                        Value = KnownValuesStore.GetOwnerTable().GetChildCollection().A(RowNumber, K);
                         break;
                 }
 
@@ -290,7 +290,7 @@ namespace App.Definitions
 
             KnownValuesStore.A((TableTarget K) =>
             {
-                TargetResult Data = KnownValuesStore.ax().GetExportTracker().A(RowNumber, K);
+                TargetResult Data = KnownValuesStore.GetOwnerTable().GetExportTracker().A(RowNumber, K);
                 string ExpectedValueString = null;
 
                 double Value = double.NaN;

@@ -518,7 +518,7 @@ namespace App.Properties
                             var tableDefinition = searchProvider as TableDefinition;
                             if (tableDefinition != null)
                             {
-                                facilityProvider = tableDefinition.Engine.ax().Parent;
+                                facilityProvider = tableDefinition.Engine.GetOwnerTable().Parent;
                                 if (facilityProvider != null)
                                 {
                                     overrideMask = facilityProvider.GetEventHub();

@@ -322,7 +322,7 @@ namespace App.Properties {
       var model = this.duy.dvG as FacilityModel;
       if ( model == null )
         if ( this.duy.dvG is TableDefinition tableDefinition )
-          model = tableDefinition.Engine.ax().Parent;
+          model = tableDefinition.Engine.GetOwnerTable().Parent;
       if ( model == null ) return null;
 
       var names = new List<string>();
@@ -354,7 +354,7 @@ namespace App.Properties {
       var model = this.duy.dvG as FacilityModel;
       if ( model == null )
         if ( this.duy.dvG is TableDefinition tableDefinition )
-          model = tableDefinition.Engine.ax().Parent;
+          model = tableDefinition.Engine.GetOwnerTable().Parent;
       if ( model == null ) return null;
 
       return this.duy
@@ -377,7 +377,7 @@ namespace App.Properties {
       var model = this.duy.dvG as FacilityModel;
       if ( model == null )
         if ( this.duy.dvG is TableDefinition tableDefinition )
-          model = tableDefinition.Engine.ax().Parent;
+          model = tableDefinition.Engine.GetOwnerTable().Parent;
       if ( model == null ) return null;
 
       if ( this.HXb == null ) return null;

@@ -175,7 +175,7 @@ using AgentStatistics;
         {
             if (((base.Owner != null) && (base.Owner.dYw is TableStateDefinition)) && (((TableStateDefinition) base.Owner.dYw).Table() != null))
             {
-                return ((TableStateDefinition) base.Owner.dYw).Table().ax();
+                return ((TableStateDefinition) base.Owner.dYw).Table().GetOwnerTable();
             }
             return null;
         }

@@ -258,7 +258,7 @@ namespace App.Tables
 					// descriptors.
 					return new DescriptorBindingList((list as ViewBindingList).GetTableView(), listKind, list);
 				}
-				return new DescriptorBindingList((((list as RowCollection).D().GetRow()?.Owner as TableEditor).definition as TableDefinition).Engine.ax(), listKind);
+				return new DescriptorBindingList((((list as RowCollection).D().GetRow()?.Owner as TableEditor).definition as TableDefinition).Engine.GetOwnerTable(), listKind);
 			}
 
 			protected override PropertyDescriptor WrapDescriptor(PropertyDescriptor descriptor, ChangeReason reason)

@@ -114,7 +114,7 @@ namespace App.Tables
             // The base handler runs first, then each row's cell in that column gets the new sub
             // type; every such cell must be a NumericProperty.
             base.NotifyNumericPropertyDefaultUnitSubTypeChanged(Property, Set, OldSubType, NewSubType);
-            foreach (TableRow Row in Engine.ax().GetNameStore().d())
+            foreach (TableRow Row in Engine.GetOwnerTable().GetNameStore().d())
             {
                 (Row[Property.dup] as NumericProperty).SetIntegerValue(NewSubType);
             }
@@ -124,7 +124,7 @@ namespace App.Tables
         /// <summary>The table's rows, whose values follow the columns slot for slot.</summary>
         private void ForEachRow(System.Action<TableRow> action)
         {
-            Table2 table = Engine?.ax();
+            Table2 table = Engine?.GetOwnerTable();
             if (table == null)
             {
                 return;

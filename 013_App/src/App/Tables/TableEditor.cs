@@ -45,7 +45,7 @@ namespace App.Tables
                 // Values are compared with NameComparer.A(), so two values that differ only as
                 // that comparer allows still count as duplicates.
                 var firstByValue = new Dictionary<string, PropertyInstance>(NameComparer.A());
-                var table = tableDefinition.Engine.ax();
+                var table = tableDefinition.Engine.GetOwnerTable();
 
                 foreach (var row in table.GetNameStore().d())
                 {
@@ -139,7 +139,7 @@ namespace App.Tables
                         return;
                     }
 
-                    var table = tableDefinition.Engine.ax();
+                    var table = tableDefinition.Engine.GetOwnerTable();
                     foreach (var row in table.GetNameStore().d())
                     {
                         var otherCell = row[cell.Bv().dup];
@@ -169,13 +169,13 @@ namespace App.Tables
             var tableDefinition = definition as TableDefinition;
             if (tableDefinition.Engine.J(cell.Bv()))
             {
-                var table = tableDefinition.Engine.ax();
+                var table = tableDefinition.Engine.GetOwnerTable();
                 ClearOtherValues(table, cell);
-                tableDefinition.Engine.ax().OnRowChanged(cell.BW(), cell);
+                tableDefinition.Engine.GetOwnerTable().OnRowChanged(cell.BW(), cell);
             }
             else
             {
-                tableDefinition.Engine.ax().RaiseChanged(cell.BW(), cell);
+                tableDefinition.Engine.GetOwnerTable().RaiseChanged(cell.BW(), cell);
             }
             return base.PropertyUpdated(cell, raiseEvents, oldValue);
         }
@@ -236,10 +236,10 @@ namespace App.Tables
             {
                 if (engine.J(row[i].Bv()))
                 {
-                    engine.ax().OnRowInserted(row, row[i], index);
+                    engine.GetOwnerTable().OnRowInserted(row, row[i], index);
                 }
             }
-            engine.ax().OnRowRemoved(row);
+            engine.GetOwnerTable().OnRowRemoved(row);
             base.NotifyRepeatGroupRowInserted(group, row, index, context);
         }
 
@@ -254,12 +254,12 @@ namespace App.Tables
             {
                 if (engine.J(row[i].Bv()))
                 {
-                    engine.ax().OnRowAdded(row, row[i]);
-                    var table = engine.ax();
+                    engine.GetOwnerTable().OnRowAdded(row, row[i]);
+                    var table = engine.GetOwnerTable();
                     ClearOtherValues(table, row[i]);
                 }
             }
-            engine.ax().OnRowDeleted(row);
+            engine.GetOwnerTable().OnRowDeleted(row);
             base.NotifyRepeatGroupRowRemoved(group, row);
         }
 
@@ -268,13 +268,13 @@ namespace App.Tables
         /// </summary>
         public override void NotifyRepeatGroupClearing(RepeatGroup group)
         {
-            (definition as TableDefinition).Engine.ax().OnReset(group);
+            (definition as TableDefinition).Engine.GetOwnerTable().OnReset(group);
             base.NotifyRepeatGroupClearing(group);
         }
 
         public override void NotifyRepeatGroupCleared(RepeatGroup group)
         {
-            (definition as TableDefinition).Engine.ax().ClearAll(group);
+            (definition as TableDefinition).Engine.GetOwnerTable().ClearAll(group);
             base.NotifyRepeatGroupCleared(group);
         }
 
@@ -330,7 +330,7 @@ namespace App.Tables
         internal override void GetAdditionalItemProperties(PropertyDescriptorCollection descriptors, RowCollection rows)
         {
             var tableDefinition = definition as TableDefinition;
-            var table = tableDefinition.Engine.ax();
+            var table = tableDefinition.Engine.GetOwnerTable();
             if (table.GetRelations() != null)
             {
                 // A relation is flagged when the scope has a property with the same name (case
@@ -366,7 +366,7 @@ namespace App.Tables
         /// </summary>
         internal override string GetErrorFor(TableRow row, string propertyName)
         {
-            var table = (definition as TableDefinition).Engine.ax();
+            var table = (definition as TableDefinition).Engine.GetOwnerTable();
             var error = table.GetExportTracker().A(row, propertyName);
             if (error != null)
                 return error;
@@ -379,7 +379,7 @@ namespace App.Tables
 
         internal override object GetAdditionalDetailsFor(TableRow row, string propertyName)
         {
-            var table = (definition as TableDefinition).Engine.ax();
+            var table = (definition as TableDefinition).Engine.GetOwnerTable();
             if (string.IsNullOrWhiteSpace(propertyName))
             {
                 // Row indexes start at 0, so they are shown from 1: row index 0 shows "Time range
