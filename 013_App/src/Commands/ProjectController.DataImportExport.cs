@@ -397,7 +397,7 @@ namespace Commands
 			// Requires the run to report Be() as false, a selected table that is owned and
 			// import-bound, and a true q() from its scope context. The checks short-circuit, so
 			// ad() is known to be non-null before each member call on it.
-			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().q()); }
+			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().IsInput()); }
 		}
 		/// <summary>
 		/// Adds IsLinked() on top of the import checks. ad() is known to be non-null here because
@@ -871,7 +871,7 @@ namespace Commands
 			// checked.
 			command.SetCurrentValue(false);
 
-			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().q()); }
+			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().IsInput()); }
 			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetCurrentValue(selection.ad().ImportMode == Table2.TableImportMode.Automatic); }
 		}
 		private void ApplyAutomaticImportMode(CommandItem command)
@@ -890,7 +890,7 @@ namespace Commands
 			SetSelectionActionsEnabled(command);
 			command.SetCurrentValue(false);
 
-			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().q()); }
+			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().IsInput()); }
 			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetCurrentValue(selection.ad().ImportMode == Table2.TableImportMode.Manual); }
 		}
 		private void ApplyManualImportMode(CommandItem command)
@@ -906,7 +906,7 @@ namespace Commands
 			SetSelectionActionsEnabled(command);
 			command.SetCurrentValue(false);
 
-			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().q()); }
+			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().IsInput()); }
 			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetCurrentValue(selection.ad().IsLinked()); }
 
 			command.SetAvailable(GetEngine().P());
@@ -946,7 +946,7 @@ namespace Commands
 			SetSelectionActionsEnabled(command);
 			command.SetCurrentValue(false);
 
-			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().q()); }
+			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().IsInput()); }
 			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetCurrentValue(selection.ad().ImportType == Table2.TableImportType.UpdateAppend); }
 		}
 		private void ApplyImportType(CommandItem command)
@@ -979,7 +979,7 @@ namespace Commands
 
 			if (command.IsEnabled() && command.IsAvailable())
 			{
-				if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection?.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().q()); }
+				if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection?.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().IsInput()); }
 				if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetCurrentValue(selection.ad().IsReadOnly2()); }
 			}
 		}
@@ -1001,7 +1001,7 @@ namespace Commands
 			SetSelectionActionsEnabled(command);
 			command.SetCurrentValue(false);
 
-			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().q()); }
+			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; command.SetEnabled(selection.ad() != null && selection.ad().IsOwnedBy(selection.SelectionContext) && selection.ad().HasImportBinding() && selection.ad().GetScopeContext().IsInput()); }
 			// In Automatic mode the command shows IsAutoImportActive() and is disabled, so the
 			// user can change this option only in Manual mode.
 			if (command.IsEnabled()) { TableSelectionControllerBase selection = this.ActiveSelectionView; if (selection.ad().ImportMode == Table2.TableImportMode.Automatic) { command.SetCurrentValue(selection.ad().IsAutoImportActive()); command.SetEnabled(false); } else { command.SetCurrentValue(selection.ad().IsImportEnabled()); } }

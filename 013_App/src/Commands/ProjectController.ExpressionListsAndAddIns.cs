@@ -1390,7 +1390,7 @@ namespace Commands
             }
             if (context.IsEnabled())
             {
-                context.SetEnabled(GetModelViewContainer().cJm.ad().bZ().q());
+                context.SetEnabled(GetModelViewContainer().cJm.ad().bZ().IsInput());
             }
         }
 

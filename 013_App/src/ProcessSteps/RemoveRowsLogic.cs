@@ -95,7 +95,7 @@ namespace ProcessSteps
 
             // A report is made here and the token moves on, so the switch below never
             // dereferences tableSource.Table when this condition held.
-            if (tableSource.Table == null || tableSource.Table.bZ().q())
+            if (tableSource.Table == null || tableSource.Table.bZ().IsInput())
             {
                 ErrorReporter.Report(token, TableNameProperty, string.Format(ResourceStrings.TheElementStepAttemptedToRemoveObjectFromIProcessModelObjectOrElementTypeRemoval, text));
                 PrimaryExit.A(token, false);

@@ -566,7 +566,7 @@ namespace StepDefinitions
 
                 // A null table is reported here but execution continues; the dereference below
                 // depends on the reporter stopping the run.
-                if (sameOrCopiedObject.Table == null || sameOrCopiedObject.Table.GetScopeContext().q())
+                if (sameOrCopiedObject.Table == null || sameOrCopiedObject.Table.GetScopeContext().IsInput())
                 {
                     ErrorReporter.Report(token, TableNameProperty(), string.Format(ResourceStrings.KV(), text));
                 }

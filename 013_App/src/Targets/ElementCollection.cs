@@ -96,20 +96,20 @@ namespace Targets
         }
 
         /// <summary>Whether the table's values are input data (not output only).</summary>
-        public bool q()
+        public bool IsInput()
         {
             return input;
         }
 
-        public bool IsDataDefined() => q();
+        public bool IsDataDefined() => IsInput();
 
         /// <summary>Whether the table holds input data (it was made with its own scope, not as an output table); only such tables take import bindings.</summary>
-        public bool IsModelScope() => q();
+        public bool IsModelScope() => IsInput();
 
-        public bool SupportsBindings() => q();
+        public bool SupportsBindings() => IsInput();
 
-        /// <summary>Whether a row reference (foreign key) column may be added: only to a table of input data (q).</summary>
-        public bool CanAddRowReference() => q();
+        /// <summary>Whether a row reference (foreign key) column may be added: only to a table of input data (IsInput).</summary>
+        public bool CanAddRowReference() => IsInput();
 
         /// <summary>
         /// The table whose rows scope this table's rows: the one the first foreign key column refers

@@ -549,7 +549,7 @@ namespace App.Bindings
       int count = 0;
       // A table counts as writable when its scope context's q() is false.
       foreach (Table2 table in model.cC())
-        count += !table.GetScopeContext().q() ? 1 : 0;
+        count += !table.GetScopeContext().IsInput() ? 1 : 0;
       return count;
     }
 

@@ -84,7 +84,7 @@ namespace App.Definitions
 		{
 			// Row changes are refused for data tables. A key must be given exactly when the table
 			// has a key column.
-			if (source.Table.GetScopeContext().q())
+			if (source.Table.GetScopeContext().IsInput())
 				throw new InvalidOperationException("Cannot modify row collection at runtime for a data table.");
 			if (! argKeyValue.IsUnresolved() && ! source.Table.GetScopeContext().Ba())
 				throw new InvalidOperationException("Cannot provide a key value for a table that does not have a key column.");
@@ -184,7 +184,7 @@ namespace App.Definitions
 
 		public void RemoveAllRows(IExecutionContext context)
 		{
-			if (this.source.Table.GetScopeContext().q())
+			if (this.source.Table.GetScopeContext().IsInput())
 				throw new InvalidOperationException("Cannot modify row collection at runtime for a data table.");
 
 			if (context is ExecutionContextBase)
@@ -212,7 +212,7 @@ namespace App.Definitions
 
 		public void RemoveRow(int aa, IExecutionContext ab)
 		{
-			if (this.source.Table.GetScopeContext().q())
+			if (this.source.Table.GetScopeContext().IsInput())
 				throw new InvalidOperationException("Cannot modify row collection at runtime for a data table.");
 
 			// Checked against the relative count before converting to the absolute index.

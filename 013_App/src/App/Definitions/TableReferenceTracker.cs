@@ -660,7 +660,7 @@ namespace App.Definitions
         /// </summary>
         private void RecordExpectedRange(Table2 table, ObjectRunSpace runSpace)
         {
-            if (!table.GetScopeContext().q())
+            if (!table.GetScopeContext().IsInput())
             {
                 TableKey key = new(table, runSpace);
                 ExpectedRange value = new(table.CountRows(runSpace), table.CountActiveRows(runSpace));

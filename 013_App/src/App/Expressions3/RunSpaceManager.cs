@@ -63,7 +63,7 @@ namespace App.Expressions3
             this.run = scope;
             this.updateLock = new UpdateLock(OnUpdated);
             // When the scope asks for it, one run space is created for each existing table row.
-            if (GetModel().GetTable().GetScopeContext().q())
+            if (GetModel().GetTable().GetScopeContext().IsInput())
             {
                 foreach(var r in GetModel().GetTable().GetNameStore().d())
                 {
@@ -162,7 +162,7 @@ namespace App.Expressions3
             if (modelEvent == ResultKind.Member2)
             {
                 this.Clear();
-                if (GetModel().GetTable().GetScopeContext().q())
+                if (GetModel().GetTable().GetScopeContext().IsInput())
                 {
                     foreach (var r in GetModel().GetTable().GetNameStore().d())
                     {

@@ -1125,7 +1125,7 @@ namespace App.Tables
         /// <returns></returns>
         public string GetGridObjectClassName()
         {
-            if (!GetScopeContext().q())
+            if (!GetScopeContext().IsInput())
             {
                 return ResourceStrings.aNs();
             }

@@ -1253,7 +1253,7 @@ namespace App.Tables
         {
             // Filtered rows are used only when the check returns false; otherwise every stored row
             // is returned and the filter is ignored.
-            if (GetScopeContext().q() == false && filteredRows != null)
+            if (GetScopeContext().IsInput() == false && filteredRows != null)
             {
                 return EnumerateGridRows(filteredRows);
             }

@@ -878,7 +878,7 @@ namespace App.Tables
         public int CountRows(ObjectRunSpace ownerRunSpace)
         {
             // When q() holds, rows come from the design-time store and the owner is ignored.
-            if (this.GetScopeContext().q())
+            if (this.GetScopeContext().IsInput())
             {
                 return this.GetNameStore().d().Count;
             }
@@ -896,7 +896,7 @@ namespace App.Tables
         {
             // When q() holds this always reports 0. Otherwise it returns the manager's version,
             // which is bumped when key references change.
-            if (this.GetScopeContext().q())
+            if (this.GetScopeContext().IsInput())
             {
                 return 0;
             }

@@ -260,7 +260,7 @@ namespace App.Tables
       // indexes.
       if (rowIndex < 0 || rowIndex >= this.CountRows(runSpace))
         return;
-      if (this.GetScopeContext().q())
+      if (this.GetScopeContext().IsInput())
       {
         if (this.GetScopeContext().aL())
         {
@@ -305,7 +305,7 @@ namespace App.Tables
         return;
       this.EnsureRowBindings(rowIndex, result);
       this.AddColumnReferences(rowIndex, runSpace, result);
-      if (this.GetScopeContext().q())
+      if (this.GetScopeContext().IsInput())
       {
         if (this.GetScopeContext().aL())
         {
@@ -332,7 +332,7 @@ namespace App.Tables
 
     private void EnsureRowBindings(int rowIndex, List<TablePair> resultRemoveTables)
     {
-      if (!this.GetScopeContext().q())
+      if (!this.GetScopeContext().IsInput())
         return;
       // Double-checked creation: the array is sized once from the current row count, so rows added
       // later can index past it until ResetRowBindings clears the cache.
@@ -536,7 +536,7 @@ namespace App.Tables
       if (!string.IsNullOrEmpty(this.Description))
         XmlHelper.a(writer, "Description", this.Description);
       XmlHelper.B(writer, "Category", this.Category);
-      XmlHelper.A(writer, "OutputOnly", !this.GetScopeContext().q());
+      XmlHelper.A(writer, "OutputOnly", !this.GetScopeContext().IsInput());
       // The keep-values option is written only when it differs from the first enum value, keeping
       // the default out of the file.
       if (this.IsTopLevel() && (uint) this.GetKeepValuesOption() > 0U)

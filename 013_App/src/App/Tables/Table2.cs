@@ -399,7 +399,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
 
     public bool IsTopLevel()
     {
-        return !GetScopeContext().q();
+        return !GetScopeContext().IsInput();
     }
 
     public KeepValuesBetweenRunsOption GetKeepValuesOption()

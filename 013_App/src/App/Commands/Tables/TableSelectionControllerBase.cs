@@ -564,7 +564,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     {
         return atble_.IsOwnedBy(uiSelectionContext_)
             && atble_.HasImportBinding()
-            && atble_.GetScopeContext().q();
+            && atble_.GetScopeContext().IsInput();
     }
 
     private static bool CanExportTable(Table2 atble_, PropertyGridContext uiSelectionContext_)
@@ -928,7 +928,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     {
         if (ad() != null
             && ad().IsOwnedBy(SelectionContext)
-            && ad().GetScopeContext().q())
+            && ad().GetScopeContext().IsInput())
         {
             Table2 sT_ = ad();
             if (file != null)
@@ -1505,7 +1505,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             && table.IsOwnedBy(SelectionContext)
             && (!table.HasImportBinding() || table.ImportMode == Table2.TableImportMode.Manual || table.ImportType == Table2.TableImportType.UpdateAppend
                 || aD().ActiveRun?.aY().cC().EnableAutomaticBoundTableImporting == false)
-            && table.GetScopeContext().q()
+            && table.GetScopeContext().IsInput()
             && aD().GetEngine().O();
     }
 
