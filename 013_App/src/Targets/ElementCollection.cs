@@ -115,17 +115,17 @@ namespace Targets
         /// The table whose rows scope this table's rows: the one the first foreign key column refers
         /// to; null for a table without foreign keys.
         /// </summary>
-        public Table2 BF()
+        public Table2 GetScopeTable()
         {
             return GetForeignKeys().Select(key => key.ParentTable).FirstOrDefault(table => table != null);
         }
 
-        /// <summary>How many tables scope this one through foreign keys (BF, then its BF, ...): -1 for a table no table scopes.</summary>
+        /// <summary>How many tables scope this one through foreign keys (GetScopeTable, then its GetScopeTable, ...): -1 for a table no table scopes.</summary>
         public int GetLevel()
         {
             int level = -1;
             HashSet<Table2> seen = new HashSet<Table2>();
-            for (Table2 table = BF(); table != null && seen.Add(table); table = table.GetScopeContext().BF())
+            for (Table2 table = GetScopeTable(); table != null && seen.Add(table); table = table.GetScopeContext().GetScopeTable())
             {
                 level++;
             }

@@ -404,12 +404,12 @@ namespace App.Definitions
         /// </summary>
         private bool TryAnchor(Table2 table, ObjectRunSpace runSpace, bool force)
         {
-            if (table.GetScopeContext().BF() != null)
+            if (table.GetScopeContext().GetScopeTable() != null)
             {
                 if (force || currentTable == null)
                 {
                     currentTable = table;
-                    currentTableKey = table.GetScopeContext().BF();
+                    currentTableKey = table.GetScopeContext().GetScopeTable();
                     currentRunSpace = runSpace;
                     return true;
                 }
