@@ -60,9 +60,9 @@ internal class GridDataRecords : IGridDataRecords, IEnumerable<IGridDataRecord>,
 
 			// The value array follows the column order from Q(); JSON keys that match no column
 			// are ignored.
-			var values = new string[_table.GetScopeContext().Q().Count];
+			var values = new string[_table.GetScopeContext().GetPropertyColumns().Count];
 			int colIdx = 0;
-			foreach (var col in _table.GetScopeContext().Q())
+			foreach (var col in _table.GetScopeContext().GetPropertyColumns())
 			{
 				values[colIdx] = col.DefaultString;
 

@@ -25,7 +25,7 @@ namespace Editing
 			{
 				return;
 			}
-			using (List<PropertyDefinition>.Enumerator enumerator = table.GetScopeContext().Q().a())
+			using (List<PropertyDefinition>.Enumerator enumerator = table.GetScopeContext().GetPropertyColumns().a())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -76,7 +76,7 @@ namespace Editing
 					// The first column the main table's scope reports as a key links each vertex
 					// row back to its link row; without one nothing is rebuilt.
 					PropertyDefinition keyColumn = null;
-					using (List<PropertyDefinition>.Enumerator enumerator = mainTable.GetScopeContext().Q().a())
+					using (List<PropertyDefinition>.Enumerator enumerator = mainTable.GetScopeContext().GetPropertyColumns().a())
 					{
 						while (enumerator.MoveNext())
 						{
@@ -93,7 +93,7 @@ namespace Editing
 						return;
 					}
 					ForeignKeyProperty parentKey = null;
-					using (List<PropertyDefinition>.Enumerator enumerator = vertexTable.GetScopeContext().Q().a())
+					using (List<PropertyDefinition>.Enumerator enumerator = vertexTable.GetScopeContext().GetPropertyColumns().a())
 					{
 						while (enumerator.MoveNext())
 						{

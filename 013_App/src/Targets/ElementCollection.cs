@@ -140,16 +140,16 @@ namespace Targets
         #region Columns
 
         /// <summary>The property columns, in column order.</summary>
-        public PropertyDefinitionSet Q()
+        public PropertyDefinitionSet GetPropertyColumns()
         {
             return properties;
         }
 
-        public PropertyDefinitionSet GetColumns() => Q();
+        public PropertyDefinitionSet GetColumns() => GetPropertyColumns();
 
-        public PropertyDefinitionSet GetDefinitions() => Q();
+        public PropertyDefinitionSet GetDefinitions() => GetPropertyColumns();
 
-        public PropertyDefinitionSet GetPropertyLookup() => Q();
+        public PropertyDefinitionSet GetPropertyLookup() => GetPropertyColumns();
 
         /// <summary>The state columns, in column order.</summary>
         public ColumnList<StateVariable2> be()
@@ -345,7 +345,7 @@ namespace Targets
         public PropertyDefinition GetPropertyAt(int index) => GetPropertyDefinition(index);
 
         // The property columns as the key part of each row (state columns follow them).
-        public PropertyDefinitionSet GetKeys() => Q();
+        public PropertyDefinitionSet GetKeys() => GetPropertyColumns();
 
         public int GetKeyCount() => GetPropertyDefinitionCount();
 

@@ -392,7 +392,7 @@ namespace App.Adapters2
 				{
 					return null;
 				}
-				PropertyDefinition column = table.GetScopeContext().Q().A(columnName, RuleOrigin.Cod);
+				PropertyDefinition column = table.GetScopeContext().GetPropertyColumns().A(columnName, RuleOrigin.Cod);
 				if (column == null)
 				{
 					return null;
@@ -403,7 +403,7 @@ namespace App.Adapters2
 				// empty and no row is filtered out.
 				Dictionary<Table2, HashSet<int>> rowsByTable = usageRecord?.GetNodes()?.GroupBy((RowRef id) => id.Table)?.ToDictionary((IGrouping<Table2, RowRef> group) => group.Key, (IGrouping<Table2, RowRef> group) => new HashSet<int>(group.Select((RowRef id) => id.Row)));
 				Dictionary<Table2, HashSet<int>> dictionary = rowsByTable ?? new Dictionary<Table2, HashSet<int>>();
-				ForeignKeyProperty[] foreignKeys = table.GetScopeContext().Q().OfType<ForeignKeyProperty>().ToArray();
+				ForeignKeyProperty[] foreignKeys = table.GetScopeContext().GetPropertyColumns().OfType<ForeignKeyProperty>().ToArray();
 				List<string> list = new List<string>();
 				foreach (TableRow item in table.GetNameStore().d())
 				{

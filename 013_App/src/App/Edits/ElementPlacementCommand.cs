@@ -876,7 +876,7 @@ namespace App.Edits
             // Rows, properties and binding are captured at construction, so the command has to be
             // built after the new rows are in place.
             currentRows = new List<global::App.Model.TableRow>(table.GetNameStore().d());
-            properties = new List<global::App.Model.PropertyDefinition>(table.GetScopeContext().Q());
+            properties = new List<global::App.Model.PropertyDefinition>(table.GetScopeContext().GetPropertyColumns());
             currentBinding = table.ImportBinding;
             // Acts as a toggle. A null value saves the state, and a non-null value restores it and
             // then clears it, so Do and Undo must alternate.

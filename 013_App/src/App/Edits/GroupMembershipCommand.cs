@@ -32,7 +32,7 @@ namespace App.Edits
             // Existing rows and columns are copied at construction, so the command must be built
             // before the table changes.
             this.oldRows = new List<TableRow>(table.GetNameStore().d());
-            this.oldColumns = new List<PropertyDefinition>(table.GetScopeContext().Q());
+            this.oldColumns = new List<PropertyDefinition>(table.GetScopeContext().GetPropertyColumns());
         }
 
         internal string GetName()

@@ -110,7 +110,7 @@ namespace App.Facility
       {
         using (table.GetNameStore().C())
         {
-          bool repeat = repeatCondition?.Invoke(table.GetScopeContext().Q()) ?? false;
+          bool repeat = repeatCondition?.Invoke(table.GetScopeContext().GetPropertyColumns()) ?? false;
           foreach (TableRow row in table.GetNameStore().d())
           {
             rowAction(row);

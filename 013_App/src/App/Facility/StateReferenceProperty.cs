@@ -826,7 +826,7 @@ namespace App.Facility
 								{
 									Table2 parentTable = _owner.HXb?.Parent.cC().A(path.A()[0].Text);
 									if (parentTable != null)
-										_referencedProperty = parentTable.GetScopeContext().Q().A(path.A()[1].Text, RuleOrigin.Cod) as TDefinition;
+										_referencedProperty = parentTable.GetScopeContext().GetPropertyColumns().A(path.A()[1].Text, RuleOrigin.Cod) as TDefinition;
 								}
 							}
 						}
@@ -900,7 +900,7 @@ namespace App.Facility
 						// Only the first foreign key of the referenced table that has a child list
 						// for this row is used, and its values are returned at once; further
 						// matching keys are never read.
-						using (List<PropertyDefinition>.Enumerator columns = referencedTable.GetScopeContext().Q().a())
+						using (List<PropertyDefinition>.Enumerator columns = referencedTable.GetScopeContext().GetPropertyColumns().a())
 						{
 							while (columns.MoveNext())
 							{
@@ -937,7 +937,7 @@ namespace App.Facility
 					Table2 referencedTable = _referencedProperty.HXb;
 					if (ownerTable != null && referencedTable != null && ownerTable != referencedTable)
 					{
-						using (List<PropertyDefinition>.Enumerator columns = referencedTable.GetScopeContext().Q().a())
+						using (List<PropertyDefinition>.Enumerator columns = referencedTable.GetScopeContext().GetPropertyColumns().a())
 						{
 							while (columns.MoveNext())
 							{
@@ -975,7 +975,7 @@ namespace App.Facility
 				Table2 referencedTable = _referencedProperty?.HXb;
 				if (ownerTable == null || referencedTable == null || _referencedProperty == null)
 					return;
-				using (List<PropertyDefinition>.Enumerator columns = referencedTable.GetScopeContext().Q().a())
+				using (List<PropertyDefinition>.Enumerator columns = referencedTable.GetScopeContext().GetPropertyColumns().a())
 				{
 					while (columns.MoveNext())
 					{

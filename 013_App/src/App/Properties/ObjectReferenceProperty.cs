@@ -2547,7 +2547,7 @@ namespace App.Properties {
                 if ( path.A()?.Length == 2 && path.A()[ 0 ].Kind == ItemState.Member1 && path.A()[ 1 ].Kind == ItemState.Member1 ) {
                   var table = this.owner.HXb?.Parent.cC().A( path.A()[ 0 ].Text );
                   if ( table != null )
-                    this.linkedProperty = table.GetScopeContext().Q().A( path.A()[ 1 ].Text, RuleOrigin.Cod ) as TDefinition;
+                    this.linkedProperty = table.GetScopeContext().GetPropertyColumns().A( path.A()[ 1 ].Text, RuleOrigin.Cod ) as TDefinition;
                 }
               }
             }
@@ -2644,7 +2644,7 @@ namespace App.Properties {
           if ( ownerTable != null && linkedTable != null ) {
             // The first foreign key whose parent is the owner's table decides the rows. Any later
             // keys are not consulted.
-            foreach ( var column in linkedTable.GetScopeContext().Q() ) {
+            foreach ( var column in linkedTable.GetScopeContext().GetPropertyColumns() ) {
               if ( column is ForeignKeyProperty key && ReferenceEquals( key.ParentTable, ownerTable ) && key.ParentColumn != null ) {
                 var rows = ( row.dvn as TableEditor )?.GetEditor( row, key );
                 if ( rows != null ) {
@@ -2674,7 +2674,7 @@ namespace App.Properties {
           var ownerTable = this.owner.HXb;
           var linkedTable = this.linkedProperty.HXb;
           if ( ownerTable != null && linkedTable != null && !ReferenceEquals( ownerTable, linkedTable ) ) {
-            foreach ( var column in linkedTable.GetScopeContext().Q() ) {
+            foreach ( var column in linkedTable.GetScopeContext().GetPropertyColumns() ) {
               if ( column is ForeignKeyProperty key && ReferenceEquals( key.ParentTable, ownerTable ) && key.ParentColumn != null ) {
                 var rows = ( row.dvn as TableEditor )?.GetEditor( row, key );
                 if ( rows != null && index.Value >= 0 && index.Value < rows.Count ) {
@@ -2709,7 +2709,7 @@ namespace App.Properties {
           var ownerTable = this.owner.HXb;
           var linkedTable = this.linkedProperty?.HXb;
           if ( ownerTable != null && linkedTable != null && this.linkedProperty != null ) {
-            foreach ( var column in linkedTable.GetScopeContext().Q() ) {
+            foreach ( var column in linkedTable.GetScopeContext().GetPropertyColumns() ) {
               if ( column is ForeignKeyProperty key && ReferenceEquals( key.ParentTable, ownerTable ) && key.ParentColumn != null ) {
                 var rows = ( row.dvn as TableEditor )?.GetEditor( row, key );
                 if ( rows != null ) {

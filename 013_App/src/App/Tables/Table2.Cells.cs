@@ -281,7 +281,7 @@ namespace App.Tables
         /// </summary>
         public bool HasProperty(PropertyDefinition prop)
         {
-            return GetScopeContext().Q().Contains(prop);
+            return GetScopeContext().GetPropertyColumns().Contains(prop);
         }
 
         /// <summary>
@@ -549,7 +549,7 @@ namespace App.Tables
 
         internal void PropagateToRunSpace(ObjectRunSpace processSpaceWhereFound)
         {
-            using (List<PropertyDefinition>.Enumerator iterator = GetScopeContext().Q().a())
+            using (List<PropertyDefinition>.Enumerator iterator = GetScopeContext().GetPropertyColumns().a())
             {
                 while (iterator.MoveNext())
                 {
@@ -836,10 +836,10 @@ namespace App.Tables
         {
             // The array size must match the layout GetCellValueAt expects: properties, then
             // states, then four entries per member target.
-            object[] columns = new object[GetScopeContext().Q().Count + GetScopeContext().bF() + (GetScopeContext().bG().Count * 4)];
+            object[] columns = new object[GetScopeContext().GetPropertyColumns().Count + GetScopeContext().bF() + (GetScopeContext().bG().Count * 4)];
 
             int icol = 0;
-            using (List<PropertyDefinition>.Enumerator pe = GetScopeContext().Q().a())
+            using (List<PropertyDefinition>.Enumerator pe = GetScopeContext().GetPropertyColumns().a())
             {
                 while (pe.MoveNext())
                 {
@@ -898,7 +898,7 @@ namespace App.Tables
 
         public object GetColumnByName(string name)
         {
-            using (List<PropertyDefinition>.Enumerator pe = GetScopeContext().Q().a())
+            using (List<PropertyDefinition>.Enumerator pe = GetScopeContext().GetPropertyColumns().a())
             {
                 while (pe.MoveNext())
                 {
@@ -958,7 +958,7 @@ namespace App.Tables
             }
             // Property columns can only be read from a supplied TableRow; an int column for a
             // property index returns null.
-            if (columnIndex < GetScopeContext().Q().Count)
+            if (columnIndex < GetScopeContext().GetPropertyColumns().Count)
             {
                 if (rowTupleOverride == null)
                 {
@@ -989,7 +989,7 @@ namespace App.Tables
                     return null;
                 }
             }
-            if (columnIndex < GetScopeContext().Q().Count)
+            if (columnIndex < GetScopeContext().GetPropertyColumns().Count)
             {
                 // we are pulling from the table rows now (not the container rows)
                 if (rowTupleOverride == null)
@@ -1017,9 +1017,9 @@ namespace App.Tables
 
         private object GetCellValueAt(int columnIndex, TableExportReason exportType, int row, Func<int, StateVariable2, object> getStateCountCallback, Func<int, TableTarget, bool, TargetResult> getTableLightWeightImplCallback)
         {
-            if (columnIndex < GetScopeContext().Q().Count + GetScopeContext().bF())
+            if (columnIndex < GetScopeContext().GetPropertyColumns().Count + GetScopeContext().bF())
             {
-                int worthyIndex = columnIndex - GetScopeContext().Q().Count;
+                int worthyIndex = columnIndex - GetScopeContext().GetPropertyColumns().Count;
                 return GetStateCellValue(row, GridDataExporter.IsExportReason(exportType), GetScopeContext().d(worthyIndex), getStateCountCallback);
             }
             // Export reasons lay out four columns per target (value, status, mean, confidence
@@ -1027,7 +1027,7 @@ namespace App.Tables
             int increment = GridDataExporter.IsExportReason(exportType) ? 4 : 2;
             // Example: with 3 properties, 2 states and export layout, column 9 gives index 4, so
             // it is target 1, kind 0.
-            int index = columnIndex - (GetScopeContext().Q().Count + GetScopeContext().bF());
+            int index = columnIndex - (GetScopeContext().GetPropertyColumns().Count + GetScopeContext().bF());
             int c = index / increment;
             int t = index % increment;
 
@@ -1224,7 +1224,7 @@ namespace App.Tables
                 {
                     // State columns come right after the property columns, so the state's value is
                     // offset by the property count.
-                    return state.IntegerValue + GetScopeContext().Q().Count;
+                    return state.IntegerValue + GetScopeContext().GetPropertyColumns().Count;
                 }
             }
 

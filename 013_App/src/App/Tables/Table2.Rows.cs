@@ -54,7 +54,7 @@ namespace App.Tables
                 // The insert position is the count from Q() plus bF() plus four slots per target.
                 // Example: a count of 3, bF() of 2 and index 1 give 9, so columns go to 9, 10, 11
                 // and so on.
-                int position = this.GetScopeContext().Q().Count + this.GetScopeContext().bF() + index * 4;
+                int position = this.GetScopeContext().GetPropertyColumns().Count + this.GetScopeContext().bF() + index * 4;
                 foreach (object column in this.EnumerateColumnValues(target))
                 {
                     binding.InsertColumn(this, column, position);
@@ -67,7 +67,7 @@ namespace App.Tables
             {
                 // Export bindings use the same position rule as import bindings, so both stay
                 // aligned for the same target.
-                int position2 = this.GetScopeContext().Q().Count + this.GetScopeContext().bF() + index * 4;
+                int position2 = this.GetScopeContext().GetPropertyColumns().Count + this.GetScopeContext().bF() + index * 4;
                 foreach (object column2 in this.EnumerateColumnValues(target))
                 {
                     binding2.InsertColumn(this, column2, position2);

@@ -630,7 +630,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
     /// </summary>
     internal void NotifyCousinDetailTablesChanged(Table2 detailTable)
     {
-        using (List<PropertyDefinition>.Enumerator enumerator = GetScopeContext().Q().a())
+        using (List<PropertyDefinition>.Enumerator enumerator = GetScopeContext().GetPropertyColumns().a())
         {
             while (enumerator.MoveNext())
             {
@@ -920,13 +920,13 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             // State columns come after all property columns in binding order, so the index is
             // offset by the property count. For example, with 3 properties, a state inserted at 0
             // lands at column 3.
-            item.InsertColumn(this, state, GetScopeContext().Q().Count + index);
+            item.InsertColumn(this, state, GetScopeContext().GetPropertyColumns().Count + index);
         }
 
         foreach (NamedDataBinding item2 in exportBindings)
         {
             // Uses the same offset as the import bindings.
-            item2.InsertColumn(this, state, GetScopeContext().Q().Count + index);
+            item2.InsertColumn(this, state, GetScopeContext().GetPropertyColumns().Count + index);
         }
     }
 

@@ -618,7 +618,7 @@ namespace Dorvetec.Containers
 				{
 					var relations = new List<JoinRelation>();
 
-					foreach (var fk in table.GetScopeContext().Q().OfType<ForeignKeyProperty>())
+					foreach (var fk in table.GetScopeContext().GetPropertyColumns().OfType<ForeignKeyProperty>())
 					{
 						if (fk?.HXb != null && fk.ParentTable != null)
 							relations.Add(new JoinRelation(fk.HXb, fk.ParentTable, fk.Name, fk));
