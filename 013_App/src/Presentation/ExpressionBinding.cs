@@ -262,7 +262,7 @@ internal class ExpressionBinding
         {
             isColumn = true;
         }
-        if (elements.HtV?.bZ().be().Where((StateVariable2 state) => state.Name == targetName).Count() > 0)
+        if (elements.HtV?.bZ().GetStateColumns().Where((StateVariable2 state) => state.Name == targetName).Count() > 0)
         {
             isState = true;
         }
@@ -304,11 +304,11 @@ internal class ExpressionBinding
         }
         else if (isState)
         {
-            if (elements.HtV?.bZ().be().Where((StateVariable2 state) => state.Name == targetName).ToList() == null)
+            if (elements.HtV?.bZ().GetStateColumns().Where((StateVariable2 state) => state.Name == targetName).ToList() == null)
             {
                 return BitmapFactory.Ct();
             }
-            StateVariable2 stateVariable = elements.HtV?.bZ().be().Where((StateVariable2 state) => state.Name == targetName).FirstOrDefault();
+            StateVariable2 stateVariable = elements.HtV?.bZ().GetStateColumns().Where((StateVariable2 state) => state.Name == targetName).FirstOrDefault();
             // This kind needs a DateTime state with a time unit on status plots; other owners
             // accept any state.
             if (kind == ZoomLevel.CZM)

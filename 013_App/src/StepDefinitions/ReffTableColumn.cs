@@ -110,7 +110,7 @@ namespace StepDefinitions
         /// </summary>
         private void CreateTable()
         {
-            GetStore().TryCreateTable(GetTableName(), GetTable().GetScopeContext().be().Select(column => new ColumnDefinition(column.Name, column.TableType)).ToArray());
+            GetStore().TryCreateTable(GetTableName(), GetTable().GetScopeContext().GetStateColumns().Select(column => new ColumnDefinition(column.Name, column.TableType)).ToArray());
             _rowCount = GetStore().GetTableCount(GetTableName());
         }
 
@@ -150,7 +150,7 @@ namespace StepDefinitions
 
             if (clearAll && !table.IsTopLevel() && elements.bf())
             {
-                foreach (StateVariable2 column in elements.be())
+                foreach (StateVariable2 column in elements.GetStateColumns())
                 {
                     if ((int)elements.d(column) == 0)
                     {
@@ -181,7 +181,7 @@ namespace StepDefinitions
         /// </summary>
         public IEnumerable<KeyValuePair<StateVariable2, object>> GetRowValues(int rowIndex)
         {
-            string[] columnNames = GetTable().GetScopeContext().be().Select(column => column.Name).ToArray();
+            string[] columnNames = GetTable().GetScopeContext().GetStateColumns().Select(column => column.Name).ToArray();
             object[] buffer = new object[columnNames.Length];
 
             EnsureTable();
@@ -191,7 +191,7 @@ namespace StepDefinitions
             }
             int index = 0;
             List<KeyValuePair<StateVariable2, object>> list = new();
-            foreach (StateVariable2 current in GetTable().GetScopeContext().be())
+            foreach (StateVariable2 current in GetTable().GetScopeContext().GetStateColumns())
             {
                 object convertedValue = ConvertValue(GetStore(), buffer[index], current);
 
@@ -328,7 +328,7 @@ namespace StepDefinitions
         public bool FillRows(RunSpaceManager runSpaces, ElementCollection elements, ExperimentRunner runner)
         {
             bool hasValues = false;
-            var columns = GetTable().GetScopeContext().be().OrderBy(column => column.IntegerValue).ToList();
+            var columns = GetTable().GetScopeContext().GetStateColumns().OrderBy(column => column.IntegerValue).ToList();
             if (columns.Count == 0)
             {
                 return false;
@@ -384,7 +384,7 @@ namespace StepDefinitions
         /// </summary>
         private ColumnDefinition[] GetOrderedColumns()
         {
-            return GetTable().GetScopeContext().be().OrderBy(column => column.IntegerValue).Select(column => new ColumnDefinition(column.Name, column.TableType)).ToArray();
+            return GetTable().GetScopeContext().GetStateColumns().OrderBy(column => column.IntegerValue).Select(column => new ColumnDefinition(column.Name, column.TableType)).ToArray();
         }
 
         public object GetValue(int rowIndex, StateVariable2 column)
@@ -407,7 +407,7 @@ namespace StepDefinitions
         {
             if (!_afterSave.A())
             {
-                _columnWriteState = new BufferedRowWriter(GetStore(), GetTableName(), GetTable().GetScopeContext().be().OrderBy(column => column.IntegerValue).Select(column => new ColumnDefinition(column.Name, column.TableType)).ToArray());
+                _columnWriteState = new BufferedRowWriter(GetStore(), GetTableName(), GetTable().GetScopeContext().GetStateColumns().OrderBy(column => column.IntegerValue).Select(column => new ColumnDefinition(column.Name, column.TableType)).ToArray());
             }
 
             return (IDisposable)_afterSave.b();

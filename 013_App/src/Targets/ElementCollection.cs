@@ -152,13 +152,13 @@ namespace Targets
         public PropertyDefinitionSet GetPropertyLookup() => GetPropertyColumns();
 
         /// <summary>The state columns, in column order.</summary>
-        public ColumnList<StateVariable2> be()
+        public ColumnList<StateVariable2> GetStateColumns()
         {
             return states;
         }
 
-        /// <summary>The state columns (be), under the name the binding's column settings look a state column up by.</summary>
-        public ColumnList<StateVariable2> GetStateLookup() => be();
+        /// <summary>The state columns (GetStateColumns), under the name the binding's column settings look a state column up by.</summary>
+        public ColumnList<StateVariable2> GetStateLookup() => GetStateColumns();
 
         /// <summary>
         /// The element definition that holds the state columns as its states, so expressions and

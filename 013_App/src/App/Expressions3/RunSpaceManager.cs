@@ -99,7 +99,7 @@ namespace App.Expressions3
         private void OnUpdated()
         {
             var lastRunSpace = this.runSpaces[this.runSpaces.Count - 1];
-            foreach (var state in this.GetModel().GetTable().GetScopeContext().be())
+            foreach (var state in this.GetModel().GetTable().GetScopeContext().GetStateColumns())
             {
                 if (state is TableKeyProperty fkStateDef)
                 {

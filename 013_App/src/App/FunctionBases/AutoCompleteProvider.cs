@@ -55,7 +55,7 @@ namespace App.FunctionBases
 			list2.Sort();
 			list.AddRange(list2);
 			List<string> list3 = facility.cC().Cast<Table2>()
-				.SelectMany((Table2 table) => table.GetScopeContext().be().OfType<ExpressionVariable>()
+				.SelectMany((Table2 table) => table.GetScopeContext().GetStateColumns().OfType<ExpressionVariable>()
 					.Select((ExpressionVariable variable) => table.Name + "." + variable.Name))
 				.ToList<string>();
 			list3.Sort();

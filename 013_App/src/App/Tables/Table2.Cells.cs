@@ -847,7 +847,7 @@ namespace App.Tables
                     columns[icol++] = ecolumns;
                 }
             }
-            foreach (StateVariable2 state in GetScopeContext().be())
+            foreach (StateVariable2 state in GetScopeContext().GetStateColumns())
             {
                 columns[icol++] = state;
             }
@@ -909,7 +909,7 @@ namespace App.Tables
                     }
                 }
             }
-            foreach (StateVariable2 state in GetScopeContext().be())
+            foreach (StateVariable2 state in GetScopeContext().GetStateColumns())
             {
                 if (state.Name == name)
                 {
@@ -1218,7 +1218,7 @@ namespace App.Tables
                 return prop.dup;
             }
 
-            foreach (StateVariable2 state in GetScopeContext().be())
+            foreach (StateVariable2 state in GetScopeContext().GetStateColumns())
             {
                 if (NameComparer.a(state.Name, v))
                 {

@@ -442,7 +442,7 @@ namespace App.Tables
             intervals.resolver = ((referencesParent != null) ? referencesParent.TableRows : null);
             // Each result is read back by state position i in the loop below, so this column list
             // must line up one-to-one with row.StateRunSpaces.
-            int?[] rowIndices = (from column in manager.GetModel().GetTable().GetScopeContext().be()
+            int?[] rowIndices = (from column in manager.GetModel().GetTable().GetScopeContext().GetStateColumns()
                                  select intervals.ResolveInterval(column)).ToArray<int?>();
             bool changed = false;
             for (int i = 0; i < row.StateRunSpaces.Length; i++)

@@ -448,7 +448,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         if (!IsTopLevel())
         {
             // For a nested table, one state variable whose option is Always is enough.
-            foreach (StateVariable2 item in GetScopeContext().be())
+            foreach (StateVariable2 item in GetScopeContext().GetStateColumns())
             {
                 if (GetScopeContext().d(item) == KeepValuesBetweenRunsOption.Always)
                 {

@@ -624,7 +624,7 @@ namespace Dorvetec.Containers
 							relations.Add(new JoinRelation(fk.HXb, fk.ParentTable, fk.Name, fk));
 					}
 
-					foreach (var fk in table.GetScopeContext().be().OfType<TableKeyProperty>())
+					foreach (var fk in table.GetScopeContext().GetStateColumns().OfType<TableKeyProperty>())
 					{
 						if (fk?.GetParentState() != null && fk.ParentTable != null)
 							relations.Add(new JoinRelation(fk.GetParentState(), fk.ParentTable, fk.Name, fk));
