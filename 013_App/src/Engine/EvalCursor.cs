@@ -5,7 +5,7 @@ using App.Model;
 
 namespace Engine;
 
-readonly struct EvalCursor{public readonly object Value;public readonly Element Node;public readonly ExpressionKind Kind;private EvalCursor(object value, Element node, ExpressionKind kind){Value=value; Node=node; Kind=kind;}[System.Runtime.CompilerServices.SpecialName]public ElementDefinitionBase GetSourceNode(){ElementDefinitionBase definition=Value as ElementDefinitionBase;if(definition!=null){return definition;}App.Tables.Table2 table=Value as App.Tables.Table2;if(table!=null){return table.GetScopeContext().Bx();}return null; }[System.Runtime.CompilerServices.SpecialName]
+readonly struct EvalCursor{public readonly object Value;public readonly Element Node;public readonly ExpressionKind Kind;private EvalCursor(object value, Element node, ExpressionKind kind){Value=value; Node=node; Kind=kind;}[System.Runtime.CompilerServices.SpecialName]public ElementDefinitionBase GetSourceNode(){ElementDefinitionBase definition=Value as ElementDefinitionBase;if(definition!=null){return definition;}App.Tables.Table2 table=Value as App.Tables.Table2;if(table!=null){return table.GetScopeContext().GetStateDefinition();}return null; }[System.Runtime.CompilerServices.SpecialName]
 public PropertyDefinitionSet GetValueSource(){PropertyGridContext context=Value as PropertyGridContext; if(context != null){return context.Bw();}App.Tables.Table2 table=Value as App.Tables.Table2; if(table != null){return table.GetScopeContext().GetPropertyColumns();}
 // Resolution states with no source object: each shares a null Value and Node and differs only in
 // Kind.

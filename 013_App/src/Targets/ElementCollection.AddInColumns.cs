@@ -219,13 +219,13 @@ namespace Targets
 
         /// <summary>
         /// A state of the kind the registry holds under the XML name, as the table view's add-state
-        /// commands make it, added at the end; the table's state definition (Bx) holds it, so the
+        /// commands make it, added at the end; the table's state definition (GetStateDefinition) holds it, so the
         /// state knows its table.
         /// </summary>
         private T AddStateColumn<T>(string xmlName, string name) where T : class
         {
             StateVariable2 state = StateVariable2.StateRegistry.First(registration => registration.XmlName == xmlName).Creator(name);
-            Bx();
+            GetStateDefinition();
             AddState(state);
             return state as T;
         }

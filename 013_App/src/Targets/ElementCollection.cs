@@ -166,7 +166,7 @@ namespace Targets
         /// for (the table then has its parent, whose definitions it is registered with), taking the
         /// state columns added so far; later additions, removals and moves are passed on to it.
         /// </summary>
-        public global::App.Facility.TableStateDefinition Bx()
+        public global::App.Facility.TableStateDefinition GetStateDefinition()
         {
             if (stateDefinition == null)
             {
@@ -179,10 +179,10 @@ namespace Targets
             return stateDefinition;
         }
 
-        public global::App.Facility.TableStateDefinition GetDefinition() => Bx();
+        public global::App.Facility.TableStateDefinition GetDefinition() => GetStateDefinition();
 
-        /// <summary>The definition that owns the table's state columns (Bx), as the model's completion list asks for it.</summary>
-        public global::App.Facility.TableStateDefinition GetOwnerDefinition() => Bx();
+        /// <summary>The definition that owns the table's state columns (GetStateDefinition), as the model's completion list asks for it.</summary>
+        public global::App.Facility.TableStateDefinition GetOwnerDefinition() => GetStateDefinition();
 
         public int bF()
         {
@@ -1206,7 +1206,7 @@ namespace Targets
             {
                 // The state is read into the table's state definition, whose states the state
                 // columns are, and then taken as the next column.
-                StateVariable2 state = StateVariable2.ReadState(stateReader, context, Bx());
+                StateVariable2 state = StateVariable2.ReadState(stateReader, context, GetStateDefinition());
                 if (state == null)
                 {
                     return false;

@@ -120,7 +120,7 @@ namespace Targets
 			return true;
 		}
 
-		public override EvalCursor Scope => EvalCursor.FromSourceNode( this.table.GetScopeContext().Bx() );
+		public override EvalCursor Scope => EvalCursor.FromSourceNode( this.table.GetScopeContext().GetStateDefinition() );
 
 		public override string ToInfixString( System.Func<string> popFunc, ExpressionNode parentNode )
 		{

@@ -41,7 +41,7 @@ namespace App.Definitions
 		{
 			if (rowElement == null)
 			{
-				rowElement = (TableStateElement)owner.GetScopeContext().Bx().CreateInstance(owner.Name);
+				rowElement = (TableStateElement)owner.GetScopeContext().GetStateDefinition().CreateInstance(owner.Name);
 			}
 			return rowElement;
 		}

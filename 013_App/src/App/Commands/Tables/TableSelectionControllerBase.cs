@@ -309,7 +309,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         if (DoAppUISelectionOfDefinitionalObjects && ad() != null)
         {
             // Check if UI selection of definition is enabled and then set the selection.
-            eIB.A(ad().GetStateWrapper(selectedDataItem), (PropertyGridContext)ad()?.GetScopeContext().Bx(), ad()?.IsOwnedBy(GetModel().aY()) == false);
+            eIB.A(ad().GetStateWrapper(selectedDataItem), (PropertyGridContext)ad()?.GetScopeContext().GetStateDefinition(), ad()?.IsOwnedBy(GetModel().aY()) == false);
         }
 
         StateVariable2[] hold = [selectedDataItem];
