@@ -399,7 +399,7 @@ namespace Targets
         public bool L(PropertyDefinition property) => HasProperty(property);
 
         /// <summary>Whether the state is one of the table's state columns.</summary>
-        public bool D(StateVariable2 state)
+        public bool HasState(StateVariable2 state)
         {
             return state != null && states.Contains(state);
         }

@@ -1285,7 +1285,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
     public void CreateAndAddDataItem(IDataItemFactory selector)
     {
-        if (SelectedDataItem == null || !ad().GetScopeContext().D(SelectedDataItem))
+        if (SelectedDataItem == null || !ad().GetScopeContext().HasState(SelectedDataItem))
         {
             return;
         }
