@@ -503,7 +503,7 @@ namespace Targets
         }
 
         /// <summary>The key column, whose text names each row; null when the table has no key.</summary>
-        public PropertyDefinition aZ() => keyProperty;
+        public PropertyDefinition GetKeyProperty() => keyProperty;
 
         /// <summary>Whether rows are found by the key column's values (the table has a key).</summary>
         public bool IsIndexed() => keyProperty != null;

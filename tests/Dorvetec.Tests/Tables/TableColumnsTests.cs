@@ -57,7 +57,7 @@ namespace Dorvetec.Tests.Tables
             scope.SetKeyProperty(scope.G("Id"));
             scope.RemoveProperty(scope.G("Id"), new System.Collections.Generic.Dictionary<DorvetecApp::App.Model.TableRow, DorvetecApp::App.Expressions2.IPropertyStringSource>());
             Assert.Equal(new[] { "3" }, GridDataProviderTests.Rows(table));
-            Assert.Null(scope.aZ());
+            Assert.Null(scope.GetKeyProperty());
         }
     }
 }

@@ -503,7 +503,7 @@ namespace App.Tables
             // text with the row number.
             if (tableRow >= 0 && tableRow < GetNameStore().Rows.Count)
             {
-                PropertyDefinition nameProp = GetScopeContext().aZ();
+                PropertyDefinition nameProp = GetScopeContext().GetKeyProperty();
                 if (nameProp != null)
                 {
                     return GetNameStore().Rows[tableRow][nameProp.dup].HXJ;
