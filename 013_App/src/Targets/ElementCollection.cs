@@ -522,12 +522,12 @@ namespace Targets
         public IEnumerable<PropertyDefinition> az() => GetIndexedPropertyDefinitions();
 
         /// <summary>The key column's index among the property columns; -1 when the table has no key (no table index).</summary>
-        public int Bd()
+        public int GetKeyPropertyIndex()
         {
             return keyProperty == null ? -1 : properties.IndexOf(keyProperty);
         }
 
-        public int GetIndex() => Bd();
+        public int GetIndex() => GetKeyPropertyIndex();
 
         /// <summary>Drops the key, if that property is it.</summary>
         public void ClearKeyProperty(PropertyDefinition property)

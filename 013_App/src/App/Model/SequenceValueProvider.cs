@@ -30,7 +30,7 @@ namespace App.Model
             foreach ( Table2 entry in owner.cC() )
             {
                 // Tables whose scope value is -1 are left out of the list.
-                if ( entry.GetScopeContext().Bd() != -1 )
+                if ( entry.GetScopeContext().GetKeyPropertyIndex() != -1 )
                 {
                     names.Add( entry.Name );
                 }

@@ -807,7 +807,7 @@ namespace App.Tables
         public bool HasTableIndex()
         {
             // -1 from Bd() means there is no table index.
-            if (GetScopeContext().Bd() != -1)
+            if (GetScopeContext().GetKeyPropertyIndex() != -1)
             {
                 return true;
             }
