@@ -571,7 +571,7 @@ namespace StepDefinitions
                     ErrorReporter.Report(token, TableNameProperty(), string.Format(ResourceStrings.KV(), text));
                 }
 
-                StateVariable2 requiredEntityLink = sameOrCopiedObject.Table.GetScopeContext().BD();
+                StateVariable2 requiredEntityLink = sameOrCopiedObject.Table.GetScopeContext().GetKeyState();
                 PropertyInstance.PropertyValue keyColumnValue = new PropertyInstance.PropertyValue(KeyColumnValueProperty().F(token, token.ParentObjectRunSpace2));
                 // A table with a key column needs a concrete key value. A table without one warns
                 // if a key value was given, because it is ignored.

@@ -539,7 +539,7 @@ namespace Targets
         }
 
         /// <summary>The key state column, or null when the table has none.</summary>
-        public StateVariable2 BD()
+        public StateVariable2 GetKeyState()
         {
             return keyState;
         }
@@ -579,7 +579,7 @@ namespace Targets
         /// <summary>Whether the state column is the table's key.</summary>
         public bool b(StateVariable2 state)
         {
-            return state != null && BD() == state;
+            return state != null && GetKeyState() == state;
         }
 
         public bool IsKeyState(StateVariable2 state) => b(state);
@@ -589,12 +589,12 @@ namespace Targets
 
         public bool HasKeyState(StateVariable2 state) => b(state);
 
-        public StateVariable2 GetKeyColumn() => BD();
+        public StateVariable2 GetKeyColumn() => GetKeyState();
 
         /// <summary>The state the table is keyed by; the set-as-key toggle is off for any other state while one is.</summary>
-        public StateVariable2 GetBoundState() => BD();
+        public StateVariable2 GetBoundState() => GetKeyState();
 
-        public bool HasNoKey() => BD() == null;
+        public bool HasNoKey() => GetKeyState() == null;
 
         /// <summary>Whether the table has a key column (rows added at run time must then give a key value).</summary>
         public bool Ba() => GetKeyColumn() != null;

@@ -83,7 +83,7 @@ namespace App.Expressions3
                 }
                 // A column for a key state gets CoA, and the key column of its own table gets COZ.
                 if (column is TableKeyProperty) { attrList.Add(new ClassificationAttribute(RuleSeverity.CoA)); } //Should not filter, all allowable for FK
-                if (column.GetContainingTable()?.GetScopeContext().BD() == column) { attrList.Add(new ClassificationAttribute(RuleSeverity.COZ)); } //Should filter on those available in Elements
+                if (column.GetContainingTable()?.GetScopeContext().GetKeyState() == column) { attrList.Add(new ClassificationAttribute(RuleSeverity.COZ)); } //Should filter on those available in Elements
 
                 return attrList.ToArray();
             }

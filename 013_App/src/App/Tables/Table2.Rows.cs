@@ -341,7 +341,7 @@ namespace App.Tables
             string text = null;
             // With no key state there is no key to validate, and any key value is accepted
             // unchecked.
-            StateVariable2 keyState = source.Table.GetScopeContext().BD();
+            StateVariable2 keyState = source.Table.GetScopeContext().GetKeyState();
             if (keyState == null)
             {
                 return;
@@ -404,7 +404,7 @@ namespace App.Tables
 
         private void CheckDuplicateKey(RunSpaceManager manager, TableSource source, ExpressionValue key)
         {
-            StateVariable2 keyState = source.Table.GetScopeContext().BD();
+            StateVariable2 keyState = source.Table.GetScopeContext().GetKeyState();
             if (keyState == null)
             {
                 return;
@@ -420,7 +420,7 @@ namespace App.Tables
 
         private static void SetRowValue(ElementRunSpace row, RunSpaceManager manager, TokenRunSpace token, TableSource source, ExpressionValue key)
         {
-            StateVariable2 keyState = source.Table.GetScopeContext().BD();
+            StateVariable2 keyState = source.Table.GetScopeContext().GetKeyState();
             if (keyState == null)
             {
                 return;
