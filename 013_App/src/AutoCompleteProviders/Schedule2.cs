@@ -60,17 +60,17 @@ namespace AutoCompleteProviders
 		public double c() => C();
 
 		/// <summary>The time of the next change of value after the time, or infinity.</summary>
-		public double C(double time)
+		public double GetNextChangeTime(double time)
 		{
 			DateTime? next = NextChange(ToDateTime(time));
 			return next.HasValue ? ToTime(next.Value) : double.PositiveInfinity;
 		}
 
 		/// <summary>The walk along the schedule's periods from the time, as the batch time of a simulation reads it.</summary>
-		public global::App.Expressions2.TimelineSegment A(double time) => new global::App.Expressions2.TimelineSegment(time, C, ValueAt);
+		public global::App.Expressions2.TimelineSegment A(double time) => new global::App.Expressions2.TimelineSegment(time, GetNextChangeTime, ValueAt);
 
 		/// <summary>The time from the time until the next change of value.</summary>
-		public double c(double time) => C(time) - time;
+		public double c(double time) => GetNextChangeTime(time) - time;
 
 		/// <summary>The time from now until the next change of value.</summary>
 		public double d() => c(Now());
@@ -84,7 +84,7 @@ namespace AutoCompleteProviders
 		/// <summary>The value the schedule changes to next after the time.</summary>
 		public double b(double time)
 		{
-			double next = C(time);
+			double next = GetNextChangeTime(time);
 			return double.IsInfinity(next) ? ValueAt(time) : ValueAt(next);
 		}
 
@@ -153,7 +153,7 @@ namespace AutoCompleteProviders
 			{
 				return;
 			}
-			double next = C(Now());
+			double next = GetNextChangeTime(Now());
 			if (double.IsInfinity(next))
 			{
 				return;
