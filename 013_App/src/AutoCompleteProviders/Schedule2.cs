@@ -70,10 +70,10 @@ namespace AutoCompleteProviders
 		public global::App.Expressions2.TimelineSegment A(double time) => new global::App.Expressions2.TimelineSegment(time, GetNextChangeTime, ValueAt);
 
 		/// <summary>The time from the time until the next change of value.</summary>
-		public double c(double time) => GetNextChangeTime(time) - time;
+		public double GetTimeToNextChange(double time) => GetNextChangeTime(time) - time;
 
 		/// <summary>The time from now until the next change of value.</summary>
-		public double d() => c(Now());
+		public double d() => GetTimeToNextChange(Now());
 
 		/// <summary>The cost multiplier now.</summary>
 		public double E() => PieceAt(ToDateTime(Now())).CostMultiplier;
