@@ -73,7 +73,7 @@ namespace AutoCompleteProviders
 		public double GetTimeToNextChange(double time) => GetNextChangeTime(time) - time;
 
 		/// <summary>The time from now until the next change of value.</summary>
-		public double d() => GetTimeToNextChange(Now());
+		public double GetTimeToNextChange() => GetTimeToNextChange(Now());
 
 		/// <summary>The cost multiplier now.</summary>
 		public double E() => PieceAt(ToDateTime(Now())).CostMultiplier;

@@ -259,7 +259,7 @@ internal class CapacityTracker
 		{
 			return double.PositiveInfinity;
 		}
-		return Owner.GetTimeSource().d() + CapacityDefinition.d();
+		return Owner.GetTimeSource().d() + CapacityDefinition.GetTimeToNextChange();
 	}
 
 	public double TimeUntilDeadline()
