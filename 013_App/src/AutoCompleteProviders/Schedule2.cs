@@ -76,7 +76,7 @@ namespace AutoCompleteProviders
 		public double GetTimeToNextChange() => GetTimeToNextChange(Now());
 
 		/// <summary>The cost multiplier now.</summary>
-		public double E() => PieceAt(ToDateTime(Now())).CostMultiplier;
+		public double GetCostMultiplier() => PieceAt(ToDateTime(Now())).CostMultiplier;
 
 		/// <summary>The value at the time.</summary>
 		public double B(double time) => ValueAt(time);

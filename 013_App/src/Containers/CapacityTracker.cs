@@ -1517,7 +1517,7 @@ internal class CapacityTracker
 		return cost * CostMultiplier;
 	}
 
-	public double CostMultiplier => CapacityDefinition?.E() ?? 1.0;
+	public double CostMultiplier => CapacityDefinition?.GetCostMultiplier() ?? 1.0;
 
 	internal void ApplyCostChange(double change)
 	{
