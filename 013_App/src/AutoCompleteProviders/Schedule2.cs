@@ -79,7 +79,7 @@ namespace AutoCompleteProviders
 		public double GetCostMultiplier() => PieceAt(ToDateTime(Now())).CostMultiplier;
 
 		/// <summary>The value at the time.</summary>
-		public double B(double time) => ValueAt(time);
+		public double GetValueAt(double time) => ValueAt(time);
 
 		/// <summary>The value the schedule changes to next after the time.</summary>
 		public double b(double time)

@@ -23,7 +23,7 @@ namespace EntityTokens
 		{
 			// The single parameter is passed through without unit conversion. It is treated as a
 			// position, not a time.
-			return (ExpressionValue)schedule.B(p0);
+			return (ExpressionValue)schedule.GetValueAt(p0);
 		}
 	}
 }

@@ -144,7 +144,7 @@ namespace Dorvetec.Tests.Definitions
             schedule.StartDate = run.GetRunClock().f();
             var inRun = run.GetSearchManager().GetSchedule(schedule);
 
-            Assert.Equal(new[] { 0.0, 3.0, 0.0, 3.0 }, new[] { inRun.B(7), inRun.B(10), inRun.B(20), inRun.B(24 + 9) });
+            Assert.Equal(new[] { 0.0, 3.0, 0.0, 3.0 }, new[] { inRun.GetValueAt(7), inRun.GetValueAt(10), inRun.GetValueAt(20), inRun.GetValueAt(24 + 9) });
         }
 
         [Fact]
