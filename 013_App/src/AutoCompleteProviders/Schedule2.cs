@@ -82,7 +82,7 @@ namespace AutoCompleteProviders
 		public double GetValueAt(double time) => ValueAt(time);
 
 		/// <summary>The value the schedule changes to next after the time.</summary>
-		public double b(double time)
+		public double GetNextValue(double time)
 		{
 			double next = GetNextChangeTime(time);
 			return double.IsInfinity(next) ? ValueAt(time) : ValueAt(next);

@@ -22,7 +22,7 @@ namespace EntityTokens
 		{
 			// The parameter is passed unconverted. The schedule must be non-null, because the base
 			// class checks this before the call.
-			return (ExpressionValue)schedule.b(p0);
+			return (ExpressionValue)schedule.GetNextValue(p0);
 		}
 	}
 }
