@@ -89,7 +89,7 @@ namespace AutoCompleteProviders
 		}
 
 		/// <summary>The time-weighted average value between the two times.</summary>
-		public double A(double start, double end)
+		public double GetAverageValue(double start, double end)
 		{
 			if (end <= start)
 			{

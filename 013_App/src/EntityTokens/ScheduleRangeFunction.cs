@@ -22,7 +22,7 @@ namespace EntityTokens
 		{
 			// Both parameters are passed unconverted, in stack order, with the earlier argument
 			// first.
-			return (ExpressionValue)schedule.A(p0, p1);
+			return (ExpressionValue)schedule.GetAverageValue(p0, p1);
 		}
 	}
 }
