@@ -104,7 +104,7 @@ namespace AutoCompleteProviders
 		}
 
 		/// <summary>The lowest value between the two times.</summary>
-		public double a(double start, double end)
+		public double GetMinimumValue(double start, double end)
 		{
 			double lowest = double.PositiveInfinity;
 			foreach (Piece piece in PiecesBetween(start, end))
