@@ -43,7 +43,7 @@ namespace AutoCompleteProviders
 			this.owner = owner;
 			this.dayExceptions = dayExceptions ?? Array.Empty<WorkDayException>();
 			this.periodExceptions = periodExceptions ?? Array.Empty<WorkPeriodException>();
-			currentValue = C();
+			currentValue = GetCurrentValue();
 			ScheduleNextChange();
 		}
 
@@ -54,10 +54,10 @@ namespace AutoCompleteProviders
 		public string A() => Name();
 
 		/// <summary>The value now.</summary>
-		public double C() => ValueAt(Now());
+		public double GetCurrentValue() => ValueAt(Now());
 
 		/// <summary>The value now, as a capacity tracker reads its effective capacity.</summary>
-		public double c() => C();
+		public double c() => GetCurrentValue();
 
 		/// <summary>The time of the next change of value after the time, or infinity.</summary>
 		public double GetNextChangeTime(double time)
@@ -169,7 +169,7 @@ namespace AutoCompleteProviders
 
 		private void OnChange(ScheduledItem item)
 		{
-			double value = C();
+			double value = GetCurrentValue();
 			bool valueChanged = value != currentValue;
 			currentValue = value;
 			if (valueChanged)

@@ -147,7 +147,7 @@ internal class CapacityTracker
 			{
 				WorkSchedule schedule = Resource.InitialWorkScheduleProperty().FindSchedule((IRunSpaceContext)null, Owner.ParentObjectRunSpace2);
 				AttachSchedule(schedule);
-				InitialCapacity = CapacityDefinition != null ? Math.Floor(CapacityDefinition.C()) : 0.0;
+				InitialCapacity = CapacityDefinition != null ? Math.Floor(CapacityDefinition.GetCurrentValue()) : 0.0;
 				break;
 			}
 			}
@@ -1603,7 +1603,7 @@ internal class CapacityTracker
 
 	private void OnScheduleCapacityChanged(object sender, EventArgs e)
 	{
-		Owner.GetElementData().a(CapacityDefinition != null ? Math.Floor(CapacityDefinition.C()) : 0.0);
+		Owner.GetElementData().a(CapacityDefinition != null ? Math.Floor(CapacityDefinition.GetCurrentValue()) : 0.0);
 	}
 
 	private void OnScheduleChanged(object sender, EventArgs e)
