@@ -115,7 +115,7 @@ namespace AutoCompleteProviders
 		}
 
 		/// <summary>The highest value between the two times.</summary>
-		public double B(double start, double end)
+		public double GetMaximumValue(double start, double end)
 		{
 			double highest = double.NegativeInfinity;
 			foreach (Piece piece in PiecesBetween(start, end))

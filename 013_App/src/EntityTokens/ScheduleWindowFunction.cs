@@ -21,7 +21,7 @@ namespace EntityTokens
 			int baseTimeUnit, UnitConversionsSet unitConversions)
 		{
 			// Both parameters are passed unconverted, in stack order.
-			return (ExpressionValue)schedule.B(p0, p1);
+			return (ExpressionValue)schedule.GetMaximumValue(p0, p1);
 		}
 	}
 }
