@@ -126,7 +126,7 @@ namespace AutoCompleteProviders
 		}
 
 		/// <summary>Adds a handler told when the value changes.</summary>
-		public void A(EventHandler handler) => capacityChanged += handler;
+		public void AddValueChangedHandler(EventHandler handler) => capacityChanged += handler;
 
 		/// <summary>Removes a handler told when the value changes.</summary>
 		public void a(EventHandler handler) => capacityChanged -= handler;

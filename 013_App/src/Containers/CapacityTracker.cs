@@ -1639,7 +1639,7 @@ internal class CapacityTracker
 		}
 		if (CapacityDefinition != null)
 		{
-			CapacityDefinition.A(new EventHandler(OnScheduleCapacityChanged));
+			CapacityDefinition.AddValueChangedHandler(new EventHandler(OnScheduleCapacityChanged));
 			CapacityDefinition.B(new EventHandler(OnScheduleChanged));
 		}
 	}
