@@ -129,7 +129,7 @@ namespace AutoCompleteProviders
 		public void AddValueChangedHandler(EventHandler handler) => capacityChanged += handler;
 
 		/// <summary>Removes a handler told when the value changes.</summary>
-		public void a(EventHandler handler) => capacityChanged -= handler;
+		public void RemoveValueChangedHandler(EventHandler handler) => capacityChanged -= handler;
 
 		/// <summary>Adds a handler told at each change of period.</summary>
 		public void B(EventHandler handler) => changed += handler;

@@ -1626,7 +1626,7 @@ internal class CapacityTracker
 	{
 		if (CapacityDefinition != null)
 		{
-			CapacityDefinition.a(new EventHandler(OnScheduleCapacityChanged));
+			CapacityDefinition.RemoveValueChangedHandler(new EventHandler(OnScheduleCapacityChanged));
 			CapacityDefinition.b(new EventHandler(OnScheduleChanged));
 		}
 		CapacityDefinition = null;
