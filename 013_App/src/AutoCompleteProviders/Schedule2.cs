@@ -135,7 +135,7 @@ namespace AutoCompleteProviders
 		public void B(EventHandler handler) => changed += handler;
 
 		/// <summary>Removes a handler told at each change of period.</summary>
-		public void b(EventHandler handler) => changed -= handler;
+		public void RemovePeriodChangedHandler(EventHandler handler) => changed -= handler;
 
 		private double Now() => calendar?.d() ?? 0.0;
 

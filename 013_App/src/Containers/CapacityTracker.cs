@@ -1627,7 +1627,7 @@ internal class CapacityTracker
 		if (CapacityDefinition != null)
 		{
 			CapacityDefinition.RemoveValueChangedHandler(new EventHandler(OnScheduleCapacityChanged));
-			CapacityDefinition.b(new EventHandler(OnScheduleChanged));
+			CapacityDefinition.RemovePeriodChangedHandler(new EventHandler(OnScheduleChanged));
 		}
 		CapacityDefinition = null;
 		CapacityDefinition = CreateSchedule(Resource, Owner, schedule);
