@@ -28,6 +28,6 @@ namespace EntityTokens {
         /// </summary>
         public override EvalCursor Scope => EvalCursor.FromSourceNode((ElementDefinitionBase)TokenDefinition.Resolve(this.receiverType));
 
-        protected override ExpressionValue GetValue(Entity2 entity, ExpressionValue dummyArgument, ObjectRunSpace dummyRunSpace, IRunSpaceContext tokenRunSpace, UnitType usedUnits, int displayPrecision, UnitConversionsSet unitConversions, IRuleReporter errorReporter) => entity.F();
+        protected override ExpressionValue GetValue(Entity2 entity, ExpressionValue dummyArgument, ObjectRunSpace dummyRunSpace, IRunSpaceContext tokenRunSpace, UnitType usedUnits, int displayPrecision, UnitConversionsSet unitConversions, IRuleReporter errorReporter) => entity.GetPrimaryToken();
     }
 }

@@ -214,7 +214,7 @@ namespace StepDefinitions
         /// <summary>
         /// The token running the task's process, null when none runs.
         /// </summary>
-        public App.Tokens.TokenRunSpace F() => primaryToken;
+        public App.Tokens.TokenRunSpace GetPrimaryToken() => primaryToken;
 
         /// <summary>
         /// The resources the owner object holds for this run of the task.

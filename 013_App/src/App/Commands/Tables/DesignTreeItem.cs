@@ -533,7 +533,7 @@ namespace App.Commands.Tables
                 this.items.Add(new PropertyNode<Entity2>(
                     taskRecord,
                     "PrimaryToken",
-                    s => s.F().HierarchicalName,
+                    s => s.GetPrimaryToken().HierarchicalName,
                     taskRecord.A().GetTaskSequence().GetTimeSource()));
                 this.items.Add(new PropertyNode<Entity2>(
                     taskRecord,
