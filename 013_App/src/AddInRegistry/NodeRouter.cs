@@ -79,7 +79,7 @@ namespace AddInRegistry
                 AssociatedObject().SetCurrentRouter(Policy());
             }
             SetBlocking(ConstraintManager.Create(Token(), AssociatedObject(), governingRunSpaceVariable, backgroundRunSpaceVariable));
-            Token().GetValidTimeStep()?.l();
+            Token().GetValidTimeStep()?.BeginConstraintWait();
 
             if (simulation.HasUsageLog())
             {

@@ -199,7 +199,7 @@ internal abstract class ConstraintBase
 
         if (wasMayProceed && !GetCheckResult())
         {
-            {TokenRunSpace.GetValidTimeStep()?.l();
+            {TokenRunSpace.GetValidTimeStep()?.BeginConstraintWait();
             
             constraintRecord = ConstraintHost().Context.A(OwnerObjectRunSpace,TokenRunSpace.GetValidTimeStep()?.C() ?? 0, GetTypeLogText(), GetScopeText(), GetItemLogText(), GetDescriptionLogText());
             }

@@ -425,7 +425,7 @@ namespace StepDefinitions
         /// The token running the task starts to wait on a constraint (an availability, a visit, a
         /// link): an executing task becomes Constrained until every such wait has ended.
         /// </summary>
-        public void l()
+        public void BeginConstraintWait()
         {
             constraintCount++;
             if (state == Dorvetec.Engine.TaskSequences.TaskState.Executing)
@@ -449,15 +449,15 @@ namespace StepDefinitions
             }
         }
 
-        public void Attach() => l();
+        public void Attach() => BeginConstraintWait();
 
         public void Detach() => M();
 
-        public void BeginVisit() => l();
+        public void BeginVisit() => BeginConstraintWait();
 
         public void EndVisit() => M();
 
-        public void DefineDimensions() => l();
+        public void DefineDimensions() => BeginConstraintWait();
 
         public void LeaveBalk() => M();
 

@@ -120,7 +120,7 @@ namespace App.FunctionBases {
 			if (value != tokenContext) {
 				tokenContext?.GetValidTimeStep()?.M();
 				tokenContext = value;
-				tokenContext?.GetValidTimeStep()?.l();
+				tokenContext?.GetValidTimeStep()?.BeginConstraintWait();
 			}
 		}
 

@@ -109,7 +109,7 @@ namespace App.FunctionBases
             this.consumedAmounts.Clear();
             this.SetFinished(false);
             this.SetCancelled(false);
-            this.Context().Token().GetValidTimeStep()?.l();
+            this.Context().Token().GetValidTimeStep()?.BeginConstraintWait();
             // The interval and forced-schedule subscription are set up only when a usage log
             // exists. ReleaseResources still closes the interval and removes the handler whenever
             // the schedule has constraints.

@@ -60,7 +60,7 @@ namespace App.Model
 			// per-transporter selection check.
 			this.evaluateSelectionCondition = (this.selectionCondition.A((IRunSpaceContext)tokenRunSpace, tokenRunSpace.ParentObjectRunSpace2) == 1.0);
 			this.reservationMethod = method;
-			this.token?.GetValidTimeStep()?.l();
+			this.token?.GetValidTimeStep()?.BeginConstraintWait();
 			// A constraint record is opened only when the context asks for it; completion and
 			// cancellation pass the field back even when it stayed null.
 			if (((ElementRunSpace)this.entity).GetRunSpaceContext().W())
