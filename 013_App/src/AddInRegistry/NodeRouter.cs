@@ -498,7 +498,7 @@ namespace AddInRegistry
                     Blocking()?.ApplyConstraints(desinationNode, receivingTerm);
                 }
 
-                Token().GetValidTimeStep()?.M();
+                Token().GetValidTimeStep()?.EndConstraintWait();
                 simulation.CloseInterval(availabilityInterval);
                 // Scheduling the completion item makes OnCompleted release this router after
                 // routing ends.
@@ -546,7 +546,7 @@ namespace AddInRegistry
                 Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
             }
 
-            Token().GetValidTimeStep()?.M();
+            Token().GetValidTimeStep()?.EndConstraintWait();
             simulation.CloseInterval(availabilityInterval);
 
             AssociatedObject().SetCurrentRouter((RouterRunSpace)null);

@@ -205,7 +205,7 @@ internal abstract class ConstraintBase
             }
         }
         else if(!wasMayProceed && GetCheckResult())
-        {TokenRunSpace.GetValidTimeStep()?.M();
+        {TokenRunSpace.GetValidTimeStep()?.EndConstraintWait();
             ConstraintHost().Context.A(constraintRecord);
 
             constraintRecord = null;
@@ -336,7 +336,7 @@ internal abstract class ConstraintBase
     internal virtual void Clear()
     {
         if (!GetCheckResult())
-        {TokenRunSpace.GetValidTimeStep()?.M();
+        {TokenRunSpace.GetValidTimeStep()?.EndConstraintWait();
             ConstraintHost().Context.A(constraintRecord);
 
             constraintRecord = null;

@@ -435,9 +435,9 @@ namespace StepDefinitions
         }
 
         /// <summary>
-        /// One wait begun by l() has ended; after the last one a Constrained task executes again.
+        /// One wait begun by BeginConstraintWait() has ended; after the last one a Constrained task executes again.
         /// </summary>
-        public void M()
+        public void EndConstraintWait()
         {
             if (constraintCount > 0)
             {
@@ -451,15 +451,15 @@ namespace StepDefinitions
 
         public void Attach() => BeginConstraintWait();
 
-        public void Detach() => M();
+        public void Detach() => EndConstraintWait();
 
         public void BeginVisit() => BeginConstraintWait();
 
-        public void EndVisit() => M();
+        public void EndVisit() => EndConstraintWait();
 
         public void DefineDimensions() => BeginConstraintWait();
 
-        public void LeaveBalk() => M();
+        public void LeaveBalk() => EndConstraintWait();
 
         /// <summary>
         /// Always runs; Conditional runs when the condition is strictly positive; Probabilistic

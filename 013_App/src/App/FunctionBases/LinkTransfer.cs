@@ -118,7 +118,7 @@ namespace App.FunctionBases {
 		/// </summary>
 		void SetTokenContext(TokenRunSpace value) {
 			if (value != tokenContext) {
-				tokenContext?.GetValidTimeStep()?.M();
+				tokenContext?.GetValidTimeStep()?.EndConstraintWait();
 				tokenContext = value;
 				tokenContext?.GetValidTimeStep()?.BeginConstraintWait();
 			}

@@ -667,7 +667,7 @@ namespace App.FunctionBases
                         this.Context().Token().traceMethod(this.Context().Token(), ExperimentPhase.Member0, message);
                     }
                 }
-                this.Context().Token().GetValidTimeStep()?.M();
+                this.Context().Token().GetValidTimeStep()?.EndConstraintWait();
                 // Runs even when no usage log opened an interval, so availabilityInterval can be
                 // null here.
                 this.run.CloseInterval(this.availabilityInterval);

@@ -392,7 +392,7 @@ namespace App.Model
 		{
 			// Completion and cancellation both close the constraint record, leave the node queue
 			// and drop the queue item before the request is handed back through aC().
-			this.token?.GetValidTimeStep()?.M();
+			this.token?.GetValidTimeStep()?.EndConstraintWait();
 			((ElementRunSpace)this.entity).GetRunSpaceContext().A(this.constraintRecord);
 			this.entity.OutgoingNode?.GetRunSpaceContext().RemoveQueueItem(this.entity);
 			this.queueItem?.RemoveFromParentQueueState(false);
@@ -402,7 +402,7 @@ namespace App.Model
 
 		public  void NotifyVisitRequestCancelled()
 		{
-			this.token?.GetValidTimeStep()?.M();
+			this.token?.GetValidTimeStep()?.EndConstraintWait();
 			((ElementRunSpace)this.entity).GetRunSpaceContext().A(this.constraintRecord);
 			// Only cancellation resets the entity's transition state and, when a token was kept,
 			// detaches and disposes it.
