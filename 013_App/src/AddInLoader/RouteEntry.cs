@@ -61,7 +61,7 @@ internal readonly struct RouteEntry
     {
         if (task != null)
         {
-            return task.E();
+            return task.GetProbability();
         }
         if (loopback != null)
         {

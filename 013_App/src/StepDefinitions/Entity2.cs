@@ -485,7 +485,7 @@ namespace StepDefinitions
                 }
                 case Dorvetec.DorvetecEnums.TaskBranchType.IndependentProbabilistic:
                 {
-                    double probability = E();
+                    double probability = GetProbability();
                     AddInRegistry.SimulationRun run = owner.GetTaskSequence().GetRunSpaceContext();
                     double draw = run.Y().A(owner.GetLastIndex()).A(0.0, 1.0, run.y());
                     return draw <= probability;
@@ -499,7 +499,7 @@ namespace StepDefinitions
         /// The task's probability, for the weighted draw; NaN when the branch type is not
         /// probabilistic.
         /// </summary>
-        public double E()
+        public double GetProbability()
         {
             if (branchType != Dorvetec.DorvetecEnums.TaskBranchType.Probabilistic && branchType != Dorvetec.DorvetecEnums.TaskBranchType.IndependentProbabilistic)
             {
