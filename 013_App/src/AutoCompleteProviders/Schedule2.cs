@@ -132,7 +132,7 @@ namespace AutoCompleteProviders
 		public void RemoveValueChangedHandler(EventHandler handler) => capacityChanged -= handler;
 
 		/// <summary>Adds a handler told at each change of period.</summary>
-		public void B(EventHandler handler) => changed += handler;
+		public void AddPeriodChangedHandler(EventHandler handler) => changed += handler;
 
 		/// <summary>Removes a handler told at each change of period.</summary>
 		public void RemovePeriodChangedHandler(EventHandler handler) => changed -= handler;

@@ -1640,7 +1640,7 @@ internal class CapacityTracker
 		if (CapacityDefinition != null)
 		{
 			CapacityDefinition.AddValueChangedHandler(new EventHandler(OnScheduleCapacityChanged));
-			CapacityDefinition.B(new EventHandler(OnScheduleChanged));
+			CapacityDefinition.AddPeriodChangedHandler(new EventHandler(OnScheduleChanged));
 		}
 	}
 
