@@ -881,7 +881,7 @@ namespace AgentPopulations
             public AnimationClipSpeed(AnimationClip clip)
             {
                 Clip = clip;
-                Speed = clip != null && clip.LengthInSeconds > 0 ? clip.B() / clip.LengthInSeconds : 0;
+                Speed = clip != null && clip.LengthInSeconds > 0 ? clip.GetDistance() / clip.LengthInSeconds : 0;
             }
         }
 
@@ -1072,7 +1072,7 @@ namespace AgentPopulations
             }
             foreach (AnimationClip clip in HtT.Animations())
             {
-                if (clip == null || clip.B() <= 0)
+                if (clip == null || clip.GetDistance() <= 0)
                 {
                     continue;
                 }
@@ -1095,7 +1095,7 @@ namespace AgentPopulations
             {
                 return null;
             }
-            List<AnimationClip> idle = HtT.Animations().Where(o => o != null && o.B() <= 0).ToList();
+            List<AnimationClip> idle = HtT.Animations().Where(o => o != null && o.GetDistance() <= 0).ToList();
             if (idle.Count == 0)
             {
                 return null;

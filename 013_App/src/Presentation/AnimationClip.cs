@@ -64,7 +64,7 @@ namespace Presentation
         /// How far the clip carries its root bone from the first frame to the last. A clip that
         /// travels is played at a rate set by the object's speed.
         /// </summary>
-        public double B()
+        public double GetDistance()
         {
             if (distance != null)
             {
@@ -92,21 +92,21 @@ namespace Presentation
         }
 
         /// <summary>
-        /// True when the clip carries its root bone forward (B() is above zero): the clip an
+        /// True when the clip carries its root bone forward (GetDistance() is above zero): the clip an
         /// object plays while it moves.
         /// </summary>
         public bool c()
         {
-            return defaultForward ?? B() > 0.0;
+            return defaultForward ?? GetDistance() > 0.0;
         }
 
-        /// <summary>The distance the clip carries the object (B()), shown and edited in the import form.</summary>
+        /// <summary>The distance the clip carries the object (GetDistance()), shown and edited in the import form.</summary>
         public double a()
         {
-            return B();
+            return GetDistance();
         }
 
-        /// <summary>Sets the distance the clip carries the object; B() returns it from then on.</summary>
+        /// <summary>Sets the distance the clip carries the object; GetDistance() returns it from then on.</summary>
         public void A(double newDistance)
         {
             distance = newDistance;

@@ -538,15 +538,15 @@ namespace App.Dashboards
 
                 if (anim.c())
                 {
-                    value += string.Format(" (Default Forward, {0:F2} m/s)", anim.B());
+                    value += string.Format(" (Default Forward, {0:F2} m/s)", anim.GetDistance());
                 }
                 else if (anim.C())
                 {
                     value += " (Default Idle)";
                 }
-                else if (anim.B() > 0)
+                else if (anim.GetDistance() > 0)
                 {
-                    value += string.Format(" (Forward, {0:F2} m/s)", anim.B());
+                    value += string.Format(" (Forward, {0:F2} m/s)", anim.GetDistance());
                 }
 
                 choices.Add(new global::App.Commands.CommandMenuItem(value, global::Dorvetec.Subdermal.DorvetecCommand.SelectActiveAnimation, anim));

@@ -158,7 +158,7 @@ namespace App.Drawing
                     // the type clip a moving clip driven by speed. Otherwise the clip plays
                     // against wall time. A NaN speed (no agent) fails the test and plays against
                     // wall time.
-                    if (speed > 0 && primary.B() > 0)
+                    if (speed > 0 && primary.GetDistance() > 0)
                     {
                         movingSource = new AnimationSsource(new PenStyle.AnimationClipSpeed(primary), speed);
                     }
@@ -249,7 +249,7 @@ namespace App.Drawing
                         {
                             pathTime -= period;
                         }
-                        display.MoveTo(owner.center + Offset + Vector3.UNIT_X * (pathTime * owner.GetAnimation().B()));
+                        display.MoveTo(owner.center + Offset + Vector3.UNIT_X * (pathTime * owner.GetAnimation().GetDistance()));
                     }
                 }
 
