@@ -95,7 +95,7 @@ namespace Presentation
         /// True when the clip carries its root bone forward (GetDistance() is above zero): the clip an
         /// object plays while it moves.
         /// </summary>
-        public bool c()
+        public bool IsDefaultForward()
         {
             return defaultForward ?? GetDistance() > 0.0;
         }
@@ -112,7 +112,7 @@ namespace Presentation
             distance = newDistance;
         }
 
-        /// <summary>Sets whether this is the default forward clip (c()).</summary>
+        /// <summary>Sets whether this is the default forward clip (IsDefaultForward()).</summary>
         public void a(bool isDefaultForward)
         {
             defaultForward = isDefaultForward;

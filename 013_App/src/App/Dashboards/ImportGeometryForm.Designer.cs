@@ -536,7 +536,7 @@ namespace App.Dashboards
                     value = "[Unknown]";
                 }
 
-                if (anim.c())
+                if (anim.IsDefaultForward())
                 {
                     value += string.Format(" (Default Forward, {0:F2} m/s)", anim.GetDistance());
                 }
@@ -899,7 +899,7 @@ namespace App.Dashboards
             var anim = this.activeTarget.A().aN();
             if (anim != null)
             {
-                anim.a(!anim.c());
+                anim.a(!anim.IsDefaultForward());
             }
         }
 
@@ -913,7 +913,7 @@ namespace App.Dashboards
             if (anim != null && anim.a() > 0)
             {
                 command.SetEnabled(true);
-                command.SetCurrentValue(anim.c());
+                command.SetCurrentValue(anim.IsDefaultForward());
             }
             else
             {
