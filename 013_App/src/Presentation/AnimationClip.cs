@@ -118,7 +118,7 @@ namespace Presentation
             defaultForward = isDefaultForward;
         }
 
-        /// <summary>Sets whether this is the default idle clip (C()).</summary>
+        /// <summary>Sets whether this is the default idle clip (IsDefaultIdle()).</summary>
         public void A(bool isDefaultIdle)
         {
             defaultIdle = isDefaultIdle;
@@ -149,7 +149,7 @@ namespace Presentation
         /// True when the clip loops: every bone the first frame moves is back in the same pose in
         /// the last frame.
         /// </summary>
-        public bool C()
+        public bool IsDefaultIdle()
         {
             if (defaultIdle != null)
             {

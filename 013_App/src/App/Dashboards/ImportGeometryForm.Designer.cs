@@ -540,7 +540,7 @@ namespace App.Dashboards
                 {
                     value += string.Format(" (Default Forward, {0:F2} m/s)", anim.GetDistance());
                 }
-                else if (anim.C())
+                else if (anim.IsDefaultIdle())
                 {
                     value += " (Default Idle)";
                 }
@@ -931,7 +931,7 @@ namespace App.Dashboards
             var anim = this.activeTarget.A().aN();
             if (anim != null)
             {
-                anim.A(!anim.C());
+                anim.A(!anim.IsDefaultIdle());
             }
         }
 
@@ -945,7 +945,7 @@ namespace App.Dashboards
             if (anim != null && anim.a() == 0)
             {
                 command.SetEnabled(true);
-                command.SetCurrentValue(anim.C());
+                command.SetCurrentValue(anim.IsDefaultIdle());
             }
             else
             {

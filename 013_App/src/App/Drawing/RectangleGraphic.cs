@@ -91,7 +91,7 @@ namespace App.Drawing
                         animationStartTime = DateTime.MaxValue;
                         selection = new AnimationSelection(selection.Animation, 0);
                     }
-                    else if (selection.Animation.C() && selection.Animation.LengthInSeconds < context.GetAnimationSeconds())
+                    else if (selection.Animation.IsDefaultIdle() && selection.Animation.LengthInSeconds < context.GetAnimationSeconds())
                     {
                         selection = new AnimationSelection(selection.Animation, 0);
                     }
