@@ -107,7 +107,7 @@ namespace Presentation
         }
 
         /// <summary>Sets the distance the clip carries the object; GetDistance() returns it from then on.</summary>
-        public void A(double newDistance)
+        public void SetDistance(double newDistance)
         {
             distance = newDistance;
         }

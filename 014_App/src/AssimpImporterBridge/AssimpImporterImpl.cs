@@ -64,7 +64,7 @@ namespace AssimpImporterBridge
 			// hierarchy without animations is dropped.
 			if(result.SkeletonInformation != null && result.SkeletonInformation.Animations != null && result.SkeletonInformation.Animations.Count > 0)
 			{
-				anim = new Skeleton(result.SkeletonInformation.BoneHierarchy, result.SkeletonInformation.BoneNames, result.SkeletonInformation.BindingPose, result.SkeletonInformation.Animations.Select(a => { var clip = new AnimationClip(a.Name, a.TimeInSeconds, a.Frames); clip.A(a.DistanceInMeters); return clip; }).ToArray());
+				anim = new Skeleton(result.SkeletonInformation.BoneHierarchy, result.SkeletonInformation.BoneNames, result.SkeletonInformation.BindingPose, result.SkeletonInformation.Animations.Select(a => { var clip = new AnimationClip(a.Name, a.TimeInSeconds, a.Frames); clip.SetDistance(a.DistanceInMeters); return clip; }).ToArray());
 			}
 			PenStyle o = new PenStyle(geometries, anim);
 			return new ImportResult(o, System.IO.Path.GetFileName(this.m_sFileName), string.Empty)

@@ -626,7 +626,7 @@ namespace App.Dashboards
                 var newValue = 0.0;
                 if (double.TryParse(command.GetCurrentValue().ToString(), out newValue))
                 {
-                    anim.A(newValue);
+                    anim.SetDistance(newValue);
                 }
             }
         }
