@@ -113,7 +113,7 @@ namespace Presentation
         }
 
         /// <summary>Sets whether this is the default forward clip (IsDefaultForward()).</summary>
-        public void a(bool isDefaultForward)
+        public void SetDefaultForward(bool isDefaultForward)
         {
             defaultForward = isDefaultForward;
         }

@@ -899,7 +899,7 @@ namespace App.Dashboards
             var anim = this.activeTarget.A().aN();
             if (anim != null)
             {
-                anim.a(!anim.IsDefaultForward());
+                anim.SetDefaultForward(!anim.IsDefaultForward());
             }
         }
 
