@@ -125,7 +125,7 @@ namespace Presentation
         }
 
         /// <summary>Removes the clip's first frame (the import form's remove-first-frame command).</summary>
-        public void D()
+        public void RemoveFirstFrame()
         {
             if (frames.Length > 0)
             {

@@ -692,7 +692,7 @@ namespace App.Dashboards
             var anim = this.activeTarget.A().aN();
             if (anim != null && !this.activeTarget.A().ao())
             {
-                anim.D();
+                anim.RemoveFirstFrame();
                 this.activeTarget.A().aq();
             }
         }
