@@ -37,7 +37,7 @@ internal readonly struct ReservationRequest : IEquatable<ReservationRequest>
     /// <summary>
     /// The object that owns the demand.
     /// </summary>
-    public ObjectRunSpace A()
+    public ObjectRunSpace GetOwner()
     {
         return owner;
     }

@@ -883,7 +883,7 @@ internal sealed class StockBuffer
         if (runSpace.TraceFlag && (token != null ? token.TraceFlag : true))
         {
             string message = string.Format(ResourceStrings.ars(),
-                entry.A().HierarchicalName,
+                entry.GetOwner().HierarchicalName,
                 quantity,
                 MaterialRunSpace?.HierarchicalName ?? "<none>",
                 !string.IsNullOrEmpty(entry.c()) ? entry.c() : "<unspecified>",
@@ -930,19 +930,19 @@ internal sealed class StockBuffer
         BackorderQuantity = FloatComparer.A(BackorderQuantity + quantity, 1E-08);
         double previousReserved = 0d;
         double existing;
-        if (reservedByOwner.TryGetValue(entry.A(), out existing))
+        if (reservedByOwner.TryGetValue(entry.GetOwner(), out existing))
         {
             previousReserved = existing;
-            reservedByOwner[entry.A()] = FloatComparer.A(existing + quantity, 1E-08);
+            reservedByOwner[entry.GetOwner()] = FloatComparer.A(existing + quantity, 1E-08);
         }
         else
         {
-            reservedByOwner.Add(entry.A(), quantity);
+            reservedByOwner.Add(entry.GetOwner(), quantity);
         }
         double backordered;
-        backorderByOwner.TryGetValue(entry.A(), out backordered);
+        backorderByOwner.TryGetValue(entry.GetOwner(), out backordered);
         // The overlap is updated from this owner's reserved amount before the change.
-        UpdateReservedBackorderOverlap(entry.A(), previousReserved, backordered);
+        UpdateReservedBackorderOverlap(entry.GetOwner(), previousReserved, backordered);
         if (reservedByName.TryGetValue(entry.c(), out existing))
         {
             reservedByName[entry.c()] = FloatComparer.A(existing + quantity, 1E-08);
@@ -989,7 +989,7 @@ internal sealed class StockBuffer
     /// </summary>
     public double AvailableToPromise(TokenRunSpace token, ReservationRequest entry)
     {
-        if (AllowsBackorderFor(token, entry.A()))
+        if (AllowsBackorderFor(token, entry.GetOwner()))
         {
             return double.PositiveInfinity;
         }
