@@ -53,7 +53,7 @@ internal readonly struct ReservationRequest : IEquatable<ReservationRequest>
     /// <summary>
     /// The material the buffer holds.
     /// </summary>
-    public InventoryElementRunSpace b()
+    public InventoryElementRunSpace GetMaterial()
     {
         return buffer.MaterialRunSpace;
     }
