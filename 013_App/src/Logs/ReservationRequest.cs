@@ -61,7 +61,7 @@ internal readonly struct ReservationRequest : IEquatable<ReservationRequest>
     /// <summary>
     /// The component name; the buffer also books stock by this name.
     /// </summary>
-    public string c()
+    public string GetComponentId()
     {
         return componentId;
     }

@@ -886,7 +886,7 @@ internal sealed class StockBuffer
                 entry.GetOwner().HierarchicalName,
                 quantity,
                 MaterialRunSpace?.HierarchicalName ?? "<none>",
-                !string.IsNullOrEmpty(entry.c()) ? entry.c() : "<unspecified>",
+                !string.IsNullOrEmpty(entry.GetComponentId()) ? entry.GetComponentId() : "<unspecified>",
                 StockRunSpace?.HierarchicalName ?? "<none>",
                 !string.IsNullOrEmpty(entry.C()) ? entry.C() : "<unspecified>",
                 entry.HTb?.HierarchicalName ?? "<none>",
@@ -943,13 +943,13 @@ internal sealed class StockBuffer
         backorderByOwner.TryGetValue(entry.GetOwner(), out backordered);
         // The overlap is updated from this owner's reserved amount before the change.
         UpdateReservedBackorderOverlap(entry.GetOwner(), previousReserved, backordered);
-        if (reservedByName.TryGetValue(entry.c(), out existing))
+        if (reservedByName.TryGetValue(entry.GetComponentId(), out existing))
         {
-            reservedByName[entry.c()] = FloatComparer.A(existing + quantity, 1E-08);
+            reservedByName[entry.GetComponentId()] = FloatComparer.A(existing + quantity, 1E-08);
         }
         else
         {
-            reservedByName.Add(entry.c(), quantity);
+            reservedByName.Add(entry.GetComponentId(), quantity);
         }
         if (reservedByComponent.TryGetValue(entry, out existing))
         {
@@ -993,8 +993,8 @@ internal sealed class StockBuffer
         {
             return double.PositiveInfinity;
         }
-        double onHand = OnHandByName(entry.c());
-        double reservedTotal = BackorderByName(entry.c());
+        double onHand = OnHandByName(entry.GetComponentId());
+        double reservedTotal = BackorderByName(entry.GetComponentId());
         double reservedForEntry = OnHandByComponent(entry);
         // While the reservations under this name fit within the stock on hand, the entry may take
         // everything not reserved by other entries. Example: on hand 10, reserved 6, of which 2
@@ -2019,7 +2019,7 @@ internal sealed class StockBuffer
         /// </summary>
         internal void RecordConsumption(ReservationRequest entry, double quantity)
         {
-            string name = entry.c();
+            string name = entry.GetComponentId();
             double consumed;
             consumedByEntry.TryGetValue(entry, out consumed);
             consumed = FloatComparer.A(consumed + quantity, 1E-08);
@@ -2045,7 +2045,7 @@ internal sealed class StockBuffer
         /// </summary>
         internal double AvailableFor(ReservationRequest entry)
         {
-            return ConsumedByName(entry.c()) - (CoveredByName(entry.c()) - CoveredByEntry(entry));
+            return ConsumedByName(entry.GetComponentId()) - (CoveredByName(entry.GetComponentId()) - CoveredByEntry(entry));
         }
 
         internal void ClearLedger()
