@@ -69,7 +69,7 @@ internal readonly struct ReservationRequest : IEquatable<ReservationRequest>
     /// <summary>
     /// The lot name.
     /// </summary>
-    public string C()
+    public string GetLotId()
     {
         return lotId;
     }

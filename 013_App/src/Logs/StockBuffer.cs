@@ -888,7 +888,7 @@ internal sealed class StockBuffer
                 MaterialRunSpace?.HierarchicalName ?? "<none>",
                 !string.IsNullOrEmpty(entry.GetComponentId()) ? entry.GetComponentId() : "<unspecified>",
                 StockRunSpace?.HierarchicalName ?? "<none>",
-                !string.IsNullOrEmpty(entry.C()) ? entry.C() : "<unspecified>",
+                !string.IsNullOrEmpty(entry.GetLotId()) ? entry.GetLotId() : "<unspecified>",
                 entry.HTb?.HierarchicalName ?? "<none>",
                 entry.HTB?.HierarchicalName ?? "<none>");
             runSpace.traceMethod(token, ExperimentPhase.Member0, message);
