@@ -67,7 +67,7 @@ namespace AutoCompleteProviders
 		}
 
 		/// <summary>The walk along the schedule's periods from the time, as the batch time of a simulation reads it.</summary>
-		public global::App.Expressions2.TimelineSegment A(double time) => new global::App.Expressions2.TimelineSegment(time, GetNextChangeTime, ValueAt);
+		public global::App.Expressions2.TimelineSegment GetTimeline(double time) => new global::App.Expressions2.TimelineSegment(time, GetNextChangeTime, ValueAt);
 
 		/// <summary>The time from the time until the next change of value.</summary>
 		public double GetTimeToNextChange(double time) => GetNextChangeTime(time) - time;

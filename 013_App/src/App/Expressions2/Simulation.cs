@@ -752,7 +752,7 @@ namespace App.Expressions2
                 total += batchTime;
                 if (includeSchedule && segment.GetTimeline() != null)
                 {
-                    TimelineSegment timeline = segment.GetTimeline().A(time);
+                    TimelineSegment timeline = segment.GetTimeline().GetTimeline(time);
                     // Walks the timeline from the given time: on-shift periods use up batch time,
                     // off-shift periods add their length to the total.
                     while (batchTime > 0)
