@@ -176,7 +176,7 @@ namespace PropertyGrid
         public void A(PropertyGridItem value) => SetParent(value);
 
         /// <summary>True for a primary property placed under its category, which heads the rows below it (a sub-property sits directly under another item).</summary>
-        public bool i() => header;
+        public bool IsHeader() => header;
 
         public void SetHeader(bool value)
         {

@@ -211,7 +211,7 @@ namespace App.Model
                     item.a(CommonValueFinder.GetCommonValue(group, entry => entry.Item.C()));
                     item.b(CommonValueFinder.GetCommonValue(group, entry => entry.Item.D()));
                     item.d(CommonValueFinder.GetCommonValue(group, entry => entry.Item.J()));
-                    item.D(CommonValueFinder.GetCommonValue(group, entry => entry.Item.i()));
+                    item.D(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsHeader()));
                     IndexedItem result = new IndexedItem { Item = item, Index = index }; 
                     return result; 
                 }
