@@ -207,7 +207,7 @@ namespace PropertyGrid
         public void a(bool value) => SetReadOnly(value);
 
         /// <summary>Read-only as set on the item itself (not through a category above it).</summary>
-        public bool C() => readOnly;
+        public bool IsOwnReadOnly() => readOnly;
 
         /// <summary>True when the other item stands for the same row (the same path), though it may be another instance.</summary>
         public bool a(PropertyGridItem other) => other != null && other.Path == Path;

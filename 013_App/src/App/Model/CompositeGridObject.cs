@@ -208,7 +208,7 @@ namespace App.Model
                         item = new PropertyGridItem(name, parent, CommonValueFinder.GetCommonValue<object, IndexedItem>(group, entry => entry.Item.Cmg), CommonValueFinder.GetCommonValue<object, IndexedItem>(group, entry => entry.Item.CmH), CommonValueFinder.GetCommonValue(group, entry => entry.Item.a()), CommonValueFinder.GetCommonValue(group, entry => entry.Item.Cmi), property); 
                     } 
                     item.A(CommonValueFinder.GetCommonValue(group, entry => entry.Item.b()));
-                    item.a(CommonValueFinder.GetCommonValue(group, entry => entry.Item.C()));
+                    item.a(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsOwnReadOnly()));
                     item.b(CommonValueFinder.GetCommonValue(group, entry => entry.Item.D()));
                     item.d(CommonValueFinder.GetCommonValue(group, entry => entry.Item.J()));
                     item.D(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsHeader()));
