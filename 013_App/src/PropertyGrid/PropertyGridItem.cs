@@ -210,7 +210,7 @@ namespace PropertyGrid
         public bool IsOwnReadOnly() => readOnly;
 
         /// <summary>True when the other item stands for the same row (the same path), though it may be another instance.</summary>
-        public bool a(PropertyGridItem other) => other != null && other.Path == Path;
+        public bool IsSameRow(PropertyGridItem other) => other != null && other.Path == Path;
 
         /// <summary>Marks a row whose shown value or state is read again through its delegates each time (a button counting rows, the name of an attached instance).</summary>
         public void SetDynamic(bool value)

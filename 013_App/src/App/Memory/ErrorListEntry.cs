@@ -93,7 +93,7 @@ namespace App.Memory {
 		internal bool MatchesProperty(PropertyGrid.IGridObject item, PropertyGrid.PropertyGridItem property, AddInRegistry.ExperimentRunner runner) {
 			if (this.MatchesObject(item, runner)) {
 				// The object must match before the property is compared at all.
-				return propertyItem.a(property);
+				return propertyItem.IsSameRow(property);
 			}
 			return false;
 		}
@@ -105,7 +105,7 @@ namespace App.Memory {
 		internal void AdoptPropertyReference(PropertyGrid.GridItemList items) {
 			for (int index = 0; index < items.Count; ++index) {
 				PropertyGrid.PropertyGridItem item = items[index];
-				if (propertyItem.a(item)) {
+				if (propertyItem.IsSameRow(item)) {
 					propertyItem = item;
 					items.RemoveAt(index);
 					break;
