@@ -220,7 +220,7 @@ namespace PropertyGrid
 
         public void b(bool value) => SetDynamic(value);
 
-        public bool D() => dynamic;
+        public bool IsDynamic() => dynamic;
 
         public void SetBoldedState(bool value)
         {

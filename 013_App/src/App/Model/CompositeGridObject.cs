@@ -209,7 +209,7 @@ namespace App.Model
                     } 
                     item.A(CommonValueFinder.GetCommonValue(group, entry => entry.Item.b()));
                     item.a(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsOwnReadOnly()));
-                    item.b(CommonValueFinder.GetCommonValue(group, entry => entry.Item.D()));
+                    item.b(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsDynamic()));
                     item.d(CommonValueFinder.GetCommonValue(group, entry => entry.Item.J()));
                     item.D(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsHeader()));
                     IndexedItem result = new IndexedItem { Item = item, Index = index }; 
