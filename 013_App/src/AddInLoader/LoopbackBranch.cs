@@ -406,7 +406,7 @@ internal class LoopbackBranch
         }
         catch (StepDefinitions.TaskOrderException ex)
         {
-            Owner().ReportMessage(string.Format(AddInContexts.ResourceStrings.mZ(), ex.A().c(), Name(), Owner().GetTaskSequence().HierarchicalName, Owner().GetLabel()));
+            Owner().ReportMessage(string.Format(AddInContexts.ResourceStrings.mZ(), ex.GetTask().c(), Name(), Owner().GetTaskSequence().HierarchicalName, Owner().GetLabel()));
         }
         // Runs even after an ordering error is reported.
         Owner().ReleaseWait();

@@ -525,6 +525,6 @@ namespace StepDefinitions
         }
 
         /// <summary>The task out of order.</summary>
-        public Entity2 A() => task;
+        public Entity2 GetTask() => task;
     }
 }
