@@ -192,7 +192,7 @@ namespace AddInLoader
                     retOwner = currScope;
                     elementType = Dorvetec.ElementType.Object;
                 }
-                else if ((retOwner = currScope.GetTokenClasses().A(nodes[0])) != null)
+                else if ((retOwner = currScope.GetTokenClasses().FindByName(nodes[0])) != null)
                 {
                     elementType = Dorvetec.ElementType.ActiveToken;
                 }

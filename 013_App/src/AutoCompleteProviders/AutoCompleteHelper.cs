@@ -276,7 +276,7 @@ namespace AutoCompleteProviders
 			{
 				return definitionByName;
 			}
-			ElementDefinitionBase definition = ctx.cc().A(identifier);
+			ElementDefinitionBase definition = ctx.cc().FindByName(identifier);
 			if (definition != null)
 			{
 				return definition;

@@ -285,7 +285,7 @@ namespace Engine
 
                 if (parentObjectDefinition != null && (flags & ReferenceFlags.AllowParent) == ReferenceFlags.AllowParent && !state.HasSpecifier())
                 {
-                    state.SetDefinition(parentObjectDefinition.GetTokenClasses().A(token));
+                    state.SetDefinition(parentObjectDefinition.GetTokenClasses().FindByName(token));
                 }
                 if (parentObjectDefinition != null && !state.HasSpecifier())
                 {

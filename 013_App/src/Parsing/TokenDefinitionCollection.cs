@@ -31,7 +31,7 @@ namespace Parsing
 		/// <summary>
 		/// The first token definition with this name (compared as model names are), or null.
 		/// </summary>
-		internal TokenDefinition A(string name)
+		internal TokenDefinition FindByName(string name)
 		{
 			foreach (TokenDefinition item in this)
 			{
@@ -62,7 +62,7 @@ namespace Parsing
 		/// </summary>
 		protected override object AddNewCore()
 		{
-			TokenDefinition item = TokenDefinition.Create(NameValidator.MakeUniqueName(TokenDefinition.DefaultTokenName, name => A(name) != null), mModule);
+			TokenDefinition item = TokenDefinition.Create(NameValidator.MakeUniqueName(TokenDefinition.DefaultTokenName, name => FindByName(name) != null), mModule);
 			Add(item);
 			return item;
 		}

@@ -1202,7 +1202,7 @@ namespace App.Facility
 			{
 				state = HXm.GetStates().FindByName(name.Substring(0, dot).Trim());
 			}
-			else if (state == null && dot > 0 && HXm?.GetTokenClasses().A(name.Substring(0, dot).Trim()) is App.Tokens.TokenDefinition tokenClass)
+			else if (state == null && dot > 0 && HXm?.GetTokenClasses().FindByName(name.Substring(0, dot).Trim()) is App.Tokens.TokenDefinition tokenClass)
 			{
 				state = tokenClass.GetStates().FindByName(name.Substring(dot + 1).Trim());
 				holder = context as App.Tokens.TokenRunSpace;

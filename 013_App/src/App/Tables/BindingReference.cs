@@ -55,7 +55,7 @@ namespace App.Tables
             }
             if (this.resolvedToken == null)
             {
-                this.resolvedToken = (App.Elements.ElementDefinitionBase)this.HXm?.GetTokenClasses().A(text) ?? App.Elements.ElementDefinitionBase.FindDefinition(text, this.ModelContext);
+                this.resolvedToken = (App.Elements.ElementDefinitionBase)this.HXm?.GetTokenClasses().FindByName(text) ?? App.Elements.ElementDefinitionBase.FindDefinition(text, this.ModelContext);
             }
             if (this.resolvedToken == null)
             {
