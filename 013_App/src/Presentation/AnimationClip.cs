@@ -119,7 +119,7 @@ namespace Presentation
         }
 
         /// <summary>Sets whether this is the default idle clip (IsDefaultIdle()).</summary>
-        public void A(bool isDefaultIdle)
+        public void SetDefaultIdle(bool isDefaultIdle)
         {
             defaultIdle = isDefaultIdle;
         }

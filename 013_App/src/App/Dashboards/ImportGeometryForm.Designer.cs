@@ -931,7 +931,7 @@ namespace App.Dashboards
             var anim = this.activeTarget.A().aN();
             if (anim != null)
             {
-                anim.A(!anim.IsDefaultIdle());
+                anim.SetDefaultIdle(!anim.IsDefaultIdle());
             }
         }
 
