@@ -487,7 +487,7 @@ internal class GridElementCollection
     public List<App.Adapters.DataSourceExpressions> Cyw => arguments;
 
     /// <summary>The chart the rows belong to.</summary>
-    public IExpressionHost a() => owner;
+    public IExpressionHost GetOwner() => owner;
 
     /// <summary>The table the rows read, or null when they read their expressions.</summary>
     public App.Tables.Table2 HtV => table;

@@ -53,14 +53,14 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 
 	public IGridObject AddNew()
 	{
-		DataSourceExpressions argument = new DataSourceExpressions(elements.a());
+		DataSourceExpressions argument = new DataSourceExpressions(elements.GetOwner());
 		// The default name uses the count before the add, so the first argument becomes
 		// "Argument0"; after removals a name can repeat an existing one.
 		argument.GetArgumentExpression().SetExpression($"\"Argument{arguments.Count}\"");
 		arguments.Add(argument);
 		// The notifier runs before the row event, so grid listeners see a state the owner already
 		// knows has changed.
-		changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
+		changeNotifier.A(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 		// The new row is always last, hence index Count - 1 after the add.
 		rowInserted?.Invoke(this, new RowInsertedArgs(argument, arguments.Count - 1));
 		return argument;
@@ -75,7 +75,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 		if (row is DataSourceExpressions item)
 		{
 			arguments.Insert(index, item);
-			changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
+			changeNotifier.A(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 			rowInserted?.Invoke(this, new RowInsertedArgs(row, index));
 		}
 		return null;
@@ -90,7 +90,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 		if (row is DataSourceExpressions item)
 		{
 			arguments.Remove(item);
-			changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
+			changeNotifier.A(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 			rowRemoved?.Invoke(this, new RowRemovedArgs(row));
 		}
 		return null;
@@ -105,7 +105,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 		DataSourceExpressions value = arguments[first];
 		arguments[first] = arguments[second];
 		arguments[second] = value;
-		changeNotifier.A(elements.a() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
+		changeNotifier.A(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 		rowsSwapped?.Invoke(this, new RowsSwappedArgs(first, second));
 	}
 
@@ -161,7 +161,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 	/// </summary>
 	private void OnElementDeleted(object sender, IDisplayContainer container)
 	{
-		if ((object)container == (object)(elements.a() as IDisplayContainer))
+		if ((object)container == (object)(elements.GetOwner() as IDisplayContainer))
 		{
 			deleted?.Invoke(this, EventArgs.Empty);
 		}
