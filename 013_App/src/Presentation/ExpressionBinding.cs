@@ -493,7 +493,7 @@ internal class GridElementCollection
     public App.Tables.Table2 HtV => table;
 
     /// <summary>Whether a summarization applies: a table gives several rows for one sample.</summary>
-    public bool j() => table != null;
+    public bool HasTable() => table != null;
 
     /// <summary>Adds a row and returns it.</summary>
     public App.Adapters.DataSourceExpressions C()

@@ -792,7 +792,7 @@ namespace App.Gauges
         {
             // Summarization can be edited only when the binder allows it and the plot type is not
             // Line.
-            return GetGridBinder().j() && this.GetPlotType() != StatusChartPlotType.Line;
+            return GetGridBinder().HasTable() && this.GetPlotType() != StatusChartPlotType.Line;
         }
 
         private Aggregation GetAggregationValue()
@@ -809,7 +809,7 @@ namespace App.Gauges
         {
             // Aggregation can be edited only when the binder allows it and the plot type is not
             // Line.
-            return GetGridBinder().j() && this.GetPlotType() != StatusChartPlotType.Line;
+            return GetGridBinder().HasTable() && this.GetPlotType() != StatusChartPlotType.Line;
         }
         #endregion
         

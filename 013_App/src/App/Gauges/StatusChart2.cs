@@ -807,7 +807,7 @@ namespace App.Gauges
 		/// </summary>
 		private bool IsSummarizationEditable()
 		{
-			return this.GetDataSource().j();
+			return this.GetDataSource().HasTable();
 		}
 
 		private EvlaRex.Aggregation GetAggregationForGrid()
@@ -822,7 +822,7 @@ namespace App.Gauges
 
 		private bool IsAggregationEditable()
 		{
-			return this.GetDataSource().j();
+			return this.GetDataSource().HasTable();
 		}
 
 		/// <summary>

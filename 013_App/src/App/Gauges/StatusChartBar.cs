@@ -411,7 +411,7 @@ namespace App.Gauges
                 GetSummarization(), Summarization.None.ToString(), PropertyGridFeel.list,
                 BitmapFactory.aF(),
                 new GridPropertyBase<Summarization>(() => GetSummarization(), value => SetSummarization(value),
-                    null, null, null, () => GetElements().j(), null, null, null));
+                    null, null, null, () => GetElements().HasTable(), null, null, null));
             summarizationFunctionPropertyItem.a(false);
             propertyGridItemList.Add(summarizationFunctionPropertyItem);
 
@@ -419,7 +419,7 @@ namespace App.Gauges
                 GetAggregation(), Aggregation.None.ToString(), PropertyGridFeel.list,
                 BitmapFactory.ae(),
                 new GridPropertyBase<Aggregation>(() => GetAggregation(), value => SetAggregation(value),
-                    null, null, null, () => GetElements().j(), null, null, null));
+                    null, null, null, () => GetElements().HasTable(), null, null, null));
             aggregationTypePropertyItem.a(false);
             propertyGridItemList.Add(aggregationTypePropertyItem);
 
