@@ -496,7 +496,7 @@ internal class GridElementCollection
     public bool HasTable() => table != null;
 
     /// <summary>Adds a row and returns it.</summary>
-    public App.Adapters.DataSourceExpressions C()
+    public App.Adapters.DataSourceExpressions AddRow()
     {
         var row = new App.Adapters.DataSourceExpressions(owner);
         row.expressionsEnabled = table != null;
@@ -510,7 +510,7 @@ internal class GridElementCollection
     /// </summary>
     public void A(string stateName)
     {
-        C().GetValueExpression().A(stateName);
+        AddRow().GetValueExpression().A(stateName);
     }
 
     /// <summary>The compiled expressions of every row.</summary>
@@ -543,7 +543,7 @@ internal class GridElementCollection
         target.ResolveTable();
         foreach (var row in arguments)
         {
-            App.Adapters.DataSourceExpressions copy = target.C();
+            App.Adapters.DataSourceExpressions copy = target.AddRow();
             row.CopyFrom(copy);
         }
     }
@@ -659,7 +659,7 @@ internal class GridElementCollection
                 tableName = sourceName;
                 ResolveTable();
             }
-            C().ReadXml(rowReader);
+            AddRow().ReadXml(rowReader);
         }, null));
     }
 

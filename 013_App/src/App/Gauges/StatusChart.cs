@@ -252,7 +252,7 @@ namespace App.Gauges
                         var expression = lineReader.GetAttribute("Expression");
                         var label = lineReader.GetAttribute("Label");
 
-                        var expressions = GetGridBinder().C();
+                        var expressions = GetGridBinder().AddRow();
 
                         expressions.GetValueExpression().A(expression);
                         if (!String.IsNullOrWhiteSpace(label))

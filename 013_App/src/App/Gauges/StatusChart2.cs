@@ -775,7 +775,7 @@ namespace App.Gauges
 			string attribute2 = reader.GetAttribute("Label");
 			// Each DataPoint's Expression becomes the value expression; a non-empty Label is
 			// wrapped in double quotes so it is parsed as a string literal argument.
-			DataSourceExpressions defaultStatusDefnList = this.GetDataSource().C();
+			DataSourceExpressions defaultStatusDefnList = this.GetDataSource().AddRow();
 			defaultStatusDefnList.GetValueExpression().A(attribute);
 			if (!string.IsNullOrEmpty(attribute2))
 			{
