@@ -514,7 +514,7 @@ internal class GridElementCollection
     }
 
     /// <summary>The compiled expressions of every row.</summary>
-    public IEnumerable<IExpressionEvaluator> D() => arguments.SelectMany(row => row.GetNonNullExpressions());
+    public IEnumerable<IExpressionEvaluator> GetExpressions() => arguments.SelectMany(row => row.GetNonNullExpressions());
 
     /// <summary>Compiles every row's expressions and table references again.</summary>
     public void K()

@@ -644,7 +644,7 @@ namespace App.Gauges
         /// </summary>
         private void ForEachReferenceListener(Action<IParentObjectListener> action)
         {
-            foreach (var evaluator in GetGridBinder().D()) 
+            foreach (var evaluator in GetGridBinder().GetExpressions()) 
             {
                 if (evaluator != null)
                     action.Invoke(ReferenceListenerFactory.Create(evaluator, OnReferenceChanged, null));

@@ -529,7 +529,7 @@ namespace App.Gauges
 		/// </summary>
 		private void ForEachListener(Action<IParentObjectListener> action)
 		{
-			foreach (IExpressionEvaluator evaluator in this.GetDataSource().D())
+			foreach (IExpressionEvaluator evaluator in this.GetDataSource().GetExpressions())
 			{
 				if (evaluator != null)
 				{

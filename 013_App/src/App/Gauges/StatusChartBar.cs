@@ -506,7 +506,7 @@ namespace App.Gauges
         /// </summary>
         void UpdateFromFormulaElements(Action<IParentObjectListener> f)
         {
-            foreach (IExpressionEvaluator evaluator in GetElements().D())
+            foreach (IExpressionEvaluator evaluator in GetElements().GetExpressions())
             {
                 if (evaluator != null)
                 {
