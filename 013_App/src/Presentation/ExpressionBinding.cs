@@ -517,7 +517,7 @@ internal class GridElementCollection
     public IEnumerable<IExpressionEvaluator> GetExpressions() => arguments.SelectMany(row => row.GetNonNullExpressions());
 
     /// <summary>Compiles every row's expressions and table references again.</summary>
-    public void K()
+    public void RefreshExpressions()
     {
         foreach (var row in arguments)
         {

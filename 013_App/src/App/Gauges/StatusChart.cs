@@ -271,7 +271,7 @@ namespace App.Gauges
             // InForceRecompileExpressions reports true for that time.
             using (forceRecompile ? (IDisposable)this.recompileLock.b() : null)
             {
-                GetGridBinder().K();
+                GetGridBinder().RefreshExpressions();
             }
         }
 

@@ -375,7 +375,7 @@ namespace App.Gauges
 		{
 			using (forceRecompileExpressions ? (IDisposable)this.expressionCompileLock.b() : null)
 			{
-				this.GetDataSource().K();
+				this.GetDataSource().RefreshExpressions();
 			}
 		}
 

@@ -370,7 +370,7 @@ namespace App.Gauges
             // block on null is allowed.
             using (!forceRecompile ? null : (IDisposable)_regenLock.b())
             {
-                GetElements().K();
+                GetElements().RefreshExpressions();
             }
         }
 
