@@ -881,7 +881,7 @@ internal class CapacityTracker
 		{
 			return ExternalState.C(stateValue);
 		}
-		return ResourceState.A(stateValue);
+		return ResourceState.GetUtilizationType(stateValue);
 	}
 
 	internal void UpdateAllocationRegistration()
@@ -2130,7 +2130,7 @@ internal class ResourceStateMachine : PropertyGrid.IStateTracker
 	/// <summary>
 	/// Whether the state of the given value counts as utilized: only busy does.
 	/// </summary>
-	public ResourceUtilizationType A(int stateValue)
+	public ResourceUtilizationType GetUtilizationType(int stateValue)
 	{
 		return stateValue == (int)ResourceAutoState.Busy ? ResourceUtilizationType.Utilized : ResourceUtilizationType.NotUtilized;
 	}
