@@ -401,7 +401,7 @@ internal class LoopbackBranch
                 {
                     throw new StepDefinitions.TaskOrderException(task);
                 }
-                task.A(true);
+                task.Restart(true);
             }
         }
         catch (StepDefinitions.TaskOrderException ex)

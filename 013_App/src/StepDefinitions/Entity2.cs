@@ -374,7 +374,7 @@ namespace StepDefinitions
         /// Restarts a finished or cancelled task, as a loopback does: the task waits again, and
         /// runs at once when start is set.
         /// </summary>
-        public void A(bool start)
+        public void Restart(bool start)
         {
             executionId++;
             SetState(Dorvetec.Engine.TaskSequences.TaskState.NotReady);
