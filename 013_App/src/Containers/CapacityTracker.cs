@@ -761,7 +761,7 @@ internal class CapacityTracker
 		if (resetAvailability)
 		{
 			isAvailableCache = null;
-			if (ResourceState.A() && ExternalState != null)
+			if (ResourceState.UpdateState() && ExternalState != null)
 			{
 				return;
 			}
@@ -2098,7 +2098,7 @@ internal class ResourceStateMachine : PropertyGrid.IStateTracker
 	/// Takes the state the tracker is in now; true, after those listening have heard of it, when
 	/// it changed.
 	/// </summary>
-	public bool A()
+	public bool UpdateState()
 	{
 		ResourceAutoState state;
 		if (tracker.IsFailed())
