@@ -665,7 +665,7 @@ namespace App
                                 PointF crossing = new PointF(0f, 0f);
                                 float slope = (end.Y - start.Y) / (end.X - start.X);
                                 crossing.Y = start.Y - slope * start.X;
-                                double firstLength = PointMath.A(start, crossing);
+                                double firstLength = PointMath.Distance(start, crossing);
                                 if (crossing != start)
                                 {
                                     AddProfileQuad(start, crossing, layerColour, vertices, indices, center, height,
@@ -698,7 +698,7 @@ namespace App
                                     ref startPoint, ref endHit, ref endPoint);
                             }
 
-                            profileDistance += PointMath.A(start, end);
+                            profileDistance += PointMath.Distance(start, end);
                         }
                     }
                 }

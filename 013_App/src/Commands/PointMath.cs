@@ -18,6 +18,6 @@ namespace Commands
         /// <summary>
         /// The straight-line distance between two points; the mesh builder sums it along a profile.
         /// </summary>
-        public static double A(PointF pf1, PointF pf2) => Math.Sqrt((pf2.X - pf1.X) * (double)(pf2.X - pf1.X) + (pf2.Y - pf1.Y) * (double)(pf2.Y - pf1.Y));
+        public static double Distance(PointF pf1, PointF pf2) => Math.Sqrt((pf2.X - pf1.X) * (double)(pf2.X - pf1.X) + (pf2.Y - pf1.Y) * (double)(pf2.Y - pf1.Y));
     }
 }
