@@ -28,7 +28,7 @@ namespace Parsing
                 int charsRead;
                 // Chunk text starts at index PrefixLength, and the two slots before it are kept
                 // for a separator.
-                if ((chars = TextChunkReader.A(reader, chars, PrefixLength, out charsRead)) == null)
+                if ((chars = TextChunkReader.ReadLine(reader, chars, PrefixLength, out charsRead)) == null)
                 {
                     break;
                 }
@@ -76,7 +76,7 @@ namespace Parsing
         /// Puts the next line at index offset of the buffer (a larger buffer when it does not fit)
         /// and gives its length in charsRead; null at the end of the text.
         /// </summary>
-        public static char[] A(TextReader reader, char[] buffer, int offset, out int charsRead)
+        public static char[] ReadLine(TextReader reader, char[] buffer, int offset, out int charsRead)
         {
             string line = reader.ReadLine();
             if (line == null)
