@@ -54,7 +54,7 @@ namespace AutoCompleteProviders
         /// walked from now until that amount has been used up. Returns positive infinity when the table
         /// gives no events at all.
         /// </summary>
-        public double A(double randomValue, double now, double scaleFactor, bool randomnessDisabled)
+        public double SampleTimeUntilNextEvent(double randomValue, double now, double scaleFactor, bool randomnessDisabled)
         {
             int count = Intervals.Count;
             double size = global::Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Time, HvV, null, IntervalSize);

@@ -157,7 +157,7 @@ namespace App.Storage {
 							// table.
 							double scaleFactor = Math.Max((double)instance.RateScaleFactor().F(this, ParentObjectRunSpace2), 0.0);
 							double randomValue = GetRunSpaceContext().GetRandomStreams().A(randomStream).A(0.0, 1.0, GetRunSpaceContext().GetRandomnessDisabled());
-							interval = rateTable.A(randomValue, GetTimeSource().d(), scaleFactor, GetRunSpaceContext().GetRandomnessDisabled());
+							interval = rateTable.SampleTimeUntilNextEvent(randomValue, GetTimeSource().d(), scaleFactor, GetRunSpaceContext().GetRandomnessDisabled());
 							// The due time is absolute: the current time plus the sampled
 							// interval.
 							scheduledItem.DueTime(GetTimeSource().d() + interval);
