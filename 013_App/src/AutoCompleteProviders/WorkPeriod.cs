@@ -115,7 +115,7 @@ namespace AutoCompleteProviders
 		/// The listeners this period tells of a change to its parent object; a period holds none of
 		/// its own.
 		/// </summary>
-		internal IEnumerable<IParentObjectListener> aw()
+		internal IEnumerable<IParentObjectListener> GetParentObjectListeners()
 		{
 			return Array.Empty<IParentObjectListener>();
 		}

@@ -366,7 +366,7 @@ namespace App.Facility
           {
             if (scope == ListenerScope.IncludingInherited || period.IsOwnedBy(this))
             {
-              foreach (IParentObjectListener listener in period.aw())
+              foreach (IParentObjectListener listener in period.GetParentObjectListeners())
               {
                 if (listener != null)
                 {
