@@ -17,7 +17,7 @@ namespace AutoCompleteProviders
         private const string ConversionElement = "CurrencyConversion";
 
         /// <summary>True when there are conversions to save.</summary>
-        internal bool a()
+        internal bool HasConversions()
         {
             return Conversions.Count > 0;
         }

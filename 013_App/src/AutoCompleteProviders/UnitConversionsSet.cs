@@ -50,7 +50,7 @@ namespace AutoCompleteProviders
         {
             // The UnitConversions element is written only when the store's a() check passes.
             // Otherwise nothing at all is emitted.
-            if (_currencyConversions != null && _currencyConversions.a())
+            if (_currencyConversions != null && _currencyConversions.HasConversions())
             {
                 xmlWriter.WriteStartElement(XmlRootElement);
                 _currencyConversions.A(xmlWriter, writeContext);
