@@ -47,7 +47,7 @@ namespace AutoCompleteProviders
         internal void WriteFilter(XmlWriter writer, XmlWriteContext writeContext)
         {
             // The UnitFilter element is written only when the store's c() check passes.
-            if (_currencyFilter.c())
+            if (_currencyFilter.DiffersFromDefault())
             {
                 writer.WriteStartElement(XmlRootElement);
                 _currencyFilter.A(writer, writeContext);
@@ -118,7 +118,7 @@ namespace AutoCompleteProviders
         }
 
         /// <summary>True when the settings differ from a new project's (another default currency, or currencies chosen).</summary>
-        internal bool c()
+        internal bool DiffersFromDefault()
         {
             return _defaultCurrency != CurrencyConverter.BaseCurrency || _currencies.Count > 0;
         }
