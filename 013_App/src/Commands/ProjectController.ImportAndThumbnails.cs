@@ -1794,7 +1794,7 @@ namespace App.ListViews
             public EvlaRex.DisplayOrientation w() => GetOrientation();
 
             /// <summary>Whether the geometry has animations.</summary>
-            public bool ap() => data != null && data.HasAnimation();
+            public bool HasAnimations() => data != null && data.HasAnimation();
 
             /// <summary>
             /// Whether the geometry has no skeleton, so that its bones and animations cannot be

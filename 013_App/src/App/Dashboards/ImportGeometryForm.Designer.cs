@@ -502,7 +502,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAnimationsAvailable(global::Commands.CommandItem command)
         {
-            if (!this.activeTarget.A().ap())
+            if (!this.activeTarget.A().HasAnimations())
             {
                 command.SetEnabled(false);
                 command.SetVisible(false);
