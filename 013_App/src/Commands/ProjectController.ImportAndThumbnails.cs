@@ -1800,7 +1800,7 @@ namespace App.ListViews
             /// Whether the geometry has no skeleton, so that its bones and animations cannot be
             /// edited (adding, removing, reordering and re-posing all need one).
             /// </summary>
-            public bool ao() => data == null || data.HtT == null;
+            public bool HasNoSkeleton() => data == null || data.HtT == null;
 
             /// <summary>The geometry's animations.</summary>
             public IEnumerable<AnimationClip> aL() => data != null && data.HtT != null ? data.HtT.Animations() : Enumerable.Empty<AnimationClip>();

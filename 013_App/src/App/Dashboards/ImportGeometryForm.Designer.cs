@@ -690,7 +690,7 @@ namespace App.Dashboards
         private void ExecuteRemoveFirstFrame(global::Commands.CommandItem _)
         {
             var anim = this.activeTarget.A().aN();
-            if (anim != null && !this.activeTarget.A().ao())
+            if (anim != null && !this.activeTarget.A().HasNoSkeleton())
             {
                 anim.RemoveFirstFrame();
                 this.activeTarget.A().aq();
@@ -703,7 +703,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateRemoveFirstFrame(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().ao());
+            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
@@ -743,7 +743,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAddAnimation(global::Commands.CommandItem command)
         {
-            command.SetEnabled(!this.activeTarget.A().ao());
+            command.SetEnabled(!this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
@@ -753,7 +753,7 @@ namespace App.Dashboards
         private void ExecuteRemoveAnimation(global::Commands.CommandItem _)
         {
             var anim = this.activeTarget.A().aN();
-            if (anim != null && !this.activeTarget.A().ao())
+            if (anim != null && !this.activeTarget.A().HasNoSkeleton())
             {
                 var anims = global::System.Linq.Enumerable.ToArray(this.activeTarget.A().aL());
                 var animIndex = global::System.Array.IndexOf(anims, anim);
@@ -780,7 +780,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateRemoveAnimation(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().ao());
+            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
@@ -790,7 +790,7 @@ namespace App.Dashboards
         private void ExecuteRemoveRootMovement(global::Commands.CommandItem _)
         {
             var anim = this.activeTarget.A().aN();
-            if (anim != null && !this.activeTarget.A().ao())
+            if (anim != null && !this.activeTarget.A().HasNoSkeleton())
             {
                 this.activeTarget.A().a(anim);
             }
@@ -802,7 +802,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateRemoveRootMovement(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().ao());
+            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
@@ -811,7 +811,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteReorderAnimations(global::Commands.CommandItem _)
         {
-            if (!this.activeTarget.A().ao())
+            if (!this.activeTarget.A().HasNoSkeleton())
             {
                 this.activeTarget.A().al();
             }
@@ -823,7 +823,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateReorderAnimations(global::Commands.CommandItem command)
         {
-            command.SetEnabled(!this.activeTarget.A().ao());
+            command.SetEnabled(!this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
@@ -832,7 +832,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteRemoveBoneInfluences(global::Commands.CommandItem _)
         {
-            if (!this.activeTarget.A().ao())
+            if (!this.activeTarget.A().HasNoSkeleton())
             {
                 this.activeTarget.A().aM();
             }
@@ -844,7 +844,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateRemoveBoneInfluences(global::Commands.CommandItem command)
         {
-            command.SetEnabled(!this.activeTarget.A().ao());
+            command.SetEnabled(!this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
@@ -853,7 +853,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteAdjustBindPose(global::Commands.CommandItem _)
         {
-            if (!this.activeTarget.A().ao())
+            if (!this.activeTarget.A().HasNoSkeleton())
             {
                 this.activeTarget.A().am();
             }
@@ -865,7 +865,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAdjustBindPose(global::Commands.CommandItem command)
         {
-            command.SetEnabled(!this.activeTarget.A().ao());
+            command.SetEnabled(!this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
@@ -875,7 +875,7 @@ namespace App.Dashboards
         private void ExecuteFramesPerSecond(global::Commands.CommandItem _)
         {
             var anim = this.activeTarget.A().aN();
-            if (anim != null && !this.activeTarget.A().ao())
+            if (anim != null && !this.activeTarget.A().HasNoSkeleton())
             {
                 this.activeTarget.A().B(anim);
             }
@@ -887,7 +887,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateFramesPerSecond(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().ao());
+            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
