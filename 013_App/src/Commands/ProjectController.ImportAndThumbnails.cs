@@ -1803,7 +1803,7 @@ namespace App.ListViews
             public bool HasNoSkeleton() => data == null || data.HtT == null;
 
             /// <summary>The geometry's animations.</summary>
-            public IEnumerable<AnimationClip> aL() => data != null && data.HtT != null ? data.HtT.Animations() : Enumerable.Empty<AnimationClip>();
+            public IEnumerable<AnimationClip> GetAnimations() => data != null && data.HtT != null ? data.HtT.Animations() : Enumerable.Empty<AnimationClip>();
 
             /// <summary>The animation chosen in the form; null for none.</summary>
             public AnimationClip aN() => selected;

@@ -528,7 +528,7 @@ namespace App.Dashboards
         {
             global::System.Collections.Generic.List<global::Commands.IMenuItem> choices = new global::System.Collections.Generic.List<global::Commands.IMenuItem>();
             choices.Add(new global::App.Commands.CommandMenuItem("[None]", global::Dorvetec.Subdermal.DorvetecCommand.SelectActiveAnimation, null));
-            foreach (global::Presentation.AnimationClip anim in this.activeTarget.A().aL())
+            foreach (global::Presentation.AnimationClip anim in this.activeTarget.A().GetAnimations())
             {
                 string value = anim.Name;
                 if (string.IsNullOrWhiteSpace(value))
@@ -755,7 +755,7 @@ namespace App.Dashboards
             var anim = this.activeTarget.A().aN();
             if (anim != null && !this.activeTarget.A().HasNoSkeleton())
             {
-                var anims = global::System.Linq.Enumerable.ToArray(this.activeTarget.A().aL());
+                var anims = global::System.Linq.Enumerable.ToArray(this.activeTarget.A().GetAnimations());
                 var animIndex = global::System.Array.IndexOf(anims, anim);
                 if (animIndex >= 0)
                 {
