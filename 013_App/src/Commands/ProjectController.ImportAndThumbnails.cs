@@ -1806,7 +1806,7 @@ namespace App.ListViews
             public IEnumerable<AnimationClip> GetAnimations() => data != null && data.HtT != null ? data.HtT.Animations() : Enumerable.Empty<AnimationClip>();
 
             /// <summary>The animation chosen in the form; null for none.</summary>
-            public AnimationClip aN() => selected;
+            public AnimationClip GetSelectedAnimation() => selected;
 
             public void b(AnimationClip animation) => selected = animation;
 

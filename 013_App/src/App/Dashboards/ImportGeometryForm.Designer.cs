@@ -570,7 +570,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdatePlayAnimation(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().aN() != null);
+            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null);
         }
 
         /// <summary>
@@ -601,7 +601,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAnimationTime(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null)
             {
                 command.SetEnabled(true);
@@ -620,7 +620,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void ExecuteAnimationDistance(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null)
             {
                 var newValue = 0.0;
@@ -637,7 +637,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAnimationDistance(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null)
             {
                 command.SetEnabled(true);
@@ -656,7 +656,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void ExecuteAnimationName(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null)
             {
                 anim.Name = command.GetCurrentValue().ToString();
@@ -670,7 +670,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAnimationName(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null)
             {
                 command.SetEnabled(true);
@@ -689,7 +689,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteRemoveFirstFrame(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null && !this.activeTarget.A().HasNoSkeleton())
             {
                 anim.RemoveFirstFrame();
@@ -703,7 +703,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateRemoveFirstFrame(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null && !this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
@@ -752,7 +752,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteRemoveAnimation(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null && !this.activeTarget.A().HasNoSkeleton())
             {
                 var anims = global::System.Linq.Enumerable.ToArray(this.activeTarget.A().GetAnimations());
@@ -780,7 +780,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateRemoveAnimation(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null && !this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
@@ -789,7 +789,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteRemoveRootMovement(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null && !this.activeTarget.A().HasNoSkeleton())
             {
                 this.activeTarget.A().a(anim);
@@ -802,7 +802,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateRemoveRootMovement(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null && !this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
@@ -874,7 +874,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteFramesPerSecond(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null && !this.activeTarget.A().HasNoSkeleton())
             {
                 this.activeTarget.A().B(anim);
@@ -887,7 +887,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateFramesPerSecond(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().aN() != null && !this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null && !this.activeTarget.A().HasNoSkeleton());
         }
 
         /// <summary>
@@ -896,7 +896,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteDefaultForward(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null)
             {
                 anim.SetDefaultForward(!anim.IsDefaultForward());
@@ -909,7 +909,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateDefaultForward(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null && anim.a() > 0)
             {
                 command.SetEnabled(true);
@@ -928,7 +928,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteDefaultIdle(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null)
             {
                 anim.SetDefaultIdle(!anim.IsDefaultIdle());
@@ -941,7 +941,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateDefaultIdle(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null && anim.a() == 0)
             {
                 command.SetEnabled(true);
@@ -960,7 +960,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteSetBindPose(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().aN();
+            var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null)
             {
                 this.activeTarget.A().C(anim);
@@ -973,7 +973,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateSetBindPose(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().aN() != null);
+            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null);
         }
 
         protected override void Dispose(bool disposing)
