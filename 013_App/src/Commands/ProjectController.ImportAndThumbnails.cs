@@ -1808,7 +1808,7 @@ namespace App.ListViews
             /// <summary>The animation chosen in the form; null for none.</summary>
             public AnimationClip GetSelectedAnimation() => selected;
 
-            public void b(AnimationClip animation) => selected = animation;
+            public void SetSelectedAnimation(AnimationClip animation) => selected = animation;
 
             /// <summary>Plays the chosen animation on the shown graphic.</summary>
             public void an() => graphic.SetAnimation(selected);

@@ -517,7 +517,7 @@ namespace App.Dashboards
         private void ExecuteSelectAnimation(global::Commands.CommandItem command)
         {
             var anim = command.GetCurrentValue() as global::Presentation.AnimationClip;
-            this.activeTarget.A().b(anim);
+            this.activeTarget.A().SetSelectedAnimation(anim);
         }
 
         /// <summary>
@@ -762,11 +762,11 @@ namespace App.Dashboards
                     var newAnim = anims[(animIndex + 1) % anims.Length];
                     if (!object.ReferenceEquals(newAnim, anim))
                     {
-                        this.activeTarget.A().b(newAnim);
+                        this.activeTarget.A().SetSelectedAnimation(newAnim);
                     }
                     else
                     {
-                        this.activeTarget.A().b(null);
+                        this.activeTarget.A().SetSelectedAnimation(null);
                     }
 
                     this.activeTarget.A().A(anim);
