@@ -1811,7 +1811,7 @@ namespace App.ListViews
             public void SetSelectedAnimation(AnimationClip animation) => selected = animation;
 
             /// <summary>Plays the chosen animation on the shown graphic.</summary>
-            public void an() => graphic.SetAnimation(selected);
+            public void PlaySelectedAnimation() => graphic.SetAnimation(selected);
 
             /// <summary>Stops playing: the graphic shows no animation.</summary>
             public void aO() => graphic.SetAnimation(null);

@@ -561,7 +561,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecutePlayAnimation(global::Commands.CommandItem _)
         {
-            this.activeTarget.A().an();
+            this.activeTarget.A().PlaySelectedAnimation();
         }
 
         /// <summary>
