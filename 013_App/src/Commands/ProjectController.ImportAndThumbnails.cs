@@ -1814,7 +1814,7 @@ namespace App.ListViews
             public void PlaySelectedAnimation() => graphic.SetAnimation(selected);
 
             /// <summary>Stops playing: the graphic shows no animation.</summary>
-            public void aO() => graphic.SetAnimation(null);
+            public void StopAnimation() => graphic.SetAnimation(null);
 
             /// <summary>Adds an animation recorded against the given bind pose.</summary>
             public void A(AnimationClip animation, SkeletonBonePosition[] positions) => data.HtT.AddAnimation(animation, positions);

@@ -579,7 +579,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteStopAnimation(global::Commands.CommandItem _)
         {
-            this.activeTarget.A().aO();
+            this.activeTarget.A().StopAnimation();
         }
 
         /// <summary>
