@@ -1842,7 +1842,7 @@ namespace App.ListViews
             public void aQ() => graphic.SetDefinition(data);
 
             /// <summary>Puts the geometry's animations in order of their names; the shown graphic is rebuilt.</summary>
-            public void al()
+            public void SortAnimationsByName()
             {
                 data.HtT.FilterAnimations(data.HtT.Animations().Select(clip => clip.Name).OrderBy(name => name, StringComparer.CurrentCulture).ToArray());
                 graphic.SetDefinition(data);

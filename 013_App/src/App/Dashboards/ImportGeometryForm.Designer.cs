@@ -813,7 +813,7 @@ namespace App.Dashboards
         {
             if (!this.activeTarget.A().HasNoSkeleton())
             {
-                this.activeTarget.A().al();
+                this.activeTarget.A().SortAnimationsByName();
             }
         }
 
