@@ -1852,7 +1852,7 @@ namespace App.ListViews
             /// Takes the bones' influence off the geometry: the skeleton, its animations and the
             /// pieces' skeletal vertices go, and the geometry stays in its bind pose.
             /// </summary>
-            public void aM()
+            public void RemoveSkeleton()
             {
                 selected = null;
                 graphic.SetAnimation(null);

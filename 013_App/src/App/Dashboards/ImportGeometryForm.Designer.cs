@@ -834,7 +834,7 @@ namespace App.Dashboards
         {
             if (!this.activeTarget.A().HasNoSkeleton())
             {
-                this.activeTarget.A().aM();
+                this.activeTarget.A().RemoveSkeleton();
             }
         }
 
