@@ -1865,7 +1865,7 @@ namespace App.ListViews
             /// scale and loses its turn, and every clip is re-expressed against the new pose, as
             /// when a clip's first frame is made the bind pose.
             /// </summary>
-            public void am()
+            public void ClearBindPoseOrientations()
             {
                 Skeleton skeleton = data.HtT;
                 SkeletonBonePosition[] pose = (SkeletonBonePosition[])skeleton.BindingPositions().Clone();

@@ -855,7 +855,7 @@ namespace App.Dashboards
         {
             if (!this.activeTarget.A().HasNoSkeleton())
             {
-                this.activeTarget.A().am();
+                this.activeTarget.A().ClearBindPoseOrientations();
             }
         }
 
