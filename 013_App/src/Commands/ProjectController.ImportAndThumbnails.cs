@@ -1882,7 +1882,7 @@ namespace App.ListViews
             /// Uses every second frame of the clip (the first and last always kept), halving its
             /// frame rate over the same length; the shown graphic is rebuilt.
             /// </summary>
-            public void B(AnimationClip animation)
+            public void HalveFrameRate(AnimationClip animation)
             {
                 animation.KeepEveryNthFrame(2);
                 graphic.SetDefinition(data);

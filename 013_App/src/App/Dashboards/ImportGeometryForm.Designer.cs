@@ -877,7 +877,7 @@ namespace App.Dashboards
             var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null && !this.activeTarget.A().HasNoSkeleton())
             {
-                this.activeTarget.A().B(anim);
+                this.activeTarget.A().HalveFrameRate(anim);
             }
         }
 
