@@ -1895,7 +1895,7 @@ namespace App.ListViews
             /// Removes the clip's root movement: in every frame that moves the root bone it keeps
             /// the place it has in the first such frame, so the clip no longer carries the object.
             /// </summary>
-            public void a(AnimationClip animation)
+            public void RemoveRootMovement(AnimationClip animation)
             {
                 AldaLix.SkeletonAnimationFrame[] frames = animation.Frames();
                 AldaLix.Vector3? start = null;

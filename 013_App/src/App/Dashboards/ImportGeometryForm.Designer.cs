@@ -792,7 +792,7 @@ namespace App.Dashboards
             var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null && !this.activeTarget.A().HasNoSkeleton())
             {
-                this.activeTarget.A().a(anim);
+                this.activeTarget.A().RemoveRootMovement(anim);
             }
         }
 
