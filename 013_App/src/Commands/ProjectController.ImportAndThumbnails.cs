@@ -1918,7 +1918,7 @@ namespace App.ListViews
             /// Makes the clip's first frame the skeleton's bind pose (bones the frame does not move
             /// keep theirs); every clip is re-expressed against the new pose, as an added clip is.
             /// </summary>
-            public void C(AnimationClip animation)
+            public void MakeFirstFrameBindPose(AnimationClip animation)
             {
                 Skeleton skeleton = data != null ? data.HtT : null;
                 AldaLix.SkeletonAnimationFrame[] frames = animation.Frames();

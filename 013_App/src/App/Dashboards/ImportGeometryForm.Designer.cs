@@ -963,7 +963,7 @@ namespace App.Dashboards
             var anim = this.activeTarget.A().GetSelectedAnimation();
             if (anim != null)
             {
-                this.activeTarget.A().C(anim);
+                this.activeTarget.A().MakeFirstFrameBindPose(anim);
             }
         }
 
