@@ -1817,7 +1817,7 @@ namespace App.ListViews
             public void StopAnimation() => graphic.SetAnimation(null);
 
             /// <summary>Adds an animation recorded against the given bind pose.</summary>
-            public void A(AnimationClip animation, SkeletonBonePosition[] positions) => data.HtT.AddAnimation(animation, positions);
+            public void AddAnimation(AnimationClip animation, SkeletonBonePosition[] positions) => data.HtT.AddAnimation(animation, positions);
 
             /// <summary>Removes an animation.</summary>
             public void A(AnimationClip animation) => data.HtT.RemoveAnimation(animation);

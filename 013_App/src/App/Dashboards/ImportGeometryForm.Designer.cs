@@ -731,7 +731,7 @@ namespace App.Dashboards
                             anim.Name = char.ToUpperInvariant(anim.Name[0]) + anim.Name.Substring(1);
                         }
 
-                        this.activeTarget.A().A(anim, bonePositions);
+                        this.activeTarget.A().AddAnimation(anim, bonePositions);
                     }
                 }
             }
