@@ -1746,7 +1746,7 @@ namespace App.ListViews
         }
 
         /// <summary>The vertex and triangle counts of the geometry, for the status line.</summary>
-        public string i()
+        public string GetVertexAndTriangleCounts()
         {
             var vertices = 0;
             var indices = 0;

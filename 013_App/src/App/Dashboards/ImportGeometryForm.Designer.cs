@@ -195,7 +195,7 @@ namespace App.Dashboards
                 this.activeTarget.A().e(true);
                 this.activeTarget.A().F(true);
                 this.activeTarget.A().aH();
-                this.statusLabel.Text = this.activeTarget.i();
+                this.statusLabel.Text = this.activeTarget.GetVertexAndTriangleCounts();
             }
         }
 
