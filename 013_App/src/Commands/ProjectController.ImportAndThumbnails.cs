@@ -1690,7 +1690,7 @@ namespace App.ListViews
         public SkeletonBonePosition[] b() => data != null ? data.BoneBindingPose : null;
 
         /// <summary>Size along the X axis.</summary>
-        public float c() => (float)graphic.Width;
+        public float GetWidth() => (float)graphic.Width;
 
         public void a(float width) => graphic.Width = width;
 

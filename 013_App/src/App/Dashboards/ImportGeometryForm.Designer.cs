@@ -336,7 +336,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateObjectWidth(global::Commands.CommandItem command)
         {
-            command.SetCurrentValue(this.activeTarget.c());
+            command.SetCurrentValue(this.activeTarget.GetWidth());
         }
 
         private void ExecuteObjectLength(global::Commands.CommandItem command)
