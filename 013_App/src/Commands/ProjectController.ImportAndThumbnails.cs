@@ -1695,7 +1695,7 @@ namespace App.ListViews
         public void a(float width) => graphic.Width = width;
 
         /// <summary>Size along the Z axis.</summary>
-        public float C() => (float)graphic.Length;
+        public float GetLength() => (float)graphic.Length;
 
         public void A(float length) => graphic.Length = length;
 

@@ -350,7 +350,7 @@ namespace App.Dashboards
 
         private void UpdateObjectLength(global::Commands.CommandItem command)
         {
-            command.SetCurrentValue(this.activeTarget.C());
+            command.SetCurrentValue(this.activeTarget.GetLength());
         }
 
         private void ExecuteObjectHeight(global::Commands.CommandItem command)
