@@ -1700,7 +1700,7 @@ namespace App.ListViews
         public void A(float length) => graphic.Length = length;
 
         /// <summary>Size along the Y axis.</summary>
-        public float D() => (float)graphic.GetScaledHeight();
+        public float GetHeight() => (float)graphic.GetScaledHeight();
 
         public void B(float height) => graphic.SetScaledHeight(height);
 

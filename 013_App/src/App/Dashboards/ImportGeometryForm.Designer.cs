@@ -364,7 +364,7 @@ namespace App.Dashboards
 
         private void UpdateObjectHeight(global::Commands.CommandItem command)
         {
-            command.SetCurrentValue(this.activeTarget.D());
+            command.SetCurrentValue(this.activeTarget.GetHeight());
         }
 
         /// <summary>
