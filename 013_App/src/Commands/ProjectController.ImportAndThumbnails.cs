@@ -1028,15 +1028,15 @@ namespace Commands
                             case ImportMode2.Compact:
                                 // Backface data is passed only when the target reports it in use;
                                 // otherwise null is passed.
-                                SymbolEditor.CreateSymbolInContext(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.H(), target.GetRotation(), target.G(), target.g(), GetServices());
+                                SymbolEditor.CreateSymbolInContext(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.G(), target.g(), GetServices());
                                 break;
                             case ImportMode2.Detailed:
-                                GetActiveLink().AddCustomLink(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.H(), target.GetRotation(), target.G(), target.g());
+                                GetActiveLink().AddCustomLink(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.G(), target.g());
                                 break;
                             case ImportMode2.Tree:
                                 // A newly created symbol becomes the pending selection, which
                                 // makes its thumbnail the current replacement image.
-                                SetSelectedModel(GetActiveObject().CreateAndAddSymbol(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.H(), target.GetRotation(), target.G(), target.g()), null);
+                                SetSelectedModel(GetActiveObject().CreateAndAddSymbol(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.G(), target.g()), null);
                                 break;
                         }
                     }
@@ -1710,7 +1710,7 @@ namespace App.ListViews
         public void b(double rotation) => graphic.Rotation = rotation;
 
         /// <summary>The scale the geometry is shown and created at.</summary>
-        public double H() => graphic.GetScale();
+        public double GetScale() => graphic.GetScale();
 
         /// <summary>The symbol name.</summary>
         public string G() => name;
