@@ -1028,15 +1028,15 @@ namespace Commands
                             case ImportMode2.Compact:
                                 // Backface data is passed only when the target reports it in use;
                                 // otherwise null is passed.
-                                SymbolEditor.CreateSymbolInContext(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.G(), target.g(), GetServices());
+                                SymbolEditor.CreateSymbolInContext(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.g(), GetServices());
                                 break;
                             case ImportMode2.Detailed:
-                                GetActiveLink().AddCustomLink(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.G(), target.g());
+                                GetActiveLink().AddCustomLink(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.g());
                                 break;
                             case ImportMode2.Tree:
                                 // A newly created symbol becomes the pending selection, which
                                 // makes its thumbnail the current replacement image.
-                                SetSelectedModel(GetActiveObject().CreateAndAddSymbol(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.G(), target.g()), null);
+                                SetSelectedModel(GetActiveObject().CreateAndAddSymbol(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.g()), null);
                                 break;
                         }
                     }
@@ -1713,7 +1713,7 @@ namespace App.ListViews
         public double GetScale() => graphic.GetScale();
 
         /// <summary>The symbol name.</summary>
-        public string G() => name;
+        public string GetName() => name;
 
         public void A(string value) => name = value;
 

@@ -2192,13 +2192,13 @@ namespace App.ResourceLocations
 		/// <summary>Whether the symbol is to be imported.</summary>
 		public bool PromptForImport(AnimationTarget pfi)
 		{
-			return AskYesNoQuestion(string.Format(CultureInfo.CurrentCulture, "Import '{0}'?", pfi.G()));
+			return AskYesNoQuestion(string.Format(CultureInfo.CurrentCulture, "Import '{0}'?", pfi.GetName()));
 		}
 
 		/// <summary>Whether the symbol is to be edited.</summary>
 		public bool PromptForEdit(AnimationTarget pfi)
 		{
-			return AskYesNoQuestion(string.Format(CultureInfo.CurrentCulture, "Edit '{0}'?", pfi.G()));
+			return AskYesNoQuestion(string.Format(CultureInfo.CurrentCulture, "Edit '{0}'?", pfi.GetName()));
 		}
 
 		/// <summary>A trace file made at the path and named after it; empty when it cannot be made.</summary>

@@ -456,7 +456,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateObjectName(global::Commands.CommandItem command)
         {
-            command.SetCurrentValue(this.activeTarget.G());
+            command.SetCurrentValue(this.activeTarget.GetName());
         }
 
         /// <summary>
@@ -721,9 +721,9 @@ namespace App.Dashboards
                     global::AldaLix.SkeletonBonePosition[] bonePositions = source.b();
                     foreach (global::Presentation.AnimationClip anim in anims)
                     {
-                        if (anim.Name != null && anim.Name.ToUpperInvariant().Contains("ANIMATION") && !string.IsNullOrWhiteSpace(source.G()))
+                        if (anim.Name != null && anim.Name.ToUpperInvariant().Contains("ANIMATION") && !string.IsNullOrWhiteSpace(source.GetName()))
                         {
-                            anim.Name = source.G();
+                            anim.Name = source.GetName();
                         }
 
                         if (anim.Name != null && anim.Name.Length > 1)
