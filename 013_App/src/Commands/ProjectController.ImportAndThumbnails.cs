@@ -1028,15 +1028,15 @@ namespace Commands
                             case ImportMode2.Compact:
                                 // Backface data is passed only when the target reports it in use;
                                 // otherwise null is passed.
-                                SymbolEditor.CreateSymbolInContext(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.g(), GetServices());
+                                SymbolEditor.CreateSymbolInContext(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.GetDescription(), GetServices());
                                 break;
                             case ImportMode2.Detailed:
-                                GetActiveLink().AddCustomLink(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.g());
+                                GetActiveLink().AddCustomLink(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.GetDescription());
                                 break;
                             case ImportMode2.Tree:
                                 // A newly created symbol becomes the pending selection, which
                                 // makes its thumbnail the current replacement image.
-                                SetSelectedModel(GetActiveObject().CreateAndAddSymbol(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.g()), null);
+                                SetSelectedModel(GetActiveObject().CreateAndAddSymbol(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.GetDescription()), null);
                                 break;
                         }
                     }
@@ -1718,7 +1718,7 @@ namespace App.ListViews
         public void A(string value) => name = value;
 
         /// <summary>The symbol description.</summary>
-        public string g() => description;
+        public string GetDescription() => description;
 
         public void a(string value) => description = value;
 

@@ -474,7 +474,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateObjectDescription(global::Commands.CommandItem command)
         {
-            command.SetCurrentValue(this.activeTarget.g());
+            command.SetCurrentValue(this.activeTarget.GetDescription());
         }
 
         /// <summary>
