@@ -1028,15 +1028,15 @@ namespace Commands
                             case ImportMode2.Compact:
                                 // Backface data is passed only when the target reports it in use;
                                 // otherwise null is passed.
-                                SymbolEditor.CreateSymbolInContext(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.GetDescription(), GetServices());
+                                SymbolEditor.CreateSymbolInContext(result.Data, target.UsesBackface() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.GetDescription(), GetServices());
                                 break;
                             case ImportMode2.Detailed:
-                                GetActiveLink().AddCustomLink(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.GetDescription());
+                                GetActiveLink().AddCustomLink(result.Data, target.UsesBackface() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.GetDescription());
                                 break;
                             case ImportMode2.Tree:
                                 // A newly created symbol becomes the pending selection, which
                                 // makes its thumbnail the current replacement image.
-                                SetSelectedModel(GetActiveObject().CreateAndAddSymbol(result.Data, target.F() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.GetDescription()), null);
+                                SetSelectedModel(GetActiveObject().CreateAndAddSymbol(result.Data, target.UsesBackface() ? result.BackfaceData : null, GetProjectContext().A().bz(), target.GetScale(), target.GetRotation(), target.GetName(), target.GetDescription()), null);
                                 break;
                         }
                     }
@@ -1723,7 +1723,7 @@ namespace App.ListViews
         public void a(string value) => description = value;
 
         /// <summary>Whether the backface data goes into the symbol.</summary>
-        public bool F() => useBackface && backfaceData != null;
+        public bool UsesBackface() => useBackface && backfaceData != null;
 
         public void A(bool value) => useBackface = value;
 

@@ -483,7 +483,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void ExecuteUseBackfaces(global::Commands.CommandItem command)
         {
-            this.activeTarget.A(!this.activeTarget.F());
+            this.activeTarget.A(!this.activeTarget.UsesBackface());
         }
 
         /// <summary>
@@ -492,7 +492,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateUseBackfaces(global::Commands.CommandItem command)
         {
-            command.SetCurrentValue(this.activeTarget.F());
+            command.SetCurrentValue(this.activeTarget.UsesBackface());
             command.SetEnabled(this.activeTarget.f());
         }
 
