@@ -1728,7 +1728,7 @@ namespace App.ListViews
         public void A(bool value) => useBackface = value;
 
         /// <summary>Whether there is backface data to use.</summary>
-        public bool f() => backfaceData != null;
+        public bool HasBackface() => backfaceData != null;
 
         /// <summary>Stands the geometry up by turning it a quarter turn about the X axis (the form's standup-X command).</summary>
         public void E() => StandUp(Vector3.UNIT_X);

@@ -493,7 +493,7 @@ namespace App.Dashboards
         private void UpdateUseBackfaces(global::Commands.CommandItem command)
         {
             command.SetCurrentValue(this.activeTarget.UsesBackface());
-            command.SetEnabled(this.activeTarget.f());
+            command.SetEnabled(this.activeTarget.HasBackface());
         }
 
         /// <summary>
