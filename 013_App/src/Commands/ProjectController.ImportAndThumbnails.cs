@@ -1731,7 +1731,7 @@ namespace App.ListViews
         public bool HasBackface() => backfaceData != null;
 
         /// <summary>Stands the geometry up by turning it a quarter turn about the X axis (the form's standup-X command).</summary>
-        public void E() => StandUp(Vector3.UNIT_X);
+        public void StandUpAboutX() => StandUp(Vector3.UNIT_X);
 
         /// <summary>Stands the geometry up by turning it a quarter turn about the Z axis (the form's standup-Z command).</summary>
         public void e() => StandUp(Vector3.UNIT_Z);

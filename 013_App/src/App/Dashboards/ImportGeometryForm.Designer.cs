@@ -429,7 +429,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteStandupX(global::Commands.CommandItem _)
         {
-            this.activeTarget.E();
+            this.activeTarget.StandUpAboutX();
         }
 
         /// <summary>
