@@ -1734,7 +1734,7 @@ namespace App.ListViews
         public void StandUpAboutX() => StandUp(Vector3.UNIT_X);
 
         /// <summary>Stands the geometry up by turning it a quarter turn about the Z axis (the form's standup-Z command).</summary>
-        public void e() => StandUp(Vector3.UNIT_Z);
+        public void StandUpAboutZ() => StandUp(Vector3.UNIT_Z);
 
         private void StandUp(Vector3 axis)
         {

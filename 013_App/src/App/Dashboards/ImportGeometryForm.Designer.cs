@@ -438,7 +438,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteStandupZ(global::Commands.CommandItem _)
         {
-            this.activeTarget.e();
+            this.activeTarget.StandUpAboutZ();
         }
 
         /// <summary>
