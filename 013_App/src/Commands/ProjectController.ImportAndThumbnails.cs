@@ -1017,7 +1017,7 @@ namespace Commands
                     // prompt, so callers always get the prepared target on success.
                     var target = new AnimationTarget(result.Data, result.BackfaceData, result.Name, result.Description, GetToolForView, this);
 
-                    ((SceneView)target.A()).SetEditorContext(this);
+                    ((SceneView)target.GetPreview()).SetEditorContext(this);
 
                     // Grid mode skips both the prompt and the insertion and only returns the
                     // target. For other modes, nothing is inserted unless the user confirms.
@@ -1678,7 +1678,7 @@ namespace App.ListViews
         }
 
         /// <summary>The preview scene showing the geometry.</summary>
-        public ImportPreview A() => preview;
+        public ImportPreview GetPreview() => preview;
 
         /// <summary>Another file imported on request, whose animations can be added to this one; null when none.</summary>
         public AnimationTarget a() => getAnimationSource != null ? getAnimationSource() : null;

@@ -189,12 +189,12 @@ namespace App.Dashboards
             {
                 this.activeTarget = value;
                 var host = (global::App.ChartHosting.SceneDisplay)this.hostProvider.CreateHost(global::AgentPopulations.HostKind.Standard);
-                this.view3D1.ViewportWidth().A(host, (global::App.Adapters2.SceneView)this.activeTarget.A());
-                this.activeTarget.A().V().Host = (global::App.ModelHelper.IModelScene)host;
-                ((global::App.Adapters2.SceneView)this.activeTarget.A()).SetViewControl((global::Commands.IDisplayOptions)this.view3D1.ViewportWidth());
-                this.activeTarget.A().e(true);
-                this.activeTarget.A().F(true);
-                this.activeTarget.A().aH();
+                this.view3D1.ViewportWidth().A(host, (global::App.Adapters2.SceneView)this.activeTarget.GetPreview());
+                this.activeTarget.GetPreview().V().Host = (global::App.ModelHelper.IModelScene)host;
+                ((global::App.Adapters2.SceneView)this.activeTarget.GetPreview()).SetViewControl((global::Commands.IDisplayOptions)this.view3D1.ViewportWidth());
+                this.activeTarget.GetPreview().e(true);
+                this.activeTarget.GetPreview().F(true);
+                this.activeTarget.GetPreview().aH();
                 this.statusLabel.Text = this.activeTarget.GetVertexAndTriangleCounts();
             }
         }
@@ -208,9 +208,9 @@ namespace App.Dashboards
             if (this.activeTarget != null)
             {
                 this.view3D1.ViewportWidth().A((global::App.ChartHosting.SceneDisplay)null, (global::App.Adapters2.SceneView)null);
-                var host = (global::App.ChartHosting.SceneDisplay)this.activeTarget.A().V().Htr;
-                this.activeTarget.A().V().Host = null;
-                ((global::App.Adapters2.SceneView)this.activeTarget.A()).SetViewControl(null);
+                var host = (global::App.ChartHosting.SceneDisplay)this.activeTarget.GetPreview().V().Htr;
+                this.activeTarget.GetPreview().V().Host = null;
+                ((global::App.Adapters2.SceneView)this.activeTarget.GetPreview()).SetViewControl(null);
                 host.Dispose();
                 global::System.Windows.Forms.Application.Idle -= this.idleHandler;
             }
@@ -224,7 +224,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteViewTopDown(global::Commands.CommandItem _)
         {
-            ((global::App.Adapters2.SceneView)this.activeTarget.A()).SetOrientation(global::EvlaRex.DisplayOrientation.Top);
+            ((global::App.Adapters2.SceneView)this.activeTarget.GetPreview()).SetOrientation(global::EvlaRex.DisplayOrientation.Top);
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateViewTopDown(global::Commands.CommandItem command)
         {
-            command.SetCurrentValue(this.activeTarget.A().w() == global::EvlaRex.DisplayOrientation.Top);
+            command.SetCurrentValue(this.activeTarget.GetPreview().w() == global::EvlaRex.DisplayOrientation.Top);
         }
 
         /// <summary>
@@ -242,7 +242,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteViewOrtho(global::Commands.CommandItem _)
         {
-            ((global::App.Adapters2.SceneView)this.activeTarget.A()).SetOrientation(global::EvlaRex.DisplayOrientation.Ortho);
+            ((global::App.Adapters2.SceneView)this.activeTarget.GetPreview()).SetOrientation(global::EvlaRex.DisplayOrientation.Ortho);
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateViewOrtho(global::Commands.CommandItem command)
         {
-            command.SetCurrentValue(this.activeTarget.A().w() == global::EvlaRex.DisplayOrientation.Ortho);
+            command.SetCurrentValue(this.activeTarget.GetPreview().w() == global::EvlaRex.DisplayOrientation.Ortho);
         }
 
         /// <summary>
@@ -260,7 +260,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteViewPerspective(global::Commands.CommandItem _)
         {
-            ((global::App.Adapters2.SceneView)this.activeTarget.A()).SetOrientation(global::EvlaRex.DisplayOrientation.Perspective);
+            ((global::App.Adapters2.SceneView)this.activeTarget.GetPreview()).SetOrientation(global::EvlaRex.DisplayOrientation.Perspective);
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateViewPerspective(global::Commands.CommandItem command)
         {
-            command.SetCurrentValue(this.activeTarget.A().w() == global::EvlaRex.DisplayOrientation.Perspective);
+            command.SetCurrentValue(this.activeTarget.GetPreview().w() == global::EvlaRex.DisplayOrientation.Perspective);
         }
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteSizeHint(global::Commands.CommandItem _)
         {
-            this.activeTarget.A().e(!this.activeTarget.A().aa());
+            this.activeTarget.GetPreview().e(!this.activeTarget.GetPreview().aa());
         }
 
         /// <summary>
@@ -287,7 +287,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateSizeHint(global::Commands.CommandItem command)
         {
-            command.SetCurrentValue(this.activeTarget.A().aa());
+            command.SetCurrentValue(this.activeTarget.GetPreview().aa());
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteDirectionHint(global::Commands.CommandItem _)
         {
-            this.activeTarget.A().F(!this.activeTarget.A().aB());
+            this.activeTarget.GetPreview().F(!this.activeTarget.GetPreview().aB());
         }
 
         /// <summary>
@@ -305,7 +305,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateDirectionHint(global::Commands.CommandItem command)
         {
-            command.SetCurrentValue(this.activeTarget.A().aB());
+            command.SetCurrentValue(this.activeTarget.GetPreview().aB());
         }
 
         /// <summary>
@@ -314,7 +314,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteViewAll(global::Commands.CommandItem _)
         {
-            this.activeTarget.A().aH();
+            this.activeTarget.GetPreview().aH();
         }
 
         /// <summary>
@@ -502,7 +502,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAnimationsAvailable(global::Commands.CommandItem command)
         {
-            if (!this.activeTarget.A().HasAnimations())
+            if (!this.activeTarget.GetPreview().HasAnimations())
             {
                 command.SetEnabled(false);
                 command.SetVisible(false);
@@ -517,7 +517,7 @@ namespace App.Dashboards
         private void ExecuteSelectAnimation(global::Commands.CommandItem command)
         {
             var anim = command.GetCurrentValue() as global::Presentation.AnimationClip;
-            this.activeTarget.A().SetSelectedAnimation(anim);
+            this.activeTarget.GetPreview().SetSelectedAnimation(anim);
         }
 
         /// <summary>
@@ -528,7 +528,7 @@ namespace App.Dashboards
         {
             global::System.Collections.Generic.List<global::Commands.IMenuItem> choices = new global::System.Collections.Generic.List<global::Commands.IMenuItem>();
             choices.Add(new global::App.Commands.CommandMenuItem("[None]", global::Dorvetec.Subdermal.DorvetecCommand.SelectActiveAnimation, null));
-            foreach (global::Presentation.AnimationClip anim in this.activeTarget.A().GetAnimations())
+            foreach (global::Presentation.AnimationClip anim in this.activeTarget.GetPreview().GetAnimations())
             {
                 string value = anim.Name;
                 if (string.IsNullOrWhiteSpace(value))
@@ -561,7 +561,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecutePlayAnimation(global::Commands.CommandItem _)
         {
-            this.activeTarget.A().PlaySelectedAnimation();
+            this.activeTarget.GetPreview().PlaySelectedAnimation();
         }
 
         /// <summary>
@@ -570,7 +570,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdatePlayAnimation(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null);
+            command.SetEnabled(this.activeTarget.GetPreview().GetSelectedAnimation() != null);
         }
 
         /// <summary>
@@ -579,7 +579,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteStopAnimation(global::Commands.CommandItem _)
         {
-            this.activeTarget.A().StopAnimation();
+            this.activeTarget.GetPreview().StopAnimation();
         }
 
         /// <summary>
@@ -591,7 +591,7 @@ namespace App.Dashboards
             var newValue = 0.0;
             if (double.TryParse(command.GetCurrentValue().ToString(), out newValue))
             {
-                this.activeTarget.A().A(newValue);
+                this.activeTarget.GetPreview().A(newValue);
             }
         }
 
@@ -601,7 +601,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAnimationTime(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
             if (anim != null)
             {
                 command.SetEnabled(true);
@@ -620,7 +620,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void ExecuteAnimationDistance(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
             if (anim != null)
             {
                 var newValue = 0.0;
@@ -637,7 +637,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAnimationDistance(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
             if (anim != null)
             {
                 command.SetEnabled(true);
@@ -656,11 +656,11 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void ExecuteAnimationName(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
             if (anim != null)
             {
                 anim.Name = command.GetCurrentValue().ToString();
-                this.activeTarget.A().aQ();
+                this.activeTarget.GetPreview().aQ();
             }
         }
 
@@ -670,7 +670,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAnimationName(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
             if (anim != null)
             {
                 command.SetEnabled(true);
@@ -689,11 +689,11 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteRemoveFirstFrame(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
-            if (anim != null && !this.activeTarget.A().HasNoSkeleton())
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
+            if (anim != null && !this.activeTarget.GetPreview().HasNoSkeleton())
             {
                 anim.RemoveFirstFrame();
-                this.activeTarget.A().aq();
+                this.activeTarget.GetPreview().aq();
             }
         }
 
@@ -703,7 +703,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateRemoveFirstFrame(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null && !this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(this.activeTarget.GetPreview().GetSelectedAnimation() != null && !this.activeTarget.GetPreview().HasNoSkeleton());
         }
 
         /// <summary>
@@ -731,7 +731,7 @@ namespace App.Dashboards
                             anim.Name = char.ToUpperInvariant(anim.Name[0]) + anim.Name.Substring(1);
                         }
 
-                        this.activeTarget.A().AddAnimation(anim, bonePositions);
+                        this.activeTarget.GetPreview().AddAnimation(anim, bonePositions);
                     }
                 }
             }
@@ -743,7 +743,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAddAnimation(global::Commands.CommandItem command)
         {
-            command.SetEnabled(!this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(!this.activeTarget.GetPreview().HasNoSkeleton());
         }
 
         /// <summary>
@@ -752,24 +752,24 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteRemoveAnimation(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
-            if (anim != null && !this.activeTarget.A().HasNoSkeleton())
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
+            if (anim != null && !this.activeTarget.GetPreview().HasNoSkeleton())
             {
-                var anims = global::System.Linq.Enumerable.ToArray(this.activeTarget.A().GetAnimations());
+                var anims = global::System.Linq.Enumerable.ToArray(this.activeTarget.GetPreview().GetAnimations());
                 var animIndex = global::System.Array.IndexOf(anims, anim);
                 if (animIndex >= 0)
                 {
                     var newAnim = anims[(animIndex + 1) % anims.Length];
                     if (!object.ReferenceEquals(newAnim, anim))
                     {
-                        this.activeTarget.A().SetSelectedAnimation(newAnim);
+                        this.activeTarget.GetPreview().SetSelectedAnimation(newAnim);
                     }
                     else
                     {
-                        this.activeTarget.A().SetSelectedAnimation(null);
+                        this.activeTarget.GetPreview().SetSelectedAnimation(null);
                     }
 
-                    this.activeTarget.A().A(anim);
+                    this.activeTarget.GetPreview().A(anim);
                 }
             }
         }
@@ -780,7 +780,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateRemoveAnimation(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null && !this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(this.activeTarget.GetPreview().GetSelectedAnimation() != null && !this.activeTarget.GetPreview().HasNoSkeleton());
         }
 
         /// <summary>
@@ -789,10 +789,10 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteRemoveRootMovement(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
-            if (anim != null && !this.activeTarget.A().HasNoSkeleton())
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
+            if (anim != null && !this.activeTarget.GetPreview().HasNoSkeleton())
             {
-                this.activeTarget.A().RemoveRootMovement(anim);
+                this.activeTarget.GetPreview().RemoveRootMovement(anim);
             }
         }
 
@@ -802,7 +802,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateRemoveRootMovement(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null && !this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(this.activeTarget.GetPreview().GetSelectedAnimation() != null && !this.activeTarget.GetPreview().HasNoSkeleton());
         }
 
         /// <summary>
@@ -811,9 +811,9 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteReorderAnimations(global::Commands.CommandItem _)
         {
-            if (!this.activeTarget.A().HasNoSkeleton())
+            if (!this.activeTarget.GetPreview().HasNoSkeleton())
             {
-                this.activeTarget.A().SortAnimationsByName();
+                this.activeTarget.GetPreview().SortAnimationsByName();
             }
         }
 
@@ -823,7 +823,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateReorderAnimations(global::Commands.CommandItem command)
         {
-            command.SetEnabled(!this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(!this.activeTarget.GetPreview().HasNoSkeleton());
         }
 
         /// <summary>
@@ -832,9 +832,9 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteRemoveBoneInfluences(global::Commands.CommandItem _)
         {
-            if (!this.activeTarget.A().HasNoSkeleton())
+            if (!this.activeTarget.GetPreview().HasNoSkeleton())
             {
-                this.activeTarget.A().RemoveSkeleton();
+                this.activeTarget.GetPreview().RemoveSkeleton();
             }
         }
 
@@ -844,7 +844,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateRemoveBoneInfluences(global::Commands.CommandItem command)
         {
-            command.SetEnabled(!this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(!this.activeTarget.GetPreview().HasNoSkeleton());
         }
 
         /// <summary>
@@ -853,9 +853,9 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteAdjustBindPose(global::Commands.CommandItem _)
         {
-            if (!this.activeTarget.A().HasNoSkeleton())
+            if (!this.activeTarget.GetPreview().HasNoSkeleton())
             {
-                this.activeTarget.A().ClearBindPoseOrientations();
+                this.activeTarget.GetPreview().ClearBindPoseOrientations();
             }
         }
 
@@ -865,7 +865,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateAdjustBindPose(global::Commands.CommandItem command)
         {
-            command.SetEnabled(!this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(!this.activeTarget.GetPreview().HasNoSkeleton());
         }
 
         /// <summary>
@@ -874,10 +874,10 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteFramesPerSecond(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
-            if (anim != null && !this.activeTarget.A().HasNoSkeleton())
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
+            if (anim != null && !this.activeTarget.GetPreview().HasNoSkeleton())
             {
-                this.activeTarget.A().HalveFrameRate(anim);
+                this.activeTarget.GetPreview().HalveFrameRate(anim);
             }
         }
 
@@ -887,7 +887,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateFramesPerSecond(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null && !this.activeTarget.A().HasNoSkeleton());
+            command.SetEnabled(this.activeTarget.GetPreview().GetSelectedAnimation() != null && !this.activeTarget.GetPreview().HasNoSkeleton());
         }
 
         /// <summary>
@@ -896,7 +896,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteDefaultForward(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
             if (anim != null)
             {
                 anim.SetDefaultForward(!anim.IsDefaultForward());
@@ -909,7 +909,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateDefaultForward(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
             if (anim != null && anim.a() > 0)
             {
                 command.SetEnabled(true);
@@ -928,7 +928,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteDefaultIdle(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
             if (anim != null)
             {
                 anim.SetDefaultIdle(!anim.IsDefaultIdle());
@@ -941,7 +941,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateDefaultIdle(global::Commands.CommandItem command)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
             if (anim != null && anim.a() == 0)
             {
                 command.SetEnabled(true);
@@ -960,10 +960,10 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteSetBindPose(global::Commands.CommandItem _)
         {
-            var anim = this.activeTarget.A().GetSelectedAnimation();
+            var anim = this.activeTarget.GetPreview().GetSelectedAnimation();
             if (anim != null)
             {
-                this.activeTarget.A().MakeFirstFrameBindPose(anim);
+                this.activeTarget.GetPreview().MakeFirstFrameBindPose(anim);
             }
         }
 
@@ -973,7 +973,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void UpdateSetBindPose(global::Commands.CommandItem command)
         {
-            command.SetEnabled(this.activeTarget.A().GetSelectedAnimation() != null);
+            command.SetEnabled(this.activeTarget.GetPreview().GetSelectedAnimation() != null);
         }
 
         protected override void Dispose(bool disposing)
