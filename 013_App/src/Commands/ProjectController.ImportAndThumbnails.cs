@@ -1681,7 +1681,7 @@ namespace App.ListViews
         public ImportPreview GetPreview() => preview;
 
         /// <summary>Another file imported on request, whose animations can be added to this one; null when none.</summary>
-        public AnimationTarget a() => getAnimationSource != null ? getAnimationSource() : null;
+        public AnimationTarget GetAnimationSource() => getAnimationSource != null ? getAnimationSource() : null;
 
         /// <summary>The animations of the geometry; null without a skeleton.</summary>
         public AnimationClip[] B() => data != null && data.HtT != null ? data.HtT.Animations() : null;

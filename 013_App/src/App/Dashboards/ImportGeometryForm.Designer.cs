@@ -712,7 +712,7 @@ namespace App.Dashboards
         /// <param name="_">The ui command caller.</param>
         private void ExecuteAddAnimation(global::Commands.CommandItem _)
         {
-            global::App.ListViews.AnimationTarget source = this.activeTarget.a();
+            global::App.ListViews.AnimationTarget source = this.activeTarget.GetAnimationSource();
             if (source != null)
             {
                 global::Presentation.AnimationClip[] anims = source.B();
