@@ -1684,7 +1684,7 @@ namespace App.ListViews
         public AnimationTarget GetAnimationSource() => getAnimationSource != null ? getAnimationSource() : null;
 
         /// <summary>The animations of the geometry; null without a skeleton.</summary>
-        public AnimationClip[] B() => data != null && data.HtT != null ? data.HtT.Animations() : null;
+        public AnimationClip[] GetAnimationClips() => data != null && data.HtT != null ? data.HtT.Animations() : null;
 
         /// <summary>The bind pose the animations are recorded against; null without a skeleton.</summary>
         public SkeletonBonePosition[] b() => data != null ? data.BoneBindingPose : null;

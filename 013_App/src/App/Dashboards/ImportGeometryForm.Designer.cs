@@ -715,7 +715,7 @@ namespace App.Dashboards
             global::App.ListViews.AnimationTarget source = this.activeTarget.GetAnimationSource();
             if (source != null)
             {
-                global::Presentation.AnimationClip[] anims = source.B();
+                global::Presentation.AnimationClip[] anims = source.GetAnimationClips();
                 if (anims != null)
                 {
                     global::AldaLix.SkeletonBonePosition[] bonePositions = source.b();
