@@ -1687,7 +1687,7 @@ namespace App.ListViews
         public AnimationClip[] GetAnimationClips() => data != null && data.HtT != null ? data.HtT.Animations() : null;
 
         /// <summary>The bind pose the animations are recorded against; null without a skeleton.</summary>
-        public SkeletonBonePosition[] b() => data != null ? data.BoneBindingPose : null;
+        public SkeletonBonePosition[] GetBindPose() => data != null ? data.BoneBindingPose : null;
 
         /// <summary>Size along the X axis.</summary>
         public float GetWidth() => (float)graphic.Width;

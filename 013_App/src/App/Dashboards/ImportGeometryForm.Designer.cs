@@ -718,7 +718,7 @@ namespace App.Dashboards
                 global::Presentation.AnimationClip[] anims = source.GetAnimationClips();
                 if (anims != null)
                 {
-                    global::AldaLix.SkeletonBonePosition[] bonePositions = source.b();
+                    global::AldaLix.SkeletonBonePosition[] bonePositions = source.GetBindPose();
                     foreach (global::Presentation.AnimationClip anim in anims)
                     {
                         if (anim.Name != null && anim.Name.ToUpperInvariant().Contains("ANIMATION") && !string.IsNullOrWhiteSpace(source.GetName()))
