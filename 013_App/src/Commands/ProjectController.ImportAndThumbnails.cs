@@ -1697,7 +1697,7 @@ namespace App.ListViews
         /// <summary>Size along the Z axis.</summary>
         public float GetLength() => (float)graphic.Length;
 
-        public void A(float length) => graphic.Length = length;
+        public void SetLength(float length) => graphic.Length = length;
 
         /// <summary>Size along the Y axis.</summary>
         public float GetHeight() => (float)graphic.GetScaledHeight();

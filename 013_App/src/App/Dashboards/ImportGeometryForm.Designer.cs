@@ -344,7 +344,7 @@ namespace App.Dashboards
             var newValue = 0.0f;
             if (float.TryParse(command.GetCurrentValue().ToString(), out newValue))
             {
-                this.activeTarget.A(newValue);
+                this.activeTarget.SetLength(newValue);
             }
         }
 
