@@ -1692,7 +1692,7 @@ namespace App.ListViews
         /// <summary>Size along the X axis.</summary>
         public float GetWidth() => (float)graphic.Width;
 
-        public void a(float width) => graphic.Width = width;
+        public void SetWidth(float width) => graphic.Width = width;
 
         /// <summary>Size along the Z axis.</summary>
         public float GetLength() => (float)graphic.Length;

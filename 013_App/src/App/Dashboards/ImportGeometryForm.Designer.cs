@@ -326,7 +326,7 @@ namespace App.Dashboards
             var newValue = 0.0f;
             if (float.TryParse(command.GetCurrentValue().ToString(), out newValue))
             {
-                this.activeTarget.a(newValue);
+                this.activeTarget.SetWidth(newValue);
             }
         }
 
