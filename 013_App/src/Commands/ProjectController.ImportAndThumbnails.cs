@@ -1702,7 +1702,7 @@ namespace App.ListViews
         /// <summary>Size along the Y axis.</summary>
         public float GetHeight() => (float)graphic.GetScaledHeight();
 
-        public void B(float height) => graphic.SetScaledHeight(height);
+        public void SetHeight(float height) => graphic.SetScaledHeight(height);
 
         /// <summary>The rotation, in radians.</summary>
         public double GetRotation() => graphic.Rotation;

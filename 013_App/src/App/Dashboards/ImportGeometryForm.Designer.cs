@@ -358,7 +358,7 @@ namespace App.Dashboards
             var newValue = 0.0f;
             if (float.TryParse(command.GetCurrentValue().ToString(), out newValue))
             {
-                this.activeTarget.B(newValue);
+                this.activeTarget.SetHeight(newValue);
             }
         }
 
