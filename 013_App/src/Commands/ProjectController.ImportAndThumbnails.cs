@@ -1707,7 +1707,7 @@ namespace App.ListViews
         /// <summary>The rotation, in radians.</summary>
         public double GetRotation() => graphic.Rotation;
 
-        public void b(double rotation) => graphic.Rotation = rotation;
+        public void SetRotation(double rotation) => graphic.Rotation = rotation;
 
         /// <summary>The scale the geometry is shown and created at.</summary>
         public double GetScale() => graphic.GetScale();

@@ -420,7 +420,7 @@ namespace App.Dashboards
                     break;
             }
 
-            this.activeTarget.b(this.activeTarget.GetRotation() + delta);
+            this.activeTarget.SetRotation(this.activeTarget.GetRotation() + delta);
         }
 
         /// <summary>
