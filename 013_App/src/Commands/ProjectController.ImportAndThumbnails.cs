@@ -1715,7 +1715,7 @@ namespace App.ListViews
         /// <summary>The symbol name.</summary>
         public string GetName() => name;
 
-        public void A(string value) => name = value;
+        public void SetName(string value) => name = value;
 
         /// <summary>The symbol description.</summary>
         public string GetDescription() => description;

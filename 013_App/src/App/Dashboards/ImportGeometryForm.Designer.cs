@@ -447,7 +447,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void ExecuteObjectName(global::Commands.CommandItem command)
         {
-            this.activeTarget.A(command.GetCurrentValue().ToString());
+            this.activeTarget.SetName(command.GetCurrentValue().ToString());
         }
 
         /// <summary>
