@@ -1720,7 +1720,7 @@ namespace App.ListViews
         /// <summary>The symbol description.</summary>
         public string GetDescription() => description;
 
-        public void a(string value) => description = value;
+        public void SetDescription(string value) => description = value;
 
         /// <summary>Whether the backface data goes into the symbol.</summary>
         public bool UsesBackface() => useBackface && backfaceData != null;

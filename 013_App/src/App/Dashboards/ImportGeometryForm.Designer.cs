@@ -465,7 +465,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void ExecuteObjectDescription(global::Commands.CommandItem command)
         {
-            this.activeTarget.a(command.GetCurrentValue().ToString());
+            this.activeTarget.SetDescription(command.GetCurrentValue().ToString());
         }
 
         /// <summary>
