@@ -1725,7 +1725,7 @@ namespace App.ListViews
         /// <summary>Whether the backface data goes into the symbol.</summary>
         public bool UsesBackface() => useBackface && backfaceData != null;
 
-        public void A(bool value) => useBackface = value;
+        public void SetUseBackface(bool value) => useBackface = value;
 
         /// <summary>Whether there is backface data to use.</summary>
         public bool HasBackface() => backfaceData != null;

@@ -483,7 +483,7 @@ namespace App.Dashboards
         /// <param name="command">The ui command caller.</param>
         private void ExecuteUseBackfaces(global::Commands.CommandItem command)
         {
-            this.activeTarget.A(!this.activeTarget.UsesBackface());
+            this.activeTarget.SetUseBackface(!this.activeTarget.UsesBackface());
         }
 
         /// <summary>
