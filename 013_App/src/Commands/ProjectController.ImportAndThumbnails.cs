@@ -1820,7 +1820,7 @@ namespace App.ListViews
             public void AddAnimation(AnimationClip animation, SkeletonBonePosition[] positions) => data.HtT.AddAnimation(animation, positions);
 
             /// <summary>Removes an animation.</summary>
-            public void A(AnimationClip animation) => data.HtT.RemoveAnimation(animation);
+            public void RemoveAnimation(AnimationClip animation) => data.HtT.RemoveAnimation(animation);
 
             /// <summary>
             /// Sets the length of the chosen animation (the form's animation time); the shown graphic

@@ -769,7 +769,7 @@ namespace App.Dashboards
                         this.activeTarget.GetPreview().SetSelectedAnimation(null);
                     }
 
-                    this.activeTarget.GetPreview().A(anim);
+                    this.activeTarget.GetPreview().RemoveAnimation(anim);
                 }
             }
         }
