@@ -1365,7 +1365,7 @@ namespace Commands
         private void WireElement(ExperimentRunner runner)
         {
             DocumentHooks hooks = new DocumentHooks();
-            hooks.eEj = this;
+            hooks.Controller = this;
             hooks.eEK = runner;
             hooks.eEK.AddCompleted(new Action<ExperimentRunner>(hooks.OnLockChanged));
             hooks.eEK.AddRunStarting(new CancelEventHandler(hooks.OnRunStarting));
@@ -1385,17 +1385,17 @@ namespace Commands
 
         /// <summary>
         /// The handlers one model's runner and facility are wired to: each holds the controller
-        /// (eEj) and the runner (eEK) it was made for.
+        /// (Controller) and the runner (eEK) it was made for.
         /// </summary>
         private sealed class DocumentHooks
         {
-            public ProjectController eEj;
+            public ProjectController Controller;
             public ExperimentRunner eEK;
 
             /// <summary>The runner's lock state changed: the commands take their state again.</summary>
             internal void OnLockChanged(ExperimentRunner runner)
             {
-                eEj.RaiseStateChanged();
+                Controller.RaiseStateChanged();
             }
 
             /// <summary>
@@ -1404,31 +1404,31 @@ namespace Commands
             /// </summary>
             internal void OnRunStarting(object sender, CancelEventArgs e)
             {
-                eEj.GetViewFactory().SaveBeforeRunIfEnabled();
+                Controller.GetViewFactory().SaveBeforeRunIfEnabled();
             }
 
             /// <summary>A new run was built and reset: the commands take their state again.</summary>
             internal void OnRunBuilt(object sender, EventArgs e)
             {
-                eEj.RaiseStateChanged();
+                Controller.RaiseStateChanged();
             }
 
             /// <summary>A run was released: the commands take their state again.</summary>
             internal void OnRunReleased(object sender, EventArgs e)
             {
-                eEj.RaiseStateChanged();
+                Controller.RaiseStateChanged();
             }
 
             /// <summary>A run reported a warning: it is shown to the user without interrupting.</summary>
             internal void OnWarning(SimulationRun run, WarningEventArgs e)
             {
-                eEj.host?.NotifyInformationPassive(e.GetHeading(), e.GetContent(), e.Details, null);
+                Controller.host?.NotifyInformationPassive(e.GetHeading(), e.GetContent(), e.Details, null);
             }
 
             /// <summary>The runner logged a message (an export's message around a run): it goes to the log.</summary>
             internal void A(string message)
             {
-                eEj.WriteLog(message);
+                Controller.WriteLog(message);
             }
 
             /// <summary>
@@ -1437,7 +1437,7 @@ namespace Commands
             /// </summary>
             internal void A(object sender, App.ModelHelper.ModelHelperAddInManager.AddInCreatingEventArgs e)
             {
-                eEj.RaiseStateChanged();
+                Controller.RaiseStateChanged();
             }
 
             /// <summary>
@@ -1446,7 +1446,7 @@ namespace Commands
             /// </summary>
             internal void A(App.ModelHelper.ModelHelperAddInManager.ImportCancelArgs args)
             {
-                eEj.host?.NotifyInformationExtended(args.ErrorTitle(), args.ErrorMessage(), args.ErrorDetails(), null);
+                Controller.host?.NotifyInformationExtended(args.ErrorTitle(), args.ErrorMessage(), args.ErrorDetails(), null);
             }
 
             /// <summary>
@@ -1456,9 +1456,9 @@ namespace Commands
             internal void A(object sender, App.Facility.FacilityModel.DataRecordEventArgs e)
             {
                 ModelViewManager views = null;
-                if (eEj.elementStates.TryGetValue(eEK, out views))
+                if (Controller.elementStates.TryGetValue(eEK, out views))
                 {
-                    views.CloseViewFor(((App.Facility.FacilityModel.ChangeArgs)e).Object(), eEj.host);
+                    views.CloseViewFor(((App.Facility.FacilityModel.ChangeArgs)e).Object(), Controller.host);
                 }
             }
 
@@ -1470,9 +1470,9 @@ namespace Commands
             internal void OnElementRenamed(object sender, App.Facility.FacilityModel.ObjectTextEventArgs e)
             {
                 ModelViewManager views = null;
-                if (eEj.elementStates.TryGetValue(eEK, out views))
+                if (Controller.elementStates.TryGetValue(eEK, out views))
                 {
-                    views.UpdateViewNames(eEj.host, eEK.Name);
+                    views.UpdateViewNames(Controller.host, eEK.Name);
                 }
             }
         }
