@@ -1366,31 +1366,31 @@ namespace Commands
         {
             DocumentHooks hooks = new DocumentHooks();
             hooks.Controller = this;
-            hooks.eEK = runner;
-            hooks.eEK.AddCompleted(new Action<ExperimentRunner>(hooks.OnLockChanged));
-            hooks.eEK.AddRunStarting(new CancelEventHandler(hooks.OnRunStarting));
-            hooks.eEK.AddReplacementRequested(new EventHandler(hooks.OnRunBuilt));
-            hooks.eEK.B(new EventHandler(hooks.OnRunReleased));
-            hooks.eEK.AddCompleted(new ExperimentHandler(hooks.OnWarning));
+            hooks.Runner = runner;
+            hooks.Runner.AddCompleted(new Action<ExperimentRunner>(hooks.OnLockChanged));
+            hooks.Runner.AddRunStarting(new CancelEventHandler(hooks.OnRunStarting));
+            hooks.Runner.AddReplacementRequested(new EventHandler(hooks.OnRunBuilt));
+            hooks.Runner.B(new EventHandler(hooks.OnRunReleased));
+            hooks.Runner.AddCompleted(new ExperimentHandler(hooks.OnWarning));
             // Run-time expression errors from this runner are sent to ValidateAndRecord.
-            hooks.eEK.Dtf = new ExperimentRunner.RunOptions(ValidateAndRecord);
-            hooks.eEK.AddCompleted(new Action<string>(hooks.A));
-            hooks.eEK.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.DataRecordEventArgs>(hooks.A));
-            hooks.eEK.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.ObjectTextEventArgs>(hooks.OnElementRenamed));
-            hooks.eEK.aY().GetProjectSaver().AddInstanceCreatingHandler(new EventHandler<App.ModelHelper.ModelHelperAddInManager.AddInCreatingEventArgs>(hooks.A));
-            hooks.eEK.aY().GetProjectSaver().AddBeforeEnableHandler(new Action<App.ModelHelper.ModelHelperAddInManager.ImportCancelArgs>(hooks.A));
-            hooks.eEK.AddReplacementRequested(onStatusChanged);
-            hooks.eEK.AddCompleted(onRunChanged);
+            hooks.Runner.Dtf = new ExperimentRunner.RunOptions(ValidateAndRecord);
+            hooks.Runner.AddCompleted(new Action<string>(hooks.A));
+            hooks.Runner.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.DataRecordEventArgs>(hooks.A));
+            hooks.Runner.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.ObjectTextEventArgs>(hooks.OnElementRenamed));
+            hooks.Runner.aY().GetProjectSaver().AddInstanceCreatingHandler(new EventHandler<App.ModelHelper.ModelHelperAddInManager.AddInCreatingEventArgs>(hooks.A));
+            hooks.Runner.aY().GetProjectSaver().AddBeforeEnableHandler(new Action<App.ModelHelper.ModelHelperAddInManager.ImportCancelArgs>(hooks.A));
+            hooks.Runner.AddReplacementRequested(onStatusChanged);
+            hooks.Runner.AddCompleted(onRunChanged);
         }
 
         /// <summary>
         /// The handlers one model's runner and facility are wired to: each holds the controller
-        /// (Controller) and the runner (eEK) it was made for.
+        /// (Controller) and the runner (Runner) it was made for.
         /// </summary>
         private sealed class DocumentHooks
         {
             public ProjectController Controller;
-            public ExperimentRunner eEK;
+            public ExperimentRunner Runner;
 
             /// <summary>The runner's lock state changed: the commands take their state again.</summary>
             internal void OnLockChanged(ExperimentRunner runner)
@@ -1456,7 +1456,7 @@ namespace Commands
             internal void A(object sender, App.Facility.FacilityModel.DataRecordEventArgs e)
             {
                 ModelViewManager views = null;
-                if (Controller.elementStates.TryGetValue(eEK, out views))
+                if (Controller.elementStates.TryGetValue(Runner, out views))
                 {
                     views.CloseViewFor(((App.Facility.FacilityModel.ChangeArgs)e).Object(), Controller.host);
                 }
@@ -1470,9 +1470,9 @@ namespace Commands
             internal void OnElementRenamed(object sender, App.Facility.FacilityModel.ObjectTextEventArgs e)
             {
                 ModelViewManager views = null;
-                if (Controller.elementStates.TryGetValue(eEK, out views))
+                if (Controller.elementStates.TryGetValue(Runner, out views))
                 {
-                    views.UpdateViewNames(Controller.host, eEK.Name);
+                    views.UpdateViewNames(Controller.host, Runner.Name);
                 }
             }
         }
