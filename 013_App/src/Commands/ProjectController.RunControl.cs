@@ -220,7 +220,7 @@ namespace Commands
         /// false): the facility view hides its library of objects to place meanwhile, checking
         /// again whenever the run state changes.
         /// </summary>
-        public bool CX() => ActiveRun != null && !ActiveRun.CanContinue();
+        public bool IsActiveModelRunning() => ActiveRun != null && !ActiveRun.CanContinue();
 
         #endregion
 

@@ -169,7 +169,7 @@ namespace App.Dashboards
             bool visible = true;
             if (Facility3DView.ViewportWidth().Hun != null)
             {
-                visible = !Facility3DView.ViewportWidth().Hun.v().CX();
+                visible = !Facility3DView.ViewportWidth().Hun.v().IsActiveModelRunning();
             }
             // The library and splitter are switched together, so the splitter is never left
             // without the panel it sizes.
