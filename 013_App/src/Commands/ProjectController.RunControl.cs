@@ -367,7 +367,7 @@ namespace Commands
         /// The clock of the active run's simulation, whose time and count of events run the
         /// stepping commands compare to step until either moves.
         /// </summary>
-        private AgentStatistics.CalendarCore Cu() => ActiveRun.ActiveModel.GetRunClock();
+        private AgentStatistics.CalendarCore GetActiveRunClock() => ActiveRun.ActiveModel.GetRunClock();
 
         private void ExecuteFineStep(CommandItem oa)
         {
@@ -393,16 +393,16 @@ namespace Commands
                         {
                             if (host?.InputHelper?.CurrentModifierKeys.HasFlag(ColumnFlags.Control) == true)
                             {
-                                double oc = Cu().CurrentTime();
-                                while (Cu().CurrentTime() == oc)
+                                double oc = GetActiveRunClock().CurrentTime();
+                                while (GetActiveRunClock().CurrentTime() == oc)
                                 {
                                     ActiveRun.StepRun(ExperimentRunner.RunMode.InteractiveMode);
                                 }
                             }
                             else
                             {
-                                int od = Cu().GetGeneration();
-                                while (Cu().GetGeneration() == od)
+                                int od = GetActiveRunClock().GetGeneration();
+                                while (GetActiveRunClock().GetGeneration() == od)
                                 {
                                     ActiveRun.StepRun(ExperimentRunner.RunMode.InteractiveMode);
                                 }
