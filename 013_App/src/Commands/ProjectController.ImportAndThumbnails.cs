@@ -1116,7 +1116,7 @@ namespace Commands
 
         private bool HasParentPanel()
         {
-            return p() != null;
+            return GetSymbolViews() != null;
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "<Pending>")]

@@ -1305,9 +1305,9 @@ namespace Commands
                 {
                     GetExperimentViewContainer().A(oa, host);
                 }
-                else if (p() != null)
+                else if (GetSymbolViews() != null)
                 {
-                    p().A(oa, host);
+                    GetSymbolViews().A(oa, host);
                 }
                 else if (GetPrimaryViewHost() != null)
                 {
@@ -1500,7 +1500,7 @@ namespace Commands
         /// <summary>
         /// Gets the views for the current scenario, creating them on first use.
         /// </summary>
-        private SymbolViewTabs p()
+        private SymbolViewTabs GetSymbolViews()
         {
             SymbolViewTabs views = null;
             if (GetActiveScenario() != null)
@@ -1524,7 +1524,7 @@ namespace Commands
         /// <param name="oa">The view type to display.</param>
         internal object A(Dorvetec.DorvetecEnums.SymbolViewType oa)
         {
-            if (GetActiveScenario() == null || p() == null)
+            if (GetActiveScenario() == null || GetSymbolViews() == null)
             {
                 return null;
             }
@@ -1532,7 +1532,7 @@ namespace Commands
             object ob = null;
             if (host != null && CanShowView(ViewContainerLayout.Option2, (int)oa))
             {
-                ob = p().OpenView(oa, host, GetActiveScenario().Name);
+                ob = GetSymbolViews().OpenView(oa, host, GetActiveScenario().Name);
                 ShowView2(ob);
             }
 

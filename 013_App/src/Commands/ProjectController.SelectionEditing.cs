@@ -363,15 +363,15 @@ namespace Commands
                 }
 
                 // Checked only when no model-view type matched the active key.
-                if (this.p() != null)
+                if (this.GetSymbolViews() != null)
                 {
-                    if (this.activeViewKey == this.p().A(SymbolViewType.Design))
+                    if (this.activeViewKey == this.GetSymbolViews().A(SymbolViewType.Design))
                     {
-                        return this.p().editingContent;
+                        return this.GetSymbolViews().editingContent;
                     }
-                    else if (this.activeViewKey == this.p().A(SymbolViewType.Looks))
+                    else if (this.activeViewKey == this.GetSymbolViews().A(SymbolViewType.Looks))
                     {
-                        return this.p().looksContent;
+                        return this.GetSymbolViews().looksContent;
                     }
                 }
 
