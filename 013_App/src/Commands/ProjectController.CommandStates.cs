@@ -75,9 +75,9 @@ namespace Commands
     public void UpdateViewOnSelect(CommandItem oa)
 	{
 		A(DelegateCache.Instance.SetTertiaryFlag, DelegateCache.Instance.IsQuaternaryFlag, true);
-		if (az().V() is ObjectView)
+		if (GetActiveDashboardElement().V() is ObjectView)
 		{
-			(az().V() as ObjectView).SetAnimationEnabled(az().y());
+			(GetActiveDashboardElement().V() as ObjectView).SetAnimationEnabled(GetActiveDashboardElement().y());
 		}
 	}
 
@@ -988,9 +988,9 @@ namespace Commands
     [global::System.Runtime.CompilerServices.SpecialName]
     private bool HasMatchingItem()
     {
-        if (this.az() != null)
+        if (this.GetActiveDashboardElement() != null)
         {
-            if (this.az().V().O().A((Predicate<IPositionedObject>)DelegateCache.Instance.IsAKaObject) == true)
+            if (this.GetActiveDashboardElement().V().O().A((Predicate<IPositionedObject>)DelegateCache.Instance.IsAKaObject) == true)
             {
                 return true;
             }
@@ -1002,18 +1002,18 @@ namespace Commands
     {
         LinkActionDispatcher dispatcher = new LinkActionDispatcher();
         dispatcher.Action = callback;
-        if (this.az() != null)
+        if (this.GetActiveDashboardElement() != null)
         {
-            this.az().V().O().A((Action<IPositionedObject>)dispatcher.Dispatch);
+            this.GetActiveDashboardElement().V().O().A((Action<IPositionedObject>)dispatcher.Dispatch);
         }
     }
 
     [global::System.Runtime.CompilerServices.SpecialName]
     private bool HasMatchingOwner()
     {
-        if (this.az() != null)
+        if (this.GetActiveDashboardElement() != null)
         {
-            if (this.az().V().O().A((Predicate<IPositionedObject>)DelegateCache.Instance.r) == true)
+            if (this.GetActiveDashboardElement().V().O().A((Predicate<IPositionedObject>)DelegateCache.Instance.r) == true)
             {
                 return true;
             }
@@ -1025,9 +1025,9 @@ namespace Commands
     {
         OwnedItemAction dispatcher = new OwnedItemAction();
         dispatcher.Action = callback;
-        if (this.az() != null)
+        if (this.GetActiveDashboardElement() != null)
         {
-            this.az().V().O().A((Action<IPositionedObject>)dispatcher.Dispatch);
+            this.GetActiveDashboardElement().V().O().A((Action<IPositionedObject>)dispatcher.Dispatch);
         }
     }
 
@@ -1074,7 +1074,7 @@ namespace Commands
     [global::System.Runtime.CompilerServices.SpecialName]
     private bool HasMatchingSource()
     {
-        if ((this.az() != null) && this.az().V().O().A((Predicate<IPositionedObject>)HasSelectionTarget))
+        if ((this.GetActiveDashboardElement() != null) && this.GetActiveDashboardElement().V().O().A((Predicate<IPositionedObject>)HasSelectionTarget))
         {
             return true;
         }
@@ -1086,9 +1086,9 @@ namespace Commands
         ResolvedActionDispatcher dispatcher = new ResolvedActionDispatcher();
         dispatcher.Owner = this;
         dispatcher.Action = callback;
-        if (this.az() != null)
+        if (this.GetActiveDashboardElement() != null)
         {
-            this.az().V().O().A((Action<IPositionedObject>)dispatcher.Dispatch);
+            this.GetActiveDashboardElement().V().O().A((Action<IPositionedObject>)dispatcher.Dispatch);
         }
     }
 

@@ -461,7 +461,7 @@ namespace Commands
         private FacilityView aY() => this.GetActiveLink();
 
         /// <summary>The active view when it draws over a facility model's graphics (facility or dashboard view).</summary>
-        private App.Containers.DashboardElementBase az()
+        private App.Containers.DashboardElementBase GetActiveDashboardElement()
         {
             return this.GetActiveObject() as App.Containers.DashboardElementBase;
         }
