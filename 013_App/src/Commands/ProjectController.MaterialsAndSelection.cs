@@ -1275,7 +1275,7 @@ namespace Commands
 		/// <summary>
 		/// Returns the properties view only when it is the active view of the model container.
 		/// </summary>
-		private PropertySource ad()
+		private PropertySource GetActivePropertiesView()
 		{
 			if (this.activeViewKey != null && this.GetModelViewContainer() != null && this.activeViewKey == this.GetModelViewContainer().GetView(ModelViewType.Property))
 			{

@@ -670,7 +670,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (ad() != null && ad().CanCut())
+            else if (GetActivePropertiesView() != null && GetActivePropertiesView().CanCut())
             {
                 command.SetEnabled(true);
             }
@@ -784,9 +784,9 @@ namespace Commands
                 {
                     ModelViewAccessor().A(CreateClipboardTarget);
                 }
-                else if (ad() != null)
+                else if (GetActivePropertiesView() != null)
                 {
-                    ad().A(CreateClipboardTarget);
+                    GetActivePropertiesView().A(CreateClipboardTarget);
                 }
                 else if (aE() != null)
                 {
@@ -888,7 +888,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (ad() != null && ad().CanCopy())
+            else if (GetActivePropertiesView() != null && GetActivePropertiesView().CanCopy())
             {
                 command.SetEnabled(true);
             }
@@ -1001,9 +1001,9 @@ namespace Commands
                 {
                     ModelViewAccessor().a(CreateClipboardTarget);
                 }
-                else if (ad() != null)
+                else if (GetActivePropertiesView() != null)
                 {
-                    ad().a(CreateClipboardTarget);
+                    GetActivePropertiesView().a(CreateClipboardTarget);
                 }
                 else if (aE() != null)
                 {
@@ -1180,9 +1180,9 @@ namespace Commands
                 {
                     ModelViewAccessor().B(CreateClipboardTarget);
                 }
-                else if (ad() != null)
+                else if (GetActivePropertiesView() != null)
                 {
-                    ad().B(CreateClipboardTarget);
+                    GetActivePropertiesView().B(CreateClipboardTarget);
                 }
                 else if (aE() != null)
                 {

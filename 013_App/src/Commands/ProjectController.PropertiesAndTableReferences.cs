@@ -377,7 +377,7 @@ namespace Commands
         /// </summary>
         private void UpdatePropertyOwnership(CommandItem state)
         {
-            state.SetEnabled(ad() != null && ad().CanCut());
+            state.SetEnabled(GetActivePropertiesView() != null && GetActivePropertiesView().CanCut());
             state.SetVisible(state.IsEnabled());
         }
         private void RenameProperty(CommandItem state)
@@ -385,7 +385,7 @@ namespace Commands
             UpdatePropertyOwnership(state);
             if (state.IsEnabled())
             {
-                ad().GetViewState().BeginRenameItemInPlace();
+                GetActivePropertiesView().GetViewState().BeginRenameItemInPlace();
             }
         }
         private void DeleteProperty(CommandItem state)
@@ -393,7 +393,7 @@ namespace Commands
             UpdatePropertyOwnership(state);
             if (state.IsEnabled())
             {
-                ad().DeleteSelectedProperty();
+                GetActivePropertiesView().DeleteSelectedProperty();
             }
         }
         /// <summary>
@@ -403,18 +403,18 @@ namespace Commands
         /// </summary>
         private void SetPropertiesViewEnabled(CommandItem state)
         {
-            state.SetEnabled(ad() != null);
+            state.SetEnabled(GetActivePropertiesView() != null);
         }
         private void AddModelProperty(CommandItem state)
         {
             if (state.GetCurrentValue() is PropertyTypeFactory type)
             {
-                ad()?.AddProperty(type);
+                GetActivePropertiesView()?.AddProperty(type);
             }
         }
         private void AddModelRepeatingProperty(CommandItem state)
         {
-            ad()?.AddProperty(new PropertyTypeFactory("RepeatingProperty", name => new RepeatingPropertyDefinition(name, ActiveRun.aY())));
+            GetActivePropertiesView()?.AddProperty(new PropertyTypeFactory("RepeatingProperty", name => new RepeatingPropertyDefinition(name, ActiveRun.aY())));
         }
         private object GetStandardPropertyItems(CommandItem state)
         {
@@ -440,19 +440,19 @@ namespace Commands
         /// </summary>
         private void SetMovePropertyUpEnabled(CommandItem state)
         {
-            state.SetEnabled(ad() != null && ad().CanMoveSelectedProperty(-1));
+            state.SetEnabled(GetActivePropertiesView() != null && GetActivePropertiesView().CanMoveSelectedProperty(-1));
         }
         private void SetMovePropertyDownEnabled(CommandItem state)
         {
-            state.SetEnabled(ad() != null && ad().CanMoveSelectedProperty(1));
+            state.SetEnabled(GetActivePropertiesView() != null && GetActivePropertiesView().CanMoveSelectedProperty(1));
         }
         private void MovePropertyUp(CommandItem state)
         {
-            ad()?.MoveSelectedProperty(-1);
+            GetActivePropertiesView()?.MoveSelectedProperty(-1);
         }
         private void MovePropertyDown(CommandItem state)
         {
-            ad()?.MoveSelectedProperty(1);
+            GetActivePropertiesView()?.MoveSelectedProperty(1);
         }
         /// <summary>
         /// Returns the events view only while it is the active view; otherwise null, which turns
