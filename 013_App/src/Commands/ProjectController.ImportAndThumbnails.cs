@@ -64,7 +64,7 @@ namespace Commands
         /// within the time allowed. The lookup runs off the calling thread, so waiting for it here
         /// does not block its own completion.
         /// </summary>
-        private AldaLix.GeographicPoint? q()
+        private AldaLix.GeographicPoint? GetCurrentLocation()
         {
             IGeographicTools tools = GetHostWindow().GeographicTools;
             if (tools == null)
@@ -85,7 +85,7 @@ namespace Commands
             {
                 // If the value from q() has no result, the method returns without moving the
                 // object.
-                var point = q();
+                var point = GetCurrentLocation();
 
                 if (!point.HasValue)
                 {
