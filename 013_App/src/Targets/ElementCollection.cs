@@ -1288,7 +1288,7 @@ namespace Targets
         }
 
         /// <summary>Whether the property column is hidden in the table's view.</summary>
-        public bool m(PropertyDefinition property)
+        public bool IsPropertyHidden(PropertyDefinition property)
         {
             return SettingsOf(property).Hidden;
         }
@@ -1637,7 +1637,7 @@ namespace Targets
 
             public bool VisibleInTables
             {
-                get => !columns.m(property);
+                get => !columns.IsPropertyHidden(property);
                 set => columns.A(property, !value);
             }
 

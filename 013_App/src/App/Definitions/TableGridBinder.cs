@@ -150,7 +150,7 @@ namespace App.Definitions
 
             KnownValuesStore.A((PropertyDefinition K) =>
             {
-                if (KnownValuesStore.m(K))
+                if (KnownValuesStore.IsPropertyHidden(K))
                 {
                     return;
                 }
@@ -437,7 +437,7 @@ namespace App.Definitions
 
             KnownValuesStore.A((PropertyDefinition K) =>
             {
-                if (KnownValuesStore.m(K))
+                if (KnownValuesStore.IsPropertyHidden(K))
                 {
                     return;
                 }

@@ -283,7 +283,7 @@ namespace App.Tables
 					ColumnPropertyDescriptor columnDescriptor = descriptor as ColumnPropertyDescriptor;
 					if (columnDescriptor != null)
 					{
-						if (table.GetScopeContext().m(columnDescriptor.A()))
+						if (table.GetScopeContext().IsPropertyHidden(columnDescriptor.A()))
 						{
 							// A flagged column stays hidden, except while it is suppressed and the
 							// call comes from a list change.

@@ -533,7 +533,7 @@ namespace App.Tables
 					PropertyGridItem thirdCategory = itemList.A(ResourceStrings.DL());
 					// The first entry shows the inverted m flag; its setter stores the inverse, so
 					// checking the box clears the underlying flag.
-					gridItemList.Add(new PropertyGridItem(ResourceStrings.ana(), firstCategory, !this.tableBindings.GetScopeContext().m(base.gridObject), true, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.anA(), new GridPropertyBase<bool>(this.IsNotOwnedByAny, this.SetOwnedByAny, null, null, null, null, null, null, null)));
+					gridItemList.Add(new PropertyGridItem(ResourceStrings.ana(), firstCategory, !this.tableBindings.GetScopeContext().IsPropertyHidden(base.gridObject), true, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.anA(), new GridPropertyBase<bool>(this.IsNotOwnedByAny, this.SetOwnedByAny, null, null, null, null, null, null, null)));
 					bool exported = this.tableBindings.GetScopeContext().N(base.gridObject);
 					// The export and category entries are disabled by the same inverted m flag as
 					// the first entry, so they can only be edited while that flag is clear.
@@ -567,7 +567,7 @@ namespace App.Tables
 
 			private bool IsNotOwnedByAny()
 			{
-				return !this.tableBindings.GetScopeContext().m(this.gridObject);
+				return !this.tableBindings.GetScopeContext().IsPropertyHidden(this.gridObject);
 			}
 
 			private void SetOwnedByAny(bool value)
@@ -587,7 +587,7 @@ namespace App.Tables
 
 			private bool IsNotOwnedByAnyOther()
 			{
-				return !this.tableBindings.GetScopeContext().m(this.gridObject);
+				return !this.tableBindings.GetScopeContext().IsPropertyHidden(this.gridObject);
 			}
 
 			private string GetCategoryName()
@@ -602,7 +602,7 @@ namespace App.Tables
 
 			private bool IsNotOwnedByAnyCategory()
 			{
-				return !this.tableBindings.GetScopeContext().m(this.gridObject);
+				return !this.tableBindings.GetScopeContext().IsPropertyHidden(this.gridObject);
 			}
 
 			private bool IsImportedFlag()
@@ -661,7 +661,7 @@ namespace App.Tables
 
 			private bool IsNotOwnedByAnyOwner()
 			{
-				return !this.tableBindings.GetScopeContext().m(this.gridObject);
+				return !this.tableBindings.GetScopeContext().IsPropertyHidden(this.gridObject);
 			}
 
 			private bool IsBindingFlag()
