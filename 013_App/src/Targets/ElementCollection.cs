@@ -1305,7 +1305,7 @@ namespace Targets
         }
 
         /// <summary>Whether the property column's values can be edited in the table's view.</summary>
-        public bool N(PropertyDefinition property)
+        public bool IsPropertyEditable(PropertyDefinition property)
         {
             return SettingsOf(property).Editable;
         }
@@ -1643,7 +1643,7 @@ namespace Targets
 
             public bool EditableInTables
             {
-                get => columns.N(property);
+                get => columns.IsPropertyEditable(property);
                 set => columns.a(property, value);
             }
 

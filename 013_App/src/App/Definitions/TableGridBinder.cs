@@ -202,7 +202,7 @@ namespace App.Definitions
 
                 // Properties that do not pass this check are made read-only; list-style properties
                 // are also wrapped so the child items they add to the grid become read-only too.
-                if (!KnownValuesStore.N(K))
+                if (!KnownValuesStore.IsPropertyEditable(K))
                 {
                     TableProperty.a(true);
                     if (TableProperty.F() is IGridItemListProvider)

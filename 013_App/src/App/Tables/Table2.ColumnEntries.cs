@@ -292,7 +292,7 @@ namespace App.Tables
 								return null;
 							}
 						}
-						if (!table.GetScopeContext().N(columnDescriptor.A()))
+						if (!table.GetScopeContext().IsPropertyEditable(columnDescriptor.A()))
 						{
 							readOnly = true;
 						}

@@ -534,10 +534,10 @@ namespace App.Tables
 					// The first entry shows the inverted m flag; its setter stores the inverse, so
 					// checking the box clears the underlying flag.
 					gridItemList.Add(new PropertyGridItem(ResourceStrings.ana(), firstCategory, !this.tableBindings.GetScopeContext().IsPropertyHidden(base.gridObject), true, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.anA(), new GridPropertyBase<bool>(this.IsNotOwnedByAny, this.SetOwnedByAny, null, null, null, null, null, null, null)));
-					bool exported = this.tableBindings.GetScopeContext().N(base.gridObject);
+					bool exported = this.tableBindings.GetScopeContext().IsPropertyEditable(base.gridObject);
 					// The export and category entries are disabled by the same inverted m flag as
 					// the first entry, so they can only be edited while that flag is clear.
-					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNv(), firstCategory, this.tableBindings.GetScopeContext().N(base.gridObject), exported, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNV(), new GridPropertyBase<bool>(this.IsExportedFlag, this.SetExportedFlag, null, null, null, this.IsNotOwnedByAnyOther, null, null, null)));
+					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNv(), firstCategory, this.tableBindings.GetScopeContext().IsPropertyEditable(base.gridObject), exported, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNV(), new GridPropertyBase<bool>(this.IsExportedFlag, this.SetExportedFlag, null, null, null, this.IsNotOwnedByAnyOther, null, null, null)));
 					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNu(), firstCategory, base.gridObject.CategoryName, string.Empty, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNU(), new GridPropertyBase<string>(this.GetCategoryName, this.SetCategoryName, null, null, null, this.IsNotOwnedByAnyCategory, null, null, null)));
 					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNy(), secondCategory, this.tableBindings.GetScopeContext().O(base.gridObject), false, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNY(), new GridPropertyBase<bool>(this.IsImportedFlag, this.SetImportedFlag, null, null, null, null, null, null, null)));
 					// The source and owner-name entries depend on the import flag O, so they only
@@ -577,7 +577,7 @@ namespace App.Tables
 
 			private bool IsExportedFlag()
 			{
-				return this.tableBindings.GetScopeContext().N(this.gridObject);
+				return this.tableBindings.GetScopeContext().IsPropertyEditable(this.gridObject);
 			}
 
 			private void SetExportedFlag(bool value)
