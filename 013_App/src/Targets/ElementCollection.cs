@@ -1321,7 +1321,7 @@ namespace Targets
             }
         }
 
-        public bool O(PropertyDefinition property)
+        public bool IsShownInGantt(PropertyDefinition property)
         {
             return SettingsOf(property).Imported;
         }
@@ -1655,7 +1655,7 @@ namespace Targets
 
             public bool VisibleInGanttViews
             {
-                get => columns.O(property);
+                get => columns.IsShownInGantt(property);
                 set => columns.b(property, value);
             }
 

@@ -539,7 +539,7 @@ namespace App.Tables
 					// the first entry, so they can only be edited while that flag is clear.
 					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNv(), firstCategory, this.tableBindings.GetScopeContext().IsPropertyEditable(base.gridObject), exported, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNV(), new GridPropertyBase<bool>(this.IsExportedFlag, this.SetExportedFlag, null, null, null, this.IsNotOwnedByAnyOther, null, null, null)));
 					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNu(), firstCategory, base.gridObject.CategoryName, string.Empty, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNU(), new GridPropertyBase<string>(this.GetCategoryName, this.SetCategoryName, null, null, null, this.IsNotOwnedByAnyCategory, null, null, null)));
-					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNy(), secondCategory, this.tableBindings.GetScopeContext().O(base.gridObject), false, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNY(), new GridPropertyBase<bool>(this.IsImportedFlag, this.SetImportedFlag, null, null, null, null, null, null, null)));
+					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNy(), secondCategory, this.tableBindings.GetScopeContext().IsShownInGantt(base.gridObject), false, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNY(), new GridPropertyBase<bool>(this.IsImportedFlag, this.SetImportedFlag, null, null, null, null, null, null, null)));
 					// The source and owner-name entries depend on the import flag O, so they only
 					// matter once importing is on.
 					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNx(), secondCategory, this.tableBindings.GetScopeContext().o(base.gridObject), false, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNX(), new GridPropertyBase<bool>(this.IsSourceFlag, this.SetSourceFlag, null, null, null, this.IsOwnedByOther, null, null, null)));
@@ -607,7 +607,7 @@ namespace App.Tables
 
 			private bool IsImportedFlag()
 			{
-				return this.tableBindings.GetScopeContext().O(this.gridObject);
+				return this.tableBindings.GetScopeContext().IsShownInGantt(this.gridObject);
 			}
 
 			private void SetImportedFlag(bool value)
@@ -627,7 +627,7 @@ namespace App.Tables
 
 			private bool IsOwnedByOther()
 			{
-				return this.tableBindings.GetScopeContext().O(this.gridObject);
+				return this.tableBindings.GetScopeContext().IsShownInGantt(this.gridObject);
 			}
 
 			private string GetOwnerName()
@@ -642,7 +642,7 @@ namespace App.Tables
 
 			private bool IsOwnedByAnyFlag()
 			{
-				return this.tableBindings.GetScopeContext().O(this.gridObject);
+				return this.tableBindings.GetScopeContext().IsShownInGantt(this.gridObject);
 			}
 
 			private bool IsNamedFlag()
