@@ -1350,7 +1350,7 @@ namespace Targets
             SettingsOf(property).Source = value;
         }
 
-        public string P(PropertyDefinition property)
+        public string GetGanttCategory(PropertyDefinition property)
         {
             return SettingsOf(property).OwnerName;
         }
@@ -1667,7 +1667,7 @@ namespace Targets
 
             public string CategoryNameInGanttViews
             {
-                get => columns.P(property);
+                get => columns.GetGanttCategory(property);
                 set => columns.B(property, value);
             }
 

@@ -543,7 +543,7 @@ namespace App.Tables
 					// The source and owner-name entries depend on the import flag O, so they only
 					// matter once importing is on.
 					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNx(), secondCategory, this.tableBindings.GetScopeContext().o(base.gridObject), false, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNX(), new GridPropertyBase<bool>(this.IsSourceFlag, this.SetSourceFlag, null, null, null, this.IsOwnedByOther, null, null, null)));
-					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNw(), secondCategory, this.tableBindings.GetScopeContext().P(base.gridObject), string.Empty, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNW(), new GridPropertyBase<string>(this.GetOwnerName, this.SetOwnerName, null, null, null, this.IsOwnedByAnyFlag, null, null, null)));
+					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNw(), secondCategory, this.tableBindings.GetScopeContext().GetGanttCategory(base.gridObject), string.Empty, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNW(), new GridPropertyBase<string>(this.GetOwnerName, this.SetOwnerName, null, null, null, this.IsOwnedByAnyFlag, null, null, null)));
 					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNz(), thirdCategory, this.tableBindings.GetScopeContext().n(base.gridObject), false, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNZ(), new GridPropertyBase<bool>(this.IsNamedFlag, this.SetNamedFlag, null, null, null, this.IsNotOwnedByAnyOwner, null, null, null)));
 				}
 				// The binding flag applies only to element and object reference properties.
@@ -632,7 +632,7 @@ namespace App.Tables
 
 			private string GetOwnerName()
 			{
-				return this.tableBindings.GetScopeContext().P(this.gridObject);
+				return this.tableBindings.GetScopeContext().GetGanttCategory(this.gridObject);
 			}
 
 			private void SetOwnerName(string value)
