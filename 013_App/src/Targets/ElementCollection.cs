@@ -632,7 +632,7 @@ namespace Targets
         }
 
         /// <summary>A property column was moved in the definition's column set; the table's views and bindings are told.</summary>
-        public void E(PropertyDefinition property)
+        public void OnPropertyMoved(PropertyDefinition property)
         {
             owner?.OnRecordInserted(property);
         }

@@ -75,7 +75,7 @@ namespace App.Tables
                     row.Insert(NewIndex, value);
                 });
                 // After the move the column is at NewIndex, so it is read from there.
-                Engine.E(Set[NewIndex]);
+                Engine.OnPropertyMoved(Set[NewIndex]);
             }
             base.NotifyPropertyMoved(Set, OldIndex, NewIndex);
         }
