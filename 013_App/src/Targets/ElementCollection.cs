@@ -644,7 +644,7 @@ namespace Targets
         }
 
         /// <summary>A property column's display format changed.</summary>
-        public void F(PropertyDefinition property)
+        public void OnPropertyFormatChanged(PropertyDefinition property)
         {
             owner?.OnRecordValidated(property);
         }

@@ -94,7 +94,7 @@ namespace App.Tables
 
         public override void NotifyPropertyDefinitionDisplayFormatChanged(PropertyDefinition Property)
         {
-            Engine.F(Property);
+            Engine.OnPropertyFormatChanged(Property);
             base.NotifyPropertyDefinitionDisplayFormatChanged(Property);
         }
 
