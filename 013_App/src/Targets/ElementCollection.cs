@@ -650,7 +650,7 @@ namespace Targets
         }
 
         /// <summary>A property column's compile options changed; the table drops the rows it cached for the column.</summary>
-        public void f(PropertyDefinition property)
+        public void OnPropertyCompileOptionsChanged(PropertyDefinition property)
         {
             owner?.OnRecordUpdated(property);
         }

@@ -104,7 +104,7 @@ namespace App.Tables
             // when it is null.
             if (Engine != null)
             {
-                Engine.f(Property);
+                Engine.OnPropertyCompileOptionsChanged(Property);
             }
             base.NotifyPropertyCompileOptionsChanged(Set, Property);
         }
