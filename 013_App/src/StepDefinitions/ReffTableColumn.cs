@@ -148,7 +148,7 @@ namespace StepDefinitions
             if (clearAll && table.IsTopLevel() && table.GetKeepValuesOption() != default)
                 return;
 
-            if (clearAll && !table.IsTopLevel() && elements.bf())
+            if (clearAll && !table.IsTopLevel() && elements.KeepsAnyStateValues())
             {
                 foreach (StateVariable2 column in elements.GetStateColumns())
                 {

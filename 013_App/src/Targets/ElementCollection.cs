@@ -1421,7 +1421,7 @@ namespace Targets
         }
 
         /// <summary>Whether any state column keeps its values from one run to the next (a nested table then clears only the others).</summary>
-        public bool bf()
+        public bool KeepsAnyStateValues()
         {
             return states.Any(state => d(state) != default(KeepValuesBetweenRunsOption));
         }
