@@ -638,7 +638,7 @@ namespace Targets
         }
 
         /// <summary>A property column's display name changed.</summary>
-        public void e(PropertyDefinition property)
+        public void OnPropertyDisplayNameChanged(PropertyDefinition property)
         {
             owner?.OnRecordChanged(property);
         }

@@ -88,7 +88,7 @@ namespace App.Tables
 
         public override void NotifyPropertyDefinitionDisplayNameChanged(PropertyDefinition Property)
         {
-            Engine.e(Property);
+            Engine.OnPropertyDisplayNameChanged(Property);
             base.NotifyPropertyDefinitionDisplayNameChanged(Property);
         }
 
