@@ -617,7 +617,7 @@ namespace Targets
         }
 
         /// <summary>A property column was removed from the definition's column set; its settings and key go with it.</summary>
-        public void d(PropertyDefinition property)
+        public void OnPropertyRemoved(PropertyDefinition property)
         {
             propertySettings.Remove(property);
             ClearKeyProperty(property);

@@ -49,7 +49,7 @@ namespace App.Tables
             if (ReferenceEquals(Set, TableGroup))
             {
                 ForEachRow(row => row.RemoveAt(Index));
-                Engine.d(Property);
+                Engine.OnPropertyRemoved(Property);
             }
             base.NotifyPropertyRemoved(Set, Property, Index, Values);
         }
