@@ -626,7 +626,7 @@ namespace Targets
         }
 
         /// <summary>A property column was renamed; the table passes the old name on to its model and bindings.</summary>
-        public void a(PropertyDefinition property, string oldName)
+        public void OnPropertyRenamed(PropertyDefinition property, string oldName)
         {
             owner?.OnAttributeChanged(property, oldName);
         }

@@ -82,7 +82,7 @@ namespace App.Tables
 
         public override void NotifyPropertyDefinitionRenamed(PropertyDefinition Property, string OldName)
         {
-            Engine.a(Property, OldName);
+            Engine.OnPropertyRenamed(Property, OldName);
             base.NotifyPropertyDefinitionRenamed(Property, OldName);
         }
 
