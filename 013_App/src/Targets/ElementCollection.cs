@@ -610,7 +610,7 @@ namespace Targets
         public void G(PropertyDefinition property) => AddPropertyDefinition(property);
 
         /// <summary>A property column was inserted in the definition's column set; the table adds its values and tells its bindings.</summary>
-        public void A(PropertyDefinition property, int index)
+        public void OnPropertyInserted(PropertyDefinition property, int index)
         {
             property.HXb = owner;
             owner?.OnRecordAddedAt(property, index);

@@ -59,7 +59,7 @@ namespace App.Tables
             if (ReferenceEquals(Set, TableGroup))
             {
                 ForEachRow(row => row.Insert(Index, Property.CreateInstance(row)));
-                Engine.A(Property, Index);
+                Engine.OnPropertyInserted(Property, Index);
             }
             base.NotifyPropertyInserted(Set, Property, Index, Values);
         }
