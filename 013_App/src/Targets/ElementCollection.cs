@@ -442,7 +442,7 @@ namespace Targets
         public StateVariable2 h(string name) => FindState(name);
 
         /// <summary>The state column at an index among the state columns.</summary>
-        public StateVariable2 d(int index)
+        public StateVariable2 GetStateAt(int index)
         {
             return states[index];
         }

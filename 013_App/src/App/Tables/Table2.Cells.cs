@@ -1020,7 +1020,7 @@ namespace App.Tables
             if (columnIndex < GetScopeContext().GetPropertyColumns().Count + GetScopeContext().bF())
             {
                 int worthyIndex = columnIndex - GetScopeContext().GetPropertyColumns().Count;
-                return GetStateCellValue(row, GridDataExporter.IsExportReason(exportType), GetScopeContext().d(worthyIndex), getStateCountCallback);
+                return GetStateCellValue(row, GridDataExporter.IsExportReason(exportType), GetScopeContext().GetStateAt(worthyIndex), getStateCountCallback);
             }
             // Export reasons lay out four columns per target (value, status, mean, confidence
             // bound); other reasons use only the first two.
