@@ -1393,7 +1393,7 @@ namespace Targets
         }
 
         /// <summary>Whether the state's plan column is hidden in the table's view.</summary>
-        public bool e(StateVariable2 state)
+        public bool IsPlanHidden(StateVariable2 state)
         {
             return SettingsOf(state).PlanHidden;
         }

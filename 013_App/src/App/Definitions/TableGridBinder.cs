@@ -218,7 +218,7 @@ namespace App.Definitions
 
             KnownValuesStore.A((StateVariable2 K) =>
             {
-                if (KnownValuesStore.e(K))
+                if (KnownValuesStore.IsPlanHidden(K))
                 {
                     return;
                 }
@@ -451,7 +451,7 @@ namespace App.Definitions
 
             KnownValuesStore.A((StateVariable2 K) =>
             {
-                if (KnownValuesStore.e(K))
+                if (KnownValuesStore.IsPlanHidden(K))
                 {
                     return;
                 }

@@ -2160,7 +2160,7 @@ namespace App.Model
 
         bool GalteZa.ITableStateColumnPlanningSettings.VisibleInTables
         {
-            get => !GetContainingTable().GetScopeContext().e(this);
+            get => !GetContainingTable().GetScopeContext().IsPlanHidden(this);
             set => GetContainingTable().GetScopeContext().A(this, !value);
         }
 

@@ -41,7 +41,7 @@ namespace App.Tables
 					items.Add(new PropertyGridItem(ResourceStrings.@and(), mainCategory, gridObject.DisplayName, string.Empty, Dorvetec.PropertyGridFeel.none, ResourceStrings.anD(), new GridPropertyBase<string>(GetDisplayName, SetDisplayName, null, null, null, null, null, null, null)));
 					// The grid shows "import disabled", the inverse of the scope flag, and the
 					// setter inverts it back.
-					items.Add(new PropertyGridItem(ResourceStrings.ane(), importCategory, !tableBindings.GetScopeContext().e(gridObject), true, Dorvetec.PropertyGridFeel.none, ResourceStrings.anE(), new GridPropertyBase<bool>(IsImportDisabled, SetImportEnabled, null, null, null, null, null, null, null)));
+					items.Add(new PropertyGridItem(ResourceStrings.ane(), importCategory, !tableBindings.GetScopeContext().IsPlanHidden(gridObject), true, Dorvetec.PropertyGridFeel.none, ResourceStrings.anE(), new GridPropertyBase<bool>(IsImportDisabled, SetImportEnabled, null, null, null, null, null, null, null)));
 					items.Add(new PropertyGridItem(ResourceStrings.anc(), importCategory, gridObject.CategoryName, string.Empty, Dorvetec.PropertyGridFeel.none, ResourceStrings.anC(), new GridPropertyBase<string>(GetHeaderName, SetHeaderName, null, null, null, IsHeaderDisabled, null, null, null)));
 					// The keep-values option appears only for tables that are not top level, that
 					// allow it, and whose export settings permit it.
@@ -69,7 +69,7 @@ namespace App.Tables
 
 			private bool IsImportDisabled()
 			{
-				return !tableBindings.GetScopeContext().e(gridObject);
+				return !tableBindings.GetScopeContext().IsPlanHidden(gridObject);
 			}
 
 			private void SetImportEnabled(bool value)
@@ -89,7 +89,7 @@ namespace App.Tables
 
 			private bool IsHeaderDisabled()
 			{
-				return !tableBindings.GetScopeContext().e(gridObject);
+				return !tableBindings.GetScopeContext().IsPlanHidden(gridObject);
 			}
 
 			private Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption GetKeepValuesOption()
@@ -306,7 +306,7 @@ namespace App.Tables
 					PlanValueDescriptor planDescriptor = descriptor as PlanValueDescriptor;
 					if (planDescriptor != null)
 					{
-						if (table.GetScopeContext().e(planDescriptor.A()))
+						if (table.GetScopeContext().IsPlanHidden(planDescriptor.A()))
 						{
 							if (!IsDescriptorSuppressed(planDescriptor) || reason != ChangeReason.ListChanged)
 							{
