@@ -152,7 +152,7 @@ namespace StepDefinitions
             {
                 foreach (StateVariable2 column in elements.GetStateColumns())
                 {
-                    if ((int)elements.d(column) == 0)
+                    if ((int)elements.GetKeepValuesOption(column) == 0)
                     {
                         EnsureTable();
                         GetStore().ClearAllColumnValues(GetTableName(), column.Name);

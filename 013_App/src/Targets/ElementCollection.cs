@@ -1410,7 +1410,7 @@ namespace Targets
         }
 
         /// <summary>Whether the state's values are kept from one run to the next.</summary>
-        public KeepValuesBetweenRunsOption d(StateVariable2 state)
+        public KeepValuesBetweenRunsOption GetKeepValuesOption(StateVariable2 state)
         {
             return SettingsOf(state).KeepValues;
         }
@@ -1423,13 +1423,13 @@ namespace Targets
         /// <summary>Whether any state column keeps its values from one run to the next (a nested table then clears only the others).</summary>
         public bool KeepsAnyStateValues()
         {
-            return states.Any(state => d(state) != default(KeepValuesBetweenRunsOption));
+            return states.Any(state => GetKeepValuesOption(state) != default(KeepValuesBetweenRunsOption));
         }
 
         /// <summary>Whether any state column keeps its values with that option.</summary>
         public bool A(KeepValuesBetweenRunsOption option)
         {
-            return states.Any(state => d(state) == option);
+            return states.Any(state => GetKeepValuesOption(state) == option);
         }
 
         private sealed class PropertySettings

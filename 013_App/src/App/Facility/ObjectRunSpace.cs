@@ -971,7 +971,7 @@ namespace App.Facility
                                 // set to Always, or to OnRunRestart from the second execution on.
                                 if (def.IsTopLevel())
                                     return true;
-                                Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption bToKeepReadValueOnNextRun = def.GetScopeContext().d(col);
+                                Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption bToKeepReadValueOnNextRun = def.GetScopeContext().GetKeepValuesOption(col);
                                 return bToKeepReadValueOnNextRun == Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption.Always ||
                                     bToKeepReadValueOnNextRun == Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption.OnRunRestart && base.GetRunSpaceContext().GetExecutionNumber() > 1;
                             });

@@ -48,7 +48,7 @@ namespace App.Tables
 					if (!tableBindings.IsTopLevel() && gridObject.AllowKeepTableValuesBetweenRuns && global::Engine.ExportSettings.A(gridObject.GetDefaultContext()).Be())
 					{
 						PropertyGridItem keepValuesCategory = gridPropertyItemList.A(ResourceStrings.cP());
-						items.Add(new PropertyGridItem(ResourceStrings.anb(), keepValuesCategory, tableBindings.GetScopeContext().d(gridObject), Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption.Never, Dorvetec.PropertyGridFeel.none, ResourceStrings.anB(), new GridPropertyBase<Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption>(GetKeepValuesOption, SetKeepValuesOption, null, null, null, null, null, null, null)));
+						items.Add(new PropertyGridItem(ResourceStrings.anb(), keepValuesCategory, tableBindings.GetScopeContext().GetKeepValuesOption(gridObject), Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption.Never, Dorvetec.PropertyGridFeel.none, ResourceStrings.anB(), new GridPropertyBase<Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption>(GetKeepValuesOption, SetKeepValuesOption, null, null, null, null, null, null, null)));
 					}
 				}
 				// Import chain first, then the active export chain.
@@ -94,7 +94,7 @@ namespace App.Tables
 
 			private Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption GetKeepValuesOption()
 			{
-				return tableBindings.GetScopeContext().d(gridObject);
+				return tableBindings.GetScopeContext().GetKeepValuesOption(gridObject);
 			}
 
 			private void SetKeepValuesOption(Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption value)

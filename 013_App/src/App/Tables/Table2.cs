@@ -450,7 +450,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
             // For a nested table, one state variable whose option is Always is enough.
             foreach (StateVariable2 item in GetScopeContext().GetStateColumns())
             {
-                if (GetScopeContext().d(item) == KeepValuesBetweenRunsOption.Always)
+                if (GetScopeContext().GetKeepValuesOption(item) == KeepValuesBetweenRunsOption.Always)
                 {
                     return true;
                 }
