@@ -1415,7 +1415,7 @@ namespace Targets
             return SettingsOf(state).KeepValues;
         }
 
-        public void A(StateVariable2 state, KeepValuesBetweenRunsOption option)
+        public void SetKeepValuesOption(StateVariable2 state, KeepValuesBetweenRunsOption option)
         {
             SettingsOf(state).KeepValues = option;
         }

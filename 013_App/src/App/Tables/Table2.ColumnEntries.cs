@@ -99,7 +99,7 @@ namespace App.Tables
 
 			private void SetKeepValuesOption(Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption value)
 			{
-				tableBindings.GetScopeContext().A(gridObject, value);
+				tableBindings.GetScopeContext().SetKeepValuesOption(gridObject, value);
 			}
 
 			private ColumnImporterSettingsCache ResolveImportBinding(NamedDataBinding binding)
