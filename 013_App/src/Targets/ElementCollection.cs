@@ -1327,7 +1327,7 @@ namespace Targets
         }
 
         /// <summary>Shows the property column in the Gantt views or takes it out of them.</summary>
-        public void b(PropertyDefinition property, bool value)
+        public void SetShownInGantt(PropertyDefinition property, bool value)
         {
             PropertySettings settings = SettingsOf(property);
             bool old = settings.Imported;
@@ -1656,7 +1656,7 @@ namespace Targets
             public bool VisibleInGanttViews
             {
                 get => columns.IsShownInGantt(property);
-                set => columns.b(property, value);
+                set => columns.SetShownInGantt(property, value);
             }
 
             public bool EditableInGanttViews

@@ -612,7 +612,7 @@ namespace App.Tables
 
 			private void SetImportedFlag(bool value)
 			{
-				this.tableBindings.GetScopeContext().b(this.gridObject, value);
+				this.tableBindings.GetScopeContext().SetShownInGantt(this.gridObject, value);
 			}
 
 			private bool IsSourceFlag()
