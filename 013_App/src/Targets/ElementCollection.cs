@@ -1356,7 +1356,7 @@ namespace Targets
         }
 
         /// <summary>Puts the property column in the named category of the Gantt views.</summary>
-        public void B(PropertyDefinition property, string value)
+        public void SetGanttCategory(PropertyDefinition property, string value)
         {
             PropertySettings settings = SettingsOf(property);
             string old = settings.OwnerName;
@@ -1668,7 +1668,7 @@ namespace Targets
             public string CategoryNameInGanttViews
             {
                 get => columns.GetGanttCategory(property);
-                set => columns.B(property, value);
+                set => columns.SetGanttCategory(property, value);
             }
 
             public bool VisibleInTargetViews

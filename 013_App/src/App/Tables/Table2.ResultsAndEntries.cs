@@ -637,7 +637,7 @@ namespace App.Tables
 
 			private void SetOwnerName(string value)
 			{
-				this.tableBindings.GetScopeContext().B(this.gridObject, value);
+				this.tableBindings.GetScopeContext().SetGanttCategory(this.gridObject, value);
 			}
 
 			private bool IsOwnedByAnyFlag()
