@@ -1310,7 +1310,7 @@ namespace Targets
             return SettingsOf(property).Editable;
         }
 
-        public void a(PropertyDefinition property, bool editable)
+        public void SetPropertyEditable(PropertyDefinition property, bool editable)
         {
             PropertySettings settings = SettingsOf(property);
             bool old = settings.Editable;
@@ -1644,7 +1644,7 @@ namespace Targets
             public bool EditableInTables
             {
                 get => columns.IsPropertyEditable(property);
-                set => columns.a(property, value);
+                set => columns.SetPropertyEditable(property, value);
             }
 
             public string CategoryNameInTables

@@ -645,7 +645,7 @@ namespace App.Edits
         public void Do()
         {
             collection.G(property);
-            collection.a(property, true);
+            collection.SetPropertyEditable(property, true);
             controller.ActiveRun = runner;
             ((global::App.Commands.Tables.TableSelectionControllerBase)controller.GetModelViewContainer().cJm).SelectProperty(property);
         }

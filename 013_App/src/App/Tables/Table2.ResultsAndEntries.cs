@@ -582,7 +582,7 @@ namespace App.Tables
 
 			private void SetExportedFlag(bool value)
 			{
-				this.tableBindings.GetScopeContext().a(this.gridObject, value);
+				this.tableBindings.GetScopeContext().SetPropertyEditable(this.gridObject, value);
 			}
 
 			private bool IsNotOwnedByAnyOther()
