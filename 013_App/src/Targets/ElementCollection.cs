@@ -1293,7 +1293,7 @@ namespace Targets
             return SettingsOf(property).Hidden;
         }
 
-        public void A(PropertyDefinition property, bool hidden)
+        public void SetPropertyHidden(PropertyDefinition property, bool hidden)
         {
             PropertySettings settings = SettingsOf(property);
             bool old = settings.Hidden;
@@ -1638,7 +1638,7 @@ namespace Targets
             public bool VisibleInTables
             {
                 get => !columns.IsPropertyHidden(property);
-                set => columns.A(property, !value);
+                set => columns.SetPropertyHidden(property, !value);
             }
 
             public bool EditableInTables

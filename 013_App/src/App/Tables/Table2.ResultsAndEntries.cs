@@ -572,7 +572,7 @@ namespace App.Tables
 
 			private void SetOwnedByAny(bool value)
 			{
-				this.tableBindings.GetScopeContext().A(this.gridObject, !value);
+				this.tableBindings.GetScopeContext().SetPropertyHidden(this.gridObject, !value);
 			}
 
 			private bool IsExportedFlag()
