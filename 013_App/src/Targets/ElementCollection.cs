@@ -1398,7 +1398,7 @@ namespace Targets
             return SettingsOf(state).PlanHidden;
         }
 
-        public void A(StateVariable2 state, bool hidden)
+        public void SetPlanHidden(StateVariable2 state, bool hidden)
         {
             StateSettings settings = SettingsOf(state);
             bool old = settings.PlanHidden;

@@ -2161,7 +2161,7 @@ namespace App.Model
         bool GalteZa.ITableStateColumnPlanningSettings.VisibleInTables
         {
             get => !GetContainingTable().GetScopeContext().IsPlanHidden(this);
-            set => GetContainingTable().GetScopeContext().A(this, !value);
+            set => GetContainingTable().GetScopeContext().SetPlanHidden(this, !value);
         }
 
         string GalteZa.ITableStateColumnPlanningSettings.CategoryNameInTables

@@ -74,7 +74,7 @@ namespace App.Tables
 
 			private void SetImportEnabled(bool value)
 			{
-				tableBindings.GetScopeContext().A(gridObject, !value);
+				tableBindings.GetScopeContext().SetPlanHidden(gridObject, !value);
 			}
 
 			private string GetHeaderName()
