@@ -46,21 +46,6 @@ internal class HostEnvironment
     public string GetWorkingDirectory() => workingDirectory;
 
     /// <summary>
-    /// The names VmHostPool reads these under: b() the options, a() the paths, C() the log, B() the
-    /// script directory (the one directory the sandbox may write, as in ScriptHostProcess), e() the
-    /// working directory.
-    /// </summary>
-    public HostOptions b() => GetOptions();
-
-    public HostPaths a() => GetPaths();
-
-    public ILogSink C() => GetLogger();
-
-    public string B() => GetScriptDirectory();
-
-    public string e() => GetWorkingDirectory();
-
-    /// <summary>
     /// The VM reads the virtual environment, at the same path, without writing it; packages are
     /// installed from this side.
     /// </summary>

@@ -26,16 +26,6 @@ internal class HostPaths
     public string GetDataDirectory() => dataDirectory;
 
     /// <summary>
-    /// The names VmHostPool reads these paths under: C() the data directory, c() the host
-    /// directory, d() the host executable.
-    /// </summary>
-    public string C() => GetDataDirectory();
-
-    public string c() => GetHostDirectory();
-
-    public string d() => GetHostExecutable();
-
-    /// <summary>
     /// The VM sees the host's install and the Python library read-only; a data path that is a file
     /// shares its directory.
     /// </summary>

@@ -40,7 +40,7 @@ internal class VmHostPool : IDisposable
 
     private void Log(string message)
     {
-        if (_environment.b().b())
+        if (_environment.GetOptions().b())
         {
             Trace.WriteLine(message);
         }
@@ -184,10 +184,10 @@ internal class VmHostPool : IDisposable
 
     private static VmLauncher.VirtualMachine StartVm(HostEnvironment environment, bool allowNetworkAccess)
     {
-        var logSink = environment.C();
-        var dataPath = environment.B();
+        var logSink = environment.GetLogger();
+        var dataPath = environment.GetScriptDirectory();
 
-        var options = environment.b();
+        var options = environment.GetOptions();
 
         var mounts = new MountTable();
 
@@ -195,25 +195,25 @@ internal class VmHostPool : IDisposable
 
         // The -1 is passed to the host as it stands, and debug logging is added only when the
         // option is set.
-        var arguments = $"virtio_control:sandbox.data \"{environment.a().C()}\" \"{environment.e()}\" {-1} --noAppContainer";
+        var arguments = $"virtio_control:sandbox.data \"{environment.GetPaths().GetDataDirectory()}\" \"{environment.GetWorkingDirectory()}\" {-1} --noAppContainer";
 
         if (options.b())
         {
             arguments += " --debugLogging";
         }
 
-        var kernelPath = Path.Combine(environment.a().c(), "vmlinuz-microvm");
+        var kernelPath = Path.Combine(environment.GetPaths().GetHostDirectory(), "vmlinuz-microvm");
 
         // for a MS dev, you can run the host from the dotnet CLI with the built DLL
 
-        var executable = environment.a().d();
+        var executable = environment.GetPaths().GetHostExecutable();
 
         // When the native host executable is missing, the built DLL is run through the dotnet CLI
         // instead, with its path put ahead of the other arguments.
-        if (!File.Exists(environment.a().d()))
+        if (!File.Exists(environment.GetPaths().GetHostExecutable()))
         {
             executable = "dotnet";
-            arguments = $"\"{Path.Combine(environment.a().c(), "IxriZo.dll")}\" " + arguments;
+            arguments = $"\"{Path.Combine(environment.GetPaths().GetHostDirectory(), "IxriZo.dll")}\" " + arguments;
         }
 
         // The VM gets as many processors as this machine and mounts the data mount, then the
@@ -224,7 +224,7 @@ internal class VmHostPool : IDisposable
             {
                 mounts,
                 environment.GetMountTable(),
-                environment.a().GetMountTable()
+                environment.GetPaths().GetMountTable()
             });
     }
 

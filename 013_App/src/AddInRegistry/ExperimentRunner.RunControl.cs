@@ -37,7 +37,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
         if (aY().EW() && runMode == RunMode.InteractiveMode && changedHandlers != null)
         {
             if (changedHandlers != null)
-                changedHandlers(this, new IntValueEventArgs(aY().GetScriptEnvironment().b().GetPort()));
+                changedHandlers(this, new IntValueEventArgs(aY().GetScriptEnvironment().GetOptions().GetPort()));
         }
     }
 
