@@ -223,10 +223,10 @@ namespace AgentModel
         {
             // Returns null when nothing qualifies or no selected object is a decorator binding, so
             // callers must handle a null command.
-            if (this.ToggleLayerLock().O().a() && this.CanApplyDecoratorInThisContent(decoratorRequest))
+            if (this.ToggleLayerLock().O().HasItems() && this.CanApplyDecoratorInThisContent(decoratorRequest))
             {
                 List<IUndoableAction> undoList = new List<IUndoableAction>();
-                this.ToggleLayerLock().O().A(
+                this.ToggleLayerLock().O().ForEach(
                     (obj) =>
                     {
                         if (obj is IDecoratorBinding link)
@@ -258,7 +258,7 @@ namespace AgentModel
         {
             // Scans the whole selection; true as soon as any bound path carries a decorator.
             bool hasDecorator = false;
-            this.ToggleLayerLock().O().A(
+            this.ToggleLayerLock().O().ForEach(
                 (obj) =>
                 {
                     if (obj is IDecoratorBinding link && link.Decorator != null)
@@ -451,7 +451,7 @@ namespace AgentModel
             using (this.GetEditorContext()?.GetProjectContext().HUX.A(() => this.ToggleLayerLock().BeginChangeBatch(), (string)null))
             {
                 //Check if we are actually replacing the selected network or not.
-                this.ToggleLayerLock().O().A(
+                this.ToggleLayerLock().O().ForEach(
                     (obj) =>
                     {
                         if (obj is ChartSettings network)

@@ -12,8 +12,6 @@ namespace AgentPopulations
 
         public bool HasItems() => items.Count > 0;
 
-        public bool a() => HasItems();
-
         /// <summary>True when nothing is selected.</summary>
         public bool IsEmpty() => items.Count == 0;
 
@@ -25,21 +23,13 @@ namespace AgentPopulations
 
         public int GetCount() => items.Count;
 
-        public int c() => GetCount();
-
         public IEnumerable<IPositionedObject> GetItems() => items;
-
-        public IEnumerable<IPositionedObject> A() => GetItems();
-
-        public IEnumerable<IPositionedObject> C() => GetItems();
 
         public bool A(IPositionedObject item) => items.Contains(item);
 
         public bool Contains(IPositionedObject item) => A(item);
 
         public bool Exists(Predicate<IPositionedObject> match) => items.Exists(match);
-
-        public bool a(Predicate<IPositionedObject> match) => Exists(match);
 
         public bool AnySelected(Predicate<IPositionedObject> match) => Exists(match);
 
@@ -51,8 +41,6 @@ namespace AgentPopulations
         /// the selection still visits the objects selected when it began.
         /// </summary>
         public void ForEach(Action<IPositionedObject> action) => Array.ForEach(items.ToArray(), action);
-
-        public void A(Action<IPositionedObject> action) => ForEach(action);
 
         /// <summary>Adds an object at the end; false when it is already selected.</summary>
         internal bool Add(IPositionedObject item)

@@ -1004,7 +1004,7 @@ namespace Commands
         dispatcher.Action = callback;
         if (this.GetActiveDashboardElement() != null)
         {
-            this.GetActiveDashboardElement().V().O().A((Action<IPositionedObject>)dispatcher.Dispatch);
+            this.GetActiveDashboardElement().V().O().ForEach((Action<IPositionedObject>)dispatcher.Dispatch);
         }
     }
 
@@ -1027,7 +1027,7 @@ namespace Commands
         dispatcher.Action = callback;
         if (this.GetActiveDashboardElement() != null)
         {
-            this.GetActiveDashboardElement().V().O().A((Action<IPositionedObject>)dispatcher.Dispatch);
+            this.GetActiveDashboardElement().V().O().ForEach((Action<IPositionedObject>)dispatcher.Dispatch);
         }
     }
 
@@ -1088,7 +1088,7 @@ namespace Commands
         dispatcher.Action = callback;
         if (this.GetActiveDashboardElement() != null)
         {
-            this.GetActiveDashboardElement().V().O().A((Action<IPositionedObject>)dispatcher.Dispatch);
+            this.GetActiveDashboardElement().V().O().ForEach((Action<IPositionedObject>)dispatcher.Dispatch);
         }
     }
 

@@ -537,7 +537,7 @@ namespace Commands
             {
                 if (GetActiveNode() != null)
                 {
-                    GetActiveNode().GetProject().O().A(item =>
+                    GetActiveNode().GetProject().O().ForEach(item =>
                     {
                         if (item is CircleGauge gauge)
                         {
@@ -569,7 +569,7 @@ namespace Commands
             {
                 if (GetActiveNode() != null)
                 {
-                    GetActiveNode().GetProject().O().A(item =>
+                    GetActiveNode().GetProject().O().ForEach(item =>
                     {
                         if (item is LinearGauge2 gauge)
                         {
@@ -601,7 +601,7 @@ namespace Commands
             {
                 if (GetActiveNode() != null)
                 {
-                    GetActiveNode().GetProject().O().A(item =>
+                    GetActiveNode().GetProject().O().ForEach(item =>
                     {
                         if (item is ILookSettings settings)
                         {
@@ -1418,7 +1418,7 @@ namespace Commands
             command.SetEnabled(false);
             // This is enabled only in the physical view with a selection, and only when at least
             // one selected item passes the not-linked test.
-            if (IsModelViewActive(ModelViewType.Facility) && GetActiveNode().GetProject().O().a())
+            if (IsModelViewActive(ModelViewType.Facility) && GetActiveNode().GetProject().O().HasItems())
             {
                 if (GetActiveNode().GetProject().O().A(DelegateCache.Instance.IsNotLinkedTarget))
                 {
@@ -1432,7 +1432,7 @@ namespace Commands
         {
             command.SetEnabled(false);
             // This mirrors the check above, but looks for a linked item among the selection.
-            if (IsModelViewActive(ModelViewType.Facility) && GetActiveNode().GetProject().O().a())
+            if (IsModelViewActive(ModelViewType.Facility) && GetActiveNode().GetProject().O().HasItems())
             {
                 if (GetActiveNode().GetProject().O().A(DelegateCache.Instance.IsLinkedTarget))
                 {
@@ -1446,7 +1446,7 @@ namespace Commands
         {
             if (ResolvedViewContent != null)
             {
-                if (ResolvedViewContent.C().O().a())
+                if (ResolvedViewContent.C().O().HasItems())
                 {
                     if (ResolvedViewContent.C().O().A(DelegateCache.Instance.IsLinkedTargetChecked))
                     {
@@ -1465,7 +1465,7 @@ namespace Commands
             {
                 if (ResolvedViewContent != null)
                 {
-                    ResolvedViewContent.C().O().A(item =>
+                    ResolvedViewContent.C().O().ForEach(item =>
                     {
                         if (item is ChartSettings settings)
                         {

@@ -69,8 +69,8 @@ namespace Commands
                         // The counter is reset for each candidate. The candidate is kept only when
                         // the match count equals the size of the whole selection.
                         counter.Count = 0;
-                        GetActiveLink().V().O().A(new Action<IPositionedObject>(counter.CountMatches));
-                        if (counter.Count == GetActiveLink().V().O().c())
+                        GetActiveLink().V().O().ForEach(new Action<IPositionedObject>(counter.CountMatches));
+                        if (counter.Count == GetActiveLink().V().O().GetCount())
                         {
                             items.Add(new CommandMenuItem(counter.Link.Name, DorvetecCommand.ReplaceInstanceWithDefinition, counter.Link));
                         }
@@ -88,8 +88,8 @@ namespace Commands
                     if (!counter.Link.IsRootClass())
                     {
                         counter.Count = 0;
-                        GetActiveLink().V().O().A(new Action<IPositionedObject>(counter.CountMatches));
-                        if (counter.Count == GetActiveLink().V().O().c())
+                        GetActiveLink().V().O().ForEach(new Action<IPositionedObject>(counter.CountMatches));
+                        if (counter.Count == GetActiveLink().V().O().GetCount())
                         {
                             items.Add(new CommandMenuItem(counter.Link.Name, DorvetecCommand.ReplaceInstanceWithDefinition, counter.Link));
                         }
@@ -111,8 +111,8 @@ namespace Commands
                     if (!counter.Link.IsRootClass())
                     {
                         counter.Count = 0;
-                        GetActiveLink().V().O().A(new Action<IPositionedObject>(counter.CountMatches));
-                        if (counter.Count == GetActiveLink().V().O().c())
+                        GetActiveLink().V().O().ForEach(new Action<IPositionedObject>(counter.CountMatches));
+                        if (counter.Count == GetActiveLink().V().O().GetCount())
                         {
                             items.Add(new CommandMenuItem(counter.Link.Name, DorvetecCommand.ReplaceInstanceWithDefinition, counter.Link));
                         }
@@ -1281,7 +1281,7 @@ namespace Commands
             {
                 collector.Results = new List<bool>();
                 collector.Valid = true;
-                ResolvedViewContent.C().O().A(new Action<IPositionedObject>(collector.CollectFlags));
+                ResolvedViewContent.C().O().ForEach(new Action<IPositionedObject>(collector.CollectFlags));
                 handled = collector.Valid;
                 bool found = false;
                 bool allAreChecked = CommonValueFinder.GetCommonValue<bool, bool>(collector.Results, new CommonValueFinder.ValueSelector<bool, bool>(DelegateCache.Instance.A), false, out found);
@@ -1332,7 +1332,7 @@ namespace Commands
                     applier.Flag = !state.GetValueOrDefault();
                 }
 
-                ResolvedViewContent.C().O().A(new Action<IPositionedObject>(applier.ApplyFlag));
+                ResolvedViewContent.C().O().ForEach(new Action<IPositionedObject>(applier.ApplyFlag));
                 // The watch view is activated without focus, and only when the engine's aF check
                 // allows it.
                 if (host != null && host.StaticViewContainer != null && GetEngine().aF())
@@ -1631,7 +1631,7 @@ namespace Commands
             }
             using (GetProjectContext().HUX.CreateScope(null, null))
             {
-                foreach (IDisplayContainer item in GetActiveLink().GetProject().O().C().OfType<IDisplayContainer>().ToList())
+                foreach (IDisplayContainer item in GetActiveLink().GetProject().O().GetItems().OfType<IDisplayContainer>().ToList())
                 {
                     GetActiveLink().GetProject().Remove(item, true);
                 }
@@ -1640,7 +1640,7 @@ namespace Commands
 
         private void UpdateDeleteSelectedObject(CommandItem command)
         {
-            command.SetEnabled(GetActiveLink() != null && GetActiveLink().GetProject().O().a() && GetActiveLink().GetProject().SelectedObjectsCanBeDeleted);
+            command.SetEnabled(GetActiveLink() != null && GetActiveLink().GetProject().O().HasItems() && GetActiveLink().GetProject().SelectedObjectsCanBeDeleted);
         }
 
         /// <summary>Opens the name of the selected object for editing in place, over its label in the view.</summary>

@@ -563,7 +563,7 @@ namespace Commands
             {
                 if (this.GetActiveObject() != null)
                 {
-                    this.GetActiveObject().V().O().A(new Action<IPositionedObject>(local.Invoke3));
+                    this.GetActiveObject().V().O().ForEach(new Action<IPositionedObject>(local.Invoke3));
                 }
             }
         }
@@ -731,7 +731,7 @@ namespace Commands
             {
                 if (this.GetActiveObject() != null)
                 {
-                    this.GetActiveObject().V().O().A(new Action<IPositionedObject>(local.A));
+                    this.GetActiveObject().V().O().ForEach(new Action<IPositionedObject>(local.A));
                 }
             }
         }
@@ -902,7 +902,7 @@ namespace Commands
             {
                 if (this.GetActiveObject() != null)
                 {
-                    this.GetActiveObject().V().O().A(new Action<IPositionedObject>(local.A));
+                    this.GetActiveObject().V().O().ForEach(new Action<IPositionedObject>(local.A));
                 }
             }
         }
@@ -1107,7 +1107,7 @@ namespace Commands
             {
                 if (this.GetActiveObject() != null)
                 {
-                    this.GetActiveObject().V().O().A(new Action<IPositionedObject>(local.A));
+                    this.GetActiveObject().V().O().ForEach(new Action<IPositionedObject>(local.A));
                 }
             }
         }
@@ -1329,7 +1329,7 @@ namespace Commands
             {
                 if (this.GetActiveObject() != null)
                 {
-                    this.GetActiveObject().V().O().A(new Action<IPositionedObject>(local.A));
+                    this.GetActiveObject().V().O().ForEach(new Action<IPositionedObject>(local.A));
                 }
             }
         }

@@ -668,7 +668,7 @@ namespace App.Adapters2
 				target = clicked.Object;
 				// A multi-select click on an already selected object deselects it, but only when
 				// the first condition holds and the second does not.
-				bool deselectOnClick = (Project.O().a() && !Project.O().IsSingle() && IsMultiSelect(modifiers));
+				bool deselectOnClick = (Project.O().HasItems() && !Project.O().IsSingle() && IsMultiSelect(modifiers));
 				// A locked object under a multi-select click starts a box selection instead of
 				// being selected.
 				if (IsEditLocked(target) && IsMultiSelect(modifiers))
@@ -737,7 +737,7 @@ namespace App.Adapters2
 			if (startBox && IsMultiSelect(modifiers))
 			{
 				preSelected.Clear();
-				Project.O().A(new Action<IPositionedObject>(AddToPreSelection));
+				Project.O().ForEach(new Action<IPositionedObject>(AddToPreSelection));
 				boxSelecting = true;
 				boxStartRay = ray;
 				selectionBatch = Project.s();
@@ -770,7 +770,7 @@ namespace App.Adapters2
 		private void UpdateBoxSelection(DisplayWrapper[] hitWrappers)
 		{
 			List<IPositionedObject> current = new List<IPositionedObject>();
-			Project.O().A(delegate(IPositionedObject item)
+			Project.O().ForEach(delegate(IPositionedObject item)
 			{
 				current.Add(item);
 			});
@@ -1121,7 +1121,7 @@ namespace App.Adapters2
 
 		public void MoveSelectedToLayer(string layerName)
 		{
-			IEnumerable<IDisplayContainer> selected = Enumerable.AsEnumerable(Enumerable.OfType<IDisplayContainer>(Project.O().A()));
+			IEnumerable<IDisplayContainer> selected = Enumerable.AsEnumerable(Enumerable.OfType<IDisplayContainer>(Project.O().GetItems()));
 			// With nothing selected that can be placed on a layer, no command is issued.
 			if (!Enumerable.Any(selected))
 			{
@@ -1141,7 +1141,7 @@ namespace App.Adapters2
 
 		public void MoveAllObjectsToLayer()
 		{
-			IEnumerable<IDisplayContainer> selected = Enumerable.AsEnumerable(Enumerable.OfType<IDisplayContainer>(Project.O().A()));
+			IEnumerable<IDisplayContainer> selected = Enumerable.AsEnumerable(Enumerable.OfType<IDisplayContainer>(Project.O().GetItems()));
 			if (!Enumerable.Any(selected))
 			{
 				return;
@@ -1197,7 +1197,7 @@ namespace App.Adapters2
 				{
 					return Enumerable.Empty<object>();
 				}
-				return GetProject().O().C();
+				return GetProject().O().GetItems();
 			}
 		}
 

@@ -204,7 +204,7 @@ namespace App.Containers
 
       // An attached item is not moved on its own when the object it is attached to is also
       // selected, because it already moves with that object.
-      return !selection.a( other => other is ChartSettings && (object) (other as ChartSettings).Cm() == (object) attachable.AttachedObject );
+      return !selection.Exists( other => other is ChartSettings && (object) (other as ChartSettings).Cm() == (object) attachable.AttachedObject );
     }
 
     public override bool MouseMove( Ray ray , SceneView.SelectionModifiers modifiers , IConstructionHost host )
@@ -905,7 +905,7 @@ namespace App.Containers
         return;
       }
 
-      this.GetProject().O().A( new Action<IPositionedObject>( this.CreateExplicitExternalNode ) );
+      this.GetProject().O().ForEach( new Action<IPositionedObject>( this.CreateExplicitExternalNode ) );
     }
 
     /// <summary>
@@ -918,7 +918,7 @@ namespace App.Containers
         return;
       }
 
-      this.GetProject().O().A( new Action<IPositionedObject>( this.CreateImplicitExternalNode ) );
+      this.GetProject().O().ForEach( new Action<IPositionedObject>( this.CreateImplicitExternalNode ) );
     }
 
     /// <summary>
@@ -932,7 +932,7 @@ namespace App.Containers
         return false;
       }
 
-      if ( this.GetProject().O().a() && this.GetProject().O().IsSingle() )
+      if ( this.GetProject().O().HasItems() && this.GetProject().O().IsSingle() )
       {
         if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().GetFirst() , item => item.IsNode() ) )
         {
@@ -961,7 +961,7 @@ namespace App.Containers
         return false;
       }
 
-      if ( this.GetProject().O().a() && this.GetProject().O().IsSingle() )
+      if ( this.GetProject().O().HasItems() && this.GetProject().O().IsSingle() )
       {
         if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().GetFirst() , item => item.IsNode() ) )
         {
@@ -997,7 +997,7 @@ namespace App.Containers
         return false;
       }
 
-      if ( this.GetProject().O().a() && this.GetProject().O().IsSingle() )
+      if ( this.GetProject().O().HasItems() && this.GetProject().O().IsSingle() )
       {
         if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().GetFirst() , item => item.IsNode() ) )
         {
@@ -1014,9 +1014,9 @@ namespace App.Containers
     /// <returns></returns>
     public bool HasSelectedTipObject()
     {
-      if ( this.GetProject().O().a() )
+      if ( this.GetProject().O().HasItems() )
       {
-        if ( this.GetProject().O().a( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.IsNode() && item.CanResizeToSymbol() ) ) )
+        if ( this.GetProject().O().Exists( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.IsNode() && item.CanResizeToSymbol() ) ) )
         {
           return true;
         }
@@ -1030,9 +1030,9 @@ namespace App.Containers
     /// </summary>
     public bool HasSelectedLockedObject()
     {
-      if ( this.GetProject().O().a() )
+      if ( this.GetProject().O().HasItems() )
       {
-        if ( this.GetProject().O().a( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.IsNode() ) ) )
+        if ( this.GetProject().O().Exists( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.IsNode() ) ) )
         {
           return true;
         }
@@ -1048,7 +1048,7 @@ namespace App.Containers
     {
       using ( this.EditorContext.GetProjectContext().HUX.CreateScope( (Func<IDisposable>) null , null ) )
       {
-        this.GetProject().O().A( new Action<IPositionedObject>( ApplyPendingMove ) );
+        this.GetProject().O().ForEach( new Action<IPositionedObject>( ApplyPendingMove ) );
       }
     }
 
@@ -1057,7 +1057,7 @@ namespace App.Containers
     /// </summary>
     public IEnumerable<AttachedObjectType> SelectedInstances()
     {
-      return this.GetFacilityHost().O().A().OfType<ChartSettings>().Select( item => item.Cm() ).Concat( this.GetFacilityHost().O().A().OfType<IPathSegment>().Select( segment => segment.CG() ) );
+      return this.GetFacilityHost().O().GetItems().OfType<ChartSettings>().Select( item => item.Cm() ).Concat( this.GetFacilityHost().O().GetItems().OfType<IPathSegment>().Select( segment => segment.CG() ) );
     }
 
     public IEnumerable<AttachedObjectType> GetSelectedObjects() => this.SelectedInstances();
@@ -1212,7 +1212,7 @@ namespace App.Containers
 
     void StartMultiLinkCollection( MultiLinkCollector.LinkDirection direction )
     {
-      var links = this.Project.O().A().Where( item => (item as IPathSegment)?.ObjectInstance is NetworkLink )
+      var links = this.Project.O().GetItems().Where( item => (item as IPathSegment)?.ObjectInstance is NetworkLink )
                                       .Select( item => (item as IPathSegment)?.ObjectInstance as NetworkLink ).ToArray();
 
       // Nothing is done when no selected item is a network link.
@@ -1246,7 +1246,7 @@ namespace App.Containers
     /// </summary>
     public void EditLinkGeometry( NodeObject node )
     {
-      var segments = this.Project.O().A().Where( item => (item as IPathSegment)?.ObjectInstance is NetworkLink )
+      var segments = this.Project.O().GetItems().Where( item => (item as IPathSegment)?.ObjectInstance is NetworkLink )
                                          .Select( item => new {
                                            Instance = (item as IPathSegment)?.ObjectInstance as NetworkLink ,
                                            SimLink = item as IPathSegment
@@ -1286,7 +1286,7 @@ namespace App.Containers
     {
       // Exactly two objects must be selected and all must be nodes of this kind, so First and
       // Skip(1) below always find two items.
-      if ( this.Project.O().c() == 2 && this.Project.O().A( item => item is ChartSettings && (item as ChartSettings).IsNode() ) )
+      if ( this.Project.O().GetCount() == 2 && this.Project.O().A( item => item is ChartSettings && (item as ChartSettings).IsNode() ) )
       {
         return true;
       }
@@ -1301,8 +1301,8 @@ namespace App.Containers
         return string.Empty;
       }
 
-      var first = this.Project.O().C().First() as ChartSettings;
-      var second = this.Project.O().C().Skip( 1 ).First() as ChartSettings;
+      var first = this.Project.O().GetItems().First() as ChartSettings;
+      var second = this.Project.O().GetItems().Skip( 1 ).First() as ChartSettings;
 
       return string.Format( LocalizedStrings.LabelCreateLinkRoute() , first.Cm().InstanceName , second.Cm().InstanceName );
     }
@@ -1317,8 +1317,8 @@ namespace App.Containers
         return;
       }
 
-      var first = this.Project.O().C().First() as ChartSettings;
-      var second = this.Project.O().C().Skip( 1 ).First() as ChartSettings;
+      var first = this.Project.O().GetItems().First() as ChartSettings;
+      var second = this.Project.O().GetItems().Skip( 1 ).First() as ChartSettings;
 
       var settings = this.GetFacilityHost().GetHostView().GetSettings();
 

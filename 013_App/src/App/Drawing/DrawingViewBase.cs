@@ -1064,7 +1064,7 @@ namespace App.Drawing
 							{
 								this.MoveHandle(modifiers, host, vertical, offset, ref vector);
 							}
-							else if (this.Project.O().a())
+							else if (this.Project.O().HasItems())
 							{
 								this.MoveSelection(modifiers, host, vertical, offset, ref vector);
 							}
@@ -1090,7 +1090,7 @@ namespace App.Drawing
 		private CompositeCommand CreateSelectionMoveCommand()
 		{
 			List<IUndoableAction> commands = new List<IUndoableAction>();
-			this.Project.O().A(movable =>
+			this.Project.O().ForEach(movable =>
 			{
 				if (this.CanMoveUnderSelectionSet(movable, this.Project.O()))
 				{
@@ -1102,7 +1102,7 @@ namespace App.Drawing
 
 		private void OffsetSelection(Vector3 offset, CompositeCommand command)
 		{
-			this.Project.O().A(movable =>
+			this.Project.O().ForEach(movable =>
 			{
 				if (this.CanMoveUnderSelectionSet(movable, this.Project.O()))
 				{
@@ -1132,7 +1132,7 @@ namespace App.Drawing
 			if (this.GetObjectDisplayEnabled() && !vertical)
 			{
 				// Find some object to snap
-				IPositionedObject obj = this.Project.O().A().OfType<IPositionedObject>().Where(this.CanMoveObject).FirstOrDefault();
+				IPositionedObject obj = this.Project.O().GetItems().OfType<IPositionedObject>().Where(this.CanMoveObject).FirstOrDefault();
 				if (obj != null)
 				{
 					newHitPoint = this.SnapOffset(obj, host, ref offset);
@@ -1167,7 +1167,7 @@ namespace App.Drawing
 		private void StackSelection()
 		{
 			AxisAlignedBox stackingBox = null;
-			this.Project.O().A(movable =>
+			this.Project.O().ForEach(movable =>
 			{
 				IDisplayContainer displayObject = movable as IDisplayContainer;
 				if (displayObject != null)
@@ -1224,7 +1224,7 @@ namespace App.Drawing
 				}
 				if (canStack)
 				{
-					this.Project.O().A(movable =>
+					this.Project.O().ForEach(movable =>
 					{
 						IAssociatedObjects associated = movable as IAssociatedObjects;
 						// A hit display that belongs to one of the moved objects' associated
@@ -1245,7 +1245,7 @@ namespace App.Drawing
 			// drops the selection back toward 0.
 			if (maxStackHeight != this.stackBaseHeight)
 			{
-				this.Project.O().A(movable =>
+				this.Project.O().ForEach(movable =>
 				{
 					if (this.CanMoveUnderSelectionSet(movable, this.Project.O()))
 					{
@@ -1594,7 +1594,7 @@ namespace App.Drawing
 				command.CaptureEndState();
 				this.GetEditorContext().g().HUX.A(command, null, null);
 			}
-			else if (this.Project.O().a())
+			else if (this.Project.O().HasItems())
 			{
 				if (!this.Project.SelectedObjectsCanBeMoved)
 				{
@@ -1629,12 +1629,12 @@ namespace App.Drawing
 
 		public bool CanCopySelection()
 		{
-			return this.GetProject().O().a() && this.GetProject().O().a(this.CanCopyObject);
+			return this.GetProject().O().HasItems() && this.GetProject().O().Exists(this.CanCopyObject);
 		}
 
 		public bool CanCutSelection()
 		{
-			return this.GetProject().O().a() && this.GetProject().O().a(this.CanCutObject);
+			return this.GetProject().O().HasItems() && this.GetProject().O().Exists(this.CanCutObject);
 		}
 
 		public void HandlePasteCommand(ISessionProvider session, ProjectController controller)
@@ -1660,7 +1660,7 @@ namespace App.Drawing
 
 		public virtual bool CopySelectionToClipboard(ISessionProvider session, ProjectController controller)
 		{
-			if (this.GetProject().O().a(movable => movable is IXmlPersistable))
+			if (this.GetProject().O().Exists(movable => movable is IXmlPersistable))
 			{
 				string text = null;
 				byte[] array = null;
@@ -1683,7 +1683,7 @@ namespace App.Drawing
 							xmlWriter.WriteStartElement("Fragment");
 							XmlHelper.a(xmlWriter, "LicenseInfo", this.GetLicenseInfo().BY());
 							this.WriteExtraFragmentData(fragmentContext);
-							this.GetProject().O().A(movable =>
+							this.GetProject().O().ForEach(movable =>
 							{
 								IXmlPersistable persistable = movable as IXmlPersistable;
 								// Only persistable objects that the project agrees to copy with
