@@ -70,7 +70,7 @@ namespace AgentModel
             // Null is accepted. An empty text is not written to XML, so it reads back as null
             // rather than DefaultTextValue.
             text = value;
-            Context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public double GetTextScale()
@@ -85,7 +85,7 @@ namespace AgentModel
             if (value > 0)
             {
                 textScale = value;
-                Context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+                Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
             }
         }
         #endregion Button-Specific Properties

@@ -223,10 +223,10 @@ namespace AgentModel
         {
             // Returns null when nothing qualifies or no selected object is a decorator binding, so
             // callers must handle a null command.
-            if (this.ToggleLayerLock().O().HasItems() && this.CanApplyDecoratorInThisContent(decoratorRequest))
+            if (this.ToggleLayerLock().GetSelection().HasItems() && this.CanApplyDecoratorInThisContent(decoratorRequest))
             {
                 List<IUndoableAction> undoList = new List<IUndoableAction>();
-                this.ToggleLayerLock().O().ForEach(
+                this.ToggleLayerLock().GetSelection().ForEach(
                     (obj) =>
                     {
                         if (obj is IDecoratorBinding link)
@@ -258,7 +258,7 @@ namespace AgentModel
         {
             // Scans the whole selection; true as soon as any bound path carries a decorator.
             bool hasDecorator = false;
-            this.ToggleLayerLock().O().ForEach(
+            this.ToggleLayerLock().GetSelection().ForEach(
                 (obj) =>
                 {
                     if (obj is IDecoratorBinding link && link.Decorator != null)
@@ -302,7 +302,7 @@ namespace AgentModel
         /// </summary>
         public void RemoveActiveSymbol()
         {
-            ChartSettings selected = this.ToggleLayerLock().O().GetFirst() as ChartSettings;
+            ChartSettings selected = this.ToggleLayerLock().GetSelection().GetFirst() as ChartSettings;
             if (selected == null || selected.Ct() <= 1 || selected.CurrentSymbolIndex < 0)
             {
                 return;
@@ -331,7 +331,7 @@ namespace AgentModel
         /// </summary>
         public void SelectActiveLook(string value)
         {
-            ChartSettings selected = this.ToggleLayerLock().O().GetFirst() as ChartSettings;
+            ChartSettings selected = this.ToggleLayerLock().GetSelection().GetFirst() as ChartSettings;
             int index;
             if (selected == null || !int.TryParse(value, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out index))
             {
@@ -354,7 +354,7 @@ namespace AgentModel
         /// </summary>
         private void ChangeSelectedLooks(string text, Action<ChartSettings> change)
         {
-            ChartSettings selected = this.ToggleLayerLock().O().GetFirst() as ChartSettings;
+            ChartSettings selected = this.ToggleLayerLock().GetSelection().GetFirst() as ChartSettings;
             if (selected == null)
             {
                 return;
@@ -451,7 +451,7 @@ namespace AgentModel
             using (this.GetEditorContext()?.GetProjectContext().HUX.A(() => this.ToggleLayerLock().BeginChangeBatch(), (string)null))
             {
                 //Check if we are actually replacing the selected network or not.
-                this.ToggleLayerLock().O().ForEach(
+                this.ToggleLayerLock().GetSelection().ForEach(
                     (obj) =>
                     {
                         if (obj is ChartSettings network)

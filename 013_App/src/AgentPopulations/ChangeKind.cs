@@ -222,10 +222,6 @@ namespace AgentPopulations
             deleted -= handler;
         }
 
-        public void A(EventHandler<IDisplayContainer> handler) => AddDeletedHandler(handler);
-
-        public void a(EventHandler<IDisplayContainer> handler) => RemoveDeletedHandler(handler);
-
         /// <summary>Tells which element changed (null for the container itself) and, when the caller says, what changed.</summary>
         public sealed class ChangedEventArgs : EventArgs
         {
@@ -279,12 +275,8 @@ namespace AgentPopulations
 
         public void ResetTranslate(ISelectionHandler handler) => SetSelectionHandler(handler);
 
-        public void A(ISelectionHandler handler) => SetSelectionHandler(handler);
-
         /// <summary>The objects selected in the container's views.</summary>
         public SelectionSet GetSelection() => selection;
-
-        public SelectionSet O() => GetSelection();
 
         private int selectionSuspendCount;
         private bool selectionChangedWhileSuspended;
@@ -300,8 +292,6 @@ namespace AgentPopulations
             (item as ISelectionObserver)?.NotifySelectionChanged(true);
             RaiseSelectionChanged();
         }
-
-        public void a(IPositionedObject item) => AddToSelection(item);
 
         /// <summary>Takes an object out of the selection.</summary>
         public void B(IPositionedObject item)
@@ -323,8 +313,6 @@ namespace AgentPopulations
                 (item as ISelectionObserver)?.NotifySelectionChanged(false);
             RaiseSelectionChanged();
         }
-
-        public void U() => ClearSelection();
 
         /// <summary>Makes the object the whole selection, telling the selection handler once.</summary>
         public void SelectObject(IPositionedObject item)
@@ -756,8 +744,6 @@ namespace AgentPopulations
         {
         }
 
-        public void A(object changed, object detail, bool refresh) => NotifyChanged(changed, detail, refresh);
-
         public virtual void NotifyChanged(object changed, object detail, bool refresh = true)
         {
             IDisplayContainer element = changed as IDisplayContainer;
@@ -773,11 +759,6 @@ namespace AgentPopulations
             objectsChanged?.Invoke(this, new ObjectsChangedEventArgs(element == null ? null : new[] { new ObjectChange(element) }));
             graphChanged?.Invoke(this, new GraphChangedEventArgs());
         }
-
-        /// <summary>A drawing operation in a view starts (z) or ends (aA): the selection handler's notices are held meanwhile (see SuspendSelection).</summary>
-        public void z() => SuspendSelection();
-
-        public void aA() => ResumeSelection();
 
         private readonly HashSet<global::App.Drawing.ILinkNode> currentHandles = new HashSet<global::App.Drawing.ILinkNode>();
 

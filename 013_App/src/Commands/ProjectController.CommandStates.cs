@@ -357,17 +357,17 @@ namespace Commands
             oa.SetEnabled(false);
             return;
         }
-        if (this.aY().V().O().IsSingle() == false)
+        if (this.aY().V().GetSelection().IsSingle() == false)
         {
             oa.SetEnabled(false);
             return;
         }
-        if ((!(this.aY().V().O().GetFirst() is ChartSettings)))
+        if ((!(this.aY().V().GetSelection().GetFirst() is ChartSettings)))
         {
             oa.SetEnabled(false);
             return;
         }
-        if (((ChartSettings)this.aY().V().O().GetFirst()).HasCurrentLook() == false)
+        if (((ChartSettings)this.aY().V().GetSelection().GetFirst()).HasCurrentLook() == false)
         {
             oa.SetEnabled(false);
             return;
@@ -385,16 +385,16 @@ namespace Commands
         // leaving the item enabled only when aY() holds a ChartSettings view.
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.aY().V().O().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
             oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
         int index = 0;
         int total = 1;
         if (this.aY() != null)
         {
-            if (this.aY().V().O().IsSingle() == true && (this.aY().V().O().GetFirst() is ChartSettings))
+            if (this.aY().V().GetSelection().IsSingle() == true && (this.aY().V().GetSelection().GetFirst() is ChartSettings))
             {
-                ChartSettings aKBView = (ChartSettings)this.aY().V().O().GetFirst();
+                ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
                 // Clamped so a negative CurrentSymbolIndex shows as symbol 1 and a count of zero
                 // shows as a total of 1, which keeps the label from reading "0 of 0".
                 index = Math.Max(0, aKBView.CurrentSymbolIndex);
@@ -440,17 +440,17 @@ namespace Commands
             return symbolContextItemList;
         }
 
-        if (aY().V().O().IsSingle() == false)
+        if (aY().V().GetSelection().IsSingle() == false)
         {
             return symbolContextItemList;
         }
 
-        if ((aY().V().O().GetFirst() is ChartSettings) == false)
+        if ((aY().V().GetSelection().GetFirst() is ChartSettings) == false)
         {
             return symbolContextItemList;
         }
 
-        ChartSettings aKBView = (ChartSettings)aY().V().O().GetFirst();
+        ChartSettings aKBView = (ChartSettings)aY().V().GetSelection().GetFirst();
         string[] mappedSymbols = null;
         string stypeName = aKBView.GetLookNamesSource();
         if (string.IsNullOrWhiteSpace(stypeName) == false && aKBView.Cm() != null)
@@ -523,7 +523,7 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.aY().V().O().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
             oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
     }
@@ -543,7 +543,7 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.aY().V().O().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
             oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
     }
@@ -566,7 +566,7 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.aY().V().O().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
             oa.SetVisible((aKBView.CurrentLookSymbol != null));
             oa.SetEnabled(((aKBView.CurrentLookSymbol != null) && (!aKBView.ShowsExternalSymbol())));
         }
@@ -579,17 +579,17 @@ namespace Commands
             return;
         }
 
-        if (aY().V().O().IsSingle() == false)
+        if (aY().V().GetSelection().IsSingle() == false)
         {
             return;
         }
 
-        if ((!(aY().V().O().GetFirst() is ChartSettings)))
+        if ((!(aY().V().GetSelection().GetFirst() is ChartSettings)))
         {
             return;
         }
 
-        ChartSettings aKBView = (ChartSettings)aY().V().O().GetFirst();
+        ChartSettings aKBView = (ChartSettings)aY().V().GetSelection().GetFirst();
         // Needs both the animation list and a host to prompt through; otherwise the command does
         // nothing.
         if (aKBView.hAK == null || host == null)
@@ -611,7 +611,7 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.aY().V().O().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
             bool hasAnimations = aKBView.hAK != null;
             oa.SetEnabled(hasAnimations);
             oa.SetVisible(hasAnimations);
@@ -990,7 +990,7 @@ namespace Commands
     {
         if (this.GetActiveDashboardElement() != null)
         {
-            if (this.GetActiveDashboardElement().V().O().A((Predicate<IPositionedObject>)DelegateCache.Instance.IsAKaObject) == true)
+            if (this.GetActiveDashboardElement().V().GetSelection().A((Predicate<IPositionedObject>)DelegateCache.Instance.IsAKaObject) == true)
             {
                 return true;
             }
@@ -1004,7 +1004,7 @@ namespace Commands
         dispatcher.Action = callback;
         if (this.GetActiveDashboardElement() != null)
         {
-            this.GetActiveDashboardElement().V().O().ForEach((Action<IPositionedObject>)dispatcher.Dispatch);
+            this.GetActiveDashboardElement().V().GetSelection().ForEach((Action<IPositionedObject>)dispatcher.Dispatch);
         }
     }
 
@@ -1013,7 +1013,7 @@ namespace Commands
     {
         if (this.GetActiveDashboardElement() != null)
         {
-            if (this.GetActiveDashboardElement().V().O().A((Predicate<IPositionedObject>)DelegateCache.Instance.r) == true)
+            if (this.GetActiveDashboardElement().V().GetSelection().A((Predicate<IPositionedObject>)DelegateCache.Instance.r) == true)
             {
                 return true;
             }
@@ -1027,7 +1027,7 @@ namespace Commands
         dispatcher.Action = callback;
         if (this.GetActiveDashboardElement() != null)
         {
-            this.GetActiveDashboardElement().V().O().ForEach((Action<IPositionedObject>)dispatcher.Dispatch);
+            this.GetActiveDashboardElement().V().GetSelection().ForEach((Action<IPositionedObject>)dispatcher.Dispatch);
         }
     }
 
@@ -1074,7 +1074,7 @@ namespace Commands
     [global::System.Runtime.CompilerServices.SpecialName]
     private bool HasMatchingSource()
     {
-        if ((this.GetActiveDashboardElement() != null) && this.GetActiveDashboardElement().V().O().A((Predicate<IPositionedObject>)HasSelectionTarget))
+        if ((this.GetActiveDashboardElement() != null) && this.GetActiveDashboardElement().V().GetSelection().A((Predicate<IPositionedObject>)HasSelectionTarget))
         {
             return true;
         }
@@ -1088,7 +1088,7 @@ namespace Commands
         dispatcher.Action = callback;
         if (this.GetActiveDashboardElement() != null)
         {
-            this.GetActiveDashboardElement().V().O().ForEach((Action<IPositionedObject>)dispatcher.Dispatch);
+            this.GetActiveDashboardElement().V().GetSelection().ForEach((Action<IPositionedObject>)dispatcher.Dispatch);
         }
     }
 

@@ -185,7 +185,7 @@ namespace Commands
             // selected item is chart settings.
             if (command.IsEnabled())
             {
-                command.SetEnabled(GetActiveNode() != null && GetActiveNode().GetProject().O().IsSingle() && GetActiveNode().GetProject().O().GetFirst() is ChartSettings);
+                command.SetEnabled(GetActiveNode() != null && GetActiveNode().GetProject().GetSelection().IsSingle() && GetActiveNode().GetProject().GetSelection().GetFirst() is ChartSettings);
             }
         }
 
@@ -233,7 +233,7 @@ namespace Commands
 
             if (GetActiveNode() != null)
             {
-                settings = GetActiveNode().GetProject().O().GetFirst() as ChartSettings;
+                settings = GetActiveNode().GetProject().GetSelection().GetFirst() as ChartSettings;
             }
 
             if (settings != null)
@@ -250,7 +250,7 @@ namespace Commands
 
             if (GetActiveNode() != null)
             {
-                settings = GetActiveNode().GetProject().O().GetFirst() as ChartSettings;
+                settings = GetActiveNode().GetProject().GetSelection().GetFirst() as ChartSettings;
             }
 
             if (settings != null)
@@ -284,7 +284,7 @@ namespace Commands
 
             if (GetActiveNode() != null)
             {
-                settings = GetActiveNode().GetProject().O().GetFirst() as ChartSettings;
+                settings = GetActiveNode().GetProject().GetSelection().GetFirst() as ChartSettings;
             }
 
             if (settings != null)
@@ -317,7 +317,7 @@ namespace Commands
 
             if (GetActiveNode() != null)
             {
-                settings = GetActiveNode().GetProject().O().GetFirst() as ChartSettings;
+                settings = GetActiveNode().GetProject().GetSelection().GetFirst() as ChartSettings;
             }
 
             if (settings != null)
@@ -523,7 +523,7 @@ namespace Commands
         {
             if (GetActiveNode() != null)
             {
-                return GetActiveNode().GetProject().O().A(DelegateCache.Instance.IsLookIndexItem);
+                return GetActiveNode().GetProject().GetSelection().A(DelegateCache.Instance.IsLookIndexItem);
             }
 
             return false;
@@ -537,7 +537,7 @@ namespace Commands
             {
                 if (GetActiveNode() != null)
                 {
-                    GetActiveNode().GetProject().O().ForEach(item =>
+                    GetActiveNode().GetProject().GetSelection().ForEach(item =>
                     {
                         if (item is CircleGauge gauge)
                         {
@@ -557,7 +557,7 @@ namespace Commands
         {
             if (GetActiveNode() != null)
             {
-                return GetActiveNode().GetProject().O().A(DelegateCache.Instance.IsLookIndexAltItem);
+                return GetActiveNode().GetProject().GetSelection().A(DelegateCache.Instance.IsLookIndexAltItem);
             }
 
             return false;
@@ -569,7 +569,7 @@ namespace Commands
             {
                 if (GetActiveNode() != null)
                 {
-                    GetActiveNode().GetProject().O().ForEach(item =>
+                    GetActiveNode().GetProject().GetSelection().ForEach(item =>
                     {
                         if (item is LinearGauge2 gauge)
                         {
@@ -589,7 +589,7 @@ namespace Commands
         {
             if (GetActiveNode() != null)
             {
-                return GetActiveNode().GetProject().O().A(DelegateCache.Instance.IsRangeItem);
+                return GetActiveNode().GetProject().GetSelection().A(DelegateCache.Instance.IsRangeItem);
             }
 
             return false;
@@ -601,7 +601,7 @@ namespace Commands
             {
                 if (GetActiveNode() != null)
                 {
-                    GetActiveNode().GetProject().O().ForEach(item =>
+                    GetActiveNode().GetProject().GetSelection().ForEach(item =>
                     {
                         if (item is ILookSettings settings)
                         {
@@ -1418,9 +1418,9 @@ namespace Commands
             command.SetEnabled(false);
             // This is enabled only in the physical view with a selection, and only when at least
             // one selected item passes the not-linked test.
-            if (IsModelViewActive(ModelViewType.Facility) && GetActiveNode().GetProject().O().HasItems())
+            if (IsModelViewActive(ModelViewType.Facility) && GetActiveNode().GetProject().GetSelection().HasItems())
             {
-                if (GetActiveNode().GetProject().O().A(DelegateCache.Instance.IsNotLinkedTarget))
+                if (GetActiveNode().GetProject().GetSelection().A(DelegateCache.Instance.IsNotLinkedTarget))
                 {
                     command.SetEnabled(true);
                 }
@@ -1432,9 +1432,9 @@ namespace Commands
         {
             command.SetEnabled(false);
             // This mirrors the check above, but looks for a linked item among the selection.
-            if (IsModelViewActive(ModelViewType.Facility) && GetActiveNode().GetProject().O().HasItems())
+            if (IsModelViewActive(ModelViewType.Facility) && GetActiveNode().GetProject().GetSelection().HasItems())
             {
-                if (GetActiveNode().GetProject().O().A(DelegateCache.Instance.IsLinkedTarget))
+                if (GetActiveNode().GetProject().GetSelection().A(DelegateCache.Instance.IsLinkedTarget))
                 {
                     command.SetEnabled(true);
                 }
@@ -1446,9 +1446,9 @@ namespace Commands
         {
             if (ResolvedViewContent != null)
             {
-                if (ResolvedViewContent.C().O().HasItems())
+                if (ResolvedViewContent.C().GetSelection().HasItems())
                 {
-                    if (ResolvedViewContent.C().O().A(DelegateCache.Instance.IsLinkedTargetChecked))
+                    if (ResolvedViewContent.C().GetSelection().A(DelegateCache.Instance.IsLinkedTargetChecked))
                     {
                         return true;
                     }
@@ -1465,7 +1465,7 @@ namespace Commands
             {
                 if (ResolvedViewContent != null)
                 {
-                    ResolvedViewContent.C().O().ForEach(item =>
+                    ResolvedViewContent.C().GetSelection().ForEach(item =>
                     {
                         if (item is ChartSettings settings)
                         {

@@ -69,8 +69,8 @@ namespace Commands
                         // The counter is reset for each candidate. The candidate is kept only when
                         // the match count equals the size of the whole selection.
                         counter.Count = 0;
-                        GetActiveLink().V().O().ForEach(new Action<IPositionedObject>(counter.CountMatches));
-                        if (counter.Count == GetActiveLink().V().O().GetCount())
+                        GetActiveLink().V().GetSelection().ForEach(new Action<IPositionedObject>(counter.CountMatches));
+                        if (counter.Count == GetActiveLink().V().GetSelection().GetCount())
                         {
                             items.Add(new CommandMenuItem(counter.Link.Name, DorvetecCommand.ReplaceInstanceWithDefinition, counter.Link));
                         }
@@ -88,8 +88,8 @@ namespace Commands
                     if (!counter.Link.IsRootClass())
                     {
                         counter.Count = 0;
-                        GetActiveLink().V().O().ForEach(new Action<IPositionedObject>(counter.CountMatches));
-                        if (counter.Count == GetActiveLink().V().O().GetCount())
+                        GetActiveLink().V().GetSelection().ForEach(new Action<IPositionedObject>(counter.CountMatches));
+                        if (counter.Count == GetActiveLink().V().GetSelection().GetCount())
                         {
                             items.Add(new CommandMenuItem(counter.Link.Name, DorvetecCommand.ReplaceInstanceWithDefinition, counter.Link));
                         }
@@ -111,8 +111,8 @@ namespace Commands
                     if (!counter.Link.IsRootClass())
                     {
                         counter.Count = 0;
-                        GetActiveLink().V().O().ForEach(new Action<IPositionedObject>(counter.CountMatches));
-                        if (counter.Count == GetActiveLink().V().O().GetCount())
+                        GetActiveLink().V().GetSelection().ForEach(new Action<IPositionedObject>(counter.CountMatches));
+                        if (counter.Count == GetActiveLink().V().GetSelection().GetCount())
                         {
                             items.Add(new CommandMenuItem(counter.Link.Name, DorvetecCommand.ReplaceInstanceWithDefinition, counter.Link));
                         }
@@ -192,7 +192,7 @@ namespace Commands
                 // Nothing is called when no replacement was made.
                 if (collector.Results.Count > 0)
                 {
-                    GetActiveLink().V().U();
+                    GetActiveLink().V().ClearSelection();
                     collector.Results.ForEach(new Action<AttachedObjectType>(collector.RemoveNode));
                 }
             }
@@ -211,13 +211,13 @@ namespace Commands
         private void UpdateCanEditState(CommandItem command)
         {
             command.SetEnabled(false);
-            if (GetActiveLink() != null && GetActiveLink().V().O().IsSingle() &&
-                ResolveTarget(GetActiveLink().V().O().GetFirst()) != null)
+            if (GetActiveLink() != null && GetActiveLink().V().GetSelection().IsSingle() &&
+                ResolveTarget(GetActiveLink().V().GetSelection().GetFirst()) != null)
             {
                 command.SetEnabled(true);
                 // The as-cast assumes the selected object's dVy is a FacilityModel. Any other type
                 // makes this call fail on null.
-                if ((ResolveTarget(GetActiveLink().V().O().GetFirst()).dVy as FacilityModel).HasPendingName())
+                if ((ResolveTarget(GetActiveLink().V().GetSelection().GetFirst()).dVy as FacilityModel).HasPendingName())
                 {
                     command.SetEnabled(false);
                 }
@@ -238,13 +238,13 @@ namespace Commands
                 return;
             }
 
-            if (GetActiveLink() == null || !GetActiveLink().V().O().IsSingle() ||
-                ResolveTarget(GetActiveLink().V().O().GetFirst()) == null)
+            if (GetActiveLink() == null || !GetActiveLink().V().GetSelection().IsSingle() ||
+                ResolveTarget(GetActiveLink().V().GetSelection().GetFirst()) == null)
             {
                 return;
             }
 
-            AttachedObjectType selected = ResolveTarget(GetActiveLink().V().O().GetFirst());
+            AttachedObjectType selected = ResolveTarget(GetActiveLink().V().GetSelection().GetFirst());
             if ((selected.dVy as FacilityModel).HasPendingName())
             {
                 return;
@@ -308,10 +308,10 @@ namespace Commands
         private void UpdateHasReferencesState(CommandItem command)
         {
             command.SetEnabled(false);
-            if (GetActiveLink() != null && GetActiveLink().V().O().IsSingle())
+            if (GetActiveLink() != null && GetActiveLink().V().GetSelection().IsSingle())
             {
                 ReferenceCheckContext context = new ReferenceCheckContext();
-                context.Node = ResolveTarget(GetActiveLink().V().O().GetFirst());
+                context.Node = ResolveTarget(GetActiveLink().V().GetSelection().GetFirst());
                 if (context.Node != null && Enumerable.Any<ExperimentRunner>(GetProjectContext().A().DXe, new Func<ExperimentRunner, bool>(context.IsSameParent)))
                 {
                     command.SetCaption(string.Format(LocalizedStrings.UpdateDefinitionPropertyDefaultsFromInstanceCaption(), context.Node.dVy.Name));
@@ -343,13 +343,13 @@ namespace Commands
 
         private void ShowSelectedProperties(CommandItem command)
         {
-            if (GetActiveLink() == null || !GetActiveLink().V().O().IsSingle() ||
-                ResolveTarget(GetActiveLink().V().O().GetFirst()) == null)
+            if (GetActiveLink() == null || !GetActiveLink().V().GetSelection().IsSingle() ||
+                ResolveTarget(GetActiveLink().V().GetSelection().GetFirst()) == null)
             {
                 return;
             }
 
-            AttachedObjectType selected = ResolveTarget(GetActiveLink().V().O().GetFirst());
+            AttachedObjectType selected = ResolveTarget(GetActiveLink().V().GetSelection().GetFirst());
             // The update-lock scope is optional. It is disposed in the finally block even if the
             // command throws.
             UpdateLock.UpdateScope? scope = bF()?.refreshGuard.b();
@@ -373,10 +373,10 @@ namespace Commands
         private void UpdateHasDependentsState(CommandItem command)
         {
             command.SetEnabled(false);
-            if (GetActiveLink() != null && GetActiveLink().V().O().IsSingle())
+            if (GetActiveLink() != null && GetActiveLink().V().GetSelection().IsSingle())
             {
                 DependencyCheckContext context = new DependencyCheckContext();
-                context.Node = ResolveTarget(GetActiveLink().V().O().GetFirst());
+                context.Node = ResolveTarget(GetActiveLink().V().GetSelection().GetFirst());
                 if (context.Node != null)
                 {
                     FacilityModel definition = context.Node.dVy as FacilityModel;
@@ -399,12 +399,12 @@ namespace Commands
         private void ReplaceInstancesOfDefinition(CommandItem command)
         {
             ReplaceDefinitionContext context = new ReplaceDefinitionContext();
-            if (GetActiveLink() == null || !GetActiveLink().V().O().IsSingle())
+            if (GetActiveLink() == null || !GetActiveLink().V().GetSelection().IsSingle())
             {
                 return;
             }
 
-            context.Node = ResolveTarget(GetActiveLink().V().O().GetFirst());
+            context.Node = ResolveTarget(GetActiveLink().V().GetSelection().GetFirst());
             if (context.Node == null)
             {
                 return;
@@ -568,9 +568,9 @@ namespace Commands
             command.SetEnabled(IsModelViewActive(ModelViewType.Facility)
                                && GetActiveLink() != null
                                && ((ObjectHost)GetActiveLink().ao()).X().GetType() == typeof(FixedDefinition)
-                               && GetActiveLink().V().O().IsSingle()
-                               && GetActiveLink().V().O().GetFirst() is ChartSettings
-                               && ((ChartSettings)GetActiveLink().V().O().GetFirst()).Cm() is VolumetricEntityElement);
+                               && GetActiveLink().V().GetSelection().IsSingle()
+                               && GetActiveLink().V().GetSelection().GetFirst() is ChartSettings
+                               && ((ChartSettings)GetActiveLink().V().GetSelection().GetFirst()).Cm() is VolumetricEntityElement);
             command.SetVisible(command.IsEnabled());
         }
 
@@ -582,9 +582,9 @@ namespace Commands
                 if (definition != null)
                 {
                     VolumetricEntityElement entity = null;
-                    if (GetActiveLink().V().O().IsSingle() && GetActiveLink().V().O().GetFirst() is ChartSettings)
+                    if (GetActiveLink().V().GetSelection().IsSingle() && GetActiveLink().V().GetSelection().GetFirst() is ChartSettings)
                     {
-                        entity = ((ChartSettings)GetActiveLink().V().O().GetFirst()).Cm() as VolumetricEntityElement;
+                        entity = ((ChartSettings)GetActiveLink().V().GetSelection().GetFirst()).Cm() as VolumetricEntityElement;
                     }
 
                     if (entity != null)
@@ -1281,7 +1281,7 @@ namespace Commands
             {
                 collector.Results = new List<bool>();
                 collector.Valid = true;
-                ResolvedViewContent.C().O().ForEach(new Action<IPositionedObject>(collector.CollectFlags));
+                ResolvedViewContent.C().GetSelection().ForEach(new Action<IPositionedObject>(collector.CollectFlags));
                 handled = collector.Valid;
                 bool found = false;
                 bool allAreChecked = CommonValueFinder.GetCommonValue<bool, bool>(collector.Results, new CommonValueFinder.ValueSelector<bool, bool>(DelegateCache.Instance.A), false, out found);
@@ -1332,7 +1332,7 @@ namespace Commands
                     applier.Flag = !state.GetValueOrDefault();
                 }
 
-                ResolvedViewContent.C().O().ForEach(new Action<IPositionedObject>(applier.ApplyFlag));
+                ResolvedViewContent.C().GetSelection().ForEach(new Action<IPositionedObject>(applier.ApplyFlag));
                 // The watch view is activated without focus, and only when the engine's aF check
                 // allows it.
                 if (host != null && host.StaticViewContainer != null && GetEngine().aF())
@@ -1631,7 +1631,7 @@ namespace Commands
             }
             using (GetProjectContext().HUX.CreateScope(null, null))
             {
-                foreach (IDisplayContainer item in GetActiveLink().GetProject().O().GetItems().OfType<IDisplayContainer>().ToList())
+                foreach (IDisplayContainer item in GetActiveLink().GetProject().GetSelection().GetItems().OfType<IDisplayContainer>().ToList())
                 {
                     GetActiveLink().GetProject().Remove(item, true);
                 }
@@ -1640,7 +1640,7 @@ namespace Commands
 
         private void UpdateDeleteSelectedObject(CommandItem command)
         {
-            command.SetEnabled(GetActiveLink() != null && GetActiveLink().GetProject().O().HasItems() && GetActiveLink().GetProject().SelectedObjectsCanBeDeleted);
+            command.SetEnabled(GetActiveLink() != null && GetActiveLink().GetProject().GetSelection().HasItems() && GetActiveLink().GetProject().SelectedObjectsCanBeDeleted);
         }
 
         /// <summary>Opens the name of the selected object for editing in place, over its label in the view.</summary>
@@ -1654,7 +1654,7 @@ namespace Commands
 
         private void UpdateRenameSelectedFacilityObject(CommandItem command)
         {
-            command.SetEnabled(GetActiveLink() != null && GetActiveLink().GetProject().O().IsSingle() && ResolveTarget(GetActiveLink().GetProject().O().GetFirst())?.CanChangeName == true);
+            command.SetEnabled(GetActiveLink() != null && GetActiveLink().GetProject().GetSelection().IsSingle() && ResolveTarget(GetActiveLink().GetProject().GetSelection().GetFirst())?.CanChangeName == true);
         }
 
         private void BindToExternalInputNode(CommandItem command) => GetActiveLink()?.HookCreateNamingHandler();

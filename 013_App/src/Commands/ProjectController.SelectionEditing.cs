@@ -543,7 +543,7 @@ namespace Commands
             // disabled.
             if (this.GetActiveObject() != null)
             {
-                return this.GetActiveObject().V().O().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsTextBoxItem));
+                return this.GetActiveObject().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsTextBoxItem));
             }
 
             return false;
@@ -563,7 +563,7 @@ namespace Commands
             {
                 if (this.GetActiveObject() != null)
                 {
-                    this.GetActiveObject().V().O().ForEach(new Action<IPositionedObject>(local.Invoke3));
+                    this.GetActiveObject().V().GetSelection().ForEach(new Action<IPositionedObject>(local.Invoke3));
                 }
             }
         }
@@ -715,7 +715,7 @@ namespace Commands
         {
             if (this.GetActiveObject() != null)
             {
-                return this.GetActiveObject().V().O().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelItem));
+                return this.GetActiveObject().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelItem));
             }
 
             return false;
@@ -731,7 +731,7 @@ namespace Commands
             {
                 if (this.GetActiveObject() != null)
                 {
-                    this.GetActiveObject().V().O().ForEach(new Action<IPositionedObject>(local.A));
+                    this.GetActiveObject().V().GetSelection().ForEach(new Action<IPositionedObject>(local.A));
                 }
             }
         }
@@ -886,7 +886,7 @@ namespace Commands
         {
             if (this.GetActiveObject() != null)
             {
-                return this.GetActiveObject().V().O().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsRichTextItem));
+                return this.GetActiveObject().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsRichTextItem));
             }
 
             return false;
@@ -902,7 +902,7 @@ namespace Commands
             {
                 if (this.GetActiveObject() != null)
                 {
-                    this.GetActiveObject().V().O().ForEach(new Action<IPositionedObject>(local.A));
+                    this.GetActiveObject().V().GetSelection().ForEach(new Action<IPositionedObject>(local.A));
                 }
             }
         }
@@ -1091,7 +1091,7 @@ namespace Commands
         {
             if (this.GetActiveObject() != null)
             {
-                return this.GetActiveObject().V().O().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsStackedBarItem));
+                return this.GetActiveObject().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsStackedBarItem));
             }
 
             return false;
@@ -1107,7 +1107,7 @@ namespace Commands
             {
                 if (this.GetActiveObject() != null)
                 {
-                    this.GetActiveObject().V().O().ForEach(new Action<IPositionedObject>(local.A));
+                    this.GetActiveObject().V().GetSelection().ForEach(new Action<IPositionedObject>(local.A));
                 }
             }
         }
@@ -1313,7 +1313,7 @@ namespace Commands
         {
             if (this.GetActiveObject() != null)
             {
-                return this.GetActiveObject().V().O().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsNumericItem));
+                return this.GetActiveObject().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsNumericItem));
             }
 
             return false;
@@ -1329,7 +1329,7 @@ namespace Commands
             {
                 if (this.GetActiveObject() != null)
                 {
-                    this.GetActiveObject().V().O().ForEach(new Action<IPositionedObject>(local.A));
+                    this.GetActiveObject().V().GetSelection().ForEach(new Action<IPositionedObject>(local.A));
                 }
             }
         }
@@ -1384,7 +1384,7 @@ namespace Commands
         {
             if (this.GetActiveObject() != null)
             {
-                return this.GetActiveObject().V().O().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsEditableItem));
+                return this.GetActiveObject().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsEditableItem));
             }
 
             return false;
@@ -1435,7 +1435,7 @@ namespace Commands
         {
             if (this.GetActiveLink() != null)
             {
-                return this.GetActiveLink().V().O().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsNonAutoCreatedObject));
+                return this.GetActiveLink().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsNonAutoCreatedObject));
             }
 
             return false;
@@ -1476,9 +1476,9 @@ namespace Commands
         {
             // Requires B() on the selection, and then that a selected object passes the instance
             // predicate.
-            if (this.GetActiveLink() != null && this.GetActiveLink().V().O().IsSingle())
+            if (this.GetActiveLink() != null && this.GetActiveLink().V().GetSelection().IsSingle())
             {
-                return this.GetActiveLink().V().O().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsNonAutoCreatedInstance));
+                return this.GetActiveLink().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsNonAutoCreatedInstance));
             }
 
             return false;
@@ -1536,9 +1536,9 @@ namespace Commands
         /// <returns>True if the Remove Node and Join Links command is enabled</returns>
         private bool HasRemoveNodePredicate()
         {
-            if (this.GetActiveLink() != null && this.GetActiveLink().V().O().IsSingle())
+            if (this.GetActiveLink() != null && this.GetActiveLink().V().GetSelection().IsSingle())
             {
-                return this.GetActiveLink().V().O().A(new Predicate<IPositionedObject>(DelegateCache.Instance.AllChildrenNotAutoCreated));
+                return this.GetActiveLink().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.AllChildrenNotAutoCreated));
             }
 
             return false;
@@ -1561,9 +1561,9 @@ namespace Commands
         private object GetRemoveNodeChoices(CommandItem commandEventArgs)
         {
             List<IMenuItem> items = new List<IMenuItem>();
-            if (this.GetActiveLink()?.V().O().IsSingle() ?? false)
+            if (this.GetActiveLink()?.V().GetSelection().IsSingle() ?? false)
             {
-                ChartSettings settings = this.GetActiveLink().V().O().GetFirst() as ChartSettings;
+                ChartSettings settings = this.GetActiveLink().V().GetSelection().GetFirst() as ChartSettings;
                 if (settings != null)
                 {
                     FacilityNode node = settings.ObjectInstance as FacilityNode;

@@ -1203,8 +1203,8 @@ namespace Commands {
         void OpenResultPanel(CommandItem command) {
             // Nothing is shown unless there is resolved view content and its selection check
             // passes.
-            if(this.ResolvedViewContent != null && this.ResolvedViewContent.C().O().IsSingle()) {
-                object selected = this.ResolvedViewContent.C().O().GetFirst();
+            if(this.ResolvedViewContent != null && this.ResolvedViewContent.C().GetSelection().IsSingle()) {
+                object selected = this.ResolvedViewContent.C().GetSelection().GetFirst();
                 // Only ChartSettings selections open a result document.
                 if(selected != null && selected is ChartSettings) {
                     AttachedObjectType idesign = (selected as ChartSettings).Cm();
@@ -1219,8 +1219,8 @@ namespace Commands {
             // and the context check then decides whether it is enabled.
             command.SetEnabled(false);
             command.SetVisible(false);
-            if(this.ResolvedViewContent != null && this.ResolvedViewContent.C().O().IsSingle()) {
-                object selected = this.ResolvedViewContent.C().O().GetFirst();
+            if(this.ResolvedViewContent != null && this.ResolvedViewContent.C().GetSelection().IsSingle()) {
+                object selected = this.ResolvedViewContent.C().GetSelection().GetFirst();
                 if(selected != null && selected is ChartSettings) {
                     command.SetVisible(true);
                     FacilityModel design = (selected as ChartSettings).Cm().dVy as FacilityModel;

@@ -95,7 +95,7 @@ namespace Displays
 		{
 			refreshPending = false;
 			UpdateSymbolReferences();
-			A( (IDisplayContainer) selectedObject, ChangeKind.EfD, true );
+			NotifyChanged( (IDisplayContainer) selectedObject, ChangeKind.EfD, true );
 		}
 
 		private void UpdateSymbolReferences()

@@ -127,7 +127,7 @@ internal class ExpressionBinding
             {
                 if (dataSource.GetOwner() is IDisplayContainer item2)
                 {
-                    dataSource.GetOwner().Context.A(item2, ChangeKind.ObjectChangeKind.EfD, true);
+                    dataSource.GetOwner().Context.NotifyChanged(item2, ChangeKind.ObjectChangeKind.EfD, true);
                 }
             }
             GridElementCollection elements = null;

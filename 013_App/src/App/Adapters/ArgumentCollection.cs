@@ -60,7 +60,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 		arguments.Add(argument);
 		// The notifier runs before the row event, so grid listeners see a state the owner already
 		// knows has changed.
-		changeNotifier.A(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
+		changeNotifier.NotifyChanged(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 		// The new row is always last, hence index Count - 1 after the add.
 		rowInserted?.Invoke(this, new RowInsertedArgs(argument, arguments.Count - 1));
 		return argument;
@@ -75,7 +75,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 		if (row is DataSourceExpressions item)
 		{
 			arguments.Insert(index, item);
-			changeNotifier.A(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
+			changeNotifier.NotifyChanged(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 			rowInserted?.Invoke(this, new RowInsertedArgs(row, index));
 		}
 		return null;
@@ -90,7 +90,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 		if (row is DataSourceExpressions item)
 		{
 			arguments.Remove(item);
-			changeNotifier.A(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
+			changeNotifier.NotifyChanged(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 			rowRemoved?.Invoke(this, new RowRemovedArgs(row));
 		}
 		return null;
@@ -105,7 +105,7 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 		DataSourceExpressions value = arguments[first];
 		arguments[first] = arguments[second];
 		arguments[second] = value;
-		changeNotifier.A(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
+		changeNotifier.NotifyChanged(elements.GetOwner() as IDisplayContainer, ChangeKind.ObjectChangeKind.EfD, true);
 		rowsSwapped?.Invoke(this, new RowsSwappedArgs(first, second));
 	}
 
@@ -146,12 +146,12 @@ internal class ArgumentCollection : IObjectCollection, IEnumerable<IGridObject>,
 			// Each subscription also hooks the notifier's deletion event, so the collection only
 			// hears about deletions while someone listens here; removal unhooks one of those
 			// registrations.
-			changeNotifier.A(new EventHandler<IDisplayContainer>(OnElementDeleted));
+			changeNotifier.AddDeletedHandler(new EventHandler<IDisplayContainer>(OnElementDeleted));
 			AddDeletedHandler(value);
 		}
 		remove
 		{
-			changeNotifier.a(new EventHandler<IDisplayContainer>(OnElementDeleted));
+			changeNotifier.RemoveDeletedHandler(new EventHandler<IDisplayContainer>(OnElementDeleted));
 			RemoveDeletedHandler(value);
 		}
 	}

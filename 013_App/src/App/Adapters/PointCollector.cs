@@ -98,8 +98,8 @@ namespace App.Adapters
 			la.a(ExternalInfo.A(_display_drivingObjectType, GeometryConverter.ToEq(pos)), ValueMode.Cmy);
 			var retVal = _ori.GetObjectNode(la);
 
-			_ori.U();
-			((ChangeKind)_ori).a((IPositionedObject)retVal);
+			_ori.ClearSelection();
+			((ChangeKind)_ori).AddToSelection((IPositionedObject)retVal);
 			// Subscribers get the object before the field is cleared; DrivingObject here returns
 			// the same instance without creating another.
 			RaiseCreated(DrivingObject);

@@ -113,7 +113,7 @@ namespace App.Adapters
         void PointChanged(global::App.Model2.Extrusion parent, global::App.Model2.Extrusion.Surface2 child)
         {
             // The indexer throws if the surface has no display yet.
-            this.A((global::Displays.IDisplayContainer)this.displays[child], global::AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            this.NotifyChanged((global::Displays.IDisplayContainer)this.displays[child], global::AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         void RemoveReference(global::App.Model2.Extrusion parent, global::App.Model2.Extrusion.Surface2 child)

@@ -600,12 +600,12 @@ namespace App.Adapters2
 			// A plain click replaces the selection. A multi-select click adds to it.
 			if (!IsMultiSelect(modifiers))
 			{
-				Project.U();
+				Project.ClearSelection();
 				OnSelectionCleared();
 			}
 			if (!OnSelectingObject(item, modifiers))
 			{
-				Project.a(item);
+				Project.AddToSelection(item);
 			}
 			return true;
 		}
@@ -668,7 +668,7 @@ namespace App.Adapters2
 				target = clicked.Object;
 				// A multi-select click on an already selected object deselects it, but only when
 				// the first condition holds and the second does not.
-				bool deselectOnClick = (Project.O().HasItems() && !Project.O().IsSingle() && IsMultiSelect(modifiers));
+				bool deselectOnClick = (Project.GetSelection().HasItems() && !Project.GetSelection().IsSingle() && IsMultiSelect(modifiers));
 				// A locked object under a multi-select click starts a box selection instead of
 				// being selected.
 				if (IsEditLocked(target) && IsMultiSelect(modifiers))
@@ -685,12 +685,12 @@ namespace App.Adapters2
 					}
 					// Clicking a link node whose referenced node is selected deselects that
 					// referenced node.
-					if (deselectOnClick && target is ILinkNode && Project.O().A((IPositionedObject)((ILinkNode)target).ReferencedNode))
+					if (deselectOnClick && target is ILinkNode && Project.GetSelection().A((IPositionedObject)((ILinkNode)target).ReferencedNode))
 					{
 						Project.B((IPositionedObject)((ILinkNode)target).ReferencedNode);
 						return true;
 					}
-					if (Project.O().A(target) && (Project.O().IsSingle() || IsMultiSelect(modifiers)))
+					if (Project.GetSelection().A(target) && (Project.GetSelection().IsSingle() || IsMultiSelect(modifiers)))
 					{
 						if (deselectOnClick)
 						{
@@ -699,10 +699,10 @@ namespace App.Adapters2
 						}
 						if (OnSelectingObject(target, modifiers))
 						{
-							Project.a((IPositionedObject)null);
+							Project.AddToSelection((IPositionedObject)null);
 						}
 					}
-					else if (!IsMultiSelect(modifiers) && Project.O().A(target))
+					else if (!IsMultiSelect(modifiers) && Project.GetSelection().A(target))
 					{
 						if (!IsToggle(modifiers))
 						{
@@ -726,7 +726,7 @@ namespace App.Adapters2
 				// A press on empty space clears the selection unless multi-select is held.
 				if (!IsMultiSelect(modifiers))
 				{
-					Project.U();
+					Project.ClearSelection();
 					OnSelectionCleared();
 				}
 				startBox = true;
@@ -737,7 +737,7 @@ namespace App.Adapters2
 			if (startBox && IsMultiSelect(modifiers))
 			{
 				preSelected.Clear();
-				Project.O().ForEach(new Action<IPositionedObject>(AddToPreSelection));
+				Project.GetSelection().ForEach(new Action<IPositionedObject>(AddToPreSelection));
 				boxSelecting = true;
 				boxStartRay = ray;
 				selectionBatch = Project.s();
@@ -770,7 +770,7 @@ namespace App.Adapters2
 		private void UpdateBoxSelection(DisplayWrapper[] hitWrappers)
 		{
 			List<IPositionedObject> current = new List<IPositionedObject>();
-			Project.O().ForEach(delegate(IPositionedObject item)
+			Project.GetSelection().ForEach(delegate(IPositionedObject item)
 			{
 				current.Add(item);
 			});
@@ -811,7 +811,7 @@ namespace App.Adapters2
 				}
 				foreach (IPositionedObject item in hits)
 				{
-					Project.a(item);
+					Project.AddToSelection(item);
 				}
 			}
 		}
@@ -1121,7 +1121,7 @@ namespace App.Adapters2
 
 		public void MoveSelectedToLayer(string layerName)
 		{
-			IEnumerable<IDisplayContainer> selected = Enumerable.AsEnumerable(Enumerable.OfType<IDisplayContainer>(Project.O().GetItems()));
+			IEnumerable<IDisplayContainer> selected = Enumerable.AsEnumerable(Enumerable.OfType<IDisplayContainer>(Project.GetSelection().GetItems()));
 			// With nothing selected that can be placed on a layer, no command is issued.
 			if (!Enumerable.Any(selected))
 			{
@@ -1141,7 +1141,7 @@ namespace App.Adapters2
 
 		public void MoveAllObjectsToLayer()
 		{
-			IEnumerable<IDisplayContainer> selected = Enumerable.AsEnumerable(Enumerable.OfType<IDisplayContainer>(Project.O().GetItems()));
+			IEnumerable<IDisplayContainer> selected = Enumerable.AsEnumerable(Enumerable.OfType<IDisplayContainer>(Project.GetSelection().GetItems()));
 			if (!Enumerable.Any(selected))
 			{
 				return;
@@ -1193,11 +1193,11 @@ namespace App.Adapters2
 			{
 				// With no project or no selection set, this returns an empty sequence rather than
 				// null.
-				if (GetProject() == null || GetProject().O() == null)
+				if (GetProject() == null || GetProject().GetSelection() == null)
 				{
 					return Enumerable.Empty<object>();
 				}
-				return GetProject().O().GetItems();
+				return GetProject().GetSelection().GetItems();
 			}
 		}
 

@@ -856,10 +856,10 @@ namespace App.ResourceLogs
                             {
                                 // U() runs before objects are added one by one, which appears to
                                 // reset the current selection.
-                                sceneView.GetProject().U();
+                                sceneView.GetProject().ClearSelection();
                                 foreach (AgentPopulations.IPositionedObject os in candidates.OfType<AgentPopulations.IPositionedObject>())
                                 {
-                                    sceneView.GetProject().a(os);
+                                    sceneView.GetProject().AddToSelection(os);
                                 }
                             }
                         }

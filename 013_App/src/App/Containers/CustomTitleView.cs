@@ -177,7 +177,7 @@ namespace App.Gauges {
                 model.aY().A((IErrorTracker)objectView);
             }
             else {
-                ((ChangeKind)objectView).A(controller.GetOptionsLink());
+                ((ChangeKind)objectView).SetSelectionHandler(controller.GetOptionsLink());
             }
 
             facilityView = new FacilityView(objectView, libraries);
@@ -232,7 +232,7 @@ namespace App.Gauges {
                 model.aY().A((IErrorTracker)objectView);
             }
             else {
-                ((ChangeKind)objectView).A(controller.GetOptionsLink());
+                ((ChangeKind)objectView).SetSelectionHandler(controller.GetOptionsLink());
             }
 
             runtimeView = new FacilityRuntime(objectView);
@@ -284,7 +284,7 @@ namespace App.Gauges {
                 model.aY().a((IErrorTracker)externalInfo);
             }
             else {
-                ((ChangeKind)externalInfo).A(controller.GetOptionsLink());
+                ((ChangeKind)externalInfo).SetSelectionHandler(controller.GetOptionsLink());
             }
 
             externalView = new ExternalSource(externalInfo);
@@ -329,7 +329,7 @@ namespace App.Gauges {
                 model.aY().a((IErrorTracker)externalInfo);
             }
 
-            ((ChangeKind)externalInfo.ak()).A(controller.GetOptionsLink());
+            ((ChangeKind)externalInfo.ak()).SetSelectionHandler(controller.GetOptionsLink());
             symbolsView = new ExternalSymbolSource(externalInfo.ak());
             symbolsView.SetEditorContext(controller);
         }
@@ -411,7 +411,7 @@ namespace App.Gauges {
                 model.aY().B((IErrorTracker)additionalInfo);
             }
             else {
-                ((ChangeKind)additionalInfo).A(controller.GetOptionsLink());
+                ((ChangeKind)additionalInfo).SetSelectionHandler(controller.GetOptionsLink());
             }
 
             dashboardView = new DashboardElement(additionalInfo);

@@ -174,7 +174,7 @@ namespace App.Containers
 
       // A plain additive click on the single already-selected item arms a rename that fires on
       // mouse-up unless the mouse moves first.
-      if ( this.GetProject().O().IsSingle() && item == this.GetProject().O().GetFirst() && modifiers == SceneView.SelectionModifiers.Additive )
+      if ( this.GetProject().GetSelection().IsSingle() && item == this.GetProject().GetSelection().GetFirst() && modifiers == SceneView.SelectionModifiers.Additive )
       {
         this.pendingRename = true;
       }
@@ -581,22 +581,22 @@ namespace App.Containers
 
     public void AddNamedNode( string text )
     {
-      this.StartDrawing( new PolylineCollector( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings , text ) );
+      this.StartDrawing( new PolylineCollector( this.GetFacilityHost() , this.GetProject().GetSelection().GetFirst() as ChartSettings , text ) );
     }
 
     public void AddDisplayNode()
     {
-      this.StartDrawing( new StatusLabelFactory( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings ) );
+      this.StartDrawing( new StatusLabelFactory( this.GetFacilityHost() , this.GetProject().GetSelection().GetFirst() as ChartSettings ) );
     }
 
     public void AddPlacementNode()
     {
-      this.StartDrawing( new RectangleAdapter( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings ) );
+      this.StartDrawing( new RectangleAdapter( this.GetFacilityHost() , this.GetProject().GetSelection().GetFirst() as ChartSettings ) );
     }
 
     public void AddAnchor()
     {
-      this.StartDrawing( new StatusChartElement( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings ) );
+      this.StartDrawing( new StatusChartElement( this.GetFacilityHost() , this.GetProject().GetSelection().GetFirst() as ChartSettings ) );
     }
 
     public void AddLinkDefault()
@@ -606,7 +606,7 @@ namespace App.Containers
 
     public void AddLinkNamed( string text )
     {
-      this.StartDrawing( new StatusChartFactory( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings , text ) );
+      this.StartDrawing( new StatusChartFactory( this.GetFacilityHost() , this.GetProject().GetSelection().GetFirst() as ChartSettings , text ) );
     }
 
     public void AddJoinDefault()
@@ -616,32 +616,32 @@ namespace App.Containers
 
     public void AddJoinNamed( string text )
     {
-      this.StartDrawing( new StatusChartRectangle( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings , text ) );
+      this.StartDrawing( new StatusChartRectangle( this.GetFacilityHost() , this.GetProject().GetSelection().GetFirst() as ChartSettings , text ) );
     }
 
     public void AddRouteNode()
     {
-      this.StartDrawing( new CircleGaugeFactory( GetFacilityHost() , GetProject().O().GetFirst() as ChartSettings ) );
+      this.StartDrawing( new CircleGaugeFactory( GetFacilityHost() , GetProject().GetSelection().GetFirst() as ChartSettings ) );
     }
 
     public void AddSplitNode()
     {
-      this.StartDrawing( new LinearGaugeFactory( this.GetFacilityHost() , this.GetProject().O().GetFirst() as ChartSettings ) );
+      this.StartDrawing( new LinearGaugeFactory( this.GetFacilityHost() , this.GetProject().GetSelection().GetFirst() as ChartSettings ) );
     }
 
     public void AddMergeNode()
     {
-      this.StartDrawing( new RichLabelFactory( GetFacilityHost() , GetProject().O().GetFirst() as ChartSettings ) );
+      this.StartDrawing( new RichLabelFactory( GetFacilityHost() , GetProject().GetSelection().GetFirst() as ChartSettings ) );
     }
 
     public void AddSignalNode()
     {
-      this.StartDrawing( new ButtonObjectFactory( GetFacilityHost() , GetProject().O().GetFirst() as ChartSettings ) );
+      this.StartDrawing( new ButtonObjectFactory( GetFacilityHost() , GetProject().GetSelection().GetFirst() as ChartSettings ) );
     }
 
     public void AddGateNode()
     {
-      this.StartDrawing( new VolumeBarFactory( GetFacilityHost() , GetProject().O().GetFirst() as ChartSettings ) );
+      this.StartDrawing( new VolumeBarFactory( GetFacilityHost() , GetProject().GetSelection().GetFirst() as ChartSettings ) );
     }
 
     /// <summary>
@@ -671,7 +671,7 @@ namespace App.Containers
 
       if ( this.EditorContext != null && EditorContext.GetHostWindow() != null )
       {
-        var node = this.GetProject().O().GetFirst() as ChartSettings;
+        var node = this.GetProject().GetSelection().GetFirst() as ChartSettings;
         if ( node != null )
         {
           target = node.Cm();
@@ -682,7 +682,7 @@ namespace App.Containers
           }
         }
 
-        var segment = this.GetProject().O().GetFirst() as IPathSegment;
+        var segment = this.GetProject().GetSelection().GetFirst() as IPathSegment;
         if ( segment != null )
         {
           target = segment.CG();
@@ -905,7 +905,7 @@ namespace App.Containers
         return;
       }
 
-      this.GetProject().O().ForEach( new Action<IPositionedObject>( this.CreateExplicitExternalNode ) );
+      this.GetProject().GetSelection().ForEach( new Action<IPositionedObject>( this.CreateExplicitExternalNode ) );
     }
 
     /// <summary>
@@ -918,7 +918,7 @@ namespace App.Containers
         return;
       }
 
-      this.GetProject().O().ForEach( new Action<IPositionedObject>( this.CreateImplicitExternalNode ) );
+      this.GetProject().GetSelection().ForEach( new Action<IPositionedObject>( this.CreateImplicitExternalNode ) );
     }
 
     /// <summary>
@@ -932,11 +932,11 @@ namespace App.Containers
         return false;
       }
 
-      if ( this.GetProject().O().HasItems() && this.GetProject().O().IsSingle() )
+      if ( this.GetProject().GetSelection().HasItems() && this.GetProject().GetSelection().IsSingle() )
       {
-        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().GetFirst() , item => item.IsNode() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().GetSelection().GetFirst() , item => item.IsNode() ) )
         {
-          var selected = this.GetProject().O().GetFirst() as ChartSettings;
+          var selected = this.GetProject().GetSelection().GetFirst() as ChartSettings;
           var node = selected.Cm() as FacilityNode;
           if ( ((ObjectHost) this.GetFacilityHost()).X().GetObjects() != null )
           {
@@ -961,11 +961,11 @@ namespace App.Containers
         return false;
       }
 
-      if ( this.GetProject().O().HasItems() && this.GetProject().O().IsSingle() )
+      if ( this.GetProject().GetSelection().HasItems() && this.GetProject().GetSelection().IsSingle() )
       {
-        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().GetFirst() , item => item.IsNode() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().GetSelection().GetFirst() , item => item.IsNode() ) )
         {
-          var selected = this.GetProject().O().GetFirst() as ChartSettings;
+          var selected = this.GetProject().GetSelection().GetFirst() as ChartSettings;
           var node = selected.Cm() as FacilityNode;
           if ( node != null )
           {
@@ -997,9 +997,9 @@ namespace App.Containers
         return false;
       }
 
-      if ( this.GetProject().O().HasItems() && this.GetProject().O().IsSingle() )
+      if ( this.GetProject().GetSelection().HasItems() && this.GetProject().GetSelection().IsSingle() )
       {
-        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().O().GetFirst() , item => item.IsNode() ) )
+        if ( TypeMatcher.Matches<ChartSettings>( this.GetProject().GetSelection().GetFirst() , item => item.IsNode() ) )
         {
           return true;
         }
@@ -1014,9 +1014,9 @@ namespace App.Containers
     /// <returns></returns>
     public bool HasSelectedTipObject()
     {
-      if ( this.GetProject().O().HasItems() )
+      if ( this.GetProject().GetSelection().HasItems() )
       {
-        if ( this.GetProject().O().Exists( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.IsNode() && item.CanResizeToSymbol() ) ) )
+        if ( this.GetProject().GetSelection().Exists( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.IsNode() && item.CanResizeToSymbol() ) ) )
         {
           return true;
         }
@@ -1030,9 +1030,9 @@ namespace App.Containers
     /// </summary>
     public bool HasSelectedLockedObject()
     {
-      if ( this.GetProject().O().HasItems() )
+      if ( this.GetProject().GetSelection().HasItems() )
       {
-        if ( this.GetProject().O().Exists( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.IsNode() ) ) )
+        if ( this.GetProject().GetSelection().Exists( selected => TypeMatcher.Matches<ChartSettings>( selected , item => !item.IsNode() ) ) )
         {
           return true;
         }
@@ -1048,7 +1048,7 @@ namespace App.Containers
     {
       using ( this.EditorContext.GetProjectContext().HUX.CreateScope( (Func<IDisposable>) null , null ) )
       {
-        this.GetProject().O().ForEach( new Action<IPositionedObject>( ApplyPendingMove ) );
+        this.GetProject().GetSelection().ForEach( new Action<IPositionedObject>( ApplyPendingMove ) );
       }
     }
 
@@ -1057,7 +1057,7 @@ namespace App.Containers
     /// </summary>
     public IEnumerable<AttachedObjectType> SelectedInstances()
     {
-      return this.GetFacilityHost().O().GetItems().OfType<ChartSettings>().Select( item => item.Cm() ).Concat( this.GetFacilityHost().O().GetItems().OfType<IPathSegment>().Select( segment => segment.CG() ) );
+      return this.GetFacilityHost().GetSelection().GetItems().OfType<ChartSettings>().Select( item => item.Cm() ).Concat( this.GetFacilityHost().GetSelection().GetItems().OfType<IPathSegment>().Select( segment => segment.CG() ) );
     }
 
     public IEnumerable<AttachedObjectType> GetSelectedObjects() => this.SelectedInstances();
@@ -1175,7 +1175,7 @@ namespace App.Containers
       // Every link created here is recorded inside one group so a single undo removes the whole
       // chain.
       this.GetEditorContext().GetProjectContext().HUX.BeginGroup();
-      this.GetFacilityHost().U();
+      this.GetFacilityHost().ClearSelection();
       using ( this.GetFacilityHost().s() )
       {
         foreach ( var pair in pairs )
@@ -1187,7 +1187,7 @@ namespace App.Containers
           var segment = this.GetFacilityHost().GetLinkNode( link );
           if ( segment != null )
           {
-            ((ChangeKind) this.GetFacilityHost()).a( (IPositionedObject) segment );
+            ((ChangeKind) this.GetFacilityHost()).AddToSelection( (IPositionedObject) segment );
           }
         }
       }
@@ -1212,7 +1212,7 @@ namespace App.Containers
 
     void StartMultiLinkCollection( MultiLinkCollector.LinkDirection direction )
     {
-      var links = this.Project.O().GetItems().Where( item => (item as IPathSegment)?.ObjectInstance is NetworkLink )
+      var links = this.Project.GetSelection().GetItems().Where( item => (item as IPathSegment)?.ObjectInstance is NetworkLink )
                                       .Select( item => (item as IPathSegment)?.ObjectInstance as NetworkLink ).ToArray();
 
       // Nothing is done when no selected item is a network link.
@@ -1246,7 +1246,7 @@ namespace App.Containers
     /// </summary>
     public void EditLinkGeometry( NodeObject node )
     {
-      var segments = this.Project.O().GetItems().Where( item => (item as IPathSegment)?.ObjectInstance is NetworkLink )
+      var segments = this.Project.GetSelection().GetItems().Where( item => (item as IPathSegment)?.ObjectInstance is NetworkLink )
                                          .Select( item => new {
                                            Instance = (item as IPathSegment)?.ObjectInstance as NetworkLink ,
                                            SimLink = item as IPathSegment
@@ -1286,7 +1286,7 @@ namespace App.Containers
     {
       // Exactly two objects must be selected and all must be nodes of this kind, so First and
       // Skip(1) below always find two items.
-      if ( this.Project.O().GetCount() == 2 && this.Project.O().A( item => item is ChartSettings && (item as ChartSettings).IsNode() ) )
+      if ( this.Project.GetSelection().GetCount() == 2 && this.Project.GetSelection().A( item => item is ChartSettings && (item as ChartSettings).IsNode() ) )
       {
         return true;
       }
@@ -1301,8 +1301,8 @@ namespace App.Containers
         return string.Empty;
       }
 
-      var first = this.Project.O().GetItems().First() as ChartSettings;
-      var second = this.Project.O().GetItems().Skip( 1 ).First() as ChartSettings;
+      var first = this.Project.GetSelection().GetItems().First() as ChartSettings;
+      var second = this.Project.GetSelection().GetItems().Skip( 1 ).First() as ChartSettings;
 
       return string.Format( LocalizedStrings.LabelCreateLinkRoute() , first.Cm().InstanceName , second.Cm().InstanceName );
     }
@@ -1317,8 +1317,8 @@ namespace App.Containers
         return;
       }
 
-      var first = this.Project.O().GetItems().First() as ChartSettings;
-      var second = this.Project.O().GetItems().Skip( 1 ).First() as ChartSettings;
+      var first = this.Project.GetSelection().GetItems().First() as ChartSettings;
+      var second = this.Project.GetSelection().GetItems().Skip( 1 ).First() as ChartSettings;
 
       var settings = this.GetFacilityHost().GetHostView().GetSettings();
 

@@ -346,10 +346,10 @@ namespace App.Drawing
 			{
 				this.AdjustLastPoint(point, host);
 
-				this.project.U();
+				this.project.ClearSelection();
 				foreach (IDisplayContainer displayObject in this.pastedObjects)
 				{
-					this.project.a((IPositionedObject)displayObject);
+					this.project.AddToSelection((IPositionedObject)displayObject);
 				}
 				this.RaiseCompleted();
 
@@ -460,7 +460,7 @@ namespace App.Drawing
 
 		private bool CanMoveObject(IPositionedObject movable)
 		{
-			return this.CanMoveUnderSelectionSet(movable, this.Project.O());
+			return this.CanMoveUnderSelectionSet(movable, this.Project.GetSelection());
 		}
 
 		private bool CanCopyObject(IPositionedObject movable)
@@ -492,13 +492,13 @@ namespace App.Drawing
 			if (state != DrawState.Idle && !this.operationInProgress)
 			{
 				this.operationInProgress = true;
-				this.GetProject().z();
+				this.GetProject().SuspendSelection();
 				return;
 			}
 			if (state == DrawState.Idle && this.operationInProgress)
 			{
 				this.operationInProgress = false;
-				this.GetProject().aA();
+				this.GetProject().ResumeSelection();
 			}
 		}
 
@@ -1032,7 +1032,7 @@ namespace App.Drawing
 			}
 			if (!this.isPaintingMaterial && !this.suppressMove && (modifiers & SceneView.SelectionModifiers.Additive) != 0)
 			{
-				if ((this.activeHandle == null && !this.Project.O().IsEmpty()) || this.Project.A(this.activeHandle))
+				if ((this.activeHandle == null && !this.Project.GetSelection().IsEmpty()) || this.Project.A(this.activeHandle))
 				{
 					Pair<bool, double> pair = ray.Intersects(new Plane(Vector3.UNIT_Y, this.hitPoint.y));
 					// A vertical drag uses a plane through hitPoint that faces the camera
@@ -1064,7 +1064,7 @@ namespace App.Drawing
 							{
 								this.MoveHandle(modifiers, host, vertical, offset, ref vector);
 							}
-							else if (this.Project.O().HasItems())
+							else if (this.Project.GetSelection().HasItems())
 							{
 								this.MoveSelection(modifiers, host, vertical, offset, ref vector);
 							}
@@ -1090,9 +1090,9 @@ namespace App.Drawing
 		private CompositeCommand CreateSelectionMoveCommand()
 		{
 			List<IUndoableAction> commands = new List<IUndoableAction>();
-			this.Project.O().ForEach(movable =>
+			this.Project.GetSelection().ForEach(movable =>
 			{
-				if (this.CanMoveUnderSelectionSet(movable, this.Project.O()))
+				if (this.CanMoveUnderSelectionSet(movable, this.Project.GetSelection()))
 				{
 					commands.Add(new MoveObjectCommand(movable));
 				}
@@ -1102,9 +1102,9 @@ namespace App.Drawing
 
 		private void OffsetSelection(Vector3 offset, CompositeCommand command)
 		{
-			this.Project.O().ForEach(movable =>
+			this.Project.GetSelection().ForEach(movable =>
 			{
-				if (this.CanMoveUnderSelectionSet(movable, this.Project.O()))
+				if (this.CanMoveUnderSelectionSet(movable, this.Project.GetSelection()))
 				{
 					movable.Offset(offset, SymbolAlignment.CWv);
 				}
@@ -1132,7 +1132,7 @@ namespace App.Drawing
 			if (this.GetObjectDisplayEnabled() && !vertical)
 			{
 				// Find some object to snap
-				IPositionedObject obj = this.Project.O().GetItems().OfType<IPositionedObject>().Where(this.CanMoveObject).FirstOrDefault();
+				IPositionedObject obj = this.Project.GetSelection().GetItems().OfType<IPositionedObject>().Where(this.CanMoveObject).FirstOrDefault();
 				if (obj != null)
 				{
 					newHitPoint = this.SnapOffset(obj, host, ref offset);
@@ -1167,7 +1167,7 @@ namespace App.Drawing
 		private void StackSelection()
 		{
 			AxisAlignedBox stackingBox = null;
-			this.Project.O().ForEach(movable =>
+			this.Project.GetSelection().ForEach(movable =>
 			{
 				IDisplayContainer displayObject = movable as IDisplayContainer;
 				if (displayObject != null)
@@ -1210,7 +1210,7 @@ namespace App.Drawing
 				bool canStack = false;
 				// Objects that are themselves selected are skipped, so the selection never stacks
 				// onto itself.
-				if (hitObject != null && !this.Project.O().A((IPositionedObject)hitObject))
+				if (hitObject != null && !this.Project.GetSelection().A((IPositionedObject)hitObject))
 				{
 					canStack = true;
 				}
@@ -1224,7 +1224,7 @@ namespace App.Drawing
 				}
 				if (canStack)
 				{
-					this.Project.O().ForEach(movable =>
+					this.Project.GetSelection().ForEach(movable =>
 					{
 						IAssociatedObjects associated = movable as IAssociatedObjects;
 						// A hit display that belongs to one of the moved objects' associated
@@ -1245,9 +1245,9 @@ namespace App.Drawing
 			// drops the selection back toward 0.
 			if (maxStackHeight != this.stackBaseHeight)
 			{
-				this.Project.O().ForEach(movable =>
+				this.Project.GetSelection().ForEach(movable =>
 				{
-					if (this.CanMoveUnderSelectionSet(movable, this.Project.O()))
+					if (this.CanMoveUnderSelectionSet(movable, this.Project.GetSelection()))
 					{
 						movable.Offset(new Vector3(0.0, maxStackHeight - this.stackBaseHeight, 0.0), SymbolAlignment.CWv);
 					}
@@ -1532,7 +1532,7 @@ namespace App.Drawing
 					return true;
 				case ColumnFlags.cHL:
 					this.CancelCurrentDrawingOperation(CancelMode.None);
-					this.Project.U();
+					this.Project.ClearSelection();
 					return true;
 				case ColumnFlags.chE:
 					if ((modifierKeys & ColumnFlags.cip) != 0)
@@ -1577,7 +1577,7 @@ namespace App.Drawing
 					return false;
 			}
 			// The nudge is refused when the selection is empty and the handle check fails.
-			if (this.Project.O().IsEmpty() && !this.Project.A(this.RenameLayer()))
+			if (this.Project.GetSelection().IsEmpty() && !this.Project.A(this.RenameLayer()))
 			{
 				return false;
 			}
@@ -1594,7 +1594,7 @@ namespace App.Drawing
 				command.CaptureEndState();
 				this.GetEditorContext().g().HUX.A(command, null, null);
 			}
-			else if (this.Project.O().HasItems())
+			else if (this.Project.GetSelection().HasItems())
 			{
 				if (!this.Project.SelectedObjectsCanBeMoved)
 				{
@@ -1611,7 +1611,7 @@ namespace App.Drawing
 		{
 			// Only acts when the project reports exactly the condition checked here; otherwise
 			// nothing moves.
-			IPositionedObject movable = this.GetProject().O().IsSingle() ? this.GetProject().O().GetFirst() : null;
+			IPositionedObject movable = this.GetProject().GetSelection().IsSingle() ? this.GetProject().GetSelection().GetFirst() : null;
 			if (movable == null)
 			{
 				return;
@@ -1629,12 +1629,12 @@ namespace App.Drawing
 
 		public bool CanCopySelection()
 		{
-			return this.GetProject().O().HasItems() && this.GetProject().O().Exists(this.CanCopyObject);
+			return this.GetProject().GetSelection().HasItems() && this.GetProject().GetSelection().Exists(this.CanCopyObject);
 		}
 
 		public bool CanCutSelection()
 		{
-			return this.GetProject().O().HasItems() && this.GetProject().O().Exists(this.CanCutObject);
+			return this.GetProject().GetSelection().HasItems() && this.GetProject().GetSelection().Exists(this.CanCutObject);
 		}
 
 		public void HandlePasteCommand(ISessionProvider session, ProjectController controller)
@@ -1660,7 +1660,7 @@ namespace App.Drawing
 
 		public virtual bool CopySelectionToClipboard(ISessionProvider session, ProjectController controller)
 		{
-			if (this.GetProject().O().Exists(movable => movable is IXmlPersistable))
+			if (this.GetProject().GetSelection().Exists(movable => movable is IXmlPersistable))
 			{
 				string text = null;
 				byte[] array = null;
@@ -1683,12 +1683,12 @@ namespace App.Drawing
 							xmlWriter.WriteStartElement("Fragment");
 							XmlHelper.a(xmlWriter, "LicenseInfo", this.GetLicenseInfo().BY());
 							this.WriteExtraFragmentData(fragmentContext);
-							this.GetProject().O().ForEach(movable =>
+							this.GetProject().GetSelection().ForEach(movable =>
 							{
 								IXmlPersistable persistable = movable as IXmlPersistable;
 								// Only persistable objects that the project agrees to copy with
 								// this selection are written.
-								if (persistable != null && this.GetProject().ShouldCopyWithSelectionSet(persistable, this.GetProject().O()))
+								if (persistable != null && this.GetProject().ShouldCopyWithSelectionSet(persistable, this.GetProject().GetSelection()))
 								{
 									persistable.WriteToXml(xmlWriter, fragmentContext);
 								}

@@ -41,7 +41,7 @@ namespace App.Drawing
             {
                 text = value;
                 // The owner is notified on every set, even when the value is unchanged.
-                owner.A((IDisplayContainer)this, ChangeKind.ObjectChangeKind.EfD, true);
+                owner.NotifyChanged((IDisplayContainer)this, ChangeKind.ObjectChangeKind.EfD, true);
             }
         }
 
@@ -54,7 +54,7 @@ namespace App.Drawing
             set
             {
                 center = value;
-                owner.A((IDisplayContainer)this, ChangeKind.ObjectChangeKind.EfD, true);
+                owner.NotifyChanged((IDisplayContainer)this, ChangeKind.ObjectChangeKind.EfD, true);
             }
         }
 
@@ -100,7 +100,7 @@ namespace App.Drawing
         public void Offset(Vector3 delta, SymbolAlignment alignment)
         {
             center += delta;
-            owner.A((IDisplayContainer)this, ChangeKind.ObjectChangeKind.EfD, true);
+            owner.NotifyChanged((IDisplayContainer)this, ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public Vector3 Position

@@ -35,7 +35,7 @@ namespace App.Drawing
             // Any point edit, add or removal can move the bounds, so the cache is dropped and
             // rebuilt on the next BoundingBox read.
             boundsValid = false;
-            displayManager.A((global::Displays.IDisplayContainer)this, global::AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            displayManager.NotifyChanged((global::Displays.IDisplayContainer)this, global::AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         /// <summary>

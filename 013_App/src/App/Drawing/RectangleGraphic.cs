@@ -520,7 +520,7 @@ namespace App.Drawing
         {
             this.definition = value;
             CacheVariables();
-            Context.A(this, ChangeKind.ObjectChangeKind.EfD, true);
+            Context.NotifyChanged(this, ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         /// <summary>
@@ -630,7 +630,7 @@ namespace App.Drawing
         public void SetAnimation(AnimationClip value)
         {
             animation = value;
-            Context.A(this, ChangeKind.ObjectChangeKind.EfD, true);
+            Context.NotifyChanged(this, ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         /// <summary>
@@ -691,7 +691,7 @@ namespace App.Drawing
         {
             center += off;
             boundingBoxValid = false;
-            ((ChangeKind)container).A(this, ChangeKind.ObjectChangeKind.EfD, true);
+            ((ChangeKind)container).NotifyChanged(this, ChangeKind.ObjectChangeKind.EfD, true);
         }
         #endregion
 
@@ -827,7 +827,7 @@ namespace App.Drawing
                 RectangleRotation = value;
                 if (container != null)
                 {
-                    ((ChangeKind)container).A(this, ChangeKind.ObjectChangeKind.EfD, true);
+                    ((ChangeKind)container).NotifyChanged(this, ChangeKind.ObjectChangeKind.EfD, true);
                 }
             }
         }
@@ -881,7 +881,7 @@ namespace App.Drawing
             // material and drops the entry.
             decorations.Add(new SurfaceAddress { SurfaceId = materialSlot, Decorator = (MaterialBase)material });
 
-            ((ChangeKind)container).A(this, ChangeKind.ObjectChangeKind.EfD, true);
+            ((ChangeKind)container).NotifyChanged(this, ChangeKind.ObjectChangeKind.EfD, true);
             return (ObjectHandle)prev;
         }
 

@@ -279,7 +279,7 @@ namespace App.Drawing
 				// The context may be null here, unlike the other setters, which assume it is set.
 				if (this.context != null)
 				{
-					this.context.A(this, ChangeKind.ObjectChangeKind.EfD, true);
+					this.context.NotifyChanged(this, ChangeKind.ObjectChangeKind.EfD, true);
 				}
 			}
 		}
@@ -410,7 +410,7 @@ namespace App.Drawing
 		public void Offset(Vector3 amount, SymbolAlignment alignment)
 		{
 			this.Translate(amount);
-			this.context.A(this, ChangeKind.ObjectChangeKind.EfD, true);
+			this.context.NotifyChanged(this, ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		/// <summary>
@@ -447,7 +447,7 @@ namespace App.Drawing
 			// A null material is still recorded. It clears that surface at the next
 			// ApplyDecorations, which then removes the entry.
 			this.decorations.Add(new SurfaceAddress { SurfaceId = surfaceId, Decorator = (MaterialBase)material });
-			this.context.A(this, ChangeKind.ObjectChangeKind.EfD, true);
+			this.context.NotifyChanged(this, ChangeKind.ObjectChangeKind.EfD, true);
 			// Returns a null previous when the surface had no material before.
 			return new ObjectHandle?((ObjectHandle)previous);
 		}
@@ -601,7 +601,7 @@ namespace App.Drawing
 			{
 				this.useInExternalView = value;
 				// This uses a different change kind from the geometry and style setters.
-				this.context.A(this, ChangeKind.ObjectChangeKind.Efd, true);
+				this.context.NotifyChanged(this, ChangeKind.ObjectChangeKind.Efd, true);
 			}
 		}
 

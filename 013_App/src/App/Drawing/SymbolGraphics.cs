@@ -566,7 +566,7 @@ namespace App.Drawing
                     {
                         _entityRef.FlowMaterial.SetIntensified((bool)value.Tag);
                     }
-                    ((ChangeKind)_entityRef.gDN).A(_entityRef, ChangeKind.ObjectChangeKind.EfD, true);
+                    ((ChangeKind)_entityRef.gDN).NotifyChanged(_entityRef, ChangeKind.ObjectChangeKind.EfD, true);
                     return new Nullable<ObjectHandle>(new ObjectHandle(old_c, old_intensity)); ;
                 }
 

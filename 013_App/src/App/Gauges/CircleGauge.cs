@@ -68,7 +68,7 @@ namespace App.Gauges
             get => lookIndex;
             set {
             lookIndex = value;
-            this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
         }
         public float MinimumValue
@@ -76,7 +76,7 @@ namespace App.Gauges
             get => minimumValue;
             set {
             minimumValue = value;
-            this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
         }
         public float MaximumValue
@@ -84,14 +84,14 @@ namespace App.Gauges
             get => maximumValue;
             set {
             maximumValue = value;
-            this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
         }
         public int Ticks {
             get => ticks;
             // Fewer than two ticks cannot mark both ends of the scale, so 0 or 1 (or a negative
             // value) is stored as 2.
-            set {ticks = System.Math.Max(2, value); this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);}
+            set {ticks = System.Math.Max(2, value); this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);}
         }
 
         // Methods
@@ -102,7 +102,7 @@ namespace App.Gauges
         public void SetYHeight(double value)
         {
             yHeight = value;
-            this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         double IHeightful.Height

@@ -60,7 +60,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
         {
             this.lookIndex = value;
             // Every setter reports a change to the context so displays redraw with the new value.
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
     }
 
@@ -70,7 +70,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
         set
         {
             this.minimumValue = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
     }
 
@@ -80,7 +80,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
         set
         {
             this.maximumValue = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
     }
 
@@ -92,7 +92,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
             // Fewer than two ticks cannot mark both ends of the scale, so any smaller value is
             // raised to 2; for example, 0 or -3 becomes 2.
             this.ticks = Math.Max(2, value);
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
     }
 
@@ -104,7 +104,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
     public void SetOrientation(ShapeKind value)
     {
         this.orientation = value;
-        context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+        context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
     }
 
     public double GetHeight()
@@ -115,7 +115,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
     public void SetHeight(double value)
     {
         this.height = value;
-        context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+        context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
     }
 
     double IHeightful.Height 

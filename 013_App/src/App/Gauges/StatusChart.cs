@@ -289,7 +289,7 @@ namespace App.Gauges
         {
             plotType = value;
 
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
 
             // Editability of summarization and aggregation depends on the plot type, so change
             // notices are raised under the same names used to create those two grid items.
@@ -307,7 +307,7 @@ namespace App.Gauges
         public void SetTitle(string value)
         {
             title = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -320,7 +320,7 @@ namespace App.Gauges
         public void SetXAxisLabel(string value)
         {
             xAxisLabel = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
         
         [System.Runtime.CompilerServices.SpecialName]
@@ -333,7 +333,7 @@ namespace App.Gauges
         public void SetYAxisLabel(string value)
         {
             yAxisLabel = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
         
         [System.Runtime.CompilerServices.SpecialName]
@@ -348,7 +348,7 @@ namespace App.Gauges
             // The interval never drops below 1, so 0 or negative input becomes 1 and
             // GetRangeDuration is never zero or negative.
             rangeInterval = Math.Max(1, value);
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -361,7 +361,7 @@ namespace App.Gauges
         public void SetSummarization(Summarization value)
         {
             summarization = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
         
         [System.Runtime.CompilerServices.SpecialName]
@@ -374,7 +374,7 @@ namespace App.Gauges
         public void SetAggregation(Aggregation value)
         {
             aggregation = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -387,7 +387,7 @@ namespace App.Gauges
         public void SetRangeUnit(int value)
         {
             rangeUnit = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         ///<summary>
@@ -420,7 +420,7 @@ namespace App.Gauges
         public void SetLook(string value)
         {
             look = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -441,7 +441,7 @@ namespace App.Gauges
             if (value > 0)
             {
                 textScale = value;
-                context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
+                context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
             }
         }
 
@@ -455,7 +455,7 @@ namespace App.Gauges
         public void SetYHeight(double value)
         {
             yHeight = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, true);
         }
 
         double IHeightful.Height
@@ -523,7 +523,7 @@ namespace App.Gauges
 
         public void NotifyDataSourceUpdated(bool notify = true)
         {
-            Context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, notify);
+            Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.Modified, notify);
         }
 
         public string TimeNowKey

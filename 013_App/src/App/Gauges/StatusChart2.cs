@@ -102,7 +102,7 @@ namespace App.Gauges
 		public void SetChartType(EvlaRex.StatusChartPieType value)
 		{
 			pieType = value;
-			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		public string GetTitle()
@@ -113,7 +113,7 @@ namespace App.Gauges
 		public void SetTitle(string value)
 		{
 			title = value;
-			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		public string GetLook()
@@ -124,7 +124,7 @@ namespace App.Gauges
 		public void SetLook(string value)
 		{
 			look = value;
-			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		/// <summary>
@@ -138,7 +138,7 @@ namespace App.Gauges
 		public void SetShowLegend(bool value)
 		{
 			hideLegend = !value;
-			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		public bool GetHideZeroValuesInLegend()
@@ -149,7 +149,7 @@ namespace App.Gauges
 		public void SetHideZeroValuesInLegend(bool value)
 		{
 			hideZeroValuesInLegend = value;
-			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		/// <summary>
@@ -171,7 +171,7 @@ namespace App.Gauges
 			if (value > 0f)
 			{
 				textScale = value;
-				context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+				context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 			}
 		}
 
@@ -183,7 +183,7 @@ namespace App.Gauges
 		public void SetYHeight(double value)
 		{
 			yHeight = value;
-			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		double IHeightful.Height
@@ -206,7 +206,7 @@ namespace App.Gauges
 		public void SetAggregation(EvlaRex.Aggregation value)
 		{
 			aggregationType = value;
-			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 		/// <summary>
 		/// Placeholder data for design view: a single slice labelled Data with value 1.0 and an
@@ -233,7 +233,7 @@ namespace App.Gauges
 		public void SetSummarization(EvlaRex.Summarization value)
 		{
 			summarizationFunction = value;
-			context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+			context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		public override IDisplayInstance CreateDisplayInstance(IModelScene parent, AgentPopulations.ChangeKind runSpace, DisplayRole context, AldaLix.Vector3 offset)
@@ -484,7 +484,7 @@ namespace App.Gauges
 
 		public void NotifyDataSourceUpdated(bool affectsLayout = true)
 		{
-			base.Context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, affectsLayout);
+			base.Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, affectsLayout);
 		}
 
 		public string DataSourceName

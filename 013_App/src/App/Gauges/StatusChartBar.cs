@@ -94,7 +94,7 @@ namespace App.Gauges
         public void SetChartType(StatusChartBarType value)
         {
             _type = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public string GetTitle()
@@ -105,7 +105,7 @@ namespace App.Gauges
         public void SetTitle(string value)
         {
             _title = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public string GetXAxisLabel()
@@ -116,7 +116,7 @@ namespace App.Gauges
         public void SetXAxisLabel(string value)
         {
             _xAxisLabel = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public string GetYAxisLabel()
@@ -127,7 +127,7 @@ namespace App.Gauges
         public void SetYAxisLabel(string value)
         {
             _yAxisLabel = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public string GetLook()
@@ -138,7 +138,7 @@ namespace App.Gauges
         public void SetLook(string value)
         {
             _look = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         bool _showLegend = DefaultShowLegend;
@@ -150,7 +150,7 @@ namespace App.Gauges
         public void SetShowLegend(bool value)
         {
             _showLegend = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         public float GetTextScale()
@@ -167,7 +167,7 @@ namespace App.Gauges
             if (value > 0)
             {
                 _textScale = value;
-                context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+                context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
             }
         }
 
@@ -180,7 +180,7 @@ namespace App.Gauges
         public void SetYHeight(double value)
         {
             _height = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         double IHeightful.Height
@@ -205,7 +205,7 @@ namespace App.Gauges
         public void SetSummarization(Summarization value)
         {
             _summarization = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         Aggregation _aggregationType = DefaultAggregation;
@@ -218,7 +218,7 @@ namespace App.Gauges
         public void SetAggregation(Aggregation value)
         {
             _aggregationType = value;
-            context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+            context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
         }
 
         /// <summary>
@@ -485,7 +485,7 @@ namespace App.Gauges
 
         public void NotifyDataSourceUpdated(bool updateDependentServices = true)
         {
-            Context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, updateDependentServices);
+            Context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, updateDependentServices);
         }
 
         public string Caption => null;

@@ -67,7 +67,7 @@ namespace App.Tokens
 		{
 			this.fillColor = value;
 			// Every visible change notifies the context so the displays get redrawn.
-			this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+			this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		/// <summary>
@@ -88,7 +88,7 @@ namespace App.Tokens
 		public void SetLineColor(uint value)
 		{
 			this.lineColor = value;
-			this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+			this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		/// <summary>
@@ -104,7 +104,7 @@ namespace App.Tokens
 			set
 			{
 				this.lineWidth = value;
-				this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+				this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 			}
 		}
 
@@ -117,7 +117,7 @@ namespace App.Tokens
 			set
 			{
 				this.lineStyle = value;
-				this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+				this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 			}
 			get
 			{
@@ -146,7 +146,7 @@ namespace App.Tokens
 			// Height changes the editor bounding box through HandleHeight, so the cached box must
 			// be rebuilt.
 			this.MarkBoundsDirty();
-			this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+			this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 		}
 
 		/// <summary>
@@ -164,7 +164,7 @@ namespace App.Tokens
 			set
 			{
 				this.tileTexture = value;
-				this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+				this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 			}
 		}
 

@@ -45,7 +45,7 @@ namespace App.Tokens
 			set
 			{
 				this.parentRotationChangesLocation = value;
-				this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+				this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 			}
 		}
 
@@ -79,7 +79,7 @@ namespace App.Tokens
 			set
 			{
 				this.parentRotationChangesOrientation = value;
-				this.context.A(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
+				this.context.NotifyChanged(this, AgentPopulations.ChangeKind.ObjectChangeKind.EfD, true);
 			}
 		}
 

@@ -3691,7 +3691,7 @@ namespace App.Views2
 			}
 			else
 			{
-				((AgentPopulations.ChangeKind)objectView).A(projectInfo.GetOptionsLink());
+				((AgentPopulations.ChangeKind)objectView).SetSelectionHandler(projectInfo.GetOptionsLink());
 			}
 
 			_facility = new OperationalFacilityView(objectView);
