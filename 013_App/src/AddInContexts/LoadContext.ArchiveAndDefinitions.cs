@@ -79,8 +79,6 @@ namespace AddInContexts
         /// <summary>The archive of the document being read, where the entries beside the main XML are opened (results, data files).</summary>
         public IArchive GetArchive() => archive;
 
-        public IArchive b() => GetArchive();
-
         public IArchive TheProjectReference => GetArchive();
 
         public IArchive GetResourceStore() => GetArchive();
@@ -90,8 +88,6 @@ namespace AddInContexts
         {
             this.archive = archive;
         }
-
-        public void A(IArchive archive) => SetStreamStore(archive);
 
         public void BeginLoadDocument(IArchive archive) => SetStreamStore(archive);
 

@@ -116,8 +116,6 @@ namespace AddInContexts
 
         public void AddFormat(ExperimentFormat format) => SetFormat(format);
 
-        public void A(ExperimentFormat format) => SetFormat(format);
-
         /// <summary>
         /// True when what is read is pasted content (from the clipboard or a paste): a pasted
         /// object's names are converted, and a pasted part that fails to read is dropped.
@@ -128,8 +126,6 @@ namespace AddInContexts
         public ModelContext GetContext() => modelContext ?? project?.ay();
 
         public ModelContext GetModelContext() => GetContext();
-
-        public ModelContext C() => GetContext();
 
         /// <summary>Sets the project the load reads into.</summary>
         public void SetProject(global::AddInRegistry.AddInDataSource project)
@@ -162,8 +158,6 @@ namespace AddInContexts
         }
 
         public void AddMessage(string text, object source) => AddWarning(text, source);
-
-        public void a(string text, object source) => AddWarning(text, source);
 
         public void ReportError(string text, object source)
         {
@@ -217,8 +211,6 @@ namespace AddInContexts
                 AfterReadXml();
             }
         }
-
-        public void C(XmlReader reader) => ReadItems(reader);
 
         public void LoadFromReader(XmlReader reader) => ReadItems(reader);
 

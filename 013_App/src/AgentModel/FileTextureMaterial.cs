@@ -262,7 +262,7 @@ namespace AgentModel
 			return XmlHelper.A(reader, "Image", null,
 				imageReader =>
 				{
-					return XmlHelper.A(imageReader, context.b(), false,
+					return XmlHelper.A(imageReader, context.GetArchive(), false,
 						source =>
 						{
 							string message = string.Empty;
@@ -271,7 +271,7 @@ namespace AgentModel
 							{
 								// A size warning is reported to the reader context and does not
 								// stop loading.
-								context.a(message, null);
+								context.AddWarning(message, null);
 							}
 						});
 				});

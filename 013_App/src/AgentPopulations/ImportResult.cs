@@ -165,7 +165,7 @@ namespace AgentPopulations
                 }
 
                 Displays.ModelReader work = new Displays.ModelReader( dataContext );
-                ((AddInContexts.LoadContext)work).A( zipArchive.StreamStore );
+                ((AddInContexts.LoadContext)work).SetStreamStore( zipArchive.StreamStore );
 
                 // The main stream is read twice: first by work.C, then for the Fragment. The
                 // position is reset before each pass, and leaveOpen true keeps the stream open for
@@ -176,7 +176,7 @@ namespace AgentPopulations
                 {
                     xmlReader.MoveToContent();
 
-                    work.C(xmlReader);
+                    work.ReadItems(xmlReader);
                 }
 
 

@@ -265,7 +265,7 @@ namespace Commands
                                 xmlReader.MoveToContent();
 
                                 ModelReader reader = new ModelReader(this.aD().GetServices());
-                                ((LoadContext)reader).A(LoadContext.ExperimentFormat.DQw);
+                                ((LoadContext)reader).SetFormat(LoadContext.ExperimentFormat.DQw);
 
                                 // The element is built against this facility before it is added; a
                                 // null result adds nothing.

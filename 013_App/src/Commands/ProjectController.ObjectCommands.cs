@@ -1163,7 +1163,7 @@ namespace Commands
                 // One reader is created for the current project with the experiment format set.
                 // Only some views receive it. The others get just the clipboard target.
                 ModelReader reader = ModelReader.Create(GetProjectContext().A());
-                ((AddInContexts.LoadContext)reader).A(AddInContexts.LoadContext.ExperimentFormat.DQw);
+                ((AddInContexts.LoadContext)reader).SetFormat(AddInContexts.LoadContext.ExperimentFormat.DQw);
                 if (GetActiveLink() != null)
                 {
                     ((DrawingViewBase)GetActiveLink()).PasteFromClipboard(CreateClipboardTarget, reader, this);

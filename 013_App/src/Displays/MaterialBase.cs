@@ -327,7 +327,7 @@ internal abstract class MaterialBase : IDisposable, ILibraryItem, INotifyPropert
 		}
 		else if (reader.Name == "CubicTextureMaterial")
 		{
-			material = new CubicSkybox((Bitmap[])null, (string)null, ((LoadContext)context).C());
+			material = new CubicSkybox((Bitmap[])null, (string)null, ((LoadContext)context).GetContext());
 		}
 		else if (reader.Name == "PBRTextureMaterial")
 		{

@@ -79,7 +79,7 @@ namespace Presentation
 			{
 				using (XmlReader xr = XmlReader.Create(sr, XmlSettings.ReaderSettings))
 				{
-					context.C(xr);
+					context.ReadItems(xr);
 				}
 			}
 

@@ -1068,7 +1068,7 @@ namespace App.Adapters
 			//Is it a Symbol right?
 			if( reader.Name == SymbolElement )
 			{
-				SymbolDefinition symbol = new SymbolDefinition( ((LoadContext)context).C() );
+				SymbolDefinition symbol = new SymbolDefinition( ((LoadContext)context).GetContext() );
 				symbol.ReadSymbolXml( reader, context, false );
 				return symbol;
 			}
@@ -1206,7 +1206,7 @@ namespace App.Adapters
 						temp = mainStream;
 
 					var subtreeReader = new ModelReader( model );
-					((LoadContext)subtreeReader).A( containerResult.StreamStore );
+					((LoadContext)subtreeReader).SetStreamStore( containerResult.StreamStore );
 
 					// The reader is opened with leaveOpen set to true so that disposing it does
 					// not close the buffer before the second pass rewinds it.
@@ -1215,7 +1215,7 @@ namespace App.Adapters
 						using( XmlReader xmlreader = XmlReader.Create( reader, XmlSettings.ReaderSettings ) )
 						{
 							xmlreader.MoveToContent();
-							subtreeReader.C( xmlreader );
+							subtreeReader.ReadItems( xmlreader );
 						}
 					}
 					// The first pass leaves the stream at its end, so it has to be rewound before

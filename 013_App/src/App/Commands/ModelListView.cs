@@ -507,12 +507,12 @@ namespace App.ListViews {
                     if (canPaste) {
                         pasteContext.collectionTarget = dataSource as FreeSpaceSteeringModel;
                         pasteContext.importHandler = ModelReader.Create(pasteContext.collectionTarget);
-                        ((LoadContext)pasteContext.importHandler).A(LoadContext.ExperimentFormat.DQw);
+                        ((LoadContext)pasteContext.importHandler).SetFormat(LoadContext.ExperimentFormat.DQw);
                         ((LoadContext)pasteContext.importHandler).SetProject((AddInDataSource)pasteContext.collectionTarget);
                         using (System.IO.TextReader materialsReader = eIB.OpenInputReader(text)) {
                             using (var xmlReader = System.Xml.XmlReader.Create(materialsReader, XmlSettings.ReaderSettings)) {
                                 xmlReader.MoveToContent();
-                                pasteContext.importHandler.C(xmlReader);
+                                pasteContext.importHandler.ReadItems(xmlReader);
                             }
                         }
 

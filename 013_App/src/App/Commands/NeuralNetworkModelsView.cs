@@ -533,7 +533,7 @@ namespace App.ResourceLogs
                     {
                         using (XmlReader xr = XmlReader.Create(sr, Parsing.XmlSettings.ReaderSettings))
                         {
-                            loadContext.C(xr);
+                            loadContext.ReadItems(xr);
                         }
                     }
 

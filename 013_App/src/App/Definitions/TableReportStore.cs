@@ -287,7 +287,7 @@ namespace App.Definitions
 					// report is loaded.
 					dataPaths[tableReportName] = tableReportDataName;
 
-					using (var tableResultsSetStream = argLoader.b().OpenReadStream(tableReportDataName))
+					using (var tableResultsSetStream = argLoader.GetArchive().OpenReadStream(tableReportDataName))
 					{
 						if (tableResultsSetStream != null)
 						{

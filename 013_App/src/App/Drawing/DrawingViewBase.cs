@@ -1765,7 +1765,7 @@ namespace App.Drawing
 					// preliminary read into the read context, and once to create the objects.
 					using (TextReader textReader = controller.OpenInputReader(text))
 					{
-						if (eX.A(textReader, ((LoadContext)readContext).C()) == 0 || this.EditorContext.b().Bw())
+						if (eX.A(textReader, ((LoadContext)readContext).GetContext()) == 0 || this.EditorContext.b().Bw())
 						{
 							canPaste = true;
 						}
@@ -1778,13 +1778,13 @@ namespace App.Drawing
 					{
 						this.SetupReadContext(readContext);
 
-						((LoadContext)readContext).A(LoadContext.ExperimentFormat.DQw);
+						((LoadContext)readContext).SetFormat(LoadContext.ExperimentFormat.DQw);
 						using (TextReader textReader2 = controller.OpenInputReader(text))
 						{
 							using (XmlReader xmlReader = XmlReader.Create(textReader2, XmlSettings.ReaderSettings))
 							{
 								xmlReader.MoveToContent();
-								readContext.C(xmlReader);
+								readContext.ReadItems(xmlReader);
 							}
 						}
 

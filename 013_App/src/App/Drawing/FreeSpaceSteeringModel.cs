@@ -718,7 +718,7 @@ namespace App.Drawing
                 using (var reader = XmlReader.Create(new StringReader(fragmentXml), XmlSettings.ReaderSettings))
                 {
                     reader.MoveToContent();
-                    readingContext.C(reader);
+                    readingContext.ReadItems(reader);
                 }
 
                 using (XmlReader reader = XmlReader.Create(new StringReader(fragmentXml), XmlSettings.ReaderSettings))

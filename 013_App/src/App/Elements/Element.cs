@@ -650,9 +650,9 @@ namespace App.Elements
                         }
                         else
                         {
-                            loadContext.a(string.Format(ResourceStrings.UG(), readableTypeName), null);
+                            loadContext.AddWarning(string.Format(ResourceStrings.UG(), readableTypeName), null);
                         }
-                        elementDefinition = PlaceholderElementDefinition.CreateDefinition(loadContext.C());
+                        elementDefinition = PlaceholderElementDefinition.CreateDefinition(loadContext.GetContext());
                     }
                     Element element = null;
                     // An auto-created element already made by the facility is reused by name, so

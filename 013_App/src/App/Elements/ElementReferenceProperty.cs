@@ -459,7 +459,7 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 				}
 				else
 				{
-					context.a(string.Format(global::AddInContexts.ResourceStrings.aYR(), (object)binder.ElementTypeName), null);
+					context.AddWarning(string.Format(global::AddInContexts.ResourceStrings.aYR(), (object)binder.ElementTypeName), null);
 					SetElementGuid(System.Guid.Empty);
 				}
 				// Both a parsed GUID and an unreadable type name end as a user element reference;

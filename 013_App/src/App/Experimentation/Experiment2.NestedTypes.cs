@@ -211,7 +211,7 @@ namespace App.Experimentation
 				string attribute = reader.GetAttribute("Name");
 				// A stream that does not open is skipped silently. A failure while parsing is
 				// logged with the file name and does not stop the rest of the load.
-				using (Stream stream = Context.b().OpenReadStream(attribute))
+				using (Stream stream = Context.GetArchive().OpenReadStream(attribute))
 				{
 					if (stream != null)
 					{
@@ -221,7 +221,7 @@ namespace App.Experimentation
 						}
 						catch (Exception ex)
 						{
-							Context.a(string.Format("Exception while loading: {0}, Message: {1}", attribute, ex.Message), null);
+							Context.AddWarning(string.Format("Exception while loading: {0}, Message: {1}", attribute, ex.Message), null);
 						}
 					}
 				}
@@ -236,7 +236,7 @@ namespace App.Experimentation
 			internal void LoadReplicationFile(XmlReader reader)
 			{
 				string attribute = reader.GetAttribute("Name");
-				using (Stream stream = Context.b().OpenReadStream(attribute))
+				using (Stream stream = Context.GetArchive().OpenReadStream(attribute))
 				{
 					if (stream != null)
 					{
@@ -246,7 +246,7 @@ namespace App.Experimentation
 						}
 						catch (Exception ex)
 						{
-							Context.a(string.Format("Exception while loading: {0}, Message: {1}", attribute, ex.Message), null);
+							Context.AddWarning(string.Format("Exception while loading: {0}, Message: {1}", attribute, ex.Message), null);
 						}
 					}
 				}
@@ -262,7 +262,7 @@ namespace App.Experimentation
 			internal void LoadOutputFile(XmlReader reader)
 			{
 				string attribute = reader.GetAttribute("Name");
-				using (Stream stream = Context.b().OpenReadStream(attribute))
+				using (Stream stream = Context.GetArchive().OpenReadStream(attribute))
 				{
 					if (stream != null)
 					{
@@ -272,7 +272,7 @@ namespace App.Experimentation
 						}
 						catch (Exception ex)
 						{
-							Context.a(string.Format("Exception while loading: {0}, Message: {1}", attribute, ex.Message), null);
+							Context.AddWarning(string.Format("Exception while loading: {0}, Message: {1}", attribute, ex.Message), null);
 						}
 					}
 				}

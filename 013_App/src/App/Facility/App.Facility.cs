@@ -1138,7 +1138,7 @@ namespace App.Facility
 				{
 					// OpenReadStream may return null when no entry has this name; the fragment is
 					// then skipped without an error.
-					using (Stream stream = this.Context.b().OpenReadStream(attribute))
+					using (Stream stream = this.Context.GetArchive().OpenReadStream(attribute))
 					{
 						if (stream != null)
 						{

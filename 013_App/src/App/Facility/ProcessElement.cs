@@ -1123,7 +1123,7 @@ namespace App.Facility
             }));
             if (unresolvedConnections)
             {
-                context.a(string.Format("Process '{0}' of object '{1}' had step connections that could not be resolved.", InstanceName, Parent.Name), null);
+                context.AddWarning(string.Format("Process '{0}' of object '{1}' had step connections that could not be resolved.", InstanceName, Parent.Name), null);
             }
             RemoveUnreachableSteps();
             SetStepsChanged(excludedFromLimits);

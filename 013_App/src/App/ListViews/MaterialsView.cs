@@ -133,7 +133,7 @@ namespace App.ListViews
                     {
                         xmlReader.MoveToContent();
                         ModelReader reader = new ModelReader(GetController().GetServices());
-                        ((LoadContext)reader).A(LoadContext.ExperimentFormat.DQw);
+                        ((LoadContext)reader).SetFormat(LoadContext.ExperimentFormat.DQw);
                         MaterialBase material = MaterialBase.ReadMaterial(xmlReader, reader);
                         if (material != null && materials.Find(material) == null)
                         {

@@ -102,7 +102,7 @@ namespace App.ListViews {
 			LoadContext result = null;
 			if (CurrentModel() != null && containerStore != null) {
 				result = CurrentModel().CreateReadingContext();
-				result.A(containerStore.StreamStore);
+				result.SetStreamStore(containerStore.StreamStore);
 				// Zero means no version was captured, so the context keeps its default version.
 				if (loadVersion != 0) {
 					result.A(loadVersion);

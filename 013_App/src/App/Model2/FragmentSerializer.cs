@@ -90,7 +90,7 @@ internal static class FragmentSerializer
 		using (StringReader input = new StringReader(xml))
 		{
 			using XmlReader xmlReader = XmlReader.Create(input, XmlSettings.ReaderSettings);
-			fragmentReader.context.C(xmlReader);
+			fragmentReader.context.ReadItems(xmlReader);
 		}
 		using StringReader input2 = new StringReader(xml);
 		using XmlReader xmlReader2 = XmlReader.Create(input2, XmlSettings.ReaderSettings);

@@ -353,7 +353,7 @@ internal class ModelHelperAddInManager
         foreach (var selectedProperties in this.instances.Where(pair => pair.Value.IsPlaceholder()).Select(pair => new { Id = pair.Key, Name = pair.Value.InstanceName() ?? string.Empty }).ToArray())
         {
             if (this.TryEnable(selectedProperties.Id, environment) == AddInLoadResult.NoHelper)
-                loadContext.a(string.Format(ResourceStrings.Ul(), (object) selectedProperties.Name, (object) selectedProperties.Id, (object) this.GetContext().Name), (string) null);
+                loadContext.AddWarning(string.Format(ResourceStrings.Ul(), (object) selectedProperties.Name, (object) selectedProperties.Id, (object) this.GetContext().Name), (string) null);
         }
     }
 

@@ -177,7 +177,7 @@ namespace App.ResourceLogs
                     {
                         xmlReader.MoveToContent();
                         ModelReader reader = new ModelReader(GetController().GetServices());
-                        ((LoadContext)reader).A(LoadContext.ExperimentFormat.DQw);
+                        ((LoadContext)reader).SetFormat(LoadContext.ExperimentFormat.DQw);
                         int count = definitions.Count;
                         definitions.ReadXml(xmlReader, reader, context as IParentObjectListener, false);
                         for (int i = count; i < definitions.Count; i++)

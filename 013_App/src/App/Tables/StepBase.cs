@@ -697,7 +697,7 @@ namespace App.Tables
                     string typeNameString = typeString;
                     XmlHelper.A(stepReader, "ReadableType", (string val) => typeNameString = val);
 
-                    Step2 stepDefinition = Step2.FindStepDefinition(typeString, context.C(), process.Parent);
+                    Step2 stepDefinition = Step2.FindStepDefinition(typeString, context.GetContext(), process.Parent);
 
                     // An unknown step type still loads as a placeholder so that its links survive.
                     // A type string that parses as a Guid is reported differently from a plain
@@ -711,18 +711,18 @@ namespace App.Tables
                         }
                         else
                         {
-                            context.a(string.Format(ResourceStrings.UH(), typeNameString), null);
+                            context.AddWarning(string.Format(ResourceStrings.UH(), typeNameString), null);
                         }
 
                         // Version 2 means an Alternate exit was saved, so the branched placeholder
                         // keeps that second exit available for relinking.
                         if (stepxmlVer == 2)
                         {
-                            stepDefinition = TypedStep<PlaceholderBranchedStepDefinition>.LoadSteps(context.C());
+                            stepDefinition = TypedStep<PlaceholderBranchedStepDefinition>.LoadSteps(context.GetContext());
                         }
                         else
                         {
-                            stepDefinition = TypedStep<PlaceholderStepDefinition>.LoadSteps(context.C());
+                            stepDefinition = TypedStep<PlaceholderStepDefinition>.LoadSteps(context.GetContext());
                         }
                     }
 
