@@ -52,7 +52,6 @@ namespace AgentStatistics {
       public void Phase(Int32 value) {
          phase = value;
       }
-      public Int32 b() => Phase();
       public Object State() {
          return state;
       }
@@ -65,7 +64,6 @@ namespace AgentStatistics {
       public void Handler(BreakpointHandler value) {
          handler = value;
       }
-      public void A(BreakpointHandler value) => Handler(value);
       public Boolean IsLinked() {
          return isLinked;
       }
@@ -90,7 +88,6 @@ namespace AgentStatistics {
       public void Sequence(UInt64 value) {
          sequence = value;
       }
-      public void A(UInt64 value) => Sequence(value);
       public Int32 HeapIndex() {
          return heapIndex;
       }

@@ -46,7 +46,7 @@ namespace App.Batching
         {
             // The record's priority index selects its list; it must be 0 through 5, or the array
             // lookup throws.
-            int index = eventRecord.b();
+            int index = eventRecord.Phase();
 
             List<gK> queue = queues[index];
 
@@ -127,7 +127,7 @@ namespace App.Batching
         {
             // The search uses the record's current priority index, so that index must not change
             // while the record is queued.
-            queues[eventRecord.b()].Remove(eventRecord);
+            queues[eventRecord.Phase()].Remove(eventRecord);
             eventCount--;
         }
 
@@ -166,7 +166,7 @@ namespace App.Batching
                 {
                     // The post-increment gives each record the current value and then moves the
                     // shared counter on.
-                    queue[i].A(count++);
+                    queue[i].Sequence(count++);
                 }
             }
         }

@@ -297,7 +297,7 @@ namespace ValueProviders
             if (releaseEvent == null)
             {
                 releaseEvent = owner.Z().A();
-                releaseEvent.A(releaseHandler);
+                releaseEvent.Handler(releaseHandler);
 
                 owner.o().C(releaseEvent);
             }
