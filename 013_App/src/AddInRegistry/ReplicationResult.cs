@@ -90,8 +90,6 @@ internal partial class ReplicationResult : RunnerEvent, IReplicationResults
 
     public double GetEndSimulationTime() => endSimulationTime;
 
-    public double e() => GetEndSimulationTime();
-
     /// <summary>How long the replication took, from its start to when its results were taken in.</summary>
     public TimeSpan GetDuration() => GetEndTime() - GetStartTime();
 

@@ -924,7 +924,7 @@ namespace App.Experimentation
             scenario.SetReplicationResult(result.GetReplicationNumber(), result);
             ApplyReplicationResponses(result, scenario);
             ApplyInputParameterResults(result, scenario);
-            RaiseReplicationEnded(scenario, result.GetReplicationNumber(), result.e(), result.GetDuration().TotalSeconds, status, args.a());
+            RaiseReplicationEnded(scenario, result.GetReplicationNumber(), result.GetEndSimulationTime(), result.GetDuration().TotalSeconds, status, args.a());
             if (scenario.ReplicationsCompleted >= scenario.ReplicationsRequired)
             {
                 // Runs once the scenario has all its required replications, after results and
