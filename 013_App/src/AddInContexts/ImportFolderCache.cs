@@ -49,10 +49,10 @@ namespace AddInContexts
             ExportFolder folder;
             if (this.foldersByScenario.TryGetValue(scenario, out folder))
             {
-                path = folder?.GetPath() ?? experiment.ModelDocument().aY().GetImportDirectory();
+                path = folder?.GetPath() ?? experiment.ModelDocument().GetFacilityModel().GetImportDirectory();
                 return true;
             }
-            List<Dictionary<string, string>> parameters = experiment.ModelDocument().aY().EY()
+            List<Dictionary<string, string>> parameters = experiment.ModelDocument().GetFacilityModel().EY()
                 .Where<ImportScriptItem>(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
                 .Select(script => script.GetParameterValuesFrom((ObjectInstance)scenario))
                 .ToList();
@@ -61,7 +61,7 @@ namespace AddInContexts
                 // The scenario is remembered so the next lookup skips rebuilding its parameter
                 // list.
                 this.foldersByScenario[scenario] = folder;
-                path = folder?.GetPath() ?? experiment.ModelDocument().aY().GetImportDirectory();
+                path = folder?.GetPath() ?? experiment.ModelDocument().GetFacilityModel().GetImportDirectory();
                 return true;
             }
             path = null;
@@ -71,8 +71,8 @@ namespace AddInContexts
         private string CreateFolder(IScenario scenario)
         {
             Experiment2 experiment = (Experiment2)scenario.Experiment;
-            ExportFolder folder = new ExportFolder(experiment.ModelDocument().aY().Ev(), "Imports");
-            List<Dictionary<string, string>> parameters = experiment.ModelDocument().aY().EY()
+            ExportFolder folder = new ExportFolder(experiment.ModelDocument().GetFacilityModel().Ev(), "Imports");
+            List<Dictionary<string, string>> parameters = experiment.ModelDocument().GetFacilityModel().EY()
                 .Where<ImportScriptItem>(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
                 .Select(script => script.GetParameterValuesFrom((ObjectInstance)scenario))
                 .ToList();

@@ -46,7 +46,7 @@ namespace AddInRegistry
         {
             foreach (ExperimentRunner runner in models.ToArray())
             {
-                global::App.Facility.FacilityModel model = runner.aY();
+                global::App.Facility.FacilityModel model = runner.GetFacilityModel();
                 if (model == null || model == validated)
                 {
                     continue;

@@ -225,7 +225,7 @@ namespace AddInRegistry
 				expressionError = null;
 				// This needs experiment to be set; assigning Expression on an ownerless constraint
 				// throws. On failure, expression is null and expressionError holds the message.
-				expression = ExpressionCompiler.Compile(expressionText, experiment.ModelDocument().aY(), false, false, true, out expressionError);
+				expression = ExpressionCompiler.Compile(expressionText, experiment.ModelDocument().GetFacilityModel(), false, false, true, out expressionError);
 				// An expression that compiles but needs a run space is still reported as an error,
 				// formatted with the constraint name.
 				if (null != expression && !HasEvaluableExpression())
@@ -240,11 +240,11 @@ namespace AddInRegistry
 				// show or clear the error marker.
 				if (!String.IsNullOrEmpty(expressionError))
 				{
-					experiment.ModelDocument().aY().ForwardElementRenamed((IGridObject)this, "Expression");
+					experiment.ModelDocument().GetFacilityModel().ForwardElementRenamed((IGridObject)this, "Expression");
 				}
 				else
 				{
-					experiment.ModelDocument().aY().ForwardElementRenamedNotify((IGridObject)this, "Expression");
+					experiment.ModelDocument().GetFacilityModel().ForwardElementRenamedNotify((IGridObject)this, "Expression");
 				}
 			}
 		}

@@ -251,11 +251,11 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 			}
 			if (propertyDefinition is ListPropertyDefinition listDefinition)
 			{
-				return ((PropertyDefinition)listDefinition).a(experiment.ModelDocument().aY());
+				return ((PropertyDefinition)listDefinition).a(experiment.ModelDocument().GetFacilityModel());
 			}
 			if (propertyDefinition is BooleanPropertyDefinition booleanDefinition)
 			{
-				return ((PropertyDefinition)booleanDefinition).a(experiment.ModelDocument().aY());
+				return ((PropertyDefinition)booleanDefinition).a(experiment.ModelDocument().GetFacilityModel());
 			}
 			// For importers the list is "[Default]" followed by each configuration name. For
 			// example, two configurations give an array of three entries.

@@ -127,11 +127,11 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 			{
 				if (!string.IsNullOrEmpty(nameError))
 				{
-					experiment.ModelDocument().aY().ForwardElementRenamed(this, "Name");
+					experiment.ModelDocument().GetFacilityModel().ForwardElementRenamed(this, "Name");
 				}
 				else
 				{
-					experiment.ModelDocument().aY().ForwardElementRenamedNotify(this, "Name");
+					experiment.ModelDocument().GetFacilityModel().ForwardElementRenamedNotify(this, "Name");
 				}
 			}
 		}
@@ -194,7 +194,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 			{
 				// Compilation needs the model, so without an experiment the evaluator stays null
 				// and the getter returns the raw stored text.
-				evaluator = ExpressionCompiler.Compile(expressionText, experiment.ModelDocument().aY(), false, false, true, out expressionError);
+				evaluator = ExpressionCompiler.Compile(expressionText, experiment.ModelDocument().GetFacilityModel(), false, false, true, out expressionError);
 			}
 			if (expression != expressionText)
 			{
@@ -204,11 +204,11 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 			{
 				if (!string.IsNullOrEmpty(expressionError))
 				{
-					experiment.ModelDocument().aY().ForwardElementRenamed(this, "Expression");
+					experiment.ModelDocument().GetFacilityModel().ForwardElementRenamed(this, "Expression");
 				}
 				else
 				{
-					experiment.ModelDocument().aY().ForwardElementRenamedNotify(this, "Expression");
+					experiment.ModelDocument().GetFacilityModel().ForwardElementRenamedNotify(this, "Expression");
 				}
 			}
 		}
@@ -228,7 +228,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 			// type starts at sub-type 0.
 			if (unitType == UnitType.Currency)
 			{
-				UnitSubType = experiment.ModelDocument().aY().GetEventHub().CurrencyFilter.DefaultCurrencyCode;
+				UnitSubType = experiment.ModelDocument().GetFacilityModel().GetEventHub().CurrencyFilter.DefaultCurrencyCode;
 			}
 			else
 			{

@@ -268,8 +268,6 @@ internal sealed partial class ExperimentRunner
 
 	public FacilityModel GetFacility() => this.GetFacilityModel();
 
-	public FacilityModel aY() => this.GetFacilityModel();
-
 	public FacilityModel GetModel() => this.GetFacilityModel();
 
 	public FacilityModel GetDefinition() => this.GetFacilityModel();
@@ -394,8 +392,6 @@ internal sealed partial class ExperimentRunner
 
 	public FacilityModel GetLogExpressions() => this.GetFacilityModel();
 
-	public bool A(FacilityModel definition) => this.IsEditingModel(definition);
-
 	public AddInDataSource HWG => this.Model;
 
 	public global::AgentStatistics.ModelContext aZ() => this.GetModelContext();
@@ -415,11 +411,6 @@ internal sealed partial class ExperimentRunner
 	/// </summary>
 	public global::Engine.ExportSettings GetPlanSettings() => this.GetOptions();
 
-	/// <summary>
-	/// The validation errors of the model, whose scopes bulk table edits hold.
-	/// </summary>
-	public global::App.Memory.ValidationErrorList CJ() => this.GetValidationErrors();
-
 	private global::AgentStatistics.ModelContext GetLicense() => this.GetModelContext();
 
 	/// <summary>
@@ -434,51 +425,24 @@ internal sealed partial class ExperimentRunner
 
 	public SimulationRun DtE => this.ActiveModel;
 
-	public bool aV() => this.IsHalting();
-
 	public string dWE => this.HaltReason;
-
-	public void aW() => this.ClearHaltReason();
 
 	public AddInDataSource dWD => this.Model;
 
 	public bool IsBusy() => this.IsRunEnding();
 
-	public DateParser Bp() => this.GetSettings();
-
-	public global::AutoCompleteProviders.UnitFilter CT() => this.GetCurrencyOptions();
-
 	public global::AutoCompleteProviders.UnitFilter GetUnitFilterHolder() => this.GetCurrencyOptions();
-
-	/// <summary>
-	/// The logs of planning runs; Cs holds those of interactive runs.
-	/// </summary>
-	public IModelLogs CS() => this.PlanResultsWriter();
 
 	public IModelLogs GetPlanLogs() => this.PlanResultsWriter();
 
 	public IModelLogs GetPlanningLogs() => this.PlanResultsWriter();
 
-	public IModelLogs Cs() => this.ResultsWriter();
-
 	public IModelLogs GetInteractiveLogs() => this.ResultsWriter();
-
-	public global::App.Definitions.TableReportStore Cv() => this.ResourceConstraints();
-
-	public global::AgentStatistics.DashboardDataStore A(SectionKind kind) => this.GetSectionView(kind);
-
-	public void A(global::AgentStatistics.CalendarCore.Callback callback, RunMode runMode) => this.RunUntilPaused(callback, runMode);
-
-	public void A(global::AgentStatistics.CalendarCore.Callback callback, RunMode runMode, int calendarEventsBetweenCallbacks) => this.RunInteractive(callback, runMode, calendarEventsBetweenCallbacks);
-
-	public void A(global::AgentStatistics.CalendarCore.Callback callback, RunMode runMode, int calendarEventsBetweenCallbacks, bool moveBeforeEndingRun, bool skipInteractiveInitializationOfClonedItems) => this.RunFast(callback, runMode, calendarEventsBetweenCallbacks, moveBeforeEndingRun, skipInteractiveInitializationOfClonedItems);
 
 	/// <summary>
 	/// Whether runs write a trace (the model's Trace element).
 	/// </summary>
 	public bool IsTraceOn() => this.traceOn;
-
-	public bool Bb() => this.IsTraceOn();
 
 	public void SetTraceOn(bool value)
 	{
@@ -490,8 +454,6 @@ internal sealed partial class ExperimentRunner
 	/// </summary>
 	public TraceType GetTraceType() => this.traceType;
 
-	public TraceType BC() => this.GetTraceType();
-
 	public void SetTraceType(TraceType value)
 	{
 		this.traceType = value;
@@ -501,8 +463,6 @@ internal sealed partial class ExperimentRunner
 	/// Whether a trace tells how table rows were resolved (the model's TraceResolveTableRow element).
 	/// </summary>
 	public bool GetTraceResolveTableRow() => this.traceResolveTableRow;
-
-	public bool Bc() => this.GetTraceResolveTableRow();
 
 	public void SetTraceResolveTableRow(bool value)
 	{
@@ -549,8 +509,6 @@ internal sealed partial class ExperimentRunner
 	private string GetPortalLink() => this.PublishUrl();
 
 	private string GetPortalDescription() => this.PublishDescription();
-
-	public void a(RunMode runMode) => this.NotifyRunModeChanged(runMode);
 
 	/// <summary>
 	/// Messages of table imports and runs; Default opens an operation, CSharp ends it.
@@ -609,8 +567,6 @@ internal sealed partial class ExperimentRunner
 	{
 		this.stopped += value;
 	}
-
-	public void B(EventHandler value) => this.AddRunReset(value);
 
 	public void b(EventHandler value)
 	{
@@ -742,12 +698,6 @@ internal sealed partial class ExperimentRunner
 
 	public static string Decrypt(string encrypted, string password = null) => DecryptString(encrypted, password);
 
-	public bool BD() => this.GetUseStepLevelTrace();
-
-	public bool Bd() => this.GetUseProcessLevelTrace();
-
-	public string Cy() => this.SchedulerViewConfig();
-
 	private RunOptions runtimeErrorHandler;
 
 	/// <summary>
@@ -760,24 +710,6 @@ internal sealed partial class ExperimentRunner
 		get { return this.runtimeErrorHandler ?? new RunOptions(this.ReportError); }
 		set { this.runtimeErrorHandler = value; }
 	}
-
-	public void N(EventHandler handler) => this.AddModelChanged(handler);
-
-	public void n(EventHandler handler) => this.RemoveModelChanged(handler);
-
-	public void E(EventHandler handler) => this.AddRefreshed(handler);
-
-	public void e(EventHandler handler) => this.RemoveRefreshed(handler);
-
-	/// <summary>
-	/// The high risk threshold of targets (written as TargetSettings/HighRiskThreshold).
-	/// </summary>
-	public int bt() => this.GetFrameCount();
-
-	/// <summary>
-	/// The medium risk threshold of targets (written as TargetSettings/MediumRiskThreshold).
-	/// </summary>
-	public int bU() => this.GetRowCount();
 
 	public void A(System.Xml.XmlWriter xmlWriter, global::Parsing.XmlWriteContext context, AddInDataSource.ModelWriteHandler writeModel, AddInDataSource.XmlWriteContext experimentContext) => this.WriteXml(xmlWriter, context, writeModel, experimentContext);
 
@@ -886,48 +818,9 @@ internal sealed partial class ExperimentRunner
 	public void RemoveDeselectedHandler(EventHandler handler) => this.b(handler);
 
 	/// <summary>
-	/// Adds a handler told as a run is being released, so views drop the run's elements.
-	/// </summary>
-	public void C(EventHandler handler) => this.AddRunEnding(handler);
-
-	/// <summary>
-	/// Adds a handler told on each frame's update, so views repaint.
-	/// </summary>
-	public void G(EventHandler handler) => this.AddFrameUpdating(handler);
-
-	/// <summary>
-	/// Adds a handler told each time the run comes back from the clock (paused, at a breakpoint or ended).
-	/// </summary>
-	public void D(EventHandler handler) => this.AddRefreshed(handler);
-
-	public void d(EventHandler handler) => this.RemoveRefreshed(handler);
-
-	/// <summary>
-	/// Adds a handler told when the model changes, whose instance names views then show anew.
-	/// </summary>
-	public void J(EventHandler handler) => this.AddModelChanged(handler);
-
-	public void j(EventHandler handler) => this.RemoveModelChanged(handler);
-
-	/// <summary>
-	/// A pasted experiment's name, made unique among the experiments of this model.
-	/// </summary>
-	public string m(string baseName) => this.GenerateUniqueName(baseName);
-
-	/// <summary>
-	/// Whether the target tables compare with a parent run (then they show compare flags).
-	/// </summary>
-	public bool bn() => this.IsNested();
-
-	/// <summary>
 	/// Whether transfer messages of a run are shown: only an animated run shows them.
 	/// </summary>
 	public bool BW() => this.AnimationEnabled;
-
-	/// <summary>
-	/// Shows a message of the run in the status.
-	/// </summary>
-	public void l(string message) => this.RaiseStatus(message);
 
 	/// <summary>
 	/// Whether a run is built whose current and next steps can be gone to.

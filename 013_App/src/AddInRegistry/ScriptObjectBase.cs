@@ -274,7 +274,7 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
         sink.SetSearchItem(this, SearchKeys.DPu, project);
         // Only the name is indexed for every project. The description is indexed only when this
         // project owns the script.
-        if (IsOwnedBy(project.aY()))
+        if (IsOwnedBy(project.GetFacilityModel()))
         {
             sink.SetSearchItem(this, SearchKeys.DPV, project);
         }

@@ -467,7 +467,7 @@ namespace AddInRegistry
 
             stateRunner = new StockQuantPool(this, modelObject.aZ());
 
-            executionHost = new ExportRunContext(this, modelObject.aY());
+            executionHost = new ExportRunContext(this, modelObject.GetFacilityModel());
             // If host initialization fails, the host is disposed before the exception continues,
             // so that nothing is left open by a run that was never constructed.
             try
@@ -660,32 +660,32 @@ namespace AddInRegistry
                     unitConversions = model.GetSettings().J();
                 }
 
-                if (modelObject.aY() != null && modelObject.aY().ParentElement != null)
+                if (modelObject.GetFacilityModel() != null && modelObject.GetFacilityModel().ParentElement != null)
                 {
-                    rootRunSpace = new BreakpointRunSpace(null, this, modelObject.aY().ParentElement);
+                    rootRunSpace = new BreakpointRunSpace(null, this, modelObject.GetFacilityModel().ParentElement);
                 }
                 // In operational planning every recorder is created, and each one is fed from the
                 // CS() sources.
-                if (modelObject.aY() != null && mode == ExperimentRunner.RunMode.OperationalPlanningMode)
+                if (modelObject.GetFacilityModel() != null && mode == ExperimentRunner.RunMode.OperationalPlanningMode)
                 {
-                    resourceUsageTracker = new ResourceUsageTracker(modelObject.CS().C(), GetModelObject().aY().Ci(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnResourceUsageLogLarge) : null);
-                    objectExitTracker = new ResourceStateLogger(modelObject.CS().c(), GetModelObject().aY().GetProcessDefinitions(), modelObject);
-                    capacityTracker = new ResourceCapacityTracker(modelObject.CS().D(), GetModelObject().aY().Ck(), modelObject);
-                    constraintRecorder = new ConstraintRecorder(modelObject.CS().d(), GetModelObject().aY().GetInitialSetup(), modelObject);
-                    transporterUsageRecorder = new TransporterUsageRecorder(modelObject.CS().E(), GetModelObject().aY().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
-                    stateRecorder = new StateRecorder(modelObject.CS().e(), GetModelObject().aY().GetTaskSet(), modelObject);
-                    tallyRecordSink = new TallyRecordSink(modelObject.CS().F(), GetModelObject().aY().GetCapacitySet(), modelObject);
-                    materialUsageHandler = new MaterialUsageHandler(modelObject.CS().f(), GetModelObject().aY().GetQueueSet(), modelObject);
-                    inventoryRecordAdder = new InventoryRecordAdder(modelObject.CS().G(), GetModelObject().aY().GetStateSet(), modelObject);
-                    taskRecordManager = new TaskRecordManager(modelObject.CS().g(), GetModelObject().aY().GetExperimentsStore(), modelObject);
-                    sequenceRecorder = new TaskStateLogTracker(modelObject.CS().H(), GetModelObject().aY().GetCatalog(), modelObject);
-                    objectEventRecorder = new ResourceInfoLogger(modelObject.CS().h(), GetModelObject().aY().GetObjectRegistry(), modelObject);
-                    periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.CS().I(), GetModelObject().aY().GetDelaySet(), modelObject);
-                    statisticRecordSink = new StatisticRecordSink(modelObject.CS().i(), GetModelObject().aY().GetWorkSet(), modelObject);
-                    periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.CS().J(), GetModelObject().aY().GetElementSet(), modelObject);
+                    resourceUsageTracker = new ResourceUsageTracker(modelObject.PlanResultsWriter().C(), GetModelObject().GetFacilityModel().Ci(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnResourceUsageLogLarge) : null);
+                    objectExitTracker = new ResourceStateLogger(modelObject.PlanResultsWriter().c(), GetModelObject().GetFacilityModel().GetProcessDefinitions(), modelObject);
+                    capacityTracker = new ResourceCapacityTracker(modelObject.PlanResultsWriter().D(), GetModelObject().GetFacilityModel().Ck(), modelObject);
+                    constraintRecorder = new ConstraintRecorder(modelObject.PlanResultsWriter().d(), GetModelObject().GetFacilityModel().GetInitialSetup(), modelObject);
+                    transporterUsageRecorder = new TransporterUsageRecorder(modelObject.PlanResultsWriter().E(), GetModelObject().GetFacilityModel().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
+                    stateRecorder = new StateRecorder(modelObject.PlanResultsWriter().e(), GetModelObject().GetFacilityModel().GetTaskSet(), modelObject);
+                    tallyRecordSink = new TallyRecordSink(modelObject.PlanResultsWriter().F(), GetModelObject().GetFacilityModel().GetCapacitySet(), modelObject);
+                    materialUsageHandler = new MaterialUsageHandler(modelObject.PlanResultsWriter().f(), GetModelObject().GetFacilityModel().GetQueueSet(), modelObject);
+                    inventoryRecordAdder = new InventoryRecordAdder(modelObject.PlanResultsWriter().G(), GetModelObject().GetFacilityModel().GetStateSet(), modelObject);
+                    taskRecordManager = new TaskRecordManager(modelObject.PlanResultsWriter().g(), GetModelObject().GetFacilityModel().GetExperimentsStore(), modelObject);
+                    sequenceRecorder = new TaskStateLogTracker(modelObject.PlanResultsWriter().H(), GetModelObject().GetFacilityModel().GetCatalog(), modelObject);
+                    objectEventRecorder = new ResourceInfoLogger(modelObject.PlanResultsWriter().h(), GetModelObject().GetFacilityModel().GetObjectRegistry(), modelObject);
+                    periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.PlanResultsWriter().I(), GetModelObject().GetFacilityModel().GetDelaySet(), modelObject);
+                    statisticRecordSink = new StatisticRecordSink(modelObject.PlanResultsWriter().i(), GetModelObject().GetFacilityModel().GetWorkSet(), modelObject);
+                    periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.PlanResultsWriter().J(), GetModelObject().GetFacilityModel().GetElementSet(), modelObject);
                 }
 
-                if (modelObject.aY() != null && mode == ExperimentRunner.RunMode.InteractiveMode)
+                if (modelObject.GetFacilityModel() != null && mode == ExperimentRunner.RunMode.InteractiveMode)
                 {
                     // Interactive recorders are created only when interactive logging is on. A
                     // model flag that is not set, including a null model, counts as enabled.
@@ -697,34 +697,34 @@ namespace AddInRegistry
 
                         if (logResources || logTransporters)
                         {
-                            resourceUsageTracker = new ResourceUsageTracker(modelObject.Cs().C(), GetModelObject().aY().Ci(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnResourceUsageLogLarge) : null);
-                            taskRecordManager = new TaskRecordManager(modelObject.Cs().g(), GetModelObject().aY().GetExperimentsStore(), modelObject);
-                            transporterUsageRecorder = new TransporterUsageRecorder(modelObject.Cs().E(), GetModelObject().aY().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
-                            materialUsageHandler = new MaterialUsageHandler(modelObject.Cs().f(), GetModelObject().aY().GetQueueSet(), modelObject);
-                            objectEventRecorder = new ResourceInfoLogger(modelObject.Cs().h(), GetModelObject().aY().GetObjectRegistry(), modelObject);
+                            resourceUsageTracker = new ResourceUsageTracker(modelObject.ResultsWriter().C(), GetModelObject().GetFacilityModel().Ci(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnResourceUsageLogLarge) : null);
+                            taskRecordManager = new TaskRecordManager(modelObject.ResultsWriter().g(), GetModelObject().GetFacilityModel().GetExperimentsStore(), modelObject);
+                            transporterUsageRecorder = new TransporterUsageRecorder(modelObject.ResultsWriter().E(), GetModelObject().GetFacilityModel().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
+                            materialUsageHandler = new MaterialUsageHandler(modelObject.ResultsWriter().f(), GetModelObject().GetFacilityModel().GetQueueSet(), modelObject);
+                            objectEventRecorder = new ResourceInfoLogger(modelObject.ResultsWriter().h(), GetModelObject().GetFacilityModel().GetObjectRegistry(), modelObject);
                         }
 
                         if (logResources)
                         {
-                            objectExitTracker = new ResourceStateLogger(modelObject.Cs().c(), GetModelObject().aY().GetProcessDefinitions(), modelObject);
-                            capacityTracker = new ResourceCapacityTracker(modelObject.Cs().D(), GetModelObject().aY().Ck(), modelObject);
-                            constraintRecorder = new ConstraintRecorder(modelObject.Cs().d(), GetModelObject().aY().GetInitialSetup(), modelObject);
-                            sequenceRecorder = new TaskStateLogTracker(modelObject.Cs().H(), GetModelObject().aY().GetCatalog(), modelObject);
-                            inventoryRecordAdder = new InventoryRecordAdder(modelObject.Cs().G(), GetModelObject().aY().GetStateSet(), modelObject);
+                            objectExitTracker = new ResourceStateLogger(modelObject.ResultsWriter().c(), GetModelObject().GetFacilityModel().GetProcessDefinitions(), modelObject);
+                            capacityTracker = new ResourceCapacityTracker(modelObject.ResultsWriter().D(), GetModelObject().GetFacilityModel().Ck(), modelObject);
+                            constraintRecorder = new ConstraintRecorder(modelObject.ResultsWriter().d(), GetModelObject().GetFacilityModel().GetInitialSetup(), modelObject);
+                            sequenceRecorder = new TaskStateLogTracker(modelObject.ResultsWriter().H(), GetModelObject().GetFacilityModel().GetCatalog(), modelObject);
+                            inventoryRecordAdder = new InventoryRecordAdder(modelObject.ResultsWriter().G(), GetModelObject().GetFacilityModel().GetStateSet(), modelObject);
                         }
 
                         if (logStatistics)
                         {
-                            periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.Cs().I(), GetModelObject().aY().GetDelaySet(), modelObject);
-                            statisticRecordSink = new StatisticRecordSink(modelObject.Cs().i(), GetModelObject().aY().GetWorkSet(), modelObject);
-                            periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.Cs().J(), GetModelObject().aY().GetElementSet(), modelObject);
+                            periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.ResultsWriter().I(), GetModelObject().GetFacilityModel().GetDelaySet(), modelObject);
+                            statisticRecordSink = new StatisticRecordSink(modelObject.ResultsWriter().i(), GetModelObject().GetFacilityModel().GetWorkSet(), modelObject);
+                            periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.ResultsWriter().J(), GetModelObject().GetFacilityModel().GetElementSet(), modelObject);
                         }
                     }
 
                     // State and tally recorders exist in every interactive run that has a model
                     // element, whether or not logging is enabled.
-                    stateRecorder = new StateRecorder(modelObject.Cs().e(), GetModelObject().aY().GetTaskSet(), modelObject);
-                    tallyRecordSink = new TallyRecordSink(modelObject.Cs().F(), GetModelObject().aY().GetCapacitySet(), modelObject);
+                    stateRecorder = new StateRecorder(modelObject.ResultsWriter().e(), GetModelObject().GetFacilityModel().GetTaskSet(), modelObject);
+                    tallyRecordSink = new TallyRecordSink(modelObject.ResultsWriter().F(), GetModelObject().GetFacilityModel().GetCapacitySet(), modelObject);
 
                     profileReportRequested = runSetup?.GenerateProfileReport ?? false;
                     // Profiling also requires the model not to be in verbose mode, and the model
@@ -2257,7 +2257,7 @@ namespace AddInRegistry
             get
             {
                 // Tracing is on when this run enables it or when the model requests it.
-                return traceEnabled || GetModelObject() != null && GetModelObject().Bb();
+                return traceEnabled || GetModelObject() != null && GetModelObject().IsTraceOn();
             }
         }
 
@@ -2268,7 +2268,7 @@ namespace AddInRegistry
 
         public bool BeginAgentScope()
         {
-            return model?.Bc() ?? false;
+            return model?.GetTraceResolveTableRow() ?? false;
         }
 
         public UpdateLock GetPrimaryPool()
@@ -2278,12 +2278,12 @@ namespace AddInRegistry
 
         public bool EndAgentScope()
         {
-            return model?.BD() ?? false;
+            return model?.GetUseStepLevelTrace() ?? false;
         }
 
         public bool GetModelAgentCount()
         {
-            return model?.Bd() ?? false;
+            return model?.GetUseProcessLevelTrace() ?? false;
         }
 
         public void traceMethod(TokenRunSpace tokenRunSpace, ExperimentPhase phase, string message)
@@ -3701,7 +3701,7 @@ namespace AddInRegistry
 
         public void AddSeizeRule(string resourceOrListName, string candidateEntity, string followsEntity, int priorUsageCount, string seizeLocation)
         {
-            ResourceAllocationDependency dependency = new ResourceAllocationDependency(GetSourceModel().aY());
+            ResourceAllocationDependency dependency = new ResourceAllocationDependency(GetSourceModel().GetFacilityModel());
             dependency.ResourceOrListName = resourceOrListName;
             dependency.CandidateEntity = candidateEntity;
             dependency.FollowsEntity = followsEntity;
@@ -3750,7 +3750,7 @@ namespace AddInRegistry
 
         public void AddReleaseRule(string candidateEntity, string resourceListName, string requiredResource, string seizeLocation)
         {
-            ResourceListRequirement requirement = new ResourceListRequirement(GetSourceModel().aY());
+            ResourceListRequirement requirement = new ResourceListRequirement(GetSourceModel().GetFacilityModel());
             requirement.CandidateEntity = candidateEntity;
             requirement.ResourceListName = resourceListName;
             requirement.RequiredResource = requiredResource;
@@ -3785,7 +3785,7 @@ namespace AddInRegistry
 
         public void AddRouteRule(string nodeListName, string candidateEntity, string followsEntity, int priorUsageCount, string routingGroup)
         {
-            NodeListRoutingDependency rule = new NodeListRoutingDependency(GetSourceModel().aY());
+            NodeListRoutingDependency rule = new NodeListRoutingDependency(GetSourceModel().GetFacilityModel());
             rule.NodeListName = nodeListName;
             rule.CandidateEntity = candidateEntity;
             rule.FollowsEntity = followsEntity;
@@ -3829,7 +3829,7 @@ namespace AddInRegistry
 
         public void AddNodeRule(string candidateEntity, string nodeListName, string requiredNode, string routingGroup)
         {
-            NodeListRequirement rule = new NodeListRequirement(GetSourceModel().aY());
+            NodeListRequirement rule = new NodeListRequirement(GetSourceModel().GetFacilityModel());
             rule.CandidateEntity = candidateEntity;
             rule.NodeListName = nodeListName;
             rule.RequiredNode = requiredNode;

@@ -24,7 +24,7 @@ namespace AgentModel
     /// </summary>
     internal class InteractiveResultsPresenter : ResourceGanttBase
     {
-        internal InteractiveResultsPresenter(ExperimentRunner runner, ProjectController controller, ModelViewManager viewManager) : base(runner, runner.Cs(), controller, viewManager)
+        internal InteractiveResultsPresenter(ExperimentRunner runner, ProjectController controller, ModelViewManager viewManager) : base(runner, runner.ResultsWriter(), controller, viewManager)
         {
         }
 
@@ -104,7 +104,7 @@ namespace AgentModel
     /// </summary>
     internal class PlanRiskResultsPresenter : ResourceGanttBase
     {
-        internal PlanRiskResultsPresenter(ExperimentRunner runner, ProjectController controller, ModelViewManager viewManager) : base(runner, runner.CS(), controller, viewManager)
+        internal PlanRiskResultsPresenter(ExperimentRunner runner, ProjectController controller, ModelViewManager viewManager) : base(runner, runner.PlanResultsWriter(), controller, viewManager)
         {
         }
 

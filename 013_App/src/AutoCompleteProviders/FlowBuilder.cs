@@ -63,7 +63,7 @@ namespace AutoCompleteProviders
 		{
 			// Token processes use the Object class at level 0 in public scope, which sends End
 			// through the interface-process path.
-			return new global::AutoCompleteProviders.FlowBuilder(task.aY(), ObjectClass.Object, 0, ElementScope.Public, "Token");
+			return new global::AutoCompleteProviders.FlowBuilder(task.GetFacilityModel(), ObjectClass.Object, 0, ElementScope.Public, "Token");
 		}
 
 		public static global::Engine.IStepStart StartBuilder(App.Facility.ProcessElement actualNode)

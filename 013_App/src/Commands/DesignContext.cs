@@ -21,7 +21,7 @@ namespace Commands {
 		public IModel ActiveModel {
 			get {
 				if (controller.ActiveRun != null)
-					return controller.ActiveRun.aY();
+					return controller.ActiveRun.GetFacilityModel();
 				return null;
 			}
 		}
@@ -39,7 +39,7 @@ namespace Commands {
 		public GalteZa.Graphics.IModelGraphics ActiveModelGraphics {
 			get {
 				if (controller.ActiveRun != null)
-					return controller.ActiveRun.aY().GetPrimaryContext() as GalteZa.Graphics.IModelGraphics;
+					return controller.ActiveRun.GetFacilityModel().GetPrimaryContext() as GalteZa.Graphics.IModelGraphics;
 				return null;
 			}
 		}
@@ -86,8 +86,8 @@ namespace Commands {
 				if (args[0] is string queryType && queryType.Equals("Object.Graphic.SymbolIndex")) {
 					// Accepts either a raw element or an adapter that wraps one.
 					var element = args[1] as AttachedObjectType ?? (args[1] as ElementObjectAdapter)?.GetElement();
-					if (element != null && controller.ActiveRun != null && controller.ActiveRun.aY() != null) {
-						if (controller.ActiveRun.aY().GetPrimaryContext() is ObjectView view) {
+					if (element != null && controller.ActiveRun != null && controller.ActiveRun.GetFacilityModel() != null) {
+						if (controller.ActiveRun.GetFacilityModel().GetPrimaryContext() is ObjectView view) {
 							var targetGraphicsNode = view.GetObjectNode(element);
 							if (targetGraphicsNode != null) {
 								return targetGraphicsNode.CurrentSymbolIndex;

@@ -68,8 +68,8 @@ namespace Commands
         public ElementsView(ProjectController parent, ExperimentRunner project) : base(parent)
         {
             this.project = project;
-            this.Items = new DescriptorBindingList(parent, (PropertyGridContext)project.aY(), new IBindingList[] { project.aY().Elements3 });
-            this.facility = project.aY();
+            this.Items = new DescriptorBindingList(parent, (PropertyGridContext)project.GetFacilityModel(), new IBindingList[] { project.GetFacilityModel().Elements3 });
+            this.facility = project.GetFacilityModel();
         }
 
         protected override PropertyGridContext ObjectSelectionContext
@@ -170,7 +170,7 @@ namespace Commands
             {
                 if (this.CanDeleteSelectedElement())
                 {
-                    this.aD().GetProjectContext().HUX.A(new RemoveElementCommand(this.aD().ActiveRun.aY(), element));
+                    this.aD().GetProjectContext().HUX.A(new RemoveElementCommand(this.aD().ActiveRun.GetFacilityModel(), element));
 
                     // If the current object gets deleted, select the project instead.
                     if ((this.aD().bG() == element))

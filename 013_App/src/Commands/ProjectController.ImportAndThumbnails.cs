@@ -42,7 +42,7 @@ namespace Commands
 
             // The object position is converted to latitude and longitude and shown for editing.
             // The object moves only if the user confirms the prompt.
-            var run = ActiveRun.Bp();
+            var run = ActiveRun.GetSettings();
 
             AldaLix.GeographicPoint position = run.W().A(CurrentModelObject.Position);
 
@@ -92,7 +92,7 @@ namespace Commands
                     return;
                 }
 
-                AldaLix.Vector3 location = ActiveRun.Bp().W().GeographicToWorld(new AldaLix.GeographicPoint(point.Value.Latitude, point.Value.Longitude));
+                AldaLix.Vector3 location = ActiveRun.GetSettings().W().GeographicToWorld(new AldaLix.GeographicPoint(point.Value.Latitude, point.Value.Longitude));
 
                 ((DrawingViewBase)GetActiveLink()).MoveSingleObjectTo(location);
             }

@@ -1368,7 +1368,7 @@ namespace Commands
 		/// </summary>
 		internal bool? GetReadOnly()
 		{
-			return this.ActiveRun?.aY().IsReadOnly();
+			return this.ActiveRun?.GetFacilityModel().IsReadOnly();
 		}
 
 		// The busy state under the name the process panel's step reordering checks.

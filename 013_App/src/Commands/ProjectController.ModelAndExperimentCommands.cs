@@ -52,7 +52,7 @@ namespace Commands
         {
             // Each Get*UnitValue getter passes a different UnitType to the same converter;
             // ActiveRun may be null, in which case null reaches the converter.
-            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)11, ActiveRun?.CT(), UnitConverter.lxo.eTW);
+            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)11, ActiveRun?.GetCurrencyOptions(), UnitConverter.lxo.eTW);
         }
         private void SetModelName(CommandItem oa)
         {
@@ -75,7 +75,7 @@ namespace Commands
         }
         private object GetAltUnitValue(CommandItem oa)
         {
-            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)12, ActiveRun?.CT(), UnitConverter.lxo.eTW);
+            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)12, ActiveRun?.GetCurrencyOptions(), UnitConverter.lxo.eTW);
         }
         private void SetModelNote(CommandItem oa)
         {
@@ -96,7 +96,7 @@ namespace Commands
         }
         private object GetTagUnitValue(CommandItem oa)
         {
-            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)6, ActiveRun?.CT(), UnitConverter.lxo.eTW);
+            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)6, ActiveRun?.GetCurrencyOptions(), UnitConverter.lxo.eTW);
         }
         private void SetModelTag(CommandItem oa)
         {
@@ -117,7 +117,7 @@ namespace Commands
         }
         private object GetLabelUnitValue(CommandItem oa)
         {
-            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)8, ActiveRun?.CT(), UnitConverter.lxo.eTW);
+            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)8, ActiveRun?.GetCurrencyOptions(), UnitConverter.lxo.eTW);
         }
         private void SetModelLabel(CommandItem oa)
         {
@@ -138,7 +138,7 @@ namespace Commands
         }
         private object GetOwnerUnitValue(CommandItem oa)
         {
-            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)7, ActiveRun?.CT(), UnitConverter.lxo.eTW);
+            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)7, ActiveRun?.GetCurrencyOptions(), UnitConverter.lxo.eTW);
         }
         private void SetModelOwner(CommandItem oa)
         {
@@ -159,7 +159,7 @@ namespace Commands
         }
         private object GetVersionUnitValue(CommandItem oa)
         {
-            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)9, ActiveRun?.CT(), UnitConverter.lxo.eTW);
+            return UnitConverter.A((Dorvetec.DorvetecEnums.UnitType)9, ActiveRun?.GetCurrencyOptions(), UnitConverter.lxo.eTW);
         }
         private void WriteCanSaveFlag(CommandItem oa)
         {
@@ -186,7 +186,7 @@ namespace Commands
                 {
                     // ChangeValue records the old and new default currency under the "Default
                     // Currency" label, so the change can be undone.
-                    GetProjectContext().HUX.ChangeValue<string, CurrencyFilterStore>(ob.CT().CurrencyFilter as CurrencyFilterStore, "Default Currency", ob.CT().CurrencyFilter.DefaultCurrency, od, DelegateCache.Instance.SetStringValue);
+                    GetProjectContext().HUX.ChangeValue<string, CurrencyFilterStore>(ob.GetCurrencyOptions().CurrencyFilter as CurrencyFilterStore, "Default Currency", ob.GetCurrencyOptions().CurrencyFilter.DefaultCurrency, od, DelegateCache.Instance.SetStringValue);
                 }
             }
         }
@@ -200,7 +200,7 @@ namespace Commands
             if (ob != null)
             {
                 oa.SetEnabled(true);
-                oa.SetCurrentValue(ob.CT().CurrencyFilter.DefaultCurrency);
+                oa.SetCurrentValue(ob.GetCurrencyOptions().CurrencyFilter.DefaultCurrency);
             }
         }
         private object GetCurrencyCodes(CommandItem oa)
@@ -317,7 +317,7 @@ namespace Commands
         }
         private object GetCategoryList(CommandItem oa)
         {
-            return new List<string>(ActiveRun.aY().CG().a().Select<DayPattern2, string>(DelegateCache.Instance.GetSourceName));
+            return new List<string>(ActiveRun.GetFacilityModel().CG().a().Select<DayPattern2, string>(DelegateCache.Instance.GetSourceName));
         }
         /// <summary>
         /// The binding carries the owner and the source command, so the per-row callback can read
@@ -799,7 +799,7 @@ namespace Commands
             {
                 // Only a top-level run whose definition is exactly FixedDefinition qualifies;
                 // subclasses and child runs are refused.
-                oa.SetEnabled((ActiveRun.aY().GetType() == typeof(FixedDefinition) && !ActiveRun.HasParentRun()) == true);
+                oa.SetEnabled((ActiveRun.GetFacilityModel().GetType() == typeof(FixedDefinition) && !ActiveRun.HasParentRun()) == true);
             }
             oa.SetVisible(oa.IsEnabled());
         }
@@ -836,7 +836,7 @@ namespace Commands
         private bool HasBoundTableBlocking()
         {
             var oa = new AutomaticImportFilter();
-            oa.Connector = GetActiveExperiment()?.ModelDocument()?.aY();
+            oa.Connector = GetActiveExperiment()?.ModelDocument()?.GetFacilityModel();
             if (oa.Connector == null)
             {
                 return false;

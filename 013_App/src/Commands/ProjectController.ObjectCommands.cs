@@ -275,14 +275,14 @@ namespace Commands
                     }
 
                     GetProjectContext().HUX.Record(new PlaceObjectCommand(this, selected, GetProjectContext().A(), definition), null, null);
-                    FacilityModel.ConnectorResult result = facility.ReplaceElement(selected, definition.aY(), true);
+                    FacilityModel.ConnectorResult result = facility.ReplaceElement(selected, definition.GetFacilityModel(), true);
                     AttachedObjectType replacement = result.Replacement;
                     List<IUndoableAction> actions = new List<IUndoableAction>();
                     // ReplaceElement can return no replacement. In that case no replace action is
                     // recorded, but the new definition stays placed.
                     if (replacement != null)
                     {
-                        actions.Add(new ReplaceObjectCommand(this, facility, result.UndoRecord, selected, definition.aY()));
+                        actions.Add(new ReplaceObjectCommand(this, facility, result.UndoRecord, selected, definition.GetFacilityModel()));
                         replacements.Add(replacement);
                     }
 
@@ -290,7 +290,7 @@ namespace Commands
                     // description stays null.
                     if (replacements.Count > 1)
                     {
-                        description = string.Format(LocalizedStrings.ActionReplaceInstance(), "multiple objects", definition.aY().Name);
+                        description = string.Format(LocalizedStrings.ActionReplaceInstance(), "multiple objects", definition.GetFacilityModel().Name);
                     }
 
                     if (actions.Count > 0)
@@ -447,7 +447,7 @@ namespace Commands
             if (ActiveRun != null)
             {
                 command.SetEnabled(true);
-                command.SetCurrentValue(ActiveRun.Bb());
+                command.SetCurrentValue(ActiveRun.IsTraceOn());
             }
 
             command.SetAvailable(true);
@@ -468,7 +468,7 @@ namespace Commands
             }
 
             // Going through HUX.ChangeValue makes the toggle undoable and labels it "Trace".
-            GetProjectContext().HUX.ChangeValue<bool, ExperimentRunner>(ActiveRun, "Trace", ActiveRun.Bb(), !ActiveRun.Bb(), new UndoManager.ValueSetter<bool, ExperimentRunner>(DelegateCache.Instance.A));
+            GetProjectContext().HUX.ChangeValue<bool, ExperimentRunner>(ActiveRun, "Trace", ActiveRun.IsTraceOn(), !ActiveRun.IsTraceOn(), new UndoManager.ValueSetter<bool, ExperimentRunner>(DelegateCache.Instance.A));
             // The trace view is activated only after the value has flipped, and only when tracing
             // is now on.
             ActivateTraceViewIfOn();
@@ -476,7 +476,7 @@ namespace Commands
 
         private void ActivateTraceViewIfOn()
         {
-            if (ActiveRun != null && ActiveRun.Bb() && host != null && host.StaticViewContainer != null && GetEngine().ae())
+            if (ActiveRun != null && ActiveRun.IsTraceOn() && host != null && host.StaticViewContainer != null && GetEngine().ae())
             {
                 host.StaticViewContainer.ActivateTraceView();
             }
@@ -498,7 +498,7 @@ namespace Commands
         {
             get
             {
-                if (ActiveRun == null || !ActiveRun.Bb()) return true;
+                if (ActiveRun == null || !ActiveRun.IsTraceOn()) return true;
                 return false;
             }
         }
@@ -509,7 +509,7 @@ namespace Commands
             if (ActiveRun != null)
             {
                 command.SetEnabled(true);
-                command.SetCurrentValue(ActiveRun.BC() == ExperimentRunner.TraceType.Everything);
+                command.SetCurrentValue(ActiveRun.GetTraceType() == ExperimentRunner.TraceType.Everything);
             }
         }
 
@@ -520,7 +520,7 @@ namespace Commands
                 return;
             }
 
-            GetProjectContext().HUX.ChangeValue<ExperimentRunner.TraceType, ExperimentRunner>(ActiveRun, "Trace type", ActiveRun.BC(), ExperimentRunner.TraceType.Everything, new UndoManager.ValueSetter<ExperimentRunner.TraceType, ExperimentRunner>(DelegateCache.Instance.A));
+            GetProjectContext().HUX.ChangeValue<ExperimentRunner.TraceType, ExperimentRunner>(ActiveRun, "Trace type", ActiveRun.GetTraceType(), ExperimentRunner.TraceType.Everything, new UndoManager.ValueSetter<ExperimentRunner.TraceType, ExperimentRunner>(DelegateCache.Instance.A));
         }
 
         private void UpdateTraceTopLevelState(CommandItem command)
@@ -529,7 +529,7 @@ namespace Commands
             if (ActiveRun != null)
             {
                 command.SetEnabled(true);
-                command.SetCurrentValue(ActiveRun.BC() == ExperimentRunner.TraceType.JustTopLevelModel);
+                command.SetCurrentValue(ActiveRun.GetTraceType() == ExperimentRunner.TraceType.JustTopLevelModel);
             }
         }
 
@@ -540,7 +540,7 @@ namespace Commands
                 return;
             }
 
-            GetProjectContext().HUX.ChangeValue<ExperimentRunner.TraceType, ExperimentRunner>(ActiveRun, "Trace type", ActiveRun.BC(), ExperimentRunner.TraceType.JustTopLevelModel, new UndoManager.ValueSetter<ExperimentRunner.TraceType, ExperimentRunner>(DelegateCache.Instance.a));
+            GetProjectContext().HUX.ChangeValue<ExperimentRunner.TraceType, ExperimentRunner>(ActiveRun, "Trace type", ActiveRun.GetTraceType(), ExperimentRunner.TraceType.JustTopLevelModel, new UndoManager.ValueSetter<ExperimentRunner.TraceType, ExperimentRunner>(DelegateCache.Instance.a));
         }
 
         private void UpdateTraceRowResolutionState(CommandItem command)
@@ -549,7 +549,7 @@ namespace Commands
             if (ActiveRun != null)
             {
                 command.SetEnabled(true);
-                command.SetCurrentValue(ActiveRun.Bc());
+                command.SetCurrentValue(ActiveRun.GetTraceResolveTableRow());
             }
         }
 
@@ -560,7 +560,7 @@ namespace Commands
                 return;
             }
 
-            GetProjectContext().HUX.ChangeValue<bool, ExperimentRunner>(ActiveRun, "Trace table row resolution", ActiveRun.Bc(), !ActiveRun.Bc(), new UndoManager.ValueSetter<bool, ExperimentRunner>(DelegateCache.Instance.a));
+            GetProjectContext().HUX.ChangeValue<bool, ExperimentRunner>(ActiveRun, "Trace table row resolution", ActiveRun.GetTraceResolveTableRow(), !ActiveRun.GetTraceResolveTableRow(), new UndoManager.ValueSetter<bool, ExperimentRunner>(DelegateCache.Instance.a));
         }
 
         private void UpdateDefaultEntityState(CommandItem command)
@@ -1585,7 +1585,7 @@ namespace Commands
 
             internal bool IsSameParent(ExperimentRunner runner)
             {
-                return runner.aY() == Node.dVy;
+                return runner.GetFacilityModel() == Node.dVy;
             }
         }
 
@@ -1595,7 +1595,7 @@ namespace Commands
 
             internal bool IsSameParent(ExperimentRunner runner)
             {
-                return runner.aY() == Node.dVy;
+                return runner.GetFacilityModel() == Node.dVy;
             }
         }
 
@@ -1610,7 +1610,7 @@ namespace Commands
 
             internal bool IsSameParent(ExperimentRunner runner)
             {
-                return runner.aY() == Connector;
+                return runner.GetFacilityModel() == Connector;
             }
 
             internal bool IsSiblingOfConnector(AttachedObjectType item)

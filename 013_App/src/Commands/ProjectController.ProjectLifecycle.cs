@@ -558,7 +558,7 @@ internal sealed partial class ProjectController : IDisposable
 					ExperimentRunner namingRun = null;
 					for (int i = 0; i < GetProjectContext().A().Bh(); i++)
 					{
-						if (GetProjectContext().A().c(i).aY().GetType() == typeof(FixedDefinition))
+						if (GetProjectContext().A().c(i).GetFacilityModel().GetType() == typeof(FixedDefinition))
 						{
 							namingRun = GetProjectContext().A().c(i);
 							break;

@@ -414,7 +414,7 @@ namespace Commands
         }
         private void AddModelRepeatingProperty(CommandItem state)
         {
-            GetActivePropertiesView()?.AddProperty(new PropertyTypeFactory("RepeatingProperty", name => new RepeatingPropertyDefinition(name, ActiveRun.aY())));
+            GetActivePropertiesView()?.AddProperty(new PropertyTypeFactory("RepeatingProperty", name => new RepeatingPropertyDefinition(name, ActiveRun.GetFacilityModel())));
         }
         private object GetStandardPropertyItems(CommandItem state)
         {

@@ -59,7 +59,7 @@ namespace Commands
                         oa(string.Format("Running {0}", of));
                         od.SetWarningLevel((WarningNotificationLevel)(ob ? 3 : 1));
                         DateTime og = DateTime.Now;
-                        od.A(null, ExperimentRunner.RunMode.InteractiveMode, int.MaxValue, true, true);
+                        od.RunFast(null, ExperimentRunner.RunMode.InteractiveMode, int.MaxValue, true, true);
                         if (od.GetSettings().EndTimeHours == od.ActiveModel.o().d())
                         {
                             TimeSpan oh = DateTime.Now - og;
@@ -147,7 +147,7 @@ namespace Commands
 
             if (!elementViews.TryGetValue(oa, out AutoCompleteProvider ob))
             {
-                ob = new AutoCompleteProvider(oa.aY(), this);
+                ob = new AutoCompleteProvider(oa.GetFacilityModel(), this);
                 elementViews[oa] = ob;
             }
 
@@ -263,7 +263,7 @@ namespace Commands
                     try
                     {
                         ActiveRun.SetLocked(IsEnabled());
-                        ActiveRun.A(new CalendarCore.Callback(ob.Run), od, int.MaxValue);
+                        ActiveRun.RunInteractive(new CalendarCore.Callback(ob.Run), od, int.MaxValue);
                     }
                     finally
                     {
@@ -335,7 +335,7 @@ namespace Commands
                     try
                     {
                         ActiveRun.SetLocked(IsEnabled());
-                        ActiveRun.A(new CalendarCore.Callback(ob.Run), od, int.MaxValue, oe.IsLogging(), true);
+                        ActiveRun.RunFast(new CalendarCore.Callback(ob.Run), od, int.MaxValue, oe.IsLogging(), true);
                     }
                     finally
                     {
@@ -461,7 +461,7 @@ namespace Commands
                     try
                     {
                         ActiveRun.SetLocked(IsEnabled());
-                        ActiveRun.A(new CalendarCore.Callback(ob.Run), od);
+                        ActiveRun.RunUntilPaused(new CalendarCore.Callback(ob.Run), od);
                     }
                     finally
                     {
@@ -875,10 +875,10 @@ namespace Commands
             try
             {
                 var ob = GetProjectContext()?.Document?.Name ?? "New Project";
-                var oc = ActiveRun?.aY()?.Name ?? "Unknown Model";
+                var oc = ActiveRun?.GetFacilityModel()?.Name ?? "Unknown Model";
                 if (GetActiveExperiment() != null)
                 {
-                    oc = GetActiveExperiment().ModelDocument()?.aY()?.Name;
+                    oc = GetActiveExperiment().ModelDocument()?.GetFacilityModel()?.Name;
                 }
 
                 var od = DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss");
@@ -1258,7 +1258,7 @@ namespace Commands
 
                         if (ActiveRun != null)
                         {
-                            if (ActiveRun.aY() is LinkElement or NodeObject)
+                            if (ActiveRun.GetFacilityModel() is LinkElement or NodeObject)
                             {
                                 if (ob is 1 or 2 or 0)
                                 {

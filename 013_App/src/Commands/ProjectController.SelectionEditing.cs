@@ -1047,7 +1047,7 @@ namespace Commands
         {
             // With no active run, a null filter is passed and the unit list is not limited to that
             // run.
-            return new List<string>(UnitConverter.A(UnitType.Time, (IUnitFilterHolder)(this.ActiveRun != null ? this.ActiveRun.CT() : null), UnitConverter.lxo.eTW));
+            return new List<string>(UnitConverter.A(UnitType.Time, (IUnitFilterHolder)(this.ActiveRun != null ? this.ActiveRun.GetCurrencyOptions() : null), UnitConverter.lxo.eTW));
         }
 
         private void ApplyNodeFloatValue(CommandItem commandEventArgs)

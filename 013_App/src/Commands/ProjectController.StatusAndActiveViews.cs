@@ -947,7 +947,7 @@ namespace Commands {
                 ExperimentRunner item = this.GetProjectContext().A().c(i);
                 // Only items with exactly the FixedDefinition type and no parent run are listed.
                 // Subclasses of FixedDefinition are excluded by the exact type comparison.
-                if(item.aY().GetType() == typeof(FixedDefinition) && !item.HasParentRun()) {
+                if(item.GetFacilityModel().GetType() == typeof(FixedDefinition) && !item.HasParentRun()) {
                     odt.Add(new CommandMenuItem(item.Name, Dorvetec.Subdermal.DorvetecCommand.AddNewExperimentForModel, item, item.Icon));
                 }
             }

@@ -1155,7 +1155,7 @@ namespace Commands
         {
             return () =>
             {
-                App.Facility.FacilityModel facility = ActiveRun?.aY();
+                App.Facility.FacilityModel facility = ActiveRun?.GetFacilityModel();
                 return new LogOptions(true, facility != null && facility.IsDebuggingEnabled());
             };
         }
@@ -1319,11 +1319,11 @@ namespace Commands
                 ExperimentRunner runner = (object)ActiveModelView2().ad() as ExperimentRunner;
                 if (runner != null)
                 {
-                    string text = host.PromptForText(LocalizedStrings.ChangeDescriptionTitle(), LocalizedStrings.ChangeDescriptionPrompt(), runner.aY().GetCurrentText());
+                    string text = host.PromptForText(LocalizedStrings.ChangeDescriptionTitle(), LocalizedStrings.ChangeDescriptionPrompt(), runner.GetFacilityModel().GetCurrentText());
                     // A cancelled prompt or an empty answer leaves the text unchanged.
                     if (!string.IsNullOrEmpty(text))
                     {
-                        runner.aY().AddText(text);
+                        runner.GetFacilityModel().AddText(text);
                     }
                 }
             }
@@ -1370,15 +1370,15 @@ namespace Commands
             hooks.Runner.AddCompleted(new Action<ExperimentRunner>(hooks.OnLockChanged));
             hooks.Runner.AddRunStarting(new CancelEventHandler(hooks.OnRunStarting));
             hooks.Runner.AddReplacementRequested(new EventHandler(hooks.OnRunBuilt));
-            hooks.Runner.B(new EventHandler(hooks.OnRunReleased));
+            hooks.Runner.AddRunReset(new EventHandler(hooks.OnRunReleased));
             hooks.Runner.AddCompleted(new ExperimentHandler(hooks.OnWarning));
             // Run-time expression errors from this runner are sent to ValidateAndRecord.
             hooks.Runner.Dtf = new ExperimentRunner.RunOptions(ValidateAndRecord);
             hooks.Runner.AddCompleted(new Action<string>(hooks.A));
-            hooks.Runner.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.DataRecordEventArgs>(hooks.A));
-            hooks.Runner.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.ObjectTextEventArgs>(hooks.OnElementRenamed));
-            hooks.Runner.aY().GetProjectSaver().AddInstanceCreatingHandler(new EventHandler<App.ModelHelper.ModelHelperAddInManager.AddInCreatingEventArgs>(hooks.A));
-            hooks.Runner.aY().GetProjectSaver().AddBeforeEnableHandler(new Action<App.ModelHelper.ModelHelperAddInManager.ImportCancelArgs>(hooks.A));
+            hooks.Runner.GetFacilityModel().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.DataRecordEventArgs>(hooks.A));
+            hooks.Runner.GetFacilityModel().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.ObjectTextEventArgs>(hooks.OnElementRenamed));
+            hooks.Runner.GetFacilityModel().GetProjectSaver().AddInstanceCreatingHandler(new EventHandler<App.ModelHelper.ModelHelperAddInManager.AddInCreatingEventArgs>(hooks.A));
+            hooks.Runner.GetFacilityModel().GetProjectSaver().AddBeforeEnableHandler(new Action<App.ModelHelper.ModelHelperAddInManager.ImportCancelArgs>(hooks.A));
             hooks.Runner.AddReplacementRequested(onStatusChanged);
             hooks.Runner.AddCompleted(onRunChanged);
         }

@@ -103,7 +103,7 @@ namespace Commands
             // The handlers keep this binder alive as long as the model raises events; none of them
             // is ever removed.
             _stateDiagramControl.AddReplacementRequested(new EventHandler(StateDiagramStateCurrentUserActionChanged));
-            _stateDiagramControl.D(new EventHandler(StateDiagramControl_SelectionChanged));
+            _stateDiagramControl.AddRefreshed(new EventHandler(StateDiagramControl_SelectionChanged));
             _stateDiagramControl.Model.A(new EventHandler<ItemEventArgs>(StateDiagramStatusAdded));
             _stateDiagramControl.Model.A(new Action<ExperimentRunner>(StateDiagramStatusRemoved));
         }

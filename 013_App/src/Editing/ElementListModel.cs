@@ -161,9 +161,9 @@ internal partial class ElementListModel
 		// Null when built off a UI thread. OnModelChanged then removes items directly on whatever
 		// thread raises the event.
 		syncContext = SynchronizationContext.Current;
-		runner.B(new EventHandler(OnReset));
-		runner.aY().AddConnectorRemoved(new EventHandler<FacilityModel.CommitArgs>(OnCommitted));
-		runner.aY().AddChangedHandler(new EventHandler<FacilityModel.DataRecordEventArgs>(OnRecordRemoved));
+		runner.AddRunReset(new EventHandler(OnReset));
+		runner.GetFacilityModel().AddConnectorRemoved(new EventHandler<FacilityModel.CommitArgs>(OnCommitted));
+		runner.GetFacilityModel().AddChangedHandler(new EventHandler<FacilityModel.DataRecordEventArgs>(OnRecordRemoved));
 		runner.AddCompleted(new Action(RaiseRefreshed));
 		// Created last, so no list insertion can reach SuspendUpdates before the runner is set.
 		items = new TrackedItemList(this);
@@ -378,7 +378,7 @@ internal partial class ElementListModel
 	{
 		if (suspendCount == 0)
 		{
-			runner.aY().AddChangedHandler(new EventHandler<FacilityModel.ModelChangedArgs>(OnModelChanged));
+			runner.GetFacilityModel().AddChangedHandler(new EventHandler<FacilityModel.ModelChangedArgs>(OnModelChanged));
 		}
 		suspendCount++;
 	}
@@ -390,7 +390,7 @@ internal partial class ElementListModel
 		{
 			// A fresh delegate still unsubscribes, because removal compares delegates by target
 			// and method.
-			runner.aY().RemoveChangedHandler(new EventHandler<FacilityModel.ModelChangedArgs>(OnModelChanged));
+			runner.GetFacilityModel().RemoveChangedHandler(new EventHandler<FacilityModel.ModelChangedArgs>(OnModelChanged));
 		}
 	}
 

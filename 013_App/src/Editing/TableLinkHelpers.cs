@@ -113,7 +113,7 @@ namespace Editing
 					}
 					string errors = string.Empty;
 					bool recordUndo = true;
-					if (!runner.aY().IsTableImportUndoEnabled())
+					if (!runner.GetFacilityModel().IsTableImportUndoEnabled())
 					{
 						recordUndo = false;
 					}

@@ -55,13 +55,13 @@ namespace Logs
 
 			// With disconnect set, the list never hears about expression edits, so expression
 			// columns go stale until rebound.
-			if (!disconnect && this.model != null && this.model.aY() != null)
+			if (!disconnect && this.model != null && this.model.GetFacilityModel() != null)
 			{
-				this.model.aY().GetInitialSetup().ListChanged += this.OnLogExpressionsListChanged;
-				this.model.aY().Constraints.AddInsertedHandler(this.OnLogExpressionInserted);
+				this.model.GetFacilityModel().GetInitialSetup().ListChanged += this.OnLogExpressionsListChanged;
+				this.model.GetFacilityModel().Constraints.AddInsertedHandler(this.OnLogExpressionInserted);
 				// The "changed" container event is wired to the removal handler; the names are
 				// crossed across the container and the list, so keep them paired as they are.
-				this.model.aY().Constraints.AddChangedHandler(this.OnLogExpressionRemoved);
+				this.model.GetFacilityModel().Constraints.AddChangedHandler(this.OnLogExpressionRemoved);
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace Logs
 				// NewIndex names the changed expression; the cached per-record result for that
 				// expression (and the changed property, if any) is dropped so it is evaluated
 				// again.
-				ConstraintLogExpression logExpression = this.model.aY().GetInitialSetup()[args.NewIndex];
+				ConstraintLogExpression logExpression = this.model.GetFacilityModel().GetInitialSetup()[args.NewIndex];
 				foreach (ConstraintRecord record in this)
 				{
 					record.ExpressionLog.RemoveMatching(logExpression, args.PropertyDescriptor != null ? args.PropertyDescriptor.Name : null);
@@ -165,7 +165,7 @@ namespace Logs
 			// duration.
 			if (this.model != null)
 			{
-				foreach (ConstraintLogExpression e in this.model.aY().GetInitialSetup())
+				foreach (ConstraintLogExpression e in this.model.GetFacilityModel().GetInitialSetup())
 				{
 					cols.Add(new ExpressionPropertyDescriptor<ConstraintLogExpression, ConstraintRecord>(e, this.model));
 				}
@@ -221,7 +221,7 @@ namespace Logs
 			{
 				// Expressions and bindings are exposed to the API only when the export settings
 				// allow them; otherwise null.
-				return ExportSettings.A(this.model.aZ()).Bj() ? this.model.aY().GetInitialSetup() : null;
+				return ExportSettings.A(this.model.aZ()).Bj() ? this.model.GetFacilityModel().GetInitialSetup() : null;
 			}
 		}
 
@@ -229,18 +229,18 @@ namespace Logs
 		{
 			get
 			{
-				return ExportSettings.A(this.model.aZ()).Bk() ? this.model.aY().CW() : null;
+				return ExportSettings.A(this.model.aZ()).Bk() ? this.model.GetFacilityModel().CW() : null;
 			}
 		}
 
 		public IDataExportResult ExportForInteractive()
 		{
-			return this.model.aY().CW().A(TableExportReason.InteractiveVisualization, null, null);
+			return this.model.GetFacilityModel().CW().A(TableExportReason.InteractiveVisualization, null, null);
 		}
 
 		public IDataExportResult ExportForPlan()
 		{
-			return this.model.aY().CW().A(TableExportReason.PlanVisualization, null, null);
+			return this.model.GetFacilityModel().CW().A(TableExportReason.PlanVisualization, null, null);
 		}
 
 		private const string XmlElementName = "ConstraintLog";

@@ -42,11 +42,11 @@ namespace Logs
             // the rows' offset columns.
             _runner?.AddReplacementRequested(new EventHandler(UpdateStartTime));
             // skipSubscriptions lets a log be built without hooking the expression set's events.
-            if (!skipSubscriptions && _runner != null && _runner.aY() != null)
+            if (!skipSubscriptions && _runner != null && _runner.GetFacilityModel() != null)
             {
-                _runner.aY().GetWorkSet().ListChanged += OnLogExpressionsListChanged;
-                _runner.aY().PeriodicStateStatistics.AddInsertedHandler(OnLogExpressionInserted);
-                _runner.aY().PeriodicStateStatistics.AddChangedHandler(OnLogExpressionRemoved);
+                _runner.GetFacilityModel().GetWorkSet().ListChanged += OnLogExpressionsListChanged;
+                _runner.GetFacilityModel().PeriodicStateStatistics.AddInsertedHandler(OnLogExpressionInserted);
+                _runner.GetFacilityModel().PeriodicStateStatistics.AddChangedHandler(OnLogExpressionRemoved);
             }
         }
         
@@ -60,7 +60,7 @@ namespace Logs
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
                 // The changed expression is looked up by the event's NewIndex in the work set.
-                PeriodicStateLogExpression expression = _runner.aY().GetWorkSet()[e.NewIndex];
+                PeriodicStateLogExpression expression = _runner.GetFacilityModel().GetWorkSet()[e.NewIndex];
                 foreach (PeriodicStateStatisticRecord record in this)
                 {
                     // Stale results for that expression are dropped from every row before the grid
@@ -131,7 +131,7 @@ namespace Logs
                 // null.
                 if (ExportSettings.A(_runner.aZ()).Bk())
                 {
-                    return _runner.aY().Cz();
+                    return _runner.GetFacilityModel().Cz();
                 }
                 return null;
             }
@@ -139,17 +139,17 @@ namespace Logs
         
         public IDataExportResult ExportForInteractive()
         {
-            return _runner.aY().Cz().A(TableExportReason.InteractiveViewer, null, null);
+            return _runner.GetFacilityModel().Cz().A(TableExportReason.InteractiveViewer, null, null);
         }
         
         public IDataExportResult ExportForPlan()
         {
-            return _runner.aY().Cz().A(TableExportReason.PlanServerLogs, null, null);
+            return _runner.GetFacilityModel().Cz().A(TableExportReason.PlanServerLogs, null, null);
         }
         
         public ILogExpressions RuntimeLogExpressions
         {
-            get { return _runner.aY().GetWorkSet(); }
+            get { return _runner.GetFacilityModel().GetWorkSet(); }
         }
         
         public void Save(BinaryWriter writer, PeriodicStateLogExpressions expressions)
@@ -232,7 +232,7 @@ namespace Logs
             // Expression columns exist only when there is a runner to supply the expression set.
             if (_runner != null)
             {
-                foreach (PeriodicStateLogExpression expression in _runner.aY().GetWorkSet())
+                foreach (PeriodicStateLogExpression expression in _runner.GetFacilityModel().GetWorkSet())
                 {
                     properties.Add(new ExpressionPropertyDescriptor<PeriodicStateLogExpression, PeriodicStateStatisticRecord>(expression, _runner));
                 }

@@ -50,10 +50,10 @@ namespace Logs {
                 this.runContext.AddReplacementRequested(new EventHandler(this.OnRunContextChanged));
             }
 
-            if (!suppressEvents && this.runContext != null && this.runContext.aY() != null) {
-                this.runContext.aY().GetDelaySet().ListChanged += new ListChangedEventHandler(this.OnExpressionListChanged);
-                this.runContext.aY().PeriodicOutputStatistics.AddInsertedHandler(this.OnExpressionAdded);
-                this.runContext.aY().PeriodicOutputStatistics.AddChangedHandler(this.OnExpressionRemoved);
+            if (!suppressEvents && this.runContext != null && this.runContext.GetFacilityModel() != null) {
+                this.runContext.GetFacilityModel().GetDelaySet().ListChanged += new ListChangedEventHandler(this.OnExpressionListChanged);
+                this.runContext.GetFacilityModel().PeriodicOutputStatistics.AddInsertedHandler(this.OnExpressionAdded);
+                this.runContext.GetFacilityModel().PeriodicOutputStatistics.AddChangedHandler(this.OnExpressionRemoved);
             }
         }
 
@@ -65,7 +65,7 @@ namespace Logs {
             if (e.ListChangedType == ListChangedType.ItemChanged) {
                 // NewIndex is used to find the changed expression. Its cached results are cleared
                 // on every record, and the grid is then told the column changed.
-                PeriodicOutputStatisticLogExpression expression = this.runContext.aY().GetDelaySet()[e.NewIndex];
+                PeriodicOutputStatisticLogExpression expression = this.runContext.GetFacilityModel().GetDelaySet()[e.NewIndex];
                 foreach (PeriodicStatisticRecord record in this) {
                     record.ExpressionValues.RemoveMatching(expression, (e.PropertyDescriptor != null) ? e.PropertyDescriptor.Name : null);
                 }
@@ -130,19 +130,19 @@ namespace Logs {
         public IDataExportBindings ExportBindings {
             // Returns the export bindings only when the export settings enable them, and null
             // otherwise.
-            get { return ExportSettings.A(this.runContext.aZ()).Bk() ? this.runContext.aY().CZ() : (IDataExportBindings)null; }
+            get { return ExportSettings.A(this.runContext.aZ()).Bk() ? this.runContext.GetFacilityModel().CZ() : (IDataExportBindings)null; }
         }
 
         public IDataExportResult ExportForInteractive() {
-            return this.runContext.aY().CZ().A(TableExportReason.InteractiveRun, null, null);
+            return this.runContext.GetFacilityModel().CZ().A(TableExportReason.InteractiveRun, null, null);
         }
 
         public IDataExportResult ExportForPlan() {
-            return this.runContext.aY().CZ().A(TableExportReason.WideInteractivePlan, null, null);
+            return this.runContext.GetFacilityModel().CZ().A(TableExportReason.WideInteractivePlan, null, null);
         }
 
         public ILogExpressions RuntimeLogExpressions {
-            get { return this.runContext.aY().GetDelaySet(); }
+            get { return this.runContext.GetFacilityModel().GetDelaySet(); }
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace Logs {
             // Expression columns are added only when there is a run context, and they come last in
             // collection order.
             if (this.runContext != null) {
-                foreach (PeriodicOutputStatisticLogExpression expression in this.runContext.aY().GetDelaySet()) {
+                foreach (PeriodicOutputStatisticLogExpression expression in this.runContext.GetFacilityModel().GetDelaySet()) {
                     properties.Add((PropertyDescriptor)new ExpressionPropertyDescriptor<PeriodicOutputStatisticLogExpression, PeriodicStatisticRecord>(expression, this.runContext));
                 }
             }

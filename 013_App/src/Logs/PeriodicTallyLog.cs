@@ -55,11 +55,11 @@ namespace Logs
                 // depend on.
                 owner.AddReplacementRequested(new EventHandler(UpdateRunStartTime));
             }
-            if (!disableEventHandling && owner != null && owner.aY() != null)
+            if (!disableEventHandling && owner != null && owner.GetFacilityModel() != null)
             {
-                owner.aY().GetElementSet().ListChanged += OnLogExpressionsListChanged;
-                owner.aY().PeriodicTallyStatistics.AddInsertedHandler(OnLogExpressionInserted);
-                owner.aY().PeriodicTallyStatistics.AddChangedHandler(OnLogExpressionRemoved);
+                owner.GetFacilityModel().GetElementSet().ListChanged += OnLogExpressionsListChanged;
+                owner.GetFacilityModel().PeriodicTallyStatistics.AddInsertedHandler(OnLogExpressionInserted);
+                owner.GetFacilityModel().PeriodicTallyStatistics.AddChangedHandler(OnLogExpressionRemoved);
             }
         }
 
@@ -76,7 +76,7 @@ namespace Logs
         {
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
-                PeriodicTallyLogExpression expression = owner.aY().GetElementSet()[e.NewIndex];
+                PeriodicTallyLogExpression expression = owner.GetFacilityModel().GetElementSet()[e.NewIndex];
                 foreach (PeriodicTallyRecord item in this)
                 {
                     item.ExpressionValues.RemoveMatching(expression, e.PropertyDescriptor?.Name);
@@ -149,13 +149,13 @@ namespace Logs
 
         IEnumerator<IPeriodicTallyStatisticRecord> IEnumerable<IPeriodicTallyStatisticRecord>.GetEnumerator() => Items.GetEnumerator();
 
-        public IDataExportBindings? ExportBindings => ExportSettings.A(owner.aZ()).Bk() ? owner.aY().cA() : null;
+        public IDataExportBindings? ExportBindings => ExportSettings.A(owner.aZ()).Bk() ? owner.GetFacilityModel().cA() : null;
 
-        public IDataExportResult ExportForInteractive() => owner.aY().cA().A(TableExportReason.ExportForInteractive, null, null);
+        public IDataExportResult ExportForInteractive() => owner.GetFacilityModel().cA().A(TableExportReason.ExportForInteractive, null, null);
 
-        public IDataExportResult ExportForPlan() => owner.aY().cA().A(TableExportReason.ExportForPlan, null, null);
+        public IDataExportResult ExportForPlan() => owner.GetFacilityModel().cA().A(TableExportReason.ExportForPlan, null, null);
 
-        public ILogExpressions RuntimeLogExpressions => owner.aY().GetElementSet();
+        public ILogExpressions RuntimeLogExpressions => owner.GetFacilityModel().GetElementSet();
 
         /// <summary>
         /// Header is version, run start, expression count as Int16, the names, then the record
@@ -248,7 +248,7 @@ namespace Logs
             list.Add(new UnitsDescriptor(owner));
             if (owner != null)
             {
-                foreach (PeriodicTallyLogExpression expression in owner.aY().GetElementSet())
+                foreach (PeriodicTallyLogExpression expression in owner.GetFacilityModel().GetElementSet())
                 {
                     list.Add(new ExpressionPropertyDescriptor<PeriodicTallyLogExpression, PeriodicTallyRecord>(expression, owner));
                 }

@@ -75,11 +75,11 @@ namespace Logs
 			}
 
 			// Schedule logs do not subscribe to expression changes and get no updates from them.
-			if (!isForSchedule && this.taskStateLogbook != null && this.taskStateLogbook.aY() != null)
+			if (!isForSchedule && this.taskStateLogbook != null && this.taskStateLogbook.GetFacilityModel() != null)
 			{
-				this.taskStateLogbook.aY().GetCatalog().ListChanged += LogExpressionListChanged;
-				this.taskStateLogbook.aY().TaskStates.AddInsertedHandler(LogColumnCollectionInserted);
-				this.taskStateLogbook.aY().TaskStates.AddChangedHandler(LogColumnCollectionRemoved);
+				this.taskStateLogbook.GetFacilityModel().GetCatalog().ListChanged += LogExpressionListChanged;
+				this.taskStateLogbook.GetFacilityModel().TaskStates.AddInsertedHandler(LogColumnCollectionInserted);
+				this.taskStateLogbook.GetFacilityModel().TaskStates.AddChangedHandler(LogColumnCollectionRemoved);
 			}
 		}
 
@@ -105,7 +105,7 @@ namespace Logs
 				return;
 			}
 
-			ProcessCollection logColulmnExpression = taskStateLogbook.aY().GetCatalog()[e.NewIndex];
+			ProcessCollection logColulmnExpression = taskStateLogbook.GetFacilityModel().GetCatalog()[e.NewIndex];
 			foreach (var record in this)
 			{
 				record.ExpressionValues.RemoveMatching(logColulmnExpression, e.PropertyDescriptor?.Name);
@@ -187,7 +187,7 @@ namespace Logs
 
 			if (taskStateLogbook != null)
 			{
-				foreach (var logExpression in taskStateLogbook.aY().GetCatalog())
+				foreach (var logExpression in taskStateLogbook.GetFacilityModel().GetCatalog())
 				{
 					newProperties.Add(new ExpressionPropertyDescriptor<ProcessCollection, TaskStateRecord>(logExpression, taskStateLogbook));
 				}
@@ -208,18 +208,18 @@ namespace Logs
 			return new CastEnumerator<TaskStateRecord, ITaskStateRecord>(this.Items);
 		}
 
-		public ILogExpressions RuntimeLogExpressions => ExportSettings.A(taskStateLogbook.aZ()).Bj() ? taskStateLogbook.aY().GetCatalog() : null;
+		public ILogExpressions RuntimeLogExpressions => ExportSettings.A(taskStateLogbook.aZ()).Bj() ? taskStateLogbook.GetFacilityModel().GetCatalog() : null;
 
-		public IDataExportBindings ExportBindings => ExportSettings.A(taskStateLogbook.aZ()).Bk() ? taskStateLogbook.aY().CV() : null;
+		public IDataExportBindings ExportBindings => ExportSettings.A(taskStateLogbook.aZ()).Bk() ? taskStateLogbook.GetFacilityModel().CV() : null;
 
 		public IDataExportResult ExportForInteractive()
 		{
-			return taskStateLogbook.aY().CV().A(TableExportReason.InteractiveTablesTab, null, null);
+			return taskStateLogbook.GetFacilityModel().CV().A(TableExportReason.InteractiveTablesTab, null, null);
 		}
 
 		public IDataExportResult ExportForPlan()
 		{
-			return taskStateLogbook.aY().CV().A(TableExportReason.PlanTablesTab, null, null);
+			return taskStateLogbook.GetFacilityModel().CV().A(TableExportReason.PlanTablesTab, null, null);
 		}
 
 		public void WriteXml(XmlWriter xW, XmlWriteContext writeContext)

@@ -160,7 +160,7 @@ namespace StepDefinitions
                 entity.bH().aS();
                 if (((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject() != null && ((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject().BW())
                 {
-                    ((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject().l(string.Format(ResourceStrings.aqS(), entity.bH() != null ? entity.bH().Definition.InstanceName : "[Unknown]"));
+                    ((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject().RaiseStatus(string.Format(ResourceStrings.aqS(), entity.bH() != null ? entity.bH().Definition.InstanceName : "[Unknown]"));
                 }
             }
             else
@@ -205,7 +205,7 @@ namespace StepDefinitions
                 link.ClearPendingEntity();
                 if (((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject() != null && ((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject().BW())
                 {
-                    ((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject().l(string.Format(ResourceStrings.aqs(), link.HierarchicalName));
+                    ((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject().RaiseStatus(string.Format(ResourceStrings.aqs(), link.HierarchicalName));
                 }
                 return;
             }
@@ -257,7 +257,7 @@ namespace StepDefinitions
             
             internal void Deliver(ScheduledItem item)
             {
-                this.Owner.GetModelObject().l(this.Text);
+                this.Owner.GetModelObject().RaiseStatus(this.Text);
             }
         }
     }

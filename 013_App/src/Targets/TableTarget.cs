@@ -89,7 +89,7 @@ namespace Targets
         {
             if (this.parentTable.Parent != null)
             {
-                return this.parentTable.Parent.Runtime.Bp().StartTime;
+                return this.parentTable.Parent.Runtime.GetSettings().StartTime;
             }
             return DateTime.MinValue;
         }
@@ -174,7 +174,7 @@ namespace Targets
         /// </summary>
         public Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType GetConfidenceIntervalType()
         {
-            Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType? result = this.parentTable?.Parent?.Runtime?.Bp().e();
+            Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType? result = this.parentTable?.Parent?.Runtime?.GetSettings().e();
             return result.GetValueOrDefault((Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType)5);
         }
 
@@ -184,7 +184,7 @@ namespace Targets
         /// </summary>
         public AutoCompleteProviders.UnitConversionsSet GetStatisticsProvider()
         {
-            return this.parentTable?.Parent?.Runtime?.Bp().J();
+            return this.parentTable?.Parent?.Runtime?.GetSettings().J();
         }
 
         [Obfuscation(Exclude = true)]
@@ -861,7 +861,7 @@ namespace Targets
             add(new App.Tables.DataFormatDescriptor(this, cache));
             add(new App.Tables.TargetTotalDescriptor(this, cache));
             add(new TargetCountDescriptor(this, cache));
-            if (this.GetParentElement().Parent != null && !this.GetParentElement().Parent.Runtime.bn())
+            if (this.GetParentElement().Parent != null && !this.GetParentElement().Parent.Runtime.IsNested())
             {
                 add(new TargetFlagDescriptor(this, cache));
             }
@@ -982,12 +982,12 @@ namespace Targets
 
         int GalteZa.ITarget.MediumRiskThreshold
         {
-            get { return this.parentTable.Parent.Runtime.bU(); }
+            get { return this.parentTable.Parent.Runtime.GetRowCount(); }
         }
 
         int GalteZa.ITarget.HighRiskThreshold
         {
-            get { return this.parentTable.Parent.Runtime.bt(); }
+            get { return this.parentTable.Parent.Runtime.GetFrameCount(); }
         }
 
         #endregion

@@ -1169,7 +1169,7 @@ namespace ValueProviders
 			sink.SetSearchItem(this, SearchKeys.DPu, runner);
 			// The description is offered to search only when this matrix belongs to the runner's
 			// model.
-			if (IsOwnedBy(runner.aY()))
+			if (IsOwnedBy(runner.GetFacilityModel()))
 			{
 				sink.SetSearchItem(this, SearchKeys.DPV, runner);
 			}

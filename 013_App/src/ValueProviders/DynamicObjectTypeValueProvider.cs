@@ -45,8 +45,8 @@ namespace ValueProviders
                 return null;
             }
             List<string> list = new List<string>(4);
-            AddInstanceNames(model.Runtime.aY().Elements2, list, _propertyDef);
-            AddInstanceNames(model.Runtime.aY().Connectors, list, _propertyDef);
+            AddInstanceNames(model.Runtime.GetFacilityModel().Elements2, list, _propertyDef);
+            AddInstanceNames(model.Runtime.GetFacilityModel().Connectors, list, _propertyDef);
             // Only the instance and connector names are sorted here, so they stay ahead of the
             // reference names added below.
             list.Sort();

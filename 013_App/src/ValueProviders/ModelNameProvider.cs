@@ -45,7 +45,7 @@ namespace ValueProviders
         private static void AddName(List<string> results, FacilityModel item, FacilityModel model)
         {
             // The model returned by aY() is left out, and duplicate names are added once.
-            if (item != model.Runtime.aY())
+            if (item != model.Runtime.GetFacilityModel())
             {
                 string v = item.Name;
                 if (!results.Contains(v))

@@ -85,14 +85,14 @@ namespace Dorvetec.Tests.Experiments
         Experiment2 NewExperiment(string served, ExperimentRunner model = null)
         {
             model ??= SimulationRunTests.NewModel();
-            model.aY().Bw().Add(new NumericPropertyDefinition("Increment", NumericDataType.Real, "1"));
+            model.GetFacilityModel().Bw().Add(new NumericPropertyDefinition("Increment", NumericDataType.Real, "1"));
             string path = Path.Combine(folder, "Experiment.spfx");
             var project = (AddInDataSource)model.Model;
             using (Stream stream = File.Create(path))
                 project.WriteProject(stream, PackageFormatProvider.GetDefault().GetFactoryForFileName(path), null, null, AddInDataSource.iea.None, null, false, null, XmlWriteContext.XmlWriteModes.DQn);
             project.FileName = path;
 
-            IExperiment experiment = model.aY().Experiments.Create("Experiment1");
+            IExperiment experiment = model.GetFacilityModel().Experiments.Create("Experiment1");
             IExperimentResponse response = experiment.Responses.Create("Served");
             response.Expression = served;
             response.Objective = ResponseObjective.Maximize;

@@ -45,7 +45,7 @@ namespace Dorvetec.Tests.MainWindow
                 {
                     IExternalObject server = Enumerable.Range(0, library.NumberOfLibraries).SelectMany(i => library[i].Objects).Single(o => o.Name == "Server");
                     controller.SetCommandValue(DorvetecCommand.SubclassModelFromLibrary, server.DragDropID);
-                    subclass = controller.GetProjectContext().A().Models.Last().aY();
+                    subclass = controller.GetProjectContext().A().Models.Last().GetFacilityModel();
                     Assert.Same(server.ObjectDefinition, subclass.ParentFacility);
                     Assert.Equal("Server1", subclass.Name);
                 }, ("Source", 0), ("Server1", 0.2), ("Sink", 0.4));
@@ -65,7 +65,7 @@ namespace Dorvetec.Tests.MainWindow
         static FacilityView LinkedInFacilityView(DorvetecDesign window, ProjectController controller, out FacilityModel facility)
         {
             ExperimentRunner model = SimulationRunTests.Linked(controller, null, ("Source", 0), ("Sink", 0.4));
-            facility = model.aY();
+            facility = model.GetFacilityModel();
             facility.CreateElement(ElementDefinitionBase.GetDefinition<NetworkElementDefinition>(controller.GetServices()), "Network1", ElementScope.Public);
             var host = new FacilityViewHost(null, controller, model, model.Model.bd());
             controller.GetModelViewContainer().FacilityModelView = host.GetFacilityView();

@@ -53,7 +53,7 @@ namespace Dorvetec.Tests.MainWindow
             {
                 ProjectController controller = Field<ProjectController>(window, "sessionManager");
                 ExperimentRunner model = NewModel(controller);
-                var experiment = (Experiment2)model.aY().Experiments.Create("Experiment1");
+                var experiment = (Experiment2)model.GetFacilityModel().Experiments.Create("Experiment1");
                 ExperimentsView list = ShowExperimentsList(window, controller);
                 CommandItem duplicate = controller.GetCommandDispatcher().GetCommands()[DorvetecCommand.DuplicateSelectedExperiment];
 
@@ -61,11 +61,11 @@ namespace Dorvetec.Tests.MainWindow
                 controller.GetCommandDispatcher().UpdateAll(null, EventArgs.Empty);
                 Assert.True(duplicate.IsEnabled());
                 controller.RunCommand(DorvetecCommand.DuplicateSelectedExperiment);
-                Assert.Equal(2, model.aY().Experiments.Count);
+                Assert.Equal(2, model.GetFacilityModel().Experiments.Count);
 
                 controller.RunCommand(DorvetecCommand.DeleteSelectedExperiment);
-                Assert.DoesNotContain(experiment, model.aY().Experiments.Cast<object>());
-                Assert.Single(model.aY().Experiments.Cast<object>());
+                Assert.DoesNotContain(experiment, model.GetFacilityModel().Experiments.Cast<object>());
+                Assert.Single(model.GetFacilityModel().Experiments.Cast<object>());
 
                 list.SelectItem(list.ListViewItems.Cast<IItemDescriptor>().Single());
                 controller.RunCommand(DorvetecCommand.OpenSelectedExperiment);
@@ -73,7 +73,7 @@ namespace Dorvetec.Tests.MainWindow
             });
         }
         /// <summary>The process a model runs in the place of the one given: its own override, or the inherited one.</summary>
-        static ProcessElement InPlaceOf(ExperimentRunner model, ProcessElement process) => model.aY().Experiments2[process.RunSpaceIndex];
+        static ProcessElement InPlaceOf(ExperimentRunner model, ProcessElement process) => model.GetFacilityModel().Experiments2[process.RunSpaceIndex];
 
         [Fact]
         public void In_the_process_view_a_subclass_overrides_the_selected_inherited_process_and_restores_it()
@@ -82,9 +82,9 @@ namespace Dorvetec.Tests.MainWindow
             {
                 ProjectController controller = Field<ProjectController>(window, "sessionManager");
                 ExperimentRunner parent = NewModel(controller);
-                ProcessElement process = parent.aY().AddProcess("Shared", DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public);
+                ProcessElement process = parent.GetFacilityModel().AddProcess("Shared", DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public);
                 // The subclass as the models list's Subclass command makes it.
-                controller.GetProjectContext().HUX.Execute(new AddObjectCommand(controller.GetProjectContext().A(), parent.aY()));
+                controller.GetProjectContext().HUX.Execute(new AddObjectCommand(controller.GetProjectContext().A(), parent.GetFacilityModel()));
                 ExperimentRunner subclass = controller.GetProjectContext().A().Models.Single(model => model != parent);
                 controller.SetActiveRun(subclass);
                 var processes = new ProcessListView(null, controller, subclass, controller.GetHostWindow());
@@ -97,7 +97,7 @@ namespace Dorvetec.Tests.MainWindow
                 controller.GetCommandDispatcher().UpdateAll(null, EventArgs.Empty);
                 Assert.False(restore.IsEnabled());
                 controller.RunCommand(DorvetecCommand.OverrideProcess);
-                Assert.True(InPlaceOf(subclass, process).IsInHierarchyOf(subclass.aY()).IsLinked);
+                Assert.True(InPlaceOf(subclass, process).IsInHierarchyOf(subclass.GetFacilityModel()).IsLinked);
 
                 controller.GetCommandDispatcher().UpdateAll(null, EventArgs.Empty);
                 Assert.True(restore.IsEnabled());

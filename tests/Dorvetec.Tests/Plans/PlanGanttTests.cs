@@ -110,11 +110,11 @@ namespace Dorvetec.Tests.Plans
             WithPlannedModel(true, (controller, runner, entity, presenter, gantt) =>
             {
                 controller.RunCommand(DorvetecCommand.ResetPlanAndRisk);
-                Assert.Empty(runner.CS().g());
+                Assert.Empty(runner.PlanResultsWriter().g());
 
                 Assert.True(runner.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
                 runner.RunFast(null, ExperimentRunner.RunMode.OperationalPlanningMode);
-                Assert.Equal(new[] { "Task1", "Task2" }, runner.CS().g().Cast<DorvetecApp::App.FunctionBases.TaskRecord>().Select(task => task.TaskName));
+                Assert.Equal(new[] { "Task1", "Task2" }, runner.PlanResultsWriter().g().Cast<DorvetecApp::App.FunctionBases.TaskRecord>().Select(task => task.TaskName));
             });
         }
 
@@ -123,7 +123,7 @@ namespace Dorvetec.Tests.Plans
         {
             WithPlannedModel(false, (controller, runner, entity, presenter, gantt) =>
             {
-                Assert.Equal(0, runner.CS().g().Count);
+                Assert.Equal(0, runner.PlanResultsWriter().g().Count);
                 Assert.Empty(gantt.Grid.RootNodes);
             });
         }

@@ -32,8 +32,8 @@ namespace Dorvetec.Tests.Plans
                 // Served, run ten hours), its arrivals at random; the table Goals, whose target Enough is Served, at least the row's Need.
                 var controller = MainWindow.MainWindowTests.Field<ProjectController>(window, "sessionManager");
                 ExperimentRunner model = SimulationRunTests.Build(ProjectFileTests.NewProject(controller).Models[0]);
-                ((IPropertyObject)model.aY().Elements3.Single(element => element.Name == "Arrivals")).Properties["TimeInterval"].Value = "Random.Exponential(0.5)";
-                Table2 goals = model.aY().AddNewTable();
+                ((IPropertyObject)model.GetFacilityModel().Elements3.Single(element => element.Name == "Arrivals")).Properties["TimeInterval"].Value = "Random.Exponential(0.5)";
+                Table2 goals = model.GetFacilityModel().AddNewTable();
                 goals.Name = "Goals";
                 goals.GetScopeContext().AddPropertyDefinition(new NumericPropertyDefinition("Need", NumericDataType.Real));
                 foreach (string need in new[] { "5", "20", "45" })
@@ -53,7 +53,7 @@ namespace Dorvetec.Tests.Plans
                 // replications in process, and their results taken in.
                 const BindingFlags own = BindingFlags.Instance | BindingFlags.NonPublic;
                 using (var batch = (ExperimentRunner.QueueWorker)typeof(ExperimentRunner).GetMethod("CreateReplicationBatch", own).Invoke(model, new object[] { ReplicationRunType.InProcess, CancellationToken.None }))
-                    typeof(ExperimentRunner).GetMethod("ProcessResults", own).Invoke(model, new object[] { 40, model.aY().GetPendingCountD(), batch.Queue, null, (Action<Action>)(action => action()), CancellationToken.None });
+                    typeof(ExperimentRunner).GetMethod("ProcessResults", own).Invoke(model, new object[] { 40, model.GetFacilityModel().GetPendingCountD(), batch.Queue, null, (Action<Action>)(action => action()), CancellationToken.None });
 
                 File.Delete(path);
 

@@ -88,7 +88,7 @@ namespace Dorvetec.Tests.Results
             Assert.True(runner.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
             runner.RunSilent(() => { });
 
-            ResourceUsageLog log = runner.CS().C();
+            ResourceUsageLog log = runner.PlanResultsWriter().C();
             Assert.Equal(1, log.Count);
             var record = log[0];
             Assert.Equal(("Model2_1", "Model1", 0), (record.ResourceId, record.OwnerId, record.TaskId));
@@ -112,7 +112,7 @@ namespace Dorvetec.Tests.Results
 
             Run(ExperimentRunner.RunMode.OperationalPlanningMode);
 
-            ResourceUsageLog log = runner.CS().C();
+            ResourceUsageLog log = runner.PlanResultsWriter().C();
             PropertyDescriptor column = log.GetItemProperties(null)[expression.GetName()];
             Assert.Equal(1, log.Count);
             Assert.Equal(20.0, column.GetValue(log[0]));
@@ -123,11 +123,11 @@ namespace Dorvetec.Tests.Results
         {
             runner.GetSettings().LogInteractiveRuntimeData = true;
             Run(ExperimentRunner.RunMode.InteractiveMode);
-            Assert.Equal(0, runner.Cs().C().Count);
+            Assert.Equal(0, runner.ResultsWriter().C().Count);
 
             SimulationRun run = Run(ExperimentRunner.RunMode.OperationalPlanningMode);
             run.LogObjectTransfer(run.GetRootRunSpace().ChildRunSpaces[0], run.GetRootRunSpace().ChildRunSpaces[1], 8, 1, ListReference2.Empty, ListReference2.Empty, null);
-            Assert.Equal(1, runner.CS().C().Count);
+            Assert.Equal(1, runner.PlanResultsWriter().C().Count);
         }
     }
 }

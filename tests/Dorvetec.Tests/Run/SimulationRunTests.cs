@@ -42,7 +42,7 @@ namespace Dorvetec.Tests.Run
         internal static ExperimentRunner Build(ExperimentRunner model, string triggeringEvent = "Arrivals.Event")
         {
             ModelContext context = model.Model.ay();
-            FacilityModel facility = model.aY();
+            FacilityModel facility = model.GetFacilityModel();
             facility.GetStates().Add(new StateVariable2("Served", false, false));
             facility.CreateElement(ElementDefinitionBase.GetDefinition<TimerElement>(context), "Arrivals", ElementScope.Public);
             FlowBuilder.StartBuilder(facility, "Serve", ElementScope.Public, triggeringEvent, null).Begin
@@ -110,7 +110,7 @@ namespace Dorvetec.Tests.Run
             // Rows of one hour at 2 and 4 events an hour, the table repeating after its last row;
             // without randomness each gap is one event's worth of the rate (1/2 hour, then 1/4 hour).
             ExperimentRunner model = NewModel();
-            FacilityModel facility = model.aY();
+            FacilityModel facility = model.GetFacilityModel();
             var rates = new RateTable("Rates") { IntervalSize = 1, NumberOfIntervals = 2 };
             rates.Intervals[0].Rate = 2;
             rates.Intervals[1].Rate = 4;
@@ -138,7 +138,7 @@ namespace Dorvetec.Tests.Run
             project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
             Assert.All(new[] { "Source", "Server", "Sink" }, name => Assert.NotNull(project.GetExternalLibraries().FindObjectDefinitionByName(name)));
             ExperimentRunner model = project.Models[0];
-            Assert.NotNull(((IIntelligentObjects)model.aY()).CreateObject("Source", new FacilityLocation(1, 0, 0)));
+            Assert.NotNull(((IIntelligentObjects)model.GetFacilityModel()).CreateObject("Source", new FacilityLocation(1, 0, 0)));
             model.GetSettings().RunEndType = RunEndType.RunLength;
             model.GetSettings().EndTimeHours = 10;
             model.RunFast(null);
@@ -189,7 +189,7 @@ namespace Dorvetec.Tests.Run
             project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
             edit?.Invoke(project.GetExternalLibraries());
             ExperimentRunner model = project.Models[0];
-            FacilityModel facility = model.aY();
+            FacilityModel facility = model.GetFacilityModel();
             FacilityNode Node(string name) => facility.Connectors.Single(node => node.Name == name);
             IIntelligentObject previous = null;
             for (int i = 0; i < placed.Length; i++)
@@ -289,7 +289,7 @@ namespace Dorvetec.Tests.Run
             project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
             project.CreateFirstModel(null);
             ExperimentRunner model = project.Models.Single(m => m.Name == "Model1");
-            FacilityModel facility = model.aY();
+            FacilityModel facility = model.GetFacilityModel();
             ((IIntelligentObjects)facility).CreateObject("Sink", new FacilityLocation(30, 0, 40));
             IIntelligentObject entity = ((IIntelligentObjects)facility).CreateObject("ModelEntity1", new FacilityLocation(0, 0, 0));
             facility.GetStates().Add(new StateVariable2("Arrived", false, false));
@@ -310,7 +310,7 @@ namespace Dorvetec.Tests.Run
         /// </summary>
         static void RunCreating(ExperimentRunner model, string entity, double hours, System.Action<SubProcessBuilder> send)
         {
-            FlowBuilder.StartBuilder(model.aY(), DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+            FlowBuilder.StartBuilder(model.GetFacilityModel(), DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
                 .Create(entity)
                 .BranchTo(send)
                 .Label("End")
@@ -339,8 +339,8 @@ namespace Dorvetec.Tests.Run
             controller.RunCommand(DorvetecCommand.AddNewNodeModel);
             controller.RunCommand(DorvetecCommand.AddNewNodeModel);
             ExperimentRunner model = controller.GetProjectContext().A().Models.Single(m => m.Name == "Model1");
-            var classes = controller.GetProjectContext().A().Models.Select(m => m.aY()).ToList();
-            FacilityModel facility = model.aY(), sender = classes.OfType<NodeObject>().First(), arrival = classes.OfType<NodeObject>().Last();
+            var classes = controller.GetProjectContext().A().Models.Select(m => m.GetFacilityModel()).ToList();
+            FacilityModel facility = model.GetFacilityModel(), sender = classes.OfType<NodeObject>().First(), arrival = classes.OfType<NodeObject>().Last();
             FlowBuilder.StartBuilder(sender, DorvetecApp::Dorvetec.ObjectClass.Node, (int)DorvetecApp::Dorvetec.Containers.NodeInterfaceProcess.OnEntered, ElementScope.Private, null).Begin
                 .Transfer(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, Dorvetec.DorvetecEnums.TransferToType.FreeSpace).End();
             arrival.GetStates().Add(new StateVariable2("EnteredAt", false, false));
@@ -396,8 +396,8 @@ namespace Dorvetec.Tests.Run
             controller.GetProjectContext().A().CreateFirstModel(null);
             controller.RunCommand(DorvetecCommand.AddNewNodeModel);
             ExperimentRunner model = controller.GetProjectContext().A().Models.Single(m => m.Name == "Model1");
-            var classes = controller.GetProjectContext().A().Models.Select(m => m.aY()).ToList();
-            FacilityModel facility = model.aY(), entityClass = classes.OfType<EntityDefinition>().Single();
+            var classes = controller.GetProjectContext().A().Models.Select(m => m.GetFacilityModel()).ToList();
+            FacilityModel facility = model.GetFacilityModel(), entityClass = classes.OfType<EntityDefinition>().Single();
             entityClass.GetStates().Add(new StateVariable2("CreatedAt", false, false));
             FlowBuilder.StartBuilder(entityClass, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnCreated, ElementScope.Private, null).Begin
                 .Assign("CreatedAt", "Run.TimeNow + 1").End();
@@ -433,7 +433,7 @@ namespace Dorvetec.Tests.Run
             var controller = NewController();
             controller.RunCommand(DorvetecCommand.NewProject);
             controller.RunCommand(DorvetecCommand.AddNewNodeModel);
-            Assert.Contains(controller.GetProjectContext().A().Models, model => model.aY() is NodeObject);
+            Assert.Contains(controller.GetProjectContext().A().Models, model => model.GetFacilityModel() is NodeObject);
         }
 
         [Fact]
@@ -444,7 +444,7 @@ namespace Dorvetec.Tests.Run
             ModelContext context = controller.GetServices();
             ExperimentRunner model = Build(ProjectFileTests.NewProject(controller).Models[0]);
             Assert.Same(model, controller.ActiveRun);
-            var statistic = (StateStatisticElement)model.aY().CreateElement(ElementDefinitionBase.GetDefinition<StateStatisticDefinition>(context), "ServedCount", ElementScope.Public);
+            var statistic = (StateStatisticElement)model.GetFacilityModel().CreateElement(ElementDefinitionBase.GetDefinition<StateStatisticDefinition>(context), "ServedCount", ElementScope.Public);
             statistic.GetStateVariableName().HXJ = "Served";
             model.RunFast(null);
 
@@ -462,7 +462,7 @@ namespace Dorvetec.Tests.Run
         public void A_state_statistics_stopping_condition_that_holds_later_in_the_run_stops_the_run_then()
         {
             ExperimentRunner model = NewModel();
-            var statistic = (StateStatisticElement)model.aY().CreateElement(ElementDefinitionBase.GetDefinition<StateStatisticDefinition>(model.Model.ay()), "ServedCount", ElementScope.Public);
+            var statistic = (StateStatisticElement)model.GetFacilityModel().CreateElement(ElementDefinitionBase.GetDefinition<StateStatisticDefinition>(model.Model.ay()), "ServedCount", ElementScope.Public);
             statistic.GetStateVariableName().HXJ = "Served";
             statistic.GetStoppingCondition().StringValue = "Served >= 3";
             model.RunFast(null);

@@ -39,7 +39,7 @@ namespace Dorvetec.Tests.Tables
                 table.Name = "Log";
 
                 // A timer each hour executes Bump: Count = Count + 1, then Add Row Log with no key value.
-                FacilityModel facility = model.aY();
+                FacilityModel facility = model.GetFacilityModel();
                 facility.GetStates().Add(new StateVariable2("Count", false, false));
                 facility.CreateElement(ElementDefinitionBase.GetDefinition<TimerElement>(model.Model.ay()), "Tick", ElementScope.Public);
                 FlowBuilder.StartBuilder(facility, "OnTick", ElementScope.Public, "Tick.Event", null).Begin.Execute("Bump").End();

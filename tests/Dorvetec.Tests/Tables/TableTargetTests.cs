@@ -16,7 +16,7 @@ namespace Dorvetec.Tests.Tables
         public void A_target_column_holds_its_expressions_value_for_each_row_after_a_run()
         {
             ExperimentRunner model = SimulationRunTests.NewModel();
-            Table2 table = model.aY().AddNewTable();
+            Table2 table = model.GetFacilityModel().AddNewTable();
             table.GetScopeContext().AddPropertyDefinition(new NumericPropertyDefinition("Qty", NumericDataType.Real));
             foreach (string qty in new[] { "3", "5.5" })
                 table.GetNameStore().GetRows().AddNew()[0].NewCellValue = qty;

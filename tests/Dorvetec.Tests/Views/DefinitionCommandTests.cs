@@ -169,9 +169,9 @@ namespace Dorvetec.Tests.Views
                 controller.GetModelViewContainer().EventsView = events.GetEventView();
                 ShowActive(window, controller, events);
 
-                int count = model.aY().bo().Cky.Count;
+                int count = model.GetFacilityModel().bo().Cky.Count;
                 controller.RunCommand(DorvetecCommand.AddEvent);
-                Assert.Equal(count + 1, model.aY().bo().Cky.Count);
+                Assert.Equal(count + 1, model.GetFacilityModel().bo().Cky.Count);
             });
         }
 
@@ -205,7 +205,7 @@ namespace Dorvetec.Tests.Views
             {
                 ProjectController controller = Field<ProjectController>(window, "sessionManager");
                 ExperimentRunner model = NewModel(controller);
-                var experiment = (Experiment2)model.aY().Experiments.Create("Experiment1");
+                var experiment = (Experiment2)model.GetFacilityModel().Experiments.Create("Experiment1");
                 controller.SetActiveExperiment(experiment);
 
                 // Below the licence gate of the experiment's view layout: its response view host,

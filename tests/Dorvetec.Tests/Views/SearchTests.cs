@@ -34,7 +34,7 @@ namespace Dorvetec.Tests.Views
                 controller.RunCommand(DorvetecCommand.AddNewFixedModel);
                 AddInDataSource project = controller.GetProjectContext().A();
                 project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
-                var objects = (IIntelligentObjects)project.Models[0].aY();
+                var objects = (IIntelligentObjects)project.Models[0].GetFacilityModel();
                 IIntelligentObject server = objects.CreateObject("Server", new FacilityLocation(1, 0, 0));
                 objects.CreateObject("Sink", new FacilityLocation(3, 0, 0));
                 server.ObjectName = "MarzipanOven";

@@ -177,7 +177,7 @@ namespace Dorvetec.Tests.Views
 
                 var view = (DorvetecApp::App.Drawing.LogGridView)usage.HostView;
                 Assert.True(view.Visible && Field<Control>(window, "viewportPanel").Contains(view));
-                var log = model.CS().C();
+                var log = model.PlanResultsWriter().C();
                 Assert.Equal(1, log.Count);
                 Assert.Equal(log.Cast<object>(), view.GetFilteredRows().Cast<object>());
                 // A filter on another resource's name leaves the grid no rows; cleared, the row is back.

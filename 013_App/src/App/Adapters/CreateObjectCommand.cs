@@ -37,7 +37,7 @@ namespace App.Adapters
             {
                 experiment.InsertResponse(response, responseIndex);
             }
-            controller.A(response, experiment.ModelDocument().aY());
+            controller.A(response, experiment.ModelDocument().GetFacilityModel());
         }
 
         /// <summary>

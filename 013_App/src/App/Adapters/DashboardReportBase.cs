@@ -55,12 +55,12 @@ namespace App.Adapters
             host = dorvetecContext;
             dashboardStore = dashboardService;
 
-            dashboardStore.N(Instance_NewModelLoaded);
-            dashboardStore.A(DashboardType).AddNameChanged(Instance_NameChanged);
-            dashboardStore.A(DashboardType).AddDataSourceRenamed(Instance_RenameDataSources);
-            dashboardStore.A(DashboardType).AddFieldRenamed(Instance_RenameDataFields);
+            dashboardStore.AddModelChanged(Instance_NewModelLoaded);
+            dashboardStore.GetSectionView(DashboardType).AddNameChanged(Instance_NameChanged);
+            dashboardStore.GetSectionView(DashboardType).AddDataSourceRenamed(Instance_RenameDataSources);
+            dashboardStore.GetSectionView(DashboardType).AddFieldRenamed(Instance_RenameDataFields);
             dashboardStore.AddReplacementRequested(Instance_DashboardDataRegistered);
-            dashboardStore.D(Instance_ModelLoadAttempted);
+            dashboardStore.AddRefreshed(Instance_ModelLoadAttempted);
             dashboardStore.AddStateChanged2(Instance_NewDashboardCreated);
         }
 
@@ -224,29 +224,29 @@ namespace App.Adapters
 
         public void Dispose()
         {
-            dashboardStore.n(Instance_NewModelLoaded);
-            dashboardStore.A(DashboardType).RemoveNameChanged(Instance_NameChanged);
-            dashboardStore.A(DashboardType).RemoveDataSourceRenamed(Instance_RenameDataSources);
-            dashboardStore.A(DashboardType).RemoveFieldRenamed(Instance_RenameDataFields);
+            dashboardStore.RemoveModelChanged(Instance_NewModelLoaded);
+            dashboardStore.GetSectionView(DashboardType).RemoveNameChanged(Instance_NameChanged);
+            dashboardStore.GetSectionView(DashboardType).RemoveDataSourceRenamed(Instance_RenameDataSources);
+            dashboardStore.GetSectionView(DashboardType).RemoveFieldRenamed(Instance_RenameDataFields);
             dashboardStore.RemoveReplacementRequested(Instance_DashboardDataRegistered);
-            dashboardStore.d(Instance_ModelLoadAttempted);
+            dashboardStore.RemoveRefreshed(Instance_ModelLoadAttempted);
             dashboardStore.RemoveStateChanged2(Instance_NewDashboardCreated);
             StopReload();
         }
 
         public string GetDashboardName()
         {
-            return dashboardStore.A(DashboardType).GetShownDashboardName();
+            return dashboardStore.GetSectionView(DashboardType).GetShownDashboardName();
         }
 
         public void SetDashboardName(string dashboardName)
         {
-            dashboardStore.A(DashboardType).ShowDashboard(dashboardName);
+            dashboardStore.GetSectionView(DashboardType).ShowDashboard(dashboardName);
         }
 
         public IEnumerable<string> GetDataSourceNames()
         {
-            return dashboardStore.A(DashboardType).GetDashboardNames();
+            return dashboardStore.GetSectionView(DashboardType).GetDashboardNames();
         }
 
         ExportSettings GetSettings()
@@ -277,7 +277,7 @@ namespace App.Adapters
                 return;
             }
 
-            var provider = dashboardStore.A(DashboardType);
+            var provider = dashboardStore.GetSectionView(DashboardType);
 
             var dataFields = provider.GetDataFields(GetDashboardName());
 
@@ -305,7 +305,7 @@ namespace App.Adapters
                 return;
             }
 
-            var provider = dashboardStore.A(DashboardType);
+            var provider = dashboardStore.GetSectionView(DashboardType);
             var dashboardStream = provider.GetLayoutStream(GetDashboardName());
             if (dashboardStream == null)
             {
@@ -386,7 +386,7 @@ namespace App.Adapters
                 return;
             }
 
-            var originalTraits = dashboardStore.A(DashboardType).GetTraits(GetDashboardName());
+            var originalTraits = dashboardStore.GetSectionView(DashboardType).GetTraits(GetDashboardName());
 
             if (originalTraits == null)
             {
@@ -434,7 +434,7 @@ namespace App.Adapters
                 return new string[0];
             }
 
-            return dashboardStore.A(DashboardType).GetTraits(GetDashboardName());
+            return dashboardStore.GetSectionView(DashboardType).GetTraits(GetDashboardName());
         }
 
         public void NotifyDashboardChanged()
@@ -469,7 +469,7 @@ namespace App.Adapters
                 return;
             }
 
-            var original = dashboardStore.A(DashboardType).GetDashboard(GetDashboardName());
+            var original = dashboardStore.GetSectionView(DashboardType).GetDashboard(GetDashboardName());
             // A definition without a layout is not copied.
             if (original.Layout == null)
             {
@@ -510,7 +510,7 @@ namespace App.Adapters
                 return;
             }
 
-            var dashboardStream = dashboardStore.A(DashboardType).GetLayoutStream(GetDashboardName());
+            var dashboardStream = dashboardStore.GetSectionView(DashboardType).GetLayoutStream(GetDashboardName());
             if (dashboardStream == null)
             {
                 return;
@@ -624,7 +624,7 @@ namespace App.Adapters
         /// </summary>
         void Instance_RenameDataSources(object s, DashboardDataStore.DataSourceRenamedArgs npDataSources)
         {
-            var dataSources = dashboardStore.A(DashboardType);
+            var dataSources = dashboardStore.GetSectionView(DashboardType);
             foreach (var dashboardName in dataSources.GetDashboardNames())
             {
                 var stream = dataSources.GetLayoutStream(dashboardName);
@@ -664,7 +664,7 @@ namespace App.Adapters
         /// </summary>
         void Instance_RenameDataFields(object s, DashboardDataStore.FieldRenamedArgs npDataFields)
         {
-            var dataSources = dashboardStore.A(DashboardType);
+            var dataSources = dashboardStore.GetSectionView(DashboardType);
             foreach (var dashboardName in dataSources.GetDashboardNames())
             {
                 var stream = dataSources.GetLayoutStream(dashboardName);
@@ -738,7 +738,7 @@ namespace App.Adapters
                 return null;
             }
 
-            return dashboardStore.A(DashboardType).GetLayoutStream(GetDashboardName());
+            return dashboardStore.GetSectionView(DashboardType).GetLayoutStream(GetDashboardName());
         }
 
         public Dorvetec.Containers.DashboardChartItem GetChartItem(string filterKey)
@@ -748,7 +748,7 @@ namespace App.Adapters
                 return null;
             }
 
-            var allDataFields = dashboardStore.A(DashboardType).GetDataFields(GetDashboardName());
+            var allDataFields = dashboardStore.GetSectionView(DashboardType).GetDataFields(GetDashboardName());
 
             // Returns null when the dashboard has no fields or the key is absent.
             if (allDataFields != null && allDataFields.Count > 0)
@@ -862,14 +862,14 @@ namespace App.Adapters
 
             public void Do()
             {
-                service.A(owner.DashboardType).SetDashboard(name, definition ?? new DashboardDataStore.DashboardDefinition(content, null, null));
+                service.GetSectionView(owner.DashboardType).SetDashboard(name, definition ?? new DashboardDataStore.DashboardDefinition(content, null, null));
                 owner.SetDashboardName(name);
             }
 
             public void Undo()
             {
                 // RemoveDashboard(name) removes the dashboard added by Do.
-                service.A(owner.DashboardType).RemoveDashboard(name);
+                service.GetSectionView(owner.DashboardType).RemoveDashboard(name);
                 owner.SetDashboardName(oldName);
             }
 
@@ -881,12 +881,12 @@ namespace App.Adapters
 
         private bool DashboardExists(string dashboardName)
         {
-            return dashboardStore.A(DashboardType).GetDashboardNames().Contains(dashboardName);
+            return dashboardStore.GetSectionView(DashboardType).GetDashboardNames().Contains(dashboardName);
         }
 
         private string ValidateNewName(string name)
         {
-            if (!dashboardStore.A(DashboardType).GetDashboardNames().Contains(name))
+            if (!dashboardStore.GetSectionView(DashboardType).GetDashboardNames().Contains(name))
             {
                 return null; //you can rename, no problem
             }
@@ -914,13 +914,13 @@ namespace App.Adapters
             {
                 // SetDashboard(name, definition) returns the definition it replaced. Do keeps it for Undo,
                 // and Undo keeps the replaced one so a redo re-applies it.
-                previous = service.A(owner.DashboardType).SetDashboard(name, definition);
+                previous = service.GetSectionView(owner.DashboardType).SetDashboard(name, definition);
                 owner.SetDashboardName(owner.GetDashboardName());
             }
 
             public void Undo()
             {
-                definition = service.A(owner.DashboardType).SetDashboard(name, previous);
+                definition = service.GetSectionView(owner.DashboardType).SetDashboard(name, previous);
                 owner.SetDashboardName(owner.GetDashboardName());
             }
 
@@ -932,7 +932,7 @@ namespace App.Adapters
 
         private string ValidateRename(string newName)
         {
-            if (!dashboardStore.A(DashboardType).GetDashboardNames().Contains(newName))
+            if (!dashboardStore.GetSectionView(DashboardType).GetDashboardNames().Contains(newName))
             {
                 return null; //you can rename, no problem
             }
@@ -942,7 +942,7 @@ namespace App.Adapters
 
         private string ValidateCloneName(string newName)
         {
-            if (!dashboardStore.A(DashboardType).GetDashboardNames().Contains(newName))
+            if (!dashboardStore.GetSectionView(DashboardType).GetDashboardNames().Contains(newName))
             {
                 return null;
             }
@@ -952,12 +952,12 @@ namespace App.Adapters
 
         private bool ImportNameExists(string dashboardName)
         {
-            return dashboardStore.A(DashboardType).GetDashboardNames().Contains(dashboardName);
+            return dashboardStore.GetSectionView(DashboardType).GetDashboardNames().Contains(dashboardName);
         }
 
         private string ValidateImportName(string newName)
         {
-            if (!dashboardStore.A(DashboardType).GetDashboardNames().Contains(newName))
+            if (!dashboardStore.GetSectionView(DashboardType).GetDashboardNames().Contains(newName))
             {
                 return null;
             }
@@ -982,13 +982,13 @@ namespace App.Adapters
             public void Do()
             {
                 // Removal returns the definition, which Undo puts back under the same name.
-                previous = service.A(owner.DashboardType).RemoveDashboard(name);
+                previous = service.GetSectionView(owner.DashboardType).RemoveDashboard(name);
                 owner.SetDashboardName(null);
             }
 
             public void Undo()
             {
-                service.A(owner.DashboardType).SetDashboard(name, previous);
+                service.GetSectionView(owner.DashboardType).SetDashboard(name, previous);
                 owner.SetDashboardName(name);
             }
 
@@ -1017,13 +1017,13 @@ namespace App.Adapters
             {
                 // The definition is removed under the old name and stored under the new one, so
                 // content, traits and fields move unchanged.
-                service.A(owner.DashboardType).SetDashboard(@new, service.A(owner.DashboardType).RemoveDashboard(current));
+                service.GetSectionView(owner.DashboardType).SetDashboard(@new, service.GetSectionView(owner.DashboardType).RemoveDashboard(current));
                 owner.SetDashboardName(@new);
             }
 
             public void Undo()
             {
-                service.A(owner.DashboardType).SetDashboard(current, service.A(owner.DashboardType).RemoveDashboard(@new));
+                service.GetSectionView(owner.DashboardType).SetDashboard(current, service.GetSectionView(owner.DashboardType).RemoveDashboard(@new));
                 owner.SetDashboardName(current);
             }
 
@@ -1049,12 +1049,12 @@ namespace App.Adapters
                 this.owner = owner;
                 // The traits are read when the command is created, before Do runs, so Undo
                 // restores the state seen at that point.
-                original = service.A(this.owner.DashboardType).GetTraits(this.name);
+                original = service.GetSectionView(this.owner.DashboardType).GetTraits(this.name);
             }
 
             public void Do()
             {
-                service.A(owner.DashboardType).SetTraits(name, updated);
+                service.GetSectionView(owner.DashboardType).SetTraits(name, updated);
                 // Reassigns the current name and then raises both change notifications, so views
                 // redraw with the edited traits.
                 owner.SetDashboardName(owner.GetDashboardName());
@@ -1063,7 +1063,7 @@ namespace App.Adapters
 
             public void Undo()
             {
-                service.A(owner.DashboardType).SetTraits(name, original);
+                service.GetSectionView(owner.DashboardType).SetTraits(name, original);
                 owner.SetDashboardName(owner.GetDashboardName());
                 owner.NotifyDashboardChanged();
             }
@@ -1133,13 +1133,13 @@ namespace App.Adapters
             {
                 // The copy reuses the source's definition object under the new name. Undo removes
                 // only the copy and reselects the source.
-                service.A(owner.DashboardType).SetDashboard(draft, original);
+                service.GetSectionView(owner.DashboardType).SetDashboard(draft, original);
                 owner.SetDashboardName(draft);
             }
 
             public void Undo()
             {
-                service.A(owner.DashboardType).RemoveDashboard(draft);
+                service.GetSectionView(owner.DashboardType).RemoveDashboard(draft);
                 owner.SetDashboardName(name);
             }
 
@@ -1167,12 +1167,12 @@ namespace App.Adapters
             {
                 // Do stores the user's list. Undo stores the list that existed when the command
                 // was created.
-                service.A(type).SetDashboardOrder( parsed);
+                service.GetSectionView(type).SetDashboardOrder( parsed);
             }
 
             public void Undo()
             {
-                service.A(type).SetDashboardOrder( traits);
+                service.GetSectionView(type).SetDashboardOrder( traits);
             }
 
             public override string ToString()

@@ -483,7 +483,7 @@ namespace App.Bindings
     {
       int count = 0;
       if (facilityModel?.Runtime?.Model != null)
-        count = facilityModel.Runtime.Model.DXe.Count((x) => !x.aY().IsStandalone());
+        count = facilityModel.Runtime.Model.DXe.Count((x) => !x.GetFacilityModel().IsStandalone());
       return count;
     }
 
@@ -493,7 +493,7 @@ namespace App.Bindings
     private int GetSectionCount()
     {
       if (facilityModel?.Runtime != null)
-        return facilityModel.Runtime.A(ExperimentRunner.SectionKind.Fnr).GetDashboardCount() + facilityModel.Runtime.A(ExperimentRunner.SectionKind.FnS).GetDashboardCount();
+        return facilityModel.Runtime.GetSectionView(ExperimentRunner.SectionKind.Fnr).GetDashboardCount() + facilityModel.Runtime.GetSectionView(ExperimentRunner.SectionKind.FnS).GetDashboardCount();
       return 0;
     }
 
@@ -624,12 +624,12 @@ namespace App.Bindings
       if (project.BK() == ProcessState.Faulted && project.BE().f() != ProcessState.Faulted && project.BE().f() != ProcessState.Cancelled)
       {
         if (project.DXe.Count > 5 ||
-            project.DXe.Exists((x) => x.aY().GetDataStore().GetElementCount() > 30) ||
-            project.DXe.Exists((x) => x.aY().GetDataStore().GetStepCount() > 45) ||
-            project.DXe.Exists((x) => x.aY().GetDataStore().GetSectionCount() > 5) ||
-            project.DXe.Exists((x) => x.aY().GetDataStore().GetResourceLogicCount() > 15) ||
-            project.DXe.Exists((x) => x.aY().GetDataStore().GetTableValueCount() > 10) ||
-            project.DXe.Exists((x) => x.aY().GetDataStore().GetWritableTableCount() > 3))
+            project.DXe.Exists((x) => x.GetFacilityModel().GetDataStore().GetElementCount() > 30) ||
+            project.DXe.Exists((x) => x.GetFacilityModel().GetDataStore().GetStepCount() > 45) ||
+            project.DXe.Exists((x) => x.GetFacilityModel().GetDataStore().GetSectionCount() > 5) ||
+            project.DXe.Exists((x) => x.GetFacilityModel().GetDataStore().GetResourceLogicCount() > 15) ||
+            project.DXe.Exists((x) => x.GetFacilityModel().GetDataStore().GetTableValueCount() > 10) ||
+            project.DXe.Exists((x) => x.GetFacilityModel().GetDataStore().GetWritableTableCount() > 3))
         {
           error = ResourceStrings.lh();
           return true;

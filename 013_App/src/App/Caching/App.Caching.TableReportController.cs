@@ -36,8 +36,8 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		reportModel = reports;
 		// Both model and definition-list changes redraw the selected report, which keeps the
 		// preview in step after undo or redo.
-		reportModel.N(new EventHandler(OnModelChanged));
-		reportModel.Cv().A(new EventHandler(OnDefinitionsChanged));
+		reportModel.AddModelChanged(new EventHandler(OnModelChanged));
+		reportModel.ResourceConstraints().A(new EventHandler(OnDefinitionsChanged));
 	}
 
 	protected override ExperimentRunner Model => reportModel;
@@ -46,11 +46,11 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 	{
 		get
 		{
-			return reportModel.Cv().B();
+			return reportModel.ResourceConstraints().B();
 		}
 		set
 		{
-			reportModel.Cv().a(value);
+			reportModel.ResourceConstraints().a(value);
 		}
 	}
 
@@ -60,7 +60,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 	{
 		TableData currentDef;
 		// Unknown report names yield null rather than throwing.
-		if (reportModel.Cv().a(reportName, out currentDef))
+		if (reportModel.ResourceConstraints().a(reportName, out currentDef))
 		{
 			return GetData(currentDef.GetSourceName());
 		}
@@ -77,7 +77,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		// list cannot trigger redraws.
 		SetCurrentData(null);
 		TableData value = default(TableData);
-		if (reportName != null && reportModel.Cv().a(reportName, out value))
+		if (reportName != null && reportModel.ResourceConstraints().a(reportName, out value))
 		{
 			presenter.ShowReport(value.GetData());
 			SetCurrentData(GetData(value.GetSourceName()));
@@ -132,7 +132,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		if (GetSettings().aS() && reportContext.ActiveRun != null && reportContext.GetHostWindow() != null && GetSelectedReport() != null)
 		{
 			TableData value = default(TableData);
-			if (reportContext.ActiveRun.Cv().a(GetSelectedReport(), out value))
+			if (reportContext.ActiveRun.ResourceConstraints().a(GetSelectedReport(), out value))
 			{
 				string dataKey = value.GetSourceName();
 				object data = GetData(dataKey);
@@ -179,7 +179,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 			return;
 		}
 		// A null trait list means no definition under the selected name, so the dialog is skipped.
-		string[] traits = reportContext.ActiveRun.Cv().A(GetSelectedReport());
+		string[] traits = reportContext.ActiveRun.ResourceConstraints().A(GetSelectedReport());
 		if (traits == null)
 		{
 			return;
@@ -239,7 +239,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		{
 			return new string[0];
 		}
-		return reportContext.ActiveRun.Cv().A(GetSelectedReport());
+		return reportContext.ActiveRun.ResourceConstraints().A(GetSelectedReport());
 	}
 
 	public void RefreshReport()
@@ -256,7 +256,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		string text = reportContext.GetHostWindow().PromptForString(LocalizedStrings.DuplicateTableReportTitle(), LocalizedStrings.TableReportNamePrompt(), GetSelectedReport(), new StringTransform(ValidateCopiedReportName));
 		if (!string.IsNullOrWhiteSpace(text))
 		{
-			if (!reportContext.ActiveRun.Cv().a(GetSelectedReport(), out var currentDef))
+			if (!reportContext.ActiveRun.ResourceConstraints().a(GetSelectedReport(), out var currentDef))
 			{
 				return;
 			}
@@ -273,7 +273,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		// Input is one name per line; blank lines and surrounding spaces are ignored, e.g. "B\r\n
 		// A \r\n" gives [B, A].
 		System.Collections.Generic.List<string> toImport = Enumerable.ToList(Enumerable.Where(Enumerable.Select(reportNames.Split(separator, StringSplitOptions.RemoveEmptyEntries), (string p0) => p0.Trim()), (string p0) => !string.IsNullOrEmpty(p0)));
-		System.Collections.Generic.IEnumerable<string> source = Model.Cv().a();
+		System.Collections.Generic.IEnumerable<string> source = Model.ResourceConstraints().a();
 		// The new order is accepted only when it holds exactly the existing names and the same
 		// count; otherwise false is returned and nothing is recorded.
 		bool flag = Enumerable.All(source, toImport.Contains) && Enumerable.Count(source) == toImport.Count;
@@ -291,7 +291,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 			return;
 		}
 		TableData value = default(TableData);
-		if (reportModel.Cv().a(GetSelectedReport(), out value))
+		if (reportModel.ResourceConstraints().a(GetSelectedReport(), out value))
 		{
 			// The suggested file name keeps only letters, digits, underscores and spaces, e.g.
 			// "Sales/Q1" becomes "SalesQ1.repx".
@@ -370,12 +370,12 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 
 	private bool IsReportNameTaken(string p0)
 	{
-		return Enumerable.Contains(reportContext.ActiveRun.Cv().a(), p0);
+		return Enumerable.Contains(reportContext.ActiveRun.ResourceConstraints().a(), p0);
 	}
 
 	private string ValidateNewReportName(string p0)
 	{
-		if (!Enumerable.Contains(reportContext.ActiveRun.Cv().a(), p0))
+		if (!Enumerable.Contains(reportContext.ActiveRun.ResourceConstraints().a(), p0))
 		{
 			return null;
 		}
@@ -384,7 +384,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 
 	private string ValidateRenamedReportName(string p0)
 	{
-		if (!Enumerable.Contains(reportContext.ActiveRun.Cv().a(), p0))
+		if (!Enumerable.Contains(reportContext.ActiveRun.ResourceConstraints().a(), p0))
 		{
 			return null;
 		}
@@ -393,7 +393,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 
 	private string ValidateCopiedReportName(string p0)
 	{
-		if (!Enumerable.Contains(reportContext.ActiveRun.Cv().a(), p0))
+		if (!Enumerable.Contains(reportContext.ActiveRun.ResourceConstraints().a(), p0))
 		{
 			return null;
 		}
@@ -402,12 +402,12 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 
 	private bool IsImportNameTaken(string p0)
 	{
-		return Enumerable.Contains(reportContext.ActiveRun.Cv().a(), p0);
+		return Enumerable.Contains(reportContext.ActiveRun.ResourceConstraints().a(), p0);
 	}
 
 	private string ValidateImportedReportName(string p0)
 	{
-		if (!Enumerable.Contains(reportContext.ActiveRun.Cv().a(), p0))
+		if (!Enumerable.Contains(reportContext.ActiveRun.ResourceConstraints().a(), p0))
 		{
 			return null;
 		}
@@ -438,13 +438,13 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 
 		public void Do()
 		{
-			model.Cv().A(name, definition, out var _);
+			model.ResourceConstraints().A(name, definition, out var _);
 			view.SelectReport(name);
 		}
 
 		public void Undo()
 		{
-			model.Cv().A(name, out var _);
+			model.ResourceConstraints().A(name, out var _);
 			view.SelectReport(previousReport);
 		}
 
@@ -478,13 +478,13 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		{
 			// The replaced definition is kept for Undo, which swaps it back and keeps the newer
 			// one for a redo.
-			model.Cv().A(name, definition, out previousDefinition);
+			model.ResourceConstraints().A(name, definition, out previousDefinition);
 			view.SelectReport(view.GetSelectedReport());
 		}
 
 		public void Undo()
 		{
-			model.Cv().A(name, previousDefinition, out definition);
+			model.ResourceConstraints().A(name, previousDefinition, out definition);
 			view.SelectReport(view.GetSelectedReport());
 		}
 
@@ -514,15 +514,15 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		public void Do()
 		{
 			// The removed definition is kept so Undo can restore it under the same name.
-			model.Cv().A(name, out definition);
+			model.ResourceConstraints().A(name, out definition);
 			// After deletion the alphabetically first remaining report is selected, or null when
 			// none remain.
-			view.SelectReport(Enumerable.FirstOrDefault(Enumerable.OrderBy(model.Cv().a(), (string p0) => p0)));
+			view.SelectReport(Enumerable.FirstOrDefault(Enumerable.OrderBy(model.ResourceConstraints().a(), (string p0) => p0)));
 		}
 
 		public void Undo()
 		{
-			model.Cv().A(name, definition, out var _);
+			model.ResourceConstraints().A(name, definition, out var _);
 			view.SelectReport(name);
 		}
 
@@ -554,15 +554,15 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		{
 			// Rename is remove then add, so the layout bytes and source key move unchanged to the
 			// new name.
-			model.Cv().A(oldName, out var definition);
-			model.Cv().A(newName, definition, out var _);
+			model.ResourceConstraints().A(oldName, out var definition);
+			model.ResourceConstraints().A(newName, definition, out var _);
 			view.SelectReport(newName);
 		}
 
 		public void Undo()
 		{
-			model.Cv().A(newName, out var definition);
-			model.Cv().A(oldName, definition, out var _);
+			model.ResourceConstraints().A(newName, out var definition);
+			model.ResourceConstraints().A(oldName, definition, out var _);
 			view.SelectReport(oldName);
 		}
 
@@ -591,13 +591,13 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 			newTraits = updatedTraitNames;
 			// Old traits are read at construction, so Undo restores the state before this command
 			// first ran.
-			oldTraits = model.Cv().A(this.definitionName);
+			oldTraits = model.ResourceConstraints().A(this.definitionName);
 			this.view = view;
 		}
 
 		public void Do()
 		{
-			model.Cv().A(definitionName, newTraits);
+			model.ResourceConstraints().A(definitionName, newTraits);
 			view.SelectReport(view.GetSelectedReport());
 			// Traits affect the rendered output, so the preview is rebuilt even when the selection
 			// stays the same.
@@ -606,7 +606,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 
 		public void Undo()
 		{
-			model.Cv().A(definitionName, oldTraits);
+			model.ResourceConstraints().A(definitionName, oldTraits);
 			view.SelectReport(view.GetSelectedReport());
 			view.RefreshReport();
 		}
@@ -685,13 +685,13 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		public void Do()
 		{
 			// The replaced definition is captured, but Undo only removes the copy.
-			model.Cv().A(newName, definition, out replacedDefinition);
+			model.ResourceConstraints().A(newName, definition, out replacedDefinition);
 			view.SelectReport(newName);
 		}
 
 		public void Undo()
 		{
-			model.Cv().A(newName, out var _);
+			model.ResourceConstraints().A(newName, out var _);
 			view.SelectReport(name);
 		}
 
@@ -719,12 +719,12 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		public void Do()
 		{
 			// The lists are stored by reference and reapplied as whole orders on each Do or Undo.
-			model.Cv().a(newOrder);
+			model.ResourceConstraints().a(newOrder);
 		}
 
 		public void Undo()
 		{
-			model.Cv().a(oldOrder);
+			model.ResourceConstraints().a(oldOrder);
 		}
 
 		public override string ToString()

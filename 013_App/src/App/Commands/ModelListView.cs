@@ -320,7 +320,7 @@ namespace App.ListViews {
                         new ChangeNameCommand(model, newValue), null, null);
                 }
 
-                if (!string.IsNullOrWhiteSpace(model.aY().GetProtectedViews())) {
+                if (!string.IsNullOrWhiteSpace(model.GetFacilityModel().GetProtectedViews())) {
                     aD().ReleaseRun(model);
                 }
             }
@@ -339,12 +339,12 @@ namespace App.ListViews {
                 ?.Item as ExperimentRunner;
             if (model != null && aD().TryPromptForName(model)) {
                 string views = aD().GetHostWindow().PromptForText(LocalizedStrings.SetProtectedViewsTitle, LocalizedStrings.SetProtectedViewsPrompt,
-                    model.aY().GetProtectedViews(), ModelViewManager.FullLayout, LocalizedStrings.SetProtectedViewsResetDescription);
+                    model.GetFacilityModel().GetProtectedViews(), ModelViewManager.FullLayout, LocalizedStrings.SetProtectedViewsResetDescription);
                 if (views != null) {
                     // The setter delegate is created once and cached in a static field, so every
                     // undo entry shares the same instance.
                     aD().GetProjectContext().HUX.ChangeValue<string, ExperimentRunner>(model, "protected views",
-                        model.aY().GetProtectedViews(), views,
+                        model.GetFacilityModel().GetProtectedViews(), views,
                         (ProtectedViewsHolder.setterDelegate ?? (ProtectedViewsHolder.setterDelegate =
                             ProtectedViewsHolder.Instance.SetProtectedView)));
                 }
@@ -356,7 +356,7 @@ namespace App.ListViews {
                 ExperimentRunner model = ad().Item as ExperimentRunner;
                 if (aD().TryPromptForName(model)) {
                     aD().GetProjectContext().HUX.Execute(
-                        new AddObjectCommand(aD().GetProjectContext().A(), model.aY()));
+                        new AddObjectCommand(aD().GetProjectContext().A(), model.GetFacilityModel()));
                 }
             }
         }
@@ -709,7 +709,7 @@ namespace App.ListViews {
             }
 
             internal void SetProtectedView(ExperimentRunner model, System.String views) {
-                model.aY().SetProtectedViews(views);
+                model.GetFacilityModel().SetProtectedViews(views);
             }
         }
 
@@ -750,7 +750,7 @@ namespace App.ListViews {
                             new ModelListView.AddModelAction(owner.eIB,
                                 (AddInDataSource)collectionTarget, model, "Paste model", false),
                             null, null);
-                        if (model.aY().IsSavedInFutureVersion()) {
+                        if (model.GetFacilityModel().IsSavedInFutureVersion()) {
                             owner.eIB?.GetHostWindow()?.NotifyInformation(LocalizedStrings.jl(), false);
                         }
 

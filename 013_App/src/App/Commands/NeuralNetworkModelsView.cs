@@ -168,8 +168,8 @@ namespace App.ResourceLogs
         /// </summary>
         public NeuralNetworkModelsView(global::Commands.ProjectController controller, AddInRegistry.ExperimentRunner run) : base(controller)
         {
-            this.facility = run.aY();
-            facility.Runtime.J(new EventHandler(OnInstanceNamesChanged));
+            this.facility = run.GetFacilityModel();
+            facility.Runtime.AddModelChanged(new EventHandler(OnInstanceNamesChanged));
             Items = new App.ListViews.DescriptorBindingList(controller, facility, new IBindingList[] { facility.cB() });
         }
 
@@ -572,7 +572,7 @@ namespace App.ResourceLogs
         protected override void Dispose(bool disposing)
         {
             if (disposing) {
-                    facility.Runtime.j(new EventHandler(OnInstanceNamesChanged));
+                    facility.Runtime.RemoveModelChanged(new EventHandler(OnInstanceNamesChanged));
             }
             base.Dispose(disposing);
         }
@@ -611,16 +611,16 @@ namespace App.ResourceLogs
         {
             this.controller = controller;
             this.run = run;
-            this.items = new App.Model.ListViewModel(this.run.aY());
-            this.bindingSource = new App.ViewStates.EditableBindingList(this.items, this.controller, this.run.aY());
+            this.items = new App.Model.ListViewModel(this.run.GetFacilityModel());
+            this.bindingSource = new App.ViewStates.EditableBindingList(this.items, this.controller, this.run.GetFacilityModel());
 
-            this.run.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.ChangeArgs>(OnBindableItemAdded));
-            this.run.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.DataRecordEventArgs>(OnBindableItemRemoving));
-            this.run.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.CommitArgs>(OnItemAdded));
-            this.run.aY().AddConnectorRemoved(new EventHandler<App.Facility.FacilityModel.CommitArgs>(OnItemRemoved));
-            this.run.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.PairChangedArgs>(OnItemPositionChanged));
-            this.run.aY().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.FunctionEventArgs>(OnContextItemAdded));
-            this.run.aY().AddConnectorRemoved(new EventHandler<App.Facility.FacilityModel.FunctionEventArgs>(OnContextItemRemoved));
+            this.run.GetFacilityModel().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.ChangeArgs>(OnBindableItemAdded));
+            this.run.GetFacilityModel().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.DataRecordEventArgs>(OnBindableItemRemoving));
+            this.run.GetFacilityModel().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.CommitArgs>(OnItemAdded));
+            this.run.GetFacilityModel().AddConnectorRemoved(new EventHandler<App.Facility.FacilityModel.CommitArgs>(OnItemRemoved));
+            this.run.GetFacilityModel().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.PairChangedArgs>(OnItemPositionChanged));
+            this.run.GetFacilityModel().AddChangedHandler(new EventHandler<App.Facility.FacilityModel.FunctionEventArgs>(OnContextItemAdded));
+            this.run.GetFacilityModel().AddConnectorRemoved(new EventHandler<App.Facility.FacilityModel.FunctionEventArgs>(OnContextItemRemoved));
             this.controller.A(new Action<PropertyGrid.IGridObject>(this.OnObjectSelected));
         }
 
@@ -775,20 +775,20 @@ namespace App.ResourceLogs
             items.RaiseListChangedEvents = false;
             items.Clear();
             items.SetDataView(selectionContext);
-            foreach (App.Facility.AttachedObjectType obj in run.aY().Elements2)
+            foreach (App.Facility.AttachedObjectType obj in run.GetFacilityModel().Elements2)
             {
                 if (obj.definition == selectionContext)
                     items.Add((App.Model.ObjectInstance)obj);
             }
 
-            foreach (App.Containers.FacilityNode obj in run.aY().Connectors)
+            foreach (App.Containers.FacilityNode obj in run.GetFacilityModel().Connectors)
             {
                 if (obj.definition == selectionContext)
                     items.Add((App.Model.ObjectInstance)obj);
             }
             // Processes are listed only when not interface-bound, matching the filter in
             // OnItemAdded and OnItemPositionChanged.
-            foreach (App.Facility.ProcessElement obj in run.aY().Experiments2)
+            foreach (App.Facility.ProcessElement obj in run.GetFacilityModel().Experiments2)
             {
                 if (!obj.IsInterfaceProcessBound())
                 {
@@ -870,7 +870,7 @@ namespace App.ResourceLogs
                                 stepPanel.Document.U();
                                 foreach (App.Tables.StepBase step in selectedItems.OfType<App.Tables.StepBase>())
                                 {
-                                    stepPanel.Document.A(step.Process, step, Dorvetec.Containers.StepExitType.None, step.Process.IsOwnedBy(this.run.aY()), false, true, false);
+                                    stepPanel.Document.A(step.Process, step, Dorvetec.Containers.StepExitType.None, step.Process.IsOwnedBy(this.run.GetFacilityModel()), false, true, false);
                                 }
                             }
                         }
@@ -881,13 +881,13 @@ namespace App.ResourceLogs
                                 stepPanel.Document.U();
                                 foreach (App.Facility.ProcessElement process in selectedItems.OfType<App.Facility.ProcessElement>())
                                 {
-                                    stepPanel.Document.A(process, null, Dorvetec.Containers.StepExitType.None, process.IsOwnedBy(this.run.aY()), false, true, false);
+                                    stepPanel.Document.A(process, null, Dorvetec.Containers.StepExitType.None, process.IsOwnedBy(this.run.GetFacilityModel()), false, true, false);
                                 }
                             }
                         }
                         else
                         {
-                            controller.A(candidates, run.aY());
+                            controller.A(candidates, run.GetFacilityModel());
                         }
                     }
                 }
@@ -1093,7 +1093,7 @@ namespace App.Drawing
                 List<App.Caching.GridObjectWrapper> newSelections = new List<App.Caching.GridObjectWrapper>();
                 foreach (App.Facility.AttachedObjectType obj in filteredSelection)
                 {
-                    App.Definitions.RefSetCache references = EditorContext.ActiveRun.aY().cC().B(obj.InstanceName);
+                    App.Definitions.RefSetCache references = EditorContext.ActiveRun.GetFacilityModel().cC().B(obj.InstanceName);
                     newSelections.Add(new App.Caching.GridObjectWrapper(obj, references.GetRows()));
                 }
                 return newSelections;
@@ -1197,11 +1197,11 @@ namespace App.Drawing
         public ResourceSummaryView(global::Commands.ProjectController cpd, AddInRegistry.ExperimentRunner model) : base(cpd)
         {
             this.run = model;
-            this.run.CS().C().ListChanged += OnSummaryListChanged;
-            this.run.CS().c().ListChanged += OnSummaryListChanged;
-            this.run.CS().D().ListChanged += OnSummaryListChanged;
-            this.run.CS().d().ListChanged += OnSummaryListChanged;
-            this.run.CS().E().ListChanged += OnSummaryListChanged;
+            this.run.PlanResultsWriter().C().ListChanged += OnSummaryListChanged;
+            this.run.PlanResultsWriter().c().ListChanged += OnSummaryListChanged;
+            this.run.PlanResultsWriter().D().ListChanged += OnSummaryListChanged;
+            this.run.PlanResultsWriter().d().ListChanged += OnSummaryListChanged;
+            this.run.PlanResultsWriter().E().ListChanged += OnSummaryListChanged;
             this.ApplyReportName(run.GetResourceDispatchList());
         }
 
@@ -1220,15 +1220,15 @@ namespace App.Drawing
             // filter by active report
             if (e.ListChangedType == ListChangedType.Reset)
             {
-                if (this.summaryType == SummaryDataType.ResourceUsage && sender == this.run.CS().C())
+                if (this.summaryType == SummaryDataType.ResourceUsage && sender == this.run.PlanResultsWriter().C())
                     this.a();
-                else if (this.summaryType == SummaryDataType.ResourceState && sender == this.run.CS().c())
+                else if (this.summaryType == SummaryDataType.ResourceState && sender == this.run.PlanResultsWriter().c())
                     this.a();
-                else if (this.summaryType == SummaryDataType.ResourceCapacity && sender == this.run.CS().D())
+                else if (this.summaryType == SummaryDataType.ResourceCapacity && sender == this.run.PlanResultsWriter().D())
                     this.a();
-                else if (this.summaryType == SummaryDataType.Constraints && sender == this.run.CS().d())
+                else if (this.summaryType == SummaryDataType.Constraints && sender == this.run.PlanResultsWriter().d())
                     this.a();
-                else if (this.summaryType == SummaryDataType.Transport && sender == this.run.CS().E())
+                else if (this.summaryType == SummaryDataType.Transport && sender == this.run.PlanResultsWriter().E())
                     this.a();
             }
         }
@@ -1240,17 +1240,17 @@ namespace App.Drawing
                 switch (summaryType)
                 {
                     case SummaryDataType.ResourceUsage:
-                        return this.run.CS().C();
+                        return this.run.PlanResultsWriter().C();
                     case SummaryDataType.ResourceState:
-                        return this.run.CS().c();
+                        return this.run.PlanResultsWriter().c();
                     case SummaryDataType.ResourceCapacity:
-                        return this.run.CS().D();
+                        return this.run.PlanResultsWriter().D();
                     case SummaryDataType.Constraints:
-                        return this.run.CS().d();
+                        return this.run.PlanResultsWriter().d();
                     case SummaryDataType.Transport:
-                        return this.run.CS().E();
+                        return this.run.PlanResultsWriter().E();
                     default:
-                        return this.run.CS().C();
+                        return this.run.PlanResultsWriter().C();
                 }
             }
         }

@@ -34,7 +34,7 @@ namespace App.Commands2
             if (runner != null)
             {
                 command.SetEnabled(true);
-                command.SetCurrentValue(runner.aY().EW());
+                command.SetCurrentValue(runner.GetFacilityModel().EW());
             }
         }
     
@@ -46,7 +46,7 @@ namespace App.Commands2
             {
                 // The change is recorded through the undo-capable changer on the run's facility.
                 // The callback applies whichever value undo or redo supplies.
-                command.GetCommandManager().A().GetProjectContext().HUX.ChangeValue(runner.aY(), LocalizedStrings.EnablePythonDebugging(), runner.aY().EW(), !runner.aY().EW(), (FacilityModel facility, bool enabled) =>
+                command.GetCommandManager().A().GetProjectContext().HUX.ChangeValue(runner.GetFacilityModel(), LocalizedStrings.EnablePythonDebugging(), runner.GetFacilityModel().EW(), !runner.GetFacilityModel().EW(), (FacilityModel facility, bool enabled) =>
                 {
                     facility.L(enabled);
                 });

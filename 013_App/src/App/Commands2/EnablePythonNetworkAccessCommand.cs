@@ -36,7 +36,7 @@ namespace App.Commands2
             if (runner != null)
             {
                 command.SetEnabled(true);
-                command.SetCurrentValue(runner.aY().IsNetworkAccessEnabled());
+                command.SetCurrentValue(runner.GetFacilityModel().IsNetworkAccessEnabled());
             }
         }
     
@@ -48,7 +48,7 @@ namespace App.Commands2
             {
                 // The flag is changed through the undoable changer first, so the branch below
                 // reads the updated value.
-                command.GetCommandManager().A().GetProjectContext().HUX.ChangeValue(runner.aY(), LocalizedStrings.EnablePythonNetworkAccess(), runner.aY().IsNetworkAccessEnabled(), !runner.aY().IsNetworkAccessEnabled(), (FacilityModel facility, bool enabled) =>
+                command.GetCommandManager().A().GetProjectContext().HUX.ChangeValue(runner.GetFacilityModel(), LocalizedStrings.EnablePythonNetworkAccess(), runner.GetFacilityModel().IsNetworkAccessEnabled(), !runner.GetFacilityModel().IsNetworkAccessEnabled(), (FacilityModel facility, bool enabled) =>
                 {
                     facility.SetNetworkAccessEnabled(enabled);
                 });
@@ -58,14 +58,14 @@ namespace App.Commands2
                 {
                     // The new value picks the path: enabled runs the facility setup, and disabled
                     // passes the facility's value to the run's other component.
-                    if (runner.aY().IsNetworkAccessEnabled())
+                    if (runner.GetFacilityModel().IsNetworkAccessEnabled())
                     {
-                        runner.aY().Ex();
-                        ReadOnlyGuard.SetReadOnly("", runner.aY());
+                        runner.GetFacilityModel().Ex();
+                        ReadOnlyGuard.SetReadOnly("", runner.GetFacilityModel());
                     }
                     else
                     {
-                        runner.aZ().ScriptsHash.SetHash(runner.aY().GetScriptsHash());
+                        runner.aZ().ScriptsHash.SetHash(runner.GetFacilityModel().GetScriptsHash());
                     }
                 }
                 catch (Exception ex)

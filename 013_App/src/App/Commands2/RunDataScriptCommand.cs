@@ -23,7 +23,7 @@ namespace App.Commands2
             {
                 ProjectController controller = item.GetCommandManager().A();
                 // Needs both a facility on the active run and a selected script object.
-                item.SetEnabled(controller.ActiveRun?.aY() != null && controller.ActiveHierarchyView()?.ad() is ScriptObjectBase);
+                item.SetEnabled(controller.ActiveRun?.GetFacilityModel() != null && controller.ActiveHierarchyView()?.ad() is ScriptObjectBase);
             };
 
         public override CommandItem.ExecuteHandler ExecuteHandler
@@ -54,7 +54,7 @@ namespace App.Commands2
         /// </summary>
         private static void RunScript(ProjectController controller, ImportScriptItem script)
         {
-            FacilityModel facility = controller.ActiveRun?.aY();
+            FacilityModel facility = controller.ActiveRun?.GetFacilityModel();
 
             // The run may have ended since the update handler ran.
             if (facility == null)
@@ -98,7 +98,7 @@ namespace App.Commands2
         /// </summary>
         private static void RunScript(ProjectController controller, ExportScript script)
         {
-            FacilityModel facility = controller.ActiveRun?.aY();
+            FacilityModel facility = controller.ActiveRun?.GetFacilityModel();
 
             if (facility == null)
             {

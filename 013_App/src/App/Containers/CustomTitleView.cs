@@ -169,12 +169,12 @@ namespace App.Gauges {
             ILibraryCollection libraries) : base(parent) {
             // The ObjectView is reused when the model already has one, and only its options link
             // is refreshed. This keeps the facility and runtime hosts on the same object.
-            ObjectView objectView = model.aY().co() as ObjectView;
+            ObjectView objectView = model.GetFacilityModel().co() as ObjectView;
             if (objectView == null) {
                 objectView = new ObjectView(model, controller.GetOptionsLink());
                 // The new ObjectView is stored on the model so that the next host finds and shares
                 // it.
-                model.aY().A((IErrorTracker)objectView);
+                model.GetFacilityModel().A((IErrorTracker)objectView);
             }
             else {
                 ((ChangeKind)objectView).SetSelectionHandler(controller.GetOptionsLink());
@@ -226,10 +226,10 @@ namespace App.Gauges {
     /// </summary>
     internal class FacilityRuntimeViewHost : ItemViewBase {
         public FacilityRuntimeViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
-            ObjectView objectView = model.aY().co() as ObjectView;
+            ObjectView objectView = model.GetFacilityModel().co() as ObjectView;
             if (objectView == null) {
                 objectView = new ObjectView(model, controller.GetOptionsLink());
-                model.aY().A((IErrorTracker)objectView);
+                model.GetFacilityModel().A((IErrorTracker)objectView);
             }
             else {
                 ((ChangeKind)objectView).SetSelectionHandler(controller.GetOptionsLink());
@@ -278,10 +278,10 @@ namespace App.Gauges {
     internal class ExternalViewHost : ItemViewBase {
         public ExternalViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
             // ExternalInfo is created and stored once per model, and later hosts reuse it.
-            ExternalInfo externalInfo = model.aY().cP() as ExternalInfo;
+            ExternalInfo externalInfo = model.GetFacilityModel().cP() as ExternalInfo;
             if (externalInfo == null) {
-                externalInfo = new ExternalInfo(model.aY(), controller.GetOptionsLink());
-                model.aY().a((IErrorTracker)externalInfo);
+                externalInfo = new ExternalInfo(model.GetFacilityModel(), controller.GetOptionsLink());
+                model.GetFacilityModel().a((IErrorTracker)externalInfo);
             }
             else {
                 ((ChangeKind)externalInfo).SetSelectionHandler(controller.GetOptionsLink());
@@ -323,10 +323,10 @@ namespace App.Gauges {
 
     internal class ExternalSymbolsViewHost : ItemViewBase {
         public ExternalSymbolsViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
-            ExternalInfo externalInfo = model.aY().cP() as ExternalInfo;
+            ExternalInfo externalInfo = model.GetFacilityModel().cP() as ExternalInfo;
             if (externalInfo == null) {
-                externalInfo = new ExternalInfo(model.aY(), controller.GetOptionsLink());
-                model.aY().a((IErrorTracker)externalInfo);
+                externalInfo = new ExternalInfo(model.GetFacilityModel(), controller.GetOptionsLink());
+                model.GetFacilityModel().a((IErrorTracker)externalInfo);
             }
 
             ((ChangeKind)externalInfo.ak()).SetSelectionHandler(controller.GetOptionsLink());
@@ -404,11 +404,11 @@ namespace App.Gauges {
         public DashboardViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
             // A new AdditionalInfo is linked to the model before being stored, and a reused one
             // only has its options link refreshed.
-            AdditionalInfo additionalInfo = model.aY().cp() as AdditionalInfo;
+            AdditionalInfo additionalInfo = model.GetFacilityModel().cp() as AdditionalInfo;
             if (additionalInfo == null) {
-                additionalInfo = new AdditionalInfo(model.aY(), controller.GetOptionsLink());
+                additionalInfo = new AdditionalInfo(model.GetFacilityModel(), controller.GetOptionsLink());
                 additionalInfo.AttachRunner(model);
-                model.aY().B((IErrorTracker)additionalInfo);
+                model.GetFacilityModel().B((IErrorTracker)additionalInfo);
             }
             else {
                 ((ChangeKind)additionalInfo).SetSelectionHandler(controller.GetOptionsLink());
@@ -479,7 +479,7 @@ namespace App.Gauges {
         public PropertyViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
             // The list shown follows the model's properties: each change of the set is made to it
             // at the same place.
-            definitions = model.aY().Bw();
+            definitions = model.GetFacilityModel().Bw();
             properties = new System.ComponentModel.BindingList<PropertyDefinition>(new System.Collections.Generic.List<PropertyDefinition>(definitions.GetList()));
             definitions.ListChanged += OnDefinitionsChanged;
             propertyView = new PropertySource(controller, properties, model);
@@ -574,7 +574,7 @@ namespace App.Gauges {
     internal class StateViewHost : ItemViewBase {
         public StateViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
             // The states view edits the collection taken from the model's state definitions.
-            stateView = new StatesView(controller, model.aY().bO().dYX, model);
+            stateView = new StatesView(controller, model.GetFacilityModel().bO().dYX, model);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -631,7 +631,7 @@ namespace App.Gauges {
     internal class EventViewHost : ItemViewBase {
         public EventViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
             // The events view edits the collection taken from the model's event definitions.
-            eventView = new EventsView(controller, model.aY().bo().Cky, model);
+            eventView = new EventsView(controller, model.GetFacilityModel().bo().Cky, model);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -688,7 +688,7 @@ namespace App.Gauges {
     internal class ExpressionFunctionViewHost : ItemViewBase {
         public ExpressionFunctionViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
             // The function view edits the expression function collection that the model returns.
-            functionView = new ExpressionFunctionSource(controller, model.aY().cD(), model);
+            functionView = new ExpressionFunctionSource(controller, model.GetFacilityModel().cD(), model);
         }
 
         [System.Runtime.CompilerServices.SpecialName]

@@ -22,13 +22,13 @@ namespace App.Definitions
 			runner = simModel;
 			// Any change to the table list drops the cached view factories, so the next lookup
 			// rebuilds them from the current tables.
-			runner.aY().cC().ListChanged += delegate (object sender, ListChangedEventArgs e)
+			runner.GetFacilityModel().cC().ListChanged += delegate (object sender, ListChangedEventArgs e)
 			{
 				viewFactories = null;
 			};
 
 			// Fix table results after their tables are renamed.
-			runner.aY().A(delegate (Table2 table, string oldName)
+			runner.GetFacilityModel().A(delegate (Table2 table, string oldName)
 			{
 				// Iterates a copy because entries are reassigned inside the loop.
 				foreach (var ringBufferRecord in reports.ToList())
@@ -309,7 +309,7 @@ namespace App.Definitions
 			if (viewFactories == null)
 			{
 				viewFactories = new Dictionary<string, Tuple<Func<object>, Func<object>>>();
-				foreach (var t in runner.aY().cC())
+				foreach (var t in runner.GetFacilityModel().cC())
 				{
 					// Item1 builds the filtered view and Item2 the unfiltered one.
 					viewFactories["Table." + t.Name] = Tuple.Create(

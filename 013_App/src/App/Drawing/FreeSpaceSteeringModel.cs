@@ -683,13 +683,13 @@ namespace App.Drawing
         {
             // Runs only when the parent facility has a graphics container. The target container is
             // created even when the flag below skips the copy.
-            if (runner.aY().ParentFacility?.cP() is ExternalInfo source)
+            if (runner.GetFacilityModel().ParentFacility?.cP() is ExternalInfo source)
             {
-                var target = runner.aY().cP() as ExternalInfo;
+                var target = runner.GetFacilityModel().cP() as ExternalInfo;
                 if (target == null)
                 {
-                    target = new ExternalInfo(runner.aY(), null);
-                    runner.aY().a((IErrorTracker)target);
+                    target = new ExternalInfo(runner.GetFacilityModel(), null);
+                    runner.GetFacilityModel().a((IErrorTracker)target);
                 }
 
                 if (options.HasFlag(AddInDataSource.ModelSetupOptions.FPg))
@@ -858,9 +858,9 @@ namespace App.FunctionBases
                 info.SetDescription(runner.Description);
                 info.SetIcon(runner.Icon);
                 info.SetIconBytes(runner.IconBytes);
-                info.SetModelId(runner.aY().GetModelId());
-                info.SetUpdateCount(runner.aY().GetUpdateCount());
-                info.SetVisibility(runner.aY().GetVisibility());
+                info.SetModelId(runner.GetFacilityModel().GetModelId());
+                info.SetUpdateCount(runner.GetFacilityModel().GetUpdateCount());
+                info.SetVisibility(runner.GetFacilityModel().GetVisibility());
                 return info;
             }).ToList();
         }
@@ -879,8 +879,8 @@ namespace App.FunctionBases
                 return null;
             foreach (ExperimentRunner runner in project.DXe)
             {
-                if (runner.aY().GetModelId() == id)
-                    return runner.aY();
+                if (runner.GetFacilityModel().GetModelId() == id)
+                    return runner.GetFacilityModel();
             }
             return null;
         }

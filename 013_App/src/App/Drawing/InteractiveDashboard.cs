@@ -23,12 +23,12 @@ namespace App.Drawing {
 
 		public override ExperimentRunner.SectionKind DashboardType => ExperimentRunner.SectionKind.Interactive;
 
-		protected override object GetDataCore(string name) => dashboardStore.A(DashboardType).GetInteractiveValue(name, experiment);
+		protected override object GetDataCore(string name) => dashboardStore.GetSectionView(DashboardType).GetInteractiveValue(name, experiment);
 
-		public override string GetDataCacheInfo(string name) => dashboardStore.A(DashboardType).GetInteractiveCacheInfo(name);
+		public override string GetDataCacheInfo(string name) => dashboardStore.GetSectionView(DashboardType).GetInteractiveCacheInfo(name);
 
 		public override void SetDataCacheInfo(string name, string cacheInfo) {
-			dashboardStore.A(DashboardType).SetInteractiveCacheInfo(name, cacheInfo);
+			dashboardStore.GetSectionView(DashboardType).SetInteractiveCacheInfo(name, cacheInfo);
 		}
 
 		public override string DashboardIdPrefix => $"{dashboardStore.Name}_{experiment.Name}_Interactive";

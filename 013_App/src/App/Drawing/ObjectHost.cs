@@ -106,14 +106,14 @@ namespace App.Drawing
 		private void Subscribe()
 		{
 			runner.AddReplacementRequested(new EventHandler(OnRunSpaceChanged));
-			runner.E(OnRunSpaceChanged);
-			runner.B(OnRunSpaceReset);
+			runner.AddRefreshed(OnRunSpaceChanged);
+			runner.AddRunReset(OnRunSpaceReset);
 		}
 
 		private void Unsubscribe()
 		{
 			runner.RemoveReplacementRequested(new EventHandler(OnRunSpaceChanged));
-			runner.e(OnRunSpaceChanged);
+			runner.RemoveRefreshed(OnRunSpaceChanged);
 			runner.b(OnRunSpaceReset);
 		}
 

@@ -40,7 +40,7 @@ namespace App.EditHelpers
             // restoring the list to its state just after Do.
             experiment.InsertResponse(response, index);
             // The restored response is shown again in the property grid.
-            controller.A((IGridObject)response, (PropertyGridContext)experiment.ModelDocument().aY(), null);
+            controller.A((IGridObject)response, (PropertyGridContext)experiment.ModelDocument().GetFacilityModel(), null);
         }
 
         public override string ToString()

@@ -42,7 +42,7 @@ namespace App.EditHelpers
             experiment.InsertConstraint(constraint, index);
             // The restored constraint is shown again in the property grid of the experiment's
             // document.
-            controller.A((IGridObject)constraint, (PropertyGridContext)experiment.ModelDocument().aY(), null);
+            controller.A((IGridObject)constraint, (PropertyGridContext)experiment.ModelDocument().GetFacilityModel(), null);
         }
 
         public override string ToString()

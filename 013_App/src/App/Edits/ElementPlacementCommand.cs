@@ -105,7 +105,7 @@ namespace App.Edits
             {
                 experiment.InsertConstraint(constraint, constraintIndex);
             }
-            controller.A((global::PropertyGrid.IGridObject)constraint, (global::App.Model.PropertyGridContext)experiment.ModelDocument().aY(), (bool?)null);
+            controller.A((global::PropertyGrid.IGridObject)constraint, (global::App.Model.PropertyGridContext)experiment.ModelDocument().GetFacilityModel(), (bool?)null);
         }
 
         public void Undo()
@@ -993,7 +993,7 @@ namespace App.Edits
         public IndexChangeCommand(global::Commands.ProjectController controller, global::AddInRegistry.ExperimentRunner runner, int newIndex)
         {
             this.controller = controller;
-            runName = runner.aY().Name;
+            runName = runner.GetFacilityModel().Name;
             // The old index is read from the active run, which may not be the runner whose name
             // was stored.
             oldIndex = this.controller.ActiveRun.GetFrameSliderValue();
@@ -1041,7 +1041,7 @@ namespace App.Edits
         public EndTimeCommand(global::Commands.ProjectController controller, global::AddInRegistry.ExperimentRunner runner, DateTime newEndTime)
         {
             this.controller = controller;
-            runName = runner.aY().Name;
+            runName = runner.GetFacilityModel().Name;
             oldEndTime = runner.GetSettings().EndTime;
             this.newEndTime = newEndTime;
         }
@@ -1208,7 +1208,7 @@ namespace App.Edits
         public StartTimeCommand(global::Commands.ProjectController controller, global::AddInRegistry.ExperimentRunner runner, DateTime newStartTime)
         {
             this.controller = controller;
-            runName = runner.aY().Name;
+            runName = runner.GetFacilityModel().Name;
             oldStartTime = runner.GetSettings().StartTime;
             this.newStartTime = newStartTime;
         }
@@ -1489,14 +1489,14 @@ namespace App.Edits
             bool recordUndo = true;
             // Undo is skipped only when the active run exists and IsLocked() is false. With no
             // active run, undo is recorded.
-            if (controller.ActiveRun?.aY().IsLocked() == false)
+            if (controller.ActiveRun?.GetFacilityModel().IsLocked() == false)
             {
                 recordUndo = false;
             }
             global::App.Facility.FacilityModel parent = tables[0].Parent;
             using (parent.BeginBulkUpdate())
             {
-                using (parent.Runtime?.CJ()?.b())
+                using (parent.Runtime?.GetValidationErrors()?.b())
                 {
                     using (parent.BeginBatch())
                     {
@@ -1556,14 +1556,14 @@ namespace App.Elements2
         {
             // The element is registered before the link notification, so the target is in scope
             // when the link is added.
-            runner.aY().A<global::App.Inventory.NetworkElementInstance>(targetObject, global::Dorvetec.DorvetecEnums.ElementScope.Public);
+            runner.GetFacilityModel().A<global::App.Inventory.NetworkElementInstance>(targetObject, global::Dorvetec.DorvetecEnums.ElementScope.Public);
             base.Do();
         }
 
         public override void Undo()
         {
             base.Undo();
-            runner.aY().RemoveElementForRestore((global::App.Elements.Element)targetObject);
+            runner.GetFacilityModel().RemoveElementForRestore((global::App.Elements.Element)targetObject);
         }
 
         public override string ToString()

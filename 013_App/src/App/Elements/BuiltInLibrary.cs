@@ -73,12 +73,12 @@ namespace App.Elements
             {
                 LibraryObjectInfo jfVar = new LibraryObjectInfo();
                 jfVar.SetName(runner.Name);
-                jfVar.SetDescription(runner.aY().Description());
+                jfVar.SetDescription(runner.GetFacilityModel().Description());
                 jfVar.SetIcon(runner.Icon);
                 jfVar.SetIconBytes(runner.IconBytes);
-                jfVar.SetModelId(runner.aY().GetModelId());
-                jfVar.SetUpdateCount(runner.aY().GetUpdateCount());
-                jfVar.SetVisibility(runner.aY().GetVisibility());
+                jfVar.SetModelId(runner.GetFacilityModel().GetModelId());
+                jfVar.SetUpdateCount(runner.GetFacilityModel().GetUpdateCount());
+                jfVar.SetVisibility(runner.GetFacilityModel().GetVisibility());
                 return jfVar;
             });
         }
@@ -91,9 +91,9 @@ namespace App.Elements
         {
             foreach (ExperimentRunner item in dataSource.DXe)
             {
-                if (item.aY().GetModelId() == id)
+                if (item.GetFacilityModel().GetModelId() == id)
                 {
-                    return item.aY();
+                    return item.GetFacilityModel();
                 }
             }
             return null;

@@ -259,7 +259,7 @@ namespace App.Elements
                 // definition is used when one exists.
                 if (facility != null && !facility.IsRootClass())
                 {
-                    XmlHelper.B(writer, "ElementTypeDefinitionHint", context.A(facility.Runtime?.aY() ?? facility));
+                    XmlHelper.B(writer, "ElementTypeDefinitionHint", context.A(facility.Runtime?.GetFacilityModel() ?? facility));
                 }
             }
             base.WriteXmlAttributes(writer, context);

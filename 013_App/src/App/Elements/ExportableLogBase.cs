@@ -282,7 +282,7 @@ namespace App.Elements
             if (this.Parent.Runtime == null)
                 return Array.Empty<object>();
 
-            object items = this.columnsFunc(this.Parent.Runtime.Cs());
+            object items = this.columnsFunc(this.Parent.Runtime.ResultsWriter());
             if (items != null)
             {
                 ITypedList typeList = items as ITypedList;
@@ -393,7 +393,7 @@ namespace App.Elements
                 if (this.Parent.Runtime == null)
                     return Array.Empty<object>();
 
-                IModelLogs foundTableSet = GridDataExporter.IsExportReason(exportReason) ? this.Parent.Runtime.CS() : this.Parent.Runtime.Cs();
+                IModelLogs foundTableSet = GridDataExporter.IsExportReason(exportReason) ? this.Parent.Runtime.PlanResultsWriter() : this.Parent.Runtime.ResultsWriter();
                 items = this.columnsFunc(foundTableSet) as IEnumerable<object>;
             }
 

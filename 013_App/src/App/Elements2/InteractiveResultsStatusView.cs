@@ -8,7 +8,7 @@ namespace App.Elements2
         {
             // Both views read the same Cv() source and differ only in the lookup: b here, C in
             // PlanResultsStatusView.
-            return reportModel.Cv().b(name);
+            return reportModel.ResourceConstraints().b(name);
         }
 
         public override Dorvetec.Subdermal.DorvetecCommand StatusCommand
@@ -24,7 +24,7 @@ namespace App.Elements2
 
         public override object GetData(string name)
         {
-            return reportModel.Cv().C(name);
+            return reportModel.ResourceConstraints().C(name);
         }
 
         public override Dorvetec.Subdermal.DorvetecCommand StatusCommand

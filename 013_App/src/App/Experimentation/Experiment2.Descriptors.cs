@@ -1197,7 +1197,7 @@ namespace App.Experimentation
 				// comparison, so the name check below sees the converted form.
 				if (this.Context.d() == AddInContexts.LoadContext.ExperimentFormat.DQw)
 				{
-					text = this.Model3.ModelDocument().m(text);
+					text = this.Model3.ModelDocument().GenerateUniqueName(text);
 				}
 				// The name is assigned only when it is present and differs under the comparer's
 				// rules. An empty or missing attribute keeps the current name, and an equal name

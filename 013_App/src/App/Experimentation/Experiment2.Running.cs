@@ -424,7 +424,7 @@ namespace App.Experimentation
             if (runConfig == null)
             {
                 // The scratch runspace is created once and reused for the life of the experiment.
-                var runspace = ModelDocument().aY().CreateInstance(Name + "_SCRATCH_RUNSPACE") as AttachedObjectType;
+                var runspace = ModelDocument().GetFacilityModel().CreateInstance(Name + "_SCRATCH_RUNSPACE") as AttachedObjectType;
                 runConfig = new SimulationRun(ModelDocument(), null, 1, runspace, null, 1, ExperimentRunner.RunMode.InteractiveMode, false, true);
             }
 
@@ -547,7 +547,7 @@ namespace App.Experimentation
             runStatusHandler?.Invoke(this, args);
             return args.bQq;
         }
-        public IModel Model { get { return Model2.aY(); } }
+        public IModel Model { get { return Model2.GetFacilityModel(); } }
         IRunSetup IExperiment.RunSetup { get { return this; } }
         IExperimentControls IExperiment.Controls { get { return this; } }
         IExperimentResponses IExperiment.Responses { get { return this; } }
@@ -624,7 +624,7 @@ namespace App.Experimentation
         internal bool IsAsyncRunning() { return cancellation != null && !isCancelRequested; }
         private IEnumerable<InputParameter2> GetSamplesFor(ObjectInstance r)
         {
-            return Model2.aY().cd().Where(rp => rp.CanBootstrapFrom(r));
+            return Model2.GetFacilityModel().cd().Where(rp => rp.CanBootstrapFrom(r));
         }
         public int Replications() { return nextId; }
         /// <summary>
@@ -829,14 +829,14 @@ namespace App.Experimentation
             if (rowHost == null)
             {
                 Statistics().c();
-                CurrentScenarioIndex = ModelDocument().aY().cl();
+                CurrentScenarioIndex = ModelDocument().GetFacilityModel().cl();
             }
             else
             {
                 var analysis = GetOrAddExperimentInput(rowHost);
                 if (analysis != null)
                 {
-                    analysis.SetSelectedBootstrap(ModelDocument().aY().cl());
+                    analysis.SetSelectedBootstrap(ModelDocument().GetFacilityModel().cl());
                 }
             }
 

@@ -334,10 +334,10 @@ namespace App.Experimentation
 			// thread.
 			uiContext = HXo.A<System.Threading.SynchronizationContext>(global::AgentStatistics.ModelContext.ModelKeys.dQY) ?? System.Threading.SynchronizationContext.Current;
 			ResetRunIdentity();
-			foreach (App.Model.PropertyDefinition definition in runner.aY().Bw())
+			foreach (App.Model.PropertyDefinition definition in runner.GetFacilityModel().Bw())
 			{
 				Bw().A(definition);
-				if (!definition.IsOwnedBy(runner.aY()))
+				if (!definition.IsOwnedBy(runner.GetFacilityModel()))
 				{
 					definition.SetLocalVisible(new bool?(false), Bw());
 				}
@@ -354,23 +354,23 @@ namespace App.Experimentation
 		// to the model for the life of this object.
 		private void SubscribeToModel()
 		{
-			Model2.aY().Bw().ListChanged += new System.ComponentModel.ListChangedEventHandler(OnControlListChanged);
+			Model2.GetFacilityModel().Bw().ListChanged += new System.ComponentModel.ListChangedEventHandler(OnControlListChanged);
 			responses.ListChanged += new System.ComponentModel.ListChangedEventHandler(OnResponseListChanged);
 			constraints.ListChanged += new System.ComponentModel.ListChangedEventHandler(OnParameterListChanged);
-			Model2.aY().A(new System.Action<global::App.Tables.Table2>(OnNodeAdded));
-			Model2.aY().B(new System.Action<global::App.Tables.Table2>(OnNodeRemoved));
-			Model2.aY().A(new System.Action<global::App.Tables.Table2, string>(OnNodeNameChanged));
-			Model2.aY().A(new System.Action<global::App.Tables.Table2, int, int>(OnNodeCountChanged));
-			Model2.aY().A(new System.Action<App.Definitions.NamedDataBinding, global::App.Tables.Table2, string>(OnNodeAttributeChanged));
-			Model2.aY().AddItemDeletedHandler(new System.Action<global::App.Tables.Table2>(OnNodeChanged));
-			Model2.aY().AddDataImporterAddedHandler(new System.Action<global::App.Properties.DataImporter>(OnResponseAdded));
-			Model2.aY().AddDataImporterRemovedHandler(new System.Action<global::App.Properties.DataImporter>(OnResponseRemoved));
-			Model2.aY().AddDataImporterNamedHandler(new System.Action<global::App.Properties.DataImporter, string>(OnResponseRenamed));
-			Model2.aY().AddDataImporterMovedHandler(new System.Action<global::App.Properties.DataImporter, int, int>(OnResponseCountChanged));
-			Model2.aY().A(new System.Action<global::App.Support.Configuration2, ValueProviders.ImporterBase, string>(OnParameterChanged));
-			Model2.aY().A(new System.Action<App.Model.PropertyDefinition, int, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Expressions2.IPropertyStringSource>>(OnControlAdded));
-			Model2.aY().B(new System.Action<App.Model.PropertyDefinition, int, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Expressions2.IPropertyStringSource>>(OnControlReplaced));
-			Model2.aY().A(new System.Action<App.Model.PropertyDefinitionSet, int, int>(OnControlMoved));
+			Model2.GetFacilityModel().A(new System.Action<global::App.Tables.Table2>(OnNodeAdded));
+			Model2.GetFacilityModel().B(new System.Action<global::App.Tables.Table2>(OnNodeRemoved));
+			Model2.GetFacilityModel().A(new System.Action<global::App.Tables.Table2, string>(OnNodeNameChanged));
+			Model2.GetFacilityModel().A(new System.Action<global::App.Tables.Table2, int, int>(OnNodeCountChanged));
+			Model2.GetFacilityModel().A(new System.Action<App.Definitions.NamedDataBinding, global::App.Tables.Table2, string>(OnNodeAttributeChanged));
+			Model2.GetFacilityModel().AddItemDeletedHandler(new System.Action<global::App.Tables.Table2>(OnNodeChanged));
+			Model2.GetFacilityModel().AddDataImporterAddedHandler(new System.Action<global::App.Properties.DataImporter>(OnResponseAdded));
+			Model2.GetFacilityModel().AddDataImporterRemovedHandler(new System.Action<global::App.Properties.DataImporter>(OnResponseRemoved));
+			Model2.GetFacilityModel().AddDataImporterNamedHandler(new System.Action<global::App.Properties.DataImporter, string>(OnResponseRenamed));
+			Model2.GetFacilityModel().AddDataImporterMovedHandler(new System.Action<global::App.Properties.DataImporter, int, int>(OnResponseCountChanged));
+			Model2.GetFacilityModel().A(new System.Action<global::App.Support.Configuration2, ValueProviders.ImporterBase, string>(OnParameterChanged));
+			Model2.GetFacilityModel().A(new System.Action<App.Model.PropertyDefinition, int, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Expressions2.IPropertyStringSource>>(OnControlAdded));
+			Model2.GetFacilityModel().B(new System.Action<App.Model.PropertyDefinition, int, System.Collections.Generic.Dictionary<App.Model.TableRow, global::App.Expressions2.IPropertyStringSource>>(OnControlReplaced));
+			Model2.GetFacilityModel().A(new System.Action<App.Model.PropertyDefinitionSet, int, int>(OnControlMoved));
 		}
 
 
@@ -399,7 +399,7 @@ namespace App.Experimentation
 
 		public IEnumerable<global::App.Tables.Table2> EnumerateNodes()
 		{
-			return from table in Model2.aY().cC().OfType<global::App.Tables.Table2>()
+			return from table in Model2.GetFacilityModel().cC().OfType<global::App.Tables.Table2>()
 				   where DelegateCache.Instance.IsBootstrapEligible(table)
 				   select table;
 		}
@@ -413,7 +413,7 @@ namespace App.Experimentation
 
 		public IEnumerable<global::App.Tables.Table2> EnumerateCollectionItems()
 		{
-			return from table in Model2.aY().cC().OfType<global::App.Tables.Table2>()
+			return from table in Model2.GetFacilityModel().cC().OfType<global::App.Tables.Table2>()
 				   where DelegateCache.Instance.IsCalibrated(table)
 				   select table;
 		}
@@ -512,7 +512,7 @@ namespace App.Experimentation
 
 		public IEnumerable<global::App.Properties.DataImporter> EnumerateResponses()
 		{
-			return from importer in Model2.aY().cE().OfType<global::App.Properties.DataImporter>()
+			return from importer in Model2.GetFacilityModel().cE().OfType<global::App.Properties.DataImporter>()
 				   where DelegateCache.Instance.IsSupported(importer)
 				   select importer;
 		}
@@ -642,7 +642,7 @@ namespace App.Experimentation
 						ListChangeNotifier notifier = new ListChangeNotifier
 						{
 							Owner = this,
-							Descriptor = Model2.aY().Bw()[e.NewIndex],
+							Descriptor = Model2.GetFacilityModel().Bw()[e.NewIndex],
 							Index = GetVisibleIndex(e.NewIndex, null)
 						};
 						bool handled = false;
@@ -687,9 +687,9 @@ namespace App.Experimentation
 			{
 				return;
 			}
-			App.Model.PropertyDefinition control = Model2.aY().Bw()[index];
+			App.Model.PropertyDefinition control = Model2.GetFacilityModel().Bw()[index];
 			Bw().a(index, control, values);
-			if (!control.IsOwnedBy(Model2.aY()))
+			if (!control.IsOwnedBy(Model2.GetFacilityModel()))
 			{
 				control.SetLocalVisible(new bool?(false), Bw());
 			}

@@ -26,7 +26,7 @@ namespace App.Expressions
 		private ExperimentRunner runner;
 		private ObjectHost host;
 
-		public RunSpaceDisplay(ExperimentRunner runner, AttachedObjectType attachedObject, ISelectionHandler selectionHandler) : base(selectionHandler, runner.aY().HXo)
+		public RunSpaceDisplay(ExperimentRunner runner, AttachedObjectType attachedObject, ISelectionHandler selectionHandler) : base(selectionHandler, runner.GetFacilityModel().HXo)
 		{
 			// The object must have a facility definition with a tertiary context, since host is
 			// taken from it.
@@ -62,14 +62,14 @@ namespace App.Expressions
 		private void Subscribe()
 		{
 			runner.AddReplacementRequested(new EventHandler(OnRunSpaceChanged));
-			runner.E(OnRunSpaceRefreshed);
-			runner.B(OnRunSpaceReset);
+			runner.AddRefreshed(OnRunSpaceRefreshed);
+			runner.AddRunReset(OnRunSpaceReset);
 		}
 
 		private void Unsubscribe()
 		{
 			runner.RemoveReplacementRequested(new EventHandler(OnRunSpaceChanged));
-			runner.e(OnRunSpaceRefreshed);
+			runner.RemoveRefreshed(OnRunSpaceRefreshed);
 			runner.b(OnRunSpaceReset);
 		}
 

@@ -810,7 +810,7 @@ namespace App.Facility
             /// </summary>
             internal void ClearObjectClass(AddInRegistry.ExperimentRunner runner)
             {
-                runner.aY().ClearValidation();
+                runner.GetFacilityModel().ClearValidation();
             }
         }
     }

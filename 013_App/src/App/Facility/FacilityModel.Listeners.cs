@@ -647,13 +647,13 @@ namespace App.Facility
 
     internal void RemoveMember(ExperimentRunner runner)
     {
-      if (ChildModels.Contains(runner.aY()))
+      if (ChildModels.Contains(runner.GetFacilityModel()))
       {
-        ChildModels.Remove(runner.aY());
+        ChildModels.Remove(runner.GetFacilityModel());
       }
 
       bridge?.OnScheduleRemoved(runner);
-      GetDefinitionRegistry().D(runner.aY());
+      GetDefinitionRegistry().D(runner.GetFacilityModel());
 
     }
 

@@ -375,7 +375,7 @@ namespace App.FunctionBases
             index.SetSearchItem(this, SearchKeys.DPu, searchFilter);
             // The name is always indexed. The description is indexed only when this event belongs
             // to the filter's current context.
-            if (IsOwnedBy(searchFilter.aY()))
+            if (IsOwnedBy(searchFilter.GetFacilityModel()))
                 index.SetSearchItem(this, SearchKeys.DPV, searchFilter);
         }
         //////////////////////////////////////////////////////////////////////////////////

@@ -18,7 +18,7 @@ namespace App.FunctionBases
 		public void SubmitToSearch(ISearchSink sink, ExperimentRunner runner)
 		{
 			sink.SetSearchItem(this, SearchKeys.DPu, runner);
-			if (IsOwnedBy(runner.aY()))
+			if (IsOwnedBy(runner.GetFacilityModel()))
 			{
 				sink.SetSearchItem(this, SearchKeys.DPV, runner);
 			}

@@ -479,7 +479,7 @@ namespace App.Gauges
             // DateTime.MinValue is returned when neither is available.
             if (Context is ObjectHost host)
             {
-                return host.X().Runtime.Bp().StartTime;
+                return host.X().Runtime.GetSettings().StartTime;
             }
             if (Context is IRunSpaceHost runSpaceHost)
             {
@@ -1009,7 +1009,7 @@ namespace App.Gauges
                             // A numeric argument is taken as hours after the model start time. For
                             // example, 1.5 becomes start + 1 h 30 min.
                             double hours = (double)point.Argument;
-                            point.Argument = this.GetFacilityModel(displayContext).Runtime.Bp().StartTime + TimeSpan.FromHours(hours);
+                            point.Argument = this.GetFacilityModel(displayContext).Runtime.GetSettings().StartTime + TimeSpan.FromHours(hours);
                         }
                     }
                 }
@@ -1029,7 +1029,7 @@ namespace App.Gauges
                     else if (point.Argument is double)
                     {
                         double hours = (double)point.Argument;
-                        point.Argument = this.GetFacilityModel(displayContext).Runtime.Bp().StartTime + TimeSpan.FromHours(hours);
+                        point.Argument = this.GetFacilityModel(displayContext).Runtime.GetSettings().StartTime + TimeSpan.FromHours(hours);
                     }
                 }
 
@@ -1094,7 +1094,7 @@ namespace App.Gauges
                     this.plotChart.SetParameters(this.chart.GetWidth() / scale.x, this.chart.GetLength() / scale.z, this.chart.Rotation,
                                            this.chart.GetTitle(), this.chart.GetXAxisLabel(), this.chart.GetYAxisLabel(),
                                            this.chart.GetRangeInterval(), this.chart.GetRangeUnit(),
-                                           ((ObjectHost)(ObjectView)displayContext).X().Runtime.Bp().StartTime,
+                                           ((ObjectHost)(ObjectView)displayContext).X().Runtime.GetSettings().StartTime,
                                            this.chart.GetLook(), this.chart.GetTextScale(),
                                            this.chart.GetSummarization(), this.chart.GetAggregation());
                 else

@@ -891,7 +891,7 @@ namespace App.Gauges
 				{
 					// Aggregation without a chosen summarization falls back to Average, so a None
 					// summarization is never passed together with an active aggregation.
-					this.pieChart.SetParameters(this.pieDataSource.GetWidth() / scale.x, this.pieDataSource.GetLength() / scale.z, this.pieDataSource.Rotation, this.pieDataSource.GetTitle(), this.pieDataSource.GetLook(), this.pieDataSource.GetShowLegend(), this.pieDataSource.GetHideZeroValuesInLegend(), this.pieDataSource.GetTextScale(), this.pieDataSource.GetYHeight() / scale.y, (EvlaRex.StatusChartType)this.pieDataSource.GetChartType(), EvlaRex.StatusChartArgumentType.DateTime, new DateTime?(this.findContainerLibrary(runSpace).Runtime.Bp().StartTime), null, null, null, null, (this.pieDataSource.GetSummarization() == EvlaRex.Summarization.None && this.pieDataSource.GetAggregation() != EvlaRex.Aggregation.None) ? EvlaRex.Summarization.Average : this.pieDataSource.GetSummarization(), this.pieDataSource.GetAggregation());
+					this.pieChart.SetParameters(this.pieDataSource.GetWidth() / scale.x, this.pieDataSource.GetLength() / scale.z, this.pieDataSource.Rotation, this.pieDataSource.GetTitle(), this.pieDataSource.GetLook(), this.pieDataSource.GetShowLegend(), this.pieDataSource.GetHideZeroValuesInLegend(), this.pieDataSource.GetTextScale(), this.pieDataSource.GetYHeight() / scale.y, (EvlaRex.StatusChartType)this.pieDataSource.GetChartType(), EvlaRex.StatusChartArgumentType.DateTime, new DateTime?(this.findContainerLibrary(runSpace).Runtime.GetSettings().StartTime), null, null, null, null, (this.pieDataSource.GetSummarization() == EvlaRex.Summarization.None && this.pieDataSource.GetAggregation() != EvlaRex.Aggregation.None) ? EvlaRex.Summarization.Average : this.pieDataSource.GetSummarization(), this.pieDataSource.GetAggregation());
 				}
 				else
 				{
@@ -933,7 +933,7 @@ namespace App.Gauges
 								double totalHours = (double)argument;
 								// Example: a start time of 08:00 and an argument of 2.5 give a
 								// point at 10:30 the same day.
-								dataPoint.Argument = this.findContainerLibrary(runSpace).Runtime.Bp().StartTime + TimeSpan.FromHours(totalHours);
+								dataPoint.Argument = this.findContainerLibrary(runSpace).Runtime.GetSettings().StartTime + TimeSpan.FromHours(totalHours);
 							}
 						}
 					}

@@ -703,7 +703,7 @@ namespace App.Gauges
                         mStatusChartObject.GetTitle(), mStatusChartObject.GetLook(), mStatusChartObject.GetShowLegend(),
                         false, mStatusChartObject.GetTextScale(), mStatusChartObject.GetYHeight() / displayUnits.y,
                         (StatusChartType)mStatusChartObject.GetChartType(), StatusChartArgumentType.DateTime,
-                        GetFacilityModel(bindingContext).Runtime.Bp().StartTime,
+                        GetFacilityModel(bindingContext).Runtime.GetSettings().StartTime,
                         null, null, mStatusChartObject.GetXAxisLabel(), mStatusChartObject.GetYAxisLabel(),
                         mStatusChartObject.GetSummarization(), mStatusChartObject.GetAggregation());
                 }
@@ -755,7 +755,7 @@ namespace App.Gauges
                             // GetFacilityModel returns null for binding contexts other than
                             // ObjectHost or IRunSpaceHost, so this line needs one of those
                             // contexts when aggregation is on.
-                            dataPoint.Argument = GetFacilityModel(bindingContext).Runtime.Bp().StartTime +
+                            dataPoint.Argument = GetFacilityModel(bindingContext).Runtime.GetSettings().StartTime +
                                                  TimeSpan.FromHours(arg);
                         }
                     }

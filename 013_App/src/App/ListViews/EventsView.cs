@@ -53,11 +53,11 @@ namespace App.ListViews
             : base(parent)
         {
             Items = new DescriptorBindingList(parent, 
-                (PropertyGridContext)project.aY(), 
+                (PropertyGridContext)project.GetFacilityModel(), 
                 new IBindingList[] { events }, 
                 DescriptorBindingList.ListMode.eHo);
 
-            facility = project.aY();
+            facility = project.GetFacilityModel();
         }
 
         protected override PropertyGridContext ObjectSelectionContext

@@ -42,9 +42,9 @@ namespace App.ListViews
         public ExpressionFunctionSource(ProjectController parent, ChildQuery functions, ExperimentRunner project)
             : base(parent)
         {
-            Items = new DescriptorBindingList(parent, (PropertyGridContext)project.aY(), new IBindingList[] { functions });
+            Items = new DescriptorBindingList(parent, (PropertyGridContext)project.GetFacilityModel(), new IBindingList[] { functions });
             this.functions = functions;
-            facility = project.aY();
+            facility = project.GetFacilityModel();
         }
 
         protected override PropertyGridContext ObjectSelectionContext => facility;
@@ -285,9 +285,9 @@ namespace App.ListViews
         public InputParameterSource(ProjectController parent, InputParameterList parameters, ExperimentRunner project)
             : base(parent)
         {
-            Items = new DescriptorBindingList(parent, (PropertyGridContext)project.aY(), new IBindingList[] { parameters });
+            Items = new DescriptorBindingList(parent, (PropertyGridContext)project.GetFacilityModel(), new IBindingList[] { parameters });
             this.parameters = parameters;
-            facility = project.aY();
+            facility = project.GetFacilityModel();
         }
 
         protected override PropertyGridContext ObjectSelectionContext => facility;

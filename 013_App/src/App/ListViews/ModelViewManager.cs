@@ -81,9 +81,9 @@ namespace App.ListViews
 			/// </summary>
 			private bool HasBoundTables()
 			{
-				if (runner != null && runner.aY() != null)
+				if (runner != null && runner.GetFacilityModel() != null)
 				{
-					foreach (Table2 table in runner.aY().cC())
+					foreach (Table2 table in runner.GetFacilityModel().cC())
 					{
 						if (table.GetScopeContext().bG().Count > 0)
 							return true;
@@ -924,7 +924,7 @@ namespace App.ListViews
 							{
 								// Additional symbols are not offered when the runner's object is a
 								// link or a node.
-								if ((!((object)runner.aY() is LinkElement)) && (!((object)runner.aY() is NodeObject)))
+								if ((!((object)runner.GetFacilityModel() is LinkElement)) && (!((object)runner.GetFacilityModel() is NodeObject)))
 								{
 									ExternalSymbolsViewHost symbolsShortCut = new ExternalSymbolsViewHost(container, controller, runner);
 									ExternalAdditionalSymbolsView = symbolsShortCut.GetExternalSymbolsView();
@@ -1297,9 +1297,9 @@ namespace App.ListViews
 				string configuration = null;
 
 				// If the model has a configuration already set, we use that first.
-				if ((experimentRunner.IsEditable()) && (!String.IsNullOrWhiteSpace(experimentRunner.aY().GetProtectedViews())))
+				if ((experimentRunner.IsEditable()) && (!String.IsNullOrWhiteSpace(experimentRunner.GetFacilityModel().GetProtectedViews())))
 				{
-					configuration = experimentRunner.aY().GetProtectedViews();
+					configuration = experimentRunner.GetFacilityModel().GetProtectedViews();
 				}
 
 				// Only reached when the model has no stored configuration; a non-blank model
@@ -1307,7 +1307,7 @@ namespace App.ListViews
 				// hold, otherwise the host window or a built-in layout decides.
 				if ((configuration == null) && Settings().q() && Settings().v())
 				{
-					string modelConfiguration = experimentRunner.Cy();
+					string modelConfiguration = experimentRunner.SchedulerViewConfig();
 					if (!String.IsNullOrWhiteSpace(modelConfiguration))
 						configuration = modelConfiguration;
 				}

@@ -133,14 +133,14 @@ namespace App.ListViews
             var makeProject = item.GetGridObject();
 
             // Errors on the facility's parent element open the project itself in the grid.
-            if (makeProject == project.aY().ParentElement)
+            if (makeProject == project.GetFacilityModel().ParentElement)
             {
                 this.parent.SetCurrentObject((IGridObject)project, (PropertyGridContext)null, item.PropertyName);
             }
             else if (!this.parent.ActivateViewElement(project, makeProject, item.PropertyName))
             {
                 // Falls back to grid selection when no view can show the object.
-                this.parent.SetCurrentObject(makeProject, (PropertyGridContext)project.aY(), item.PropertyName);
+                this.parent.SetCurrentObject(makeProject, (PropertyGridContext)project.GetFacilityModel(), item.PropertyName);
             }
         }
 

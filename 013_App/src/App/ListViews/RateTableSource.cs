@@ -34,7 +34,7 @@ namespace App.ListViews
         public RateTableSource(ProjectController parent, ExperimentRunner project)
             : base(parent)
         {
-            facility = project.aY();
+            facility = project.GetFacilityModel();
             Items = new DescriptorBindingList(parent, facility, new IBindingList[] { facility.GetRateTables() });
         }
 

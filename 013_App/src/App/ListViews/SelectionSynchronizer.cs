@@ -35,10 +35,10 @@ namespace App.ListViews
             // the running model.
             this.project.AddStateChanged2(new System.EventHandler(this.OnSelectionChanged));
             this.project.AddReplacementRequested(new System.EventHandler(this.OnSelectionChanged));
-            this.project.C(new System.EventHandler(this.OnCleared));
+            this.project.AddRunEnding(new System.EventHandler(this.OnCleared));
             // Removals are matched by name, because any element sharing the selected name clears
             // the view.
-            this.project.aY().AddChangedHandler(new System.EventHandler<FacilityModel.DataRecordEventArgs>(this.OnItemRemoved));
+            this.project.GetFacilityModel().AddChangedHandler(new System.EventHandler<FacilityModel.DataRecordEventArgs>(this.OnItemRemoved));
 
             this.parent = parent;
         }
@@ -70,7 +70,7 @@ namespace App.ListViews
             {
                 // Looks the agent up by instance name; none found, or no active model, empties the
                 // list.
-                var instance = this.project.aY().Elements2.Find(o => o.InstanceName == symbol.Name && o is AgentInstance);
+                var instance = this.project.GetFacilityModel().Elements2.Find(o => o.InstanceName == symbol.Name && o is AgentInstance);
                 var content = this.project.ActiveModel;
 
                 if (instance != null && content != null)

@@ -155,7 +155,7 @@ namespace App.ListViews {
 
 										if (viewFound) {
 											project.FocusActiveView(false);
-											model.aY().Bw().b();
+											model.GetFacilityModel().Bw().b();
 										}
 									}
 								},

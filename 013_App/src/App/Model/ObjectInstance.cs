@@ -344,7 +344,7 @@ namespace App.Model
 		public virtual void PropertyUpdating(PropertyInstance property) {
 			// Search is updated only when the parent has a runtime, that runtime accepts the
 			// parent through A, and a model exists. Otherwise edits are not resubmitted.
-			if (Parent != null && Parent.Runtime != null && Parent.Runtime.A(Parent) && Parent.Runtime.Model != null) {
+			if (Parent != null && Parent.Runtime != null && Parent.Runtime.IsEditingModel(Parent) && Parent.Runtime.Model != null) {
 				if (!SubmitPropertiesForSearch) return;
 				// When the property's definition reports ba(), the searchable item is
 				// property.BW() rather than this instance.
@@ -442,7 +442,7 @@ namespace App.Model
 		private void NotifyModelChanged() {
 			// Model updates use the same runtime condition as search updates. A detached instance,
 			// or one whose runtime does not accept the parent, raises no update.
-			if (Parent != null && Parent.Runtime != null && (Parent.Runtime.A(Parent))) {
+			if (Parent != null && Parent.Runtime != null && (Parent.Runtime.IsEditingModel(Parent))) {
 				Parent.Update(FacilityModel.ChangeKind.glt);
 			}
 		}
@@ -586,7 +586,7 @@ namespace App.Model
 			sink.SetSearchItem(this, SearchKeys.DPu, runner);
 			// The name is always submitted. The description is submitted only when runner.aY() is
 			// this instance's parent.
-			if (IsOwnedBy(runner.aY())) {
+			if (IsOwnedBy(runner.GetFacilityModel())) {
 				sink.SetSearchItem(this, SearchKeys.DPV, runner);
 			}
 			propertyGroup.A(new SearchVisitor(this, propertyGroup, sink, runner));

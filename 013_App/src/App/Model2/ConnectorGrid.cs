@@ -58,8 +58,8 @@ namespace App.Model2
             if (runner != null)
             {
                 runner.AddRunStarting(new System.ComponentModel.CancelEventHandler(this.OnRefreshing));
-                runner.C(new EventHandler(this.OnRefreshNeeded));
-                runner.G(new EventHandler(this.OnRepaintNeeded));
+                runner.AddRunEnding(new EventHandler(this.OnRefreshNeeded));
+                runner.AddFrameUpdating(new EventHandler(this.OnRepaintNeeded));
                 runner.AddStateChanged2(new EventHandler(this.OnStateChanged));
             }
 

@@ -151,7 +151,7 @@ namespace App.Bindings
             // "Util" and "UTIL" find the same expression.
             if (columnName == null) throw new ArgumentNullException(nameof(columnName));
 
-            var logExpression = owningLog.GetContainer().aY().GetObjectRegistry()
+            var logExpression = owningLog.GetContainer().GetFacilityModel().GetObjectRegistry()
                 .Find(zz => string.Compare(zz.GetName(), columnName, true) == 0);
 
             // An unknown name throws here. The IRuntimeLogRecord version below returns null for
@@ -166,7 +166,7 @@ namespace App.Bindings
             if (columnName == null)
                 throw new ArgumentNullException(nameof(columnName));
 
-            var logExpression = owningLog.GetContainer().aY().GetObjectRegistry()
+            var logExpression = owningLog.GetContainer().GetFacilityModel().GetObjectRegistry()
                 .Find(zz => string.Compare(zz.GetName(), columnName, true) == 0);
 
             // For the runtime log interface, a missing column gives null and does not throw.
@@ -216,11 +216,11 @@ namespace App.Bindings
             // Handlers are wired only when auto-wiring is allowed and the runner exposes a model.
             // The parameterless constructor passes a null site, so a list made that way never
             // hears about column changes.
-            if (!noAutoWire && this.site != null && this.site.aY() != null)
+            if (!noAutoWire && this.site != null && this.site.GetFacilityModel() != null)
             {
-                this.site.aY().GetObjectRegistry().ListChanged += CustomColumns_ListChanged;
-                this.site.aY().ResourceInfos.AddInsertedHandler(CustomColumns_Inserted);
-                this.site.aY().ResourceInfos.AddChangedHandler(CustomColumns_Removed);
+                this.site.GetFacilityModel().GetObjectRegistry().ListChanged += CustomColumns_ListChanged;
+                this.site.GetFacilityModel().ResourceInfos.AddInsertedHandler(CustomColumns_Inserted);
+                this.site.GetFacilityModel().ResourceInfos.AddChangedHandler(CustomColumns_Removed);
             }
         }
 
@@ -233,7 +233,7 @@ namespace App.Bindings
                 // For an ItemChanged event, NewIndex is used to find the changed expression in the
                 // registry. Cached values for it are cleared in every row, limited to the changed
                 // property when one is named, before grids are told the column changed.
-                var expressionChanged = site.aY().GetObjectRegistry()[e.NewIndex];
+                var expressionChanged = site.GetFacilityModel().GetObjectRegistry()[e.NewIndex];
                 foreach (var r in this)
                     r.ExpressionValues.RemoveMatching(expressionChanged, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
 
@@ -306,7 +306,7 @@ namespace App.Bindings
 
             if (site != null)
             {
-                foreach (var customLogExpressionColumn in site.aY().GetObjectRegistry())
+                foreach (var customLogExpressionColumn in site.GetFacilityModel().GetObjectRegistry())
                     dynamicCollection.Add(new ExpressionPropertyDescriptor<InfoLogExpression, ResourceRecord2>(customLogExpressionColumn, site));
             }
 
@@ -322,16 +322,16 @@ namespace App.Bindings
 
         #region Implementation of IRuntimeLog<IResourceInfoRecord>.
         public ILogExpressions RuntimeLogExpressions =>
-          ExportSettings.A(site.aZ()).Bj() ? site.aY().GetObjectRegistry() : (ILogExpressions)null;
+          ExportSettings.A(site.aZ()).Bj() ? site.GetFacilityModel().GetObjectRegistry() : (ILogExpressions)null;
 
         public IDataExportBindings ExportBindings =>
-          ExportSettings.A(site.aZ()).Bk() ? site.aY().Cv() : (IDataExportBindings)null;
+          ExportSettings.A(site.aZ()).Bk() ? site.GetFacilityModel().Cv() : (IDataExportBindings)null;
 
         public IDataExportResult ExportForInteractive() =>
-          site.aY().Cv().A(TableExportReason.ResourceInfoLogForInteractive, (IAddInDataCache)null, (AttachedObjectType)null);
+          site.GetFacilityModel().Cv().A(TableExportReason.ResourceInfoLogForInteractive, (IAddInDataCache)null, (AttachedObjectType)null);
 
         public IDataExportResult ExportForPlan() =>
-          site.aY().Cv().A(TableExportReason.ResourceInfoLogForPlan, (IAddInDataCache)null, (AttachedObjectType)null);
+          site.GetFacilityModel().Cv().A(TableExportReason.ResourceInfoLogForPlan, (IAddInDataCache)null, (AttachedObjectType)null);
         #endregion
 
         private const string XmlRootName = "ResourceInfoLog";

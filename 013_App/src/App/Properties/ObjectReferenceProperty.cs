@@ -329,7 +329,7 @@ namespace App.Properties {
       void AddDefinition( FacilityModel definition ) {
         // The definition returned by aY is left out of the list.
         if ( definition.IsValidObjectType( this.GetValidObjectType() )
-        && ( !ReferenceEquals( definition, model.Runtime.aY() ) ) ) {
+        && ( !ReferenceEquals( definition, model.Runtime.GetFacilityModel() ) ) ) {
           var name = definition.Name;
           if ( !names.Contains( name ) )
             names.Add( name );

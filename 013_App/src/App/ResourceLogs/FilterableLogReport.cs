@@ -71,13 +71,13 @@ namespace App.ResourceLogs
 
 		public override IBindingList Log => GetLogsFrom(GetProject()).C();
 
-		public override ExportableLogBase ExportableLog => GetProject().aY().CT();
+		public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().CT();
 
-		public override LogExpressionCollection<ResourceUsageLogExpression> LogExpressions => GetProject().aY().Ci();
+		public override LogExpressionCollection<ResourceUsageLogExpression> LogExpressions => GetProject().GetFacilityModel().Ci();
 
 		internal ResourceLogExpressionList GetExpressionList()
 		{
-			return GetProject().aY().Ci();
+			return GetProject().GetFacilityModel().Ci();
 		}
 
 		protected override IEnumerable<ResourceUsageRecord> OnNeedFilteredList()
@@ -153,7 +153,7 @@ namespace App.ResourceLogs
 
 		public override void AddExpression()
 		{
-			GetAppUI().g().HUX.A(new AddItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().Ci(), LocalizedStrings.AddResourceLogExpression()));
+			GetAppUI().g().HUX.A(new AddItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Ci(), LocalizedStrings.AddResourceLogExpression()));
 		}
 
 		public override bool CanRemoveActiveExpression => activeExpression != null && activeExpression.IsOwnedBy(SelectionContext);
@@ -162,7 +162,7 @@ namespace App.ResourceLogs
 		{
 			if (CanRemoveActiveExpression)
 			{
-				GetAppUI().g().HUX.A(new RemoveItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().Ci(), activeExpression as ResourceUsageLogExpression, LocalizedStrings.RemoveResourceUsageLogExpression()));
+				GetAppUI().g().HUX.A(new RemoveItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Ci(), activeExpression as ResourceUsageLogExpression, LocalizedStrings.RemoveResourceUsageLogExpression()));
 				// Cleared after queuing the removal so the expression just removed does not stay
 				// active.
 				activeExpression = null;
@@ -176,7 +176,7 @@ namespace App.ResourceLogs
 			activeExpression = null;
 			if (columnName != null && GetEnvironment().P())
 			{
-				foreach (ResourceUsageLogExpression expression in GetProject().aY().Ci())
+				foreach (ResourceUsageLogExpression expression in GetProject().GetFacilityModel().Ci())
 				{
 					if (expression.GetName() == columnName)
 					{

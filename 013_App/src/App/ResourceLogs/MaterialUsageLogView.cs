@@ -44,13 +44,13 @@ namespace App.ResourceLogs
 
         public override IBindingList Log => GetLogsFrom(GetProject()).f();
 
-        public override ExportableLogBase ExportableLog => GetProject().aY().GetMaterialUsageLog();
+        public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().GetMaterialUsageLog();
 
-        public override LogExpressionCollection<MaterialUsageExpression> LogExpressions => GetProject().aY().GetQueueSet();
+        public override LogExpressionCollection<MaterialUsageExpression> LogExpressions => GetProject().GetFacilityModel().GetQueueSet();
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetQueueSet(), LocalizedStrings.AddMaterialUsageLogExpression()));
+            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetQueueSet(), LocalizedStrings.AddMaterialUsageLogExpression()));
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace App.ResourceLogs
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetQueueSet(), activeExpression as MaterialUsageExpression, LocalizedStrings.RemoveMaterialUsageLogExpression()));
+                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetQueueSet(), activeExpression as MaterialUsageExpression, LocalizedStrings.RemoveMaterialUsageLogExpression()));
                 activeExpression = null;
             }
         }
@@ -73,7 +73,7 @@ namespace App.ResourceLogs
             activeExpression = null;
             if (columnName != null && GetEnvironment().IsSelected())
             {
-                foreach (MaterialUsageExpression expression in GetProject().aY().GetQueueSet())
+                foreach (MaterialUsageExpression expression in GetProject().GetFacilityModel().GetQueueSet())
                 {
                     if (expression.GetName() == columnName)
                     {

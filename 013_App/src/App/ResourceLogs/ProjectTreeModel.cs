@@ -640,7 +640,7 @@ namespace App.ResourceLogs
 				((AddInDataSource)model).A(new Action<ExperimentRunner, int>(OnRunMoved));
 				((AddInDataSource)model).A(new Action<ExperimentRunner>(OnRunRemoved));
 				element.AddCompleted(new Action<ExperimentRunner>(OnElementChanged));
-				element.aY().AddChangedHandler(new EventHandler<FacilityModel.NameChangedArgs>(OnElementNameChanged));
+				element.GetFacilityModel().AddChangedHandler(new EventHandler<FacilityModel.NameChangedArgs>(OnElementNameChanged));
 				element.AddMoved(new Action<ExperimentRunner>(OnElementChanged));
 				element.AddReplacementRequested(new EventHandler<ElementChildEventArgs>(OnExperimentAdded));
 				element.AddCompleted(new Action<Experiment2, int>(OnExperimentMoved));
@@ -670,7 +670,7 @@ namespace App.ResourceLogs
 				element.RemoveReplacementRequested(new EventHandler<ElementChildEventArgs>(OnExperimentAdded));
 				element.RemoveCompleted(new Action<Experiment2, int>(OnExperimentMoved));
 				element.RemoveCompleted(new Action<Experiment2>(OnExperimentRemoved));
-				element.aY().RemoveChangedHandler(new EventHandler<FacilityModel.NameChangedArgs>(OnElementNameChanged));
+				element.GetFacilityModel().RemoveChangedHandler(new EventHandler<FacilityModel.NameChangedArgs>(OnElementNameChanged));
 				element.RemoveMoved(new Action<ExperimentRunner>(OnElementChanged));
 				element.RemoveMoved(new Action<ExperimentRunner>(OnElementChanged));
 				if (subItems != null)

@@ -37,7 +37,7 @@ namespace App.ResourceLogs
         /// The properties of the project's model.
         /// </summary>
         public PropertySource(ProjectController parent, BindingList<PropertyDefinition> properties, ExperimentRunner project)
-            : this(parent, properties, (PropertyGridContext)project.aY())
+            : this(parent, properties, (PropertyGridContext)project.GetFacilityModel())
         {
         }
 

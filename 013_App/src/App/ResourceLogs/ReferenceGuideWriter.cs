@@ -96,7 +96,7 @@ namespace App.ResourceLogs
                 return;
             }
 
-            var builtinFuncNamespaceObj = _runner.aY().GetAutoCompleteObject(builtinFuncNamespace, default(AutoCompleteOptions), _runner.aY());
+            var builtinFuncNamespaceObj = _runner.GetFacilityModel().GetAutoCompleteObject(builtinFuncNamespace, default(AutoCompleteOptions), _runner.GetFacilityModel());
             if (builtinFuncNamespaceObj == null)
             {
                 return;
@@ -138,7 +138,7 @@ namespace App.ResourceLogs
             IEnumerable<Tuple<string, string>> CreateReferenceItems(IAutoCompleteSource resolutionObject)
             {
                 var autoCompleteChoices = new List<AutoCompleteChoice>();
-                resolutionObject.GetAutoCompleteChoices(autoCompleteChoices, AutoCompleteOptions.Member0, _runner.aY());
+                resolutionObject.GetAutoCompleteChoices(autoCompleteChoices, AutoCompleteOptions.Member0, _runner.GetFacilityModel());
                 return autoCompleteChoices.SelectMany(choice =>
                 {
                     IEnumerable<Tuple<string, string>> items = Enumerable.Empty<Tuple<string, string>>();
@@ -150,7 +150,7 @@ namespace App.ResourceLogs
 
                     if (choice.D())
                     {
-                        var obj = resolutionObject.GetAutoCompleteObject(choice.A(), default(AutoCompleteOptions), _runner.aY());
+                        var obj = resolutionObject.GetAutoCompleteObject(choice.A(), default(AutoCompleteOptions), _runner.GetFacilityModel());
                         if (obj != null)
                         {
                             items = items.Concat(CreateReferenceItems(obj));
@@ -299,7 +299,7 @@ namespace App.ResourceLogs
         private void WriteObjectDefinitions(StreamWriter writer)
         {
             var definitions = new HashSet<FacilityModel>();
-            foreach (var reference in _runner.aY().GetDefinitionRegistry().AllReferencesIncludingDefinitions)
+            foreach (var reference in _runner.GetFacilityModel().GetDefinitionRegistry().AllReferencesIncludingDefinitions)
             {
                 // Walks from each referenced definition up through ParentFacility until null, so
                 // every ancestor gets documented even if nothing references it directly.

@@ -155,7 +155,7 @@ namespace App.ResourceLogs
 
 		public string GetAuthor()
 		{
-			return Model.aY().Author;
+			return Model.GetFacilityModel().Author;
 		}
 
 		public DateTime GetCurrentTime()

@@ -50,13 +50,13 @@ namespace App.ResourceLogs
 
         public override IBindingList Log => GetLogsFrom(GetProject()).ResourceCapacityLog();
 
-        public override ExportableLogBase ExportableLog => GetProject().aY().GetResourceCapacityLog();
+        public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().GetResourceCapacityLog();
 
-        public override LogExpressionCollection<CapacityLogExpression> LogExpressions => GetProject().aY().GetCapacityLogs();
+        public override LogExpressionCollection<CapacityLogExpression> LogExpressions => GetProject().GetFacilityModel().GetCapacityLogs();
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<CapacityLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetCapacityLogs(), LocalizedStrings.AddResourceCapacityLogExpression()));
+            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<CapacityLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetCapacityLogs(), LocalizedStrings.AddResourceCapacityLogExpression()));
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace App.ResourceLogs
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<CapacityLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetCapacityLogs(), activeExpression as CapacityLogExpression, LocalizedStrings.RemoveResourceCapacityLogExpression()));
+                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<CapacityLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetCapacityLogs(), activeExpression as CapacityLogExpression, LocalizedStrings.RemoveResourceCapacityLogExpression()));
                 activeExpression = null;
             }
         }
@@ -79,7 +79,7 @@ namespace App.ResourceLogs
             activeExpression = null;
             if (columnName != null && GetEnvironment().IsSelected())
             {
-                foreach (CapacityLogExpression expression in GetProject().aY().GetCapacityLogs())
+                foreach (CapacityLogExpression expression in GetProject().GetFacilityModel().GetCapacityLogs())
                 {
                     if (expression.GetName() == columnName)
                     {

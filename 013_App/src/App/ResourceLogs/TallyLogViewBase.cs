@@ -61,7 +61,7 @@ internal abstract class TallyLogViewBase :
     }
         
     public override ExportableLogBase ExportableLog =>
-        GetProject().aY().cA();
+        GetProject().GetFacilityModel().cA();
 
     public override IBindingList Log =>
         GetLogsFrom(GetProject()).J();
@@ -71,8 +71,8 @@ internal abstract class TallyLogViewBase :
         GetAppUI().GetProjectContext().HUX.A(
             new AddItemCommand<PeriodicTallyLogExpression>(
                 GetAppUI(),
-                GetProject().aY(),
-                GetProject().aY().CR(),
+                GetProject().GetFacilityModel(),
+                GetProject().GetFacilityModel().CR(),
                 LocalizedStrings.AddPeriodicTallyStatisticLogExpression()));
     }
 
@@ -88,8 +88,8 @@ internal abstract class TallyLogViewBase :
         {
             GetAppUI().GetProjectContext().HUX.A(
                 new RemoveItemCommand<PeriodicTallyLogExpression>(GetAppUI(),
-                                     GetProject().aY(),
-                                     GetProject().aY().CR(),
+                                     GetProject().GetFacilityModel(),
+                                     GetProject().GetFacilityModel().CR(),
                                      activeExpression as PeriodicTallyLogExpression,
                                      LocalizedStrings.RemovePeriodicTallyStatisticLogExpression()));
             // Cleared after the remove command is issued so the view does not keep pointing at a
@@ -99,7 +99,7 @@ internal abstract class TallyLogViewBase :
     }
         
     public override LogExpressionCollection<PeriodicTallyLogExpression> LogExpressions =>
-        GetProject().aY().CR();
+        GetProject().GetFacilityModel().CR();
         
     public override void ColumnSelected(string columnName)
     {
@@ -108,7 +108,7 @@ internal abstract class TallyLogViewBase :
 
         if (columnName != null && GetEnvironment().P())
         {
-            foreach (var expression in GetProject().aY().CR())
+            foreach (var expression in GetProject().GetFacilityModel().CR())
             {
                 // Matches by name and takes the first expression with that name if several share
                 // it.

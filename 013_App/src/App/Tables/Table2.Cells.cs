@@ -247,7 +247,7 @@ namespace App.Tables
             key.SetSearchItem(this, SearchKeys.DPu, item);
             // The description is searchable only when the search runs inside the model that owns
             // this table; name and process name are always submitted.
-            if (IsOwnedBy(item.aY()))
+            if (IsOwnedBy(item.GetFacilityModel()))
             {
                 key.SetSearchItem(this, SearchKeys.DPV, item);
             }

@@ -57,7 +57,7 @@ namespace App.Tables
         // DateTime.MinValue.
         DateTime timeIndexedStartTime = DateTime.MinValue;
         if (this.Parent != null && this.Parent.Runtime != null)
-          timeIndexedStartTime = this.Parent.Runtime.Bp().StartTime;
+          timeIndexedStartTime = this.Parent.Runtime.GetSettings().StartTime;
         items.Add(new PropertyGridItem(ResourceStrings.anj(), lsVar2, (object) this.TimeIndexedStartTime, (object) timeIndexedStartTime, PropertyGridFeel.dateTime, ResourceStrings.anJ(), new GridPropertyBase<DateTime>(new Func<DateTime>(this.GetTimeIndexedStartTime), new Action<DateTime>(this.SetTimeIndexedStartTime), (PropertyValidator<DateTime>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsSpecificStartTime), new Func<bool>(this.IsSpecificStartTime2), (Func<IObjectCollection>) null, (Func<Color>) null)));
         PropertyGridItem lsVar3 = new PropertyGridItem(ResourceStrings.ani(), lsVar2, (object) this.TimeIndexedIntervalSize, (object) 1, PropertyGridFeel.edit, ResourceStrings.anI(), new GridPropertyBase<int>(new Func<int>(this.GetIntervalSize), new Action<int>(this.SetIntervalSize), (PropertyValidator<int>) null, (Func<string[]>) null, (Func<string>) null, new Func<bool>(this.IsIntervalSizeVisible), new Func<bool>(this.IsIntervalUnitVisible), (Func<IObjectCollection>) null, (Func<Color>) null));
         items.Add(lsVar3);
@@ -597,7 +597,7 @@ namespace App.Tables
     {
       DateTime dateTime = DateTime.MinValue;
       if (this.Parent != null && this.Parent.Runtime != null)
-        dateTime = this.Parent.Runtime.Bp().StartTime;
+        dateTime = this.Parent.Runtime.GetSettings().StartTime;
       return this.TimeIndexedStartTime != DateTime.MinValue && this.TimeIndexedStartTime != dateTime;
     }
 

@@ -47,7 +47,7 @@ namespace App.ViewStates
         {
             // The facility is read once here, so every command this view issues targets the
             // facility current at construction, not one loaded later.
-            facility = runner.aY();
+            facility = runner.GetFacilityModel();
             ItemDescriptors = new DescriptorBindingList(controller, facility, new IBindingList[]{facility.Cg()});
         }
 

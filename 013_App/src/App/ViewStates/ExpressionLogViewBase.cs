@@ -57,17 +57,17 @@ namespace App.ViewStates
 
         public override ExportableLogBase ExportableLog
         {
-            get { return GetProject().aY().Cy(); }
+            get { return GetProject().GetFacilityModel().Cy(); }
         }
 
         public override LogExpressionCollection<TallyObservationLogExpression> LogExpressions
         {
-            get { return GetProject().aY().Cp(); }
+            get { return GetProject().GetFacilityModel().Cp(); }
         }
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().aY(), this.GetProject().aY().Cp(), LocalizedStrings.AddTallyObservationLogExpression()));
+            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().Cp(), LocalizedStrings.AddTallyObservationLogExpression()));
         }
 
         public override bool CanRemoveActiveExpression
@@ -84,7 +84,7 @@ namespace App.ViewStates
         {
             if (this.CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().aY(), this.GetProject().aY().Cp(), base.activeExpression as TallyObservationLogExpression, LocalizedStrings.RemoveTallyObservationLogExpression()));
+                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().Cp(), base.activeExpression as TallyObservationLogExpression, LocalizedStrings.RemoveTallyObservationLogExpression()));
                 base.activeExpression = null;
             }
         }
@@ -100,7 +100,7 @@ namespace App.ViewStates
             {
                 if(GetEnvironment().P())
                 {
-                    foreach (var expression in this.GetProject().aY().Cp())
+                    foreach (var expression in this.GetProject().GetFacilityModel().Cp())
                     {
                         if (expression.GetName() == columName)
                         {

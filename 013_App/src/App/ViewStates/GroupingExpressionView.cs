@@ -56,17 +56,17 @@ namespace App.ViewStates
 
         public override ExportableLogBase ExportableLog
         {
-            get { return GetProject().aY().GetTransporterUsageLog(); }
+            get { return GetProject().GetFacilityModel().GetTransporterUsageLog(); }
         }
 
         public override LogExpressionCollection<TransporterUsageLogExpression> LogExpressions
         {
-            get { return GetProject().aY().GetExpressions(); }
+            get { return GetProject().GetFacilityModel().GetExpressions(); }
         }
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<TransporterUsageLogExpression>(GetAppUI(), this.GetProject().aY(), this.GetProject().aY().GetExpressions(), LocalizedStrings.AddTransporterUsageLogExpression()));
+            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<TransporterUsageLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().GetExpressions(), LocalizedStrings.AddTransporterUsageLogExpression()));
         }
 
         public override bool CanRemoveActiveExpression
@@ -83,7 +83,7 @@ namespace App.ViewStates
         {
             if (this.CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<TransporterUsageLogExpression>(GetAppUI(), this.GetProject().aY(), this.GetProject().aY().GetExpressions(), base.activeExpression as TransporterUsageLogExpression, LocalizedStrings.RemoveTransporterUsageLogExpression()));
+                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<TransporterUsageLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().GetExpressions(), base.activeExpression as TransporterUsageLogExpression, LocalizedStrings.RemoveTransporterUsageLogExpression()));
                 base.activeExpression = null;
             }
         }
@@ -99,7 +99,7 @@ namespace App.ViewStates
             {
                 if (GetEnvironment().P())
                 {
-                    foreach (var expression in this.GetProject().aY().GetExpressions())
+                    foreach (var expression in this.GetProject().GetFacilityModel().GetExpressions())
                     {
                         if (expression.GetName() == columName)
                         {

@@ -42,13 +42,13 @@ namespace App.ViewStates
 
         public override IBindingList Log => GetLogsFrom(GetProject()).StateObservationLog();
 
-        public override ExportableLogBase ExportableLog => GetProject().aY().GetStateObservationLog();
+        public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().GetStateObservationLog();
 
-        public override LogExpressionCollection<StateObservationLogExpression> LogExpressions => GetProject().aY().GetTaskSet();
+        public override LogExpressionCollection<StateObservationLogExpression> LogExpressions => GetProject().GetFacilityModel().GetTaskSet();
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetTaskSet(), LocalizedStrings.AddStateObservationLogExpression()));
+            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetTaskSet(), LocalizedStrings.AddStateObservationLogExpression()));
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace App.ViewStates
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().aY(), GetProject().aY().GetTaskSet(), activeExpression as StateObservationLogExpression, LocalizedStrings.RemoveStateObservationLogExpression()));
+                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetTaskSet(), activeExpression as StateObservationLogExpression, LocalizedStrings.RemoveStateObservationLogExpression()));
                 activeExpression = null;
             }
         }
@@ -71,7 +71,7 @@ namespace App.ViewStates
             activeExpression = null;
             if (columnName != null && GetEnvironment().IsSelected())
             {
-                foreach (StateObservationLogExpression expression in GetProject().aY().GetTaskSet())
+                foreach (StateObservationLogExpression expression in GetProject().GetFacilityModel().GetTaskSet())
                 {
                     if (expression.GetName() == columnName)
                     {

@@ -3513,7 +3513,7 @@ namespace App.Views2
 		public InputParametersViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			_parameters = new InputParameterSource(projectInfo, scenarioInfo.aY().GetInputParameters(), scenarioInfo);
+			_parameters = new InputParameterSource(projectInfo, scenarioInfo.GetFacilityModel().GetInputParameters(), scenarioInfo);
 		}
 
 		public InputParameterSource Model()
@@ -3683,11 +3683,11 @@ namespace App.Views2
 		public PlanningFacilityViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			App.Tokens.ObjectView objectView = scenarioInfo.aY().co() as App.Tokens.ObjectView;
+			App.Tokens.ObjectView objectView = scenarioInfo.GetFacilityModel().co() as App.Tokens.ObjectView;
 			if (objectView == null)
 			{
 				objectView = new App.Tokens.ObjectView(scenarioInfo, projectInfo.GetOptionsLink());
-				scenarioInfo.aY().A((PropertyGrid.IErrorTracker)objectView);
+				scenarioInfo.GetFacilityModel().A((PropertyGrid.IErrorTracker)objectView);
 			}
 			else
 			{

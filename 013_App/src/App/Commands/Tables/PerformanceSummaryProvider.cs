@@ -51,7 +51,7 @@ namespace App.Commands.Tables
 
         public PropertyGridContext SelectionContext
         {
-            get { return this.run.aY(); }
+            get { return this.run.GetFacilityModel(); }
         }
 
         public string Description

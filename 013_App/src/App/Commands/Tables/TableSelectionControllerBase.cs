@@ -86,7 +86,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     {
         this.model = model;
 
-        tables = this.model.aY().cC();
+        tables = this.model.GetFacilityModel().cC();
         foreach (Table2 table in tables)
         {
             table.AddRenamed(OnTableNameChanged);
@@ -291,7 +291,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         if (DoAppUISelectionOfDefinitionalObjects && ad() != null)
         {
             // Check if UI selection of definition is enabled and then set the selection.
-            eIB.A(ad().GetPropertyWrapper(selectedProperty), ad()?.GetScopeContext().GetTableDefinition(), ad()?.IsOwnedBy(GetModel().aY()) == false);
+            eIB.A(ad().GetPropertyWrapper(selectedProperty), ad()?.GetScopeContext().GetTableDefinition(), ad()?.IsOwnedBy(GetModel().GetFacilityModel()) == false);
         }
 
         PropertyDefinition[] hold = [selectedProperty];
@@ -309,7 +309,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         if (DoAppUISelectionOfDefinitionalObjects && ad() != null)
         {
             // Check if UI selection of definition is enabled and then set the selection.
-            eIB.A(ad().GetStateWrapper(selectedDataItem), (PropertyGridContext)ad()?.GetScopeContext().GetStateDefinition(), ad()?.IsOwnedBy(GetModel().aY()) == false);
+            eIB.A(ad().GetStateWrapper(selectedDataItem), (PropertyGridContext)ad()?.GetScopeContext().GetStateDefinition(), ad()?.IsOwnedBy(GetModel().GetFacilityModel()) == false);
         }
 
         StateVariable2[] hold = [selectedDataItem];
@@ -326,7 +326,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
         if (DoAppUISelectionOfDefinitionalObjects)
         {
-            eIB.A(ad().GetColumnWrapper(selectedTarget), ad()?.GetScopeContext().GetTableDefinition(), ad()?.IsOwnedBy(GetModel().aY()) == false);
+            eIB.A(ad().GetColumnWrapper(selectedTarget), ad()?.GetScopeContext().GetTableDefinition(), ad()?.IsOwnedBy(GetModel().GetFacilityModel()) == false);
         }
 
         TableTarget[] hold = [selectedTarget];
@@ -381,7 +381,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         resolvedSelection = null;
     }
 
-    protected override PropertyGridContext ObjectSelectionContext => model.aY();
+    protected override PropertyGridContext ObjectSelectionContext => model.GetFacilityModel();
 
     internal Table2 SelectedItem => GetSelectedItem();
     internal PropertyDefinition SelectedProperty => selectedProperty;
@@ -593,7 +593,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             return null; // Model is not loaded
         }
 
-        if (app.ActiveRun != null && ReadOnlyGuard.IsReadOnly(app.ActiveRun.aY()))
+        if (app.ActiveRun != null && ReadOnlyGuard.IsReadOnly(app.ActiveRun.GetFacilityModel()))
         {
             return null; // Table are not enabled for the primary data source.
         }
@@ -624,7 +624,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
                         using (model.BeginBulkUpdate())
                         {
-                            using (model.Runtime?.CJ()?.b())
+                            using (model.Runtime?.GetValidationErrors()?.b())
                             {
                                 using (model.BeginBatch())
                                 {
@@ -770,7 +770,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     public static string[] ExportTablesForModel(ProjectController app, ExperimentRunner astNode, bool CallInDiarectionOfNode = true)
     {
         return RunTableExport(TableExportReason.UI, app,
-            astNode.aY().cC(), astNode.aY(), astNode.aY()?.cC()?.d(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().cC(), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.d(), CallInDiarectionOfNode);
     }
 
     public static string[] ExportTablesForBinding(ProjectController app, ExperimentRunner astNode, NamedDataBinding fileBinding, bool CallInDiarectionOfNode = true)
@@ -779,7 +779,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             it => it.ActiveExportBinding?.AddIn == fileBinding.AddIn;
 
         return RunTableExport(TableExportReason.UI, app,
-            astNode.aY().cC().Where(exportFilter), astNode.aY(), astNode.aY()?.cC()?.d(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().cC().Where(exportFilter), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.d(), CallInDiarectionOfNode);
     }
 
     public void SaveTables()
@@ -790,7 +790,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     public static string[] SaveTablesForModel(ProjectController app, ExperimentRunner astNode, bool CallInDiarectionOfNode = true)
     {
         return RunTableExport(TableExportReason.UI_CsvWithData, app,
-            astNode.aY().cC(), astNode.aY(), astNode.aY()?.cC()?.d(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().cC(), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.d(), CallInDiarectionOfNode);
     }
 
     public static string[] SaveTablesForBinding(ProjectController app, ExperimentRunner astNode, NamedDataBinding fileBinding, bool CallInDiarectionOfNode = true)
@@ -799,7 +799,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             it => it.ActiveExportBinding?.AddIn == fileBinding.AddIn;
 
         return RunTableExport(TableExportReason.UI_CsvWithData, app,
-            astNode.aY().cC().Where(exportFilter), astNode.aY(), astNode.aY()?.cC()?.d(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().cC().Where(exportFilter), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.d(), CallInDiarectionOfNode);
     }
 
     /// <summary>
@@ -835,7 +835,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                             {
                                 contextHelpResponse_ = new(ExperimentRunner.RunMode.InteractiveMode, alltables.Key);
                                 contextHelpResponse_.GetRunState(alltables.Key.Ey()[0]);
-                                alltables.Key.Runtime.a(ExperimentRunner.RunMode.InteractiveMode);
+                                alltables.Key.Runtime.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
                             }
 
                             var model = alltables.First().Parent;
@@ -978,7 +978,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
         using (ExportRunContext cc = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, t.Parent))
         {
-            if (ReadOnlyGuard.IsReadOnly(GetModel().aY()))
+            if (ReadOnlyGuard.IsReadOnly(GetModel().GetFacilityModel()))
             {
                 return; // Table are not enabled for the primary data source.
             }
@@ -991,7 +991,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                 if (jY != null)
                 {
                     cc.GetRunState(jY);
-                    t.Parent.Runtime.a(ExperimentRunner.RunMode.InteractiveMode);
+                    t.Parent.Runtime.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
                 }
             }
 
@@ -1102,7 +1102,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                     {
                         cc = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, t.Parent);
                         cc.GetRunState(t.Parent.Ey()[0]);
-                        t.Parent.Runtime.a(ExperimentRunner.RunMode.InteractiveMode);
+                        t.Parent.Runtime.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
                     }
                     string err = t.Parent.A(exportType, [t.Name], null, cc);
 
@@ -1335,7 +1335,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
     public void AddBulkLoader(List<IDisposable> bulkSymLoaders)
     {
-        bulkSymLoaders.Add(model.aY().Dp());
+        bulkSymLoaders.Add(model.GetFacilityModel().Dp());
     }
 
     #region Table View State
@@ -1356,7 +1356,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         {
             // The second argument records an undo entry when no run is active, or when the active
             // run reports IsTableImportUndoEnabled().
-            ImportSelectedTable(GetTables().FindTable(AverageDailyUsageTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().IsTableImportUndoEnabled());
+            ImportSelectedTable(GetTables().FindTable(AverageDailyUsageTableName), aD()?.ActiveRun == null || aD().ActiveRun.GetFacilityModel().IsTableImportUndoEnabled());
         }
     }
 
@@ -1374,7 +1374,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     {
         if (ShouldAutoImportDecoupledLeadTimes())
         {
-            ImportSelectedTable(GetTables().FindTable(DecoupledLeadTimesTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().IsTableImportUndoEnabled());
+            ImportSelectedTable(GetTables().FindTable(DecoupledLeadTimesTableName), aD()?.ActiveRun == null || aD().ActiveRun.GetFacilityModel().IsTableImportUndoEnabled());
         }
     }
 
@@ -1392,7 +1392,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     {
         if (ShouldAutoImportBufferZoneSizes())
         {
-            ImportSelectedTable(GetTables().FindTable(BufferZoneSizesTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().IsTableImportUndoEnabled());
+            ImportSelectedTable(GetTables().FindTable(BufferZoneSizesTableName), aD()?.ActiveRun == null || aD().ActiveRun.GetFacilityModel().IsTableImportUndoEnabled());
         }
     }
 
@@ -1410,7 +1410,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     {
         if (ShouldAutoImportQualifiedSpikeDemand())
         {
-            ImportSelectedTable(GetTables().FindTable(QualifiedSpikeDemandTableName), aD()?.ActiveRun == null || aD().ActiveRun.aY().IsTableImportUndoEnabled());
+            ImportSelectedTable(GetTables().FindTable(QualifiedSpikeDemandTableName), aD()?.ActiveRun == null || aD().ActiveRun.GetFacilityModel().IsTableImportUndoEnabled());
         }
     }
 
@@ -1504,7 +1504,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         return table != null
             && table.IsOwnedBy(SelectionContext)
             && (!table.HasImportBinding() || table.ImportMode == Table2.TableImportMode.Manual || table.ImportType == Table2.TableImportType.UpdateAppend
-                || aD().ActiveRun?.aY().cC().EnableAutomaticBoundTableImporting == false)
+                || aD().ActiveRun?.GetFacilityModel().cC().EnableAutomaticBoundTableImporting == false)
             && table.GetScopeContext().IsInput()
             && aD().GetEngine().O();
     }
