@@ -387,29 +387,29 @@ namespace AddInRegistry
 			replicationIndex = 0;
 		}
 
-		public System.Int32 GetFrameCount()
-		    => frameCount;
+		public System.Int32 GetHighRiskThreshold()
+		    => highRiskThreshold;
 
-		public void SetFrameCount(System.Int32 aa)
+		public void SetHighRiskThreshold(System.Int32 aa)
 		{
 			// Each setter returns early on an equal value, so the state-changed event fires only
 			// when something actually changes.
-			if (frameCount == aa)
+			if (highRiskThreshold == aa)
 			    return;
 
-			frameCount = aa;
+			highRiskThreshold = aa;
 			RaiseStateChanged2();
 		}
 
-		public System.Int32 GetRowCount()
-		    => minItems;
+		public System.Int32 GetMediumRiskThreshold()
+		    => mediumRiskThreshold;
 
-		public void SetRowCount(System.Int32 aa)
+		public void SetMediumRiskThreshold(System.Int32 aa)
 		{
-			if (minItems == aa)
+			if (mediumRiskThreshold == aa)
 			    return;
 
-			minItems = aa;
+			mediumRiskThreshold = aa;
 			RaiseStateChanged2();
 		}
 

@@ -102,7 +102,7 @@ internal sealed partial class ExperimentRunner
 
 	private bool verboseMode;
 
-	private int frameCount;
+	private int highRiskThreshold;
 
 	private System.Drawing.Color errorColor;
 
@@ -114,7 +114,7 @@ internal sealed partial class ExperimentRunner
 
 	private readonly System.ComponentModel.BindingList<Experiment2> elementList = new System.ComponentModel.BindingList<Experiment2>();
 
-	private int minItems;
+	private int mediumRiskThreshold;
 
 	private string haltReason;
 

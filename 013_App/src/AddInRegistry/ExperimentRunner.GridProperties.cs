@@ -216,8 +216,8 @@ namespace AddInRegistry {
             }
 
             settingsWriter.writer.WriteStartElement("TargetSettings");
-            global::Parsing.XmlHelper.WriteElement(settingsWriter.writer, "HighRiskThreshold", this.GetFrameCount(), -1);
-            global::Parsing.XmlHelper.WriteElement(settingsWriter.writer, "MediumRiskThreshold", this.GetRowCount(), -1);
+            global::Parsing.XmlHelper.WriteElement(settingsWriter.writer, "HighRiskThreshold", this.GetHighRiskThreshold(), -1);
+            global::Parsing.XmlHelper.WriteElement(settingsWriter.writer, "MediumRiskThreshold", this.GetMediumRiskThreshold(), -1);
             global::Parsing.XmlHelper.WriteElement(settingsWriter.writer, "HighRiskColor", this.GetPrimaryColor());
             global::Parsing.XmlHelper.WriteElement(settingsWriter.writer, "MediumRiskColor", this.GetSecondaryColor());
             global::Parsing.XmlHelper.WriteElement(settingsWriter.writer, "LowRiskColor", this.GetAccentColor());
@@ -1264,8 +1264,8 @@ namespace AddInRegistry {
             }
 
             private void ReadTargetSettings(System.Xml.XmlReader r) {
-                global::Parsing.XmlHelper.ReadElement(r, "HighRiskThreshold", (int value) => this.owner.SetFrameCount(value));
-                global::Parsing.XmlHelper.ReadElement(r, "MediumRiskThreshold", (int value) => this.owner.SetRowCount(value));
+                global::Parsing.XmlHelper.ReadElement(r, "HighRiskThreshold", (int value) => this.owner.SetHighRiskThreshold(value));
+                global::Parsing.XmlHelper.ReadElement(r, "MediumRiskThreshold", (int value) => this.owner.SetMediumRiskThreshold(value));
                 global::Parsing.XmlHelper.ReadAttribute(r, "HighRiskColor", (System.Drawing.Color value) => this.owner.SetPrimaryColor(value));
                 global::Parsing.XmlHelper.ReadAttribute(r, "MediumRiskColor", (System.Drawing.Color value) => this.owner.SetSecondaryColor(value));
                 global::Parsing.XmlHelper.ReadAttribute(r, "LowRiskColor", (System.Drawing.Color value) => this.owner.SetAccentColor(value));

@@ -261,9 +261,9 @@ namespace Commands
                 return;
             }
             command.SetEnabled(GetGridDataViewForType9() != null || GetViewForType42() != null || ActiveModelView3() != null || GetActiveTaskGanttView() != null);
-            // The value is a pair of (frame count, row count) taken from the active run.
+            // The value is a pair of (high risk threshold, medium risk threshold) taken from the active run.
             // ApplyViewScrollPosition reads it back in the same order.
-            command.SetCurrentValue(new Tuple<int, int>(ActiveRun.GetFrameCount(), ActiveRun.GetRowCount()));
+            command.SetCurrentValue(new Tuple<int, int>(ActiveRun.GetHighRiskThreshold(), ActiveRun.GetMediumRiskThreshold()));
             command.SetAvailable(IsSelectionEditable());
         }
         void ApplyViewScrollPosition(CommandItem command)
@@ -275,11 +275,11 @@ namespace Commands
                 // the command when there is no run.
                 var run = ActiveRun;
                 // Only values that changed are written back to the run. For example, (10, 5)
-                // applied to a run already at frame 10 sets only the row count to 5.
-                if (run.GetFrameCount() != position.Item1)
-                    run.SetFrameCount(position.Item1);
-                if (run.GetRowCount() != position.Item2)
-                    run.SetRowCount(position.Item2);
+                // applied to a run whose high risk threshold is already 10 sets only the medium risk threshold to 5.
+                if (run.GetHighRiskThreshold() != position.Item1)
+                    run.SetHighRiskThreshold(position.Item1);
+                if (run.GetMediumRiskThreshold() != position.Item2)
+                    run.SetMediumRiskThreshold(position.Item2);
             }
         }
         /// <summary>

@@ -982,12 +982,12 @@ namespace Targets
 
         int GalteZa.ITarget.MediumRiskThreshold
         {
-            get { return this.parentTable.Parent.Runtime.GetRowCount(); }
+            get { return this.parentTable.Parent.Runtime.GetMediumRiskThreshold(); }
         }
 
         int GalteZa.ITarget.HighRiskThreshold
         {
-            get { return this.parentTable.Parent.Runtime.GetFrameCount(); }
+            get { return this.parentTable.Parent.Runtime.GetHighRiskThreshold(); }
         }
 
         #endregion

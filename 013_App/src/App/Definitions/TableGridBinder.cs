@@ -405,10 +405,10 @@ namespace App.Definitions
                 if (!double.IsNaN(HitPercent))
                 {
                     HitPercentString = HitPercent.ToString("P");
-                    // Row count over 100 is used as the threshold fraction; with 5 rows, a
+                    // The medium risk threshold over 100 is used as the threshold fraction; with 5, a
                     // probability below 0.05 (5%) is marked out of confidence and its second
                     // display string is null.
-                    if (HitPercent < Units.GetRowCount() / 100D)
+                    if (HitPercent < Units.GetMediumRiskThreshold() / 100D)
                     {
                         OutOfConfidence = true;
                     }

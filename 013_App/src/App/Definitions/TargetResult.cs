@@ -256,8 +256,8 @@ namespace App.Definitions {
             // With 80 and 95, a probability of 0.7 gives the primary colour and 0.9 the secondary;
             // the first test wins, so the first threshold should be the lower of the two.
             var runner = Target.GetParentElement().Parent.Runner;
-            if (probability < runner.GetFrameCount() / 100d) { return runner.GetPrimaryColor(); }
-            if (probability < runner.GetRowCount() / 100d) { return runner.GetSecondaryColor(); }
+            if (probability < runner.GetHighRiskThreshold() / 100d) { return runner.GetPrimaryColor(); }
+            if (probability < runner.GetMediumRiskThreshold() / 100d) { return runner.GetSecondaryColor(); }
 
             return Color.Empty;
         }
