@@ -428,19 +428,11 @@ namespace AgentStatistics
 			return base.GetStateSnapshot(index);
 		}
 
-		public void A(DoubleVector3 value) => this.SetPoint(value);
-
-		public void A(Location2 value) => this.SetVector(value);
-
 		public void SetLocation(Location2 value) => this.SetVector(value);
 
 		public void PlaceAt(Location2 value) => this.SetVector(value);
 
 		public void Clear(Location2 value) => this.SetVector(value);
-
-		public double i() => this.Level();
-
-		public void A(double value) => this.SetLevel(value);
 
 		// The state's value, as its table value reads and sets it.
 		public double GetValue() => this.Level();

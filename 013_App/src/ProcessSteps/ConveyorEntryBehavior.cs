@@ -65,10 +65,10 @@ namespace ProcessSteps
 				// Example: cell length 2.0 and an offset of 5.3 give posn 2 and a remainder of
 				// 1.3. The distance to the next boundary is 0.7 or 1.3, depending on which side of
 				// the link position the entity is.
-				double offSet = Math.Abs(link.GetHierarchicalDisplayName().j() - ((Agent2)entity).IsReportable().i());
+				double offSet = Math.Abs(link.GetHierarchicalDisplayName().j() - ((Agent2)entity).IsReportable().Level());
 				// Floor makes posn the count of whole cells already covered by the offset.
 				int posn = (int)Math.Floor(offSet / link.CellLength());
-				double disToNext = link.GetHierarchicalDisplayName().j() > ((Agent2)entity).IsReportable().i() ? link.CellLength() - (offSet - posn * link.CellLength()) : offSet - posn * link.CellLength();
+				double disToNext = link.GetHierarchicalDisplayName().j() > ((Agent2)entity).IsReportable().Level() ? link.CellLength() - (offSet - posn * link.CellLength()) : offSet - posn * link.CellLength();
 				// A remainder near zero or near a full cell means the entity already sits on a
 				// boundary.
 				if (disToNext < cellTolerance || link.CellLength() - disToNext < cellTolerance)

@@ -1140,12 +1140,12 @@ namespace App.Containers
 
                     // The gap is the leader's i() minus the leader's maximum size minus this
                     // entity's i(). For example, 50 - 2 - 40 = 8.
-                    return ((global::AgentModel.Agent2)leadEntity).IsReportable().i() - ((global::App.Facility.ObjectRunSpace)leadEntity).GetMaximumSize() - ((global::AgentModel.Agent2)entity).IsReportable().i();
+                    return ((global::AgentModel.Agent2)leadEntity).IsReportable().Level() - ((global::App.Facility.ObjectRunSpace)leadEntity).GetMaximumSize() - ((global::AgentModel.Agent2)entity).IsReportable().Level();
                 }
 
                 // With no leader, this reports the maximum size of the current link minus this
                 // entity's i(). For example, 100 - 40 = 60.
-                return ((global::App.Facility.ObjectRunSpace)entity.bj()).GetMaximumSize() - ((global::AgentModel.Agent2)entity).IsReportable().i();
+                return ((global::App.Facility.ObjectRunSpace)entity.bj()).GetMaximumSize() - ((global::AgentModel.Agent2)entity).IsReportable().Level();
             }
 
             return 0;

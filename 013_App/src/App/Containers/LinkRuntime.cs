@@ -1176,11 +1176,11 @@ internal class LinkRuntime : BreakpointRunSpace
             {
                 t.linkIndex = 0;
                 double nextHopLength = this.CumulativeDistances()[0];
-                double positionAlongLink = ((Agent2)t).IsReportable().i();
+                double positionAlongLink = ((Agent2)t).IsReportable().Level();
                 // Walks forward through the cumulative segment distances to find the segment
                 // containing the position, subtracting each passed segment's length. Example:
                 // cumulative [4, 10] and position 6 gives segment 1 with an offset of 2.
-                while (t.linkIndex < hops && ((Agent2)t).IsReportable().i() > this.CumulativeDistances()[t.linkIndex])
+                while (t.linkIndex < hops && ((Agent2)t).IsReportable().Level() > this.CumulativeDistances()[t.linkIndex])
                 {
                     positionAlongLink -= nextHopLength;
                     t.linkIndex++;
@@ -1201,10 +1201,10 @@ internal class LinkRuntime : BreakpointRunSpace
             {
                 t.linkIndex = hops;
                 double nextHopLength = t.linkIndex == 0 ? this.CumulativeDistances()[0] : this.CumulativeDistances()[t.linkIndex] - this.CumulativeDistances()[t.linkIndex - 1];
-                double positionAlongLink = ((Agent2)t).IsReportable().i();
+                double positionAlongLink = ((Agent2)t).IsReportable().Level();
                 // Mirror walk from the end node. The segment boundary seen from the end is the
                 // total length minus the cumulative distance.
-                while (t.linkIndex > 0 && ((Agent2)t).IsReportable().i() > base.GetMaximumSize() - this.CumulativeDistances()[t.linkIndex - 1])
+                while (t.linkIndex > 0 && ((Agent2)t).IsReportable().Level() > base.GetMaximumSize() - this.CumulativeDistances()[t.linkIndex - 1])
                 {
                     positionAlongLink -= nextHopLength;
                     t.linkIndex--;
@@ -1226,7 +1226,7 @@ internal class LinkRuntime : BreakpointRunSpace
             t.A(ParentObjectRunSpace2, EntityLocationType.Link, newLocation, 0, t.IsTracked(), false);
 
             // The remaining distance is the link length minus the distance already covered.
-            this.ScheduleMovement(base.GetMaximumSize() - ((Agent2)t).IsReportable().i(), -((Agent2)t).IsReportable().j(), t.GetIsInitialized());
+            this.ScheduleMovement(base.GetMaximumSize() - ((Agent2)t).IsReportable().Level(), -((Agent2)t).IsReportable().j(), t.GetIsInitialized());
             t.RescheduleHeadCrossing();
             this.SetPendingEntity(t);
 
@@ -1860,7 +1860,7 @@ internal class LinkRuntime : BreakpointRunSpace
             cellsAligned = true;
 
             if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)link.AutoAlignCellsProperty().A(this, ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption.WithFirstEntity)
-                GetHierarchicalDisplayName().A(((Agent2)traveler).IsReportable().i());
+                GetHierarchicalDisplayName().A(((Agent2)traveler).IsReportable().Level());
         }
     }
 

@@ -1073,7 +1073,7 @@ namespace App.Containers
 					TravelingEntity traveler = item.E().GetEntity();
 					if (traveler.IsAtEndOfLink())
 					{
-						((Agent2)traveler).IsReportable().A(((ObjectRunSpace)runtime).GetMaximumSize());
+						((Agent2)traveler).IsReportable().SetLevel(((ObjectRunSpace)runtime).GetMaximumSize());
 						traveler.linkIndex = exitSegment;
 						((Agent2)traveler).IsReportable().a(exitDirection);
 						((Agent2)traveler).IsReportable().a(exitNode.GRb);
@@ -1082,13 +1082,13 @@ namespace App.Containers
 					{
 						// The fraction is the traveler's progress over the run space maximum size,
 						// measured from the entry end in either direction.
-						double fraction = ((Agent2)traveler).IsReportable().i() / ((ObjectRunSpace)runtime).GetMaximumSize();
+						double fraction = ((Agent2)traveler).IsReportable().Level() / ((ObjectRunSpace)runtime).GetMaximumSize();
 						// A traveler that has reached or passed the end is pinned to the exit
 						// node, and a movement event is taken from its context, stamped, processed
 						// by this link and handed back.
 						if (fraction >= 1.0)
 						{
-							((Agent2)traveler).IsReportable().A(((ObjectRunSpace)runtime).GetMaximumSize());
+							((Agent2)traveler).IsReportable().SetLevel(((ObjectRunSpace)runtime).GetMaximumSize());
 							traveler.linkIndex = exitSegment;
 							((Agent2)traveler).IsReportable().a(exitDirection);
 							((Agent2)traveler).IsReportable().a(exitNode.GRb);
@@ -1192,11 +1192,11 @@ namespace App.Containers
 							DoubleVector3 direction = segmentEnd - segmentStart;
 							direction = direction.B();
 							traveler.linkIndex = segment;
-							((Agent2)traveler).IsReportable().A(direction);
-							((Agent2)traveler).IsReportable().A(location);
+							((Agent2)traveler).IsReportable().SetPoint(direction);
+							((Agent2)traveler).IsReportable().SetVector(location);
 							if (traveler.IsMoving())
 							{
-								runtime.GetHierarchicalNameWithDisplay().a(((ObjectRunSpace)runtime).GetMaximumSize() - ((Agent2)traveler).IsReportable().i(), -((Agent2)traveler).IsReportable().j());
+								runtime.GetHierarchicalNameWithDisplay().a(((ObjectRunSpace)runtime).GetMaximumSize() - ((Agent2)traveler).IsReportable().Level(), -((Agent2)traveler).IsReportable().j());
 							}
 						}
 					}

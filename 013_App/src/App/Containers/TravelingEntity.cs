@@ -1048,7 +1048,7 @@ namespace App.Containers
         /// <summary>The distance the given edge of the traveler still has to go on its link before it crosses the link's end.</summary>
         public double GetDistanceToLinkEnd(TravelerEdgeType edge)
         {
-            double position = ((Agent2)this).IsReportable().i();
+            double position = ((Agent2)this).IsReportable().Level();
             if (edge == TravelerEdgeType.LeadingEdge)
             {
                 return ((ObjectRunSpace)bj()).GetMaximumSize() - position;
@@ -1064,7 +1064,7 @@ namespace App.Containers
         /// <summary>The length of the traveler that lies on links behind its head link: its length less the distance its head is into the head link; 0 when it all lies on the head link.</summary>
         public double GetLengthBehindHeadLink()
         {
-            return Math.Max(0d, ((ObjectRunSpace)this).GetMaximumSize() - ((Agent2)this).IsReportable().i());
+            return Math.Max(0d, ((ObjectRunSpace)this).GetMaximumSize() - ((Agent2)this).IsReportable().Level());
         }
 
         /// <summary>The next traveler ahead on the traveler's links; null when none is.</summary>
@@ -1097,7 +1097,7 @@ namespace App.Containers
             TravelingEntity ahead = NextEntityAhead();
             if (ahead == null || ahead.bj() != bj())
                 return double.NaN;
-            return ((Agent2)ahead).IsReportable().i() - ((ObjectRunSpace)ahead).GetMaximumSize() - ((Agent2)this).IsReportable().i();
+            return ((Agent2)ahead).IsReportable().Level() - ((ObjectRunSpace)ahead).GetMaximumSize() - ((Agent2)this).IsReportable().Level();
         }
 
         /// <summary>The gap between the traveler's trailing edge and the leading edge of the next traveler behind on the same link; NaN when none is.</summary>
@@ -1106,7 +1106,7 @@ namespace App.Containers
             TravelingEntity behind = NextEntityBehind();
             if (behind == null || behind.bj() != bj())
                 return double.NaN;
-            return ((Agent2)this).IsReportable().i() - ((ObjectRunSpace)this).GetMaximumSize() - ((Agent2)behind).IsReportable().i();
+            return ((Agent2)this).IsReportable().Level() - ((ObjectRunSpace)this).GetMaximumSize() - ((Agent2)behind).IsReportable().Level();
         }
 
         /// <summary>Sets whether the traveler's destination is cleared when it visits another node than it (the set-destination step's auto-clear).</summary>
