@@ -535,9 +535,6 @@ namespace AgentModel
 			return showFlowShape;
 		}
 
-		/// <summary>Whether the flow shape is shown, under the name the symbol graphics read it by (they show the flow material ellipse while it is).</summary>
-		public bool cM() => GetShowFlowShape();
-
 		/// <summary>Sets whether the flow shape is shown (the value GetShowFlowShape reads).</summary>
 		public void SetShowFlowShape(bool value)
 		{

@@ -289,12 +289,12 @@ namespace App.Drawing
             {
                 // The ellipse is created when cM() becomes true and destroyed when it turns false,
                 // so it follows that state on each update.
-                if (ModelObject.cM() && (_flowMaterialEllipse == null))
+                if (ModelObject.GetShowFlowShape() && (_flowMaterialEllipse == null))
                 {
                     _flowMaterialEllipse = host.CreateEllipse();
                     _flowMaterialEllipse.Object = new EllipseMaterialSink(ModelObject);
                 }
-                else if (!ModelObject.cM() && (_flowMaterialEllipse != null))
+                else if (!ModelObject.GetShowFlowShape() && (_flowMaterialEllipse != null))
                 {
                     _flowMaterialEllipse.Destroy();
                     _flowMaterialEllipse = null;
