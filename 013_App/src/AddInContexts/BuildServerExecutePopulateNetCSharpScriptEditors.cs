@@ -136,8 +136,6 @@ namespace AddInContexts
             this.GetModel().RemoveChildEntry(script);
         }
 
-        public void A(int index, ExportScript item) => ReplaceAt(index, item);
-
         public void ReplaceAt(int index, ExportScript item)
         {
             ExportScript script = this[index];

@@ -133,7 +133,6 @@ class ImportScriptCollection : BindingList<ImportScriptItem>, IImportScripts
         base.RemoveItem(index);
         this.GetModel().RemoveChildEntry(obj);
     }
-    public void A(int index, ImportScriptItem item) => ReplaceAt(index, item);
     public void ReplaceAt(int index, ImportScriptItem item)
     {
         ImportScriptItem obj = this[index];

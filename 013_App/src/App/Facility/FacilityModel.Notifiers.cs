@@ -1007,7 +1007,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.EY().A(index, script);
+                model.EY().ReplaceAt(index, script);
             }
         }
 
@@ -1044,7 +1044,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.Ey().A(index, script);
+                model.Ey().ReplaceAt(index, script);
             }
         }
 
