@@ -97,8 +97,6 @@ namespace AddInContexts
 			writer.WriteEndElement();
 		}
 
-		internal void A(XmlWriter writer) => WriteXml(writer);
-
 		protected bool ReadXml(XmlReader reader)
 		{
 			return XmlHelper.A(reader, "Parameter", new XmlHelper.ElementReadAction(this.ReadAttributes), new XmlHelper.ElementHandler(this.ReadContent));

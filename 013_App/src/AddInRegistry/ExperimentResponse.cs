@@ -702,7 +702,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 			writer.WriteStartElement("Parameters");
 			parameters.ForEach(delegate(IExperimentParameter parameter)
 			{
-				(parameter as ResponseParameter).A(writer);
+				(parameter as ResponseParameter).WriteXml(writer);
 			});
 			writer.WriteEndElement();
 		}

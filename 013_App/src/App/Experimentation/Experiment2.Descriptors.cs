@@ -1166,7 +1166,7 @@ namespace App.Experimentation
 
 			internal void WriteParameter(GalteZa.IExperimentParameter parameter)
 			{
-				(parameter as AddInRegistry.ExperimentParameter).A(this.Writer);
+				(parameter as AddInRegistry.ExperimentParameter).WriteXml(this.Writer);
 			}
 
 			internal void WriteInstance(App.Model.ObjectInstance instance)
