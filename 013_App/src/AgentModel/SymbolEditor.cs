@@ -204,7 +204,7 @@ namespace AgentModel
 
                     if (removedPoint.Cwe && this.GetEditorContext() != null)
                     {
-                        this.GetEditorContext().GetProjectContext().HUX.A(new RemovePointCommand(network, removedPoint), null, null);
+                        this.GetEditorContext().GetProjectContext().HUX.Record(new RemovePointCommand(network, removedPoint), null, null);
                     }
 
                     // Clears the handle because the removed point's handle no longer refers to a
@@ -340,7 +340,7 @@ namespace AgentModel
             SelectSymbolCommand command = new SelectSymbolCommand(selected, index);
             if (this.GetEditorContext() != null)
             {
-                this.GetEditorContext().GetProjectContext().HUX.A(command);
+                this.GetEditorContext().GetProjectContext().HUX.Execute(command);
             }
             else
             {
@@ -362,7 +362,7 @@ namespace AgentModel
             LooksCommand command = new LooksCommand(selected, change, text);
             if (this.GetEditorContext() != null)
             {
-                this.GetEditorContext().GetProjectContext().HUX.A(command);
+                this.GetEditorContext().GetProjectContext().HUX.Execute(command);
             }
             else
             {
@@ -448,7 +448,7 @@ namespace AgentModel
         {
             // With no editor context the null-conditional yields a null resource, which the using
             // statement skips.
-            using (this.GetEditorContext()?.GetProjectContext().HUX.A(() => this.ToggleLayerLock().BeginChangeBatch(), (string)null))
+            using (this.GetEditorContext()?.GetProjectContext().HUX.CreateScope(() => this.ToggleLayerLock().BeginChangeBatch(), (string)null))
             {
                 //Check if we are actually replacing the selected network or not.
                 this.ToggleLayerLock().GetSelection().ForEach(
@@ -475,7 +475,7 @@ namespace AgentModel
                                     {
                                         // The commands below are recorded between this call and
                                         // the closing call at the end of the block.
-                                        this.GetEditorContext().GetProjectContext().HUX.F();
+                                        this.GetEditorContext().GetProjectContext().HUX.BeginGroup();
 
                                         //Use dummy command to switch to a new symbol, so that undo works as expected.
                                         for (int i = 0; i < network.Ct(); i++)
@@ -486,24 +486,24 @@ namespace AgentModel
                                                 // Switching slots before each add records the switch
                                                 // too, so undo walks back through the slots in
                                                 // reverse order.
-                                                this.GetEditorContext().GetProjectContext().HUX.A(new SelectSymbolCommand(network, i));
+                                                this.GetEditorContext().GetProjectContext().HUX.Execute(new SelectSymbolCommand(network, i));
                                             }
 
-                                            this.GetEditorContext().GetProjectContext().HUX.A(new AddSymbolCommand(network, symbol, name));
+                                            this.GetEditorContext().GetProjectContext().HUX.Execute(new AddSymbolCommand(network, symbol, name));
 
                                         }
 
                                         //Switch back to symbol 0, so the undo stack is set up properly.
-                                        this.GetEditorContext().GetProjectContext().HUX.A(new SelectSymbolCommand(network, 0));
+                                        this.GetEditorContext().GetProjectContext().HUX.Execute(new SelectSymbolCommand(network, 0));
                                         // Closes the block opened above; the return skips the
                                         // single-slot add further down.
-                                        this.GetEditorContext().GetProjectContext().HUX.A((Func<IDisposable>)null, (Func<IDisposable>)null, (string)null);
+                                        this.GetEditorContext().GetProjectContext().HUX.EndGroup((Func<IDisposable>)null, (Func<IDisposable>)null, (string)null);
                                         return;
                                     }
                                 }
 
 
-                                this.GetEditorContext().GetProjectContext().HUX.A(new AddSymbolCommand(network, symbol, name));
+                                this.GetEditorContext().GetProjectContext().HUX.Execute(new AddSymbolCommand(network, symbol, name));
 
                             }
 
@@ -558,7 +558,7 @@ namespace AgentModel
             {
                 // Without an editor context the point is dropped, because the command is the only
                 // place the insertion happens.
-                this.GetEditorContext().GetProjectContext().HUX.A(new InsertPointCommand(network, index, node, redirectPointIndex), null, null);
+                this.GetEditorContext().GetProjectContext().HUX.Record(new InsertPointCommand(network, index, node, redirectPointIndex), null, null);
             }
         }
 

@@ -54,7 +54,7 @@ namespace Commands
         public override LogExpressionCollection<ConstraintLogExpression> LogExpressions => this.GetProject().GetFacilityModel().CN();
 
         public override void AddExpression() => this.GetAppUI().g()
-            .HUX.A(new AddItemCommand<ConstraintLogExpression>(this.GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().CN() , LocalizedStrings.AddConstraintLogExpression()));
+            .HUX.Execute(new AddItemCommand<ConstraintLogExpression>(this.GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().CN() , LocalizedStrings.AddConstraintLogExpression()));
 
         /// <summary>
         /// Only expressions owned by this view's selection context may be removed.
@@ -66,7 +66,7 @@ namespace Commands
             if (this.CanRemoveActiveExpression)
             {
                 this.GetAppUI().g()
-                    .HUX.A(new RemoveItemCommand<ConstraintLogExpression>(this.GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().CN(), this.activeExpression as ConstraintLogExpression, LocalizedStrings.RemoveConstraintLogExpression()));
+                    .HUX.Execute(new RemoveItemCommand<ConstraintLogExpression>(this.GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().CN(), this.activeExpression as ConstraintLogExpression, LocalizedStrings.RemoveConstraintLogExpression()));
                 this.activeExpression = null;
             }
         }

@@ -142,7 +142,7 @@ namespace Commands
 
             // AddElementCommand.Do restores a removed-element handle; here the element already
             // exists, so Do is expected to run with a null handle on this first call.
-            GetController().g().HUX.A(new AddElementCommand(this.facility, newElement), null, null);
+            GetController().g().HUX.Record(new AddElementCommand(this.facility, newElement), null, null);
         }
 
         public bool CanDeleteSelectedElement()
@@ -170,7 +170,7 @@ namespace Commands
             {
                 if (this.CanDeleteSelectedElement())
                 {
-                    this.aD().GetProjectContext().HUX.A(new RemoveElementCommand(this.aD().ActiveRun.GetFacilityModel(), element));
+                    this.aD().GetProjectContext().HUX.Execute(new RemoveElementCommand(this.aD().ActiveRun.GetFacilityModel(), element));
 
                     // If the current object gets deleted, select the project instead.
                     if ((this.aD().bG() == element))
@@ -276,7 +276,7 @@ namespace Commands
 
                                 if (el != null)
                                 {
-                                    this.aD().GetProjectContext().HUX.A(new AddElementCommand(this.facility, el), null, null);
+                                    this.aD().GetProjectContext().HUX.Record(new AddElementCommand(this.facility, el), null, null);
                                 }
                             }
                         }
@@ -291,7 +291,7 @@ namespace Commands
 
         private void RemoveElement(Element element)
         {
-            this.aD().GetProjectContext().HUX.A(new RemoveElementCommand(this.facility, element));
+            this.aD().GetProjectContext().HUX.Execute(new RemoveElementCommand(this.facility, element));
         }
 
         // The clipboard commands under the names the project controller calls them by, in the

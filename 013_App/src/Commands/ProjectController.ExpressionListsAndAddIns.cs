@@ -838,7 +838,7 @@ namespace Commands
             // into one composite command, so a single undo reverts the whole step. Here the
             // composite is issued even when the list is empty.
             GetModelViewContainer().cJe.V().GetSelection().ForEach(new Action<IPositionedObject>(collector.AddItem));
-            GetProjectContext().HUX.A(new CompositeCommand(collector.Items, (Func<IDisposable>)null));
+            GetProjectContext().HUX.Execute(new CompositeCommand(collector.Items, (Func<IDisposable>)null));
         }
 
         private void PromptAndCreateNetwork(CommandItem context)
@@ -860,7 +860,7 @@ namespace Commands
                 // selection leaves no empty undo step.
                 if (collector.Items.Count > 0)
                 {
-                    GetProjectContext().HUX.A(new CompositeCommand(collector.Items, (Func<IDisposable>)null));
+                    GetProjectContext().HUX.Execute(new CompositeCommand(collector.Items, (Func<IDisposable>)null));
                 }
             }
         }
@@ -937,7 +937,7 @@ namespace Commands
             GetModelViewContainer().cJe.V().GetSelection().ForEach(new Action<IPositionedObject>(collector.AddItem));
             if (collector.Items.Count > 0)
             {
-                GetProjectContext().HUX.A(new CompositeCommand(collector.Items, (Func<IDisposable>)null));
+                GetProjectContext().HUX.Execute(new CompositeCommand(collector.Items, (Func<IDisposable>)null));
             }
         }
 
@@ -1131,9 +1131,9 @@ namespace Commands
 
         private void ExecuteDesignAddIn(CommandItem context)
         {
-            // The add-in runs when HUX.B() is false, when there is no host to ask, or when the
-            // user answers yes; only a "no" answer skips both the run and the HUX.I() call.
-            if (!GetProjectContext().HUX.B() || host == null || host.AskYesNoQuestion(LocalizedStrings.LO()))
+            // The add-in runs when HUX.CanUndo() is false, when there is no host to ask, or when the
+            // user answers yes; only a "no" answer skips both the run and the HUX.Clear() call.
+            if (!GetProjectContext().HUX.CanUndo() || host == null || host.AskYesNoQuestion(LocalizedStrings.LO()))
             {
                 // The context's current value is an index into the design add-in collection,
                 // matching the index i that BuildDesignAddInItems stored on each menu item; the
@@ -1160,9 +1160,9 @@ namespace Commands
                         }
                     }
                 }
-                // HUX.I() runs after every accepted attempt, whether the add-in was null,
+                // HUX.Clear() runs after every accepted attempt, whether the add-in was null,
                 // succeeded or threw, because the catch above handles the exception.
-                GetProjectContext().HUX.I();
+                GetProjectContext().HUX.Clear();
             }
         }
 
@@ -1273,9 +1273,9 @@ namespace Commands
             Guid addInId = (Guid)context.GetCurrentValue();
             if (ActiveRun != null && addInId != Guid.Empty)
             {
-                // When HUX.J() is false the user must confirm first; a "no" leaves the add-in
+                // When HUX.IsLocked() is false the user must confirm first; a "no" leaves the add-in
                 // state unchanged. With no host, the toggle goes ahead without asking.
-                if (!GetProjectContext().HUX.J() && host != null && !host.AskYesNoQuestion(LocalizedStrings.EnableModelingHelperSuspendUndoRedoQuestion()))
+                if (!GetProjectContext().HUX.IsLocked() && host != null && !host.AskYesNoQuestion(LocalizedStrings.EnableModelingHelperSuspendUndoRedoQuestion()))
                 {
                     return;
                 }

@@ -533,7 +533,7 @@ namespace Commands
         {
             // All gauge edits in one pass are grouped in a single undo scope, which is disposed
             // after the last item.
-            using (GetProjectContext().HUX.A(null, null))
+            using (GetProjectContext().HUX.CreateScope(null, null))
             {
                 if (GetActiveNode() != null)
                 {
@@ -565,7 +565,7 @@ namespace Commands
 
         private void ForEachLinearGauge(Action<LinearGauge2> action)
         {
-            using (GetProjectContext().HUX.A(null, null))
+            using (GetProjectContext().HUX.CreateScope(null, null))
             {
                 if (GetActiveNode() != null)
                 {
@@ -597,7 +597,7 @@ namespace Commands
 
         private void ForEachLookSettings(Action<ILookSettings> action)
         {
-            using (GetProjectContext().HUX.A(null, null))
+            using (GetProjectContext().HUX.CreateScope(null, null))
             {
                 if (GetActiveNode() != null)
                 {
@@ -1156,7 +1156,7 @@ namespace Commands
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "<Pending>")]
         private void RegisterUndoAction(CommandItem command)
         {
-            GetProjectContext().HUX.A(new ListCreateCommand(GetProjectContext().A()));
+            GetProjectContext().HUX.Execute(new ListCreateCommand(GetProjectContext().A()));
         }
 
         #endregion
@@ -1461,7 +1461,7 @@ namespace Commands
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Design", "CA1031: Do not catch general exception types", Justification = "<Pending>")]
         private void ForEachChartSettings(Action<ChartSettings> action)
         {
-            using (GetProjectContext().HUX.A(null, null))
+            using (GetProjectContext().HUX.CreateScope(null, null))
             {
                 if (ResolvedViewContent != null)
                 {

@@ -1022,34 +1022,34 @@ internal sealed partial class ProjectController : IDisposable
 
 	private void UpdateUndoState(CommandItem command)
 	{
-		command.SetEnabled(this.GetProjectContext().HUX.B());
-		command.SetLongDescription(this.GetProjectContext().HUX.C());
+		command.SetEnabled(this.GetProjectContext().HUX.CanUndo());
+		command.SetLongDescription(this.GetProjectContext().HUX.UndoText());
 	}
 
 	private void Undo3(CommandItem command)
 	{
 		using (this.bI())
 		{
-			if (GetProjectContext().HUX.B())
+			if (GetProjectContext().HUX.CanUndo())
 			{
-				this.GetProjectContext().HUX.A();
+				this.GetProjectContext().HUX.Undo2();
 			}
 		}
 	}
 
 	private void UpdateRedoState(CommandItem command)
 	{
-		command.SetEnabled(this.GetProjectContext().HUX.b());
-		command.SetLongDescription(this.GetProjectContext().HUX.c());
+		command.SetEnabled(this.GetProjectContext().HUX.CanRedo());
+		command.SetLongDescription(this.GetProjectContext().HUX.RedoText());
 	}
 
 	private void Redo(CommandItem command)
 	{
 		using (this.bI())
 		{
-			if (GetProjectContext().HUX.b())
+			if (GetProjectContext().HUX.CanRedo())
 			{
-				this.GetProjectContext().HUX.a();
+				this.GetProjectContext().HUX.Redo();
 			}
 		}
 	}

@@ -559,7 +559,7 @@ namespace Commands
             local.Handler = act;
             // The using scope wraps every change made to the selection, so the whole batch is
             // disposed as one unit even when no editor is active.
-            using (this.GetProjectContext().HUX.A((Func<IDisposable>)null, (string)null))
+            using (this.GetProjectContext().HUX.CreateScope((Func<IDisposable>)null, (string)null))
             {
                 if (this.GetActiveObject() != null)
                 {
@@ -727,7 +727,7 @@ namespace Commands
         {
             AkaHandlerClosure local = new AkaHandlerClosure();
             local.ebz = act;
-            using (this.GetProjectContext().HUX.A((Func<IDisposable>)null, (string)null))
+            using (this.GetProjectContext().HUX.CreateScope((Func<IDisposable>)null, (string)null))
             {
                 if (this.GetActiveObject() != null)
                 {
@@ -898,7 +898,7 @@ namespace Commands
         {
             AkDHandlerClosure local = new AkDHandlerClosure();
             local.eCG = act;
-            using (this.GetProjectContext().HUX.A((Func<IDisposable>)null, (string)null))
+            using (this.GetProjectContext().HUX.CreateScope((Func<IDisposable>)null, (string)null))
             {
                 if (this.GetActiveObject() != null)
                 {
@@ -1103,7 +1103,7 @@ namespace Commands
         {
             AkEHandlerClosure local = new AkEHandlerClosure();
             local.eCo = act;
-            using (this.GetProjectContext().HUX.A((Func<IDisposable>)null, (string)null))
+            using (this.GetProjectContext().HUX.CreateScope((Func<IDisposable>)null, (string)null))
             {
                 if (this.GetActiveObject() != null)
                 {
@@ -1325,7 +1325,7 @@ namespace Commands
         {
             AKyHandlerClosure local = new AKyHandlerClosure();
             local.eCS = act;
-            using (this.GetProjectContext().HUX.A((Func<IDisposable>)null, (string)null))
+            using (this.GetProjectContext().HUX.CreateScope((Func<IDisposable>)null, (string)null))
             {
                 if (this.GetActiveObject() != null)
                 {

@@ -654,7 +654,7 @@ namespace Commands {
         #endregion
 
         void UpdateTitleCommandState(CommandItem command) {
-            string result = this.GetProjectContext().HUX.d();
+            string result = this.GetProjectContext().HUX.Description();
             // When this condition holds, the project title is replaced by the localized
             // alternative text.
             if(this.GetViewFactory().e()) {
@@ -886,7 +886,7 @@ namespace Commands {
             // added and no undo entry is recorded.
             ExperimentRunner clone = this.GetProjectContext().A().A(command.GetCurrentValue().ToString(), new AddInDataSource.LibraryModelCheck(this.IsViewEditable));
             if(clone != null) {
-                this.GetProjectContext().HUX.A((IUndoableAction)new ModelListView.AddModelAction(this, this.GetProjectContext().A(), clone, LocalizedStrings.ActionSubclassModelFromLibrary(), false), from, to);
+                this.GetProjectContext().HUX.Record((IUndoableAction)new ModelListView.AddModelAction(this, this.GetProjectContext().A(), clone, LocalizedStrings.ActionSubclassModelFromLibrary(), false), from, to);
             }
         }
 
@@ -903,7 +903,7 @@ namespace Commands {
             if(this.GetProjectContext().A().IsModelNameFree(name)) {
                 ExperimentRunner clone = this.GetProjectContext().A().a(name, new AddInDataSource.LibraryModelCheck(this.IsViewSelectable));
                 if(clone != null) {
-                    this.GetProjectContext().HUX.A((IUndoableAction)new ModelListView.AddModelAction(this, this.GetProjectContext().A(), clone, LocalizedStrings.CopyModelFromLibrary(), false), from, to);
+                    this.GetProjectContext().HUX.Record((IUndoableAction)new ModelListView.AddModelAction(this, this.GetProjectContext().A(), clone, LocalizedStrings.CopyModelFromLibrary(), false), from, to);
                 }
             }
         }
@@ -915,7 +915,7 @@ namespace Commands {
             string name = command.GetCurrentValue().ToString();
             ExperimentRunner clone = this.GetProjectContext().A().B(name, new AddInDataSource.LibraryModelCheck(this.IsViewVisible));
             if(clone != null) {
-                this.GetProjectContext().HUX.A((IUndoableAction)new ModelListView.AddModelAction(this, this.GetProjectContext().A(), clone, LocalizedStrings.CopyModelFromLibraryForModification(), false), from, to);
+                this.GetProjectContext().HUX.Record((IUndoableAction)new ModelListView.AddModelAction(this, this.GetProjectContext().A(), clone, LocalizedStrings.CopyModelFromLibraryForModification(), false), from, to);
             }
         }
 
@@ -964,7 +964,7 @@ namespace Commands {
             // The menu value is an ExperimentRunner only for items built above. Any other value is
             // ignored.
             if(element != null) {
-                this.GetProjectContext().HUX.A(new SetReferenceCommand(this.GetProjectContext().A(), element, null));
+                this.GetProjectContext().HUX.Execute(new SetReferenceCommand(this.GetProjectContext().A(), element, null));
             }
         }
 
@@ -992,7 +992,7 @@ namespace Commands {
                 Experiment2 experiment = activeQuadView.ad().Item as Experiment2;
                 // Nothing is done unless the selected item is an Experiment2.
                 if(experiment != null) {
-                    this.GetProjectContext().HUX.A(new ConnectCommand(experiment, this, new AddInDataSource.XmlWriteContext(this.WriteExperimentViewInfo)));
+                    this.GetProjectContext().HUX.Execute(new ConnectCommand(experiment, this, new AddInDataSource.XmlWriteContext(this.WriteExperimentViewInfo)));
                 }
             }
         }
@@ -1002,7 +1002,7 @@ namespace Commands {
             if(activeQuadView != null && activeQuadView.ad() != null) {
                 Experiment2 experiment = activeQuadView.ad().Item as Experiment2;
                 if(experiment != null) {
-                    this.GetProjectContext().HUX.A(new DetachFromParentCommand(this, experiment));
+                    this.GetProjectContext().HUX.Execute(new DetachFromParentCommand(this, experiment));
                 }
             }
         }
@@ -1043,7 +1043,7 @@ namespace Commands {
             if(symbolControl != null && symbolControl.ad() != null) {
                 SymbolDefinition design = symbolControl.ad().Item as SymbolDefinition;
                 // This goes through the undoable action system, so it can be undone.
-                this.GetProjectContext().HUX.A((IUndoableAction)new SymbolListView.RemoveSymbolCommand(this.GetProjectContext().A(), design));
+                this.GetProjectContext().HUX.Execute((IUndoableAction)new SymbolListView.RemoveSymbolCommand(this.GetProjectContext().A(), design));
             }
         }
 
@@ -1166,7 +1166,7 @@ namespace Commands {
                 PathDecorator design = this.ActiveChartView().ad().Item as PathDecorator;
                 // This goes through the undoable action system. A selection that is not a
                 // PathDecorator is passed on as null.
-                this.GetProjectContext().HUX.A((IUndoableAction)new PathDecoratorsView.RemovePathDecoratorCommand(this.GetProjectContext().A(), design));
+                this.GetProjectContext().HUX.Execute((IUndoableAction)new PathDecoratorsView.RemovePathDecoratorCommand(this.GetProjectContext().A(), design));
             }
         }
 

@@ -1268,7 +1268,7 @@ namespace Commands
         {
             if (items.Count > 0)
             {
-                if (!GetProjectContext().View.B() || host.AskYesNoQuestion(LocalizedStrings.UpdateIsNotUndoableQuestion()))
+                if (!GetProjectContext().View.CanUndo() || host.AskYesNoQuestion(LocalizedStrings.UpdateIsNotUndoableQuestion()))
                 {
                     (source as AddInDataSource).ApplyReferenceUpdates((IEnumerable<AddInDataSource.ReferenceItem>)items, choice);
                 }

@@ -375,7 +375,7 @@ namespace Commands
                 if (projectController != null && projectController.GetCommandDispatcher() != null)
                 {
                     // When a command dispatcher exists, its value prefixes the log line.
-                    logSink.LogMessage($"[{projectController.GetCommandDispatcher().B()}] {text}");
+                    logSink.LogMessage($"[{projectController.GetCommandDispatcher().GetActiveCommand()}] {text}");
                 }
                 else
                 {
@@ -573,8 +573,6 @@ namespace Commands
 
         // The operations above under the other names their callers use.
 
-        public void A(IUndoableAction command) => Execute(command);
-
         public void Enqueue(IUndoableAction command) => Execute(command);
 
         public void Do(IUndoableAction command) => Execute(command);
@@ -583,47 +581,13 @@ namespace Commands
 
         public void AddAction(IUndoableAction command) => Execute(command);
 
-        public void A(IUndoableAction command, Object viewBefore, Object viewAfter) => Record(command, viewBefore, viewAfter);
-
         public void Enqueue(IUndoableAction command, Object viewBefore, Object viewAfter) => Record(command, viewBefore, viewAfter);
 
         public void Execute(IUndoableAction command, Object viewBefore, Object viewAfter) => Record(command, viewBefore, viewAfter);
 
-        public void A() => Undo2();
-
-        public void a() => Redo();
-
-        public bool B() => CanUndo();
-
-        public bool b() => CanRedo();
-
-        public String C() => UndoText();
-
-        public String c() => RedoText();
-
-        public String d() => Description();
-
-        public bool D() => IsExecuting();
-
-        public bool e() => IsGrouping();
-
-        public void F() => BeginGroup();
-
-        public void f() => CancelGroup();
-
-        public void A(Func<IDisposable> executeScope, Func<IDisposable> commandScope, String description) => EndGroup(executeScope, commandScope, description);
-
-        public IUndoScope A(Func<IDisposable> scopeFactory, String description) => CreateScope(scopeFactory, description);
-
         public IUndoScope Begin(Func<IDisposable> scopeFactory, String description) => CreateScope(scopeFactory, description);
 
         public IUndoScope BeginBatch(Func<IDisposable> scopeFactory, String description) => CreateScope(scopeFactory, description);
-
-        public IUndoableAction G() => GetLastCommand();
-
-        internal void I() => Clear();
-
-        internal bool J() => IsLocked();
 
         #endregion
 

@@ -188,7 +188,7 @@ namespace Editing
 					{
 						// One command covers the whole rebuild, so a single undo restores every
 						// previous row.
-						controller.GetProjectContext().HUX.A(new GroupMembershipCommand(controller, vertexTable, previousRows ?? new List<TableRow>(), true), null, null);
+						controller.GetProjectContext().HUX.Record(new GroupMembershipCommand(controller, vertexTable, previousRows ?? new List<TableRow>(), true), null, null);
 					}
 					if (!string.IsNullOrWhiteSpace(errors))
 					{

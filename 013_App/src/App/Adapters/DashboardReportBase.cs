@@ -291,7 +291,7 @@ namespace App.Adapters
                 return;
             }
 
-            host.GetProjectContext().HUX.A(new AddDashboardCommand(dashboardStore, dashboardName, new DashboardDataStore.DashboardDefinition(layout, null, dataFields), this));
+            host.GetProjectContext().HUX.Execute(new AddDashboardCommand(dashboardStore, dashboardName, new DashboardDataStore.DashboardDefinition(layout, null, dataFields), this));
         }
         public void DesignDashboard()
         {
@@ -325,7 +325,7 @@ namespace App.Adapters
             // Keeps the dashboard's current traits, and takes the new layout together with the
             // fields returned by the designer.
             DashboardDataStore.DashboardDefinition definition = new DashboardDataStore.DashboardDefinition(layout, provider.GetTraits(GetDashboardName()), dataFields);
-            host.GetProjectContext().HUX.A(new ReplaceDashboardCommand(dashboardStore, GetDashboardName(), definition, this));
+            host.GetProjectContext().HUX.Execute(new ReplaceDashboardCommand(dashboardStore, GetDashboardName(), definition, this));
         }
         public void DeleteDashboard()
         {
@@ -339,7 +339,7 @@ namespace App.Adapters
                 return;
             }
 
-            host.GetProjectContext().HUX.A(new RemoveDashboardCommand(dashboardStore, GetDashboardName(), this));
+            host.GetProjectContext().HUX.Execute(new RemoveDashboardCommand(dashboardStore, GetDashboardName(), this));
         }
 
         public void RenameDashboard()
@@ -361,7 +361,7 @@ namespace App.Adapters
                 return;
             }
 
-            host.GetProjectContext().HUX.A(new RenameDashboardCommand(dashboardStore, GetDashboardName(), newName, this));
+            host.GetProjectContext().HUX.Execute(new RenameDashboardCommand(dashboardStore, GetDashboardName(), newName, this));
         }
 
         public void EditTraits()
@@ -406,7 +406,7 @@ namespace App.Adapters
             // Only the rows the user left checked become the new traits.
             var traits = data.Where(x => x.IsTrait).Select(x => x.ParameterName).ToArray();
 
-            host.GetProjectContext().HUX.A(new EditTraitsCommand(dashboardStore, GetDashboardName(), traits, this));
+            host.GetProjectContext().HUX.Execute(new EditTraitsCommand(dashboardStore, GetDashboardName(), traits, this));
         }
 
         public bool IsRefreshing()
@@ -476,7 +476,7 @@ namespace App.Adapters
                 return;
             }
 
-            host.GetProjectContext().HUX.A(new CopyDashboardCommand(dashboardStore, GetDashboardName(), traits, original, this));
+            host.GetProjectContext().HUX.Execute(new CopyDashboardCommand(dashboardStore, GetDashboardName(), traits, original, this));
         }
 
         public bool TrySetDataSources(string dRTraits)
@@ -497,7 +497,7 @@ namespace App.Adapters
 
             if (result)
             {
-                host.GetProjectContext().HUX.A(new SetDataSourcesCommand(dashboardStore, traitNames.ToList(), parsedTraits, DashboardType));
+                host.GetProjectContext().HUX.Execute(new SetDataSourcesCommand(dashboardStore, traitNames.ToList(), parsedTraits, DashboardType));
             }
 
             return result;
@@ -569,7 +569,7 @@ namespace App.Adapters
                 }
 
                 // The file bytes are stored as the layout, with no traits and no data fields.
-                host.GetProjectContext().HUX.A(new AddDashboardCommand(dashboardStore, newName, content, this));
+                host.GetProjectContext().HUX.Execute(new AddDashboardCommand(dashboardStore, newName, content, this));
             }
         }
 

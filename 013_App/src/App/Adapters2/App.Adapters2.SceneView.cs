@@ -1056,7 +1056,7 @@ namespace App.Adapters2
 			{
 				layerName = null;
 			}
-			EditorContext.GetProjectContext().HUX.A(new ChangeDefaultViewCommand(GetProject(), layerName));
+			EditorContext.GetProjectContext().HUX.Execute(new ChangeDefaultViewCommand(GetProject(), layerName));
 		}
 
 		internal void RenameLayer()
@@ -1066,7 +1066,7 @@ namespace App.Adapters2
 			{
 				return;
 			}
-			EditorContext.GetProjectContext().HUX.A(new AddLayerCommand(GetProject(), layerName));
+			EditorContext.GetProjectContext().HUX.Execute(new AddLayerCommand(GetProject(), layerName));
 		}
 
 		internal void AddLayer()
@@ -1082,7 +1082,7 @@ namespace App.Adapters2
 			if (!string.IsNullOrWhiteSpace(newName))
 			{
 				newName = newName.Trim();
-				EditorContext.GetProjectContext().HUX.A(new RenameLayerCommand(GetProject(), currentName, newName));
+				EditorContext.GetProjectContext().HUX.Execute(new RenameLayerCommand(GetProject(), currentName, newName));
 			}
 		}
 
@@ -1098,7 +1098,7 @@ namespace App.Adapters2
 			{
 				return;
 			}
-			EditorContext.GetProjectContext().HUX.A(new DeleteLayerCommand(GetProject(), GetProject().x()));
+			EditorContext.GetProjectContext().HUX.Execute(new DeleteLayerCommand(GetProject(), GetProject().x()));
 		}
 
 		public void ToggleLayerVisibility()
@@ -1107,7 +1107,7 @@ namespace App.Adapters2
 			{
 				return;
 			}
-			EditorContext.GetProjectContext().HUX.A(new ToggleLayerVisibilityCommand(GetProject(), GetProject().x()));
+			EditorContext.GetProjectContext().HUX.Execute(new ToggleLayerVisibilityCommand(GetProject(), GetProject().x()));
 		}
 
 		public void ToggleLayerLock()
@@ -1116,7 +1116,7 @@ namespace App.Adapters2
 			{
 				return;
 			}
-			EditorContext.GetProjectContext().HUX.A(new ToggleLayerLockCommand(GetProject(), GetProject().x()));
+			EditorContext.GetProjectContext().HUX.Execute(new ToggleLayerLockCommand(GetProject(), GetProject().x()));
 		}
 
 		public void MoveSelectedToLayer(string layerName)
@@ -1136,7 +1136,7 @@ namespace App.Adapters2
 			{
 				return;
 			}
-			EditorContext.GetProjectContext().HUX.A(new MoveObjectsToLayerCommand(Project, layerName, selected));
+			EditorContext.GetProjectContext().HUX.Execute(new MoveObjectsToLayerCommand(Project, layerName, selected));
 		}
 
 		public void MoveAllObjectsToLayer()
@@ -1151,7 +1151,7 @@ namespace App.Adapters2
 			{
 				return;
 			}
-			EditorContext.GetProjectContext().HUX.A(new MoveObjectsToLayerCommand(Project, layerName, selected));
+			EditorContext.GetProjectContext().HUX.Execute(new MoveObjectsToLayerCommand(Project, layerName, selected));
 		}
 
 		private string PromptForLayerName(string prompt)

@@ -459,7 +459,7 @@ namespace App.Caching
             {
                 if (this.Document.GetSingleSelectedStep() != null)
                 {
-                    this.Host.GetProjectContext().HUX.A(new AttachObjectCommand(this.Document.GetSingleSelectedStep().Process, this.Document.GetSingleSelectedStep()));
+                    this.Host.GetProjectContext().HUX.Execute(new AttachObjectCommand(this.Document.GetSingleSelectedStep().Process, this.Document.GetSingleSelectedStep()));
                     this.Document.ClearSelection();
                     return;
                 }
@@ -471,18 +471,18 @@ namespace App.Caching
                 }
                 if (this.Document.GetSingleSelectedProcess() != null)
                 {
-                    this.Host.GetProjectContext().HUX.A(new RemoveStepCommand(this.Document.GetSingleSelectedProcess().Parent, this.Document.GetSingleSelectedProcess()));
+                    this.Host.GetProjectContext().HUX.Execute(new RemoveStepCommand(this.Document.GetSingleSelectedProcess().Parent, this.Document.GetSingleSelectedProcess()));
                     this.Document.ClearSelection();
                     return;
                 }
                 if (Document.GetSelectedProcesses().Any())
                 {
                     // The removals are issued inside the scope returned by HUX.A(null, null).
-                    using (this.Host.GetProjectContext().HUX.A(null, null))
+                    using (this.Host.GetProjectContext().HUX.CreateScope(null, null))
                     {
                         foreach (var process in this.Document.GetSelectedProcesses())
                         {
-                            this.Host.GetProjectContext().HUX.A(new RemoveStepCommand(process.Parent, process));
+                            this.Host.GetProjectContext().HUX.Execute(new RemoveStepCommand(process.Parent, process));
                         }
                     }
                     this.Document.ClearSelection();
@@ -500,16 +500,16 @@ namespace App.Caching
             var pasted = Document.PasteFromClipboard(session);
             if (pasted is global::App.Facility.ProcessElement)
             {
-                this.Host.GetProjectContext().HUX.A(new AddStepCommand(this.Document.Model, pasted as global::App.Facility.ProcessElement), null, null);
+                this.Host.GetProjectContext().HUX.Record(new AddStepCommand(this.Document.Model, pasted as global::App.Facility.ProcessElement), null, null);
                 return;
             }
             if (pasted is List<global::App.Facility.ProcessElement>)
             {
-                using (this.Host.GetProjectContext().HUX.A(null, null))
+                using (this.Host.GetProjectContext().HUX.CreateScope(null, null))
                 {
                     foreach (var process in (pasted as List<global::App.Facility.ProcessElement>))
                     {
-                        this.Host.GetProjectContext().HUX.A(new AddStepCommand(this.Document.Model, process), null, null);
+                        this.Host.GetProjectContext().HUX.Record(new AddStepCommand(this.Document.Model, process), null, null);
                     }
                 }
             }
@@ -518,7 +518,7 @@ namespace App.Caching
         public void AddNewStep()
         {
             var process = this.Document.Model.AddProcess();
-            this.Host.GetProjectContext().HUX.A(new AddStepCommand(this.Document.Model, process), null, null);
+            this.Host.GetProjectContext().HUX.Record(new AddStepCommand(this.Document.Model, process), null, null);
         }
 
         public void RemoveSelectedSteps()
@@ -527,18 +527,18 @@ namespace App.Caching
             // active.
             if (this.Document.GetSingleSelectedProcess() != null && !this.Document.GetSingleSelectedProcess().AutoCreated && this.Document.Model.IsConnectorActive(this.Document.GetSingleSelectedProcess()))
             {
-                this.Host.GetProjectContext().HUX.A(new RemoveStepCommand(this.Document.Model, this.Document.GetSingleSelectedProcess()));
+                this.Host.GetProjectContext().HUX.Execute(new RemoveStepCommand(this.Document.Model, this.Document.GetSingleSelectedProcess()));
                 return;
             }
             // A multiple selection is removed only when every selected process passes the same two
             // checks.
             if (this.Document.GetSelectedProcesses().Any() && this.Document.GetSelectedProcesses().All(process => !process.AutoCreated) && this.Document.GetSelectedProcesses().All(new Func<global::App.Facility.ProcessElement, bool>(this.IsProcessActive)))
             {
-                using (this.Host.GetProjectContext().HUX.A(null, null))
+                using (this.Host.GetProjectContext().HUX.CreateScope(null, null))
                 {
                     foreach (var process in this.Document.GetSelectedProcesses())
                     {
-                        this.Host.GetProjectContext().HUX.A(new RemoveStepCommand(this.Document.Model, process));
+                        this.Host.GetProjectContext().HUX.Execute(new RemoveStepCommand(this.Document.Model, process));
                     }
                 }
             }
@@ -583,7 +583,7 @@ namespace App.Caching
             var array = Document.GetProcessesInCategory(selected.ProcessCategory).OrderBy(process => process.RepeatCount()).ToArray();
             var index = Array.IndexOf(array, selected);
             // index - 1 is valid because CanMoveUp has already ruled out the first position.
-            Host.GetProjectContext().HUX.A(new global::App.EditHelpers.ReorderObjectsCommand(this, array, index, index - 1));
+            Host.GetProjectContext().HUX.Execute(new global::App.EditHelpers.ReorderObjectsCommand(this, array, index, index - 1));
         }
 
         internal bool CanMoveDown()
@@ -611,7 +611,7 @@ namespace App.Caching
             var array = Document.GetProcessesInCategory(selected.ProcessCategory).OrderBy(process => process.RepeatCount()).ToArray();
             var index = Array.IndexOf(array, selected);
             // index + 1 is valid because CanMoveDown has already ruled out the last position.
-            Host.GetProjectContext().HUX.A(new global::App.EditHelpers.ReorderObjectsCommand(this, array, index, index + 1));
+            Host.GetProjectContext().HUX.Execute(new global::App.EditHelpers.ReorderObjectsCommand(this, array, index, index + 1));
         }
 
         public void AddRefreshedHandler(Action handler)
@@ -651,7 +651,7 @@ namespace App.Caching
             if (this.Document.GetSingleSelectedProcess() != null)
             {
                 var process = this.Document.Model.A(this.Document.GetSingleSelectedProcess());
-                this.Host.GetProjectContext().HUX.A(new LinkStepCommand(this.Document.Model, process), null, null);
+                this.Host.GetProjectContext().HUX.Record(new LinkStepCommand(this.Document.Model, process), null, null);
             }
         }
 
@@ -659,7 +659,7 @@ namespace App.Caching
         {
             if (this.Document.GetSingleSelectedProcess() != null)
             {
-                this.Host.GetProjectContext().HUX.A(new UnlinkStepCommand(this.Document.Model, this.Document.GetSingleSelectedProcess()));
+                this.Host.GetProjectContext().HUX.Execute(new UnlinkStepCommand(this.Document.Model, this.Document.GetSingleSelectedProcess()));
             }
         }
 
@@ -668,7 +668,7 @@ namespace App.Caching
             var process = this.Document.SelectProcessItem(info, select);
             if (process != null)
             {
-                this.Host.GetProjectContext().HUX.A(new AddStepCommand(this.Document.Model, process), null, null);
+                this.Host.GetProjectContext().HUX.Record(new AddStepCommand(this.Document.Model, process), null, null);
             }
         }
 
@@ -693,7 +693,7 @@ namespace App.Caching
                 var selection = grid.i();
                 if (selection.Selected() != null)
                 {
-                    Host.GetProjectContext().HUX.A(new AttachObjectCommand(selection.Owner(), selection.Selected()));
+                    Host.GetProjectContext().HUX.Execute(new AttachObjectCommand(selection.Owner(), selection.Selected()));
                 }
             }
         }
@@ -725,15 +725,15 @@ namespace App.Caching
             var grid = this.Document.FindEntryForSelection();
             // The restore-selection entry and the per-step attach commands are issued inside one
             // scope, which is labelled with the container name.
-            using (this.Host.GetProjectContext().HUX.A(null, string.Format(global::App.Support2.LocalizedStrings.RemoveSteps(), grid.Container().Name)))
+            using (this.Host.GetProjectContext().HUX.CreateScope(null, string.Format(global::App.Support2.LocalizedStrings.RemoveSteps(), grid.Container().Name)))
             {
-                this.Host.GetProjectContext().HUX.A(new RestoreSelectionCommand(this, grid.Container(), this.Document.GetSelectedSteps()));
+                this.Host.GetProjectContext().HUX.Execute(new RestoreSelectionCommand(this, grid.Container(), this.Document.GetSelectedSteps()));
                 // Only steps that the grid reports as routable get an attach command.
                 grid.Traverse(global::App.Model2.ConnectorGrid.VisitOrder.Before, (step) =>
                 {
                     if (grid.IsRoutable(step))
                     {
-                        this.Host.GetProjectContext().HUX.A(new AttachObjectCommand(grid.Container(), step));
+                        this.Host.GetProjectContext().HUX.Execute(new AttachObjectCommand(grid.Container(), step));
                     }
                 });
             }

@@ -121,7 +121,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 				// A null result means the designer was cancelled, so nothing is recorded.
 				if (reportDefinition != null)
 				{
-					reportContext.GetProjectContext().HUX.A(new AddReportCommand(reportContext.ActiveRun, text, new TableData(reportDefinition, text2), this));
+					reportContext.GetProjectContext().HUX.Execute(new AddReportCommand(reportContext.ActiveRun, text, new TableData(reportDefinition, text2), this));
 				}
 			}
 		}
@@ -140,7 +140,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 				if (reportDefinition != null)
 				{
 					// The original source key is kept; editing changes only the layout bytes.
-					reportContext.GetProjectContext().HUX.A(new ReplaceReportCommand(reportContext.ActiveRun, GetSelectedReport(), new TableData(reportDefinition, dataKey), this));
+					reportContext.GetProjectContext().HUX.Execute(new ReplaceReportCommand(reportContext.ActiveRun, GetSelectedReport(), new TableData(reportDefinition, dataKey), this));
 				}
 			}
 		}
@@ -150,7 +150,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 	{
 		if (GetSettings().aS() && reportContext.ActiveRun != null && reportContext.GetHostWindow() != null && GetSelectedReport() != null)
 		{
-			reportContext.GetProjectContext().HUX.A(new DeleteReportCommand(reportContext.ActiveRun, GetSelectedReport(), this));
+			reportContext.GetProjectContext().HUX.Execute(new DeleteReportCommand(reportContext.ActiveRun, GetSelectedReport(), this));
 		}
 	}
 
@@ -161,7 +161,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 			string text = reportContext.GetHostWindow().PromptForString(LocalizedStrings.kl(), LocalizedStrings.TableReportNamePrompt(), GetSelectedReport(), new StringTransform(ValidateRenamedReportName));
 			if (!string.IsNullOrWhiteSpace(text))
 			{
-				reportContext.GetProjectContext().HUX.A(new RenameReportCommand(reportContext.ActiveRun, GetSelectedReport(), text, this));
+				reportContext.GetProjectContext().HUX.Execute(new RenameReportCommand(reportContext.ActiveRun, GetSelectedReport(), text, this));
 			}
 		}
 	}
@@ -190,7 +190,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		{
 			// Only checked parameters become traits; the rest are dropped from the stored list.
 			string[] updatedTraitNames = Enumerable.ToArray(Enumerable.Select(Enumerable.Where(list, (ReportParameter p0) => p0.IsTrait), (ReportParameter p0) => p0.ParameterName));
-			reportContext.GetProjectContext().HUX.A(new EditTraitsCommand(reportContext.ActiveRun, GetSelectedReport(), updatedTraitNames, this));
+			reportContext.GetProjectContext().HUX.Execute(new EditTraitsCommand(reportContext.ActiveRun, GetSelectedReport(), updatedTraitNames, this));
 		}
 	}
 
@@ -263,7 +263,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 			// The bytes are cloned so the copy and the source never share one array.
 			byte[] value = (byte[])currentDef.GetData().Clone();
 			TableData def = new TableData(value, currentDef.GetSourceName());
-			reportContext.GetProjectContext().HUX.A(new CopyReportCommand(reportContext.ActiveRun, GetSelectedReport(), text, def, this));
+			reportContext.GetProjectContext().HUX.Execute(new CopyReportCommand(reportContext.ActiveRun, GetSelectedReport(), text, def, this));
 		}
 	}
 
@@ -279,7 +279,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		bool flag = Enumerable.All(source, toImport.Contains) && Enumerable.Count(source) == toImport.Count;
 		if (flag)
 		{
-			reportContext.GetProjectContext().HUX.A(new ReorderReportsCommand(reportContext.ActiveRun, Enumerable.ToList(source), toImport));
+			reportContext.GetProjectContext().HUX.Execute(new ReorderReportsCommand(reportContext.ActiveRun, Enumerable.ToList(source), toImport));
 		}
 		return flag;
 	}
@@ -333,7 +333,7 @@ internal abstract class TableReportController : ReportBase, ISelectionProvider
 		string text2 = reportContext.GetHostWindow().PromptForString(LocalizedStrings.ImportTableReportTitle(), LocalizedStrings.TableReportNamePrompt(), NameValidator.MakeUniqueName(fileName, IsImportNameTaken), new StringTransform(ValidateImportedReportName));
 		if (!string.IsNullOrWhiteSpace(text2))
 		{
-			reportContext.GetProjectContext().HUX.A(new AddReportCommand(reportContext.ActiveRun, text2, new TableData(buffer, "Table." + key), this));
+			reportContext.GetProjectContext().HUX.Execute(new AddReportCommand(reportContext.ActiveRun, text2, new TableData(buffer, "Table." + key), this));
 		}
 	}
 

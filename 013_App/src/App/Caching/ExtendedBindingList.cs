@@ -250,7 +250,7 @@ namespace App.ResourceLogs
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<InfoLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Cm(), LocalizedStrings.AddResourceInfoLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<InfoLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Cm(), LocalizedStrings.AddResourceInfoLogExpression()));
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace App.ResourceLogs
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<InfoLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Cm(), activeExpression as InfoLogExpression, LocalizedStrings.RemoveResourceInfoLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<InfoLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Cm(), activeExpression as InfoLogExpression, LocalizedStrings.RemoveResourceInfoLogExpression()));
                 // The selection is cleared after the remove command is queued, so a removed
                 // expression is never still held as the active one.
                 activeExpression = null;
@@ -468,7 +468,7 @@ namespace App.ResourceLogs
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<ResourceStateLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().CK(), LocalizedStrings.AddResourceStateLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<ResourceStateLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().CK(), LocalizedStrings.AddResourceStateLogExpression()));
         }
 
         public override bool CanRemoveActiveExpression => activeExpression != null && activeExpression.IsOwnedBy(SelectionContext);
@@ -477,7 +477,7 @@ namespace App.ResourceLogs
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<ResourceStateLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().CK(), activeExpression as ResourceStateLogExpression, LocalizedStrings.RemoveResourceStateLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<ResourceStateLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().CK(), activeExpression as ResourceStateLogExpression, LocalizedStrings.RemoveResourceStateLogExpression()));
                 activeExpression = null;
             }
         }

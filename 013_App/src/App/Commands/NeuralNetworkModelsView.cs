@@ -218,7 +218,7 @@ namespace App.ResourceLogs
 
         public void AddNewItem()
         {
-            aD().g().HUX.A(new App.Support2.TrainedTimestampCommand(facility, new App.Experimentation.FeedforwardModel(facility, 1)));
+            aD().g().HUX.Execute(new App.Support2.TrainedTimestampCommand(facility, new App.Experimentation.FeedforwardModel(facility, 1)));
         }
 
         public void ImportFromFile()
@@ -228,7 +228,7 @@ namespace App.ResourceLogs
             {
                 try
                 {
-                    aD().g().HUX.A(new App.Support2.TrainedTimestampCommand(facility, App.Experimentation.ModelLoader.a(facility, openFileName)));
+                    aD().g().HUX.Execute(new App.Support2.TrainedTimestampCommand(facility, App.Experimentation.ModelLoader.a(facility, openFileName)));
                 }
                 catch (Exception x)
                 {
@@ -242,7 +242,7 @@ namespace App.ResourceLogs
             App.FunctionBases.NeuralNetworkModel nnm = this.ad() as App.FunctionBases.NeuralNetworkModel;
             if (nnm != null)
             {
-                aD().g().HUX.A(new Editing.ListBindingCommand(facility, nnm));
+                aD().g().HUX.Execute(new Editing.ListBindingCommand(facility, nnm));
             }
         }
 
@@ -258,7 +258,7 @@ namespace App.ResourceLogs
                 App.Experimentation.FeedforwardModel updatedNNM = trainer.TrainNeuralNetworkModel(nnm);
                 if (updatedNNM != null)
                 {
-                    aD().g().HUX.A(new App.EditHelpers.ReplaceSeriesCommand(nnm, updatedNNM));
+                    aD().g().HUX.Execute(new App.EditHelpers.ReplaceSeriesCommand(nnm, updatedNNM));
                 }
             }
         }
@@ -268,7 +268,7 @@ namespace App.ResourceLogs
             App.Experimentation.FeedforwardModel nnm = this.ad() as App.Experimentation.FeedforwardModel;
             if (nnm != null)
             {
-                aD().g().HUX.A(new App.EditHelpers.ClearSeriesCommand(nnm));
+                aD().g().HUX.Execute(new App.EditHelpers.ClearSeriesCommand(nnm));
             }
         }
 
@@ -277,7 +277,7 @@ namespace App.ResourceLogs
             App.FunctionBases.NeuralNetworkModel nnm = this.ad() as App.FunctionBases.NeuralNetworkModel;
             if (nnm != null)
             {
-                aD().g().HUX.A(new App.Edits.ElementDeleteCommand(aD(), nnm));
+                aD().g().HUX.Execute(new App.Edits.ElementDeleteCommand(aD(), nnm));
             }
         }
 
@@ -398,7 +398,7 @@ namespace App.ResourceLogs
                         command = new App.EditHelpers.ReplaceModelCommand(nnm, modelProto);
                         // If running the command throws, the command's Undo is called directly to
                         // roll back any part already applied before reporting the error.
-                        aD().g().HUX.A(command);
+                        aD().g().HUX.Execute(command);
                     }
                     catch (Exception ex)
                     {
@@ -549,7 +549,7 @@ namespace App.ResourceLogs
                                         App.FunctionBases.NeuralNetworkModel nnm = App.FunctionBases.NeuralNetworkModel.A(reader, loadContext, facility);
                                         if (nnm != null)
                                         {
-                                            aD().g().HUX.A(new App.Support2.TrainedTimestampCommand(facility, nnm), null, null);
+                                            aD().g().HUX.Record(new App.Support2.TrainedTimestampCommand(facility, nnm), null, null);
                                             return true;
                                         }
                                         else if (loadContext.c(reader))
@@ -579,7 +579,7 @@ namespace App.ResourceLogs
 
         private void DeleteModel(App.FunctionBases.NeuralNetworkModel candidate)
         {
-            aD().g().HUX.A(new Editing.ListBindingCommand(facility, candidate));
+            aD().g().HUX.Execute(new Editing.ListBindingCommand(facility, candidate));
         }
     }
 }

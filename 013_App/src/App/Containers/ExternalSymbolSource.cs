@@ -79,7 +79,7 @@ namespace App.Containers
     {
       if ( GetEditorContext() != null )
       {
-        GetEditorContext().g().HUX.A( command );
+        GetEditorContext().g().HUX.Execute( command );
       }
       else
       {

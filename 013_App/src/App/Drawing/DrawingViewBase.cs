@@ -75,7 +75,7 @@ namespace App.Drawing
 		{
 			if (this.GetEditorContext() != null)
 			{
-				this.GetEditorContext().g().HUX.A(new DeleteObjectCommand(displayObject, this.GetProject()));
+				this.GetEditorContext().g().HUX.Execute(new DeleteObjectCommand(displayObject, this.GetProject()));
 				return true;
 			}
 			return false;
@@ -662,11 +662,11 @@ namespace App.Drawing
 								// composite so one click undoes as one step.
 								if (list.Count == 1)
 								{
-									this.GetEditorContext().g().HUX.A(list[0], null, null);
+									this.GetEditorContext().g().HUX.Record(list[0], null, null);
 								}
 								else if (list.Count > 1)
 								{
-									this.GetEditorContext().g().HUX.A(new CompositeCommand(list, null), null, null);
+									this.GetEditorContext().g().HUX.Record(new CompositeCommand(list, null), null, null);
 								}
 
 								this.MarkViewChanged();
@@ -711,7 +711,7 @@ namespace App.Drawing
 							IUndoableAction value = this.CommandForDrawing(target.B());
 							if (value != null)
 							{
-								this.GetEditorContext().g().HUX.A(value, null, null);
+								this.GetEditorContext().g().HUX.Record(value, null, null);
 							}
 						}
 					}
@@ -793,7 +793,7 @@ namespace App.Drawing
 									ObjectHandle? previousMaterial = materialTarget.SetMaterial(list, placement.CWr, (ObjectHandle)this.paintMaterial);
 									if (this.GetEditorContext() != null && previousMaterial.HasValue)
 									{
-										this.GetEditorContext().g().HUX.A(new SetMaterialCommand(materialTarget, list, placement.CWr, previousMaterial.Value, (ObjectHandle)this.paintMaterial), null, null);
+										this.GetEditorContext().g().HUX.Record(new SetMaterialCommand(materialTarget, list, placement.CWr, previousMaterial.Value, (ObjectHandle)this.paintMaterial), null, null);
 									}
 								}
 								if (!this.keepDrawing)
@@ -1292,7 +1292,7 @@ namespace App.Drawing
 				{
 					if (this.GetEditorContext() != null)
 					{
-						this.GetEditorContext().g().HUX.A(this.handleMoveCommand, null, null);
+						this.GetEditorContext().g().HUX.Record(this.handleMoveCommand, null, null);
 					}
 					this.handleMoveCommand = null;
 				}
@@ -1321,7 +1321,7 @@ namespace App.Drawing
 			{
 				if (this.GetEditorContext() != null)
 				{
-					this.GetEditorContext().g().HUX.A(this.handleRotateCommand, null, null);
+					this.GetEditorContext().g().HUX.Record(this.handleRotateCommand, null, null);
 				}
 				this.handleRotateCommand = null;
 			}
@@ -1361,7 +1361,7 @@ namespace App.Drawing
 			{
 				if (this.handleMoveCommand != null)
 				{
-					this.GetEditorContext().g().HUX.A(this.handleMoveCommand, null, null);
+					this.GetEditorContext().g().HUX.Record(this.handleMoveCommand, null, null);
 					this.RaiseDrawingOperationChanged(DrawState.Idle);
 				}
 				else if (this.selectionMoveCommand != null)
@@ -1378,13 +1378,13 @@ namespace App.Drawing
 					});
 					if (changed)
 					{
-						this.GetEditorContext().g().HUX.A(this.selectionMoveCommand, null, null);
+						this.GetEditorContext().g().HUX.Record(this.selectionMoveCommand, null, null);
 					}
 					this.RaiseDrawingOperationChanged(DrawState.Idle);
 				}
 				else if (this.handleRotateCommand != null)
 				{
-					this.GetEditorContext().g().HUX.A(this.handleRotateCommand, null, null);
+					this.GetEditorContext().g().HUX.Record(this.handleRotateCommand, null, null);
 					this.RaiseDrawingOperationChanged(DrawState.Idle);
 				}
 			}
@@ -1409,7 +1409,7 @@ namespace App.Drawing
 			IDisposable undoGroup = null;
 			if (this.GetEditorContext() != null)
 			{
-				undoGroup = this.GetEditorContext().g().HUX.A((Func<IDisposable>)null, (string)null);
+				undoGroup = this.GetEditorContext().g().HUX.CreateScope((Func<IDisposable>)null, (string)null);
 			}
 			using (undoGroup)
 			{
@@ -1592,7 +1592,7 @@ namespace App.Drawing
 				// priority over the selection.
 				this.RenameLayer().Offset(vector * host.SinglePixelSizeRequest(), SymbolAlignment.CWv);
 				command.CaptureEndState();
-				this.GetEditorContext().g().HUX.A(command, null, null);
+				this.GetEditorContext().g().HUX.Record(command, null, null);
 			}
 			else if (this.Project.GetSelection().HasItems())
 			{
@@ -1602,7 +1602,7 @@ namespace App.Drawing
 				}
 				CompositeCommand command = this.CreateSelectionMoveCommand();
 				this.OffsetSelection(vector * host.SinglePixelSizeRequest(), command);
-				this.GetEditorContext().g().HUX.A(command, null, null);
+				this.GetEditorContext().g().HUX.Record(command, null, null);
 			}
 			return true;
 		}
@@ -1619,7 +1619,7 @@ namespace App.Drawing
 			MoveObjectCommand command = new MoveObjectCommand(movable);
 			movable.Offset(position - movable.Position, SymbolAlignment.CWv);
 			command.CaptureEndState();
-			this.EditorContext.g().HUX.A(command, null, null);
+			this.EditorContext.g().HUX.Record(command, null, null);
 		}
 
 		protected internal ExportSettings GetLicenseInfo()

@@ -1518,7 +1518,7 @@ namespace App.Edits
                         // one description that lists the names, for example "A, B".
                         if (commands.Count == 1)
                         {
-                            controller.GetProjectContext().HUX.A((global::Commands.IUndoableAction)commands[0], (object)null, (object)null);
+                            controller.GetProjectContext().HUX.Record((global::Commands.IUndoableAction)commands[0], (object)null, (object)null);
                             return;
                         }
                         if (commands.Count > 1)
@@ -1527,7 +1527,7 @@ namespace App.Edits
                             string text = string.Join(", ", names);
                             IList<global::Commands.IUndoableAction> actions = commands.Cast<global::Commands.IUndoableAction>().ToList();
                             string description = string.Format(global::App.Support2.LocalizedStrings.ClearGridDataMultiple(), text);
-                            controller.GetProjectContext().HUX.A((global::Commands.IUndoableAction)new global::App.Adapters.CompositeCommand(actions, description, (Func<IDisposable>)null), (object)null, (object)null);
+                            controller.GetProjectContext().HUX.Record((global::Commands.IUndoableAction)new global::App.Adapters.CompositeCommand(actions, description, (Func<IDisposable>)null), (object)null, (object)null);
                         }
                     }
                 }

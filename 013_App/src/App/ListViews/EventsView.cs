@@ -118,7 +118,7 @@ namespace App.ListViews
             {
                 // The new event gets a unique name based on "Event" so repeated adds don't
                 // collide.
-                this.aD().GetProjectContext().HUX.A(new AddEventCommand(this.aD(), this.facility, new EventDefinition(this.facility.GetUniqueName("Event"), false)));
+                this.aD().GetProjectContext().HUX.Execute(new AddEventCommand(this.aD(), this.facility, new EventDefinition(this.facility.GetUniqueName("Event"), false)));
             }
         }
 
@@ -130,7 +130,7 @@ namespace App.ListViews
                     // A selected item that isn't an event gives a null definition, which is still
                     // passed to the command.
                     EventDefinition eventDefinition = itemDescriptor.Item as EventDefinition;
-                    this.aD().GetProjectContext().HUX.A(new RemoveEventCommand(this.aD(), this.facility, eventDefinition));
+                    this.aD().GetProjectContext().HUX.Execute(new RemoveEventCommand(this.aD(), this.facility, eventDefinition));
                 }
             }
         }
@@ -221,7 +221,7 @@ namespace App.ListViews
                             EventDefinition eventDefinition = EventDefinition.ReadEventDefinition(xmlReader, reader, (ElementDefinitionBase)this.facility);
                             if (eventDefinition != null)
                             {
-                                this.aD().GetProjectContext().HUX.A(new AddEventCommand(this.aD(), this.facility, eventDefinition), null, null);
+                                this.aD().GetProjectContext().HUX.Record(new AddEventCommand(this.aD(), this.facility, eventDefinition), null, null);
                             }
                         }
                     }
@@ -233,7 +233,7 @@ namespace App.ListViews
 
         private void RemoveEvent(EventDefinition eventDefinition)
         {
-            this.aD().GetProjectContext().HUX.A(new RemoveEventCommand(this.aD(), this.facility, eventDefinition));
+            this.aD().GetProjectContext().HUX.Execute(new RemoveEventCommand(this.aD(), this.facility, eventDefinition));
         }
         #endregion
 

@@ -61,14 +61,14 @@ namespace App.ListViews
         /// </summary>
         public void AddFunction()
         {
-            GetController().GetProjectContext().HUX.A(new AddFunctionCommand(functions, facility, new ExpressionFunctionItem(facility.GetUniqueName("Function"))));
+            GetController().GetProjectContext().HUX.Execute(new AddFunctionCommand(functions, facility, new ExpressionFunctionItem(facility.GetUniqueName("Function"))));
         }
 
         public void DeleteSelectedFunction()
         {
             if (GetSelectedItem()?.Item is ExpressionFunctionItem function)
             {
-                GetController().GetProjectContext().HUX.A(new RemoveFunctionCommand(functions, facility, function));
+                GetController().GetProjectContext().HUX.Execute(new RemoveFunctionCommand(functions, facility, function));
             }
         }
 
@@ -93,7 +93,7 @@ namespace App.ListViews
         /// </summary>
         public void A(ISessionProvider sessionProvider)
         {
-            CopyToSession(sessionProvider, function => GetController().GetProjectContext().HUX.A(new RemoveFunctionCommand(functions, facility, function)));
+            CopyToSession(sessionProvider, function => GetController().GetProjectContext().HUX.Execute(new RemoveFunctionCommand(functions, facility, function)));
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace App.ListViews
                         }, null);
                         if (function != null)
                         {
-                            GetController().GetProjectContext().HUX.A(new AddFunctionCommand(functions, facility, function));
+                            GetController().GetProjectContext().HUX.Execute(new AddFunctionCommand(functions, facility, function));
                         }
                     }
                 }
@@ -334,14 +334,14 @@ namespace App.ListViews
 
         private void Add(InputParameter2 parameter)
         {
-            GetController().GetProjectContext().HUX.A(new AddParameterAction(GetController(), facility, parameter));
+            GetController().GetProjectContext().HUX.Execute(new AddParameterAction(GetController(), facility, parameter));
         }
 
         public void DeleteSelectedParameter()
         {
             if (GetSelectedItem()?.Item is InputParameter2 parameter)
             {
-                GetController().GetProjectContext().HUX.A(new RemoveParameterAction(parameters, facility, parameter));
+                GetController().GetProjectContext().HUX.Execute(new RemoveParameterAction(parameters, facility, parameter));
             }
         }
 
@@ -402,7 +402,7 @@ namespace App.ListViews
 
         private void RemoveParameter(InputParameter2 parameter)
         {
-            GetController().GetProjectContext().HUX.A(new RemoveParameterAction(parameters, facility, parameter));
+            GetController().GetProjectContext().HUX.Execute(new RemoveParameterAction(parameters, facility, parameter));
         }
 
         /// <summary>

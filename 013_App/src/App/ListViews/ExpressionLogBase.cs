@@ -80,7 +80,7 @@ namespace App.ListViews
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<InventoryReviewExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Co(), LocalizedStrings.AddInventoryReviewLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<InventoryReviewExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Co(), LocalizedStrings.AddInventoryReviewLogExpression()));
         }
 
         public override bool CanRemoveActiveExpression
@@ -93,7 +93,7 @@ namespace App.ListViews
         {
             if (CanRemoveActiveExpression == true)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<InventoryReviewExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Co(), activeExpression as InventoryReviewExpression, LocalizedStrings.RemoveInventoryReviewLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<InventoryReviewExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Co(), activeExpression as InventoryReviewExpression, LocalizedStrings.RemoveInventoryReviewLogExpression()));
                 // Clears the selection after queueing removal so it never points at a removed
                 // expression.
                 activeExpression = null;

@@ -50,7 +50,7 @@ namespace App.ListViews
         /// </summary>
         public void AddRateTable()
         {
-            GetController().GetProjectContext().HUX.A(new AddRateTableCommand(facility, new RateTable(facility.GetUniqueName("RateTable"))));
+            GetController().GetProjectContext().HUX.Execute(new AddRateTableCommand(facility, new RateTable(facility.GetUniqueName("RateTable"))));
         }
 
         public void AddItem() => AddRateTable();
@@ -76,7 +76,7 @@ namespace App.ListViews
         /// </summary>
         public void A(ISessionProvider sessionProvider)
         {
-            CopyToSession(sessionProvider, table => GetController().GetProjectContext().HUX.A(new RemoveRateTableCommand(facility, table)));
+            CopyToSession(sessionProvider, table => GetController().GetProjectContext().HUX.Execute(new RemoveRateTableCommand(facility, table)));
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace App.ListViews
                             {
                                 table.Intervals[i].Rate = rates[i];
                             }
-                            GetController().GetProjectContext().HUX.A(new AddRateTableCommand(facility, table));
+                            GetController().GetProjectContext().HUX.Execute(new AddRateTableCommand(facility, table));
                         }
                     }
                 }

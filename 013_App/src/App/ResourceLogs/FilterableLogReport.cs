@@ -153,7 +153,7 @@ namespace App.ResourceLogs
 
 		public override void AddExpression()
 		{
-			GetAppUI().g().HUX.A(new AddItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Ci(), LocalizedStrings.AddResourceLogExpression()));
+			GetAppUI().g().HUX.Execute(new AddItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Ci(), LocalizedStrings.AddResourceLogExpression()));
 		}
 
 		public override bool CanRemoveActiveExpression => activeExpression != null && activeExpression.IsOwnedBy(SelectionContext);
@@ -162,7 +162,7 @@ namespace App.ResourceLogs
 		{
 			if (CanRemoveActiveExpression)
 			{
-				GetAppUI().g().HUX.A(new RemoveItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Ci(), activeExpression as ResourceUsageLogExpression, LocalizedStrings.RemoveResourceUsageLogExpression()));
+				GetAppUI().g().HUX.Execute(new RemoveItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Ci(), activeExpression as ResourceUsageLogExpression, LocalizedStrings.RemoveResourceUsageLogExpression()));
 				// Cleared after queuing the removal so the expression just removed does not stay
 				// active.
 				activeExpression = null;

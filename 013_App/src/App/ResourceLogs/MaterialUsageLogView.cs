@@ -50,7 +50,7 @@ namespace App.ResourceLogs
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetQueueSet(), LocalizedStrings.AddMaterialUsageLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetQueueSet(), LocalizedStrings.AddMaterialUsageLogExpression()));
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace App.ResourceLogs
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetQueueSet(), activeExpression as MaterialUsageExpression, LocalizedStrings.RemoveMaterialUsageLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetQueueSet(), activeExpression as MaterialUsageExpression, LocalizedStrings.RemoveMaterialUsageLogExpression()));
                 activeExpression = null;
             }
         }

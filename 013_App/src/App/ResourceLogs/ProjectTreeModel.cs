@@ -547,7 +547,7 @@ namespace App.ResourceLogs
 				{
 					// The move goes through the undo stack as an action instead of changing the
 					// model directly. The tree then follows through the OnRunMoved event.
-					projectTree.Project.GetProjectContext().HUX.A(new AssignValueAction(this, movedNode.Element, newIndex, oldIndex));
+					projectTree.Project.GetProjectContext().HUX.Execute(new AssignValueAction(this, movedNode.Element, newIndex, oldIndex));
 				}
 			}
 
@@ -1164,7 +1164,7 @@ namespace App.ResourceLogs
 				{
 					// The experiment reorder also goes through the undo stack; the tree follows
 					// through OnExperimentMoved.
-					projectTree.Project.GetProjectContext().HUX.A(new MoveElementAction(owner.Element, experimentNode.Experiment, index));
+					projectTree.Project.GetProjectContext().HUX.Execute(new MoveElementAction(owner.Element, experimentNode.Experiment, index));
 				}
 			}
 
@@ -1297,7 +1297,7 @@ namespace App.ResourceLogs
 				int newIndex = projectTree.Project.GetProjectContext().A().DXe.IndexOf(targetNode.Element);
 				if (newIndex >= 0 && newIndex < projectTree.Project.GetProjectContext().A().DXe.Count)
 				{
-					projectTree.Project.GetProjectContext().HUX.A(new AssignPropertyAction(owner.Element, movedNode.Element, newIndex, oldIndex));
+					projectTree.Project.GetProjectContext().HUX.Execute(new AssignPropertyAction(owner.Element, movedNode.Element, newIndex, oldIndex));
 				}
 			}
 
@@ -1516,7 +1516,7 @@ namespace App.ResourceLogs
 				{
 					return;
 				}
-				projectTree.Project.GetProjectContext().HUX.A(new MoveObjectAction(owner, symbolNode.Symbol, index, oldIndex));
+				projectTree.Project.GetProjectContext().HUX.Execute(new MoveObjectAction(owner, symbolNode.Symbol, index, oldIndex));
 			}
 
 			public Image Icon

@@ -80,7 +80,7 @@ namespace App.ResourceLogs
         /// </summary>
         public void A(ISessionProvider sessionProvider)
         {
-            CopyToSession(sessionProvider, definition => GetController().GetProjectContext().HUX.A(new PropertyListEdit(definition.Owner, definition, false)));
+            CopyToSession(sessionProvider, definition => GetController().GetProjectContext().HUX.Execute(new PropertyListEdit(definition.Owner, definition, false)));
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace App.ResourceLogs
         {
             if (CanCut() && GetSelectedItem().Item is PropertyDefinition definition)
             {
-                GetController().GetProjectContext().HUX.A(new PropertyListEdit(definition.Owner, definition, false));
+                GetController().GetProjectContext().HUX.Execute(new PropertyListEdit(definition.Owner, definition, false));
             }
         }
 
@@ -99,7 +99,7 @@ namespace App.ResourceLogs
         /// </summary>
         public void AddProperty(PropertyTypeFactory type)
         {
-            GetController().GetProjectContext().HUX.A(new AddPropertyAction(GetController(), context.Bw(), type.Create(context)));
+            GetController().GetProjectContext().HUX.Execute(new AddPropertyAction(GetController(), context.Bw(), type.Create(context)));
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace App.ResourceLogs
             if (CanMoveSelectedProperty(offset))
             {
                 int index = context.Bw().IndexOf((PropertyDefinition)GetSelectedItem().Item);
-                GetController().GetProjectContext().HUX.A(new PropertyMoveEdit(context.Bw(), index, index + offset));
+                GetController().GetProjectContext().HUX.Execute(new PropertyMoveEdit(context.Bw(), index, index + offset));
             }
         }
 

@@ -56,7 +56,7 @@ namespace App.ResourceLogs
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<CapacityLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetCapacityLogs(), LocalizedStrings.AddResourceCapacityLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<CapacityLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetCapacityLogs(), LocalizedStrings.AddResourceCapacityLogExpression()));
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace App.ResourceLogs
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<CapacityLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetCapacityLogs(), activeExpression as CapacityLogExpression, LocalizedStrings.RemoveResourceCapacityLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<CapacityLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetCapacityLogs(), activeExpression as CapacityLogExpression, LocalizedStrings.RemoveResourceCapacityLogExpression()));
                 activeExpression = null;
             }
         }

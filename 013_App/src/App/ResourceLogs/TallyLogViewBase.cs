@@ -68,7 +68,7 @@ internal abstract class TallyLogViewBase :
 
     public override void AddExpression()
     {
-        GetAppUI().GetProjectContext().HUX.A(
+        GetAppUI().GetProjectContext().HUX.Execute(
             new AddItemCommand<PeriodicTallyLogExpression>(
                 GetAppUI(),
                 GetProject().GetFacilityModel(),
@@ -86,7 +86,7 @@ internal abstract class TallyLogViewBase :
         // call does nothing.
         if (CanRemoveActiveExpression)
         {
-            GetAppUI().GetProjectContext().HUX.A(
+            GetAppUI().GetProjectContext().HUX.Execute(
                 new RemoveItemCommand<PeriodicTallyLogExpression>(GetAppUI(),
                                      GetProject().GetFacilityModel(),
                                      GetProject().GetFacilityModel().CR(),

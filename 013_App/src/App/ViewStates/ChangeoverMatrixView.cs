@@ -145,7 +145,7 @@ namespace App.ViewStates
         public void AddMatrix()
         {
             // A null matrix is passed; the insert command is left to supply the new matrix itself.
-            aD().g().HUX.A(new AddMatrixCommand(facility, null));
+            aD().g().HUX.Execute(new AddMatrixCommand(facility, null));
         }
         #endregion
         //-------------------------------------------------------------------------------------------
@@ -156,7 +156,7 @@ namespace App.ViewStates
             if (ad() != null)
             {
                 ChangeoverMatrix2 matrix = ad().Item as ChangeoverMatrix2;
-                aD().g().HUX.A(new DeleteMatrixCommand(facility, matrix));
+                aD().g().HUX.Execute(new DeleteMatrixCommand(facility, matrix));
             }
         }
         #endregion
@@ -229,7 +229,7 @@ namespace App.ViewStates
 
         private void DeleteMatrix(ChangeoverMatrix2 matrix)
         {
-            aD().g().HUX.A(new DeleteMatrixCommand(facility, matrix));
+            aD().g().HUX.Execute(new DeleteMatrixCommand(facility, matrix));
         }
         #endregion
         //-------------------------------------------------------------------------------------------
@@ -262,7 +262,7 @@ namespace App.ViewStates
                             {
                                 // A pasted matrix is added through an undoable command like a new
                                 // one, so undo removes it again.
-                                aD().g().HUX.A(new AddMatrixCommand(facility, matrix), null, null);
+                                aD().g().HUX.Record(new AddMatrixCommand(facility, matrix), null, null);
                             }
                         }
                     }

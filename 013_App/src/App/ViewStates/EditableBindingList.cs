@@ -49,35 +49,35 @@ namespace App.ViewStates
 
         protected override void OnBeginAddNew()
         {
-            controller.GetProjectContext().HUX.F();
+            controller.GetProjectContext().HUX.BeginGroup();
             controller.bi();
         }
 
         protected override void OnEndAddNew(IBindingList list, object item, int index)
         {
-            if (!controller.GetProjectContext().HUX.D())
+            if (!controller.GetProjectContext().HUX.IsExecuting())
             {
-                controller.GetProjectContext().HUX.A(new InsertAction(list, item, index), null, null);
+                controller.GetProjectContext().HUX.Record(new InsertAction(list, item, index), null, null);
             }
         }
 
         protected override void OnEndNew()
         {
             controller.bJ();
-            controller.GetProjectContext().HUX.A((Func<IDisposable>)null, (Func<IDisposable>)null, (string)null);
+            controller.GetProjectContext().HUX.EndGroup((Func<IDisposable>)null, (Func<IDisposable>)null, (string)null);
         }
 
         protected override void OnCancelNew()
         {
             controller.bJ();
-            controller.GetProjectContext().HUX.f();
+            controller.GetProjectContext().HUX.CancelGroup();
         }
 
         protected override void OnInsertItem(IBindingList list, object item, int index)
         {
-            if (!controller.GetProjectContext().HUX.D())
+            if (!controller.GetProjectContext().HUX.IsExecuting())
             {
-                controller.GetProjectContext().HUX.A(new InsertAction(list, item, index), null, null);
+                controller.GetProjectContext().HUX.Record(new InsertAction(list, item, index), null, null);
             }
         }
 
@@ -95,7 +95,7 @@ namespace App.ViewStates
 
         protected override void OnRemovedItem(IBindingList list, object item, int index, object removingValue)
         {
-            IUndoableAction lastAction = controller.GetProjectContext().HUX.G();
+            IUndoableAction lastAction = controller.GetProjectContext().HUX.GetLastCommand();
             // -1 stays when the last action is not an InsertAction. No valid list index equals it,
             // so the shortcut below cannot trigger.
             int insertedIndex = -1;
@@ -106,17 +106,17 @@ namespace App.ViewStates
             }
             // A removal at the same index as the last recorded insert, when the check passes, is
             // handled the same way as OnCancelNew. No RemoveAction is recorded for it.
-            if (insertedIndex == index && controller.GetProjectContext().HUX.e())
+            if (insertedIndex == index && controller.GetProjectContext().HUX.IsGrouping())
             {
                 controller.bJ();
-                controller.GetProjectContext().HUX.f();
+                controller.GetProjectContext().HUX.CancelGroup();
                 return;
             }
             // Recording is skipped when either check is true, so a removal made by replaying an
             // action does not record a second action.
-            if (!D() && !controller.GetProjectContext().HUX.D())
+            if (!D() && !controller.GetProjectContext().HUX.IsExecuting())
             {
-                controller.GetProjectContext().HUX.A(new RemoveAction(c(), item, index, removingValue), null, null);
+                controller.GetProjectContext().HUX.Record(new RemoveAction(c(), item, index, removingValue), null, null);
             }
         }
 
@@ -146,14 +146,14 @@ namespace App.ViewStates
             // Base begins first here and CancelEdit calls base last, so the controller pairing is
             // nested inside the base edit.
             base.BeginEdit();
-            controller.GetProjectContext().HUX.F();
+            controller.GetProjectContext().HUX.BeginGroup();
             controller.bi();
         }
 
         public override void CancelEdit()
         {
             controller.bJ();
-            controller.GetProjectContext().HUX.f();
+            controller.GetProjectContext().HUX.CancelGroup();
             base.CancelEdit();
         }
 
@@ -162,7 +162,7 @@ namespace App.ViewStates
             controller.bJ();
             // CreateEditScope is passed as the second factory, so the recorded change can be
             // wrapped in a BeginEdit/EndEdit pair on this list.
-            controller.GetProjectContext().HUX.A((Func<IDisposable>)null, new Func<IDisposable>(CreateEditScope), (string)null);
+            controller.GetProjectContext().HUX.EndGroup((Func<IDisposable>)null, new Func<IDisposable>(CreateEditScope), (string)null);
             base.EndEdit();
         }
 
@@ -366,7 +366,7 @@ namespace App.ViewStates
                 // A descriptor that carries this editor attribute is treated as a credential,
                 // which hides its values in the undo description.
                 bool isCredential = A().Attributes.Contains(new Dorvetec.Containers.SpecialEditorAttribute(VisitStage.Member14));
-                controller.GetProjectContext().HUX.A(new SetValueAction(controller, A(), component, oldValue, value, state, isCredential), view, element);
+                controller.GetProjectContext().HUX.Record(new SetValueAction(controller, A(), component, oldValue, value, state, isCredential), view, element);
             }
 
             /// <summary>
@@ -377,7 +377,7 @@ namespace App.ViewStates
             {
                 object oldValue = A().GetValue(component);
                 object newState = base.SetValue(component, value, state);
-                controller.GetProjectContext().HUX.A(new SetValueAction(controller, A(), component, oldValue, value, newState, false), null, null);
+                controller.GetProjectContext().HUX.Record(new SetValueAction(controller, A(), component, oldValue, value, newState, false), null, null);
                 return newState;
             }
         }

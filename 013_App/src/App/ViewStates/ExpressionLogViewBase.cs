@@ -67,7 +67,7 @@ namespace App.ViewStates
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().Cp(), LocalizedStrings.AddTallyObservationLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().Cp(), LocalizedStrings.AddTallyObservationLogExpression()));
         }
 
         public override bool CanRemoveActiveExpression
@@ -84,7 +84,7 @@ namespace App.ViewStates
         {
             if (this.CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().Cp(), base.activeExpression as TallyObservationLogExpression, LocalizedStrings.RemoveTallyObservationLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().Cp(), base.activeExpression as TallyObservationLogExpression, LocalizedStrings.RemoveTallyObservationLogExpression()));
                 base.activeExpression = null;
             }
         }

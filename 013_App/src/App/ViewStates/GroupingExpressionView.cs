@@ -66,7 +66,7 @@ namespace App.ViewStates
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<TransporterUsageLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().GetExpressions(), LocalizedStrings.AddTransporterUsageLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<TransporterUsageLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().GetExpressions(), LocalizedStrings.AddTransporterUsageLogExpression()));
         }
 
         public override bool CanRemoveActiveExpression
@@ -83,7 +83,7 @@ namespace App.ViewStates
         {
             if (this.CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<TransporterUsageLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().GetExpressions(), base.activeExpression as TransporterUsageLogExpression, LocalizedStrings.RemoveTransporterUsageLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<TransporterUsageLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().GetExpressions(), base.activeExpression as TransporterUsageLogExpression, LocalizedStrings.RemoveTransporterUsageLogExpression()));
                 base.activeExpression = null;
             }
         }

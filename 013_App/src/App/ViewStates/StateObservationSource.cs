@@ -48,7 +48,7 @@ namespace App.ViewStates
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.A(new AddItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetTaskSet(), LocalizedStrings.AddStateObservationLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetTaskSet(), LocalizedStrings.AddStateObservationLogExpression()));
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace App.ViewStates
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.A(new RemoveItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetTaskSet(), activeExpression as StateObservationLogExpression, LocalizedStrings.RemoveStateObservationLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetTaskSet(), activeExpression as StateObservationLogExpression, LocalizedStrings.RemoveStateObservationLogExpression()));
                 activeExpression = null;
             }
         }
