@@ -96,22 +96,10 @@ namespace Commands
 
         public CommandCollection GetCommands() => this.commands;
 
-        // The controller, the commands, the active command and a new scope under the names
-        // callers use.
-        public ProjectController A() => this.GetContext();
-
+        // The controller, the commands and a new scope under the names callers use.
         public ProjectController GetController() => this.GetContext();
 
-        public CommandCollection a() => this.GetCommands();
-
         public CommandCollection GetCommandSet() => this.GetCommands();
-
-        public Dorvetec.Subdermal.DorvetecCommand B() => this.GetActiveCommand();
-
-        internal ExecutionScope C() => this.BeginScope();
-
-        /// <summary>The execution scope of a command, under the name the tree navigation uses.</summary>
-        internal IDisposable a(Dorvetec.Subdermal.DorvetecCommand command) => this.BeginExecution(command);
 
         internal ExecutionScope CreateScope() => this.BeginScope();
 

@@ -259,7 +259,7 @@ namespace Commands
                 using (new HandleSet(host, GetEngine()))
                 {
                     WriteLog(od == ExperimentRunner.RunMode.OperationalPlanningModeWithAnimation ? "Run (animate Plan)" : "Run");
-                    ob.Refresher = GetCommandDispatcher().C();
+                    ob.Refresher = GetCommandDispatcher().BeginScope();
                     try
                     {
                         ActiveRun.SetLocked(IsEnabled());
@@ -331,7 +331,7 @@ namespace Commands
                 using (var oe = new HandleSet(host, GetEngine()))
                 {
                     WriteLog(od == ExperimentRunner.RunMode.OperationalPlanningModeWithAnimation ? "Fast forward (animate Plan)" : "Fast forward");
-                    ob.Refresher = GetCommandDispatcher().C();
+                    ob.Refresher = GetCommandDispatcher().BeginScope();
                     try
                     {
                         ActiveRun.SetLocked(IsEnabled());
@@ -457,7 +457,7 @@ namespace Commands
                 }
                 else
                 {
-                    ob.Refresher = GetCommandDispatcher().C();
+                    ob.Refresher = GetCommandDispatcher().BeginScope();
                     try
                     {
                         ActiveRun.SetLocked(IsEnabled());
@@ -527,7 +527,7 @@ namespace Commands
                 using (new HandleSet(host, GetEngine()))
                 {
                     WriteLog("Run Plan");
-                    oc.Refresher = GetCommandDispatcher().C();
+                    oc.Refresher = GetCommandDispatcher().BeginScope();
                     try
                     {
                         ob = ActiveRun.RunPlanning(new CalendarCore.Callback(oc.Run), null);

@@ -23,7 +23,7 @@ namespace App.Commands2
 
         private void CanClearNeuralNetworkTrainingData(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // The two boolean flags are passed as given. Changing them changes which models count
             // as available.
             command.SetEnabled(projectController.IsNeuralNetworkModelAvailable(Dorvetec.Subdermal.Commands.NeuralNetworkModelType.Any, true, false));
@@ -31,7 +31,7 @@ namespace App.Commands2
 
         private void ClearNeuralNetworkTrainingData(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // The work is delegated to the active editor, and the handler assumes that editor
             // exists whenever the update check enabled the command.
             projectController.ActiveEditor2().m();

@@ -20,7 +20,7 @@ namespace App.Commands2
 
         private void CanClearTableChoice(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             TableSelectionControllerBase controller = (TableSelectionControllerBase)projectController.GetGridDataViewForType9();
             command.SetEnabled(controller != null && controller.HasImportableTables());
         }

@@ -25,7 +25,7 @@ namespace App.Commands2
 
         private void CanCreateExportScript(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             command.SetEnabled(projectController.ActiveHierarchyView() != null);
         }
 
@@ -37,7 +37,7 @@ namespace App.Commands2
             {
                 // The view is fetched again and null-checked because it may have closed since the
                 // update check ran.
-                command.GetCommandManager().A().ActiveHierarchyView()?.t();
+                command.GetCommandManager().GetContext().ActiveHierarchyView()?.t();
             }
         }
     }

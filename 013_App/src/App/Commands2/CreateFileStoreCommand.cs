@@ -22,14 +22,14 @@ namespace App.Commands2
 
         private void CanCreateFileStore(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             command.SetEnabled(projectController.ActiveHierarchyView() != null && projectController.GetEngine().BL());
             command.SetAvailable(projectController.GetEngine().BL());
         }
 
         private void CreateFileStore(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // The connector arrives as the command's current value. A non-connector or null value
             // makes execute do nothing.
             IFileConnector connector = command.GetCurrentValue() as IFileConnector;

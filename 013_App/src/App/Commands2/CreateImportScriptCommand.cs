@@ -24,7 +24,7 @@ namespace App.Commands2
     
         private void CanCreateImportScript(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             command.SetEnabled(projectController.ActiveHierarchyView() != null);
         }
     
@@ -34,7 +34,7 @@ namespace App.Commands2
             if (command.GetCommand() == DorvetecCommand.CreateImportScript)
             {
                 // The null-conditional call covers a view that closed after the update check.
-                command.GetCommandManager().A().ActiveHierarchyView()?.T();
+                command.GetCommandManager().GetContext().ActiveHierarchyView()?.T();
             }
         }
     }

@@ -19,7 +19,7 @@ namespace App.Commands2
     
         private void ShowDdmrpCommands(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // The engine flag decides first. The table view is consulted only when that flag
             // already makes the command visible.
             command.SetVisible(projectController.GetEngine().BN());

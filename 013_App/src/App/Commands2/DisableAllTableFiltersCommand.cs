@@ -25,14 +25,14 @@ namespace App.Commands2
 
         private void HasTableFilters(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // When the view is null, the comparison null > 0 is false, so the command is disabled.
             command.SetEnabled(projectController.GetGridDataViewForType9()?.GetTables().Count > 0);
         }
 
         private void DisableAllTableFilters(CommandItem command)
         {
-            ((TableSelectionControllerBase)command.GetCommandManager().A().GetGridDataViewForType9())?.RefreshViewState(false);
+            ((TableSelectionControllerBase)command.GetCommandManager().GetContext().GetGridDataViewForType9())?.RefreshViewState(false);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace App.Commands2
 
         private void QueryExternalBreakpoints(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // Disabled by default, so the command stays off when no run is active. The checked
             // value is then left as it was.
             command.SetEnabled(false);
@@ -39,7 +39,7 @@ namespace App.Commands2
 
         private void EnableExternalBreakpoints(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             ExperimentRunner run = projectController.ActiveRun;
             if (run != null)
             {

@@ -25,7 +25,7 @@ namespace App.Commands2
 
         private void QueryLiveDataRefresh(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             bool shown;
             // Visibility and availability both follow the engine flag. The enabled and checked
             // state follow the current report.
@@ -38,7 +38,7 @@ namespace App.Commands2
 
         private void ToggleLiveDataRefresh(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             DashboardReportBase report = projectController.CurrentPivotTable();
             if (report != null)
             {

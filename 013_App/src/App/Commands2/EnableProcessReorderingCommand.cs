@@ -23,7 +23,7 @@ namespace App.Commands2
 
         private void QueryProcessReordering(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             command.SetEnabled(projectController?.bk() != null);
             // Yields null when there is no controller or no facility view.
             command.SetCurrentValue(projectController?.bk()?.Document.Model.GetSuspended());
@@ -31,7 +31,7 @@ namespace App.Commands2
 
         private void ToggleProcessReordering(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             if (projectController?.bk() != null)
             {
                 FacilityModel facility = projectController.bk().Document.Model;

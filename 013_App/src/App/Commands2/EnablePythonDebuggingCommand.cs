@@ -26,7 +26,7 @@ namespace App.Commands2
     
         private void QueryPythonDebugging(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // Defaults to disabled and unchecked, so a missing run never leaves a stale checkmark.
             command.SetEnabled(false);
             command.SetCurrentValue(false);
@@ -40,13 +40,13 @@ namespace App.Commands2
     
         private void EnablePythonDebugging(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             ExperimentRunner runner = projectController.ActiveRun;
             if (runner != null)
             {
                 // The change is recorded through the undo-capable changer on the run's facility.
                 // The callback applies whichever value undo or redo supplies.
-                command.GetCommandManager().A().GetProjectContext().HUX.ChangeValue(runner.GetFacilityModel(), LocalizedStrings.EnablePythonDebugging(), runner.GetFacilityModel().EW(), !runner.GetFacilityModel().EW(), (FacilityModel facility, bool enabled) =>
+                command.GetCommandManager().GetContext().GetProjectContext().HUX.ChangeValue(runner.GetFacilityModel(), LocalizedStrings.EnablePythonDebugging(), runner.GetFacilityModel().EW(), !runner.GetFacilityModel().EW(), (FacilityModel facility, bool enabled) =>
                 {
                     facility.L(enabled);
                 });

@@ -28,7 +28,7 @@ namespace App.Commands2
     
         private void QueryPythonNetworkAccess(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // Defaults to disabled and unchecked when there is no active run.
             command.SetEnabled(false);
             command.SetCurrentValue(false);
@@ -42,13 +42,13 @@ namespace App.Commands2
     
         private void EnablePythonNetworkAccess(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             ExperimentRunner runner = projectController.ActiveRun;
             if (runner != null)
             {
                 // The flag is changed through the undoable changer first, so the branch below
                 // reads the updated value.
-                command.GetCommandManager().A().GetProjectContext().HUX.ChangeValue(runner.GetFacilityModel(), LocalizedStrings.EnablePythonNetworkAccess(), runner.GetFacilityModel().IsNetworkAccessEnabled(), !runner.GetFacilityModel().IsNetworkAccessEnabled(), (FacilityModel facility, bool enabled) =>
+                command.GetCommandManager().GetContext().GetProjectContext().HUX.ChangeValue(runner.GetFacilityModel(), LocalizedStrings.EnablePythonNetworkAccess(), runner.GetFacilityModel().IsNetworkAccessEnabled(), !runner.GetFacilityModel().IsNetworkAccessEnabled(), (FacilityModel facility, bool enabled) =>
                 {
                     facility.SetNetworkAccessEnabled(enabled);
                 });

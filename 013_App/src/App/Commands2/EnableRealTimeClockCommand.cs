@@ -24,7 +24,7 @@ namespace App.Commands2
 
         private void QueryRealTimeClock(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // With the engine flag off, the command is both disabled and unavailable.
             if (!projectController.GetEngine().Bq())
             {
@@ -53,7 +53,7 @@ namespace App.Commands2
 
         private void EnableRealTimeClock(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // Execute repeats the engine check because it may be called without a prior update.
             if (!projectController.GetEngine().Bq())
             {

@@ -24,7 +24,7 @@ namespace App.Commands2
 
         private void ShowExternalViewDecoratorDrawing(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             ExternalSource view = projectController.ActiveModelView();
             // For a link element, the commands are shown only when exactly one container is
             // selected, it is a line, and that line has a decorator.

@@ -21,7 +21,7 @@ namespace App.Commands2
 
         private void ShowExternalViewLineDrawing(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             command.SetVisible(!((object)projectController.ActiveModelView()?.GetExternalInfo()?.X() is LinkElement));
         }
     }

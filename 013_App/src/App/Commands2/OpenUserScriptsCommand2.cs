@@ -20,12 +20,12 @@ namespace App.Commands2
                 if (item.IsAvailable())
                 {
                     // Needs an active run, because the folder belongs to that run.
-                    item.SetEnabled(item.GetCommandManager().A().ActiveRun != null);
+                    item.SetEnabled(item.GetCommandManager().GetContext().ActiveRun != null);
                 }
             };
 
         public override CommandItem.ExecuteHandler ExecuteHandler
-            => (item) => item.GetCommandManager().A().GetModelViewContainer()?.cjO.O();
+            => (item) => item.GetCommandManager().GetContext().GetModelViewContainer()?.cjO.O();
 
         /// <summary>
         /// Menus and tooltips show the same localized text.

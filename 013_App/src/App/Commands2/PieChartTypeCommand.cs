@@ -15,7 +15,7 @@ namespace App.Commands2
         }
 
         public override CommandItem.UpdateHandler UpdateHandler
-            => (item) => item.GetCommandManager().A().SetHasObjectsState(item);
+            => (item) => item.GetCommandManager().GetContext().SetHasObjectsState(item);
 
         public override CommandItem.ExecuteHandler ExecuteHandler
         {
@@ -23,7 +23,7 @@ namespace App.Commands2
             {
                 return delegate(CommandItem item)
                 {
-                    ProjectController controller = item.GetCommandManager().A();
+                    ProjectController controller = item.GetCommandManager().GetContext();
 
                     // The pattern match also rejects a null or foreign value, so a stray menu
                     // entry cannot write a wrong type.

@@ -19,7 +19,7 @@ namespace App.Commands2
         public override CommandItem.UpdateHandler UpdateHandler
             => (item) =>
             {
-                item.GetCommandManager().A().SetHasObjectsState(item);
+                item.GetCommandManager().GetContext().SetHasObjectsState(item);
 
                 // The common value is only worked out when the command is enabled; a disabled item
                 // keeps its last value.
@@ -28,7 +28,7 @@ namespace App.Commands2
                     // found is false when no pie chart is present or the charts have different
                     // types.
                     EvlaRex.StatusChartPieType pieType = CommonValueFinder.GetCommonValue<EvlaRex.StatusChartPieType, StatusChart2>
-                    (item.GetCommandManager().A().ForEachSelected, static (chart)
+                    (item.GetCommandManager().GetContext().ForEachSelected, static (chart)
                     => chart.GetChartType(), out bool found);
 
                     if (found)

@@ -18,7 +18,7 @@ namespace App.Commands2
         /// has-objects state.
         /// </summary>
         public override CommandItem.UpdateHandler UpdateHandler
-            => (item) => item.GetCommandManager().A().SetNodeEditState(item);
+            => (item) => item.GetCommandManager().GetContext().SetNodeEditState(item);
 
         public override CommandItem.ExecuteHandler ExecuteHandler
         {
@@ -26,7 +26,7 @@ namespace App.Commands2
             {
                 return delegate(CommandItem item)
                 {
-                    ProjectController controller = item.GetCommandManager().A();
+                    ProjectController controller = item.GetCommandManager().GetContext();
 
                     // The same predicate is checked again at run time, so an item that went stale
                     // since its last update does nothing.

@@ -19,7 +19,7 @@ namespace App.Commands2
         public override CommandItem.UpdateHandler UpdateHandler
             => (item) =>
             {
-                item.GetCommandManager().A().SetNodeEditState(item);
+                item.GetCommandManager().GetContext().SetNodeEditState(item);
 
                 // The common value is only worked out while the item is enabled.
                 if (item.IsEnabled())
@@ -27,7 +27,7 @@ namespace App.Commands2
                     // found is false when no chart matches or the charts disagree on their plot
                     // type.
                     EvlaRex.StatusChartPlotType plotType = CommonValueFinder.GetCommonValue<EvlaRex.StatusChartPlotType, StatusChart>
-                    (item.GetCommandManager().A().ForEachSelected, static (chart)
+                    (item.GetCommandManager().GetContext().ForEachSelected, static (chart)
                     => chart.GetPlotType(), out bool found);
 
                     if (found)

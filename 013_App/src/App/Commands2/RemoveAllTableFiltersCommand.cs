@@ -25,13 +25,13 @@ namespace App.Commands2
         /// </summary>
         public override CommandItem.UpdateHandler UpdateHandler
             => (item) =>
-            item.SetEnabled(item.GetCommandManager().A().GetGridDataViewForType9()?.ak().Count > 0);
+            item.SetEnabled(item.GetCommandManager().GetContext().GetGridDataViewForType9()?.ak().Count > 0);
 
         /// <summary>
         /// Passes true to RefreshViewState to drop the filters; with no grid view nothing happens.
         /// </summary>
         public override CommandItem.ExecuteHandler ExecuteHandler
             => (item) =>
-            ((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9())?.RefreshViewState(true);
+            ((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9())?.RefreshViewState(true);
     }
 }

@@ -21,7 +21,7 @@ namespace App.Commands2
         /// </summary>
         public override CommandItem.UpdateHandler UpdateHandler
             => (item) =>
-            item.SetEnabled(item.GetCommandManager().A()
+            item.SetEnabled(item.GetCommandManager().GetContext()
                 .IsNeuralNetworkModelAvailable(Dorvetec.Subdermal.Commands.NeuralNetworkModelType.Any, false, false));
 
         /// <summary>
@@ -30,6 +30,6 @@ namespace App.Commands2
         /// </summary>
         public override CommandItem.ExecuteHandler ExecuteHandler
             => (item) =>
-            item.GetCommandManager().A().ActiveEditor2().L();
+            item.GetCommandManager().GetContext().ActiveEditor2().L();
     }
 }

@@ -17,13 +17,13 @@ namespace App.Commands2
         /// </summary>
         public override CommandItem.UpdateHandler UpdateHandler
             => (item) => item.SetEnabled
-                (item.GetCommandManager().A().ActiveSelectionSet?.ad() != null);
+                (item.GetCommandManager().GetContext().ActiveSelectionSet?.ad() != null);
 
         /// <summary>
         /// The ?. turns a missing selection set into a no-op.
         /// </summary>
         public override CommandItem.ExecuteHandler ExecuteHandler
             => (item) =>
-            item.GetCommandManager().A().ActiveSelectionSet?.Q();
+            item.GetCommandManager().GetContext().ActiveSelectionSet?.Q();
     }
 }

@@ -17,13 +17,13 @@ namespace App.Commands2
         /// </summary>
         public override CommandItem.UpdateHandler UpdateHandler
             => (item) => item.SetEnabled
-                (item.GetCommandManager().A().IsNeuralNetworkModelAvailable(Dorvetec.Subdermal.Commands.NeuralNetworkModelType.Any, false, false));
+                (item.GetCommandManager().GetContext().IsNeuralNetworkModelAvailable(Dorvetec.Subdermal.Commands.NeuralNetworkModelType.Any, false, false));
 
         /// <summary>
         /// Only starts the in-place edit; the new name is applied by the editor when the edit ends.
         /// </summary>
         public override CommandItem.ExecuteHandler ExecuteHandler
             => (item) =>
-            item.GetCommandManager().A().ActiveEditor2().aE().BeginRenameItemInPlace();
+            item.GetCommandManager().GetContext().ActiveEditor2().aE().BeginRenameItemInPlace();
     }
 }

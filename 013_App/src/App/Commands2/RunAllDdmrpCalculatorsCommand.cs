@@ -21,16 +21,16 @@ namespace App.Commands2
             {
                 // Availability depends on the engine; enablement is only worked out while the
                 // command is available.
-                item.SetAvailable(item.GetCommandManager().A().GetEngine().BN());
+                item.SetAvailable(item.GetCommandManager().GetContext().GetEngine().BN());
 
                 if (item.IsAvailable())
                 {
                     // Enabled when at least one calculator has work to do. A missing grid view
                     // makes each term null, and null == true is false.
-                    item.SetEnabled(((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9())?.ShouldAutoImportAverageDailyUsage() == true ||
-                         ((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9())?.ShouldAutoImportDecoupledLeadTimes() == true ||
-                         ((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9())?.ShouldAutoImportBufferZoneSizes() == true ||
-                         ((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9())?.ShouldAutoImportQualifiedSpikeDemand() == true);
+                    item.SetEnabled(((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9())?.ShouldAutoImportAverageDailyUsage() == true ||
+                         ((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9())?.ShouldAutoImportDecoupledLeadTimes() == true ||
+                         ((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9())?.ShouldAutoImportBufferZoneSizes() == true ||
+                         ((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9())?.ShouldAutoImportQualifiedSpikeDemand() == true);
                 }
             };
 
@@ -42,10 +42,10 @@ namespace App.Commands2
         public override CommandItem.ExecuteHandler ExecuteHandler
             => (item) =>
             {
-                ((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9()).AutoImportAverageDailyUsage();
-                ((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9()).AutoImportDecoupledLeadTimes();
-                ((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9()).AutoImportBufferZoneSizes();
-                ((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9()).AutoImportQualifiedSpikeDemand();
+                ((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9()).AutoImportAverageDailyUsage();
+                ((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9()).AutoImportDecoupledLeadTimes();
+                ((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9()).AutoImportBufferZoneSizes();
+                ((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9()).AutoImportQualifiedSpikeDemand();
             };
     }
 }

@@ -21,7 +21,7 @@ namespace App.Commands2
         public override CommandItem.UpdateHandler UpdateHandler
             => (item) =>
             {
-                ProjectController controller = item.GetCommandManager().A();
+                ProjectController controller = item.GetCommandManager().GetContext();
                 // Needs both a facility on the active run and a selected script object.
                 item.SetEnabled(controller.ActiveRun?.GetFacilityModel() != null && controller.ActiveHierarchyView()?.ad() is ScriptObjectBase);
             };
@@ -31,14 +31,14 @@ namespace App.Commands2
             {
                 // Import is checked first; any other ScriptObjectBase that is neither import nor
                 // export does nothing.
-                if (item.GetCommandManager().A().ActiveHierarchyView()?.ad() is ImportScriptItem importScript)
+                if (item.GetCommandManager().GetContext().ActiveHierarchyView()?.ad() is ImportScriptItem importScript)
                 {
-                    RunScript(item.GetCommandManager().A(), importScript);
+                    RunScript(item.GetCommandManager().GetContext(), importScript);
                 }
 
-                else if (item.GetCommandManager().A().ActiveHierarchyView()?.ad() is ExportScript exportScript)
+                else if (item.GetCommandManager().GetContext().ActiveHierarchyView()?.ad() is ExportScript exportScript)
                 {
-                    RunScript(item.GetCommandManager().A(), exportScript);
+                    RunScript(item.GetCommandManager().GetContext(), exportScript);
                 }
             };
 

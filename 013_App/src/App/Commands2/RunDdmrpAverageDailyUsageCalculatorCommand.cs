@@ -21,12 +21,12 @@ namespace App.Commands2
             {
                 // Availability follows the engine; enablement is only checked while the command is
                 // available.
-                item.SetAvailable(item.GetCommandManager().A().GetEngine().BN());
+                item.SetAvailable(item.GetCommandManager().GetContext().GetEngine().BN());
 
                 if (item.IsAvailable())
                 {
                     // With no grid view, ?? false disables the command.
-                    item.SetEnabled(((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9())?.ShouldAutoImportAverageDailyUsage() ?? false);
+                    item.SetEnabled(((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9())?.ShouldAutoImportAverageDailyUsage() ?? false);
                 }
             };
 
@@ -35,6 +35,6 @@ namespace App.Commands2
         /// </summary>
         public override CommandItem.ExecuteHandler ExecuteHandler
             => (item) =>
-            ((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9()).AutoImportAverageDailyUsage();
+            ((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9()).AutoImportAverageDailyUsage();
     }
 }

@@ -20,12 +20,12 @@ namespace App.Commands2
             => (item) =>
             {
                 // The command is shown only when the engine supports it.
-                item.SetAvailable(item.GetCommandManager().A().GetEngine().BN());
+                item.SetAvailable(item.GetCommandManager().GetContext().GetEngine().BN());
 
                 if (item.IsAvailable())
                 {
                     // With no grid view, ?? false disables the command.
-                    item.SetEnabled(((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9())?.ShouldAutoImportBufferZoneSizes() ?? false);
+                    item.SetEnabled(((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9())?.ShouldAutoImportBufferZoneSizes() ?? false);
                 }
             };
 
@@ -35,6 +35,6 @@ namespace App.Commands2
         /// </summary>
         public override CommandItem.ExecuteHandler ExecuteHandler
             => (item) =>
-            ((TableSelectionControllerBase)item.GetCommandManager().A().GetGridDataViewForType9())?.AutoImportBufferZoneSizes();
+            ((TableSelectionControllerBase)item.GetCommandManager().GetContext().GetGridDataViewForType9())?.AutoImportBufferZoneSizes();
     }
 }

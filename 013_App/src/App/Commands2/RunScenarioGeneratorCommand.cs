@@ -18,7 +18,7 @@ namespace App.Commands2
         public override CommandItem.UpdateHandler UpdateHandler
             => (item) =>
             {
-                Experiment2 experiment = item.GetCommandManager().A().GetActiveExperiment();
+                Experiment2 experiment = item.GetCommandManager().GetContext().GetActiveExperiment();
                 // A null experiment makes IsRunning() null, and null == false is false, so the
                 // command is disabled. It also needs at least one control that supports scenario
                 // generation.
@@ -34,9 +34,9 @@ namespace App.Commands2
                 if (item.IsEnabled())
                 {
                     // Scenarios are generated only when the view takes the controls for generation.
-                    if (item.GetCommandManager().A().CurrentExperimentView().ApplyDesignChanges())
+                    if (item.GetCommandManager().GetContext().CurrentExperimentView().ApplyDesignChanges())
                     {
-                        item.GetCommandManager().A().CurrentExperimentView().GenerateScenarios();
+                        item.GetCommandManager().GetContext().CurrentExperimentView().GenerateScenarios();
                     }
                 }
             };

@@ -20,7 +20,7 @@ namespace App.Commands2
         public override CommandItem.UpdateHandler UpdateHandler
             => (item) =>
             {
-                ExperimentRunner runner = item.GetCommandManager().A().r();
+                ExperimentRunner runner = item.GetCommandManager().GetContext().r();
                 // Editable only when the run starts by time zone and Be() is false.
                 item.SetEnabled(runner != null && (runner.GetSettings().RunStartType == Dorvetec.RunStartType.TimeZone && !runner.Be()));
 
@@ -46,7 +46,7 @@ namespace App.Commands2
             => (item) =>
             {
                 // Runs its own checks rather than trusting the enabled state.
-                ExperimentRunner runner = item.GetCommandManager().A().r();
+                ExperimentRunner runner = item.GetCommandManager().GetContext().r();
 
                 if (runner == null || runner.Be())
                 {
@@ -59,7 +59,7 @@ namespace App.Commands2
                     string timeZoneId = timeZoneItem.GetTimeZone()?.Id;
 
                     // ChangeValue records the old and new id so the choice can be undone.
-                    item.GetCommandManager().A().GetProjectContext().HUX.ChangeValue<string, DateParser>
+                    item.GetCommandManager().GetContext().GetProjectContext().HUX.ChangeValue<string, DateParser>
                     (runner.GetSettings(), "run start current time zone", runner.GetSettings().GetTimeZoneId(), timeZoneId,
                      static (settings, value) => settings.SetTimeZoneId(value));
                 }

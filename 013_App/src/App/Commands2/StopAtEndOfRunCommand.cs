@@ -26,7 +26,7 @@ namespace App.Commands2
 
         private void QueryStopAtEndOfRun(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // With the engine flag off, the command is hidden from availability and disabled.
             if (!projectController.GetEngine().BF())
             {
@@ -49,7 +49,7 @@ namespace App.Commands2
 
         private void StopAtEndOfRun(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             // Execute checks the engine flag again and does nothing if it is off.
             if (!projectController.GetEngine().BF())
             {

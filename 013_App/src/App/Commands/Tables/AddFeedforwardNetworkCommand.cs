@@ -19,13 +19,13 @@ internal class AddFeedforwardNetworkCommand : CommandBase
   /// check is used by the other add-model commands.
   /// </summary>
   public override CommandItem.UpdateHandler UpdateHandler =>
-    static command => command.SetEnabled(command.GetCommandManager().A()
+    static command => command.SetEnabled(command.GetCommandManager().GetContext()
       .IsNeuralNetworkModelAvailable(NeuralNetworkModelType.Unspecified, false, false));
   
   public override CommandItem.ExecuteHandler ExecuteHandler =>
     static command =>
     {
-      ProjectController controller = command.GetCommandManager().A();
+      ProjectController controller = command.GetCommandManager().GetContext();
       // Performs the same action as the generic add-model command.
       controller.ActiveEditor2().K();
     };

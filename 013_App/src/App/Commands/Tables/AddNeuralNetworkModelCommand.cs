@@ -16,13 +16,13 @@ internal class AddNeuralNetworkModelCommand : CommandBase
   /// Uses the same enable check as the feedforward and ONNX commands.
   /// </summary>
   public override CommandItem.UpdateHandler UpdateHandler =>
-    static command => command.SetEnabled(command.GetCommandManager().A()
+    static command => command.SetEnabled(command.GetCommandManager().GetContext()
       .IsNeuralNetworkModelAvailable(NeuralNetworkModelType.Unspecified, false, false));
   
   public override CommandItem.ExecuteHandler ExecuteHandler =>
     static command =>
     {
-      ProjectController controller = command.GetCommandManager().A();
+      ProjectController controller = command.GetCommandManager().GetContext();
       controller.ActiveEditor2().K();
     };
 }

@@ -18,7 +18,7 @@ internal class AddScriptedStepCommand : CommandBase
   public override CommandItem.UpdateHandler UpdateHandler => static command =>
   {
     command.SetEnabled(false);
-    if (command.GetCommandManager().A().ActiveSelectionSet != null)
+    if (command.GetCommandManager().GetContext().ActiveSelectionSet != null)
     {
       command.SetEnabled(true);
     }
@@ -26,7 +26,7 @@ internal class AddScriptedStepCommand : CommandBase
 
   public override CommandItem.ExecuteHandler ExecuteHandler => static command =>
   {
-    ScriptedStepsView view = command.GetCommandManager().A().ActiveSelectionSet;
+    ScriptedStepsView view = command.GetCommandManager().GetContext().ActiveSelectionSet;
     // Checked again because the selection may change between the update and execution.
     if (view != null) view.AddStep();
   };

@@ -15,13 +15,13 @@ internal class BarChartTypeCommand : CommandBase
 
   public override CommandItem.UpdateHandler UpdateHandler => static command =>
   {
-    command.GetCommandManager().A().SetLinkEditState(command);
+    command.GetCommandManager().GetContext().SetLinkEditState(command);
   };
 
   public override CommandItem.ExecuteHandler ExecuteHandler => static command =>
   {
     StatusChartBarType chartType = default;
-    ProjectController controller = command.GetCommandManager().A();
+    ProjectController controller = command.GetCommandManager().GetContext();
     // Nothing changes unless link editing is allowed and the current value is a chart type;
     // otherwise execution is a no-op.
     if (controller.HasLinkEditPredicate())

@@ -18,14 +18,14 @@ namespace App.Commands.Tables
     {
       // Sets the enabled state first; the current value is only refreshed when the command is
       // enabled.
-      command.GetCommandManager().A().SetLinkEditState(command);
+      command.GetCommandManager().GetContext().SetLinkEditState(command);
       if (command.IsEnabled())
       {
         bool found = false;
         // Looks for a chart type shared by all the items produced; when there are none or they
         // differ, Bar is shown.
         StatusChartBarType chartType = CommonValueFinder.GetCommonValue<StatusChartBarType, StatusChartBar>(new
-          CommonValueFinder.ItemProducer<StatusChartBar>(command.GetCommandManager().A().ForEachSelected),
+          CommonValueFinder.ItemProducer<StatusChartBar>(command.GetCommandManager().GetContext().ForEachSelected),
           static bar => bar.GetChartType(), out found);
         if (!found) chartType = StatusChartBarType.Bar;
         command.SetCurrentValue(chartType);

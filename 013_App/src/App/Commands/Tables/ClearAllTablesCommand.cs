@@ -25,7 +25,7 @@ namespace App.Commands.Tables
 
         private void CanClearAllTables(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             TableSelectionControllerBase controller = (TableSelectionControllerBase)projectController.GetGridDataViewForType9();
             // The view may be absent or not a table view. The null test keeps the command disabled
             // instead of throwing.
@@ -34,7 +34,7 @@ namespace App.Commands.Tables
 
         private void ClearAllTables(CommandItem command)
         {
-            ((TableSelectionControllerBase)command.GetCommandManager().A().GetGridDataViewForType9())?.ImportAllImportableTables();
+            ((TableSelectionControllerBase)command.GetCommandManager().GetContext().GetGridDataViewForType9())?.ImportAllImportableTables();
         }
     }
 }

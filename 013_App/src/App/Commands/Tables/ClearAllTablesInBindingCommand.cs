@@ -25,7 +25,7 @@ namespace App.Commands.Tables
 
         private void CanClearAllTablesInBinding(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             TableSelectionControllerBase controller = (TableSelectionControllerBase)projectController.GetGridDataViewForType9();
             // A missing table view leaves the command disabled, and the execute handler's
             // null-conditional call then does nothing.
@@ -34,7 +34,7 @@ namespace App.Commands.Tables
 
         private void ClearAllTablesInBinding(CommandItem command)
         {
-            ((TableSelectionControllerBase)command.GetCommandManager().A().GetGridDataViewForType9())?.ImportTablesBoundToBinding();
+            ((TableSelectionControllerBase)command.GetCommandManager().GetContext().GetGridDataViewForType9())?.ImportTablesBoundToBinding();
         }
     }
 }

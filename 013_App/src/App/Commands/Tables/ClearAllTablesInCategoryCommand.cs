@@ -25,7 +25,7 @@ namespace App.Commands.Tables
 
         private void CanClearAllTablesInCategory(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             TableSelectionControllerBase controller = (TableSelectionControllerBase)projectController.GetGridDataViewForType9();
             // With no table view, or no tables in the category, the command stays disabled, so
             // execute never runs against an empty set.
@@ -34,7 +34,7 @@ namespace App.Commands.Tables
 
         private void ClearAllTablesInCategory(CommandItem command)
         {
-            ((TableSelectionControllerBase)command.GetCommandManager().A().GetGridDataViewForType9())?.ImportTablesInCategory();
+            ((TableSelectionControllerBase)command.GetCommandManager().GetContext().GetGridDataViewForType9())?.ImportTablesInCategory();
         }
     }
 }

@@ -25,7 +25,7 @@ namespace App.Commands.Tables
 
         private void CanClearCurrentTable(CommandItem command)
         {
-            ProjectController projectController = command.GetCommandManager().A();
+            ProjectController projectController = command.GetCommandManager().GetContext();
             TableSelectionControllerBase controller = (TableSelectionControllerBase)projectController.GetGridDataViewForType9();
             // If nothing is selected, or the selection cannot be imported, the command is disabled
             // rather than failing on execute.
@@ -34,7 +34,7 @@ namespace App.Commands.Tables
 
         private void ClearCurrentTable(CommandItem command)
         {
-            ((TableSelectionControllerBase)command.GetCommandManager().A().GetGridDataViewForType9())?.ImportSelectedTableNow();
+            ((TableSelectionControllerBase)command.GetCommandManager().GetContext().GetGridDataViewForType9())?.ImportSelectedTableNow();
         }
     }
 }

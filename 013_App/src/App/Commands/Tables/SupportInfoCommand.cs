@@ -20,6 +20,6 @@ internal class SupportInfoCommand : CommandBase
   public override CommandItem.ExecuteHandler ExecuteHandler => static command =>
   {
     // Does nothing when no host window is available.
-    command.GetCommandManager().A().GetHostWindow()?.ShowInformationBox();
+    command.GetCommandManager().GetContext().GetHostWindow()?.ShowInformationBox();
   };
 }

@@ -44,7 +44,7 @@ namespace App.Grid.TimeEditors
                     // list is cleared.
                     if (_pendingButtons.TryGetValue(item, out var cancellingCommand))
                     {
-                        data.GetCommandManager().a().A(cancellingCommand).A().a(item);
+                        data.GetCommandManager().GetCommands().A(cancellingCommand).A().a(item);
                         _pendingButtons.Remove(item);
                     }
                 }
@@ -63,7 +63,7 @@ namespace App.Grid.TimeEditors
                             item.Tag = c.CommandParameter;
                             if (c.Icon != null)
                                 item.Image = c.Icon;
-                            data.GetCommandManager().a().A(c.Command).A().A(item);
+                            data.GetCommandManager().GetCommands().A(c.Command).A().A(item);
                             // Tracked apart from Tag, which holds the command parameter.
                             _pendingButtons.Add(item, c.Command);
                         }

@@ -67,7 +67,7 @@ namespace App.Grid.TimeEditors
                 // clearing, so old items don't keep receiving updates.
                 if (link.Item is BarButtonItem item && _pendingButtons.TryGetValue(item, out var cancellingCommand))
                 {
-                    data.GetCommandManager().a().A(cancellingCommand).A().a(item);
+                    data.GetCommandManager().GetCommands().A(cancellingCommand).A().a(item);
                     _pendingButtons.Remove(item);
                 }
             }
@@ -112,7 +112,7 @@ namespace App.Grid.TimeEditors
                                     command.Command,
                                     command.CommandParameter);
 
-                        data.GetCommandManager().a().A(command.Command).A().A(item);
+                        data.GetCommandManager().GetCommands().A(command.Command).A().A(item);
 
                         ToolTipHelper.ApplyToolTip(item, command.ShortDescription, command.Description);
 
