@@ -367,7 +367,7 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 			items.Add(category);
 			GridItemList itemList = items;
 			PropertyGridItem descriptionItem = new PropertyGridItem(ResourceStrings.acB(), category, propertyDefinition.Description, null, PropertyGridFeel.none, propertyDefinition.Description, new GridPropertyBase<string>(GetPropertyDescription));
-			descriptionItem.a(true);
+			descriptionItem.SetReadOnly(true);
 			itemList.Add(descriptionItem);
 			if (propertyDefinition is NumericPropertyDefinition numericDefinition)
 			{
@@ -389,7 +389,7 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 					{
 						return UnitConverter.A(unitType, unitSubType);
 					}));
-					unitsItem.a(true);
+					unitsItem.SetReadOnly(true);
 					PropertyGridItem item = unitsItem;
 					items.Add(item);
 				}
@@ -408,7 +408,7 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 			items.Add(category);
 			GridItemList itemList = items;
 			PropertyGridItem descriptionItem = new PropertyGridItem(ResourceStrings.acB(), category, importer.Description, null, PropertyGridFeel.none, importer.Description, new GridPropertyBase<string>(GetImporterDescription));
-			descriptionItem.a(true);
+			descriptionItem.SetReadOnly(true);
 			itemList.Add(descriptionItem);
 		}
 		// The add-in parameter rows appear only while an add-in is attached to the experiment.

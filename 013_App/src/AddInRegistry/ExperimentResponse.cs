@@ -539,7 +539,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 		{
 			UnitSubType = UnitConverter.A(UnitType, value, false);
 		}, null, () => UnitConverter.A(UnitType, null, UnitConverter.lxo.eTW), null, () => UnitType != UnitType.Unspecified, null, null, null));
-		unitsItem.a(true);
+		unitsItem.SetReadOnly(true);
 		unitsList.Add(unitsItem);
 		propertyList.Add(new PropertyGridItem(ResourceStrings.oR(), item, Objective, default(ResponseObjective), PropertyGridFeel.none, ResourceStrings.oq(), new GridPropertyBase<ResponseObjective>(() => Objective, delegate(ResponseObjective value)
 		{
@@ -582,7 +582,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 		PropertyGridItem formatItem = new PropertyGridItem(ResourceStrings.oI(), displayItem, "G6", "G6", PropertyGridFeel.none, ResourceStrings.oh(), new GridPropertyBase<string>(() => "G6", delegate
 		{
 		}, null, null, null, null, null, null, null));
-		formatItem.a(true);
+		formatItem.SetReadOnly(true);
 		displayList.Add(formatItem);
 		PropertyGridItem generalItem = PropertyGridItem.A(ResourceStrings.DE(), null, null, null, true);
 		propertyList.Add(generalItem);

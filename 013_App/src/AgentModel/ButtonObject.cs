@@ -310,7 +310,7 @@ namespace AgentModel
                 // item is marked with a(true).
                 PropertyGridItem attachedItem = new PropertyGridItem(BitmapFactory.C(), logicCategory, GetAttachedObject().InstanceName, null, Dorvetec.PropertyGridFeel.edit, BitmapFactory.c(),
                     new GridPropertyBase<string>(() => GetAttachedObject().InstanceName, null, null, null, null, null, null, null, null));
-                attachedItem.a(true);
+                attachedItem.SetReadOnly(true);
                 items.Add(attachedItem);
             }
 
@@ -319,7 +319,7 @@ namespace AgentModel
 
             if (readOnly)
             {
-                items.ForEach(item => item.a(true));
+                items.ForEach(item => item.SetReadOnly(true));
             }
 
             return items;

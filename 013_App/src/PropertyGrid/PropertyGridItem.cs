@@ -183,8 +183,6 @@ namespace PropertyGrid
             header = value;
         }
 
-        public void D(bool value) => SetHeader(value);
-
         public bool IsExpanded() => expanded;
 
         public void SetExpanded(bool value)
@@ -204,8 +202,6 @@ namespace PropertyGrid
             readOnly = value;
         }
 
-        public void a(bool value) => SetReadOnly(value);
-
         /// <summary>Read-only as set on the item itself (not through a category above it).</summary>
         public bool IsOwnReadOnly() => readOnly;
 
@@ -217,8 +213,6 @@ namespace PropertyGrid
         {
             dynamic = value;
         }
-
-        public void b(bool value) => SetDynamic(value);
 
         public bool IsDynamic() => dynamic;
 
@@ -259,8 +253,6 @@ namespace PropertyGrid
 
         public string GetName() => Name;
 
-        public bool b() => IsExpanded();
-
         /// <summary>True for an item put under the category its category name matches (not under a parent it names itself); the grid may move such an item under the item that provides it.</summary>
         public bool J() => nested;
 
@@ -270,8 +262,6 @@ namespace PropertyGrid
         {
             nested = value;
         }
-
-        public void d(bool value) => SetIsNested(value);
 
         /// <summary>A category shown even when no row under it is visible.</summary>
         public bool IsAlwaysVisible() => alwaysVisible;

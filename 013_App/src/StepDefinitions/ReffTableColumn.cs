@@ -534,7 +534,7 @@ namespace StepDefinitions
                 PropertyGridItem ls = lT.Find(new Predicate<PropertyGridItem>(this.IsKeyColumnValueItem));
                 if (ls != null)
                 {
-                    ls.a(true);
+                    ls.SetReadOnly(true);
                 }
             }
 

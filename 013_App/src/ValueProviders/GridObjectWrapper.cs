@@ -43,7 +43,7 @@ namespace ValueProviders
 			GridItemList filteredItemList = this.innerObject.GetGridPropertyItemList(itemList, context);
 			foreach (PropertyGridItem current in filteredItemList)
 			{
-				current.a(true);
+				current.SetReadOnly(true);
 			}
 			return filteredItemList;
 		}

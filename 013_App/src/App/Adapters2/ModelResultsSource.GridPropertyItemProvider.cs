@@ -58,11 +58,11 @@ namespace App.Adapters2
 					else
 					{
 						item.A(listToReuse.A(item.B()));
-						item.D(item.d() != null);
+						item.SetHeader(item.d() != null);
 					}
 					// The item is read-only whenever the table scope does not allow editing this
 					// column.
-					item.a(!table.GetScopeContext().o(column));
+					item.SetReadOnly(!table.GetScopeContext().o(column));
 					listToReuse.Add(item);
 					return listToReuse;
 				}
@@ -81,10 +81,10 @@ namespace App.Adapters2
 						else
 						{
 							newItem.A(listToReuse.A(newItem.B()));
-							newItem.D(newItem.d() != null);
+							newItem.SetHeader(newItem.d() != null);
 						}
 					}
-					newItem.a(!table.GetScopeContext().o(column));
+					newItem.SetReadOnly(!table.GetScopeContext().o(column));
 					listToReuse.Add(newItem);
 				}
 				return listToReuse;

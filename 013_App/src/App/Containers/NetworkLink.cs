@@ -1243,13 +1243,13 @@ namespace App.Containers
 			{
 				PropertyGridItem category = items.A(ResourceStrings.Dn());
 				PropertyGridItem summaryItem = new PropertyGridItem(ResourceStrings.aYc(), category, GetVerticesSummary(), GetVerticesSummary(), PropertyGridFeel.none, ResourceStrings.aYD(), new GridPropertyBase<string>(new Func<string>(() => this.GetVerticesSummary()), null, null, null, null, null, null, null, null));
-				summaryItem.a(true);
+				summaryItem.SetReadOnly(true);
 				PropertyGridItem verticesItem = summaryItem;
 				items.Add(verticesItem);
 				for (int i = 0; i < Math.Min(MaxDisplayedVertices, this.InteriorPoints.Length); i++)
 				{
 					PropertyGridItem pointItem = new PropertyGridItem(string.Format(ResourceStrings.aYC(), i + 1), verticesItem, this.GetVertexText(i), this.GetVertexText(i), PropertyGridFeel.none, ResourceStrings.aYb(), new VertexTextProperty(this, i));
-					pointItem.a(true);
+					pointItem.SetReadOnly(true);
 					PropertyGridItem item = pointItem;
 					items.Add(item);
 					items.Add(new PropertyGridItem(ResourceStrings.US(), item, this.InteriorPoints[i].biE, this.InteriorPoints[i].biE, PropertyGridFeel.none, ResourceStrings.Us(), new VertexCoordinateProperty(this, i, (Location2 point, double value) => new Location2(value, point.bie, point.biF), (Location2 point) => point.biE)));
@@ -1260,7 +1260,7 @@ namespace App.Containers
 				{
 					GridItemList list = items;
 					PropertyGridItem moreItem = new PropertyGridItem(string.Format(ResourceStrings.Xs(), this.InteriorPoints.Length - MaxDisplayedVertices), verticesItem, string.Empty, string.Empty, PropertyGridFeel.edit, string.Empty, null);
-					moreItem.a(true);
+					moreItem.SetReadOnly(true);
 					list.Add(moreItem);
 				}
 			}
@@ -1271,7 +1271,7 @@ namespace App.Containers
 				PropertyGridItem lengthItem = items.Find((PropertyGridItem gridItem) => gridItem.Cmf == this.LengthIsFixedProperty().Name);
 				if (lengthItem != null)
 				{
-					lengthItem.a(true);
+					lengthItem.SetReadOnly(true);
 				}
 			}
 			return items;

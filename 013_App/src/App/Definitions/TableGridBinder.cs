@@ -204,7 +204,7 @@ namespace App.Definitions
                 // are also wrapped so the child items they add to the grid become read-only too.
                 if (!KnownValuesStore.IsPropertyEditable(K))
                 {
-                    TableProperty.a(true);
+                    TableProperty.SetReadOnly(true);
                     if (TableProperty.F() is IGridItemListProvider)
                     {
                         PropertyItemWrapper GridItemHelper = new(TableProperty.F());
@@ -284,7 +284,7 @@ namespace App.Definitions
                 PropertyGridItem CategoryProperty = GridPropertyItemList.A(CategoryName);
 
                 PropertyGridItem StateProperty = new(K.Name, CategoryProperty, ValueAsString, ValueAsString, PropertyGridFeel.none, K.Description, new GridPropertyBase<string>(() => ValueAsString, null, null, null, null, null, null, null, null)) { HtD = K.DisplayName };
-                StateProperty.a(true);
+                StateProperty.SetReadOnly(true);
                 GridPropertyItemList.Add(StateProperty);
             });
 
@@ -373,7 +373,7 @@ namespace App.Definitions
                 GridItemList ChildProperties = GridPropertyItemList;
 
                 PropertyGridItem ExpressionProperty = new(AnalysisType == ValueMode.Interactive ? "Interactive Value" : "Plan Value", DisplayProperty, ValueAsString, ValueAsString, PropertyGridFeel.none, null, new GridPropertyBase<string>(() => ValueAsString, null, null, null, null, null, null, null, null));
-                ExpressionProperty.a(true);
+                ExpressionProperty.SetReadOnly(true);
                 ChildProperties.Add(ExpressionProperty);
 
                 string GetStatus()
@@ -395,7 +395,7 @@ namespace App.Definitions
                 // Status is passed as a getter, so the grid can re-read it instead of keeping the
                 // string taken at build time.
                 PropertyGridItem StatusProperty = new("Status", DisplayProperty, StatusString, StatusString, PropertyGridFeel.none, null, new GridPropertyBase<string>(GetStatus, null, null, null, null, null, null, null, null));
-                StatusProperty.a(true);
+                StatusProperty.SetReadOnly(true);
                 ChildProperties.Add(StatusProperty);
 
                 double HitPercent = Data.InBoundsConfidenceBound(Units.GetSettings().e());
@@ -416,11 +416,11 @@ namespace App.Definitions
                 }
 
                 PropertyGridItem ProbabilityProperty = new("Probability", DisplayProperty, HitPercentString, OutOfConfidence ? null : HitPercentString, PropertyGridFeel.none, null, new GridPropertyBase<string>(() => HitPercentString, null, null, null, null, null, null, null, () => HitPercentColor));
-                ProbabilityProperty.a(true);
+                ProbabilityProperty.SetReadOnly(true);
                 ChildProperties.Add(ProbabilityProperty);
 
                 PropertyGridItem ExpectedValueProperty = new("Expected Value", DisplayProperty, ExpectedValueString, ExpectedValueString, PropertyGridFeel.none, null, new GridPropertyBase<string>(() => ExpectedValueString, null, null, null, null, null, null, null, null));
-                ExpectedValueProperty.a(true);
+                ExpectedValueProperty.SetReadOnly(true);
                 ChildProperties.Add(ExpectedValueProperty);
             });
         }
@@ -580,7 +580,7 @@ namespace App.Definitions
                 itemListProvider.GetGridPropertyItemList(PropertyGridItemList, Schema);
                 for (int Index = TempCount; Index < PropertyGridItemList.Count; Index++)
                 {
-                    PropertyGridItemList[Index].a(GetReadOnly());
+                    PropertyGridItemList[Index].SetReadOnly(GetReadOnly());
                 }
                 return PropertyGridItemList;
             }

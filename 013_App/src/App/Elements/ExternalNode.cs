@@ -165,7 +165,7 @@ namespace App.Elements
                 () => rows,
                 null));
 
-            rowsItem.b(true);
+            rowsItem.SetDynamic(true);
             items.Add(rowsItem);
             return items;
         }

@@ -1007,11 +1007,11 @@ namespace App.Experimentation
 						{
 							string path = string.Concat(propertiesCategory.HtD, "/", item.B());
 							item.A(items.A(path));
-							item.D(item.d() != null);
+							item.SetHeader(item.d() != null);
 						}
 						if (!property.Bv().BT())
 						{
-							item.b(true);
+							item.SetDynamic(true);
 						}
 						items.Add(item);
 					}
@@ -1031,7 +1031,7 @@ namespace App.Experimentation
 								{
 									string path = string.Concat(propertiesCategory.HtD, "/", alternateItem.B());
 									alternateItem.A(items.A(path));
-									alternateItem.D(alternateItem.d() != null);
+									alternateItem.SetHeader(alternateItem.d() != null);
 								}
 							}
 							items.Add(alternateItem);

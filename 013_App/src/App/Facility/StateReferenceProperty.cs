@@ -173,7 +173,7 @@ namespace App.Facility
 			if (propBagDef != null)
 				propertyGroup = propBagDef.GetPropertyGroupDefinition(duy.dvH);
 			PropertyGridItem ls = new PropertyGridItem(ResourceStrings.aCW(), lsVar, (object)this.GetQueueSetAutoPlacementButtonLabel(propertyGroup), (object)this.GetQueueSetAutoPlacementButtonLabel(propertyGroup), PropertyGridFeel.button, ResourceStrings.aCw(), (IGridProperty)new GridPropertyBase<string>(new Func<string>(() => this.GetQueueSetAutoPlacementButtonLabel(propertyGroup)), (Action<string>)(o => { }), new Func<IObjectCollection>(() => this.GetIndexValuesFor(propertyGroup))));
-			ls.b(true);
+			ls.SetDynamic(true);
 			// The button is placed right after the first item matching that label. When no item
 			// matches, insertion happens at index firstIndex + 1.
 			int firstIndex = SequenceHelper.A<PropertyGridItem>(itemList, pg => pg.HtD == ResourceStrings.acA());

@@ -214,7 +214,7 @@ namespace App.Gauges
                     Dorvetec.PropertyGridFeel.edit,
                     BitmapFactory.c(),
                     new GridPropertyBase<string>(() => this.AttachedTarget.InstanceName, null, null, null, null, null, null, null, null));
-                item.a(true);
+                item.SetReadOnly(true);
                 list.Add(item);
             }
 

@@ -234,7 +234,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
         if (this.HostObject is not null)
         {
             PropertyGridItem hostItem = new PropertyGridItem(BitmapFactory.C(), category, this.HostObject.InstanceName, null, Dorvetec.PropertyGridFeel.edit, BitmapFactory.c(), new GridPropertyBase<string>(GetHostObjectName));
-            hostItem.a(true);
+            hostItem.SetReadOnly(true);
             items.Add(hostItem);
         }
 
@@ -243,7 +243,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
         // host name.
         if (this.isReadOnly)
         {
-            items.ForEach(static item => item.a(true));
+            items.ForEach(static item => item.SetReadOnly(true));
         }
 
         return items;

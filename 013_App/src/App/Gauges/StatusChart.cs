@@ -100,7 +100,7 @@ namespace App.Gauges
             {
                 var objectItem = new PropertyGridItem(BitmapFactory.C(), category, this.AssociatedObjectInstance.InstanceName, null, PropertyGridFeel.none, BitmapFactory.c(),
                                 new GridPropertyBase<string>(GetAssociatedObjectName, null, null, null, null, null, null, null, null));
-                objectItem.a(true);
+                objectItem.SetReadOnly(true);
                 items.Add(objectItem);
             }
 
@@ -110,12 +110,12 @@ namespace App.Gauges
             {
                 var item = new PropertyGridItem(BitmapFactory.CS(), category, GetSummarization(), Summarization.None.ToString(), PropertyGridFeel.list, BitmapFactory.aF(),
                                 new GridPropertyBase<Summarization>(GetSummarizationValue, SetSummarizationValue, null, null, null, CanEditSummarization, null, null, null));
-                item.a(false);
+                item.SetReadOnly(false);
                 items.Add(item);
 
                 item = new PropertyGridItem(BitmapFactory.CG(), category, GetAggregation(), Aggregation.None.ToString(), PropertyGridFeel.list, BitmapFactory.ae(),
                             new GridPropertyBase<Aggregation>(GetAggregationValue, SetAggregationValue, null, null, null, CanEditAggregation, null, null, null));
-                item.a(false);
+                item.SetReadOnly(false);
                 items.Add(item);
             }
 
@@ -125,7 +125,7 @@ namespace App.Gauges
             {
                 items.ForEach((gridItem) =>
                 {
-                    gridItem.a(true);
+                    gridItem.SetReadOnly(true);
                 });
             }
             return items;

@@ -403,14 +403,14 @@ namespace App.Gauges
 			if (this.AssociatedObjectInstance != null)
 			{
 				PropertyGridItem ls = new PropertyGridItem(BitmapFactory.C(), category, this.AssociatedObjectInstance.InstanceName, null, PropertyGridFeel.edit, BitmapFactory.c(), new GridPropertyBase<string>(new Func<string>(this.GetAssociatedObjectName), null, null, null, null, null, null, null, null));
-				ls.a(true);
+				ls.SetReadOnly(true);
 				items.Add(ls);
 			}
 			PropertyGridItem ls2 = new PropertyGridItem(BitmapFactory.CS(), category, this.GetSummarization(), EvlaRex.Summarization.None.ToString(), PropertyGridFeel.list, BitmapFactory.aF(), new GridPropertyBase<EvlaRex.Summarization>(new Func<EvlaRex.Summarization>(this.GetSummarizationForGrid), new Action<EvlaRex.Summarization>(this.SetSummarizationFromGrid), null, null, null, new Func<bool>(this.IsSummarizationEditable), null, null, null));
-			ls2.a(false);
+			ls2.SetReadOnly(false);
 			items.Add(ls2);
 			PropertyGridItem ls3 = new PropertyGridItem(BitmapFactory.CG(), category, this.GetAggregation(), EvlaRex.Aggregation.None.ToString(), PropertyGridFeel.list, BitmapFactory.ae(), new GridPropertyBase<EvlaRex.Aggregation>(new Func<EvlaRex.Aggregation>(this.GetAggregationForGrid), new Action<EvlaRex.Aggregation>(this.SetAggregationFromGrid), null, null, null, new Func<bool>(this.IsAggregationEditable), null, null, null));
-			ls3.a(false);
+			ls3.SetReadOnly(false);
 			items.Add(ls3);
 			// While the data source is being edited, every grid item, including the data source's
 			// own, is marked with a(true).
@@ -418,7 +418,7 @@ namespace App.Gauges
 			{
 				items.ForEach(delegate(PropertyGridItem item)
 				{
-					item.a(true);
+					item.SetReadOnly(true);
 				});
 			}
 			return items;

@@ -403,7 +403,7 @@ namespace App.Gauges
                     AssociatedObjectInstance.InstanceName, null, PropertyGridFeel.edit,
                     BitmapFactory.c(), new GridPropertyBase<string>(() => AssociatedObjectInstance.InstanceName,
                         null, null, null, null, null, null, null, null));
-                associatedObjectItem.a(true);
+                associatedObjectItem.SetReadOnly(true);
                 propertyGridItemList.Add(associatedObjectItem);
             }
 
@@ -412,7 +412,7 @@ namespace App.Gauges
                 BitmapFactory.aF(),
                 new GridPropertyBase<Summarization>(() => GetSummarization(), value => SetSummarization(value),
                     null, null, null, () => GetElements().HasTable(), null, null, null));
-            summarizationFunctionPropertyItem.a(false);
+            summarizationFunctionPropertyItem.SetReadOnly(false);
             propertyGridItemList.Add(summarizationFunctionPropertyItem);
 
             PropertyGridItem aggregationTypePropertyItem = new PropertyGridItem(BitmapFactory.CG(), category,
@@ -420,14 +420,14 @@ namespace App.Gauges
                 BitmapFactory.ae(),
                 new GridPropertyBase<Aggregation>(() => GetAggregation(), value => SetAggregation(value),
                     null, null, null, () => GetElements().HasTable(), null, null, null));
-            aggregationTypePropertyItem.a(false);
+            aggregationTypePropertyItem.SetReadOnly(false);
             propertyGridItemList.Add(aggregationTypePropertyItem);
 
             // While an update is in progress, every grid item is set with the same flag, including
             // items added earlier by the point collection.
             if (_updateInProgress)
             {
-                propertyGridItemList.ForEach(pgItem => pgItem.a(true));
+                propertyGridItemList.ForEach(pgItem => pgItem.SetReadOnly(true));
             }
 
             return propertyGridItemList;

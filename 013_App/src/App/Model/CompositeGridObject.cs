@@ -207,11 +207,11 @@ namespace App.Model
                     {
                         item = new PropertyGridItem(name, parent, CommonValueFinder.GetCommonValue<object, IndexedItem>(group, entry => entry.Item.Cmg), CommonValueFinder.GetCommonValue<object, IndexedItem>(group, entry => entry.Item.CmH), CommonValueFinder.GetCommonValue(group, entry => entry.Item.a()), CommonValueFinder.GetCommonValue(group, entry => entry.Item.Cmi), property); 
                     } 
-                    item.A(CommonValueFinder.GetCommonValue(group, entry => entry.Item.b()));
-                    item.a(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsOwnReadOnly()));
-                    item.b(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsDynamic()));
-                    item.d(CommonValueFinder.GetCommonValue(group, entry => entry.Item.J()));
-                    item.D(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsHeader()));
+                    item.A(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsExpanded()));
+                    item.SetReadOnly(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsOwnReadOnly()));
+                    item.SetDynamic(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsDynamic()));
+                    item.SetIsNested(CommonValueFinder.GetCommonValue(group, entry => entry.Item.J()));
+                    item.SetHeader(CommonValueFinder.GetCommonValue(group, entry => entry.Item.IsHeader()));
                     IndexedItem result = new IndexedItem { Item = item, Index = index }; 
                     return result; 
                 }

@@ -315,7 +315,7 @@ namespace App.Model
 						item.A(items.Find(candidate => candidate.Cmf == property.Bv().ParentProperty.Name));
 					} else {
 						item.A(items.A(item.B()));
-						item.D(item.d() != null);
+						item.SetHeader(item.d() != null);
 					}
 					item.SetBoldedState(property.Bv().IsBolded());
 					items.Add(item);
@@ -330,7 +330,7 @@ namespace App.Model
 								alternateItem.A(items.Find(candidate => candidate.Cmf == property.Bv().ParentProperty.Name));
 							} else {
 								alternateItem.A(items.A(alternateItem.B()));
-								alternateItem.D(alternateItem.d() != null);
+								alternateItem.SetHeader(alternateItem.d() != null);
 							}
 						}
 						alternateItem.SetBoldedState(property.Bv().IsBolded());

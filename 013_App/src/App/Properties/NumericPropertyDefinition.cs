@@ -535,7 +535,7 @@ namespace App.Properties
                     null));
             if (!BT())
             {
-                unitsItem.b(true);
+                unitsItem.SetDynamic(true);
             }
             items.Add(unitsItem);
 

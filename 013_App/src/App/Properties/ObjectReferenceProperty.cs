@@ -1037,7 +1037,7 @@ namespace App.Properties {
                                                                           (Func<bool>)null,
                                                                           (Func<IObjectCollection>)null,
                                                                           (Func<System.Drawing.Color>)null ) );
-      placement.a( true );
+      placement.SetReadOnly( true );
       items.Add( placement );
 
       items.Add( CreateValueItem( ResourceStrings.US(), placement, this.offsetX, this.offsetX.GetText(), ResourceStrings.Us(),

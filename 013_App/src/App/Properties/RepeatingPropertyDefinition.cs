@@ -65,11 +65,11 @@ namespace App.Properties {
             // stays current. The setter does nothing, because the button's value is only edited
             // through the row collection.
             var ls_collections = new global::PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.aCX(), category, this.GetButtonText(group), this.GetButtonText(group), Dorvetec.PropertyGridFeel.button, global::AddInContexts.ResourceStrings.aCx(), new global::ValueProviders.GridPropertyBase<string>(() => this.GetButtonText(group), (string value) => {}, () => new global::App.Model.RepeatGroupRowCollection(this, this.GetTuples(group))));
-            ls_collections.b(true);
+            ls_collections.SetDynamic(true);
             // The zero-tuples switch can be edited only while the group has no default rows. If
             // GetTuples returns null, the check reports that it cannot be edited.
             var repeating_groups_enabled = new global::PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.acn(), ls_collections, this.GetTuples(group).UseZeroTuples, false, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.acN(), new global::ValueProviders.GridPropertyBase<bool>(() => this.GetTuples(group).UseZeroTuples, value => this.GetTuples(group).UseZeroTuples = value, null, null, null, () => this.GetTuples(group) != null && this.GetTuples(group).Count == 0, null, null, null));
-            repeating_groups_enabled.b(true);
+            repeating_groups_enabled.SetDynamic(true);
             items.Add(repeating_groups_enabled);
             // The collection button is placed right after the item whose HtD matches acA. If no
             // item matches, the index A returns decides where it goes.

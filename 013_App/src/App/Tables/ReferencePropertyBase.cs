@@ -491,7 +491,7 @@ namespace App.Tables
                                     // this puts the found item into the right order in the list
                                     foundItem.A( gridItemList.A( foundItem.B() ) );
                                              // The flag is set on whether the item has children.
-                                             foundItem.D( foundItem.d() != null );
+                                             foundItem.SetHeader( foundItem.d() != null );
                                 }
                             }
                         }

@@ -294,7 +294,7 @@ namespace App.Tables
                         else
                         {
                             processItem.A(items.A(processItem.B()));
-                            processItem.D(processItem.d() != null);
+                            processItem.SetHeader(processItem.d() != null);
                         }
 
                         if (processItem.d() == pathGroup)
@@ -327,7 +327,7 @@ namespace App.Tables
                                 else
                                 {
                                     child.A(items.A(child.B()));
-                                    child.D(child.d() != null);
+                                    child.SetHeader(child.d() != null);
                                 }
                             }
 

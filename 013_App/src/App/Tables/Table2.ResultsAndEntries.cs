@@ -560,7 +560,7 @@ namespace App.Tables
 				// one setting controls all entries together.
 				foreach (PropertyGridItem item in gridItemList)
 				{
-					item.a(!this.feelState.O());
+					item.SetReadOnly(!this.feelState.O());
 				}
 				return itemList;
 			}

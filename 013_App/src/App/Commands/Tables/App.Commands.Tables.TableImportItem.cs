@@ -50,7 +50,7 @@ internal class TableImportItem : IGridObject
 		basiclist.A(ResourceStrings.cX());
 		// The name row reads its value through GetGridName, so it reflects the current name.
 		PropertyGridItem ls2 = new PropertyGridItem("Name", ls, GetName(), GetName(), Dorvetec.PropertyGridFeel.edit, "", new GridPropertyBase<string>(GetGridName));
-		ls2.a(true);
+		ls2.SetReadOnly(true);
 		basiclist.Add(ls2);
 		return basiclist;
 	}
