@@ -317,7 +317,7 @@ namespace Commands
         }
         private object GetCategoryList(CommandItem oa)
         {
-            return new List<string>(ActiveRun.GetFacilityModel().CG().a().Select<DayPattern2, string>(DelegateCache.Instance.GetSourceName));
+            return new List<string>(ActiveRun.GetFacilityModel().CG().GetDayPatterns().Select<DayPattern2, string>(DelegateCache.Instance.GetSourceName));
         }
         /// <summary>
         /// The binding carries the owner and the source command, so the per-row callback can read

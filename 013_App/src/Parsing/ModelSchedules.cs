@@ -41,12 +41,7 @@ namespace Parsing
 		}
 
 		//================================================================================================
-		// The short names and GetSchedules are the same three lists under the names other callers use.
-		internal DayPatternCollection a() => GetDayPatterns();
-
-		internal WorkScheduleCollection A() => GetWorkSchedules();
-
-		internal TableScheduleList B() => GetTableSchedules();
+		// GetSchedules is the table schedules under the name other callers use.
 
 		internal TableScheduleList GetSchedules() => GetTableSchedules();
 

@@ -33,7 +33,7 @@ namespace ValueProviders
             List<string> result = new List<string>();
 
             // Show all of the day patterns
-            foreach (DayPattern2 dayPatternObj in ml.GetEnvironment().a())
+            foreach (DayPattern2 dayPatternObj in ml.GetEnvironment().GetDayPatterns())
                 result.Add(dayPatternObj.Name);
 
             return ChoicesOf(ml, result, typeof(DayPatternPropertyDefinition), property, nullValue);

@@ -216,58 +216,58 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncProcessCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.Synchronize(current.GetEnvironment().a(), source.GetEnvironment().a(), DelegateCache.Instance.CountDayPatterns, DelegateCache.Instance.DayPatternAt, delegate(int index, DayPattern2 item)
+        global::Resources.ListSynchronizer.Synchronize(current.GetEnvironment().GetDayPatterns(), source.GetEnvironment().GetDayPatterns(), DelegateCache.Instance.CountDayPatterns, DelegateCache.Instance.DayPatternAt, delegate(int index, DayPattern2 item)
         {
-            owner.GetEnvironment().a().Insert(index, item);
+            owner.GetEnvironment().GetDayPatterns().Insert(index, item);
         }, delegate(int from, int to)
         {
-            DayPattern2 item = owner.GetEnvironment().a()[from];
-            owner.GetEnvironment().a().RemoveAt(from);
-            owner.GetEnvironment().a().Insert(to, item);
+            DayPattern2 item = owner.GetEnvironment().GetDayPatterns()[from];
+            owner.GetEnvironment().GetDayPatterns().RemoveAt(from);
+            owner.GetEnvironment().GetDayPatterns().Insert(to, item);
         }, DelegateCache.Instance.CompareDayPatternNames, delegate(int index)
         {
-            owner.GetEnvironment().a().RemoveAt(index);
+            owner.GetEnvironment().GetDayPatterns().RemoveAt(index);
         }, delegate(DayPattern2 item, int index)
         {
-            owner.GetEnvironment().a().ReplaceAt(index, item);
+            owner.GetEnvironment().GetDayPatterns().ReplaceAt(index, item);
         }, DelegateCache.Instance.DoNothingWithDayPatterns);
     }
 
     private static void SyncRouteCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.Synchronize(current.GetEnvironment().A(), source.GetEnvironment().A(), DelegateCache.Instance.CountWorkSchedules, DelegateCache.Instance.WorkScheduleAt, delegate(int index, WorkSchedule item)
+        global::Resources.ListSynchronizer.Synchronize(current.GetEnvironment().GetWorkSchedules(), source.GetEnvironment().GetWorkSchedules(), DelegateCache.Instance.CountWorkSchedules, DelegateCache.Instance.WorkScheduleAt, delegate(int index, WorkSchedule item)
         {
-            owner.GetEnvironment().A().Insert(index, item);
+            owner.GetEnvironment().GetWorkSchedules().Insert(index, item);
         }, delegate(int from, int to)
         {
-            WorkSchedule item = owner.GetEnvironment().A()[from];
-            owner.GetEnvironment().A().RemoveAt(from);
-            owner.GetEnvironment().A().Insert(to, item);
+            WorkSchedule item = owner.GetEnvironment().GetWorkSchedules()[from];
+            owner.GetEnvironment().GetWorkSchedules().RemoveAt(from);
+            owner.GetEnvironment().GetWorkSchedules().Insert(to, item);
         }, DelegateCache.Instance.CompareWorkScheduleNames, delegate(int index)
         {
-            owner.GetEnvironment().A().RemoveAt(index);
+            owner.GetEnvironment().GetWorkSchedules().RemoveAt(index);
         }, delegate(WorkSchedule item, int index)
         {
-            owner.GetEnvironment().A().ReplaceAt(index, item);
+            owner.GetEnvironment().GetWorkSchedules().ReplaceAt(index, item);
         }, DelegateCache.Instance.DoNothingWithWorkSchedules);
     }
 
     private static void SyncSensorCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.Synchronize(current.GetEnvironment().B(), source.GetEnvironment().B(), DelegateCache.Instance.CountTableSchedules, DelegateCache.Instance.TableScheduleAt, delegate(int index, TableSchedule item)
+        global::Resources.ListSynchronizer.Synchronize(current.GetEnvironment().GetTableSchedules(), source.GetEnvironment().GetTableSchedules(), DelegateCache.Instance.CountTableSchedules, DelegateCache.Instance.TableScheduleAt, delegate(int index, TableSchedule item)
         {
-            owner.GetEnvironment().B().Insert(index, item);
+            owner.GetEnvironment().GetTableSchedules().Insert(index, item);
         }, delegate(int from, int to)
         {
-            TableSchedule item = owner.GetEnvironment().B()[from];
-            owner.GetEnvironment().B().RemoveAt(from);
-            owner.GetEnvironment().B().Insert(to, item);
+            TableSchedule item = owner.GetEnvironment().GetTableSchedules()[from];
+            owner.GetEnvironment().GetTableSchedules().RemoveAt(from);
+            owner.GetEnvironment().GetTableSchedules().Insert(to, item);
         }, DelegateCache.Instance.CompareTableScheduleNames, delegate(int index)
         {
-            owner.GetEnvironment().B().RemoveAt(index);
+            owner.GetEnvironment().GetTableSchedules().RemoveAt(index);
         }, delegate(TableSchedule item, int index)
         {
-            owner.GetEnvironment().B().ReplaceAt(index, item);
+            owner.GetEnvironment().GetTableSchedules().ReplaceAt(index, item);
         }, DelegateCache.Instance.DoNothingWithTableSchedules);
     }
 

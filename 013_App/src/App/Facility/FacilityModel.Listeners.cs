@@ -69,12 +69,12 @@ namespace App.Facility
         action((ISearchable)network);
       }
 
-      foreach (DayPattern2 pattern in GetEnvironment().a())
+      foreach (DayPattern2 pattern in GetEnvironment().GetDayPatterns())
       {
         action((ISearchable)pattern);
       }
 
-      foreach (WorkSchedule schedule in GetEnvironment().A())
+      foreach (WorkSchedule schedule in GetEnvironment().GetWorkSchedules())
       {
         action((ISearchable)schedule);
       }
@@ -330,7 +330,7 @@ namespace App.Facility
           table.GetScopeContext().A(dispatcher.UpdateHandler ?? (dispatcher.UpdateHandler = new Action<StateVariable2>(dispatcher.Dispatch)));
         }
       }
-      foreach (WorkSchedule schedule in GetEnvironment().A())
+      foreach (WorkSchedule schedule in GetEnvironment().GetWorkSchedules())
       {
         if (scope == ListenerScope.IncludingInherited || schedule.IsOwnedBy(this))
         {
@@ -350,7 +350,7 @@ namespace App.Facility
           }
         }
       }
-      foreach (TableSchedule tableSchedule in GetEnvironment().B())
+      foreach (TableSchedule tableSchedule in GetEnvironment().GetTableSchedules())
       {
         if (scope == ListenerScope.IncludingInherited || tableSchedule.IsOwnedBy(this))
         {
@@ -358,7 +358,7 @@ namespace App.Facility
           NotifyNested(tableSchedule, action);
         }
       }
-      foreach (DayPattern2 pattern in GetEnvironment().a())
+      foreach (DayPattern2 pattern in GetEnvironment().GetDayPatterns())
       {
         if (scope == ListenerScope.IncludingInherited || pattern.IsOwnedBy(this))
         {

@@ -41,12 +41,12 @@ namespace App.Model
       // sorted among themselves.
       if (scheduleProperty.TypeOfSchedule == Dorvetec.ScheduleType.CapacitySchedule) //if this is a capacity schedule, then include all work schedule and table schedule names
       {
-        foreach (var workSchedule in objectDefinition.GetEnvironment().A())
+        foreach (var workSchedule in objectDefinition.GetEnvironment().GetWorkSchedules())
         {
           returnResult.Add(workSchedule.Name);
         }
 
-        foreach (var tableSchedule in objectDefinition.GetEnvironment().B())
+        foreach (var tableSchedule in objectDefinition.GetEnvironment().GetTableSchedules())
         {
           returnResult.Add(tableSchedule.Name);
         }

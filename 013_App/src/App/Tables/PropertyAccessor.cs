@@ -76,12 +76,12 @@ namespace App.Tables
 				FacilityModel facility = HXm;
 				if (facility != null)
 				{
-					Experimentation.WorkSchedule workSchedule = SequenceHelper.A<Experimentation.WorkSchedule>(facility.GetEnvironment().A()).FirstOrDefault(candidate => NameComparer.a(scheduleName, candidate.Name));
+					Experimentation.WorkSchedule workSchedule = SequenceHelper.A<Experimentation.WorkSchedule>(facility.GetEnvironment().GetWorkSchedules()).FirstOrDefault(candidate => NameComparer.a(scheduleName, candidate.Name));
 
 					// Table schedules take precedence over work schedules with the same name.
 					// Table names match by exact string equality, work schedule names through
 					// NameComparer.
-					WorkSchedule schedule = ((WorkSchedule)SequenceHelper.A<Experimentation.TableSchedule>(facility.GetEnvironment().B()).FirstOrDefault(candidate => candidate.Name == scheduleName)) ?? workSchedule;
+					WorkSchedule schedule = ((WorkSchedule)SequenceHelper.A<Experimentation.TableSchedule>(facility.GetEnvironment().GetTableSchedules()).FirstOrDefault(candidate => candidate.Name == scheduleName)) ?? workSchedule;
 					// A found schedule is accepted only when TypeOfSchedule is its default value;
 					// any other type returns the ES error.
 					if ((scheduleType == default(ScheduleType)) && schedule != null)
