@@ -135,7 +135,7 @@ namespace Commands
 
             // The element is created inside this scope, but recorded as an undoable add only after
             // the scope ends.
-            using (GetController().be())
+            using (GetController().BeginSelectionBatch())
             {
                 newElement = this.facility.A(elementType, this.facility.GetUniqueName(elementType.Name), ElementScope.Public, false);
             }
@@ -147,7 +147,7 @@ namespace Commands
 
         public bool CanDeleteSelectedElement()
         {
-            if (this.aD().bG() is Element element)
+            if (this.aD().GetCurrentObject() is Element element)
             {
                 // An auto-created element is deletable only if it has no owner, and any element
                 // must belong to the selection context.
@@ -166,14 +166,14 @@ namespace Commands
         /// </summary>
         public void DeleteSelectedElement()
         {
-            if (this.aD().bG() is Element element)
+            if (this.aD().GetCurrentObject() is Element element)
             {
                 if (this.CanDeleteSelectedElement())
                 {
                     this.aD().GetProjectContext().HUX.Execute(new RemoveElementCommand(this.aD().ActiveRun.GetFacilityModel(), element));
 
                     // If the current object gets deleted, select the project instead.
-                    if ((this.aD().bG() == element))
+                    if ((this.aD().GetCurrentObject() == element))
                     {
                         // Clears the selection so the grid falls back to the project.
                         this.aD().A((IGridObject)null, (PropertyGridContext)null, default(bool?));
@@ -184,7 +184,7 @@ namespace Commands
 
         public bool HasOwnedSelection()
         {
-            return (this.aD().bG() as Element)?.IsOwnedBy(this.SelectionContext) ?? false;
+            return (this.aD().GetCurrentObject() as Element)?.IsOwnedBy(this.SelectionContext) ?? false;
         }
 
         public bool CanCopyElement()
@@ -272,7 +272,7 @@ namespace Commands
                                 Element el = Element.CreateFromXml(xmlReader,
                                     reader,
                                     this.facility,
-                                    GetController().B());
+                                    GetController().GetServices());
 
                                 if (el != null)
                                 {

@@ -341,33 +341,33 @@ namespace Commands
 
     private void CommitView(CommandItem oa)
     {
-        if (aY() == null)
+        if (GetActiveLink() == null)
         {
             return;
         }
 
-        aY().AddAdditionalSymbol();
+        GetActiveLink().AddAdditionalSymbol();
     }
 
     private void EnableWhenSymbolsAvailable(CommandItem oa)
     {
         SetLayerFromFilter(oa);
-        if (this.aY() == null)
+        if (this.GetActiveLink() == null)
         {
             oa.SetEnabled(false);
             return;
         }
-        if (this.aY().V().GetSelection().IsSingle() == false)
+        if (this.GetActiveLink().V().GetSelection().IsSingle() == false)
         {
             oa.SetEnabled(false);
             return;
         }
-        if ((!(this.aY().V().GetSelection().GetFirst() is ChartSettings)))
+        if ((!(this.GetActiveLink().V().GetSelection().GetFirst() is ChartSettings)))
         {
             oa.SetEnabled(false);
             return;
         }
-        if (((ChartSettings)this.aY().V().GetSelection().GetFirst()).HasCurrentLook() == false)
+        if (((ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst()).HasCurrentLook() == false)
         {
             oa.SetEnabled(false);
             return;
@@ -385,16 +385,16 @@ namespace Commands
         // leaving the item enabled only when aY() holds a ChartSettings view.
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
             oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
         int index = 0;
         int total = 1;
-        if (this.aY() != null)
+        if (this.GetActiveLink() != null)
         {
-            if (this.aY().V().GetSelection().IsSingle() == true && (this.aY().V().GetSelection().GetFirst() is ChartSettings))
+            if (this.GetActiveLink().V().GetSelection().IsSingle() == true && (this.GetActiveLink().V().GetSelection().GetFirst() is ChartSettings))
             {
-                ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
+                ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
                 // Clamped so a negative CurrentSymbolIndex shows as symbol 1 and a count of zero
                 // shows as a total of 1, which keeps the label from reading "0 of 0".
                 index = Math.Max(0, aKBView.CurrentSymbolIndex);
@@ -435,22 +435,22 @@ namespace Commands
 
         List<IMenuItem> symbolContextItemList = new List<IMenuItem>();
 
-        if (aY() == null)
+        if (GetActiveLink() == null)
         {
             return symbolContextItemList;
         }
 
-        if (aY().V().GetSelection().IsSingle() == false)
+        if (GetActiveLink().V().GetSelection().IsSingle() == false)
         {
             return symbolContextItemList;
         }
 
-        if ((aY().V().GetSelection().GetFirst() is ChartSettings) == false)
+        if ((GetActiveLink().V().GetSelection().GetFirst() is ChartSettings) == false)
         {
             return symbolContextItemList;
         }
 
-        ChartSettings aKBView = (ChartSettings)aY().V().GetSelection().GetFirst();
+        ChartSettings aKBView = (ChartSettings)GetActiveLink().V().GetSelection().GetFirst();
         string[] mappedSymbols = null;
         string stypeName = aKBView.GetLookNamesSource();
         if (string.IsNullOrWhiteSpace(stypeName) == false && aKBView.Cm() != null)
@@ -510,12 +510,12 @@ namespace Commands
 
     private void SetActiveSymbol(CommandItem oa)
     {
-        if (this.aY() == null)
+        if (this.GetActiveLink() == null)
         {
             return;
         }
 
-        aY().SelectActiveLook(((int)oa.GetCurrentValue()).ToString(System.Globalization.CultureInfo.InvariantCulture));
+        GetActiveLink().SelectActiveLook(((int)oa.GetCurrentValue()).ToString(System.Globalization.CultureInfo.InvariantCulture));
     }
 
     private void EnableWhenMultiSymbol(CommandItem oa)
@@ -523,19 +523,19 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
             oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
     }
 
     private void ResetActiveView(CommandItem oa)
     {
-        if (aY() == null)
+        if (GetActiveLink() == null)
         {
             return;
         }
 
-        aY().RemoveActiveSymbol();
+        GetActiveLink().RemoveActiveSymbol();
     }
 
     private void EnableWhenSymbolCountAbove(CommandItem oa)
@@ -543,19 +543,19 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
             oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
     }
 
     private void ReloadView(CommandItem oa)
     {
-        if (aY() == null)
+        if (GetActiveLink() == null)
         {
             return;
         }
 
-        aY().ResetActiveSymbolToExternal();
+        GetActiveLink().ResetActiveSymbolToExternal();
     }
 
     private void UpdateSymbolMetadata(CommandItem oa)
@@ -566,7 +566,7 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
             oa.SetVisible((aKBView.CurrentLookSymbol != null));
             oa.SetEnabled(((aKBView.CurrentLookSymbol != null) && (!aKBView.ShowsExternalSymbol())));
         }
@@ -574,22 +574,22 @@ namespace Commands
 
     private void PromptAnimationList(CommandItem oa)
     {
-        if (aY() == null)
+        if (GetActiveLink() == null)
         {
             return;
         }
 
-        if (aY().V().GetSelection().IsSingle() == false)
+        if (GetActiveLink().V().GetSelection().IsSingle() == false)
         {
             return;
         }
 
-        if ((!(aY().V().GetSelection().GetFirst() is ChartSettings)))
+        if ((!(GetActiveLink().V().GetSelection().GetFirst() is ChartSettings)))
         {
             return;
         }
 
-        ChartSettings aKBView = (ChartSettings)aY().V().GetSelection().GetFirst();
+        ChartSettings aKBView = (ChartSettings)GetActiveLink().V().GetSelection().GetFirst();
         // Needs both the animation list and a host to prompt through; otherwise the command does
         // nothing.
         if (aKBView.hAK == null || host == null)
@@ -611,7 +611,7 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.aY().V().GetSelection().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
             bool hasAnimations = aKBView.hAK != null;
             oa.SetEnabled(hasAnimations);
             oa.SetVisible(hasAnimations);
@@ -959,7 +959,7 @@ namespace Commands
 
     private void EnableWhenLinkedOwned(CommandItem oa)
     {
-        var objToDeleteFrom = (this.bG() as StateVariable2);
+        var objToDeleteFrom = (this.GetCurrentObject() as StateVariable2);
         // Deletion requires the selected state variable to belong to the selected token state, and
         // that token state to belong to the selection context.
         oa.SetEnabled(((this.IsModelViewActive(ActiveEditorViewType) == true) && (this.ActiveEditor() != null)) && ((this.ActiveEditor().TokenStates.n() != null) && (objToDeleteFrom != null) && objToDeleteFrom.IsOwnedBy(ActiveEditor().TokenStates.n()) && this.ActiveEditor().TokenStates.n().IsOwnedBy(ActiveEditor().SelectionContext)));

@@ -344,7 +344,7 @@ namespace Commands
 		private void RefreshSelectedTable(CommandItem command)
 		{
 			GetGridDataViewForType9()?.az();
-			bf();
+			RaiseStateChanged();
 		}
 		/// <summary>
 		/// With a grid view, the selected table must exist, be owned and have an export binding.
@@ -381,7 +381,7 @@ namespace Commands
 		{
 			GetGridDataViewForType9()?.HasTablesBoundToBinding();
 			FindActiveExpressionTarget()?.RemoveActiveExportBinding();
-			bf();
+			RaiseStateChanged();
 		}
 
 		private void UpdateSelectionState5(CommandItem command)

@@ -368,7 +368,7 @@ internal sealed partial class ProjectController : IDisposable
 		{
 			ActiveSelectionView?.SetActiveBinding(binding);
 		}
-		bf();
+		RaiseStateChanged();
 	}
 
 	private void QueryExportBindingSelection(CommandItem command)
@@ -415,7 +415,7 @@ internal sealed partial class ProjectController : IDisposable
 				ActiveSelectionView?.SetActiveExportBinding(binding2);
 			}
 		}
-		bf();
+		RaiseStateChanged();
 	}
 
 	/// <summary>

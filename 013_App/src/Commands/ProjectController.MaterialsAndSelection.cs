@@ -734,9 +734,6 @@ namespace Commands
 			return this.dataBinder;
 		}
 
-		// The property grid controller under the name the show-properties command uses.
-		internal PropertyGridController bF() => this.GetPropertyGridController();
-
 		// The property grid controller under the name AddSelectionChanged uses: its command manager
 		// is the one besides the controller's own that the handler is given.
 		internal PropertyGridController GetShell() => this.GetPropertyGridController();
@@ -822,8 +819,6 @@ namespace Commands
 		public void RemoveSelectionChanged(Action<IGridObject> handler) => this.RemoveCurrentObjectChanged(handler);
 
 		public IGridObject GetSelectedGridObject() => this.GetCurrentObject();
-
-		public IGridObject bG() => this.GetCurrentObject();
 
 		internal void RefreshPropertyWindows() => this.RefreshPropertyGrid();
 
@@ -1126,10 +1121,6 @@ namespace Commands
 
 		public IDisposable SuppressNotifications() => this.BeginRefreshBatch();
 
-		// The same scope under the name the undo/redo, table import/export and object-instance
-		// edits use (each, like SuppressNotifications, wraps a run of model changes).
-		public IDisposable bI() => this.BeginRefreshBatch();
-
 		public void EnterRefreshLock()
 		{
 			this.GetRefreshLock().Enter();
@@ -1139,14 +1130,6 @@ namespace Commands
 		{
 			this.GetRefreshLock().Exit();
 		}
-
-		// The refresh lock's pair and the error view update under the names the edits of a
-		// list and the error list use.
-		internal void bi() => this.EnterRefreshLock();
-
-		internal void bJ() => this.ExitRefreshLock();
-
-		internal void bK() => this.UpdateErrorView();
 
 		/// <summary>
 		/// While refresh is locked, nothing happens and both the deferred error-view update and the
@@ -1252,8 +1235,6 @@ namespace Commands
 		// The process panels under the names callers use.
 		internal StepSetPanel GetWatchChain() => this.CurrentStepSetPanel();
 
-		internal StepSetPanel bk() => this.CurrentStepSetPanel();
-
 		/// <summary>
 		/// Returns the states view only when the active view is the states view of the model
 		/// container.
@@ -1267,9 +1248,7 @@ namespace Commands
 			return null;
 		}
 
-		// The states view under the names the state commands use.
-		private StatesView aE() => this.CurrentStatesView();
-
+		// The states view under the name the state commands use.
 		private StatesView GetStatesViewController() => this.CurrentStatesView();
 
 		/// <summary>
@@ -1283,8 +1262,6 @@ namespace Commands
 			}
 			return null;
 		}
-
-		internal StepSetPanel f(ExperimentRunner run) => this.GetStepSetPanelFor(run);
 
 		/// <summary>
 		/// Returns the scripted steps view only when it is the active view of the model container.
@@ -1371,9 +1348,6 @@ namespace Commands
 			return this.ActiveRun?.GetFacilityModel().IsReadOnly();
 		}
 
-		// The busy state under the name the process panel's step reordering checks.
-		internal bool bL() => this.IsActiveRunBusy();
-
 		/// <summary>
 		/// The result is null, not empty, when no project is loaded, so callers must check for
 		/// null.
@@ -1390,14 +1364,6 @@ namespace Commands
 
 		// The names of the busy runs under the names the state and event lists use.
 		internal IEnumerable<string> GetRunningModelNames() => this.GetBusyRunNames();
-
-		internal IEnumerable<string> bl() => this.GetBusyRunNames();
-
-		/// <summary>
-		/// Holds the selection lock for the life of the returned scope, so a run of selection
-		/// changes reaches the property grid once, with the last one.
-		/// </summary>
-		internal IDisposable be() => this.BeginSelectionBatch();
 
 		/// <summary>
 		/// CurrentStepSetPanel is not null-checked here, so this relies on UpdateStepSetCommand

@@ -194,10 +194,6 @@ namespace Commands
             return !flag;
         }
 
-        // The model list gates deleting and cutting a model through H, as it gates its other
-        // edits of a model through TryPromptForName.
-        public bool H(ExperimentRunner run) => TryPromptForName(run);
-
         /// <summary>
         /// A name made only of whitespace counts as empty.
         /// </summary>

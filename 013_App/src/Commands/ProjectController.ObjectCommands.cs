@@ -352,10 +352,10 @@ namespace Commands
             AttachedObjectType selected = ResolveTarget(GetActiveLink().V().GetSelection().GetFirst());
             // The update-lock scope is optional. It is disposed in the finally block even if the
             // command throws.
-            UpdateLock.UpdateScope? scope = bF()?.refreshGuard.b();
+            UpdateLock.UpdateScope? scope = GetPropertyGridController()?.refreshGuard.b();
             try
             {
-                GetProjectContext().HUX.Execute(new RunWithSessionCommand(this, bF(), selected));
+                GetProjectContext().HUX.Execute(new RunWithSessionCommand(this, GetPropertyGridController(), selected));
             }
             finally
             {
@@ -662,7 +662,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (bk() != null && bk().IsDocumentLocked())
+            else if (CurrentStepSetPanel() != null && CurrentStepSetPanel().IsDocumentLocked())
             {
                 command.SetEnabled(true);
             }
@@ -674,7 +674,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (aE() != null && aE().CanDeleteSelected())
+            else if (CurrentStatesView() != null && CurrentStatesView().CanDeleteSelected())
             {
                 command.SetEnabled(true);
             }
@@ -776,9 +776,9 @@ namespace Commands
                 {
                     GetActiveObject().A(CreateClipboardTarget, this);
                 }
-                else if (bk() != null)
+                else if (CurrentStepSetPanel() != null)
                 {
-                    bk().RemoveSelectedItems(CreateClipboardTarget);
+                    CurrentStepSetPanel().RemoveSelectedItems(CreateClipboardTarget);
                 }
                 else if (ModelViewAccessor() != null)
                 {
@@ -788,9 +788,9 @@ namespace Commands
                 {
                     GetActivePropertiesView().A(CreateClipboardTarget);
                 }
-                else if (aE() != null)
+                else if (CurrentStatesView() != null)
                 {
-                    aE().Cut(CreateClipboardTarget);
+                    CurrentStatesView().Cut(CreateClipboardTarget);
                 }
                 else if (GetPrimaryViewController() != null)
                 {
@@ -880,7 +880,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (bk() != null && bk().IsDocumentDirty())
+            else if (CurrentStepSetPanel() != null && CurrentStepSetPanel().IsDocumentDirty())
             {
                 command.SetEnabled(true);
             }
@@ -892,7 +892,7 @@ namespace Commands
             {
                 command.SetEnabled(true);
             }
-            else if (aE() != null && aE().HasSelection())
+            else if (CurrentStatesView() != null && CurrentStatesView().HasSelection())
             {
                 command.SetEnabled(true);
             }
@@ -993,9 +993,9 @@ namespace Commands
                 {
                     GetActiveObject().a(CreateClipboardTarget, this);
                 }
-                else if (bk() != null)
+                else if (CurrentStepSetPanel() != null)
                 {
-                    bk().SelectItems(CreateClipboardTarget);
+                    CurrentStepSetPanel().SelectItems(CreateClipboardTarget);
                 }
                 else if (ModelViewAccessor() != null)
                 {
@@ -1005,9 +1005,9 @@ namespace Commands
                 {
                     GetActivePropertiesView().a(CreateClipboardTarget);
                 }
-                else if (aE() != null)
+                else if (CurrentStatesView() != null)
                 {
-                    aE().Copy(CreateClipboardTarget);
+                    CurrentStatesView().Copy(CreateClipboardTarget);
                 }
                 else if (GetPrimaryViewController() != null)
                 {
@@ -1172,9 +1172,9 @@ namespace Commands
                 {
                     GetActiveObject().A(CreateClipboardTarget, reader, this);
                 }
-                else if (bk() != null)
+                else if (CurrentStepSetPanel() != null)
                 {
-                    bk().OpenItem(CreateClipboardTarget);
+                    CurrentStepSetPanel().OpenItem(CreateClipboardTarget);
                 }
                 else if (ModelViewAccessor() != null)
                 {
@@ -1184,9 +1184,9 @@ namespace Commands
                 {
                     GetActivePropertiesView().B(CreateClipboardTarget);
                 }
-                else if (aE() != null)
+                else if (CurrentStatesView() != null)
                 {
-                    aE().Paste(CreateClipboardTarget, (AddInContexts.LoadContext)reader);
+                    CurrentStatesView().Paste(CreateClipboardTarget, (AddInContexts.LoadContext)reader);
                 }
                 else if (GetPrimaryViewController() != null)
                 {

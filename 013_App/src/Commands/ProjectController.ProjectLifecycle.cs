@@ -266,7 +266,7 @@ internal sealed partial class ProjectController : IDisposable
 		{
 			return;
 		}
-		using (be())
+		using (BeginSelectionBatch())
 		{
 			using (UpdateLock.UpdateScope scope = busyIndicator.b())
 			{
@@ -1028,7 +1028,7 @@ internal sealed partial class ProjectController : IDisposable
 
 	private void Undo3(CommandItem command)
 	{
-		using (this.bI())
+		using (this.BeginRefreshBatch())
 		{
 			if (GetProjectContext().HUX.CanUndo())
 			{
@@ -1045,7 +1045,7 @@ internal sealed partial class ProjectController : IDisposable
 
 	private void Redo(CommandItem command)
 	{
-		using (this.bI())
+		using (this.BeginRefreshBatch())
 		{
 			if (GetProjectContext().HUX.CanRedo())
 			{

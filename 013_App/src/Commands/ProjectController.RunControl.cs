@@ -993,7 +993,7 @@ namespace Commands
                     }
 
                     ActivateTraceViewIfOn();
-                    bK();
+                    UpdateErrorView();
                 }
             }
         }
@@ -1079,7 +1079,7 @@ namespace Commands
                     }
                 }
 
-                bK();
+                UpdateErrorView();
             }
         }
 

@@ -92,14 +92,14 @@ namespace Commands
         {
             // With nothing in the property grid, the fixed localized caption is used in place of a
             // class/instance format.
-            if (this.bG() == null)
+            if (this.GetCurrentObject() == null)
             {
                 commandEventArgs.SetCurrentValue(LocalizedStrings.Kd());
             }
             else
             {
-                var gridClassName = this.bG().GetGridObjectClassName();
-                var gridInstanceName = this.bG().GetGridObjectInstanceName();
+                var gridClassName = this.GetCurrentObject().GetGridObjectClassName();
+                var gridInstanceName = this.GetCurrentObject().GetGridObjectInstanceName();
                 // An unnamed instance shows the class name only; the two-argument format is used
                 // only when an instance name exists.
                 if (string.IsNullOrEmpty(gridInstanceName) == true)
@@ -196,13 +196,13 @@ namespace Commands
             {
                 // The two-argument format is used only when the property grid holds an object;
                 // otherwise only the context name is shown.
-                if (this.bG() == null)
+                if (this.GetCurrentObject() == null)
                 {
                     commandEventArgs.SetCurrentValue(string.Format(LocalizedStrings.BrowseTitleWithProjectItem(), this.GetSelectionName()));
                 }
                 else
                 {
-                    commandEventArgs.SetCurrentValue(string.Format(LocalizedStrings.BrowseTitleWithProjectItemAndSelectedObject(), this.GetSelectionName(), this.bG().GetGridObjectInstanceName()));
+                    commandEventArgs.SetCurrentValue(string.Format(LocalizedStrings.BrowseTitleWithProjectItemAndSelectedObject(), this.GetSelectionName(), this.GetCurrentObject().GetGridObjectInstanceName()));
                 }
             }
         }
@@ -456,9 +456,6 @@ namespace Commands
         {
             return this.GetActiveObject() as FacilityView;
         }
-
-        /// <summary>The active facility view, whose selection holds the objects' symbols.</summary>
-        private FacilityView aY() => this.GetActiveLink();
 
         /// <summary>The active view when it draws over a facility model's graphics (facility or dashboard view).</summary>
         private App.Containers.DashboardElementBase GetActiveDashboardElement()

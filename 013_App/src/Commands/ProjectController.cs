@@ -210,8 +210,6 @@ namespace Commands
 
         public ModelContext GetEntityPaster() => this.GetServices();
 
-        public ModelContext B() => this.GetServices();
-
         /// <summary>
         /// Holds the busy lock (the one OpenProject holds while a project loads) for the life of
         /// the returned scope; when the last holder lets go, the completion handler sets the
@@ -1610,8 +1608,6 @@ namespace Commands
 
         public CommandManager GetCommandDispatcher() => commandDispatcher;
 
-        public CommandManager F() => this.GetCommandDispatcher();
-
         public void ExecuteCommand(DorvetecCommand command, object value)
         {
             ExecuteCommandWithCallback(command, value, null);
@@ -1685,8 +1681,6 @@ namespace Commands
         {
             OnStateChanged(null, EventArgs.Empty);
         }
-
-        public void bf() => RaiseStateChanged();
 
         /// <summary>
         /// Listeners are notified first, then the license status is updated, and then every command

@@ -108,11 +108,11 @@ namespace Timeline
                 tableProvider = value;
                 if(tableProvider != null)
                 {
-                    commandBinder.Hrm = tableProvider.aD().F();
+                    commandBinder.Hrm = tableProvider.aD().GetCommandDispatcher();
                     // pass this view (or its parent view) as the table view for all tables
                     tableProvider.SetTableView(ParentView ?? this);
                     notificationLabel.Text = tableProvider.EmptyNotification;
-                    tabControlViewContainer1.CommandHost = TableProvider.aD().F();
+                    tabControlViewContainer1.CommandHost = TableProvider.aD().GetCommandDispatcher();
                     tabControlViewContainer1.AddHeaderButton(DorvetecCommand.SelectTableCategory,
                         DevExpress.XtraEditors.Controls.ButtonPredefines.Plus, OnSelectCategoryClicked);
                 }

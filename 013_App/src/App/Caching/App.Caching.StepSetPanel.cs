@@ -558,7 +558,7 @@ namespace App.Caching
         internal bool CanMoveUp()
         {
             // Reordering is allowed only while the model reports suspended and Host.bL() is false.
-            if (!this.Document.Model.GetSuspended() || Host.bL())
+            if (!this.Document.Model.GetSuspended() || Host.IsActiveRunBusy())
             {
                 return false;
             }
@@ -588,7 +588,7 @@ namespace App.Caching
 
         internal bool CanMoveDown()
         {
-            if (!Document.Model.GetSuspended() || Host.bL())
+            if (!Document.Model.GetSuspended() || Host.IsActiveRunBusy())
             {
                 return false;
             }

@@ -264,7 +264,7 @@ namespace App.ListViews {
         /// </summary>
         public void DeleteSelected() {
             if (ad() != null) {
-                if (!aD().H(ad().Item as ExperimentRunner)) {
+                if (!aD().TryPromptForName(ad().Item as ExperimentRunner)) {
                     return;
                 }
 
@@ -373,7 +373,7 @@ namespace App.ListViews {
         public void ExportModels(ISessionProvider sessionProvider) {
             ExperimentRunner model = this.ad()
                 ?.Item as ExperimentRunner;
-            if (model != null && !eIB.H(model)) {
+            if (model != null && !eIB.TryPromptForName(model)) {
                 return;
             }
 

@@ -528,7 +528,7 @@ namespace App.ResourceLogs
             {
                 try
                 {
-                    AddInContexts.LoadContext loadContext = new AddInContexts.LoadContext(GetController().B(), AddInContexts.LoadContext.ExperimentFormat.DQw);
+                    AddInContexts.LoadContext loadContext = new AddInContexts.LoadContext(GetController().GetServices(), AddInContexts.LoadContext.ExperimentFormat.DQw);
                     using (StringReader sr = new StringReader(nnms))
                     {
                         using (XmlReader xr = XmlReader.Create(sr, Parsing.XmlSettings.ReaderSettings))
@@ -849,10 +849,10 @@ namespace App.ResourceLogs
                     if (candidates.Any())
                     {
                         App.Adapters2.SceneView sceneView = this.controller.FindViewForKey(this.run);
-                        App.Caching.StepSetPanel stepPanel = this.controller.f(this.run);
+                        App.Caching.StepSetPanel stepPanel = this.controller.GetStepSetPanelFor(this.run);
                         if (sceneView != null && isSelectable)
                         {
-                            using (IDisposable focusActivation = this.controller.be())
+                            using (IDisposable focusActivation = this.controller.BeginSelectionBatch())
                             {
                                 // U() runs before objects are added one by one, which appears to
                                 // reset the current selection.
@@ -865,7 +865,7 @@ namespace App.ResourceLogs
                         }
                         else if (stepPanel != null && isChildItem)
                         {
-                            using (IDisposable focusActivation = this.controller.be())
+                            using (IDisposable focusActivation = this.controller.BeginSelectionBatch())
                             {
                                 stepPanel.Document.U();
                                 foreach (App.Tables.StepBase step in selectedItems.OfType<App.Tables.StepBase>())
@@ -876,7 +876,7 @@ namespace App.ResourceLogs
                         }
                         else if (stepPanel != null && isBindable)
                         {
-                            using (IDisposable focusActivation = this.controller.be())
+                            using (IDisposable focusActivation = this.controller.BeginSelectionBatch())
                             {
                                 stepPanel.Document.U();
                                 foreach (App.Facility.ProcessElement process in selectedItems.OfType<App.Facility.ProcessElement>())

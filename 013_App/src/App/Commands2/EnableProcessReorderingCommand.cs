@@ -24,20 +24,20 @@ namespace App.Commands2
         private void QueryProcessReordering(CommandItem command)
         {
             ProjectController projectController = command.GetCommandManager().GetContext();
-            command.SetEnabled(projectController?.bk() != null);
+            command.SetEnabled(projectController?.CurrentStepSetPanel() != null);
             // Yields null when there is no controller or no facility view.
-            command.SetCurrentValue(projectController?.bk()?.Document.Model.GetSuspended());
+            command.SetCurrentValue(projectController?.CurrentStepSetPanel()?.Document.Model.GetSuspended());
         }
 
         private void ToggleProcessReordering(CommandItem command)
         {
             ProjectController projectController = command.GetCommandManager().GetContext();
-            if (projectController?.bk() != null)
+            if (projectController?.CurrentStepSetPanel() != null)
             {
-                FacilityModel facility = projectController.bk().Document.Model;
+                FacilityModel facility = projectController.CurrentStepSetPanel().Document.Model;
                 // Flips the suspended state, then refreshes the view so the change shows.
                 facility.f(!facility.GetSuspended());
-                projectController.bk().Document.RefreshProcesses();
+                projectController.CurrentStepSetPanel().Document.RefreshProcesses();
             }
         }
     }

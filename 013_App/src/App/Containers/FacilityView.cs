@@ -346,7 +346,7 @@ namespace App.Containers
             {
               if ( this.EditorContext != null )
               {
-                this.EditorContext.bi();
+                this.EditorContext.EnterRefreshLock();
               }
               this.GetFacilityHost().z();
               // If the helper's prepared entity instance matches the dragged definition and is not
@@ -477,7 +477,7 @@ namespace App.Containers
 
           if ( this.EditorContext != null )
           {
-            this.EditorContext.bJ();
+            this.EditorContext.ExitRefreshLock();
           }
           this.GetFacilityHost().aA();
         }
@@ -518,7 +518,7 @@ namespace App.Containers
         this.draggedInstance = null;
         if ( this.EditorContext != null )
         {
-          this.EditorContext.bJ();
+          this.EditorContext.ExitRefreshLock();
           if ( isHelperInstance )
           {
             this.EditorContext.GetProjectContext().HUX.Record( new SetVisibilityCommand( this.GetFacilityHost() , this.GetViewHelper().DragInstance , true ) , null , null );
@@ -556,7 +556,7 @@ namespace App.Containers
 
       if ( this.EditorContext != null )
       {
-        this.EditorContext.bi();
+        this.EditorContext.EnterRefreshLock();
       }
 
       this.GetFacilityHost().z();
@@ -566,7 +566,7 @@ namespace App.Containers
     {
       if ( this.EditorContext != null )
       {
-        this.EditorContext.bJ();
+        this.EditorContext.ExitRefreshLock();
       }
 
       this.GetFacilityHost().aA();
@@ -1396,7 +1396,7 @@ namespace App.Containers
     {
       if ( this.EditorContext != null )
       {
-        this.EditorContext.bi();
+        this.EditorContext.EnterRefreshLock();
       }
     }
 
@@ -1404,7 +1404,7 @@ namespace App.Containers
     {
       if ( this.EditorContext != null )
       {
-        this.EditorContext.bJ();
+        this.EditorContext.ExitRefreshLock();
       }
     }
 
@@ -1579,7 +1579,7 @@ namespace App.Containers
 
       public void Do()
       {
-        using ( this.context.bI() )
+        using ( this.context.BeginRefreshBatch() )
         {
           // Do runs after Undo on redo; the first Do after recording has a null restore record,
           // since the instance already exists.
@@ -1589,7 +1589,7 @@ namespace App.Containers
       }
       public void Undo()
       {
-        using ( this.context.bI() )
+        using ( this.context.BeginRefreshBatch() )
         {
           this.restoreInfo = this.facility.RemoveObjectInstance( this.instance );
         }
@@ -1699,7 +1699,7 @@ namespace App.Containers
 
       public void Do()
       {
-        using ( this.context.bI() )
+        using ( this.context.BeginRefreshBatch() )
         {
           this.restoreInfo = this.facility.RemoveObjectInstance( this.instance );
         }
@@ -1710,7 +1710,7 @@ namespace App.Containers
         // Undo is skipped if Do never removed anything.
         if ( restoreInfo != null )
         {
-          using ( this.context.bI() )
+          using ( this.context.BeginRefreshBatch() )
           {
             this.facility.RestoreObjectInstance( this.restoreInfo );
             this.restoreInfo = null;

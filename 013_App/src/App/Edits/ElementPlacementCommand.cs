@@ -809,7 +809,7 @@ namespace App.Edits
                 importer.AddItem((global::ValueProviders.ITableBindings)table);
             }
             // Runs after both first and repeated Do so the controller updates itself.
-            controller.bf();
+            controller.RaiseStateChanged();
         }
 
         public void Undo()
@@ -828,7 +828,7 @@ namespace App.Edits
                     removedBinding = table.RemoveExportBinding(binding);
                 }
             }
-            controller.bf();
+            controller.RaiseStateChanged();
         }
 
         public override string ToString()

@@ -92,7 +92,7 @@ namespace App.ListViews
         private bool CanModifyEvents()
         {
             // A non-empty list blocks editing events and names each entry in the error.
-            IEnumerable<String> numerable = GetController().bl();
+            IEnumerable<String> numerable = GetController().GetBusyRunNames();
             if(numerable != null && numerable.Count() > 0)
             {
                 if (GetController().A() != null)
@@ -217,7 +217,7 @@ namespace App.ListViews
                             xmlReader.MoveToContent();
                             // Unlike element paste this path is not wrapped in a long-operation
                             // notice; parse failures are only traced.
-                            LoadContext reader = new LoadContext(GetController().B(), LoadContext.ExperimentFormat.DQw);
+                            LoadContext reader = new LoadContext(GetController().GetServices(), LoadContext.ExperimentFormat.DQw);
                             EventDefinition eventDefinition = EventDefinition.ReadEventDefinition(xmlReader, reader, (ElementDefinitionBase)this.facility);
                             if (eventDefinition != null)
                             {

@@ -46,7 +46,7 @@ namespace App.ListViews
                 case ListChangedType.ItemAdded:
                 case ListChangedType.ItemDeleted:
                     // Only resets, adds and deletes refresh; in-place item changes are ignored.
-                    parent.bK();
+                    parent.UpdateErrorView();
 
                     // The warning is not skipped, so it appears from this handler whenever
                     // errors exist.

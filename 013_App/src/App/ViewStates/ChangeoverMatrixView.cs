@@ -255,7 +255,7 @@ namespace App.ViewStates
                             // Skips any declaration or whitespace so the reader sits on the matrix
                             // element ReadFrom expects.
                             xmlReader.MoveToContent();
-                            LoadContext context = new LoadContext(GetController().B(), LoadContext.ExperimentFormat.DQw);
+                            LoadContext context = new LoadContext(GetController().GetServices(), LoadContext.ExperimentFormat.DQw);
                             ChangeoverMatrix2 matrix = ChangeoverMatrix2.ReadFrom(xmlReader, context, facility);
 
                             if (matrix != null)

@@ -50,7 +50,7 @@ namespace App.ViewStates
         protected override void OnBeginAddNew()
         {
             controller.GetProjectContext().HUX.BeginGroup();
-            controller.bi();
+            controller.EnterRefreshLock();
         }
 
         protected override void OnEndAddNew(IBindingList list, object item, int index)
@@ -63,13 +63,13 @@ namespace App.ViewStates
 
         protected override void OnEndNew()
         {
-            controller.bJ();
+            controller.ExitRefreshLock();
             controller.GetProjectContext().HUX.EndGroup((Func<IDisposable>)null, (Func<IDisposable>)null, (string)null);
         }
 
         protected override void OnCancelNew()
         {
-            controller.bJ();
+            controller.ExitRefreshLock();
             controller.GetProjectContext().HUX.CancelGroup();
         }
 
@@ -108,7 +108,7 @@ namespace App.ViewStates
             // handled the same way as OnCancelNew. No RemoveAction is recorded for it.
             if (insertedIndex == index && controller.GetProjectContext().HUX.IsGrouping())
             {
-                controller.bJ();
+                controller.ExitRefreshLock();
                 controller.GetProjectContext().HUX.CancelGroup();
                 return;
             }
@@ -147,19 +147,19 @@ namespace App.ViewStates
             // nested inside the base edit.
             base.BeginEdit();
             controller.GetProjectContext().HUX.BeginGroup();
-            controller.bi();
+            controller.EnterRefreshLock();
         }
 
         public override void CancelEdit()
         {
-            controller.bJ();
+            controller.ExitRefreshLock();
             controller.GetProjectContext().HUX.CancelGroup();
             base.CancelEdit();
         }
 
         public override void EndEdit()
         {
-            controller.bJ();
+            controller.ExitRefreshLock();
             // CreateEditScope is passed as the second factory, so the recorded change can be
             // wrapped in a BeginEdit/EndEdit pair on this list.
             controller.GetProjectContext().HUX.EndGroup((Func<IDisposable>)null, new Func<IDisposable>(CreateEditScope), (string)null);

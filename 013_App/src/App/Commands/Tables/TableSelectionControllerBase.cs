@@ -471,7 +471,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
     internal void InsertRow(Table2 gridTableSource)
     {
-        using (eIB.bI())
+        using (eIB.BeginRefreshBatch())
         {
             if (viewHost != null)
             {
@@ -603,7 +603,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
         using (app.GetHostWindow()?.NotifyInLongOperation())
         {
-            using (app.bI())
+            using (app.BeginRefreshBatch())
             {
                 foreach (IGrouping<FacilityModel, Table2> element in GroupTablesByModel(app, atbles, tableImportExportSequence))
                 {
@@ -816,7 +816,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         List<string> exportList = new();
         using (app.GetHostWindow()?.NotifyInLongOperation())
         {
-            using (app.bI())
+            using (app.BeginRefreshBatch())
             {
                 var srt_tables_collections_ = GroupTablesByModel(app, tables, exportSequence);
 
@@ -995,7 +995,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                 }
             }
 
-            using (eIB.bI())
+            using (eIB.BeginRefreshBatch())
             {
                 if (t.HasImportBinding())
                 {
