@@ -58,15 +58,6 @@ namespace Containers
 			return units;
 		}
 
-		// The short names are the same values under the names other callers use.
-		public App.Facility.ObjectRunSpace A() => Resource();
-
-		public App.Expressions2.ConstraintFilter a() => Filter();
-
-		public int c() => Index();
-
-		public int D() => Units();
-
 		/// <summary>
 		/// Orders the candidates best first: a resource already allocated to the owner before one
 		/// that is not, among those one already moving in the requested mode first, then the lower
@@ -77,8 +68,6 @@ namespace Containers
 		{
 			return comparer;
 		}
-
-		public static System.Collections.Generic.IComparer<ConstraintCandidate> d() => GetComparer();
 
 		private sealed class CandidateComparer : System.Collections.Generic.IComparer<ConstraintCandidate>
 		{

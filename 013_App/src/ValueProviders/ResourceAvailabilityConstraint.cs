@@ -55,9 +55,9 @@ namespace ValueProviders
             ConstraintHost().CollectAllocations(ref allocations);
             foreach (ConstraintCandidate candidate in allocations)
             {
-                candidate.A().GetResourceState().A(resourceStateChangedHandler);
-                candidate.A().GetResourceState().A(routeCostChangedHandler);
-                candidate.A().IsRoot().QueueItemRemoved += departureHandler;
+                candidate.Resource().GetResourceState().A(resourceStateChangedHandler);
+                candidate.Resource().GetResourceState().A(routeCostChangedHandler);
+                candidate.Resource().IsRoot().QueueItemRemoved += departureHandler;
             }
         }
 
@@ -98,7 +98,7 @@ namespace ValueProviders
             pendingUnits.Clear();
             foreach (ConstraintCandidate candidate in allocations)
             {
-                if (IsResourceAvailable(candidate.A(), candidate.a(), out var units))
+                if (IsResourceAvailable(candidate.Resource(), candidate.Filter(), out var units))
                 {
                     double selectionValue = double.NaN;
                     bool hasTravelRequest = false;
@@ -107,16 +107,16 @@ namespace ValueProviders
                     // choose between. With a single allocation the selection value stays NaN.
                     if (allocations.Count > 1)
                     {
-                        selectionValue = ConstraintHost().GetSelectionValue(candidate.A(), candidate.a());
+                        selectionValue = ConstraintHost().GetSelectionValue(candidate.Resource(), candidate.Filter());
                         hasTravelRequest = candidate.A().GetResourceState().a(base.OwnerObjectRunSpace, out var travelRequest);
                         isHeadingToTarget = hasTravelRequest && !ConstraintHost().ResourceList().c() && travelRequest.MoveMode.Equals(ConstraintHost().ResourceList());
                     }
-                    candidates.Add(new ConstraintCandidate(candidate.A(), candidate.a(), selectionValue, hasTravelRequest, isHeadingToTarget, candidate.c(), units));
+                    candidates.Add(new ConstraintCandidate(candidate.Resource(), candidate.Filter(), selectionValue, hasTravelRequest, isHeadingToTarget, candidate.Index(), units));
                     // This is recorded after the availability test, so the next candidate on the
                     // same resource sees these units as taken. For example, with capacity 3 and 2
                     // units per candidate, the second candidate sees 3 - 2 = 1 < 2 and is
                     // rejected.
-                    AddPendingUnits(candidate.A(), units);
+                    AddPendingUnits(candidate.Resource(), units);
                 }
             }
             flag = candidates.Count >= num;
@@ -137,7 +137,7 @@ namespace ValueProviders
                 // first num entries are taken as collected.
                 if (ConstraintHost().SelectionGoal() != SeizeSelectionGoal.SelectSeizedThenTransfer)
                 {
-                    candidates.Sort(ConstraintCandidate.d());
+                    candidates.Sort(ConstraintCandidate.GetComparer());
                 }
                 using (IEnumerator<ConstraintCandidate> enumerator2 = candidates.Take(num).GetEnumerator())
                 {
@@ -147,7 +147,7 @@ namespace ValueProviders
                         // The scope count is raised here for the selected candidates.
                         // ReserveConstraintCore reads it again, so the two methods must keep using
                         // the same candidates and the same count.
-                        base.ConstraintHost().AddScopeCount(base.ConstraintScope, current2.A(), current2.D());
+                        base.ConstraintHost().AddScopeCount(base.ConstraintScope, current2.Resource(), current2.Units());
                     }
                 }
             }
@@ -165,12 +165,12 @@ namespace ValueProviders
             while (enumerator.MoveNext())
             {
                 ConstraintCandidate candidate = enumerator.Current;
-                int num2 = base.ConstraintHost().GetScopeCount(base.ConstraintScope, candidate.A());
+                int num2 = base.ConstraintHost().GetScopeCount(base.ConstraintScope, candidate.Resource());
                 // In RequestedItem scope, counts held under Request scope are added too, matching
                 // the sum used in IsResourceAvailable.
                 if (base.ConstraintScope == ConstraintScope.RequestedItem)
                 {
-                    num2 += base.ConstraintHost().GetScopeCount(ConstraintScope.Request, candidate.A());
+                    num2 += base.ConstraintHost().GetScopeCount(ConstraintScope.Request, candidate.Resource());
                 }
                 // This requests only the shortfall: units wanted plus those already counted, minus
                 // what the owner already holds on the resource. For example, 2 + 1 - 3 gives 0, so
@@ -178,9 +178,9 @@ namespace ValueProviders
                 double num3 = Math.Max(candidate.D() + num2 - candidate.A().GetResourceState().B(base.OwnerObjectRunSpace), 0.0);
                 if (num3 > 0.0)
                 {
-                    candidate.A().GetResourceState().A(num3, double.PositiveInfinity, base.OwnerObjectRunSpace, base.TokenRunSpace, ConstraintHost().ResourceList());
+                    candidate.Resource().GetResourceState().A(num3, double.PositiveInfinity, base.OwnerObjectRunSpace, base.TokenRunSpace, ConstraintHost().ResourceList());
                 }
-                base.ConstraintHost().AddScopeCount(base.ConstraintScope, candidate.A(), candidate.D());
+                base.ConstraintHost().AddScopeCount(base.ConstraintScope, candidate.Resource(), candidate.Units());
             }
         }
 
@@ -203,7 +203,7 @@ namespace ValueProviders
             {
                 candidate.A().GetResourceState().a(resourceStateChangedHandler);
                 candidate.A().GetResourceState().a(routeCostChangedHandler);
-                candidate.A().IsRoot().QueueItemRemoved -= departureHandler;
+                candidate.Resource().IsRoot().QueueItemRemoved -= departureHandler;
             }
             allocations.Clear();
             candidates.Clear();
