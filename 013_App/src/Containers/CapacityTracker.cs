@@ -1890,11 +1890,7 @@ internal class CapacityTracker
 
 	public double GetAllocatedAmount(ObjectRunSpace reserver) => GetReservedAmount(reserver);
 
-	public double B(ObjectRunSpace reserver) => GetReservedAmount(reserver);
-
 	public double GetAvailableAmount(ObjectRunSpace reserver) => GetAvailableCapacityFor(reserver);
-
-	public double C(ObjectRunSpace reserver) => GetAvailableCapacityFor(reserver);
 
 	public ReadOnlyList<ResourceSeizure> GetOwners() => SeizeRequests;
 
@@ -1908,13 +1904,9 @@ internal class CapacityTracker
 
 	public int IndexOfReservationOwner(ObjectRunSpace reserver) => GetReservationIndex(reserver);
 
-	public int b(ObjectRunSpace reserver) => GetReservationIndex(reserver);
-
 	public double aa() => ReservedAmount;
 
 	public bool TryGetRequest(ObjectRunSpace reserver, out TravelRequest reservation) => TryGetReservation(reserver, out reservation);
-
-	public bool a(ObjectRunSpace reserver, out TravelRequest reservation) => TryGetReservation(reserver, out reservation);
 
 	public void A(double amount, double duration, ObjectRunSpace reserver, TokenRunSpace tokenRunSpace, ListReference2 list)
 		=> AddReservation(amount, duration, reserver, tokenRunSpace, list);
@@ -1935,11 +1927,7 @@ internal class CapacityTracker
 	/// </summary>
 	internal bool HasAvailabilityCheck() => evaluatingSeizeProcess != null;
 
-	internal bool t() => HasAvailabilityCheck();
-
 	internal bool CheckAvailable(ObjectRunSpace entity, ConstraintFilter filter) => CanSeize(entity, filter);
-
-	internal bool A(ObjectRunSpace entity, ConstraintFilter filter) => CanSeize(entity, filter);
 
 	public int CurrentValue() => CurrentStateValue();
 
@@ -1959,21 +1947,9 @@ internal class CapacityTracker
 
 	public int w() => ActiveCount;
 
-	public void X() => IncrementActiveCount();
-
-	public void x() => DecrementActiveCount();
-
-	public void Y() => IncrementPending();
-
-	public void y() => DecrementPending();
-
 	public void A(EventHandler<ResourceStateChangeArgs> handler) => AddAvailableCapacityChangedHandler(handler);
 
-	public void a(EventHandler<ResourceStateChangeArgs> handler) => RemoveAvailableCapacityChangedHandler(handler);
-
 	public void A(EventHandler<RouteCostEventArgs> handler) => AddAvailableCapacityChangedHandler(handler);
-
-	public void a(EventHandler<RouteCostEventArgs> handler) => RemoveAvailableCapacityChangedHandler(handler);
 
 	private class CandidateSet : IEnumerable<IExecutionContext>, IEnumerable
 	{

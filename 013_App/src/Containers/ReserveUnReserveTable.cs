@@ -209,7 +209,7 @@ namespace Containers
 					while (ownerChildren.MoveNext())
 					{
 						Agent2 ownerChild = ownerChildren.Hyi;
-						if (ownerChild.GetResourceState().B(model) > 0d)
+						if (ownerChild.GetResourceState().GetReservedAmount(model) > 0d)
 						{
 							owner = ownerChild;
 							break;

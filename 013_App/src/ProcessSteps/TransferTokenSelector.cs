@@ -432,7 +432,7 @@ namespace ProcessSteps
                 // result for the visited entity. With no resource state it is never preferred.
                 if (((ObjectRunSpace)pv).GetResourceState() != null)
                 {
-                    av = ((ObjectRunSpace)pv).GetResourceState().b((ObjectRunSpace)pr.GetVisitedObject()) >= 0;
+                    av = ((ObjectRunSpace)pv).GetResourceState().GetReservationIndex((ObjectRunSpace)pr.GetVisitedObject()) >= 0;
                 }
                 // A NaN distance or NaN selection value drops the candidate, for example when the
                 // node cannot be reached. NaN would also break the comparer ordering.

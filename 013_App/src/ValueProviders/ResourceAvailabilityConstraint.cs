@@ -108,7 +108,7 @@ namespace ValueProviders
                     if (allocations.Count > 1)
                     {
                         selectionValue = ConstraintHost().GetSelectionValue(candidate.Resource(), candidate.Filter());
-                        hasTravelRequest = candidate.A().GetResourceState().a(base.OwnerObjectRunSpace, out var travelRequest);
+                        hasTravelRequest = candidate.Resource().GetResourceState().TryGetReservation(base.OwnerObjectRunSpace, out var travelRequest);
                         isHeadingToTarget = hasTravelRequest && !ConstraintHost().ResourceList().c() && travelRequest.MoveMode.Equals(ConstraintHost().ResourceList());
                     }
                     candidates.Add(new ConstraintCandidate(candidate.Resource(), candidate.Filter(), selectionValue, hasTravelRequest, isHeadingToTarget, candidate.Index(), units));
@@ -175,7 +175,7 @@ namespace ValueProviders
                 // This requests only the shortfall: units wanted plus those already counted, minus
                 // what the owner already holds on the resource. For example, 2 + 1 - 3 gives 0, so
                 // no request is made. Max clamps negative results to zero.
-                double num3 = Math.Max(candidate.D() + num2 - candidate.A().GetResourceState().B(base.OwnerObjectRunSpace), 0.0);
+                double num3 = Math.Max(candidate.Units() + num2 - candidate.Resource().GetResourceState().GetReservedAmount(base.OwnerObjectRunSpace), 0.0);
                 if (num3 > 0.0)
                 {
                     candidate.Resource().GetResourceState().A(num3, double.PositiveInfinity, base.OwnerObjectRunSpace, base.TokenRunSpace, ConstraintHost().ResourceList());
@@ -201,8 +201,8 @@ namespace ValueProviders
             this.SetRequirement(null);
             foreach (ConstraintCandidate candidate in allocations)
             {
-                candidate.A().GetResourceState().a(resourceStateChangedHandler);
-                candidate.A().GetResourceState().a(routeCostChangedHandler);
+                candidate.Resource().GetResourceState().RemoveAvailableCapacityChangedHandler(resourceStateChangedHandler);
+                candidate.Resource().GetResourceState().RemoveAvailableCapacityChangedHandler(routeCostChangedHandler);
                 candidate.Resource().IsRoot().QueueItemRemoved -= departureHandler;
             }
             allocations.Clear();
@@ -239,7 +239,7 @@ namespace ValueProviders
             {
                 return true;
             }
-            double num3 = resource.GetResourceState().C(base.OwnerObjectRunSpace) - num;
+            double num3 = resource.GetResourceState().GetAvailableCapacityFor(base.OwnerObjectRunSpace) - num;
             if (num3 < units)
             {
                 if (base.TokenRunSpace.TraceFlag)
@@ -281,14 +281,14 @@ namespace ValueProviders
                 }
                 return false;
             }
-            if (resource.GetResourceState().t())
+            if (resource.GetResourceState().HasAvailabilityCheck())
             {
                 if (base.TokenRunSpace.TraceFlag)
                 {
                     string message7 = string.Format(ResourceStrings.aqZ(), base.OwnerObjectRunSpace.HierarchicalName, resource.HierarchicalName);
                     base.TokenRunSpace.traceMethod(base.TokenRunSpace, ExperimentPhase.Member0, message7);
                 }
-                if (!resource.GetResourceState().A(base.OwnerObjectRunSpace, filter))
+                if (!resource.GetResourceState().CanSeize(base.OwnerObjectRunSpace, filter))
                 {
                     if (base.TokenRunSpace.TraceFlag)
                     {

@@ -228,7 +228,7 @@ internal class ConstraintLogicRunSpace : ElementRunSpace
         var depth = this.CurrentDepth();
         this.SetCurrentDepth(depth + 1);
         this._accumulator.RecordArrival();
-        objectRunSpace.GetResourceState().X();
+        objectRunSpace.GetResourceState().IncrementActiveCount();
     }
 
     public void EndConstraint(ObjectRunSpace objectRunSpace)
@@ -236,7 +236,7 @@ internal class ConstraintLogicRunSpace : ElementRunSpace
         var depth = this.CurrentDepth();
         this.SetCurrentDepth(depth - 1);
         this._accumulator.RecordGain();
-        objectRunSpace.GetResourceState().x();
+        objectRunSpace.GetResourceState().DecrementActiveCount();
     }
 
     /// <summary>
@@ -248,7 +248,7 @@ internal class ConstraintLogicRunSpace : ElementRunSpace
         var depth = this.CurrentDepth();
         this.SetCurrentDepth(depth + 1);
         this._accumulator.RecordDeparture();
-        objectRunSpace.GetResourceState().Y();
+        objectRunSpace.GetResourceState().IncrementPending();
     }
 
     public void EndSkipConstraint(ObjectRunSpace objectRunSpace)
@@ -256,7 +256,7 @@ internal class ConstraintLogicRunSpace : ElementRunSpace
         var depth = this.CurrentDepth();
         this.SetCurrentDepth(depth - 1);
         this._accumulator.RecordLoss();
-        objectRunSpace.GetResourceState().y();
+        objectRunSpace.GetResourceState().DecrementPending();
     }
 
     public int CurrentDepth()

@@ -111,7 +111,7 @@ namespace App.Model
 				}
 				// Rejects when the transporter's resource state reports a positive value and b()
 				// returns -1 for this entity.
-				if (((ObjectRunSpace)transporter).GetResourceState() != null && ((ObjectRunSpace)transporter).GetResourceState().aa() > 0.0 && ((ObjectRunSpace)transporter).GetResourceState().b((ObjectRunSpace)this.entity) == -1)
+				if (((ObjectRunSpace)transporter).GetResourceState() != null && ((ObjectRunSpace)transporter).GetResourceState().aa() > 0.0 && ((ObjectRunSpace)transporter).GetResourceState().GetReservationIndex((ObjectRunSpace)this.entity) == -1)
 				{
 					if (traceToken.TraceFlag)
 					{
@@ -248,7 +248,7 @@ namespace App.Model
 			{
 				return false;
 			}
-			if (((ObjectRunSpace)touchpoint).GetResourceState() != null && ((ObjectRunSpace)touchpoint).GetResourceState().aa() > 0.0 && ((ObjectRunSpace)touchpoint).GetResourceState().b((ObjectRunSpace)this.entity) == -1)
+			if (((ObjectRunSpace)touchpoint).GetResourceState() != null && ((ObjectRunSpace)touchpoint).GetResourceState().aa() > 0.0 && ((ObjectRunSpace)touchpoint).GetResourceState().GetReservationIndex((ObjectRunSpace)this.entity) == -1)
 			{
 				if (traceToken.TraceFlag)
 				{
