@@ -1,14 +1,14 @@
 using ElementOwner = AddInRegistry.SimulationRun;
 using ModelObject = App.Elements.Element;
 using Dorvetec;
-using EvaluationResult = App.Elements.ElementRunSpace;
+using ElementRunSpace = App.Elements.ElementRunSpace;
 using Destination = App.Facility.ObjectRunSpace;
 namespace App.Resolving
 {
     /// <summary>
-    /// Passes destination, owner and model object unchanged to the EvaluationResult constructor.
+    /// Passes destination, owner and model object unchanged to the ElementRunSpace constructor.
     /// </summary>
-    internal class XmlElementContext : EvaluationResult
+    internal class XmlElementContext : ElementRunSpace
     {
         #region Construction/Destruction
 
