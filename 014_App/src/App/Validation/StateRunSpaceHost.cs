@@ -1,13 +1,13 @@
-using ModelItem = App.Model.StateValueProperty;
-using ModelItemBase = App.Model.StateVariable2;
-using HostOptions = App.Model.StateValueList;
+using StateValueProperty = App.Model.StateValueProperty;
+using StateVariable2 = App.Model.StateVariable2;
+using StateValueList = App.Model.StateValueList;
 using IGridItemSource = PropertyGrid.IGridItemProvider;
 
 namespace App.Validation
 {
-	internal class StateRunSpaceHost : ModelItem, IGridItemSource
+	internal class StateRunSpaceHost : StateValueProperty, IGridItemSource
 	{
-      public StateRunSpaceHost (ModelItemBase item, HostOptions options)
+      public StateRunSpaceHost (StateVariable2 item, StateValueList options)
          : base (item, options)
       {
       }
