@@ -4,14 +4,14 @@ using ElementModel;
 using MaterialRuns;
 using ReplenishmentPolicies;
 using Shapes;
-using Origin = App.Tokens.TokenRunSpace;
+using TokenRunSpace = App.Tokens.TokenRunSpace;
 using Destination = App.Facility.ObjectRunSpace;
 
 namespace Allocation
 {
     internal interface IMaterialRequirement
     {
-        Origin OwningDefinition { get; }
+        TokenRunSpace OwningDefinition { get; }
         Destination OwningObject { get; }
         Dorvetec.DorvetecEnums.ConstraintScope ConstraintScope { get; }
         MaterialRunSpace MaterialRunSpace { get; }

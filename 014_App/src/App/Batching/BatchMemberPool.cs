@@ -2,8 +2,8 @@ using ValueProviders;
 using ElementOwner = AddInRegistry.SimulationRun;
 using ReplenishmentPolicies;
 using Dorvetec;
-using Origin = App.Tokens.TokenRunSpace;
-using Vt = App.Inventory.BatchLogicRunSpace;
+using TokenRunSpace = App.Tokens.TokenRunSpace;
+using BatchLogicRunSpace = App.Inventory.BatchLogicRunSpace;
 using App.Containers;
 
 namespace App.Batching
@@ -23,7 +23,7 @@ namespace App.Batching
             owner = model;
         }
 
-        internal MemberEntity Rent(Origin documentInterface, TravelingEntity entity, Vt queue)
+        internal MemberEntity Rent(TokenRunSpace documentInterface, TravelingEntity entity, BatchLogicRunSpace queue)
         {
             MemberEntity queuedObject;
             // A new member is built only when the free list is empty.
@@ -43,7 +43,7 @@ namespace App.Batching
             return queuedObject;
         }
 
-        internal MemberEntity A(Origin documentInterface, TravelingEntity entity, Vt queue) => Rent(documentInterface, entity, queue);
+        internal MemberEntity A(TokenRunSpace documentInterface, TravelingEntity entity, BatchLogicRunSpace queue) => Rent(documentInterface, entity, queue);
 
         public void Return(MemberEntity queuedObject)
         {

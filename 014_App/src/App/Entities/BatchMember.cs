@@ -12,10 +12,9 @@ using App.Collections;
 using App.FunctionBases;
 using App.Containers;
 using App.Diagnostics;
-using Vt = App.Inventory.BatchLogicRunSpace;
-using gK = AgentStatistics.ScheduledItem;
+using BatchLogicRunSpace = App.Inventory.BatchLogicRunSpace;
 using Dorvetec;
-using Origin = App.Tokens.TokenRunSpace;
+using TokenRunSpace = App.Tokens.TokenRunSpace;
 
 namespace ValueProviders
 {
@@ -30,9 +29,9 @@ namespace ValueProviders
         /// A pooled, reusable record of one entity waiting in a batch members queue. Reset must
         /// clear every field before it goes back to the pool.
         /// </summary>
-        private Origin runSpaceToken;
+        private TokenRunSpace runSpaceToken;
 
-        private Vt location;
+        private BatchLogicRunSpace location;
 
         private QueueItem<MemberEntity> listNode;
 
@@ -52,7 +51,7 @@ namespace ValueProviders
 
         private TravelingEntity entity;
 
-        private gK releaseEvent;
+        private ScheduledItem releaseEvent;
         #endregion
 
         #region Constructors
@@ -73,7 +72,7 @@ namespace ValueProviders
         /// <param name="tokenRunSpace">The token that executes the step.</param>
         /// <param name="entity">The entity that waits to be batched.</param>
         /// <param name="queue">The queue that the entity joins.</param>
-        internal void EnterBatch(Origin tokenRunSpace, TravelingEntity entity, Vt queue)
+        internal void EnterBatch(TokenRunSpace tokenRunSpace, TravelingEntity entity, BatchLogicRunSpace queue)
         {
             // The token is set first because the Entity setter, the trace and the queue insert
             // below all read state set here.
@@ -98,9 +97,9 @@ namespace ValueProviders
         #region Internal methods
 
         [System.Runtime.CompilerServices.SpecialName]
-        internal Origin RunSpaceToken() { return runSpaceToken; }
+        internal TokenRunSpace RunSpaceToken() { return runSpaceToken; }
         [System.Runtime.CompilerServices.SpecialName]
-        private void SetRunSpaceToken(Origin value) { runSpaceToken = value; }
+        private void SetRunSpaceToken(TokenRunSpace value) { runSpaceToken = value; }
 
         internal TravelingEntity Entity
         {
@@ -126,14 +125,14 @@ namespace ValueProviders
 
         internal TravelingEntity HwJ => Entity;
 
-        internal Vt V() => Location();
+        internal BatchLogicRunSpace V() => Location();
 
-        internal Origin U() => RunSpaceToken();
+        internal TokenRunSpace U() => RunSpaceToken();
 
         [System.Runtime.CompilerServices.SpecialName]
-        internal Vt Location() { return location; }
+        internal BatchLogicRunSpace Location() { return location; }
         [System.Runtime.CompilerServices.SpecialName]
-        private void SetLocation(Vt value) { location = value; }
+        private void SetLocation(BatchLogicRunSpace value) { location = value; }
 
         [System.Runtime.CompilerServices.SpecialName]
         internal QueueItem<MemberEntity> ListNode() { return listNode; }
@@ -248,7 +247,7 @@ namespace ValueProviders
 
         #region Explicit interface implementations
 
-        Origin ITokenContext.TokenRunSpace { get { return RunSpaceToken(); } }
+        TokenRunSpace ITokenContext.TokenRunSpace { get { return RunSpaceToken(); } }
 
         global::App.Facility.ObjectRunSpace ITokenContext.AssociatedObjectRunSpace { get { return Entity; } }
         #endregion
@@ -281,7 +280,7 @@ namespace ValueProviders
         /// The record is cleared first, so ScheduleRelease can run again after the member is
         /// reused.
         /// </summary>
-        private void OnReleaseEvent(gK eventRecord)
+        private void OnReleaseEvent(ScheduledItem eventRecord)
         {
             releaseEvent = null;
 
