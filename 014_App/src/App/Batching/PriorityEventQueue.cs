@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using gK = AgentStatistics.ScheduledItem;
+using ScheduledItem = AgentStatistics.ScheduledItem;
 
 namespace App.Batching
 {
@@ -20,19 +20,19 @@ namespace App.Batching
 
         // PriorityQueue is implemented as an array of object lists, with an index for each
         // event priority.
-        private readonly List<gK>[] queues = new List<gK>[6];
+        private readonly List<ScheduledItem>[] queues = new List<ScheduledItem>[6];
 
         // determines if the queue needs to be sorted prior to finding the earliest raising edge
         private readonly bool[] needsSort = new bool[6]; // Sorted flag for event queue index.
 
         public PriorityEventQueue()
         {
-            queues[0] = new List<gK>(InitialCapacity);
-            queues[1] = new List<gK>(InitialCapacity);
-            queues[2] = new List<gK>(InitialCapacity);
-            queues[3] = new List<gK>(InitialCapacity);
-            queues[4] = new List<gK>(InitialCapacity);
-            queues[5] = new List<gK>(InitialCapacity);
+            queues[0] = new List<ScheduledItem>(InitialCapacity);
+            queues[1] = new List<ScheduledItem>(InitialCapacity);
+            queues[2] = new List<ScheduledItem>(InitialCapacity);
+            queues[3] = new List<ScheduledItem>(InitialCapacity);
+            queues[4] = new List<ScheduledItem>(InitialCapacity);
+            queues[5] = new List<ScheduledItem>(InitialCapacity);
         }
 
         #region Public methods
@@ -42,13 +42,13 @@ namespace App.Batching
         /// </summary>
         /// <param name="eventRecord">The event to be inserted.</param>
         /// <param name="insert">Insert before previously inserted records, or after.</param>
-        public void Enqueue(gK eventRecord, bool insert)
+        public void Enqueue(ScheduledItem eventRecord, bool insert)
         {
             // The record's priority index selects its list; it must be 0 through 5, or the array
             // lookup throws.
             int index = eventRecord.Phase();
 
-            List<gK> queue = queues[index];
+            List<ScheduledItem> queue = queues[index];
 
             // Dequeue takes from the end of a list. An appended record is therefore placed by the
             // next sort, while a record inserted at the front comes out after all records already
@@ -80,13 +80,13 @@ namespace App.Batching
         /// Removes the next event from the priority queue.
         /// </summary>
         /// <returns>The next event.</returns>
-        public gK Dequeue()
+        public ScheduledItem Dequeue()
         {
             // We start by looking at the last array, and work our way down.
             for (int i = queues.Length - 1; i >= 0; i--)
             {
                 // Get the PriorityQueue for this index to compare.
-                List<gK> queue = queues[i];
+                List<ScheduledItem> queue = queues[i];
 
                 // Empty lists are skipped, so a high priority never blocks lower ones once it runs
                 // dry.
@@ -96,14 +96,14 @@ namespace App.Batching
                     // appends then cost one sort instead of one per append.
                     if (needsSort[i])
                     {
-                        // The default comparer of gK decides the order. The record that sorts last
+                        // The default comparer of ScheduledItem decides the order. The record that sorts last
                         // is the one released.
                         queue.Sort();
                         needsSort[i] = false;
                     }
 
                     // Take the first record out of the collection.
-                    gK eventRecord = queue[queue.Count - 1];
+                    ScheduledItem eventRecord = queue[queue.Count - 1];
                     // Removing from the end of a List costs nothing to shift, unlike removing from
                     // the front.
                     queue.RemoveAt(queue.Count - 1);
@@ -123,7 +123,7 @@ namespace App.Batching
         /// Removes the specified event from the queue.
         /// </summary>
         /// <param name="eventRecord">The event to be removed.</param>
-        public void Remove2(gK eventRecord)
+        public void Remove2(ScheduledItem eventRecord)
         {
             // The search uses the record's current priority index, so that index must not change
             // while the record is queued.
@@ -143,7 +143,7 @@ namespace App.Batching
         public void Clear()
         {
             // The lists are emptied but kept, so their grown capacity is reused.
-            foreach (List<gK> queue in queues)
+            foreach (List<ScheduledItem> queue in queues)
             {
                 queue.Clear();
             }
@@ -160,7 +160,7 @@ namespace App.Batching
         /// </summary>
         internal void AssignSequenceNumbers(ref ulong count)
         {
-            foreach (List<gK> queue in queues)
+            foreach (List<ScheduledItem> queue in queues)
             {
                 for (int i = queue.Count - 1; i >= 0; i--)
                 {
