@@ -27,7 +27,7 @@ internal class GridDataRecords : IGridDataRecords, IEnumerable<IGridDataRecord>,
 	}
 
 	public IEnumerable<GridDataColumnInfo> Columns =>
-		_table.GetScopeContext().Bw().Select(column => new GridDataColumnInfo
+		_table.GetScopeContext().GetPropertyDefinitions().Select(column => new GridDataColumnInfo
 		{
 			Name = column.Name,
 			Type = column.NativeObjectType

@@ -277,7 +277,7 @@ internal class ExpressionBinding
             {
                 return BitmapFactory.Ct();
             }
-            PropertyDefinition column = (elements.HtV?.Columns as ElementCollection)?.Bw().Where((PropertyDefinition definition) => definition.Name == targetName).FirstOrDefault();
+            PropertyDefinition column = (elements.HtV?.Columns as ElementCollection)?.GetPropertyDefinitions().Where((PropertyDefinition definition) => definition.Name == targetName).FirstOrDefault();
             // These kinds need a numeric column.
             if (kind == ZoomLevel.CZl || kind == ZoomLevel.CZm)
             {

@@ -332,9 +332,6 @@ namespace Targets
             return properties.Count;
         }
 
-        /// <summary>The number of property columns; the state columns come after them.</summary>
-        public int BG() => GetPropertyDefinitionCount();
-
         public int GetCount() => GetPropertyDefinitionCount();
 
         public PropertyDefinition GetPropertyDefinition(int index)
@@ -353,8 +350,6 @@ namespace Targets
         {
             return properties;
         }
-
-        public IEnumerable<PropertyDefinition> Bw() => GetPropertyDefinitions();
 
         public List<PropertyDefinition> GetPropertyDefinitionList()
         {
@@ -396,8 +391,6 @@ namespace Targets
             return property != null && properties.IndexOf(property) >= 0;
         }
 
-        public bool L(PropertyDefinition property) => HasProperty(property);
-
         /// <summary>Whether the state is one of the table's state columns.</summary>
         public bool HasState(StateVariable2 state)
         {
@@ -438,8 +431,6 @@ namespace Targets
         {
             return states.FirstOrDefault(state => NameComparer.AreEqual(state.Name, name));
         }
-
-        public StateVariable2 h(string name) => FindState(name);
 
         /// <summary>The state column at an index among the state columns.</summary>
         public StateVariable2 GetStateAt(int index)
@@ -518,8 +509,6 @@ namespace Targets
             }
             return columns;
         }
-
-        public IEnumerable<PropertyDefinition> az() => GetIndexedPropertyDefinitions();
 
         /// <summary>The key column's index among the property columns; -1 when the table has no key (no table index).</summary>
         public int GetKeyPropertyIndex()
@@ -945,14 +934,7 @@ namespace Targets
         /// <summary>The foreign key columns, in column order.</summary>
         public IEnumerable<ForeignKeyProperty> GetForeignKeys() => properties.OfType<ForeignKeyProperty>();
 
-        public IEnumerable<ForeignKeyProperty> ay() => GetForeignKeys();
-
         public bool HasForeignKeys() => GetForeignKeys().Any();
-
-        /// <summary>Whether the table's rows are scoped by foreign keys to other tables' rows (HasForeignKeys).</summary>
-        public bool aL() => HasForeignKeys();
-
-        public bool aX() => HasForeignKeys();
 
         public void A(Action<PropertyDefinition> action)
         {

@@ -46,7 +46,7 @@ namespace Targets
 			int rowIndex = rowReference.a().GetIntervalCount( this.property, eb );
 			// For scoped tables the raw row is turned into a position within the referenced rows'
 			// sorted index list.
-			if( rowReference.a().GetScopeContext().aL() )
+			if( rowReference.a().GetScopeContext().HasForeignKeys() )
 			{
 				RefSetCache references = null;
 				int[] array;

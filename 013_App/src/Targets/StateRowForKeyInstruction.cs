@@ -49,7 +49,7 @@ namespace Targets
 			}
 
 			int rowIndex = rowReference.a().GetIntervalCountFor( rowReference.GetRunSpace(), this.state, eb );
-			if( rowReference.a().GetScopeContext().aL() )
+			if( rowReference.a().GetScopeContext().HasForeignKeys() )
 			{
 				RefSetCache references = null;
 				int[] array;

@@ -182,7 +182,7 @@ namespace ValueProviders
 					StateVariable2 stateColumn = null;
 					Table2 stateTable = (cursor?.Value) as Table2;
 					if (stateTable != null)
-						stateColumn = stateTable.GetScopeContext().h(token?.Text);
+						stateColumn = stateTable.GetScopeContext().FindState(token?.Text);
 					if (stateColumn != null)
 					{
 						Dorvetec.ListType? stateListType = stateColumn.TableColumnListType;

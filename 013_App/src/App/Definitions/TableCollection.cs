@@ -382,7 +382,7 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 		// Orders tables so each comes after the tables its foreign-key properties point to,
 		// counting only parents inside this set. When a sequence is given, the listed tables come
 		// first in its order, then the rest in dependency order.
-		Table2[] array = SequenceHelper.a(tables, (Table2 table) => from parent in table.GetScopeContext().ay().Select((ForeignKeyProperty property) => property.ParentTable)
+		Table2[] array = SequenceHelper.a(tables, (Table2 table) => from parent in table.GetScopeContext().GetForeignKeys().Select((ForeignKeyProperty property) => property.ParentTable)
 			where parent != null && tableSet.Contains(parent)
 			select parent).ToArray();
 		if (tableImportExportSequence != null)

@@ -170,7 +170,7 @@ namespace App.Expressions2
 			{
 				if (this.ColumnInfo?.A() != null)
 				{
-					foreach (ForeignKeyProperty foreignKey in this.ColumnInfo.A().GetScopeContext().ay())
+					foreach (ForeignKeyProperty foreignKey in this.ColumnInfo.A().GetScopeContext().GetForeignKeys())
 					{
 						// The foreign key value in the first listed row names the candidate parent
 						// row.

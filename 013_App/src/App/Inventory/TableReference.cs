@@ -66,7 +66,7 @@ namespace App.Inventory {
         protected override int ColumnCount() {
             // Total columns equal property columns (BG) plus state columns (bF); for example 3
             // property and 2 state columns give 5.
-            return this.Table.GetScopeContext().BG() + this.Table.GetScopeContext().bF();
+            return this.Table.GetScopeContext().GetPropertyDefinitionCount() + this.Table.GetScopeContext().bF();
         }
 
         protected override ExpressionValue DoRowSetReferenceOrImplicitRowReference(ObjectRunSpace objectRunSpace, ElementRunSpace elementRunSpace) {
@@ -86,7 +86,7 @@ namespace App.Inventory {
             // The column is one-based in expressions; columnIndex is zero-based and decides
             // whether a property or a state column is read.
             int columnIndex = column - 1;
-            if (columnIndex < this.Table.GetScopeContext().BG()) {
+            if (columnIndex < this.Table.GetScopeContext().GetPropertyDefinitionCount()) {
                 // Property columns are read through the resolved row's element set; the resolver
                 // is disposed after the read.
                 using (ElementResolver resolver = explicitRow.ResolveRow(tokenRunSpace, callerRunSpace, callerElement, new System.Nullable<int>(columnIndex), errorReporter)) {
@@ -97,11 +97,11 @@ namespace App.Inventory {
                     // through to AnyValue.
                     errorReporter.ReportError($"Could not resolve row {row} to a valid row in table '{this.Table.Name}'", tokenRunSpace, callerRunSpace, elementRunSpace);
                 }
-            } else if (columnIndex < this.Table.GetScopeContext().BG() + this.Table.GetScopeContext().bF() && objectRunSpace != null) {
+            } else if (columnIndex < this.Table.GetScopeContext().GetPropertyDefinitionCount() + this.Table.GetScopeContext().bF() && objectRunSpace != null) {
                 ElementRunSpace rowRunSpace = explicitRow.ResolveElement(tokenRunSpace, callerRunSpace, callerElement, errorReporter);
                 // Shifts into the state range; with 3 property columns, column 5 (index 4) reads
                 // state index 1.
-                int stateIndex = columnIndex - this.Table.GetScopeContext().BG();
+                int stateIndex = columnIndex - this.Table.GetScopeContext().GetPropertyDefinitionCount();
                 StateRunSpace state;
                 if (rowRunSpace == null) {
                     state = null;

@@ -45,7 +45,7 @@ namespace App.Storage
 			foreach (App.Tables.Table2 table in model.GetTables())
 			{
 				if (NameComparer.NamesEqual(table.Name, tableName))
-					return table.GetScopeContext().Bw().OfType<App.Properties.ObjectReferenceProperty>().Any();
+					return table.GetScopeContext().GetPropertyDefinitions().OfType<App.Properties.ObjectReferenceProperty>().Any();
 			}
 			return false;
 		}

@@ -680,7 +680,7 @@ namespace App.Tables
 
         internal void NotifyTableNameMatch(string processName, RefSetCache deleted)
         {
-            foreach (var prop in GetScopeContext().Bw().OfType<App.Properties.ObjectReferenceProperty>())
+            foreach (var prop in GetScopeContext().GetPropertyDefinitions().OfType<App.Properties.ObjectReferenceProperty>())
             {
                 // Unlike NotifyFirstTableMatch, every matching row in every reference column is
                 // reported, using the row index as the fence.
@@ -705,7 +705,7 @@ namespace App.Tables
         {
             // Only exportable reference properties are searched, and the search stops at the first
             // match across all of them.
-            foreach (var v in GetScopeContext().Bw().OfType<App.Properties.ObjectReferenceProperty>().Where(IsBindingExportable))
+            foreach (var v in GetScopeContext().GetPropertyDefinitions().OfType<App.Properties.ObjectReferenceProperty>().Where(IsBindingExportable))
             {
                 var row = FindRowByKey(v, processName);
                 if (row != null)

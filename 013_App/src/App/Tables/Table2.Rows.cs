@@ -783,7 +783,7 @@ namespace App.Tables
         {
             // Scoped lookup only happens when aX() holds and a context exists. Otherwise this is
             // the plain row count.
-            if (this.GetScopeContext().aX() && context != null)
+            if (this.GetScopeContext().HasForeignKeys() && context != null)
             {
                 // The run is taken from the owner first and from the context's parent object when
                 // the owner has no run.

@@ -262,7 +262,7 @@ namespace App.Tables
         return;
       if (this.GetScopeContext().IsInput())
       {
-        if (this.GetScopeContext().aL())
+        if (this.GetScopeContext().HasForeignKeys())
         {
           foreach (PropertyInstance ya in this.GetNameStore().Rows[rowIndex].BY())
           {
@@ -307,7 +307,7 @@ namespace App.Tables
       this.AddColumnReferences(rowIndex, runSpace, result);
       if (this.GetScopeContext().IsInput())
       {
-        if (this.GetScopeContext().aL())
+        if (this.GetScopeContext().HasForeignKeys())
         {
           foreach (PropertyInstance ya in this.GetNameStore().Rows[rowIndex].BY())
           {

@@ -340,7 +340,7 @@ namespace App.Tables
                     from relationGroup in table.GetRelations().GroupBy(relation => relation.HXb)
                     from descriptor in relationGroup.Select(relation => new TableListDescriptor(
                         relation,
-                        table.GetScopeContext()?.Bw()?.Any(property => string.Equals(property.Name, relation.HXb?.Name ?? string.Empty, StringComparison.OrdinalIgnoreCase)) == true,
+                        table.GetScopeContext()?.GetPropertyDefinitions()?.Any(property => string.Equals(property.Name, relation.HXb?.Name ?? string.Empty, StringComparison.OrdinalIgnoreCase)) == true,
                         relationGroup.Count() > 1))
                     select descriptor;
                 foreach (var descriptor in relationDescriptors)

@@ -135,7 +135,7 @@ namespace App.Tables
                 return Handle.Zero;
             }
 
-            if (objectReference.a().bZ().aX())
+            if (objectReference.a().bZ().HasForeignKeys())
 			{
 				RefSetCache rti = null;
 				if (objectReference.GetElementRunSpace()!=null)

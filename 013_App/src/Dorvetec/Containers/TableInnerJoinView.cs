@@ -718,7 +718,7 @@ namespace Dorvetec.Containers
 						// Other keys are matched on the string form of the parent's first key
 						// property, using invariant culture and ordinal comparison. The first
 						// matching row wins, and a null value matches an empty one.
-						var key = rowTable.GetScopeContext()?.az()?.FirstOrDefault();
+						var key = rowTable.GetScopeContext()?.GetIndexedPropertyDefinitions()?.FirstOrDefault();
 						if (key == null)
 							return null;
 						var fkPropName = key.Name;

@@ -90,7 +90,7 @@ namespace Dorvetec.Subdermal
 		{
 			TableName = table.Name;
 
-			IEnumerable<TableDiagrammer_Column> keyColumns = from c in table.GetScopeContext().Bw() select new TableDiagrammer_Column(c);
+			IEnumerable<TableDiagrammer_Column> keyColumns = from c in table.GetScopeContext().GetPropertyDefinitions() select new TableDiagrammer_Column(c);
 			// Only items of type StateVariable2 are included; any other kind returned by bO() is
 			// dropped.
 			IEnumerable<TableDiagrammer_Column> stateColumns = from c in table.GetScopeContext().GetStateDefinition().bO().OfType<StateVariable2>() select new TableDiagrammer_Column(c);

@@ -640,7 +640,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                                             List<TableRow>? previousRows = shouldAskForFullImport ? [.. table.GetNameStore().d()] : null;
                                             // The error state is captured before import, for the
                                             // undo command to restore.
-                                            bool hasErrors = table.GetScopeContext().BG() > 0;
+                                            bool hasErrors = table.GetScopeContext().GetPropertyDefinitionCount() > 0;
 
                                             Table2.ImportAttemptResult importState = default;
                                             using (bulkDataLoaderFunc is not null ? bulkDataLoaderFunc(table) : null)
@@ -1002,7 +1002,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                     ShowImportStatus(string.Format(LocalizedStrings.jc(), t.Name));
 
                     var previousRows = exportWith ? new List<TableRow>(t.GetNameStore().d()) : null;
-                    var hasErrors = t.GetScopeContext().BG() > 0;
+                    var hasErrors = t.GetScopeContext().GetPropertyDefinitionCount() > 0;
 
                     var model = t.Parent;
 
@@ -1252,7 +1252,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         Table2 t_ = ad();
         PropertyDefinition definition = SelectedProperty;
 
-        if (t_ != null && definition != null && t_.GetScopeContext().L(definition) && typeSelector_ != null)
+        if (t_ != null && definition != null && t_.GetScopeContext().HasProperty(definition) && typeSelector_ != null)
         {
             PropertyDefinition newProperty = typeSelector_.Create(t_.GetScopeContext());
             newProperty.F(true);
@@ -1272,7 +1272,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         Table2 t_ = ad();
         PropertyDefinition definition = SelectedProperty;
 
-        if (t_ != null && definition != null && t_.GetScopeContext().L(definition))
+        if (t_ != null && definition != null && t_.GetScopeContext().HasProperty(definition))
         {
             PropertyDefinition propertyWithoutType = new ForeignKeyProperty(definition.Name);
             if (propertyWithoutType.GetType() != definition.GetType()) // ignore replacement of property with the same type
@@ -1604,7 +1604,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
         foreach (Table2 table in GetTables())
         {
-            foreach (PropertyDefinition property in table.GetScopeContext().Bw())
+            foreach (PropertyDefinition property in table.GetScopeContext().GetPropertyDefinitions())
             {
                 if (property is ElementReferenceProperty tprop_)
                 {
@@ -1632,7 +1632,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
         foreach (Table2 anotherTable in GetTables())
         {
-            foreach (PropertyDefinition property in anotherTable.GetScopeContext().Bw())
+            foreach (PropertyDefinition property in anotherTable.GetScopeContext().GetPropertyDefinitions())
             {
                 if (property is ElementReferenceProperty tprop_)
                 {
@@ -1663,7 +1663,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
         foreach (Table2 anotherTable in GetTables())
         {
-            foreach (PropertyDefinition property in anotherTable.GetScopeContext().Bw())
+            foreach (PropertyDefinition property in anotherTable.GetScopeContext().GetPropertyDefinitions())
             {
                 if (property is ElementReferenceProperty tprop_)
                 {
