@@ -336,8 +336,6 @@ internal sealed class StockBuffer
 
     public double PeggedQuantityReserved(string lotId) => BackorderByName(lotId);
 
-    public double a(string lotId) => BackorderByName(lotId);
-
     public double PeggedQuantityReservedTo(ObjectRunSpace owner, string lotId) => SumByOwnerAndName(owner, lotId);
 
     public double A(ObjectRunSpace owner, string lotId) => SumByOwnerAndName(owner, lotId);
@@ -410,11 +408,7 @@ internal sealed class StockBuffer
 
     public double e() => AccruedCost;
 
-    public double K() => InventoryPosition();
-
     public double? k() => QualifiedSpikeDemand;
-
-    public double? L() => NetFlowPosition();
 
     public double? l() => RedZoneSize;
 
@@ -423,8 +417,6 @@ internal sealed class StockBuffer
     public double? m() => GreenZoneSize;
 
     public ReadOnlyList<StockReservation> GetStockReservations() => ProductionEvents;
-
-    public ReadOnlyList<StockReservation> f() => GetStockReservations();
 
     public void AddLevelChanged(EventHandler<LevelChangedEventArgs> handler) => LevelChanged += handler;
 
@@ -642,9 +634,9 @@ internal sealed class StockBuffer
             CostUpdateIterator iterator = CostCenterEnumeration.A(order.OwnerObjectRunSpace).A();
             try
             {
-                while (iterator.A())
+                while (iterator.MoveNext())
                 {
-                    iterator.a().UpdateCostStateAndRate(cost, 0d);
+                    iterator.GetCurrent().UpdateCostStateAndRate(cost, 0d);
                 }
             }
             finally

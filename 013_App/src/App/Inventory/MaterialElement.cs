@@ -513,7 +513,7 @@ namespace App.Inventory
     [ElementFunction("Pegged.QuantityReserved", new string[] {"lotID"})]
     public static double PeggedQuantityReserved(ElementRunSpace runSpace, IRunSpaceContext context, ExpressionValue[] arguments)
     {
-      return ((InventoryElementRunSpace) runSpace).GetRunLogic().a(arguments[0].GetString() ?? string.Empty);
+      return ((InventoryElementRunSpace) runSpace).GetRunLogic().BackorderByName(arguments[0].GetString() ?? string.Empty);
     }
 
     [ElementFunction("Pegged.QuantityReservedTo", new string[] {"owner", "lotID"})]
@@ -577,7 +577,7 @@ namespace App.Inventory
     public static double UsageCostCharged(ElementRunSpace runSpace, IRunSpaceContext context) => ((InventoryElementRunSpace) runSpace).GetRunLogic().e();
 
     [ElementFunction("InventoryPosition")]
-    public static double InventoryPosition(ElementRunSpace runSpace, IRunSpaceContext context) => ((InventoryElementRunSpace) runSpace).GetRunLogic().K();
+    public static double InventoryPosition(ElementRunSpace runSpace, IRunSpaceContext context) => ((InventoryElementRunSpace) runSpace).GetRunLogic().InventoryPosition();
 
     /// <summary>
     /// Returns the connection found for a site. If the argument is not a BreakpointRunSpace, it
@@ -604,7 +604,7 @@ namespace App.Inventory
     [ElementFunction("NetFlowPosition")]
     public static double NetFlowPosition(ElementRunSpace runSpace, IRunSpaceContext context)
     {
-      double? nullable = ((InventoryElementRunSpace) runSpace).GetRunLogic().L();
+      double? nullable = ((InventoryElementRunSpace) runSpace).GetRunLogic().NetFlowPosition();
       return !nullable.HasValue ? double.NaN : nullable.GetValueOrDefault();
     }
 
@@ -635,7 +635,7 @@ namespace App.Inventory
     /// </summary>
     protected override IEnumerable<IExpressionItem> BuildExpressionResultCollectionProviders()
     {
-      yield return (IExpressionItem) new ListItemSource<StockReservation>("CurrentStockReservations", ExpressionResultType.InventoryStockReservationReference, (Func<ElementRunSpace, bool>) (runSpace => true), (Func<ElementRunSpace, IReadOnlyList<StockReservation>>) (runSpace => ((InventoryElementRunSpace) runSpace).GetRunLogic().f()), (Func<StockReservation, ExpressionValue>) (reservation => (ExpressionValue) reservation));
+      yield return (IExpressionItem) new ListItemSource<StockReservation>("CurrentStockReservations", ExpressionResultType.InventoryStockReservationReference, (Func<ElementRunSpace, bool>) (runSpace => true), (Func<ElementRunSpace, IReadOnlyList<StockReservation>>) (runSpace => ((InventoryElementRunSpace) runSpace).GetRunLogic().GetStockReservations()), (Func<StockReservation, ExpressionValue>) (reservation => (ExpressionValue) reservation));
     }
 
     /// <summary>
