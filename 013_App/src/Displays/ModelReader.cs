@@ -77,9 +77,6 @@ namespace Displays
             Parsing.XmlHelper.A(aa, "FileVersion", new Action<int>(A));
         }
 
-        // The name the symbol store's reader calls.
-        public void B(XmlReader aa) => ReadDocumentAttributes(aa);
-
         internal void AddMaterials(IEnumerable<MaterialBase> aa) => Materials.AddRange(aa);
         
         private List<T> CopyItems<T>(App.Model2.ICollectionTracker<T> aa)
@@ -366,18 +363,12 @@ namespace Displays
             return new ScopeLease(this);
         }
 
-        // The name the drawing's paste reads each pasted object under.
-        public IDisposable J() => ObjectLoadContext();
-
         /// <summary>Whether what is read comes into the model from outside it: a paste, a fragment or a merge.</summary>
         public bool IsImporting()
         {
             AddInContexts.LoadContext.ExperimentFormat format = d();
             return IsPastedContent() || format == AddInContexts.LoadContext.ExperimentFormat.Fragment || format == AddInContexts.LoadContext.ExperimentFormat.Merge;
         }
-
-        /// <summary>Whether an element a paste's object reader passes over is read as a fragment's item instead: so while importing.</summary>
-        public bool i() => IsImporting();
 
         /// <summary>
         /// Brackets a read of items outside ReadItems, as a paste does: BeforeReadXml now and

@@ -1231,7 +1231,7 @@ namespace App.Adapters
 							// ReadSymbolXml, so container-level entries are consumed before symbol
 							// parsing sees them.
 							bool success = XmlHelper.A( xmlreader, StoreElement,
-								(storeReader) => { subtreeReader.B( storeReader ); },
+								(storeReader) => { subtreeReader.ReadDocumentAttributes( storeReader ); },
 								(storeReader) => subtreeReader.c( storeReader ) || ReadSymbolXml( storeReader, subtreeReader, queryOnly ) );
 							temp.Close();
 							return success;

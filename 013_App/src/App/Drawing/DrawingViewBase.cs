@@ -1854,7 +1854,7 @@ namespace App.Drawing
 													// Objects are read until neither a direct object nor
 													// a nested group is produced.
 													readObject = false;
-													using (readContext.J())
+													using (readContext.ObjectLoadContext())
 													{
 														IDisplayContainer pasted = this.GetProject().CreateObjectFromXml(xmlReader, readContext);
 														if (pasted != null)
@@ -1863,7 +1863,7 @@ namespace App.Drawing
 															pastedObjects.Add(pasted);
 															readObject = true;
 														}
-														else if (readContext.i())
+														else if (readContext.IsImporting())
 														{
 															readAny = true;
 															readContext.ReadChildElements(xmlReader, new LoadContext.ChildElementReader(ReadFragmentObject));
