@@ -115,10 +115,6 @@ namespace Packaging2
         // The short names the App's watchers call.
         protected void A(string message) => Log(message);
 
-        public void C() => NotifyChanged();
-
-        public void c() => NotifyRemoved();
-
         private void ResourceRemovedWorker(object state)
         {
             if (ResourceRemoved != null)

@@ -35,7 +35,7 @@ namespace App.EditHelpers
         }
         private void OnChanged( object sender,  System.IO.FileSystemEventArgs e )
         {
-            C();
+            NotifyChanged();
         }
         public void Dispose()
         {
@@ -232,7 +232,7 @@ namespace App.ResourceLocations
                 }
                 if ( found )
                 {
-                    resourceFile.C();
+                    resourceFile.NotifyChanged();
                 }
             }
         }
@@ -284,7 +284,7 @@ namespace App.ResourceLocations
                 }
                 if ( resourceFile != null )
                 {
-                    resourceFile.c();
+                    resourceFile.NotifyRemoved();
                 }
             }
         }
