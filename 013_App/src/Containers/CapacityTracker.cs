@@ -1528,9 +1528,9 @@ internal class CapacityTracker
 			Owner.Cost.B(FloatComparer.A(Owner.Cost.K() + change, 1E-08));
 			using (CostUpdateIterator iterator = CostCenterEnumeration.A(Owner).A())
 			{
-				while (iterator.A())
+				while (iterator.MoveNext())
 				{
-					iterator.a().UpdateCostStateAndRate(0.0, change);
+					iterator.GetCurrent().UpdateCostStateAndRate(0.0, change);
 				}
 			}
 			// The previous rate is accrued up to now before the rate changes, so TotalCost
@@ -1560,9 +1560,9 @@ internal class CapacityTracker
 			target.Cost.b(target.Cost.j() + amount);
 			using (CostUpdateIterator iterator = CostCenterEnumeration.A(target).A())
 			{
-				while (iterator.A())
+				while (iterator.MoveNext())
 				{
-					iterator.a().UpdateCostStateAndRate(amount, 0.0);
+					iterator.GetCurrent().UpdateCostStateAndRate(amount, 0.0);
 				}
 			}
 			accumulatedSecondaryCost += amount;
@@ -1576,9 +1576,9 @@ internal class CapacityTracker
 			target.Cost.B(FloatComparer.A(target.Cost.K() + change, 1E-08));
 			using (CostUpdateIterator iterator = CostCenterEnumeration.A(target).A())
 			{
-				while (iterator.A())
+				while (iterator.MoveNext())
 				{
-					iterator.a().UpdateCostStateAndRate(0.0, change);
+					iterator.GetCurrent().UpdateCostStateAndRate(0.0, change);
 				}
 			}
 			accumulatedSecondaryCost += (Owner.GetTimeSource().d() - secondaryCostRateTime) * SecondaryCostRate;

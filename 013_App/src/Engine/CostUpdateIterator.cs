@@ -30,10 +30,6 @@ namespace Engine
 			return current;
 		}
 
-		public bool A() => MoveNext();
-
-		public ICostCenter a() => GetCurrent();
-
 		public void Dispose()
 		{
 			current = null;

@@ -104,8 +104,8 @@ namespace App.Containers
                 Cost.B(global::App.Support2.FloatComparer.A(Cost.K() + rateChange, 1e-8));
                 using (global::Engine.CostUpdateIterator iterator = global::Engine.CostCenterEnumeration.A(this).A())
                 {
-                    while (iterator.A())
-                        iterator.a().UpdateCostStateAndRate(costPerUse, rateChange);
+                    while (iterator.MoveNext())
+                        iterator.GetCurrent().UpdateCostStateAndRate(costPerUse, rateChange);
                 }
             }
         }

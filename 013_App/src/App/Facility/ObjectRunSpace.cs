@@ -404,8 +404,8 @@ namespace App.Facility
 
                 using (global::Engine.CostUpdateIterator it = global::Engine.CostCenterEnumeration.A(this).A())
                 {
-                    while (it.A())
-                        it.a().UpdateCostStateAndRate(aCostStateDelta, aRateDelta);
+                    while (it.MoveNext())
+                        it.GetCurrent().UpdateCostStateAndRate(aCostStateDelta, aRateDelta);
                 }
                 // Records the current cost and rate as the new baseline for the next delta.
                 this.Cost.N();

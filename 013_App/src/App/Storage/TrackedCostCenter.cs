@@ -67,9 +67,9 @@ namespace App.Storage
 				global::Engine.CostUpdateIterator iterator = global::Engine.CostCenterEnumeration.A(this).A();
 				try
 				{
-					while (iterator.A())
+					while (iterator.MoveNext())
 					{
-						global::Engine.ICostCenter costCenter = iterator.a();
+						global::Engine.ICostCenter costCenter = iterator.GetCurrent();
 						costCenter.UpdateCostStateAndRate(costDelta, rateDelta);
 					}
 				}
