@@ -126,7 +126,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
             if (AnimationEnabled && interactiveExecutionMode == ModelingMode.Standard)
                 AttachEndingCondition();
             ActiveModel.FinishProfiling();
-            GetPrimaryDispatcher().B();
+            GetPrimaryDispatcher().ClearAll();
             // Planning runs clear the resource and statistics lists here, so the results of an
             // earlier planning run never mix with this one.
             if (runMode == RunMode.OperationalPlanningMode)
@@ -134,7 +134,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
                 ResetPlanningViews();
                 GetResourceStatistics().Clear();
                 GetStatisticsCollector().Clear();
-                GetSecondaryDispatcher().B();
+                GetSecondaryDispatcher().ClearAll();
             }
             RaiseRunCompleted();
             RaiseRefreshed2();
@@ -766,14 +766,14 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
         {
             if (GetRunMode() == ExperimentRunner.RunMode.OperationalPlanningMode)
             {
-                RefreshStatistics(GetSecondaryDispatcher().a());
+                RefreshStatistics(GetSecondaryDispatcher().GetReturnValues());
                 GetResourceStatistics().a();
                 GetStatisticsCollector().B();
                 previousIndex = GetFacilityModel().cM();
             }
             else
             {
-                RefreshStatistics(GetPrimaryDispatcher().a());
+                RefreshStatistics(GetPrimaryDispatcher().GetReturnValues());
                 selectedIndex = GetFacilityModel().cL();
             }
         }

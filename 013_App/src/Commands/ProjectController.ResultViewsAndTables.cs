@@ -692,7 +692,7 @@ namespace Commands
 			{
 				string arg = BuildExportFileName(GetProjectContext().a(), runner.Name, null, "ResultsSummary");
 				// Each single value is written as a one-value summary in the run's units.
-				WriteStatisticsCsv(arg, runner.GetPrimaryDispatcher().a().Select(value => (IStatisticsReturnValueSummary)new StatisticsReturnValueSummary(value.Identifier, value.Value, value.UnitType, runner)), false);
+				WriteStatisticsCsv(arg, runner.GetPrimaryDispatcher().GetReturnValues().Select(value => (IStatisticsReturnValueSummary)new StatisticsReturnValueSummary(value.Identifier, value.Value, value.UnitType, runner)), false);
 			}
 		}
 
@@ -745,7 +745,7 @@ namespace Commands
 			{
 				string arg = BuildExportFileName(GetProjectContext().a(), runner.Name, null, "PlanResultsSummary");
 				// Each single value is written as a one-value summary in the run's units.
-				WriteStatisticsCsv(arg, runner.GetSecondaryDispatcher().a().Select(value => (IStatisticsReturnValueSummary)new StatisticsReturnValueSummary(value.Identifier, value.Value, value.UnitType, runner)), false);
+				WriteStatisticsCsv(arg, runner.GetSecondaryDispatcher().GetReturnValues().Select(value => (IStatisticsReturnValueSummary)new StatisticsReturnValueSummary(value.Identifier, value.Value, value.UnitType, runner)), false);
 			}
 		}
 

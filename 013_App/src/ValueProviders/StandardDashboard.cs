@@ -99,7 +99,7 @@ namespace ValueProviders
                 // interactive results
                 if (d().f() == ProcessState.Cancelled)
                 {
-                    nameToDataSourceMap["Interactive Results"] = new DashboardDataStore.DatasourceAdapter<BindingList<StatisticsReturnValue>>(objSenderObj => this.GetModel().GetPrimaryDispatcher().a(), objSenderObj => this.GetModel().GetSecondaryDispatcher().a());
+                    nameToDataSourceMap["Interactive Results"] = new DashboardDataStore.DatasourceAdapter<BindingList<StatisticsReturnValue>>(objSenderObj => this.GetModel().GetPrimaryDispatcher().GetReturnValues(), objSenderObj => this.GetModel().GetSecondaryDispatcher().GetReturnValues());
                 }
             }
             // Keys are "Table." plus the table name, so two tables with the same name leave only

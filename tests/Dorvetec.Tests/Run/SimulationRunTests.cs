@@ -451,7 +451,7 @@ namespace Dorvetec.Tests.Run
             controller.RunCommand(DorvetecCommand.Stop);
             Assert.False(model.IsRunning());
             Assert.Null(model.ActiveModel);
-            var results = model.GetPrimaryDispatcher().a();
+            var results = model.GetPrimaryDispatcher().GetReturnValues();
             Assert.Contains(results, result => result.Value == 10.0);
 
             controller.RunCommand(DorvetecCommand.ClearInteractiveResults);

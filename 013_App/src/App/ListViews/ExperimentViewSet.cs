@@ -150,14 +150,14 @@ internal class ResultGridSource : App.Caching.NamedViewsHolder
         this.runner = runner;
     }
 
-    public override object SummaryData => runner.GetPrimaryDispatcher().a();
+    public override object SummaryData => runner.GetPrimaryDispatcher().GetReturnValues();
 
     public override string DisplayName => LocalizedStrings.InteractiveResultsGridViewDisplayName();
 
     public override string ViewStateXmlElementName => "InteractiveResultsPivotGrid";
 
     /// <summary>The time period column is shown once a summary belongs to a time period (a periodic statistic).</summary>
-    protected override bool ShouldShowTimePeriodColumn() => System.Linq.Enumerable.Any(runner.GetPrimaryDispatcher().a(), summary => !string.IsNullOrWhiteSpace(summary.TimePeriod));
+    protected override bool ShouldShowTimePeriodColumn() => System.Linq.Enumerable.Any(runner.GetPrimaryDispatcher().GetReturnValues(), summary => !string.IsNullOrWhiteSpace(summary.TimePeriod));
 }
 
 /// <summary>
@@ -174,14 +174,14 @@ internal class PlanResultsSource : App.Caching.NamedViewsHolder
         this.runner = runner;
     }
 
-    public override object SummaryData => runner.GetSecondaryDispatcher().a();
+    public override object SummaryData => runner.GetSecondaryDispatcher().GetReturnValues();
 
     public override string DisplayName => LocalizedStrings.MbdsResultsGridViewDisplayName();
 
     public override string ViewStateXmlElementName => "PlanResultsPivotGrid";
 
     /// <summary>The time period column is shown once a summary belongs to a time period (a periodic statistic).</summary>
-    protected override bool ShouldShowTimePeriodColumn() => System.Linq.Enumerable.Any(runner.GetSecondaryDispatcher().a(), summary => !string.IsNullOrWhiteSpace(summary.TimePeriod));
+    protected override bool ShouldShowTimePeriodColumn() => System.Linq.Enumerable.Any(runner.GetSecondaryDispatcher().GetReturnValues(), summary => !string.IsNullOrWhiteSpace(summary.TimePeriod));
 }
 
 /// <summary>
@@ -200,7 +200,7 @@ internal class InteractiveReportSource : App.Caching.ClassifiedReport
         this.runner = runner;
     }
 
-    public override object SummaryData => runner.GetPrimaryDispatcher().a();
+    public override object SummaryData => runner.GetPrimaryDispatcher().GetReturnValues();
 
     protected override AddInRegistry.ExperimentRunner Model => runner;
 

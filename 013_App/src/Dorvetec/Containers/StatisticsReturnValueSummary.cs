@@ -406,8 +406,6 @@ internal class StatisticsReturnValueCollection( IUnitContext context )
         return _returnValues;
     }
 
-    public BindingList< StatisticsReturnValue > a() => GetReturnValues();
-
     /// <summary>
     /// True once the binding list exists, so there are bound views to reset.
     /// </summary>
@@ -423,8 +421,6 @@ internal class StatisticsReturnValueCollection( IUnitContext context )
         if ( _returnValues != null )
             _returnValues.Clear();
     }
-
-    public void B() => ClearAll();
 
     private void LoadFromSourceStream()
     {
