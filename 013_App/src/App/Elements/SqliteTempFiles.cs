@@ -13,7 +13,7 @@ internal class SqliteTempFiles : global::App.Tables.Columns.ExtensionTempFileLoc
 	public static SqliteTempFiles Create(string tempDir = null)
 	{
 		SqliteTempFiles tempFiles = new SqliteTempFiles(tempDir);
-		tempFiles.B();
+		tempFiles.DeleteStaleFiles();
 		return tempFiles;
 	}
 }

@@ -71,7 +71,7 @@ internal class SqliteDbStore : ITempDbStore, IDisposable
 	{
 		// The temporary path is obtained before the init action runs, so the action writes into
 		// the file that the store will open.
-		var path = ((PathResolver)c.GetTempFiles()).C(null);
+		var path = ((PathResolver)c.GetTempFiles()).CreateTempFile(null);
 		initFileAction?.Invoke(path);
 		return new SqliteDbStore(path, c);
 	}
@@ -426,7 +426,7 @@ internal class SqliteDbStore : ITempDbStore, IDisposable
 	public void WriteTo(Stream outStream)
 	{
 		this.ThrowIfDisposed();
-		var tempPath = ((PathResolver)this.GetFactory().GetTempFiles()).C(null);
+		var tempPath = ((PathResolver)this.GetFactory().GetTempFiles()).CreateTempFile(null);
 		try
 		{
 			using (var conn = this.CreateConnection())
@@ -440,7 +440,7 @@ internal class SqliteDbStore : ITempDbStore, IDisposable
 		}
 		finally
 		{
-			this.GetFactory().GetTempFiles().c(tempPath);
+			this.GetFactory().GetTempFiles().ReleaseTempFile(tempPath);
 		}
 	}
 

@@ -63,7 +63,7 @@ internal class SqliteStoreFactory : ITempDbStoreFactory, IDisposable
 			}
 		}
 		// The file is deleted outside the lock, even when the store was not found in the list.
-		this.GetTempFiles().c(store.GetFilePath());
+		this.GetTempFiles().ReleaseTempFile(store.GetFilePath());
 	}
 
 	public string PreferredFileExtension => ".sqlite";

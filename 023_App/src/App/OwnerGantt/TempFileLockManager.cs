@@ -85,13 +85,6 @@ namespace App.OwnerGantt
 			return text;
 		}
 
-		/// <summary>The same as DeleteStaleFiles, CreateTempFile and ReleaseTempFile, under the names the SQLite store's temp files are called by.</summary>
-		public void B() => DeleteStaleFiles();
-
-		public string C(string postfix) => CreateTempFile(postfix);
-
-		public void c(string path) => ReleaseTempFile(path);
-
 		public void ReleaseTempFile(string path)
 		{
 			lock (this.syncRoot)
