@@ -20,8 +20,6 @@ namespace ValueProviders
 			return ParentGroup;
 		}
 
-		public PropertyGroup a() => GetParentGroup();
-
 		public PropertyGroup Property() => GetParentGroup();
 
 		public void A(PropertyGroup parentGroup) => ParentGroup = parentGroup;
@@ -33,8 +31,6 @@ namespace ValueProviders
 		{
 			return Name;
 		}
-
-		public string A() => GetDisplayName();
 
 		public string DisplayName() => GetDisplayName();
 	}

@@ -36,11 +36,11 @@ namespace App.Adapters2
 				foreach (PropertyGroup col in items)
 				{
 					PropertyGridItem newPC = null;
-					if (col.a() != null)
+					if (col.GetParentGroup() != null)
 					{
-						newPC = listToReuse.A(col.a().Name);
+						newPC = listToReuse.A(col.GetParentGroup().Name);
 					}
-					listToReuse.Add(PropertyGridItem.A(col.Name, col.A(), newPC, col.Description, col.InitiallyExpanded));
+					listToReuse.Add(PropertyGridItem.A(col.Name, col.GetDisplayName(), newPC, col.Description, col.InitiallyExpanded));
 				}
 				// When the property supplies a single grid item it is attached and returned
 				// directly; otherwise the alternate path below adds several items.

@@ -282,8 +282,8 @@ namespace App.Elements
             foreach (PropertyGroup sgp in aeDefinition_.Bw().A())
             {
                 PropertyGridItem yt = null;
-                if (sgp.a() is not null) yt = GridList.A(sgp.a().Name);
-                GridList.Add(PropertyGridItem.A(sgp.Name, sgp.A(), yt, sgp.Description, sgp.InitiallyExpanded));
+                if (sgp.GetParentGroup() is not null) yt = GridList.A(sgp.GetParentGroup().Name);
+                GridList.Add(PropertyGridItem.A(sgp.Name, sgp.GetDisplayName(), yt, sgp.Description, sgp.InitiallyExpanded));
             }
 
             GridList.Add(new PropertyGridItem(ResourceStrings.Ri(), basicGrid, this.InstanceName, this.InstanceName, PropertyGridFeel.none,

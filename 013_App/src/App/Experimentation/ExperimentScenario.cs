@@ -979,11 +979,11 @@ namespace App.Experimentation
 			foreach (PropertyGroup group in definition.Bw().A())
 			{
 				PropertyGridItem parentCategory = null;
-				if (group.a() != null)
+				if (group.GetParentGroup() != null)
 				{
-					parentCategory = items.A(group.a().Name);
+					parentCategory = items.A(group.GetParentGroup().Name);
 				}
-				items.Add(PropertyGridItem.A(group.Name, group.A(), parentCategory, group.Description, group.InitiallyExpanded));
+				items.Add(PropertyGridItem.A(group.Name, group.GetDisplayName(), parentCategory, group.Description, group.InitiallyExpanded));
 			}
 
 			var experiment = definition as Experiment2;

@@ -256,12 +256,12 @@ namespace App.Tables
             foreach (PropertyGroup up in stepDefinition.Bw().A())
             {
                 PropertyGridItem category = null;
-                if (up.a() != null)
+                if (up.GetParentGroup() != null)
                 {
-                    category = items.A(up.a().Name);
+                    category = items.A(up.GetParentGroup().Name);
                 }
 
-                items.Add(PropertyGridItem.A(up.Name, up.A(), category, up.Description, up.InitiallyExpanded));
+                items.Add(PropertyGridItem.A(up.Name, up.GetDisplayName(), category, up.Description, up.InitiallyExpanded));
             }
 
             PropertyGridItem pathGroup = items.A(ResourceStrings.cs());
