@@ -612,7 +612,7 @@ namespace App
 					}
 					else
 					{
-						string writeError = DirectoryWriteCheck.a(shaderCache);
+						string writeError = DirectoryWriteCheck.GetWriteError(shaderCache);
 						if (writeError != null)
 						{
 							Trace.WriteLine("Could not write to common app data shader cache. Error: " + writeError);

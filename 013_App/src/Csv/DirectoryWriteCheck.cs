@@ -32,8 +32,6 @@ namespace Csv
             }
         }
 
-        public static string a(string path) => GetWriteError(path);
-
         /// <summary>
         /// The file name with each character a file name may not hold replaced by '_'.
         /// </summary>
