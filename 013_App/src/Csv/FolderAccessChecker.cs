@@ -45,18 +45,6 @@ namespace Csv
             return path.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
         }
 
-        /// <summary>
-        /// NormalizePath, as the grid's folder and file browsing calls it (the property grid's
-        /// browsing, its copy, calls NormalizePath at the same places).
-        /// </summary>
-        public static string B(string path) => NormalizePath(path);
-
-        /// <summary>
-        /// NormalizePath, as the render engine calls it on the folders it hands the renderer (the
-        /// script locations under the startup folder, the shader cache).
-        /// </summary>
-        public static string C(string path) => NormalizePath(path);
-
         /// <summary>The files the application writes outside its install folder.</summary>
         internal enum ApplicationFile
         {

@@ -392,14 +392,14 @@ internal partial class BandedGridHost : ResizingUserControl {
                 if (preferredDirectory != null) {
                     // Both the preferred and the selected path go through the same call, so the
                     // prefix comparison below sees them in the same form.
-                    preferredDirectory = FolderAccessChecker.B(preferredDirectory);
+                    preferredDirectory = FolderAccessChecker.NormalizePath(preferredDirectory);
                     dialog.SelectedPath = preferredDirectory;
                 }
 
                 // The dialog is owned by this control, so it stays modal over the host window.
                 if (dialog.ShowDialog(this) == DialogResult.OK) {
                     string selectedPath = dialog.SelectedPath;
-                    selectedPath = FolderAccessChecker.B(selectedPath);
+                    selectedPath = FolderAccessChecker.NormalizePath(selectedPath);
                     // store paths below the preferred directory relative to it
                     if (IsBelowDirectory(selectedPath, preferredDirectory)) {
                         // Paths under the preferred directory are stored relative to it. For
@@ -440,7 +440,7 @@ internal partial class BandedGridHost : ResizingUserControl {
             string fileFilter = provider.GetFileFilterFor(fieldName, row);
             using (OpenFileDialog dialog = new OpenFileDialog()) {
                 if (preferredDirectory != null) {
-                    preferredDirectory = FolderAccessChecker.B(preferredDirectory);
+                    preferredDirectory = FolderAccessChecker.NormalizePath(preferredDirectory);
                     dialog.InitialDirectory = preferredDirectory;
                 }
 
