@@ -32,8 +32,6 @@ namespace Csv
 
         public static bool AreSameName(string first, string second) => AreEqual(first, second);
 
-        public static bool B(string first, string second) => AreEqual(first, second);
-
         public static bool EqualsIgnoreCase(string first, string second) => AreEqual(first, second);
 
         public static bool IsMatch(string first, string second) => AreEqual(first, second);
@@ -55,8 +53,6 @@ namespace Csv
         public static bool Satisfies(string first, string second) => AreEqual(first, second);
 
         public static bool a(string first, string second) => AreEqual(first, second);
-
-        public static bool b(string first, string second) => AreEqual(first, second);
 
         public static bool isEqual(string first, string second) => AreEqual(first, second);
 

@@ -195,7 +195,7 @@ namespace App.Model
 			// When the new name matches the current one under either comparer, the parent and
 			// free-name checks are skipped. This lets an instance keep or re-case its own name
 			// without clashing with itself.
-			if (!NameComparer.a(InstanceName, name) && !NameComparer.B(InstanceName, name)) {
+			if (!NameComparer.a(InstanceName, name) && !NameComparer.AreEqual(InstanceName, name)) {
 				if (Parent != null) {
 					if (!Parent.IsValidIdentifier(name, ref error)) return false;
 				}
