@@ -412,16 +412,6 @@ namespace StepDefinitions
         }
 
         /// <summary>
-        /// The token running the task has stopped moving.
-        /// </summary>
-        public void k() => Suspend();
-
-        /// <summary>
-        /// The token running the task moves again.
-        /// </summary>
-        public void L() => Resume();
-
-        /// <summary>
         /// The token running the task starts to wait on a constraint (an availability, a visit, a
         /// link): an executing task becomes Constrained until every such wait has ended.
         /// </summary>

@@ -240,7 +240,7 @@ namespace App.Tokens
                     item.Cancel();
                 }
 
-                entity?.k();
+                entity?.Suspend();
             }
         }
 
@@ -260,7 +260,7 @@ namespace App.Tokens
                         item.Schedule();
                     }
 
-                    entity?.L();
+                    entity?.Resume();
                 }
             }
         }
