@@ -698,7 +698,7 @@ namespace AddInRegistry
                 }
                 // The constraint manager is handed back to its context before the reference is
                 // dropped.
-                Blocking().Context.aq().A(Blocking());
+                Blocking().Context.aq().Return(Blocking());
                 SetBlocking(null);
             }
             if (completionItem != null)
@@ -725,7 +725,7 @@ namespace AddInRegistry
 
         public void Dispose()
         {
-            simulation.GetTaskHelper().A(this);
+            simulation.GetTaskHelper().Return(this);
         }
     }
 

@@ -48,5 +48,4 @@ internal sealed class ReservationPool
     pool.Push(manager);
   }
 
-  public void A(ConstraintManager manager) => Return(manager);
 }

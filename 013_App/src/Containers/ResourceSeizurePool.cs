@@ -42,8 +42,6 @@ namespace Containers
         public ResourceSeizure A(ObjectRunSpace seizedResource, ObjectRunSpace targetResource, TokenRunSpace queue, Entity2 entity, int units, double accumulatedCost, bool isAccruing, SeizePerUseCostAccrualMethod seizePerUseCostAccrualMethod, ListReference2 state, TransferNode allocation, RefSetCache refSet, ProcessFlow request)
             => Acquire(seizedResource, targetResource, queue, entity, units, accumulatedCost, isAccruing, seizePerUseCostAccrualMethod, state, allocation, refSet, request);
 
-        public void A(ResourceSeizure seizure) => Return(seizure);
-
         /// <summary>
         /// Return must be called only once per record. Returning the same record twice links it to
         /// itself and corrupts the free list.

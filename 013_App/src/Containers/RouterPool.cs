@@ -45,6 +45,5 @@ namespace Containers
             head = pooledObject;
         }
 
-        public void A(NodeRouter pooledObject) => Return(pooledObject);
     }
 }

@@ -50,8 +50,6 @@ namespace Logs
             return batch;
         }
 
-        internal AllocationBatch A(TokenRunSpace logic, ObjectRunSpace runSpace, bool allowPartial) => Acquire(logic, runSpace, allowPartial);
-
         /// <summary>
         /// Releases the instance of a ProjectedStockAllocationRequest object.
         /// </summary>
@@ -63,8 +61,6 @@ namespace Logs
             batch.Reset();
             pool.Push(batch);
         }
-
-        internal void A(AllocationBatch batch) => Release(batch);
 
         /// <summary>
         /// The stack of ProjectedStockAllocationRequest objects.

@@ -48,8 +48,6 @@ namespace Logs
 			return reservation;
 		}
 
-		internal StockReservation A(StockBuffer stockBuffer, TokenRunSpace tokenRunSpace, ObjectRunSpace target, BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, BillOfMaterialsRunSpace billOfMaterialsRunSpace, string reference, string note, double quantity, double timeout) => Rent(stockBuffer, tokenRunSpace, target, billOfMaterialsGroupRunSpace, billOfMaterialsRunSpace, reference, note, quantity, timeout);
-
 		internal StockReservation AllocateStock(StockBuffer stockBuffer, TokenRunSpace tokenRunSpace, ObjectRunSpace target, BillOfMaterialsGroupRunSpace billOfMaterialsGroupRunSpace, BillOfMaterialsRunSpace billOfMaterialsRunSpace, string reference, string note, double quantity, double timeout) => Rent(stockBuffer, tokenRunSpace, target, billOfMaterialsGroupRunSpace, billOfMaterialsRunSpace, reference, note, quantity, timeout);
 
 		/// <summary>

@@ -43,7 +43,4 @@ internal class StockReserverPool
         _available.Push(reserver);
     }
 
-    internal StockReserver A(TravelingEntity storage, TokenRunSpace entity, RepeatGroup rules) => Rent(storage, entity, rules);
-
-    internal void A(StockReserver reserver) => Return(reserver);
 }

@@ -294,7 +294,7 @@ namespace ProcessSteps {
 				// The reserver is obtained from the run-space context for this entity, token and
 				// the step's selection rules, and is handed back to the same context after the
 				// loop, so every path through the branch gives it back.
-				Logs.StockReserver reserver = (((App.Elements.ElementRunSpace) token).GetRunSpaceContext().aW()).A(entity, token, SelectionRules());
+				Logs.StockReserver reserver = (((App.Elements.ElementRunSpace) token).GetRunSpaceContext().aW()).Rent(entity, token, SelectionRules());
 				int index = 0;
 				// The loop runs only while the reserver's Storage is this same entity instance and
 				// the index is inside the entity's list; if the reserver ends up holding any other
@@ -318,7 +318,7 @@ namespace ProcessSteps {
 						index++;
 					}
 				}
-				((App.Elements.ElementRunSpace) token).GetRunSpaceContext().aW().A(reserver);
+				((App.Elements.ElementRunSpace) token).GetRunSpaceContext().aW().Return(reserver);
 			}
 			// The original token always leaves through the primary exit, whether or not anything
 			// was reserved; copies for each reservation leave earlier, from SaveReservation.

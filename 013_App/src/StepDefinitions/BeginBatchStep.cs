@@ -118,7 +118,7 @@ namespace StepDefinitions
             // The entity is enqueued before it is handed to the second batch handler. That handler
             // therefore sees it already queued.
             entity.EnqueueEntity(token);
-            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().ab().A(token, entity, batchLogic);
+            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().ab().Rent(token, entity, batchLogic);
         }
     }
 

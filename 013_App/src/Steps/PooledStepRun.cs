@@ -342,7 +342,7 @@ internal class PooledStepRun : IDisposable
 		if (Connector() != null)
 		{
 			Connector().StatusChanged -= constraintStatusHandler;
-			Connector().Context.aq().A(Connector());
+			Connector().Context.aq().Return(Connector());
 			SetConnector(null);
 		}
 		SetNextPooled(null);

@@ -1275,7 +1275,7 @@ namespace App.Facility
                     this.seizeRecords.Remove(aRA);
 
                     aTargetNode.GetResourceState().RemoveSeizeRequest(aRA);
-                    base.GetRunSpaceContext().GetScheduledEventQueue().A(aRA);
+                    base.GetRunSpaceContext().GetScheduledEventQueue().Return(aRA);
                 }
                 else // Only advance if no item was removed at this position
                     i2++;

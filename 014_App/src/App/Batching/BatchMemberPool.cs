@@ -43,8 +43,6 @@ namespace App.Batching
             return queuedObject;
         }
 
-        internal MemberEntity A(TokenRunSpace documentInterface, TravelingEntity entity, BatchLogicRunSpace queue) => Rent(documentInterface, entity, queue);
-
         public void Return(MemberEntity queuedObject)
         {
             // The member is reset before it is linked back, so no entity, token or queue reference
@@ -55,6 +53,5 @@ namespace App.Batching
             firstFree = queuedObject;
         }
 
-        public void A(MemberEntity queuedObject) => Return(queuedObject);
     }
 }
