@@ -81,10 +81,6 @@ namespace Containers
             visitorRunSpace.Start(resource, plan, requirement);
         }
 
-        public void A(ObjectRunSpace resource, ConstraintFilter plan, SeizeResourceRequirement requirement) => AddVisitor(resource, plan, requirement);
-
-        public void b() => Close();
-
         public void Close()
         {
             this.isClosed = true;

@@ -297,12 +297,12 @@ namespace ProcessSteps
                     ObjectRunSpace resource = objs[moveAction.ReleaseOrder() == (ObjectReleaseOrder)0 ? i2 : objs.Count - 1 - i2];
                     ConstraintFilter resourceItem;
                     moveAction.TryGetResourceItem(resource, out resourceItem);
-                    requestBatch.A(resource, resourceItem, moveAction);
+                    requestBatch.AddVisitor(resource, resourceItem, moveAction);
                 }
             }
 
             // The batch is committed only after every requirement has been added.
-            requestBatch.b();
+            requestBatch.Close();
             return false;
         }
 
