@@ -49,8 +49,6 @@ internal sealed class ResultKey : IEquatable< ResultKey >, IComparable< ResultKe
         return string.IsNullOrEmpty( displayName ) ? statisticType : displayName;
     }
 
-    public static string A( string statisticType, string timePeriod, string displayName ) => SeriesDisplayString( statisticType, timePeriod, displayName );
-
     private string[] Names() => new[] { ScenarioName, ObjectType, ObjectName, CqA, TimePeriod, StatisticCategory, DataItem, StatisticType };
 
     public int CompareTo( ResultKey other )

@@ -486,7 +486,7 @@ internal class StatisticsReturnValueCollection( IUnitContext context )
             AddName( statisticsReturnValue.StatisticCategory, indices, ref nextIndex );
             AddName( statisticsReturnValue.StatisticType, indices, ref nextIndex );
             AddName( statisticsReturnValue.TimePeriod, indices, ref nextIndex );
-            AddName( ResultKey.A( statisticsReturnValue.StatisticType, statisticsReturnValue.TimePeriod, statisticsReturnValue.DisplayName ), indices, ref nextIndex );
+            AddName( ResultKey.SeriesDisplayString( statisticsReturnValue.StatisticType, statisticsReturnValue.TimePeriod, statisticsReturnValue.DisplayName ), indices, ref nextIndex );
             count++;
         }
 
