@@ -51,8 +51,6 @@ namespace Engine
         /// <summary>The location as the renderer's vector (its vertices and positions).</summary>
         public AldaLix.Vector3 ToVector3() => new AldaLix.Vector3(x, y, z);
 
-        public AldaLix.Vector3 B() => ToVector3();
-
         /// <summary>The same point as the add-in API's facility location, and back.</summary>
         public static explicit operator GalteZa.FacilityLocation(Location2 location) => new GalteZa.FacilityLocation(location.x, location.y, location.z);
 

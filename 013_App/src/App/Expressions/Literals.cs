@@ -218,11 +218,11 @@ namespace App.Expressions
                 case XorYorZorLatorLong.Latitude:
                     // Latitude and longitude need a work set reached through the object run space.
                     // If any step in the chain is null, the result is NaN rather than an error.
-                    coordinate = ((ElementRunSpace)objectRunSpace)?.GetRunSpaceContext()?.GetWorkSet()?.A(location.B()).Latitude;
+                    coordinate = ((ElementRunSpace)objectRunSpace)?.GetRunSpaceContext()?.GetWorkSet()?.A(location.ToVector3()).Latitude;
                     valueStack[index] = (ExpressionValue)coordinate.GetValueOrDefault(double.NaN);
                     break;
                 case XorYorZorLatorLong.Longitude:
-                    coordinate = ((ElementRunSpace)objectRunSpace)?.GetRunSpaceContext()?.GetWorkSet()?.A(location.B()).Longitude;
+                    coordinate = ((ElementRunSpace)objectRunSpace)?.GetRunSpaceContext()?.GetWorkSet()?.A(location.ToVector3()).Longitude;
                     valueStack[index] = (ExpressionValue)coordinate.GetValueOrDefault(double.NaN);
                     break;
             }

@@ -143,14 +143,14 @@ namespace App.Facility {
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
 			// Returns NaN when there is no run context or statistics logger, so callers must
 			// handle NaN instead of 0.
-			return ((ElementRunSpace)runSpace).GetRunSpaceContext()?.GetStatisticsLogger()?.A(runSpace.Location.B()).Latitude ?? double.NaN;
+			return ((ElementRunSpace)runSpace).GetRunSpaceContext()?.GetStatisticsLogger()?.A(runSpace.Location.ToVector3()).Latitude ?? double.NaN;
 		}
 
 		[Dorvetec.Containers.ElementFunction("Location.Longitude")]
 		public static double LocationLongitude(ElementRunSpace element, IRunSpaceContext context)
 		{
 			ObjectRunSpace runSpace = (ObjectRunSpace)element;
-			return ((ElementRunSpace)runSpace).GetRunSpaceContext()?.GetStatisticsLogger()?.A(runSpace.Location.B()).Longitude ?? double.NaN;
+			return ((ElementRunSpace)runSpace).GetRunSpaceContext()?.GetStatisticsLogger()?.A(runSpace.Location.ToVector3()).Longitude ?? double.NaN;
 		}
 
 		[Dorvetec.Containers.ElementFunction("Location.Parent", ElementReferenceReturnType = typeof(FacilityModel))]

@@ -697,7 +697,7 @@ namespace App.Properties {
       else {
         var runSetup = this.GetRunSetup( attached );
         if ( runSetup == null ) return;
-        var point = runSetup.W().A( attached.GRb.B() );
+        var point = runSetup.W().A( attached.GRb.ToVector3() );
         this.latitude.SetRowValue( point.Latitude, instance.BW() );
         this.longitude.SetRowValue( point.Longitude, instance.BW() );
         this.elevation.SetRowValue( attached.Location.Y, instance.BW() );
@@ -738,7 +738,7 @@ namespace App.Properties {
         if ( runSetup != null ) {
           var projection = runSetup.W();
           points = points.Select( point => {
-            var geographic = projection.A( point.B() );
+            var geographic = projection.A( point.ToVector3() );
             return new Location2( geographic.Latitude, point.bie, geographic.Longitude );
           } );
         }
@@ -1506,7 +1506,7 @@ namespace App.Properties {
       this.offsetY.ApplyToProperty( instance, attached.Location.Y );
       this.offsetZ.ApplyToProperty( instance, attached.Location.Z );
 
-      var point = this.GetRunSetup( attached ).W().A( attached.GRb.B() );
+      var point = this.GetRunSetup( attached ).W().A( attached.GRb.ToVector3() );
       this.latitude.ApplyToProperty( instance, point.Latitude );
       this.longitude.ApplyToProperty( instance, point.Longitude );
       this.elevation.ApplyToProperty( instance, attached.Location.Y );
@@ -1754,7 +1754,7 @@ namespace App.Properties {
       private Location2 ToGeographic( Location2 location, DateParser runSetup ) {
         if ( this.IsGeographic()
         &&   runSetup != null ) {
-          var point = runSetup.W().A( location.B() );
+          var point = runSetup.W().A( location.ToVector3() );
           return new Location2( point.Latitude, location.bie, point.Longitude );
         }
         return location;
