@@ -510,7 +510,7 @@ internal class GridElementCollection
     /// </summary>
     public void A(string stateName)
     {
-        AddRow().GetValueExpression().A(stateName);
+        AddRow().GetValueExpression().SetExpressionString(stateName);
     }
 
     /// <summary>The compiled expressions of every row.</summary>

@@ -49,8 +49,6 @@ internal class ExpressionProperty
 
     public void SetExpression(string? value) => SetExpressionString(value);
 
-    public void A(string? value) => SetExpressionString(value);
-
     /// <summary>
     /// Set the value. The expression is parsed and converted to an <see cref="IExpressionEvaluator"/>. If this changes the value, UI is refreshed and recompile expression is forced.
     /// </summary>

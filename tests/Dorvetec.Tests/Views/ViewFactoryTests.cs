@@ -258,7 +258,7 @@ namespace Dorvetec.Tests.Views
                     var gauge = graphics.D(new AldaLix.Vector3(3, 0, 0), new AldaLix.Vector3(5, 0, 2));
                     gauge.SetExpression("Level");
                     var plot = graphics.CreateStatusChartObject(new AldaLix.Vector3(6, 0, 0), new AldaLix.Vector3(9, 0, 2));
-                    plot.GetGridBinder().AddRow().GetValueExpression().A("Level");
+                    plot.GetGridBinder().AddRow().GetValueExpression().SetExpressionString("Level");
                     return new[] { graphics.GetDisplay(label), graphics.GetDisplay(gauge), graphics.GetDisplay(plot) };
                 }).ToList();
 
@@ -299,7 +299,7 @@ namespace Dorvetec.Tests.Views
                 var gauge = dashboard.D(new AldaLix.Vector3(0, 0, 0), new AldaLix.Vector3(2, 0, 2));
                 gauge.SetExpression("Level");
                 var plot = dashboard.CreateStatusChartObject(new AldaLix.Vector3(3, 0, 0), new AldaLix.Vector3(6, 0, 2));
-                plot.GetGridBinder().AddRow().GetValueExpression().A("Level");
+                plot.GetGridBinder().AddRow().GetValueExpression().SetExpressionString("Level");
                 ExperimentRunner model = project.Models[0];
                 model.RunFast(null);
 

@@ -254,9 +254,9 @@ namespace App.Gauges
 
                         var expressions = GetGridBinder().AddRow();
 
-                        expressions.GetValueExpression().A(expression);
+                        expressions.GetValueExpression().SetExpressionString(expression);
                         if (!String.IsNullOrWhiteSpace(label))
-                            expressions.GetSeriesExpression().A(@"""" + label + @"""");
+                            expressions.GetSeriesExpression().SetExpressionString(@"""" + label + @"""");
                     }, null)))
             {
                 return true;

@@ -776,10 +776,10 @@ namespace App.Gauges
 			// Each DataPoint's Expression becomes the value expression; a non-empty Label is
 			// wrapped in double quotes so it is parsed as a string literal argument.
 			DataSourceExpressions defaultStatusDefnList = this.GetDataSource().AddRow();
-			defaultStatusDefnList.GetValueExpression().A(attribute);
+			defaultStatusDefnList.GetValueExpression().SetExpressionString(attribute);
 			if (!string.IsNullOrEmpty(attribute2))
 			{
-				defaultStatusDefnList.GetArgumentExpression().A("\"" + attribute2 + "\"");
+				defaultStatusDefnList.GetArgumentExpression().SetExpressionString("\"" + attribute2 + "\"");
 			}
 		}
 
