@@ -117,9 +117,6 @@ namespace StepDefinitions
 		}
 
 
-		/// <summary>The task sequence run space (GetTaskSequence), whose time source the design tree reads.</summary>
-		public App.Storage.TaskSequenceRunSpace A() => GetTaskSequence();
-
 
 		[System.Runtime.CompilerServices.SpecialName]
 		private void SetTaskSequence(App.Storage.TaskSequenceRunSpace value)
