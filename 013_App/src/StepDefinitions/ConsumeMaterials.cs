@@ -437,7 +437,7 @@ namespace StepDefinitions
 				{
 					// The group allocation is created even when every component ends up skipped,
 					// so it may carry no requirements.
-					Allocation.AllocationLine allocationRequest = stockConsumptionRequest.CreateGroupAllocation(rowIndex, token, ownerObject, null, lotID).A(billOfMaterials.GetDefaultEntry());
+					Allocation.AllocationLine allocationRequest = stockConsumptionRequest.CreateGroupAllocation(rowIndex, token, ownerObject, null, lotID).AddLine(billOfMaterials.GetDefaultEntry());
 					ReadOnlyList<ComponentRequirement>.ItemEnumerator components = billOfMaterials.Boms.A();
 					try
 					{
@@ -484,7 +484,7 @@ namespace StepDefinitions
 				while (groups.MoveNext())
 				{
 					QuantityRangeRequirement group = groups.Hyi;
-					Allocation.AllocationLine groupRequest = groupAllocation.A(group);
+					Allocation.AllocationLine groupRequest = groupAllocation.AddLine(group);
 					ReadOnlyList<ComponentRequirement>.ItemEnumerator groupComponents = group.Component.Boms.A();
 					try
 					{

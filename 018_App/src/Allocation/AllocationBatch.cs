@@ -106,8 +106,6 @@ namespace Allocation
     // The line is added under the names the App's material steps and constraints call it by.
     internal AllocationLine AddRequest(QuantityRangeRequirement materialElement) => AddLine(materialElement);
 
-    internal AllocationLine A(QuantityRangeRequirement materialElement) => AddLine(materialElement);
-
     /// <summary>
     /// Allocates the lines of this batch from inventory.
     /// </summary>
