@@ -51,13 +51,8 @@ namespace AutoCompleteProviders
 
 		public string Name() => target?.Name;
 
-		public string A() => Name();
-
 		/// <summary>The value now.</summary>
 		public double GetCurrentValue() => ValueAt(Now());
-
-		/// <summary>The value now, as a capacity tracker reads its effective capacity.</summary>
-		public double c() => GetCurrentValue();
 
 		/// <summary>The time of the next change of value after the time, or infinity.</summary>
 		public double GetNextChangeTime(double time)

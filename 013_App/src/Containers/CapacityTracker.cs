@@ -242,7 +242,7 @@ internal class CapacityTracker
 		{
 			return Capacity;
 		}
-		return CapacityDefinition.c();
+		return CapacityDefinition.GetCurrentValue();
 	}
 
 	public double LastCapacity

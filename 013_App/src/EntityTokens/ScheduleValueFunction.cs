@@ -28,7 +28,7 @@ namespace EntityTokens
 		protected override ExpressionValue GetValue([AllowNull] Schedule2 schedule, double p0, double p1, UnitType cycleUnitType,
 			int baseTimeUnit, UnitConversionsSet unitConversions)
 		{
-			return new ExpressionValue(schedule?.A());
+			return new ExpressionValue(schedule?.Name());
 		}
 	}
 }
