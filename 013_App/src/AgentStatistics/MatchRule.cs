@@ -399,7 +399,7 @@ namespace AgentStatistics
                 // simply skipped.
                 if 
                 ( 
-                    current.A(this.stage) 
+                    current.TryJoinMatchingBatch(this.stage) 
                 )
                 {
                     int count = this.GetMatchedCount();
@@ -448,9 +448,9 @@ namespace AgentStatistics
         /// <returns></returns>
         private ExpressionValue EvaluateMemberMatch(MemberEntity member)
         {
-            using (var proxy = this.simulationRun.GetRouteManager().A(member.HwJ, member.HwJ.CurrentLocationParent, member.V().ParentObjectRunSpace2, member.U().GetTableRowReferences()))
+            using (var proxy = this.simulationRun.GetRouteManager().A(member.HwJ, member.HwJ.CurrentLocationParent, member.Location().ParentObjectRunSpace2, member.RunSpaceToken().GetTableRowReferences()))
             {
-                return this.memberMatchExpression.Evaluate(proxy, member.V().ParentObjectRunSpace2, this.level).fbH;
+                return this.memberMatchExpression.Evaluate(proxy, member.Location().ParentObjectRunSpace2, this.level).fbH;
             }
         }
 

@@ -125,10 +125,6 @@ namespace ValueProviders
 
         internal TravelingEntity HwJ => Entity;
 
-        internal BatchLogicRunSpace V() => Location();
-
-        internal TokenRunSpace U() => RunSpaceToken();
-
         [System.Runtime.CompilerServices.SpecialName]
         internal BatchLogicRunSpace Location() { return location; }
         [System.Runtime.CompilerServices.SpecialName]
@@ -215,8 +211,6 @@ namespace ValueProviders
 
         internal void CompleteWithoutMatch() => CancelWait();
 
-        internal bool A(BatchStage batchMembersQueue) => TryJoinMatchingBatch(batchMembersQueue);
-
         // Is always true after the queuing logic has executed.
         [System.Runtime.CompilerServices.SpecialName]
         internal bool IsQueued() { return isQueued; }
@@ -284,7 +278,7 @@ namespace ValueProviders
         {
             releaseEvent = null;
 
-            owner.ab().A(this);
+            owner.ab().Return(this);
         }
 
         /// <summary>
