@@ -366,9 +366,6 @@ namespace Engine
 			return number;
 		}
 
-		/// <summary>The number the value holds, under the name the stock reserver reads its amounts by.</summary>
-		public double A() => GetNumber();
-
 		public ElementRunSpace GetElement()
 		{
 			if (ResultType!=ExpressionResultType.ElementReference)

@@ -208,8 +208,8 @@ internal class StockReserver
                     StateVariableAssigner.Assign(Entity(), new ResolvedSlot<StateReference>(storageAreaState), storageAreaStateValue, (ExpressionValue)selector.GetStorageArea());
                 }
 
-                double firstValue = firstAmount.F(Entity(), Entity().ParentObjectRunSpace2).A();
-                double secondValue = secondAmount.F(Entity(), Entity().ParentObjectRunSpace2).A();
+                double firstValue = firstAmount.F(Entity(), Entity().ParentObjectRunSpace2).GetNumber();
+                double secondValue = secondAmount.F(Entity(), Entity().ParentObjectRunSpace2).GetNumber();
 
                 if (Entity().TraceFlag)
                 {

@@ -609,7 +609,7 @@ namespace App.Containers
         [Dorvetec.Containers.ElementFunction("Sequence.ExpectedOperationTimeRemaining")]
         public static double PopulationCapacityAllocatedTotal(global::App.Elements.ElementRunSpace expressible, global::AutoCompleteProviders.IRunSpaceContext context)
         {
-            return ((TravelingEntity)expressible).ExecuteOnCreated().A();
+            return ((TravelingEntity)expressible).ExecuteOnCreated().GetNumber();
         }
 
         [Dorvetec.Containers.FunctionNamespace("Sequence.DestinationNodes", 8)]
@@ -748,7 +748,7 @@ namespace App.Containers
             // The modified due date is never earlier than the set due date. It moves out when now
             // plus the remaining operation time runs past it. For example, due 10, now 4 and 8
             // remaining gives 12; due 20 gives 20.
-            return global::System.Math.Max(entity.ExecuteOnWarmUpEnding(), entity.GetTimeSource().d() + entity.ExecuteOnCreated().A());
+            return global::System.Math.Max(entity.ExecuteOnWarmUpEnding(), entity.GetTimeSource().d() + entity.ExecuteOnCreated().GetNumber());
         }
 
         [Dorvetec.Containers.ElementFunction("Sequence.CriticalRatio")]
@@ -760,7 +760,7 @@ namespace App.Containers
             // time. double.Epsilon keeps a zero remaining time from dividing by zero, which turns
             // the result into a very large number with the sign of the time left. For example, (10
             // - 4) / 3 = 2.
-            return (entity.ExecuteOnWarmUpEnding() - entity.GetTimeSource().d()) / global::System.Math.Max(entity.ExecuteOnCreated().A(), double.Epsilon);
+            return (entity.ExecuteOnWarmUpEnding() - entity.GetTimeSource().d()) / global::System.Math.Max(entity.ExecuteOnCreated().GetNumber(), double.Epsilon);
         }
 
         [Dorvetec.Containers.ElementFunction("Sequence.SlackTime")]
@@ -771,7 +771,7 @@ namespace App.Containers
             // Slack is time left to the due date minus the remaining operation time. For example,
             // 10 - 4 - 3 = 3. A negative value means the due date can no longer be met at the
             // expected times.
-            return entity.ExecuteOnWarmUpEnding() - entity.GetTimeSource().d() - entity.ExecuteOnCreated().A();
+            return entity.ExecuteOnWarmUpEnding() - entity.GetTimeSource().d() - entity.ExecuteOnCreated().GetNumber();
         }
 
         [Dorvetec.Containers.ElementFunction("Sequence.SlackTimePerOperation")]
@@ -780,7 +780,7 @@ namespace App.Containers
             TravelingEntity entity = (TravelingEntity)expressible;
 
             // The slack here is the same as Sequence.SlackTime.
-            double slack = entity.ExecuteOnWarmUpEnding() - entity.GetTimeSource().d() - entity.ExecuteOnCreated().A();
+            double slack = entity.ExecuteOnWarmUpEnding() - entity.GetTimeSource().d() - entity.ExecuteOnCreated().GetNumber();
 
             // The step count uses the same clamped formula as Sequence.NumberJobStepsRemaining.
             int operationsRemaining = entity.TableRows.a(entity.TableRows.B(), entity.TableRows.C()) - (entity.ExecuteOnRunInitialized() <= 0 ? 0 : entity.ExecuteOnRunInitialized());
