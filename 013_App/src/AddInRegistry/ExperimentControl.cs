@@ -431,7 +431,7 @@ internal class ExperimentControl : IExperimentControl, IExperimentParameters, IN
 				string groupName = (controlParameter as ExperimentParameterBase).GetSourceKey();
 				if (!string.IsNullOrEmpty(groupName))
 				{
-					parent = items.A(parametersCategoryName + "/" + groupName);
+					parent = items.AddCategory(parametersCategoryName + "/" + groupName);
 				}
 				// Edits made through the grid go back through the add-in for validation and change
 				// notification.

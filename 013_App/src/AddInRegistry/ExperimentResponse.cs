@@ -618,7 +618,7 @@ internal class ExperimentResponse : IGridObject, INotifyPropertyChanged, IExperi
 				// A parameter with a source key is placed under the grid item at "<add-in
 				// category>/<key>". A parameter without one goes directly under the add-in
 				// category.
-				PropertyGridItem parentItem = (string.IsNullOrEmpty(((ExperimentParameterBase)responseParameter).GetSourceKey()) ? addInItem : propertyList.A(addInItem.Cmf + "/" + ((ExperimentParameterBase)responseParameter).GetSourceKey()));
+				PropertyGridItem parentItem = (string.IsNullOrEmpty(((ExperimentParameterBase)responseParameter).GetSourceKey()) ? addInItem : propertyList.AddCategory(addInItem.Cmf + "/" + ((ExperimentParameterBase)responseParameter).GetSourceKey()));
 				propertyList.Add(new PropertyGridItem(responseParameter.Name, parentItem, responseParameter.Value, null, feel, responseParameter.GetSourceLabel(), new ParameterPropertyDescriptor(responseParameter, experiment.AddIn())));
 			}
 		}

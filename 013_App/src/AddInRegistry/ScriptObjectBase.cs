@@ -287,7 +287,7 @@ internal abstract class ScriptObjectBase : GalteZa.IImportScript, GalteZa.IExpor
 
     public GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext propertyBagDefinition)
     {
-        PropertyGridItem general = items.A(ResourceStrings.DE());
+        PropertyGridItem general = items.AddCategory(ResourceStrings.DE());
         items.Add(new PropertyGridItem(ResourceStrings.Ri(), general, Name, null, Dorvetec.PropertyGridFeel.none, ResourceStrings.RI(),
             new GridPropertyBase<string>(() => Name, value => Name = value, new PropertyValidator<string>(CanRenameTo), null, null, null, null, null, null)));
         items.Add(new PropertyGridItem(ResourceStrings.Rh(), general, Description, string.Empty, Dorvetec.PropertyGridFeel.multilineedit, ResourceStrings.RH(),

@@ -93,7 +93,7 @@ namespace AgentModel
          // Base items go first so the acceleration items come after them in the list.
          base.GetGridPropertyItemList(propertyItems, instance);
 
-         PropertyGridItem category = propertyItems.A(ResourceStrings.df());
+         PropertyGridItem category = propertyItems.AddCategory(ResourceStrings.df());
 
          propertyItems.Add(new PropertyGridItem(ResourceStrings.aIf(), category, AccelerationValue, 0.0, PropertyGridFeel.none, ResourceStrings.aIe(),
             new GridPropertyBase<double>(delegate { return AccelerationValue; }, delegate(double d) { AccelerationValue = d; }, null, null, null, null, null, null, null)));

@@ -298,8 +298,8 @@ namespace AgentModel
 
         public GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context)
         {
-            PropertyGridItem displayCategory = items.A(ResourceStrings.cS());
-            PropertyGridItem logicCategory = items.A(ResourceStrings.cr());
+            PropertyGridItem displayCategory = items.AddCategory(ResourceStrings.cS());
+            PropertyGridItem logicCategory = items.AddCategory(ResourceStrings.cr());
 
             items.Add(new PropertyGridItem(BitmapFactory.ad(), displayCategory, GetText(), DefaultTextValue, Dorvetec.PropertyGridFeel.none, BitmapFactory.aE(),
                 new GridPropertyBase<string>(() => GetText(), value => SetText(value), null, null, null, null, null, null, null)));

@@ -271,7 +271,7 @@ namespace Displays
 
 			public GridItemList GetGridPropertyItemList( GridItemList iItems, PropertyGridContext iContext )
 			{
-				PropertyGridItem category = iItems.A( ResourceStrings.cr() );
+				PropertyGridItem category = iItems.AddCategory( ResourceStrings.cr() );
 				category.A( true );
 				iItems.Add( new PropertyGridItem( BitmapFactory.ak(), category, info.aL(), string.Empty,
 					PropertyGridFeel.editWithAutoCompleteNoForeignEntries, BitmapFactory.aL(),

@@ -34,8 +34,6 @@ namespace PropertyGrid
             return category;
         }
 
-        public PropertyGridItem A(string name) => AddCategory(name);
-
         public PropertyGridItem FindCategory(string name) => GetCategory(name);
 
         public PropertyGridItem AddDefaultOwner(string name) => AddCategory(name);

@@ -511,10 +511,10 @@ namespace Targets
         /// </summary>
         public PropertyGrid.GridItemList GetGridPropertyItemList(PropertyGrid.GridItemList items, App.Model.PropertyGridContext context)
         {
-            var valueGroup = items.A(global::AddInContexts.ResourceStrings.df());
-            var labelGroup = items.A(global::AddInContexts.ResourceStrings.dG());
-            var appearanceGroup = items.A(global::AddInContexts.ResourceStrings.cS());
-            var generalGroup = items.A(global::AddInContexts.ResourceStrings.DE());
+            var valueGroup = items.AddCategory(global::AddInContexts.ResourceStrings.df());
+            var labelGroup = items.AddCategory(global::AddInContexts.ResourceStrings.dG());
+            var appearanceGroup = items.AddCategory(global::AddInContexts.ResourceStrings.cS());
+            var generalGroup = items.AddCategory(global::AddInContexts.ResourceStrings.DE());
             valueGroup.A(true);
             labelGroup.A(false);
             appearanceGroup.A(false);
@@ -541,7 +541,7 @@ namespace Targets
             // allows it.
             if (global::Engine.ExportSettings.A(this.GetModelContext()).P())
             {
-                PropertyGrid.PropertyGridItem categoryGroup = items.A(global::AddInContexts.ResourceStrings.Dj());
+                PropertyGrid.PropertyGridItem categoryGroup = items.AddCategory(global::AddInContexts.ResourceStrings.Dj());
                 categoryGroup.A(false);
                 items.Add(new PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.anf(), categoryGroup, this.CategoryName, string.Empty, Dorvetec.PropertyGridFeel.none, global::AddInContexts.ResourceStrings.anF(), new ValueProviders.GridPropertyBase<string>(this.GetCategoryNameForGrid, this.SetCategoryNameFromGrid, null, null, null, null, null, null, null)));
             }

@@ -429,10 +429,10 @@ namespace ValueProviders
 
 		public GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context)
 		{
-			PropertyGridItem general = items.A(ResourceStrings.DE());
+			PropertyGridItem general = items.AddCategory(ResourceStrings.DE());
 			items.Add(new PropertyGridItem(ResourceStrings.Ri(), general, Name, null, PropertyGridFeel.none, ResourceStrings.RI(), new GridPropertyBase<string>(GetNameValue, SetNameValue, CanRenameTo)));
 			items.Add(new PropertyGridItem(ResourceStrings.Rh(), general, Description, string.Empty, PropertyGridFeel.multilineedit, ResourceStrings.RH(), new GridPropertyBase<string>(GetDescriptionValue, SetDescriptionValue)));
-			PropertyGridItem data = items.A(ResourceStrings.df());
+			PropertyGridItem data = items.AddCategory(ResourceStrings.df());
 			items.Add(new PropertyGridItem(ResourceStrings.EG(), data, StringListName, string.Empty, PropertyGridFeel.list, ResourceStrings.EF(), new StringListEditor(this)));
 			items.Add(new PropertyGridItem(ResourceStrings.Eg(), data, UnitConverter.A(UnitType.Time, GetDurationUnit()), UnitConverter.A(UnitType.Time, 0), PropertyGridFeel.list, ResourceStrings.Ef(), new GridPropertyBase<string>(GetDurationUnitText, SetDurationUnitText, GetDurationUnitChoices)));
 			return items;

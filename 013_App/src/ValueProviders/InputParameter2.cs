@@ -222,8 +222,8 @@ abstract class InputParameter2 : IItemDescriptor, PropertyGrid.IOwnershipCheck, 
 
 	public PropertyGrid.GridItemList GetGridPropertyItemList(PropertyGrid.GridItemList gridItemList, App.Model.PropertyGridContext activeElement)
 	{
-		var generalGroup = gridItemList.A(AddInContexts.ResourceStrings.DE());
-		var unitsGroup = gridItemList.A(AddInContexts.ResourceStrings.df());
+		var generalGroup = gridItemList.AddCategory(AddInContexts.ResourceStrings.DE());
+		var unitsGroup = gridItemList.AddCategory(AddInContexts.ResourceStrings.df());
 
 		gridItemList.Add(new PropertyGrid.PropertyGridItem(AddInContexts.ResourceStrings.Ri(), generalGroup, Name, string.Empty, PropertyGridFeel.edit, AddInContexts.ResourceStrings.RI(), new GridPropertyBase<string>(
 			() => Name,

@@ -81,7 +81,7 @@ namespace ValueProviders
 
 		public GridItemList GetGridPropertyItemList(GridItemList Items, PropertyGridContext PropInfo)
 		{
-			PropertyGridItem category = Items.A(ResourceStrings.DE());
+			PropertyGridItem category = Items.AddCategory(ResourceStrings.DE());
 
 			Items.Add(new PropertyGridItem(ResourceStrings.Qs(), category, GetPropertyName(), string.Empty, PropertyGridFeel.editlist, ResourceStrings.QS(), new GridPropertyBase<string>(GetNameValue, SetNameValue, null, GetNameChoices, null, null, null, null, null)));
 			Items.Add(new PropertyGridItem(ResourceStrings.Qt(), category, PropertyValue, string.Empty, PropertyGridFeel.edit, ResourceStrings.QT(), new GridPropertyBase<string>(GetValue, SetValue, null, null, null, null, null, null, null)));

@@ -737,7 +737,7 @@ namespace App.Adapters
 		/// </remarks>
 		public GridItemList GetGridPropertyItemList(GridItemList additions, PropertyGridContext gridSettings)
 		{
-			var defaultCategory = additions.A(ResourceStrings.DE());
+			var defaultCategory = additions.AddCategory(ResourceStrings.DE());
 
 			additions.Add(new PropertyGridItem(BitmapFactory.BK(), defaultCategory, Name, Name, PropertyGridFeel.none, BitmapFactory.BL(), new GridPropertyBase<string>(GetNameValue, SetNameValue)));
 			additions.Add(new PropertyGridItem(BitmapFactory.ap(), defaultCategory, Description, Description, PropertyGridFeel.multilineedit, BitmapFactory.aQ(), new GridPropertyBase<string>(GetDescriptionValue, SetDescriptionValue)));

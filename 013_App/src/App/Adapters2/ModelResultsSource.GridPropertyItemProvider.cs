@@ -38,7 +38,7 @@ namespace App.Adapters2
 					PropertyGridItem newPC = null;
 					if (col.GetParentGroup() != null)
 					{
-						newPC = listToReuse.A(col.GetParentGroup().Name);
+						newPC = listToReuse.AddCategory(col.GetParentGroup().Name);
 					}
 					listToReuse.Add(PropertyGridItem.A(col.Name, col.GetDisplayName(), newPC, col.Description, col.InitiallyExpanded));
 				}
@@ -57,7 +57,7 @@ namespace App.Adapters2
 					}
 					else
 					{
-						item.A(listToReuse.A(item.B()));
+						item.A(listToReuse.AddCategory(item.B()));
 						item.SetHeader(item.d() != null);
 					}
 					// The item is read-only whenever the table scope does not allow editing this
@@ -80,7 +80,7 @@ namespace App.Adapters2
 						}
 						else
 						{
-							newItem.A(listToReuse.A(newItem.B()));
+							newItem.A(listToReuse.AddCategory(newItem.B()));
 							newItem.SetHeader(newItem.d() != null);
 						}
 					}

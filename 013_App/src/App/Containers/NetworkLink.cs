@@ -1241,7 +1241,7 @@ namespace App.Containers
 			base.GetGridPropertyItemList(items, context);
 			if (this.InteriorPoints != null && this.InteriorPoints.Length != 0)
 			{
-				PropertyGridItem category = items.A(ResourceStrings.Dn());
+				PropertyGridItem category = items.AddCategory(ResourceStrings.Dn());
 				PropertyGridItem summaryItem = new PropertyGridItem(ResourceStrings.aYc(), category, GetVerticesSummary(), GetVerticesSummary(), PropertyGridFeel.none, ResourceStrings.aYD(), new GridPropertyBase<string>(new Func<string>(() => this.GetVerticesSummary()), null, null, null, null, null, null, null, null));
 				summaryItem.SetReadOnly(true);
 				PropertyGridItem verticesItem = summaryItem;

@@ -334,7 +334,7 @@ namespace App.Containers
     public override void GetAdditionalProperties(GridItemList customPropertyContainer, PropertyGridContext objectDefinition)
     {
       base.GetAdditionalProperties(customPropertyContainer, objectDefinition);
-      PropertyGridItem ls = customPropertyContainer.A(ResourceStrings.DE());
+      PropertyGridItem ls = customPropertyContainer.AddCategory(ResourceStrings.DE());
       customPropertyContainer.Add(new PropertyGridItem(ResourceStrings.xj(), ls, (object) this.GetFixedInstance(), (object) NodeObject.DefaultFillColor, PropertyGridFeel.color, ResourceStrings.xJ(), (IGridProperty) new GridPropertyBase<Color>(new Func<Color>(this.GetGridFillColor), new Action<Color>(this.SetGridFillColor), (PropertyValidator<Color>) null, (Func<string[]>) null, (Func<string>) null, (Func<bool>) null, (Func<bool>) null, (Func<IObjectCollection>) null, (Func<Color>) null)));
       customPropertyContainer.Add(new PropertyGridItem(ResourceStrings.xk(), ls, (object) this.GetShapeType(), (object) NodeObject.DefaultShapeType, PropertyGridFeel.none, ResourceStrings.xK(), (IGridProperty) new GridPropertyBase<NodeShapeType>(new Func<NodeShapeType>(this.GetGridShapeType), new Action<NodeShapeType>(this.SetGridShapeType), (PropertyValidator<NodeShapeType>) null, (Func<string[]>) null, (Func<string>) null, (Func<bool>) null, (Func<bool>) null, (Func<IObjectCollection>) null, (Func<Color>) null)));
     }

@@ -186,7 +186,7 @@ namespace App.Definitions
                     CategoryName = string.Concat(CategoryRoot, "/", CategoryName);
                 }
 
-                PropertyGridItem CategoryProperty = GridPropertyItemList.A(CategoryName);
+                PropertyGridItem CategoryProperty = GridPropertyItemList.AddCategory(CategoryName);
 
                 // Some cells return no grid item directly; in that case their alternate item list
                 // is searched for the entry whose name matches the cell.
@@ -281,7 +281,7 @@ namespace App.Definitions
                 {
                     CategoryName = string.Concat(CategoryRoot, "/", CategoryName);
                 }
-                PropertyGridItem CategoryProperty = GridPropertyItemList.A(CategoryName);
+                PropertyGridItem CategoryProperty = GridPropertyItemList.AddCategory(CategoryName);
 
                 PropertyGridItem StateProperty = new(K.Name, CategoryProperty, ValueAsString, ValueAsString, PropertyGridFeel.none, K.Description, new GridPropertyBase<string>(() => ValueAsString, null, null, null, null, null, null, null, null)) { HtD = K.DisplayName };
                 StateProperty.SetReadOnly(true);
@@ -364,7 +364,7 @@ namespace App.Definitions
                     CategoryName = CategoryRoot + "/" + CategoryName;
                 }
 
-                PropertyGridItem CategoryProperty = GridPropertyItemList.A(CategoryName);
+                PropertyGridItem CategoryProperty = GridPropertyItemList.AddCategory(CategoryName);
                 PropertyGridItem DisplayProperty = PropertyGridItem.A(K.Name, K.DisplayName, CategoryProperty, K.Description, false);
                 GridPropertyItemList.Add(DisplayProperty);
 

@@ -128,7 +128,7 @@ namespace App.Drawing
 
         public global::PropertyGrid.GridItemList GetGridPropertyItemList(global::PropertyGrid.GridItemList items, global::App.Model.PropertyGridContext context)
         {
-            global::PropertyGrid.PropertyGridItem category = items.A(global::AddInContexts.ResourceStrings.cS());
+            global::PropertyGrid.PropertyGridItem category = items.AddCategory(global::AddInContexts.ResourceStrings.cS());
             items.Add(new global::PropertyGrid.PropertyGridItem(
                 global::Presentation.BitmapFactory.bc(),
                 category,

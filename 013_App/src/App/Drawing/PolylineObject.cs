@@ -283,7 +283,7 @@ namespace App.Drawing
         /// </summary>
         public global::PropertyGrid.GridItemList GetGridPropertyItemList(global::PropertyGrid.GridItemList initialProperties, global::App.Model.PropertyGridContext pgEditor)
         {
-            var category = initialProperties.A(global::AddInContexts.ResourceStrings.cS());
+            var category = initialProperties.AddCategory(global::AddInContexts.ResourceStrings.cS());
 
             initialProperties.Add(new global::PropertyGrid.PropertyGridItem(global::App.Support2.LocalizedStrings.Ke(), category, this.extrusion.GetColor(), global::App.Model2.Extrusion.DefaultColor, PropertyGridFeel.none,
                    global::App.Support2.LocalizedStrings.KF(),

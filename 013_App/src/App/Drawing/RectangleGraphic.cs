@@ -934,7 +934,7 @@ namespace App.Drawing
 
         public GridItemList GetGridPropertyItemList(GridItemList propertyItems, PropertyGridContext context)
         {
-            var category = propertyItems.A(ResourceStrings.cS());
+            var category = propertyItems.AddCategory(ResourceStrings.cS());
             propertyItems.Add(new PropertyGridItem(BitmapFactory.bl(), category, Width, Width, PropertyGridFeel.none, BitmapFactory.bM(), new GridPropertyBase<double>(() => Width, o => Width = o)));
             propertyItems.Add(new PropertyGridItem(BitmapFactory.az(), category, GetScaledHeight(), GetScaledHeight(), PropertyGridFeel.none, BitmapFactory.BA(), new GridPropertyBase<double>(() => GetScaledHeight(), o => SetScaledHeight(o))));
             propertyItems.Add(new PropertyGridItem(BitmapFactory.BC(), category, Length, Length, PropertyGridFeel.none, BitmapFactory.Bc(), new GridPropertyBase<double>(() => Length, o => Length = o)));

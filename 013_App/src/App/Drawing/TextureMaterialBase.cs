@@ -201,7 +201,7 @@ namespace App.Drawing
 		/// <returns>The list.</returns>
 		public override GridItemList GetGridPropertyItemList(GridItemList list, PropertyGridContext context)
 		{
-			PropertyGridItem category = list.A(ResourceStrings.DE());
+			PropertyGridItem category = list.AddCategory(ResourceStrings.DE());
 
 			// The name row reads and writes through ApplyName, so edits in the grid raise the same
 			// change events as Rename.

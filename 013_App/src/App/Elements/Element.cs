@@ -278,11 +278,11 @@ namespace App.Elements
         public override GridItemList GetGridPropertyItemList(GridItemList GridList, PropertyGridContext UserElicitable)
         {
             ElementDefinitionBase aeDefinition_ = (ElementDefinitionBase)this.definition;
-            PropertyGridItem basicGrid = GridList.A(ResourceStrings.DE());
+            PropertyGridItem basicGrid = GridList.AddCategory(ResourceStrings.DE());
             foreach (PropertyGroup sgp in aeDefinition_.Bw().A())
             {
                 PropertyGridItem yt = null;
-                if (sgp.GetParentGroup() is not null) yt = GridList.A(sgp.GetParentGroup().Name);
+                if (sgp.GetParentGroup() is not null) yt = GridList.AddCategory(sgp.GetParentGroup().Name);
                 GridList.Add(PropertyGridItem.A(sgp.Name, sgp.GetDisplayName(), yt, sgp.Description, sgp.InitiallyExpanded));
             }
 

@@ -130,8 +130,8 @@ namespace App.Elements
 
         public override GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context)
         {
-            PropertyGridItem generalCategory = items.A(ResourceStrings.DE());
-            PropertyGridItem initialValuesCategory = items.A(ResourceStrings.cP());
+            PropertyGridItem generalCategory = items.AddCategory(ResourceStrings.DE());
+            PropertyGridItem initialValuesCategory = items.AddCategory(ResourceStrings.cP());
             generalCategory.A(true);
             items.Add(new PropertyGridItem(ResourceStrings.Ri(), generalCategory, InstanceName, null, PropertyGridFeel.none, ResourceStrings.RI(), new GridPropertyBase<string>(
                 () => InstanceName,

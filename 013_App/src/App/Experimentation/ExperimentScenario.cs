@@ -968,20 +968,20 @@ namespace App.Experimentation
 
 		public override GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context)
 		{
-			var scenarioCategory = items.A(ResourceStrings.DE());
+			var scenarioCategory = items.AddCategory(ResourceStrings.DE());
 			items.Add(new PropertyGridItem(ResourceStrings.oX(), scenarioCategory, (object)Name, (object)null, Dorvetec.PropertyGridFeel.none, ResourceStrings.ow(),
 				new GridPropertyBase<string>(GetGridName, SetGridName, new PropertyValidator<string>(this.ValidateInstanceName), (Func<string[]>)null, GetNameErrorText, (Func<bool>)null, (Func<bool>)null, (Func<IObjectCollection>)null, (Func<System.Drawing.Color>)null)));
 
-			var propertiesCategory = items.A(ResourceStrings.cv());
+			var propertiesCategory = items.AddCategory(ResourceStrings.cv());
 			propertiesCategory.A(false);
-			items.A(ResourceStrings.cw()).A(false);
+			items.AddCategory(ResourceStrings.cw()).A(false);
 
 			foreach (PropertyGroup group in definition.Bw().A())
 			{
 				PropertyGridItem parentCategory = null;
 				if (group.GetParentGroup() != null)
 				{
-					parentCategory = items.A(group.GetParentGroup().Name);
+					parentCategory = items.AddCategory(group.GetParentGroup().Name);
 				}
 				items.Add(PropertyGridItem.A(group.Name, group.GetDisplayName(), parentCategory, group.Description, group.InitiallyExpanded));
 			}
@@ -1006,7 +1006,7 @@ namespace App.Experimentation
 						else
 						{
 							string path = string.Concat(propertiesCategory.HtD, "/", item.B());
-							item.A(items.A(path));
+							item.A(items.AddCategory(path));
 							item.SetHeader(item.d() != null);
 						}
 						if (!property.Bv().BT())
@@ -1030,7 +1030,7 @@ namespace App.Experimentation
 								else
 								{
 									string path = string.Concat(propertiesCategory.HtD, "/", alternateItem.B());
-									alternateItem.A(items.A(path));
+									alternateItem.A(items.AddCategory(path));
 									alternateItem.SetHeader(alternateItem.d() != null);
 								}
 							}

@@ -179,9 +179,9 @@ namespace App.Facility
         public override global::PropertyGrid.GridItemList GetGridPropertyItemList(global::PropertyGrid.GridItemList items, App.Model.PropertyGridContext context)
         {
             ((App.Model.PropertyDefinition)this).a(items, context);
-            global::PropertyGrid.PropertyGridItem category = items.A(global::AddInContexts.ResourceStrings.df());
+            global::PropertyGrid.PropertyGridItem category = items.AddCategory(global::AddInContexts.ResourceStrings.df());
             items.Add(new global::PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.tQ(), category, ListName, string.Empty, Dorvetec.PropertyGridFeel.list, global::AddInContexts.ResourceStrings.tS(), new ValueProviders.GridPropertyBase<string>(new System.Func<string>(GetListNameValue), new System.Action<string>(this.SetListNameValue), (global::PropertyGrid.PropertyValidator<string>)null, new System.Func<string[]>(GetListChoices), new System.Func<string>(GetListError), (System.Func<bool>)null, (System.Func<bool>)null, (System.Func<global::PropertyGrid.IObjectCollection>)null, (System.Func<System.Drawing.Color>)null)));
-            global::PropertyGrid.PropertyGridItem captionCategory = items.A(global::AddInContexts.ResourceStrings.cS());
+            global::PropertyGrid.PropertyGridItem captionCategory = items.AddCategory(global::AddInContexts.ResourceStrings.cS());
             global::PropertyGrid.PropertyGridItem captionItem = new global::PropertyGrid.PropertyGridItem(global::AddInContexts.ResourceStrings.tp(), captionCategory, (object)string.Empty, (object)string.Empty, Dorvetec.PropertyGridFeel.edit, global::AddInContexts.ResourceStrings.tP(), (global::PropertyGrid.IGridProperty)new ListPropertyDefinition.CaptionListItems(this));
             items.Add(captionItem);
             return items;

@@ -1393,7 +1393,7 @@ namespace App.Facility
 
         public override GridItemList GetGridPropertyItemList(GridItemList list, PropertyGridContext context)
         {
-            PropertyGridItem category = list.A(ResourceStrings.DE());
+            PropertyGridItem category = list.AddCategory(ResourceStrings.DE());
             list.Add(new PropertyGridItem("Category", category, ProcessCategory, string.Empty, PropertyGridFeel.editlist, "Category of the process", new RestorableGridProperty<string>(new Func<string>(GetCategory), new Action<string>(SetCategoryValue), null, new Func<string[]>(GetCategoryChoices), null, null, null, null, null, new Func<object, object, object>(ApplyCategoryEdit))));
             return base.GetGridPropertyItemList(list, context);
         }

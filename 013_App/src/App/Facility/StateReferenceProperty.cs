@@ -166,7 +166,7 @@ namespace App.Facility
 		  PropertyGridContext propBagDef)
 		{
 			base.GetGridPropertyItemList(itemList, propBagDef);
-			PropertyGridItem lsVar = itemList.A(ResourceStrings.df());
+			PropertyGridItem lsVar = itemList.AddCategory(ResourceStrings.df());
 			itemList.Add(new PropertyGridItem(ResourceStrings.aKI(), lsVar, (object)this.GetReferenceType(), (object)StateReferenceType.AnyState, PropertyGridFeel.none, ResourceStrings.aKh(), (IGridProperty)new GridPropertyBase<StateReferenceType>(new Func<StateReferenceType>(this.GetReferenceType), new Action<StateReferenceType>(this.SetReferenceType), (PropertyValidator<StateReferenceType>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IObjectCollection>)null, (Func<Color>)null)));
 			itemList.Add(new PropertyGridItem(ResourceStrings.YM(), lsVar, (object)this.NumericDataFormat, (object)NumericFormat.Real, PropertyGridFeel.none, ResourceStrings.Yl(), (IGridProperty)new GridPropertyBase<NumericFormat>(new Func<NumericFormat>(() => this.NumericDataFormat), new Action<NumericFormat>(value => this.NumericDataFormat = value), (PropertyValidator<NumericFormat>)null, (Func<string[]>)null, (Func<string>)null, (Func<bool>)null, (Func<bool>)null, (Func<IObjectCollection>)null, (Func<Color>)null)));
 			PropertyDefinitionSet propertyGroup = null;
@@ -597,7 +597,7 @@ namespace App.Facility
 
 			public GridItemList GetGridPropertyItemList(GridItemList itemList, PropertyGridContext propertyBagDefinition)
 			{
-				PropertyGridItem group = itemList.A(ResourceStrings.Up());
+				PropertyGridItem group = itemList.AddCategory(ResourceStrings.Up());
 				// Each coordinate is free text with a candidate list. The error shown is the
 				// fallback provider's when one is set, otherwise the editor's own message.
 				itemList.Add(new PropertyGridItem(ResourceStrings.acS(), group, (object)this.GetXValue(), (object)"0", PropertyGridFeel.editlist, ResourceStrings.acs(), (IGridProperty)new GridPropertyBase<string>(new Func<string>(this.GetXValue), new Action<string>(value => { this.SetXValue(value); _onChanged?.Invoke(); }), (PropertyValidator<string>)null, new Func<string[]>(() => _getCandidates()), new Func<string>(() => XFallbackProvider != null ? XFallbackProvider() : _xEditor?.ErrorMessage), (Func<bool>)null, (Func<bool>)null, (Func<IObjectCollection>)null, (Func<Color>)null)));

@@ -352,7 +352,7 @@ namespace App.FunctionBases
 
 		public virtual GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context)
 		{
-			PropertyGridItem general = items.A(ResourceStrings.DE());
+			PropertyGridItem general = items.AddCategory(ResourceStrings.DE());
 			items.Add(new PropertyGridItem(ResourceStrings.Ri(), general, Name, null, PropertyGridFeel.none, ResourceStrings.RI(), new GridPropertyBase<string>(GetNameValue, SetNameValue, CanRenameTo)));
 			items.Add(new PropertyGridItem(ResourceStrings.Rh(), general, Description, string.Empty, PropertyGridFeel.multilineedit, ResourceStrings.RH(), new GridPropertyBase<string>(GetDescriptionValue, SetDescriptionValue)));
 			return items;

@@ -202,7 +202,7 @@ namespace App.Gauges
         }
         public GridItemList GetGridPropertyItemList(GridItemList list, PropertyGridContext host)
         {
-            PropertyGridItem categorySource = list.A(ResourceStrings.cr());
+            PropertyGridItem categorySource = list.AddCategory(ResourceStrings.cr());
             // The attached object's name is shown only as a read-only row, since the grid property
             // has a getter and no setter.
             if (this.AttachedTarget != null)

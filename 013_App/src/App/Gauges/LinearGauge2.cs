@@ -230,7 +230,7 @@ internal class LinearGauge2 : RotationAwareShape, IAnimatable, IGridObject, ILoo
 
     public GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext gridContext)
     {
-        PropertyGridItem category = items.A(ResourceStrings.cr());
+        PropertyGridItem category = items.AddCategory(ResourceStrings.cr());
         if (this.HostObject is not null)
         {
             PropertyGridItem hostItem = new PropertyGridItem(BitmapFactory.C(), category, this.HostObject.InstanceName, null, Dorvetec.PropertyGridFeel.edit, BitmapFactory.c(), new GridPropertyBase<string>(GetHostObjectName));

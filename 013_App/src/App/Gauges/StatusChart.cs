@@ -94,7 +94,7 @@ namespace App.Gauges
         {
             GetGridBinder().A(items, gridContext);
 
-            var category = items.A(ResourceStrings.cY());
+            var category = items.AddCategory(ResourceStrings.cY());
 
             if (this.AssociatedObjectInstance != null)
             {

@@ -397,7 +397,7 @@ namespace App.Gauges
 		public GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext info)
 		{
 			this.GetDataSource().A(items, info);
-			PropertyGridItem category = items.A(ResourceStrings.cY());
+			PropertyGridItem category = items.AddCategory(ResourceStrings.cY());
 			// The associated-object row appears only for attached charts and reads the name
 			// through a getter.
 			if (this.AssociatedObjectInstance != null)

@@ -393,7 +393,7 @@ namespace App.Gauges
         {
             GetElements().A(propertyGridItemList, dataSourceContext);
 
-            PropertyGridItem category = propertyGridItemList.A(ResourceStrings.cY());
+            PropertyGridItem category = propertyGridItemList.AddCategory(ResourceStrings.cY());
 
             // The attached object's name is only displayed here. The grid property has a getter
             // but no setter.

@@ -285,7 +285,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
     public override GridItemList GetGridPropertyItemList(GridItemList gridPropertyItemList,
         PropertyGridContext focus)
     {
-        var sg_general = gridPropertyItemList.A(ResourceStrings.DE());
+        var sg_general = gridPropertyItemList.AddCategory(ResourceStrings.DE());
 
         gridPropertyItemList.Add(new PropertyGridItem(nameof(this.Name), sg_general, this.Name, null,
             PropertyGridFeel.none,

@@ -69,7 +69,7 @@ namespace App.Model
 
         public GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context)
         {
-            PropertyGridItem group = items.A(ResourceStrings.DE());
+            PropertyGridItem group = items.AddCategory(ResourceStrings.DE());
 
             items.Add(new PropertyGridItem(ResourceStrings.acA(), group, DefaultIndexValue, DefaultIndexValue, PropertyGridFeel.edit, ResourceStrings.aCY(), new GridPropertyBase<string>(new System.Func<string>(this.GetValue), new System.Action<string>(this.SetValue), null, null, null, null, null, null, null)));
 

@@ -138,7 +138,7 @@ namespace App.Model
 
       public GridItemList GetGridPropertyItemList(GridItemList propertyItems, PropertyGridContext instance)
       {
-         PropertyGridItem category = propertyItems.A(ResourceStrings.DE());
+         PropertyGridItem category = propertyItems.AddCategory(ResourceStrings.DE());
 
          propertyItems.Add(new PropertyGridItem(ResourceStrings.aiT(), category, Name, Name, PropertyGridFeel.editlist, ResourceStrings.ais(),
                                   new GridPropertyBase<string>(delegate { return Name; }, delegate(string st) { Name = st; }, GetSubPropertyNames)));

@@ -314,7 +314,7 @@ namespace App.Model
 					if (property.Bv().ParentProperty != null) {
 						item.A(items.Find(candidate => candidate.Cmf == property.Bv().ParentProperty.Name));
 					} else {
-						item.A(items.A(item.B()));
+						item.A(items.AddCategory(item.B()));
 						item.SetHeader(item.d() != null);
 					}
 					item.SetBoldedState(property.Bv().IsBolded());
@@ -329,7 +329,7 @@ namespace App.Model
 							if (property.Bv().ParentProperty != null) {
 								alternateItem.A(items.Find(candidate => candidate.Cmf == property.Bv().ParentProperty.Name));
 							} else {
-								alternateItem.A(items.A(alternateItem.B()));
+								alternateItem.A(items.AddCategory(alternateItem.B()));
 								alternateItem.SetHeader(alternateItem.d() != null);
 							}
 						}

@@ -191,8 +191,8 @@ internal class ModelHelperAddInManager
             // The shared parent group is created once, before the first add-in's own subgroup, and
             // never when no add-in qualifies.
             if (group == null)
-                group = items.A(ResourceStrings.cO());
-            PropertyGridItem target = items.A(ResourceStrings.cO() + "/" + selectedProperties.Source.Value.InstanceName());
+                group = items.AddCategory(ResourceStrings.cO());
+            PropertyGridItem target = items.AddCategory(ResourceStrings.cO() + "/" + selectedProperties.Source.Value.InstanceName());
             selectedProperties.Source.Value.Context().Context().AddGridItems(selectedProperties.Schema.GetProperties(), target, items, selectedProperties.Source.Value.Context().ReadPropertyValues(), (INamedDorvetecCollection<IAddInPropertyValue>[]) null, (PropertyValueStore) null, (Func<Table2.ColumnFactory>) null);
         }
     }

@@ -115,7 +115,7 @@ namespace App.Properties
 
         protected override void AddAdditionalProperties(GridItemList items)
         {
-            PropertyGridItem x1 = items.A(ResourceStrings.df());
+            PropertyGridItem x1 = items.AddCategory(ResourceStrings.df());
 
             PropertyGridItem x2 = new PropertyGridItem(ResourceStrings.qT(), x1, ExpressionTextValue, string.Empty, PropertyGridFeel.editWithAutoComplete, ResourceStrings.qt(),
                 new GridPropertyBase<string>(GetExpressionText, SetExpressionText, null, null, GetToolTip));

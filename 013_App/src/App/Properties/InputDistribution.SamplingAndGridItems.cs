@@ -745,7 +745,7 @@ namespace App.Properties
 		/// </summary>
 		protected override void AddAdditionalProperties(GridItemList items)
 		{
-			PropertyGridItem section = items.A(ResourceStrings.df());
+			PropertyGridItem section = items.AddCategory(ResourceStrings.df());
 
 			// The grid default is Normal, matching the field default.
 			PropertyGridItem typeItem = new PropertyGridItem(ResourceStrings.qA(), section, GetDistributionType(), DistributionType.Normal, PropertyGridFeel.list, ResourceStrings.Qz(), new GridPropertyBase<DistributionType>(

@@ -103,7 +103,7 @@ namespace App.Properties
 
         public override GridItemList GetGridPropertyItemList(GridItemList aa, PropertyGridContext ab)
         {
-            var ac = aa.A(ResourceStrings.DE());
+            var ac = aa.AddCategory(ResourceStrings.DE());
             aa.Add(new PropertyGridItem(ResourceStrings.Ri(), ac, Name, null, Dorvetec.PropertyGridFeel.none, ResourceStrings.RI(), new GridPropertyBase<string>(GetName, SetName, CanRenameTo)));
             aa.Add(new PropertyGridItem(ResourceStrings.Rh(), ac, Description, Description, Dorvetec.PropertyGridFeel.multilineedit, ResourceStrings.RH(), new GridPropertyBase<string>(GetDescription, SetDescription)));
             return base.GetGridPropertyItemList(aa, ab);

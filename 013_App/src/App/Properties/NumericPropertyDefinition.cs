@@ -452,7 +452,7 @@ namespace App.Properties
         }
         protected void BuildPropertyGridItems(GridItemList items, PropertyGridContext context)
         {
-            var gp_DataProperties = items.A(ResourceStrings.df());
+            var gp_DataProperties = items.AddCategory(ResourceStrings.df());
             items.Add(new PropertyGridItem(ResourceStrings.Ps(), gp_DataProperties, GetUnitType(), NumericPropertyUnitType.Unspecified, Dorvetec.PropertyGridFeel.none, ResourceStrings.PS(),
         new GridPropertyBase<NumericPropertyUnitType>(
                     () => GetUnitType(),
@@ -556,7 +556,7 @@ namespace App.Properties
         {
             base.a(results, requestingProject);
 
-            var gp_DataProperties = results.A(ResourceStrings.df());
+            var gp_DataProperties = results.AddCategory(ResourceStrings.df());
             results.Add(new PropertyGridItem(ResourceStrings.YM(), gp_DataProperties, NumericDataFormat, Dorvetec.DorvetecEnums.NumericFormat.Real, Dorvetec.PropertyGridFeel.none, ResourceStrings.Yl(),
         new GridPropertyBase<Dorvetec.DorvetecEnums.NumericFormat>(
                     () => NumericDataFormat,

@@ -919,8 +919,8 @@ namespace App.Properties {
     public override GridItemList GetGridPropertyItemList( GridItemList items, PropertyGridContext context ) {
       base.GetGridPropertyItemList( items, context );
 
-      var category = items.A( ResourceStrings.df() );
-      items.A( ResourceStrings.cP() );
+      var category = items.AddCategory( ResourceStrings.df() );
+      items.AddCategory( ResourceStrings.cP() );
 
       items.Add( new PropertyGridItem( ResourceStrings.Ze(),
                                        category,
@@ -1077,7 +1077,7 @@ namespace App.Properties {
                                                                      () => this.associatedNodes,
                                                                      (Func<System.Drawing.Color>)null ) ) );
 
-      var linkCategory = items.A( category.HtD + "/" + ResourceStrings.Di() );
+      var linkCategory = items.AddCategory( category.HtD + "/" + ResourceStrings.Di() );
       items.Add( new PropertyGridItem( ResourceStrings.bi(),
                                        linkCategory,
                                        this.startingNode.GetNodeName(),
@@ -1095,7 +1095,7 @@ namespace App.Properties {
                                        CreateNodeGridProperty( this.endingNode ) ) );
 
       if ( this.ba() ) {
-        var vertexCategory = items.A( category.HtD + "/" + ResourceStrings.DJ() );
+        var vertexCategory = items.AddCategory( category.HtD + "/" + ResourceStrings.DJ() );
 
         items.Add( CreateVertexItem( ResourceStrings.bm(), vertexCategory, this.vertexX, ResourceStrings.bN(), LocationTypeEnum.Cartesian ) );
         items.Add( CreateVertexItem( ResourceStrings.bn(), vertexCategory, this.vertexY, ResourceStrings.bO(), LocationTypeEnum.Cartesian ) );
@@ -1802,7 +1802,7 @@ namespace App.Properties {
       }
 
       public GridItemList GetGridPropertyItemList( GridItemList items, PropertyGridContext propertyBagDefinition ) {
-        var category = items.A( ResourceStrings.DE() );
+        var category = items.AddCategory( ResourceStrings.DE() );
 
         items.Add( new PropertyGridItem( ResourceStrings.bE(),
                                          category,

@@ -60,7 +60,7 @@ namespace App.Properties {
                group = context.GetPropertyGroupDefinition(duy.dvH);
             }
 
-            var category = items.A(global::AddInContexts.ResourceStrings.df());
+            var category = items.AddCategory(global::AddInContexts.ResourceStrings.df());
             // The button text is produced by a delegate each time it is shown, so the row count
             // stays current. The setter does nothing, because the button's value is only edited
             // through the row collection.

@@ -198,7 +198,7 @@ using AgentStatistics;
         public override GridItemList GetGridPropertyItemList(GridItemList itemList, PropertyGridContext context)
         {
             base.GetGridPropertyItemList(itemList, context);
-            PropertyGridItem category1 = itemList.A(ResourceStrings.df());
+            PropertyGridItem category1 = itemList.AddCategory(ResourceStrings.df());
             itemList.Add(new PropertyGridItem(ResourceStrings.anP(), category1, this.TableKey, string.Empty, Dorvetec.PropertyGridFeel.editlist, ResourceStrings.anp(), new GridPropertyBase<string>(new Func<string>(this.GetTableKeyValue), new Action<string>(this.SetTableKey), null, new Func<string[]>(this.GetTableKeyChoices), new Func<string>(this.GetTableKeyErrorText), null, null, null, null)));
             return itemList;
         }

@@ -79,7 +79,7 @@ namespace App.Storage
             // Starts from the base definition's grid items and appends the import format entry
             // under its own category.
             GridItemList gridPropertyItemList = ((PropertyDefinition)this).a(parentCategory, node);
-            PropertyGridItem sampleCategory = parentCategory.A(ResourceStrings.cP());
+            PropertyGridItem sampleCategory = parentCategory.AddCategory(ResourceStrings.cP());
             gridPropertyItemList.Add(new PropertyGridItem(ResourceStrings.GL(), sampleCategory, ImportDateTimeFormat, string.Empty, PropertyGridFeel.none, ResourceStrings.Gk(), new GridPropertyBase<string>(() => ImportDateTimeFormat, value => ImportDateTimeFormat = value)));
             return gridPropertyItemList;
         }

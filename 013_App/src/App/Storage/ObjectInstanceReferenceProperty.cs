@@ -47,7 +47,7 @@ namespace App.Storage
         public override GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext context)
         {
             base.GetGridPropertyItemList(items, context);
-            PropertyGridItem category = items.A(ResourceStrings.df());
+            PropertyGridItem category = items.AddCategory(ResourceStrings.df());
             // The grid edits the flag through the getter and setter delegates, so changes go
             // through UseDefaultEntity.
             items.Add(new PropertyGridItem(ResourceStrings.iK(), category, UseDefaultEntity, true, PropertyGridFeel.list, ResourceStrings.ij(),

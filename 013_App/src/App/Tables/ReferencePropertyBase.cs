@@ -449,7 +449,7 @@ namespace App.Tables
                             {
                                 if ( argument.Bv().ParentProperty == null )
                                 {
-                                    gridItemList.A( singleItem.B() );
+                                    gridItemList.AddCategory( singleItem.B() );
                                 }
                                 gridItemList.Add( singleItem );
                             }
@@ -489,7 +489,7 @@ namespace App.Tables
                                 else
                                 {
                                     // this puts the found item into the right order in the list
-                                    foundItem.A( gridItemList.A( foundItem.B() ) );
+                                    foundItem.A( gridItemList.AddCategory( foundItem.B() ) );
                                              // The flag is set on whether the item has children.
                                              foundItem.SetHeader( foundItem.d() != null );
                                 }

@@ -61,7 +61,7 @@ namespace App.Tables
              listToAddTo ,
              pic );
 
-            var acceptsAny =  listToAddTo.A( ResourceStrings.df() );
+            var acceptsAny =  listToAddTo.AddCategory( ResourceStrings.df() );
             listToAddTo.Add(
              new PropertyGridItem(
               ResourceStrings.aJA() ,

@@ -139,7 +139,7 @@ internal class Step2 : PropertyGridContext, IGridObject
                 continue;
 
             var temp = prop.GetGridItemProperties( dVV );
-            temp.SetCategory( bag.A( temp.GetCategoryName() ) );
+            temp.SetCategory( bag.AddCategory( temp.GetCategoryName() ) );
             bag.Add( temp );
         }
 

@@ -251,26 +251,26 @@ namespace App.Tables
         public override GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext type)
         {
             Step2 stepDefinition = (Step2)definition;
-            PropertyGridItem stepCategory = items.A(ResourceStrings.DE());
+            PropertyGridItem stepCategory = items.AddCategory(ResourceStrings.DE());
 
             foreach (PropertyGroup up in stepDefinition.Bw().A())
             {
                 PropertyGridItem category = null;
                 if (up.GetParentGroup() != null)
                 {
-                    category = items.A(up.GetParentGroup().Name);
+                    category = items.AddCategory(up.GetParentGroup().Name);
                 }
 
                 items.Add(PropertyGridItem.A(up.Name, up.GetDisplayName(), category, up.Description, up.InitiallyExpanded));
             }
 
-            PropertyGridItem pathGroup = items.A(ResourceStrings.cs());
+            PropertyGridItem pathGroup = items.AddCategory(ResourceStrings.cs());
             bool pathChanged = false; // Don't show the path field if we don't have to
-            PropertyGridItem routingGroup = items.A(ResourceStrings.cP());
+            PropertyGridItem routingGroup = items.AddCategory(ResourceStrings.cP());
             // The routing and break-expression groups start collapsed. The other property groups
             // are marked for expansion, while these two keep this state.
             routingGroup.A(false);
-            PropertyGridItem breakExpressionGroup = items.A(ResourceStrings.cp());
+            PropertyGridItem breakExpressionGroup = items.AddCategory(ResourceStrings.cp());
             breakExpressionGroup.A(false);
 
             items.Add(new PropertyGridItem(ResourceStrings.Ri(), stepCategory, InstanceName, InstanceName, PropertyGridFeel.none, ResourceStrings.RI(), new GridPropertyBase<string>(() => InstanceName, value => InstanceName = value, null, null, null, null, null, null, null)));
@@ -293,7 +293,7 @@ namespace App.Tables
                         }
                         else
                         {
-                            processItem.A(items.A(processItem.B()));
+                            processItem.A(items.AddCategory(processItem.B()));
                             processItem.SetHeader(processItem.d() != null);
                         }
 
@@ -326,7 +326,7 @@ namespace App.Tables
                                 }
                                 else
                                 {
-                                    child.A(items.A(child.B()));
+                                    child.A(items.AddCategory(child.B()));
                                     child.SetHeader(child.d() != null);
                                 }
                             }

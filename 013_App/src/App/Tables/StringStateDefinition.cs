@@ -79,7 +79,7 @@ namespace App.Tables
         {
             base.GetGridPropertyItemList(items, rules);
 
-            PropertyGridItem categoryPropItem = items.A(ResourceStrings.df());
+            PropertyGridItem categoryPropItem = items.AddCategory(ResourceStrings.df());
 
             // The base list's initial-value item is removed and a text-edited one is added, so the
             // grid edits a string and not a number.

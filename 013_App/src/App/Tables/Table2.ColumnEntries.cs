@@ -35,9 +35,9 @@ namespace App.Tables
 				GridItemList gridPropertyItemList = gridObject.GetGridPropertyItemList(items, context);
 				if (feelState.P())
 				{
-					PropertyGridItem mainCategory = gridPropertyItemList.A(ResourceStrings.Dj());
+					PropertyGridItem mainCategory = gridPropertyItemList.AddCategory(ResourceStrings.Dj());
 					mainCategory.A(false);
-					PropertyGridItem importCategory = gridPropertyItemList.A(ResourceStrings.Dk());
+					PropertyGridItem importCategory = gridPropertyItemList.AddCategory(ResourceStrings.Dk());
 					items.Add(new PropertyGridItem(ResourceStrings.@and(), mainCategory, gridObject.DisplayName, string.Empty, Dorvetec.PropertyGridFeel.none, ResourceStrings.anD(), new GridPropertyBase<string>(GetDisplayName, SetDisplayName, null, null, null, null, null, null, null)));
 					// The grid shows "import disabled", the inverse of the scope flag, and the
 					// setter inverts it back.
@@ -47,7 +47,7 @@ namespace App.Tables
 					// allow it, and whose export settings permit it.
 					if (!tableBindings.IsTopLevel() && gridObject.AllowKeepTableValuesBetweenRuns && global::Engine.ExportSettings.A(gridObject.GetDefaultContext()).Be())
 					{
-						PropertyGridItem keepValuesCategory = gridPropertyItemList.A(ResourceStrings.cP());
+						PropertyGridItem keepValuesCategory = gridPropertyItemList.AddCategory(ResourceStrings.cP());
 						items.Add(new PropertyGridItem(ResourceStrings.anb(), keepValuesCategory, tableBindings.GetScopeContext().GetKeepValuesOption(gridObject), Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption.Never, Dorvetec.PropertyGridFeel.none, ResourceStrings.anB(), new GridPropertyBase<Dorvetec.Engine.Tables.KeepValuesBetweenRunsOption>(GetKeepValuesOption, SetKeepValuesOption, null, null, null, null, null, null, null)));
 					}
 				}

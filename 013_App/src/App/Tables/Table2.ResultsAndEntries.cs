@@ -527,10 +527,10 @@ namespace App.Tables
 				// The flag entries are added only when the export settings allow them.
 				if (this.feelState.P())
 				{
-					itemList.A(ResourceStrings.Dj()).A(false);
-					PropertyGridItem firstCategory = itemList.A(ResourceStrings.Dk());
-					PropertyGridItem secondCategory = itemList.A(ResourceStrings.DK());
-					PropertyGridItem thirdCategory = itemList.A(ResourceStrings.DL());
+					itemList.AddCategory(ResourceStrings.Dj()).A(false);
+					PropertyGridItem firstCategory = itemList.AddCategory(ResourceStrings.Dk());
+					PropertyGridItem secondCategory = itemList.AddCategory(ResourceStrings.DK());
+					PropertyGridItem thirdCategory = itemList.AddCategory(ResourceStrings.DL());
 					// The first entry shows the inverted m flag; its setter stores the inverse, so
 					// checking the box clears the underlying flag.
 					gridItemList.Add(new PropertyGridItem(ResourceStrings.ana(), firstCategory, !this.tableBindings.GetScopeContext().IsPropertyHidden(base.gridObject), true, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.anA(), new GridPropertyBase<bool>(this.IsNotOwnedByAny, this.SetOwnedByAny, null, null, null, null, null, null, null)));
@@ -549,7 +549,7 @@ namespace App.Tables
 				// The binding flag applies only to element and object reference properties.
 				if (base.gridObject is ElementReferenceProperty || base.gridObject is ObjectReferenceProperty)
 				{
-					PropertyGridItem referenceCategory = itemList.A(ResourceStrings.cP());
+					PropertyGridItem referenceCategory = itemList.AddCategory(ResourceStrings.cP());
 					gridItemList.Add(new PropertyGridItem(ResourceStrings.aNR(), referenceCategory, this.tableBindings.GetScopeContext().k(base.gridObject), false, global::Dorvetec.PropertyGridFeel.none, ResourceStrings.aNq(), new GridPropertyBase<bool>(this.IsBindingFlag, this.SetBindingFlag, null, null, null, null, null, null, null)));
 				}
 				// Per-binding column settings are added for the import binding first, then for the

@@ -41,11 +41,11 @@ namespace App.Tables
     /// <param name="items">An enumeration to which all of the property items of the current objects should be added</param>
     public GridItemList GetGridPropertyItemList(GridItemList items, PropertyGridContext propertyDefContext)
     {
-      PropertyGridItem lsVar = items.A(ResourceStrings.DE());
+      PropertyGridItem lsVar = items.AddCategory(ResourceStrings.DE());
       items.Add(new PropertyGridItem(ResourceStrings.Ri(), lsVar, (object) this.Name, (object) null, PropertyGridFeel.none, ResourceStrings.RI(), new GridPropertyBase<string>(new Func<string>(this.GetTableName), new Action<string>(this.SetTableName), new PropertyValidator<string>(this.CanRenameTo), (Func<string[]>) null, (Func<string>) null, (Func<bool>) null, (Func<bool>) null, (Func<IObjectCollection>) null, (Func<Color>) null)));
       items.Add(new PropertyGridItem(ResourceStrings.Rh(), lsVar, (object) this.Description, (object) string.Empty, PropertyGridFeel.multilineedit, ResourceStrings.RH(), new GridPropertyBase<string>(new Func<string>(this.GetTableDescription), new Action<string>(this.SetTableDescription), (PropertyValidator<string>) null, (Func<string[]>) null, (Func<string>) null, (Func<bool>) null, (Func<bool>) null, (Func<IObjectCollection>) null, (Func<Color>) null)));
       items.Add(new PropertyGridItem(ResourceStrings.Rg(), lsVar, (object) this.Category, (object) string.Empty, PropertyGridFeel.editlist, ResourceStrings.RG(), new GridPropertyBase<string>(new Func<string>(this.GetTableCategory), new Action<string>(this.SetTableCategory), new Func<string[]>(this.GetCategoryNames))));
-      PropertyGridItem group = items.A(ResourceStrings.cP());
+      PropertyGridItem group = items.AddCategory(ResourceStrings.cP());
       group.A(false);
       // Time-index settings are offered only for tables that are not top level.
       if (!this.IsTopLevel())

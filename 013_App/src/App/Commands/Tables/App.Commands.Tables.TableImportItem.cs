@@ -44,10 +44,10 @@ internal class TableImportItem : IGridObject
 
 	public GridItemList GetGridPropertyItemList(GridItemList basiclist, PropertyGridContext selectioncontext)
 	{
-		PropertyGridItem ls = basiclist.A(ResourceStrings.DE());
+		PropertyGridItem ls = basiclist.AddCategory(ResourceStrings.DE());
 		ls.A(false);
-		basiclist.A(ResourceStrings.Da());
-		basiclist.A(ResourceStrings.cX());
+		basiclist.AddCategory(ResourceStrings.Da());
+		basiclist.AddCategory(ResourceStrings.cX());
 		// The name row reads its value through GetGridName, so it reflects the current name.
 		PropertyGridItem ls2 = new PropertyGridItem("Name", ls, GetName(), GetName(), Dorvetec.PropertyGridFeel.edit, "", new GridPropertyBase<string>(GetGridName));
 		ls2.SetReadOnly(true);
