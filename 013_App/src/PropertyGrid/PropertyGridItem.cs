@@ -147,8 +147,6 @@ namespace PropertyGrid
 
         public PropertyGridItem GetParent() => parent;
 
-        public PropertyGridItem GetHeader() => parent;
-
         public PropertyGridItem d() => parent;
 
         /// <summary>The items above this one, from its parent up to the top category.</summary>

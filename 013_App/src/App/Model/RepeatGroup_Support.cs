@@ -332,7 +332,7 @@ namespace App.Model
 
                         // only primary properties have headers. Sub-properties (units)
                         // are directly below - they shouldn't be collapsible.
-                        myProp.SetHeader(myProp.GetHeader() != null);
+                        myProp.SetHeader(myProp.GetParent() != null);
                     }
 
                     myProp.SetExpandedState(dorvetecProp.Expanded);
