@@ -157,7 +157,7 @@ namespace StepDefinitions
         public TaskSequenceExecution A() => owner;
 
         /// <summary>The task's execution, as the TaskInfo.AssociatedObject function reads it (then its associated object).</summary>
-        public TaskSequenceExecution GetObjectRunSpace() => A();
+        public TaskSequenceExecution GetTaskSequenceExecution() => A();
 
         public int B() => idNumber;
 

@@ -277,7 +277,7 @@ public static double GetTaskIdNumber ( ElementRunSpace runSpace , IRunSpaceConte
 public static ExpressionValue GetTaskAssociatedObject ( ElementRunSpace runSpace, IRunSpaceContext context)
 {
 	var token = (TokenRunSpace)runSpace;
-	return (ExpressionValue)(ElementRunSpace)token.GetValidTimeStep()?.GetObjectRunSpace().GetAssociatedObject();
+	return (ExpressionValue)(ElementRunSpace)token.GetValidTimeStep()?.GetTaskSequenceExecution().GetAssociatedObject();
 }
 
 [DeprecatedElementFunction("TaskInfo.TimeStarted", UnitType = UnitType.Time )]
