@@ -193,7 +193,7 @@ namespace Querying
                 bool isComplete,
                 System.Drawing.Color transporterColor,
                 System.Drawing.Color entityColor)
-                => new BrideLin.DTO.TransporterUsageRecordDTO(requestTime, ScenarioStartTime, loadTime, travelTime, unloadTime, StringTranslator.A(transporterName), StringTranslator.A(transporterType), global::Csv.ColorConverter.a(transporterColor), transporterColor, isLoaded, StringTranslator.A(entityName), StringTranslator.A(entityType), global::Csv.ColorConverter.a(entityColor), entityColor, capacity, StringTranslator.A(fromLocation), StringTranslator.A(toLocation), isComplete);
+                => new BrideLin.DTO.TransporterUsageRecordDTO(requestTime, ScenarioStartTime, loadTime, travelTime, unloadTime, StringTranslator.A(transporterName), StringTranslator.A(transporterType), global::Csv.ColorConverter.ToDisplayString(transporterColor), transporterColor, isLoaded, StringTranslator.A(entityName), StringTranslator.A(entityType), global::Csv.ColorConverter.ToDisplayString(entityColor), entityColor, capacity, StringTranslator.A(fromLocation), StringTranslator.A(toLocation), isComplete);
             /// <summary>
             /// A null Filter accepts every record. The same null-means-accept-all rule applies to
             /// every Matches method in this file.
@@ -226,7 +226,7 @@ namespace Querying
                 System.Drawing.Color constraintColor = global::Csv.ColorConverter.A(constraintColorText);
                 // ownerColor is stored twice, once as a Color and once in its formatted text form.
                 // constraintColor is stored the same way.
-                return new BrideLin.DTO.ConstraintRecordDTO(ScenarioStartTime, startTime, endTime, StringTranslator.A(ownerName), StringTranslator.A(ownerType), taskId, ownerColor, global::Csv.ColorConverter.a(ownerColor), StringTranslator.A(taskName), StringTranslator.A(constraintType), StringTranslator.A(constraintName), StringTranslator.A(constraintDescription), StringTranslator.A(constraintColorText), constraintColor, global::Csv.ColorConverter.a(constraintColor), StringTranslator.A(details), isBlocking);
+                return new BrideLin.DTO.ConstraintRecordDTO(ScenarioStartTime, startTime, endTime, StringTranslator.A(ownerName), StringTranslator.A(ownerType), taskId, ownerColor, global::Csv.ColorConverter.ToDisplayString(ownerColor), StringTranslator.A(taskName), StringTranslator.A(constraintType), StringTranslator.A(constraintName), StringTranslator.A(constraintDescription), StringTranslator.A(constraintColorText), constraintColor, global::Csv.ColorConverter.ToDisplayString(constraintColor), StringTranslator.A(details), isBlocking);
             }
             internal bool Matches(BrideLin.DTO.ConstraintRecordDTO record)
                 => Filter?.Invoke(record) ?? true;
@@ -434,7 +434,7 @@ namespace Querying
                 // The three colours are passed twice each, first as formatted text and then as
                 // Color values. The usage and cost arguments are given in a different order from
                 // the parameter list.
-                return new BrideLin.DTO.ResourceUsageRecordDTO(ScenarioStartTime, startTime, endTime, StringTranslator.A(ownerName), StringTranslator.A(resourceName), StringTranslator.A(ownerType), StringTranslator.A(resourceType), StringTranslator.A(taskName), StringTranslator.A(taskType), StringTranslator.A(entityName), StringTranslator.A(entityType), taskId, isScheduled, capacity, cost, usage, global::Csv.ColorConverter.a(stateColor), global::Csv.ColorConverter.a(entityColor), global::Csv.ColorConverter.a(resourceColor), StringTranslator.A(description), stateColor, entityColor, resourceColor, isHighlighted, StringTranslator.A(displayName), isCritical);
+                return new BrideLin.DTO.ResourceUsageRecordDTO(ScenarioStartTime, startTime, endTime, StringTranslator.A(ownerName), StringTranslator.A(resourceName), StringTranslator.A(ownerType), StringTranslator.A(resourceType), StringTranslator.A(taskName), StringTranslator.A(taskType), StringTranslator.A(entityName), StringTranslator.A(entityType), taskId, isScheduled, capacity, cost, usage, global::Csv.ColorConverter.ToDisplayString(stateColor), global::Csv.ColorConverter.ToDisplayString(entityColor), global::Csv.ColorConverter.ToDisplayString(resourceColor), StringTranslator.A(description), stateColor, entityColor, resourceColor, isHighlighted, StringTranslator.A(displayName), isCritical);
             }
             internal bool Matches(BrideLin.DTO.ResourceUsageRecordDTO record)
                 => Filter?.Invoke(record) ?? true;

@@ -231,7 +231,7 @@ namespace Timeline
                             // so a group row name matches how colours are shown elsewhere.
                             if (groupValue is Color)
                             {
-                                groupName = Csv.ColorConverter.a((Color)groupValue);
+                                groupName = Csv.ColorConverter.ToDisplayString((Color)groupValue);
                             }
 
                             if (!string.IsNullOrWhiteSpace(groupName))
@@ -997,7 +997,7 @@ namespace Timeline
 
                     if (value is Color)
                     {
-                        value = Csv.ColorConverter.a((Color)value);
+                        value = Csv.ColorConverter.ToDisplayString((Color)value);
                     }
 
                     renderer.SetCellValue(owner.riskLayer, FirstExpressionColumn + index, value);

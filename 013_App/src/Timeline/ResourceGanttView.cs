@@ -2251,7 +2251,7 @@ namespace Timeline
                 // Will be set back to necessary display equivalent when displaying the cell
                 if (value is Color colorValue)
                 {
-                    value = Csv.ColorConverter.a(colorValue);
+                    value = Csv.ColorConverter.ToDisplayString(colorValue);
                 }
 
                 grid.SetCellValue(row.workDayLayer, 1 + index, value);

@@ -39,9 +39,6 @@ namespace Csv
 
         public static bool A(Color c) => IsNamedColor(c);
 
-        /// <summary>The colour as it is shown in cells and group names (ToDisplayString).</summary>
-        public static string a(Color c) => ToDisplayString(c);
-
         public static Color ContrastingColorToUse(Color background) => ContrastingTextColor(background);
 
         public static Color Parse(string str)
