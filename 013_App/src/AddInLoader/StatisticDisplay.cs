@@ -48,7 +48,7 @@ internal class StatisticDisplay : IComparable, IComparable<StatisticDisplay>
             {
                 // Converts from base units to the response's display unit; when the experiment has
                 // no conversion set, the base value is shown.
-                average = UnitConverter.a(resp.UnitType, resp.DisplayUnitSubType, (IUnitFilterSource)m, _statistic.Average);
+                average = UnitConverter.ConvertFromBase(resp.UnitType, resp.DisplayUnitSubType, (IUnitFilterSource)m, _statistic.Average);
             }
         }
 

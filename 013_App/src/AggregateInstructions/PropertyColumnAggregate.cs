@@ -93,7 +93,7 @@ namespace AggregateInstructions
 			// Unit conversion only applies to numeric properties with a unit; the cast to double
 			// assumes eb is a number here.
 			if( this.property is NumericPropertyDefinition defParm && defParm.GetUnitType() != NumericPropertyDefinition.NumericPropertyUnitType.Unspecified )
-				eb = ( ExpressionValue )UnitConverter.a( unitType, unitSubType, ( IUnitFilterSource )unitConversions, ( double )eb );
+				eb = ( ExpressionValue )UnitConverter.ConvertFromBase( unitType, unitSubType, ( IUnitFilterSource )unitConversions, ( double )eb );
 
 			valueStack[sp2] = eb;
 			return Handle.Zero;

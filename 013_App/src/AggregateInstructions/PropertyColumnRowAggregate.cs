@@ -98,7 +98,7 @@ namespace AggregateInstructions
 			}
 
 			if( this.property is NumericPropertyDefinition defParm && defParm.GetUnitType() != NumericPropertyDefinition.NumericPropertyUnitType.Unspecified )
-				eb = ( ExpressionValue )UnitConverter.a( unitType, unitSubType, ( IUnitFilterSource )unitConversions, ( double )eb );
+				eb = ( ExpressionValue )UnitConverter.ConvertFromBase( unitType, unitSubType, ( IUnitFilterSource )unitConversions, ( double )eb );
 
 			valueStack[sp2] = eb;
 			return Handle.Zero;

@@ -135,7 +135,7 @@ namespace AggregateInstructions
 		private double ToDisplayUnits( double n, Dorvetec.DorvetecEnums.UnitType unitType, int unitSubType, UnitConversionsSet unitConversions )
 		{
 			if( this.state != null && this.state.GetUnitTypeForParameter( -1 ) != Dorvetec.DorvetecEnums.UnitType.Unspecified )
-				n = UnitConverter.a( unitType, unitSubType, ( IUnitFilterSource )unitConversions, n );
+				n = UnitConverter.ConvertFromBase( unitType, unitSubType, ( IUnitFilterSource )unitConversions, n );
 
 			return n;
 		}

@@ -70,7 +70,7 @@ namespace AggregateInstructions
 				{
 					// Each fresh sample is converted to model units. The stacked first sample is
 					// added as it stands.
-					sum += UnitConverter.a(modelUnitType, unitsPerTimeUnit, timeUnit, (double) sampleExpression.GetForeignExpressionValue(referenceLocation, objectRunSpace, elementRunSpace, callerRunSpace, modelUnitType, unitsPerTimeUnit, timeUnit, noEvalForSRC, errorReporter));
+					sum += UnitConverter.ConvertFromBase(modelUnitType, unitsPerTimeUnit, timeUnit, (double) sampleExpression.GetForeignExpressionValue(referenceLocation, objectRunSpace, elementRunSpace, callerRunSpace, modelUnitType, unitsPerTimeUnit, timeUnit, noEvalForSRC, errorReporter));
 				}
 			}
 

@@ -34,7 +34,7 @@ namespace AggregateInstructions
 		public override Handle Execute(ObjectRunSpace objectRunSpace, IRunSpaceContext referenceLocation, ElementRunSpace elementRunSpace, ElementRunSpace callerRunSpace, ref int indx, ExpressionValue[] valueStack, UnitType modelUnitType, int unitsPerTimeUnit, UnitConversionsSet timeUnit, bool noEvalForSRC, IRuleReporter errorReporter)
 		{
 			// Pushes the current simulation time, converted to model units.
-			valueStack[indx++] = UnitConverter.a(modelUnitType, unitsPerTimeUnit, timeUnit, objectRunSpace.GetTimeSource().d());
+			valueStack[indx++] = UnitConverter.ConvertFromBase(modelUnitType, unitsPerTimeUnit, timeUnit, objectRunSpace.GetTimeSource().d());
 
 			return Handle.Zero;
 		}
@@ -68,7 +68,7 @@ namespace AggregateInstructions
 			}
 			else
 			{
-				valueStack[indx++] = UnitConverter.a(modelUnitType, unitsPerTimeUnit, timeUnit, objectRunSpace.GetTimeSource().g());
+				valueStack[indx++] = UnitConverter.ConvertFromBase(modelUnitType, unitsPerTimeUnit, timeUnit, objectRunSpace.GetTimeSource().g());
 			}
 
 			return Handle.Zero;
@@ -96,7 +96,7 @@ namespace AggregateInstructions
 		{
 			// Casts objectRunSpace to ElementRunSpace, which throws if the run space is some other
 			// kind. The statistics offset is reported as the freeze period.
-			valueStack[indx++] = UnitConverter.a(modelUnitType, unitsPerTimeUnit, timeUnit, ((ElementRunSpace) objectRunSpace).GetRunSpaceContext().GetStatisticsOffset());
+			valueStack[indx++] = UnitConverter.ConvertFromBase(modelUnitType, unitsPerTimeUnit, timeUnit, ((ElementRunSpace) objectRunSpace).GetRunSpaceContext().GetStatisticsOffset());
 
 			return Handle.Zero;
 		}
@@ -155,7 +155,7 @@ namespace AggregateInstructions
 		{
 			// Casts to ElementRunSpace, so this needs an element run space. The warm-up period is
 			// converted to model units.
-			valueStack[indx++] = UnitConverter.a(modelUnitType, unitsPerTimeUnit, timeUnit, ((ElementRunSpace) objectRunSpace).GetRunSpaceContext().GetWarmUpPeriod());
+			valueStack[indx++] = UnitConverter.ConvertFromBase(modelUnitType, unitsPerTimeUnit, timeUnit, ((ElementRunSpace) objectRunSpace).GetRunSpaceContext().GetWarmUpPeriod());
 
 			return Handle.Zero;
 		}

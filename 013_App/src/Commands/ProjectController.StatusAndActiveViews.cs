@@ -486,7 +486,7 @@ namespace Commands {
                     if(this.ActiveRun.GetSettings() != null) {
                         // The simulated time is converted into the unit chosen in the run
                         // settings, and that unit's label replaces "Hours".
-                        timeAdvanceTime = UnitConverter.a(UnitType.Time, this.ActiveRun.GetSettings().j(), (IUnitFilterSource)this.ActiveRun.UnitConversions, this.ActiveRun.GetSimulatedTime());
+                        timeAdvanceTime = UnitConverter.ConvertFromBase(UnitType.Time, this.ActiveRun.GetSettings().j(), (IUnitFilterSource)this.ActiveRun.UnitConversions, this.ActiveRun.GetSimulatedTime());
                         timeAdvanceUnits = this.ActiveRun.GetSettings().p();
                     }
                     else {

@@ -212,7 +212,7 @@ namespace EntityTokens
 			}
 			// The result is the parsed date's offset from the time source's reference DateTime,
 			// converted to the cycle unit. Dates before that reference give negative values.
-			valueStack[p0] = (ExpressionValue)UnitConverter.a(cycleUnitType, baseTimeUnit, unitConversions, global::TransformScopes.TimeSpanConverter.A(retunvalue - objectRunSpace.GetTimeSource().f()));
+			valueStack[p0] = (ExpressionValue)UnitConverter.ConvertFromBase(cycleUnitType, baseTimeUnit, unitConversions, global::TransformScopes.TimeSpanConverter.A(retunvalue - objectRunSpace.GetTimeSource().f()));
 
 			return Handle.Zero;
 		}

@@ -224,7 +224,7 @@ namespace EntityTokens
 		{
 			// The interval is read in hours and converted to model time units. For example, 0.5
 			// hours becomes 30 when the model unit is minutes.
-			valueStack[indx++] = UnitConverter.a(modelUnitType, unitsPerTimeUnit, timeUnit, ((ElementRunSpace) objectRunSpace).GetRunSpaceContext().GetUpdateIntervalHours());
+			valueStack[indx++] = UnitConverter.ConvertFromBase(modelUnitType, unitsPerTimeUnit, timeUnit, ((ElementRunSpace) objectRunSpace).GetRunSpaceContext().GetUpdateIntervalHours());
 
 			return Handle.Zero;
 		}
@@ -362,7 +362,7 @@ namespace EntityTokens
 			var timeData = VariateStreamResolver.ResolveStreamSet(objectRunSpace, referenceLocation);
 			// Subtracts the zone's UTC offset in hours from the current time. For example, 10
 			// hours at UTC+2 gives 8 hours.
-			valueStack[indx++] = UnitConverter.a(modelUnitType, unitsPerTimeUnit, timeUnit, objectRunSpace.GetTimeSource().d() - timeData.GetTimeZone().GetUtcOffset(objectRunSpace.GetTimeSource().e()).TotalHours);
+			valueStack[indx++] = UnitConverter.ConvertFromBase(modelUnitType, unitsPerTimeUnit, timeUnit, objectRunSpace.GetTimeSource().d() - timeData.GetTimeZone().GetUtcOffset(objectRunSpace.GetTimeSource().e()).TotalHours);
 
 			return Handle.Zero;
 		}
@@ -385,7 +385,7 @@ namespace EntityTokens
 			var timeData = VariateStreamResolver.ResolveStreamSet(objectRunSpace, referenceLocation);
 			// Pushes the UTC offset at the current simulation date, converted as a time value. For
 			// example, +2 hours in a model counting in minutes gives 120.
-			valueStack[indx++] = UnitConverter.a(modelUnitType, unitsPerTimeUnit, timeUnit, timeData.GetTimeZone().GetUtcOffset(objectRunSpace.GetTimeSource().e()).TotalHours);
+			valueStack[indx++] = UnitConverter.ConvertFromBase(modelUnitType, unitsPerTimeUnit, timeUnit, timeData.GetTimeZone().GetUtcOffset(objectRunSpace.GetTimeSource().e()).TotalHours);
 
 			return Handle.Zero;
 		}

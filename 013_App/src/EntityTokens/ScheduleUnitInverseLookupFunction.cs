@@ -23,7 +23,7 @@ namespace EntityTokens
 			// The conversion is applied on both sides, so the caller's time and the returned value
 			// stay in the cycle unit.
 			double simTime = UnitConverter.A(cycleUnitType, baseTimeUnit, unitConversions, p0);
-			return (ExpressionValue)UnitConverter.a(cycleUnitType, baseTimeUnit, unitConversions, schedule.GetTimeToNextChange(simTime));
+			return (ExpressionValue)UnitConverter.ConvertFromBase(cycleUnitType, baseTimeUnit, unitConversions, schedule.GetTimeToNextChange(simTime));
 		}
 	}
 }

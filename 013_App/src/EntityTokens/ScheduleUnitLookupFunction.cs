@@ -26,7 +26,7 @@ namespace EntityTokens
 			// The time is converted from the cycle unit to the base unit for the schedule query.
 			// The result is converted back to the cycle unit.
 			double simTime = UnitConverter.A(cycleUnitType, baseTimeUnit, unitConversions, p0);
-			return (ExpressionValue)UnitConverter.a(cycleUnitType, baseTimeUnit, unitConversions, schedule.GetNextChangeTime(simTime));
+			return (ExpressionValue)UnitConverter.ConvertFromBase(cycleUnitType, baseTimeUnit, unitConversions, schedule.GetNextChangeTime(simTime));
 		}
 	}
 }

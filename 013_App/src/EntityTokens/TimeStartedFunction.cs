@@ -20,6 +20,6 @@ namespace EntityTokens {
 
         public override int NumberRequiredParameters => 0;
 
-        protected override ExpressionValue GetValue(Entity2 entity, ExpressionValue dummyArgument, ObjectRunSpace dummyRunSpace, IRunSpaceContext tokenRunSpace, UnitType usedUnits, int displayPrecision, UnitConversionsSet unitConversions, IRuleReporter errorReporter) => (ExpressionValue)UnitConverter.a(usedUnits, displayPrecision, (IUnitFilterSource)unitConversions, entity.J());
+        protected override ExpressionValue GetValue(Entity2 entity, ExpressionValue dummyArgument, ObjectRunSpace dummyRunSpace, IRunSpaceContext tokenRunSpace, UnitType usedUnits, int displayPrecision, UnitConversionsSet unitConversions, IRuleReporter errorReporter) => (ExpressionValue)UnitConverter.ConvertFromBase(usedUnits, displayPrecision, (IUnitFilterSource)unitConversions, entity.J());
     }
 }

@@ -281,7 +281,7 @@ namespace Logs
                 if (record != null)
                 {
                     Dorvetec.DorvetecEnums.UnitType unitType = _unitGetter(record);
-                    return UnitConverter.a(unitType, _units.GetUnitsFor(unitType), (IUnitFilterSource) _units.UnitConversions, _valueGetter(record));
+                    return UnitConverter.ConvertFromBase(unitType, _units.GetUnitsFor(unitType), (IUnitFilterSource) _units.UnitConversions, _valueGetter(record));
                 }
                 return null;
             }

@@ -154,7 +154,7 @@ namespace Logs
             double hours = (_endTime - _startTime).TotalHours;
             if (units != null)
             {
-                return UnitConverter.a(Dorvetec.DorvetecEnums.UnitType.Time, units.GetUnitsFor(Dorvetec.DorvetecEnums.UnitType.Time), (IUnitFilterSource) units.UnitConversions, hours);
+                return UnitConverter.ConvertFromBase(Dorvetec.DorvetecEnums.UnitType.Time, units.GetUnitsFor(Dorvetec.DorvetecEnums.UnitType.Time), (IUnitFilterSource) units.UnitConversions, hours);
             }
             return hours;
         }

@@ -265,7 +265,7 @@ namespace Logs {
                 PeriodicStatisticRecord record = component as PeriodicStatisticRecord;
                 // The stored value is converted from its base unit into the display unit that the
                 // unit context chooses for that unit type.
-                return (record == null) ? (object)null : ((object)UnitConverter.a(this.unitGetter(record), this.unitContext.GetUnitsFor(this.unitGetter(record)), (IUnitFilterSource)this.unitContext.UnitConversions, this.valueGetter(record)));
+                return (record == null) ? (object)null : ((object)UnitConverter.ConvertFromBase(this.unitGetter(record), this.unitContext.GetUnitsFor(this.unitGetter(record)), (IUnitFilterSource)this.unitContext.UnitConversions, this.valueGetter(record)));
             }
 
             public override void SetValue(object component, object value) {

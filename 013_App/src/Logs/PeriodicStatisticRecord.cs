@@ -117,7 +117,7 @@ namespace Logs {
         /// </summary>
         public double GetDuration(IUnitContext unitContext) {
             double hours = (this.endTime - this.startTime).TotalHours;
-            return (unitContext == null) ? hours : UnitConverter.a(UnitType.Time, unitContext.GetUnitsFor(UnitType.Time), (IUnitFilterSource)unitContext.UnitConversions, hours);
+            return (unitContext == null) ? hours : UnitConverter.ConvertFromBase(UnitType.Time, unitContext.GetUnitsFor(UnitType.Time), (IUnitFilterSource)unitContext.UnitConversions, hours);
         }
 
         [DisplayName("Object Type")]

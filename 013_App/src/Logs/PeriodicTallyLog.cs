@@ -309,7 +309,7 @@ namespace Logs
                 {
                     UnitType unitType = getUnitType!(record);
                     // Requires display options; a log built without an owner fails here.
-                    return UnitConverter.a(unitType, unitDisplayOptions!.GetUnitsFor(unitType), (IUnitFilterSource)unitDisplayOptions.UnitConversions, getValue!(record));
+                    return UnitConverter.ConvertFromBase(unitType, unitDisplayOptions!.GetUnitsFor(unitType), (IUnitFilterSource)unitDisplayOptions.UnitConversions, getValue!(record));
                 }
                 return null;
             }

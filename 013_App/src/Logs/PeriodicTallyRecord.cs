@@ -224,7 +224,7 @@ namespace Logs
             double totalHours = (endTime - startTime).TotalHours;
             if (options != null)
             {
-                return UnitConverter.a(UnitType.Time, options.GetUnitsFor(UnitType.Time), (IUnitFilterSource)options.UnitConversions, totalHours);
+                return UnitConverter.ConvertFromBase(UnitType.Time, options.GetUnitsFor(UnitType.Time), (IUnitFilterSource)options.UnitConversions, totalHours);
             }
             return totalHours;
         }

@@ -256,7 +256,7 @@ namespace Querying
                 Dorvetec.DorvetecEnums.UnitType unitType,
                 string stateName,
                 string stateType)
-                => new BrideLin.DTO.StateObservationRecordDTO(ScenarioStartTime, startTime, endTime, StringTranslator.A(objectName), StringTranslator.A(objectType), StringTranslator.A(dataSource), StringTranslator.A(category), StringTranslator.A(dataItem), value, StringTranslator.A(global::Csv.UnitConverter.A(unitType, 0)), rate, StringTranslator.A(global::Csv.UnitConverter.A(global::Csv.UnitConverter.A(unitType), 0)), acceleration, StringTranslator.A(global::Csv.UnitConverter.A(global::Csv.UnitConverter.a(unitType), 0)), StringTranslator.A(stateName), StringTranslator.A(stateType));
+                => new BrideLin.DTO.StateObservationRecordDTO(ScenarioStartTime, startTime, endTime, StringTranslator.A(objectName), StringTranslator.A(objectType), StringTranslator.A(dataSource), StringTranslator.A(category), StringTranslator.A(dataItem), value, StringTranslator.A(global::Csv.UnitConverter.A(unitType, 0)), rate, StringTranslator.A(global::Csv.UnitConverter.A(global::Csv.UnitConverter.A(unitType), 0)), acceleration, StringTranslator.A(global::Csv.UnitConverter.A(global::Csv.UnitConverter.GetSquaredType(unitType), 0)), StringTranslator.A(stateName), StringTranslator.A(stateType));
             internal bool Matches(BrideLin.DTO.StateObservationRecordDTO record)
                 => Filter?.Invoke(record) ?? true;
         }

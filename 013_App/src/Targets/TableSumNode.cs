@@ -57,14 +57,14 @@ namespace Targets
 
             // The start row is taken after unit conversion and floored, so 2.7 becomes row 2. It
             // must lie within 1..numRows.
-            var startEvaluationRow = Math.Floor(UnitConverter.a(resultUnits, resultUnitSubType, (IUnitFilterSource)destinationTimeReference, this.foreignExpressionList[0].GetForeignExpressionValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, globalToken, resultUnits, resultUnitSubType, destinationTimeReference, internalUse, errorReporter).GetNumber()));
+            var startEvaluationRow = Math.Floor(UnitConverter.ConvertFromBase(resultUnits, resultUnitSubType, (IUnitFilterSource)destinationTimeReference, this.foreignExpressionList[0].GetForeignExpressionValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, globalToken, resultUnits, resultUnitSubType, destinationTimeReference, internalUse, errorReporter).GetNumber()));
             if (startEvaluationRow < 1 || startEvaluationRow > numRows)
             {
                 errorReporter.ReportError(string.Format(ResourceStrings.mT(), startEvaluationRow.ToString(), this.Description()), tokenRunSpace, objectRunSpace, globalToken);
                 return Handle.Zero;
             }
 
-            var endEvaluationRow = Math.Floor(UnitConverter.a(resultUnits, resultUnitSubType, (IUnitFilterSource)destinationTimeReference, this.foreignExpressionList[1].GetForeignExpressionValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, globalToken, resultUnits, resultUnitSubType, destinationTimeReference, internalUse, errorReporter).GetNumber()));
+            var endEvaluationRow = Math.Floor(UnitConverter.ConvertFromBase(resultUnits, resultUnitSubType, (IUnitFilterSource)destinationTimeReference, this.foreignExpressionList[1].GetForeignExpressionValue(tokenRunSpace, objectRunSpace, tableElementRunSpace, globalToken, resultUnits, resultUnitSubType, destinationTimeReference, internalUse, errorReporter).GetNumber()));
             if (endEvaluationRow < 1 || endEvaluationRow > numRows)
             {
                 errorReporter.ReportError(string.Format(ResourceStrings.ms(), endEvaluationRow.ToString(), this.Description()), tokenRunSpace, objectRunSpace, globalToken);
@@ -93,7 +93,7 @@ namespace Targets
             }
 
             // The sum is converted into the requested result units before it is pushed.
-            valueStack[pushStackRowIndex] = (ExpressionValue)UnitConverter.a(resultUnits, resultUnitSubType, (IUnitFilterSource)destinationTimeReference, result);
+            valueStack[pushStackRowIndex] = (ExpressionValue)UnitConverter.ConvertFromBase(resultUnits, resultUnitSubType, (IUnitFilterSource)destinationTimeReference, result);
 
             return Handle.Zero;
         }

@@ -123,7 +123,7 @@ namespace Targets
             Dorvetec.DorvetecEnums.TargetExpressionDataFormat evalFormat = this.GetDataFormat();
             if (evalFormat == Dorvetec.DorvetecEnums.TargetExpressionDataFormat.Real)
             {
-                return global::Csv.UnitConverter.a(this.GetUnitType(), this.valueExpression.GetUnitCode(), (Csv.IUnitFilterSource)this.GetStatisticsProvider(), value);
+                return global::Csv.UnitConverter.ConvertFromBase(this.GetUnitType(), this.valueExpression.GetUnitCode(), (Csv.IUnitFilterSource)this.GetStatisticsProvider(), value);
             }
             // NaN cannot be cast to int in a meaningful way, so it is mapped to int.MinValue as a
             // marker. A finite value is truncated toward zero after unit conversion, so 2.9
@@ -134,7 +134,7 @@ namespace Targets
                 {
                     return int.MinValue;
                 }
-                return (int)global::Csv.UnitConverter.a(this.GetUnitType(), this.valueExpression.GetUnitCode(), (Csv.IUnitFilterSource)this.GetStatisticsProvider(), value);
+                return (int)global::Csv.UnitConverter.ConvertFromBase(this.GetUnitType(), this.valueExpression.GetUnitCode(), (Csv.IUnitFilterSource)this.GetStatisticsProvider(), value);
             }
             else
             {

@@ -706,8 +706,6 @@ namespace Csv
 
         public static double ToHours(UnitType unitType, int index, UnitFormat format, double value) => ConvertToBase(unitType, index, format, value);
 
-        public static double a(UnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(unitType, index, format, value);
-
         public static double ConvertValue(UnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(unitType, index, format, value);
 
         public static double ConvertTo(UnitType unitType, int index, UnitFormat format, double value) => ConvertFromBase(unitType, index, format, value);
@@ -737,8 +735,6 @@ namespace Csv
         public static UnitType A(UnitType unitType) => GetRateType(unitType);
 
         public static UnitType GetRateUnitType(UnitType unitType) => GetRateType(unitType);
-
-        public static UnitType a(UnitType unitType) => GetSquaredType(unitType);
 
         public static UnitType GetAccelerationUnitType(UnitType unitType) => GetSquaredType(unitType);
 

@@ -256,11 +256,11 @@ namespace App.Definitions
                         {
                             if (Value is double DoubleValue)
                             {
-                                Value = UnitConverter.a(Unit, Units.GetUnitsFor(Unit), Units.UnitConversions, DoubleValue);
+                                Value = UnitConverter.ConvertFromBase(Unit, Units.GetUnitsFor(Unit), Units.UnitConversions, DoubleValue);
                             }
                             else if (Value is int IntValue)
                             {
-                                Value = UnitConverter.a(Unit, Units.GetUnitsFor(Unit), Units.UnitConversions, IntValue);
+                                Value = UnitConverter.ConvertFromBase(Unit, Units.GetUnitsFor(Unit), Units.UnitConversions, IntValue);
                             }
                             ValueAsString = string.Format("{0:N} {1}", Value, UnitConverter.A(Unit, Units.GetUnitsFor(Unit)));
                         }

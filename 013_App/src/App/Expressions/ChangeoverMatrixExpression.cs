@@ -35,7 +35,7 @@ namespace App.Expressions
 			int cod = (int)valueStack[p0].GetNumber();
 			// The cell value is converted to the cycle unit and written into the lower slot. With
 			// exactly two arguments, that is tos - 2.
-			valueStack[tos - NumberRequiredParameters] = (ExpressionValue)UnitConverter.a(cycleUnitType, baseTimeUnit, unitConversions, changeoverMatrix.ReadCellChecked(executive, cid, cod));
+			valueStack[tos - NumberRequiredParameters] = (ExpressionValue)UnitConverter.ConvertFromBase(cycleUnitType, baseTimeUnit, unitConversions, changeoverMatrix.ReadCellChecked(executive, cid, cod));
 
 			--tos;// One less after the replacement.
 			return Handle.Zero;

@@ -88,7 +88,7 @@ namespace App.Expressions
                 if (r.ResultType == ExpressionResultType.Number && m_userProperty != null)
                 {
                     if (m_userProperty.ResolveUnitType(PropDef.BW()) != UnitType.Unspecified)
-                        r = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, r.GetNumber());
+                        r = (ExpressionValue)UnitConverter.ConvertFromBase(defaultTimeUnit, defaultTimeExponent, unitConversions, r.GetNumber());
                 }
                 // The index form, e.g. Prop[3], selects an element from a static agent population
                 // using a one-based index.

@@ -51,7 +51,7 @@ namespace App.Expressions
 		{
 			// Passes true for noEvalForSRC no matter what the caller passed, then converts the
 			// number to model units.
-			var result = UnitConverter.a(modelUnitType, unitsPerTimeUnit, timeUnit, expectedExpression.GetForeignExpressionValue(referenceLocation, objectRunSpace, elementRunSpace, callerRunSpace, modelUnitType, unitsPerTimeUnit, timeUnit, true, errorReporter).GetNumber());
+			var result = UnitConverter.ConvertFromBase(modelUnitType, unitsPerTimeUnit, timeUnit, expectedExpression.GetForeignExpressionValue(referenceLocation, objectRunSpace, elementRunSpace, callerRunSpace, modelUnitType, unitsPerTimeUnit, timeUnit, true, errorReporter).GetNumber());
 
 			valueStack[indx++] = result;
 			return Handle.Zero;

@@ -52,7 +52,7 @@ namespace App.Expressions
                         {
                             ExpressionValue result = _fe.GetExpression().GetForeignExpressionValue(runSpace, ctx, contextObject, contextObject2, defaultTimeUnit, defaultTimeExponent, unitConversions, requireResultExactly, errorReporter);
                             if (result.ResultType == ExpressionResultType.Number)
-                                valueStack[StackPainter] = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, result.GetNumber());
+                                valueStack[StackPainter] = (ExpressionValue)UnitConverter.ConvertFromBase(defaultTimeUnit, defaultTimeExponent, unitConversions, result.GetNumber());
                             else
                                 valueStack[StackPainter] = result;
                         }
@@ -62,7 +62,7 @@ namespace App.Expressions
                             // when the function declares a unit.
                             ExpressionValue result = _fe.GetExpression().GetForeignExpressionValue(runSpace, ctx, contextObject, contextObject2, UnitType.Unspecified, 0, unitConversions, requireResultExactly, errorReporter);
                             if (result.ResultType == ExpressionResultType.Number && _fe.GetUnitType() != UnitType.Unspecified)
-                                valueStack[StackPainter] = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, result.GetNumber());
+                                valueStack[StackPainter] = (ExpressionValue)UnitConverter.ConvertFromBase(defaultTimeUnit, defaultTimeExponent, unitConversions, result.GetNumber());
                             else
                                 valueStack[StackPainter] = result;
                         }

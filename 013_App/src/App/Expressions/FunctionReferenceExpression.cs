@@ -160,7 +160,7 @@ namespace App.Expressions
         ExpressionValue EnterOrFuncResult(ElementRunSpace context, ExpressionValue result, UnitType defaultTimeUnit, int defaultTimeExponent, UnitConversionsSet unitConversions)
         {
             if (result.ResultType == ExpressionResultType.Number && RequiresEnteredPropertyConversion(context))
-                result = (ExpressionValue)UnitConverter.a(defaultTimeUnit, defaultTimeExponent, unitConversions, (double)result);
+                result = (ExpressionValue)UnitConverter.ConvertFromBase(defaultTimeUnit, defaultTimeExponent, unitConversions, (double)result);
             return result;
         }
 

@@ -93,7 +93,7 @@ namespace App.Expressions
 		{
 			if (value.ResultType is ExpressionResultType.Number)
 			{
-				value = new ExpressionValue(UnitConverter.a(unitType, unitsPerTimeUnit, timeUnit, value.GetNumber()));
+				value = new ExpressionValue(UnitConverter.ConvertFromBase(unitType, unitsPerTimeUnit, timeUnit, value.GetNumber()));
 			}
 
 			return value;

@@ -51,7 +51,7 @@ namespace App.Expressions
 			}
 			else
 			{
-				valueStack[p0] = (ExpressionValue)UnitConverter.a(cycleUnitType, baseTimeUnit, unitConversions, eb.GetNumber());
+				valueStack[p0] = (ExpressionValue)UnitConverter.ConvertFromBase(cycleUnitType, baseTimeUnit, unitConversions, eb.GetNumber());
 			}
 
 			return Handle.Zero;

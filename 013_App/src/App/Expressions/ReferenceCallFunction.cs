@@ -44,7 +44,7 @@ namespace App.Expressions {
                     if (matrix != null) {
                         // The cell value is converted to the requested units and precision before
                         // it is stored in the reference slot at top - 2.
-                        valueStack[stackPointer - (NumberRequiredParameters + 1)] = (ExpressionValue)UnitConverter.a(unitType, displayPrecision, (IUnitFilterSource)unitConversions, matrix.ReadCellChecked(runSpaceContext, row, column));
+                        valueStack[stackPointer - (NumberRequiredParameters + 1)] = (ExpressionValue)UnitConverter.ConvertFromBase(unitType, displayPrecision, (IUnitFilterSource)unitConversions, matrix.ReadCellChecked(runSpaceContext, row, column));
                         stackPointer = stackPointer - NumberRequiredParameters;
                     } else {
                         // The same message is used whether the matrix or the row failed to

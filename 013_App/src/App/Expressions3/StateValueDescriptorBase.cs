@@ -115,12 +115,12 @@ namespace App.Expressions3
                 if (initial is Double)
                 {
                     double unitConvertedValue = (double)initial;
-                    initial = UnitConverter.a(uType, units.GetUnitsFor(uType), units.UnitConversions, unitConvertedValue);
+                    initial = UnitConverter.ConvertFromBase(uType, units.GetUnitsFor(uType), units.UnitConversions, unitConvertedValue);
                 }
                 else if (initial is int)
                 {
                     int unitConvertedValue = (int)initial;
-                    initial = UnitConverter.a(uType, units.GetUnitsFor(uType), units.UnitConversions, unitConvertedValue);
+                    initial = UnitConverter.ConvertFromBase(uType, units.GetUnitsFor(uType), units.UnitConversions, unitConvertedValue);
                 }
             }
             return initial;

@@ -265,7 +265,7 @@ namespace App.FunctionBases
             // For an open wait this uses MaxValue as the end, so the duration is very large.
             double constraintWaitTime = (this.mEndTime - mStartTimeDisplay).TotalHours;
             return model != null
-                ? UnitConverter.a(UnitType.Time, model.GetUnitsFor(UnitType.Time), (IUnitFilterSource)model.UnitConversions, constraintWaitTime)
+                ? UnitConverter.ConvertFromBase(UnitType.Time, model.GetUnitsFor(UnitType.Time), (IUnitFilterSource)model.UnitConversions, constraintWaitTime)
                 : constraintWaitTime;
         }
 

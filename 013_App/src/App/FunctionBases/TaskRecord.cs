@@ -378,7 +378,7 @@ namespace App.FunctionBases
             var ret = (EndTime - StartTime).TotalHours;
             if (unitConv != null)
             {
-                ret = UnitConverter.a(
+                ret = UnitConverter.ConvertFromBase(
                     UnitType.Time,
                     unitConv.GetUnitsFor(UnitType.Time),
                     (IUnitFilterSource)unitConv.UnitConversions,
@@ -514,7 +514,7 @@ namespace App.FunctionBases
                 var ret = ts.TotalHours;
                 if (unitConv != null)
                 {
-                    ret = UnitConverter.a(
+                    ret = UnitConverter.ConvertFromBase(
                         UnitType.Time,
                         unitConv.GetUnitsFor(UnitType.Time),
                         (IUnitFilterSource)unitConv.UnitConversions,

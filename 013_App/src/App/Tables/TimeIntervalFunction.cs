@@ -162,7 +162,7 @@ namespace App.Tables
             // are pushed as read.
             if (duration != null && duration.GetUnitType() != NumericPropertyDefinition.NumericPropertyUnitType.Unspecified)
             {
-                result = (ExpressionValue)UnitConverter.a(resultUnits, resultUnitSubType, (IUnitFilterSource)destinationTimeReference, (double)result);
+                result = (ExpressionValue)UnitConverter.ConvertFromBase(resultUnits, resultUnitSubType, (IUnitFilterSource)destinationTimeReference, (double)result);
             }
 
             valueStack[pushStackRowIndex] = result;

@@ -160,7 +160,7 @@ internal class StatisticsReturnValueSummary( ResultKey identifier ) : IStatistic
     {
 
         if ( this.UnitType != default( DorvetecEnums.UnitType ) && !double.IsNaN( val ) && !double.IsInfinity( val ) )
-            return UnitConverter.a( this.UnitType, GetUnitsFor( this.UnitType ), _calculationContext?.UnitConversions, val );
+            return UnitConverter.ConvertFromBase( this.UnitType, GetUnitsFor( this.UnitType ), _calculationContext?.UnitConversions, val );
 
         return val;
     }

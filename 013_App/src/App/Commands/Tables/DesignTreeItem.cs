@@ -416,7 +416,7 @@ namespace App.Commands.Tables
                     {
                         var enumValue = memberDefinitions.GetUnitsFor(this.theUnitType());
                         result =
-                            UnitConverter.a(this.theUnitType(), enumValue,
+                            UnitConverter.ConvertFromBase(this.theUnitType(), enumValue,
                                 (IUnitFilterSource) designTree.GetRunSpaceContext().p(),
                                 (double) value).ToString();
                         result += " " + UnitConverter.A(this.theUnitType(), enumValue);
