@@ -125,9 +125,6 @@ namespace Presentation
 			return this.symbols.Find((SymbolDefinition item) => item.UniqueID == symbol.UniqueID);
 		}
 
-		/// <summary>The symbol of the same identity in this list, under the name the controller checks membership by.</summary>
-		public SymbolDefinition A(SymbolDefinition symbol) => FindByUniqueId(symbol);
-
 		public int Number
 		{
 			get
