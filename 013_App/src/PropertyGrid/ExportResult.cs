@@ -65,7 +65,5 @@ namespace PropertyGrid
 		{
 			return new ExportResult(false, message, null, false, false);
 		}
-
-		public static ExportResult A(string message) => Failure(message);
 	}
 }

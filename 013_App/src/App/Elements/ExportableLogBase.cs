@@ -514,7 +514,7 @@ namespace App.Elements
             }
             catch (Exception e)
             {
-                resultsNotice?.Invoke(this.Name, ExportResult.A(e.Message));
+                resultsNotice?.Invoke(this.Name, ExportResult.Failure(e.Message));
                 throw;
             }
         }
@@ -719,17 +719,17 @@ namespace App.Elements
                     return ExportResult.Cmx;
 
                 if (!string.IsNullOrEmpty(results.Message))
-                    return ExportResult.A(results.Message);
+                    return ExportResult.Failure(results.Message);
 
                 return ExportResult.CmY;
             }
             catch (DorvetecRuntimeException iare) // This may have been thrown by the export exception handler.
             {
-                return ExportResult.A(iare.Message);
+                return ExportResult.Failure(iare.Message);
             }
             catch (DorvetecGridDataExporterDataNotReadyException iare) // This may have been thrown by the export exception handler.
             {
-                return ExportResult.A(iare.Message);
+                return ExportResult.Failure(iare.Message);
             }
         }
 
