@@ -64,8 +64,6 @@ namespace Targets
             _codeExecutionSrc = value;
         }
 
-        public void A(Func<IDisposable>? value) => SetExecutingCallback(value);
-
         internal new bool GetModelObject()
         {
             return _hasCompletedExecution;
@@ -80,9 +78,6 @@ namespace Targets
         {
             return _scheduledCalendarEvent;
         }
-
-        /// <summary>True while the step has a calendar event scheduled, whose run the executing callback wraps.</summary>
-        internal bool B() => GetComponentObject();
 
         public IElementData? AssociatedObject
         {

@@ -174,10 +174,10 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
 
             // A wrapper callback is registered only when both the runner and the script result ask
             // for it; otherwise the script's exit is returned with nothing deferred.
-            if (executionObj.B() && executeResult.RequiresCallbackWrapper)
+            if (executionObj.GetComponentObject() && executeResult.RequiresCallbackWrapper)
             {
                 var timeSource = ((ExecutionContextBase)executionObj).GetParentObject().GetTimeSource();
-                executionObj.A(() =>
+                executionObj.SetExecutingCallback(() =>
                 {
                     // The flag is captured when the callback runs, and it is fixed at construction
                     // from the log options, so a step built with the option off always routes
