@@ -864,7 +864,7 @@ internal sealed partial class ProjectController : IDisposable
 			}
 		}
 		// Cached routes are skipped in G mode and when there are none.
-		if (!closure.Context.G() && closure.ViewManager.GetGeographicTools().B() > 0)
+		if (!closure.Context.IsTemporary() && closure.ViewManager.GetGeographicTools().B() > 0)
 		{
 			closure.Writer.WriteStartElement("CachedRoutes");
 			XmlHelper.A(closure.Writer, closure.Context, "ViewInfos\\" + closure.ViewManager.GetModel().Name + "\\CachedRoutes.dat", new Action<Stream>(closure.A));

@@ -18,8 +18,6 @@ namespace Parsing
         /// <summary>The archive of the document being written, where a save puts what goes beside the main XML (results, data files).</summary>
         public IArchive GetArchive() => archive;
 
-        public IArchive g() => GetArchive();
-
         public IArchive Archive => GetArchive();
 
         /// <summary>Ties the context to the archive of the container being written, before any content is written.</summary>

@@ -55,9 +55,6 @@ namespace Parsing
         /// <summary>True for saves that are not the project file (clipboard, automatic save, snapshot).</summary>
         public bool IsTemporary() => Mode != XmlWriteModes.DQn;
 
-        /// <summary>Whether caches that can be rebuilt (a model view's cached routes) are left out: every save but the user's own.</summary>
-        public bool G() => IsTemporary();
-
         /// <summary>Whether a table's schema is left out: a snapshot kept with results carries the tables' settings only.</summary>
         public bool d() => Mode == XmlWriteModes.Snapshot;
 

@@ -244,7 +244,7 @@ namespace App.Definitions
 					{
 						DynamicFile = baseFile + "_" + (++suffix);
 					}
-					var tr = argSaver.g().CreateEntry("Data\\TableReports\\" + DynamicFile + ".xml");
+					var tr = argSaver.GetArchive().CreateEntry("Data\\TableReports\\" + DynamicFile + ".xml");
 					using (var strm = tr.OpenWriteStream())
 					{
 						strm.Write(TableReportData.Value.GetData(), 0, TableReportData.Value.GetData().Length);
