@@ -623,10 +623,6 @@ namespace ValueProviders
 			return false;
 		}
 
-		public bool c(FacilityModel definition) => ContainsInternal(definition);
-
-		internal void D(FacilityModel definition) => RemoveReference(definition);
-
 		internal void RemoveReference(FacilityModel definition)
 		{
 			// The runner index is cleared unconditionally, so the next runner lookup rebuilds from
@@ -824,8 +820,6 @@ namespace ValueProviders
 			}
 			return null;
 		}
-
-		public string a(Guid id) => GetReferenceNameById(id);
 
 		public bool A(Guid id, int offset, string newName) => RenameReference(id, offset, newName);
 

@@ -40,7 +40,7 @@ namespace App.Edits
                 {
                     // The current values are captured before the change for the same id is
                     // written.
-                    this.previousValues.Add(Tuple.Create<Guid, int, string, int>(change.Item1, this.model.GetDefinitionRegistry().B(change.Item1), this.model.GetDefinitionRegistry().a(change.Item1), this.model.GetDefinitionRegistry().B(change.Item1)));
+                    this.previousValues.Add(Tuple.Create<Guid, int, string, int>(change.Item1, this.model.GetDefinitionRegistry().B(change.Item1), this.model.GetDefinitionRegistry().GetReferenceNameById(change.Item1), this.model.GetDefinitionRegistry().B(change.Item1)));
                     this.model.GetDefinitionRegistry().A(change.Item1, change.Item2, change.Item3);
                     this.model.GetDefinitionRegistry().A(change.Item1, change.Item4);
                 }

@@ -653,7 +653,7 @@ namespace App.Facility
       }
 
       bridge?.OnScheduleRemoved(runner);
-      GetDefinitionRegistry().D(runner.GetFacilityModel());
+      GetDefinitionRegistry().RemoveReference(runner.GetFacilityModel());
 
     }
 

@@ -116,7 +116,7 @@ namespace App.Facility
         public void RemoveChildModel(FacilityModel model)
         {
             childModels.Remove(model);
-            GetDefinitionRegistry().D(model);
+            GetDefinitionRegistry().RemoveReference(model);
         }
 
         /// <summary>The removal and addition the bulk move command and its undo make.</summary>
@@ -1009,7 +1009,7 @@ namespace App.Facility
             definition = GetDefinitionRegistry().B(definition);
             for (FacilityModel parent = definition.ParentFacility; parent?.IsRootClass() == false; parent = parent.ParentFacility)
             {
-                if (!GetDefinitionRegistry().c(parent))
+                if (!GetDefinitionRegistry().ContainsInternal(parent))
                 {
                     GetDefinitionRegistry().B(parent);
                 }
