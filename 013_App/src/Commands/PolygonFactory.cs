@@ -34,7 +34,7 @@ namespace Commands
             }
             // The drawing is added to the model before its display is returned, so the display can
             // be looked up for the new surface.
-            command.Polylines.bi().Add(drawing);
+            command.Polylines.GetExtrusions().Add(drawing);
             return command.GetDisplay(shape);
         }
     }

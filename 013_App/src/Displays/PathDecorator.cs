@@ -98,9 +98,6 @@ namespace Displays
             return m_Extrusions;
         }
 
-        /// <summary>The extrusions (as <see cref="GetExtrusions"/>), under their short name.</summary>
-        public NotifyingBindingList<Extrusion> bi() => GetExtrusions();
-
         /// <summary>
         /// Gets the maximum Y value of the extrusions.
         /// </summary>
