@@ -1328,8 +1328,6 @@ namespace Displays
 			return exitType;
 		}
 
-		public StepExitType r() => GetExitType();
-
 		public StepExitType ExitType => GetExitType();
 
 		public void ResetExitType()

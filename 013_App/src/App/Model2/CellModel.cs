@@ -65,7 +65,7 @@ namespace App.Model2
         public bool HasActiveExit(StepExitType exitType)
         {
             // Without a layout span no exit is active, whatever the editor reports.
-            if (this.HasLayoutSpan() && this.grid.Editor().r() == exitType)
+            if (this.HasLayoutSpan() && this.grid.Editor().GetExitType() == exitType)
             {
                 return true;
             }
