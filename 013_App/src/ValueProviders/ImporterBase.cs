@@ -309,12 +309,6 @@ namespace ValueProviders
 			propertyBindings.SetPropertyItemAt(table.Parent!.GetTables().Concat<ITableBindings>(table.Parent.EnumerateIntelligentObjects()).ToList().IndexOf(table), table);
 		}
 
-		/// <summary>A table starting a run takes this connector: it is listed among its tables (the run number does not place it).</summary>
-		internal void A(int runNumber, Table2 table) => InsertImportBinding(runNumber, table);
-
-		/// <summary>A table's run is over: it leaves this connector's tables.</summary>
-		internal void B(Table2 table) => RemoveImportBinding(table);
-
 		internal void RemoveItemLink(NamedDataBinding binding)
 		{
 			items.Remove(binding.GetTable());

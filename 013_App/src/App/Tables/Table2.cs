@@ -706,7 +706,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         {
             if (item.AddIn != null)
             {
-                item.AddIn.B(this);
+                item.AddIn.RemoveImportBinding(this);
             }
         }
 
@@ -714,7 +714,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         {
             if (item2.AddIn != null)
             {
-                item2.AddIn.B(this);
+                item2.AddIn.RemoveImportBinding(this);
             }
         }
 
@@ -734,7 +734,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         {
             if (item.AddIn != null)
             {
-                item.AddIn.A(runNumber, this);
+                item.AddIn.InsertImportBinding(runNumber, this);
             }
         }
 
@@ -742,7 +742,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         {
             if (item2.AddIn != null)
             {
-                item2.AddIn.A(runNumber, this);
+                item2.AddIn.InsertImportBinding(runNumber, this);
             }
         }
 
