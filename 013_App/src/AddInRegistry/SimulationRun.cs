@@ -123,7 +123,7 @@ namespace AddInRegistry
         private CancellationToken cancellationToken;
         private RandomStreamCache randomStreams;
         private bool randomnessDisabled;
-        private TokenPools expressionCompiler;
+        private TokenPools tokenPools;
         private FencePool stateAccessor;
         private AllocationBatchPool processController;
         private StagePool tokenController;
@@ -1372,14 +1372,14 @@ namespace AddInRegistry
             return GetRunClock().a();
         }
 
-        public TokenPools GetExpressionCompiler()
+        public TokenPools GetTokenPools()
         {
-            if (expressionCompiler == null)
+            if (tokenPools == null)
             {
-                expressionCompiler = new TokenPools(this);
+                tokenPools = new TokenPools(this);
             }
 
-            return expressionCompiler;
+            return tokenPools;
         }
 
         public FencePool GetStateAccessor()
@@ -4127,7 +4127,7 @@ namespace AddInRegistry
 
         public ExperimentRunner n() => GetModelObject();
 
-        public TokenPools z() => GetExpressionCompiler();
+        public TokenPools z() => GetTokenPools();
 
         public bool be() => IsPerformanceOptimized();
 

@@ -1223,7 +1223,7 @@ namespace App.Facility
 			if (initializeState)
 			{
 				TokenDefinition tokenDefinition = ElementResolver.ResolveBinding(this, this.processElement.StateVariables());
-				this.tokenPool = this.GetRunSpaceContext().GetExpressionCompiler().GetTokenPool(tokenDefinition);
+				this.tokenPool = this.GetRunSpaceContext().GetTokenPools().GetTokenPool(tokenDefinition);
 				this.IsEntered = this.processElement.EntryLink().Evaluate(this, this.ParentObjectRunSpace2);
 				// A condition is only used when the argument evaluates to exactly 1.
 				this.usesCondition = this.processElement.ArgumentTable().Evaluate(this, this.ParentObjectRunSpace2) == 1d;
