@@ -124,7 +124,7 @@ namespace AddInRegistry
         private RandomStreamCache randomStreams;
         private bool randomnessDisabled;
         private TokenPools tokenPools;
-        private FencePool stateAccessor;
+        private FencePool fencePool;
         private AllocationBatchPool processController;
         private StagePool tokenController;
         private App.Batching.BatchMemberPool tableController;
@@ -1382,14 +1382,14 @@ namespace AddInRegistry
             return tokenPools;
         }
 
-        public FencePool GetStateAccessor()
+        public FencePool GetFencePool()
         {
-            if (stateAccessor == null)
+            if (fencePool == null)
             {
-                stateAccessor = new FencePool(this);
+                fencePool = new FencePool(this);
             }
 
-            return stateAccessor;
+            return fencePool;
         }
 
         internal AllocationBatchPool GetProcessController()
@@ -1616,7 +1616,7 @@ namespace AddInRegistry
         {
             if (reservationManager == null)
             {
-                reservationManager = new CursorPool(GetStateAccessor());
+                reservationManager = new CursorPool(GetFencePool());
             }
 
             return reservationManager;
@@ -4077,9 +4077,9 @@ namespace AddInRegistry
 
         public ReservationPool aq() => GetProcessTracker();
 
-        public FencePool aA() => GetStateAccessor();
+        public FencePool aA() => GetFencePool();
 
-        public FencePool GetReferenceContext() => GetStateAccessor();
+        public FencePool GetReferenceContext() => GetFencePool();
 
         public bool Ck() => HasChangeoverContext();
 
@@ -4195,7 +4195,7 @@ namespace AddInRegistry
 
         public CalendarCore GetCalendar() => GetRunClock();
 
-        public FencePool GetFenceFactory() => GetStateAccessor();
+        public FencePool GetFenceFactory() => GetFencePool();
 
         public Steps.SeizeRequestPool GetSeizeRequestPool() => GetStationHelper();
 

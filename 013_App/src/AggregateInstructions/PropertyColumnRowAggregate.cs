@@ -79,7 +79,7 @@ namespace AggregateInstructions
 				etc_to_use = elementRunSpace;
 
 			// The fence translates the 1-based drawn row into the index passed to the name store.
-			using( RowFence objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( object_index_to_get - 1 ) ) )
+			using( RowFence objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetFencePool().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( object_index_to_get - 1 ) ) )
 				eb = ( ExpressionValue )fj.a().GetNameStore().d()[objstatus.Count][this.property.dup].A( runSpaceContext, fj.GetRunSpace(), elementRunSpace, contextElement, isEquationEvaluation );
 
 			//if equation evaluation Then do aggregation
@@ -88,7 +88,7 @@ namespace AggregateInstructions
 				var aggregateValue = 0.0d;
 				for( var i = 1; i <= totalObjectCount; ++i )
 				{
-					using( var objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( i - 1 ) ) )
+					using( var objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetFencePool().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( i - 1 ) ) )
 					{
 						PropertyInstance otherreference = fj.a().GetNameStore().d()[objstatus.Count][this.property.dup];
 						aggregateValue += ( double )otherreference.A( runSpaceContext, fj.GetRunSpace(), elementRunSpace, contextElement, isEquationEvaluation );

@@ -97,7 +97,7 @@ namespace AggregateInstructions
 
 			// The fence maps the drawn 1-based row to its position in the run space; it is
 			// disposed before the next access.
-			using( RowFence objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( object_index_to_get - 1 ) ) )
+			using( RowFence objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetFencePool().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( object_index_to_get - 1 ) ) )
 			{
 				var sf = objRef.GetRunSpace( objstatus.Count ).StateRunSpaces[this.state.IntegerValue];
 				eb = sf.ExpressionValue;
@@ -111,7 +111,7 @@ namespace AggregateInstructions
 				var aggregateValue = 0.0d;
 				for( var i = 1; i <= totalObjectCount; ++i )
 				{
-					using( var objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetStateAccessor().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( i - 1 ) ) )
+					using( var objstatus = ( ( ElementRunSpace )objectRunSpace ).GetRunSpaceContext().GetFencePool().A( runSpaceContext, fj.a(), fj.GetRunSpace(), etc_to_use, ( FenceSpec )( i - 1 ) ) )
 					{
 						StateRunSpace sf = objRef.GetRunSpace( objstatus.Count ).StateRunSpaces[this.state.IntegerValue];
 						aggregateValue += sf.ExpressionValue.GetNumber();

@@ -80,7 +80,7 @@ namespace Targets
             {
                 // When there is no token run space, the object run space is used as the state
                 // context.
-                using (var vs = ((ElementRunSpace)objectRunSpace!).GetRunSpaceContext().GetStateAccessor().A(tokenRunSpace != null ? tokenRunSpace : objectRunSpace, objToken.a(), objToken.GetRunSpace(), tableElementRunSpace, (FenceSpec)(row - 1)))
+                using (var vs = ((ElementRunSpace)objectRunSpace!).GetRunSpaceContext().GetFencePool().A(tokenRunSpace != null ? tokenRunSpace : objectRunSpace, objToken.a(), objToken.GetRunSpace(), tableElementRunSpace, (FenceSpec)(row - 1)))
                 {
                     // With only two expressions every row counts; otherwise a row is included only
                     // when the third expression is greater than zero for that row.

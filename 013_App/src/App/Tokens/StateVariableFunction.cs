@@ -59,7 +59,7 @@ namespace App.Tokens
             // Record numbers are 0-based, but clients are using 1-based numbers
             for (var recordNumber = 1; recordNumber <= ktRecordCount; recordNumber++)
             {
-                using (var vs = ((ElementRunSpace)objectRunSpace!).GetRunSpaceContext().GetStateAccessor().A(tokenRunSpace, ftok.a(), ftok.GetRunSpace(), tableNestedElementRunSpace, (FenceSpec)(recordNumber - 1)))
+                using (var vs = ((ElementRunSpace)objectRunSpace!).GetRunSpaceContext().GetFencePool().A(tokenRunSpace, ftok.a(), ftok.GetRunSpace(), tableNestedElementRunSpace, (FenceSpec)(recordNumber - 1)))
                 {
                     // Rows whose state value is not a number are skipped, so the running total gets
                     // no entry for them. Chosen row numbers then count only the rows that were
