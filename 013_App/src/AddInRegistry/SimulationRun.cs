@@ -126,7 +126,7 @@ namespace AddInRegistry
         private TokenPools tokenPools;
         private FencePool fencePool;
         private AllocationBatchPool processController;
-        private StagePool tokenController;
+        private StagePool stagePool;
         private App.Batching.BatchMemberPool tableController;
         private RidePickupVisitPool resourceAllocator;
         private RequestBatchPool seizeHandler;
@@ -1402,14 +1402,14 @@ namespace AddInRegistry
             return processController;
         }
 
-        public StagePool GetTokenController()
+        public StagePool GetStagePool()
         {
-            if (tokenController == null)
+            if (stagePool == null)
             {
-                tokenController = new StagePool(this);
+                stagePool = new StagePool(this);
             }
 
-            return tokenController;
+            return stagePool;
         }
 
         public App.Batching.BatchMemberPool GetTableController()
@@ -4047,7 +4047,7 @@ namespace AddInRegistry
 
         internal StockReservationFactory av() => GetStateCache();
 
-        public StagePool aB() => GetTokenController();
+        public StagePool aB() => GetStagePool();
 
         public App.Batching.BatchMemberPool ab() => GetTableController();
 

@@ -681,7 +681,7 @@ namespace ValueProviders
             // The pending item is cleared first so that work done by the controller can schedule a
             // new reevaluation.
             this.reevaluateItem = null;
-            this.simulationRun.GetTokenController().Release(this);
+            this.simulationRun.GetStagePool().Release(this);
         }
 
         private void ScheduleReevaluation()
