@@ -127,7 +127,7 @@ namespace AddInRegistry
         private FencePool fencePool;
         private AllocationBatchPool processController;
         private StagePool stagePool;
-        private App.Batching.BatchMemberPool tableController;
+        private App.Batching.BatchMemberPool batchMemberPool;
         private RidePickupVisitPool resourceAllocator;
         private RequestBatchPool seizeHandler;
         private Containers.SeizeRequestPool releaseHandler;
@@ -1412,14 +1412,14 @@ namespace AddInRegistry
             return stagePool;
         }
 
-        public App.Batching.BatchMemberPool GetTableController()
+        public App.Batching.BatchMemberPool GetBatchMemberPool()
         {
-            if (tableController == null)
+            if (batchMemberPool == null)
             {
-                tableController = new App.Batching.BatchMemberPool(this);
+                batchMemberPool = new App.Batching.BatchMemberPool(this);
             }
 
-            return tableController;
+            return batchMemberPool;
         }
 
         public RidePickupVisitPool GetResourceAllocator()
@@ -4049,7 +4049,7 @@ namespace AddInRegistry
 
         public StagePool aB() => GetStagePool();
 
-        public App.Batching.BatchMemberPool ab() => GetTableController();
+        public App.Batching.BatchMemberPool ab() => GetBatchMemberPool();
 
         public NodePool<MemberEntity> btU => RuleSet;
 
