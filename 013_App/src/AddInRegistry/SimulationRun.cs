@@ -128,7 +128,7 @@ namespace AddInRegistry
         private AllocationBatchPool processController;
         private StagePool stagePool;
         private App.Batching.BatchMemberPool batchMemberPool;
-        private RidePickupVisitPool resourceAllocator;
+        private RidePickupVisitPool ridePickupVisitPool;
         private RequestBatchPool seizeHandler;
         private Containers.SeizeRequestPool releaseHandler;
         private TaskSequenceExecutionPool destinationRouter;
@@ -1422,14 +1422,14 @@ namespace AddInRegistry
             return batchMemberPool;
         }
 
-        public RidePickupVisitPool GetResourceAllocator()
+        public RidePickupVisitPool GetRidePickupVisitPool()
         {
-            if (resourceAllocator == null)
+            if (ridePickupVisitPool == null)
             {
-                resourceAllocator = new RidePickupVisitPool();
+                ridePickupVisitPool = new RidePickupVisitPool();
             }
 
-            return resourceAllocator;
+            return ridePickupVisitPool;
         }
 
         public RequestBatchPool GetSeizeHandler()
@@ -4003,7 +4003,7 @@ namespace AddInRegistry
 
         public PendingInterruptPool aF() => GetLinkHelper();
 
-        public RidePickupVisitPool aC() => GetResourceAllocator();
+        public RidePickupVisitPool aC() => GetRidePickupVisitPool();
 
         public TravelRequestPool ai() => GetTimeEventQueue();
 
