@@ -129,7 +129,7 @@ namespace AddInRegistry
         private StagePool stagePool;
         private App.Batching.BatchMemberPool batchMemberPool;
         private RidePickupVisitPool ridePickupVisitPool;
-        private RequestBatchPool seizeHandler;
+        private RequestBatchPool requestBatchPool;
         private Containers.SeizeRequestPool releaseHandler;
         private TaskSequenceExecutionPool destinationRouter;
         private Steps.SeizeRequestPool stationHelper;
@@ -1432,14 +1432,14 @@ namespace AddInRegistry
             return ridePickupVisitPool;
         }
 
-        public RequestBatchPool GetSeizeHandler()
+        public RequestBatchPool GetRequestBatchPool()
         {
-            if (seizeHandler == null)
+            if (requestBatchPool == null)
             {
-                seizeHandler = new RequestBatchPool();
+                requestBatchPool = new RequestBatchPool();
             }
 
-            return seizeHandler;
+            return requestBatchPool;
         }
 
         public Containers.SeizeRequestPool GetReleaseHandler()
@@ -4069,7 +4069,7 @@ namespace AddInRegistry
 
         internal AllocationBatchPool aa() => GetProcessController();
 
-        public RequestBatchPool ac() => GetSeizeHandler();
+        public RequestBatchPool ac() => GetRequestBatchPool();
 
         public Containers.SeizeRequestPool aD() => GetReleaseHandler();
 

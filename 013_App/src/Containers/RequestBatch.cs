@@ -171,7 +171,7 @@ namespace Containers
 
         public void Dispose()
         {
-            this.executionRunSpace.GetSeizeHandler().Release(this);
+            this.executionRunSpace.GetRequestBatchPool().Release(this);
         }
     }
 }
