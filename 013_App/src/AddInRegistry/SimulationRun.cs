@@ -131,7 +131,7 @@ namespace AddInRegistry
         private RidePickupVisitPool ridePickupVisitPool;
         private RequestBatchPool requestBatchPool;
         private Containers.SeizeRequestPool releaseHandler;
-        private TaskSequenceExecutionPool destinationRouter;
+        private TaskSequenceExecutionPool taskSequenceExecutionPool;
         private Steps.SeizeRequestPool stationHelper;
         private InterruptionProcessorPool queueHelper;
         private PendingInterruptPool linkHelper;
@@ -1452,14 +1452,14 @@ namespace AddInRegistry
             return releaseHandler;
         }
 
-        public TaskSequenceExecutionPool GetDestinationRouter()
+        public TaskSequenceExecutionPool GetTaskSequenceExecutionPool()
         {
-            if (destinationRouter == null)
+            if (taskSequenceExecutionPool == null)
             {
-                destinationRouter = new TaskSequenceExecutionPool();
+                taskSequenceExecutionPool = new TaskSequenceExecutionPool();
             }
 
-            return destinationRouter;
+            return taskSequenceExecutionPool;
         }
 
         public Steps.SeizeRequestPool GetStationHelper()
@@ -4215,7 +4215,7 @@ namespace AddInRegistry
 
         internal IProjection GetWorkSet() => GetStatisticsLogger();
 
-        public TaskSequenceExecutionPool GetTaskSequenceExecutions() => GetDestinationRouter();
+        public TaskSequenceExecutionPool GetTaskSequenceExecutions() => GetTaskSequenceExecutionPool();
 
         public UpdateLock.UpdateScope BeginUpdateScope() => AcquireErrorLock();
 

@@ -1080,7 +1080,7 @@ namespace StepDefinitions
 		/// </summary>
 		public void Dispose()
 		{
-			this.simulationRun.GetDestinationRouter().Return(this);
+			this.simulationRun.GetTaskSequenceExecutionPool().Return(this);
 		}
 	}
 }
