@@ -133,7 +133,7 @@ namespace AddInRegistry
         private Containers.SeizeRequestPool releaseHandler;
         private TaskSequenceExecutionPool taskSequenceExecutionPool;
         private Steps.SeizeRequestPool stationHelper;
-        private InterruptionProcessorPool queueHelper;
+        private InterruptionProcessorPool interruptionProcessorPool;
         private PendingInterruptPool linkHelper;
         private RouterPool taskHelper;
         private RoutingRequestFactory routingRequestFactory;
@@ -1472,14 +1472,14 @@ namespace AddInRegistry
             return stationHelper;
         }
 
-        public InterruptionProcessorPool GetQueueHelper()
+        public InterruptionProcessorPool GetInterruptionProcessorPool()
         {
-            if (queueHelper == null)
+            if (interruptionProcessorPool == null)
             {
-                queueHelper = new InterruptionProcessorPool();
+                interruptionProcessorPool = new InterruptionProcessorPool();
             }
 
-            return queueHelper;
+            return interruptionProcessorPool;
         }
 
         public PendingInterruptPool GetLinkHelper()
@@ -4073,7 +4073,7 @@ namespace AddInRegistry
 
         public Containers.SeizeRequestPool aD() => GetReleaseHandler();
 
-        public InterruptionProcessorPool ae() => GetQueueHelper();
+        public InterruptionProcessorPool ae() => GetInterruptionProcessorPool();
 
         public ReservationPool aq() => GetProcessTracker();
 
