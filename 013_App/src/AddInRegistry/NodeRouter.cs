@@ -725,7 +725,7 @@ namespace AddInRegistry
 
         public void Dispose()
         {
-            simulation.GetTaskHelper().Return(this);
+            simulation.GetRouterPool().Return(this);
         }
     }
 

@@ -135,7 +135,7 @@ namespace AddInRegistry
         private Steps.SeizeRequestPool stationHelper;
         private InterruptionProcessorPool interruptionProcessorPool;
         private PendingInterruptPool linkHelper;
-        private RouterPool taskHelper;
+        private RouterPool routerPool;
         private RoutingRequestFactory routingRequestFactory;
         private IP processWaiter;
         private StationTransferRequestPool scheduleHelper;
@@ -1502,14 +1502,14 @@ namespace AddInRegistry
             return routingRequestFactory;
         }
 
-        public RouterPool GetTaskHelper()
+        public RouterPool GetRouterPool()
         {
-            if (taskHelper == null)
+            if (routerPool == null)
             {
-                taskHelper = new RouterPool();
+                routerPool = new RouterPool();
             }
 
-            return taskHelper;
+            return routerPool;
         }
 
         public IP GetProcessWaiter()
@@ -4312,7 +4312,7 @@ namespace AddInRegistry
 
         public bool IsRuntimeCheckEnabled() => IsIndexRangeErrorThrown();
 
-        public RouterPool GetNodeRouter() => GetTaskHelper();
+        public RouterPool GetNodeRouter() => GetRouterPool();
 
         public TokenPool GetTransferTokenPool() => GetPathFinder();
 
