@@ -138,7 +138,7 @@ namespace AddInRegistry
         private RouterPool routerPool;
         private RoutingRequestFactory routingRequestFactory;
         private IP processWaiter;
-        private StationTransferRequestPool scheduleHelper;
+        private StationTransferRequestPool stationTransferRequestPool;
         private LinkTraversalPool entityHelper;
         private IW containerHelper;
         private ResourceSeizurePool scheduledEventQueue;
@@ -1522,14 +1522,14 @@ namespace AddInRegistry
             return processWaiter;
         }
 
-        public StationTransferRequestPool GetScheduleHelper()
+        public StationTransferRequestPool GetStationTransferRequestPool()
         {
-            if (scheduleHelper == null)
+            if (stationTransferRequestPool == null)
             {
-                scheduleHelper = new StationTransferRequestPool();
+                stationTransferRequestPool = new StationTransferRequestPool();
             }
 
-            return scheduleHelper;
+            return stationTransferRequestPool;
         }
 
         public LinkTraversalPool GetEntityHelper()

@@ -214,7 +214,7 @@ namespace App.Facility
 						token.traceMethod( token, ExperimentPhase.Member0, message);
 					}
 					entity.SetTransitionState( global::Dorvetec.EntityLocationTransitionState.WaitingToTransferToStation);
-					TransferRequest request = base.GetRunSpaceContext().GetScheduleHelper().CreateTransferRequest( token, entity, this);
+					TransferRequest request = base.GetRunSpaceContext().GetStationTransferRequestPool().CreateTransferRequest( token, entity, this);
 					ServerQueue().InsertItem( base.GetRunSpaceContext().StatusSet.Acquire( request), GetTimeSource().CurrentTime());
 				}
 			}
