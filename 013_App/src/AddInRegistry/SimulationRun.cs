@@ -141,7 +141,7 @@ namespace AddInRegistry
         private StationTransferRequestPool stationTransferRequestPool;
         private LinkTraversalPool entityHelper;
         private IW containerHelper;
-        private ResourceSeizurePool scheduledEventQueue;
+        private ResourceSeizurePool resourceSeizurePool;
         private TravelRequestPool timeEventQueue;
         private LotAllocationPool resourceSelector;
         private EdgeNodePool materialManager;
@@ -1552,14 +1552,14 @@ namespace AddInRegistry
             return containerHelper;
         }
 
-        public ResourceSeizurePool GetScheduledEventQueue()
+        public ResourceSeizurePool GetResourceSeizurePool()
         {
-            if (scheduledEventQueue == null)
+            if (resourceSeizurePool == null)
             {
-                scheduledEventQueue = new ResourceSeizurePool(this);
+                resourceSeizurePool = new ResourceSeizurePool(this);
             }
 
-            return scheduledEventQueue;
+            return resourceSeizurePool;
         }
 
         public TravelRequestPool GetTimeEventQueue()

@@ -1079,7 +1079,7 @@ namespace App.Facility
             var aReasonForAllocation = (transferTo.TableRows != null) ? new global::App.Definitions.RefSetCache(base.GetRunSpaceContext(), null) : null;
             aReasonForAllocation?.CopyFrom(transferTo.TableRows);
 
-            global::Containers.ResourceSeizure aRA = base.GetRunSpaceContext().GetScheduledEventQueue().A(this, aTargetNode, transferTo, aTransferToExpr ?? transferTo.GetValidTimeStep(),
+            global::Containers.ResourceSeizure aRA = base.GetRunSpaceContext().GetResourceSeizurePool().A(this, aTargetNode, transferTo, aTransferToExpr ?? transferTo.GetValidTimeStep(),
                                     aTokenQuantity, aTokenProcessingTime, reportTransfers, seizePerUseCostAccrualMethod, aReasonForAllocationExpr, sourceNode, aReasonForAllocation, sourceNodeOps);
             // The seize record is kept on this object and registered with the target, and
             // ReleaseSeizedUnits removes it from both.
@@ -1275,7 +1275,7 @@ namespace App.Facility
                     this.seizeRecords.Remove(aRA);
 
                     aTargetNode.GetResourceState().RemoveSeizeRequest(aRA);
-                    base.GetRunSpaceContext().GetScheduledEventQueue().Return(aRA);
+                    base.GetRunSpaceContext().GetResourceSeizurePool().Return(aRA);
                 }
                 else // Only advance if no item was removed at this position
                     i2++;
