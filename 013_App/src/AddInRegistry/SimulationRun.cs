@@ -142,7 +142,7 @@ namespace AddInRegistry
         private LinkTraversalPool entityHelper;
         private IW containerHelper;
         private ResourceSeizurePool resourceSeizurePool;
-        private TravelRequestPool timeEventQueue;
+        private TravelRequestPool travelRequestPool;
         private LotAllocationPool resourceSelector;
         private EdgeNodePool materialManager;
         private EntryTravelerFactory stockManager;
@@ -1562,14 +1562,14 @@ namespace AddInRegistry
             return resourceSeizurePool;
         }
 
-        public TravelRequestPool GetTimeEventQueue()
+        public TravelRequestPool GetTravelRequestPool()
         {
-            if (timeEventQueue == null)
+            if (travelRequestPool == null)
             {
-                timeEventQueue = new TravelRequestPool(this);
+                travelRequestPool = new TravelRequestPool(this);
             }
 
-            return timeEventQueue;
+            return travelRequestPool;
         }
 
         internal LotAllocationPool GetResourceSelector()
@@ -4005,7 +4005,7 @@ namespace AddInRegistry
 
         public RidePickupVisitPool aC() => GetRidePickupVisitPool();
 
-        public TravelRequestPool ai() => GetTimeEventQueue();
+        public TravelRequestPool ai() => GetTravelRequestPool();
 
         internal StockRequirementsFactory au() => GetStateLogger();
 
