@@ -143,7 +143,7 @@ namespace AddInRegistry
         private IW containerHelper;
         private ResourceSeizurePool resourceSeizurePool;
         private TravelRequestPool travelRequestPool;
-        private LotAllocationPool resourceSelector;
+        private LotAllocationPool lotAllocationPool;
         private EdgeNodePool materialManager;
         private EntryTravelerFactory stockManager;
         private TokenPool pathFinder;
@@ -1572,14 +1572,14 @@ namespace AddInRegistry
             return travelRequestPool;
         }
 
-        internal LotAllocationPool GetResourceSelector()
+        internal LotAllocationPool GetLotAllocationPool()
         {
-            if (resourceSelector == null)
+            if (lotAllocationPool == null)
             {
-                resourceSelector = new LotAllocationPool(this);
+                lotAllocationPool = new LotAllocationPool(this);
             }
 
-            return resourceSelector;
+            return lotAllocationPool;
         }
 
         public EdgeNodePool GetMaterialManager()

@@ -174,7 +174,7 @@ namespace Logs
 			// it while still in use.
 			--usageCount;
 			if (usageCount == 0)
-				run.GetResourceSelector().Return(this);
+				run.GetLotAllocationPool().Return(this);
 		}
 
 		/// <summary>

@@ -662,7 +662,7 @@ internal sealed class StockBuffer
         }
         if (process != null)
         {
-            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), order.TokenRunSpace?.ActiveResource?.GetTarget(), quantity, order.LotID);
+            LotAllocation allocation = simulationRun.GetLotAllocationPool().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), order.TokenRunSpace?.ActiveResource?.GetTarget(), quantity, order.LotID);
             TokenRunSpace token = process.CreateToken(null, null, order.OwnerObjectRunSpace, runSpace.ParentLink ?? runSpace.ParentObjectRunSpace2, order.TokenRunSpace?.GetValidTimeStep(), allocation, order.TokenRunSpace?.TableRows);
             if (assignments != null)
             {
@@ -738,7 +738,7 @@ internal sealed class StockBuffer
         }
         if (process != null)
         {
-            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, token?.ActiveResource?.GetSource(), MaterialRunSpace?.FindConnection(StockRunSpace), quantity, lotID);
+            LotAllocation allocation = simulationRun.GetLotAllocationPool().Rent(MaterialRunSpace, token?.ActiveResource?.GetSource(), MaterialRunSpace?.FindConnection(StockRunSpace), quantity, lotID);
             TokenRunSpace processToken = process.CreateToken(null, null, ownerObjectRunSpace, runSpace.ParentLink ?? runSpace.ParentObjectRunSpace2, token?.GetValidTimeStep(), allocation, token?.TableRows);
             if (assignments != null)
             {
@@ -1151,7 +1151,7 @@ internal sealed class StockBuffer
         {
             TokenRunSpace token = requirement.ParentToken;
             ObjectRunSpace parent = runSpace.ParentObjectRunSpace2;
-            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.GetTarget(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
+            LotAllocation allocation = simulationRun.GetLotAllocationPool().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.GetTarget(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
             TokenRunSpace processToken = backorderProcess.CreateToken(null, null, requirement.ParentObjectDef, runSpace.ParentLink ?? parent, token.GetValidTimeStep(), allocation, token.TableRows);
             LabelAndKind[] assignments = backorderProcessProperty.GetStateAssignments(processToken, parent);
             if (assignments != null)
@@ -1255,7 +1255,7 @@ internal sealed class StockBuffer
         {
             TokenRunSpace token = requirement.ParentToken;
             ObjectRunSpace parent = runSpace.ParentObjectRunSpace2;
-            LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.GetTarget(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
+            LotAllocation allocation = simulationRun.GetLotAllocationPool().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.GetTarget(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
             TokenRunSpace processToken = releaseProcess.CreateToken(null, null, requirement.ParentObjectDef, runSpace.ParentLink ?? parent, token.GetValidTimeStep(), allocation, token.TableRows);
             LabelAndKind[] assignments = releaseProcessProperty.GetStateAssignments(processToken, parent);
             if (assignments != null)
@@ -1842,7 +1842,7 @@ internal sealed class StockBuffer
             if (replenishProcess != null && replenishProcessProperty != null)
             {
                 ObjectRunSpace parent = runSpace.ParentObjectRunSpace2;
-                LotAllocation allocation = simulationRun.GetResourceSelector().Rent(MaterialRunSpace, (InventoryElementRunSpace2)null, MaterialRunSpace?.FindConnection(StockRunSpace), quantity, string.Empty);
+                LotAllocation allocation = simulationRun.GetLotAllocationPool().Rent(MaterialRunSpace, (InventoryElementRunSpace2)null, MaterialRunSpace?.FindConnection(StockRunSpace), quantity, string.Empty);
                 TokenRunSpace token = replenishProcess.CreateToken(null, null, runSpace.ParentLink ?? parent, parent, null, allocation, runSpace.TableRows);
                 LabelAndKind[] assignments = replenishProcessProperty.GetStateAssignments(token, parent);
                 if (assignments != null)
