@@ -145,7 +145,7 @@ namespace AddInRegistry
         private TravelRequestPool travelRequestPool;
         private LotAllocationPool lotAllocationPool;
         private EdgeNodePool materialManager;
-        private EntryTravelerFactory stockManager;
+        private EntryTravelerFactory entryTravelerFactory;
         private TokenPool pathFinder;
         private CursorPool reservationManager;
         private FlowTransferPool reservationTracker;
@@ -1592,14 +1592,14 @@ namespace AddInRegistry
             return materialManager;
         }
 
-        public EntryTravelerFactory GetStockManager()
+        public EntryTravelerFactory GetEntryTravelerFactory()
         {
-            if (stockManager == null)
+            if (entryTravelerFactory == null)
             {
-                stockManager = new EntryTravelerFactory();
+                entryTravelerFactory = new EntryTravelerFactory();
             }
 
-            return stockManager;
+            return entryTravelerFactory;
         }
 
         public TokenPool GetPathFinder()

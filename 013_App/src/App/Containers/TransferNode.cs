@@ -156,7 +156,7 @@ internal class TransferNode : BreakpointRunSpace
             token.traceMethod(token, ExperimentPhase.Member0, message);
         }
         entity.A(EntityLocationTransitionState.WaitingToTransferToNode);
-        var traveler = ((ElementRunSpace) this).GetRunSpaceContext()!.GetStockManager()!.Create(token, entity, this);
+        var traveler = ((ElementRunSpace) this).GetRunSpaceContext()!.GetEntryTravelerFactory()!.Create(token, entity, this);
         GetHierarchicalDisplayName().InsertItem(((ElementRunSpace) this).GetRunSpaceContext()!.SignalSet!.A(traveler), GetTimeSource()!.d());
     }
 
