@@ -147,7 +147,7 @@ namespace AddInRegistry
         private EdgeNodePool materialManager;
         private EntryTravelerFactory entryTravelerFactory;
         private TokenPool pathFinder;
-        private CursorPool reservationManager;
+        private CursorPool cursorPool;
         private FlowTransferPool reservationTracker;
         private WaitSubscriptionPool capacityManager;
         private ProcessingSegmentPool changeoverManager;
@@ -1612,14 +1612,14 @@ namespace AddInRegistry
             return pathFinder;
         }
 
-        public CursorPool GetReservationManager()
+        public CursorPool GetCursorPool()
         {
-            if (reservationManager == null)
+            if (cursorPool == null)
             {
-                reservationManager = new CursorPool(GetFencePool());
+                cursorPool = new CursorPool(GetFencePool());
             }
 
-            return reservationManager;
+            return cursorPool;
         }
 
         public FlowTransferPool GetReservationTracker()

@@ -55,7 +55,7 @@ namespace App.Properties
         /// </summary>
         public TableCellCursor GetRow(int index, IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, DefinitionKind kind)
         {
-            return objectRunSpace.GetRunSpaceContext().GetReservationManager().Rent(this, context, objectRunSpace, element, index, kind);
+            return objectRunSpace.GetRunSpaceContext().GetCursorPool().Rent(this, context, objectRunSpace, element, index, kind);
         }
 
         public TableCellCursor OpenRow(int index, IRunSpaceContext context, ObjectRunSpace objectRunSpace, ElementRunSpace element, DefinitionKind kind) => GetRow(index, context, objectRunSpace, element, kind);
