@@ -148,7 +148,7 @@ namespace AddInRegistry
         private EntryTravelerFactory entryTravelerFactory;
         private TokenPool pathFinder;
         private CursorPool cursorPool;
-        private FlowTransferPool reservationTracker;
+        private FlowTransferPool flowTransferPool;
         private WaitSubscriptionPool capacityManager;
         private ProcessingSegmentPool changeoverManager;
         private WorkScheduleCache searchManager;
@@ -1622,14 +1622,14 @@ namespace AddInRegistry
             return cursorPool;
         }
 
-        public FlowTransferPool GetReservationTracker()
+        public FlowTransferPool GetFlowTransferPool()
         {
-            if (reservationTracker == null)
+            if (flowTransferPool == null)
             {
-                reservationTracker = new FlowTransferPool();
+                flowTransferPool = new FlowTransferPool();
             }
 
-            return reservationTracker;
+            return flowTransferPool;
         }
 
         public WaitSubscriptionPool GetCapacityManager()
@@ -4117,7 +4117,7 @@ namespace AddInRegistry
 
         public bool u() => CanContinue();
 
-        public FlowTransferPool al() => GetReservationTracker();
+        public FlowTransferPool al() => GetFlowTransferPool();
 
         public void Bc() => IncrementAgentCount();
 

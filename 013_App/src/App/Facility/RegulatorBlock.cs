@@ -714,7 +714,7 @@ namespace App.Facility
                 string message = string.Format(ResourceStrings.TraceFlowRequestReceived, entity.HierarchicalName, transferType, HierarchicalName);
                 token.traceMethod(token, ExperimentPhase.Member0, message);
             }
-            request = GetRunSpaceContext().GetReservationTracker().Acquire(token, entity, transferType, target, criteria, outputStrategy, splitRule, nodeInput);
+            request = GetRunSpaceContext().GetFlowTransferPool().Acquire(token, entity, transferType, target, criteria, outputStrategy, splitRule, nodeInput);
             entity.SetLocationState(EntityLocationTransitionState.WaitingToFlowThroughRegulator);
             pendingRequests.Add(request);
             if (!hasPendingBatch)
