@@ -149,7 +149,7 @@ namespace AddInRegistry
         private TokenPool pathFinder;
         private CursorPool cursorPool;
         private FlowTransferPool flowTransferPool;
-        private WaitSubscriptionPool capacityManager;
+        private WaitSubscriptionPool waitSubscriptionPool;
         private ProcessingSegmentPool changeoverManager;
         private WorkScheduleCache searchManager;
         private RunSpacePool routeManager;
@@ -1632,14 +1632,14 @@ namespace AddInRegistry
             return flowTransferPool;
         }
 
-        public WaitSubscriptionPool GetCapacityManager()
+        public WaitSubscriptionPool GetWaitSubscriptionPool()
         {
-            if (capacityManager == null)
+            if (waitSubscriptionPool == null)
             {
-                capacityManager = new WaitSubscriptionPool();
+                waitSubscriptionPool = new WaitSubscriptionPool();
             }
 
-            return capacityManager;
+            return waitSubscriptionPool;
         }
 
         public ProcessingSegmentPool GetChangeoverManager()

@@ -545,7 +545,7 @@ namespace Containers
         {
             // The wait context comes from the capacity manager and is tied to this token and its
             // wait action. Every exit path must hand it back through Dispose.
-            WaitSubscription waitContext = ((ElementRunSpace)token).GetRunSpaceContext().GetCapacityManager().Acquire(token, (WaitTokenWaitAction)TokenWaitAction.GetEnumValue(token, token.ParentObjectRunSpace2));
+            WaitSubscription waitContext = ((ElementRunSpace)token).GetRunSpaceContext().GetWaitSubscriptionPool().Acquire(token, (WaitTokenWaitAction)TokenWaitAction.GetEnumValue(token, token.ParentObjectRunSpace2));
             waitContext.Start(new ResolvedSlot<EventNameProperty>(EventName), new ResolvedSlot<ExpressionProperty>(EventCondition));
             // The step's own event is subscribed first with index -1; each Events row is then
             // added with its row index.
@@ -809,7 +809,7 @@ namespace Containers
         /// </summary>
         public void Dispose()
         {
-            ((ElementRunSpace)Owner).GetRunSpaceContext().GetCapacityManager().Release(this);
+            ((ElementRunSpace)Owner).GetRunSpaceContext().GetWaitSubscriptionPool().Release(this);
         }
     }
 }
