@@ -151,7 +151,7 @@ namespace AddInRegistry
         private FlowTransferPool flowTransferPool;
         private WaitSubscriptionPool waitSubscriptionPool;
         private ProcessingSegmentPool changeoverManager;
-        private WorkScheduleCache searchManager;
+        private WorkScheduleCache workScheduleCache;
         private RunSpacePool routeManager;
         private RunSpaceContextPool routeRequestManager;
         private TravelWaitPool batchManager;
@@ -1652,14 +1652,14 @@ namespace AddInRegistry
             return changeoverManager;
         }
 
-        public WorkScheduleCache GetSearchManager()
+        public WorkScheduleCache GetWorkScheduleCache()
         {
-            if (searchManager == null)
+            if (workScheduleCache == null)
             {
-                searchManager = new WorkScheduleCache(this);
+                workScheduleCache = new WorkScheduleCache(this);
             }
 
-            return searchManager;
+            return workScheduleCache;
         }
 
         public RunSpacePool GetRouteManager()
@@ -4019,7 +4019,7 @@ namespace AddInRegistry
 
         internal AllocationGroupPool GetGroupPool() => GetArrivalTracker();
 
-        public WorkScheduleCache aN() => GetSearchManager();
+        public WorkScheduleCache aN() => GetWorkScheduleCache();
 
         public SequenceCounter az() => GetTokenIdSequence();
 

@@ -164,7 +164,7 @@ namespace App.Expressions
                 valueStack[resultIndex] = ExpressionValue.AnyValue;
                 return Handle.Zero;
             }
-            Schedule2 result = run.GetSearchManager().GetSchedule(schedule);
+            Schedule2 result = run.GetWorkScheduleCache().GetSchedule(schedule);
             valueStack[resultIndex] = new ExpressionValue(result);
             return Handle.Zero;
         }

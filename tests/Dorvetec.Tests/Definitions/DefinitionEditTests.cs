@@ -142,7 +142,7 @@ namespace Dorvetec.Tests.Definitions
             Assert.True(model.ExecuteRun());
             var run = model.ActiveModel;
             schedule.StartDate = run.GetRunClock().f();
-            var inRun = run.GetSearchManager().GetSchedule(schedule);
+            var inRun = run.GetWorkScheduleCache().GetSchedule(schedule);
 
             Assert.Equal(new[] { 0.0, 3.0, 0.0, 3.0 }, new[] { inRun.GetValueAt(7), inRun.GetValueAt(10), inRun.GetValueAt(20), inRun.GetValueAt(24 + 9) });
         }
