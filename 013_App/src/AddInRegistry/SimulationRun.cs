@@ -152,7 +152,7 @@ namespace AddInRegistry
         private WaitSubscriptionPool waitSubscriptionPool;
         private ProcessingSegmentPool changeoverManager;
         private WorkScheduleCache workScheduleCache;
-        private RunSpacePool routeManager;
+        private RunSpacePool runSpacePool;
         private RunSpaceContextPool routeRequestManager;
         private TravelWaitPool batchManager;
         private InstanceDataMap batchTracker;
@@ -1662,14 +1662,14 @@ namespace AddInRegistry
             return workScheduleCache;
         }
 
-        public RunSpacePool GetRouteManager()
+        public RunSpacePool GetRunSpacePool()
         {
-            if (routeManager == null)
+            if (runSpacePool == null)
             {
-                routeManager = new RunSpacePool(this);
+                runSpacePool = new RunSpacePool(this);
             }
 
-            return routeManager;
+            return runSpacePool;
         }
 
         public RunSpaceContextPool GetRouteRequestManager()
@@ -3981,9 +3981,9 @@ namespace AddInRegistry
             }
         }
 
-        public RunSpacePool GetProxyPool() => GetRouteManager();
+        public RunSpacePool GetProxyPool() => GetRunSpacePool();
 
-        public RunSpacePool an() => GetRouteManager();
+        public RunSpacePool an() => GetRunSpacePool();
 
         public ItemPool Z() => GetModelRecord();
 

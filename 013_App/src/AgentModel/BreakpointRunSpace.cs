@@ -80,7 +80,7 @@ namespace AgentModel
         {
             double distance;
             // The proxy is disposed once evaluation ends, including when Evaluate throws.
-            using (ElementRunSpaceProxy proxy = ((ElementRunSpace)this).GetRunSpaceContext().GetRouteManager().Acquire(entity, this, ParentObjectRunSpace2, null))
+            using (ElementRunSpaceProxy proxy = ((ElementRunSpace)this).GetRunSpaceContext().GetRunSpacePool().Acquire(entity, this, ParentObjectRunSpace2, null))
             {
                 distance = (double)distanceSource.Evaluate(proxy, proxy.ParentRunSpace, true);
                 if (distance < 0d)

@@ -67,7 +67,7 @@ namespace AgentStatistics
             int level
         )
         {
-            using (ElementRunSpaceProxy proxy = this.simulationRun.GetRouteManager().A(this.stage.LocationObject, this.stage.LocationObject.CurrentLocationParent, this.stage.GetRunSpace().ParentObjectRunSpace2, this.stage.GetToken().GetTableRowReferences()))
+            using (ElementRunSpaceProxy proxy = this.simulationRun.GetRunSpacePool().A(this.stage.LocationObject, this.stage.LocationObject.CurrentLocationParent, this.stage.GetRunSpace().ParentObjectRunSpace2, this.stage.GetToken().GetTableRowReferences()))
             {
                 // The quantity is floored and then clamped to the int range. Example: 2.7 becomes
                 // 2, -0.5 becomes -1, and 1e12 becomes int.MaxValue. A result of zero or less
@@ -448,7 +448,7 @@ namespace AgentStatistics
         /// <returns></returns>
         private ExpressionValue EvaluateMemberMatch(MemberEntity member)
         {
-            using (var proxy = this.simulationRun.GetRouteManager().A(member.HwJ, member.HwJ.CurrentLocationParent, member.Location().ParentObjectRunSpace2, member.RunSpaceToken().GetTableRowReferences()))
+            using (var proxy = this.simulationRun.GetRunSpacePool().A(member.HwJ, member.HwJ.CurrentLocationParent, member.Location().ParentObjectRunSpace2, member.RunSpaceToken().GetTableRowReferences()))
             {
                 return this.memberMatchExpression.Evaluate(proxy, member.Location().ParentObjectRunSpace2, this.level).fbH;
             }
@@ -460,7 +460,7 @@ namespace AgentStatistics
         /// <returns></returns>
         private ExpressionValue EvaluateParentMatch()
         {
-            using (var proxy = this.simulationRun.GetRouteManager().A(this.stage.LocationObject, this.stage.LocationObject.CurrentLocationParent, this.stage.GetRunSpace().ParentObjectRunSpace2, this.stage.GetToken().GetTableRowReferences()))
+            using (var proxy = this.simulationRun.GetRunSpacePool().A(this.stage.LocationObject, this.stage.LocationObject.CurrentLocationParent, this.stage.GetRunSpace().ParentObjectRunSpace2, this.stage.GetToken().GetTableRowReferences()))
             {
                 return this.parentMatchExpression.Evaluate(proxy, this.stage.GetRunSpace().ParentObjectRunSpace2, this.level).fbH;
             }

@@ -49,7 +49,7 @@ namespace AgentStatistics
         /// </summary>
         internal void Configure(ResolvedSlot<EnumPropertyItem> triggerTypePropertyInstance, ResolvedSlot<ExpressionProperty> waitDurationPropertyInstance, ResolvedSlot<EventNameProperty> triggeringEventNamePropertyInstance, ResolvedSlot<EnumPropertyItem> releaseDecisionTypePropertyInstance, ResolvedSlot<ExpressionProperty> releaseConditionOrProbabilityPropertyInstance, int level)
         {
-            using (var proxy = this.simulationRun.GetRouteManager().A(this.stage.LocationObject, this.stage.LocationObject.CurrentLocationParent, this.stage.GetRunSpace().ParentObjectRunSpace2, this.stage.GetToken().GetTableRowReferences()))
+            using (var proxy = this.simulationRun.GetRunSpacePool().A(this.stage.LocationObject, this.stage.LocationObject.CurrentLocationParent, this.stage.GetRunSpace().ParentObjectRunSpace2, this.stage.GetToken().GetTableRowReferences()))
             {
                 this.triggerType = (ReleaseBatchEarlyTriggerType)triggerTypePropertyInstance.EvaluateEnum(proxy, this.stage.GetRunSpace().ParentObjectRunSpace2, level);
                 switch (this.triggerType)
@@ -245,7 +245,7 @@ namespace AgentStatistics
 
         private bool EvaluateCondition()
         {
-            using (var proxy = this.simulationRun.GetRouteManager().A(this.stage.LocationObject, this.stage.LocationObject.CurrentLocationParent, this.stage.GetRunSpace().ParentObjectRunSpace2, this.stage.GetToken().GetTableRowReferences()))
+            using (var proxy = this.simulationRun.GetRunSpacePool().A(this.stage.LocationObject, this.stage.LocationObject.CurrentLocationParent, this.stage.GetRunSpace().ParentObjectRunSpace2, this.stage.GetToken().GetTableRowReferences()))
             {
                 var value = this.conditionOrProbability.Evaluate(proxy, this.stage.GetRunSpace().ParentObjectRunSpace2, this.level);
                 // Any positive value counts as true.
@@ -255,7 +255,7 @@ namespace AgentStatistics
 
         private double EvaluateProbability()
         {
-            using (var proxy = this.simulationRun.GetRouteManager().A(this.stage.LocationObject, this.stage.LocationObject.CurrentLocationParent, this.stage.GetRunSpace().ParentObjectRunSpace2, this.stage.GetToken().GetTableRowReferences()))
+            using (var proxy = this.simulationRun.GetRunSpacePool().A(this.stage.LocationObject, this.stage.LocationObject.CurrentLocationParent, this.stage.GetRunSpace().ParentObjectRunSpace2, this.stage.GetToken().GetTableRowReferences()))
             {
                 double num = this.conditionOrProbability.Evaluate(proxy, this.stage.GetRunSpace().ParentObjectRunSpace2, this.level).A();
                 // An out-of-range probability is reported but still used. Above 1 it always

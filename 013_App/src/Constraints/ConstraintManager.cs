@@ -147,7 +147,7 @@ namespace Constraints
       {
         for (int index = 0; index < constraintLogicRunSpaces.Count; ++index)
         {
-          using (ElementRunSpaceProxy proxy = this.Context.GetRouteManager().CreateProxy(ownerObjectRunSpace, (ElementRunSpace) ownerObjectRunSpace.CurrentLocationParent, constraintLogicRunSpaces[index].ParentObjectRunSpace2, this.OwnerRunSpace!.TableRows))
+          using (ElementRunSpaceProxy proxy = this.Context.GetRunSpacePool().CreateProxy(ownerObjectRunSpace, (ElementRunSpace) ownerObjectRunSpace.CurrentLocationParent, constraintLogicRunSpaces[index].ParentObjectRunSpace2, this.OwnerRunSpace!.TableRows))
           {
             ConstraintElement definition = (ConstraintElement) constraintLogicRunSpaces[index].Definition;
             // The object that owns these constraints is resolved per logic element through a proxy
@@ -409,7 +409,7 @@ namespace Constraints
     /// </summary>
     private void AddConstraintsFromLogic(ConstraintLogicRunSpace2 constraintLogicRunSpace, ObjectRunSpace ownerObjectRunSpace)
     {
-      using (ElementRunSpaceProxy proxy = this.Context.GetRouteManager().CreateProxy(ownerObjectRunSpace, (ElementRunSpace) ownerObjectRunSpace.CurrentLocationParent, constraintLogicRunSpace.ParentObjectRunSpace2, this.OwnerRunSpace!.TableRows))
+      using (ElementRunSpaceProxy proxy = this.Context.GetRunSpacePool().CreateProxy(ownerObjectRunSpace, (ElementRunSpace) ownerObjectRunSpace.CurrentLocationParent, constraintLogicRunSpace.ParentObjectRunSpace2, this.OwnerRunSpace!.TableRows))
       {
         ConstraintElement definition = (ConstraintElement) constraintLogicRunSpace.Definition;
         int repeatGroup = definition.Constraints().GetRowCount(proxy, proxy.ParentRunSpace, (ElementRunSpace) constraintLogicRunSpace);

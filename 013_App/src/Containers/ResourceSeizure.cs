@@ -43,7 +43,7 @@ namespace Containers
             // Once the queue completes, OnQueueCompleted clears the reference, so Queue() can
             // return null before Reset runs.
             this.Queue().AddCompletedHandler(this.completedHandler);
-            this.SetClaim(this.run.GetRouteManager().A(seizedResource, (ElementRunSpace)targetResource, targetResource.ParentObjectRunSpace2, refSet));
+            this.SetClaim(this.run.GetRunSpacePool().A(seizedResource, (ElementRunSpace)targetResource, targetResource.ParentObjectRunSpace2, refSet));
             // The entity's C() value is captured now, so ValidEntity can tell later whether it
             // still matches. A null entity is stored as -1.
             this.SetEntityIndex(((object)entity == null) ? -1 : entity.C());
@@ -248,7 +248,7 @@ namespace Containers
                 this.SetQueue(null);
                 }
             // The claim is handed back to the route manager before the reference is dropped.
-            this.run.GetRouteManager().A(this.Claim());
+            this.run.GetRunSpacePool().A(this.Claim());
             this.SetClaim(null);
             this.entity = null;
             this.SetState(ListReference2.Empty);

@@ -427,7 +427,7 @@ namespace Containers
 				// With a seize step, expressions are evaluated in a route-manager context tied to
 				// the node's current location and the step's parent. Reset hands that proxy back
 				// to the route manager. Without a seize step, the request's own context is used.
-				this.runSpaceContext = ((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext().GetRouteManager().A(this.Context().Node, (App.Elements.ElementRunSpace)this.Context().Node.CurrentLocationParent, this.SeizeStep().ParentObjectRunSpace2, this.Context().Resource.TableRows);
+				this.runSpaceContext = ((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext().GetRunSpacePool().A(this.Context().Node, (App.Elements.ElementRunSpace)this.Context().Node.CurrentLocationParent, this.SeizeStep().ParentObjectRunSpace2, this.Context().Resource.TableRows);
 			}
 			else
 			{
@@ -547,7 +547,7 @@ namespace Containers
 			this.SetSeizeStep(resource);
 			if (this.SeizeStep() != null)
 			{
-				this.runSpaceContext = ((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext().GetRouteManager().A(this.Context().Node, (App.Elements.ElementRunSpace)this.Context().Node.CurrentLocationParent, this.SeizeStep().ParentObjectRunSpace2, this.Context().Resource.TableRows);
+				this.runSpaceContext = ((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext().GetRunSpacePool().A(this.Context().Node, (App.Elements.ElementRunSpace)this.Context().Node.CurrentLocationParent, this.SeizeStep().ParentObjectRunSpace2, this.Context().Resource.TableRows);
 			}
 			else
 			{
@@ -1064,7 +1064,7 @@ namespace Containers
 			App.Tables.ElementRunSpaceProxy proxy = this.runSpaceContext as App.Tables.ElementRunSpaceProxy;
 			if (proxy != null)
 			{
-				((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext().GetRouteManager().A(proxy);
+				((App.Elements.ElementRunSpace)this.Context().Node).GetRunSpaceContext().GetRunSpacePool().A(proxy);
 			}
 			this.runSpaceContext = null;
 		}

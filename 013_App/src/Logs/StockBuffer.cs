@@ -757,7 +757,7 @@ internal sealed class StockBuffer
     {
         if (unitCostExpression != null && unitCostEnabled)
         {
-            using (ElementRunSpaceProxy proxy = simulationRun.GetRouteManager().A(owner, StockRunSpace, runSpace.ParentObjectRunSpace2, tokenRunSpace?.TableRows))
+            using (ElementRunSpaceProxy proxy = simulationRun.GetRunSpacePool().A(owner, StockRunSpace, runSpace.ParentObjectRunSpace2, tokenRunSpace?.TableRows))
             {
                 ExpressionValue value = unitCostExpression.A(proxy, runSpace.ParentObjectRunSpace2, runSpace, null);
                 if ((double)value < 0d)
@@ -1013,7 +1013,7 @@ internal sealed class StockBuffer
     {
         if (backorderAllowedExpression != null && backorderAllowedEnabled)
         {
-            using (ElementRunSpaceProxy proxy = simulationRun.GetRouteManager().A(owner, StockRunSpace, runSpace.ParentObjectRunSpace2, tokenRunSpace?.TableRows))
+            using (ElementRunSpaceProxy proxy = simulationRun.GetRunSpacePool().A(owner, StockRunSpace, runSpace.ParentObjectRunSpace2, tokenRunSpace?.TableRows))
             {
                 return (double)backorderAllowedExpression.A(proxy, runSpace.ParentObjectRunSpace2, runSpace, null) > 0d;
             }
@@ -1025,7 +1025,7 @@ internal sealed class StockBuffer
     {
         if (demandAcceptedExpression != null && demandAcceptedEnabled)
         {
-            using (ElementRunSpaceProxy proxy = simulationRun.GetRouteManager().A(owner, StockRunSpace, runSpace.ParentObjectRunSpace2, token.TableRows))
+            using (ElementRunSpaceProxy proxy = simulationRun.GetRunSpacePool().A(owner, StockRunSpace, runSpace.ParentObjectRunSpace2, token.TableRows))
             {
                 return (double)demandAcceptedExpression.A(proxy, runSpace.ParentObjectRunSpace2, runSpace, null) > 0d;
             }
@@ -1095,7 +1095,7 @@ internal sealed class StockBuffer
                         string message = string.Format(ResourceStrings.aru(), ownerName, remaining, materialName, displayName, siteName, materialKey, bomName, bomGroupName);
                         runSpace.traceMethod(token, ExperimentPhase.Member0, message);
                     }
-                    using (ElementRunSpaceProxy proxy = simulationRun.GetRouteManager().A(requirement.ParentObjectDef, StockRunSpace, runSpace.ParentObjectRunSpace2, requirement.ParentToken.TableRows))
+                    using (ElementRunSpaceProxy proxy = simulationRun.GetRunSpacePool().A(requirement.ParentObjectDef, StockRunSpace, runSpace.ParentObjectRunSpace2, requirement.ParentToken.TableRows))
                     {
                         double condition = backorderPolicyExpression != null ? (double)backorderPolicyExpression.A(proxy, runSpace.ParentObjectRunSpace2, runSpace, null) : 0d;
                         if (trace)
@@ -1114,7 +1114,7 @@ internal sealed class StockBuffer
                         string message = string.Format(ResourceStrings.arV(), ownerName, remaining, materialName, displayName, siteName, materialKey, bomName, bomGroupName);
                         runSpace.traceMethod(token, ExperimentPhase.Member0, message);
                     }
-                    using (ElementRunSpaceProxy proxy = simulationRun.GetRouteManager().A(requirement.ParentObjectDef, StockRunSpace, runSpace.ParentObjectRunSpace2, requirement.ParentToken.TableRows))
+                    using (ElementRunSpaceProxy proxy = simulationRun.GetRunSpacePool().A(requirement.ParentObjectDef, StockRunSpace, runSpace.ParentObjectRunSpace2, requirement.ParentToken.TableRows))
                     {
                         double probability = backorderPolicyExpression != null ? (double)backorderPolicyExpression.A(proxy, runSpace.ParentObjectRunSpace2, runSpace, null) : 0d;
                         if (trace)
@@ -1226,7 +1226,7 @@ internal sealed class StockBuffer
     /// </summary>
     internal double ResolveBackorderLimit(IMaterialRequirement requirement)
     {
-        using (ElementRunSpaceProxy proxy = simulationRun.GetRouteManager().A(requirement.ParentObjectDef, StockRunSpace, runSpace.ParentObjectRunSpace2, requirement.ParentToken.TableRows))
+        using (ElementRunSpaceProxy proxy = simulationRun.GetRunSpacePool().A(requirement.ParentObjectDef, StockRunSpace, runSpace.ParentObjectRunSpace2, requirement.ParentToken.TableRows))
         {
             if (backorderLimitExpression != null)
             {

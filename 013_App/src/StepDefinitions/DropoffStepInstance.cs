@@ -261,7 +261,7 @@ namespace StepDefinitions
                 // The unload time is evaluated inside a proxy built for this rider and
                 // transporter, so the expression sees them. The proxy is disposed as soon as the
                 // value is read.
-                using (ElementRunSpaceProxy proxy = ((ElementRunSpace)token).GetRunSpaceContext().GetRouteManager().A(selected, transporter, token.ParentObjectRunSpace2, null))
+                using (ElementRunSpaceProxy proxy = ((ElementRunSpace)token).GetRunSpaceContext().GetRunSpacePool().A(selected, transporter, token.ParentObjectRunSpace2, null))
                 {
                     delay = (double)this.GetUnloadTime().F(proxy, token.ParentObjectRunSpace2);
                 }

@@ -272,7 +272,7 @@ namespace StepDefinitions
 		{
 			// Requires a non-null owner object and token, since their members are read here
 			// without null checks.
-			using (App.Tables.ElementRunSpaceProxy context = this.simulationRun.GetRouteManager().Rent(this.GetOwnerObject(), this.GetOwnerObject().CurrentLocationParent, this.GetTaskSequence().ParentObjectRunSpace2, this.GetToken().TableRows))
+			using (App.Tables.ElementRunSpaceProxy context = this.simulationRun.GetRunSpacePool().Rent(this.GetOwnerObject(), this.GetOwnerObject().CurrentLocationParent, this.GetTaskSequence().ParentObjectRunSpace2, this.GetToken().TableRows))
 			{
 				App.Storage.TaskSequenceElement element = this.GetTaskSequence().Definition as App.Storage.TaskSequenceElement;
 				this.SetPrecedenceMethod((Dorvetec.DorvetecEnums.TaskPrecedenceMethod)element.SequenceTypeSetting().GetEnumValue(context, this.GetTaskSequence().ParentObjectRunSpace2));

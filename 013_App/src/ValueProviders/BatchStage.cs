@@ -87,7 +87,7 @@ namespace ValueProviders
             this.LocationObject = location;
             this.SetRunSpace(batchRunSpace);
 
-            using (ElementRunSpaceProxy proxy = this.simulationRun.GetRouteManager().A(location, location.CurrentLocationParent, batchRunSpace.ParentObjectRunSpace2, this.GetToken().GetTableRowReferences()))
+            using (ElementRunSpaceProxy proxy = this.simulationRun.GetRunSpacePool().A(location, location.CurrentLocationParent, batchRunSpace.ParentObjectRunSpace2, this.GetToken().GetTableRowReferences()))
             {
                 BatchLogicElement element = (BatchLogicElement)this.GetRunSpace().Definition;
 

@@ -548,7 +548,7 @@ internal class LinkRuntime : BreakpointRunSpace
         if (fixedTravelDelay is double limit)
             return limit;
 
-        using (ElementRunSpaceProxy inputs = ((ElementRunSpace)this).GetRunSpaceContext().GetRouteManager().A(t, this, ParentObjectRunSpace2, null))
+        using (ElementRunSpaceProxy inputs = ((ElementRunSpace)this).GetRunSpaceContext().GetRunSpacePool().A(t, this, ParentObjectRunSpace2, null))
         {
             double minLimit = (double)link.AutoAlignOptionsProperty().F(inputs, ParentObjectRunSpace2);
             if (double.IsNaN(minLimit))
@@ -770,7 +770,7 @@ internal class LinkRuntime : BreakpointRunSpace
                                     case Dorvetec.DorvetecEnums.QueueRanking.LargestValueFirst:
                                     case Dorvetec.DorvetecEnums.QueueRanking.SmallestValueFirst:
                                     {
-                                        using (ElementRunSpaceProxy inputs = ((ElementRunSpace)this).GetRunSpaceContext().GetRouteManager().A(t, this, ParentObjectRunSpace2, null))
+                                        using (ElementRunSpaceProxy inputs = ((ElementRunSpace)this).GetRunSpaceContext().GetRunSpacePool().A(t, this, ParentObjectRunSpace2, null))
                                         {
                                             double tRank = (double)link.GetReverseDistanceSource().F(inputs, ParentObjectRunSpace2);
                                             double sRank = this.GetNameWithDisplay().GetItemList().First().GetOrderingRank();

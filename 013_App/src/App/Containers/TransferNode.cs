@@ -171,7 +171,7 @@ internal class TransferNode : BreakpointRunSpace
         // Sets the entity's flag from the forward-distance expression, evaluated through a route
         // proxy. A value above zero sets it, and TryAccept then admits the entity whatever the
         // capacity.
-        using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRouteManager()!.A(entity, this, ParentObjectRunSpace2, null)) { entity.SetAdmittedRegardlessOfCapacity((double) _definition.GetForwardDistanceSource()!.F(proxy, ParentObjectRunSpace2)! > 0d); }
+        using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRunSpacePool()!.A(entity, this, ParentObjectRunSpace2, null)) { entity.SetAdmittedRegardlessOfCapacity((double) _definition.GetForwardDistanceSource()!.F(proxy, ParentObjectRunSpace2)! > 0d); }
         // A flagged entity skips the capacity and ranking check in ComputeForwardDistance.
         if (entity.IsAdmittedRegardlessOfCapacity() || ComputeForwardDistance(entity))
         {
@@ -264,7 +264,7 @@ internal class TransferNode : BreakpointRunSpace
                 case QueueRanking.LastInFirstOut: return true;
                 case QueueRanking.SmallestValueFirst:
                 case QueueRanking.LargestValueFirst:
-                    using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRouteManager()!.A(entity, this, ParentObjectRunSpace2, null))
+                    using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRunSpacePool()!.A(entity, this, ParentObjectRunSpace2, null))
                     {
                         var entityValue = (double) _definition.GetOutputDistanceSource()!.F(proxy, ParentObjectRunSpace2)!;
                         var firstValue = GetHierarchicalDisplayName().GetItemList()!.B()!.GetOrderingRank();
@@ -420,19 +420,19 @@ internal class TransferNode : BreakpointRunSpace
 
     public NodeOutboundTravelMode GetOutboundTravelMode(TravelingEntity entity)
     {
-        using var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRouteManager()!.A(entity, this, ParentObjectRunSpace2, null);
+        using var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRunSpacePool()!.A(entity, this, ParentObjectRunSpace2, null);
         return (NodeOutboundTravelMode) _definition.GetInboundTime()!.A(proxy, ParentObjectRunSpace2)!;
     }
 
     public NodeOutputFlowStrategy GetOutputFlowStrategy(TravelingEntity entity)
     {
-        using var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRouteManager()!.A(entity, this, ParentObjectRunSpace2, null);
+        using var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRunSpacePool()!.A(entity, this, ParentObjectRunSpace2, null);
         return (NodeOutputFlowStrategy) _definition.GetReverseDistanceSource()!.A(proxy, ParentObjectRunSpace2)!;
     }
 
     public NodeSplitAllocationRule GetSplitAllocationRule(TravelingEntity entity)
     {
-        using var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRouteManager()!.A(entity, this, ParentObjectRunSpace2, null);
+        using var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRunSpacePool()!.A(entity, this, ParentObjectRunSpace2, null);
         return (NodeSplitAllocationRule) _definition.GetFacilityObject()!.A(proxy, ParentObjectRunSpace2)!;
     }
 
@@ -480,7 +480,7 @@ internal class TransferNode : BreakpointRunSpace
 
     internal double MeasureLevel(TravelingEntity entity)
     {
-        using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRouteManager()!.A(entity, this, ParentObjectRunSpace2, null))
+        using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRunSpacePool()!.A(entity, this, ParentObjectRunSpace2, null))
         {
             var time = (double) _definition.GetServiceTime()!.A(proxy, proxy.ParentRunSpace, true)!;
             // A negative time is only reported, not clamped; the caller still gets the negative

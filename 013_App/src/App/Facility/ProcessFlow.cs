@@ -1208,7 +1208,7 @@ namespace App.Facility
 			{
 				return true;
 			}
-			using (ElementRunSpaceProxy proxy = this.GetRunSpaceContext().GetRouteManager().AcquireProxy(associatedObject, contextObject, this.ParentObjectRunSpace2, this.TableRows))
+			using (ElementRunSpaceProxy proxy = this.GetRunSpaceContext().GetRunSpacePool().AcquireProxy(associatedObject, contextObject, this.ParentObjectRunSpace2, this.TableRows))
 			{
 				// The condition is evaluated against a proxy for the event's objects. Any positive
 				// value counts as true.

@@ -1375,7 +1375,7 @@ namespace App.Facility
         /// </summary>
         private double EvaluateMergeProportion(FlowTransfer2 request)
         {
-            using (ElementRunSpaceProxy proxy = GetRunSpaceContext().GetRouteManager().AcquireProxy((ObjectRunSpace)request.GetEntity(), (ElementRunSpace)ParentObjectRunSpace2, ParentObjectRunSpace2, null))
+            using (ElementRunSpaceProxy proxy = GetRunSpaceContext().GetRunSpacePool().AcquireProxy((ObjectRunSpace)request.GetEntity(), (ElementRunSpace)ParentObjectRunSpace2, ParentObjectRunSpace2, null))
             {
                 double proportion = (double)regulatorElement.InputFlowControlProperty().Evaluate(proxy, ParentObjectRunSpace2);
                 if (double.IsNaN(proportion) || double.IsInfinity(proportion))

@@ -391,7 +391,7 @@ namespace App.Facility
 			{
 				if (entity.ParentCostCenter != null)
 				{
-					using (ElementRunSpaceProxy proxy = base.GetRunSpaceContext().GetRouteManager().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) ParentObjectRunSpace2, ParentObjectRunSpace2, (RefSetCache) null))
+					using (ElementRunSpaceProxy proxy = base.GetRunSpaceContext().GetRunSpacePool().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) ParentObjectRunSpace2, ParentObjectRunSpace2, (RefSetCache) null))
 					{
 						costPerUse = (double) stationElement.CostPerUse().EvaluateDouble( proxy, ParentObjectRunSpace2);
 						if (costPerUse < 0)
@@ -526,7 +526,7 @@ namespace App.Facility
 						token.traceMethod( token, ExperimentPhase.Member0, message);
 					}
 
-					using (ElementRunSpaceProxy proxy = base.GetRunSpaceContext().GetRouteManager().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, ParentObjectRunSpace2, (RefSetCache) null))
+					using (ElementRunSpaceProxy proxy = base.GetRunSpaceContext().GetRunSpacePool().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, ParentObjectRunSpace2, (RefSetCache) null))
 					{
 						// In the condition mode, any positive value counts as true.
 						balks = (double) stationElement.BalkConditionOrProbability().Evaluate( proxy, ParentObjectRunSpace2, this, (ElementRunSpace) null) > 0;
@@ -540,7 +540,7 @@ namespace App.Facility
 						token.traceMethod( token, ExperimentPhase.Member0, message);
 					}
 
-					using (ElementRunSpaceProxy proxy = base.GetRunSpaceContext().GetRouteManager().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, ParentObjectRunSpace2, (RefSetCache) null))
+					using (ElementRunSpaceProxy proxy = base.GetRunSpaceContext().GetRunSpacePool().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, ParentObjectRunSpace2, (RefSetCache) null))
 					{
 						double probability = (double) stationElement.BalkConditionOrProbability().Evaluate( proxy, ParentObjectRunSpace2, this, (ElementRunSpace) null);
 						if (probability < 0 || probability > 1)
@@ -1135,7 +1135,7 @@ namespace App.Facility
 			}
 			private void StartWaitTimer( TravelingEntity entity)
 			{
-				using (ElementRunSpaceProxy proxy = ((ElementRunSpace) station).GetRunSpaceContext().GetRouteManager().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, station.ParentObjectRunSpace2, (RefSetCache) null))
+				using (ElementRunSpaceProxy proxy = ((ElementRunSpace) station).GetRunSpaceContext().GetRunSpacePool().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, station.ParentObjectRunSpace2, (RefSetCache) null))
 				{
 					double waitTime = (double) waitDuration.Evaluate( proxy, station.ParentObjectRunSpace2, rowIndex);
 					if (waitTime < 0)
@@ -1212,13 +1212,13 @@ namespace App.Facility
 						reneges = true;
 						break;
 					case RenegeDecisionType.Probabilistic:
-						using (ElementRunSpaceProxy proxy = ((ElementRunSpace) station).GetRunSpaceContext().GetRouteManager().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, station.ParentObjectRunSpace2, (RefSetCache) null))
+						using (ElementRunSpaceProxy proxy = ((ElementRunSpace) station).GetRunSpaceContext().GetRunSpacePool().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, station.ParentObjectRunSpace2, (RefSetCache) null))
 						{
 							reneges = (double) renegeConditionOrProbability.Evaluate( proxy, station.ParentObjectRunSpace2, rowIndex) > 0;
 						}
 						break;
 					case RenegeDecisionType.Conditional:
-						using (ElementRunSpaceProxy proxy = ((ElementRunSpace) station).GetRunSpaceContext().GetRouteManager().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, station.ParentObjectRunSpace2, (RefSetCache) null))
+						using (ElementRunSpaceProxy proxy = ((ElementRunSpace) station).GetRunSpaceContext().GetRunSpacePool().RentProxy( (ObjectRunSpace) entity, (ElementRunSpace) null, station.ParentObjectRunSpace2, (RefSetCache) null))
 						{
 							double probability = (double) renegeConditionOrProbability.Evaluate( proxy, station.ParentObjectRunSpace2, rowIndex);
 							if (probability < 0 || probability > 1)

@@ -256,7 +256,7 @@ namespace App.Inventory
 				return double.NaN;
 			}
 
-			using( ElementRunSpaceProxy proxy = runSpace.GetRunSpaceContext().GetRouteManager().Acquire( entity, runSpace.ParentObjectRunSpace2, runSpace.ParentObjectRunSpace2, null ) )
+			using( ElementRunSpaceProxy proxy = runSpace.GetRunSpaceContext().GetRunSpacePool().Acquire( entity, runSpace.ParentObjectRunSpace2, runSpace.ParentObjectRunSpace2, null ) )
 			{
 				int index = runSpace.GetCurrentBatch().GetChildStatistics().IndexOf( runSpace ) + 1;
 

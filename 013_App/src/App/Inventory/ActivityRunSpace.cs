@@ -41,7 +41,7 @@ namespace App.Inventory
 			double result;
 			if( durationCalculationSetting )
 			{
-				using ( ElementRunSpaceProxy proxy = this.GetRunSpaceContext().GetRouteManager().Acquire( entity, ParentObjectRunSpace2, ParentObjectRunSpace2, null ) )
+				using ( ElementRunSpaceProxy proxy = this.GetRunSpaceContext().GetRunSpacePool().Acquire( entity, ParentObjectRunSpace2, ParentObjectRunSpace2, null ) )
 				{
 					double num = ( double )state.GetResourceUsageCostRate().GetReal( proxy, ParentObjectRunSpace2 );
 					// A negative rate is reported but still returned as it is.

@@ -136,7 +136,7 @@ internal class ConstraintLogicRunSpace : ElementRunSpace
 
         // The proxy sets up the owner/other context for evaluating the factor and mode properties
         // below and is disposed on return.
-        using var proxy = this.GetRunSpaceContext().GetRouteManager().A(owner, other, ParentObjectRunSpace2, token.TableRows);
+        using var proxy = this.GetRunSpaceContext().GetRunSpacePool().A(owner, other, ParentObjectRunSpace2, token.TableRows);
         List<ChangeoverMatrix2> matrices = GetChangeoverMatrices(owner);
         // Both start at 0, so with no matrices or only negative times the result is 0. For
         // example, times 2, 5 and 3 give maximum 5 and total 10; with factor 1.5, max mode returns
@@ -190,7 +190,7 @@ internal class ConstraintLogicRunSpace : ElementRunSpace
             return double.NaN;
         }
 
-        using ElementRunSpaceProxy proxy = this.GetRunSpaceContext().GetRouteManager().A(owner, other, ParentObjectRunSpace2, context.GetTableRowReferences());
+        using ElementRunSpaceProxy proxy = this.GetRunSpaceContext().GetRunSpacePool().A(owner, other, ParentObjectRunSpace2, context.GetTableRowReferences());
         List<ChangeoverMatrix2> matrices = this.GetChangeoverMatrices(owner);
         var maximum = 0.0;
         var total = 0.0;

@@ -246,7 +246,7 @@ namespace App.Inventory
 
     private KeyValuePair<ExpressionValue, double> EvaluateEntry(ObjectRunSpace associatedObjectRunSpace, ObjectRunSpace objectRunSpace, RefSetCache tableRows = null)
     {
-      using (ElementRunSpaceProxy proxy = this.GetRunSpaceContext().GetRouteManager().A(associatedObjectRunSpace, (ElementRunSpace) objectRunSpace, this.ParentObjectRunSpace2, tableRows))
+      using (ElementRunSpaceProxy proxy = this.GetRunSpaceContext().GetRunSpacePool().A(associatedObjectRunSpace, (ElementRunSpace) objectRunSpace, this.ParentObjectRunSpace2, tableRows))
         return new KeyValuePair<ExpressionValue, double>(this.counter.KeyExpression().A((IRunSpaceContext) proxy, this.ParentObjectRunSpace2, (ElementRunSpace) this, (ElementRunSpace) null), this.counter.ValueExpression().A((IRunSpaceContext) proxy, this.ParentObjectRunSpace2, (ElementRunSpace) this, (ElementRunSpace) null).GetNumber());
     }
 

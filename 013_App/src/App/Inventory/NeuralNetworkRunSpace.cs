@@ -54,7 +54,7 @@ internal class NeuralNetworkRunSpace : ElementRunSpace
     /// </summary>
     private void GetFeatures(IRunSpaceContext entity, ObjectRunSpace node, double[] values)
     {
-        using (ElementRunSpaceProxy variableResolver = GetRunSpaceContext().GetRouteManager().A(node, node?.CurrentLocationParent, ParentObjectRunSpace2, null))
+        using (ElementRunSpaceProxy variableResolver = GetRunSpaceContext().GetRunSpacePool().A(node, node?.CurrentLocationParent, ParentObjectRunSpace2, null))
         {
             int featureCount = _element.InputValueExpressions().A(variableResolver, ParentObjectRunSpace2, this);
             if (featureCount != values.Length)
@@ -138,7 +138,7 @@ internal class NeuralNetworkRunSpace : ElementRunSpace
     /// </summary>
     private double BaselinePrediction(ObjectRunSpace node)
     {
-        using (ElementRunSpaceProxy variableResolver = GetRunSpaceContext().GetRouteManager().A(node, node?.CurrentLocationParent, ParentObjectRunSpace2, null))
+        using (ElementRunSpaceProxy variableResolver = GetRunSpaceContext().GetRunSpacePool().A(node, node?.CurrentLocationParent, ParentObjectRunSpace2, null))
         {
             return (double)_element.InputValueExpression().A(variableResolver, ParentObjectRunSpace2, this, null);
         }
@@ -210,7 +210,7 @@ internal class NeuralNetworkRunSpace : ElementRunSpace
     }
     private double GetOutput(ObjectRunSpace node)
     {
-        using (ElementRunSpaceProxy variableResolver = GetRunSpaceContext().GetRouteManager().A(node, node?.CurrentLocationParent, ParentObjectRunSpace2, null))
+        using (ElementRunSpaceProxy variableResolver = GetRunSpaceContext().GetRunSpacePool().A(node, node?.CurrentLocationParent, ParentObjectRunSpace2, null))
         {
             return (double)_element.ActualValueExpression().A(variableResolver, ParentObjectRunSpace2, this, null);
         }
@@ -225,7 +225,7 @@ internal class NeuralNetworkRunSpace : ElementRunSpace
         if (_isKeyEntityBased)
             return node?.HierarchicalName;
 
-        using (ElementRunSpaceProxy variableResolver = GetRunSpaceContext().GetRouteManager().A(node, node?.CurrentLocationParent, ParentObjectRunSpace2, null))
+        using (ElementRunSpaceProxy variableResolver = GetRunSpaceContext().GetRunSpacePool().A(node, node?.CurrentLocationParent, ParentObjectRunSpace2, null))
         {
             return (string)_element.TrainingKeyExpression().A(variableResolver, ParentObjectRunSpace2, this, null);
         }

@@ -144,7 +144,7 @@ namespace App.Storage
         internal ListReference2 ResolveEntity(TravelingEntity entity)
         {
             RouterRunSpace contextRunSpace = GetRunSpaceContext().IsRoutingGroupContext() ? this : null;
-            using (ElementRunSpaceProxy proxy = GetRunSpaceContext().GetRouteManager().Rent(entity, contextRunSpace, ParentObjectRunSpace2, null))
+            using (ElementRunSpaceProxy proxy = GetRunSpaceContext().GetRunSpacePool().Rent(entity, contextRunSpace, ParentObjectRunSpace2, null))
             {
                 return ElementResolver.ResolveListInParent(proxy, _definition.ListTypeProperty, ParentObjectRunSpace2, Dorvetec.ListType.Node);
             }
@@ -159,7 +159,7 @@ namespace App.Storage
                 _routeMonitors.Add(node, new RouteMonitor(this, node));
                 if (_routeEntries != null)
                 {
-                    ElementRunSpaceProxy proxy = GetRunSpaceContext().GetRouteManager().Rent(node, ParentObjectRunSpace2, ParentObjectRunSpace2, TableRows);
+                    ElementRunSpaceProxy proxy = GetRunSpaceContext().GetRunSpacePool().Rent(node, ParentObjectRunSpace2, ParentObjectRunSpace2, TableRows);
                     SelectionRuleEntry rule = SelectionRuleEntry.Create(proxy, _definition.RoutingModeProperty);
                     RequestEnumerable requests = new RequestEnumerable(this, node, proxy, rule);
                     _routeEntries.Add(node, new RouteEntry(proxy, rule, requests));
@@ -514,7 +514,7 @@ namespace App.Storage
                 return false;
             }
             RouterRunSpace contextRunSpace = GetRunSpaceContext().IsRoutingGroupContext() ? this : null;
-            using (ElementRunSpaceProxy proxy = GetRunSpaceContext().GetRouteManager().Rent(entity, contextRunSpace, ParentObjectRunSpace2, null))
+            using (ElementRunSpaceProxy proxy = GetRunSpaceContext().GetRunSpacePool().Rent(entity, contextRunSpace, ParentObjectRunSpace2, null))
             {
                 // A custom reselection rule is evaluated against the entity and the stop. A result
                 // greater than zero means routable.

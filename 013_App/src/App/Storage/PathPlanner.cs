@@ -180,7 +180,7 @@ namespace App.Storage
                 return false;
             }
 
-            moveConditionContext = GetRunSpaceContext().GetRouteManager().CreateProxy(entity, entity.OutgoingNode, ParentObjectRunSpace2, token.GetTableRowReferences());
+            moveConditionContext = GetRunSpaceContext().GetRunSpacePool().CreateProxy(entity, entity.OutgoingNode, ParentObjectRunSpace2, token.GetTableRowReferences());
             // The proxy is always disposed, including when evaluating the condition throws.
             try
             {

@@ -97,6 +97,6 @@ namespace App.Tables
         public void runtimeErrorHandler(double time, IRunSpaceContext context, ObjectInstance instance, PropertyInstance property, string message, ElementRunSpace foreignElementRunSpace)
             => ResolveRunSpace()?.runtimeErrorHandler(time, context, instance, property, message, foreignElementRunSpace);
 
-        public void Dispose() => simulationRun.GetRouteManager().Release(this);
+        public void Dispose() => simulationRun.GetRunSpacePool().Release(this);
     }
 }

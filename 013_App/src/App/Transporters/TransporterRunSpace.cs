@@ -210,7 +210,7 @@ namespace App.Transporters
             }
             if (target.HasGroupMembers())
             {
-                using (ElementRunSpaceProxy proxy = ((ElementRunSpace)this).GetRunSpaceContext().GetRouteManager().A(rider, (ElementRunSpace)rider.CurrentParentObjectRunSpace, this.ParentObjectRunSpace2, null))
+                using (ElementRunSpaceProxy proxy = ((ElementRunSpace)this).GetRunSpaceContext().GetRunSpacePool().A(rider, (ElementRunSpace)rider.CurrentParentObjectRunSpace, this.ParentObjectRunSpace2, null))
                 {
                     ListReference2 group = target.GetGroup();
                     var enumerator = group.EnumerateColumns(proxy, target.GetGroup().Scope()).A();
