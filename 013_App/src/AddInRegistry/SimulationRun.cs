@@ -153,7 +153,7 @@ namespace AddInRegistry
         private ProcessingSegmentPool changeoverManager;
         private WorkScheduleCache workScheduleCache;
         private RunSpacePool runSpacePool;
-        private RunSpaceContextPool routeRequestManager;
+        private RunSpaceContextPool runSpaceContextPool;
         private TravelWaitPool batchManager;
         private InstanceDataMap batchTracker;
         private EventTriggerPool tokenFinder;
@@ -1672,14 +1672,14 @@ namespace AddInRegistry
             return runSpacePool;
         }
 
-        public RunSpaceContextPool GetRouteRequestManager()
+        public RunSpaceContextPool GetRunSpaceContextPool()
         {
-            if (routeRequestManager == null)
+            if (runSpaceContextPool == null)
             {
-                routeRequestManager = new RunSpaceContextPool(this);
+                runSpaceContextPool = new RunSpaceContextPool(this);
             }
 
-            return routeRequestManager;
+            return runSpaceContextPool;
         }
 
         public TravelWaitPool GetBatchManager()
@@ -4013,7 +4013,7 @@ namespace AddInRegistry
 
         internal CandidatePool aw() => GetElementCounter();
 
-        public RunSpaceContextPool aO() => GetRouteRequestManager();
+        public RunSpaceContextPool aO() => GetRunSpaceContextPool();
 
         public bool CJ() => IsStockQuantCreated();
 

@@ -530,7 +530,7 @@ namespace App.Storage {
 						double latestTime = double.NaN;
 						for (int i = 0; i < rowCount; i++) {
 							int row = ((rows != null) ? rows[i] : i);
-							using (ElementRunContext context = owner.GetRunSpaceContext().GetRouteRequestManager().A(parent, owner, parent, binding.Target, binding.Column, row)) {
+							using (ElementRunContext context = owner.GetRunSpaceContext().GetRunSpaceContextPool().A(parent, owner, parent, binding.Target, binding.Column, row)) {
 								double arrivalTime = (double)binding.Target.GetNameStore().d()[row][binding.Property.dup].F(context, binding.Column);
 								// Rows with a negative arrival time produce no events but still
 								// count toward the repeat period.
@@ -636,7 +636,7 @@ namespace App.Storage {
 					// nothing here.
 					if (generation == current) {
 						current++;
-						using (ElementRunContext context = owner.GetRunSpaceContext().GetRouteRequestManager().A(parent, owner, parent, binding.Target, binding.Column, row)) {
+						using (ElementRunContext context = owner.GetRunSpaceContext().GetRunSpaceContextPool().A(parent, owner, parent, binding.Target, binding.Column, row)) {
 							// Cycle arrival time is the period times the cycle plus the row time.
 							// Example: period 24, row time 8, cycle 2 gives 56.
 							double arrivalTime = repeatPeriod * current + (double)binding.Target.GetNameStore().d()[row][binding.Property.dup].F(context, binding.Column);
@@ -664,7 +664,7 @@ namespace App.Storage {
 				}
 				bool noShow = false;
 				if (!run.GetRandomnessDisabled()) {
-					using (ElementRunContext context = owner.GetRunSpaceContext().GetRouteRequestManager().A(parent, owner, parent, binding.Target, binding.Column, row)) {
+					using (ElementRunContext context = owner.GetRunSpaceContext().GetRunSpaceContextPool().A(parent, owner, parent, binding.Target, binding.Column, row)) {
 						double probability = (double)instance.ArrivalNoShowProbability().F(context, parent);
 						if (probability < 0.0 || probability > 1.0) {
 							ErrorReporter.Report(owner, instance.ArrivalNoShowProbability(), string.Format(ResourceStrings.MB(), probability.ToString()));

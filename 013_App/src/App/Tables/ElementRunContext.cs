@@ -139,7 +139,7 @@ internal sealed class ElementRunContext : IRunSpaceContext, ITraceSink, IDisposa
 			public void Dispose() {
 			    // After Dispose the instance sits in the pool and can be handed out again, so it
 			    // must not be used any more.
-			    run.GetRouteRequestManager().Return(this);
+			    run.GetRunSpaceContextPool().Return(this);
 			}
 			#endregion
 
