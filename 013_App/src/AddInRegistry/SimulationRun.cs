@@ -154,7 +154,7 @@ namespace AddInRegistry
         private WorkScheduleCache workScheduleCache;
         private RunSpacePool runSpacePool;
         private RunSpaceContextPool runSpaceContextPool;
-        private TravelWaitPool batchManager;
+        private TravelWaitPool travelWaitPool;
         private InstanceDataMap batchTracker;
         private EventTriggerPool tokenFinder;
         private ConditionWatcherPool tableLinkManager;
@@ -1682,14 +1682,14 @@ namespace AddInRegistry
             return runSpaceContextPool;
         }
 
-        public TravelWaitPool GetBatchManager()
+        public TravelWaitPool GetTravelWaitPool()
         {
-            if (batchManager == null)
+            if (travelWaitPool == null)
             {
-                batchManager = new TravelWaitPool();
+                travelWaitPool = new TravelWaitPool();
             }
 
-            return batchManager;
+            return travelWaitPool;
         }
 
         public InstanceDataMap GetBatchTracker()

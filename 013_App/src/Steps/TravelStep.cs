@@ -228,7 +228,7 @@ namespace Steps
             TravelTokenWaitAction waitAction = (TravelTokenWaitAction)tokenWaitAction.GetEnumValue( (global::AutoCompleteProviders.IRunSpaceContext)token, token.ParentObjectRunSpace2 );
             // A travel the entity is still on is cancelled; the new behaviour steers from here.
             agent.Observer?.Supersede();
-            TravelWaitState state = token.GetRunSpaceContext().GetBatchManager().Rent( token, waitAction, agent, steering );
+            TravelWaitState state = token.GetRunSpaceContext().GetTravelWaitPool().Rent( token, waitAction, agent, steering );
             agent.Observer = state;
             state.Steer();
             if( waitAction == TravelTokenWaitAction.NoWait )
@@ -352,7 +352,7 @@ namespace Steps
             {
                 agent.Observer = null;
             }
-            run.GetBatchManager().Return( this );
+            run.GetTravelWaitPool().Return( this );
         }
 
         public GalteZa.IExecutionInformation ExecutionInformation => context.ExecutionInformation;
