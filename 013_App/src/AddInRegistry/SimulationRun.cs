@@ -155,7 +155,7 @@ namespace AddInRegistry
         private RunSpacePool runSpacePool;
         private RunSpaceContextPool runSpaceContextPool;
         private TravelWaitPool travelWaitPool;
-        private InstanceDataMap batchTracker;
+        private InstanceDataMap instanceDataMap;
         private EventTriggerPool tokenFinder;
         private ConditionWatcherPool tableLinkManager;
         private ReservationPool processTracker;
@@ -1692,14 +1692,14 @@ namespace AddInRegistry
             return travelWaitPool;
         }
 
-        public InstanceDataMap GetBatchTracker()
+        public InstanceDataMap GetInstanceDataMap()
         {
-            if (batchTracker == null)
+            if (instanceDataMap == null)
             {
-                batchTracker = new InstanceDataMap();
+                instanceDataMap = new InstanceDataMap();
             }
 
-            return batchTracker;
+            return instanceDataMap;
         }
 
         public EventTriggerPool GetTokenFinder()
