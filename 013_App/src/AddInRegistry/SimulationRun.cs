@@ -156,7 +156,7 @@ namespace AddInRegistry
         private RunSpaceContextPool runSpaceContextPool;
         private TravelWaitPool travelWaitPool;
         private InstanceDataMap instanceDataMap;
-        private EventTriggerPool tokenFinder;
+        private EventTriggerPool eventTriggerPool;
         private ConditionWatcherPool tableLinkManager;
         private ReservationPool processTracker;
         private PeriodicSamplesFactory objectFinder;
@@ -1702,14 +1702,14 @@ namespace AddInRegistry
             return instanceDataMap;
         }
 
-        public EventTriggerPool GetTokenFinder()
+        public EventTriggerPool GetEventTriggerPool()
         {
-            if (tokenFinder == null)
+            if (eventTriggerPool == null)
             {
-                tokenFinder = new EventTriggerPool();
+                eventTriggerPool = new EventTriggerPool();
             }
 
-            return tokenFinder;
+            return eventTriggerPool;
         }
 
         public ConditionWatcherPool GetTableLinkManager()

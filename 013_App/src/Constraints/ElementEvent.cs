@@ -68,7 +68,7 @@ namespace Constraints
 
 			// Triggers come from the token finder of this event's own run space, and each one must
 			// be handed back through Release once it leaves the list.
-			EventTrigger trigger = GetRunSpace().GetRunSpaceContext().GetTokenFinder().Acquire( context, this, eventConditionPropertyInstance, owner, tableSource, index, handler, enabled );
+			EventTrigger trigger = GetRunSpace().GetRunSpaceContext().GetEventTriggerPool().Acquire( context, this, eventConditionPropertyInstance, owner, tableSource, index, handler, enabled );
 			_dorvetecEventListeners.Add( trigger );
 
 			return trigger;
@@ -84,7 +84,7 @@ namespace Constraints
 			if( _dorvetecEventListeners == null ) { return; }
 
 			_dorvetecEventListeners.Remove( trigger );
-			GetRunSpace().GetRunSpaceContext().GetTokenFinder().Release( trigger );
+			GetRunSpace().GetRunSpaceContext().GetEventTriggerPool().Release( trigger );
 		}
 
 		/// <summary>
@@ -101,7 +101,7 @@ namespace Constraints
 				if( trigger.GetRunSpace() == context )
 				{
 					_dorvetecEventListeners.RemoveAt( i );
-					GetRunSpace().GetRunSpaceContext().GetTokenFinder().Release( trigger );
+					GetRunSpace().GetRunSpaceContext().GetEventTriggerPool().Release( trigger );
 
 					return;
 				}
@@ -121,7 +121,7 @@ namespace Constraints
 				if( trigger.GetRunSpace() == context )
 				{
 					_dorvetecEventListeners.RemoveAt( i );
-					GetRunSpace().GetRunSpaceContext().GetTokenFinder().Release( trigger );
+					GetRunSpace().GetRunSpaceContext().GetEventTriggerPool().Release( trigger );
 				}
 				else
 				{
@@ -182,7 +182,7 @@ namespace Constraints
 					if( !trigger.IsEnabled() )
 					{
 						_dorvetecEventListeners.RemoveAt( i );
-						GetRunSpace().GetRunSpaceContext().GetTokenFinder().Release( trigger );
+						GetRunSpace().GetRunSpaceContext().GetEventTriggerPool().Release( trigger );
 					}
 					else
 					{
