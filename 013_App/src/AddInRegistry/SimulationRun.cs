@@ -157,7 +157,7 @@ namespace AddInRegistry
         private TravelWaitPool travelWaitPool;
         private InstanceDataMap instanceDataMap;
         private EventTriggerPool eventTriggerPool;
-        private ConditionWatcherPool tableLinkManager;
+        private ConditionWatcherPool conditionWatcherPool;
         private ReservationPool processTracker;
         private PeriodicSamplesFactory objectFinder;
         private StepRunFactory tableCatalog;
@@ -1712,14 +1712,14 @@ namespace AddInRegistry
             return eventTriggerPool;
         }
 
-        public ConditionWatcherPool GetTableLinkManager()
+        public ConditionWatcherPool GetConditionWatcherPool()
         {
-            if (tableLinkManager == null)
+            if (conditionWatcherPool == null)
             {
-                tableLinkManager = new ConditionWatcherPool();
+                conditionWatcherPool = new ConditionWatcherPool();
             }
 
-            return tableLinkManager;
+            return conditionWatcherPool;
         }
 
         public ReservationPool GetProcessTracker()
@@ -3861,7 +3861,7 @@ namespace AddInRegistry
                 candidateQueue.Drain(default(QueueRanking));
             }
 
-            ConditionWatcher watcher = GetTableLinkManager().Acquire(token, condition);
+            ConditionWatcher watcher = GetConditionWatcherPool().Acquire(token, condition);
             QueueItem<ConditionWatcher> item = TokenWaitSet.Rent(watcher);
             candidateQueue.Enqueue(item, GetRunClock().d());
         }
@@ -3891,7 +3891,7 @@ namespace AddInRegistry
                 ConditionWatcher watcher = found.E();
                 candidateQueue.Remove(found);
                 candidateQueue.Pool.Return(found);
-                GetTableLinkManager().Release(watcher);
+                GetConditionWatcherPool().Release(watcher);
             }
         }
 
@@ -3924,7 +3924,7 @@ namespace AddInRegistry
                             candidateQueue.Remove(item);
                             candidateQueue.Pool.Return(item);
                             watcher.Context.simulationHost.PrimaryExit.A(watcher.Context);
-                            GetTableLinkManager().Release(watcher);
+                            GetConditionWatcherPool().Release(watcher);
                             return true;
                         }
                     }
