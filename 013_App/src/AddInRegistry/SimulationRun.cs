@@ -158,7 +158,7 @@ namespace AddInRegistry
         private InstanceDataMap instanceDataMap;
         private EventTriggerPool eventTriggerPool;
         private ConditionWatcherPool conditionWatcherPool;
-        private ReservationPool processTracker;
+        private ReservationPool reservationPool;
         private PeriodicSamplesFactory objectFinder;
         private StepRunFactory tableCatalog;
         private TriggerSubscriptionPool spaceCounter;
@@ -1722,14 +1722,14 @@ namespace AddInRegistry
             return conditionWatcherPool;
         }
 
-        public ReservationPool GetProcessTracker()
+        public ReservationPool GetReservationPool()
         {
-            if (processTracker == null)
+            if (reservationPool == null)
             {
-                processTracker = new ReservationPool(this);
+                reservationPool = new ReservationPool(this);
             }
 
-            return processTracker;
+            return reservationPool;
         }
 
         public PeriodicSamplesFactory GetObjectFinder()
@@ -4075,7 +4075,7 @@ namespace AddInRegistry
 
         public InterruptionProcessorPool ae() => GetInterruptionProcessorPool();
 
-        public ReservationPool aq() => GetProcessTracker();
+        public ReservationPool aq() => GetReservationPool();
 
         public FencePool aA() => GetFencePool();
 

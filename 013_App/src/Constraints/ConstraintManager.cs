@@ -131,7 +131,7 @@ namespace Constraints
       // treated alike.
       if ((constraintLogicRunSpaces == null || constraintLogicRunSpaces.Count == 0) && (materialAvailabilityConstraintsRepeatingPropertyInstance == null || materialAvailabilityConstraintsRepeatingPropertyInstance.GetRowCount(tokenRunSpace, tokenRunSpace.ParentObjectRunSpace2, (ElementRunSpace?) null) == 0))
         return null;
-      return ((ElementRunSpace) tokenRunSpace).GetRunSpaceContext().GetProcessTracker().Rent(tokenRunSpace, ownerObjectRunSpace, constraintLogicRunSpaces, materialAvailabilityConstraintsRepeatingPropertyInstance);
+      return ((ElementRunSpace) tokenRunSpace).GetRunSpaceContext().GetReservationPool().Rent(tokenRunSpace, ownerObjectRunSpace, constraintLogicRunSpaces, materialAvailabilityConstraintsRepeatingPropertyInstance);
     }
 
     public SimulationRun Context => this.context;
