@@ -159,7 +159,7 @@ namespace AddInRegistry
         private EventTriggerPool eventTriggerPool;
         private ConditionWatcherPool conditionWatcherPool;
         private ReservationPool reservationPool;
-        private PeriodicSamplesFactory objectFinder;
+        private PeriodicSamplesFactory periodicSamplesFactory;
         private StepRunFactory tableCatalog;
         private TriggerSubscriptionPool spaceCounter;
         private ShortestPathNodePool valueCounter;
@@ -1732,14 +1732,14 @@ namespace AddInRegistry
             return reservationPool;
         }
 
-        public PeriodicSamplesFactory GetObjectFinder()
+        public PeriodicSamplesFactory GetPeriodicSamplesFactory()
         {
-            if (objectFinder == null)
+            if (periodicSamplesFactory == null)
             {
-                objectFinder = new PeriodicSamplesFactory(GetRunClock());
+                periodicSamplesFactory = new PeriodicSamplesFactory(GetRunClock());
             }
 
-            return objectFinder;
+            return periodicSamplesFactory;
         }
 
         public StepRunFactory GetTableCatalog()

@@ -572,7 +572,7 @@ namespace App.Storage
 						}
 					}
 					bool repeatPattern = this.periodicDefinition.RepeatingPeriodPattern().GetValue(this, this.ParentObjectRunSpace2);
-					this.SetSamples(this.GetRunSpaceContext().GetObjectFinder().CreatePeriodicSamples(anchorTimeValue, periodList, repeatPattern));
+					this.SetSamples(this.GetRunSpaceContext().GetPeriodicSamplesFactory().CreatePeriodicSamples(anchorTimeValue, periodList, repeatPattern));
 					this.GetSamples().AddPeriodStartedHandler(new EventHandler(this.OnPeriodStarted));
 					this.GetSamples().AddPeriodEndedHandler(new EventHandler(this.OnPeriodEnded));
 					// Before the root is initialized, collector restarts are deferred to
