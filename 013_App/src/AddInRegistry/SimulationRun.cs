@@ -161,7 +161,7 @@ namespace AddInRegistry
         private ReservationPool reservationPool;
         private PeriodicSamplesFactory periodicSamplesFactory;
         private StepRunFactory tableCatalog;
-        private TriggerSubscriptionPool spaceCounter;
+        private TriggerSubscriptionPool triggerSubscriptionPool;
         private ShortestPathNodePool valueCounter;
         private LinkTransferPool stateEvaluator;
         private LinkDirectionTracerPool stateTracker;
@@ -1752,14 +1752,14 @@ namespace AddInRegistry
             return tableCatalog;
         }
 
-        internal TriggerSubscriptionPool GetSpaceCounter()
+        internal TriggerSubscriptionPool GetTriggerSubscriptionPool()
         {
-            if (spaceCounter == null)
+            if (triggerSubscriptionPool == null)
             {
-                spaceCounter = new TriggerSubscriptionPool();
+                triggerSubscriptionPool = new TriggerSubscriptionPool();
             }
 
-            return spaceCounter;
+            return triggerSubscriptionPool;
         }
 
         internal ShortestPathNodePool GetValueCounter()

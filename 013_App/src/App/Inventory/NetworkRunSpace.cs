@@ -513,7 +513,7 @@ namespace App.Inventory
                             subscriptions = new List<TriggerSubscription>();
                         }
 
-                        subscriptions.Add( GetRunSpaceContext().GetSpaceCounter().Acquire( this, triggerEvent, condition, updateType, source, i ) );
+                        subscriptions.Add( GetRunSpaceContext().GetTriggerSubscriptionPool().Acquire( this, triggerEvent, condition, updateType, source, i ) );
                     }
                 }
             }
@@ -530,7 +530,7 @@ namespace App.Inventory
                         subscriptions = new List<TriggerSubscription>();
                     }
 
-                    subscriptions.Add( GetRunSpaceContext().GetSpaceCounter().Acquire( this, updateEvent,
+                    subscriptions.Add( GetRunSpaceContext().GetTriggerSubscriptionPool().Acquire( this, updateEvent,
                         ResolvedSlot<ExpressionProperty>.Empty, NetworkShortestPathsUpdateType.Immediate, TableSource.Empty, -1 ) );
                 }
             }
@@ -543,7 +543,7 @@ namespace App.Inventory
             {
                 foreach ( TriggerSubscription subscription in subscriptions )
                 {
-                    GetRunSpaceContext().GetSpaceCounter().Release( subscription );
+                    GetRunSpaceContext().GetTriggerSubscriptionPool().Release( subscription );
                 }
 
                 // Nulling the list lets a later ApplyNetworkSPQueries start with a fresh one.
