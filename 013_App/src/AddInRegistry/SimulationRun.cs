@@ -162,7 +162,7 @@ namespace AddInRegistry
         private PeriodicSamplesFactory periodicSamplesFactory;
         private StepRunFactory tableCatalog;
         private TriggerSubscriptionPool triggerSubscriptionPool;
-        private ShortestPathNodePool valueCounter;
+        private ShortestPathNodePool shortestPathNodePool;
         private LinkTransferPool stateEvaluator;
         private LinkDirectionTracerPool stateTracker;
         private readonly StockQuantPool stateRunner;
@@ -1762,14 +1762,14 @@ namespace AddInRegistry
             return triggerSubscriptionPool;
         }
 
-        internal ShortestPathNodePool GetValueCounter()
+        internal ShortestPathNodePool GetShortestPathNodePool()
         {
-            if (valueCounter == null)
+            if (shortestPathNodePool == null)
             {
-                valueCounter = new ShortestPathNodePool();
+                shortestPathNodePool = new ShortestPathNodePool();
             }
 
-            return valueCounter;
+            return shortestPathNodePool;
         }
 
         internal LinkTransferPool GetStateEvaluator()

@@ -73,14 +73,14 @@ namespace App.Inventory
             ShortestPathNode startPathNode = startNode.A( this );
             if ( startPathNode == null )
             {
-                startPathNode = GetRunSpaceContext().GetValueCounter().Acquire( this, startNode );
+                startPathNode = GetRunSpaceContext().GetShortestPathNodePool().Acquire( this, startNode );
             }
 
             TransferNode endNode = link.EndNode();
             ShortestPathNode endPathNode = endNode.A( this );
             if ( endPathNode == null )
             {
-                endPathNode = GetRunSpaceContext().GetValueCounter().Acquire( this, endNode );
+                endPathNode = GetRunSpaceContext().GetShortestPathNodePool().Acquire( this, endNode );
             }
 
             // The link is recorded on both end nodes before networkChanged fires, so handlers see
@@ -114,12 +114,12 @@ namespace App.Inventory
             // so isolated nodes do not stay in the network.
             if ( startPathNode.GetInboundLinks().Count + startPathNode.GetOutboundLinks().Count == 0 )
             {
-                GetRunSpaceContext().GetValueCounter().Release( startPathNode );
+                GetRunSpaceContext().GetShortestPathNodePool().Release( startPathNode );
             }
 
             if ( endPathNode.GetInboundLinks().Count + endPathNode.GetOutboundLinks().Count == 0 )
             {
-                GetRunSpaceContext().GetValueCounter().Release( endPathNode );
+                GetRunSpaceContext().GetShortestPathNodePool().Release( endPathNode );
             }
         }
 
