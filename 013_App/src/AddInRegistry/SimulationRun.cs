@@ -163,7 +163,7 @@ namespace AddInRegistry
         private StepRunFactory tableCatalog;
         private TriggerSubscriptionPool triggerSubscriptionPool;
         private ShortestPathNodePool shortestPathNodePool;
-        private LinkTransferPool stateEvaluator;
+        private LinkTransferPool linkTransferPool;
         private LinkDirectionTracerPool stateTracker;
         private readonly StockQuantPool stateRunner;
         private StockRequirementsFactory stateLogger;
@@ -1772,14 +1772,14 @@ namespace AddInRegistry
             return shortestPathNodePool;
         }
 
-        internal LinkTransferPool GetStateEvaluator()
+        internal LinkTransferPool GetLinkTransferPool()
         {
-            if (stateEvaluator == null)
+            if (linkTransferPool == null)
             {
-                stateEvaluator = new LinkTransferPool(this);
+                linkTransferPool = new LinkTransferPool(this);
             }
 
-            return stateEvaluator;
+            return linkTransferPool;
         }
 
         internal LinkDirectionTracerPool GetStateTracker()
@@ -4065,7 +4065,7 @@ namespace AddInRegistry
 
         internal StockReservationPool aX() => GetElementMover();
 
-        internal LinkTransferPool aT() => GetStateEvaluator();
+        internal LinkTransferPool aT() => GetLinkTransferPool();
 
         internal AllocationBatchPool aa() => GetProcessController();
 

@@ -540,7 +540,7 @@ namespace App.FunctionBases {
 				retryItem = null;
 			}
 			releaseItem = null;
-			simulationRun.GetStateEvaluator().A(this);
+			simulationRun.GetLinkTransferPool().A(this);
 		}
 
 		void ScheduleRelease() {
