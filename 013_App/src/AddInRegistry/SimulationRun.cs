@@ -164,7 +164,7 @@ namespace AddInRegistry
         private TriggerSubscriptionPool triggerSubscriptionPool;
         private ShortestPathNodePool shortestPathNodePool;
         private LinkTransferPool linkTransferPool;
-        private LinkDirectionTracerPool stateTracker;
+        private LinkDirectionTracerPool linkDirectionTracerPool;
         private readonly StockQuantPool stateRunner;
         private StockRequirementsFactory stateLogger;
         private iV stateCounter;
@@ -1782,14 +1782,14 @@ namespace AddInRegistry
             return linkTransferPool;
         }
 
-        internal LinkDirectionTracerPool GetStateTracker()
+        internal LinkDirectionTracerPool GetLinkDirectionTracerPool()
         {
-            if (stateTracker == null)
+            if (linkDirectionTracerPool == null)
             {
-                stateTracker = new LinkDirectionTracerPool(this);
+                linkDirectionTracerPool = new LinkDirectionTracerPool(this);
             }
 
-            return stateTracker;
+            return linkDirectionTracerPool;
         }
 
         internal StockQuantPool GetStateRunner()

@@ -243,7 +243,7 @@ namespace App.Collections
 
         private void NotifyUpdated()
         {
-            this.run.GetStateTracker().A(this);
+            this.run.GetLinkDirectionTracerPool().A(this);
         }
     }
 }

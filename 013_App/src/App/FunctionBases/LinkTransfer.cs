@@ -256,7 +256,7 @@ namespace App.FunctionBases {
 				// Entity can already be null here if initialization fired earlier. The request
 				// still has to be released.
 				if (Entity != null) {
-					simulationRun.GetStateTracker().A(this);
+					simulationRun.GetLinkDirectionTracerPool().A(this);
 					if (GetTokenContext().TraceFlag) {
 						var message = string.Format(ResourceStrings.aSS(), Entity.HierarchicalName, Route.HierarchicalName, GetCurrentNode().HierarchicalName, ExitNode.HierarchicalName);
 						GetTokenContext().traceMethod(GetTokenContext(), ExperimentPhase.Member0, message);
