@@ -165,7 +165,7 @@ namespace AddInRegistry
         private ShortestPathNodePool shortestPathNodePool;
         private LinkTransferPool linkTransferPool;
         private LinkDirectionTracerPool linkDirectionTracerPool;
-        private readonly StockQuantPool stateRunner;
+        private readonly StockQuantPool stockQuantPool;
         private StockRequirementsFactory stateLogger;
         private iV stateCounter;
         private StockReservationFactory stateCache;
@@ -465,7 +465,7 @@ namespace AddInRegistry
                 SetStopped(true);
             }
 
-            stateRunner = new StockQuantPool(this, modelObject.aZ());
+            stockQuantPool = new StockQuantPool(this, modelObject.aZ());
 
             executionHost = new ExportRunContext(this, modelObject.GetFacilityModel());
             // If host initialization fails, the host is disposed before the exception continues,
@@ -1792,9 +1792,9 @@ namespace AddInRegistry
             return linkDirectionTracerPool;
         }
 
-        internal StockQuantPool GetStateRunner()
+        internal StockQuantPool GetStockQuantPool()
         {
-            return stateRunner;
+            return stockQuantPool;
         }
 
         internal StockRequirementsFactory GetStateLogger()

@@ -543,7 +543,7 @@ namespace App.Storage
 
 		internal StockQuant2 CreateQuant(TokenRunSpace tokenRunSpace, InventoryElementRunSpace stockType)
 		{
-			var bin = GetRunSpaceContext().GetStateRunner().Acquire(this, stockType);
+			var bin = GetRunSpaceContext().GetStockQuantPool().Acquire(this, stockType);
 
 			if (tokenRunSpace?.TraceFlag ?? (TraceFlag))
 			{
