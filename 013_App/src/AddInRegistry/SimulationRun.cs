@@ -166,7 +166,7 @@ namespace AddInRegistry
         private LinkTransferPool linkTransferPool;
         private LinkDirectionTracerPool linkDirectionTracerPool;
         private readonly StockQuantPool stockQuantPool;
-        private StockRequirementsFactory stateLogger;
+        private StockRequirementsFactory stockRequirementsFactory;
         private iV stateCounter;
         private StockReservationFactory stateCache;
         private StockReserverPool moveTracker;
@@ -1797,14 +1797,14 @@ namespace AddInRegistry
             return stockQuantPool;
         }
 
-        internal StockRequirementsFactory GetStateLogger()
+        internal StockRequirementsFactory GetStockRequirementsFactory()
         {
-            if (stateLogger == null)
+            if (stockRequirementsFactory == null)
             {
-                stateLogger = new StockRequirementsFactory(this);
+                stockRequirementsFactory = new StockRequirementsFactory(this);
             }
 
-            return stateLogger;
+            return stockRequirementsFactory;
         }
 
         internal iV GetStateCounter()
@@ -4007,7 +4007,7 @@ namespace AddInRegistry
 
         public TravelRequestPool ai() => GetTravelRequestPool();
 
-        internal StockRequirementsFactory au() => GetStateLogger();
+        internal StockRequirementsFactory au() => GetStockRequirementsFactory();
 
         internal StockReserverPool aW() => GetMoveTracker();
 
