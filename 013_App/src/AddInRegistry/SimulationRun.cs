@@ -168,7 +168,7 @@ namespace AddInRegistry
         private readonly StockQuantPool stockQuantPool;
         private StockRequirementsFactory stockRequirementsFactory;
         private iV stateCounter;
-        private StockReservationFactory stateCache;
+        private StockReservationFactory stockReservationFactory;
         private StockReserverPool moveTracker;
         private CandidatePool elementCounter;
         private StockReservationPool elementMover;
@@ -1817,14 +1817,14 @@ namespace AddInRegistry
             return stateCounter;
         }
 
-        internal StockReservationFactory GetStateCache()
+        internal StockReservationFactory GetStockReservationFactory()
         {
-            if (stateCache == null)
+            if (stockReservationFactory == null)
             {
-                stateCache = new StockReservationFactory(this);
+                stockReservationFactory = new StockReservationFactory(this);
             }
 
-            return stateCache;
+            return stockReservationFactory;
         }
 
         internal StockReserverPool GetMoveTracker()
@@ -4045,7 +4045,7 @@ namespace AddInRegistry
 
         public void B(bool suspended) => SetIsSuspended(suspended);
 
-        internal StockReservationFactory av() => GetStateCache();
+        internal StockReservationFactory av() => GetStockReservationFactory();
 
         public StagePool aB() => GetStagePool();
 
