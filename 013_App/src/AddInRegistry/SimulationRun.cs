@@ -169,7 +169,7 @@ namespace AddInRegistry
         private StockRequirementsFactory stockRequirementsFactory;
         private iV stateCounter;
         private StockReservationFactory stockReservationFactory;
-        private StockReserverPool moveTracker;
+        private StockReserverPool stockReserverPool;
         private CandidatePool elementCounter;
         private StockReservationPool elementMover;
         private global::Allocation.AllocationBatchPool locationTracker;
@@ -1827,14 +1827,14 @@ namespace AddInRegistry
             return stockReservationFactory;
         }
 
-        internal StockReserverPool GetMoveTracker()
+        internal StockReserverPool GetStockReserverPool()
         {
-            if (moveTracker == null)
+            if (stockReserverPool == null)
             {
-                moveTracker = new StockReserverPool();
+                stockReserverPool = new StockReserverPool();
             }
 
-            return moveTracker;
+            return stockReserverPool;
         }
 
         internal CandidatePool GetElementCounter()
@@ -4009,7 +4009,7 @@ namespace AddInRegistry
 
         internal StockRequirementsFactory au() => GetStockRequirementsFactory();
 
-        internal StockReserverPool aW() => GetMoveTracker();
+        internal StockReserverPool aW() => GetStockReserverPool();
 
         internal CandidatePool aw() => GetElementCounter();
 
