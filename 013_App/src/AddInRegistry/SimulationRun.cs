@@ -170,7 +170,7 @@ namespace AddInRegistry
         private iV stateCounter;
         private StockReservationFactory stockReservationFactory;
         private StockReserverPool stockReserverPool;
-        private CandidatePool elementCounter;
+        private CandidatePool candidatePool;
         private StockReservationPool elementMover;
         private global::Allocation.AllocationBatchPool locationTracker;
         private Je objectNavigator;
@@ -1837,14 +1837,14 @@ namespace AddInRegistry
             return stockReserverPool;
         }
 
-        internal CandidatePool GetElementCounter()
+        internal CandidatePool GetCandidatePool()
         {
-            if (elementCounter == null)
+            if (candidatePool == null)
             {
-                elementCounter = new CandidatePool();
+                candidatePool = new CandidatePool();
             }
 
-            return elementCounter;
+            return candidatePool;
         }
 
         internal StockReservationPool GetElementMover()
@@ -4011,7 +4011,7 @@ namespace AddInRegistry
 
         internal StockReserverPool aW() => GetStockReserverPool();
 
-        internal CandidatePool aw() => GetElementCounter();
+        internal CandidatePool aw() => GetCandidatePool();
 
         public RunSpaceContextPool aO() => GetRunSpaceContextPool();
 
