@@ -171,7 +171,7 @@ namespace AddInRegistry
         private StockReservationFactory stockReservationFactory;
         private StockReserverPool stockReserverPool;
         private CandidatePool candidatePool;
-        private StockReservationPool elementMover;
+        private StockReservationPool stockReservationPool;
         private global::Allocation.AllocationBatchPool locationTracker;
         private Je objectNavigator;
         private global::Allocation.AllocationLinePool linePool;
@@ -1847,14 +1847,14 @@ namespace AddInRegistry
             return candidatePool;
         }
 
-        internal StockReservationPool GetElementMover()
+        internal StockReservationPool GetStockReservationPool()
         {
-            if (elementMover == null)
+            if (stockReservationPool == null)
             {
-                elementMover = new StockReservationPool(this);
+                stockReservationPool = new StockReservationPool(this);
             }
 
-            return elementMover;
+            return stockReservationPool;
         }
 
         internal global::Allocation.AllocationBatchPool GetLocationTracker()
@@ -4063,7 +4063,7 @@ namespace AddInRegistry
 
         public void B(ObjectRunSpace runSpace) => LogObjectEvent(runSpace);
 
-        internal StockReservationPool aX() => GetElementMover();
+        internal StockReservationPool aX() => GetStockReservationPool();
 
         internal LinkTransferPool aT() => GetLinkTransferPool();
 

@@ -342,7 +342,7 @@ namespace Logs
 			if (GetQuantity() == 0.0)
 			{
 				stockBuffer.RemoveProductionRecord(this);
-				run.GetElementMover().Return(this);
+				run.GetStockReservationPool().Return(this);
 			}
 
 			return amountToTakeAway;
@@ -374,7 +374,7 @@ namespace Logs
 			if (GetQuantity() == 0.0)
 			{
 				stockBuffer.RemoveProductionRecord(this);
-				run.GetElementMover().Return(this);
+				run.GetStockReservationPool().Return(this);
 			}
 
 			return amountToTakeAway;

@@ -190,7 +190,7 @@ internal sealed class MaterialAvailabilityConstraint : ConstraintBase, IMaterial
     double num2 = Math.Max(ProjectedStockAllocation.GetAllocatedQuantity() + num1 - ConstraintHost().OnHandByComponent(stockKey), 0.0);
     if (num2 > 0.0)
     {
-      base.ConstraintHost().Context.GetElementMover().AllocateStock(ConstraintHost(), TokenRunSpace, OwnerObjectRunSpace, AlternativeItem, ComponentItem, ComponentID, LotID, num2, double.PositiveInfinity);
+      base.ConstraintHost().Context.GetStockReservationPool().AllocateStock(ConstraintHost(), TokenRunSpace, OwnerObjectRunSpace, AlternativeItem, ComponentItem, ComponentID, LotID, num2, double.PositiveInfinity);
       SetQuantityAllocated(QuantityAllocated + num2);
       // If the remaining need moved while backordered, the backorder total is adjusted by the
       // difference before the flag is cleared below.
