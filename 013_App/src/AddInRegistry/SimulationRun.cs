@@ -175,7 +175,7 @@ namespace AddInRegistry
         private global::Allocation.AllocationBatchPool locationTracker;
         private Je objectNavigator;
         private global::Allocation.AllocationLinePool linePool;
-        private AllocationGroupPool arrivalTracker;
+        private AllocationGroupPool allocationGroupPool;
         private SamplePool valueTimer;
         public readonly Dictionary<string, object> ModelVariables;
         public readonly NodePool<TokenRunSpace> TokenSet;
@@ -1887,14 +1887,14 @@ namespace AddInRegistry
             return objectNavigator;
         }
 
-        internal AllocationGroupPool GetArrivalTracker()
+        internal AllocationGroupPool GetAllocationGroupPool()
         {
-            if (arrivalTracker == null)
+            if (allocationGroupPool == null)
             {
-                arrivalTracker = new AllocationGroupPool();
+                allocationGroupPool = new AllocationGroupPool();
             }
 
-            return arrivalTracker;
+            return allocationGroupPool;
         }
 
         internal SamplePool GetValueTimer()
@@ -4017,7 +4017,7 @@ namespace AddInRegistry
 
         public bool CJ() => IsStockQuantCreated();
 
-        internal AllocationGroupPool GetGroupPool() => GetArrivalTracker();
+        internal AllocationGroupPool GetGroupPool() => GetAllocationGroupPool();
 
         public WorkScheduleCache aN() => GetWorkScheduleCache();
 
