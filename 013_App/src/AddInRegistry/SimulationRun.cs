@@ -176,7 +176,7 @@ namespace AddInRegistry
         private Je objectNavigator;
         private global::Allocation.AllocationLinePool linePool;
         private AllocationGroupPool allocationGroupPool;
-        private SamplePool valueTimer;
+        private SamplePool samplePool;
         public readonly Dictionary<string, object> ModelVariables;
         public readonly NodePool<TokenRunSpace> TokenSet;
         public readonly NodePool<ObjectRunSpace> ObjectRunSpaceSet;
@@ -1897,14 +1897,14 @@ namespace AddInRegistry
             return allocationGroupPool;
         }
 
-        internal SamplePool GetValueTimer()
+        internal SamplePool GetSamplePool()
         {
-            if (valueTimer == null)
+            if (samplePool == null)
             {
-                valueTimer = new SamplePool();
+                samplePool = new SamplePool();
             }
 
-            return valueTimer;
+            return samplePool;
         }
 
         public PoolBase A(Type type) => FindComponent(type);

@@ -454,7 +454,7 @@ namespace App.Storage
 					dest = selection.First().GetStockQuant();
 					// The pooled selection goes back to the pool once the destination is taken
 					// from it.
-					GetRunSpaceContext().GetValueTimer().Release(selection);
+					GetRunSpaceContext().GetSamplePool().Release(selection);
 				}
 				else
 				{
@@ -529,7 +529,7 @@ namespace App.Storage
 					}
 				}
 
-				GetRunSpaceContext().GetValueTimer().Release(selection);
+				GetRunSpaceContext().GetSamplePool().Release(selection);
 			}
 		}
 
@@ -748,7 +748,7 @@ namespace App.Storage
 			}
 
 			var useStocksCondition = stockQuantSelectionConditionPropertyInstance.TestCondition(tokenRunSpace, tokenRunSpace.ParentObjectRunSpace2, newStockRank);
-			selection = GetRunSpaceContext().GetValueTimer().Acquire(this);
+			selection = GetRunSpaceContext().GetSamplePool().Acquire(this);
 			// Put-away puts the whole remainder into the first matching location; removal takes at
 			// most each location's available quantity, so one call may span several locations.
 			var leftQuant = quantity;
@@ -780,7 +780,7 @@ namespace App.Storage
 			// the pool and the caller gets null.
 			if (leftQuant > 0)
 			{
-				GetRunSpaceContext().GetValueTimer().Release(selection);
+				GetRunSpaceContext().GetSamplePool().Release(selection);
 				selection = null;
 
 				return false;
