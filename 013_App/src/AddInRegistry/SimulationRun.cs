@@ -134,7 +134,7 @@ namespace AddInRegistry
         private TaskSequenceExecutionPool taskSequenceExecutionPool;
         private Steps.SeizeRequestPool stationHelper;
         private InterruptionProcessorPool interruptionProcessorPool;
-        private PendingInterruptPool linkHelper;
+        private PendingInterruptPool pendingInterruptPool;
         private RouterPool routerPool;
         private RoutingRequestFactory routingRequestFactory;
         private IP processWaiter;
@@ -1482,14 +1482,14 @@ namespace AddInRegistry
             return interruptionProcessorPool;
         }
 
-        public PendingInterruptPool GetLinkHelper()
+        public PendingInterruptPool GetPendingInterruptPool()
         {
-            if (linkHelper == null)
+            if (pendingInterruptPool == null)
             {
-                linkHelper = new PendingInterruptPool();
+                pendingInterruptPool = new PendingInterruptPool();
             }
 
-            return linkHelper;
+            return pendingInterruptPool;
         }
 
         public RoutingRequestFactory GetRoutingRequestFactory()
@@ -4001,7 +4001,7 @@ namespace AddInRegistry
 
         public PerformanceMonitor CK() => GetProfileTimer();
 
-        public PendingInterruptPool aF() => GetLinkHelper();
+        public PendingInterruptPool aF() => GetPendingInterruptPool();
 
         public RidePickupVisitPool aC() => GetRidePickupVisitPool();
 
