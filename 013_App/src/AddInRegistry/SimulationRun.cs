@@ -144,7 +144,7 @@ namespace AddInRegistry
         private ResourceSeizurePool resourceSeizurePool;
         private TravelRequestPool travelRequestPool;
         private LotAllocationPool lotAllocationPool;
-        private EdgeNodePool materialManager;
+        private EdgeNodePool edgeNodePool;
         private EntryTravelerFactory entryTravelerFactory;
         private TokenPool pathFinder;
         private CursorPool cursorPool;
@@ -1582,14 +1582,14 @@ namespace AddInRegistry
             return lotAllocationPool;
         }
 
-        public EdgeNodePool GetMaterialManager()
+        public EdgeNodePool GetEdgeNodePool()
         {
-            if (materialManager == null)
+            if (edgeNodePool == null)
             {
-                materialManager = new EdgeNodePool();
+                edgeNodePool = new EdgeNodePool();
             }
 
-            return materialManager;
+            return edgeNodePool;
         }
 
         public EntryTravelerFactory GetEntryTravelerFactory()
