@@ -160,7 +160,7 @@ namespace AddInRegistry
         private ConditionWatcherPool conditionWatcherPool;
         private ReservationPool reservationPool;
         private PeriodicSamplesFactory periodicSamplesFactory;
-        private StepRunFactory tableCatalog;
+        private StepRunFactory stepRunFactory;
         private TriggerSubscriptionPool triggerSubscriptionPool;
         private ShortestPathNodePool shortestPathNodePool;
         private LinkTransferPool linkTransferPool;
@@ -1742,14 +1742,14 @@ namespace AddInRegistry
             return periodicSamplesFactory;
         }
 
-        public StepRunFactory GetTableCatalog()
+        public StepRunFactory GetStepRunFactory()
         {
-            if (tableCatalog == null)
+            if (stepRunFactory == null)
             {
-                tableCatalog = new StepRunFactory(GetRunClock());
+                stepRunFactory = new StepRunFactory(GetRunClock());
             }
 
-            return tableCatalog;
+            return stepRunFactory;
         }
 
         internal TriggerSubscriptionPool GetTriggerSubscriptionPool()
@@ -4316,7 +4316,7 @@ namespace AddInRegistry
 
         public TokenPool GetTransferTokenPool() => GetPathFinder();
 
-        public StepRunFactory SetNodeRuns() => GetTableCatalog();
+        public StepRunFactory SetNodeRuns() => GetStepRunFactory();
 
         public void Dispose()
         {

@@ -350,6 +350,6 @@ internal class PooledStepRun : IDisposable
 
 	public void Dispose()
 	{
-		((App.Elements.ElementRunSpace)Token()).GetRunSpaceContext().GetTableCatalog().Release(this);
+		((App.Elements.ElementRunSpace)Token()).GetRunSpaceContext().GetStepRunFactory().Release(this);
 	}
 }
