@@ -146,7 +146,7 @@ namespace AddInRegistry
         private LotAllocationPool lotAllocationPool;
         private EdgeNodePool edgeNodePool;
         private EntryTravelerFactory entryTravelerFactory;
-        private TokenPool pathFinder;
+        private TokenPool tokenPool;
         private CursorPool cursorPool;
         private FlowTransferPool flowTransferPool;
         private WaitSubscriptionPool waitSubscriptionPool;
@@ -1602,14 +1602,14 @@ namespace AddInRegistry
             return entryTravelerFactory;
         }
 
-        public TokenPool GetPathFinder()
+        public TokenPool GetTokenPool()
         {
-            if (pathFinder == null)
+            if (tokenPool == null)
             {
-                pathFinder = new TokenPool();
+                tokenPool = new TokenPool();
             }
 
-            return pathFinder;
+            return tokenPool;
         }
 
         public CursorPool GetCursorPool()
@@ -4314,7 +4314,7 @@ namespace AddInRegistry
 
         public RouterPool GetNodeRouter() => GetRouterPool();
 
-        public TokenPool GetTransferTokenPool() => GetPathFinder();
+        public TokenPool GetTransferTokenPool() => GetTokenPool();
 
         public StepRunFactory SetNodeRuns() => GetStepRunFactory();
 

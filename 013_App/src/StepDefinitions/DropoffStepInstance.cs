@@ -282,7 +282,7 @@ namespace StepDefinitions
                 // The token leaves through "OK" before the unloading transfer is created and
                 // started.
                 PrimaryExit.A(token, selected.GetHierarchicalDisplayName());
-                TransferToken transfer = ((ElementRunSpace)token).GetRunSpaceContext().GetPathFinder().A(TransferToken.TransferState.Unloading, token, transporter, selected, node, delay);
+                TransferToken transfer = ((ElementRunSpace)token).GetRunSpaceContext().GetTokenPool().A(TransferToken.TransferState.Unloading, token, transporter, selected, node, delay);
                 transporter.StartUnloading(transfer);
                 return;
             }

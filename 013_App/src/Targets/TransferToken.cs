@@ -70,7 +70,7 @@ namespace Targets
         {
             // Releasing goes through the run's pool, which resets the token; it must not be used
             // after this call.
-            run.GetPathFinder().Release(this);
+            run.GetTokenPool().Release(this);
         }
         internal void Reset()
         {
