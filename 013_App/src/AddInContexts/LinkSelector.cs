@@ -82,7 +82,7 @@ namespace AddInContexts {
 							}
 							// The draw comes from the random stream picked by Rank, spread over 0
 							// to total.
-							draw = ((ElementRunSpace)node).GetRunSpaceContext().Y().A(criteria.Rank).A(0.0, total, ((ElementRunSpace)node).GetRunSpaceContext().y());
+							draw = ((ElementRunSpace)node).GetRunSpaceContext().GetRandomStreams().A(criteria.Rank).A(0.0, total, ((ElementRunSpace)node).GetRunSpaceContext().GetRandomnessDisabled());
 							for ((int index, int count) = (0, pathNode.GetOutboundLinks().Count); index < count; index += 1) {
 								// Unavailable links keep a cumulative value of 0, and the > 0
 								// check skips them.
@@ -110,7 +110,7 @@ namespace AddInContexts {
 								cumulative[index] = total;
 							}
 						}
-						draw = ((ElementRunSpace)node).GetRunSpaceContext().Y().A(criteria.Rank).A(0.0, total, ((ElementRunSpace)node).GetRunSpaceContext().y());
+						draw = ((ElementRunSpace)node).GetRunSpaceContext().GetRandomStreams().A(criteria.Rank).A(0.0, total, ((ElementRunSpace)node).GetRunSpaceContext().GetRandomnessDisabled());
 						for ((int index, int count) = (0, pathNode.GetOutboundLinks().Count); index < count; index += 1) {
 							if ((cumulative[index] > 0.0 
 										&& (draw <= cumulative[index]))) {

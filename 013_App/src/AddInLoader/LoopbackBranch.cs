@@ -50,7 +50,7 @@ internal class LoopbackBranch
 
     internal void Initialize(global::App.Bindings.ResolvedSlot<App.Properties.NumericProperty> loopbackFromTaskIDNumberPropertyInstance, global::App.Bindings.ResolvedSlot<App.Properties.NumericProperty> loopbackToTaskIDNumberPropertyInstance, global::App.Bindings.ResolvedSlot<App.Tables.SequenceNumberProperty> loopbackFromTaskSequenceNumberPropertyInstance, global::App.Bindings.ResolvedSlot<App.Tables.SequenceNumberProperty> loopbackToTaskSequenceNumberPropertyInstance, global::App.Bindings.ResolvedSlot<App.Storage.EnumPropertyItem> loopbackBranchTypePropertyInstance, global::App.Bindings.ResolvedSlot<App.Storage.ExpressionProperty> loopbackConditionOrProbabilityPropertyInstance, int index)
     {
-        using App.Tables.ElementRunSpaceProxy runSpace = Owner().GetTaskSequence().GetRunSpaceContext().an().A(Owner().GetOwnerObject(), (App.Elements.ElementRunSpace)null, Owner().GetTaskSequence().ParentObjectRunSpace2, (App.Definitions.RefSetCache)null);
+        using App.Tables.ElementRunSpaceProxy runSpace = Owner().GetTaskSequence().GetRunSpaceContext().GetRunSpacePool().A(Owner().GetOwnerObject(), (App.Elements.ElementRunSpace)null, Owner().GetTaskSequence().ParentObjectRunSpace2, (App.Definitions.RefSetCache)null);
         // Tasks are matched by dotted sequence number under DependentSequenceNumber, and by
         // integer ID under precedence methods 1 and 2. Under any other method no tasks are
         // collected and the name stays null.
@@ -257,7 +257,7 @@ internal class LoopbackBranch
         {
             return double.NaN;
         }
-        using App.Tables.ElementRunSpaceProxy runSpace = Owner().GetTaskSequence().GetRunSpaceContext().an().A(Owner().GetOwnerObject(), (App.Elements.ElementRunSpace)null, Owner().GetTaskSequence().ParentObjectRunSpace2, (App.Definitions.RefSetCache)null);
+        using App.Tables.ElementRunSpaceProxy runSpace = Owner().GetTaskSequence().GetRunSpaceContext().GetRunSpacePool().A(Owner().GetOwnerObject(), (App.Elements.ElementRunSpace)null, Owner().GetTaskSequence().ParentObjectRunSpace2, (App.Definitions.RefSetCache)null);
         double num = (double)conditionOrProbability.Evaluate(runSpace, Owner().GetTaskSequence().ParentObjectRunSpace2, Ordinal());
         if (Owner().GetTaskSequence().TraceFlag)
         {
@@ -359,7 +359,7 @@ internal class LoopbackBranch
                     var text = string.Format(AddInContexts.ResourceStrings.aVi(), Name(), Owner().GetTaskSequence().HierarchicalName, Owner().GetLabel());
                     Owner().GetTaskSequence().traceMethod(Owner().GetToken(), App.Diagnostics.ExperimentPhase.Member0, text);
                 }
-                using (App.Tables.ElementRunSpaceProxy runSpace = Owner().GetTaskSequence().GetRunSpaceContext().an().A(Owner().GetOwnerObject(), (App.Elements.ElementRunSpace)null, Owner().GetTaskSequence().ParentObjectRunSpace2, (App.Definitions.RefSetCache)null))
+                using (App.Tables.ElementRunSpaceProxy runSpace = Owner().GetTaskSequence().GetRunSpaceContext().GetRunSpacePool().A(Owner().GetOwnerObject(), (App.Elements.ElementRunSpace)null, Owner().GetTaskSequence().ParentObjectRunSpace2, (App.Definitions.RefSetCache)null))
                 {
                     double num = (double)conditionOrProbability.Evaluate(runSpace, Owner().GetTaskSequence().ParentObjectRunSpace2, Ordinal());
                     if (Owner().GetTaskSequence().TraceFlag)

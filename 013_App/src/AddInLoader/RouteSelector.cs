@@ -80,7 +80,7 @@ internal class RouteSelector
                 string str = string.Format(AddInContexts.ResourceStrings.mz(), num.ToString(), execution.GetTaskSequence().HierarchicalName, execution.GetLabel());
                 App.Bindings.ErrorReporter.Report(!object.ReferenceEquals(wl, null) ? wl : execution.GetTaskSequence(), str);
             }
-            double num3 = execution.GetTaskSequence().GetRunSpaceContext().Y().A(execution.GetLastIndex()).A(0.0, 1.0, execution.GetTaskSequence().GetRunSpaceContext().y());
+            double num3 = execution.GetTaskSequence().GetRunSpaceContext().GetRandomStreams().A(execution.GetLastIndex()).A(0.0, 1.0, execution.GetTaskSequence().GetRunSpaceContext().GetRandomnessDisabled());
             for (int j = 0; j < routes.Count; j++)
             {
                 // A cumulative total of zero or less is skipped, so leading zero-weight routes are

@@ -698,7 +698,7 @@ namespace AddInRegistry
                 }
                 // The constraint manager is handed back to its context before the reference is
                 // dropped.
-                Blocking().Context.aq().Return(Blocking());
+                Blocking().Context.GetReservationPool().Return(Blocking());
                 SetBlocking(null);
             }
             if (completionItem != null)

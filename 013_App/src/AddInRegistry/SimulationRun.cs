@@ -3983,45 +3983,9 @@ namespace AddInRegistry
 
         public RunSpacePool GetProxyPool() => GetRunSpacePool();
 
-        public RunSpacePool an() => GetRunSpacePool();
-
-        public ItemPool Z() => GetModelRecord();
-
-        public BreakpointRunSpace O() => GetRootRunSpace();
-
-        public CalendarCore o() => GetRunClock();
-
-        public UnitConversionsSet p() => GetUnitConversions();
-
-        public RandomStreamCache Y() => GetRandomStreams();
-
-        public bool y() => GetRandomnessDisabled();
-
-        public ExperimentRunner.RunMode Bl() => GetRunMode();
-
-        public PerformanceMonitor CK() => GetProfileTimer();
-
-        public PendingInterruptPool aF() => GetPendingInterruptPool();
-
-        public RidePickupVisitPool aC() => GetRidePickupVisitPool();
-
-        public TravelRequestPool ai() => GetTravelRequestPool();
-
-        internal StockRequirementsFactory au() => GetStockRequirementsFactory();
-
-        internal StockReserverPool aW() => GetStockReserverPool();
-
-        internal CandidatePool aw() => GetCandidatePool();
-
-        public RunSpaceContextPool aO() => GetRunSpaceContextPool();
-
         public bool CJ() => IsStockQuantCreated();
 
         internal AllocationGroupPool GetGroupPool() => GetAllocationGroupPool();
-
-        public WorkScheduleCache aN() => GetWorkScheduleCache();
-
-        public SequenceCounter az() => GetTokenIdSequence();
 
         public bool Cj() => IsStockConstraintDemand();
 
@@ -4041,43 +4005,17 @@ namespace AddInRegistry
 
         public bool BT() => ReportsWarningsAsErrors();
 
-        public int BL() => GetExecutionNumber();
-
         public void B(bool suspended) => SetIsSuspended(suspended);
-
-        internal StockReservationFactory av() => GetStockReservationFactory();
-
-        public StagePool aB() => GetStagePool();
-
-        public App.Batching.BatchMemberPool ab() => GetBatchMemberPool();
 
         public NodePool<MemberEntity> btU => RuleSet;
 
         public NodePool<TravelingEntity> btQ => EntitySet;
-
-        internal ExportRunContext R() => GetExecutionHost();
 
         internal void A(ObjectRunSpace runSpace) => LogObjectExit(runSpace);
 
         internal void a(ObjectRunSpace runSpace) => LogProcessExit(runSpace);
 
         public void B(ObjectRunSpace runSpace) => LogObjectEvent(runSpace);
-
-        internal StockReservationPool aX() => GetStockReservationPool();
-
-        internal LinkTransferPool aT() => GetLinkTransferPool();
-
-        internal AllocationBatchPool aa() => GetProcessController();
-
-        public RequestBatchPool ac() => GetRequestBatchPool();
-
-        public Containers.SeizeRequestPool aD() => GetReleaseHandler();
-
-        public InterruptionProcessorPool ae() => GetInterruptionProcessorPool();
-
-        public ReservationPool aq() => GetReservationPool();
-
-        public FencePool aA() => GetFencePool();
 
         public FencePool GetReferenceContext() => GetFencePool();
 
@@ -4117,23 +4055,13 @@ namespace AddInRegistry
 
         public bool u() => CanContinue();
 
-        public FlowTransferPool al() => GetFlowTransferPool();
-
         public void Bc() => IncrementAgentCount();
 
         public void BD() => DecrementAgentCount();
 
-        public bool V() => GetIsStopped();
-
-        public ExperimentRunner n() => GetModelObject();
-
-        public TokenPools z() => GetTokenPools();
-
         public bool be() => IsPerformanceOptimized();
 
         public UpdateLock.UpdateScope BK() => AcquireErrorLock();
-
-        public int CR() => GetEventDepth();
 
         public void F(int depth) => SetEventDepth(depth);
 
@@ -4145,21 +4073,13 @@ namespace AddInRegistry
 
         public TokenRunSpace BZ() => DequeueReadyToken();
 
-        public RunPhase By() => GetCurrentPhase();
-
-        internal int BU() => GetStepDepth();
-
         internal void Bu() => PopStep();
-
-        public int BV() => GetReportedDepth();
 
         public void c(int depth) => SetReportedDepth(depth);
 
         public void D(int stepCursor) => SetCurrentStepFrame(stepCursor);
 
         public void d(int count) => SetActiveRuleCount(count);
-
-        internal IProjection Cq() => GetStatisticsLogger();
 
         public NodePool<IVisitRequest> DVV => ItemSet;
 

@@ -128,7 +128,7 @@ internal class LinkedRowColumnFunction : TableColumnFunction
             {
                 // The fence is opened per row and disposed before the next one. The table row read
                 // is the one it reports through Count, not the loop index.
-                using (RowFence rowIdentifier = ((ElementRunSpace)element).GetRunSpaceContext().aA().Initialize(tokenRunSpace, tableBase.GetElementRunSpace(), tableBase.GetElementRunSpace() != null, tableBase.a(), element, parentEntity, null, (FenceSpec)(index - 1)))
+                using (RowFence rowIdentifier = ((ElementRunSpace)element).GetRunSpaceContext().GetFencePool().Initialize(tokenRunSpace, tableBase.GetElementRunSpace(), tableBase.GetElementRunSpace() != null, tableBase.a(), element, parentEntity, null, (FenceSpec)(index - 1)))
                 {
                     NumericProperty f = (NumericProperty)tableBase.a().bz().d()[rowIdentifier.Count][GetPrecedence()];
                     action(f.A(tokenRunSpace, tableBase.GetRunSpace(), tableElementRunSpace, null, isForwardPathOnly));

@@ -180,7 +180,7 @@ namespace AgentStatistics {
                 }
                 // The unit enum is passed as its integer value, so the TimeUnit numbering must
                 // line up with what the converter expects for UnitType.Time.
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Time, (int)unit, state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Time, (int)unit, state.GetRunSpace().GetRunSpaceContext().GetUnitConversions(), amount);
             }
             [Obsolete("Use SetLengthValue")]
             public void SetValue(double amount, LengthUnit unit) {
@@ -190,14 +190,14 @@ namespace AgentStatistics {
                 if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Length) {
                     throw new InvalidOperationException();
                 }
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Length, (int)unit, state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Length, (int)unit, state.GetRunSpace().GetRunSpaceContext().GetUnitConversions(), amount);
             }
             [Obsolete("Use SetTravelRateValue")]
             public void SetValue(double amount, TravelRateUnit unit) {
                 if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.TravelRate) {
                     throw new InvalidOperationException();
                 }
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.TravelRate, (int)unit, state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.TravelRate, (int)unit, state.GetRunSpace().GetRunSpaceContext().GetUnitConversions(), amount);
             }
             public void SetTravelRateValue(double amount, LengthUnit lengthUnit, TimeUnit timeUnit) {
                 if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.TravelRate) {
@@ -209,7 +209,7 @@ namespace AgentStatistics {
                 if (!Csv.UnitConverter.A(lengthUnit, timeUnit, out var rateUnit)) {
                     throw new InvalidOperationException("Not a supported combination of LengthUnit and TimeUnit");
                 }
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.TravelRate, (int)rateUnit, state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.TravelRate, (int)rateUnit, state.GetRunSpace().GetRunSpaceContext().GetUnitConversions(), amount);
             }
             public void SetTravelAccelerationValue(double amount, LengthUnit lengthUnit, TimeUnit timeUnit) {
                 if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.TravelAcceleration) {
@@ -217,7 +217,7 @@ namespace AgentStatistics {
                 }
                 // Acceleration has no single enum. The length and time units are combined into one
                 // unit code, which is then used for the conversion.
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.TravelAcceleration, Csv.UnitConverter.A((int)lengthUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.TravelAcceleration, Csv.UnitConverter.A((int)lengthUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().GetUnitConversions(), amount);
             }
             [Obsolete("Use SetVolumeValue")]
             public void SetValue(double amount, VolumeUnit unit) {
@@ -227,7 +227,7 @@ namespace AgentStatistics {
                 if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Volume) {
                     throw new InvalidOperationException();
                 }
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Volume, (int)unit, state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Volume, (int)unit, state.GetRunSpace().GetRunSpaceContext().GetUnitConversions(), amount);
             }
             [Obsolete("Use SetVolumeRateValue")]
             public void SetValue(double amount, VolumeUnit volumeUnit, TimeUnit timeUnit) {
@@ -239,7 +239,7 @@ namespace AgentStatistics {
                 }
                 // Same combining step as acceleration: the volume and time units become one
                 // volume-rate unit code.
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.VolumeFlowRate, Csv.UnitConverter.A((int)volumeUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.VolumeFlowRate, Csv.UnitConverter.A((int)volumeUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().GetUnitConversions(), amount);
             }
             [Obsolete("Use SetMassValue")]
             public void SetValue(double amount, MassUnit unit) {
@@ -249,7 +249,7 @@ namespace AgentStatistics {
                 if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.Weight) {
                     throw new InvalidOperationException();
                 }
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Weight, (int)unit, state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Weight, (int)unit, state.GetRunSpace().GetRunSpaceContext().GetUnitConversions(), amount);
             }
             [Obsolete("Use SetMassRateValue")]
             public void SetValue(double amount, MassUnit massUnit, TimeUnit timeUnit) {
@@ -259,7 +259,7 @@ namespace AgentStatistics {
                 if (state.GetElementState().GetUnitType() != Dorvetec.DorvetecEnums.UnitType.WeightFlowRate) {
                     throw new InvalidOperationException();
                 }
-                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.WeightFlowRate, Csv.UnitConverter.A((int)massUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().p(), amount);
+                Value = Csv.UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.WeightFlowRate, Csv.UnitConverter.A((int)massUnit, (int)timeUnit), state.GetRunSpace().GetRunSpaceContext().GetUnitConversions(), amount);
             }
             public string Name {
                 get {
@@ -364,7 +364,7 @@ namespace AgentStatistics {
                         // The numeric form is hours elapsed since the run's reference time taken
                         // from the run space context. For example, a value 1 day and 6 hours after
                         // that time reads as 30.
-                        return (state.Value.Value - state.GetRunSpace().GetRunSpaceContext().o().f()).TotalHours;
+                        return (state.Value.Value - state.GetRunSpace().GetRunSpaceContext().GetRunClock().f()).TotalHours;
                     }
                     return double.NaN;
                 }
@@ -378,7 +378,7 @@ namespace AgentStatistics {
                     }
                     // Converts hours back into a date through the same context object, keeping
                     // this setter the inverse of the getter.
-                    state.Value = state.GetRunSpace().GetRunSpaceContext().o().ToDateTime(value);
+                    state.Value = state.GetRunSpace().GetRunSpaceContext().GetRunClock().ToDateTime(value);
                 }
             }
         }
@@ -422,7 +422,7 @@ namespace AgentStatistics {
                 get {
                     state.GetRunSpace().GetTimeSource().l<DorvetecCrossThreadException>();
                     if (state.Value.HasValue) {
-                        return (state.Value.Value - state.GetRunSpace().GetRunSpaceContext().o().f()).TotalHours;
+                        return (state.Value.Value - state.GetRunSpace().GetRunSpaceContext().GetRunClock().f()).TotalHours;
                     }
                     return double.NaN;
                 }
@@ -432,7 +432,7 @@ namespace AgentStatistics {
                         state.Value = null;
                         return;
                     }
-                    state.Value = state.GetRunSpace().GetRunSpaceContext().o().ToDateTime(value);
+                    state.Value = state.GetRunSpace().GetRunSpaceContext().GetRunClock().ToDateTime(value);
                 }
             }
         }

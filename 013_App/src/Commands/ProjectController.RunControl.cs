@@ -60,14 +60,14 @@ namespace Commands
                         od.SetWarningLevel((WarningNotificationLevel)(ob ? 3 : 1));
                         DateTime og = DateTime.Now;
                         od.RunFast(null, ExperimentRunner.RunMode.InteractiveMode, int.MaxValue, true, true);
-                        if (od.GetSettings().EndTimeHours == od.ActiveModel.o().d())
+                        if (od.GetSettings().EndTimeHours == od.ActiveModel.GetRunClock().d())
                         {
                             TimeSpan oh = DateTime.Now - og;
-                            oa(string.Format("Running {0} completed at simulation time {1}, actual run time: {2} seconds", of, od.ActiveModel.o().d(), Math.Round(oh.TotalSeconds, 1)));
+                            oa(string.Format("Running {0} completed at simulation time {1}, actual run time: {2} seconds", of, od.ActiveModel.GetRunClock().d(), Math.Round(oh.TotalSeconds, 1)));
                         }
                         else
                         {
-                            oa(string.Format("Running {0} failed at simulation time {1}", of, od.ActiveModel.o().d()));
+                            oa(string.Format("Running {0} failed at simulation time {1}", of, od.ActiveModel.GetRunClock().d()));
                             oc = false;
                         }
                     }

@@ -476,7 +476,7 @@ namespace Commands {
             if(this.ActiveRun != null && !double.IsNaN(this.ActiveRun.GetSimulatedTime())) {
                 // Runs in neural-network training-data mode never show the time display. A null
                 // model compares as not equal, so the time is shown.
-                if(this.ActiveRun.ActiveModel?.Bl() != ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData) {
+                if(this.ActiveRun.ActiveModel?.GetRunMode() != ExperimentRunner.RunMode.GenerateNeuralNetworkTrainingData) {
                     command.SetVisible(true);
 
                     double timeAdvanceTime = 0;

@@ -117,10 +117,10 @@ namespace Commands
         private void StateDiagramControl_SelectionChanged(object sender, EventArgs e)
         {
             // A selection that is not a breakpoint is ignored.
-            if (_stateDiagramControl.ActiveModel == null || _stateDiagramControl.ActiveModel.o() == null)
+            if (_stateDiagramControl.ActiveModel == null || _stateDiagramControl.ActiveModel.GetRunClock() == null)
                 return;
 
-            Breakpoint breakpoint = _stateDiagramControl.ActiveModel.o().BreakSource as Breakpoint;
+            Breakpoint breakpoint = _stateDiagramControl.ActiveModel.GetRunClock().BreakSource as Breakpoint;
             if (breakpoint != null && simBrowserFromMain != null)
             {
                 int selectedIndex = NodeList.IndexOf(breakpoint);

@@ -34,8 +34,8 @@ internal abstract class ConstraintBase
 
     // When a logic run space is given, the context is built from the owner object and its
     // location. Otherwise it is built from the token's own parent link and parent.
-    if (constraintLogicRunSpace!=null) this.SetEvaluationContext( ConstraintHost().Context.an().A(OwnerObjectRunSpace,(ElementRunSpace)OwnerObjectRunSpace.CurrentLocationParent, LogicRunSpace.ParentObjectRunSpace2, TokenRunSpace.TableRows));
-    else this.SetEvaluationContext( ConstraintHost().Context.an().A(TokenRunSpace.ParentLink,(ElementRunSpace)TokenRunSpace.Parent, TokenRunSpace.ParentObjectRunSpace2, TokenRunSpace.TableRows));
+    if (constraintLogicRunSpace!=null) this.SetEvaluationContext( ConstraintHost().Context.GetRunSpacePool().A(OwnerObjectRunSpace,(ElementRunSpace)OwnerObjectRunSpace.CurrentLocationParent, LogicRunSpace.ParentObjectRunSpace2, TokenRunSpace.TableRows));
+    else this.SetEvaluationContext( ConstraintHost().Context.GetRunSpacePool().A(TokenRunSpace.ParentLink,(ElementRunSpace)TokenRunSpace.Parent, TokenRunSpace.ParentObjectRunSpace2, TokenRunSpace.TableRows));
 
 
 
@@ -190,9 +190,9 @@ internal abstract class ConstraintBase
     {
         if (IsCompleted) return true;
 
-        using (var logicInstrumentation = ConstraintHost().Context.CK()?.a("Check Constraint Logic (" + LogicRunSpace?.HierarchicalName + ")", LogicRunSpace?.Definition))
+        using (var logicInstrumentation = ConstraintHost().Context.GetProfileTimer()?.a("Check Constraint Logic (" + LogicRunSpace?.HierarchicalName + ")", LogicRunSpace?.Definition))
         {
-    using (var constraintInstrumentation = ConstraintHost().Context.CK()?.a("Check " + CsvEscaping.A(GetConstraintType().ToString()) + " Constraint", LogicRunSpace?.Definition))
+    using (var constraintInstrumentation = ConstraintHost().Context.GetProfileTimer()?.a("Check " + CsvEscaping.A(GetConstraintType().ToString()) + " Constraint", LogicRunSpace?.Definition))
     {
         bool wasMayProceed = GetCheckResult();
         SetCheckResult(CheckConstraintCore());
@@ -346,7 +346,7 @@ internal abstract class ConstraintBase
 
         LogicRunSpace = null;
         this.SetOwnerObjectRunSpace((ObjectRunSpace)null);
-        ConstraintHost().Context.an().A(EvaluationContext());
+        ConstraintHost().Context.GetRunSpacePool().A(EvaluationContext());
         
         this.SetEvaluationContext((ElementRunSpaceProxy)null);
         loggingConstraintTypeProperty = ResolvedSlot<ExpressionProperty>.Empty;

@@ -140,7 +140,7 @@ namespace Constraints
                         return;
                 }
                 else
-                {   using (ElementRunSpaceProxy proxy = this.GetTrigger().GetRunSpace().GetRunSpaceContext().an().A(associatedRunSpace ?? this.GetRunSpace().AssociatedObjectRunSpace, contextRunSpace ?? this.GetRunSpace().ContextElementRunSpace, this.GetRunSpace().ParentObjectRunSpace, this.GetRunSpace().GetTableRowReferences()))
+                {   using (ElementRunSpaceProxy proxy = this.GetTrigger().GetRunSpace().GetRunSpaceContext().GetRunSpacePool().A(associatedRunSpace ?? this.GetRunSpace().AssociatedObjectRunSpace, contextRunSpace ?? this.GetRunSpace().ContextElementRunSpace, this.GetRunSpace().ParentObjectRunSpace, this.GetRunSpace().GetTableRowReferences()))
                     {
                         if (condition.TestCondition(proxy, conditionRunSpace, this.GetIndex()) && (double)condition.Evaluate(proxy, conditionRunSpace, this.GetIndex()) <= 0.0)
                             return;

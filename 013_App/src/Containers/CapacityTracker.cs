@@ -111,7 +111,7 @@ internal class CapacityTracker
 		ResourceState = new ResourceStateMachine(this);
 		ResourceState.StateChanged += OnResourceStateChanged;
 		Owner.GetElementData().A(new ContextAction(OnCapacityStateChanged), (StateRunSpace.ArrayIndex?)null);
-		allocationEvent = ((ElementRunSpace)Owner).GetRunSpaceContext().Z().A();
+		allocationEvent = ((ElementRunSpace)Owner).GetRunSpaceContext().GetModelRecord().A();
 		allocationEvent.IsActive(false);
 		allocationEvent.Handler(new BreakpointHandler(OnAllocationEvent));
 		seizeRequestsView = ItemSetFactory.A<ResourceSeizure>(seizeRequests);
@@ -155,7 +155,7 @@ internal class CapacityTracker
 			SelectionRule = SelectionRuleEntry.Create((IRunSpaceContext)Owner, Resource.DynamicSelectionRuleProperty());
 			if (SelectionRule.GetRule() != null)
 			{
-				ElementRunSpaceProxy proxy = ((ElementRunSpace)Owner).GetRunSpaceContext().an().A(Owner, (ElementRunSpace)null, SelectionRule.GetRunSpace(), (RefSetCache)null);
+				ElementRunSpaceProxy proxy = ((ElementRunSpace)Owner).GetRunSpaceContext().GetRunSpacePool().A(Owner, (ElementRunSpace)null, SelectionRule.GetRunSpace(), (RefSetCache)null);
 				candidateSet = new CandidateSet(Owner, SelectionRule, proxy);
 			}
 			Owner.UpdateLogResourceUsage();
@@ -1269,7 +1269,7 @@ internal class CapacityTracker
 			string text = string.Format(ResourceStrings.asW(), reserver.HierarchicalName, amount.ToString(), Owner.HierarchicalName);
 			Owner.traceMethod(tokenRunSpace, ExperimentPhase.Member0, text);
 		}
-		TravelRequest reservation = ((ElementRunSpace)Owner).GetRunSpaceContext().ai().Rent(reserver, Owner, list, amount, duration);
+		TravelRequest reservation = ((ElementRunSpace)Owner).GetRunSpaceContext().GetTravelRequestPool().Rent(reserver, Owner, list, amount, duration);
 		reservations.Add(reservation);
 		ReservedAmount = ReservedAmount + reservation.Distance;
 		AdjustReservedFor(reserver, reservation.Distance);
@@ -1287,7 +1287,7 @@ internal class CapacityTracker
 		reservations.Remove(reservation);
 		ReservedAmount = ReservedAmount - reservation.Distance;
 		AdjustReservedFor(reserver, 0.0 - reservation.Distance);
-		((ElementRunSpace)Owner).GetRunSpaceContext().ai().Return(reservation);
+		((ElementRunSpace)Owner).GetRunSpaceContext().GetTravelRequestPool().Return(reservation);
 		AvailableCapacity = UnallocatedCapacity - ReservedAmount;
 		if (notify)
 		{
@@ -1328,7 +1328,7 @@ internal class CapacityTracker
 					reservations.RemoveAt(index);
 					ReservedAmount = ReservedAmount - reservation.Distance;
 					AdjustReservedFor(reserver, 0.0 - reservation.Distance);
-					((ElementRunSpace)Owner).GetRunSpaceContext().ai().Return(reservation);
+					((ElementRunSpace)Owner).GetRunSpaceContext().GetTravelRequestPool().Return(reservation);
 				}
 				else
 				{
@@ -1635,7 +1635,7 @@ internal class CapacityTracker
 		{
 			// This fallback is used only when there are no exception rows and the schedule is
 			// static.
-			CapacityDefinition = ((ElementRunSpace)Owner).GetRunSpaceContext().aN().A(schedule);
+			CapacityDefinition = ((ElementRunSpace)Owner).GetRunSpaceContext().GetWorkScheduleCache().A(schedule);
 		}
 		if (CapacityDefinition != null)
 		{
@@ -1662,7 +1662,7 @@ internal class CapacityTracker
 			{
 				scope = null;
 			}
-			using (ElementRunSpaceProxy proxy = ((ElementRunSpace)owner).GetRunSpaceContext().an().A((ObjectRunSpace)null, (ElementRunSpace)owner, owner, new RefSetCache(((ElementRunSpace)owner).GetRunSpaceContext(), null)))
+			using (ElementRunSpaceProxy proxy = ((ElementRunSpace)owner).GetRunSpaceContext().GetRunSpacePool().A((ObjectRunSpace)null, (ElementRunSpace)owner, owner, new RefSetCache(((ElementRunSpace)owner).GetRunSpaceContext(), null)))
 			{
 				int rowCount = resource.Cm().A((IRunSpaceContext)proxy, owner.ParentObjectRunSpace2, scope);
 				for (int row = 0; row < rowCount; row++)
@@ -1750,11 +1750,11 @@ internal class CapacityTracker
 			{
 				schedule = new App.Experimentation.WorkSchedule(resource.definition as FacilityModel, false);
 			}
-			return new Schedule2(schedule, owner.GetTimeSource(), ((ElementRunSpace)owner).GetRunSpaceContext().an().A(owner, (ElementRunSpace)null, owner.ParentObjectRunSpace2, new RefSetCache(((ElementRunSpace)owner).GetRunSpaceContext(), null)), owner.ParentObjectRunSpace2, dayExceptions.ToArray(), periodExceptions.ToArray());
+			return new Schedule2(schedule, owner.GetTimeSource(), ((ElementRunSpace)owner).GetRunSpaceContext().GetRunSpacePool().A(owner, (ElementRunSpace)null, owner.ParentObjectRunSpace2, new RefSetCache(((ElementRunSpace)owner).GetRunSpaceContext(), null)), owner.ParentObjectRunSpace2, dayExceptions.ToArray(), periodExceptions.ToArray());
 		}
 		if (schedule != null && !schedule.IsStatic)
 		{
-			return new Schedule2(schedule, owner.GetTimeSource(), ((ElementRunSpace)owner).GetRunSpaceContext().an().A(owner, (ElementRunSpace)null, owner.ParentObjectRunSpace2, new RefSetCache(((ElementRunSpace)owner).GetRunSpaceContext(), null)), owner.ParentObjectRunSpace2, null, null);
+			return new Schedule2(schedule, owner.GetTimeSource(), ((ElementRunSpace)owner).GetRunSpaceContext().GetRunSpacePool().A(owner, (ElementRunSpace)null, owner.ParentObjectRunSpace2, new RefSetCache(((ElementRunSpace)owner).GetRunSpaceContext(), null)), owner.ParentObjectRunSpace2, null, null);
 		}
 		return null;
 	}

@@ -336,12 +336,12 @@ namespace EntityTokens
 			AldaLix.Vector3 pt = new AldaLix.Vector3(double.NaN, double.NaN, double.NaN);
 			// Without the context object, the result is a vector of NaN values. NaN is also used
 			// when latitude is outside ±90 or longitude is outside ±180.
-			if (((ElementRunSpace)objectRunSpace)?.GetRunSpaceContext()?.Cq() != null)
+			if (((ElementRunSpace)objectRunSpace)?.GetRunSpaceContext()?.GetStatisticsLogger() != null)
 			{
 				double dLat = valueStack[tos - 2].GetNumber(), dLon = valueStack[tos - 1].GetNumber();
 				if (System.Math.Abs(dLat) <= 90 && System.Math.Abs(dLon) <= 180)
 				{
-					pt = ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().Cq().GeographicToWorld(new AldaLix.GeographicPoint(dLat, dLon));
+					pt = ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().GetStatisticsLogger().GeographicToWorld(new AldaLix.GeographicPoint(dLat, dLon));
 				}
 			}
 			// Two arguments become one vector, so the stack shrinks by one. The result replaces

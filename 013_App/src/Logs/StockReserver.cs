@@ -270,7 +270,7 @@ internal class StockReserver
             {
                 // The first rule for a given (phase, area) pair acquires a selector; later rules
                 // with the same pair are added to that selector.
-                _selectors.Add(Entity().GetRunSpaceContext().aw().Acquire(this, rule.PhaseNumber, rule.StartingStorageArea));
+                _selectors.Add(Entity().GetRunSpaceContext().GetCandidatePool().Acquire(this, rule.PhaseNumber, rule.StartingStorageArea));
                 index = _selectors.Count - 1;
                 _selectorIndices.Add((rule.PhaseNumber, rule.StartingStorageArea), index);
             }
@@ -314,7 +314,7 @@ internal class StockReserver
     {
         foreach (StockSelector selector in _selectors)
         {
-            Entity().GetRunSpaceContext().aw().Release(selector);
+            Entity().GetRunSpaceContext().GetCandidatePool().Release(selector);
         }
 
         _selectors.Clear();

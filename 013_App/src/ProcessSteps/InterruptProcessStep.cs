@@ -198,7 +198,7 @@ namespace ProcessSteps
             // candidate may be interrupted.
             int maxInterrupts = GetLimit(context);
 
-            InterruptionProcessorPool processorPool = ((ElementRunSpace)context).GetRunSpaceContext().ae();
+            InterruptionProcessorPool processorPool = ((ElementRunSpace)context).GetRunSpaceContext().GetInterruptionProcessorPool();
             InterruptionProcessor processor = processorPool.Acquire(context, ruleEntry, maxInterrupts, action);
             // Candidates are collected and selected only when the processor allows at least one
             // interrupt. With a limit of zero or less, the pending list is expected to stay empty.
@@ -243,7 +243,7 @@ namespace ProcessSteps
                 // token runs.
                 interruptedToken.AddCompletedHandler(new EventHandler<ElementEventArgs>(interrupt.OnDelayElapsed));
 
-                ScheduledItem scheduledItem = ((ElementRunSpace)context).GetRunSpaceContext().Z().A();
+                ScheduledItem scheduledItem = ((ElementRunSpace)context).GetRunSpaceContext().GetModelRecord().A();
                 scheduledItem.Handler(AlternateExit.bk());
                 scheduledItem.State(interruptedToken);
                 interruptedToken.A(scheduledItem);

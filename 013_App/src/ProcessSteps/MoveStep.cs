@@ -210,7 +210,7 @@ namespace ProcessSteps
             }
             // A single request collects every row. Its null rule, priority and condition arguments
             // leave those settings to the per-row slots passed below.
-            SeizeRequest moveRequest = ((ElementRunSpace)context).GetRunSpaceContext().aD().A(context, owner, (EnumPropertyItem)null, (ExpressionProperty)null, (ExpressionProperty)null, false);
+            SeizeRequest moveRequest = ((ElementRunSpace)context).GetRunSpaceContext().GetReleaseHandler().A(context, owner, (EnumPropertyItem)null, (ExpressionProperty)null, (ExpressionProperty)null, false);
 
             for (int rowCount = ResourceMoveRequestsProperty.A(context, context.ParentObjectRunSpace2, (ElementRunSpace)null), i = 0; i < rowCount; i++)
             {
@@ -267,7 +267,7 @@ namespace ProcessSteps
                 return true;
             }
 
-            RequestBatch requestBatch = ((ElementRunSpace)owner).GetRunSpaceContext().ac().A(moveRequest);
+            RequestBatch requestBatch = ((ElementRunSpace)owner).GetRunSpaceContext().GetRequestBatchPool().A(moveRequest);
 
             for (int i = 0; i < moveRequest.PoolIndex; i++)
             {

@@ -329,7 +329,7 @@ namespace ProcessSteps
 
 				// A runtime warning is short-circuited to the main exit only when the context
 				// object exists and its state reads as zero.
-				if (NameComparer.A(notificationType, Dorvetec.DorvetecEnums.NotificationType.Warning.ToString()) && ((ElementRunSpace)runSpace).GetRunSpaceContext().n() != null && (int)((ElementRunSpace)runSpace).GetRunSpaceContext().n().GetResourceState() == 0)
+				if (NameComparer.A(notificationType, Dorvetec.DorvetecEnums.NotificationType.Warning.ToString()) && ((ElementRunSpace)runSpace).GetRunSpaceContext().GetModelObject() != null && (int)((ElementRunSpace)runSpace).GetRunSpaceContext().GetModelObject().GetResourceState() == 0)
 				{
 					return ExitRouting.MainExit;
 				}

@@ -294,7 +294,7 @@ namespace ProcessSteps {
 				// The reserver is obtained from the run-space context for this entity, token and
 				// the step's selection rules, and is handed back to the same context after the
 				// loop, so every path through the branch gives it back.
-				Logs.StockReserver reserver = (((App.Elements.ElementRunSpace) token).GetRunSpaceContext().aW()).Rent(entity, token, SelectionRules());
+				Logs.StockReserver reserver = (((App.Elements.ElementRunSpace) token).GetRunSpaceContext().GetStockReserverPool()).Rent(entity, token, SelectionRules());
 				int index = 0;
 				// The loop runs only while the reserver's Storage is this same entity instance and
 				// the index is inside the entity's list; if the reserver ends up holding any other
@@ -318,7 +318,7 @@ namespace ProcessSteps {
 						index++;
 					}
 				}
-				((App.Elements.ElementRunSpace) token).GetRunSpaceContext().aW().Return(reserver);
+				((App.Elements.ElementRunSpace) token).GetRunSpaceContext().GetStockReserverPool().Return(reserver);
 			}
 			// The original token always leaves through the primary exit, whether or not anything
 			// was reserved; copies for each reservation leave earlier, from SaveReservation.
@@ -367,10 +367,10 @@ namespace ProcessSteps {
 				if(token.TraceFlag) {
 					// The trace message gives the current time in the unit chosen by unit type 1,
 					// and the next run number as the current count plus one.
-					string message = string.Format(AddInContexts.ResourceStrings.aTO(), ((App.Elements.ElementRunSpace) token).GetRunSpaceContext().A(token.GetTimeSource().d(), (Dorvetec.DorvetecEnums.UnitType) 1).ToString(), ((App.Elements.ElementRunSpace) token).GetRunSpaceContext().A((Dorvetec.DorvetecEnums.UnitType) 1), (((App.Elements.ElementRunSpace) token).GetRunSpaceContext().BL() + 1).ToString());
+					string message = string.Format(AddInContexts.ResourceStrings.aTO(), ((App.Elements.ElementRunSpace) token).GetRunSpaceContext().A(token.GetTimeSource().d(), (Dorvetec.DorvetecEnums.UnitType) 1).ToString(), ((App.Elements.ElementRunSpace) token).GetRunSpaceContext().A((Dorvetec.DorvetecEnums.UnitType) 1), (((App.Elements.ElementRunSpace) token).GetRunSpaceContext().GetExecutionNumber() + 1).ToString());
 					token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
 					// In interactive mode a second trace line is written.
-					if(((App.Elements.ElementRunSpace) token).GetRunSpaceContext().Bl() == AddInRegistry.ExperimentRunner.RunMode.InteractiveMode) {
+					if(((App.Elements.ElementRunSpace) token).GetRunSpaceContext().GetRunMode() == AddInRegistry.ExperimentRunner.RunMode.InteractiveMode) {
 						token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, AddInContexts.ResourceStrings.aTo());
 					}
 				}

@@ -142,7 +142,7 @@ class ReserveBinsInstance : DefinitionBase<ReserveBinsDefinition>
         {
             // A reserver is taken from the run-space context for this entity, and the same context
             // gets it back below.
-            StockReserver reservationSelectionProcess = (context as ElementRunSpace).GetRunSpaceContext().aW().Rent(entityRoute, context, SelectionRules());
+            StockReserver reservationSelectionProcess = (context as ElementRunSpace).GetRunSpaceContext().GetStockReserverPool().Rent(entityRoute, context, SelectionRules());
             var ruleIndex = 0;
             // The loop stops when the reserver no longer points to this entity or when every rule
             // has been tried without success.
@@ -165,7 +165,7 @@ class ReserveBinsInstance : DefinitionBase<ReserveBinsDefinition>
                     ++ruleIndex;
                 }
             }
-            (context as ElementRunSpace).GetRunSpaceContext().aW().Return(reservationSelectionProcess);
+            (context as ElementRunSpace).GetRunSpaceContext().GetStockReserverPool().Return(reservationSelectionProcess);
         }
         // The primary exit is always taken, even when nothing was reserved.
         PrimaryExit.A(context, true);

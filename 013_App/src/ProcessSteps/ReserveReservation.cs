@@ -341,7 +341,7 @@ namespace ProcessSteps
 			StockBuffer inventoryRunSpace = materialRunSpace?.ResolveRunLogic(context, siteObjectRunSpace);
 			if (inventoryRunSpace is not null)
 			{
-				((ElementRunSpace)context).GetRunSpaceContext().aX().Rent(inventoryRunSpace, context, ownerObjectRunSpace, billOfMaterialsGroupRunSpace, billOfMaterialsRunSpace, materialName, lotID, quantity, reservationTimeout);
+				((ElementRunSpace)context).GetRunSpaceContext().GetStockReservationPool().Rent(inventoryRunSpace, context, ownerObjectRunSpace, billOfMaterialsGroupRunSpace, billOfMaterialsRunSpace, materialName, lotID, quantity, reservationTimeout);
 				// The direct fill is tallied only when the run context flag is set, and only after
 				// the reservation call.
 				if (((ElementRunSpace)context).GetRunSpaceContext().Cj())

@@ -302,7 +302,7 @@ namespace ProcessSteps
 
             // The visit request takes either the single transporter or the list, whichever the
             // transporter type selects.
-            NodeRidePickupVisit pr = ((ElementRunSpace)iet).GetRunSpaceContext().aC().Get(
+            NodeRidePickupVisit pr = ((ElementRunSpace)iet).GetRunSpaceContext().GetRidePickupVisitPool().Get(
                 iet, waitAction, et,
                 transporterType == TransporterType.Specific ? new VisitTarget(transferContext) : new VisitTarget(transferList),
                 SelectionConditionProperty(),

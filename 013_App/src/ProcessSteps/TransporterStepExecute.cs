@@ -122,7 +122,7 @@ namespace ProcessSteps
 			{
 				// Planned visits are read from the facility of the model object running this
 				// process, not from the entity's current facility.
-				var QueueStorage = ((ObjectRunSpace)processExecution.GetRunSpaceContext().O()).GetHierarchicalDisplayName().VisitQueue();
+				var QueueStorage = ((ObjectRunSpace)processExecution.GetRunSpaceContext().GetRootRunSpace()).GetHierarchicalDisplayName().VisitQueue();
 
 				// Get the selection target
 				TripSelectionGoal SelectionGoal = (TripSelectionGoal)this.SelectionGoalProperty().GetEnumValue(processExecution, processExecution.ParentObjectRunSpace2);

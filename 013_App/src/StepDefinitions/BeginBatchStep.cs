@@ -99,7 +99,7 @@ namespace StepDefinitions
             // state and location checks and never enqueues the entity.
             if ((Dorvetec.DorvetecEnums.BatchCategories)(object)this.BatchQueueTypeProperty.GetEnumValue((AutoCompleteProviders.IRunSpaceContext)token, token.ParentObjectRunSpace2) == (Dorvetec.DorvetecEnums.BatchCategories)0)
             {
-                ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().aB().A(token, entity, batchLogic);
+                ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetStagePool().A(token, entity, batchLogic);
                 return;
             }
             // For the other categories the entity must be in its default state (zero). It also
@@ -118,7 +118,7 @@ namespace StepDefinitions
             // The entity is enqueued before it is handed to the second batch handler. That handler
             // therefore sees it already queued.
             entity.EnqueueEntity(token);
-            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().ab().Rent(token, entity, batchLogic);
+            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetBatchMemberPool().Rent(token, entity, batchLogic);
         }
     }
 
@@ -164,7 +164,7 @@ namespace StepDefinitions
                     token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
                 }
                 token.GetValidTimeStep()?.Suspend();
-                AgentStatistics.ScheduledItem item = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().Z().A();
+                AgentStatistics.ScheduledItem item = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetModelRecord().A();
                 item.Handler(this.delayElapsedHandler);
                 item.State(token);
                 // Due time is the absolute time 0.0, not an offset. The continuation is therefore

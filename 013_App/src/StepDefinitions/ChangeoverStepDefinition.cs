@@ -202,7 +202,7 @@ namespace StepDefinitions
             // directly and completes at once.
             if (delay > 0.0)
             {
-                AgentStatistics.ScheduledItem item = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().Z().A();
+                AgentStatistics.ScheduledItem item = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetModelRecord().A();
                 item.DueTime(token.GetTimeSource().d() + delay);
                 // The snapshot starts with 0 accumulated duration. Each interruption adds the time
                 // run so far.

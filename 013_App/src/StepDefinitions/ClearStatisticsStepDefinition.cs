@@ -100,10 +100,10 @@ namespace StepDefinitions
                 if (token.TraceFlag)
                 {
                     string format = AddInContexts.ResourceStrings.aqr();
-                    var arg = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().O().HierarchicalName;
+                    var arg = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetRootRunSpace().HierarchicalName;
                     token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, string.Format(format, arg));
                 }
-                ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().O().Initialize(false, true);
+                ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetRootRunSpace().Initialize(false, true);
             }
             else
             {

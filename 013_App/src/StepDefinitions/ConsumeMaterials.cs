@@ -271,7 +271,7 @@ namespace StepDefinitions
 				PrimaryExit.A(token, false);
 				return;
 			}
-			AllocationBatch request = token.GetRunSpaceContext().aa().Acquire(token, ownerObjectRunSpace, MustSimultaneouslyConsume().A(token, token.ParentObjectRunSpace2));
+			AllocationBatch request = token.GetRunSpaceContext().GetProcessController().Acquire(token, ownerObjectRunSpace, MustSimultaneouslyConsume().A(token, token.ParentObjectRunSpace2));
 			// The step's own properties form the first line, with row index -1 and no skip
 			// condition. Only table rows can be skipped.
 			AddConsumptionRequirements(token, ownerObjectRunSpace, request, new ResolvedSlot<EnumPropertyItem>(ConsumptionType()), new ResolvedSlot<ObjectReferenceProperty>(MaterialName()), new ResolvedSlot<EnumPropertyItem>(InventorySiteType()), new ResolvedSlot<ObjectNameProperty>(SiteObjectName()), new ResolvedSlot<ObjectReferenceProperty>(BOMName()), new ResolvedSlot<ObjectReferenceProperty>(BOMGroupName()), new ResolvedSlot<ExpressionProperty>(Quantity()), new ResolvedSlot<ExpressionProperty>(LotId()), new ResolvedSlot<EnumPropertyItem>(RecordMaterialCost()), new ResolvedSlot<ObjectReferenceProperty>(OnConsumedProcess()), ResolvedSlot<ExpressionProperty>.Empty, -1);
@@ -305,7 +305,7 @@ namespace StepDefinitions
 			// material. The empty request is handed back and the step completes at once.
 			if (request.ItemCount() == 0)
 			{
-				token.GetRunSpaceContext().aa().Release(request);
+				token.GetRunSpaceContext().GetProcessController().Release(request);
 				PrimaryExit.A(token, false);
 			}
 			else if (ImmediatelyTryConsume().A(token, token.ParentObjectRunSpace2) || token.GetRunSpaceContext().bq())

@@ -637,7 +637,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
             }
             if (entity.ElementData == null)
             {
-                entity.ElementData = ((ElementRunSpace)entity).GetRunSpaceContext().au().Create(entity);
+                entity.ElementData = ((ElementRunSpace)entity).GetRunSpaceContext().GetStockRequirementsFactory().Create(entity);
             }
             entity.ElementData.AddRequirement(id, material, quantity);
         }

@@ -119,7 +119,7 @@ namespace StepDefinitions
 
         private App.Tables.ElementRunSpaceProxy OwnerRunSpace()
         {
-            return owner.GetTaskSequence().GetRunSpaceContext().an().A(owner.GetOwnerObject(), (App.Elements.ElementRunSpace)null, owner.GetTaskSequence().ParentObjectRunSpace2, (App.Definitions.RefSetCache)null);
+            return owner.GetTaskSequence().GetRunSpaceContext().GetRunSpacePool().A(owner.GetOwnerObject(), (App.Elements.ElementRunSpace)null, owner.GetTaskSequence().ParentObjectRunSpace2, (App.Definitions.RefSetCache)null);
         }
 
         /// <summary>
@@ -477,7 +477,7 @@ namespace StepDefinitions
                 {
                     double probability = GetProbability();
                     AddInRegistry.SimulationRun run = owner.GetTaskSequence().GetRunSpaceContext();
-                    double draw = run.Y().A(owner.GetLastIndex()).A(0.0, 1.0, run.y());
+                    double draw = run.GetRandomStreams().A(owner.GetLastIndex()).A(0.0, 1.0, run.GetRandomnessDisabled());
                     return draw <= probability;
                 }
                 default:

@@ -342,7 +342,7 @@ internal class PooledStepRun : IDisposable
 		if (Connector() != null)
 		{
 			Connector().StatusChanged -= constraintStatusHandler;
-			Connector().Context.aq().Return(Connector());
+			Connector().Context.GetReservationPool().Return(Connector());
 			SetConnector(null);
 		}
 		SetNextPooled(null);

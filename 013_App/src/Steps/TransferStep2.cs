@@ -969,7 +969,7 @@ namespace Steps
             if (regulator == null && pathPlanner?.CanPlanPath(exc, itemToTransfer) == true)
             {
                 // The path planner handles the transfer
-                ((ElementRunSpace)itemToTransfer).GetRunSpaceContext().aT().A(pathPlanner, exc, itemToTransfer);
+                ((ElementRunSpace)itemToTransfer).GetRunSpaceContext().GetLinkTransferPool().A(pathPlanner, exc, itemToTransfer);
                 return;
             }
 

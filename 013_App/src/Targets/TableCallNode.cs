@@ -50,7 +50,7 @@ internal class TableCallNode : App.ModelHelper.ExpressionNode, App.ModelHelper.I
                     if ((int)state.GetUnitType() != 0 && (int)state.GetValue().ResultType == 0)
                     {
                         Engine.InvokeContext.InvokeState converted = state;
-                        converted.SetValue((Engine.ExpressionValue)Csv.UnitConverter.ConvertFromBase(modelLengthUnitType, modelLengthUnitTypeAxis, objectRunSpace != null ? ((App.Elements.ElementRunSpace)objectRunSpace).GetRunSpaceContext().p() : null, (double)state.GetValue()));
+                        converted.SetValue((Engine.ExpressionValue)Csv.UnitConverter.ConvertFromBase(modelLengthUnitType, modelLengthUnitTypeAxis, objectRunSpace != null ? ((App.Elements.ElementRunSpace)objectRunSpace).GetRunSpaceContext().GetUnitConversions() : null, (double)state.GetValue()));
                         state = converted;
                     }
                     result = state.GetValue();

@@ -786,13 +786,13 @@ namespace Targets
             {
                 if (this.valueExpression.CompiledExpression != null)
                 {
-                    using (var context = ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().aO().A(runSpace, (App.Elements.ElementRunSpace)null, runSpace, table, runSpace, rowIndex))
+                    using (var context = ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().GetRunSpaceContextPool().A(runSpace, (App.Elements.ElementRunSpace)null, runSpace, table, runSpace, rowIndex))
                     {
                         var reporter = new AutoCompleteProviders.ThrowingErrorSink();
                         // The status starts as the within-bounds label, and the bounds type as
                         // WithinBounds. Each branch below only overrides them.
                         string status = this.GetWithinBoundsLabelOrDefault();
-                        Engine.ExpressionValue value = this.valueExpression.CompiledExpression.GetExpressionValue(context, runSpace, null, this.GetUnitType(), this.valueExpression.GetUnitCode(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().p(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().y(), reporter);
+                        Engine.ExpressionValue value = this.valueExpression.CompiledExpression.GetExpressionValue(context, runSpace, null, this.GetUnitType(), this.valueExpression.GetUnitCode(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().GetUnitConversions(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().GetRandomnessDisabled(), reporter);
                         Dorvetec.Containers.BoundsType bounds = Dorvetec.Containers.BoundsType.WithinBounds;
                         double upperBound = double.NaN;
                         double lowerBound = double.NaN;
@@ -820,7 +820,7 @@ namespace Targets
                             // because comparisons with NaN are false.
                             if (this.upperBoundExpression.CompiledExpression != null)
                             {
-                                upperBound = (double)this.upperBoundExpression.CompiledExpression.GetExpressionValue(context, runSpace, null, this.GetUnitType(), this.upperBoundExpression.GetUnitCode(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().p(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().y(), reporter);
+                                upperBound = (double)this.upperBoundExpression.CompiledExpression.GetExpressionValue(context, runSpace, null, this.GetUnitType(), this.upperBoundExpression.GetUnitCode(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().GetUnitConversions(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().GetRandomnessDisabled(), reporter);
                                 if (value > (Engine.ExpressionValue)upperBound)
                                 {
                                     status = this.GetAboveUpperBoundLabelOrDefault();
@@ -829,7 +829,7 @@ namespace Targets
                             }
                             if (this.lowerBoundExpression.CompiledExpression != null)
                             {
-                                lowerBound = (double)this.lowerBoundExpression.CompiledExpression.GetExpressionValue(context, runSpace, null, this.GetUnitType(), this.lowerBoundExpression.GetUnitCode(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().p(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().y(), reporter);
+                                lowerBound = (double)this.lowerBoundExpression.CompiledExpression.GetExpressionValue(context, runSpace, null, this.GetUnitType(), this.lowerBoundExpression.GetUnitCode(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().GetUnitConversions(), ((App.Elements.ElementRunSpace)runSpace).GetRunSpaceContext().GetRandomnessDisabled(), reporter);
                                 if (value < (Engine.ExpressionValue)lowerBound)
                                 {
                                     status = this.GetBelowLowerBoundLabelOrDefault();

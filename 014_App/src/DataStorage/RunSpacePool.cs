@@ -23,7 +23,7 @@ internal class RunSpacePool
     global::App.Tokens.TokenRunSpace element;
     if (runSpaceDestructionStack == null)
     {
-      element = (clileRunSpaceCreator.CreateElementRunSpace(context.O(), context) as global::App.Tokens.TokenRunSpace)!;
+      element = (clileRunSpaceCreator.CreateElementRunSpace(context.GetRootRunSpace(), context) as global::App.Tokens.TokenRunSpace)!;
     }
     else
     {

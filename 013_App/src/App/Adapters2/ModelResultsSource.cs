@@ -90,7 +90,7 @@ namespace App.Adapters2
 				{
 					return null;
 				}
-				return runner.ActiveModel?.o().e();
+				return runner.ActiveModel?.GetRunClock().e();
 			}
 		}
 

@@ -830,7 +830,7 @@ namespace App.Model
         /// </summary>
         public void Recycle()
         {
-            ((ElementRunSpace)entity).GetRunSpaceContext().al().RecycleTransfer(this);
+            ((ElementRunSpace)entity).GetRunSpaceContext().GetFlowTransferPool().RecycleTransfer(this);
         }
         /// <summary>
         /// Only the references and the rate are reset. The enum and policy fields keep stale values

@@ -611,7 +611,7 @@ namespace App.Collections
                 if (stockQuantRunSpace == null)
                     stockQuantRunSpace = container.CreateQuant(entity, destinationEntity.GetMaterial());
 
-                reservation = ((ElementRunSpace)entity).GetRunSpaceContext().av().Create(entity, GetLocation().ReservationType(), corrected, destinationEntity, stockQuantRunSpace);
+                reservation = ((ElementRunSpace)entity).GetRunSpaceContext().GetStockReservationFactory().Create(entity, GetLocation().ReservationType(), corrected, destinationEntity, stockQuantRunSpace);
                 return true;
             }
             else

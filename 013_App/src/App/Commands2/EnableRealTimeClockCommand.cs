@@ -40,7 +40,7 @@ namespace App.Commands2
             }
             // Stays disabled when the first run check holds, the run cannot continue, and it is
             // either not in interactive mode or has animation off.
-            if (runner.Be() && !runner.CanContinue() && (runner.ActiveModel?.Bl() != ExperimentRunner.RunMode.InteractiveMode || !runner.AnimationEnabled))
+            if (runner.Be() && !runner.CanContinue() && (runner.ActiveModel?.GetRunMode() != ExperimentRunner.RunMode.InteractiveMode || !runner.AnimationEnabled))
             {
                 command.SetEnabled(false);
                 return;

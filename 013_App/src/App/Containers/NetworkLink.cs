@@ -1092,10 +1092,10 @@ namespace App.Containers
 							traveler.linkIndex = exitSegment;
 							((Agent2)traveler).IsReportable().a(exitDirection);
 							((Agent2)traveler).IsReportable().a(exitNode.GRb);
-							ScheduledItem movementEvent = ((ElementRunSpace)traveler).GetRunSpaceContext().Z().A();
+							ScheduledItem movementEvent = ((ElementRunSpace)traveler).GetRunSpaceContext().GetModelRecord().A();
 							movementEvent.State(traveler.GetIsInitialized());
 							runtime.ProcessMovementEvent(movementEvent);
-							((ElementRunSpace)traveler).GetRunSpaceContext().Z().A(movementEvent);
+							((ElementRunSpace)traveler).GetRunSpaceContext().GetModelRecord().A(movementEvent);
 						}
 						else
 						{

@@ -119,7 +119,7 @@ namespace App.Drawing
 
 		private void OnRunSpaceChanged(object sender, EventArgs e)
 		{
-			UpdateGraphics(DisplayGroupKind.Animated, ((ExperimentRunner)sender).ActiveModel?.O(), AnimationUpdateContext);
+			UpdateGraphics(DisplayGroupKind.Animated, ((ExperimentRunner)sender).ActiveModel?.GetRootRunSpace(), AnimationUpdateContext);
 		}
 
 		private void OnRunSpaceReset(object sender, EventArgs e)

@@ -692,7 +692,7 @@ namespace App.Experimentation
             // The constraint is evaluated in a scratch runspace. Each of this scenario's control
             // values is first copied onto its context object, so the expression sees this
             // scenario's inputs.
-            var scenarioProcessingContext = (definition as Experiment2).ScratchRunspace().O();
+            var scenarioProcessingContext = (definition as Experiment2).ScratchRunspace().GetRootRunSpace();
 
             var context = (scenarioProcessingContext.Definition as App.Facility.AttachedObjectType);
 			foreach (var member in this.propertyGroup.BY())
@@ -708,7 +708,7 @@ namespace App.Experimentation
 			try
 			{
                 return new ConstraintValue(
-							   (double)parsedExpr.GetExpressionValue(null, scenarioProcessingContext, null, default(Dorvetec.DorvetecEnums.UnitType), 0, ((App.Elements.ElementRunSpace)scenarioProcessingContext).GetRunSpaceContext().p(), false, new ThrowingErrorSink())
+							   (double)parsedExpr.GetExpressionValue(null, scenarioProcessingContext, null, default(Dorvetec.DorvetecEnums.UnitType), 0, ((App.Elements.ElementRunSpace)scenarioProcessingContext).GetRunSpaceContext().GetUnitConversions(), false, new ThrowingErrorSink())
 						   , cstrMeta);
 			}
 			catch (ExpressionException)

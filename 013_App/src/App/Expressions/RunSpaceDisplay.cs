@@ -82,7 +82,7 @@ namespace App.Expressions
 		{
 			// A detached object has no run space to show, so it is skipped.
 			if (attachedObject.Parent == null) return;
-			var runSpace = (ObjectRunSpace)attachedObject.GetRunSpace(((ExperimentRunner)sender).ActiveModel.O());
+			var runSpace = (ObjectRunSpace)attachedObject.GetRunSpace(((ExperimentRunner)sender).ActiveModel.GetRootRunSpace());
 			foreach (IDisplayInstance tile in this.y())
 			{
 				tile.UpdateGraphics(
@@ -99,7 +99,7 @@ namespace App.Expressions
 		private void OnRunSpaceRefreshed(object sender, EventArgs e)
 		{
 			if (attachedObject.Parent == null) return;
-			var runSpace = (ObjectRunSpace)attachedObject.GetRunSpace(((ExperimentRunner)sender).ActiveModel.O());
+			var runSpace = (ObjectRunSpace)attachedObject.GetRunSpace(((ExperimentRunner)sender).ActiveModel.GetRootRunSpace());
 			foreach (IDisplayInstance tile in this.y())
 			{
 				tile.UpdateGraphics(
@@ -135,7 +135,7 @@ namespace App.Expressions
 	    /// <summary>
 	    /// Null unless an object, an active run and a parent are all present.
 	    /// </summary>
-	    public ObjectRunSpace ObjectRunSpace => this.attachedObject != null && this.runner != null && this.runner.Be() && this.attachedObject.Parent != null ? (ObjectRunSpace)this.attachedObject.GetRunSpace(this.runner.ActiveModel.O()) : null;
+	    public ObjectRunSpace ObjectRunSpace => this.attachedObject != null && this.runner != null && this.runner.Be() && this.attachedObject.Parent != null ? (ObjectRunSpace)this.attachedObject.GetRunSpace(this.runner.ActiveModel.GetRootRunSpace()) : null;
 
 	    public void Dispose()
 		{

@@ -165,7 +165,7 @@ namespace App.Expressions2
 			this.processElement = processElement;
 			this.selectionRule = selectionRule;
 			this.maxInterrupts = maxInterrupts;
-			this.pendingInterruptPool = ((ElementRunSpace)this.processElement).GetRunSpaceContext().aF();
+			this.pendingInterruptPool = ((ElementRunSpace)this.processElement).GetRunSpaceContext().GetPendingInterruptPool();
 			this.interruptAction = interruptAction;
 		}
 		public TokenRunSpace ProcessElement
@@ -451,7 +451,7 @@ namespace App.Expressions2
 			{
 				if (this.interruptAction == Dorvetec.DorvetecEnums.InterruptedProcessAction.EndProcess)
 				{
-					((ElementRunSpace)this.ProcessElement).GetRunSpaceContext().Z().A(this.Candidate);
+					((ElementRunSpace)this.ProcessElement).GetRunSpaceContext().GetModelRecord().A(this.Candidate);
 					this.ProcessElement.aO().DisposeToken(this.ProcessElement);
 				}
 				else
@@ -482,7 +482,7 @@ namespace App.Expressions2
 					}
 				}
 			}
-			((ElementRunSpace)this.ProcessElement).GetRunSpaceContext().aF().Release(this);
+			((ElementRunSpace)this.ProcessElement).GetRunSpaceContext().GetPendingInterruptPool().Release(this);
 		}
 		internal void Clear()
 		{

@@ -430,7 +430,7 @@ namespace App.Expressions2
             ProcessingSegment previous = entity.NeedsDefaultCostCenter();
             int savedCurrentIndex = currentIndex;
             entity.A(this);
-            using (ElementRunSpaceProxy proxy = owner.GetRunSpaceContext().an().A(entity, owner.ParentObjectRunSpace2, owner.ParentObjectRunSpace2, null))
+            using (ElementRunSpaceProxy proxy = owner.GetRunSpaceContext().GetRunSpacePool().A(entity, owner.ParentObjectRunSpace2, owner.ParentObjectRunSpace2, null))
             {
                 for (int i = first; i <= last; i++)
                 {
@@ -672,9 +672,9 @@ namespace App.Expressions2
             // With no batch in progress the duration is undefined, so NaN is returned.
             if (batchIndex > 0)
             {
-                using (ElementRunSpaceProxy proxy = activity.GetRunSpaceContext().an().A(segment.GetContext(), activity.ParentObjectRunSpace2, activity.ParentObjectRunSpace2, null))
+                using (ElementRunSpaceProxy proxy = activity.GetRunSpaceContext().GetRunSpacePool().A(segment.GetContext(), activity.ParentObjectRunSpace2, activity.ParentObjectRunSpace2, null))
                 {
-                    result = activity.GetDuration(proxy, this, activity.GetRunSpaceContext().y());
+                    result = activity.GetDuration(proxy, this, activity.GetRunSpaceContext().GetRandomnessDisabled());
                 }
             }
             else

@@ -667,14 +667,14 @@ namespace App.Facility
         {
             if (this.IsRuntimeActive())
             {
-                action((ObjectRunSpace)this.Runtime.ActiveModel.O());
+                action((ObjectRunSpace)this.Runtime.ActiveModel.GetRootRunSpace());
             }
 
             foreach (FacilityModel childObject in this.EnumerateChildModels())
             {
                 if (childObject.IsRuntimeActive())
                 {
-                    action((ObjectRunSpace)childObject.Runtime.ActiveModel.O());
+                    action((ObjectRunSpace)childObject.Runtime.ActiveModel.GetRootRunSpace());
                 }
             }
         }

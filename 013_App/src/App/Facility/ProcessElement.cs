@@ -173,7 +173,7 @@ namespace App.Facility
         /// </summary>
         public int InterfaceProcessRepeatCount()
         {
-            ProcessFlow processFlow = Parent?.Runtime?.DtE?.O().InterfaceProcessRunSpaces?[RunSpaceIndex];
+            ProcessFlow processFlow = Parent?.Runtime?.DtE?.GetRootRunSpace().InterfaceProcessRunSpaces?[RunSpaceIndex];
             if (processFlow != null)
             {
                 return processFlow.TokenCount;

@@ -88,7 +88,7 @@ namespace App.FunctionBases
 
             // Expression values are captured here at the start of the wait and captured again in
             // TryEnd when the wait closes.
-            mLogValues.Evaluate(LogExpressionEvaluationType.StartTimeValue, logSyncTimeOffset, (ObjectRunSpace)((ElementRunSpace)facilityLocation).GetRunSpaceContext().O(), (ObjectRunSpace)entity, null, null, null);
+            mLogValues.Evaluate(LogExpressionEvaluationType.StartTimeValue, logSyncTimeOffset, (ObjectRunSpace)((ElementRunSpace)facilityLocation).GetRunSpaceContext().GetRootRunSpace(), (ObjectRunSpace)entity, null, null, null);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace App.FunctionBases
             }
 
             mEndTime = endTimeValue;
-            mLogValues.Evaluate(LogExpressionEvaluationType.EndTimeValue, logSyncTimeOffset, (ObjectRunSpace)((ElementRunSpace)facilityLocation).GetRunSpaceContext().O(), entity, null, null, null);
+            mLogValues.Evaluate(LogExpressionEvaluationType.EndTimeValue, logSyncTimeOffset, (ObjectRunSpace)((ElementRunSpace)facilityLocation).GetRunSpaceContext().GetRootRunSpace(), entity, null, null, null);
             return true;
         }
 

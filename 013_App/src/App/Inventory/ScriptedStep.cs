@@ -152,7 +152,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
     internal GalteZa.ExitType RunStep(TokenRunSpace executionScriptContext,
         StepRunner executionObj, ScriptedStepBinding useWaitHbl)
     {
-        var compiledSteps = ((ElementRunSpace)executionScriptContext).GetRunSpaceContext().R();
+        var compiledSteps = ((ElementRunSpace)executionScriptContext).GetRunSpaceContext().GetExecutionHost();
         var compileSettings = compiledSteps.GetRunState(this);
         // Runs only when the compiled settings hold a script id other than -1 and a script host;
         // any other state falls through to the exception below.
@@ -165,7 +165,7 @@ internal class ScriptedStep : Step2, IItemDescriptor, INotifyPropertyChanged, IO
             {
                 // The authority scope is optional: when the run-space context yields null, the
                 // using declaration disposes nothing and the script still runs.
-                using var scriptAuthorityScope = ((ElementRunSpace)executionScriptContext).GetRunSpaceContext().CK()?.a(
+                using var scriptAuthorityScope = ((ElementRunSpace)executionScriptContext).GetRunSpaceContext().GetProfileTimer()?.a(
                     "[User Code (Scripted Step Execution)]", useWaitHbl);
                 executeResult = compileSettings.GetRunner().RunStepScript(compileSettings.GetId().Value,
                     (IPropertyReaders)useWaitHbl.propertyGroup,

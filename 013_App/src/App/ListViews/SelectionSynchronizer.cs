@@ -77,7 +77,7 @@ namespace App.ListViews
                 {
                     // Walks all nested run spaces, not just the top level, to gather every running
                     // instance of the definition.
-                    var objects = SequenceHelper.A(content.O().ChildRunSpaces, po => po.ChildRunSpaces)
+                    var objects = SequenceHelper.A(content.GetRootRunSpace().ChildRunSpaces, po => po.ChildRunSpaces)
                         .Where(po => po.Definition == instance);
 
                     this.entities.Load((AgentDefinition)instance.definition, objects);

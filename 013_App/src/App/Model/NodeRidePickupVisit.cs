@@ -124,7 +124,7 @@ namespace App.Model
 				{
 					// The proxy is disposed after the condition is evaluated, even when the check
 					// fails.
-					using (ElementRunSpaceProxy touchpointChoicesAvoidDeadlockForVisit = ((ElementRunSpace)this.entity).GetRunSpaceContext().an().A(this.entity, (ElementRunSpace)this.process.ParentObjectRunSpace2, this.process.ParentObjectRunSpace2, null))
+					using (ElementRunSpaceProxy touchpointChoicesAvoidDeadlockForVisit = ((ElementRunSpace)this.entity).GetRunSpaceContext().GetRunSpacePool().A(this.entity, (ElementRunSpace)this.process.ParentObjectRunSpace2, this.process.ParentObjectRunSpace2, null))
 					{
 						if (this.selectionCondition.A(touchpointChoicesAvoidDeadlockForVisit, this.process.ParentObjectRunSpace2, (ElementRunSpace)transporter, ConstraintFilter.None) <= 0.0)
 						{
@@ -259,7 +259,7 @@ namespace App.Model
 			}
 			if (this.evaluateSelectionCondition)
 			{
-				using (ElementRunSpaceProxy touchpointChoicesAvoidDeadlockForVisit = ((ElementRunSpace)this.entity).GetRunSpaceContext().an().A(this.entity, (ElementRunSpace)this.process.ParentObjectRunSpace2, this.process.ParentObjectRunSpace2, null))
+				using (ElementRunSpaceProxy touchpointChoicesAvoidDeadlockForVisit = ((ElementRunSpace)this.entity).GetRunSpaceContext().GetRunSpacePool().A(this.entity, (ElementRunSpace)this.process.ParentObjectRunSpace2, this.process.ParentObjectRunSpace2, null))
 				{
 					if (this.selectionCondition.A(touchpointChoicesAvoidDeadlockForVisit, this.process.ParentObjectRunSpace2, (ElementRunSpace)touchpoint, filter) <= 0.0)
 					{
@@ -352,7 +352,7 @@ namespace App.Model
 		public  void SubscribeToQueue()
 		{
 			this.queueItem = ((ElementRunSpace)this.entity).GetRunSpaceContext().DVV.A(this);
-			((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().O()).GetHierarchicalDisplayName().aF().A(this.queueItem, this.entity.GetTimeSource().d());
+			((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().GetRootRunSpace()).GetHierarchicalDisplayName().aF().A(this.queueItem, this.entity.GetTimeSource().d());
 		}
 
 		/// <summary>
@@ -374,11 +374,11 @@ namespace App.Model
 				// runs instead of removing a specific item.
 				if (this.queueItem == null)
 				{
-					((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().O()).GetHierarchicalDisplayName().aF().an();
+					((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().GetRootRunSpace()).GetHierarchicalDisplayName().aF().an();
 				}
 				else
 				{
-					((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().O()).GetHierarchicalDisplayName().aF().a(this.queueItem);
+					((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().GetRootRunSpace()).GetHierarchicalDisplayName().aF().a(this.queueItem);
 				}
 				// A new queue item is created for the transporter's queue; the old one is not
 				// reused after it was taken from the shared queue.
@@ -397,7 +397,7 @@ namespace App.Model
 			this.entity.OutgoingNode?.GetRunSpaceContext().RemoveQueueItem(this.entity);
 			this.queueItem?.RemoveFromParentQueueState(false);
 			this.queueItem = null;
-			((ElementRunSpace)this.entity).GetRunSpaceContext().aC().Release(this);
+			((ElementRunSpace)this.entity).GetRunSpaceContext().GetRidePickupVisitPool().Release(this);
 		}
 
 		public  void NotifyVisitRequestCancelled()
@@ -416,7 +416,7 @@ namespace App.Model
 				this.entity.GetHierarchicalDisplayName().a((IRunSpaceContext)this.token);
 				this.token.aO().DisposeToken(this.token);
 			}
-			((ElementRunSpace)this.entity).GetRunSpaceContext().aC().Release(this);
+			((ElementRunSpace)this.entity).GetRunSpaceContext().GetRidePickupVisitPool().Release(this);
 		}
 
 		TokenRunSpace ITokenContext.TokenRunSpace

@@ -108,7 +108,7 @@ namespace App.Model2
         public int CountLinksTo(StepBase step)
         {
             int count = 0;
-            ProcessFlow flow = process.Parent?.GoR?.ActiveModel?.O().InterfaceProcessRunSpaces?[this.process.RunSpaceIndex];
+            ProcessFlow flow = process.Parent?.GoR?.ActiveModel?.GetRootRunSpace().InterfaceProcessRunSpaces?[this.process.RunSpaceIndex];
             if (flow != null)
             {
                 using (ProcessFlow.TokenEnumerator tokens = flow.GetNameWithDisplay())

@@ -56,7 +56,7 @@ namespace App.Tables
                 {
                     // Errors during evaluation go to a throwing sink, so they surface to the
                     // caller instead of producing a value.
-                    return (double)expression.GetExpressionValue(null, runSpace, null, default(UnitType), 0, ((ElementRunSpace)runSpace).GetRunSpaceContext().p(), true,
+                    return (double)expression.GetExpressionValue(null, runSpace, null, default(UnitType), 0, ((ElementRunSpace)runSpace).GetRunSpaceContext().GetUnitConversions(), true,
                         new ThrowingErrorSink());
                 }
 

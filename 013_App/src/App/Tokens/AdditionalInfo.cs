@@ -21,7 +21,7 @@ namespace App.Tokens {
             get {
                 // Null whenever no run is active, so callers must check before use.
                 if (X().IsRuntimeActive())
-                    return X().Runtime.DtE.O();
+                    return X().Runtime.DtE.GetRootRunSpace();
                 return null;
             }
         }

@@ -278,7 +278,7 @@ namespace ValueProviders
         {
             releaseEvent = null;
 
-            owner.ab().Return(this);
+            owner.GetBatchMemberPool().Return(this);
         }
 
         /// <summary>
@@ -289,10 +289,10 @@ namespace ValueProviders
         {
             if (releaseEvent == null)
             {
-                releaseEvent = owner.Z().A();
+                releaseEvent = owner.GetModelRecord().A();
                 releaseEvent.Handler(releaseHandler);
 
-                owner.o().C(releaseEvent);
+                owner.GetRunClock().C(releaseEvent);
             }
         }
     }

@@ -417,7 +417,7 @@ namespace App.Commands.Tables
                         var enumValue = memberDefinitions.GetUnitsFor(this.theUnitType());
                         result =
                             UnitConverter.ConvertFromBase(this.theUnitType(), enumValue,
-                                (IUnitFilterSource) designTree.GetRunSpaceContext().p(),
+                                (IUnitFilterSource) designTree.GetRunSpaceContext().GetUnitConversions(),
                                 (double) value).ToString();
                         result += " " + UnitConverter.A(this.theUnitType(), enumValue);
                     }

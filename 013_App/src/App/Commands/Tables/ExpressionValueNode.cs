@@ -62,7 +62,7 @@ namespace App.Commands.Tables
             if (this.GetResultUnitType() != 0)
             {
               int unitsFor = this.context.GetUnitsFor(this.GetResultUnitType());
-              text = UnitConverter.ConvertFromBase(this.GetResultUnitType(), unitsFor, (IUnitFilterSource)((ElementRunSpace)this.entity).GetRunSpaceContext().p(), (double)foreignExpressionValue).ToString();
+              text = UnitConverter.ConvertFromBase(this.GetResultUnitType(), unitsFor, (IUnitFilterSource)((ElementRunSpace)this.entity).GetRunSpaceContext().GetUnitConversions(), (double)foreignExpressionValue).ToString();
               text = text + " " + UnitConverter.A(this.GetResultUnitType(), unitsFor);
             }
             else
