@@ -235,7 +235,7 @@ namespace AddInContexts {
 									|| rule == global::Dorvetec.DorvetecEnums.NodeSplitAllocationRule.ProportionalBasedOnLinkWeights)) {
 							// Infinite weights are reported for the two weight-based rules only
 							// when bC() is false, and are still included.
-							if ((!((ElementRunSpace)node).GetRunSpaceContext().bC() 
+							if ((!((ElementRunSpace)node).GetRunSpaceContext().IsInfinityLinkWeightAllowed() 
 										&& Double.IsInfinity(weight))) {
 								global::App.Bindings.ErrorReporter.Report((global::AutoCompleteProviders.IRunSpaceContext)link, string.Format(global::AddInContexts.ResourceStrings.le(), weight, ((NetworkLink)(link.Definition)).AutoAlignOptionsProperty().bD()));
 							}

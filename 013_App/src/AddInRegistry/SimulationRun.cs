@@ -3983,27 +3983,7 @@ namespace AddInRegistry
 
         public RunSpacePool GetProxyPool() => GetRunSpacePool();
 
-        public bool CJ() => IsStockQuantCreated();
-
         internal AllocationGroupPool GetGroupPool() => GetAllocationGroupPool();
-
-        public bool Cj() => IsStockConstraintDemand();
-
-        public bool Cc() => IsPropertyParentUsed();
-
-        public bool Ca() => IsConstraintQueueCheckScheduled();
-
-        public bool bd() => IsPrimaryForeignKeyIgnored();
-
-        public bool ba() => IsNaNToZeroEnabled();
-
-        public bool bg() => IsDynamicSelectionAssociated();
-
-        public bool bX() => IsExplicitCopySearchStep();
-
-        public bool bV() => IsCopySearchTableRef();
-
-        public bool BT() => ReportsWarningsAsErrors();
 
         public void B(bool suspended) => SetIsSuspended(suspended);
 
@@ -4019,47 +3999,13 @@ namespace AddInRegistry
 
         public FencePool GetReferenceContext() => GetFencePool();
 
-        public bool Ck() => HasChangeoverContext();
-
         public bool A(string resourceOrListName, string candidateEntity, string followsEntity) => CanSeize(resourceOrListName, candidateEntity, followsEntity);
 
-        public bool Cl() => HasNodeChangeoverContext();
-
         public bool a(string candidateEntity, string resourceListName, string requiredResource, string seizeLocation) => CanRelease(candidateEntity, resourceListName, requiredResource, seizeLocation);
-
-        public bool CI() => IsRowRemovalClearsReference();
-
-        public bool CA() => IsTokenRowReferenceAllowed();
-
-        public bool bE() => IsIndexRangeErrorThrown();
-
-        public bool bC() => IsInfinityLinkWeightAllowed();
-
-        public bool bI() => IsScheduleTableReferenceIgnored();
-
-        public bool bJ() => IsFirstEligibleAllocation();
-
-        public bool bY() => IsChildStationEntityExcluded();
-
-        public bool bn() => IsLateAllocationScheduled();
-
-        public bool bw() => IsMoveRequestAutoCancelled();
-
-        public bool bR() => IsImmediateAllocateTried();
-
-        public bool bq() => IsImmediateConsumeTried();
-
-        public bool bL() => IsStationSpaceAllRedirects();
-
-        public bool bz() => IsBestForeignKeySearched();
-
-        public bool u() => CanContinue();
 
         public void Bc() => IncrementAgentCount();
 
         public void BD() => DecrementAgentCount();
-
-        public bool be() => IsPerformanceOptimized();
 
         public UpdateLock.UpdateScope BK() => AcquireErrorLock();
 
@@ -4216,8 +4162,6 @@ namespace AddInRegistry
         public bool GetStreamInitializer() => GetRandomnessDisabled();
 
         public bool ResponsesCreated() => HasUsageLog();
-
-        public bool W() => HasUsageLog();
 
         public ConstraintRecord StartReportData(ObjectRunSpace runSpace, int index, string name, string category, string detail, string state)
             => OpenInterval(runSpace, index, name, category, detail, state);

@@ -76,7 +76,7 @@ internal class LinkedRowColumnFunction : TableColumnFunction
     protected override int RowCount(RowReferenceInfo entity, IRunSpaceContext tokenRunSpace, ObjectRunSpace element, ElementRunSpace tableElementRunSpace,
         bool isForwardPathOnly)
     {
-        if (((ElementRunSpace)element).GetRunSpaceContext().bd())
+        if (((ElementRunSpace)element).GetRunSpaceContext().IsPrimaryForeignKeyIgnored())
         {
             return entity.a().bz().d().Count;
         }
@@ -94,7 +94,7 @@ internal class LinkedRowColumnFunction : TableColumnFunction
     {
         // In this mode every stored row is read directly, with tableBase.b() as the element
         // instead of the caller's element.
-        if (((ElementRunSpace)element).GetRunSpaceContext().bd())
+        if (((ElementRunSpace)element).GetRunSpaceContext().IsPrimaryForeignKeyIgnored())
         {
             foreach (TableRow row in tableBase.a().bz().d())
             {
@@ -117,7 +117,7 @@ internal class LinkedRowColumnFunction : TableColumnFunction
             // Stays null unless the context's Cc() holds, so the fence only gets a parent element
             // in that case.
             ElementRunSpace parentEntity = null;
-            if (((ElementRunSpace)element).GetRunSpaceContext().Cc())
+            if (((ElementRunSpace)element).GetRunSpaceContext().IsPropertyParentUsed())
             {
                 parentEntity = tableElementRunSpace;
             }

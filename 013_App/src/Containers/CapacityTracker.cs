@@ -365,7 +365,7 @@ internal class CapacityTracker
 			// allocation, an allocation event is scheduled; otherwise allocation runs immediately.
 			if (change > 0.0)
 			{
-				if (((ElementRunSpace)Owner).GetRunSpaceContext().bn())
+				if (((ElementRunSpace)Owner).GetRunSpaceContext().IsLateAllocationScheduled())
 				{
 					UpdateAllocationRegistration();
 				}
@@ -429,7 +429,7 @@ internal class CapacityTracker
 		}
 		if (change > 0.0)
 		{
-			if (((ElementRunSpace)Owner).GetRunSpaceContext().bn())
+			if (((ElementRunSpace)Owner).GetRunSpaceContext().IsLateAllocationScheduled())
 			{
 				UpdateAllocationRegistration();
 			}
@@ -772,7 +772,7 @@ internal class CapacityTracker
 		{
 			// In this mode, seizures by travelers held by this owner are left out of utilization.
 			// Otherwise the whole allocated capacity counts as utilized.
-			if (((ElementRunSpace)Owner).GetRunSpaceContext().bY() && GetUtilizationType(2) == default(ResourceUtilizationType))
+			if (((ElementRunSpace)Owner).GetRunSpaceContext().IsChildStationEntityExcluded() && GetUtilizationType(2) == default(ResourceUtilizationType))
 			{
 				for (int i = 0; i < seizeRequests.Count; i++)
 				{
@@ -798,7 +798,7 @@ internal class CapacityTracker
 				{
 					double previousCost = seizure.PerUseCost();
 					double cost = 0.0;
-					if (utilizationType == ResourceUtilizationType.Utilized && (!((ElementRunSpace)Owner).GetRunSpaceContext().bY() || !IsHeldByOwner(seizure.SeizedResource())))
+					if (utilizationType == ResourceUtilizationType.Utilized && (!((ElementRunSpace)Owner).GetRunSpaceContext().IsChildStationEntityExcluded() || !IsHeldByOwner(seizure.SeizedResource())))
 					{
 						cost = ComputePrimaryCost(seizure.Claim()) * seizure.Units();
 					}
@@ -990,7 +990,7 @@ internal class CapacityTracker
 								// Unless the context allows skipping ahead, only the head of the
 								// queue is tried, so a blocked head holds back every item behind
 								// it.
-								if (!((ElementRunSpace)Owner).GetRunSpaceContext().bJ())
+								if (!((ElementRunSpace)Owner).GetRunSpaceContext().IsFirstEligibleAllocation())
 								{
 									if (Owner.IsRoot().NumberInQueue > 1 && Owner.TraceFlag)
 									{
@@ -1125,7 +1125,7 @@ internal class CapacityTracker
 		pendingReevaluation.Remove(seizure);
 		// Visit requests are cancelled only when visits exist, the context enables this behaviour,
 		// and the removed seizure was the seized object's last units here.
-		if (visitRequests.Count <= 0 || !((ElementRunSpace)Owner).GetRunSpaceContext().bw())
+		if (visitRequests.Count <= 0 || !((ElementRunSpace)Owner).GetRunSpaceContext().IsMoveRequestAutoCancelled())
 		{
 			return;
 		}
@@ -1658,7 +1658,7 @@ internal class CapacityTracker
 			List<WorkPeriodException> periodExceptions = new List<WorkPeriodException>();
 			ElementRunSpace scope = owner;
 			// In this context mode, the exception tables are read without an owner scope.
-			if (((ElementRunSpace)owner).GetRunSpaceContext().bI())
+			if (((ElementRunSpace)owner).GetRunSpaceContext().IsScheduleTableReferenceIgnored())
 			{
 				scope = null;
 			}
@@ -1765,7 +1765,7 @@ internal class CapacityTracker
 		// reschedules it, depending on the context mode.
 		if (e.IsChanged())
 		{
-			if (((ElementRunSpace)Owner).GetRunSpaceContext().Ca())
+			if (((ElementRunSpace)Owner).GetRunSpaceContext().IsConstraintQueueCheckScheduled())
 			{
 				UnregisterAllocationRequest();
 				return;
@@ -2023,7 +2023,7 @@ internal class CapacityTracker
 					IRunSpaceContext context;
 					// Each candidate uses its own context unless the context mode forces the
 					// shared proxy.
-					if (!((ElementRunSpace)parent.Owner2).GetRunSpaceContext().bg())
+					if (!((ElementRunSpace)parent.Owner2).GetRunSpaceContext().IsDynamicSelectionAssociated())
 					{
 						context = item.E().Context().A();
 					}

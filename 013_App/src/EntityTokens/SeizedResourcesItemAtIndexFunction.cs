@@ -35,7 +35,7 @@ namespace EntityTokens {
             if (seizedResources == null || seizedResources.Count < index || index < 1) {
                 // The error is reported only when the run-space context enables it. Either way, an
                 // empty element reference is returned.
-                if (((ElementRunSpace)dummyRunSpace).GetRunSpaceContext().bE()) {
+                if (((ElementRunSpace)dummyRunSpace).GetRunSpaceContext().IsIndexRangeErrorThrown()) {
                     errorReporter.ReportError(string.Format(ResourceStrings.MV(), (object)"SeizedResources.ItemAtIndex"), tokenRunSpace, dummyRunSpace, null);
                 }
                 return ExpressionValue.ElementReferenceValue;

@@ -128,7 +128,7 @@ namespace ProcessSteps
 			{
 				// When the run-space context reports false here, the step is treated as a
 				// pass-through to the main exit.
-				if (!((ElementRunSpace)runSpace).GetRunSpaceContext().W())
+				if (!((ElementRunSpace)runSpace).GetRunSpaceContext().HasUsageLog())
 				{
 					return ExitRouting.MainExit;
 				}

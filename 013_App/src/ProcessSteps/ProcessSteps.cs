@@ -363,7 +363,7 @@ namespace ProcessSteps {
 		public override void Execute(App.Tokens.TokenRunSpace token) {
 			// Without permission nothing is reset; the warning is raised and the token still moves
 			// on.
-			if(((App.Elements.ElementRunSpace) token).GetRunSpaceContext().BT()) {
+			if(((App.Elements.ElementRunSpace) token).GetRunSpaceContext().ReportsWarningsAsErrors()) {
 				if(token.TraceFlag) {
 					// The trace message gives the current time in the unit chosen by unit type 1,
 					// and the next run number as the current count plus one.

@@ -352,7 +352,7 @@ namespace ProcessSteps
 
             // This is computed once per token and passed to every production call below, so the
             // settings row, each repeated row and the operation's materials all share one value.
-            bool executeInProducedProcessChild = GetImmediatelyTryAllocate().A(currentToken, currentToken.ParentObjectRunSpace2) || ((ElementRunSpace)currentToken).GetRunSpaceContext().bR();
+            bool executeInProducedProcessChild = GetImmediatelyTryAllocate().A(currentToken, currentToken.ParentObjectRunSpace2) || ((ElementRunSpace)currentToken).GetRunSpaceContext().IsImmediateAllocateTried();
 
             // This is the single production from the step's own settings. It passes an empty skip
             // condition, so it is never skipped, and -1 as the row index because it is not a

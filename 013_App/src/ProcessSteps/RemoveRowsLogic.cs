@@ -154,7 +154,7 @@ namespace ProcessSteps
                         // After the row is gone, the owner's row reference is updated only when
                         // this context flag is set, so it does not keep pointing at a deleted
                         // index.
-                        if (((ElementRunSpace)token).GetRunSpaceContext().CI())
+                        if (((ElementRunSpace)token).GetRunSpaceContext().IsRowRemovalClearsReference())
                         {
                             owner.TableRows.A(tableSource, token, tableSource.RunSpace, false);
                         }

@@ -344,7 +344,7 @@ namespace ProcessSteps
 				((ElementRunSpace)context).GetRunSpaceContext().GetStockReservationPool().Rent(inventoryRunSpace, context, ownerObjectRunSpace, billOfMaterialsGroupRunSpace, billOfMaterialsRunSpace, materialName, lotID, quantity, reservationTimeout);
 				// The direct fill is tallied only when the run context flag is set, and only after
 				// the reservation call.
-				if (((ElementRunSpace)context).GetRunSpaceContext().Cj())
+				if (((ElementRunSpace)context).GetRunSpaceContext().IsStockConstraintDemand())
 				{
 					inventoryRunSpace.TallyDirectFill(quantity);
 				}

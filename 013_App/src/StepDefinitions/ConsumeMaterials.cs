@@ -308,7 +308,7 @@ namespace StepDefinitions
 				token.GetRunSpaceContext().GetProcessController().Release(request);
 				PrimaryExit.A(token, false);
 			}
-			else if (ImmediatelyTryConsume().A(token, token.ParentObjectRunSpace2) || token.GetRunSpaceContext().bq())
+			else if (ImmediatelyTryConsume().A(token, token.ParentObjectRunSpace2) || token.GetRunSpaceContext().IsImmediateConsumeTried())
 			{
 				// On an immediate attempt, a completed request needs no scheduled event. A failed
 				// one keeps its allocations unless partial allocation is allowed, in which case

@@ -571,13 +571,13 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                         // The deferred modes start the new token only when there is no run-space
                         // context or when u() holds; otherwise the token is created but not
                         // started.
-                        if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
+                        if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().CanContinue())
                         {
                             AlternateExit.A(newToken, true);
                         }
                         break;
                     case Dorvetec.DorvetecEnums.CreateTokenWaitAction.WaitUntilNewTokenProcessingCompleted:
-                        if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
+                        if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().CanContinue())
                         {
                             // Here the original token subscribes to the new token before it
                             // starts.
@@ -699,13 +699,13 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                             AlternateExit.A(newToken);
                             break;
                         case Dorvetec.DorvetecEnums.CreateTokenWaitAction.NoWait:
-                            if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
+                            if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().CanContinue())
                             {
                                 AlternateExit.A(newToken, true);
                             }
                             break;
                         case Dorvetec.DorvetecEnums.CreateTokenWaitAction.WaitUntilNewTokenProcessingCompleted:
-                            if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
+                            if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().CanContinue())
                             {
                                 token.Subscribe(newToken, (System.EventHandler<AddInLoader.ElementEventArgs>)null);
                                 AlternateExit.A(newToken, true);

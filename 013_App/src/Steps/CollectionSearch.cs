@@ -327,7 +327,7 @@ namespace Steps
                         // use.
                         if (restrictToReferencedRowsProperty.F(Token, Token.ParentObjectRunSpace2) > 0d)
                         {
-                            RefSetCache references = ReferenceResolver.Resolve(tableSource.Table, tableSource.RunSpace, Token, null, ((ElementRunSpace)Token.ParentObjectRunSpace2)?.GetRunSpaceContext(), ((ElementRunSpace)Token).GetRunSpaceContext().bz() ? (DefinitionFlags)2 : default, "Search Execution Check Collection");
+                            RefSetCache references = ReferenceResolver.Resolve(tableSource.Table, tableSource.RunSpace, Token, null, ((ElementRunSpace)Token.ParentObjectRunSpace2)?.GetRunSpaceContext(), ((ElementRunSpace)Token).GetRunSpaceContext().IsBestForeignKeySearched() ? (DefinitionFlags)2 : default, "Search Execution Check Collection");
                             rowIndices = references?.GetRowIndices(tableSource.Table, tableSource.RunSpace);
                         }
 
@@ -338,14 +338,14 @@ namespace Steps
 
                         // In this context the helper token is marked held instead of linking row
                         // references.
-                        if (((ElementRunSpace)Token).GetRunSpaceContext().bX())
+                        if (((ElementRunSpace)Token).GetRunSpaceContext().IsExplicitCopySearchStep())
                         {
                             rowEvaluationToken.SetHeld(true);
                         }
                         else
                         {
                             DefinitionFlags option = DefinitionFlags.CRb;
-                            if (!((ElementRunSpace)Token).GetRunSpaceContext().bV())
+                            if (!((ElementRunSpace)Token).GetRunSpaceContext().IsCopySearchTableRef())
                             {
                                 option = DefinitionFlags.CRB;
                             }

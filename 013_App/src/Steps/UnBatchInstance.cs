@@ -214,13 +214,13 @@ namespace Steps
 							// no run-space context or u() holds on that context. Action 2 also
 							// subscribes the parent token to the member token first.
 							case (UnBatchTokenWaitAction)1:
-								if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
+								if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().CanContinue())
 								{
 									this.AlternateExit.A(memberToken, true);
 								}
 								break;
 							case (UnBatchTokenWaitAction)2:
-								if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().u())
+								if (((ElementRunSpace)token).GetRunSpaceContext() == null || ((ElementRunSpace)token).GetRunSpaceContext().CanContinue())
 								{
 									token.Subscribe(memberToken, (EventHandler<ElementEventArgs>)null);
 									this.AlternateExit.A(memberToken, true);

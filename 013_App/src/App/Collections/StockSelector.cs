@@ -107,17 +107,17 @@ namespace App.Collections
                             // all three rule types exist (best, free, any)
 
                             // best match first; a matching child storage area is resolved next
-                            if (SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Area, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? AreaCanFulfill : AreaHasQuantity) : AreaCanReserve, out parentStorage, true))
+                            if (SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Area, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().IsStockQuantCreated() ? AreaCanFulfill : AreaHasQuantity) : AreaCanReserve, out parentStorage, true))
                                 continue;
 
                             // if a best match does not exist, try a free match and then an any match within it
-                            if (SelectCandidate(destinationEntity, currentStorageArea.Items(), quantity, StockSelectionRuleType.Bin, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? ObjectCanFulfill : ObjectHasQuantity) : ObjectCanReserve, out freeSelection) && freeSelection != null)
+                            if (SelectCandidate(destinationEntity, currentStorageArea.Items(), quantity, StockSelectionRuleType.Bin, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().IsStockQuantCreated() ? ObjectCanFulfill : ObjectHasQuantity) : ObjectCanReserve, out freeSelection) && freeSelection != null)
                             {
                                 // When CJ() is true, the reservation goes ahead even if no quant
                                 // matched. anySelection is then null, and TryCreateReservation
                                 // makes a new quant for a delivery; for a removal it returns
                                 // false.
-                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants, freeSelection), quantity, StockSelectionRuleType.Quant, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().CJ())
+                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants, freeSelection), quantity, StockSelectionRuleType.Quant, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().IsStockQuantCreated())
                                 {
                                     if (TryCreateReservation(destinationEntity, (StorageRunSpaceBase)freeSelection, anySelection as StockQuant2, quantity, rateGroupQuantity, out reservation))
                                         return true;
@@ -147,7 +147,7 @@ namespace App.Collections
                         // best, any rules exist (not free)
 
                         // best match first
-                        if (SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Area, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? AreaCanFulfill : AreaHasQuantity) : AreaCanReserve, out parentStorage, true))
+                        if (SelectCandidate(destinationEntity, currentStorageArea.ChildGroups(), quantity, StockSelectionRuleType.Area, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().IsStockQuantCreated() ? AreaCanFulfill : AreaHasQuantity) : AreaCanReserve, out parentStorage, true))
                             continue;
 
                         // if a best match does not exist, try an any match among the quants of this storage area's own containers
@@ -176,9 +176,9 @@ namespace App.Collections
                             // free, any rules exist (not best)
 
                             // free match first, then an any match within it
-                            if (SelectCandidate(destinationEntity, currentStorageArea.ConnectedItems(), quantity, StockSelectionRuleType.Bin, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().CJ() ? ObjectCanFulfill : ObjectHasQuantity) : ObjectCanReserve, out freeSelection, true) && freeSelection != null)
+                            if (SelectCandidate(destinationEntity, currentStorageArea.ConnectedItems(), quantity, StockSelectionRuleType.Bin, isDelivery ? (((ElementRunSpace)entity).GetRunSpaceContext().IsStockQuantCreated() ? ObjectCanFulfill : ObjectHasQuantity) : ObjectCanReserve, out freeSelection, true) && freeSelection != null)
                             {
-                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants, freeSelection), quantity, StockSelectionRuleType.Quant, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().CJ())
+                                if (SelectCandidate(destinationEntity, new FilteredCandidates(((StorageRunSpaceBase)freeSelection).Quants, freeSelection), quantity, StockSelectionRuleType.Quant, isDelivery ? RunSpaceCanFulfill : RunSpaceCanReserve, out anySelection) || ((ElementRunSpace)entity).GetRunSpaceContext().IsStockQuantCreated())
                                 {
                                     if (TryCreateReservation(destinationEntity, (StorageRunSpaceBase)freeSelection, anySelection as StockQuant2, quantity, rateGroupQuantity, out reservation))
                                     {

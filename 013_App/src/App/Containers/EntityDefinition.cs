@@ -532,7 +532,7 @@ namespace App.Containers
             // comes back.
             if (entity.TraversalHandler == null || entity.TraversalHandler.Hsr.Count < index || index < 1)
             {
-                if (((global::App.Elements.ElementRunSpace)entity).GetRunSpaceContext().bE())
+                if (((global::App.Elements.ElementRunSpace)entity).GetRunSpaceContext().IsIndexRangeErrorThrown())
                 {
                     throw new global::Engine.ExpressionException(string.Format(global::AddInContexts.ResourceStrings.MV(), "PlannedPath.Links.ItemAtIndex"));
                 }
@@ -673,7 +673,7 @@ namespace App.Containers
                 return result;
             }
 
-            if (((global::App.Elements.ElementRunSpace)entity).GetRunSpaceContext().bE())
+            if (((global::App.Elements.ElementRunSpace)entity).GetRunSpaceContext().IsIndexRangeErrorThrown())
             {
                 throw new global::Engine.ExpressionException(string.Format(global::AddInContexts.ResourceStrings.MV(), "Sequence.DestinationNodes.ItemAtIndex"));
             }
@@ -814,7 +814,7 @@ namespace App.Containers
             // A NaN distance, which can occur with no entity ahead, becomes positive infinity only
             // when ba() holds on the run-space context. Otherwise NaN is returned to the
             // expression.
-            if (((global::App.Elements.ElementRunSpace)entity).GetRunSpaceContext().ba() && double.IsNaN(aheadDist))
+            if (((global::App.Elements.ElementRunSpace)entity).GetRunSpaceContext().IsNaNToZeroEnabled() && double.IsNaN(aheadDist))
             {
                 aheadDist = double.PositiveInfinity;
             }
@@ -829,7 +829,7 @@ namespace App.Containers
             double behindDist = entity.GetGapBehind();
 
             // This uses the same NaN-to-infinity rule as the distance to the entity ahead.
-            if (((global::App.Elements.ElementRunSpace)entity).GetRunSpaceContext().ba() && double.IsNaN(behindDist))
+            if (((global::App.Elements.ElementRunSpace)entity).GetRunSpaceContext().IsNaNToZeroEnabled() && double.IsNaN(behindDist))
             {
                 behindDist = double.PositiveInfinity;
             }

@@ -432,7 +432,7 @@ namespace App.Containers
           double num1 = 0.0;
           // When this run-space flag is set, free room is taken as the negated overload ratio from
           // the associated object rather than as a count of travelers and queue entries.
-          if (((ElementRunSpace) node).GetRunSpaceContext().bL())
+          if (((ElementRunSpace) node).GetRunSpaceContext().IsStationSpaceAllRedirects())
           {
             double maximumMetricRatio;
             node.aX().A(out maximumMetricRatio);
@@ -517,7 +517,7 @@ namespace App.Containers
       int num = (int) functionArguments[0].GetNumber();
       if (node.at() != null && node.at().c().Count >= num && num >= 1)
         return (ExpressionValue) node.at().c()[num - 1];
-      if (((ElementRunSpace) node).GetRunSpaceContext().bE())
+      if (((ElementRunSpace) node).GetRunSpaceContext().IsIndexRangeErrorThrown())
         throw new ExpressionException(string.Format(ResourceStrings.MV(), (object) "InboundLinks.ItemAtIndex"));
       return ExpressionValue.ElementReferenceValue;
     }
@@ -610,7 +610,7 @@ namespace App.Containers
       int num = (int) functionArguments[0].GetNumber();
       if (node.at() != null && node.at().D().Count >= num && num >= 1)
         return (ExpressionValue) node.at().D()[num - 1];
-      if (((ElementRunSpace) node).GetRunSpaceContext().bE())
+      if (((ElementRunSpace) node).GetRunSpaceContext().IsIndexRangeErrorThrown())
         throw new ExpressionException(string.Format(ResourceStrings.MV(), (object) "OutboundLinks.ItemAtIndex"));
       return ExpressionValue.ElementReferenceValue;
     }

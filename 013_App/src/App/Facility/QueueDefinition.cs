@@ -197,7 +197,7 @@ namespace App.Facility
             if ( item != null )
                 return ( ElementRunSpace ) item.AssociatedObjectRunSpace;
 
-            if ( state.GetRunSpace().GetRunSpaceContext().bE() )
+            if ( state.GetRunSpace().GetRunSpaceContext().IsIndexRangeErrorThrown() )
             {
                 throw new ExpressionException( string.Format( ResourceStrings.MV() , "ItemAtIndex" ) );
             }

@@ -146,7 +146,7 @@ namespace App.Facility
                 {
                     // Table rows from the token are passed only when the context's CA() is true;
                     // otherwise null.
-                    using ( ElementRunSpaceProxy proxy = RunSpace.GetRunSpaceContext().GetRunSpacePool().A( objectRunSpace , RunSpace.ParentLink ?? RunSpace.Parent , RunSpace.ParentObjectRunSpace2, RunSpace.GetRunSpaceContext().CA() ? token?.TableRows : null  ) )
+                    using ( ElementRunSpaceProxy proxy = RunSpace.GetRunSpaceContext().GetRunSpacePool().A( objectRunSpace , RunSpace.ParentLink ?? RunSpace.Parent , RunSpace.ParentObjectRunSpace2, RunSpace.GetRunSpaceContext().IsTokenRowReferenceAllowed() ? token?.TableRows : null  ) )
                     {
                         rank = ( double ) _rankingExpression.F( proxy , RunSpace.ParentObjectRunSpace2 );
                     }

@@ -63,7 +63,7 @@ namespace App.Model
 			this.token?.GetValidTimeStep()?.BeginConstraintWait();
 			// A constraint record is opened only when the context asks for it; completion and
 			// cancellation pass the field back even when it stayed null.
-			if (((ElementRunSpace)this.entity).GetRunSpaceContext().W())
+			if (((ElementRunSpace)this.entity).GetRunSpaceContext().HasUsageLog())
 			{
 				this.constraintRecord = ((ElementRunSpace)this.entity).GetRunSpaceContext().A(this.entity, tokenRunSpace.GetValidTimeStep()?.C() ?? 0, "Transporter Pickup", this.target.GetName(), this.target.GetLocationName(), this.target.GetDescription());
 			}
