@@ -4003,30 +4003,6 @@ namespace AddInRegistry
 
         public bool a(string candidateEntity, string resourceListName, string requiredResource, string seizeLocation) => CanRelease(candidateEntity, resourceListName, requiredResource, seizeLocation);
 
-        public void Bc() => IncrementAgentCount();
-
-        public void BD() => DecrementAgentCount();
-
-        public UpdateLock.UpdateScope BK() => AcquireErrorLock();
-
-        public void F(int depth) => SetEventDepth(depth);
-
-        public void BF() => IncrementTokenCount();
-
-        public void Bf() => DecrementTokenCount();
-
-        public IDisposable bA() => BeginBatchScope();
-
-        public TokenRunSpace BZ() => DequeueReadyToken();
-
-        internal void Bu() => PopStep();
-
-        public void c(int depth) => SetReportedDepth(depth);
-
-        public void D(int stepCursor) => SetCurrentStepFrame(stepCursor);
-
-        public void d(int count) => SetActiveRuleCount(count);
-
         public NodePool<IVisitRequest> DVV => ItemSet;
 
         public NodePool<NodeRidePickupVisit> DVW => QueueSet;

@@ -61,7 +61,7 @@ namespace AgentStatistics {
                     runSpaceList.Add(runSpace);
                     runSpace.NotifyCreated(ObjectCreationReason.RunInitialization, owner.ParentObjectRunSpace2, (RefSetCache)null);
                     if (((ElementRunSpace)owner).GetRunSpaceContext() != null) {
-                        ((ElementRunSpace)owner).GetRunSpaceContext().Bc();
+                        ((ElementRunSpace)owner).GetRunSpaceContext().IncrementAgentCount();
                     }
                 }
                 // The maximum is read only after the initial agents exist, so CheckMaximumCount
@@ -166,7 +166,7 @@ namespace AgentStatistics {
             runSpace.NotifyCreated(reason, location, cache);
             collector.RecordEntry(runSpace);
             if (((ElementRunSpace)owner).GetRunSpaceContext() != null) {
-                ((ElementRunSpace)owner).GetRunSpaceContext().Bc();
+                ((ElementRunSpace)owner).GetRunSpaceContext().IncrementAgentCount();
             }
             runSpace.Initialize(true, true);
             runSpace.SetNewLocation(location, EntityLocationType.FreeSpace, position);
@@ -212,7 +212,7 @@ namespace AgentStatistics {
             // A rank of -1 marks the agent as no longer part of the list.
             runSpace.SetRank(-1);
             if (((ElementRunSpace)owner).GetRunSpaceContext() != null) {
-                ((ElementRunSpace)owner).GetRunSpaceContext().BD();
+                ((ElementRunSpace)owner).GetRunSpaceContext().DecrementAgentCount();
             }
             runSpace.GetHierarchicalNameWithDisplay();
             facility.OnModelChanged(runSpace);
