@@ -1907,8 +1907,6 @@ namespace AddInRegistry
             return samplePool;
         }
 
-        public PoolBase A(Type type) => FindComponent(type);
-
         public PoolBase FindComponent(Type type)
         {
             PoolBase pool;
@@ -3985,23 +3983,11 @@ namespace AddInRegistry
 
         internal AllocationGroupPool GetGroupPool() => GetAllocationGroupPool();
 
-        public void B(bool suspended) => SetIsSuspended(suspended);
-
         public NodePool<MemberEntity> btU => RuleSet;
 
         public NodePool<TravelingEntity> btQ => EntitySet;
 
-        internal void A(ObjectRunSpace runSpace) => LogObjectExit(runSpace);
-
-        internal void a(ObjectRunSpace runSpace) => LogProcessExit(runSpace);
-
-        public void B(ObjectRunSpace runSpace) => LogObjectEvent(runSpace);
-
         public FencePool GetReferenceContext() => GetFencePool();
-
-        public bool A(string resourceOrListName, string candidateEntity, string followsEntity) => CanSeize(resourceOrListName, candidateEntity, followsEntity);
-
-        public bool a(string candidateEntity, string resourceListName, string requiredResource, string seizeLocation) => CanRelease(candidateEntity, resourceListName, requiredResource, seizeLocation);
 
         public NodePool<IVisitRequest> DVV => ItemSet;
 
@@ -4014,24 +4000,6 @@ namespace AddInRegistry
             get => CurrentStockRequirement;
             set => CurrentStockRequirement = value;
         }
-
-        internal ExpressionValue[] A(int length, IRunSpaceContext tokenRunSpace, ObjectRunSpace objectRunSpace, IRuleReporter reporter)
-            => AcquireExpressionStack(length, tokenRunSpace, objectRunSpace, reporter);
-
-        internal void A(ExpressionValue[] stack) => ReleaseExpressionStack(stack);
-
-        public ConstraintRecord A(ObjectRunSpace runSpace, int index, string name, string category, string detail, string state)
-            => OpenInterval(runSpace, index, name, category, detail, state);
-
-        public void A(ConstraintRecord record) => CloseInterval(record);
-
-        public bool A(TravelingEntity entity, ElementRunSpace element, string state, int index) => BeginStateInterval(entity, element, state, index);
-
-        public bool A(TravelingEntity entity, ElementRunSpace element, string state) => EndStateInterval(entity, element, state);
-
-        public double A(double value, UnitType unitType) => ConvertUnits(value, unitType);
-
-        public string A(UnitType unitType) => GetUnitLabel(unitType);
 
         public ItemPool GetItemPool() => GetModelRecord();
 

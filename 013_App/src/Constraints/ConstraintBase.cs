@@ -201,12 +201,12 @@ internal abstract class ConstraintBase
         {
             {TokenRunSpace.GetValidTimeStep()?.BeginConstraintWait();
             
-            constraintRecord = ConstraintHost().Context.A(OwnerObjectRunSpace,TokenRunSpace.GetValidTimeStep()?.C() ?? 0, GetTypeLogText(), GetScopeText(), GetItemLogText(), GetDescriptionLogText());
+            constraintRecord = ConstraintHost().Context.OpenInterval(OwnerObjectRunSpace,TokenRunSpace.GetValidTimeStep()?.C() ?? 0, GetTypeLogText(), GetScopeText(), GetItemLogText(), GetDescriptionLogText());
             }
         }
         else if(!wasMayProceed && GetCheckResult())
         {TokenRunSpace.GetValidTimeStep()?.EndConstraintWait();
-            ConstraintHost().Context.A(constraintRecord);
+            ConstraintHost().Context.CloseInterval(constraintRecord);
 
             constraintRecord = null;
         }
@@ -337,7 +337,7 @@ internal abstract class ConstraintBase
     {
         if (!GetCheckResult())
         {TokenRunSpace.GetValidTimeStep()?.EndConstraintWait();
-            ConstraintHost().Context.A(constraintRecord);
+            ConstraintHost().Context.CloseInterval(constraintRecord);
 
             constraintRecord = null;
 

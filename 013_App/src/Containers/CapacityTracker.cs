@@ -177,7 +177,7 @@ internal class CapacityTracker
 			ChangeCapacity(InitialCapacity, true);
 			if (Owner.IsTracked())
 			{
-				((ElementRunSpace)Owner).GetRunSpaceContext().B(Owner);
+				((ElementRunSpace)Owner).GetRunSpaceContext().LogObjectEvent(Owner);
 			}
 		}
 		if (resetStatistics)
@@ -356,7 +356,7 @@ internal class CapacityTracker
 			{
 				if (Owner.IsTracked())
 				{
-					((ElementRunSpace)Owner).GetRunSpaceContext().a(Owner);
+					((ElementRunSpace)Owner).GetRunSpaceContext().LogProcessExit(Owner);
 				}
 				Owner.GetRunSpaceOwner().A(Owner);
 				ReevaluateSeizures();
@@ -377,7 +377,7 @@ internal class CapacityTracker
 		}
 		else if (Owner.IsTracked())
 		{
-			((ElementRunSpace)Owner).GetRunSpaceContext().a(Owner);
+			((ElementRunSpace)Owner).GetRunSpaceContext().LogProcessExit(Owner);
 		}
 	}
 
@@ -422,7 +422,7 @@ internal class CapacityTracker
 		{
 			if (Owner.IsTracked())
 			{
-				((ElementRunSpace)Owner).GetRunSpaceContext().a(Owner);
+				((ElementRunSpace)Owner).GetRunSpaceContext().LogProcessExit(Owner);
 			}
 			Owner.GetRunSpaceOwner().A(Owner);
 			ReevaluateSeizures();
@@ -840,7 +840,7 @@ internal class CapacityTracker
 	{
 		if (Owner.IsTracked())
 		{
-			((ElementRunSpace)Owner).GetRunSpaceContext().A(Owner);
+			((ElementRunSpace)Owner).GetRunSpaceContext().LogObjectExit(Owner);
 		}
 		stateChanged?.Invoke(this, new ResourceStateChangeArgs((ResourceAutoState)ResourceState.GetPreviousStateValue(), (ResourceAutoState)ResourceState.GetCurrentStateValue()));
 	}

@@ -228,8 +228,8 @@ namespace ProcessSteps
                         interrupt.ProcessElement.aO().HierarchicalName,
                         interrupt.ProcessElement.Name,
                         interrupt.ProcessElement.ParentLink != null ? interrupt.ProcessElement.ParentLink.HierarchicalName : "<nothing>",
-                        ((ElementRunSpace)context).GetRunSpaceContext().A(interrupt.Delay, UnitType.Time).ToString(),
-                        ((ElementRunSpace)context).GetRunSpaceContext().A(UnitType.Time));
+                        ((ElementRunSpace)context).GetRunSpaceContext().ConvertUnits(interrupt.Delay, UnitType.Time).ToString(),
+                        ((ElementRunSpace)context).GetRunSpaceContext().GetUnitLabel(UnitType.Time));
                     context.traceMethod(context, ExperimentPhase.Member0, traceMessage);
                 }
                 // Each interrupted process gets a new token. It carries its remaining delay into

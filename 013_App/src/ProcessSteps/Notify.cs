@@ -98,7 +98,7 @@ namespace ProcessSteps
 					// The start record carries the current time step, or 0 when no valid time step
 					// exists; a false result means the start could not be logged and is reported
 					// as a warning, not an error.
-					if (!((ElementRunSpace)token).GetRunSpaceContext().A(entity, constrainingElement, text, token.GetValidTimeStep()?.C() ?? 0))
+					if (!((ElementRunSpace)token).GetRunSpaceContext().BeginStateInterval(entity, constrainingElement, text, token.GetValidTimeStep()?.C() ?? 0))
 					{
 						token.runtimeWarningHandler(token.ParentObjectRunSpace2, new RuntimeWarning("Warning_NotifyConstraintStep_UnableToLogConstraintStart"), token, ResourceStrings.aYV(), string.Format(ResourceStrings.aYu(), text, constrainingElement.HierarchicalName, entity.HierarchicalName), null);
 					}
@@ -112,7 +112,7 @@ namespace ProcessSteps
 					}
 					// Ending a constraint takes no time value; a false result is reported as a
 					// warning and execution continues.
-					if (!((ElementRunSpace)token).GetRunSpaceContext().A(entity, constrainingElement, text))
+					if (!((ElementRunSpace)token).GetRunSpaceContext().EndStateInterval(entity, constrainingElement, text))
 					{
 						token.runtimeWarningHandler(token.ParentObjectRunSpace2, new RuntimeWarning("Warning_NotifyConstraintStep_UnableToLogConstraintEnd"), token, ResourceStrings.aYU(), string.Format(ResourceStrings.aYt(), text, constrainingElement.HierarchicalName, entity.HierarchicalName), null);
 					}

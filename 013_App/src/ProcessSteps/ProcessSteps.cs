@@ -367,7 +367,7 @@ namespace ProcessSteps {
 				if(token.TraceFlag) {
 					// The trace message gives the current time in the unit chosen by unit type 1,
 					// and the next run number as the current count plus one.
-					string message = string.Format(AddInContexts.ResourceStrings.aTO(), ((App.Elements.ElementRunSpace) token).GetRunSpaceContext().A(token.GetTimeSource().d(), (Dorvetec.DorvetecEnums.UnitType) 1).ToString(), ((App.Elements.ElementRunSpace) token).GetRunSpaceContext().A((Dorvetec.DorvetecEnums.UnitType) 1), (((App.Elements.ElementRunSpace) token).GetRunSpaceContext().GetExecutionNumber() + 1).ToString());
+					string message = string.Format(AddInContexts.ResourceStrings.aTO(), ((App.Elements.ElementRunSpace) token).GetRunSpaceContext().ConvertUnits(token.GetTimeSource().d(), (Dorvetec.DorvetecEnums.UnitType) 1).ToString(), ((App.Elements.ElementRunSpace) token).GetRunSpaceContext().GetUnitLabel((Dorvetec.DorvetecEnums.UnitType) 1), (((App.Elements.ElementRunSpace) token).GetRunSpaceContext().GetExecutionNumber() + 1).ToString());
 					token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
 					// In interactive mode a second trace line is written.
 					if(((App.Elements.ElementRunSpace) token).GetRunSpaceContext().GetRunMode() == AddInRegistry.ExperimentRunner.RunMode.InteractiveMode) {
@@ -378,7 +378,7 @@ namespace ProcessSteps {
 				// context is marked for restart.
 				token.GetTimeSource().SetEndTime(token.GetTimeSource().d());
 				token.GetTimeSource().SetInfinite(false);
-				((App.Elements.ElementRunSpace) token).GetRunSpaceContext().B(true);
+				((App.Elements.ElementRunSpace) token).GetRunSpaceContext().SetIsSuspended(true);
 			}
 			else {
 				token.runtimeWarningHandler(token.ParentObjectRunSpace2, new App.Diagnostics.RuntimeWarning("NotLicensedToUseRestartRunStep"), token, AddInContexts.ResourceStrings.aYW(), AddInContexts.ResourceStrings.aYv(), null);

@@ -540,8 +540,8 @@ namespace ProcessSteps
             // Execution does not stop, and the negative value is still passed on.
             if (productionDelayTime < 0.0)
             {
-                double convertedDelayTime = ((ElementRunSpace)tokenRunSpace).GetRunSpaceContext().A(productionDelayTime, UnitType.Time);
-                ErrorReporter.Report(tokenRunSpace, productionDelayTimePropertyInstance.GetValue(), string.Format(ResourceStrings.ln(), convertedDelayTime.ToString(), ((ElementRunSpace)tokenRunSpace).GetRunSpaceContext().A(UnitType.Time) + " ", productionDelayTimePropertyInstance.GetValue().bD()));
+                double convertedDelayTime = ((ElementRunSpace)tokenRunSpace).GetRunSpaceContext().ConvertUnits(productionDelayTime, UnitType.Time);
+                ErrorReporter.Report(tokenRunSpace, productionDelayTimePropertyInstance.GetValue(), string.Format(ResourceStrings.ln(), convertedDelayTime.ToString(), ((ElementRunSpace)tokenRunSpace).GetRunSpaceContext().GetUnitLabel(UnitType.Time) + " ", productionDelayTimePropertyInstance.GetValue().bD()));
             }
 
             // get all the conditional values in case they're needed by the implementation

@@ -184,7 +184,7 @@ namespace ProcessSteps
 			// A negative timeout is reported as an error and the resource is not reserved.
 			if (reservationTimeout < 0.0)
 			{
-				ErrorReporter.Report(context, reservationTimeoutPropertyInstance.GetValue(), String.Format(ResourceStrings.ln(), ((ElementRunSpace)context).GetRunSpaceContext().A(reservationTimeout, UnitType.Time), String.Concat(((ElementRunSpace)context).GetRunSpaceContext().A(UnitType.Time), " "), reservationTimeoutPropertyInstance.GetValue().bD()));
+				ErrorReporter.Report(context, reservationTimeoutPropertyInstance.GetValue(), String.Format(ResourceStrings.ln(), ((ElementRunSpace)context).GetRunSpaceContext().ConvertUnits(reservationTimeout, UnitType.Time), String.Concat(((ElementRunSpace)context).GetRunSpaceContext().GetUnitLabel(UnitType.Time), " "), reservationTimeoutPropertyInstance.GetValue().bD()));
 				return;
 			}
 			resourceRunSpace.GetResourceState().A(numberCapacityUnits, reservationTimeout, ownerObjectRunSpace, context, ListReference2.Empty);
@@ -231,7 +231,7 @@ namespace ProcessSteps
 			// still goes ahead with that negative value.
 			if (reservationTimeout < 0.0)
 			{
-				ErrorReporter.Report(context, reservationTimeoutPropertyInstance.GetValue(), String.Format(ResourceStrings.ln(), ((ElementRunSpace)context).GetRunSpaceContext().A(reservationTimeout, UnitType.Time), String.Concat(((ElementRunSpace)context).GetRunSpaceContext().A(UnitType.Time), " "), reservationTimeoutPropertyInstance.GetValue().bD()));
+				ErrorReporter.Report(context, reservationTimeoutPropertyInstance.GetValue(), String.Format(ResourceStrings.ln(), ((ElementRunSpace)context).GetRunSpaceContext().ConvertUnits(reservationTimeout, UnitType.Time), String.Concat(((ElementRunSpace)context).GetRunSpaceContext().GetUnitLabel(UnitType.Time), " "), reservationTimeoutPropertyInstance.GetValue().bD()));
 			}
 			switch (consumptionType)
 			{

@@ -222,9 +222,9 @@ namespace StepDefinitions
                     {
                         string format = AddInContexts.ResourceStrings.aqP();
                         string message = string.Format(format,
-                            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(delay, (UnitType)1).ToString(),
-                            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(item.DueTime(), (UnitType)1).ToString(),
-                            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A((UnitType)1),
+                            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().ConvertUnits(delay, (UnitType)1).ToString(),
+                            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().ConvertUnits(item.DueTime(), (UnitType)1).ToString(),
+                            ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetUnitLabel((UnitType)1),
                             item.DelayCurve().BaseDelay().ToString());
                         token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
                     }
@@ -234,7 +234,7 @@ namespace StepDefinitions
                 {
                     if (token.TraceFlag)
                     {
-                        var message = string.Format(AddInContexts.ResourceStrings.aqp(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(token.GetTimeSource().d(), (UnitType)1).ToString(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A((UnitType)1));
+                        var message = string.Format(AddInContexts.ResourceStrings.aqp(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().ConvertUnits(token.GetTimeSource().d(), (UnitType)1).ToString(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetUnitLabel((UnitType)1));
                         token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
                     }
                     token.GetTimeSource().D(item);
@@ -283,7 +283,7 @@ namespace StepDefinitions
             item.State(new Constraints.ChangeoverSnapshot(token, resource, changeoverLogic, entity, elapsed));
             if (token.TraceFlag)
             {
-                string message = string.Format(AddInContexts.ResourceStrings.aqR(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(item.DueTime(), (UnitType)1).ToString(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A((UnitType)1));
+                string message = string.Format(AddInContexts.ResourceStrings.aqR(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().ConvertUnits(item.DueTime(), (UnitType)1).ToString(), (object)((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetUnitLabel((UnitType)1));
                 token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
             }
         }
@@ -306,9 +306,9 @@ namespace StepDefinitions
                 double remaining = item.DueTime() - token.GetTimeSource().d();
                 string format = AddInContexts.ResourceStrings.aqQ();
                 string message = string.Format(format,
-                    ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(remaining, (UnitType)1).ToString(),
-                    ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A(item.DueTime(), (UnitType)1).ToString(),
-                    ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().A((UnitType)1),
+                    ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().ConvertUnits(remaining, (UnitType)1).ToString(),
+                    ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().ConvertUnits(item.DueTime(), (UnitType)1).ToString(),
+                    ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetUnitLabel((UnitType)1),
                     item.DelayCurve().BaseDelay().ToString());
                 token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
             }

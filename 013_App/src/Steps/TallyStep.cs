@@ -316,8 +316,8 @@ namespace Steps
 				{
 					var format = ResourceStrings.aVF();
 					var recordMessage = string.Format(format,
-						((ElementRunSpace)token).GetRunSpaceContext().A(value, statistic.UnitType),
-						((ElementRunSpace)token).GetRunSpaceContext().A(statistic.UnitType),
+						((ElementRunSpace)token).GetRunSpaceContext().ConvertUnits(value, statistic.UnitType),
+						((ElementRunSpace)token).GetRunSpaceContext().GetUnitLabel(statistic.UnitType),
 						(statistic.UnitType == UnitType.Unspecified) ? string.Empty : " ",
 						statistic.HierarchicalName);
 					token.traceMethod(token, ExperimentPhase.Member0, recordMessage);

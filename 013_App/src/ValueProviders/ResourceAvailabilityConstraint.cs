@@ -263,7 +263,7 @@ namespace ValueProviders
                 }
                 return false;
             }
-            if (base.ConstraintHost().Context.HasChangeoverContext() && !base.ConstraintHost().Context.A(((ElementRunSpace)base.OwnerObjectRunSpace).GetHierarchicalDisplayName(), (ConstraintHost().ResourceList().c() ? ((ElementRunSpace)resource).GetHierarchicalDisplayName() : ConstraintHost().ResourceList().b()), base.OwnerObjectRunSpace.CurrentLocationParent?.HierarchicalName ?? string.Empty))
+            if (base.ConstraintHost().Context.HasChangeoverContext() && !base.ConstraintHost().Context.CanSeize(((ElementRunSpace)base.OwnerObjectRunSpace).GetHierarchicalDisplayName(), (ConstraintHost().ResourceList().c() ? ((ElementRunSpace)resource).GetHierarchicalDisplayName() : ConstraintHost().ResourceList().b()), base.OwnerObjectRunSpace.CurrentLocationParent?.HierarchicalName ?? string.Empty))
             {
                 if (base.TokenRunSpace.TraceFlag)
                 {
@@ -272,7 +272,7 @@ namespace ValueProviders
                 }
                 return false;
             }
-            if (base.ConstraintHost().Context.HasNodeChangeoverContext() && !ConstraintHost().ResourceList().c() && !base.ConstraintHost().Context.a(((ElementRunSpace)base.OwnerObjectRunSpace).GetHierarchicalDisplayName(), ConstraintHost().ResourceList().b(), ((ElementRunSpace)resource).GetHierarchicalDisplayName(), base.OwnerObjectRunSpace.CurrentLocationParent?.HierarchicalName ?? string.Empty))
+            if (base.ConstraintHost().Context.HasNodeChangeoverContext() && !ConstraintHost().ResourceList().c() && !base.ConstraintHost().Context.CanRelease(((ElementRunSpace)base.OwnerObjectRunSpace).GetHierarchicalDisplayName(), ConstraintHost().ResourceList().b(), ((ElementRunSpace)resource).GetHierarchicalDisplayName(), base.OwnerObjectRunSpace.CurrentLocationParent?.HierarchicalName ?? string.Empty))
             {
                 if (base.TokenRunSpace.TraceFlag)
                 {

@@ -44,7 +44,7 @@ namespace App.FunctionBases
             {
                 // The array comes from the run space context and is passed back to it after
                 // GetValue, so keep the two calls paired.
-                var parameters = ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().A(NumberRequiredParameters, tokenRunSpace, objectRunSpace, errorReporter);
+                var parameters = ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().AcquireExpressionStack(NumberRequiredParameters, tokenRunSpace, objectRunSpace, errorReporter);
                 // Arguments are copied in push order, so parameters[0] is the first argument as
                 // written.
                 for (int i = 0; i < NumberRequiredParameters; i++)
@@ -54,7 +54,7 @@ namespace App.FunctionBases
                 // Only the arguments are popped. In the example above, stackTop drops to 8,
                 // leaving the result on top in slot 7.
                 stackTop -= NumberRequiredParameters;
-                ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().A(parameters);
+                ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().ReleaseExpressionStack(parameters);
             }
             else
                 errorReporter.ReportError(ResourceStrings.My(), tokenRunSpace, objectRunSpace, objIrs);

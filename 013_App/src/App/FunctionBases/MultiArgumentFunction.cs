@@ -41,7 +41,7 @@ namespace App.FunctionBases {
             if (requirement != null) {
                 // The argument array is obtained from the run-space context and handed back after
                 // use.
-                ExpressionValue[] arguments = ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().A(NumberRequiredParameters, tokenRunSpace, objectRunSpace, errorReporter);
+                ExpressionValue[] arguments = ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().AcquireExpressionStack(NumberRequiredParameters, tokenRunSpace, objectRunSpace, errorReporter);
                 for (int argumentIndex = 0; argumentIndex < NumberRequiredParameters; argumentIndex++) {
                     // Copies arguments in written order; with 2 parameters index 0 takes
                     // stackIndex-2 and index 1 takes stackIndex-1.
@@ -50,7 +50,7 @@ namespace App.FunctionBases {
                 // The result replaces the requirement's slot, then the arguments are dropped.
                 valueStack[stackIndex - (NumberRequiredParameters + 1)] = GetValue(requirement, arguments, objectRunSpace, tokenRunSpace, unitType, expressionIndex, unitConversions, errorReporter);
                 stackIndex = stackIndex - NumberRequiredParameters;
-                ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().A(arguments);
+                ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().ReleaseExpressionStack(arguments);
             } else {
                 // A value that is not a requirement is reported, and the stack index is left
                 // unchanged.

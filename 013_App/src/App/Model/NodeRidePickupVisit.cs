@@ -65,7 +65,7 @@ namespace App.Model
 			// cancellation pass the field back even when it stayed null.
 			if (((ElementRunSpace)this.entity).GetRunSpaceContext().HasUsageLog())
 			{
-				this.constraintRecord = ((ElementRunSpace)this.entity).GetRunSpaceContext().A(this.entity, tokenRunSpace.GetValidTimeStep()?.C() ?? 0, "Transporter Pickup", this.target.GetName(), this.target.GetLocationName(), this.target.GetDescription());
+				this.constraintRecord = ((ElementRunSpace)this.entity).GetRunSpaceContext().OpenInterval(this.entity, tokenRunSpace.GetValidTimeStep()?.C() ?? 0, "Transporter Pickup", this.target.GetName(), this.target.GetLocationName(), this.target.GetDescription());
 			}
 		}
 
@@ -393,7 +393,7 @@ namespace App.Model
 			// Completion and cancellation both close the constraint record, leave the node queue
 			// and drop the queue item before the request is handed back through aC().
 			this.token?.GetValidTimeStep()?.EndConstraintWait();
-			((ElementRunSpace)this.entity).GetRunSpaceContext().A(this.constraintRecord);
+			((ElementRunSpace)this.entity).GetRunSpaceContext().CloseInterval(this.constraintRecord);
 			this.entity.OutgoingNode?.GetRunSpaceContext().RemoveQueueItem(this.entity);
 			this.queueItem?.RemoveFromParentQueueState(false);
 			this.queueItem = null;
@@ -403,7 +403,7 @@ namespace App.Model
 		public  void NotifyVisitRequestCancelled()
 		{
 			this.token?.GetValidTimeStep()?.EndConstraintWait();
-			((ElementRunSpace)this.entity).GetRunSpaceContext().A(this.constraintRecord);
+			((ElementRunSpace)this.entity).GetRunSpaceContext().CloseInterval(this.constraintRecord);
 			// Only cancellation resets the entity's transition state and, when a token was kept,
 			// detaches and disposes it.
 			this.entity.A(EntityLocationTransitionState.None);

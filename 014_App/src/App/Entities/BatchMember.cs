@@ -160,7 +160,7 @@ namespace ValueProviders
             SetIsQueued(true);
             Location().aB().a(ListNode());
 
-            Entity?.aS().A((global::App.Facility.ObjectRunSpace)Entity);
+            Entity?.aS().LogObjectExit((global::App.Facility.ObjectRunSpace)Entity);
             Entity?.LeaveNetwork();
             Entity?.bH()?.a(Entity);
             Entity?.CurrentContainer()?.A(Entity);
