@@ -68,8 +68,6 @@ namespace AddInRegistry
                 value = start;
             }
 
-            public int A() => Next();
-
             public int Next()
             {
                 // Returns the current value and then advances. A counter started at 1 therefore

@@ -274,7 +274,7 @@ namespace AgentStatistics {
                 pooledRunSpaces = runSpace.ParentAgent;
                 runSpace.ParentAgent = null;
                 runSpace.Clear(ResultKind.Member3);
-                ((ObjectRunSpace)runSpace).SetRank(((ElementRunSpace)owner).GetRunSpaceContext().GetTokenIdSequence().A());
+                ((ObjectRunSpace)runSpace).SetRank(((ElementRunSpace)owner).GetRunSpaceContext().GetTokenIdSequence().Next());
             }
             return runSpace;
         }

@@ -112,7 +112,7 @@ namespace Logs
 			// below, depend on it.
 			this.stockBuffer = stockBuffer;
 
-			SetId(run.GetStateIdSequence().A());
+			SetId(run.GetStateIdSequence().Next());
 
 			// SetTarget also subscribes the exit handler, so a target that leaves releases this
 			// reservation even if it is never consumed.

@@ -33,7 +33,7 @@ internal class Marker
 	/// </summary>
 	internal void Start(TokenRunSpace entity, StockReservationType reservationType, double quantity, StockRequirement requirement, StockQuant2 stockQuant)
 	{
-		id = run.GetStateIdSequence().A();
+		id = run.GetStateIdSequence().Next();
 		this.entity = entity;
 		this.reservationType = reservationType;
 		this.quantity = quantity;

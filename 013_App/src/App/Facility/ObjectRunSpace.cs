@@ -132,7 +132,7 @@ namespace App.Facility
         public ObjectRunSpace(ObjectRunSpace aa, global::AddInRegistry.SimulationRun ab, AttachedObjectType ac) : base(aa, ab, ac)
         {
             // The rank comes from the shared token id sequence, which also fixes the hash code.
-            this.SetRank(base.GetRunSpaceContext().GetTokenIdSequence().A());
+            this.SetRank(base.GetRunSpaceContext().GetTokenIdSequence().Next());
             this.EntityQueueView = global::Resources.ItemSetFactory.A<global::App.Tokens.TokenRunSpace>(this.entityQueue);
             this.ItemQueueView = global::Resources.ItemSetFactory.A<global::App.Collections.IQueueItem>(this.ItemQueue);
             this.SeizeRecordsView = global::Resources.ItemSetFactory.A<global::Containers.ResourceSeizure>(this.seizeRecords);

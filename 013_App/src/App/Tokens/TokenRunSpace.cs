@@ -97,7 +97,7 @@ namespace App.Tokens
         {
             // Each token takes the next number from the run's sequence at construction; Name uses
             // it, so it is fixed for the object's lifetime, even across reuse.
-            runSpaceIndex = base.GetRunSpaceContext().GetProcessIdSequence().A();
+            runSpaceIndex = base.GetRunSpaceContext().GetProcessIdSequence().Next();
             // Handlers are cached in fields so that the same delegate instance is added and later
             // removed; a fresh method-group delegate would compare equal, but caching avoids an
             // allocation per subscription.
