@@ -4162,7 +4162,6 @@ namespace AddInRegistry
             return pool;
         }
 
-        public DataStorage.RunSpacePool A(TokenDefinition tokenDefinition) => GetTokenPool(tokenDefinition);
     }
 
     /// <summary>
