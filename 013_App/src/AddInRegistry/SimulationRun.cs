@@ -4298,9 +4298,6 @@ namespace AddInRegistry
             return result;
         }
 
-        public Schedule2 A(App.Experimentation.WorkSchedule schedule) => GetSchedule(schedule);
-
-        public Schedule2 a(App.Experimentation.WorkSchedule schedule) => GetSchedule(schedule);
     }
 
     /// <summary>

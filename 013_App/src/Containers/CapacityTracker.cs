@@ -1635,7 +1635,7 @@ internal class CapacityTracker
 		{
 			// This fallback is used only when there are no exception rows and the schedule is
 			// static.
-			CapacityDefinition = ((ElementRunSpace)Owner).GetRunSpaceContext().GetWorkScheduleCache().A(schedule);
+			CapacityDefinition = ((ElementRunSpace)Owner).GetRunSpaceContext().GetWorkScheduleCache().GetSchedule(schedule);
 		}
 		if (CapacityDefinition != null)
 		{

@@ -43,7 +43,7 @@ namespace App.Expressions
 					{
 						// The property's WorkSchedule is mapped through the run space context to
 						// the Schedule2 that expressions use.
-						Schedule2 ovrd = ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().GetWorkScheduleCache().a(ws);
+						Schedule2 ovrd = ((ElementRunSpace)objectRunSpace).GetRunSpaceContext().GetWorkScheduleCache().GetSchedule(ws);
 						valueStack[p0] = new ExpressionValue(ovrd);
 					}
 					else
