@@ -3981,23 +3981,7 @@ namespace AddInRegistry
 
         internal AllocationGroupPool GetGroupPool() => GetAllocationGroupPool();
 
-        public NodePool<MemberEntity> btU => RuleSet;
-
-        public NodePool<TravelingEntity> btQ => EntitySet;
-
         public FencePool GetReferenceContext() => GetFencePool();
-
-        public NodePool<IVisitRequest> DVV => ItemSet;
-
-        public NodePool<NodeRidePickupVisit> DVW => QueueSet;
-
-        public NodePool<ObjectRunSpace> DVt => ObjectRunSpaceSet;
-
-        internal App.Collections.StockRequirement HWk
-        {
-            get => CurrentStockRequirement;
-            set => CurrentStockRequirement = value;
-        }
 
         public ItemPool GetItemPool() => GetModelRecord();
 

@@ -165,7 +165,7 @@ internal class StockReserver
     internal bool TryReserve(StockRequirement requirement, StateReference rankState, StateReference storageAreaState, ExpressionProperty firstAmount, ExpressionProperty secondAmount, out Marker? reservation)
     {
         // The requirement is stored on the run-space context before any selector runs.
-        Entity().GetRunSpaceContext().HWk = requirement;
+        Entity().GetRunSpaceContext().CurrentStockRequirement = requirement;
         if (Entity().TraceFlag)
         {
             var format = ReservationType() == StockReservationType.Putaway ? ResourceStrings.aup() : ResourceStrings.auq();

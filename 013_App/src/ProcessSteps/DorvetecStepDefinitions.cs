@@ -734,11 +734,11 @@ namespace ProcessSteps
 							// inserted without it.
 							if (RankPlacement().A((IRunSpaceContext)token, token.ParentObjectRunSpace2) == 1)
 							{
-								queue.InsertQueueItem((IQueueItem)((ElementRunSpace) token).GetRunSpaceContext().DVt.A(item), token.GetTimeSource().d(), (IRunSpaceContext)token, RankPlacement());
+								queue.InsertQueueItem((IQueueItem)((ElementRunSpace) token).GetRunSpaceContext().ObjectRunSpaceSet.A(item), token.GetTimeSource().d(), (IRunSpaceContext)token, RankPlacement());
 							}
 							else
 							{
-								queue.InsertQueueItem((IQueueItem)((ElementRunSpace) token).GetRunSpaceContext().DVt.A(item), token.GetTimeSource().d());
+								queue.InsertQueueItem((IQueueItem)((ElementRunSpace) token).GetRunSpaceContext().ObjectRunSpaceSet.A(item), token.GetTimeSource().d());
 							}
 
 							

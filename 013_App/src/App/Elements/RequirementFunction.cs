@@ -25,7 +25,7 @@ namespace App.Elements {
         public override Handle Execute(ObjectRunSpace objectRunSpace, IRunSpaceContext tokenRunSpace, ElementRunSpace elementRunSpace, ElementRunSpace reportingRunSpace, ref int stackIndex, ExpressionValue[] valueStack, UnitType unitType, int expressionIndex, UnitConversionsSet unitConversions, bool flag, IRuleReporter errorReporter) {
             // Assumes the object run space is an element run space; the value is written at
             // stackIndex, then the index advances.
-            valueStack[stackIndex++] = new ExpressionValue(((ElementRunSpace)objectRunSpace).GetRunSpaceContext().HWk);
+            valueStack[stackIndex++] = new ExpressionValue(((ElementRunSpace)objectRunSpace).GetRunSpaceContext().CurrentStockRequirement);
             return Handle.Zero;
         }
 

@@ -351,7 +351,7 @@ namespace App.Model
 
 		public  void SubscribeToQueue()
 		{
-			this.queueItem = ((ElementRunSpace)this.entity).GetRunSpaceContext().DVV.A(this);
+			this.queueItem = ((ElementRunSpace)this.entity).GetRunSpaceContext().ItemSet.A(this);
 			((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().GetRootRunSpace()).GetHierarchicalDisplayName().aF().A(this.queueItem, this.entity.GetTimeSource().d());
 		}
 
@@ -382,7 +382,7 @@ namespace App.Model
 				}
 				// A new queue item is created for the transporter's queue; the old one is not
 				// reused after it was taken from the shared queue.
-				this.queueItem = ((ElementRunSpace)this.entity).GetRunSpaceContext().DVV.A(this);
+				this.queueItem = ((ElementRunSpace)this.entity).GetRunSpaceContext().ItemSet.A(this);
 				touchpoint.IsRoot().A(this.queueItem, this.entity.GetTimeSource().d());
 				touchpoint.FireReservationAccepted(this.entity);
 			}

@@ -90,7 +90,7 @@ namespace ValueProviders
                 RunSpaceToken().traceMethod(RunSpaceToken(), ExperimentPhase.Member0, message);
             }
             // The list node is kept so the member can be removed from the queue directly later.
-            SetListNode(owner.btU.A(this));
+            SetListNode(owner.RuleSet.A(this));
             Location().A(ListNode());
         }
 
@@ -173,7 +173,7 @@ namespace ValueProviders
             // that case the member counts as handled but not joined.
             if (Entity != null && batchMembersQueue.LocationObject != null)
             {
-                batchMembersQueue.LocationObject.GetBatchQueue().A(owner.btQ.A(Entity), Location().r().d());
+                batchMembersQueue.LocationObject.GetBatchQueue().A(owner.EntitySet.A(Entity), Location().r().d());
                 Entity?.SetNewLocation(batchMembersQueue.LocationObject, Dorvetec.EntityLocationType.BatchMembersQueue,
                   global::Engine.Location2.Zero);
                 Entity?.GetHierarchicalDisplayName().A((global::App.Facility.ObjectRunSpace)Entity);
