@@ -236,7 +236,7 @@ namespace AddInRegistry
         private List<ExpressionValue[]> expressionStacks;
         private int expressionStackDepth;
         private readonly Dictionary<int, Stack<double[]>> doubleArrayPool;
-        private readonly NodeSearchStatePool valueStore;
+        private readonly NodeSearchStatePool nodeSearchStatePool;
         private readonly HeapEntryPool statisticsCollector;
         private Dictionary<int, Stack<ExpressionValue[]>> expressionArrayPool;
         private HitCounter modelRegistry;
@@ -395,7 +395,7 @@ namespace AddInRegistry
             expressionStacks = new List<ExpressionValue[]>();
 
             doubleArrayPool = new Dictionary<int, Stack<double[]>>();
-            valueStore = new NodeSearchStatePool();
+            nodeSearchStatePool = new NodeSearchStatePool();
             statisticsCollector = new HeapEntryPool();
             expressionArrayPool = new Dictionary<int, Stack<ExpressionValue[]>>();
 
@@ -2893,9 +2893,9 @@ namespace AddInRegistry
             pooled.Push(array);
         }
 
-        internal NodeSearchStatePool GetValueStore()
+        internal NodeSearchStatePool GetNodeSearchStatePool()
         {
-            return valueStore;
+            return nodeSearchStatePool;
         }
 
         internal HeapEntryPool GetStatisticsCollector()

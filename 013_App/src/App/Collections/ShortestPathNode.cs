@@ -167,7 +167,7 @@ namespace App.Collections
 
             var wNetwork = this.GetNetwork().GetRunSpaceContext();
             var numBlockingNodes = this.GetNetwork().NodesView.Count;
-            var nNetwork = wNetwork.GetValueStore().A(numBlockingNodes);
+            var nNetwork = wNetwork.GetNodeSearchStatePool().A(numBlockingNodes);
             var processedNodes = nNetwork.GetVisited();
             var traversalNodes = nNetwork.GetQueue();
             var traversalVertexes = nNetwork.GetEntries();
@@ -298,7 +298,7 @@ namespace App.Collections
                 }
             }
 
-            wNetwork.GetValueStore().A(nNetwork);
+            wNetwork.GetNodeSearchStatePool().A(nNetwork);
             this.updateDataAt = this.GetNetwork().Version();
             this.GetNetwork().SetIsDirty(true);
         }
