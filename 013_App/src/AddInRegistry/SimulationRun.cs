@@ -323,7 +323,7 @@ namespace AddInRegistry
         private RequirementRuleLookup releaseRuleLookup;
         private RouteRuleLookup routeRuleLookup;
         private RequirementRuleLookup nodeRuleLookup;
-        private readonly ContextPool nodeManager;
+        private readonly ContextPool contextPool;
         private readonly ArrayPool<TableReferenceTracker.PotentialRow> arrayPool;
         private LinkedQueue<ConditionWatcher> candidateQueue;
         private ParameterItem recorderFactory;
@@ -455,7 +455,7 @@ namespace AddInRegistry
             sourceModel = modelObject;
             runSettings = runSetup;
 
-            nodeManager = new ContextPool(this);
+            contextPool = new ContextPool(this);
             arrayPool = ArrayPool<TableReferenceTracker.PotentialRow>.Create();
             // A run whose model settings fail this check starts already stopped.
             if (GetModelSettings().aG() == false)
@@ -3838,9 +3838,9 @@ namespace AddInRegistry
             return nodeRuleLookup == null || nodeRuleLookup.IsAllowed(candidateEntity, nodeListName, requiredNode, routingGroup);
         }
 
-        public ContextPool GetNodeManager()
+        public ContextPool GetContextPool()
         {
-            return nodeManager;
+            return contextPool;
         }
 
         internal ArrayPool<TableReferenceTracker.PotentialRow> GetArrayPool()

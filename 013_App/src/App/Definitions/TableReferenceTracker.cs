@@ -473,7 +473,7 @@ namespace App.Definitions
             {
                 return true;
             }
-            var item = new PendingRebuild(table, runSpace, spec, num, context, run?.GetNodeManager());
+            var item = new PendingRebuild(table, runSpace, spec, num, context, run?.GetContextPool());
             List<SortKey> list = [];
             table.AddColumnReferences(num, runSpace, list);
             if (num != -1 && CanAddRow(table, num, list))
