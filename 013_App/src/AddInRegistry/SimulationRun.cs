@@ -239,7 +239,7 @@ namespace AddInRegistry
         private readonly NodeSearchStatePool nodeSearchStatePool;
         private readonly HeapEntryPool statisticsCollector;
         private Dictionary<int, Stack<ExpressionValue[]>> expressionArrayPool;
-        private HitCounter modelRegistry;
+        private HitCounter hitCounter;
         private RunPhase currentPhase;
         private List<TokenRunSpace> deferredTokens;
         private List<TokenRunSpace> readyTokens;
@@ -2936,14 +2936,14 @@ namespace AddInRegistry
             pooled.Push(array);
         }
 
-        public HitCounter GetModelRegistry()
+        public HitCounter GetHitCounter()
         {
-            if (modelRegistry == null)
+            if (hitCounter == null)
             {
-                modelRegistry = new HitCounter();
+                hitCounter = new HitCounter();
             }
 
-            return modelRegistry;
+            return hitCounter;
         }
 
         public RunPhase GetCurrentPhase()
