@@ -2267,7 +2267,7 @@ namespace AddInRegistry
             return model?.GetTraceResolveTableRow() ?? false;
         }
 
-        public UpdateLock GetPrimaryPool()
+        public UpdateLock GetPrimaryLock()
         {
             return primaryLock;
         }

@@ -568,11 +568,11 @@ namespace App.Tables
         {
             // Details are traced only when agent scope begins and neither pool reports A();
             // otherwise the call writes nothing.
-            if ((token?.TraceFlag ?? run?.TraceFlag ?? false) && run?.BeginAgentScope() == true && run?.GetPrimaryPool().A() == false)
+            if ((token?.TraceFlag ?? run?.TraceFlag ?? false) && run?.BeginAgentScope() == true && run?.GetPrimaryLock().A() == false)
             {
                 if (run?.GetSecondaryPool().A() == false)
                 {
-                    using (UpdateLock.UpdateScope scope = run.GetPrimaryPool().b())
+                    using (UpdateLock.UpdateScope scope = run.GetPrimaryLock().b())
                     {
                         if (tableName != null)
                         {
@@ -596,7 +596,7 @@ namespace App.Tables
             string result;
             // Output goes to a local collector rather than the run trace, so the text can be
             // returned as a string.
-            using (UpdateLock.UpdateScope scope = run.GetPrimaryPool().b())
+            using (UpdateLock.UpdateScope scope = run.GetPrimaryLock().b())
             {
                 Table2.TraceCollector collector = new Table2.TraceCollector();
                 collector.Output = new StringBuilder();
