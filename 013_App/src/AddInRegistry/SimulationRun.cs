@@ -2462,7 +2462,7 @@ namespace AddInRegistry
             return errorLock.b();
         }
 
-        public UpdateLock GetSecondaryPool()
+        public UpdateLock GetSecondaryLock()
         {
             return secondaryLock;
         }

@@ -360,7 +360,7 @@ namespace App.Facility
                 // Both update scopes are held while the display-name expression is evaluated, and
                 // released on every exit path.
                 using (global::App.ResourceLocations.UpdateLock.UpdateScope val = base.GetRunSpaceContext().AcquireErrorLock())
-                using (global::App.ResourceLocations.UpdateLock.UpdateScope val2 = base.GetRunSpaceContext().GetSecondaryPool().b())
+                using (global::App.ResourceLocations.UpdateLock.UpdateScope val2 = base.GetRunSpaceContext().GetSecondaryLock().b())
                 {
                     using (global::Resources.PerformanceMonitor.ProfilerScope? aAutoTrace = base.GetRunSpaceContext().GetProfileTimer()?.a(string.Concat("Resolve Display Name (", this.Definition.InstanceName, ")"), (object)this.Definition))
                     {

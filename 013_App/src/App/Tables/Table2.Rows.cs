@@ -570,7 +570,7 @@ namespace App.Tables
             // otherwise the call writes nothing.
             if ((token?.TraceFlag ?? run?.TraceFlag ?? false) && run?.BeginAgentScope() == true && run?.GetPrimaryLock().A() == false)
             {
-                if (run?.GetSecondaryPool().A() == false)
+                if (run?.GetSecondaryLock().A() == false)
                 {
                     using (UpdateLock.UpdateScope scope = run.GetPrimaryLock().b())
                     {
