@@ -237,7 +237,7 @@ namespace AddInRegistry
         private int expressionStackDepth;
         private readonly Dictionary<int, Stack<double[]>> doubleArrayPool;
         private readonly NodeSearchStatePool nodeSearchStatePool;
-        private readonly HeapEntryPool statisticsCollector;
+        private readonly HeapEntryPool heapEntryPool;
         private Dictionary<int, Stack<ExpressionValue[]>> expressionArrayPool;
         private HitCounter hitCounter;
         private RunPhase currentPhase;
@@ -396,7 +396,7 @@ namespace AddInRegistry
 
             doubleArrayPool = new Dictionary<int, Stack<double[]>>();
             nodeSearchStatePool = new NodeSearchStatePool();
-            statisticsCollector = new HeapEntryPool();
+            heapEntryPool = new HeapEntryPool();
             expressionArrayPool = new Dictionary<int, Stack<ExpressionValue[]>>();
 
             deferredTokens = new List<TokenRunSpace>();
@@ -2898,9 +2898,9 @@ namespace AddInRegistry
             return nodeSearchStatePool;
         }
 
-        internal HeapEntryPool GetStatisticsCollector()
+        internal HeapEntryPool GetHeapEntryPool()
         {
-            return statisticsCollector;
+            return heapEntryPool;
         }
 
         /// <summary>

@@ -171,7 +171,7 @@ namespace App.Collections
             var processedNodes = nNetwork.GetVisited();
             var traversalNodes = nNetwork.GetQueue();
             var traversalVertexes = nNetwork.GetEntries();
-            var iNetwork = wNetwork.GetStatisticsCollector();
+            var iNetwork = wNetwork.GetHeapEntryPool();
             // data must cover every node index before the loop writes to it.
             ArrayGrowth.ResizeAndClear(ref this.data, numBlockingNodes);
 
