@@ -27,7 +27,7 @@ namespace App.Tokens
 {
     /// <summary>
     /// Per-token runtime state: flags, subscriptions to other tokens, scheduled items, the held lot
-    /// allocation and links to the objects it runs in. Instances are reset by GetNameWithDisplay
+    /// allocation and links to the objects it runs in. Instances are cleared by Reset
     /// and set up again by Enter, so every field set in Enter must be cleared there.
     /// </summary>
     internal class TokenRunSpace : ElementRunSpace, ITokenContext
@@ -110,7 +110,7 @@ namespace App.Tokens
 
         /// <summary>
         /// State slot 0 holds the statistics value; CopyFrom skips it in its loop and
-        /// GetNameWithDisplay keeps it across Clear.
+        /// Reset keeps it across Clear.
         /// </summary>
         public DoubleState GetStatistics() => (DoubleState)StateRunSpaces[0];
         public DoubleState aM() => GetStatistics();
@@ -397,9 +397,9 @@ namespace App.Tokens
         /// Resets the token for reuse: unhooks from its parent and from subscribed tokens, hands
         /// scheduled items back, clears links, counters and flags.
         /// </summary>
-        internal void aT() => GetNameWithDisplay();
+        internal void aT() => Reset();
 
-        internal void GetNameWithDisplay()
+        internal void Reset()
         {
             // Remove ourself as an event subscriber.
             if (ParentTokenRunSpace != null)
