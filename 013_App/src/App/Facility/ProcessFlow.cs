@@ -472,8 +472,8 @@ namespace App.Facility
 			}
 
 			// It's somewhere in the middle, simply remove it from the doubly linked list.
-			token.IsRoot().SetPreviousToken(token.GetHierarchicalNameWithDisplay());
-			token.GetHierarchicalNameWithDisplay().SetNextToken(token.IsRoot());
+			token.GetNextLink().SetPreviousToken(token.GetPreviousLink());
+			token.GetPreviousLink().SetNextToken(token.GetNextLink());
 			token.SetNextToken(null);
 			token.SetPreviousToken(null);
 			this.TokenCount--;
@@ -490,7 +490,7 @@ namespace App.Facility
 
 			TokenRunSpace oldFirst = this.HeadToken;
 			// GetHierarchicalNameWithDisplay walks from the head toward the tail.
-			this.HeadToken = this.HeadToken.GetHierarchicalNameWithDisplay();
+			this.HeadToken = this.HeadToken.GetPreviousLink();
 			if (this.HeadToken != null)
 				this.HeadToken.SetNextToken(null);
 			else
@@ -513,7 +513,7 @@ namespace App.Facility
 
 			TokenRunSpace oldLast = this.IsReportable;
 			// IsRoot walks from the tail back toward the head.
-			this.IsReportable = this.IsReportable.IsRoot();
+			this.IsReportable = this.IsReportable.GetNextLink();
 			if (this.IsReportable != null)
 				this.IsReportable.SetPreviousToken(null);
 			else
@@ -532,7 +532,7 @@ namespace App.Facility
 		internal int IndexOfToken(TokenRunSpace token)
 		{
 			int index = 0;
-			for (TokenRunSpace current = this.HeadToken; current != null; current = current.GetHierarchicalNameWithDisplay())
+			for (TokenRunSpace current = this.HeadToken; current != null; current = current.GetPreviousLink())
 			{
 				if (current == token)
 				{
@@ -589,7 +589,7 @@ namespace App.Facility
 				thisToken = this.IsReportable;
 				for (int i = this.TokenCount - 1; i > where; i--)
 				{
-					thisToken = thisToken.IsRoot();
+					thisToken = thisToken.GetNextLink();
 				}
 			}
 			else
@@ -597,7 +597,7 @@ namespace App.Facility
 				thisToken = this.HeadToken;
 				for (int i = 0; i < where; i++)
 				{
-					thisToken = thisToken.GetHierarchicalNameWithDisplay();
+					thisToken = thisToken.GetPreviousLink();
 				}
 			}
 			return thisToken;
@@ -1294,7 +1294,7 @@ namespace App.Facility
 				if (this.Current == null)
 					this.Current = this.flow.HeadToken;
 				else
-					this.Current = this.Current.GetHierarchicalNameWithDisplay();
+					this.Current = this.Current.GetPreviousLink();
 				return true;
 			}
 

@@ -451,17 +451,17 @@ namespace App.Tokens
         }
         #region Token Transfer State
 
-        internal TokenRunSpace GetHierarchicalNameWithDisplay() => previousToken;
+        internal TokenRunSpace GetPreviousLink() => previousToken;
         internal void SetPreviousToken(TokenRunSpace token) => previousToken = token;
-        internal TokenRunSpace IsRoot() => nextToken;
+        internal TokenRunSpace GetNextLink() => nextToken;
         internal void SetNextToken(TokenRunSpace token) => nextToken = token;
         // ProcessFlow's list runs from the head toward the tail through previousToken and back
         // through nextToken (see ProcessFlow.AppendToken); GetNextToken and GetPreviousToken step by
         // index, at and aU reach the same two links, C and c set them.
-        internal TokenRunSpace GetNextToken() => GetHierarchicalNameWithDisplay();
-        internal TokenRunSpace GetPreviousToken() => IsRoot();
-        internal TokenRunSpace at() => GetHierarchicalNameWithDisplay();
-        internal TokenRunSpace aU() => IsRoot();
+        internal TokenRunSpace GetNextToken() => GetPreviousLink();
+        internal TokenRunSpace GetPreviousToken() => GetNextLink();
+        internal TokenRunSpace at() => GetPreviousLink();
+        internal TokenRunSpace aU() => GetNextLink();
         internal void C(TokenRunSpace token) => SetPreviousToken(token);
         internal void c(TokenRunSpace token) => SetNextToken(token);
         public void CopyFrom(TokenRunSpace other)
