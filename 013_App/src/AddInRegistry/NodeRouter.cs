@@ -79,11 +79,11 @@ namespace AddInRegistry
                 AssociatedObject().SetCurrentRouter(Policy());
             }
             SetBlocking(ConstraintManager.Create(Token(), AssociatedObject(), governingRunSpaceVariable, backgroundRunSpaceVariable));
-            Token().GetValidTimeStep()?.BeginConstraintWait();
+            Token().GetEntity()?.BeginConstraintWait();
 
             if (simulation.HasUsageLog())
             {
-                availabilityInterval = simulation.OpenInterval(AssociatedObject(), Token().GetValidTimeStep()?.C() ?? 0, "Destination Availability", originalMaster.GetNodeList().b(), request.GetNodeList().DisplayName(), string.IsNullOrWhiteSpace(request.GetNodeList().Description()) ? request.GetNodeList().DisplayName() : request.GetNodeList().Description());
+                availabilityInterval = simulation.OpenInterval(AssociatedObject(), Token().GetEntity()?.C() ?? 0, "Destination Availability", originalMaster.GetNodeList().b(), request.GetNodeList().DisplayName(), string.IsNullOrWhiteSpace(request.GetNodeList().Description()) ? request.GetNodeList().DisplayName() : request.GetNodeList().Description());
                 // Constraint status is only watched when the usage log and reports are both on;
                 // otherwise no retry is ever scheduled from constraint changes.
                 if ((Blocking()?.AllConstraints.Count ?? 0) > 0 &&
@@ -498,7 +498,7 @@ namespace AddInRegistry
                     Blocking()?.ApplyConstraints(desinationNode, receivingTerm);
                 }
 
-                Token().GetValidTimeStep()?.EndConstraintWait();
+                Token().GetEntity()?.EndConstraintWait();
                 simulation.CloseInterval(availabilityInterval);
                 // Scheduling the completion item makes OnCompleted release this router after
                 // routing ends.
@@ -546,7 +546,7 @@ namespace AddInRegistry
                 Token().traceMethod(Token(), ExperimentPhase.Member0, trace);
             }
 
-            Token().GetValidTimeStep()?.EndConstraintWait();
+            Token().GetEntity()?.EndConstraintWait();
             simulation.CloseInterval(availabilityInterval);
 
             AssociatedObject().SetCurrentRouter((RouterRunSpace)null);

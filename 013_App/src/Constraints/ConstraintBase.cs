@@ -199,13 +199,13 @@ internal abstract class ConstraintBase
 
         if (wasMayProceed && !GetCheckResult())
         {
-            {TokenRunSpace.GetValidTimeStep()?.BeginConstraintWait();
+            {TokenRunSpace.GetEntity()?.BeginConstraintWait();
             
-            constraintRecord = ConstraintHost().Context.OpenInterval(OwnerObjectRunSpace,TokenRunSpace.GetValidTimeStep()?.C() ?? 0, GetTypeLogText(), GetScopeText(), GetItemLogText(), GetDescriptionLogText());
+            constraintRecord = ConstraintHost().Context.OpenInterval(OwnerObjectRunSpace,TokenRunSpace.GetEntity()?.C() ?? 0, GetTypeLogText(), GetScopeText(), GetItemLogText(), GetDescriptionLogText());
             }
         }
         else if(!wasMayProceed && GetCheckResult())
-        {TokenRunSpace.GetValidTimeStep()?.EndConstraintWait();
+        {TokenRunSpace.GetEntity()?.EndConstraintWait();
             ConstraintHost().Context.CloseInterval(constraintRecord);
 
             constraintRecord = null;
@@ -336,7 +336,7 @@ internal abstract class ConstraintBase
     internal virtual void Clear()
     {
         if (!GetCheckResult())
-        {TokenRunSpace.GetValidTimeStep()?.EndConstraintWait();
+        {TokenRunSpace.GetEntity()?.EndConstraintWait();
             ConstraintHost().Context.CloseInterval(constraintRecord);
 
             constraintRecord = null;

@@ -654,7 +654,7 @@ internal sealed class StockBuffer
         TravelingEntity entity = order.OwnerObjectRunSpace as TravelingEntity;
         string ownerName = entity?.HierarchicalName ?? string.Empty;
         string ownerDisplayName = ((ElementRunSpace)entity)?.GetHierarchicalDisplayName() ?? string.Empty;
-        ReceiveStock(order.TokenRunSpace, order.OwnerObjectRunSpace, -quantity, order.LotID, ownerName, ownerDisplayName, order.TokenRunSpace?.GetValidTimeStep()?.C() ?? 0, order.ComponentItem?.HierarchicalName ?? string.Empty, order.LotItem?.HierarchicalName ?? string.Empty, order.ComponentID, false, false);
+        ReceiveStock(order.TokenRunSpace, order.OwnerObjectRunSpace, -quantity, order.LotID, ownerName, ownerDisplayName, order.TokenRunSpace?.GetEntity()?.C() ?? 0, order.ComponentItem?.HierarchicalName ?? string.Empty, order.LotItem?.HierarchicalName ?? string.Empty, order.ComponentID, false, false);
         // Fill amounts are counted only for orders that were announced through NotifyNewDemand.
         if (order.NotifiedNewDemandOrder)
         {
@@ -663,7 +663,7 @@ internal sealed class StockBuffer
         if (process != null)
         {
             LotAllocation allocation = simulationRun.GetLotAllocationPool().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), order.TokenRunSpace?.ActiveResource?.GetTarget(), quantity, order.LotID);
-            TokenRunSpace token = process.CreateToken(null, null, order.OwnerObjectRunSpace, runSpace.ParentLink ?? runSpace.ParentObjectRunSpace2, order.TokenRunSpace?.GetValidTimeStep(), allocation, order.TokenRunSpace?.TableRows);
+            TokenRunSpace token = process.CreateToken(null, null, order.OwnerObjectRunSpace, runSpace.ParentLink ?? runSpace.ParentObjectRunSpace2, order.TokenRunSpace?.GetEntity(), allocation, order.TokenRunSpace?.TableRows);
             if (assignments != null)
             {
                 process.ApplyStateAssignments(token, assignments);
@@ -710,7 +710,7 @@ internal sealed class StockBuffer
             {
                 calendar.D(item);
             }
-            pendingProductions.Add(new PendingProduction(item, quantity, bomGroup?.HierarchicalName ?? string.Empty, bom?.HierarchicalName ?? string.Empty, componentID, lotID, ownerObjectRunSpace is TravelingEntity, ownerObjectRunSpace.HierarchicalName, ((ElementRunSpace)ownerObjectRunSpace).GetHierarchicalDisplayName(), token?.GetValidTimeStep()?.C() ?? 0, recordAsOrderReceived, immediatelyTryAllocate));
+            pendingProductions.Add(new PendingProduction(item, quantity, bomGroup?.HierarchicalName ?? string.Empty, bom?.HierarchicalName ?? string.Empty, componentID, lotID, ownerObjectRunSpace is TravelingEntity, ownerObjectRunSpace.HierarchicalName, ((ElementRunSpace)ownerObjectRunSpace).GetHierarchicalDisplayName(), token?.GetEntity()?.C() ?? 0, recordAsOrderReceived, immediatelyTryAllocate));
         }
         else
         {
@@ -734,12 +734,12 @@ internal sealed class StockBuffer
                 AdjustNetBackorders(-1d * Math.Min(NetBackorders, quantity), true);
             }
             TravelingEntity entity = ownerObjectRunSpace as TravelingEntity;
-            ReceiveStock(token, ownerObjectRunSpace, quantity, lotID, entity?.HierarchicalName ?? string.Empty, ((ElementRunSpace)entity)?.GetHierarchicalDisplayName() ?? string.Empty, token?.GetValidTimeStep()?.C() ?? 0, bomGroup?.HierarchicalName ?? string.Empty, bom?.HierarchicalName ?? string.Empty, componentID, immediatelyTryAllocate, false);
+            ReceiveStock(token, ownerObjectRunSpace, quantity, lotID, entity?.HierarchicalName ?? string.Empty, ((ElementRunSpace)entity)?.GetHierarchicalDisplayName() ?? string.Empty, token?.GetEntity()?.C() ?? 0, bomGroup?.HierarchicalName ?? string.Empty, bom?.HierarchicalName ?? string.Empty, componentID, immediatelyTryAllocate, false);
         }
         if (process != null)
         {
             LotAllocation allocation = simulationRun.GetLotAllocationPool().Rent(MaterialRunSpace, token?.ActiveResource?.GetSource(), MaterialRunSpace?.FindConnection(StockRunSpace), quantity, lotID);
-            TokenRunSpace processToken = process.CreateToken(null, null, ownerObjectRunSpace, runSpace.ParentLink ?? runSpace.ParentObjectRunSpace2, token?.GetValidTimeStep(), allocation, token?.TableRows);
+            TokenRunSpace processToken = process.CreateToken(null, null, ownerObjectRunSpace, runSpace.ParentLink ?? runSpace.ParentObjectRunSpace2, token?.GetEntity(), allocation, token?.TableRows);
             if (assignments != null)
             {
                 process.ApplyStateAssignments(processToken, assignments);
@@ -1152,7 +1152,7 @@ internal sealed class StockBuffer
             TokenRunSpace token = requirement.ParentToken;
             ObjectRunSpace parent = runSpace.ParentObjectRunSpace2;
             LotAllocation allocation = simulationRun.GetLotAllocationPool().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.GetTarget(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
-            TokenRunSpace processToken = backorderProcess.CreateToken(null, null, requirement.ParentObjectDef, runSpace.ParentLink ?? parent, token.GetValidTimeStep(), allocation, token.TableRows);
+            TokenRunSpace processToken = backorderProcess.CreateToken(null, null, requirement.ParentObjectDef, runSpace.ParentLink ?? parent, token.GetEntity(), allocation, token.TableRows);
             LabelAndKind[] assignments = backorderProcessProperty.GetStateAssignments(processToken, parent);
             if (assignments != null)
             {
@@ -1256,7 +1256,7 @@ internal sealed class StockBuffer
             TokenRunSpace token = requirement.ParentToken;
             ObjectRunSpace parent = runSpace.ParentObjectRunSpace2;
             LotAllocation allocation = simulationRun.GetLotAllocationPool().Rent(MaterialRunSpace, MaterialRunSpace?.FindConnection(StockRunSpace), token.ActiveResource?.GetTarget(), requirement.QuantityRemaining, requirement.MaterialDisplayName);
-            TokenRunSpace processToken = releaseProcess.CreateToken(null, null, requirement.ParentObjectDef, runSpace.ParentLink ?? parent, token.GetValidTimeStep(), allocation, token.TableRows);
+            TokenRunSpace processToken = releaseProcess.CreateToken(null, null, requirement.ParentObjectDef, runSpace.ParentLink ?? parent, token.GetEntity(), allocation, token.TableRows);
             LabelAndKind[] assignments = releaseProcessProperty.GetStateAssignments(processToken, parent);
             if (assignments != null)
             {

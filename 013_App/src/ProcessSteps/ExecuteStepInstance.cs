@@ -93,7 +93,7 @@ namespace ProcessSteps
 
 			// The new token inherits the parent's link, object, time step, active resource and
 			// table rows.
-			TokenRunSpace createdToken = process.CreateToken(token, null, token.ParentLink, token.Parent ?? token.ParentObjectRunSpace2, token.GetValidTimeStep(), token.ActiveResource, token.TableRows);
+			TokenRunSpace createdToken = process.CreateToken(token, null, token.ParentLink, token.Parent ?? token.ParentObjectRunSpace2, token.GetEntity(), token.ActiveResource, token.TableRows);
 			LabelAndKind[] assignments = ProcessNameProperty().GetStateAssignments(token, token.ParentObjectRunSpace2);
 			if (assignments != null)
 			{

@@ -235,7 +235,7 @@ namespace ProcessSteps
                 // Each interrupted process gets a new token. It carries its remaining delay into
                 // SaveRemainingTime and a completion handler, then is scheduled to leave by the
                 // alternate exit.
-                TokenRunSpace interruptedToken = context.aO().A(context, (StepBase)this, interrupt.ProcessElement.ParentLink, context.ParentLink, context.GetValidTimeStep(), context.ActiveResource, context.TableRows);
+                TokenRunSpace interruptedToken = context.aO().A(context, (StepBase)this, interrupt.ProcessElement.ParentLink, context.ParentLink, context.GetEntity(), context.ActiveResource, context.TableRows);
 
                 CreateTempProperty(interruptedToken, SaveRemainingTimeProperty, interrupt.Delay, ElementResolver.StateValueDataType.DateTime, ResourceStrings.arq());
 

@@ -98,7 +98,7 @@ namespace ProcessSteps
 					// The start record carries the current time step, or 0 when no valid time step
 					// exists; a false result means the start could not be logged and is reported
 					// as a warning, not an error.
-					if (!((ElementRunSpace)token).GetRunSpaceContext().BeginStateInterval(entity, constrainingElement, text, token.GetValidTimeStep()?.C() ?? 0))
+					if (!((ElementRunSpace)token).GetRunSpaceContext().BeginStateInterval(entity, constrainingElement, text, token.GetEntity()?.C() ?? 0))
 					{
 						token.runtimeWarningHandler(token.ParentObjectRunSpace2, new RuntimeWarning("Warning_NotifyConstraintStep_UnableToLogConstraintStart"), token, ResourceStrings.aYV(), string.Format(ResourceStrings.aYu(), text, constrainingElement.HierarchicalName, entity.HierarchicalName), null);
 					}

@@ -188,7 +188,7 @@ class ReserveBinsInstance : DefinitionBase<ReserveBinsDefinition>
             // The new token copies the parent link, the time step, the active resource and the
             // table rows of the current one.
             TokenRunSpace reservedToken = context.aO()
-                .A(context, this, context.ParentLink, context.Parent, context.GetValidTimeStep(), context.ActiveResource, context.TableRows);
+                .A(context, this, context.ParentLink, context.Parent, context.GetEntity(), context.ActiveResource, context.TableRows);
             AlternateExit.A(reservedToken, true);
         }
     }

@@ -163,7 +163,7 @@ namespace StepDefinitions
                     string message = string.Format(AddInContexts.ResourceStrings.aqL(), (object)token.aO().HierarchicalName);
                     token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
                 }
-                token.GetValidTimeStep()?.Suspend();
+                token.GetEntity()?.Suspend();
                 AgentStatistics.ScheduledItem item = ((App.Elements.ElementRunSpace)token).GetRunSpaceContext().GetModelRecord().A();
                 item.Handler(this.delayElapsedHandler);
                 item.State(token);

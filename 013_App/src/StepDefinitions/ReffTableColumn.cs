@@ -850,7 +850,7 @@ namespace StepDefinitions
             if (AlternateExit.bI())
             {
                 TokenRunSpace addedToken = token.aO()
-                                             .A(token, (StepBase)this, token.ParentLink, token.Parent, token.GetValidTimeStep(),
+                                             .A(token, (StepBase)this, token.ParentLink, token.Parent, token.GetEntity(),
                                                  token.ActiveResource, token.TableRows);
                 AlternateExit.A(addedToken, true);
             }

@@ -25,13 +25,13 @@ namespace ValueProviders
 			// Direction is Forward only when the entity leaves by the link's start node; any other
 			// outgoing node counts as Reverse.
 			this.direction = (linkRunSpace.OutgoingNode == link.StartNode()) ? Dorvetec.DorvetecEnums.TrafficDirection.Forward : Dorvetec.DorvetecEnums.TrafficDirection.Reverse;
-			this.runSpace.GetValidTimeStep()?.DefineDimensions();
+			this.runSpace.GetEntity()?.DefineDimensions();
 			if (this.runSpace.GetRunSpaceContext().ResponsesCreated())
 			{
 				// Report data is started only once responses exist; otherwise dataCollector stays
 				// null and Finish passes null to StopReportData. The statistics index falls back
 				// to 0 when there is no valid time step.
-				this.dataCollector = this.runSpace.GetRunSpaceContext().StartReportData(this.linkRunSpace, this.runSpace.GetValidTimeStep()?.GetStatisticsIndex() ?? 0, "Link Availability", link.HierarchicalName, ((global::App.Elements.ElementRunSpace)link).GetHierarchicalDisplayName(), link.GetDisplayTitle());
+				this.dataCollector = this.runSpace.GetRunSpaceContext().StartReportData(this.linkRunSpace, this.runSpace.GetEntity()?.GetStatisticsIndex() ?? 0, "Link Availability", link.HierarchicalName, ((global::App.Elements.ElementRunSpace)link).GetHierarchicalDisplayName(), link.GetDisplayTitle());
 			}
 		}
 		public TokenRunSpace GetLink() { return runSpace; }
@@ -50,7 +50,7 @@ namespace ValueProviders
 		/// </summary>
 		public void Finish()
 		{
-			this.runSpace.GetValidTimeStep()?.LeaveBalk();
+			this.runSpace.GetEntity()?.LeaveBalk();
 
 			this.runSpace.GetRunSpaceContext().StopReportData(this.dataCollector);
 			this.runSpace.GetRunSpaceContext().GetLinkTraversalPool().Release(this);

@@ -1079,7 +1079,7 @@ namespace App.Facility
             var aReasonForAllocation = (transferTo.TableRows != null) ? new global::App.Definitions.RefSetCache(base.GetRunSpaceContext(), null) : null;
             aReasonForAllocation?.CopyFrom(transferTo.TableRows);
 
-            global::Containers.ResourceSeizure aRA = base.GetRunSpaceContext().GetResourceSeizurePool().A(this, aTargetNode, transferTo, aTransferToExpr ?? transferTo.GetValidTimeStep(),
+            global::Containers.ResourceSeizure aRA = base.GetRunSpaceContext().GetResourceSeizurePool().A(this, aTargetNode, transferTo, aTransferToExpr ?? transferTo.GetEntity(),
                                     aTokenQuantity, aTokenProcessingTime, reportTransfers, seizePerUseCostAccrualMethod, aReasonForAllocationExpr, sourceNode, aReasonForAllocation, sourceNodeOps);
             // The seize record is kept on this object and registered with the target, and
             // ReleaseSeizedUnits removes it from both.
@@ -1120,16 +1120,16 @@ namespace App.Facility
             // or after the user operations. Compatibility mode swaps which object is passed first.
             if (!base.GetRunSpaceContext().IsCapacityAllocatedProcessRun())
             {
-                aTargetNode.GetResourceState().OnCapacityAllocatedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                aTargetNode.GetResourceState().OnCapacityAllocatedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetEntity(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
                 if (null != userOperations)
-                    userOperations.ExecuteProcess(base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                    userOperations.ExecuteProcess(base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetEntity(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
             }
             else
             {
                 // Swap the order that they are executed
                 if (null != userOperations)
-                    userOperations.ExecuteProcess(base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
-                aTargetNode.GetResourceState().OnCapacityAllocatedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                    userOperations.ExecuteProcess(base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsSeizedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetEntity(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                aTargetNode.GetResourceState().OnCapacityAllocatedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetEntity(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
             }
 
             if (aTargetNode.IsTracked())
@@ -1144,7 +1144,7 @@ namespace App.Facility
                     aSourceElement = this.RecentDestinationDetails.GetElement();
                     this.RecentDestinationDetails = null;
                 }
-                ((global::App.Elements.ElementRunSpace)aTargetNode).GetRunSpaceContext().LogObjectTransfer(aTargetNode, this, aTransferEntity?.GetValidTimeStep()?.C() ?? 0, aTokenQuantity, aReasonForAllocationExpr, aReason, aSourceElement);
+                ((global::App.Elements.ElementRunSpace)aTargetNode).GetRunSpaceContext().LogObjectTransfer(aTargetNode, this, aTransferEntity?.GetEntity()?.C() ?? 0, aTokenQuantity, aReasonForAllocationExpr, aReason, aSourceElement);
             }
 
             // Notify listeners of the seize.
@@ -1286,15 +1286,15 @@ namespace App.Facility
 
             if (!base.GetRunSpaceContext().IsCapacityReleasedProcessRun())
             {
-                aTargetNode.GetResourceState().OnCapacityReleasedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                aTargetNode.GetResourceState().OnCapacityReleasedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetEntity(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
                 if (null != userOperations)
-                    userOperations.ExecuteProcess(base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                    userOperations.ExecuteProcess(base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetEntity(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
             }
             else
             {
                 if (null != userOperations)
-                    userOperations.ExecuteProcess(base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
-                aTargetNode.GetResourceState().OnCapacityReleasedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetValidTimeStep(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                    userOperations.ExecuteProcess(base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? aTargetNode : this, base.GetRunSpaceContext().IsReleasedCompatibilityMode() ? this : aTargetNode, aTransferEntity?.GetEntity(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
+                aTargetNode.GetResourceState().OnCapacityReleasedProcess?.ExecuteProcess(this, aTargetNode, aTransferEntity?.GetEntity(), aTransferEntity?.ActiveResource, aTransferEntity?.TableRows, default(global::App.Expressions2.ConstraintFilter), false, false);
             }
 
             if (aTargetNode.IsTracked())

@@ -703,7 +703,7 @@ namespace App.Facility
 									items.Current.Cancel();
 								}
 							}
-							token.GetValidTimeStep()?.Suspend();
+							token.GetEntity()?.Suspend();
 						}
 					}
 				}
@@ -736,7 +736,7 @@ namespace App.Facility
 										items.Current.Schedule();
 									}
 								}
-								token.GetValidTimeStep()?.Resume();
+								token.GetEntity()?.Resume();
 							}
 						}
 					}

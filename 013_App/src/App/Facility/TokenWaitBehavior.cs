@@ -96,7 +96,7 @@ namespace App.Facility
             }
             if (failureProcess != null)
             {
-                TokenRunSpace processToken = failureProcess.CreateToken(token, null, token.ParentLink, token.Parent, token.GetValidTimeStep(), token.ActiveResource, token.TableRows);
+                TokenRunSpace processToken = failureProcess.CreateToken(token, null, token.ParentLink, token.Parent, token.GetEntity(), token.ActiveResource, token.TableRows);
                 if (waitAction == FailTokenWaitAction.WaitUntilOnFailedProcessCompleted)
                 {
                     // With WaitUntilCompleted the fail token is subscribed to the process token,
@@ -161,7 +161,7 @@ namespace App.Facility
                 }
                 if (repairProcess != null)
                 {
-                    TokenRunSpace processToken = repairProcess.CreateToken(token, null, token.ParentLink, token.Parent, token.GetValidTimeStep(), token.ActiveResource, token.TableRows);
+                    TokenRunSpace processToken = repairProcess.CreateToken(token, null, token.ParentLink, token.Parent, token.GetEntity(), token.ActiveResource, token.TableRows);
                     if (waitAction == RepairTokenWaitAction.WaitUntilOnRepairedProcessCompleted)
                     {
                         token.Subscribe(processToken, null);

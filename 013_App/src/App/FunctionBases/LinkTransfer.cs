@@ -118,9 +118,9 @@ namespace App.FunctionBases {
 		/// </summary>
 		void SetTokenContext(TokenRunSpace value) {
 			if (value != tokenContext) {
-				tokenContext?.GetValidTimeStep()?.EndConstraintWait();
+				tokenContext?.GetEntity()?.EndConstraintWait();
 				tokenContext = value;
-				tokenContext?.GetValidTimeStep()?.BeginConstraintWait();
+				tokenContext?.GetEntity()?.BeginConstraintWait();
 			}
 		}
 

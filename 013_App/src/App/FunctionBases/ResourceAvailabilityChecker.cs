@@ -109,13 +109,13 @@ namespace App.FunctionBases
             this.consumedAmounts.Clear();
             this.SetFinished(false);
             this.SetCancelled(false);
-            this.Context().Token().GetValidTimeStep()?.BeginConstraintWait();
+            this.Context().Token().GetEntity()?.BeginConstraintWait();
             // The interval and forced-schedule subscription are set up only when a usage log
             // exists. ReleaseResources still closes the interval and removes the handler whenever
             // the schedule has constraints.
             if (run.HasUsageLog())
             {
-                availabilityInterval = run.OpenInterval(this.Context().AssociatedObject(), this.Context().Token().GetValidTimeStep()?.C()??0, "Resource Availability", requirement.GetHierarchicalName(), requirement.GetPopulationName(), requirement.GetDisplayName());
+                availabilityInterval = run.OpenInterval(this.Context().AssociatedObject(), this.Context().Token().GetEntity()?.C()??0, "Resource Availability", requirement.GetHierarchicalName(), requirement.GetPopulationName(), requirement.GetDisplayName());
                 if (this.Context().ForcedSchedule()?.AllConstraints.Count > 0 && run.GetReportsEnabled())
                 {
                     //subscribe to forced schedule availability changed
@@ -667,7 +667,7 @@ namespace App.FunctionBases
                         this.Context().Token().traceMethod(this.Context().Token(), ExperimentPhase.Member0, message);
                     }
                 }
-                this.Context().Token().GetValidTimeStep()?.EndConstraintWait();
+                this.Context().Token().GetEntity()?.EndConstraintWait();
                 // Runs even when no usage log opened an interval, so availabilityInterval can be
                 // null here.
                 this.run.CloseInterval(this.availabilityInterval);

@@ -588,7 +588,7 @@ namespace App.FunctionBases
                     // usage log exists, opens a new interval.
                     if (m_isCompleted)
                     {
-                        TokenRunSpace.GetValidTimeStep()?.Detach();
+                        TokenRunSpace.GetEntity()?.Detach();
                         m_run.CloseInterval(m_availabilityInterval);
                         m_availabilityInterval = null;
 
@@ -596,7 +596,7 @@ namespace App.FunctionBases
                     }
                     if (!m_isCompleted)
                     {
-                        TokenRunSpace.GetValidTimeStep()?.Attach();
+                        TokenRunSpace.GetEntity()?.Attach();
                         if (m_run.HasUsageLog())
                         {
                             // The description is built as
@@ -610,7 +610,7 @@ namespace App.FunctionBases
                                 + $"{(StockLocation == null ? string.Empty : $"@{((ElementRunSpace)StockLocation).GetHierarchicalDisplayName()}")}";
 
                             m_availabilityInterval = m_run.OpenInterval(OwnerObjectRunSpace,
-                                TokenRunSpace.GetValidTimeStep()?.GetAnimationId() ?? 0, "Material Availability", SourceItem?.HierarchicalName ?? string.Empty, 
+                                TokenRunSpace.GetEntity()?.GetAnimationId() ?? 0, "Material Availability", SourceItem?.HierarchicalName ?? string.Empty, 
                                 description, SourceItem?.GetDisplayTitle() ?? string.Empty);
                         }
                     }

@@ -68,7 +68,7 @@ namespace App.FunctionBases
             ((ObjectRunSpace)this.Node).GetResourceState().AddVisitRequest(this);
             // BeginVisit here is balanced by the EndVisit in both the completed and the cancelled
             // path.
-            this.Batch.Token.GetValidTimeStep()?.BeginVisit();
+            this.Batch.Token.GetEntity()?.BeginVisit();
             // The trace interval is opened only when a usage log exists; otherwise the handle
             // stays null and is passed to CloseInterval as null.
             if (((ElementRunSpace)this.Node).GetRunSpaceContext().HasUsageLog())
@@ -76,7 +76,7 @@ namespace App.FunctionBases
                 this.tokenExecutionTraceHandle =
                     ((ElementRunSpace)this.Node).GetRunSpaceContext().OpenInterval(
                         this.Batch.AssociatedObject,
-                        this.Batch.Token.GetValidTimeStep()?.GetVisitLevel() ?? 0,
+                        this.Batch.Token.GetEntity()?.GetVisitLevel() ?? 0,
                         "Resource Arrival",
                         this.Node.HierarchicalName,
                         ((ElementRunSpace)this.Node).GetHierarchicalDisplayName(),
@@ -228,7 +228,7 @@ namespace App.FunctionBases
             }
 
             ((ObjectRunSpace)this.Node).GetResourceState().RemoveVisitRequest(this);
-            this.Batch.Token.GetValidTimeStep()?.EndVisit();
+            this.Batch.Token.GetEntity()?.EndVisit();
             ((ElementRunSpace)this.Node).GetRunSpaceContext().CloseInterval(this.tokenExecutionTraceHandle);
             // Assumes the request has a queue node, which acceptance always assigns.
             this.queueStateNode.RemoveFromParentQueueState(false);
@@ -252,7 +252,7 @@ namespace App.FunctionBases
             }
 
             ((ObjectRunSpace)this.Node).GetResourceState().RemoveVisitRequest(this);
-            this.Batch.Token.GetValidTimeStep()?.EndVisit();
+            this.Batch.Token.GetEntity()?.EndVisit();
             ((ElementRunSpace)this.Node).GetRunSpaceContext().CloseInterval(this.tokenExecutionTraceHandle);
             this.queueStateNode.RemoveFromParentQueueState(false);
             this.queueStateNode = null;

@@ -60,12 +60,12 @@ namespace App.Model
 			// per-transporter selection check.
 			this.evaluateSelectionCondition = (this.selectionCondition.A((IRunSpaceContext)tokenRunSpace, tokenRunSpace.ParentObjectRunSpace2) == 1.0);
 			this.reservationMethod = method;
-			this.token?.GetValidTimeStep()?.BeginConstraintWait();
+			this.token?.GetEntity()?.BeginConstraintWait();
 			// A constraint record is opened only when the context asks for it; completion and
 			// cancellation pass the field back even when it stayed null.
 			if (((ElementRunSpace)this.entity).GetRunSpaceContext().HasUsageLog())
 			{
-				this.constraintRecord = ((ElementRunSpace)this.entity).GetRunSpaceContext().OpenInterval(this.entity, tokenRunSpace.GetValidTimeStep()?.C() ?? 0, "Transporter Pickup", this.target.GetName(), this.target.GetLocationName(), this.target.GetDescription());
+				this.constraintRecord = ((ElementRunSpace)this.entity).GetRunSpaceContext().OpenInterval(this.entity, tokenRunSpace.GetEntity()?.C() ?? 0, "Transporter Pickup", this.target.GetName(), this.target.GetLocationName(), this.target.GetDescription());
 			}
 		}
 
@@ -392,7 +392,7 @@ namespace App.Model
 		{
 			// Completion and cancellation both close the constraint record, leave the node queue
 			// and drop the queue item before the request is handed back through aC().
-			this.token?.GetValidTimeStep()?.EndConstraintWait();
+			this.token?.GetEntity()?.EndConstraintWait();
 			((ElementRunSpace)this.entity).GetRunSpaceContext().CloseInterval(this.constraintRecord);
 			this.entity.OutgoingNode?.GetRunSpaceContext().RemoveQueueItem(this.entity);
 			this.queueItem?.RemoveFromParentQueueState(false);
@@ -402,7 +402,7 @@ namespace App.Model
 
 		public  void NotifyVisitRequestCancelled()
 		{
-			this.token?.GetValidTimeStep()?.EndConstraintWait();
+			this.token?.GetEntity()?.EndConstraintWait();
 			((ElementRunSpace)this.entity).GetRunSpaceContext().CloseInterval(this.constraintRecord);
 			// Only cancellation resets the entity's transition state and, when a token was kept,
 			// detaches and disposes it.

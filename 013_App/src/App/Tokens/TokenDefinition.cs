@@ -222,7 +222,7 @@ public static double GetSeizedAggregateEfficiency ( ElementRunSpace runSpace , I
 public static ExpressionValue GetTask ( ElementRunSpace runSpace, IRunSpaceContext context)
 {
 	var token = (TokenRunSpace)runSpace;
-	return (ExpressionValue)token.GetValidTimeStep();
+	return (ExpressionValue)token.GetEntity();
 }
 
 [ElementFunction( "MaterialOrderDetail" , ExpressionResultTypeHint = ExpressionResultType.StockReplenishmentOrderReference )]
@@ -261,7 +261,7 @@ public static double HasAssociatedObject ( ElementRunSpace runSpace , IRunSpaceC
 public static ExpressionValue GetTaskName ( ElementRunSpace runSpace, IRunSpaceContext context)
 {
 	var token = (TokenRunSpace)runSpace;
-	return (ExpressionValue)(token.GetValidTimeStep() != null ? token.GetValidTimeStep().GetName() : string.Empty);
+	return (ExpressionValue)(token.GetEntity() != null ? token.GetEntity().GetName() : string.Empty);
 }
 
 [DeprecatedElementFunction("TaskInfo.IDNumber")]
@@ -269,7 +269,7 @@ public static double GetTaskIdNumber ( ElementRunSpace runSpace , IRunSpaceConte
 {
 	var token = ( TokenRunSpace )runSpace;
 	// -1 stands for "no task" when no valid time step exists.
-	return token.GetValidTimeStep() != null ? token.GetValidTimeStep().GetIdNumber() : -1;
+	return token.GetEntity() != null ? token.GetEntity().GetIdNumber() : -1;
 
 }
 
@@ -277,7 +277,7 @@ public static double GetTaskIdNumber ( ElementRunSpace runSpace , IRunSpaceConte
 public static ExpressionValue GetTaskAssociatedObject ( ElementRunSpace runSpace, IRunSpaceContext context)
 {
 	var token = (TokenRunSpace)runSpace;
-	return (ExpressionValue)(ElementRunSpace)token.GetValidTimeStep()?.GetTaskSequenceExecution().GetAssociatedObject();
+	return (ExpressionValue)(ElementRunSpace)token.GetEntity()?.GetTaskSequenceExecution().GetAssociatedObject();
 }
 
 [DeprecatedElementFunction("TaskInfo.TimeStarted", UnitType = UnitType.Time )]
@@ -286,7 +286,7 @@ public static double GetTaskTimeStarted ( ElementRunSpace runSpace , IRunSpaceCo
 	var token = ( TokenRunSpace )runSpace;
 	// NaN rather than zero marks "no task", so expressions cannot mistake it for a task started at
 	// time zero.
-	return token.GetValidTimeStep() == null ? double.NaN : token.GetValidTimeStep().GetTimeStarted();
+	return token.GetEntity() == null ? double.NaN : token.GetEntity().GetTimeStarted();
 
 }
 
@@ -300,7 +300,7 @@ public static double GetTaskSeizedResources ( ElementRunSpace runSpace, IRunSpac
 public static double GetTaskSeizedResourceCount ( ElementRunSpace runSpace , IRunSpaceContext context)
 {
 	var token = ( TokenRunSpace )runSpace;
-	var seized = token.GetValidTimeStep()?.GetSeizedResources();  return seized != null ? seized.Count : 0;
+	var seized = token.GetEntity()?.GetSeizedResources();  return seized != null ? seized.Count : 0;
 
 }
 
@@ -308,7 +308,7 @@ public static double GetTaskSeizedResourceCount ( ElementRunSpace runSpace , IRu
 public static ExpressionValue GetTaskSeizedFirstResource ( ElementRunSpace runSpace, IRunSpaceContext context)
 {
 	var token = (TokenRunSpace)runSpace;
-	var seized = token.GetValidTimeStep()?.GetSeizedResources();
+	var seized = token.GetEntity()?.GetSeizedResources();
 	return (ExpressionValue)(ElementRunSpace)((seized != null && seized.Count > 0) ? seized[0].TargetResource() : null);
 }
 
@@ -316,7 +316,7 @@ public static ExpressionValue GetTaskSeizedFirstResource ( ElementRunSpace runSp
 public static ExpressionValue GetTaskSeizedLastResource ( ElementRunSpace runSpace, IRunSpaceContext context)
 {
 	var token = (TokenRunSpace)runSpace;
-	var seized = token.GetValidTimeStep()?.GetSeizedResources();
+	var seized = token.GetEntity()?.GetSeizedResources();
 	return (ExpressionValue)(ElementRunSpace)(seized != null && seized.Count > 0 ? seized[seized.Count - 1].TargetResource() : null);
 }
 
@@ -325,7 +325,7 @@ public static ExpressionValue GetTaskSeizedItemAtIndex ( ElementRunSpace runSpac
 {
 	var token = (TokenRunSpace)runSpace;
 	var index = (int)args[0].GetNumber();
-	var seized = token.GetValidTimeStep()?.GetSeizedResources();
+	var seized = token.GetEntity()?.GetSeizedResources();
 	// Same 1-based range rule as the token-level ItemAtIndex, applied to the seized resources of
 	// the current task.
 	if (seized == null || seized.Count < index || index < 1)
@@ -347,7 +347,7 @@ public static double GetTaskSeizedIndexOfItem ( ElementRunSpace runSpace , IRunS
 	var resource = args[0].GetElement() as ObjectRunSpace;
 	// Returns 0 when there is no valid task or the argument is not an object run space, matching
 	// the not-found value after the +1 shift.
-	return token.GetValidTimeStep() != null && resource != null ? SeizureQueries.IndexOfTarget( resource, token.GetValidTimeStep().GetSeizedResources() ) + 1 : 0;
+	return token.GetEntity() != null && resource != null ? SeizureQueries.IndexOfTarget( resource, token.GetEntity().GetSeizedResources() ) + 1 : 0;
 
 }
 
@@ -355,7 +355,7 @@ public static double GetTaskSeizedIndexOfItem ( ElementRunSpace runSpace , IRunS
 public static double HasTaskSeizedResource ( ElementRunSpace runSpace , IRunSpaceContext context , ExpressionValue[] args)
 {
 	var token = ( TokenRunSpace )runSpace;
-	var resource = args[0].GetElement() as ObjectRunSpace;  return token.GetValidTimeStep() != null && resource != null && SeizureQueries.IndexOfTarget( resource, token.GetValidTimeStep().GetSeizedResources() ) >= 0 ? 1 : 0;
+	var resource = args[0].GetElement() as ObjectRunSpace;  return token.GetEntity() != null && resource != null && SeizureQueries.IndexOfTarget( resource, token.GetEntity().GetSeizedResources() ) >= 0 ? 1 : 0;
 
 }
 
@@ -364,11 +364,11 @@ public static double GetTaskSeizedCapacity ( ElementRunSpace runSpace , IRunSpac
 {
 	var token = ( TokenRunSpace )runSpace;
 	var resource = args[0].GetElement() as ObjectRunSpace;
-	if( token.GetValidTimeStep() == null || resource == null)
+	if( token.GetEntity() == null || resource == null)
 	{
 		return 0;
 	}
-	return SeizureQueries.TotalUnitsFor( resource, token.GetValidTimeStep().GetSeizedResources() );
+	return SeizureQueries.TotalUnitsFor( resource, token.GetEntity().GetSeizedResources() );
 
 }
 

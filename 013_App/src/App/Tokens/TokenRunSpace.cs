@@ -148,7 +148,7 @@ namespace App.Tokens
             // the agent has since been reused.
             contextObjectRank = contextObjectRunSpace?.IsReportable() ?? -1;
             entity = tokenEntity;
-            // Stores the entity's state id so GetValidTimeStep returns the entity only while that
+            // Stores the entity's state id so GetEntity returns the entity only while that
             // id is unchanged; -1 when there is no entity.
             entityStateId = tokenEntity?.C() ?? -1;
             ActiveResource = allocation;
@@ -193,11 +193,11 @@ namespace App.Tokens
         public ProcessFlow aO() => GetProcessFlow();
         private void SetProcessFlow(ProcessFlow value) => processFlow = value;
 
-        public Entity2 GetValidTimeStep() => entity != null && entity.C() == entityStateId
+        public Entity2 GetEntity() => entity != null && entity.C() == entityStateId
           ? entity
           : null;
-        public Entity2 GetTask() => GetValidTimeStep();
-        public Entity2 ao() => GetValidTimeStep();
+        public Entity2 GetTask() => GetEntity();
+        public Entity2 ao() => GetEntity();
 
         public LotAllocation ActiveResource
         {

@@ -64,7 +64,7 @@ namespace App.Transporters
             transfer.GetAssociatedRunSpace().SetLoadingOntoTransporter(true);
             transfer.GetAssociatedRunSpace().ReserveTransporter(this);
             numberRidersLoading++;
-            ((ElementRunSpace)this.ParentObjectRunSpace2).GetRunSpaceContext().LogResourceAllocation(this, transfer.GetAssociatedRunSpace(), token.GetValidTimeStep()?.C() ?? 0);
+            ((ElementRunSpace)this.ParentObjectRunSpace2).GetRunSpaceContext().LogResourceAllocation(this, transfer.GetAssociatedRunSpace(), token.GetEntity()?.C() ?? 0);
             this.FireRiderLoading(transfer.GetAssociatedRunSpace());
             // A delay between zero and double.Epsilon is scheduled for the current time through D
             // rather than with a due time.
