@@ -660,7 +660,7 @@ namespace AddInRegistry
             completionItem = null;
             if (IsFinished())
             {
-                Token().aO().d(Token());
+                Token().GetProcessFlow().d(Token());
             }
             else
             {

@@ -138,7 +138,7 @@ namespace ProcessSteps
 			// parent, copies return values and table rows to the parent, then sends the parent on.
 			TokenRunSpace parentToken = e.Token.ParentTokenRunSpace;
 			TokenRunSpace completedToken = e.Token;
-			ProcessFlow process = e.Token.aO();
+			ProcessFlow process = e.Token.GetProcessFlow();
 
 			parentToken.GetStatistics().a(completedToken.GetStatistics().N());
 			ExpressionValue[] outputs = process.EvaluateOutputs(completedToken);

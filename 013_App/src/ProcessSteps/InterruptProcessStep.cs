@@ -225,7 +225,7 @@ namespace ProcessSteps
                 if (context.TraceFlag)
                 {
                     string traceMessage = string.Format(ResourceStrings.arp(),
-                        interrupt.ProcessElement.aO().HierarchicalName,
+                        interrupt.ProcessElement.GetProcessFlow().HierarchicalName,
                         interrupt.ProcessElement.Name,
                         interrupt.ProcessElement.ParentLink != null ? interrupt.ProcessElement.ParentLink.HierarchicalName : "<nothing>",
                         ((ElementRunSpace)context).GetRunSpaceContext().ConvertUnits(interrupt.Delay, UnitType.Time).ToString(),
@@ -235,7 +235,7 @@ namespace ProcessSteps
                 // Each interrupted process gets a new token. It carries its remaining delay into
                 // SaveRemainingTime and a completion handler, then is scheduled to leave by the
                 // alternate exit.
-                TokenRunSpace interruptedToken = context.aO().A(context, (StepBase)this, interrupt.ProcessElement.ParentLink, context.ParentLink, context.GetEntity(), context.ActiveResource, context.TableRows);
+                TokenRunSpace interruptedToken = context.GetProcessFlow().A(context, (StepBase)this, interrupt.ProcessElement.ParentLink, context.ParentLink, context.GetEntity(), context.ActiveResource, context.TableRows);
 
                 CreateTempProperty(interruptedToken, SaveRemainingTimeProperty, interrupt.Delay, ElementResolver.StateValueDataType.DateTime, ResourceStrings.arq());
 
@@ -246,7 +246,7 @@ namespace ProcessSteps
                 ScheduledItem scheduledItem = ((ElementRunSpace)context).GetRunSpaceContext().GetModelRecord().A();
                 scheduledItem.Handler(AlternateExit.bk());
                 scheduledItem.State(interruptedToken);
-                interruptedToken.A(scheduledItem);
+                interruptedToken.AddScheduledItem(scheduledItem);
                 context.GetTimeSource().e(scheduledItem);
             }
 

@@ -291,7 +291,7 @@ namespace ProcessSteps
 							// The warning identity combines the owning object's hierarchical name
 							// with this step's instance name, so each Notify step placement
 							// reports under its own warning key.
-							RuntimeWarning warningID = new(token.aO().HierarchicalName + "." + InstanceName);
+							RuntimeWarning warningID = new(token.GetProcessFlow().HierarchicalName + "." + InstanceName);
 							token.runtimeWarningHandler(token.ParentObjectRunSpace2, warningID, token, messageHeading, messageContent, null);
 						}
 						break;

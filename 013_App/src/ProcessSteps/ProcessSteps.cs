@@ -340,7 +340,7 @@ namespace ProcessSteps {
 				// The copy takes the parent link, parent, valid time step, active resource and
 				// table rows of the original, so it carries the same context as the token that
 				// made the reservation.
-				App.Tokens.TokenRunSpace clone = token.aO().A(token, this, token.ParentLink, token.Parent, token.GetEntity(), token.ActiveResource, token.TableRows);
+				App.Tokens.TokenRunSpace clone = token.GetProcessFlow().A(token, this, token.ParentLink, token.Parent, token.GetEntity(), token.ActiveResource, token.TableRows);
 				AlternateExit.A(clone, true);
 			}
 		}

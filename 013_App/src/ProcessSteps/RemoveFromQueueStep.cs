@@ -301,7 +301,7 @@ namespace ProcessSteps
                     if (removed != null && AlternateExit.bI())
                     {
                         RemoveTokenWaitAction waitAction = (RemoveTokenWaitAction)TokenWaitActionProperty.GetEnumValue(execution, execution.ParentObjectRunSpace2);
-                        TokenRunSpace token = execution.aO().A(execution, this, removed, execution.ParentLink, execution.GetEntity(), execution.ActiveResource, execution.TableRows);
+                        TokenRunSpace token = execution.GetProcessFlow().A(execution, this, removed, execution.ParentLink, execution.GetEntity(), execution.ActiveResource, execution.TableRows);
                         switch (waitAction)
                         {
                             case RemoveTokenWaitAction.NewTokenExitsFirst:

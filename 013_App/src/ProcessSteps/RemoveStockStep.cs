@@ -310,7 +310,7 @@ namespace ProcessSteps
             {
                 // The new token takes the given token's parent link, parent, time step, resource
                 // and table rows, so any state it changes belongs to the same context.
-                TokenRunSpace next = token.aO().A(token, this, token.ParentLink, token.Parent, token.GetEntity(), token.ActiveResource, token.TableRows);
+                TokenRunSpace next = token.GetProcessFlow().A(token, this, token.ParentLink, token.Parent, token.GetEntity(), token.ActiveResource, token.TableRows);
                 AlternateExit.A(next, true);
             }
         }

@@ -187,7 +187,7 @@ class ReserveBinsInstance : DefinitionBase<ReserveBinsDefinition>
         {
             // The new token copies the parent link, the time step, the active resource and the
             // table rows of the current one.
-            TokenRunSpace reservedToken = context.aO()
+            TokenRunSpace reservedToken = context.GetProcessFlow()
                 .A(context, this, context.ParentLink, context.Parent, context.GetEntity(), context.ActiveResource, context.TableRows);
             AlternateExit.A(reservedToken, true);
         }

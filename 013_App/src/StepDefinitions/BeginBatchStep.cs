@@ -156,11 +156,11 @@ namespace StepDefinitions
         {
             // Only a root token is deferred through the event queue. Its continuation then runs
             // from the scheduler, not inline.
-            if (token.aO().IsRoot())
+            if (token.GetProcessFlow().IsRoot())
             {
                 if (token.TraceFlag)
                 {
-                    string message = string.Format(AddInContexts.ResourceStrings.aqL(), (object)token.aO().HierarchicalName);
+                    string message = string.Format(AddInContexts.ResourceStrings.aqL(), (object)token.GetProcessFlow().HierarchicalName);
                     token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
                 }
                 token.GetEntity()?.Suspend();
@@ -172,12 +172,12 @@ namespace StepDefinitions
                 item.DueTime(0.0);
                 // The token keeps track of the scheduled item. OnDelayElapsed detaches it again
                 // before completing.
-                token.A(item);
+                token.AddScheduledItem(item);
                 return;
             }
             if (token.TraceFlag)
             {
-                string message = string.Format(AddInContexts.ResourceStrings.aqk(), (object)token.aO().HierarchicalName);
+                string message = string.Format(AddInContexts.ResourceStrings.aqk(), (object)token.GetProcessFlow().HierarchicalName);
                 token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
             }
             // The non-root path completes with false. The delayed path completes with true, so
@@ -189,10 +189,10 @@ namespace StepDefinitions
             App.Tokens.TokenRunSpace token = item.State() as App.Tokens.TokenRunSpace;
             // Detach the item from the token before completing, pairing with the token.A call in
             // Execute.
-            token.a(item);
+            token.RemoveScheduledItem(item);
             if (token.TraceFlag)
             {
-                string message = string.Format(AddInContexts.ResourceStrings.aqk(), (object)token.aO().HierarchicalName);
+                string message = string.Format(AddInContexts.ResourceStrings.aqk(), (object)token.GetProcessFlow().HierarchicalName);
                 token.traceMethod(token, App.Diagnostics.ExperimentPhase.Member0, message);
             }
             PrimaryExit.A(token, true);

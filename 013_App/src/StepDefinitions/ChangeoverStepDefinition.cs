@@ -213,7 +213,7 @@ namespace StepDefinitions
                 item.DelayCurve(new AgentStatistics.DelayCurve(multiplier, this.delayMultiplierFunc));
                 item.CompletedHandler(this.interruptedHandler);
                 item.StartedHandler(this.resumedHandler);
-                token.A(item);
+                token.AddScheduledItem(item);
                 // Delays no larger than double.Epsilon are positive but tiny. They go through D
                 // instead of the normal timed scheduling.
                 if (delay > double.Epsilon)
@@ -323,7 +323,7 @@ namespace StepDefinitions
             // This ends the skip constraint. In a run with no interruption, the constraint begun
             // in Execute is the one in effect here.
             changeoverLogic.EndSkipConstraint(resource);
-            token.a(item);
+            token.RemoveScheduledItem(item);
             // The recorded setup time is the accumulated running time across interruptions, not
             // the span from first start to finish.
             SaveSetupTime(token, this.SaveSetupTimeProperty, elapsed);

@@ -556,7 +556,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
             {
                 // The new token is associated with the created entity, and its parent link is the
                 // original token's parent link.
-                TokenRunSpace newToken = token.aO().A(token, this, (ObjectRunSpace)created, token.ParentLink, token.GetEntity(), token.ActiveResource, token.TableRows);
+                TokenRunSpace newToken = token.GetProcessFlow().A(token, this, (ObjectRunSpace)created, token.ParentLink, token.GetEntity(), token.ActiveResource, token.TableRows);
                 switch (waitAction)
                 {
                     case Dorvetec.DorvetecEnums.CreateTokenWaitAction.NewTokensExitFirst:
@@ -682,7 +682,7 @@ internal class CreateStepInstance : DefinitionBase<CreateStep2>
                 }
                 for (int i = 0; i < count; i++)
                 {
-                    TokenRunSpace newToken = token.aO().A(token, this, associatedObject, contextObject, token.GetEntity(), token.ActiveResource, token.TableRows);
+                    TokenRunSpace newToken = token.GetProcessFlow().A(token, this, associatedObject, contextObject, token.GetEntity(), token.ActiveResource, token.TableRows);
                     if (token.TraceFlag)
                     {
                         string message = string.Format(ResourceStrings.aRG(), newToken.HierarchicalName, associatedObject?.HierarchicalName);

@@ -21,11 +21,11 @@ namespace StepDefinitions
         {
             if (token.TraceFlag)
             {
-                string message = string.Format(ResourceStrings.aRy(), token.aO().HierarchicalName);
+                string message = string.Format(ResourceStrings.aRy(), token.GetProcessFlow().HierarchicalName);
                 token.traceMethod(token, ExperimentPhase.Member0, message);
             }
             // The token goes to its owner here instead of through PrimaryExit.
-            token.aO().d(token);
+            token.GetProcessFlow().d(token);
         }
         
         /// <summary>

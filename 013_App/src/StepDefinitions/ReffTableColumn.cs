@@ -849,7 +849,7 @@ namespace StepDefinitions
 
             if (AlternateExit.bI())
             {
-                TokenRunSpace addedToken = token.aO()
+                TokenRunSpace addedToken = token.GetProcessFlow()
                                              .A(token, (StepBase)this, token.ParentLink, token.Parent, token.GetEntity(),
                                                  token.ActiveResource, token.TableRows);
                 AlternateExit.A(addedToken, true);

@@ -334,7 +334,7 @@ namespace Steps
                         // A separate helper token is used to position on each candidate row, so
                         // the condition and value can be evaluated without changing the running
                         // token's own rows.
-                        rowEvaluationToken = Token.aO().A(Token, Token.simulationHost, Token.ParentLink, Token.Parent, Token.GetEntity(), Token.ActiveResource, (RefSetCache)null);
+                        rowEvaluationToken = Token.GetProcessFlow().A(Token, Token.simulationHost, Token.ParentLink, Token.Parent, Token.GetEntity(), Token.ActiveResource, (RefSetCache)null);
 
                         // In this context the helper token is marked held instead of linking row
                         // references.
@@ -934,7 +934,7 @@ namespace Steps
             match = matches[position];
             if (collectionType == CollectionTableRows)
             {
-                copy = Token.aO().A(Token, Token.simulationHost, Token.ParentLink, Token.Parent, Token.GetEntity(), Token.ActiveResource, saveRowReferences ? Token.TableRows : null);
+                copy = Token.GetProcessFlow().A(Token, Token.simulationHost, Token.ParentLink, Token.Parent, Token.GetEntity(), Token.ActiveResource, saveRowReferences ? Token.TableRows : null);
                 if (Token.TraceFlag)
                 {
                     Token.traceMethod(Token, ExperimentPhase.Member0,
@@ -961,7 +961,7 @@ namespace Steps
             }
             else
             {
-                copy = Token.aO().A(Token, Token.simulationHost, match.Entity, Token.ParentLink, Token.GetEntity(), Token.ActiveResource, saveRowReferences ? Token.TableRows : null);
+                copy = Token.GetProcessFlow().A(Token, Token.simulationHost, match.Entity, Token.ParentLink, Token.GetEntity(), Token.ActiveResource, saveRowReferences ? Token.TableRows : null);
                 if (Token.TraceFlag)
                 {
                     Token.traceMethod(Token, ExperimentPhase.Member0,
@@ -1038,7 +1038,7 @@ namespace Steps
             // pool, which is why every field tied to the last run is cleared here.
             if (rowEvaluationToken != null)
             {
-                Token.aO().d(rowEvaluationToken);
+                Token.GetProcessFlow().d(rowEvaluationToken);
                 rowEvaluationToken = null;
             }
 

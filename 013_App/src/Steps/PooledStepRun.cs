@@ -335,7 +335,7 @@ internal class PooledStepRun : IDisposable
 		}
 		if (Token().IsDeferred())
 		{
-			Token().aO().d(Token());
+			Token().GetProcessFlow().d(Token());
 		}
 		SetToken(null);
 		SetElement(null);

@@ -199,7 +199,7 @@ namespace Steps
 						// used. Members are still removed and counted when it cannot.
 						if (this.AlternateExit.bI())
 						{
-							TokenRunSpace memberToken = token.aO().A(token, (StepBase)this, (ObjectRunSpace)member, token.ParentLink, token.GetEntity(), token.ActiveResource, token.TableRows);
+							TokenRunSpace memberToken = token.GetProcessFlow().A(token, (StepBase)this, (ObjectRunSpace)member, token.ParentLink, token.GetEntity(), token.ActiveResource, token.TableRows);
 							switch (waitAction)
 							{
 							case (UnBatchTokenWaitAction)0:

@@ -28,10 +28,10 @@ internal class RunSpacePool
     else
     {
       element = runSpaceDestructionStack;
-      runSpaceDestructionStack = element.at();
+      runSpaceDestructionStack = element.GetPreviousLink();
       // The link is cleared so a handed-out run space does not keep the rest of the stack
       // reachable.
-      element.C((global::App.Tokens.TokenRunSpace)null!);
+      element.SetPreviousToken((global::App.Tokens.TokenRunSpace)null!);
     }
     element.Enter(parentTokenRunSpace, table, tableNameTok, tableQueryExpr, isQueryFilter, begin, end);
 
@@ -41,8 +41,8 @@ internal class RunSpacePool
   public void Release(global::App.Tokens.TokenRunSpace tableScript)
   {
     // Called before the run space is pushed back onto the stack.
-    tableScript.aT();
-    tableScript.C(runSpaceDestructionStack!);
+    tableScript.Reset();
+    tableScript.SetPreviousToken(runSpaceDestructionStack!);
     runSpaceDestructionStack = tableScript;
   }
 }

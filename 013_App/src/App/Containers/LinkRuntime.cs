@@ -1107,7 +1107,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
         traveler.GetRunSpace().GetRunSpaceContext().a(traveler.GetLink());
         traveler.GetRunSpace().GetHierarchicalDisplayName().a(traveler.GetLink());
-        traveler.GetLink().aO().d(traveler.GetLink());
+        traveler.GetLink().GetProcessFlow().d(traveler.GetLink());
 
         traveler.GetRunSpace().A(EntityLocationTransitionState.None);
         traveler.GetRunSpace().bH()?.C(traveler.GetRunSpace());

@@ -329,7 +329,7 @@ internal class TransferNode : BreakpointRunSpace
         item.RemoveFromParentQueueState(false);
         traveler.GetEntity()!.GetRunSpaceContext()!.a((IRunSpaceContext) traveler.GetToken()!);
         traveler.GetEntity()!.GetHierarchicalDisplayName()!.a((IRunSpaceContext) traveler.GetToken()!);
-        traveler.GetToken()!.aO()!.d(traveler.GetToken()!);
+        traveler.GetToken()!.GetProcessFlow()!.d(traveler.GetToken()!);
         traveler.GetEntity()!.A(EntityLocationTransitionState.None);
         if (traveler.GetEntity()!.bH() is not null)
         {

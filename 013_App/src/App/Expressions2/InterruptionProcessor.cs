@@ -304,7 +304,7 @@ namespace App.Expressions2
 			// For an active token or a root process, DueTime is used as the remaining delay as it
 			// stands. Otherwise DueTime is an absolute time and the current time is subtracted.
 			// For example, a due time of 12 at time 10 leaves 2.
-			if (token.IsActive() || token.aO().IsRoot())
+			if (token.IsActive() || token.GetProcessFlow().IsRoot())
 			{
 				remaining = interruptionContext.GetObjectInstance.DueTime();
 			}
@@ -318,7 +318,7 @@ namespace App.Expressions2
 				remaining = 0.0;
 			}
 			this.pendingInterrupts.Add(this.pendingInterruptPool.Acquire(interruptionContext.GetObjectInstance, remaining, this.interruptAction));
-			token.a(interruptionContext.GetObjectInstance);
+			token.RemoveScheduledItem(interruptionContext.GetObjectInstance);
 			this.ProcessElement.GetTimeSource().F(interruptionContext.GetObjectInstance);
 		}
 
@@ -447,21 +447,21 @@ namespace App.Expressions2
 		/// </summary>
 		public void OnDelayElapsed(object sender, EventArgs e)
 		{
-			if (this.ProcessElement.aO() != null)
+			if (this.ProcessElement.GetProcessFlow() != null)
 			{
 				if (this.interruptAction == Dorvetec.DorvetecEnums.InterruptedProcessAction.EndProcess)
 				{
 					((ElementRunSpace)this.ProcessElement).GetRunSpaceContext().GetModelRecord().A(this.Candidate);
-					this.ProcessElement.aO().DisposeToken(this.ProcessElement);
+					this.ProcessElement.GetProcessFlow().DisposeToken(this.ProcessElement);
 				}
 				else
 				{
 					this.ProcessElement.SetCancelled(false);
-					this.ProcessElement.A(this.Candidate);
+					this.ProcessElement.AddScheduledItem(this.Candidate);
 					// Only ResumeProcess keeps the remaining delay. Any other non-ending action
 					// restarts with no delay.
 					double num = (this.interruptAction == Dorvetec.DorvetecEnums.InterruptedProcessAction.ResumeDelay) ? this.delay : 0.0;
-					if (this.ProcessElement.IsActive() || this.ProcessElement.aO().IsRoot())
+					if (this.ProcessElement.IsActive() || this.ProcessElement.GetProcessFlow().IsRoot())
 					{
 						this.Candidate.DueTime(num);
 					}

@@ -662,9 +662,9 @@ namespace App.Facility
 				if (tokenRunSpace != null)
 				{
 					StepBase context = tokenRunSpace.simulationHost;
-					ProcessElement elementObject = tokenRunSpace.aO()?.Definition as ProcessElement;
+					ProcessElement elementObject = tokenRunSpace.GetProcessFlow()?.Definition as ProcessElement;
 					TravelingEntity traveler = tokenRunSpace.ParentLink as TravelingEntity;
-					AttachedObjectType objectContainingActivity = tokenRunSpace.aO()?.ParentObjectRunSpace2?.Definition as AttachedObjectType;
+					AttachedObjectType objectContainingActivity = tokenRunSpace.GetProcessFlow()?.ParentObjectRunSpace2?.Definition as AttachedObjectType;
 					// The entity key is shown only when the token's parent link is a traveling
 					// entity that is reportable; otherwise the line says "No Entity".
 					int? entityPrimaryKey = (traveler as ObjectRunSpace)?.IsReportable();

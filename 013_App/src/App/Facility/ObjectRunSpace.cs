@@ -801,7 +801,7 @@ namespace App.Facility
                 {
                     var stackHead = onRunEndingProcess.HeadToken;
                     while (stackHead.Subscriptions.Count > 0) stackHead = stackHead.Subscriptions[0].bsi;
-                    global::App.Bindings.ErrorReporter.Report((global::AutoCompleteProviders.IRunSpaceContext)this, string.Format(global::AddInContexts.ResourceStrings.lW(), onRunEndingProcess.HierarchicalName, stackHead.Name, stackHead.simulationHost.TraceName, stackHead.aO().HierarchicalName));
+                    global::App.Bindings.ErrorReporter.Report((global::AutoCompleteProviders.IRunSpaceContext)this, string.Format(global::AddInContexts.ResourceStrings.lW(), onRunEndingProcess.HierarchicalName, stackHead.Name, stackHead.simulationHost.TraceName, stackHead.GetProcessFlow().HierarchicalName));
                 }
             }
         }

@@ -53,7 +53,7 @@ namespace App.Model
 			// cancellation skip the token steps.
 			this.token = ((waitAction != default(TransferTokenWaitAction)) ? tokenRunSpace : null);
 			this.entity = traveler;
-			this.process = tokenRunSpace.aO();
+			this.process = tokenRunSpace.GetProcessFlow();
 			this.target = visitTarget;
 			this.selectionCondition = condition;
 			// The condition is evaluated once here; only a result of exactly 1.0 turns on the
@@ -414,7 +414,7 @@ namespace App.Model
 			{
 				this.entity.GetRunSpaceContext().a((IRunSpaceContext)this.token);
 				this.entity.GetHierarchicalDisplayName().a((IRunSpaceContext)this.token);
-				this.token.aO().DisposeToken(this.token);
+				this.token.GetProcessFlow().DisposeToken(this.token);
 			}
 			((ElementRunSpace)this.entity).GetRunSpaceContext().GetRidePickupVisitPool().Release(this);
 		}

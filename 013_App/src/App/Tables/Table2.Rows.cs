@@ -622,7 +622,7 @@ namespace App.Tables
             RefSetCache propertyReferences = ((propertyParent != null) ? propertyParent.TableRows : null);
             string propertyName = ((propertyParent != null) ? propertyParent.HierarchicalName : null);
             Table2.TraceReferences(propertyReferences, "Property object (" + (propertyName ?? "[None]") + ")", context as TokenRunSpace, run, traceAction);
-            ProcessFlow process = (context as TokenRunSpace)?.aO();
+            ProcessFlow process = (context as TokenRunSpace)?.GetProcessFlow();
             Table2.TraceReferences(process?.TableRows, "Process element (" + (process?.HierarchicalName ?? "[None]") + ")", context as TokenRunSpace, run, traceAction);
             Agent2 agent = ((context != null) ? context.AssociatedObjectRunSpace : null) as Agent2;
             Table2.TraceReferences(agent?.AgentParent?.TableRows, "Entity type (" + (agent?.AgentParent?.HierarchicalName ?? "[None]") + ")", context as TokenRunSpace, run, traceAction);
@@ -689,7 +689,7 @@ namespace App.Tables
                         }
                     }
                     TokenRunSpace processToken = context as TokenRunSpace;
-                    ProcessFlow process = (((processToken != null) ? processToken.aO() : null));
+                    ProcessFlow process = (((processToken != null) ? processToken.GetProcessFlow() : null));
                     if (process != null && run?.IsProcessElementReferenced() == true)
                     {
                         RowLookup processLookup = process.TableRows.FindRowLocation(this, context, ownerRunSpace, errorReporter);
@@ -828,7 +828,7 @@ namespace App.Tables
                             return parentToken.TableRows.CountRowsOf(this, ownerRunSpace);
                         }
                     }
-                    ProcessFlow process = ((token != null) ? token.aO() : null);
+                    ProcessFlow process = ((token != null) ? token.GetProcessFlow() : null);
                     if (process != null && process.TableRows.ContainsTable(this, ownerRunSpace, DefinitionFlags.CRB) && run?.IsProcessElementReferenced() == true)
                     {
                         return process.TableRows.CountRowsOf(this, ownerRunSpace);

@@ -113,7 +113,6 @@ namespace App.Tokens
         /// Reset keeps it across Clear.
         /// </summary>
         public DoubleState GetStatistics() => (DoubleState)StateRunSpaces[0];
-        public DoubleState aM() => GetStatistics();
         // Callers reach these run space members under short names as well.
         public RefSetCache csu => TableRows;
         public ObjectRunSpace dxS => ParentObjectRunSpace2;
@@ -190,14 +189,12 @@ namespace App.Tokens
         /// resuming it: the step's primary exit, which queues the token to go on.
         /// </summary>
         public Connector GetExitHandler() => simulationHost.PrimaryExit;
-        public ProcessFlow aO() => GetProcessFlow();
         private void SetProcessFlow(ProcessFlow value) => processFlow = value;
 
         public Entity2 GetEntity() => entity != null && entity.C() == entityStateId
           ? entity
           : null;
         public Entity2 GetTask() => GetEntity();
-        public Entity2 ao() => GetEntity();
 
         public LotAllocation ActiveResource
         {
@@ -216,8 +213,6 @@ namespace App.Tokens
         public void AddScheduledItem(ScheduledItem item) => scheduledItems.Add(item);
         public void RemoveScheduledItem(ScheduledItem item) => scheduledItems.Remove(item);
         // Callers reach the scheduled-item list under these names as well.
-        public void A(ScheduledItem item) => AddScheduledItem(item);
-        public void a(ScheduledItem item) => RemoveScheduledItem(item);
         public void AttachScheduledItem(ScheduledItem item) => AddScheduledItem(item);
         public void DetachScheduledItem(ScheduledItem item) => RemoveScheduledItem(item);
         public void SetPendingItem(ScheduledItem item) => AddScheduledItem(item);
@@ -268,7 +263,6 @@ namespace App.Tokens
         public int GetActiveCount() => activeCount;
         private void SetActiveCount(int value) => activeCount = value;
         public bool IsActive() => GetActiveCount() > 0;
-        public bool aR() => IsActive();
         public void Subscribe(TokenRunSpace token, EventHandler<ElementEventArgs> handler = null)
         {
             subscriptions.Add(new Subscription(token, handler));
@@ -397,8 +391,6 @@ namespace App.Tokens
         /// Resets the token for reuse: unhooks from its parent and from subscribed tokens, hands
         /// scheduled items back, clears links, counters and flags.
         /// </summary>
-        internal void aT() => Reset();
-
         internal void Reset()
         {
             // Remove ourself as an event subscriber.
@@ -457,13 +449,10 @@ namespace App.Tokens
         internal void SetNextToken(TokenRunSpace token) => nextToken = token;
         // ProcessFlow's list runs from the head toward the tail through previousToken and back
         // through nextToken (see ProcessFlow.AppendToken); GetNextToken and GetPreviousToken step by
-        // index, at and aU reach the same two links, C and c set them.
+        // index, GetPreviousLink and GetNextLink reach the same two links, SetPreviousToken and
+        // SetNextToken set them.
         internal TokenRunSpace GetNextToken() => GetPreviousLink();
         internal TokenRunSpace GetPreviousToken() => GetNextLink();
-        internal TokenRunSpace at() => GetPreviousLink();
-        internal TokenRunSpace aU() => GetNextLink();
-        internal void C(TokenRunSpace token) => SetPreviousToken(token);
-        internal void c(TokenRunSpace token) => SetNextToken(token);
         public void CopyFrom(TokenRunSpace other)
         {
             // Restarted is inherited only within the same parent object.
@@ -498,8 +487,6 @@ namespace App.Tokens
 
         public bool IsPaused() => HasFlag(TokenFlags.Paused);
         public void SetPaused(bool value) => SetFlag(TokenFlags.Paused, value);
-        public bool aV() => IsPaused();
-        public void C(bool value) => SetPaused(value);
 
         public bool IsTraced() => HasFlag(TokenFlags.Traced);
         public void SetTraced(bool value) => SetFlag(TokenFlags.Traced, value);

@@ -73,7 +73,7 @@ namespace App.Transporters
                 ScheduledItem item = ((ElementRunSpace)this).GetRunSpaceContext().GetModelRecord().A();
                 item.Handler(this.loadingHandler);
                 item.State(transfer);
-                transfer.GetTokenRunSpace().A(item);
+                transfer.GetTokenRunSpace().AddScheduledItem(item);
                 if (transfer.GetDelay() > double.Epsilon)
                 {
                     item.DueTime(this.GetTimeSource().d() + transfer.GetDelay());
@@ -86,7 +86,7 @@ namespace App.Transporters
         private void OnLoadingDelayElapsed (ScheduledItem item)
         {
             var transfer = item.State() as TransferToken;
-            transfer.GetTokenRunSpace().a(item);
+            transfer.GetTokenRunSpace().RemoveScheduledItem(item);
             // A rider that changed during the delay has cleared isScheduled in TransferToken, so
             // its loading is abandoned and only the token is released.
             if (transfer.IsScheduled())
@@ -139,7 +139,7 @@ namespace App.Transporters
                 ScheduledItem item = ((ElementRunSpace)this).GetRunSpaceContext().GetModelRecord().A();
                 item.Handler(this.unloadingHandler);
                 item.State(transfer);
-                transfer.GetTokenRunSpace().A(item);
+                transfer.GetTokenRunSpace().AddScheduledItem(item);
                 if (transfer.GetDelay() > double.Epsilon)
                 {
                     item.DueTime(this.GetTimeSource().d() + transfer.GetDelay());
@@ -152,7 +152,7 @@ namespace App.Transporters
         private void OnUnloadingDelayElapsed (ScheduledItem item)
         {
             var transfer = item.State() as TransferToken;
-            transfer.GetTokenRunSpace().a(item);
+            transfer.GetTokenRunSpace().RemoveScheduledItem(item);
             if (transfer.IsScheduled())
             {
                 this.BeginUnloading(transfer);

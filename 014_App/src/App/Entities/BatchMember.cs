@@ -205,7 +205,7 @@ namespace ValueProviders
             Entity.A(Dorvetec.EntityLocationTransitionState.None);
             Location().aB().a(ListNode());
 
-            RunSpaceToken().aO().d(RunSpaceToken());
+            RunSpaceToken().GetProcessFlow().d(RunSpaceToken());
             ScheduleRelease();
         }
 
