@@ -226,15 +226,15 @@ namespace App.Model2
             RouteNode root = new RouteNode(this, nodeMap, state, 0, 0);
             // Sizes are extents plus one because they are the highest zero-based index used; a
             // root alone at 0,0 gives a 1 by 1 grid.
-            int rows = Math.Max(root.e(), this.depth) + 1;
-            int columns = root.F() + 1;
+            int rows = Math.Max(root.GetMaxPosition(), this.depth) + 1;
+            int columns = root.GetMaxSpan() + 1;
             this.cells = new GridCell[rows, columns];
             foreach (RouteNode node in nodeMap.Values)
             {
                 GridCell cell = null;
                 // A nonzero value becomes a plain cell; zero becomes a BranchCell that also
                 // carries the alternate and second alternate exit probes.
-                if (node.A().A() != 0)
+                if (node.GetNode().A() != 0)
                 {
                     cell = new GridCell(this);
                     cell.C().A(node.Cxj);
@@ -244,32 +244,32 @@ namespace App.Model2
                     BranchCell branch = new BranchCell(this);
                     cell = branch;
 
-                    cell.A(node.A().a());
-                    cell.a(node.A().b());
+                    cell.A(node.GetNode().a());
+                    cell.a(node.GetNode().b());
 
-                    if (node.A().C() == null)
+                    if (node.GetNode().C() == null)
                     {
                         branch.A(true);
                     }
                     cell.C().A(node.Cxj);
                     branch.D().A(node.CxK);
                     branch.d().A(node.Cxk);
-                    branch.a(node.C());
-                    branch.B(node.c());
-                    branch.b(node.D());
-                    branch.A(node.d());
-                    branch.A(node.E());
-                    if (node.A().C() == null)
+                    branch.a(node.IsBreakpoint());
+                    branch.B(node.IsMarker());
+                    branch.b(node.IsLine());
+                    branch.A(node.GetColor());
+                    branch.A(node.GetSummary2());
+                    if (node.GetNode().C() == null)
                     {
-                        branch.B(node.A().B());
+                        branch.B(node.GetNode().B());
                     }
                 }
 
-                cell.A(node.A().A());
+                cell.A(node.GetNode().A());
                 cell.A(node);
                 // Each node writes its own coordinate, so two nodes at the same position would
                 // leave only the later one in the grid.
-                this.cells[node.B(), node.b()] = cell;
+                this.cells[node.GetPosition(), node.GetSpan()] = cell;
             }
             if (notify)
             {
@@ -293,9 +293,9 @@ namespace App.Model2
                         {
                             if (this.cells[row, column].c() != null)
                             {
-                                if (null != this.cells[row, column].c().A())
+                                if (null != this.cells[row, column].c().GetNode())
                                 {
-                                    if (this.cells[row, column].c().A().C() == step)
+                                    if (this.cells[row, column].c().GetNode().C() == step)
                                     {
                                         return new GridCoord(row, column);
                                     }
@@ -316,30 +316,30 @@ namespace App.Model2
 
         private void ApplyPreview(GridCell cell, RouteState root, RouteState target)
         {
-            if (cell.c().A().A() == ConstructionMode.Option3)
+            if (cell.c().GetNode().A() == ConstructionMode.Option3)
             {
-                RouteState.FlowLink segment = cell.c().A().E()[0];
+                RouteState.FlowLink segment = cell.c().GetNode().E()[0];
                 RouteState.a(root, target, segment.E().C(), segment.e());
                 return;
             }
             if (target.CxG)
             {
-                RouteState.A(root, target, cell.c().A().C(), StepExitType.Main);
+                RouteState.A(root, target, cell.c().GetNode().C(), StepExitType.Main);
             }
         }
 
         private void FillOutcome(GridCell cell, StepBase step, Outcome outcome)
         {
-            if (cell.c().A().A() == ConstructionMode.Option3)
+            if (cell.c().GetNode().A() == ConstructionMode.Option3)
             {
-                RouteState.FlowLink segment = cell.c().A().E()[0];
+                RouteState.FlowLink segment = cell.c().GetNode().E()[0];
                 outcome.Kind(RouteKind.Segment);
                 outcome.Exit(segment.e());
                 outcome.Source(segment.E().C());
                 return;
             } else
             {
-                StepBase destination = cell.c().A().C();
+                StepBase destination = cell.c().GetNode().C();
                 outcome.Destination(destination);
                 outcome.Kind(RouteKind.Unrouted);
             }
@@ -382,7 +382,7 @@ namespace App.Model2
                                 // A step that disallows multiples, dropped on a cell that already
                                 // holds a step, produces an empty paste result and no routing
                                 // data.
-                                if (!multipleDefinition.AllowMultiple && aProcessDiagramModels.c().A().C() != null)
+                                if (!multipleDefinition.AllowMultiple && aProcessDiagramModels.c().GetNode().C() != null)
                                 {
                                     aProcessCanvasModelHostTooltipData.Stub(new SelectionManager.StepPasteResult());
                                 } else if (this.selectionManager != null) {
@@ -510,7 +510,7 @@ namespace App.Model2
                     GridCell aProcessDiagramModels = this.cells[coord.A(), coord.a()];
                     if (aProcessDiagramModels != null)
                     {
-                        aStepInstance1 = aProcessDiagramModels.c().A().C();
+                        aStepInstance1 = aProcessDiagramModels.c().GetNode().C();
                     }
                 }
             }
@@ -761,7 +761,7 @@ namespace App.Model2
                     for (int column = 0; column < this.cells.GetLength(1); column++)
                     {
                         GridCell aProcessDiagramModels = this.cells[row, column];
-                        if (aProcessDiagramModels != null && aProcessDiagramModels.c().A().C() == step)
+                        if (aProcessDiagramModels != null && aProcessDiagramModels.c().GetNode().C() == step)
                         {
                             return aProcessDiagramModels;
                         }
@@ -777,9 +777,9 @@ namespace App.Model2
         /// </summary>
         private bool TrySelectExit(int row, int column, GridCell cell, GridCell.ExitState probe, StepExitType exitType)
         {
-            if (probe.EIn == new GridCoord(row, column) && this.cells[row, column].c().A().E().Count > 1)
+            if (probe.EIn == new GridCoord(row, column) && this.cells[row, column].c().GetNode().E().Count > 1)
             {
-                this.selectionManager.SelectItem(this.process, cell.c().A().C(), exitType, this.IsBusy(), false, false, false);
+                this.selectionManager.SelectItem(this.process, cell.c().GetNode().C(), exitType, this.IsBusy(), false, false, false);
                 return true;
             }
             return false;
@@ -824,7 +824,7 @@ namespace App.Model2
                         }
                     }
 
-                    RouteState aProcessStepOutput = this.cells[row, column].c().A();
+                    RouteState aProcessStepOutput = this.cells[row, column].c().GetNode();
                     if (aProcessStepOutput.A() == ConstructionMode.Option3)
                     {
                         this.selectionManager.SelectItem(this.process, aProcessStepOutput.E()[0].E().C(), aProcessStepOutput.E()[0].e(), this.IsBusy(), false, false, false);
@@ -845,7 +845,7 @@ namespace App.Model2
         {
             if (this.IsInBounds(row, column) && this.cells[row, column] != null && this.cells[row, column].D() == 0)
             {
-                return this.cells[row, column].c().A().C();
+                return this.cells[row, column].c().GetNode().C();
             }
             return null;
         }

@@ -117,29 +117,8 @@ namespace App.Model2
             this.summary = value;
         }
 
-        // The short names are the same members under the names the process grid calls them by.
-        public FlowNode A() => GetNode();
-
         /// <summary>The flow graph element the node places.</summary>
         public FlowNode Element => GetNode();
-
-        public int B() => GetPosition();
-
-        public int b() => GetSpan();
-
-        public bool C() => IsBreakpoint();
-
-        public bool c() => IsMarker();
-
-        public bool D() => IsLine();
-
-        public Color d() => GetColor();
-
-        public string E() => GetSummary2();
-
-        public int e() => GetMaxPosition();
-
-        public int F() => GetMaxSpan();
 
         public LayoutLink Cxj => this.mainLink;
 
