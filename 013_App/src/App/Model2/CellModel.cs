@@ -101,20 +101,6 @@ namespace App.Model2
             this.role = value;
         }
 
-        public FlowLayoutNode c() => GetLayout();
-
-        public void A(FlowLayoutNode value) => SetLayout(value);
-
-        public ExitState C() => GetMainExit();
-
-        public ConstructionMode D() => GetRole();
-
-        public void A(ConstructionMode value) => SetRole(value);
-
-        public void A(string label) => SetLabel(label);
-
-        public void a(string tooltip) => SetTooltip(tooltip);
-
         public FlowLayoutNode Node => GetLayout();
 
         /// <summary>
@@ -168,8 +154,6 @@ namespace App.Model2
 
                 return 0;
             }
-
-            public int A(FlowLayoutNode.LayoutLink link) => ApplyLinkInfo(link);
 
             /// <summary>
             /// The cell the exit leads to: the target's position is its row and its span its

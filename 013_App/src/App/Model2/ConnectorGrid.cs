@@ -237,23 +237,23 @@ namespace App.Model2
                 if (node.GetNode().A() != 0)
                 {
                     cell = new GridCell(this);
-                    cell.C().A(node.Cxj);
+                    cell.GetMainExit().ApplyLinkInfo(node.Cxj);
                 }
                 else
                 {
                     BranchCell branch = new BranchCell(this);
                     cell = branch;
 
-                    cell.A(node.GetNode().a());
-                    cell.a(node.GetNode().b());
+                    cell.SetLabel(node.GetNode().a());
+                    cell.SetTooltip(node.GetNode().b());
 
                     if (node.GetNode().C() == null)
                     {
                         branch.A(true);
                     }
-                    cell.C().A(node.Cxj);
-                    branch.D().A(node.CxK);
-                    branch.d().A(node.Cxk);
+                    cell.GetMainExit().ApplyLinkInfo(node.Cxj);
+                    branch.D().ApplyLinkInfo(node.CxK);
+                    branch.d().ApplyLinkInfo(node.Cxk);
                     branch.a(node.IsBreakpoint());
                     branch.B(node.IsMarker());
                     branch.b(node.IsLine());
@@ -265,8 +265,8 @@ namespace App.Model2
                     }
                 }
 
-                cell.A(node.GetNode().A());
-                cell.A(node);
+                cell.SetRole(node.GetNode().A());
+                cell.SetLayout(node);
                 // Each node writes its own coordinate, so two nodes at the same position would
                 // leave only the later one in the grid.
                 this.cells[node.GetPosition(), node.GetSpan()] = cell;
@@ -291,11 +291,11 @@ namespace App.Model2
                     {
                         if (this.cells[row, column] != null)
                         {
-                            if (this.cells[row, column].c() != null)
+                            if (this.cells[row, column].GetLayout() != null)
                             {
-                                if (null != this.cells[row, column].c().GetNode())
+                                if (null != this.cells[row, column].GetLayout().GetNode())
                                 {
-                                    if (this.cells[row, column].c().GetNode().C() == step)
+                                    if (this.cells[row, column].GetLayout().GetNode().C() == step)
                                     {
                                         return new GridCoord(row, column);
                                     }
@@ -316,30 +316,30 @@ namespace App.Model2
 
         private void ApplyPreview(GridCell cell, RouteState root, RouteState target)
         {
-            if (cell.c().GetNode().A() == ConstructionMode.Option3)
+            if (cell.GetLayout().GetNode().A() == ConstructionMode.Option3)
             {
-                RouteState.FlowLink segment = cell.c().GetNode().E()[0];
+                RouteState.FlowLink segment = cell.GetLayout().GetNode().E()[0];
                 RouteState.a(root, target, segment.E().C(), segment.e());
                 return;
             }
             if (target.CxG)
             {
-                RouteState.A(root, target, cell.c().GetNode().C(), StepExitType.Main);
+                RouteState.A(root, target, cell.GetLayout().GetNode().C(), StepExitType.Main);
             }
         }
 
         private void FillOutcome(GridCell cell, StepBase step, Outcome outcome)
         {
-            if (cell.c().GetNode().A() == ConstructionMode.Option3)
+            if (cell.GetLayout().GetNode().A() == ConstructionMode.Option3)
             {
-                RouteState.FlowLink segment = cell.c().GetNode().E()[0];
+                RouteState.FlowLink segment = cell.GetLayout().GetNode().E()[0];
                 outcome.Kind(RouteKind.Segment);
                 outcome.Exit(segment.e());
                 outcome.Source(segment.E().C());
                 return;
             } else
             {
-                StepBase destination = cell.c().GetNode().C();
+                StepBase destination = cell.GetLayout().GetNode().C();
                 outcome.Destination(destination);
                 outcome.Kind(RouteKind.Unrouted);
             }
@@ -382,7 +382,7 @@ namespace App.Model2
                                 // A step that disallows multiples, dropped on a cell that already
                                 // holds a step, produces an empty paste result and no routing
                                 // data.
-                                if (!multipleDefinition.AllowMultiple && aProcessDiagramModels.c().GetNode().C() != null)
+                                if (!multipleDefinition.AllowMultiple && aProcessDiagramModels.GetLayout().GetNode().C() != null)
                                 {
                                     aProcessCanvasModelHostTooltipData.Stub(new SelectionManager.StepPasteResult());
                                 } else if (this.selectionManager != null) {
@@ -510,7 +510,7 @@ namespace App.Model2
                     GridCell aProcessDiagramModels = this.cells[coord.A(), coord.a()];
                     if (aProcessDiagramModels != null)
                     {
-                        aStepInstance1 = aProcessDiagramModels.c().GetNode().C();
+                        aStepInstance1 = aProcessDiagramModels.GetLayout().GetNode().C();
                     }
                 }
             }
@@ -761,7 +761,7 @@ namespace App.Model2
                     for (int column = 0; column < this.cells.GetLength(1); column++)
                     {
                         GridCell aProcessDiagramModels = this.cells[row, column];
-                        if (aProcessDiagramModels != null && aProcessDiagramModels.c().GetNode().C() == step)
+                        if (aProcessDiagramModels != null && aProcessDiagramModels.GetLayout().GetNode().C() == step)
                         {
                             return aProcessDiagramModels;
                         }
@@ -777,9 +777,9 @@ namespace App.Model2
         /// </summary>
         private bool TrySelectExit(int row, int column, GridCell cell, GridCell.ExitState probe, StepExitType exitType)
         {
-            if (probe.EIn == new GridCoord(row, column) && this.cells[row, column].c().GetNode().E().Count > 1)
+            if (probe.EIn == new GridCoord(row, column) && this.cells[row, column].GetLayout().GetNode().E().Count > 1)
             {
-                this.selectionManager.SelectItem(this.process, cell.c().GetNode().C(), exitType, this.IsBusy(), false, false, false);
+                this.selectionManager.SelectItem(this.process, cell.GetLayout().GetNode().C(), exitType, this.IsBusy(), false, false, false);
                 return true;
             }
             return false;
@@ -796,11 +796,11 @@ namespace App.Model2
             {
                 // && binds tighter than ||, so a nonzero secondaryView passes on its own whatever
                 // the cell's D() value.
-                if (this.cells[row, column].D() == 0 && primaryView != 0 || secondaryView != 0)
+                if (this.cells[row, column].GetRole() == 0 && primaryView != 0 || secondaryView != 0)
                 {
                     if (this.selectionManager.GetSingleSelectedStep() != null)
                     {
-                        if (this.cells[row, column].D() == 0 && primaryView == ViewKind.CxY || secondaryView == ViewKind.CxY)
+                        if (this.cells[row, column].GetRole() == 0 && primaryView == ViewKind.CxY || secondaryView == ViewKind.CxY)
                         {
                             GridCell aProcessDiagramModels = this.FindCell(this.selectionManager.GetSingleSelectedStep());
                             if (aProcessDiagramModels != null)
@@ -816,7 +816,7 @@ namespace App.Model2
                                         return true;
                                     }
                                 }
-                                if (this.TrySelectExit(row, column, aProcessDiagramModels, aProcessDiagramModels.C(), Dorvetec.Containers.StepExitType.Main))
+                                if (this.TrySelectExit(row, column, aProcessDiagramModels, aProcessDiagramModels.GetMainExit(), Dorvetec.Containers.StepExitType.Main))
                                 {
                                     return true;
                                 }
@@ -824,7 +824,7 @@ namespace App.Model2
                         }
                     }
 
-                    RouteState aProcessStepOutput = this.cells[row, column].c().GetNode();
+                    RouteState aProcessStepOutput = this.cells[row, column].GetLayout().GetNode();
                     if (aProcessStepOutput.A() == ConstructionMode.Option3)
                     {
                         this.selectionManager.SelectItem(this.process, aProcessStepOutput.E()[0].E().C(), aProcessStepOutput.E()[0].e(), this.IsBusy(), false, false, false);
@@ -843,9 +843,9 @@ namespace App.Model2
         /// </summary>
         public StepBase GetStepAt(int row, int column)
         {
-            if (this.IsInBounds(row, column) && this.cells[row, column] != null && this.cells[row, column].D() == 0)
+            if (this.IsInBounds(row, column) && this.cells[row, column] != null && this.cells[row, column].GetRole() == 0)
             {
-                return this.cells[row, column].c().GetNode().C();
+                return this.cells[row, column].GetLayout().GetNode().C();
             }
             return null;
         }
