@@ -234,7 +234,7 @@ namespace App.Model2
                 GridCell cell = null;
                 // A nonzero value becomes a plain cell; zero becomes a BranchCell that also
                 // carries the alternate and second alternate exit probes.
-                if (node.GetNode().A() != 0)
+                if (node.GetNode().GetRole() != 0)
                 {
                     cell = new GridCell(this);
                     cell.GetMainExit().ApplyLinkInfo(node.Cxj);
@@ -244,10 +244,10 @@ namespace App.Model2
                     BranchCell branch = new BranchCell(this);
                     cell = branch;
 
-                    cell.SetLabel(node.GetNode().a());
-                    cell.SetTooltip(node.GetNode().b());
+                    cell.SetLabel(node.GetNode().GetName());
+                    cell.SetTooltip(node.GetNode().GetInstanceName());
 
-                    if (node.GetNode().C() == null)
+                    if (node.GetNode().GetModel() == null)
                     {
                         branch.A(true);
                     }
@@ -259,13 +259,13 @@ namespace App.Model2
                     branch.b(node.IsLine());
                     branch.A(node.GetColor());
                     branch.A(node.GetSummary2());
-                    if (node.GetNode().C() == null)
+                    if (node.GetNode().GetModel() == null)
                     {
-                        branch.B(node.GetNode().B());
+                        branch.B(node.GetNode().IsBreakpointModel());
                     }
                 }
 
-                cell.SetRole(node.GetNode().A());
+                cell.SetRole(node.GetNode().GetRole());
                 cell.SetLayout(node);
                 // Each node writes its own coordinate, so two nodes at the same position would
                 // leave only the later one in the grid.
@@ -295,7 +295,7 @@ namespace App.Model2
                             {
                                 if (null != this.cells[row, column].GetLayout().GetNode())
                                 {
-                                    if (this.cells[row, column].GetLayout().GetNode().C() == step)
+                                    if (this.cells[row, column].GetLayout().GetNode().GetModel() == step)
                                     {
                                         return new GridCoord(row, column);
                                     }
@@ -316,30 +316,30 @@ namespace App.Model2
 
         private void ApplyPreview(GridCell cell, RouteState root, RouteState target)
         {
-            if (cell.GetLayout().GetNode().A() == ConstructionMode.Option3)
+            if (cell.GetLayout().GetNode().GetRole() == ConstructionMode.Option3)
             {
-                RouteState.FlowLink segment = cell.GetLayout().GetNode().E()[0];
-                RouteState.a(root, target, segment.E().C(), segment.e());
+                RouteState.FlowLink segment = cell.GetLayout().GetNode().GetExits()[0];
+                RouteState.a(root, target, segment.GetSource().GetModel(), segment.GetExitType());
                 return;
             }
             if (target.CxG)
             {
-                RouteState.A(root, target, cell.GetLayout().GetNode().C(), StepExitType.Main);
+                RouteState.A(root, target, cell.GetLayout().GetNode().GetModel(), StepExitType.Main);
             }
         }
 
         private void FillOutcome(GridCell cell, StepBase step, Outcome outcome)
         {
-            if (cell.GetLayout().GetNode().A() == ConstructionMode.Option3)
+            if (cell.GetLayout().GetNode().GetRole() == ConstructionMode.Option3)
             {
-                RouteState.FlowLink segment = cell.GetLayout().GetNode().E()[0];
+                RouteState.FlowLink segment = cell.GetLayout().GetNode().GetExits()[0];
                 outcome.Kind(RouteKind.Segment);
-                outcome.Exit(segment.e());
-                outcome.Source(segment.E().C());
+                outcome.Exit(segment.GetExitType());
+                outcome.Source(segment.GetSource().GetModel());
                 return;
             } else
             {
-                StepBase destination = cell.GetLayout().GetNode().C();
+                StepBase destination = cell.GetLayout().GetNode().GetModel();
                 outcome.Destination(destination);
                 outcome.Kind(RouteKind.Unrouted);
             }
@@ -382,7 +382,7 @@ namespace App.Model2
                                 // A step that disallows multiples, dropped on a cell that already
                                 // holds a step, produces an empty paste result and no routing
                                 // data.
-                                if (!multipleDefinition.AllowMultiple && aProcessDiagramModels.GetLayout().GetNode().C() != null)
+                                if (!multipleDefinition.AllowMultiple && aProcessDiagramModels.GetLayout().GetNode().GetModel() != null)
                                 {
                                     aProcessCanvasModelHostTooltipData.Stub(new SelectionManager.StepPasteResult());
                                 } else if (this.selectionManager != null) {
@@ -510,7 +510,7 @@ namespace App.Model2
                     GridCell aProcessDiagramModels = this.cells[coord.A(), coord.a()];
                     if (aProcessDiagramModels != null)
                     {
-                        aStepInstance1 = aProcessDiagramModels.GetLayout().GetNode().C();
+                        aStepInstance1 = aProcessDiagramModels.GetLayout().GetNode().GetModel();
                     }
                 }
             }
@@ -761,7 +761,7 @@ namespace App.Model2
                     for (int column = 0; column < this.cells.GetLength(1); column++)
                     {
                         GridCell aProcessDiagramModels = this.cells[row, column];
-                        if (aProcessDiagramModels != null && aProcessDiagramModels.GetLayout().GetNode().C() == step)
+                        if (aProcessDiagramModels != null && aProcessDiagramModels.GetLayout().GetNode().GetModel() == step)
                         {
                             return aProcessDiagramModels;
                         }
@@ -777,9 +777,9 @@ namespace App.Model2
         /// </summary>
         private bool TrySelectExit(int row, int column, GridCell cell, GridCell.ExitState probe, StepExitType exitType)
         {
-            if (probe.EIn == new GridCoord(row, column) && this.cells[row, column].GetLayout().GetNode().E().Count > 1)
+            if (probe.EIn == new GridCoord(row, column) && this.cells[row, column].GetLayout().GetNode().GetExits().Count > 1)
             {
-                this.selectionManager.SelectItem(this.process, cell.GetLayout().GetNode().C(), exitType, this.IsBusy(), false, false, false);
+                this.selectionManager.SelectItem(this.process, cell.GetLayout().GetNode().GetModel(), exitType, this.IsBusy(), false, false, false);
                 return true;
             }
             return false;
@@ -825,12 +825,12 @@ namespace App.Model2
                     }
 
                     RouteState aProcessStepOutput = this.cells[row, column].GetLayout().GetNode();
-                    if (aProcessStepOutput.A() == ConstructionMode.Option3)
+                    if (aProcessStepOutput.GetRole() == ConstructionMode.Option3)
                     {
-                        this.selectionManager.SelectItem(this.process, aProcessStepOutput.E()[0].E().C(), aProcessStepOutput.E()[0].e(), this.IsBusy(), false, false, false);
+                        this.selectionManager.SelectItem(this.process, aProcessStepOutput.GetExits()[0].GetSource().GetModel(), aProcessStepOutput.GetExits()[0].GetExitType(), this.IsBusy(), false, false, false);
                         return true;
                     }
-                    this.selectionManager.SelectItem(this.process, aProcessStepOutput.C(), Dorvetec.Containers.StepExitType.None, this.IsBusy(), false, extend, toggle);
+                    this.selectionManager.SelectItem(this.process, aProcessStepOutput.GetModel(), Dorvetec.Containers.StepExitType.None, this.IsBusy(), false, extend, toggle);
                     return true;
                 }
             }
@@ -845,7 +845,7 @@ namespace App.Model2
         {
             if (this.IsInBounds(row, column) && this.cells[row, column] != null && this.cells[row, column].GetRole() == 0)
             {
-                return this.cells[row, column].GetLayout().GetNode().C();
+                return this.cells[row, column].GetLayout().GetNode().GetModel();
             }
             return null;
         }

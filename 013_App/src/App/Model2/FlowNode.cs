@@ -513,21 +513,6 @@ namespace App.Model2
             return this.color;
         }
 
-        // The short names are the same members under the names the process grid calls them by.
-        public ConstructionMode A() => GetRole();
-
-        /// <summary>The node's name (its step's definition name), as a grid cell labels it.</summary>
-        public string a() => GetName();
-
-        /// <summary>The name of the node's step instance, as a grid cell shows it in its tooltip.</summary>
-        public string b() => GetInstanceName();
-
-        public bool B() => IsBreakpointModel();
-
-        public StepBase C() => GetModel();
-
-        public List<FlowLink> E() => GetExits();
-
         public bool CxG => this.isSmooth;
 
         // The same members under the names the process grid's renderer reads them by.
@@ -598,10 +583,6 @@ namespace App.Model2
             {
                 return this.exitType;
             }
-
-            public FlowNode E() => GetSource();
-
-            public StepExitType e() => GetExitType();
 
             public FlowNode From => GetSource();
 
