@@ -289,7 +289,7 @@ namespace AutoCompleteProviders
 					return definition;
 				}
 			}
-			Table2 table = this.model.cC().A(identifier);
+			Table2 table = this.model.cC().FindTable(identifier);
 			if (table != null)
 			{
 				return table;

@@ -1421,7 +1421,7 @@ namespace Commands
         {
             // Both dialogs need an active run; ActiveRun is dereferenced without a check, so the
             // enabling state methods below must keep the commands off when there is no run.
-            ViewRowList rows = new ViewRowList(this, ActiveRun.GetFacilityModel().cC().E());
+            ViewRowList rows = new ViewRowList(this, ActiveRun.GetFacilityModel().cC().GetImportOrderedTables());
             // Without a close callback the row editor is shown as a dialog and lets go of the
             // rows once it closes.
             new RepeatingPropertyController(this, rows).Show((Action<bool>)null);
@@ -1429,7 +1429,7 @@ namespace Commands
 
         private void OpenSecondSelectionDialog(CommandItem context)
         {
-            TableExportCollection exports = new TableExportCollection(this, ActiveRun.GetFacilityModel().cC().e());
+            TableExportCollection exports = new TableExportCollection(this, ActiveRun.GetFacilityModel().cC().GetExportOrderedTables());
             new RepeatingPropertyController(this, exports).Show((Action<bool>)null);
         }
 

@@ -387,7 +387,7 @@ namespace App.Adapters2
 			{
 				string tableName = parts[0];
 				string columnName = parts[1];
-				Table2 table = runner.GetFacilityModel().cC().A(tableName);
+				Table2 table = runner.GetFacilityModel().cC().FindTable(tableName);
 				if (table == null)
 				{
 					return null;

@@ -1093,7 +1093,7 @@ namespace App.Drawing
                 List<App.Caching.GridObjectWrapper> newSelections = new List<App.Caching.GridObjectWrapper>();
                 foreach (App.Facility.AttachedObjectType obj in filteredSelection)
                 {
-                    App.Definitions.RefSetCache references = EditorContext.ActiveRun.GetFacilityModel().cC().B(obj.InstanceName);
+                    App.Definitions.RefSetCache references = EditorContext.ActiveRun.GetFacilityModel().cC().BuildRunSpace(obj.InstanceName);
                     newSelections.Add(new App.Caching.GridObjectWrapper(obj, references.GetRows()));
                 }
                 return newSelections;

@@ -413,8 +413,6 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 		return OrderTablesBySequence(this.OfType<Table2>(), GetExportSequence());
 	}
 
-	public Table2 A(string name) => FindTable(name);
-
 	/// <summary>FindTableGroup, as the expression compiler looks a table name up.</summary>
 	public TableGroup Lookup(string name) => FindTableGroup(name);
 
@@ -432,23 +430,9 @@ internal class TableCollection : BindingList<Table2>, ITables, INamedMutableDorv
 
 	public void ReplaceAt(int index, Table2 table) => SetTable(index, table);
 
-	public void A(int index, Table2 table) => SetTable(index, table);
-
-	public RefSetCache B(string name) => BuildRunSpace(name);
-
 	public IEnumerable<string> GetImportTables() => GetImportSequence();
 
 	public IEnumerable<string> GetExportTables() => GetExportSequence();
-
-	public IEnumerable<string> d() => GetExportSequence();
-
-	public void A(IEnumerable<string> value) => SetImportSequence(value);
-
-	public void a(IEnumerable<string> value) => SetExportSequence(value);
-
-	public Table2[] E() => GetImportOrderedTables();
-
-	public Table2[] e() => GetExportOrderedTables();
 
 	public Table2[] ToExportArray() => GetExportOrderedTables();
 

@@ -521,7 +521,7 @@ namespace App.Experimentation
 		{
 			get
 			{
-				var table = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().A(tableName);
+				var table = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().FindTable(tableName);
 				if (table == null)
 				{
 					throw new ArgumentException(null, "tableName");
@@ -538,7 +538,7 @@ namespace App.Experimentation
 			}
 			set
 			{
-				var tableDefinition = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().A(tableName);
+				var tableDefinition = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().FindTable(tableName);
 				if (tableDefinition == null)
 				{
 					throw new ArgumentException(null, "tableName");
@@ -774,7 +774,7 @@ namespace App.Experimentation
 
 		public string GetTableBindingError(string tableName)
 		{
-			var tableDef = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().A(tableName);
+			var tableDef = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().FindTable(tableName);
 			if (tableDef == null)
 			{
 				return null;
@@ -1361,7 +1361,7 @@ namespace App.Experimentation
                                     XmlHelper.A(hwt_s444ss, "TableName", (string A8value) => aaname = A8value);
                                     string bindingName = null;
                                     XmlHelper.A(hwt_s444ss, "BindingName", (string A8value) => bindingName = A8value);
-                                    var tableDef = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().A(aaname);
+                                    var tableDef = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().FindTable(aaname);
                                     if (tableDef != null)
                                     {
                                         // IfMissing keeps a binding that already exists for the

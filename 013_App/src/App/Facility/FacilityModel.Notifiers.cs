@@ -721,7 +721,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.cC().A(index, newTable);
+                model.cC().SetTable(index, newTable);
             }
         }
 

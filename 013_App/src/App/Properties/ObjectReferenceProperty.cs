@@ -2545,7 +2545,7 @@ namespace App.Properties {
               var path = ExpressionParser.A( this.text, (List<Token2>)null );
               if ( path.a() == null ) {
                 if ( path.A()?.Length == 2 && path.A()[ 0 ].Kind == ItemState.Member1 && path.A()[ 1 ].Kind == ItemState.Member1 ) {
-                  var table = this.owner.HXb?.Parent.cC().A( path.A()[ 0 ].Text );
+                  var table = this.owner.HXb?.Parent.cC().FindTable( path.A()[ 0 ].Text );
                   if ( table != null )
                     this.linkedProperty = table.GetScopeContext().GetPropertyColumns().A( path.A()[ 1 ].Text, RuleOrigin.Cod ) as TDefinition;
                 }

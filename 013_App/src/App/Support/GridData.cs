@@ -46,7 +46,7 @@ namespace App.Support
 
 				// A table with this name is tried first, then an intelligent object with the same
 				// name; whichever is found first and has a binding for this importer wins.
-				var table = Table?.Parent?.cC().A(name);
+				var table = Table?.Parent?.cC().FindTable(name);
 				if (table != null)
 				{
 					var bindingInfo = table.GetBindingInfoFor(Importer);

@@ -778,7 +778,7 @@ namespace App.Tables
                     FacilityModel pt = processTable;
                     if (pt != null)
                     {
-                        t = pt.cC().A(pieces[0]);
+                        t = pt.cC().FindTable(pieces[0]);
                         if (t != null)
                         {
                             // A table that refers back to the requesting table is rejected, so a

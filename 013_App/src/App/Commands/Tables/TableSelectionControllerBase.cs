@@ -770,7 +770,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     public static string[] ExportTablesForModel(ProjectController app, ExperimentRunner astNode, bool CallInDiarectionOfNode = true)
     {
         return RunTableExport(TableExportReason.UI, app,
-            astNode.GetFacilityModel().cC(), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.d(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().cC(), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.GetExportSequence(), CallInDiarectionOfNode);
     }
 
     public static string[] ExportTablesForBinding(ProjectController app, ExperimentRunner astNode, NamedDataBinding fileBinding, bool CallInDiarectionOfNode = true)
@@ -779,7 +779,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             it => it.ActiveExportBinding?.AddIn == fileBinding.AddIn;
 
         return RunTableExport(TableExportReason.UI, app,
-            astNode.GetFacilityModel().cC().Where(exportFilter), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.d(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().cC().Where(exportFilter), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.GetExportSequence(), CallInDiarectionOfNode);
     }
 
     public void SaveTables()
@@ -790,7 +790,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     public static string[] SaveTablesForModel(ProjectController app, ExperimentRunner astNode, bool CallInDiarectionOfNode = true)
     {
         return RunTableExport(TableExportReason.UI_CsvWithData, app,
-            astNode.GetFacilityModel().cC(), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.d(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().cC(), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.GetExportSequence(), CallInDiarectionOfNode);
     }
 
     public static string[] SaveTablesForBinding(ProjectController app, ExperimentRunner astNode, NamedDataBinding fileBinding, bool CallInDiarectionOfNode = true)
@@ -799,7 +799,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             it => it.ActiveExportBinding?.AddIn == fileBinding.AddIn;
 
         return RunTableExport(TableExportReason.UI_CsvWithData, app,
-            astNode.GetFacilityModel().cC().Where(exportFilter), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.d(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().cC().Where(exportFilter), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.GetExportSequence(), CallInDiarectionOfNode);
     }
 
     /// <summary>
