@@ -290,7 +290,7 @@ namespace App.Definitions
 
             KnownValuesStore.A((TableTarget K) =>
             {
-                TargetResult Data = KnownValuesStore.GetOwnerTable().GetExportTracker().A(RowNumber, K);
+                TargetResult Data = KnownValuesStore.GetOwnerTable().GetExportTracker().GetResult(RowNumber, K);
                 string ExpectedValueString = null;
 
                 double Value = double.NaN;
@@ -493,7 +493,7 @@ namespace App.Definitions
                 // ask for them.
                 if (ExportSettings.A(ModelElement.GetModelHost()).q())
                 {
-                    ModelElement.GetExportTracker().A(Writer, ModelElement, Row.dvP);
+                    ModelElement.GetExportTracker().WriteRowResults(Writer, ModelElement, Row.dvP);
                 }
                 Writer.WriteEndElement();
             }
@@ -701,7 +701,7 @@ namespace App.Definitions
                     if (Reader.Name == "TargetResults")
                     {
                         Row = Rows.Count == InitialCount ? Rows.d() : Rows[Rows.Count - 1];
-                        return Table.GetExportTracker().A(Reader, Context, Table, Row.dvP);
+                        return Table.GetExportTracker().ReadRowResults(Reader, Context, Table, Row.dvP);
                     }
                     if (Reader.Name == ChildCollection.CSh)
                     {

@@ -330,26 +330,6 @@ namespace App.Definitions
 			}
 		}
 
-		public TargetResult A(int row, TableTarget target) => GetResult(row, target);
-
-		public void A(TableTarget target, int index) => OnTargetChanged(target, index);
-
-		public void A(TableRow row) => InsertRow(row);
-
-		public void a(TableRow row) => RemoveRow(row);
-
-		public void e() => ResetAll();
-
-		public void d() => ClearRows();
-
-		internal string A(TableRow rowValue, string columnName) => GetRowError(rowValue, columnName);
-
-		internal object a(TableRow rowValue, string columnName) => GetCellValue(rowValue, columnName);
-
-		internal void A(XmlWriter writer, Table2 table, int row) => WriteRowResults(writer, table, row);
-
-		internal bool A(XmlReader reader, LoadContext readContext, Table2 table, int row) => ReadRowResults(reader, readContext, table, row);
-
 		/// <summary>
 		/// Moves count rows' results from fromIndex to toIndex, as the table's rows moved. Returns
 		/// true when any results were moved, so the rows' indexes must be refreshed.

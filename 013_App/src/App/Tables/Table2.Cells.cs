@@ -457,7 +457,7 @@ namespace App.Tables
 
         internal void ClearIndexes()
         {
-            GetExportTracker().d();
+            GetExportTracker().ClearRows();
         }
 
         public System.Drawing.Color A(int tableRow, ObjectRunSpace owner) => GetCellColor(tableRow, owner);
@@ -1078,7 +1078,7 @@ namespace App.Tables
 
         private object GetColumnValueByKind(int row, bool showWhenInState, TableTarget collT, int colMember, Func<int, TableTarget, bool, TargetResult> getTableLightWeightImplCallback)
         {
-            TargetResult li = getTableLightWeightImplCallback != null ? getTableLightWeightImplCallback.Invoke(row, collT, showWhenInState) : GetExportTracker().A(row, collT);
+            TargetResult li = getTableLightWeightImplCallback != null ? getTableLightWeightImplCallback.Invoke(row, collT, showWhenInState) : GetExportTracker().GetResult(row, collT);
             switch (colMember)
             {
                 case 0: return collT.GetValueForFormat(showWhenInState ? li.PlanValue : li.InteractiveValue);

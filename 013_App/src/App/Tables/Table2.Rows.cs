@@ -42,7 +42,7 @@ namespace App.Tables
         {
             // The tracker is updated before descriptors are added and the model is notified, so
             // both already see the target at this index.
-            this.GetExportTracker().A(target, index);
+            this.GetExportTracker().OnTargetChanged(target, index);
             target.AddPropertyDescriptors(this.GetExportTracker(), this.GetNameStore().d().AddDescriptor);
             if (this.model != null)
             {
@@ -238,7 +238,7 @@ namespace App.Tables
             // Removal and deletion clear the whole row cache, not just the entries for one value.
             this.ClearRowCache();
             this.childCollection.A(row);
-            this.GetExportTracker().A(row);
+            this.GetExportTracker().InsertRow(row);
             if (this.model != null)
             {
                 this.model.OnItemChanged(row, this);
@@ -250,7 +250,7 @@ namespace App.Tables
             this.ResetRowBindings();
             this.ClearRowCache();
             this.childCollection.a(row);
-            this.GetExportTracker().a(row);
+            this.GetExportTracker().RemoveRow(row);
             if (this.model != null)
             {
                 this.model.OnItemUpdated(row, this);
@@ -271,7 +271,7 @@ namespace App.Tables
             // The child collection and the export tracker are cleared before the model is
             // notified, so listeners only see the emptied state.
             this.childCollection.ClearRows();
-            this.GetExportTracker().e();
+            this.GetExportTracker().ResetAll();
             if (this.model != null)
             {
                 this.model.OnItemAdded(this);

@@ -367,7 +367,7 @@ namespace App.Tables
         internal override string GetErrorFor(TableRow row, string propertyName)
         {
             var table = (definition as TableDefinition).Engine.GetOwnerTable();
-            var error = table.GetExportTracker().A(row, propertyName);
+            var error = table.GetExportTracker().GetRowError(row, propertyName);
             if (error != null)
                 return error;
             error = table.GetChildCollection().A(row, propertyName);
@@ -389,7 +389,7 @@ namespace App.Tables
             }
             else
             {
-                var details = table.GetExportTracker().a(row, propertyName);
+                var details = table.GetExportTracker().GetCellValue(row, propertyName);
                 if (details != null)
                     return details;
             }
