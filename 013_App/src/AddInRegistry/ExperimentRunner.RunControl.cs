@@ -432,7 +432,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
         runAborted = false;
         if (Be() == false)
         {
-            GetSettings().d();
+            GetSettings().Flush();
 
             // Each new run asks for one more run than the previous count, for example from 1 to 2.
             // The counter advances only when ExecuteRun succeeds.
@@ -544,7 +544,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
     {
         if (!Be())
         {
-            GetSettings().d();
+            GetSettings().Flush();
             if (!ExecuteRun(GetSettings().SpecificReplicationNumber, 1, RunMode.InteractiveMode, false, null, false,
                 GetExecutionMode(RunMode.InteractiveMode, true), true)) return;
         }

@@ -612,7 +612,7 @@ namespace AddInRegistry
                     CreateNodeRuleLookup(GetSourceModel());
                 }
 
-                SetProjection(runSetup?.W());
+                SetProjection(runSetup?.GetCoordinateSystem());
                 reportsEnabled = runSetup.g();
             }
             else
@@ -2647,7 +2647,7 @@ namespace AddInRegistry
         {
             if (GetModelObject() != null)
             {
-                return GetModelObject().GetSettings().i();
+                return GetModelObject().GetSettings().GetUpdateIntervalHours();
             }
 
             if (replicationInfo != null)
@@ -2663,7 +2663,7 @@ namespace AddInRegistry
         {
             if (GetModelSettings().q() && GetModelObject() != null)
             {
-                return GetModelObject().GetSettings().E();
+                return GetModelObject().GetSettings().GetValueE();
             }
 
             return 0;
@@ -3093,29 +3093,29 @@ namespace AddInRegistry
                 switch (unitType)
                 {
                     case UnitType.Time:
-                        return GetModelObject().GetSettings().p();
+                        return GetModelObject().GetSettings().GetStatusTimeUnits();
                     case UnitType.TravelAcceleration:
                         return GetModelObject().GetSettings().Q();
                     case UnitType.Length:
-                        return GetModelObject().GetSettings().q();
+                        return GetModelObject().GetSettings().GetStatusLengthUnits();
                     case UnitType.TravelRate:
-                        return GetModelObject().GetSettings().R();
+                        return GetModelObject().GetSettings().GetStatusRateUnits();
                     case UnitType.Currency:
                         return GetModelObject().GetSettings().r();
                     case UnitType.CurrencyPerTimeUnit:
                         return GetModelObject().GetSettings().S();
                     case UnitType.Area:
-                        return GetModelObject().GetSettings().s();
+                        return GetModelObject().GetSettings().GetStatusAreaUnits();
                     case UnitType.AreaRate:
-                        return GetModelObject().GetSettings().T();
+                        return GetModelObject().GetSettings().GetStatusAreaFlowRateUnits();
                     case UnitType.Volume:
-                        return GetModelObject().GetSettings().t();
+                        return GetModelObject().GetSettings().GetStatusVolumeUnits();
                     case UnitType.VolumeFlowRate:
-                        return GetModelObject().GetSettings().U();
+                        return GetModelObject().GetSettings().GetStatusVolumeFlowRateUnits();
                     case UnitType.Weight:
-                        return GetModelObject().GetSettings().u();
+                        return GetModelObject().GetSettings().GetStatusMassUnits();
                     case UnitType.WeightFlowRate:
-                        return GetModelObject().GetSettings().V();
+                        return GetModelObject().GetSettings().GetStatusMassFlowRateUnits();
                     default:
                         return string.Empty;
                 }

@@ -44,7 +44,7 @@ namespace Commands
             // The object moves only if the user confirms the prompt.
             var run = ActiveRun.GetSettings();
 
-            AldaLix.GeographicPoint position = run.W().A(CurrentModelObject.Position);
+            AldaLix.GeographicPoint position = run.GetCoordinateSystem().A(CurrentModelObject.Position);
 
             GeoCoordinate coordinate = new()
             {
@@ -54,7 +54,7 @@ namespace Commands
 
             if (host != null && host.PromptWithObject(coordinate, LocalizedStrings.MoveObjectToAddressTitle()))
             {
-                AldaLix.Vector3 location = run.W().GeographicToWorld(new AldaLix.GeographicPoint(coordinate.Latitude, coordinate.Longitude));
+                AldaLix.Vector3 location = run.GetCoordinateSystem().GeographicToWorld(new AldaLix.GeographicPoint(coordinate.Latitude, coordinate.Longitude));
                 ((DrawingViewBase)GetActiveLink()).MoveSingleObjectTo(location);
             }
         }
@@ -92,7 +92,7 @@ namespace Commands
                     return;
                 }
 
-                AldaLix.Vector3 location = ActiveRun.GetSettings().W().GeographicToWorld(new AldaLix.GeographicPoint(point.Value.Latitude, point.Value.Longitude));
+                AldaLix.Vector3 location = ActiveRun.GetSettings().GetCoordinateSystem().GeographicToWorld(new AldaLix.GeographicPoint(point.Value.Latitude, point.Value.Longitude));
 
                 ((DrawingViewBase)GetActiveLink()).MoveSingleObjectTo(location);
             }

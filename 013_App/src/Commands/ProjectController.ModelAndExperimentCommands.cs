@@ -45,7 +45,7 @@ namespace Commands
             ExperimentRunner ob = r();
             if (ob != null && ob.GetSettings() != null)
             {
-                oa.SetCurrentValue(ob.GetSettings().s());
+                oa.SetCurrentValue(ob.GetSettings().GetStatusAreaUnits());
             }
         }
         private object GetEnumUnitValue(CommandItem oa)
@@ -70,7 +70,7 @@ namespace Commands
             ExperimentRunner ob = r();
             if (ob != null && ob.GetSettings() != null)
             {
-                oa.SetCurrentValue(ob.GetSettings().T());
+                oa.SetCurrentValue(ob.GetSettings().GetStatusAreaFlowRateUnits());
             }
         }
         private object GetAltUnitValue(CommandItem oa)
@@ -91,7 +91,7 @@ namespace Commands
             ExperimentRunner ob = r();
             if (ob != null && ob.GetSettings() != null)
             {
-                oa.SetCurrentValue(ob.GetSettings().t());
+                oa.SetCurrentValue(ob.GetSettings().GetStatusVolumeUnits());
             }
         }
         private object GetTagUnitValue(CommandItem oa)
@@ -112,7 +112,7 @@ namespace Commands
             ExperimentRunner ob = r();
             if (ob != null && ob.GetSettings() != null)
             {
-                oa.SetCurrentValue(ob.GetSettings().U());
+                oa.SetCurrentValue(ob.GetSettings().GetStatusVolumeFlowRateUnits());
             }
         }
         private object GetLabelUnitValue(CommandItem oa)
@@ -133,7 +133,7 @@ namespace Commands
             ExperimentRunner ob = r();
             if (ob != null && ob.GetSettings() != null)
             {
-                oa.SetCurrentValue(ob.GetSettings().u());
+                oa.SetCurrentValue(ob.GetSettings().GetStatusMassUnits());
             }
         }
         private object GetOwnerUnitValue(CommandItem oa)
@@ -154,7 +154,7 @@ namespace Commands
             ExperimentRunner ob = r();
             if (ob != null && ob.GetSettings() != null)
             {
-                oa.SetCurrentValue(ob.GetSettings().V());
+                oa.SetCurrentValue(ob.GetSettings().GetStatusMassFlowRateUnits());
             }
         }
         private object GetVersionUnitValue(CommandItem oa)

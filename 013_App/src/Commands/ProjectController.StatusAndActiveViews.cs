@@ -486,8 +486,8 @@ namespace Commands {
                     if(this.ActiveRun.GetSettings() != null) {
                         // The simulated time is converted into the unit chosen in the run
                         // settings, and that unit's label replaces "Hours".
-                        timeAdvanceTime = UnitConverter.ConvertFromBase(UnitType.Time, this.ActiveRun.GetSettings().j(), (IUnitFilterSource)this.ActiveRun.UnitConversions, this.ActiveRun.GetSimulatedTime());
-                        timeAdvanceUnits = this.ActiveRun.GetSettings().p();
+                        timeAdvanceTime = UnitConverter.ConvertFromBase(UnitType.Time, this.ActiveRun.GetSettings().GetTimeUnitIndex(), (IUnitFilterSource)this.ActiveRun.UnitConversions, this.ActiveRun.GetSimulatedTime());
+                        timeAdvanceUnits = this.ActiveRun.GetSettings().GetStatusTimeUnits();
                     }
                     else {
                         timeAdvanceTime = this.ActiveRun.GetSimulatedTime();

@@ -130,8 +130,8 @@ namespace Editing
 						FacilityNode endNode = ResolveLocation(endValue);
 						if (startNode != null && endNode != null)
 						{
-							GeographicPoint startPoint = runner.GetSettings().W().A(new Vector3(startNode.Location.X, startNode.Location.Y, startNode.Location.Z));
-							GeographicPoint endPoint = runner.GetSettings().W().A(new Vector3(endNode.Location.X, endNode.Location.Y, endNode.Location.Z));
+							GeographicPoint startPoint = runner.GetSettings().GetCoordinateSystem().A(new Vector3(startNode.Location.X, startNode.Location.Y, startNode.Location.Z));
+							GeographicPoint endPoint = runner.GetSettings().GetCoordinateSystem().A(new Vector3(endNode.Location.X, endNode.Location.Y, endNode.Location.Z));
 							PointSet route = routeCache.Route(startPoint, endPoint, out var routeError);
 							// A failed route is only recorded here; the loop goes on and all
 							// messages are shown together at the end.
@@ -163,7 +163,7 @@ namespace Editing
 								{
 									// Each kept point is turned back into model coordinates so the
 									// stored values match the node locations.
-									Vector3 vector = runner.GetSettings().W().GeographicToWorld(point);
+									Vector3 vector = runner.GetSettings().GetCoordinateSystem().GeographicToWorld(point);
 									TableRow newRow = vertexTable.GetNameStore().d().AddNew();
 									newRow[parentKey.dup].HXJ = keyValue.HXJ;
 									if (lat != null)

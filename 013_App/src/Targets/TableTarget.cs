@@ -174,7 +174,7 @@ namespace Targets
         /// </summary>
         public Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType GetConfidenceIntervalType()
         {
-            Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType? result = this.parentTable?.Parent?.Runtime?.GetSettings().e();
+            Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType? result = this.parentTable?.Parent?.Runtime?.GetSettings().GetConfidenceIntervalType();
             return result.GetValueOrDefault((Dorvetec.DorvetecEnums.StatisticConfidenceIntervalType)5);
         }
 

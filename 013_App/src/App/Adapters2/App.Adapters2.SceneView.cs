@@ -496,7 +496,7 @@ namespace App.Adapters2
 				ExperimentRunner run = EditorContext.ActiveRun;
 				if (run != null && run.GetSettings() != null)
 				{
-					int unit = run.GetSettings().K();
+					int unit = run.GetSettings().GetDistanceDisplayUnits();
 					// The label is recomputed only when the run's unit changes. The -1 start value
 					// forces the first computation.
 					if (cachedUnit != unit)

@@ -74,7 +74,7 @@ namespace App.Adapters2
 
 		public DateTime ModelEndTime => runner.GetSettings().EndTime;
 
-		public TimeSpan ModelFreezeTime => TransformScopes.TimeSpanConverter.A(runner.GetSettings().E());
+		public TimeSpan ModelFreezeTime => TransformScopes.TimeSpanConverter.A(runner.GetSettings().GetValueE());
 
 		public string ModelName => runner.Name;
 

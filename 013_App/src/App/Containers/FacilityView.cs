@@ -1322,8 +1322,8 @@ namespace App.Containers
 
       var settings = this.GetFacilityHost().GetHostView().GetSettings();
 
-      var start = settings.W().A( first.Position );
-      var end = settings.W().A( second.Position );
+      var start = settings.GetCoordinateSystem().A( first.Position );
+      var end = settings.GetCoordinateSystem().A( second.Position );
 
       PointSet route = null;
       string routeError = null;
@@ -1355,7 +1355,7 @@ namespace App.Containers
       points.Add( start );
       points.AddRange( route.Points );
       points.Add( end );
-      var interiorPoints = route.Points.Select( point => settings.W().GeographicToWorld( point ) ).Select( vector => new Location2( vector.x , vector.y , vector.z ) ).ToArray();
+      var interiorPoints = route.Points.Select( point => settings.GetCoordinateSystem().GeographicToWorld( point ) ).Select( vector => new Location2( vector.x , vector.y , vector.z ) ).ToArray();
 
       link.A( interiorPoints );
 
@@ -1364,7 +1364,7 @@ namespace App.Containers
       link.LengthIsFixedProperty().HXJ = false.ToString();
       // Sums the distance of each consecutive pair of points, start through route points to end;
       // for four points this adds three legs.
-      double distance = points.Skip( 1 ).Zip( points , ( current , previous ) => settings.W().DistanceBetween( current , previous ) ).Sum();
+      double distance = points.Skip( 1 ).Zip( points , ( current , previous ) => settings.GetCoordinateSystem().DistanceBetween( current , previous ) ).Sum();
       link.LengthProperty().HXJ = distance.ToString( CultureInfo.InvariantCulture );
 
       var command = new AddLinkCommand( link , ((ObjectHost) this.GetFacilityHost()).X() );

@@ -398,7 +398,7 @@ namespace App.Definitions
                 StatusProperty.SetReadOnly(true);
                 ChildProperties.Add(StatusProperty);
 
-                double HitPercent = Data.InBoundsConfidenceBound(Units.GetSettings().e());
+                double HitPercent = Data.InBoundsConfidenceBound(Units.GetSettings().GetConfidenceIntervalType());
                 string HitPercentString = string.Empty;
                 Color HitPercentColor = Color.Empty;
                 bool OutOfConfidence = false;

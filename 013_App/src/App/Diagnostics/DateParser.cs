@@ -294,8 +294,6 @@ namespace App.Diagnostics
 
         public int GetTimeUnits() => GetTimeUnitIndex();
 
-        public int j() => GetTimeUnitIndex();
-
         /// <summary>
         /// The update interval in hours; the time unit index counts the units in TimeUnit's order.
         /// </summary>
@@ -315,8 +313,6 @@ namespace App.Diagnostics
                     return updateInterval;
             }
         }
-
-        public double i() => GetUpdateIntervalHours();
 
         public bool IsUpdateEnabled()
         {
@@ -351,9 +347,6 @@ namespace App.Diagnostics
         public void Flush()
         {
         }
-
-        /// <summary>Called before a run is built (the runner's Run and StepRun, an experiment's PrepareRun): the same as Flush.</summary>
-        public void d() => Flush();
 
         /// <summary>
         /// The replications a risk analysis runs.
@@ -410,8 +403,6 @@ namespace App.Diagnostics
             confidenceIntervalType = value;
         }
 
-        public StatisticConfidenceIntervalType e() => GetConfidenceIntervalType();
-
         public StatisticConfidenceIntervalType GetIntervalType() => GetConfidenceIntervalType();
 
         public void SetLatitude(double value)
@@ -432,8 +423,6 @@ namespace App.Diagnostics
         {
             return coordinateSystem ?? (coordinateSystem = new OriginProjection(this));
         }
-
-        public IProjection W() => GetCoordinateSystem();
 
         /// <summary>
         /// The model's space (x east, y up, z south, in meters) laid flat on a sphere of the web
@@ -555,8 +544,6 @@ namespace App.Diagnostics
 
         public int GetDistanceUnits() => GetDistanceDisplayUnits();
 
-        public int K() => GetDistanceDisplayUnits();
-
         public double GetValueE()
         {
             return valueE;
@@ -566,12 +553,6 @@ namespace App.Diagnostics
         {
             valueE = value;
         }
-
-        /// <summary>
-        /// The time statistics start at (the warm-up period), in hours: the run's results and the
-        /// statistics offset read it so.
-        /// </summary>
-        public double E() => GetValueE();
 
         public bool IsEnabled2()
         {
@@ -677,29 +658,6 @@ namespace App.Diagnostics
         }
 
         /// <summary>
-        /// The status units under the short names the run's unit labels read: p the time units,
-        /// q length, R travel rate, s area, T area flow rate, t volume, U volume flow rate, u mass
-        /// and V mass flow rate.
-        /// </summary>
-        public string p() => GetStatusTimeUnits();
-
-        public string q() => GetStatusLengthUnits();
-
-        public string R() => GetStatusRateUnits();
-
-        public string s() => GetStatusAreaUnits();
-
-        public string T() => GetStatusAreaFlowRateUnits();
-
-        public string t() => GetStatusVolumeUnits();
-
-        public string U() => GetStatusVolumeFlowRateUnits();
-
-        public string u() => GetStatusMassUnits();
-
-        public string V() => GetStatusMassFlowRateUnits();
-
-        /// <summary>
         /// The unit ids of the units a run shows values in: a status unit by its name (the base
         /// unit, id 0, when none is set or the name is not known); the currency is the model's
         /// default currency; the travel acceleration and the currency per time unit are built from
@@ -713,9 +671,9 @@ namespace App.Diagnostics
 
         private int CurrencyUnitId() => getDefaultCurrency();
 
-        private int AccelerationUnitId() => global::Csv.UnitConverter.PackUnitIds(StatusUnitId(UnitType.Length, q()), StatusUnitId(UnitType.Time, p()));
+        private int AccelerationUnitId() => global::Csv.UnitConverter.PackUnitIds(StatusUnitId(UnitType.Length, GetStatusLengthUnits()), StatusUnitId(UnitType.Time, GetStatusTimeUnits()));
 
-        private int CurrencyPerTimeUnitId() => global::Csv.UnitConverter.PackUnitIds(CurrencyUnitId(), StatusUnitId(UnitType.Time, p()));
+        private int CurrencyPerTimeUnitId() => global::Csv.UnitConverter.PackUnitIds(CurrencyUnitId(), StatusUnitId(UnitType.Time, GetStatusTimeUnits()));
 
         /// <summary>
         /// The id of the unit the run shows values of the type in, as the conversions below take
@@ -726,29 +684,29 @@ namespace App.Diagnostics
             switch (unitType)
             {
                 case UnitType.Time:
-                    return StatusUnitId(unitType, p());
+                    return StatusUnitId(unitType, GetStatusTimeUnits());
                 case UnitType.TravelAcceleration:
                     return AccelerationUnitId();
                 case UnitType.Length:
-                    return StatusUnitId(unitType, q());
+                    return StatusUnitId(unitType, GetStatusLengthUnits());
                 case UnitType.TravelRate:
-                    return StatusUnitId(unitType, R());
+                    return StatusUnitId(unitType, GetStatusRateUnits());
                 case UnitType.Currency:
                     return CurrencyUnitId();
                 case UnitType.CurrencyPerTimeUnit:
                     return CurrencyPerTimeUnitId();
                 case UnitType.Area:
-                    return StatusUnitId(unitType, s());
+                    return StatusUnitId(unitType, GetStatusAreaUnits());
                 case UnitType.AreaRate:
-                    return StatusUnitId(unitType, T());
+                    return StatusUnitId(unitType, GetStatusAreaFlowRateUnits());
                 case UnitType.Volume:
-                    return StatusUnitId(unitType, t());
+                    return StatusUnitId(unitType, GetStatusVolumeUnits());
                 case UnitType.VolumeFlowRate:
-                    return StatusUnitId(unitType, U());
+                    return StatusUnitId(unitType, GetStatusVolumeFlowRateUnits());
                 case UnitType.Weight:
-                    return StatusUnitId(unitType, u());
+                    return StatusUnitId(unitType, GetStatusMassUnits());
                 case UnitType.WeightFlowRate:
-                    return StatusUnitId(unitType, V());
+                    return StatusUnitId(unitType, GetStatusMassFlowRateUnits());
                 default:
                     return 0;
             }

@@ -748,7 +748,7 @@ namespace App.Experimentation
                 throw new InvalidOperationException("Experiment is already running.");
             }
 
-            Model2.GetSettings().d();
+            Model2.GetSettings().Flush();
             if (Cx() && !RunEnvironmentProvider().BB())
             {
                 this.Q(ResourceStrings.Oy());

@@ -620,7 +620,7 @@ namespace App.Properties {
       else {
         var runSetup = this.GetRunSetup( null );
         if ( runSetup == null ) return;
-        var point = runSetup.W().A( value.Value.b() );
+        var point = runSetup.GetCoordinateSystem().A( value.Value.b() );
         this.latitude.SetValue( point.Latitude );
         this.longitude.SetValue( point.Longitude );
         this.elevation.SetValue( value.Value.bGl );
@@ -674,7 +674,7 @@ namespace App.Properties {
       var lat = this.latitude.ResolveValue( row, 0d, 0d );
       var lon = this.longitude.ResolveValue( row, 0d, 0d );
       var elev = this.elevation.ResolveValue( row, 0d, 0d );
-      var position = runSetup.W().GeographicToWorld( new AldaLix.GeographicPoint( lat, lon ) );
+      var position = runSetup.GetCoordinateSystem().GeographicToWorld( new AldaLix.GeographicPoint( lat, lon ) );
       return new DoubleVector3( position.x, elev, position.z );
     }
 
@@ -697,7 +697,7 @@ namespace App.Properties {
       else {
         var runSetup = this.GetRunSetup( attached );
         if ( runSetup == null ) return;
-        var point = runSetup.W().A( attached.GRb.ToVector3() );
+        var point = runSetup.GetCoordinateSystem().A( attached.GRb.ToVector3() );
         this.latitude.SetRowValue( point.Latitude, instance.BW() );
         this.longitude.SetRowValue( point.Longitude, instance.BW() );
         this.elevation.SetRowValue( attached.Location.Y, instance.BW() );
@@ -736,7 +736,7 @@ namespace App.Properties {
       if ( IsGeographic() && points != null ) {
         var runSetup = this.GetRunSetup( link );
         if ( runSetup != null ) {
-          var projection = runSetup.W();
+          var projection = runSetup.GetCoordinateSystem();
           points = points.Select( point => {
             var geographic = projection.A( point.ToVector3() );
             return new Location2( geographic.Latitude, point.bie, geographic.Longitude );
@@ -846,7 +846,7 @@ namespace App.Properties {
         if ( IsGeographic() ) {
           var runSetup = this.GetRunSetup( link );
           if ( runSetup != null ) {
-            var position = runSetup.W().GeographicToWorld( new AldaLix.GeographicPoint( vertex.biE, vertex.biF ) );
+            var position = runSetup.GetCoordinateSystem().GeographicToWorld( new AldaLix.GeographicPoint( vertex.biE, vertex.biF ) );
             vertex = new Location2( position.x, vertex.bie, position.z );
           }
         }
@@ -1506,7 +1506,7 @@ namespace App.Properties {
       this.offsetY.ApplyToProperty( instance, attached.Location.Y );
       this.offsetZ.ApplyToProperty( instance, attached.Location.Z );
 
-      var point = this.GetRunSetup( attached ).W().A( attached.GRb.ToVector3() );
+      var point = this.GetRunSetup( attached ).GetCoordinateSystem().A( attached.GRb.ToVector3() );
       this.latitude.ApplyToProperty( instance, point.Latitude );
       this.longitude.ApplyToProperty( instance, point.Longitude );
       this.elevation.ApplyToProperty( instance, attached.Location.Y );
@@ -1716,7 +1716,7 @@ namespace App.Properties {
             var location = GetLocationAt( index, latitudes, elevations, longitudes );
             // Without a run setup, the latitude and longitude are returned unprojected as x and z.
             if ( runSetup != null ) {
-              var position = runSetup.W().GeographicToWorld( new AldaLix.GeographicPoint( location.biE, location.biF ) );
+              var position = runSetup.GetCoordinateSystem().GeographicToWorld( new AldaLix.GeographicPoint( location.biE, location.biF ) );
               location = new Location2( position.x, location.bie, position.z );
             }
             results[ index ] = new AssociatedNodeLocationResult( names[ index ], location );
@@ -1754,7 +1754,7 @@ namespace App.Properties {
       private Location2 ToGeographic( Location2 location, DateParser runSetup ) {
         if ( this.IsGeographic()
         &&   runSetup != null ) {
-          var point = runSetup.W().A( location.ToVector3() );
+          var point = runSetup.GetCoordinateSystem().A( location.ToVector3() );
           return new Location2( point.Latitude, location.bie, point.Longitude );
         }
         return location;
