@@ -1509,7 +1509,7 @@ internal class CapacityTracker
 				ErrorReporter.Report((IRunSpaceContext)Owner, string.Format(ResourceStrings.lm(), cost, Resource.ResourceUsageCostRateProperty().bD()));
 			}
 		}
-		if (hasActivityUsageCost && proxy.AssociatedObjectRunSpace is TravelingEntity traveler && traveler.NeedsDefaultCostCenter()?.b().aa() == Owner)
+		if (hasActivityUsageCost && proxy.AssociatedObjectRunSpace is TravelingEntity traveler && traveler.NeedsDefaultCostCenter()?.b().GetModelContext() == Owner)
 		{
 			ActivityRunSpace activity = traveler.NeedsDefaultCostCenter().A(traveler.NeedsDefaultCostCenter().e())?.B();
 			cost += activity?.ComputeResourceUsageCost(traveler, proxy) ?? 0.0;

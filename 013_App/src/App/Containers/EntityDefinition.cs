@@ -1391,7 +1391,7 @@ namespace App.Containers
             {
                 // GetCurrentIndex is one-based here, so 1 is taken away to index the owner's list.
                 // An index of 0 gives a null reference.
-                return operation.GetOwner().aB()[operation.GetCurrentIndex() - 1];
+                return operation.GetOwner().GetChildStatistics()[operation.GetCurrentIndex() - 1];
             }
 
             return global::Engine.ExpressionValue.ElementReferenceValue;

@@ -31,15 +31,10 @@ namespace App.Inventory
             return ParentObjectRunSpace2;
         }
 
-        /// <summary>The object the container belongs to (GetModelContext), as the resource's activity usage cost compares it.</summary>
-        public ObjectRunSpace aa() => GetModelContext();
-
         public List<ActivityRunSpace> GetChildStatistics()
         {
             return mActivities;
         }
-
-        public List<ActivityRunSpace> aB() => GetChildStatistics();
 
         public ProcessingSegment GetResults()
         {
