@@ -64,8 +64,6 @@ namespace App.Collections
 			return this.ranking;
 		}
 
-		public QueueRanking A() => Ranking();
-
 		private void SetRanking(QueueRanking value)
 		{
 			this.ranking = value;
@@ -92,8 +90,6 @@ namespace App.Collections
 			return head;
 		}
 
-		public QueueItem<T0> B() => First();
-
 		/// <summary>
 		/// Tail of queue, the last element.
 		/// </summary>
@@ -101,8 +97,6 @@ namespace App.Collections
 		{
 			return tail;
 		}
-
-		public QueueItem<T0> b() => Last();
 
 		/// <summary>
 		/// Find a queue element for associated object.
@@ -151,9 +145,6 @@ namespace App.Collections
 			}
 			return nd;
 		}
-
-		/// <summary>The item at a zero-based position (null when there is none), as the unbatch step picks a member.</summary>
-		public QueueItem<T0> a(int index) => GetAt(index);
 
 		/// <summary>
 		/// Gets the element after which an element with ranking value k belongs, as directed by the queue ranking rule.
@@ -443,9 +434,6 @@ namespace App.Collections
 		{
 			return new QueueEnumerator(this);
 		}
-
-		/// <summary>The items in queue order, under the name the transporter's rider search walks them by.</summary>
-		public QueueEnumerator e() => Enumerate();
 
 		public struct QueueEnumerator : IEnumerator<QueueItem<T0>>, IDisposable, IEnumerator
 		{

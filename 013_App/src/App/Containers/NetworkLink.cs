@@ -339,7 +339,7 @@ namespace App.Containers
 			runtime.CancelMovementSchedule();
 			while (true)
 			{
-				QueueItem<EdgeNode> item = runtime.MovementItems().B();
+				QueueItem<EdgeNode> item = runtime.MovementItems().First();
 				if (item == null)
 				{
 					break;
@@ -994,7 +994,7 @@ namespace App.Containers
 			// dividing by that size.
 			if (((ObjectRunSpace)runtime).GetMaximumSize() > 0.0)
 			{
-				for (QueueItem<EdgeNode> item = runtime.MovementItems().b(); item != null; item = item.GetPrevious())
+				for (QueueItem<EdgeNode> item = runtime.MovementItems().Last(); item != null; item = item.GetPrevious())
 				{
 					if (item.E().GetEdgeType() == TravelerEdgeType.LeadingEdge)
 					{
@@ -1065,7 +1065,7 @@ namespace App.Containers
 				exitSegment = 0;
 				exitDirection = new DoubleVector3(-this.SegmentDirections[0].bGL, -this.SegmentDirections[0].bGl, -this.SegmentDirections[0].bGM);
 			}
-			QueueItem<EdgeNode> item = runtime.MovementItems().b();
+			QueueItem<EdgeNode> item = runtime.MovementItems().Last();
 			while (item != null)
 			{
 				if (item.E().GetEdgeType() == TravelerEdgeType.LeadingEdge)

@@ -257,7 +257,7 @@ internal class TransferNode : BreakpointRunSpace
         // is admitted only if it is at the head.
         if (entity.bG() is not EntityLocationTransitionState.WaitingToTransferToNode)
         {
-            var ranking = GetHierarchicalDisplayName().GetItemList()!.A();
+            var ranking = GetHierarchicalDisplayName().GetItemList()!.Ranking();
             switch (ranking) {
                 // First-in-first-out: a newcomer can't overtake anyone already waiting.
                 case QueueRanking.FirstInFirstOut: return false;
@@ -267,18 +267,18 @@ internal class TransferNode : BreakpointRunSpace
                     using (var proxy = ((ElementRunSpace) this).GetRunSpaceContext()!.GetRunSpacePool()!.A(entity, this, ParentObjectRunSpace2, null))
                     {
                         var entityValue = (double) _definition.GetOutputDistanceSource()!.F(proxy, ParentObjectRunSpace2)!;
-                        var firstValue = GetHierarchicalDisplayName().GetItemList()!.B()!.GetOrderingRank();
+                        var firstValue = GetHierarchicalDisplayName().GetItemList()!.First()!.GetOrderingRank();
                         // Lowest ranking admits the newcomer only when its value is strictly below
                         // the head's value, highest only when it is strictly above. A tie stays
                         // behind the queue.
-                        return GetHierarchicalDisplayName().GetItemList()!.A() is QueueRanking.SmallestValueFirst ? entityValue < firstValue : entityValue > firstValue;
+                        return GetHierarchicalDisplayName().GetItemList()!.Ranking() is QueueRanking.SmallestValueFirst ? entityValue < firstValue : entityValue > firstValue;
                     }
                 default: break;
             }
         }
         else
         {
-            return ReferenceEquals(entity, GetHierarchicalDisplayName().GetItemList()!.B()!.E()!.GetEntity());
+            return ReferenceEquals(entity, GetHierarchicalDisplayName().GetItemList()!.First()!.E()!.GetEntity());
         }
         return true;
     }
@@ -302,7 +302,7 @@ internal class TransferNode : BreakpointRunSpace
     {
         while (GetHierarchicalDisplayName().NumberInQueue > 0)
         {
-            var item = GetHierarchicalDisplayName().GetItemList()!.B()!;
+            var item = GetHierarchicalDisplayName().GetItemList()!.First()!;
             if (!TryAcceptQueued(item))
             {
                 break;

@@ -428,7 +428,7 @@ namespace App.FunctionBases {
 			if (link.IsInTransfer()) {
 				return true;
 			}
-			if (link.PendingCount() == 0 && link.IsTracked().NumberInQueue == 1 && ReferenceEquals(link.IsTracked().aM().B().E(), transfer.Entity)) {
+			if (link.PendingCount() == 0 && link.IsTracked().NumberInQueue == 1 && ReferenceEquals(link.IsTracked().aM().First().E(), transfer.Entity)) {
 				return true;
 			}
 			// The link cannot be entered against its direction. From the start node, Reverse
