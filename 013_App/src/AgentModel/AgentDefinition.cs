@@ -46,11 +46,11 @@ namespace AgentModel
             global::App.Model.StateVariable2 desiredSpeed = new global::App.Model.StateVariable2("DesiredSpeed", false, false);
             desiredSpeed.NumericValue = (double)1;
             desiredSpeed.Description = global::AddInContexts.ResourceStrings.aM(); desiredSpeed.SetUnitType(Dorvetec.DorvetecEnums.UnitType.TravelRate);
-            this.bO().b(movement); this.bO().b(desiredSpeed);
+            this.GetStates().b(movement); this.GetStates().b(desiredSpeed);
             // events
             global::App.FunctionBases.EventDefinition destroyedEvent = new global::App.FunctionBases.EventDefinition("Destroyed", false);
             destroyedEvent.Description = global::AddInContexts.ResourceStrings.an();
-            this.bo().B(destroyedEvent);
+            this.GetEvents().B(destroyedEvent);
             // object types
             this.DefineObjectElements(Dorvetec.ObjectClass.Agent);
         }

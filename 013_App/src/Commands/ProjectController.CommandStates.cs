@@ -473,7 +473,7 @@ namespace Commands
                 {
                     if (NameComparer.a(stypeObject, oModel.Name) == true)
                     {
-                        ResourceVariable staticData = oModel.bO().D(stypeDataRow) as ResourceVariable;
+                        ResourceVariable staticData = oModel.GetStates().D(stypeDataRow) as ResourceVariable;
                         if (staticData == null)
                         {
                             break;

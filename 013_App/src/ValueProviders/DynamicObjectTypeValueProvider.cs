@@ -50,7 +50,7 @@ namespace ValueProviders
             // Only the instance and connector names are sorted here, so they stay ahead of the
             // reference names added below.
             list.Sort();
-            list.AddRange(model.bO().OfType<ElementReferenceProperty2>().Where(IsMatchingReference).OrderBy(property => property.Name).Select(QualifyName));
+            list.AddRange(model.GetStates().OfType<ElementReferenceProperty2>().Where(IsMatchingReference).OrderBy(property => property.Name).Select(QualifyName));
             list.AddRange(model.GetDefinitionRegistry().AllReferences.Where(entry =>
             {
                 if (entry.Definition is AgentDefinition)
@@ -129,7 +129,7 @@ namespace ValueProviders
             }
             // Each name is "<entry>.<property>" plus the object definition name when one is set,
             // sorted per agent entry.
-            return from propDef in definition.bO().OfType<ElementReferenceProperty2>()
+            return from propDef in definition.GetStates().OfType<ElementReferenceProperty2>()
                    where IsMatchingAgentReference(propDef)
                    select entry.Name + "." + propDef.Name + ((_propertyDef.GetObjectDefinition(_instance) != null) ? ("." + _propertyDef.GetObjectDefinition(_instance).Name) : "") into names
                    orderby names
@@ -147,7 +147,7 @@ namespace ValueProviders
 
         private IEnumerable<string> GetTokenReferenceNames(TokenDefinition token)
         {
-            return from propDef in token.bO().OfType<ElementReferenceProperty2>()
+            return from propDef in token.GetStates().OfType<ElementReferenceProperty2>()
                    where IsMatchingTokenReference(propDef)
                    select token.Name + "." + propDef.Name + ((_propertyDef.GetObjectDefinition(_instance) != null) ? ("." + _propertyDef.GetObjectDefinition(_instance).Name) : "");
         }

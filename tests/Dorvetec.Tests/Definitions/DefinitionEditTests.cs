@@ -280,7 +280,7 @@ namespace Dorvetec.Tests.Definitions
             AddInDataSource library = NewProject();
             FacilityModel definition = library.Models[1].GetFacilityModel();
             Drop(library, definition);
-            definition.bO().b(new DorvetecApp::App.Model.StateVariable2("Reading", false, false));
+            definition.GetStates().b(new DorvetecApp::App.Model.StateVariable2("Reading", false, false));
             controller.GetProjectContext().AppActions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.AddPropertyAction(controller, definition.Bw(),
                 new DorvetecApp::App.Properties.NumericPropertyDefinition("Level", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real) { DefaultString = "4.5" }));
             DorvetecApp::AutoCompleteProviders.FlowBuilder.StartBuilder(definition, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Private, null)

@@ -48,7 +48,7 @@ namespace Dorvetec.Tests.Processes
         static ProcessElement AddProcess(DorvetecApp::AddInRegistry.ExperimentRunner model)
         {
             var definition = model.GetFacilityModel();
-            definition.bO().b(new StateVariable2("Count", false, false));
+            definition.GetStates().b(new StateVariable2("Count", false, false));
             ProcessElement process = FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
                 .Assign("Count", "1").Delay("2").Decide("Count == 1").Assign("Count", "Count + 10").End();
             process.Steps().ForEach(step => step.propertyGroup.Bz());
@@ -76,7 +76,7 @@ namespace Dorvetec.Tests.Processes
         {
             var model = EmptyModel(out _);
             var definition = model.GetFacilityModel();
-            definition.bO().b(new StateVariable2("Count", false, false));
+            definition.GetStates().b(new StateVariable2("Count", false, false));
             // A process Sub that waits 2 and sets Count to 1, run by an Execute step that then adds 10.
             FlowBuilder.StartBuilder(definition, "Sub", ElementScope.Private, null, null).Begin
                 .Delay("2").Assign("Count", "1").End().Steps().ForEach(step => step.propertyGroup.Bz());

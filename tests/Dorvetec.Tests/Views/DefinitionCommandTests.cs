@@ -169,9 +169,9 @@ namespace Dorvetec.Tests.Views
                 controller.GetModelViewContainer().EventsView = events.GetEventView();
                 ShowActive(window, controller, events);
 
-                int count = model.GetFacilityModel().bo().Cky.Count;
+                int count = model.GetFacilityModel().GetEvents().Cky.Count;
                 controller.RunCommand(DorvetecCommand.AddEvent);
-                Assert.Equal(count + 1, model.GetFacilityModel().bo().Cky.Count);
+                Assert.Equal(count + 1, model.GetFacilityModel().GetEvents().Cky.Count);
             });
         }
 

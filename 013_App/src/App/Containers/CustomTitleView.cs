@@ -574,7 +574,7 @@ namespace App.Gauges {
     internal class StateViewHost : ItemViewBase {
         public StateViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
             // The states view edits the collection taken from the model's state definitions.
-            stateView = new StatesView(controller, model.GetFacilityModel().bO().dYX, model);
+            stateView = new StatesView(controller, model.GetFacilityModel().GetStates().dYX, model);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -631,7 +631,7 @@ namespace App.Gauges {
     internal class EventViewHost : ItemViewBase {
         public EventViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
             // The events view edits the collection taken from the model's event definitions.
-            eventView = new EventsView(controller, model.GetFacilityModel().bo().Cky, model);
+            eventView = new EventsView(controller, model.GetFacilityModel().GetEvents().Cky, model);
         }
 
         [System.Runtime.CompilerServices.SpecialName]

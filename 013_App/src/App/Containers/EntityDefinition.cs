@@ -124,23 +124,23 @@ namespace App.Containers
             currentNetwork.Description = global::AddInContexts.ResourceStrings.JV();
             // States are registered by position. StateForBinding reads index 10, so this order
             // matters.
-            this.bO().b(priority);
-            this.bO().b(cellRange);
-            this.bO().b(visitRequestQueue);
-            this.bO().b(batchMembers);
-            this.bO().b(volume);
-            this.bO().b(weight);
-            this.bO().b(currentTravelMode);
-            this.bO().b(currentNetwork);
+            this.GetStates().b(priority);
+            this.GetStates().b(cellRange);
+            this.GetStates().b(visitRequestQueue);
+            this.GetStates().b(batchMembers);
+            this.GetStates().b(volume);
+            this.GetStates().b(weight);
+            this.GetStates().b(currentTravelMode);
+            this.GetStates().b(currentNetwork);
             global::App.FunctionBases.EventDefinition engaged = new global::App.FunctionBases.EventDefinition("Engaged", false);
             engaged.Description = global::AddInContexts.ResourceStrings.jA();
             global::App.FunctionBases.EventDefinition transferring = new global::App.FunctionBases.EventDefinition("Transferring", false);
             transferring.Description = global::AddInContexts.ResourceStrings.KP();
             global::App.FunctionBases.EventDefinition transferred = new global::App.FunctionBases.EventDefinition("Transferred", false);
             transferred.Description = global::AddInContexts.ResourceStrings.Ko();
-            this.bo().B(engaged);
-            this.bo().B(transferring);
-            this.bo().B(transferred);
+            this.GetEvents().B(engaged);
+            this.GetEvents().B(transferring);
+            this.GetEvents().B(transferred);
             // The object elements are defined last, after the properties, states and events above
             // are in place.
             this.DefineObjectElements(Dorvetec.ObjectClass.Entity);
@@ -263,7 +263,7 @@ namespace App.Containers
             // returns.
             if (global::Csv.NameComparer.a(name, "BatchQueue"))
             {
-                return this.bO().A(10);
+                return this.GetStates().A(10);
             }
 
             return base.StateForBinding(name);

@@ -204,9 +204,9 @@ namespace App.Containers
       ajP2.CanRemove = true;
       StateVariable2 yu = new StateVariable2("CurrentTravelerCapacity", false, false, NumericDataType.Integer);
       yu.Description = ResourceStrings.Xv();
-      this.bO().b((StateVariable2) ajP1);
-      this.bO().b((StateVariable2) ajP2);
-      this.bO().b(yu);
+      this.GetStates().b((StateVariable2) ajP1);
+      this.GetStates().b((StateVariable2) ajP2);
+      this.GetStates().b(yu);
       this.DefineObjectElements(ObjectClass.Node);
     }
 

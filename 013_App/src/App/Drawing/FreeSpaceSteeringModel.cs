@@ -495,12 +495,12 @@ namespace App.Drawing
             StateVariable2 sizeIndexState = new StateVariable2(DXK, false, false);
             sizeIndexState.Description = BitmapFactory.z();
 
-            entity.bO().b(sizeIndexState);
+            entity.GetStates().b(sizeIndexState);
 
             StringStateDefinition textState = new StringStateDefinition(DXk, false, false);
             textState.Description = BitmapFactory.B();
 
-            entity.bO().b(textState);
+            entity.GetStates().b(textState);
 
             var sizeProperty = entity.Bw().A("CurrentSizeIndex", RuleOrigin.Cod);
             // The property is absent on some entities, hence the null-conditional; its default
@@ -580,10 +580,10 @@ namespace App.Drawing
             var token_NetworkPathNextLinkState = new ElementReferenceProperty2("NetworkPathNextLink", false, false, LinkElement.GetFromContext(this.ay()));
             var token_NetworkPathNextNodeState = new ElementReferenceProperty2("NetworkPathNextNode", false, false, NodeObject.GetFromContext(this.ay()));
             var token_DestinationNodeState = new ElementReferenceProperty2("DestinationNode", false, false, NodeObject.GetFromContext(this.ay()));
-            tokenClassDefinition.bO().b(token_EnteredFreeSpaceState);
-            tokenClassDefinition.bO().b(token_NetworkPathNextLinkState);
-            tokenClassDefinition.bO().b(token_NetworkPathNextNodeState);
-            tokenClassDefinition.bO().b(token_DestinationNodeState);
+            tokenClassDefinition.GetStates().b(token_EnteredFreeSpaceState);
+            tokenClassDefinition.GetStates().b(token_NetworkPathNextLinkState);
+            tokenClassDefinition.GetStates().b(token_NetworkPathNextNodeState);
+            tokenClassDefinition.GetStates().b(token_DestinationNodeState);
 
             // Create the token process
             var tokenProcess = FlowBuilder.StartBuilder

@@ -152,10 +152,6 @@ internal abstract class ElementDefinitionBase : PropertyGridContext, IAutoComple
         return events;
     }
 
-    public StateCollection bO() => GetStates();
-
-    public EventCollection bo() => GetEvents();
-
     public override bool IsJustAFactory
     {
         get

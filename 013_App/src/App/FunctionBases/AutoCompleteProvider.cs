@@ -32,7 +32,7 @@ namespace App.FunctionBases
 				return null;
 			}
 			List<string> list = new List<string>();
-			foreach (StateVariable2 state in facility.bO().dYX)
+			foreach (StateVariable2 state in facility.GetStates().dYX)
 			{
 				if (state is ExpressionVariable && facility.CanShowStateAutoCompleteChoice(state))
 				{
@@ -43,7 +43,7 @@ namespace App.FunctionBases
 			if (this.context.duy != null && this.context.duy.dvG is Step2)
 			{
 				list.AddRange(facility.cc()
-					.SelectMany((TokenDefinition token) => token.bO().OfType<ExpressionVariable>()
+					.SelectMany((TokenDefinition token) => token.GetStates().OfType<ExpressionVariable>()
 						.Select((ExpressionVariable variable) => token.Name + "." + variable.Name))
 					.OrderBy((string c) => c));
 			}
@@ -79,7 +79,7 @@ namespace App.FunctionBases
 			// Agent definitions with no instances add no names.
 			if (entry.Definition.GetAllAssociatedInstances().Count > 0)
 			{
-				return entry.Definition.bO().OfType<ExpressionVariable>()
+				return entry.Definition.GetStates().OfType<ExpressionVariable>()
 					.Select((ExpressionVariable variable) => entry.Name + "." + variable.Name)
 					.OrderBy((string c) => c);
 			}

@@ -290,7 +290,7 @@ namespace App.Tables
         /// </summary>
         public bool HasState(StateVariable2 state)
         {
-            return GetScopeContext().GetStateDefinition().bO().Contains(state);
+            return GetScopeContext().GetStateDefinition().GetStates().Contains(state);
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ namespace Dorvetec.Subdermal
 			IEnumerable<TableDiagrammer_Column> keyColumns = from c in table.GetScopeContext().GetPropertyDefinitions() select new TableDiagrammer_Column(c);
 			// Only items of type StateVariable2 are included; any other kind returned by bO() is
 			// dropped.
-			IEnumerable<TableDiagrammer_Column> stateColumns = from c in table.GetScopeContext().GetStateDefinition().bO().OfType<StateVariable2>() select new TableDiagrammer_Column(c);
+			IEnumerable<TableDiagrammer_Column> stateColumns = from c in table.GetScopeContext().GetStateDefinition().GetStates().OfType<StateVariable2>() select new TableDiagrammer_Column(c);
 
 			// Key columns come first, then state columns; the list is built once at construction
 			// and not refreshed.
