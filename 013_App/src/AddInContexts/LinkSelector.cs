@@ -31,7 +31,7 @@ namespace AddInContexts {
 			if ((pathNode.GetOutboundLinks().Count == 1 
 						&& ((criteria.Rule != global::AddInContexts.LinkSelector.SelectionRule.ShortestPath 
 						|| (criteria.Reason == global::AddInContexts.LinkSelector.SelectionReason.FlowTransfer 
-						|| entity.ReleaseChildrenOnRun().N() == 1))))) {
+						|| entity.ReleaseChildrenOnRun().GetIntegerValue() == 1))))) {
 				return pathNode.GetOutboundLinks()[0];
 			}
 			switch (criteria.Rule) {

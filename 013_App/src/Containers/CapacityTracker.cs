@@ -110,7 +110,7 @@ internal class CapacityTracker
 		Owner = owner;
 		ResourceState = new ResourceStateMachine(this);
 		ResourceState.StateChanged += OnResourceStateChanged;
-		Owner.GetElementData().A(new ContextAction(OnCapacityStateChanged), (StateRunSpace.ArrayIndex?)null);
+		Owner.GetElementData().SubscribeStateChange(new ContextAction(OnCapacityStateChanged), (StateRunSpace.ArrayIndex?)null);
 		allocationEvent = ((ElementRunSpace)Owner).GetRunSpaceContext().GetModelRecord().A();
 		allocationEvent.IsActive(false);
 		allocationEvent.Handler(new BreakpointHandler(OnAllocationEvent));
@@ -342,7 +342,7 @@ internal class CapacityTracker
 		if (!initial)
 		{
 			Owner.OnResourceCapacityChanged(change);
-			Owner.GetElementData().a(Capacity);
+			Owner.GetElementData().SetDoubleValue(Capacity);
 		}
 		else
 		{
@@ -387,7 +387,7 @@ internal class CapacityTracker
 	/// </summary>
 	private void OnCapacityStateChanged(StateRunSpace state)
 	{
-		if (Owner.GetElementData().O() != Capacity)
+		if (Owner.GetElementData().GetDoubleValue() != Capacity)
 		{
 			ApplyCapacityFromState();
 		}
@@ -397,13 +397,13 @@ internal class CapacityTracker
 	{
 		// An invalid state value is reset to zero in the state before it is read back on the next
 		// lines, so Capacity becomes zero.
-		if (!ValidateCapacity(Owner.GetElementData().O()))
+		if (!ValidateCapacity(Owner.GetElementData().GetDoubleValue()))
 		{
 			Owner.GetElementData().B(0.0);
 		}
 		capacityIntegral = ComputeCumulativeCapacity();
 		PreviousCapacity = Capacity;
-		Capacity = Owner.GetElementData().O();
+		Capacity = Owner.GetElementData().GetDoubleValue();
 		AvailableCapacity = UnallocatedCapacity - ReservedAmount;
 		double change = Capacity - PreviousCapacity;
 		if (Capacity > MaxCapacity)
@@ -444,12 +444,12 @@ internal class CapacityTracker
 	{
 		if (double.IsNaN(value))
 		{
-			ErrorReporter.Report((IRunSpaceContext)Owner, string.Format(ResourceStrings.mC(), Owner.GetElementData().V(), value));
+			ErrorReporter.Report((IRunSpaceContext)Owner, string.Format(ResourceStrings.mC(), Owner.GetElementData().GetHierarchicalName(), value));
 			return false;
 		}
 		if (value < 0.0)
 		{
-			Owner.runtimeWarningHandler(Owner, new RuntimeWarning(Owner.GetElementData().V() + "_NegativeValueAssigned"), (TokenRunSpace)null, string.Format(ResourceStrings.NegativeStateValueAssignedHeading(), Owner.GetElementData().V(), value), ResourceStrings.NegativeStateValueAssignedBody(), (string)null);
+			Owner.runtimeWarningHandler(Owner, new RuntimeWarning(Owner.GetElementData().GetHierarchicalName() + "_NegativeValueAssigned"), (TokenRunSpace)null, string.Format(ResourceStrings.NegativeStateValueAssignedHeading(), Owner.GetElementData().GetHierarchicalName(), value), ResourceStrings.NegativeStateValueAssignedBody(), (string)null);
 			return false;
 		}
 		return true;
@@ -950,7 +950,7 @@ internal class CapacityTracker
 					}
 					break;
 				}
-				if (evaluatingSeizeProcess != null && (!evaluatingSeizeProcess.HasRoutableExits || !evaluatingSeizeProcess.RunStateValue.Value) && evaluatingSeizeProcess.WaitStateValue.N() <= 0.0)
+				if (evaluatingSeizeProcess != null && (!evaluatingSeizeProcess.HasRoutableExits || !evaluatingSeizeProcess.RunStateValue.Value) && evaluatingSeizeProcess.WaitStateValue.GetValue() <= 0.0)
 				{
 					if (Owner.TraceFlag)
 					{
@@ -1073,7 +1073,7 @@ internal class CapacityTracker
 
 	internal bool IsSeizeBlocked()
 	{
-		if (evaluatingSeizeProcess != null && (evaluatingSeizeProcess.HasRoutableExits && evaluatingSeizeProcess.RunStateValue.Value || evaluatingSeizeProcess.WaitStateValue.N() <= 0.0))
+		if (evaluatingSeizeProcess != null && (evaluatingSeizeProcess.HasRoutableExits && evaluatingSeizeProcess.RunStateValue.Value || evaluatingSeizeProcess.WaitStateValue.GetValue() <= 0.0))
 		{
 			return true;
 		}
@@ -1603,7 +1603,7 @@ internal class CapacityTracker
 
 	private void OnScheduleCapacityChanged(object sender, EventArgs e)
 	{
-		Owner.GetElementData().a(CapacityDefinition != null ? Math.Floor(CapacityDefinition.GetCurrentValue()) : 0.0);
+		Owner.GetElementData().SetDoubleValue(CapacityDefinition != null ? Math.Floor(CapacityDefinition.GetCurrentValue()) : 0.0);
 	}
 
 	private void OnScheduleChanged(object sender, EventArgs e)

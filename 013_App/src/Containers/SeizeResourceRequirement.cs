@@ -402,7 +402,7 @@ namespace Containers
 				{
 					return 0.0;
 				}
-				return entity.GetNameWithDisplay().N();
+				return entity.GetNameWithDisplay().GetValue();
 			}
 			else
 			{
@@ -415,7 +415,7 @@ namespace Containers
 				{
 					return 0.0;
 				}
-				return entity2.GetNameWithDisplay().N();
+				return entity2.GetNameWithDisplay().GetValue();
 			}
 		}
 

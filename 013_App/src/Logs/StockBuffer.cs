@@ -90,9 +90,9 @@ internal sealed class StockBuffer
         simulationRun = runSpace.GetRunSpaceContext();
         calendar = runSpace.GetTimeSource();
         this.onHandState = onHandState;
-        this.onHandState.A(new ContextAction(OnOnHandStateChanged), default(StateRunSpace.ArrayIndex?));
+        this.onHandState.SubscribeStateChange(new ContextAction(OnOnHandStateChanged), default(StateRunSpace.ArrayIndex?));
         this.netBackorderState = netBackorderState;
-        this.netBackorderState.A(new ContextAction(OnBackorderStateChanged), default(StateRunSpace.ArrayIndex?));
+        this.netBackorderState.SubscribeStateChange(new ContextAction(OnBackorderStateChanged), default(StateRunSpace.ArrayIndex?));
         this.orderQueue = orderQueue;
         productionHandler = new BreakpointHandler(OnProductionCompleted);
         allocationEvent = calendar.a().A();
@@ -454,7 +454,7 @@ internal sealed class StockBuffer
         logStockChanges = logChanges;
         // The state is set to the current level before reviews start, so a user change can be told
         // apart from it.
-        onHandState.A(OnHand);
+        onHandState.SetValue(OnHand);
         switch (reviewPeriod)
         {
             case InventoryReviewPeriod.Continuous:
@@ -568,7 +568,7 @@ internal sealed class StockBuffer
         // and without scheduling allocation or review.
         if (currentOnly)
         {
-            onHandState.A(OnHand);
+            onHandState.SetValue(OnHand);
             netPosition = OnHand - BackorderQuantity;
         }
         else
@@ -1781,7 +1781,7 @@ internal sealed class StockBuffer
                 runSpace.runtimeWarningHandler(runSpace.ParentObjectRunSpace2, new RuntimeWarning(netBackorderState.GetHierarchicalName() + "_NegativeValueAssigned"), null, string.Format(ResourceStrings.NegativeStateValueAssignedHeading(), netBackorderState.GetHierarchicalName(), netBackorderState.GetValue()), ResourceStrings.NegativeStateValueAssignedBody(), null);
                 // The state is reset before the difference is taken, so a negative assignment is
                 // applied as a move to 0.
-                netBackorderState.A(0d);
+                netBackorderState.SetValue(0d);
             }
             AdjustNetBackorders(netBackorderState.GetValue() - NetBackorders, false);
         }

@@ -48,7 +48,7 @@ namespace Presentation
 
             // The queue's own object is passed on as the parent object of each display that is
             // configured.
-            ObjectRunSpace animatedObject = queue.Q() as ObjectRunSpace;
+            ObjectRunSpace animatedObject = queue.GetRunSpace() as ObjectRunSpace;
             if (alignmentType == AlignmentType.None || alignmentType == AlignmentType.Inline)
             {
                 PlaceAlongPath(animatedObject, inserted, locations, directions, unitScaleFactor, destination, spacing, alignmentType, unused, s_context, orientationRoot, placementContext, orientationFunc);

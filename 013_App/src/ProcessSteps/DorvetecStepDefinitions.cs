@@ -192,7 +192,7 @@ namespace ProcessSteps
 					{
 						token.traceMethod(token, ExperimentPhase.Member0, ResourceStrings.arJ());
 					}
-					token.GetStatistics().a(1.0);
+					token.GetStatistics().SetValue(1.0);
 				}
 				else
 				{
@@ -201,7 +201,7 @@ namespace ProcessSteps
 					{
 						token.traceMethod(token, ExperimentPhase.Member0, ResourceStrings.arj());
 					}
-					token.GetStatistics().a(0.0);
+					token.GetStatistics().SetValue(0.0);
 				}
 			}
 			else if (findType == Dorvetec.DorvetecEnums.FindSearchType.MinimizeExpression || findType == Dorvetec.DorvetecEnums.FindSearchType.MaximizeExpression)
@@ -227,7 +227,7 @@ namespace ProcessSteps
 					}
 					// For Minimize and Maximize the recorded value is the extreme found; First
 					// records 1 or 0, and a failed search records 0.
-					token.GetStatistics().a(bestValue);
+					token.GetStatistics().SetValue(bestValue);
 				}
 				else
 				{
@@ -243,7 +243,7 @@ namespace ProcessSteps
 							token.traceMethod(token, ExperimentPhase.Member0, ResourceStrings.arL());
 						}
 					}
-					token.GetStatistics().a(0.0);
+					token.GetStatistics().SetValue(0.0);
 				}
 			}
 
@@ -746,13 +746,13 @@ namespace ProcessSteps
 							{
 								// IndexOf is read after the insert, so the trace shows the
 								// position the item ended up at.
-								string message = string.Format(ResourceStrings.arP(), item.HierarchicalName, queue.V(), queue.IndexOf(item));
+								string message = string.Format(ResourceStrings.arP(), item.HierarchicalName, queue.GetHierarchicalName(), queue.IndexOf(item));
 								token.traceMethod(token, ExperimentPhase.Member0, message);
 							}
 						}
 						else
 						{
-							ErrorReporter.Report((IRunSpaceContext)token, string.Format(ResourceStrings.Lh(), item.HierarchicalName, queue.V()));
+							ErrorReporter.Report((IRunSpaceContext)token, string.Format(ResourceStrings.Lh(), item.HierarchicalName, queue.GetHierarchicalName()));
 						}
 					}
 				}
@@ -760,7 +760,7 @@ namespace ProcessSteps
 				{
 					// A queue that refuses insertion is reported against the QueueStateName
 					// property, and the step still leaves by the primary exit.
-					ErrorReporter.Report((IRunSpaceContext)token, (PropertyInstance)this.QueueStateName(), string.Format(ResourceStrings.LH(), queue.V()));
+					ErrorReporter.Report((IRunSpaceContext)token, (PropertyInstance)this.QueueStateName(), string.Format(ResourceStrings.LH(), queue.GetHierarchicalName()));
 				}
 			}
 

@@ -140,7 +140,7 @@ namespace ProcessSteps
 			TokenRunSpace completedToken = e.Token;
 			ProcessFlow process = e.Token.GetProcessFlow();
 
-			parentToken.GetStatistics().a(completedToken.GetStatistics().N());
+			parentToken.GetStatistics().SetValue(completedToken.GetStatistics().GetValue());
 			ExpressionValue[] outputs = process.EvaluateOutputs(completedToken);
 			if (outputs != null)
 			{

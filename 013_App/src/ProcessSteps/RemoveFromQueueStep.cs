@@ -239,7 +239,7 @@ namespace ProcessSteps
                             int RankNumber = (int)(double)RankIndexProperty.F(execution, execution.ParentObjectRunSpace2);
                             if (execution.TraceFlag)
                             {
-                                execution.traceMethod(execution, ExperimentPhase.Member0, string.Format(ResourceStrings.AskedATokenFromQueueToBeRemovedInQUEUENameNumQueueQueueNameHasTotalNumberOfTokensX, RankNumber.ToString(), queue.V()));
+                                execution.traceMethod(execution, ExperimentPhase.Member0, string.Format(ResourceStrings.AskedATokenFromQueueToBeRemovedInQUEUENameNumQueueQueueNameHasTotalNumberOfTokensX, RankNumber.ToString(), queue.GetHierarchicalName()));
                             }
 
                             removed = queue.RemoveQueueItem(execution, RankNumber, true);
@@ -250,11 +250,11 @@ namespace ProcessSteps
                             {
                                 if (queue.NumberInQueue > 0)
                                 {
-                                    ErrorReporter.Report(execution, RankIndexProperty, string.Format(ResourceStrings.TheStepAskedTheItemWithRankOfXWasRemovedFromQueueQueueNameButTheQueueContainedYItems, RankNumber.ToString(), queue.V(), queue.NumberInQueue));
+                                    ErrorReporter.Report(execution, RankIndexProperty, string.Format(ResourceStrings.TheStepAskedTheItemWithRankOfXWasRemovedFromQueueQueueNameButTheQueueContainedYItems, RankNumber.ToString(), queue.GetHierarchicalName(), queue.NumberInQueue));
                                 }
                                 else
                                 {
-                                    ErrorReporter.Report(execution, RankIndexProperty, string.Format(ResourceStrings.TheStepAskedTheItemWithRankOfXWasRemovedFromQueueQueueNameButTheQueueWasEmpty, RankNumber.ToString(), queue.V()));
+                                    ErrorReporter.Report(execution, RankIndexProperty, string.Format(ResourceStrings.TheStepAskedTheItemWithRankOfXWasRemovedFromQueueQueueNameButTheQueueWasEmpty, RankNumber.ToString(), queue.GetHierarchicalName()));
                                 }
                             }
                             else
@@ -270,7 +270,7 @@ namespace ProcessSteps
                         {
                             if (execution.TraceFlag)
                             {
-                                execution.traceMethod(execution, ExperimentPhase.Member0, string.Format(ResourceStrings.AskedObjectToBeRemovedFromQueueQueueObjectIsObjectQueueIsQUEUENameOrMAX, candidate.HierarchicalName, queue.V()));
+                                execution.traceMethod(execution, ExperimentPhase.Member0, string.Format(ResourceStrings.AskedObjectToBeRemovedFromQueueQueueObjectIsObjectQueueIsQUEUENameOrMAX, candidate.HierarchicalName, queue.GetHierarchicalName()));
                             }
 
                             // Asking for an object that is not in the queue only produces a trace
@@ -282,7 +282,7 @@ namespace ProcessSteps
                             }
                             else if (execution.TraceFlag)
                             {
-                                execution.traceMethod(execution, ExperimentPhase.Member0, string.Format(ResourceStrings.AskedObjectToBeRemovedFromQueueQueueObjectIsObjectQueueIsQUEUENameOrMAXButItIsNotInTheQueue, candidate.HierarchicalName, queue.V()));
+                                execution.traceMethod(execution, ExperimentPhase.Member0, string.Format(ResourceStrings.AskedObjectToBeRemovedFromQueueQueueObjectIsObjectQueueIsQUEUENameOrMAXButItIsNotInTheQueue, candidate.HierarchicalName, queue.GetHierarchicalName()));
                             }
                         }
                     }
@@ -327,7 +327,7 @@ namespace ProcessSteps
                 }
                 else
                 {
-                    ErrorReporter.Report(execution, QueueStateNameProperty, string.Format(ResourceStrings.TheElementStepAttemptedToRemoveQueueQueueQueueCannotRemoveObjectsAsQueueCanContainMultipleStreamsOfObjects, queue.V()));
+                    ErrorReporter.Report(execution, QueueStateNameProperty, string.Format(ResourceStrings.TheElementStepAttemptedToRemoveQueueQueueQueueCannotRemoveObjectsAsQueueCanContainMultipleStreamsOfObjects, queue.GetHierarchicalName()));
                 }
             }
 

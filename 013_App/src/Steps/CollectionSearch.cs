@@ -311,7 +311,7 @@ namespace Steps
                         // Queue contents are appended in the order the queue yields them, which
                         // defines the search index order.
                         queue.AddInsertedObjectsToList(candidates);
-                        collectionDescription = $"[{collectionType}] {queue.V()}";
+                        collectionDescription = $"[{collectionType}] {queue.GetHierarchicalName()}";
                         break;
                     }
                 case CollectionTableRows:

@@ -493,7 +493,7 @@ namespace Steps
                 // leaves by the alternate exit.
                 case Dorvetec.DorvetecEnums.TransferToType.FreeSpace:
                     ApplyOutboundTravelMode(exc, itemToTransfer);
-                    if (itemToTransfer.RaiseInitialized() != null && itemToTransfer.ReleaseChildrenOnRun().N() == 1)
+                    if (itemToTransfer.RaiseInitialized() != null && itemToTransfer.ReleaseChildrenOnRun().GetIntegerValue() == 1)
                     {
                         if (exc.TraceFlag)
                         {
@@ -901,7 +901,7 @@ namespace Steps
             // Blocking is checked only without a regulator or when the regulator's output yield is
             // above zero. With a zero yield the entity goes to the regulator even if the container
             // is full.
-            if (regulator == null || regulator.OutputYieldFactor.N() > 0d)
+            if (regulator == null || regulator.OutputYieldFactor.GetValue() > 0d)
             {
                 if (this.IsBlockedByContainer(container, exc, entity))
                 {
@@ -938,7 +938,7 @@ namespace Steps
 
             // Zero from ReleaseChildrenOnRun() after the travel mode is applied means the entity
             // cannot use outbound links here, so it takes the alternate exit.
-            if (itemToTransfer.ReleaseChildrenOnRun().N() == 0)
+            if (itemToTransfer.ReleaseChildrenOnRun().GetIntegerValue() == 0)
             {
                 if (exc.TraceFlag)
                 {
@@ -1229,14 +1229,14 @@ namespace Steps
                 // Enum values are shifted down by one, since the value 0 means Unchanged. For
                 // example, the mode with value 2 sets the entity's value to 1.
                 int targetValue = (int)travelMode - 1;
-                if (entity.ReleaseChildrenOnRun().N() != targetValue)
+                if (entity.ReleaseChildrenOnRun().GetIntegerValue() != targetValue)
                 {
                     if (exc.TraceFlag)
                     {
-                        string partialTraceMessage = string.Format(ResourceStrings.aVu(), entity.ReleaseChildrenOnRun().V(), targetValue);
+                        string partialTraceMessage = string.Format(ResourceStrings.aVu(), entity.ReleaseChildrenOnRun().GetHierarchicalName(), targetValue);
                         exc.traceMethod(exc, ExperimentPhase.Member0, partialTraceMessage);
                     }
-                    entity.ReleaseChildrenOnRun().C(targetValue);
+                    entity.ReleaseChildrenOnRun().SetIntegerValue(targetValue);
                 }
             }
         }

@@ -347,7 +347,7 @@ namespace ValueProviders
         {
             if (!base.IsCompleted)
             {
-                ObjectRunSpace entity = (ObjectRunSpace)e.Entity().Q();
+                ObjectRunSpace entity = (ObjectRunSpace)e.Entity().GetRunSpace();
                 QueueItem<ResourceAvailabilityChecker> item = (QueueItem<ResourceAvailabilityChecker>)e.Station();
                 // A departure counts as a release when the request was cancelled, or when it
                 // finished without consuming any units for this entity.

@@ -35,7 +35,7 @@ namespace App.Collections
 			this.Context = queueState;
 			// The pool is looked up by entity type; if the lookup yields another type, the cast
 			// gives null and Drain then drops items without recycling them.
-			this.Pool = this.Context.Q().GetRunSpaceContext().FindComponent(typeof(T0)) as NodePool<T0>;
+			this.Pool = this.Context.GetRunSpace().GetRunSpaceContext().FindComponent(typeof(T0)) as NodePool<T0>;
 		}
 		#endregion
 

@@ -311,7 +311,7 @@ namespace App.Collections
 
 		private double CurrentTime()
 		{
-			return this.queueState.Q().GetTimeSource().d();
+			return this.queueState.GetRunSpace().GetTimeSource().d();
 		}
 	}
 }

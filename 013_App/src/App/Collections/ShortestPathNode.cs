@@ -615,14 +615,14 @@ namespace App.Collections
             {
                 if (link.StartNode() == nNode.GetNode())
                 {
-                    if ((link.IsRoot().N() == 1) || (link.IsRoot().N() == 0))
+                    if ((link.IsRoot().GetIntegerValue() == 1) || (link.IsRoot().GetIntegerValue() == 0))
                     {
                         return true;
                     }
                 }
                 else if (link.EndNode() == nNode.GetNode())
                 {
-                    if ((link.IsRoot().N() == 2) || (link.IsRoot().N() == 0))
+                    if ((link.IsRoot().GetIntegerValue() == 2) || (link.IsRoot().GetIntegerValue() == 0))
                     {
                         return true;
                     }

@@ -1111,7 +1111,7 @@ namespace App.Containers
                 }
 
                 // With no leader ahead, this reports N() from the entity's run-space context.
-                return ((global::AgentModel.Agent2)entity).DesiredSpeed.N();
+                return ((global::AgentModel.Agent2)entity).DesiredSpeed.GetValue();
             }
 
             return 0;

@@ -120,10 +120,10 @@ internal class LinkRuntime : BreakpointRunSpace
         movementHandler = this.ProcessMovementEvent;
         // ./cache some common delegates/closures
 
-        this.DesiredSpeed.A(new ContextAction(this.OnDesiredSpeedChanged), default(StateRunSpace.ArrayIndex?));
+        this.DesiredSpeed.SubscribeStateChange(new ContextAction(this.OnDesiredSpeedChanged), default(StateRunSpace.ArrayIndex?));
         this.GetHierarchicalDisplayName().A(new ContextAction(this.OnMovementRateChanged), default(StateRunSpace.ArrayIndex?));
-        this.IsRoot().A(new ContextAction(this.OnTrafficRuleChanged), default(StateRunSpace.ArrayIndex?));
-        this.GetElementData().A(new ContextAction(this.OnCapacityChanged), default(StateRunSpace.ArrayIndex?));
+        this.IsRoot().SubscribeStateChange(new ContextAction(this.OnTrafficRuleChanged), default(StateRunSpace.ArrayIndex?));
+        this.GetElementData().SubscribeStateChange(new ContextAction(this.OnCapacityChanged), default(StateRunSpace.ArrayIndex?));
 
         fixedTravelDelay = GetFixedTravelDelay(link);
     }

@@ -440,7 +440,7 @@ namespace App.Containers
           }
           else
           {
-            double num2 = station.CapacityCounter().O();
+            double num2 = station.CapacityCounter().GetDoubleValue();
             // Counts travelers routing in to enter the associated object, plus those in the
             // station's server and entry queues; the free capacity is the station capacity minus
             // this sum. For example, a capacity of 5 with 2 routing in, 1 in the server queue and
@@ -694,7 +694,7 @@ namespace App.Containers
       // Without an input station this returns positive infinity, meaning unlimited capacity. If
       // the node is not an input node at all, it returns 0.
       if (node.aX().A(true, true) is Station2 station)
-        return station.CapacityCounter().O();
+        return station.CapacityCounter().GetDoubleValue();
       return double.PositiveInfinity;
     }
 

@@ -84,7 +84,7 @@ internal class TransferNode : BreakpointRunSpace
         _definition = (Definition as FacilityNode)!;
         // Capacity changes arrive through the integer state cell at index 7. They are clamped and
         // may release queued travelers.
-        GetNameWithDisplay()!.A(new ContextAction(OnCapacityChanged), null);
+        GetNameWithDisplay()!.SubscribeStateChange(new ContextAction(OnCapacityChanged), null);
         _capacityRecheck = run.GetModelRecord()!.A()!;
         // Starts inactive; it is only placed on the timer when an occupant leaves a node with
         // finite capacity.

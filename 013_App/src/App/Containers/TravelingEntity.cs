@@ -742,7 +742,7 @@ namespace App.Containers
             if (Definition is VolumetricEntityElement entity)
             {
                 SetCurrentNetwork(global::App.Bindings.ElementResolver.ResolveSpecificElement<global::App.Inventory.NetworkRunSpace>(this, entity.InitialCostProperty()));
-                ReleaseChildrenOnRun().C((int)entity.ParentCostCenterProperty().A(this, ParentObjectRunSpace2));
+                ReleaseChildrenOnRun().SetIntegerValue((int)entity.ParentCostCenterProperty().A(this, ParentObjectRunSpace2));
             }
         }
 

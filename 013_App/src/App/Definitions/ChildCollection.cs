@@ -274,7 +274,7 @@ namespace App.Definitions
 					object value;
 					if (cell is KeyStateElement key)
 					{
-						value = key.N();
+						value = key.GetIntegerValue();
 					}
 					else if (state.DataType == Dorvetec.DorvetecEnums.NumericDataType.DateTime)
 					{

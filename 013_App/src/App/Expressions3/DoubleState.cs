@@ -28,13 +28,7 @@ internal class DoubleState : ValueStateBase<double, DoubleStateHandler>
 
     public double GetNumericValue() => GetValue();
 
-    public double N() => GetValue();
-
     public double GetReturnValue() => GetValue();
-
-    public void A(double value) => SetValue(value);
-
-    public void a(double value) => SetValue(value);
 
     public void SetReturnValue(double value) => SetValue(value);
 
@@ -42,8 +36,6 @@ internal class DoubleState : ValueStateBase<double, DoubleStateHandler>
     /// Sets the starting value silently, as initialization does.
     /// </summary>
     public void SetInitialValue(double value) => SetCoreDoubleValue(value);
-
-    public void A(ContextAction handler, ArrayIndex? arrayIndex) => SubscribeStateChange(handler, arrayIndex);
 
     protected override double CoreDoubleValue => Value;
 

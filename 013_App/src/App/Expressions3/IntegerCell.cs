@@ -93,22 +93,7 @@ namespace App.Expressions3
             fFY = new StateTag(val);
         }
 
-        public void a(double value) => SetDoubleValue(value);
-
-        public double O() => GetDoubleValue();
-
         public double GetValue() => GetDoubleValue();
-
-        public int N() => GetIntegerValue();
-
-        public void C(int value) => SetIntegerValue(value);
-
-        /// <summary>
-        /// The state's name as messages show it.
-        /// </summary>
-        public string V() => GetHierarchicalName();
-
-        public void A(ContextAction handler, App.Model.StateRunSpace.ArrayIndex? arrayIndex) => SubscribeStateChange(handler, arrayIndex);
 
         public override object TableValue(IUnitContext row)
         {

@@ -290,7 +290,7 @@ namespace App.Expressions3
             }
         }
 
-        private int GetKeyValue(ElementRunSpace runSpace, TableKeyProperty fkCol) { return (runSpace.StateRunSpaces[fkCol.IntegerValue] as KeyStateElement).N(); }
+        private int GetKeyValue(ElementRunSpace runSpace, TableKeyProperty fkCol) { return (runSpace.StateRunSpaces[fkCol.IntegerValue] as KeyStateElement).GetIntegerValue(); }
 
         internal RowSet<int> GetStateRunSpaces(TableKeyProperty fkStateDef, int stateValue)
         {

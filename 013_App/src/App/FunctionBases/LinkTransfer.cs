@@ -140,7 +140,7 @@ namespace App.FunctionBases {
 					}
 					travelingEntity = value;
 					if (travelingEntity != null) {
-						travelingEntity.ReleaseChildrenOnRun().A(entityStateHandler, default(StateRunSpace.ArrayIndex?));
+						travelingEntity.ReleaseChildrenOnRun().SubscribeStateChange(entityStateHandler, default(StateRunSpace.ArrayIndex?));
 						travelingEntity.ResetStateFlags().A(networkStateHandler, default(StateRunSpace.ArrayIndex?));
 						travelingEntity.AddDestinationChangedHandler(destinationChangedHandler);
 						((Agent2)travelingEntity).AddInitializedHandler(entityInitializedHandler);
@@ -324,7 +324,7 @@ namespace App.FunctionBases {
 				return;
 			}
 			// A count of zero ends the wait by abandoning the request.
-			if (Entity.ReleaseChildrenOnRun().N() == 0) {
+			if (Entity.ReleaseChildrenOnRun().GetIntegerValue() == 0) {
 				Abandon();
 			}
 		}

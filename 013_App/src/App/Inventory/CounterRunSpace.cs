@@ -211,7 +211,7 @@ namespace App.Inventory
 
     private void OnQueueItemInserted(object sender, ArrivalEventArgs e)
     {
-      KeyValuePair<ExpressionValue, double> entry = this.EvaluateEntry(e.Station().AssociatedObjectRunSpace, (e.Entity().Q().ParentLink ?? e.Entity().Q().Parent), e.Station().TokenRunSpace?.TableRows);
+      KeyValuePair<ExpressionValue, double> entry = this.EvaluateEntry(e.Station().AssociatedObjectRunSpace, (e.Entity().GetRunSpace().ParentLink ?? e.Entity().GetRunSpace().Parent), e.Station().TokenRunSpace?.TableRows);
       this.AddEntry(entry);
       this.entries.Add((object) e.Station(), entry);
     }

@@ -204,7 +204,7 @@ namespace App.Model
 		{
 			get
 			{
-				return this.entity.GetNameWithDisplay().N();
+				return this.entity.GetNameWithDisplay().GetValue();
 			}
 		}
 

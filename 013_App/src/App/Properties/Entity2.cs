@@ -93,16 +93,6 @@ namespace App.Properties
         {
         }
 
-        /// <summary>
-        /// The element this queue state belongs to.
-        /// </summary>
-        public ElementRunSpace Q() => GetRunSpace();
-
         public ElementRunSpace GetOwner() => GetRunSpace();
-
-        /// <summary>
-        /// The queue's name as messages show it.
-        /// </summary>
-        public string V() => GetHierarchicalName();
     }
 }

@@ -172,8 +172,8 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 
 		// Capacity and content changes are wired here, so every later change runs the handlers
 		// below without explicit calls.
-		this.PrimaryCapacity().A(new ContextAction(this.OnPrimaryCapacityChanged), default(StateRunSpace.ArrayIndex?));
-		this.SecondaryCapacity().A(new ContextAction(this.OnSecondaryCapacityChanged), default(StateRunSpace.ArrayIndex?));
+		this.PrimaryCapacity().SubscribeStateChange(new ContextAction(this.OnPrimaryCapacityChanged), default(StateRunSpace.ArrayIndex?));
+		this.SecondaryCapacity().SubscribeStateChange(new ContextAction(this.OnSecondaryCapacityChanged), default(StateRunSpace.ArrayIndex?));
 		((StateRunSpace)this.ContentQueue()).A(new ContextAction(this.OnContentChanged), default(StateRunSpace.ArrayIndex?));
 	}
 
@@ -311,7 +311,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		if (double.IsNaN(this.PrimaryCapacity().GetValue()) || this.PrimaryCapacity().GetValue() < 0.0)
 		{
 			this.runtimeWarningHandler(this.ParentObjectRunSpace2, new RuntimeWarning("ContainerElement_InvalidCapacityAssignment"), null, string.Format(ResourceStrings.NegativeStateValueAssignedHeading(), this.PrimaryCapacity().GetHierarchicalName(), this.PrimaryCapacity().GetValue()), ResourceStrings.NegativeStateValueAssignedBody(), null);
-			this.PrimaryCapacity().A(0.0);
+			this.PrimaryCapacity().SetValue(0.0);
 		}
 
 		// The trackers restart on every notification, even when the value is unchanged, so
@@ -340,7 +340,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		if (double.IsNaN(this.SecondaryCapacity().GetValue()) || this.SecondaryCapacity().GetValue() < 0.0)
 		{
 			this.runtimeWarningHandler(this.ParentObjectRunSpace2, new RuntimeWarning("ContainerElement_InvalidCapacityAssignment"), null, string.Format(ResourceStrings.NegativeStateValueAssignedHeading(), this.SecondaryCapacity().GetHierarchicalName(), this.SecondaryCapacity().GetValue()), ResourceStrings.NegativeStateValueAssignedBody(), null);
-			this.SecondaryCapacity().A(0.0);
+			this.SecondaryCapacity().SetValue(0.0);
 		}
 
 		this.secondaryFullTracker.Start(this.SecondaryCapacity().GetValue(), CrossDirection.Positive, this.OnSecondaryFull, this, false);

@@ -347,7 +347,7 @@ namespace App.Support
             if (station != null)
             {
                 double total = (((this.nodeRunSpace.ResetStateFlags() + station.ServerQueue().NumberInQueue) + station.EntryQueue().NumberInQueue));
-                double capacity = station.CapacityCounter().O();
+                double capacity = station.CapacityCounter().GetDoubleValue();
                 using (IEnumerator<Station2> enumerator = station.GetElementData().GetEnumerator())
                 {
                     while (enumerator.MoveNext() == true)
@@ -355,7 +355,7 @@ namespace App.Support
                         Station2 current = enumerator.Current;
 
                         total += current.EntryQueue().NumberInQueue;
-                        capacity += current.CapacityCounter().O();
+                        capacity += current.CapacityCounter().GetDoubleValue();
                     }
                 }
                 excess = total - capacity;
@@ -387,7 +387,7 @@ namespace App.Support
                         {
                             ((StateRunSpace) station.ServerQueue()).A(new ContextAction(this.OnQueueStateChanged), null);
                             ((StateRunSpace) station.EntryQueue()).A(new ContextAction(this.OnQueueStateChanged), null);
-                            station.CapacityCounter().A(new ContextAction(this.OnQueueStateChanged), null);
+                            station.CapacityCounter().SubscribeStateChange(new ContextAction(this.OnQueueStateChanged), null);
                             station = station.IsRoot().StationTarget;
                             continue;
                         }

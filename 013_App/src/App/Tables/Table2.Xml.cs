@@ -325,7 +325,7 @@ namespace App.Tables
         foreach (StateRunSpace yv in runSpace.ObjectProcesses[this.GetRunIndex()].A(rowIndex).StateRunSpaces)
         {
           if (yv is KeyStateElement keyState)
-            (keyState.p().dYS as TableKeyProperty).ParentTable?.CollectRowReferences(keyState.N(), dorvetec, runSpace, result);
+            (keyState.p().dYS as TableKeyProperty).ParentTable?.CollectRowReferences(keyState.GetIntegerValue(), dorvetec, runSpace, result);
         }
       }
     }

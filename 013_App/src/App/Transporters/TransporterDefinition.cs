@@ -203,7 +203,7 @@ namespace App.Transporters
             TransporterRunSpace transporter = targetElement as TransporterRunSpace;
             // Overload is load minus current capacity, so it goes negative while there is spare
             // room; e.g. 3 load with capacity 4 gives -1.
-            return transporter.IsReportable().EntryQueue().NumberInQueue + transporter.ReservedRiders - transporter.IsReportable().CapacityCounter().O();
+            return transporter.IsReportable().EntryQueue().NumberInQueue + transporter.ReservedRiders - transporter.IsReportable().CapacityCounter().GetDoubleValue();
         }
         [Dorvetec.Containers.ElementFunction("NumberRiders")]
         public static double TotalDistanceTraveled (ElementRunSpace targetElement, IRunSpaceContext processLogicInfo)
