@@ -113,7 +113,7 @@ namespace AgentStatistics {
                 }
                 totalDwellTime += dwellTime;
                 timedEntries += 1.0;
-                double cost = runSpace.Cost.j();
+                double cost = runSpace.Cost.GetLevel();
                 if (double.IsNaN(minimumValueCost) || cost < minimumValueCost) {
                     minimumValueCost = cost;
                 }

@@ -55,7 +55,7 @@ namespace AgentStatistics
 		{
 			double total = 0.0;
 			for (QueueItem<TravelingEntity> item = GetItemList().First(); item != null; item = item.g())
-				total += item.E().GetRunSpaceOwner().j();
+				total += item.E().GetRunSpaceOwner().GetLevel();
 			return total;
 		}
 
@@ -64,7 +64,7 @@ namespace AgentStatistics
 		{
 			double total = 0.0;
 			for (QueueItem<TravelingEntity> item = GetItemList().First(); item != null; item = item.g())
-				total += item.E().GetStartingCost().j();
+				total += item.E().GetStartingCost().GetLevel();
 			return total;
 		}
 
@@ -73,7 +73,7 @@ namespace AgentStatistics
 		{
 			double rate = 0.0;
 			for (QueueItem<TravelingEntity> item = GetItemList().First(); item != null; item = item.g())
-				rate += item.E().GetRunSpaceOwner().K();
+				rate += item.E().GetRunSpaceOwner().GetRate();
 			return rate;
 		}
 
@@ -82,7 +82,7 @@ namespace AgentStatistics
 		{
 			double rate = 0.0;
 			for (QueueItem<TravelingEntity> item = GetItemList().First(); item != null; item = item.g())
-				rate += item.E().GetStartingCost().K();
+				rate += item.E().GetStartingCost().GetRate();
 			return rate;
 		}
 

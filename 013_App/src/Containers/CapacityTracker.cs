@@ -1525,7 +1525,7 @@ internal class CapacityTracker
 		{
 			// The owner's cost is moved by the rate delta rounded to 1E-08 so repeated float adds
 			// and removes settle back to exact zero.
-			Owner.Cost.B(FloatComparer.A(Owner.Cost.K() + change, 1E-08));
+			Owner.Cost.SetRateSilently(FloatComparer.A(Owner.Cost.GetRate() + change, 1E-08));
 			using (CostUpdateIterator iterator = CostCenterEnumeration.A(Owner).A())
 			{
 				while (iterator.MoveNext())
@@ -1557,7 +1557,7 @@ internal class CapacityTracker
 	{
 		if (amount > 0.0)
 		{
-			target.Cost.b(target.Cost.j() + amount);
+			target.Cost.SetLevelSilently(target.Cost.GetLevel() + amount);
 			using (CostUpdateIterator iterator = CostCenterEnumeration.A(target).A())
 			{
 				while (iterator.MoveNext())
@@ -1573,7 +1573,7 @@ internal class CapacityTracker
 	{
 		if (change != 0.0)
 		{
-			target.Cost.B(FloatComparer.A(target.Cost.K() + change, 1E-08));
+			target.Cost.SetRateSilently(FloatComparer.A(target.Cost.GetRate() + change, 1E-08));
 			using (CostUpdateIterator iterator = CostCenterEnumeration.A(target).A())
 			{
 				while (iterator.MoveNext())

@@ -630,7 +630,7 @@ internal sealed class StockBuffer
             // GetAvailableQuantity. It is charged to the owner, to each of its cost centers, and
             // to the accrued cost up the hierarchy.
             double cost = quantity * GetAvailableQuantity(order.TokenRunSpace, order.OwnerObjectRunSpace);
-            order.OwnerObjectRunSpace.Cost.B(order.OwnerObjectRunSpace.Cost.j() + cost, order.OwnerObjectRunSpace.Cost.K());
+            order.OwnerObjectRunSpace.Cost.InitializeState(order.OwnerObjectRunSpace.Cost.GetLevel() + cost, order.OwnerObjectRunSpace.Cost.GetRate());
             CostUpdateIterator iterator = CostCenterEnumeration.A(order.OwnerObjectRunSpace).A();
             try
             {

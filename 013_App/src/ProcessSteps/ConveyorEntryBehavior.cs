@@ -65,10 +65,10 @@ namespace ProcessSteps
 				// Example: cell length 2.0 and an offset of 5.3 give posn 2 and a remainder of
 				// 1.3. The distance to the next boundary is 0.7 or 1.3, depending on which side of
 				// the link position the entity is.
-				double offSet = Math.Abs(link.GetHierarchicalDisplayName().j() - ((Agent2)entity).IsReportable().Level());
+				double offSet = Math.Abs(link.GetHierarchicalDisplayName().GetLevel() - ((Agent2)entity).IsReportable().Level());
 				// Floor makes posn the count of whole cells already covered by the offset.
 				int posn = (int)Math.Floor(offSet / link.CellLength());
-				double disToNext = link.GetHierarchicalDisplayName().j() > ((Agent2)entity).IsReportable().Level() ? link.CellLength() - (offSet - posn * link.CellLength()) : offSet - posn * link.CellLength();
+				double disToNext = link.GetHierarchicalDisplayName().GetLevel() > ((Agent2)entity).IsReportable().Level() ? link.CellLength() - (offSet - posn * link.CellLength()) : offSet - posn * link.CellLength();
 				// A remainder near zero or near a full cell means the entity already sits on a
 				// boundary.
 				if (disToNext < cellTolerance || link.CellLength() - disToNext < cellTolerance)
@@ -95,7 +95,7 @@ namespace ProcessSteps
 					
 					entity.SetSizeBindingPending(true);
 					((Agent2)entity).IsReportable().a(0);
-					entity.StartCellRange(disToNext, -link.GetHierarchicalDisplayName().K(), (object)token);
+					entity.StartCellRange(disToNext, -link.GetHierarchicalDisplayName().GetRate(), (object)token);
 					// Completion here depends on the entity's own state, not on a fixed false,
 					// because the entity is still moving the remaining distance.
 					PrimaryExit.A(token, entity.IsReportable());
@@ -129,7 +129,7 @@ namespace ProcessSteps
 				else
 					entity.ResumeOnLink((LinkRuntime)null);
 			}
-			((Agent2)entity).IsReportable().a(link.GetHierarchicalDisplayName().K());
+			((Agent2)entity).IsReportable().a(link.GetHierarchicalDisplayName().GetRate());
 			entity.IsReportable().A((ObjectRunSpace)entity);
 
 			PrimaryExit.A(token, false);

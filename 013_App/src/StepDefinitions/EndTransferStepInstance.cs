@@ -100,7 +100,7 @@ namespace StepDefinitions
                         case Dorvetec.EntityLocationType.Link:
                             // A link entity where HasFlowReceiver is true and j is 0 is only traced, and no
                             // transfer is ended.
-                            if (entity.HasFlowReceiver() && entity.GetRunSpaceOwner().j() == 0.0)
+                            if (entity.HasFlowReceiver() && entity.GetRunSpaceOwner().GetLevel() == 0.0)
                             {
                                 if (token.TraceFlag)
                                 {

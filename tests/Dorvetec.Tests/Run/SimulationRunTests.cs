@@ -263,8 +263,8 @@ namespace Dorvetec.Tests.Run
 
             ObjectRunSpace root = model.ActiveModel.GetRootRunSpace();
             var entity = (ObjectRunSpace)((DorvetecApp::AgentModel.Agent2)root.ChildRunSpaces.Single(o => o.Name == "Source1").ChildRunSpaces.Single()).GetHierarchicalDisplayName().Members.Single();
-            Assert.Equal(3 + 10 * (0.1 - 10 / 3600.0), entity.Cost.j(), 9);
-            Assert.Equal(4.5 + entity.Cost.j(), root.Cost.j(), 9);
+            Assert.Equal(3 + 10 * (0.1 - 10 / 3600.0), entity.Cost.GetLevel(), 9);
+            Assert.Equal(4.5 + entity.Cost.GetLevel(), root.Cost.GetLevel(), 9);
         }
 
         [Fact]

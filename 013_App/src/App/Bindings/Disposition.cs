@@ -400,7 +400,7 @@ namespace App.Model
         /// </summary>
         public void ClearConstrainingWeightFlow()
         {
-            if (entity != null && entity.GetRunSpaceOwner().j() == 0.0)
+            if (entity != null && entity.GetRunSpaceOwner().GetLevel() == 0.0)
             {
                 regulator.OnAllocationChanged(this);
             }
@@ -720,7 +720,7 @@ namespace App.Model
         /// </summary>
         void OnTriggerFired(object sender, EventFiredArgs e)
         {
-            if (entity != null && entity.HasFlowReceiver() && entity.GetRunSpaceOwner().j() == 0.0 && !updateLock.A())
+            if (entity != null && entity.HasFlowReceiver() && entity.GetRunSpaceOwner().GetLevel() == 0.0 && !updateLock.A())
             {
                 return;
             }

@@ -1069,9 +1069,9 @@ namespace App.Containers
 
                     // The result is capped by the leader's j() when there is a leader on the link.
                     // Without one, it is the link's own value.
-                    return global::System.Math.Min(entity.bj().GetHierarchicalDisplayName().K(), ((global::AgentModel.Agent2)leadEntityConvoyLeader).IsReportable().j());
+                    return global::System.Math.Min(entity.bj().GetHierarchicalDisplayName().GetRate(), ((global::AgentModel.Agent2)leadEntityConvoyLeader).IsReportable().j());
                 }
-                return entity.bj().GetHierarchicalDisplayName().K();
+                return entity.bj().GetHierarchicalDisplayName().GetRate();
             }
 
             return 0;

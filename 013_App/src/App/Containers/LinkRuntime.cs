@@ -294,13 +294,13 @@ internal class LinkRuntime : BreakpointRunSpace
 
     public double AverageDwellTime() => this.IsTracked().AverageTimeWaiting;
 
-    new public double GetHasSizeExpression() => this.GetRunSpaceOwner().j() - areaBaseline;
+    new public double GetHasSizeExpression() => this.GetRunSpaceOwner().GetLevel() - areaBaseline;
 
-    new public double GetMaximumSize() => this.GetStartingCost().j() - dimensionBaseline;
+    new public double GetMaximumSize() => this.GetStartingCost().GetLevel() - dimensionBaseline;
 
-    new public double GetMinimumSize() => this.ReleaseChildrenOnRun().j() - weightedAreaBaseline;
+    new public double GetMinimumSize() => this.ReleaseChildrenOnRun().GetLevel() - weightedAreaBaseline;
 
-    new public double GetNominalSize() => this.ResetStateFlags().j() - weightedDimensionBaseline;
+    new public double GetNominalSize() => this.ResetStateFlags().GetLevel() - weightedDimensionBaseline;
     #endregion ILinkRuntime implementation
 
     public int PendingCount() => pendingCount;
@@ -710,7 +710,7 @@ internal class LinkRuntime : BreakpointRunSpace
             return false;
         }
 
-        if (t.GetRunSpaceOwner().j() == 0
+        if (t.GetRunSpaceOwner().GetLevel() == 0
             && t.HasFlowReceiver()
             && t.IsFlowReceiverActive() == false)
         {
@@ -1318,7 +1318,7 @@ internal class LinkRuntime : BreakpointRunSpace
         }
 
         if (link_Data.GetEntity().HasCollided() && link_Data.GetEntity().bj() == this && link_Data.GetEntity().CollisionTime() > this.GetTimeSource().d())
-            link_Data.GetEntity().GetRunSpaceOwner().A(0);
+            link_Data.GetEntity().GetRunSpaceOwner().SetLevel(0);
 
         if (link_Data.GetEntity().HasCollided() && link_Data.GetEntity().bj() == this && link_Data.GetEntity().IsAtEndOfLink())
             this.RemoveOutboundMovement(link_Data.GetEntity());
@@ -1687,7 +1687,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
     private void OnMovementHoldEvent(ScheduledItem item)
     {
-        this.GetHierarchicalDisplayName().a(0);
+        this.GetHierarchicalDisplayName().SetRate(0);
     }
 
     #region Reset Movement State
@@ -1700,29 +1700,29 @@ internal class LinkRuntime : BreakpointRunSpace
     {
         SetParentCostCenterStale(false);
 
-        if (double.IsNaN(GetHierarchicalDisplayName().K()) || GetHierarchicalDisplayName().K() < 0d)
+        if (double.IsNaN(GetHierarchicalDisplayName().GetRate()) || GetHierarchicalDisplayName().GetRate() < 0d)
         {
-            ErrorReporter.Report(this, string.Format(ResourceStrings.lD(), ((ElementRunSpace)this).GetRunSpaceContext().ConvertUnits(GetHierarchicalDisplayName().K(), Dorvetec.DorvetecEnums.UnitType.TravelRate).ToString(), ((ElementRunSpace)this).GetRunSpaceContext().GetUnitLabel(Dorvetec.DorvetecEnums.UnitType.TravelRate), HierarchicalName));
+            ErrorReporter.Report(this, string.Format(ResourceStrings.lD(), ((ElementRunSpace)this).GetRunSpaceContext().ConvertUnits(GetHierarchicalDisplayName().GetRate(), Dorvetec.DorvetecEnums.UnitType.TravelRate).ToString(), ((ElementRunSpace)this).GetRunSpaceContext().GetUnitLabel(Dorvetec.DorvetecEnums.UnitType.TravelRate), HierarchicalName));
         }
 
         if (CanMove() == false)
         {
-            GetHierarchicalDisplayName().B(0d);
+            GetHierarchicalDisplayName().SetRateSilently(0d);
             if (((ElementRunSpace)this).GetRunSpaceContext().TraceFlag)
             {
                 ((ElementRunSpace)this).GetRunSpaceContext().traceMethod(null, ExperimentPhase.Member0, string.Format(ResourceStrings.arz(), ((ElementRunSpace)this).GetHierarchicalDisplayName()));
             }
         }
-        else if (movementLimit < GetHierarchicalDisplayName().K())
+        else if (movementLimit < GetHierarchicalDisplayName().GetRate())
         {
-            GetHierarchicalDisplayName().B(movementLimit);
+            GetHierarchicalDisplayName().SetRateSilently(movementLimit);
             if (((ElementRunSpace)this).GetRunSpaceContext().TraceFlag)
             {
                 ((ElementRunSpace)this).GetRunSpaceContext().traceMethod(null, ExperimentPhase.Member0, string.Format(ResourceStrings.aSA(), ((ElementRunSpace)this).GetHierarchicalDisplayName(), movementLimit));
             }
         }
 
-        if (GetHierarchicalDisplayName().K() < movementLimit)
+        if (GetHierarchicalDisplayName().GetRate() < movementLimit)
             SetParentCostCenterStale(true);
     }
 
@@ -1742,7 +1742,7 @@ internal class LinkRuntime : BreakpointRunSpace
     {
         ResetMovementState();
 
-        double num = GetHierarchicalDisplayName().K();
+        double num = GetHierarchicalDisplayName().GetRate();
 
         using (UpdateLock.UpdateScope scope = updateLock.b())
         {
@@ -1755,11 +1755,11 @@ internal class LinkRuntime : BreakpointRunSpace
                 {
                     if (link_Data.GetEntity().Bw())
                     {
-                        link_Data.GetEntity().GetHierarchicalNameWithDisplay().a(-num);
+                        link_Data.GetEntity().GetHierarchicalNameWithDisplay().SetRate(-num);
 
-                        if (link_Data.GetEntity().GetHierarchicalNameWithDisplay().j() < 0)
+                        if (link_Data.GetEntity().GetHierarchicalNameWithDisplay().GetLevel() < 0)
                         {
-                            link_Data.GetEntity().GetHierarchicalNameWithDisplay().A(0);
+                            link_Data.GetEntity().GetHierarchicalNameWithDisplay().SetLevel(0);
                         }
                     }
 
@@ -1860,7 +1860,7 @@ internal class LinkRuntime : BreakpointRunSpace
             cellsAligned = true;
 
             if ((Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption)link.AutoAlignCellsProperty().A(this, ParentObjectRunSpace2) == Dorvetec.DorvetecEnums.LinkAutoAlignCellsOption.WithFirstEntity)
-                GetHierarchicalDisplayName().A(((Agent2)traveler).IsReportable().Level());
+                GetHierarchicalDisplayName().SetLevel(((Agent2)traveler).IsReportable().Level());
         }
     }
 
@@ -1872,7 +1872,7 @@ internal class LinkRuntime : BreakpointRunSpace
             System.Nullable<PerformanceMonitor.ProfilerScope> innerScope = ((ElementRunSpace)this).GetRunSpaceContext().GetProfileTimer()?.a("Reset Movement State (" + HierarchicalName + ")", Definition);
             try
             {
-                GetHierarchicalDisplayName().A(0d);
+                GetHierarchicalDisplayName().SetLevel(0d);
             }
             finally
             {
@@ -1918,7 +1918,7 @@ internal class LinkRuntime : BreakpointRunSpace
             if (movementHoldEvent.IsLinked())
                 this.GetTimeSource().F(movementHoldEvent);
 
-            this.GetHierarchicalDisplayName().a(this.DesiredSpeed.GetValue());
+            this.GetHierarchicalDisplayName().SetRate(this.DesiredSpeed.GetValue());
         }
     }
 
@@ -1947,7 +1947,7 @@ internal class LinkRuntime : BreakpointRunSpace
         if (movementSuspensions > 0)
             return false;
 
-        if (GetHierarchicalDisplayName().K() < movementLimit && MovementHoldCount() == 0)
+        if (GetHierarchicalDisplayName().GetRate() < movementLimit && MovementHoldCount() == 0)
             return false;
 
         return DesiredSpeed.GetValue() >= movementLimit;
@@ -1963,7 +1963,7 @@ internal class LinkRuntime : BreakpointRunSpace
         if (CurrentNumberMovementSuspensions > 0)
             newValue = 0;
 
-        if (GetHierarchicalDisplayName().K() == newValue)
+        if (GetHierarchicalDisplayName().GetRate() == newValue)
         {
             // If the value doesn't change, we still need to check if any waiting travelers
             // on the link can proceed.
@@ -1975,9 +1975,9 @@ internal class LinkRuntime : BreakpointRunSpace
         // the limit.
         if (newValue == 0
             || updateLock.A() == false
-            || GetHierarchicalDisplayName().K() > movementLimit)
+            || GetHierarchicalDisplayName().GetRate() > movementLimit)
         {
-            this.GetHierarchicalDisplayName().a(newValue);
+            this.GetHierarchicalDisplayName().SetRate(newValue);
         }
     }
 
@@ -2323,10 +2323,10 @@ internal class LinkRuntime : BreakpointRunSpace
             this.maximumNumberInFlow = this.ExecuteOnWarmUpEnding();
             this.flowArea = 0;
             this.lastFlowChangeTime = this.GetTimeSource().d();
-            this.areaBaseline = this.GetRunSpaceOwner().j();
-            this.dimensionBaseline = this.GetStartingCost().j();
-            this.weightedAreaBaseline = this.ReleaseChildrenOnRun().j();
-            this.weightedDimensionBaseline = this.ResetStateFlags().j();
+            this.areaBaseline = this.GetRunSpaceOwner().GetLevel();
+            this.dimensionBaseline = this.GetStartingCost().GetLevel();
+            this.weightedAreaBaseline = this.ReleaseChildrenOnRun().GetLevel();
+            this.weightedDimensionBaseline = this.ResetStateFlags().GetLevel();
             this.statisticsStartTime = this.GetTimeSource().d();
         }
     }
@@ -2425,10 +2425,10 @@ internal class LinkRuntime : BreakpointRunSpace
             }
         }
 
-        this.GetRunSpaceOwner().a(n);
-        this.ReleaseChildrenOnRun().a(n2);
-        this.GetStartingCost().a(n1);
-        this.ResetStateFlags().a(n3);
+        this.GetRunSpaceOwner().SetRate(n);
+        this.ReleaseChildrenOnRun().SetRate(n2);
+        this.GetStartingCost().SetRate(n1);
+        this.ResetStateFlags().SetRate(n3);
     }
 
     public double GetFlowRate(TravelingEntity t, Dorvetec.DorvetecEnums.FlowRateUnitType flowUnitType)

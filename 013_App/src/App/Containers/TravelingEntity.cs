@@ -100,8 +100,8 @@ namespace App.Containers
             locationCostRate = holdingCostRate;
             if (costPerUse != 0d || rateChange != 0d)
             {
-                Cost.b(Cost.j() + costPerUse);
-                Cost.B(global::App.Support2.FloatComparer.A(Cost.K() + rateChange, 1e-8));
+                Cost.SetLevelSilently(Cost.GetLevel() + costPerUse);
+                Cost.SetRateSilently(global::App.Support2.FloatComparer.A(Cost.GetRate() + rateChange, 1e-8));
                 using (global::Engine.CostUpdateIterator iterator = global::Engine.CostCenterEnumeration.A(this).A())
                 {
                     while (iterator.MoveNext())
@@ -211,7 +211,7 @@ namespace App.Containers
         /// </summary>
         public void StartCellRange(double distance, double rate, object state)
         {
-            GetHierarchicalNameWithDisplay().B(distance, rate);
+            GetHierarchicalNameWithDisplay().InitializeState(distance, rate);
             cellRangeTracker ??= new global::App.Expressions3.CrossTimeTracker(GetHierarchicalNameWithDisplay());
             cellRangeTracker.Start(0, Dorvetec.DorvetecEnums.CrossDirection.Negative, item => IsReportable().Fire(), state);
         }
@@ -300,7 +300,7 @@ namespace App.Containers
             // On the link it moves at the link's rate while engaged to it, else at its desired speed.
             if (link != null)
             {
-                ((Agent2)this).IsReportable().SetVelocity(BW() ? link.GetHierarchicalDisplayName().K() : GetDesiredSpeed());
+                ((Agent2)this).IsReportable().SetVelocity(BW() ? link.GetHierarchicalDisplayName().GetRate() : GetDesiredSpeed());
             }
             linkChanged?.Invoke(this, new LinkEventArgs(this, link));
         }
@@ -971,7 +971,7 @@ namespace App.Containers
             collided = false;
             collisionTime = this.GetTimeSource().d();
             LinkRuntime current = link ?? bj();
-            ((Agent2)this).IsReportable().SetVelocity(BW() && current != null ? current.GetHierarchicalDisplayName().K() : GetDesiredSpeed());
+            ((Agent2)this).IsReportable().SetVelocity(BW() && current != null ? current.GetHierarchicalDisplayName().GetRate() : GetDesiredSpeed());
             current?.FireOnCollisionCleared(this);
         }
 
@@ -997,7 +997,7 @@ namespace App.Containers
             if (heldOnLink == link)
             {
                 heldOnLink = null;
-                ((Agent2)this).IsReportable().SetVelocity(BW() ? link.GetHierarchicalDisplayName().K() : GetDesiredSpeed());
+                ((Agent2)this).IsReportable().SetVelocity(BW() ? link.GetHierarchicalDisplayName().GetRate() : GetDesiredSpeed());
                 RescheduleHeadCrossing();
             }
         }

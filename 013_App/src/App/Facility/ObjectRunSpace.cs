@@ -395,12 +395,12 @@ namespace App.Facility
             // around resetting Cost.
             if (!this.isResettingCost)
             {
-                double oldInstantaneousCost = this.Cost.k();
-                double oldRate = this.Cost.L();
+                double oldInstantaneousCost = this.Cost.GetTarget();
+                double oldRate = this.Cost.GetCeiling();
                 // Only the change since the last synchronization is passed up the cost-center
                 // chain, so ancestors are not charged twice for the same amount.
-                double aCostStateDelta = this.Cost.j() - oldInstantaneousCost;
-                double aRateDelta = this.Cost.K() - oldRate;
+                double aCostStateDelta = this.Cost.GetLevel() - oldInstantaneousCost;
+                double aRateDelta = this.Cost.GetRate() - oldRate;
 
                 using (global::Engine.CostUpdateIterator it = global::Engine.CostCenterEnumeration.A(this).A())
                 {
@@ -408,7 +408,7 @@ namespace App.Facility
                         it.GetCurrent().UpdateCostStateAndRate(aCostStateDelta, aRateDelta);
                 }
                 // Records the current cost and rate as the new baseline for the next delta.
-                this.Cost.N();
+                this.Cost.RebaseState();
             }
         }
 
@@ -446,12 +446,12 @@ namespace App.Facility
         {
             // The rate sum goes through FloatComparer with tolerance 1e-8 so repeated small
             // increments and decrements do not leave a drifting residue.
-            Cost.B(Cost.j() + aa, global::App.Support2.FloatComparer.A(Cost.K() + ab, 1e-8)); // USE THIS TO AVOID ROUND OFF ERROR ACCUMULATION
+            Cost.InitializeState(Cost.GetLevel() + aa, global::App.Support2.FloatComparer.A(Cost.GetRate() + ab, 1e-8)); // USE THIS TO AVOID ROUND OFF ERROR ACCUMULATION
         }
 
         public virtual double GetEffectiveCostRate()
         {
-            return Cost.K();
+            return Cost.GetRate();
         }
 
         [System.Runtime.CompilerServices.CompilerGenerated()]
@@ -534,7 +534,7 @@ namespace App.Facility
             aa.AssociatedObjectQueueItemListIndex = this.ItemQueue.Count;
             this.ItemQueue.Add(aa);
             // Snapshot of the current cost, turned into a delta by DequeueItem.
-            aa.CostValue = Cost.j();
+            aa.CostValue = Cost.GetLevel();
         }
 
         internal void DequeueItem(global::App.Collections.IQueueItem aa)
@@ -554,7 +554,7 @@ namespace App.Facility
             }
             // On enqueue CostValue held this object's cost at that moment; it now becomes the cost
             // accrued while queued. Example: enqueued at 40, dequeued at 55, CostValue becomes 15.
-            aa.CostValue = Cost.j() - aa.CostValue;
+            aa.CostValue = Cost.GetLevel() - aa.CostValue;
         }
 
         public bool HasQueueState(Dorvetec.Containers.QueueStateType aa)
@@ -576,8 +576,8 @@ namespace App.Facility
             {
                 // The activity flag is 1 only for nonzero cost. A negative total still counts as
                 // activity.
-                global::App.Expressions3.StatisticFlag aHadActivity = (global::App.Expressions3.StatisticFlag)(this.Cost.j() == 0.0 ? 0 : 1);
-                aa.ReportStatistic(global::Parsing.QueueStatisticNames.bJw, global::Parsing.StatisticGroup.bjj, global::Parsing.StatisticSubject.bJf, (global::App.Expressions3.IDataSourceInfoProvider)this, this.Cost.j(), global::Engine.StatisticsLabels.bJb, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Currency);
+                global::App.Expressions3.StatisticFlag aHadActivity = (global::App.Expressions3.StatisticFlag)(this.Cost.GetLevel() == 0.0 ? 0 : 1);
+                aa.ReportStatistic(global::Parsing.QueueStatisticNames.bJw, global::Parsing.StatisticGroup.bjj, global::Parsing.StatisticSubject.bJf, (global::App.Expressions3.IDataSourceInfoProvider)this, this.Cost.GetLevel(), global::Engine.StatisticsLabels.bJb, aHadActivity, Dorvetec.DorvetecEnums.UnitType.Currency);
 
                 // Add in resource summary reports if I've captured resource information
                 if (this.GetResourceState() != null)
@@ -928,7 +928,7 @@ namespace App.Facility
                 // pushed upward at once through OnCostChanged.
                 if (aAmt != 0.0 || aRate != 0.0)
                 {
-                    this.Cost.b(aAmt, aRate);
+                    this.Cost.ChangeBounds(aAmt, aRate);
                     OnCostChanged(this.Cost);
                 }
 

@@ -262,7 +262,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 	{
 		// A positive requested amount refreshes status before insertion, so transitions are
 		// evaluated against the level as it was before this entity arrives.
-		if (entity.GetRunSpaceOwner().j() > 0.0)
+		if (entity.GetRunSpaceOwner().GetLevel() > 0.0)
 		{
 			this.UpdateLevelStatus();
 		}
@@ -419,12 +419,12 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		{
 			return true;
 		}
-		else if (entity.GetRunSpaceOwner().j() <= 0.0) //or if the requested amount is 0 or less
+		else if (entity.GetRunSpaceOwner().GetLevel() <= 0.0) //or if the requested amount is 0 or less
 		{
 			return true;
 		}
 		//Allow if there is remaining capacity.
-		else if (entity.GetStartingCost().j() <= this.GetRunSpaceContext() && entity.GetRunSpaceOwner().j() <= this.IsReportable())
+		else if (entity.GetStartingCost().GetLevel() <= this.GetRunSpaceContext() && entity.GetRunSpaceOwner().GetLevel() <= this.IsReportable())
 		{
 			return true;
 		}
@@ -526,7 +526,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 				// capacity value, so the reported level equals capacity at the crossing.
 				if (this.ContentQueue().GetAverageVolume() != this.PrimaryCapacity().GetValue() && this.ContentQueue().NumberInQueue == 1)
 				{
-					this.ContentQueue().GetItemList().First().E().GetRunSpaceOwner().A(this.PrimaryCapacity().GetValue());
+					this.ContentQueue().GetItemList().First().E().GetRunSpaceOwner().SetLevel(this.PrimaryCapacity().GetValue());
 				}
 				else if (change == LevelChangeCause.PrimaryInflow && this.ContentQueue().GetAverageVolume() < this.PrimaryCapacity().GetValue() && this.ContentQueue().NumberInQueue > 1)
 				{
@@ -535,7 +535,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 					{
 						// With several occupants, the one with the largest requested amount
 						// absorbs the shortfall.
-						if (adjustNext == null || queueItem.E().GetRunSpaceOwner().j() > adjustNext.GetRunSpaceOwner().j())
+						if (adjustNext == null || queueItem.E().GetRunSpaceOwner().GetLevel() > adjustNext.GetRunSpaceOwner().GetLevel())
 						{
 							adjustNext = queueItem.E();
 						}
@@ -547,7 +547,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 						for (int i = 0; i < 10 && this.ContentQueue().GetAverageVolume() < this.PrimaryCapacity().GetValue(); i++)
 						{
 							double additionalLoadingNeeded = this.PrimaryCapacity().GetValue() - this.ContentQueue().GetAverageVolume();
-							adjustNext.GetRunSpaceOwner().A(adjustNext.GetRunSpaceOwner().j() + additionalLoadingNeeded);
+							adjustNext.GetRunSpaceOwner().SetLevel(adjustNext.GetRunSpaceOwner().GetLevel() + additionalLoadingNeeded);
 						}
 					}
 				}
@@ -622,7 +622,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			{
 				if (this.ContentQueue().GetAverageWeight() != this.SecondaryCapacity().GetValue() && this.ContentQueue().NumberInQueue == 1)
 				{
-					this.ContentQueue().GetItemList().First().E().GetStartingCost().A(this.SecondaryCapacity().GetValue());
+					this.ContentQueue().GetItemList().First().E().GetStartingCost().SetLevel(this.SecondaryCapacity().GetValue());
 				}
 
 			}
@@ -729,25 +729,25 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		double totalLevelInBase = this.SumPrimaryOutflowRates();
 		double totalReqInBase = this.SumSecondaryOutflowRates();
 
-		this.PrimaryInflow().a(totalLevel);
-		this.SecondaryInflow().a(totalReq);
+		this.PrimaryInflow().SetRate(totalLevel);
+		this.SecondaryInflow().SetRate(totalReq);
 
-		this.PrimaryOutflow().a(totalLevelInBase);
-		this.SecondaryOutflow().a(totalReqInBase);
+		this.PrimaryOutflow().SetRate(totalLevelInBase);
+		this.SecondaryOutflow().SetRate(totalReqInBase);
 	}
 
 	internal void AddPrimary(double levelAdded, double requestAdded)
 	{
-		this.PrimaryInflow().A(this.PrimaryInflow().j() + levelAdded);
-		this.PrimaryOutflow().A(this.PrimaryOutflow().j() + requestAdded);
+		this.PrimaryInflow().SetLevel(this.PrimaryInflow().GetLevel() + levelAdded);
+		this.PrimaryOutflow().SetLevel(this.PrimaryOutflow().GetLevel() + requestAdded);
 
 		this.UpdateLevelStatus();
 	}
 
 	internal void AddSecondary(double levelAdded, double requestAdded)
 	{
-		this.SecondaryInflow().A(this.SecondaryInflow().j() + levelAdded);
-		this.SecondaryOutflow().A(this.SecondaryOutflow().j() + requestAdded);
+		this.SecondaryInflow().SetLevel(this.SecondaryInflow().GetLevel() + levelAdded);
+		this.SecondaryOutflow().SetLevel(this.SecondaryOutflow().GetLevel() + requestAdded);
 
 		this.UpdateLevelStatus();
 	}
@@ -1033,10 +1033,10 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		// baselines.
 		if (forSimultaneousRunsInSameExperiment)
 		{
-			this.primaryInflowBaseline = this.PrimaryInflow().j();
-			this.secondaryInflowBaseline = this.SecondaryInflow().j();
-			this.primaryOutflowBaseline = this.PrimaryOutflow().j();
-			this.secondaryOutflowBaseline = this.SecondaryOutflow().j();
+			this.primaryInflowBaseline = this.PrimaryInflow().GetLevel();
+			this.secondaryInflowBaseline = this.SecondaryInflow().GetLevel();
+			this.primaryOutflowBaseline = this.PrimaryOutflow().GetLevel();
+			this.secondaryOutflowBaseline = this.SecondaryOutflow().GetLevel();
 		}
 	}
 	/// <summary>
@@ -1084,22 +1084,22 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 
 	public double PrimaryInflowDelta()
 	{
-			return this.PrimaryInflow().j() - this.primaryInflowBaseline;
+			return this.PrimaryInflow().GetLevel() - this.primaryInflowBaseline;
 	}
 
 	public double SecondaryInflowDelta()
 	{
-			return this.SecondaryInflow().j() - this.secondaryInflowBaseline;
+			return this.SecondaryInflow().GetLevel() - this.secondaryInflowBaseline;
 	}
 
 	public double PrimaryOutflowDelta()
 	{
-			return this.PrimaryOutflow().j() - this.primaryOutflowBaseline;
+			return this.PrimaryOutflow().GetLevel() - this.primaryOutflowBaseline;
 	}
 
 	public double SecondaryOutflowDelta()
 	{
-			return this.SecondaryOutflow().j() - this.secondaryOutflowBaseline;
+			return this.SecondaryOutflow().GetLevel() - this.secondaryOutflowBaseline;
 	}
 
 	/// <summary>

@@ -216,7 +216,7 @@ namespace App.Storage {
 				// Restarts the elapsed-time clock from 0 for the next interval. For StateValue the
 				// rate is 0 unless the watched state equals the target value, so time only
 				// accumulates while that condition holds.
-				Clock().a(0.0, GetClockRate());
+				Clock().ResetSegment(0.0, GetClockRate());
 				if (table != null) {
 					Activation().Fire(ParentObjectRunSpace2, table, column, row);
 				} else {
@@ -271,7 +271,7 @@ namespace App.Storage {
 
 		private void OnStateValueChanged(StateRunSpace state)
 		{
-			Clock().a(GetClockRate());
+			Clock().SetRate(GetClockRate());
 			TraceNextEvent();
 		}
 
@@ -310,7 +310,7 @@ namespace App.Storage {
 				break;
 			}
 			case DorvetecEnums.TimerIntervalType.TimeInState:
-				if (stateReference.Kind == default && Clock().K() > 0.0) {
+				if (stateReference.Kind == default && Clock().GetRate() > 0.0) {
 					string message = (interval != double.Epsilon) ? string.Format(ResourceStrings.aVs(), stateReference.QualifiedName(this), stateReference.NumericValue.ToString(), HierarchicalName, GetRunSpaceContext().ConvertUnits(interval, DorvetecEnums.UnitType.Time).ToString(), GetRunSpaceContext().GetUnitLabel(DorvetecEnums.UnitType.Time)) : string.Format(ResourceStrings.aVQ(), stateReference.QualifiedName(this), stateReference.NumericValue.ToString(), HierarchicalName, GetRunSpaceContext().GetUnitLabel(DorvetecEnums.UnitType.Time));
 					traceMethod(null, ExperimentPhase.Member0, message);
 				}
@@ -324,10 +324,10 @@ namespace App.Storage {
 			// subscribes twice nor reschedules.
 			if (!Host().Value && wasEnabled) {
 				UnsubscribeTrigger();
-				Clock().a(0.0);
+				Clock().SetRate(0.0);
 			} else if (Host().Value && !wasEnabled) {
 				SubscribeTrigger();
-				Clock().a(GetClockRate());
+				Clock().SetRate(GetClockRate());
 				// Enabling arms the next occurrence only if a reset or firing has left a request
 				// pending.
 				ScheduleNext();
@@ -354,7 +354,7 @@ namespace App.Storage {
 			ReadLimits();
 			limitReported = false;
 			SetCount(0);
-			Clock().a(0.0, GetClockRate());
+			Clock().ResetSegment(0.0, GetClockRate());
 			resetTime = GetTimeSource().d();
 			// The rate-table timer is armed even while disabled. FireTimerEvent then skips the
 			// activation and keeps rescheduling.

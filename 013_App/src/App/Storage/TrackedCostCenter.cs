@@ -58,12 +58,12 @@ namespace App.Storage
 		{
 			if (!isResettingCost)
 			{
-				double previousCost = Cost.k();
-				double previousRate = Cost.L();
+				double previousCost = Cost.GetTarget();
+				double previousRate = Cost.GetCeiling();
 				// Example: previous cost 10 and current cost 25 give a delta of 15, which each
 				// cost center the enumeration yields adds to its own cost.
-				double costDelta = Cost.j() - previousCost;
-				double rateDelta = Cost.K() - previousRate;
+				double costDelta = Cost.GetLevel() - previousCost;
+				double rateDelta = Cost.GetRate() - previousRate;
 				global::Engine.CostUpdateIterator iterator = global::Engine.CostCenterEnumeration.A(this).A();
 				try
 				{
@@ -79,7 +79,7 @@ namespace App.Storage
 					// during the update.
 					iterator.Dispose();
 				}
-				Cost.N();
+				Cost.RebaseState();
 			}
 		}
 
@@ -122,26 +122,26 @@ namespace App.Storage
 		{
 			// The summed rate goes through FloatComparer with a tolerance of 1E-08 before it is
 			// stored.
-			Cost.B(Cost.j() + costDelta, FloatComparer.A(Cost.K() + rateDelta, 1E-08));
+			Cost.InitializeState(Cost.GetLevel() + costDelta, FloatComparer.A(Cost.GetRate() + rateDelta, 1E-08));
 		}
 
 		public double GetEffectiveCostRate()
 		{
-			return Cost.K();
+			return Cost.GetRate();
 		}
 
 		public override void Initialize(bool initializeStates, bool isRestart)
 		{
 			// Cost and rate are captured before base initialization so they can be written back
 			// afterwards.
-			double currentCost = Cost.j();
-			double currentRate = Cost.K();
+			double currentCost = Cost.GetLevel();
+			double currentRate = Cost.GetRate();
 			base.Initialize(initializeStates, isRestart);
 			if (initializeStates)
 			{
 				// Checked before the initial cost is propagated up the parent chain.
 				CheckForCircularParent();
-				Cost.B(currentCost, currentRate);
+				Cost.InitializeState(currentCost, currentRate);
 				double initialCost = (double)definition.InitialCost().F(this, ParentObjectRunSpace2);
 				double initialCostRate = (double)definition.InitialCostRate().F(this, ParentObjectRunSpace2);
 				// Only a nonzero initial cost or rate is applied and propagated, so a zero initial
@@ -150,7 +150,7 @@ namespace App.Storage
 				{
 					// Example: a captured cost of 5 with an initial cost of 3 gives 8, and the
 					// delta of 3 is then propagated.
-					Cost.b(currentCost + initialCost, currentRate + initialCostRate);
+					Cost.ChangeBounds(currentCost + initialCost, currentRate + initialCostRate);
 					OnCostChanged(Cost);
 				}
 			}
@@ -176,7 +176,7 @@ namespace App.Storage
 				dataItem = ((dataItem == null || dataItem.Length == 0) ? global::Parsing.QueueStatisticNames.bJw : dataItem.Trim('"', ' ', '\t'));
 				StatisticFlag flag;
 				// A cost of exactly zero is reported without the NonZero flag.
-				if (Cost.j() == 0.0)
+				if (Cost.GetLevel() == 0.0)
 				{
 					flag = StatisticFlag.Member0;
 				}
@@ -184,7 +184,7 @@ namespace App.Storage
 				{
 					flag = StatisticFlag.Member1;
 				}
-				archive.ReportStatistic(dataItem, StatisticGroup.bjj, category, (IDataSourceInfoProvider)this, Cost.j(), dataSource, flag, UnitType.Currency);
+				archive.ReportStatistic(dataItem, StatisticGroup.bjj, category, (IDataSourceInfoProvider)this, Cost.GetLevel(), dataSource, flag, UnitType.Currency);
 				base.GetReportedStatistics(archive);
 			}
 		}

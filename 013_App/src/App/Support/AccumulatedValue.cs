@@ -185,8 +185,6 @@ namespace App.Support
 			return base.GetRateValue(A_0);
 		}
 
-		public double j() => this.GetLevel();
-
 		public double GetTotal() => this.GetLevel();
 
 		public double Total() => this.GetLevel();
@@ -199,41 +197,15 @@ namespace App.Support
 
 		public double GetSize() => this.GetLevel();
 
-		public void A(double A_0) => this.SetLevel(A_0);
-
 		public void SetTotal(double A_0) => this.SetLevel(A_0);
-
-		public double K() => this.GetRate();
 
 		public double Rate() => this.GetRate();
 
 		public double GetHourlyRate() => this.GetRate();
 
-		public void a(double A_0) => this.SetRate(A_0);
-
-		public double k() => this.GetTarget();
-
-		public double L() => this.GetCeiling();
-
-		public double l() => this.GetFloor();
-
-		public double M() => this.GetInitialLevel();
-
-		public void a(double A_0, double A_1) => this.ResetSegment(A_0, A_1);
-
-		public void B(double A_0) => this.SetRateSilently(A_0);
-
-		public void b(double A_0) => this.SetLevelSilently(A_0);
-
-		public void B(double A_0, double A_1) => this.InitializeState(A_0, A_1);
-
 		public void Set(double A_0, double A_1) => this.InitializeState(A_0, A_1);
 
 		public void SetQuantities(double A_0, double A_1) => this.InitializeState(A_0, A_1);
-
-		public void N() => this.RebaseState();
-
-		public void b(double A_0, double A_1) => this.ChangeBounds(A_0, A_1);
 
 		internal override void ResetState()
 		{

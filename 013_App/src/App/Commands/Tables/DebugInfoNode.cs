@@ -26,7 +26,7 @@ namespace App.Commands.Tables
       {
         // The G17 format prints enough digits to round-trip a double exactly, so tiny differences
         // show up as a change.
-        string text = string.Format("T: {0:G17}, SV: {1:G17}", this.element.l(), this.element.M());
+        string text = string.Format("T: {0:G17}, SV: {1:G17}", this.element.GetFloor(), this.element.GetInitialLevel());
         if (this.lastUpdateStamp != -1)
         {
           this.valueChanged = (text != this.displayValue);
