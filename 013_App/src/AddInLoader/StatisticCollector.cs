@@ -356,12 +356,12 @@ internal class StatisticCollector : INotifyPropertyChanged, IDisposable
     {
         // The experiment stores percentiles as 0-100 values, so 75 becomes 0.75; without an
         // experiment, 0.75 is used.
-        return this.GetExperiment()?.cB() / 100.0 ?? 0.75; // This is the default responses use
+        return this.GetExperiment()?.GetUpperPercentileValue() / 100.0 ?? 0.75; // This is the default responses use
     }
 
     private double GetLowerPercentile()
     {
-        return this.GetExperiment()?.cD() / 100.0 ?? 0.25; // This is the default responses use
+        return this.GetExperiment()?.GetLowerPercentileValue() / 100.0 ?? 0.25; // This is the default responses use
     }
 
     [Browsable(false)]

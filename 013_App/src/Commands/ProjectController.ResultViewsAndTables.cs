@@ -227,7 +227,7 @@ namespace Commands
 			if (host != null && GetActiveExperiment() != null)
 			{
 				Experiment2 experiment = GetActiveExperiment();
-				string fileName = new StringBuilder(BuildExportFileName(GetProjectContext().a(), experiment.CU(), experiment.Name, "ResponseSummary")).Append(".csv").ToString();
+				string fileName = new StringBuilder(BuildExportFileName(GetProjectContext().a(), experiment.GetModelName(), experiment.Name, "ResponseSummary")).Append(".csv").ToString();
 				string saveFileName = host.GetSaveFileName(FileDialogMode.Option5, fileName, FileFilterKind.Option0);
 				if (!string.IsNullOrEmpty(saveFileName))
 				{
@@ -274,7 +274,7 @@ namespace Commands
 			if (host != null && GetActiveExperiment() != null)
 			{
 				Experiment2 experiment = GetActiveExperiment();
-				string fileName = new StringBuilder(BuildExportFileName(GetProjectContext().a(), experiment.CU(), experiment.Name, "ResponseDetail")).Append(".csv").ToString();
+				string fileName = new StringBuilder(BuildExportFileName(GetProjectContext().a(), experiment.GetModelName(), experiment.Name, "ResponseDetail")).Append(".csv").ToString();
 				string saveFileName = host.GetSaveFileName(FileDialogMode.Option5, fileName, FileFilterKind.Option0);
 				if (!string.IsNullOrEmpty(saveFileName))
 				{
@@ -712,7 +712,7 @@ namespace Commands
 			Experiment2 experiment = GetActiveExperiment();
 			if (experiment != null)
 			{
-				string arg = BuildExportFileName(GetProjectContext().a(), experiment.CU(), experiment.Name, "ResultsSummary");
+				string arg = BuildExportFileName(GetProjectContext().a(), experiment.GetModelName(), experiment.Name, "ResultsSummary");
 				WriteStatisticsCsv(arg, experiment.StatisticsSummaries(), true);
 			}
 		}
@@ -723,7 +723,7 @@ namespace Commands
 			Experiment2 experiment = GetActiveExperiment();
 			if (experiment != null)
 			{
-				string arg = BuildExportFileName(GetProjectContext().a(), experiment.CU(), experiment.Name, "ResultsDetail");
+				string arg = BuildExportFileName(GetProjectContext().a(), experiment.GetModelName(), experiment.Name, "ResultsDetail");
 				WriteStatisticsReturnValuesCsv(arg, experiment);
 			}
 		}

@@ -132,7 +132,7 @@ namespace Commands
             else if (this.GetActiveExperiment() != null)
             {
                 // The experiment label is prefixed with CU(), separated by " : ".
-                commandEventArgs.SetCurrentValue(string.Format("{0} : {1}", this.GetActiveExperiment().CU(), this.GetActiveExperiment().Name));
+                commandEventArgs.SetCurrentValue(string.Format("{0} : {1}", this.GetActiveExperiment().GetModelName(), this.GetActiveExperiment().Name));
             }
             else if (this.GetActiveScenario() != null)
             {
@@ -159,7 +159,7 @@ namespace Commands
             }
             else if (this.GetActiveExperiment() != null)
             {
-                implicitHostName = this.GetActiveExperiment().CU() + @"\" + this.GetActiveExperiment().Name;
+                implicitHostName = this.GetActiveExperiment().GetModelName() + @"\" + this.GetActiveExperiment().Name;
             }
             else if (this.GetActiveScenario() != null)
             {

@@ -54,7 +54,7 @@ namespace App.Edits
 
         public override string ToString()
         {
-            return string.Format(LocalizedStrings.DuplicateExperiment(), source.Name, (object)source.CU());
+            return string.Format(LocalizedStrings.DuplicateExperiment(), source.Name, (object)source.GetModelName());
         }
     }
 }

@@ -10,12 +10,12 @@ namespace App.Experimentation
 	{
 		private string GetTitle()
 		{
-			return this.cd();
+			return this.GetComparisonName();
 		}
 
 		private void SetTitle(string value)
 		{
-			this.V(value);
+			this.SetComparisonName(value);
 		}
 
 		private string GetLabel()
@@ -40,32 +40,32 @@ namespace App.Experimentation
 
 		private int GetReplicationCount()
 		{
-			return this.Cw();
+			return this.GetReplicationBatchSize();
 		}
 
 		private void SetReplicationCount(int value)
 		{
-			this.i(value);
+			this.SetReplicationBatchSize(value);
 		}
 
 		private Experiment2.ReplicationRunType GetRunType()
 		{
-			return this.CX();
+			return this.GetReplicationRunType();
 		}
 
 		private void SetRunType(Experiment2.ReplicationRunType value)
 		{
-			this.A(value);
+			this.SetReplicationRunType(value);
 		}
 
 		private bool GetDistributeRuns()
 		{
-			return this.Cx();
+			return this.GetResetStatistics();
 		}
 
 		private void SetDistributeRuns(bool value)
 		{
-			this.E(value);
+			this.SetResetStatistics(value);
 		}
 
 		private bool GetGenerateStatistics()
@@ -1236,27 +1236,27 @@ namespace App.Experimentation
 
 			internal void SetConcurrentLimit(int value)
 			{
-				this.Model3.i(value);
+				this.Model3.SetReplicationBatchSize(value);
 			}
 
 			internal void SetLowerPercentile(int value)
 			{
-				this.Model3.K(value);
+				this.Model3.SetLowerPercentileValue(value);
 			}
 
 			internal void SetUpperPercentile(int value)
 			{
-				this.Model3.J(value);
+				this.Model3.SetUpperPercentileValue(value);
 			}
 
 			internal void SetRunner(Experiment2.ReplicationRunType value)
 			{
-				this.Model3.A(value);
+				this.Model3.SetReplicationRunType(value);
 			}
 
 			internal void SetDistributeRuns(bool value)
 			{
-				this.Model3.E(value);
+				this.Model3.SetResetStatistics(value);
 			}
 
 			internal void SetGenerateStatistics(bool value)
@@ -1271,7 +1271,7 @@ namespace App.Experimentation
 
 			internal void SetControlValues(bool value)
 			{
-				this.Model3.F(value);
+				this.Model3.SetShowProgress(value);
 			}
 
 			public AddInContexts.LoadContext Context;

@@ -122,13 +122,13 @@ namespace App.Experimentation
 				string attribute = reader.GetAttribute("Units");
 				if (!string.IsNullOrEmpty(attribute))
 				{
-					Model3.I(UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Time, attribute, false));
+					Model3.SetWarmupTimeUnit(UnitConverter.A(Dorvetec.DorvetecEnums.UnitType.Time, attribute, false));
 				}
 			}
 
 			internal void SetWarmupValue(double value)
 			{
-				Model3.a(value);
+				Model3.ApplyWarmupPeriod(value);
 			}
 
 			internal bool ReadWarmupContent(XmlReader reader)
@@ -141,7 +141,7 @@ namespace App.Experimentation
 				double num = 0d;
 				// Text content only applies while the warm-up is still zero, so a value already
 				// set by the Value attribute wins.
-				if (Model3.CV() != 0d)
+				if (Model3.GetWarmupPeriod() != 0d)
 				{
 					return;
 				}
@@ -151,7 +151,7 @@ namespace App.Experimentation
 				{
 					return;
 				}
-				Model3.a(num);
+				Model3.ApplyWarmupPeriod(num);
 			}
 
 			internal void ReadAddIn(XmlReader reader)
@@ -702,7 +702,7 @@ namespace App.Experimentation
 							PropertyDefinition current = parameterEnumerator.Current;
 							if (experiment.IsVisibleControl(current))
 							{
-								currentControl = experiment.E(current);
+								currentControl = experiment.WrapResponse(current);
 								state = 1;
 								completed = true;
 								return true;
@@ -716,7 +716,7 @@ namespace App.Experimentation
 					if (sourceEnumerator.MoveNext())
 					{
 						DataImporter current2 = sourceEnumerator.Current;
-						currentControl = experiment.b(current2);
+						currentControl = experiment.WrapEntry(current2);
 						state = 2;
 						completed = true;
 						return true;

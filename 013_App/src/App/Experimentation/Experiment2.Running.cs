@@ -198,14 +198,14 @@ namespace App.Experimentation
             var control = Bw().A(propertyName, RuleOrigin.Cod);
             if (control != null)
             {
-                return E(control);
+                return WrapResponse(control);
             }
 
             foreach (var importer in EnumerateResponses())
             {
                 if (importer.Name == propertyName)
                 {
-                    return b(importer);
+                    return WrapEntry(importer);
                 }
             }
 
@@ -749,9 +749,9 @@ namespace App.Experimentation
             }
 
             Model2.GetSettings().Flush();
-            if (Cx() && !RunEnvironmentProvider().BB())
+            if (GetResetStatistics() && !RunEnvironmentProvider().BB())
             {
-                this.Q(ResourceStrings.Oy());
+                this.RaiseMessage(ResourceStrings.Oy());
             }
 
             if (EnumerateNodes().Any(IsUpdateAppendTable) || EnumerateCollectionItems().Any(IsUpdateAppendTable))
@@ -759,14 +759,14 @@ namespace App.Experimentation
                 statsOutput?.Invoke(ResourceStrings.RunExperimentUpdateAppendTableWarning());
             }
 
-            progressReporter = ReplicationDispatcher.Create(HXo, CX(), Cx(), StatisticsCollector(), Cw(), false, null, DiscoveryState.Idle, IsDeterministic(), new IReplicationDiscovererFactory[0]);
+            progressReporter = ReplicationDispatcher.Create(HXo, GetReplicationRunType(), GetResetStatistics(), StatisticsCollector(), GetReplicationBatchSize(), false, null, DiscoveryState.Idle, IsDeterministic(), new IReplicationDiscovererFactory[0]);
             activeRun = new ExperimentRunContext(this, progressReporter, forceHighFidelityStats);
             // The row host must be set before handlers are chosen here and kept until FinishRun,
             // which uses it to pick which handlers to detach.
             rowHost = r;
             if (!activeRun.HasReplicationsToRun())
             {
-                this.Q(ResourceStrings.OZ());
+                this.RaiseMessage(ResourceStrings.OZ());
             }
 
             activeRun.bqV += OnRunProgress;
@@ -886,7 +886,7 @@ namespace App.Experimentation
         }
         private void OnRunFailed(object sender, ProgressStatus args)
         {
-            this.Q(args.A());
+            this.RaiseMessage(args.A());
         }
         /// <summary>
         /// A termination reason wins over the cancel flag. The scenario only finishes when
@@ -929,7 +929,7 @@ namespace App.Experimentation
             {
                 // Runs once the scenario has all its required replications, after results and
                 // responses have been applied.
-                this.E(scenario);
+                this.RaiseScenarioEnded(scenario);
             }
         }
         /// <summary>

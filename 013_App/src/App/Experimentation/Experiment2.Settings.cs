@@ -54,8 +54,6 @@ namespace App.Experimentation
             }
         }
 
-        internal void Q(string response) => RaiseMessage(response);
-
         /// <summary>
         /// Occurs when one of the experiment scenario has successfully ended.
         /// </summary>
@@ -102,8 +100,6 @@ namespace App.Experimentation
                 scenarioEnded(this, new ScenarioEndedEventArgs(scenario, scenario));
             }
         }
-
-        internal void E(ExperimentScenario scenario) => RaiseScenarioEnded(scenario);
 
         public void AddStateHandler(EventHandler<ExperimentEntry> handler)
         {
@@ -862,18 +858,12 @@ namespace App.Experimentation
             return value;
         }
 
-        internal ExperimentControl E(PropertyDefinition runData) => WrapResponse(runData);
-
-        internal ExperimentControl b(DataImporter importer) => WrapEntry(importer);
-
         public string GetModelName()
         {
             return Model2.Name;
         }
 
         public string ModelName => GetModelName();
-
-        public string CU() => GetModelName();
 
         public List<ObjectInstance> GetScenarios() => BX();
 
@@ -919,10 +909,6 @@ namespace App.Experimentation
             Model2.MarkDirty();
             Model2.Model.Refresh();
         }
-
-        public string cd() => GetComparisonName();
-
-        public void V(string value) => SetComparisonName(value);
 
         private string labelText;
 
@@ -1073,12 +1059,6 @@ namespace App.Experimentation
 
         private void SetWarmupPeriod(double value) => ApplyWarmupPeriod(value);
 
-        public double CV() => GetWarmupPeriod();
-
-        internal void a(double value) => ApplyWarmupPeriod(value);
-
-        internal void I(int value) => SetWarmupTimeUnit(value);
-
         /// <summary>
         /// Gets or sets the number of replications (independent runs) for the scenario.
         /// </summary>
@@ -1107,10 +1087,6 @@ namespace App.Experimentation
             decimalPlaces = size;
         }
 
-        public int Cw() => GetReplicationBatchSize();
-
-        public void i(int size) => SetReplicationBatchSize(size);
-
         private int GetConcurrentReplicationLimit() => GetReplicationBatchSize();
 
         public ReplicationRunType GetReplicationRunType()
@@ -1118,14 +1094,10 @@ namespace App.Experimentation
             return runType;
         }
 
-        public ReplicationRunType CX() => GetReplicationRunType();
-
         public void SetReplicationRunType(ReplicationRunType value)
         {
             runType = value;
         }
-
-        public void A(ReplicationRunType value) => SetReplicationRunType(value);
 
         private ReplicationRunType GetReplicationRunner() => GetReplicationRunType();
 
@@ -1138,10 +1110,6 @@ namespace App.Experimentation
         {
             isDirty = value;
         }
-
-        public bool Cx() => GetResetStatistics();
-
-        public void E(bool value) => SetResetStatistics(value);
 
         public bool GetSaveReplicationResults()
         {
@@ -1162,8 +1130,6 @@ namespace App.Experimentation
         {
             isLoaded = value;
         }
-
-        public void F(bool value) => SetShowProgress(value);
 
         private bool GetUseControlValuesForNames() => GetShowProgress();
 
@@ -1271,11 +1237,7 @@ namespace App.Experimentation
             return upperPercentile;
         }
 
-        public int cB() => GetUpperPercentileValue();
-
         private int GetUpperPercentile() => GetUpperPercentileValue();
-
-        public void J(int value) => SetUpperPercentileValue(value);
 
         /// <summary>
         /// Gets or sets the Percentile value for reported percentiles.
@@ -1348,11 +1310,7 @@ namespace App.Experimentation
             return lowerPercentile;
         }
 
-        public int cD() => GetLowerPercentileValue();
-
         private int GetLowerPercentile() => GetLowerPercentileValue();
-
-        public void K(int value) => SetLowerPercentileValue(value);
 
         /// <summary>
         /// Gets or sets the Percentile value for reported percentiles.

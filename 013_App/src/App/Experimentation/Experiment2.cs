@@ -564,7 +564,7 @@ namespace App.Experimentation
 				if (addIn != null)
 				{
 					var context = new global::App.Diagnostics.ControlParametersDefinitionContext(addIn);
-					context.DefineControlParameters(b(importer));
+					context.DefineControlParameters(WrapEntry(importer));
 				}
 				A(new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.PropertyDescriptorAdded, new global::AddInContexts.ExperimentImporterBinding(importer, null)));
 			}
@@ -741,7 +741,7 @@ namespace App.Experimentation
 				if (addIn != null)
 				{
 					var context = new global::App.Diagnostics.ControlParametersDefinitionContext(addIn);
-					context.DefineControlParameters(E(control));
+					context.DefineControlParameters(WrapResponse(control));
 				}
 			}
 		}
@@ -754,7 +754,7 @@ namespace App.Experimentation
 				A(new System.ComponentModel.ListChangedEventArgs(System.ComponentModel.ListChangedType.PropertyDescriptorDeleted, baseDescriptors.Count + index, global::App.Inventory.ExperimentControlDescriptor.CreateDescriptor(control)));
 				if (addIn != null)
 				{
-					addIn.ControlRemoved(E(control));
+					addIn.ControlRemoved(WrapResponse(control));
 				}
 			}
 		}
