@@ -667,7 +667,7 @@ namespace AddInRegistry
                 if (modelObject.GetFacilityModel() != null && mode == ExperimentRunner.RunMode.OperationalPlanningMode)
                 {
                     resourceUsageTracker = new ResourceUsageTracker(modelObject.PlanResultsWriter().C(), GetModelObject().GetFacilityModel().Ci(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnResourceUsageLogLarge) : null);
-                    objectExitTracker = new ResourceStateLogger(modelObject.PlanResultsWriter().c(), GetModelObject().GetFacilityModel().GetProcessDefinitions(), modelObject);
+                    objectExitTracker = new ResourceStateLogger(modelObject.PlanResultsWriter().c(), GetModelObject().GetFacilityModel().GetResourceStateExpressions(), modelObject);
                     capacityTracker = new ResourceCapacityTracker(modelObject.PlanResultsWriter().D(), GetModelObject().GetFacilityModel().Ck(), modelObject);
                     constraintRecorder = new ConstraintRecorder(modelObject.PlanResultsWriter().d(), GetModelObject().GetFacilityModel().GetInitialSetup(), modelObject);
                     transporterUsageRecorder = new TransporterUsageRecorder(modelObject.PlanResultsWriter().E(), GetModelObject().GetFacilityModel().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
@@ -704,7 +704,7 @@ namespace AddInRegistry
 
                         if (logResources)
                         {
-                            objectExitTracker = new ResourceStateLogger(modelObject.ResultsWriter().c(), GetModelObject().GetFacilityModel().GetProcessDefinitions(), modelObject);
+                            objectExitTracker = new ResourceStateLogger(modelObject.ResultsWriter().c(), GetModelObject().GetFacilityModel().GetResourceStateExpressions(), modelObject);
                             capacityTracker = new ResourceCapacityTracker(modelObject.ResultsWriter().D(), GetModelObject().GetFacilityModel().Ck(), modelObject);
                             constraintRecorder = new ConstraintRecorder(modelObject.ResultsWriter().d(), GetModelObject().GetFacilityModel().GetInitialSetup(), modelObject);
                             sequenceRecorder = new TaskStateLogTracker(modelObject.ResultsWriter().H(), GetModelObject().GetFacilityModel().GetCatalog(), modelObject);

@@ -64,7 +64,7 @@ namespace App.Bindings {
       // Callers loading a detached copy can suppress these subscriptions; the handlers assume aY()
       // is non-null, which is checked here.
       if (!suppressRecordEventConnections && _parent != null && _parent.GetFacilityModel() != null) {
-        _parent.GetFacilityModel().GetProcessDefinitions().ListChanged += __resourceStateLogChildListChanged;
+        _parent.GetFacilityModel().GetResourceStateExpressions().ListChanged += __resourceStateLogChildListChanged;
         _parent.GetFacilityModel().ResourceStates.AddInsertedHandler(__resourceStateLogChildInserted);
         _parent.GetFacilityModel().ResourceStates.AddChangedHandler(___resourceStateLogChildRemoved);
       }
@@ -83,7 +83,7 @@ namespace App.Bindings {
       // the resource state handlers.
       if (e.ListChangedType == ListChangedType.ItemChanged) {
         // Get the resource state log expression that got the set value.
-        ResourceStateLogExpression rslog = _parent.GetFacilityModel().GetProcessDefinitions()[e.NewIndex];
+        ResourceStateLogExpression rslog = _parent.GetFacilityModel().GetResourceStateExpressions()[e.NewIndex];
         // Rebind the entity states list for each item in the state log.
         foreach (IResourceStateRecordImpl r in this) {
           // Every record is rebound to the changed expression; the property name is passed through
@@ -178,7 +178,7 @@ namespace App.Bindings {
       // Without a parent only the fixed record columns and Duration are offered; one column per
       // state expression is appended in expression order.
       if (_parent != null) {
-        foreach (ResourceStateLogExpression prop in _parent.GetFacilityModel().GetProcessDefinitions()) {
+        foreach (ResourceStateLogExpression prop in _parent.GetFacilityModel().GetResourceStateExpressions()) {
           // Add an item base on the ResourceStateLogRecord.
           list.Add(new ExpressionPropertyDescriptor<ResourceStateLogExpression, IResourceStateRecordImpl>(prop, _parent));
         }
@@ -200,7 +200,7 @@ namespace App.Bindings {
     /// Log expressions and bindings are exposed only when the export settings allow it; otherwise
     /// callers get null.
     /// </summary>
-    public GalteZa.ILogExpressions RuntimeLogExpressions => ExportSettings.A(_parent.aZ()).Bj() ? _parent.GetFacilityModel().GetProcessDefinitions() : null;
+    public GalteZa.ILogExpressions RuntimeLogExpressions => ExportSettings.A(_parent.aZ()).Bj() ? _parent.GetFacilityModel().GetResourceStateExpressions() : null;
 
     public GalteZa.IDataExportBindings ExportBindings => ExportSettings.A(_parent.aZ()).Bk() ? _parent.GetFacilityModel().Ct() : null;
 

@@ -81,7 +81,7 @@ namespace App.Facility
 			internal App.Bindings.ResourceLogExpressionList SelectDerivedCollectionA(FacilityModel model) => SelectCollectionA(model);
 			internal object SelectDerivedCollectionA(IModelLogs logs) => SelectCollectionA(logs);
 			internal object SelectDerivedCollectionA(IRowFilter filter) => null;
-			internal App.Bindings.ResourceStateExpressionList SelectCollectionB(FacilityModel model) => model.GetProcessDefinitions();
+			internal App.Bindings.ResourceStateExpressionList SelectCollectionB(FacilityModel model) => model.GetResourceStateExpressions();
 			internal object SelectCollectionB(IModelLogs logs) => logs.c();
 			internal object SelectCollectionB(IRowFilter filter) => null;
 			internal App.Bindings.ResourceStateExpressionList SelectDerivedCollectionB(FacilityModel model) => SelectCollectionB(model);

@@ -73,13 +73,13 @@ namespace App.Facility
 
     public ResourceStateLogExpression CreateTask()
     {
-      return GetProcessDefinitions().AddNew();
+      return GetResourceStateExpressions().AddNew();
     }
 
     public void DeleteTask( ResourceStateLogExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetProcessDefinitions().Remove( expression );
+        GetResourceStateExpressions().Remove( expression );
     }
 
     public CapacityLogExpression CreateLink2()

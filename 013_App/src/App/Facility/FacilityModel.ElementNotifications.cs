@@ -989,9 +989,9 @@ namespace App.Facility
             {
                 this.GetResourceUsageLogs().Add(current);
             }
-            foreach (var current in source.GetProcessDefinitions())
+            foreach (var current in source.GetResourceStateExpressions())
             {
-                this.GetProcessDefinitions().Add(current);
+                this.GetResourceStateExpressions().Add(current);
             }
             foreach (var current in source.GetCapacityLogs())
             {

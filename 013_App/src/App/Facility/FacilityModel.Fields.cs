@@ -81,7 +81,7 @@ namespace App.Facility
       // Only the resource usage and task containers get capture and restore callbacks. Every other
       // container passes null for both.
       this.ResourceUsages = new LogExpressionContainer<ResourceUsageLogExpression>(this, this.GetResourceUsageSchema(), DelegateCache.Instance.SelectCollectionA, this.TakeMatchingUsageExpressions, this.RestoreUsageExpressions);
-      this.ResourceStates = new LogExpressionContainer<ResourceStateLogExpression>(this, this.GetProcessDefinitions(), DelegateCache.Instance.SelectCollectionB, null, null);
+      this.ResourceStates = new LogExpressionContainer<ResourceStateLogExpression>(this, this.GetResourceStateExpressions(), DelegateCache.Instance.SelectCollectionB, null, null);
       this.ResourceCapacities = new LogExpressionContainer<CapacityLogExpression>(this, this.GetResourceCapacitySchema(), DelegateCache.Instance.SelectCollectionC, null, null);
       this.Tasks = new LogExpressionContainer<TaskLogExpression>(this, this.GetExperimentsStore(), DelegateCache.Instance.SelectCollectionD, this.TakeMatchingExpressions, this.RestoreExpressions);
       this.TaskStates = new LogExpressionContainer<ProcessCollection>(this, this.GetCatalog(), DelegateCache.Instance.SelectCollectionE, null, null);
@@ -98,7 +98,7 @@ namespace App.Facility
       this.Nodes = new ExternalNodeCollection(this);
       this.Initialize(runner, typeGuid, true, null);
       this.ProcessDefinitions = new ExpressionTableSource<ResourceUsageLogExpression>("Resource Usage Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionA), this.GetResourceUsageSchema(), this.ResourceUsages, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionA));
-      this.ResourceStateLog = new ExpressionTableSource<ResourceStateLogExpression>("Resource State Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionB), this.GetProcessDefinitions(), this.ResourceStates, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionB));
+      this.ResourceStateLog = new ExpressionTableSource<ResourceStateLogExpression>("Resource State Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionB), this.GetResourceStateExpressions(), this.ResourceStates, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionB));
       this.ResourceCapacityLog = new ExpressionTableSource<CapacityLogExpression>("Resource Capacity Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionC), this.GetResourceCapacitySchema(), this.ResourceCapacities, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionC));
       this.TaskLog = new ExpressionTableSource<TaskLogExpression>("Task Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionD), this.GetExperimentsStore(), this.Tasks, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionD));
       this.TaskStateLog = new ExpressionTableSource<ProcessCollection>("Task State Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionE), this.GetCatalog(), this.TaskStates, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionE));
@@ -147,7 +147,7 @@ namespace App.Facility
         this.PathFinder = new PathFinder(this);
         this.ConnectionRegistry = new PackageScanner(this);
         this.ResourceUsages = new LogExpressionContainer<ResourceUsageLogExpression>(this, this.GetResourceUsageSchema(), DelegateCache.Instance.SelectDerivedCollectionA, this.TakeMatchingUsageExpressions, this.RestoreUsageExpressions);
-        this.ResourceStates = new LogExpressionContainer<ResourceStateLogExpression>(this, this.GetProcessDefinitions(), DelegateCache.Instance.SelectDerivedCollectionB, null, null);
+        this.ResourceStates = new LogExpressionContainer<ResourceStateLogExpression>(this, this.GetResourceStateExpressions(), DelegateCache.Instance.SelectDerivedCollectionB, null, null);
         this.ResourceCapacities = new LogExpressionContainer<CapacityLogExpression>(this, this.GetResourceCapacitySchema(), DelegateCache.Instance.SelectDerivedCollectionC, null, null);
         this.Tasks = new LogExpressionContainer<TaskLogExpression>(this, this.GetExperimentsStore(), DelegateCache.Instance.SelectDerivedCollectionD, this.TakeMatchingExpressions, this.RestoreExpressions);
         this.TaskStates = new LogExpressionContainer<ProcessCollection>(this, this.GetCatalog(), DelegateCache.Instance.SelectDerivedCollectionE, null, null);
@@ -172,7 +172,7 @@ namespace App.Facility
         // constructor passes true.
         this.Initialize(runner, Guid.NewGuid(), false, parentClass);
         this.ProcessDefinitions = new ExpressionTableSource<ResourceUsageLogExpression>("Resource Usage Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectDerivedCollectionA), this.GetResourceUsageSchema(), this.ResourceUsages, new Func<IRowFilter, object>(DelegateCache.Instance.SelectDerivedCollectionA));
-        this.ResourceStateLog = new ExpressionTableSource<ResourceStateLogExpression>("Resource State Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectDerivedCollectionB), this.GetProcessDefinitions(), this.ResourceStates, new Func<IRowFilter, object>(DelegateCache.Instance.SelectDerivedCollectionB));
+        this.ResourceStateLog = new ExpressionTableSource<ResourceStateLogExpression>("Resource State Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectDerivedCollectionB), this.GetResourceStateExpressions(), this.ResourceStates, new Func<IRowFilter, object>(DelegateCache.Instance.SelectDerivedCollectionB));
         this.ResourceCapacityLog = new ExpressionTableSource<CapacityLogExpression>("Resource Capacity Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectDerivedCollectionC), this.GetResourceCapacitySchema(), this.ResourceCapacities, new Func<IRowFilter, object>(DelegateCache.Instance.SelectDerivedCollectionC));
         this.TaskLog = new ExpressionTableSource<TaskLogExpression>("Task Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectDerivedCollectionD), this.GetExperimentsStore(), this.Tasks, new Func<IRowFilter, object>(DelegateCache.Instance.SelectDerivedCollectionD));
         this.TaskStateLog = new ExpressionTableSource<ProcessCollection>("Task State Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectDerivedCollectionE), this.GetCatalog(), this.TaskStates, new Func<IRowFilter, object>(DelegateCache.Instance.SelectDerivedCollectionE));

@@ -384,7 +384,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (ResourceStateLogExpression expression in GetProcessDefinitions())
+      foreach (ResourceStateLogExpression expression in GetResourceStateExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -568,7 +568,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (ResourceStateLogExpression expression in GetProcessDefinitions())
+      foreach (ResourceStateLogExpression expression in GetResourceStateExpressions())
       {
         expression.NotifyUnitsChanged();
       }

@@ -404,7 +404,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public ResourceLogExpressionList Ci() => GetResourceLogExpressions();
 
-	public ResourceStateExpressionList CK() => GetProcessDefinitions();
+	public ResourceStateExpressionList CK() => GetResourceStateExpressions();
 
 	public ConstraintExpressionList CN() => GetInitialSetup();
 

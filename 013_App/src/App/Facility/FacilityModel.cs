@@ -514,7 +514,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
         }
     }
 
-    public App.Bindings.ResourceStateExpressionList GetProcessDefinitions()
+    public App.Bindings.ResourceStateExpressionList GetResourceStateExpressions()
     {
         return ScheduleHelper;
     }

@@ -137,7 +137,7 @@ namespace App.Properties
                 throw new System.ArgumentNullException(nameof(columnName));
 
             // Names match case-insensitively; the record must have been added to a log.
-            var expression = log.GetHost().GetFacilityModel().GetProcessDefinitions().Find(e => String.Compare(e.GetName(), columnName, true) == 0);
+            var expression = log.GetHost().GetFacilityModel().GetResourceStateExpressions().Find(e => String.Compare(e.GetName(), columnName, true) == 0);
 
             return expression == null ? null : GetExpressionValue(expression, null);
         }

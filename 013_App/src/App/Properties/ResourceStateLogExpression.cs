@@ -24,11 +24,11 @@ namespace App.Properties {
     #region common implementation
 
     protected override int GetLogExpressionCount(FacilityModel modelEntityParent) {
-      return modelEntityParent.GetProcessDefinitions().Count;
+      return modelEntityParent.GetResourceStateExpressions().Count;
     }
     protected override bool HasNamedExpression(FacilityModel modelEntityParent, string expression) {
       // Names here are compared with ordinary string equality.
-      return modelEntityParent.GetProcessDefinitions().Find(expr => expr.GetName() == expression) != null;
+      return modelEntityParent.GetResourceStateExpressions().Find(expr => expr.GetName() == expression) != null;
     }
     /// <summary>
     /// Warning keys are formed from this prefix plus the expression specifics.
