@@ -675,7 +675,7 @@ namespace AddInRegistry
                     tallyRecordSink = new TallyRecordSink(modelObject.PlanResultsWriter().F(), GetModelObject().GetFacilityModel().GetCapacitySet(), modelObject);
                     materialUsageHandler = new MaterialUsageHandler(modelObject.PlanResultsWriter().f(), GetModelObject().GetFacilityModel().GetQueueSet(), modelObject);
                     inventoryRecordAdder = new InventoryRecordAdder(modelObject.PlanResultsWriter().G(), GetModelObject().GetFacilityModel().GetStateSet(), modelObject);
-                    taskRecordManager = new TaskRecordManager(modelObject.PlanResultsWriter().g(), GetModelObject().GetFacilityModel().GetExperimentsStore(), modelObject);
+                    taskRecordManager = new TaskRecordManager(modelObject.PlanResultsWriter().g(), GetModelObject().GetFacilityModel().GetTaskLogExpressions(), modelObject);
                     sequenceRecorder = new TaskStateLogTracker(modelObject.PlanResultsWriter().H(), GetModelObject().GetFacilityModel().GetCatalog(), modelObject);
                     objectEventRecorder = new ResourceInfoLogger(modelObject.PlanResultsWriter().h(), GetModelObject().GetFacilityModel().GetObjectRegistry(), modelObject);
                     periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.PlanResultsWriter().I(), GetModelObject().GetFacilityModel().GetDelaySet(), modelObject);
@@ -696,7 +696,7 @@ namespace AddInRegistry
                         if (logResources || logTransporters)
                         {
                             resourceUsageTracker = new ResourceUsageTracker(modelObject.ResultsWriter().C(), GetModelObject().GetFacilityModel().Ci(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnResourceUsageLogLarge) : null);
-                            taskRecordManager = new TaskRecordManager(modelObject.ResultsWriter().g(), GetModelObject().GetFacilityModel().GetExperimentsStore(), modelObject);
+                            taskRecordManager = new TaskRecordManager(modelObject.ResultsWriter().g(), GetModelObject().GetFacilityModel().GetTaskLogExpressions(), modelObject);
                             transporterUsageRecorder = new TransporterUsageRecorder(modelObject.ResultsWriter().E(), GetModelObject().GetFacilityModel().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
                             materialUsageHandler = new MaterialUsageHandler(modelObject.ResultsWriter().f(), GetModelObject().GetFacilityModel().GetQueueSet(), modelObject);
                             objectEventRecorder = new ResourceInfoLogger(modelObject.ResultsWriter().h(), GetModelObject().GetFacilityModel().GetObjectRegistry(), modelObject);

@@ -148,7 +148,7 @@ namespace Commands
             TaskRecord task;
             if((task=selected as TaskRecord)!=null)
             {
-                foreach(TaskLogExpression expression in ActiveRun.GetFacility().GetExperimentsStore())
+                foreach(TaskLogExpression expression in ActiveRun.GetFacility().GetTaskLogExpressions())
                 {
                     if(expression.DataFormat==(ExpressionDataFormat)6)
                     {
@@ -648,7 +648,7 @@ namespace Commands
                 TaskLogExpression prop=null;
                 if(rowName!=null&&rowName!=LocalizedStrings.GenericNoneSelectedPhrase())
                 {
-                    prop=run.GetFacility().GetExperimentsStore().FirstOrDefault<TaskLogExpression>(t => rowName.Equals(t.GetName()));
+                    prop=run.GetFacility().GetTaskLogExpressions().FirstOrDefault<TaskLogExpression>(t => rowName.Equals(t.GetName()));
                 }
                 this.GetProjectContext().UndoManager.ChangeValue(run.GetFacility(), description, run.GetFacility().FindElement(propertyName), prop, (facility, expression) => facility.SetElement(propertyName, expression));
             }
@@ -665,7 +665,7 @@ namespace Commands
             if(run!=null)
             {
                 var facility=run.GetFacility();
-                foreach(TaskLogExpression expression in facility.GetExperimentsStore())
+                foreach(TaskLogExpression expression in facility.GetTaskLogExpressions())
                 {
                     if(expression.GetShowInDropdowns())
                     {

@@ -56,7 +56,7 @@ namespace Logs
             // the caller has not asked to skip them.
             if (!skipExpressionHandlers && myExpressionHook != null && myExpressionHook.GetFacility() != null)
             {
-                myExpressionHook.GetFacility().GetExperimentsStore().ListChanged += OnLogExpressionsListChanged;
+                myExpressionHook.GetFacility().GetTaskLogExpressions().ListChanged += OnLogExpressionsListChanged;
                 myExpressionHook.GetFacility().Tasks.AddInsertedHandler(OnLogExpressionInserted);
                 myExpressionHook.GetFacility().Tasks.AddChangedHandler(OnLogExpressionRemoved);
             }
@@ -81,7 +81,7 @@ namespace Logs
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
                 // ReSharper disable once PossibleNullReferenceException
-                TaskLogExpression expression = myExpressionHook.GetFacility().GetExperimentsStore()[e.NewIndex];
+                TaskLogExpression expression = myExpressionHook.GetFacility().GetTaskLogExpressions()[e.NewIndex];
 
                 foreach (TaskRecord record in this)
                 {
@@ -176,7 +176,7 @@ namespace Logs
             // Expression columns come after the built-in ones, in store order.
             if (myExpressionHook != null)
             {
-                foreach (TaskLogExpression expression in myExpressionHook.GetFacility().GetExperimentsStore())
+                foreach (TaskLogExpression expression in myExpressionHook.GetFacility().GetTaskLogExpressions())
                 {
                     descriptors.Add(new ExpressionPropertyDescriptor<TaskLogExpression, TaskRecord>(expression, myExpressionHook));
                 }
@@ -207,7 +207,7 @@ namespace Logs
             get
             {
                 ExportSettings settings = ExportSettings.For(myExpressionHook.GetExportOptions());
-                return settings.LogExpressionsEnabled() ? myExpressionHook.GetFacility().GetExperimentsStore() : null;
+                return settings.LogExpressionsEnabled() ? myExpressionHook.GetFacility().GetTaskLogExpressions() : null;
             }
         }
 

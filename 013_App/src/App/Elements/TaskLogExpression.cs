@@ -20,12 +20,12 @@ namespace App.Elements
 
         protected override int GetLogExpressionCount(FacilityModel facility)
         {
-            return facility.GetExperimentsStore().Count;
+            return facility.GetTaskLogExpressions().Count;
         }
 
         protected override bool HasNamedExpression(FacilityModel facility, string name)
         {
-            return facility.GetExperimentsStore().Find(x => x.GetName() == name) != null;
+            return facility.GetTaskLogExpressions().Find(x => x.GetName() == name) != null;
         }
 
         protected override bool SupportsGanttShowInTooltips

@@ -93,7 +93,7 @@ namespace App.Facility
 			internal App.Bindings.CapacityLogExpressionCollection SelectDerivedCollectionC(FacilityModel model) => SelectCollectionC(model);
 			internal object SelectDerivedCollectionC(IModelLogs logs) => SelectCollectionC(logs);
 			internal object SelectDerivedCollectionC(IRowFilter filter) => null;
-			internal global::Logs.TaskLogExpressionCollection SelectCollectionD(FacilityModel model) => model.GetExperimentsStore();
+			internal global::Logs.TaskLogExpressionCollection SelectCollectionD(FacilityModel model) => model.GetTaskLogExpressions();
 			internal object SelectCollectionD(IModelLogs logs) => logs.g();
 			internal object SelectCollectionD(IRowFilter filter) => null;
 			internal global::Logs.TaskLogExpressionCollection SelectDerivedCollectionD(FacilityModel model) => SelectCollectionD(model);

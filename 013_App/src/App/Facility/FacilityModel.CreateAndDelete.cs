@@ -95,13 +95,13 @@ namespace App.Facility
 
     public TaskLogExpression CreateNode()
     {
-      return GetExperimentsStore().AddNew();
+      return GetTaskLogExpressions().AddNew();
     }
 
     public void DeleteNode( TaskLogExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetExperimentsStore().Remove( expression );
+        GetTaskLogExpressions().Remove( expression );
     }
 
     public ProcessCollection CreateConnector()

@@ -997,9 +997,9 @@ namespace App.Facility
             {
                 this.GetCapacityLogs().Add(current);
             }
-            foreach (var current in source.GetExperimentsStore())
+            foreach (var current in source.GetTaskLogExpressions())
             {
-                this.GetExperimentsStore().Add(current);
+                this.GetTaskLogExpressions().Add(current);
             }
             foreach (var current in source.GetCatalog())
             {

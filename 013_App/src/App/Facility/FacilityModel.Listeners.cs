@@ -398,7 +398,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (TaskLogExpression expression in GetExperimentsStore())
+      foreach (TaskLogExpression expression in GetTaskLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -578,7 +578,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (TaskLogExpression expression in GetExperimentsStore())
+      foreach (TaskLogExpression expression in GetTaskLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }

@@ -448,7 +448,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public PackageScanner GetDependencyHandler() => ConnectionRegistry;
 
-	public TaskLogExpressionCollection CL() => GetExperimentsStore();
+	public TaskLogExpressionCollection CL() => GetTaskLogExpressions();
 
 	public UserFunctionTableCollection CH() => GetUserFunctionTables();
 

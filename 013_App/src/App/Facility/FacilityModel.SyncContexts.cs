@@ -1483,7 +1483,7 @@ namespace App.Facility
                 // empty or blank key.
                 if (!string.IsNullOrWhiteSpace(propertyReader.Purpose))
                 {
-                    global::App.Elements.TaskLogExpression expression = this.Model.GetExperimentsStore().Find(new System.Predicate<global::App.Elements.TaskLogExpression>(propertyReader.MatchesName));
+                    global::App.Elements.TaskLogExpression expression = this.Model.GetTaskLogExpressions().Find(new System.Predicate<global::App.Elements.TaskLogExpression>(propertyReader.MatchesName));
                     // An expression stored earlier under the same purpose is replaced, not
                     // duplicated.
                     if (expression != null)

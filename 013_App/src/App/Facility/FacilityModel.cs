@@ -524,7 +524,7 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
         return TokenHelper;
     }
 
-    public global::Logs.TaskLogExpressionCollection GetExperimentsStore()
+    public global::Logs.TaskLogExpressionCollection GetTaskLogExpressions()
     {
         return LinkHelper;
     }

@@ -58,14 +58,14 @@ namespace App.ViewStates
         public override ExportableLogBase ExportableLog => GetProject().GetFacility().GetTaskLogTable();
 
         public override LogExpressionCollection<TaskLogExpression> LogExpressions =>
-            GetProject().GetFacility().GetExperimentsStore();
+            GetProject().GetFacility().GetTaskLogExpressions();
 
         public override void AddExpression()
         {
             // The add goes through the command queue rather than straight into the store, so it
             // can be undone.
             GetAppUI().GetProjectContext().Commands.Enqueue(
-                new AddItemCommand<TaskLogExpression>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetExperimentsStore(), LocalizedStrings.AddTaskLogExpression()));
+                new AddItemCommand<TaskLogExpression>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetTaskLogExpressions(), LocalizedStrings.AddTaskLogExpression()));
         }
 
         public override bool CanRemoveActiveExpression => activeExpression != null && activeExpression.IsOwnedBy(SelectionContext);
@@ -75,7 +75,7 @@ namespace App.ViewStates
             if (CanRemoveActiveExpression)
             {
                 GetAppUI().GetProjectContext().Commands.Enqueue(
-                    new RemoveItemCommand<TaskLogExpression>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetExperimentsStore(), activeExpression as TaskLogExpression, LocalizedStrings.RemoveTaskLogExpression()));
+                    new RemoveItemCommand<TaskLogExpression>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetTaskLogExpressions(), activeExpression as TaskLogExpression, LocalizedStrings.RemoveTaskLogExpression()));
 
                 // The active expression is cleared as soon as the removal is queued, so the view
                 // no longer points at a column that is about to leave the store.
@@ -93,7 +93,7 @@ namespace App.ViewStates
             // ActivateObject below.
             if (fieldName != null && GetEnvironment().OwnsActiveObject())
             {
-                foreach (TaskLogExpression field in GetProject().GetFacility().GetExperimentsStore())
+                foreach (TaskLogExpression field in GetProject().GetFacility().GetTaskLogExpressions())
                 {
                     if (field.GetName() == fieldName)
                     {
