@@ -676,7 +676,7 @@ namespace AddInRegistry
                     materialUsageHandler = new MaterialUsageHandler(modelObject.PlanResultsWriter().f(), GetModelObject().GetFacilityModel().GetQueueSet(), modelObject);
                     inventoryRecordAdder = new InventoryRecordAdder(modelObject.PlanResultsWriter().G(), GetModelObject().GetFacilityModel().GetStateSet(), modelObject);
                     taskRecordManager = new TaskRecordManager(modelObject.PlanResultsWriter().g(), GetModelObject().GetFacilityModel().GetTaskLogExpressions(), modelObject);
-                    sequenceRecorder = new TaskStateLogTracker(modelObject.PlanResultsWriter().H(), GetModelObject().GetFacilityModel().GetCatalog(), modelObject);
+                    sequenceRecorder = new TaskStateLogTracker(modelObject.PlanResultsWriter().H(), GetModelObject().GetFacilityModel().GetTaskStateLogExpressions(), modelObject);
                     objectEventRecorder = new ResourceInfoLogger(modelObject.PlanResultsWriter().h(), GetModelObject().GetFacilityModel().GetObjectRegistry(), modelObject);
                     periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.PlanResultsWriter().I(), GetModelObject().GetFacilityModel().GetDelaySet(), modelObject);
                     statisticRecordSink = new StatisticRecordSink(modelObject.PlanResultsWriter().i(), GetModelObject().GetFacilityModel().GetWorkSet(), modelObject);
@@ -707,7 +707,7 @@ namespace AddInRegistry
                             objectExitTracker = new ResourceStateLogger(modelObject.ResultsWriter().c(), GetModelObject().GetFacilityModel().GetResourceStateExpressions(), modelObject);
                             capacityTracker = new ResourceCapacityTracker(modelObject.ResultsWriter().D(), GetModelObject().GetFacilityModel().Ck(), modelObject);
                             constraintRecorder = new ConstraintRecorder(modelObject.ResultsWriter().d(), GetModelObject().GetFacilityModel().GetInitialSetup(), modelObject);
-                            sequenceRecorder = new TaskStateLogTracker(modelObject.ResultsWriter().H(), GetModelObject().GetFacilityModel().GetCatalog(), modelObject);
+                            sequenceRecorder = new TaskStateLogTracker(modelObject.ResultsWriter().H(), GetModelObject().GetFacilityModel().GetTaskStateLogExpressions(), modelObject);
                             inventoryRecordAdder = new InventoryRecordAdder(modelObject.ResultsWriter().G(), GetModelObject().GetFacilityModel().GetStateSet(), modelObject);
                         }
 

@@ -77,7 +77,7 @@ namespace Logs
 			// Schedule logs do not subscribe to expression changes and get no updates from them.
 			if (!isForSchedule && this.taskStateLogbook != null && this.taskStateLogbook.GetFacilityModel() != null)
 			{
-				this.taskStateLogbook.GetFacilityModel().GetCatalog().ListChanged += LogExpressionListChanged;
+				this.taskStateLogbook.GetFacilityModel().GetTaskStateLogExpressions().ListChanged += LogExpressionListChanged;
 				this.taskStateLogbook.GetFacilityModel().TaskStates.AddInsertedHandler(LogColumnCollectionInserted);
 				this.taskStateLogbook.GetFacilityModel().TaskStates.AddChangedHandler(LogColumnCollectionRemoved);
 			}
@@ -105,7 +105,7 @@ namespace Logs
 				return;
 			}
 
-			ProcessCollection logColulmnExpression = taskStateLogbook.GetFacilityModel().GetCatalog()[e.NewIndex];
+			ProcessCollection logColulmnExpression = taskStateLogbook.GetFacilityModel().GetTaskStateLogExpressions()[e.NewIndex];
 			foreach (var record in this)
 			{
 				record.ExpressionValues.RemoveMatching(logColulmnExpression, e.PropertyDescriptor?.Name);
@@ -187,7 +187,7 @@ namespace Logs
 
 			if (taskStateLogbook != null)
 			{
-				foreach (var logExpression in taskStateLogbook.GetFacilityModel().GetCatalog())
+				foreach (var logExpression in taskStateLogbook.GetFacilityModel().GetTaskStateLogExpressions())
 				{
 					newProperties.Add(new ExpressionPropertyDescriptor<ProcessCollection, TaskStateRecord>(logExpression, taskStateLogbook));
 				}
@@ -208,7 +208,7 @@ namespace Logs
 			return new CastEnumerator<TaskStateRecord, ITaskStateRecord>(this.Items);
 		}
 
-		public ILogExpressions RuntimeLogExpressions => ExportSettings.A(taskStateLogbook.aZ()).Bj() ? taskStateLogbook.GetFacilityModel().GetCatalog() : null;
+		public ILogExpressions RuntimeLogExpressions => ExportSettings.A(taskStateLogbook.aZ()).Bj() ? taskStateLogbook.GetFacilityModel().GetTaskStateLogExpressions() : null;
 
 		public IDataExportBindings ExportBindings => ExportSettings.A(taskStateLogbook.aZ()).Bk() ? taskStateLogbook.GetFacilityModel().CV() : null;
 

@@ -195,7 +195,7 @@ namespace Logs
             }
 
             // Column names are matched ignoring case.
-            var logExpression = myOwner.GetOwner().GetFacility().GetCatalog().Find(a => string.Compare(a.GetName(), columnName, true) == 0);
+            var logExpression = myOwner.GetOwner().GetFacility().GetTaskStateLogExpressions().Find(a => string.Compare(a.GetName(), columnName, true) == 0);
             if (logExpression == null)
             {
                 return null;

@@ -18,12 +18,12 @@ namespace App.Elements
 
 		protected override int GetLogExpressionCount(FacilityModel nmf)
 		{
-			return nmf.GetCatalog().Count;
+			return nmf.GetTaskStateLogExpressions().Count;
 		}
 
 		protected override bool HasNamedExpression(FacilityModel nmf, string nameToCheck)
 		{
-			return nmf.GetCatalog().Find(r => r.GetName() == nameToCheck) != null;
+			return nmf.GetTaskStateLogExpressions().Find(r => r.GetName() == nameToCheck) != null;
 		}
 
 		internal static ProcessCollection FromXml(XmlReader xR, LoadContext StV, FacilityModel SfL)

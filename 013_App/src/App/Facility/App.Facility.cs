@@ -99,7 +99,7 @@ namespace App.Facility
 			internal global::Logs.TaskLogExpressionCollection SelectDerivedCollectionD(FacilityModel model) => SelectCollectionD(model);
 			internal object SelectDerivedCollectionD(IModelLogs logs) => SelectCollectionD(logs);
 			internal object SelectDerivedCollectionD(IRowFilter filter) => null;
-			internal global::Constraints.TaskStateLogExpressionCollection SelectCollectionE(FacilityModel model) => model.GetCatalog();
+			internal global::Constraints.TaskStateLogExpressionCollection SelectCollectionE(FacilityModel model) => model.GetTaskStateLogExpressions();
 			internal object SelectCollectionE(IModelLogs logs) => logs.H();
 			internal object SelectCollectionE(IRowFilter filter) => null;
 			internal global::Constraints.TaskStateLogExpressionCollection SelectDerivedCollectionE(FacilityModel model) => SelectCollectionE(model);

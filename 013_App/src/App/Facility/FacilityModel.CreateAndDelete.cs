@@ -106,13 +106,13 @@ namespace App.Facility
 
     public ProcessCollection CreateConnector()
     {
-      return GetCatalog().AddNew();
+      return GetTaskStateLogExpressions().AddNew();
     }
 
     public void DeleteConnector( ProcessCollection expression )
     {
       if ( expression.GetOwner() == this )
-        GetCatalog().Remove( expression );
+        GetTaskStateLogExpressions().Remove( expression );
     }
 
     public InfoLogExpression CreateResource()

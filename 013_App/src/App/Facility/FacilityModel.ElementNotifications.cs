@@ -1001,9 +1001,9 @@ namespace App.Facility
             {
                 this.GetTaskLogExpressions().Add(current);
             }
-            foreach (var current in source.GetCatalog())
+            foreach (var current in source.GetTaskStateLogExpressions())
             {
-                this.GetCatalog().Add(current);
+                this.GetTaskStateLogExpressions().Add(current);
             }
             foreach (var current in source.GetObjectRegistry())
             {

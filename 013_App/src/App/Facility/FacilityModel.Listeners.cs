@@ -405,7 +405,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (ProcessCollection expression in GetCatalog())
+      foreach (ProcessCollection expression in GetTaskStateLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -583,7 +583,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (ProcessCollection expression in GetCatalog())
+      foreach (ProcessCollection expression in GetTaskStateLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }

@@ -97,7 +97,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return Parsing.XmlHelper.ReadElements(expressionReader.Reader, ActiveTaskLogExpressions, (Parsing.XmlHelper.ElementReadAction)null, expressionReader.Load);
 	}
 
-	public global::Constraints.TaskStateLogExpressionCollection GetCatalog()
+	public global::Constraints.TaskStateLogExpressionCollection GetTaskStateLogExpressions()
 	{
 		return ResourceHelper;
 	}
@@ -418,7 +418,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public PeriodicTallyLogExpressions CR() => GetElementSet();
 
-	public global::Constraints.TaskStateLogExpressionCollection CM() => GetCatalog();
+	public global::Constraints.TaskStateLogExpressionCollection CM() => GetTaskStateLogExpressions();
 
 	public TransporterUsageLogExpressionList Cn() => GetRunSetup();
 

@@ -54,12 +54,12 @@ namespace App.ViewStates
         public override ExportableLogBase ExportableLog => GetProject().GetFacility().GetTaskStateLogTable();
 
         public override LogExpressionCollection<ProcessCollection> LogExpressions =>
-            GetProject().GetFacility().GetCatalog();
+            GetProject().GetFacility().GetTaskStateLogExpressions();
 
         public override void AddExpression()
         {
             GetAppUI().GetProjectContext().Commands.Enqueue(
-                new AddItemCommand<ProcessCollection>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetCatalog(), LocalizedStrings.AddTaskStateLogExpression()));
+                new AddItemCommand<ProcessCollection>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetTaskStateLogExpressions(), LocalizedStrings.AddTaskStateLogExpression()));
         }
 
         public override bool CanRemoveActiveExpression => activeExpression != null && activeExpression.IsOwnedBy(SelectionContext);
@@ -69,7 +69,7 @@ namespace App.ViewStates
             if (CanRemoveActiveExpression)
             {
                 GetAppUI().GetProjectContext().Commands.Enqueue(
-                    new RemoveItemCommand<ProcessCollection>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetCatalog(), activeExpression as ProcessCollection, LocalizedStrings.RemoveTaskStateLogExpression()));
+                    new RemoveItemCommand<ProcessCollection>(GetAppUI(), GetProject().GetFacility(), GetProject().GetFacility().GetTaskStateLogExpressions(), activeExpression as ProcessCollection, LocalizedStrings.RemoveTaskStateLogExpression()));
 
                 // The selection is cleared once the undoable removal is queued.
                 activeExpression = null;
@@ -85,7 +85,7 @@ namespace App.ViewStates
             // Otherwise the selection is cleared.
             if (fieldName != null && GetEnvironment().OwnsActiveObject())
             {
-                foreach (ProcessCollection field in GetProject().GetFacility().GetCatalog())
+                foreach (ProcessCollection field in GetProject().GetFacility().GetTaskStateLogExpressions())
                 {
                     if (field.GetName() == fieldName)
                     {
