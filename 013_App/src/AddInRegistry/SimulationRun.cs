@@ -677,7 +677,7 @@ namespace AddInRegistry
                     inventoryRecordAdder = new InventoryRecordAdder(modelObject.PlanResultsWriter().G(), GetModelObject().GetFacilityModel().GetStateSet(), modelObject);
                     taskRecordManager = new TaskRecordManager(modelObject.PlanResultsWriter().g(), GetModelObject().GetFacilityModel().GetTaskLogExpressions(), modelObject);
                     sequenceRecorder = new TaskStateLogTracker(modelObject.PlanResultsWriter().H(), GetModelObject().GetFacilityModel().GetTaskStateLogExpressions(), modelObject);
-                    objectEventRecorder = new ResourceInfoLogger(modelObject.PlanResultsWriter().h(), GetModelObject().GetFacilityModel().GetObjectRegistry(), modelObject);
+                    objectEventRecorder = new ResourceInfoLogger(modelObject.PlanResultsWriter().h(), GetModelObject().GetFacilityModel().GetInfoLogExpressions(), modelObject);
                     periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.PlanResultsWriter().I(), GetModelObject().GetFacilityModel().GetDelaySet(), modelObject);
                     statisticRecordSink = new StatisticRecordSink(modelObject.PlanResultsWriter().i(), GetModelObject().GetFacilityModel().GetWorkSet(), modelObject);
                     periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.PlanResultsWriter().J(), GetModelObject().GetFacilityModel().GetElementSet(), modelObject);
@@ -699,7 +699,7 @@ namespace AddInRegistry
                             taskRecordManager = new TaskRecordManager(modelObject.ResultsWriter().g(), GetModelObject().GetFacilityModel().GetTaskLogExpressions(), modelObject);
                             transporterUsageRecorder = new TransporterUsageRecorder(modelObject.ResultsWriter().E(), GetModelObject().GetFacilityModel().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
                             materialUsageHandler = new MaterialUsageHandler(modelObject.ResultsWriter().f(), GetModelObject().GetFacilityModel().GetQueueSet(), modelObject);
-                            objectEventRecorder = new ResourceInfoLogger(modelObject.ResultsWriter().h(), GetModelObject().GetFacilityModel().GetObjectRegistry(), modelObject);
+                            objectEventRecorder = new ResourceInfoLogger(modelObject.ResultsWriter().h(), GetModelObject().GetFacilityModel().GetInfoLogExpressions(), modelObject);
                         }
 
                         if (logResources)

@@ -105,7 +105,7 @@ namespace App.Facility
 			internal global::Constraints.TaskStateLogExpressionCollection SelectDerivedCollectionE(FacilityModel model) => SelectCollectionE(model);
 			internal object SelectDerivedCollectionE(IModelLogs logs) => SelectCollectionE(logs);
 			internal object SelectDerivedCollectionE(IRowFilter filter) => null;
-			internal App.Bindings.InfoLogExpressionCollection SelectCollectionF(FacilityModel model) => model.GetObjectRegistry();
+			internal App.Bindings.InfoLogExpressionCollection SelectCollectionF(FacilityModel model) => model.GetInfoLogExpressions();
 			internal object SelectCollectionF(IModelLogs logs) => logs.h();
 			internal object SelectCollectionF(IRowFilter filter) => null;
 			internal App.Bindings.InfoLogExpressionCollection SelectDerivedCollectionF(FacilityModel model) => SelectCollectionF(model);

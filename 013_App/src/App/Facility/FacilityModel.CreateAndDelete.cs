@@ -117,13 +117,13 @@ namespace App.Facility
 
     public InfoLogExpression CreateResource()
     {
-      return GetObjectRegistry().AddNew();
+      return GetInfoLogExpressions().AddNew();
     }
 
     public void DeleteResource( InfoLogExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetObjectRegistry().Remove( expression );
+        GetInfoLogExpressions().Remove( expression );
     }
 
     public ConstraintLogExpression CreateSource()

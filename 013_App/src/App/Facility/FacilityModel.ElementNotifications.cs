@@ -1005,9 +1005,9 @@ namespace App.Facility
             {
                 this.GetTaskStateLogExpressions().Add(current);
             }
-            foreach (var current in source.GetObjectRegistry())
+            foreach (var current in source.GetInfoLogExpressions())
             {
-                this.GetObjectRegistry().Add(current);
+                this.GetInfoLogExpressions().Add(current);
             }
             foreach (var current in source.GetInitialSetup())
             {

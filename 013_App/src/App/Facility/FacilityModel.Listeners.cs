@@ -412,7 +412,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (InfoLogExpression expression in GetObjectRegistry())
+      foreach (InfoLogExpression expression in GetInfoLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -588,7 +588,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (InfoLogExpression expression in GetObjectRegistry())
+      foreach (InfoLogExpression expression in GetInfoLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }

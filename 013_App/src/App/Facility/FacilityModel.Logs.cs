@@ -102,7 +102,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return ResourceHelper;
 	}
 
-	public InfoLogExpressionCollection GetObjectRegistry()
+	public InfoLogExpressionCollection GetInfoLogExpressions()
 	{
 		return ConnectorHelper;
 	}
@@ -408,7 +408,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public ConstraintExpressionList CN() => GetInitialSetup();
 
-	public InfoLogExpressionCollection Cm() => GetObjectRegistry();
+	public InfoLogExpressionCollection Cm() => GetInfoLogExpressions();
 
 	public CapacityLogExpressionCollection Ck() => GetCapacityLogExpressions();
 

@@ -151,7 +151,7 @@ namespace App.Bindings
             // "Util" and "UTIL" find the same expression.
             if (columnName == null) throw new ArgumentNullException(nameof(columnName));
 
-            var logExpression = owningLog.GetContainer().GetFacilityModel().GetObjectRegistry()
+            var logExpression = owningLog.GetContainer().GetFacilityModel().GetInfoLogExpressions()
                 .Find(zz => string.Compare(zz.GetName(), columnName, true) == 0);
 
             // An unknown name throws here. The IRuntimeLogRecord version below returns null for
@@ -166,7 +166,7 @@ namespace App.Bindings
             if (columnName == null)
                 throw new ArgumentNullException(nameof(columnName));
 
-            var logExpression = owningLog.GetContainer().GetFacilityModel().GetObjectRegistry()
+            var logExpression = owningLog.GetContainer().GetFacilityModel().GetInfoLogExpressions()
                 .Find(zz => string.Compare(zz.GetName(), columnName, true) == 0);
 
             // For the runtime log interface, a missing column gives null and does not throw.
@@ -218,7 +218,7 @@ namespace App.Bindings
             // hears about column changes.
             if (!noAutoWire && this.site != null && this.site.GetFacilityModel() != null)
             {
-                this.site.GetFacilityModel().GetObjectRegistry().ListChanged += CustomColumns_ListChanged;
+                this.site.GetFacilityModel().GetInfoLogExpressions().ListChanged += CustomColumns_ListChanged;
                 this.site.GetFacilityModel().ResourceInfos.AddInsertedHandler(CustomColumns_Inserted);
                 this.site.GetFacilityModel().ResourceInfos.AddChangedHandler(CustomColumns_Removed);
             }
@@ -233,7 +233,7 @@ namespace App.Bindings
                 // For an ItemChanged event, NewIndex is used to find the changed expression in the
                 // registry. Cached values for it are cleared in every row, limited to the changed
                 // property when one is named, before grids are told the column changed.
-                var expressionChanged = site.GetFacilityModel().GetObjectRegistry()[e.NewIndex];
+                var expressionChanged = site.GetFacilityModel().GetInfoLogExpressions()[e.NewIndex];
                 foreach (var r in this)
                     r.ExpressionValues.RemoveMatching(expressionChanged, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
 
@@ -306,7 +306,7 @@ namespace App.Bindings
 
             if (site != null)
             {
-                foreach (var customLogExpressionColumn in site.GetFacilityModel().GetObjectRegistry())
+                foreach (var customLogExpressionColumn in site.GetFacilityModel().GetInfoLogExpressions())
                     dynamicCollection.Add(new ExpressionPropertyDescriptor<InfoLogExpression, ResourceRecord2>(customLogExpressionColumn, site));
             }
 
@@ -322,7 +322,7 @@ namespace App.Bindings
 
         #region Implementation of IRuntimeLog<IResourceInfoRecord>.
         public ILogExpressions RuntimeLogExpressions =>
-          ExportSettings.A(site.aZ()).Bj() ? site.GetFacilityModel().GetObjectRegistry() : (ILogExpressions)null;
+          ExportSettings.A(site.aZ()).Bj() ? site.GetFacilityModel().GetInfoLogExpressions() : (ILogExpressions)null;
 
         public IDataExportBindings ExportBindings =>
           ExportSettings.A(site.aZ()).Bk() ? site.GetFacilityModel().Cv() : (IDataExportBindings)null;
@@ -791,9 +791,9 @@ namespace App.Properties
         {
         }
 
-        protected override int GetLogExpressionCount(FacilityModel processOrContainer) => processOrContainer.GetObjectRegistry().Count;
+        protected override int GetLogExpressionCount(FacilityModel processOrContainer) => processOrContainer.GetInfoLogExpressions().Count;
 
-        protected override bool HasNamedExpression(FacilityModel processOrContainer, string name) => processOrContainer.GetObjectRegistry().Find(lf => lf.GetName() == name) != null;
+        protected override bool HasNamedExpression(FacilityModel processOrContainer, string name) => processOrContainer.GetInfoLogExpressions().Find(lf => lf.GetName() == name) != null;
 
         protected override bool SupportsEvaluationType => false;
 
