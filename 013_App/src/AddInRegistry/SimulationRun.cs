@@ -669,7 +669,7 @@ namespace AddInRegistry
                     resourceUsageTracker = new ResourceUsageTracker(modelObject.PlanResultsWriter().C(), GetModelObject().GetFacilityModel().Ci(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnResourceUsageLogLarge) : null);
                     objectExitTracker = new ResourceStateLogger(modelObject.PlanResultsWriter().c(), GetModelObject().GetFacilityModel().GetResourceStateExpressions(), modelObject);
                     capacityTracker = new ResourceCapacityTracker(modelObject.PlanResultsWriter().D(), GetModelObject().GetFacilityModel().Ck(), modelObject);
-                    constraintRecorder = new ConstraintRecorder(modelObject.PlanResultsWriter().d(), GetModelObject().GetFacilityModel().GetInitialSetup(), modelObject);
+                    constraintRecorder = new ConstraintRecorder(modelObject.PlanResultsWriter().d(), GetModelObject().GetFacilityModel().GetConstraintExpressions(), modelObject);
                     transporterUsageRecorder = new TransporterUsageRecorder(modelObject.PlanResultsWriter().E(), GetModelObject().GetFacilityModel().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
                     stateRecorder = new StateRecorder(modelObject.PlanResultsWriter().e(), GetModelObject().GetFacilityModel().GetTaskSet(), modelObject);
                     tallyRecordSink = new TallyRecordSink(modelObject.PlanResultsWriter().F(), GetModelObject().GetFacilityModel().GetCapacitySet(), modelObject);
@@ -706,7 +706,7 @@ namespace AddInRegistry
                         {
                             objectExitTracker = new ResourceStateLogger(modelObject.ResultsWriter().c(), GetModelObject().GetFacilityModel().GetResourceStateExpressions(), modelObject);
                             capacityTracker = new ResourceCapacityTracker(modelObject.ResultsWriter().D(), GetModelObject().GetFacilityModel().Ck(), modelObject);
-                            constraintRecorder = new ConstraintRecorder(modelObject.ResultsWriter().d(), GetModelObject().GetFacilityModel().GetInitialSetup(), modelObject);
+                            constraintRecorder = new ConstraintRecorder(modelObject.ResultsWriter().d(), GetModelObject().GetFacilityModel().GetConstraintExpressions(), modelObject);
                             sequenceRecorder = new TaskStateLogTracker(modelObject.ResultsWriter().H(), GetModelObject().GetFacilityModel().GetTaskStateLogExpressions(), modelObject);
                             inventoryRecordAdder = new InventoryRecordAdder(modelObject.ResultsWriter().G(), GetModelObject().GetFacilityModel().GetStateSet(), modelObject);
                         }

@@ -57,7 +57,7 @@ namespace Logs
 			// columns go stale until rebound.
 			if (!disconnect && this.model != null && this.model.GetFacilityModel() != null)
 			{
-				this.model.GetFacilityModel().GetInitialSetup().ListChanged += this.OnLogExpressionsListChanged;
+				this.model.GetFacilityModel().GetConstraintExpressions().ListChanged += this.OnLogExpressionsListChanged;
 				this.model.GetFacilityModel().Constraints.AddInsertedHandler(this.OnLogExpressionInserted);
 				// The "changed" container event is wired to the removal handler; the names are
 				// crossed across the container and the list, so keep them paired as they are.
@@ -78,7 +78,7 @@ namespace Logs
 				// NewIndex names the changed expression; the cached per-record result for that
 				// expression (and the changed property, if any) is dropped so it is evaluated
 				// again.
-				ConstraintLogExpression logExpression = this.model.GetFacilityModel().GetInitialSetup()[args.NewIndex];
+				ConstraintLogExpression logExpression = this.model.GetFacilityModel().GetConstraintExpressions()[args.NewIndex];
 				foreach (ConstraintRecord record in this)
 				{
 					record.ExpressionLog.RemoveMatching(logExpression, args.PropertyDescriptor != null ? args.PropertyDescriptor.Name : null);
@@ -165,7 +165,7 @@ namespace Logs
 			// duration.
 			if (this.model != null)
 			{
-				foreach (ConstraintLogExpression e in this.model.GetFacilityModel().GetInitialSetup())
+				foreach (ConstraintLogExpression e in this.model.GetFacilityModel().GetConstraintExpressions())
 				{
 					cols.Add(new ExpressionPropertyDescriptor<ConstraintLogExpression, ConstraintRecord>(e, this.model));
 				}
@@ -221,7 +221,7 @@ namespace Logs
 			{
 				// Expressions and bindings are exposed to the API only when the export settings
 				// allow them; otherwise null.
-				return ExportSettings.A(this.model.aZ()).Bj() ? this.model.GetFacilityModel().GetInitialSetup() : null;
+				return ExportSettings.A(this.model.aZ()).Bj() ? this.model.GetFacilityModel().GetConstraintExpressions() : null;
 			}
 		}
 

@@ -17,12 +17,12 @@ namespace App.Experimentation
 
 		protected override int GetLogExpressionCount(FacilityModel model)
 		{
-			return model.GetInitialSetup().Count;
+			return model.GetConstraintExpressions().Count;
 		}
 
 		protected override bool HasNamedExpression(FacilityModel model, string name)
 		{
-			return model.GetInitialSetup().Find(e => e.GetName() == name) != null;
+			return model.GetConstraintExpressions().Find(e => e.GetName() == name) != null;
 		}
 
 		protected override bool SupportsGanttShowInTooltips

@@ -111,7 +111,7 @@ namespace App.Facility
 			internal App.Bindings.InfoLogExpressionCollection SelectDerivedCollectionF(FacilityModel model) => SelectCollectionF(model);
 			internal object SelectDerivedCollectionF(IModelLogs logs) => SelectCollectionF(logs);
 			internal object SelectDerivedCollectionF(IRowFilter filter) => null;
-			internal global::Logs.ConstraintExpressionList SelectCollectionG(FacilityModel model) => model.GetInitialSetup();
+			internal global::Logs.ConstraintExpressionList SelectCollectionG(FacilityModel model) => model.GetConstraintExpressions();
 			internal object SelectCollectionG(IModelLogs logs) => logs.d();
 			internal object SelectCollectionG(IRowFilter filter) => null;
 			internal global::Logs.ConstraintExpressionList SelectDerivedCollectionG(FacilityModel model) => SelectCollectionG(model);

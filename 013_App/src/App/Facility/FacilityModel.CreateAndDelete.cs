@@ -128,13 +128,13 @@ namespace App.Facility
 
     public ConstraintLogExpression CreateSource()
     {
-      return GetInitialSetup().AddNew();
+      return GetConstraintExpressions().AddNew();
     }
 
     public void DeleteSource( ConstraintLogExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetInitialSetup().Remove( expression );
+        GetConstraintExpressions().Remove( expression );
     }
 
     public TransporterUsageLogExpression CreateSink()

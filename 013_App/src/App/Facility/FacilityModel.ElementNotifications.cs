@@ -1009,9 +1009,9 @@ namespace App.Facility
             {
                 this.GetInfoLogExpressions().Add(current);
             }
-            foreach (var current in source.GetInitialSetup())
+            foreach (var current in source.GetConstraintExpressions())
             {
-                this.GetInitialSetup().Add(current);
+                this.GetConstraintExpressions().Add(current);
             }
             foreach (var current in source.GetRunSetup())
             {

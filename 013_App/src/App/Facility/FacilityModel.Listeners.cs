@@ -419,7 +419,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (ConstraintLogExpression expression in GetInitialSetup())
+      foreach (ConstraintLogExpression expression in GetConstraintExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -593,7 +593,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (ConstraintLogExpression expression in GetInitialSetup())
+      foreach (ConstraintLogExpression expression in GetConstraintExpressions())
       {
         expression.NotifyUnitsChanged();
       }

@@ -107,7 +107,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return ConnectorHelper;
 	}
 
-	public ConstraintExpressionList GetInitialSetup()
+	public ConstraintExpressionList GetConstraintExpressions()
 	{
 		return NodeHelper;
 	}
@@ -406,7 +406,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public ResourceStateExpressionList CK() => GetResourceStateExpressions();
 
-	public ConstraintExpressionList CN() => GetInitialSetup();
+	public ConstraintExpressionList CN() => GetConstraintExpressions();
 
 	public InfoLogExpressionCollection Cm() => GetInfoLogExpressions();
 
