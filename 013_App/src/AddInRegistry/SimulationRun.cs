@@ -673,7 +673,7 @@ namespace AddInRegistry
                     transporterUsageRecorder = new TransporterUsageRecorder(modelObject.PlanResultsWriter().E(), GetModelObject().GetFacilityModel().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
                     stateRecorder = new StateRecorder(modelObject.PlanResultsWriter().e(), GetModelObject().GetFacilityModel().GetTaskSet(), modelObject);
                     tallyRecordSink = new TallyRecordSink(modelObject.PlanResultsWriter().F(), GetModelObject().GetFacilityModel().GetCapacitySet(), modelObject);
-                    materialUsageHandler = new MaterialUsageHandler(modelObject.PlanResultsWriter().f(), GetModelObject().GetFacilityModel().GetQueueSet(), modelObject);
+                    materialUsageHandler = new MaterialUsageHandler(modelObject.PlanResultsWriter().f(), GetModelObject().GetFacilityModel().GetMaterialUsageLogExpressions(), modelObject);
                     inventoryRecordAdder = new InventoryRecordAdder(modelObject.PlanResultsWriter().G(), GetModelObject().GetFacilityModel().GetStateSet(), modelObject);
                     taskRecordManager = new TaskRecordManager(modelObject.PlanResultsWriter().g(), GetModelObject().GetFacilityModel().GetTaskLogExpressions(), modelObject);
                     sequenceRecorder = new TaskStateLogTracker(modelObject.PlanResultsWriter().H(), GetModelObject().GetFacilityModel().GetTaskStateLogExpressions(), modelObject);
@@ -698,7 +698,7 @@ namespace AddInRegistry
                             resourceUsageTracker = new ResourceUsageTracker(modelObject.ResultsWriter().C(), GetModelObject().GetFacilityModel().Ci(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnResourceUsageLogLarge) : null);
                             taskRecordManager = new TaskRecordManager(modelObject.ResultsWriter().g(), GetModelObject().GetFacilityModel().GetTaskLogExpressions(), modelObject);
                             transporterUsageRecorder = new TransporterUsageRecorder(modelObject.ResultsWriter().E(), GetModelObject().GetFacilityModel().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
-                            materialUsageHandler = new MaterialUsageHandler(modelObject.ResultsWriter().f(), GetModelObject().GetFacilityModel().GetQueueSet(), modelObject);
+                            materialUsageHandler = new MaterialUsageHandler(modelObject.ResultsWriter().f(), GetModelObject().GetFacilityModel().GetMaterialUsageLogExpressions(), modelObject);
                             objectEventRecorder = new ResourceInfoLogger(modelObject.ResultsWriter().h(), GetModelObject().GetFacilityModel().GetInfoLogExpressions(), modelObject);
                         }
 

@@ -52,7 +52,7 @@ namespace Logs
 
 			if (!ignored && m_hasLogExpressions != null && m_hasLogExpressions.GetFacilityModel() != null)
 			{
-				m_hasLogExpressions.GetFacilityModel().GetQueueSet().ListChanged += LogExpressions_ListChanged;
+				m_hasLogExpressions.GetFacilityModel().GetMaterialUsageLogExpressions().ListChanged += LogExpressions_ListChanged;
 				m_hasLogExpressions.GetFacilityModel().MaterialUsages.AddInsertedHandler(LogExpressions_LogExpressionInserted);
 				m_hasLogExpressions.GetFacilityModel().MaterialUsages.AddChangedHandler(LogExpressions_LogExpressionRemoved);
 			}
@@ -66,7 +66,7 @@ namespace Logs
 			{
 				// The expression is fetched by e.NewIndex, so it must still be at that index in
 				// the queue set.
-				var le = m_hasLogExpressions.GetFacilityModel().GetQueueSet()[e.NewIndex];
+				var le = m_hasLogExpressions.GetFacilityModel().GetMaterialUsageLogExpressions()[e.NewIndex];
 
 				foreach (var row in this)
 					row.ExpressionValues.RemoveMatching(le, (e.PropertyDescriptor != null) ? e.PropertyDescriptor.Name : null);
@@ -214,7 +214,7 @@ namespace Logs
 				returnList.Add(pd);
 
 			// Add any expressions
-			if (m_hasLogExpressions != null) foreach (var logExpression in m_hasLogExpressions.GetFacilityModel().GetQueueSet())
+			if (m_hasLogExpressions != null) foreach (var logExpression in m_hasLogExpressions.GetFacilityModel().GetMaterialUsageLogExpressions())
 				returnList.Add(new ExpressionPropertyDescriptor<MaterialUsageExpression, MaterialUsageRecord>(logExpression, m_hasLogExpressions));
 
 			return new PropertyDescriptorCollection(returnList.ToArray());
@@ -234,7 +234,7 @@ namespace Logs
 		/// Unlike the inventory review log, the runtime columns are returned here regardless of
 		/// export settings.
 		/// </summary>
-		public ILogExpressions RuntimeLogExpressions { get { return m_hasLogExpressions.GetFacilityModel().GetQueueSet(); } }
+		public ILogExpressions RuntimeLogExpressions { get { return m_hasLogExpressions.GetFacilityModel().GetMaterialUsageLogExpressions(); } }
 
 		/// <summary>
 		/// Null when the project does not allow writing logs to export tables.

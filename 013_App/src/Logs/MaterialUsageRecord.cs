@@ -163,7 +163,7 @@ namespace Logs
 		{
 			if (columnName == null) throw new ArgumentNullException("columnName");
 			// Needs m_ownerLog, so this only works once the row has been inserted into a log.
-			var le = m_ownerLog.GetOwner().GetFacilityModel().GetQueueSet().Find(l => string.Compare(l.GetName(), columnName, true) == 0);
+			var le = m_ownerLog.GetOwner().GetFacilityModel().GetMaterialUsageLogExpressions().Find(l => string.Compare(l.GetName(), columnName, true) == 0);
 			return le == null ? null : m_rb.GetValue(le, null, true);
 		}
 

@@ -23,13 +23,13 @@ namespace App.Experimentation
 		protected override int GetLogExpressionCount(FacilityModel hasLogExpressions)
 		{
 			// Counts the model's queue set, which holds this log's columns.
-			return hasLogExpressions.GetQueueSet().Count;
+			return hasLogExpressions.GetMaterialUsageLogExpressions().Count;
 		}
 
 		protected override bool HasNamedExpression(FacilityModel hasLogExpressions, string name)
 		{
 			// Exact, case-sensitive match, unlike the case-insensitive lookup used by rows.
-			return hasLogExpressions.GetQueueSet().Find(le => le.GetName() == name) != null;
+			return hasLogExpressions.GetMaterialUsageLogExpressions().Find(le => le.GetName() == name) != null;
 		}
 
 		/// <summary>

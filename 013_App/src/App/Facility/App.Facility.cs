@@ -123,7 +123,7 @@ namespace App.Facility
 			internal App.Definitions.TransporterUsageLogExpressionList SelectDerivedCollectionH(FacilityModel model) => SelectCollectionH(model);
 			internal object SelectDerivedCollectionH(IModelLogs logs) => SelectCollectionH(logs);
 			internal object SelectDerivedCollectionH(IRowFilter filter) => null;
-			internal global::Logs.MaterialUsageLogExpressionCollection SelectCollectionI(FacilityModel model) => model.GetQueueSet();
+			internal global::Logs.MaterialUsageLogExpressionCollection SelectCollectionI(FacilityModel model) => model.GetMaterialUsageLogExpressions();
 			internal object SelectCollectionI(IModelLogs logs) => logs.f();
 			internal object SelectCollectionI(IRowFilter filter) => null;
 			internal global::Logs.MaterialUsageLogExpressionCollection SelectDerivedCollectionI(FacilityModel model) => SelectCollectionI(model);

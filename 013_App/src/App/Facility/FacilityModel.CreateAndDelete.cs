@@ -150,13 +150,13 @@ namespace App.Facility
 
     public MaterialUsageExpression CreateQueue()
     {
-      return GetQueueSet().AddNew();
+      return GetMaterialUsageLogExpressions().AddNew();
     }
 
     public void DeleteQueue( MaterialUsageExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetQueueSet().Remove( expression );
+        GetMaterialUsageLogExpressions().Remove( expression );
     }
 
     public InventoryReviewExpression CreateStation()

@@ -1017,9 +1017,9 @@ namespace App.Facility
             {
                 this.GetRunSetup().Add(current);
             }
-            foreach (var current in source.GetQueueSet())
+            foreach (var current in source.GetMaterialUsageLogExpressions())
             {
-                this.GetQueueSet().Add(current);
+                this.GetMaterialUsageLogExpressions().Add(current);
             }
             foreach (var current in source.GetStateSet())
             {

@@ -433,7 +433,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (MaterialUsageExpression expression in GetQueueSet())
+      foreach (MaterialUsageExpression expression in GetMaterialUsageLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -603,7 +603,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (MaterialUsageExpression expression in GetQueueSet())
+      foreach (MaterialUsageExpression expression in GetMaterialUsageLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }

@@ -117,7 +117,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return ExperimentHelper;
 	}
 
-	public MaterialUsageLogExpressionCollection GetQueueSet()
+	public MaterialUsageLogExpressionCollection GetMaterialUsageLogExpressions()
 	{
 		return ViewHelper;
 	}

@@ -46,11 +46,11 @@ namespace App.ResourceLogs
 
         public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().GetMaterialUsageLog();
 
-        public override LogExpressionCollection<MaterialUsageExpression> LogExpressions => GetProject().GetFacilityModel().GetQueueSet();
+        public override LogExpressionCollection<MaterialUsageExpression> LogExpressions => GetProject().GetFacilityModel().GetMaterialUsageLogExpressions();
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetQueueSet(), LocalizedStrings.AddMaterialUsageLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetMaterialUsageLogExpressions(), LocalizedStrings.AddMaterialUsageLogExpression()));
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace App.ResourceLogs
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetQueueSet(), activeExpression as MaterialUsageExpression, LocalizedStrings.RemoveMaterialUsageLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<MaterialUsageExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetMaterialUsageLogExpressions(), activeExpression as MaterialUsageExpression, LocalizedStrings.RemoveMaterialUsageLogExpression()));
                 activeExpression = null;
             }
         }
@@ -73,7 +73,7 @@ namespace App.ResourceLogs
             activeExpression = null;
             if (columnName != null && GetEnvironment().IsSelected())
             {
-                foreach (MaterialUsageExpression expression in GetProject().GetFacilityModel().GetQueueSet())
+                foreach (MaterialUsageExpression expression in GetProject().GetFacilityModel().GetMaterialUsageLogExpressions())
                 {
                     if (expression.GetName() == columnName)
                     {
