@@ -674,7 +674,7 @@ namespace AddInRegistry
                     stateRecorder = new StateRecorder(modelObject.PlanResultsWriter().e(), GetModelObject().GetFacilityModel().GetTaskSet(), modelObject);
                     tallyRecordSink = new TallyRecordSink(modelObject.PlanResultsWriter().F(), GetModelObject().GetFacilityModel().GetCapacitySet(), modelObject);
                     materialUsageHandler = new MaterialUsageHandler(modelObject.PlanResultsWriter().f(), GetModelObject().GetFacilityModel().GetMaterialUsageLogExpressions(), modelObject);
-                    inventoryRecordAdder = new InventoryRecordAdder(modelObject.PlanResultsWriter().G(), GetModelObject().GetFacilityModel().GetStateSet(), modelObject);
+                    inventoryRecordAdder = new InventoryRecordAdder(modelObject.PlanResultsWriter().G(), GetModelObject().GetFacilityModel().GetInventoryReviewExpressions(), modelObject);
                     taskRecordManager = new TaskRecordManager(modelObject.PlanResultsWriter().g(), GetModelObject().GetFacilityModel().GetTaskLogExpressions(), modelObject);
                     sequenceRecorder = new TaskStateLogTracker(modelObject.PlanResultsWriter().H(), GetModelObject().GetFacilityModel().GetTaskStateLogExpressions(), modelObject);
                     objectEventRecorder = new ResourceInfoLogger(modelObject.PlanResultsWriter().h(), GetModelObject().GetFacilityModel().GetInfoLogExpressions(), modelObject);
@@ -708,7 +708,7 @@ namespace AddInRegistry
                             capacityTracker = new ResourceCapacityTracker(modelObject.ResultsWriter().D(), GetModelObject().GetFacilityModel().Ck(), modelObject);
                             constraintRecorder = new ConstraintRecorder(modelObject.ResultsWriter().d(), GetModelObject().GetFacilityModel().GetConstraintExpressions(), modelObject);
                             sequenceRecorder = new TaskStateLogTracker(modelObject.ResultsWriter().H(), GetModelObject().GetFacilityModel().GetTaskStateLogExpressions(), modelObject);
-                            inventoryRecordAdder = new InventoryRecordAdder(modelObject.ResultsWriter().G(), GetModelObject().GetFacilityModel().GetStateSet(), modelObject);
+                            inventoryRecordAdder = new InventoryRecordAdder(modelObject.ResultsWriter().G(), GetModelObject().GetFacilityModel().GetInventoryReviewExpressions(), modelObject);
                         }
 
                         if (logStatistics)

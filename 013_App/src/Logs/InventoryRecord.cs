@@ -208,7 +208,7 @@ namespace Logs
 			
 			// Columns are looked up by name ignoring case; an unknown name gives null. This throws
 			// if the record was never given an owner.
-			var logExp = this.owner.GetOwner().GetFacilityModel().GetStateSet().Find(l => string.Compare(l.GetName(), columnName, true) == 0);
+			var logExp = this.owner.GetOwner().GetFacilityModel().GetInventoryReviewExpressions().Find(l => string.Compare(l.GetName(), columnName, true) == 0);
 			if (logExp == null)
 				return null;
 			

@@ -51,7 +51,7 @@ namespace Logs
 			// model attached later is not picked up by this instance.
 			if (!expressionsForScenario && m_hasLogExpressions != null && m_hasLogExpressions.GetFacilityModel() != null)
 			{
-				m_hasLogExpressions.GetFacilityModel().GetStateSet().ListChanged += LogExpressions_ListChanged;
+				m_hasLogExpressions.GetFacilityModel().GetInventoryReviewExpressions().ListChanged += LogExpressions_ListChanged;
 				m_hasLogExpressions.GetFacilityModel().InventoryReviews.AddInsertedHandler(LogExpressions_LogExpressionInserted);
 				m_hasLogExpressions.GetFacilityModel().InventoryReviews.AddChangedHandler(LogExpressions_LogExpressionRemoved);
 			}
@@ -65,7 +65,7 @@ namespace Logs
 			{
 				// The changed expression is looked up by e.NewIndex, so the state set must still
 				// hold it at that position when the event fires.
-				var le = m_hasLogExpressions.GetFacilityModel().GetStateSet()[e.NewIndex];
+				var le = m_hasLogExpressions.GetFacilityModel().GetInventoryReviewExpressions()[e.NewIndex];
 
 				// Cached results keyed on the changed expression (or only the changed property,
 				// when one is named) are dropped so they are not shown stale.
@@ -161,7 +161,7 @@ namespace Logs
 
 			// Add any expressions
 			if (m_hasLogExpressions != null && m_hasLogExpressions.GetFacilityModel() != null)
-				foreach (var logExpression in m_hasLogExpressions.GetFacilityModel().GetStateSet())
+				foreach (var logExpression in m_hasLogExpressions.GetFacilityModel().GetInventoryReviewExpressions())
 					returnList.Add(new ExpressionPropertyDescriptor<InventoryReviewExpression, InventoryRecord>(logExpression, m_hasLogExpressions));
 
 			return new PropertyDescriptorCollection(returnList.ToArray());
@@ -179,7 +179,7 @@ namespace Logs
 		/// Returns null when the project settings forbid logging, so callers must treat a missing
 		/// collection as "no runtime columns".
 		/// </summary>
-		public ILogExpressions RuntimeLogExpressions { get { return ExportSettings.FromProjectDefinition(m_hasLogExpressions.GetProjectDefinition()).CanLogToL2StageFile() ? m_hasLogExpressions.GetFacilityModel().GetStateSet() : null; } }
+		public ILogExpressions RuntimeLogExpressions { get { return ExportSettings.FromProjectDefinition(m_hasLogExpressions.GetProjectDefinition()).CanLogToL2StageFile() ? m_hasLogExpressions.GetFacilityModel().GetInventoryReviewExpressions() : null; } }
 
 		public IDataExportBindings ExportBindings { get { return ExportSettings.FromProjectDefinition(m_hasLogExpressions.GetProjectDefinition()).CanWriteLogsToExportTable() ? m_hasLogExpressions.GetFacilityModel().GetInventoryReviewExportBindings() : null; } }
 

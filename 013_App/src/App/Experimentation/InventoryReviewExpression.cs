@@ -24,7 +24,7 @@ namespace App.Experimentation
 		{
 			// The count comes from the model's state set, which is the collection the inventory
 			// review log binds its columns to.
-			return hasLogExpressions.GetStateSet().Count;
+			return hasLogExpressions.GetInventoryReviewExpressions().Count;
 		}
 
 		/// <summary>
@@ -33,7 +33,7 @@ namespace App.Experimentation
 		/// </summary>
 		protected override bool HasNamedExpression(FacilityModel hasLogExpressions, string name)
 		{
-			return hasLogExpressions.GetStateSet().Find(le => le.GetName() == name) != null;
+			return hasLogExpressions.GetInventoryReviewExpressions().Find(le => le.GetName() == name) != null;
 		}
 
 		protected override string WarningNomenPrefix

@@ -129,7 +129,7 @@ namespace App.Facility
 			internal global::Logs.MaterialUsageLogExpressionCollection SelectDerivedCollectionI(FacilityModel model) => SelectCollectionI(model);
 			internal object SelectDerivedCollectionI(IModelLogs logs) => SelectCollectionI(logs);
 			internal object SelectDerivedCollectionI(IRowFilter filter) => null;
-			internal global::Logs.InventoryReviewExpressions SelectCollectionJ(FacilityModel model) => model.GetStateSet();
+			internal global::Logs.InventoryReviewExpressions SelectCollectionJ(FacilityModel model) => model.GetInventoryReviewExpressions();
 			internal object SelectCollectionJ(IModelLogs logs) => logs.G();
 			internal object SelectCollectionJ(IRowFilter filter) => null;
 			internal global::Logs.InventoryReviewExpressions SelectDerivedCollectionJ(FacilityModel model) => SelectCollectionJ(model);

@@ -161,13 +161,13 @@ namespace App.Facility
 
     public InventoryReviewExpression CreateStation()
     {
-      return GetStateSet().AddNew();
+      return GetInventoryReviewExpressions().AddNew();
     }
 
     public void DeleteStation( InventoryReviewExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetStateSet().Remove( expression );
+        GetInventoryReviewExpressions().Remove( expression );
     }
 
     public StateObservationLogExpression CreateRoute()

@@ -1021,9 +1021,9 @@ namespace App.Facility
             {
                 this.GetMaterialUsageLogExpressions().Add(current);
             }
-            foreach (var current in source.GetStateSet())
+            foreach (var current in source.GetInventoryReviewExpressions())
             {
-                this.GetStateSet().Add(current);
+                this.GetInventoryReviewExpressions().Add(current);
             }
             foreach (var current in source.GetTaskSet())
             {

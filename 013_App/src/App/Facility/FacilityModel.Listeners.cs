@@ -440,7 +440,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (InventoryReviewExpression expression in GetStateSet())
+      foreach (InventoryReviewExpression expression in GetInventoryReviewExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -608,7 +608,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (InventoryReviewExpression expression in GetStateSet())
+      foreach (InventoryReviewExpression expression in GetInventoryReviewExpressions())
       {
         expression.NotifyUnitsChanged();
       }

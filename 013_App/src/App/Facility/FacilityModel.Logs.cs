@@ -122,7 +122,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return ViewHelper;
 	}
 
-	public InventoryReviewExpressions GetStateSet()
+	public InventoryReviewExpressions GetInventoryReviewExpressions()
 	{
 		return RunHelper;
 	}
@@ -414,7 +414,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public TallyObservationLogExpressionList Cp() => GetCapacitySet();
 
-	public InventoryReviewExpressions Co() => GetStateSet();
+	public InventoryReviewExpressions Co() => GetInventoryReviewExpressions();
 
 	public PeriodicTallyLogExpressions CR() => GetElementSet();
 
