@@ -671,7 +671,7 @@ namespace AddInRegistry
                     capacityTracker = new ResourceCapacityTracker(modelObject.PlanResultsWriter().D(), GetModelObject().GetFacilityModel().Ck(), modelObject);
                     constraintRecorder = new ConstraintRecorder(modelObject.PlanResultsWriter().d(), GetModelObject().GetFacilityModel().GetConstraintExpressions(), modelObject);
                     transporterUsageRecorder = new TransporterUsageRecorder(modelObject.PlanResultsWriter().E(), GetModelObject().GetFacilityModel().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
-                    stateRecorder = new StateRecorder(modelObject.PlanResultsWriter().e(), GetModelObject().GetFacilityModel().GetTaskSet(), modelObject);
+                    stateRecorder = new StateRecorder(modelObject.PlanResultsWriter().e(), GetModelObject().GetFacilityModel().GetStateObservationLogExpressions(), modelObject);
                     tallyRecordSink = new TallyRecordSink(modelObject.PlanResultsWriter().F(), GetModelObject().GetFacilityModel().GetCapacitySet(), modelObject);
                     materialUsageHandler = new MaterialUsageHandler(modelObject.PlanResultsWriter().f(), GetModelObject().GetFacilityModel().GetMaterialUsageLogExpressions(), modelObject);
                     inventoryRecordAdder = new InventoryRecordAdder(modelObject.PlanResultsWriter().G(), GetModelObject().GetFacilityModel().GetInventoryReviewExpressions(), modelObject);
@@ -721,7 +721,7 @@ namespace AddInRegistry
 
                     // State and tally recorders exist in every interactive run that has a model
                     // element, whether or not logging is enabled.
-                    stateRecorder = new StateRecorder(modelObject.ResultsWriter().e(), GetModelObject().GetFacilityModel().GetTaskSet(), modelObject);
+                    stateRecorder = new StateRecorder(modelObject.ResultsWriter().e(), GetModelObject().GetFacilityModel().GetStateObservationLogExpressions(), modelObject);
                     tallyRecordSink = new TallyRecordSink(modelObject.ResultsWriter().F(), GetModelObject().GetFacilityModel().GetCapacitySet(), modelObject);
 
                     profileReportRequested = runSetup?.GenerateProfileReport ?? false;

@@ -23,13 +23,13 @@ namespace App.Experimentation
         {
             // The count is the model's whole task set, so it includes this expression once it has
             // been added.
-            return owner.GetTaskSet().Count;
+            return owner.GetStateObservationLogExpressions().Count;
         }
         protected override bool HasNamedExpression( FacilityModel owner, string expressionName )
         {
             // Name match here is exact and case-sensitive, unlike the case-insensitive lookup used
             // when records are read back.
-            return owner.GetTaskSet().Find( de => de.GetName() == expressionName ) != null;
+            return owner.GetStateObservationLogExpressions().Find( de => de.GetName() == expressionName ) != null;
         }
 
 

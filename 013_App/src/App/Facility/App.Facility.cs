@@ -135,7 +135,7 @@ namespace App.Facility
 			internal global::Logs.InventoryReviewExpressions SelectDerivedCollectionJ(FacilityModel model) => SelectCollectionJ(model);
 			internal object SelectDerivedCollectionJ(IModelLogs logs) => SelectCollectionJ(logs);
 			internal object SelectDerivedCollectionJ(IRowFilter filter) => null;
-			internal global::Logs.StateObservationLogExpressionList SelectCollectionK(FacilityModel model) => model.GetTaskSet();
+			internal global::Logs.StateObservationLogExpressionList SelectCollectionK(FacilityModel model) => model.GetStateObservationLogExpressions();
 			internal object SelectCollectionK(IModelLogs logs) => logs.e();
 			internal object SelectCollectionK(IRowFilter filter) => null;
 			internal global::Logs.StateObservationLogExpressionList SelectDerivedCollectionK(FacilityModel model) => SelectCollectionK(model);

@@ -172,13 +172,13 @@ namespace App.Facility
 
     public StateObservationLogExpression CreateRoute()
     {
-      return GetTaskSet().AddNew();
+      return GetStateObservationLogExpressions().AddNew();
     }
 
     public void DeleteRoute( StateObservationLogExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetTaskSet().Remove( expression );
+        GetStateObservationLogExpressions().Remove( expression );
     }
 
     public TallyObservationLogExpression CreateTimer()

@@ -1025,9 +1025,9 @@ namespace App.Facility
             {
                 this.GetInventoryReviewExpressions().Add(current);
             }
-            foreach (var current in source.GetTaskSet())
+            foreach (var current in source.GetStateObservationLogExpressions())
             {
-                this.GetTaskSet().Add(current);
+                this.GetStateObservationLogExpressions().Add(current);
             }
             foreach (var current in source.GetCapacitySet())
             {

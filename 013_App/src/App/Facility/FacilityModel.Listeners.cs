@@ -447,7 +447,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (StateObservationLogExpression expression in GetTaskSet())
+      foreach (StateObservationLogExpression expression in GetStateObservationLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -613,7 +613,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (StateObservationLogExpression expression in GetTaskSet())
+      foreach (StateObservationLogExpression expression in GetStateObservationLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }

@@ -127,7 +127,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return RunHelper;
 	}
 
-	public StateObservationLogExpressionList GetTaskSet()
+	public StateObservationLogExpressionList GetStateObservationLogExpressions()
 	{
 		return ReportHelper;
 	}
@@ -422,7 +422,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public TransporterUsageLogExpressionList Cn() => GetRunSetup();
 
-	public StateObservationLogExpressionList CP() => GetTaskSet();
+	public StateObservationLogExpressionList CP() => GetStateObservationLogExpressions();
 
 	public ExportableLogBase CT() => GetResourceUsageLog();
 
@@ -734,7 +734,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public CapacityLogExpressionCollection GetResourceCapacitySchema() => GetCapacityLogExpressions();
 
-	public StateObservationLogExpressionList GetStateObservationExpressions() => GetTaskSet();
+	public StateObservationLogExpressionList GetStateObservationExpressions() => GetStateObservationLogExpressions();
 
 	public PeriodicStateLogExpressions GetStateStatisticExpressions() => GetWorkSet();
 

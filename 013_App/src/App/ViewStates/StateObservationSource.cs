@@ -44,11 +44,11 @@ namespace App.ViewStates
 
         public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().GetStateObservationLog();
 
-        public override LogExpressionCollection<StateObservationLogExpression> LogExpressions => GetProject().GetFacilityModel().GetTaskSet();
+        public override LogExpressionCollection<StateObservationLogExpression> LogExpressions => GetProject().GetFacilityModel().GetStateObservationLogExpressions();
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetTaskSet(), LocalizedStrings.AddStateObservationLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetStateObservationLogExpressions(), LocalizedStrings.AddStateObservationLogExpression()));
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace App.ViewStates
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetTaskSet(), activeExpression as StateObservationLogExpression, LocalizedStrings.RemoveStateObservationLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<StateObservationLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetStateObservationLogExpressions(), activeExpression as StateObservationLogExpression, LocalizedStrings.RemoveStateObservationLogExpression()));
                 activeExpression = null;
             }
         }
@@ -71,7 +71,7 @@ namespace App.ViewStates
             activeExpression = null;
             if (columnName != null && GetEnvironment().IsSelected())
             {
-                foreach (StateObservationLogExpression expression in GetProject().GetFacilityModel().GetTaskSet())
+                foreach (StateObservationLogExpression expression in GetProject().GetFacilityModel().GetStateObservationLogExpressions())
                 {
                     if (expression.GetName() == columnName)
                     {
