@@ -672,7 +672,7 @@ namespace AddInRegistry
                     constraintRecorder = new ConstraintRecorder(modelObject.PlanResultsWriter().d(), GetModelObject().GetFacilityModel().GetConstraintExpressions(), modelObject);
                     transporterUsageRecorder = new TransporterUsageRecorder(modelObject.PlanResultsWriter().E(), GetModelObject().GetFacilityModel().GetRunSetup(), modelObject, modelObject.Model?.BX() ?? Int32.MaxValue, modelObject.Model?.Bx() ?? false ? new Action(warnTransporterUsageLogLarge) : null);
                     stateRecorder = new StateRecorder(modelObject.PlanResultsWriter().e(), GetModelObject().GetFacilityModel().GetStateObservationLogExpressions(), modelObject);
-                    tallyRecordSink = new TallyRecordSink(modelObject.PlanResultsWriter().F(), GetModelObject().GetFacilityModel().GetCapacitySet(), modelObject);
+                    tallyRecordSink = new TallyRecordSink(modelObject.PlanResultsWriter().F(), GetModelObject().GetFacilityModel().GetTallyObservationLogExpressions(), modelObject);
                     materialUsageHandler = new MaterialUsageHandler(modelObject.PlanResultsWriter().f(), GetModelObject().GetFacilityModel().GetMaterialUsageLogExpressions(), modelObject);
                     inventoryRecordAdder = new InventoryRecordAdder(modelObject.PlanResultsWriter().G(), GetModelObject().GetFacilityModel().GetInventoryReviewExpressions(), modelObject);
                     taskRecordManager = new TaskRecordManager(modelObject.PlanResultsWriter().g(), GetModelObject().GetFacilityModel().GetTaskLogExpressions(), modelObject);
@@ -722,7 +722,7 @@ namespace AddInRegistry
                     // State and tally recorders exist in every interactive run that has a model
                     // element, whether or not logging is enabled.
                     stateRecorder = new StateRecorder(modelObject.ResultsWriter().e(), GetModelObject().GetFacilityModel().GetStateObservationLogExpressions(), modelObject);
-                    tallyRecordSink = new TallyRecordSink(modelObject.ResultsWriter().F(), GetModelObject().GetFacilityModel().GetCapacitySet(), modelObject);
+                    tallyRecordSink = new TallyRecordSink(modelObject.ResultsWriter().F(), GetModelObject().GetFacilityModel().GetTallyObservationLogExpressions(), modelObject);
 
                     profileReportRequested = runSetup?.GenerateProfileReport ?? false;
                     // Profiling also requires the model not to be in verbose mode, and the model

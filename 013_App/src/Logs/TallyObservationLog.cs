@@ -110,7 +110,7 @@ namespace Logs
               && (_owner != null)
               && (_owner.GetModel() != null))
             {
-                _owner.GetModel().GetCapacitySet().ListChanged += Tallies_ListChanged;
+                _owner.GetModel().GetTallyObservationLogExpressions().ListChanged += Tallies_ListChanged;
                 _owner.GetModel().TallyObservations.AddInsertedHandler(TallyObservationLogExpressions_LogExpressionChanged);
                 _owner.GetModel().TallyObservations.AddChangedHandler(TallyObservationLogExpressions_LogExpressionDeleted);
             }
@@ -130,7 +130,7 @@ namespace Logs
         {
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
-                var se = _owner.GetModel().GetCapacitySet()[e.NewIndex];
+                var se = _owner.GetModel().GetTallyObservationLogExpressions()[e.NewIndex];
                 foreach (var item in this)
                 {
                     item.ExpressionValues.RemoveMatching(se, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null);
@@ -288,7 +288,7 @@ namespace Logs
             // receive the null owner.
             if (_owner != null)
             {
-                foreach (TallyObservationLogExpression logExpression in _owner.GetModel().GetCapacitySet())
+                foreach (TallyObservationLogExpression logExpression in _owner.GetModel().GetTallyObservationLogExpressions())
                 {
                     newDescs.Add(new ExpressionPropertyDescriptor<TallyObservationLogExpression, TallyObservationRecord>(logExpression, _owner));
                 }
@@ -317,7 +317,7 @@ namespace Logs
 
         public ILogExpressions RuntimeLogExpressions
         {
-            get { return _owner.GetModel().GetCapacitySet(); }
+            get { return _owner.GetModel().GetTallyObservationLogExpressions(); }
         }
 
         public IDataExportBindings ExportBindings

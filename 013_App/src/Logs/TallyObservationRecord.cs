@@ -153,7 +153,7 @@ namespace Logs
                 throw new ArgumentNullException("columnName");
             // Column names match log expressions case-insensitively; an unknown name gives null
             // rather than an error.
-            var logExpression = _owner.GetSource().GetModel().GetCapacitySet().Find(expr => String.Compare(expr.GetName(), columnName, true) == 0);
+            var logExpression = _owner.GetSource().GetModel().GetTallyObservationLogExpressions().Find(expr => String.Compare(expr.GetName(), columnName, true) == 0);
             if (logExpression == null)
             {
                 return null;

@@ -24,13 +24,13 @@ namespace App.Experimentation
         #region LogExpression overrides
         protected override int GetLogExpressionCount(FacilityModel owner)
         {
-            return owner.GetCapacitySet().Count;
+            return owner.GetTallyObservationLogExpressions().Count;
         }
         protected override bool HasNamedExpression(FacilityModel owner, string expressionName)
         {
             // Name match here is exact and case-sensitive; record column lookup and binary load
             // compare names differently.
-            return owner.GetCapacitySet().Find(de => de.GetName() == expressionName) != null;
+            return owner.GetTallyObservationLogExpressions().Find(de => de.GetName() == expressionName) != null;
         }
         /// <summary>
         /// Tally expressions take no evaluation type; records evaluate them with NotApplicable.

@@ -141,7 +141,7 @@ namespace App.Facility
 			internal global::Logs.StateObservationLogExpressionList SelectDerivedCollectionK(FacilityModel model) => SelectCollectionK(model);
 			internal object SelectDerivedCollectionK(IModelLogs logs) => SelectCollectionK(logs);
 			internal object SelectDerivedCollectionK(IRowFilter filter) => null;
-			internal global::Logs.TallyObservationLogExpressionList SelectCollectionL(FacilityModel model) => model.GetCapacitySet();
+			internal global::Logs.TallyObservationLogExpressionList SelectCollectionL(FacilityModel model) => model.GetTallyObservationLogExpressions();
 			internal object SelectCollectionL(IModelLogs logs) => logs.F();
 			internal object SelectCollectionL(IRowFilter filter) => null;
 			internal global::Logs.TallyObservationLogExpressionList SelectDerivedCollectionL(FacilityModel model) => SelectCollectionL(model);

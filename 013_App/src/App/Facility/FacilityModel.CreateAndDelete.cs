@@ -183,13 +183,13 @@ namespace App.Facility
 
     public TallyObservationLogExpression CreateTimer()
     {
-      return GetCapacitySet().AddNew();
+      return GetTallyObservationLogExpressions().AddNew();
     }
 
     public void DeleteTimer( TallyObservationLogExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetCapacitySet().Remove( expression );
+        GetTallyObservationLogExpressions().Remove( expression );
     }
 
     public PeriodicOutputStatisticLogExpression CreateGate()

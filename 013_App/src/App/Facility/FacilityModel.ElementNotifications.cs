@@ -1029,9 +1029,9 @@ namespace App.Facility
             {
                 this.GetStateObservationLogExpressions().Add(current);
             }
-            foreach (var current in source.GetCapacitySet())
+            foreach (var current in source.GetTallyObservationLogExpressions())
             {
-                this.GetCapacitySet().Add(current);
+                this.GetTallyObservationLogExpressions().Add(current);
             }
             foreach (var current in source.GetDelaySet())
             {

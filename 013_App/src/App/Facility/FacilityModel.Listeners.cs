@@ -454,7 +454,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (TallyObservationLogExpression expression in GetCapacitySet())
+      foreach (TallyObservationLogExpression expression in GetTallyObservationLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -618,7 +618,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (TallyObservationLogExpression expression in GetCapacitySet())
+      foreach (TallyObservationLogExpression expression in GetTallyObservationLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }

@@ -132,7 +132,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return ReportHelper;
 	}
 
-	public TallyObservationLogExpressionList GetCapacitySet()
+	public TallyObservationLogExpressionList GetTallyObservationLogExpressions()
 	{
 		return ConstraintHelper;
 	}
@@ -412,7 +412,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public CapacityLogExpressionCollection Ck() => GetCapacityLogExpressions();
 
-	public TallyObservationLogExpressionList Cp() => GetCapacitySet();
+	public TallyObservationLogExpressionList Cp() => GetTallyObservationLogExpressions();
 
 	public InventoryReviewExpressions Co() => GetInventoryReviewExpressions();
 
