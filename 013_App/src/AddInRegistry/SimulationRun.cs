@@ -678,7 +678,7 @@ namespace AddInRegistry
                     taskRecordManager = new TaskRecordManager(modelObject.PlanResultsWriter().g(), GetModelObject().GetFacilityModel().GetTaskLogExpressions(), modelObject);
                     sequenceRecorder = new TaskStateLogTracker(modelObject.PlanResultsWriter().H(), GetModelObject().GetFacilityModel().GetTaskStateLogExpressions(), modelObject);
                     objectEventRecorder = new ResourceInfoLogger(modelObject.PlanResultsWriter().h(), GetModelObject().GetFacilityModel().GetInfoLogExpressions(), modelObject);
-                    periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.PlanResultsWriter().I(), GetModelObject().GetFacilityModel().GetDelaySet(), modelObject);
+                    periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.PlanResultsWriter().I(), GetModelObject().GetFacilityModel().GetPeriodicOutputStatisticLogExpressions(), modelObject);
                     statisticRecordSink = new StatisticRecordSink(modelObject.PlanResultsWriter().i(), GetModelObject().GetFacilityModel().GetWorkSet(), modelObject);
                     periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.PlanResultsWriter().J(), GetModelObject().GetFacilityModel().GetElementSet(), modelObject);
                 }
@@ -713,7 +713,7 @@ namespace AddInRegistry
 
                         if (logStatistics)
                         {
-                            periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.ResultsWriter().I(), GetModelObject().GetFacilityModel().GetDelaySet(), modelObject);
+                            periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.ResultsWriter().I(), GetModelObject().GetFacilityModel().GetPeriodicOutputStatisticLogExpressions(), modelObject);
                             statisticRecordSink = new StatisticRecordSink(modelObject.ResultsWriter().i(), GetModelObject().GetFacilityModel().GetWorkSet(), modelObject);
                             periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.ResultsWriter().J(), GetModelObject().GetFacilityModel().GetElementSet(), modelObject);
                         }

@@ -51,7 +51,7 @@ namespace Logs {
             }
 
             if (!suppressEvents && this.runContext != null && this.runContext.GetFacilityModel() != null) {
-                this.runContext.GetFacilityModel().GetDelaySet().ListChanged += new ListChangedEventHandler(this.OnExpressionListChanged);
+                this.runContext.GetFacilityModel().GetPeriodicOutputStatisticLogExpressions().ListChanged += new ListChangedEventHandler(this.OnExpressionListChanged);
                 this.runContext.GetFacilityModel().PeriodicOutputStatistics.AddInsertedHandler(this.OnExpressionAdded);
                 this.runContext.GetFacilityModel().PeriodicOutputStatistics.AddChangedHandler(this.OnExpressionRemoved);
             }
@@ -65,7 +65,7 @@ namespace Logs {
             if (e.ListChangedType == ListChangedType.ItemChanged) {
                 // NewIndex is used to find the changed expression. Its cached results are cleared
                 // on every record, and the grid is then told the column changed.
-                PeriodicOutputStatisticLogExpression expression = this.runContext.GetFacilityModel().GetDelaySet()[e.NewIndex];
+                PeriodicOutputStatisticLogExpression expression = this.runContext.GetFacilityModel().GetPeriodicOutputStatisticLogExpressions()[e.NewIndex];
                 foreach (PeriodicStatisticRecord record in this) {
                     record.ExpressionValues.RemoveMatching(expression, (e.PropertyDescriptor != null) ? e.PropertyDescriptor.Name : null);
                 }
@@ -142,7 +142,7 @@ namespace Logs {
         }
 
         public ILogExpressions RuntimeLogExpressions {
-            get { return this.runContext.GetFacilityModel().GetDelaySet(); }
+            get { return this.runContext.GetFacilityModel().GetPeriodicOutputStatisticLogExpressions(); }
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace Logs {
             // Expression columns are added only when there is a run context, and they come last in
             // collection order.
             if (this.runContext != null) {
-                foreach (PeriodicOutputStatisticLogExpression expression in this.runContext.GetFacilityModel().GetDelaySet()) {
+                foreach (PeriodicOutputStatisticLogExpression expression in this.runContext.GetFacilityModel().GetPeriodicOutputStatisticLogExpressions()) {
                     properties.Add((PropertyDescriptor)new ExpressionPropertyDescriptor<PeriodicOutputStatisticLogExpression, PeriodicStatisticRecord>(expression, this.runContext));
                 }
             }

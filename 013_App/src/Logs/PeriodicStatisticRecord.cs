@@ -187,7 +187,7 @@ namespace Logs {
                 throw new ArgumentNullException("columnName");
             }
 
-            PeriodicOutputStatisticLogExpression expression = this.owner.GetRunContext().GetFacilityModel().GetDelaySet().Find(
+            PeriodicOutputStatisticLogExpression expression = this.owner.GetRunContext().GetFacilityModel().GetPeriodicOutputStatisticLogExpressions().Find(
               delegate (PeriodicOutputStatisticLogExpression b) {
                   return string.Compare(b.GetName(), columnName, ignoreCase: true) == 0;
               });

@@ -17,13 +17,13 @@ namespace App.Experimentation {
         }
 
         protected override int GetLogExpressionCount(FacilityModel model) {
-            return model.GetDelaySet().Count;
+            return model.GetPeriodicOutputStatisticLogExpressions().Count;
         }
 
         protected override bool HasNamedExpression(FacilityModel model, string expressionName) {
             // The name match here is case-sensitive and ordinal, while the record's column lookup
             // ignores case.
-            return model.GetDelaySet().Find((PeriodicOutputStatisticLogExpression b) => b.GetName() == expressionName) != null;
+            return model.GetPeriodicOutputStatisticLogExpressions().Find((PeriodicOutputStatisticLogExpression b) => b.GetName() == expressionName) != null;
         }
 
         protected override string WarningNomenPrefix {

@@ -147,7 +147,7 @@ namespace App.Facility
 			internal global::Logs.TallyObservationLogExpressionList SelectDerivedCollectionL(FacilityModel model) => SelectCollectionL(model);
 			internal object SelectDerivedCollectionL(IModelLogs logs) => SelectCollectionL(logs);
 			internal object SelectDerivedCollectionL(IRowFilter filter) => null;
-			internal global::Logs.PeriodicOutputStatisticLogExpressionCollection SelectCollectionM(FacilityModel model) => model.GetDelaySet();
+			internal global::Logs.PeriodicOutputStatisticLogExpressionCollection SelectCollectionM(FacilityModel model) => model.GetPeriodicOutputStatisticLogExpressions();
 			internal object SelectCollectionM(IModelLogs logs) => logs.I();
 			internal object SelectCollectionM(IRowFilter filter) => null;
 			internal global::Logs.PeriodicOutputStatisticLogExpressionCollection SelectDerivedCollectionM(FacilityModel model) => SelectCollectionM(model);

@@ -194,13 +194,13 @@ namespace App.Facility
 
     public PeriodicOutputStatisticLogExpression CreateGate()
     {
-      return GetDelaySet().AddNew();
+      return GetPeriodicOutputStatisticLogExpressions().AddNew();
     }
 
     public void DeleteGate( PeriodicOutputStatisticLogExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetDelaySet().Remove( expression );
+        GetPeriodicOutputStatisticLogExpressions().Remove( expression );
     }
 
     public PeriodicStateLogExpression CreateBuffer()

@@ -1033,9 +1033,9 @@ namespace App.Facility
             {
                 this.GetTallyObservationLogExpressions().Add(current);
             }
-            foreach (var current in source.GetDelaySet())
+            foreach (var current in source.GetPeriodicOutputStatisticLogExpressions())
             {
-                this.GetDelaySet().Add(current);
+                this.GetPeriodicOutputStatisticLogExpressions().Add(current);
             }
             foreach (var current in source.GetWorkSet())
             {

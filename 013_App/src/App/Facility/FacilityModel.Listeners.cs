@@ -461,7 +461,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (PeriodicOutputStatisticLogExpression expression in GetDelaySet())
+      foreach (PeriodicOutputStatisticLogExpression expression in GetPeriodicOutputStatisticLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -623,7 +623,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (PeriodicOutputStatisticLogExpression expression in GetDelaySet())
+      foreach (PeriodicOutputStatisticLogExpression expression in GetPeriodicOutputStatisticLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }

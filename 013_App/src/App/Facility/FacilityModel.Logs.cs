@@ -137,7 +137,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return ConstraintHelper;
 	}
 
-	public PeriodicOutputStatisticLogExpressionCollection GetDelaySet()
+	public PeriodicOutputStatisticLogExpressionCollection GetPeriodicOutputStatisticLogExpressions()
 	{
 		return ProcessHelper;
 	}
@@ -738,7 +738,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public PeriodicStateLogExpressions GetStateStatisticExpressions() => GetWorkSet();
 
-	public PeriodicOutputStatisticLogExpressionCollection GetOutputStatisticExpressions() => GetDelaySet();
+	public PeriodicOutputStatisticLogExpressionCollection GetOutputStatisticExpressions() => GetPeriodicOutputStatisticLogExpressions();
 
 	public ExperimentRunner Runner => Runtime;
 
