@@ -680,7 +680,7 @@ namespace AddInRegistry
                     objectEventRecorder = new ResourceInfoLogger(modelObject.PlanResultsWriter().h(), GetModelObject().GetFacilityModel().GetInfoLogExpressions(), modelObject);
                     periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.PlanResultsWriter().I(), GetModelObject().GetFacilityModel().GetPeriodicOutputStatisticLogExpressions(), modelObject);
                     statisticRecordSink = new StatisticRecordSink(modelObject.PlanResultsWriter().i(), GetModelObject().GetFacilityModel().GetWorkSet(), modelObject);
-                    periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.PlanResultsWriter().J(), GetModelObject().GetFacilityModel().GetElementSet(), modelObject);
+                    periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.PlanResultsWriter().J(), GetModelObject().GetFacilityModel().GetPeriodicTallyLogExpressions(), modelObject);
                 }
 
                 if (modelObject.GetFacilityModel() != null && mode == ExperimentRunner.RunMode.InteractiveMode)
@@ -715,7 +715,7 @@ namespace AddInRegistry
                         {
                             periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.ResultsWriter().I(), GetModelObject().GetFacilityModel().GetPeriodicOutputStatisticLogExpressions(), modelObject);
                             statisticRecordSink = new StatisticRecordSink(modelObject.ResultsWriter().i(), GetModelObject().GetFacilityModel().GetWorkSet(), modelObject);
-                            periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.ResultsWriter().J(), GetModelObject().GetFacilityModel().GetElementSet(), modelObject);
+                            periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.ResultsWriter().J(), GetModelObject().GetFacilityModel().GetPeriodicTallyLogExpressions(), modelObject);
                         }
                     }
 

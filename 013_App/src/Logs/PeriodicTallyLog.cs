@@ -57,7 +57,7 @@ namespace Logs
             }
             if (!disableEventHandling && owner != null && owner.GetFacilityModel() != null)
             {
-                owner.GetFacilityModel().GetElementSet().ListChanged += OnLogExpressionsListChanged;
+                owner.GetFacilityModel().GetPeriodicTallyLogExpressions().ListChanged += OnLogExpressionsListChanged;
                 owner.GetFacilityModel().PeriodicTallyStatistics.AddInsertedHandler(OnLogExpressionInserted);
                 owner.GetFacilityModel().PeriodicTallyStatistics.AddChangedHandler(OnLogExpressionRemoved);
             }
@@ -76,7 +76,7 @@ namespace Logs
         {
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
-                PeriodicTallyLogExpression expression = owner.GetFacilityModel().GetElementSet()[e.NewIndex];
+                PeriodicTallyLogExpression expression = owner.GetFacilityModel().GetPeriodicTallyLogExpressions()[e.NewIndex];
                 foreach (PeriodicTallyRecord item in this)
                 {
                     item.ExpressionValues.RemoveMatching(expression, e.PropertyDescriptor?.Name);
@@ -155,7 +155,7 @@ namespace Logs
 
         public IDataExportResult ExportForPlan() => owner.GetFacilityModel().cA().A(TableExportReason.ExportForPlan, null, null);
 
-        public ILogExpressions RuntimeLogExpressions => owner.GetFacilityModel().GetElementSet();
+        public ILogExpressions RuntimeLogExpressions => owner.GetFacilityModel().GetPeriodicTallyLogExpressions();
 
         /// <summary>
         /// Header is version, run start, expression count as Int16, the names, then the record
@@ -248,7 +248,7 @@ namespace Logs
             list.Add(new UnitsDescriptor(owner));
             if (owner != null)
             {
-                foreach (PeriodicTallyLogExpression expression in owner.GetFacilityModel().GetElementSet())
+                foreach (PeriodicTallyLogExpression expression in owner.GetFacilityModel().GetPeriodicTallyLogExpressions())
                 {
                     list.Add(new ExpressionPropertyDescriptor<PeriodicTallyLogExpression, PeriodicTallyRecord>(expression, owner));
                 }

@@ -126,7 +126,7 @@ namespace Logs
             }
             // Needs the log to be set, which happens only when the record is inserted into a
             // PeriodicTallyLog.
-            PeriodicTallyLogExpression? expression = log.GetOwner().GetFacilityModel().GetElementSet().Find(e => string.Compare(e.GetName(), columnName, true) == 0);
+            PeriodicTallyLogExpression? expression = log.GetOwner().GetFacilityModel().GetPeriodicTallyLogExpressions().Find(e => string.Compare(e.GetName(), columnName, true) == 0);
             if (expression == null)
             {
                 return null;

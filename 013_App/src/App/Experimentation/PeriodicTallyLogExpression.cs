@@ -21,13 +21,13 @@ namespace App.Experimentation
 
         protected override int GetLogExpressionCount(FacilityModel parentCollection)
         {
-            return parentCollection.GetElementSet().Count;
+            return parentCollection.GetPeriodicTallyLogExpressions().Count;
         }
 
         protected override bool HasNamedExpression(FacilityModel parentCollection, string expressionName)
         {
             // Unlike the record lookup, this name match is case-sensitive.
-            return parentCollection.GetElementSet().Find((PeriodicTallyLogExpression expr) => expr.GetName() == expressionName) != null;
+            return parentCollection.GetPeriodicTallyLogExpressions().Find((PeriodicTallyLogExpression expr) => expr.GetName() == expressionName) != null;
         }
 
         protected override string? WarningNomenPrefix => "PeriodicTallyStatisticLogExpression_";

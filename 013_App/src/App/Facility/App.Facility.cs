@@ -159,7 +159,7 @@ namespace App.Facility
 			internal global::Logs.PeriodicStateLogExpressions SelectDerivedCollectionN(FacilityModel model) => SelectCollectionN(model);
 			internal object SelectDerivedCollectionN(IModelLogs logs) => SelectCollectionN(logs);
 			internal object SelectDerivedCollectionN(IRowFilter filter) => null;
-			internal global::Logs.PeriodicTallyLogExpressions SelectCollectionO(FacilityModel model) => model.GetElementSet();
+			internal global::Logs.PeriodicTallyLogExpressions SelectCollectionO(FacilityModel model) => model.GetPeriodicTallyLogExpressions();
 			internal object SelectCollectionO(IModelLogs logs) => logs.J();
 			internal object SelectCollectionO(IRowFilter filter) => null;
 			internal global::Logs.PeriodicTallyLogExpressions SelectDerivedCollectionO(FacilityModel model) => SelectCollectionO(model);

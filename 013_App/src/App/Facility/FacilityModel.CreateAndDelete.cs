@@ -216,13 +216,13 @@ namespace App.Facility
 
     public PeriodicTallyLogExpression CreateCounter()
     {
-      return GetElementSet().AddNew();
+      return GetPeriodicTallyLogExpressions().AddNew();
     }
 
     public void DeleteCounter( PeriodicTallyLogExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetElementSet().Remove( expression );
+        GetPeriodicTallyLogExpressions().Remove( expression );
     }
 
     /// <summary>

@@ -1041,9 +1041,9 @@ namespace App.Facility
             {
                 this.GetWorkSet().Add(current);
             }
-            foreach (var current in source.GetElementSet())
+            foreach (var current in source.GetPeriodicTallyLogExpressions())
             {
-                this.GetElementSet().Add(current);
+                this.GetPeriodicTallyLogExpressions().Add(current);
             }
             // Experiments are inserted by their source index so that the copies keep the source
             // order.

@@ -94,7 +94,7 @@ namespace App.Facility
       this.TallyObservations = new LogExpressionContainer<TallyObservationLogExpression>(this, this.GetTallyObservationLogExpressions(), DelegateCache.Instance.SelectCollectionL, null, null);
       this.PeriodicOutputStatistics = new LogExpressionContainer<PeriodicOutputStatisticLogExpression>(this, this.GetPeriodicOutputStatisticLogExpressions(), DelegateCache.Instance.SelectCollectionM, null, null);
       this.PeriodicStateStatistics = new LogExpressionContainer<PeriodicStateLogExpression>(this, this.GetWorkSet(), DelegateCache.Instance.SelectCollectionN, null, null);
-      this.PeriodicTallyStatistics = new LogExpressionContainer<PeriodicTallyLogExpression>(this, this.GetElementSet(), DelegateCache.Instance.SelectCollectionO, null, null);
+      this.PeriodicTallyStatistics = new LogExpressionContainer<PeriodicTallyLogExpression>(this, this.GetPeriodicTallyLogExpressions(), DelegateCache.Instance.SelectCollectionO, null, null);
       this.Nodes = new ExternalNodeCollection(this);
       this.Initialize(runner, typeGuid, true, null);
       this.ProcessDefinitions = new ExpressionTableSource<ResourceUsageLogExpression>("Resource Usage Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionA), this.GetResourceUsageSchema(), this.ResourceUsages, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionA));
@@ -111,7 +111,7 @@ namespace App.Facility
       this.TallyObservationLog = new ExpressionTableSource<TallyObservationLogExpression>("Tally Observation Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionL), this.GetTallyObservationLogExpressions(), this.TallyObservations, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionL));
       this.PeriodicOutputStatisticLog = new ExpressionTableSource<PeriodicOutputStatisticLogExpression>("Periodic Output Statistic Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionM), this.GetPeriodicOutputStatisticLogExpressions(), this.PeriodicOutputStatistics, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionM));
       this.PeriodicStateStatisticLog = new ExpressionTableSource<PeriodicStateLogExpression>("Periodic State Statistic Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionN), this.GetWorkSet(), this.PeriodicStateStatistics, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionN));
-      this.PeriodicTallyStatisticLog = new ExpressionTableSource<PeriodicTallyLogExpression>("Periodic Tally Statistic Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionO), this.GetElementSet(), this.PeriodicTallyStatistics, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionO));
+      this.PeriodicTallyStatisticLog = new ExpressionTableSource<PeriodicTallyLogExpression>("Periodic Tally Statistic Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectCollectionO), this.GetPeriodicTallyLogExpressions(), this.PeriodicTallyStatistics, new Func<IRowFilter, object>(DelegateCache.Instance.SelectCollectionO));
       // Every root definition starts with one public network element at the global scope name. Its
       // links type is set from the enum value cast from 1, stored as that value's name.
       NetworkElementInstance network = this.AddElement<NetworkElementInstance>(NetworkElementDefinition.CreateNetworkElement(NetworkElementDefinition.GlobalScopeName, this.Context), Dorvetec.DorvetecEnums.ElementScope.Public);
@@ -160,7 +160,7 @@ namespace App.Facility
         this.TallyObservations = new LogExpressionContainer<TallyObservationLogExpression>(this, this.GetTallyObservationLogExpressions(), DelegateCache.Instance.SelectDerivedCollectionL, null, null);
         this.PeriodicOutputStatistics = new LogExpressionContainer<PeriodicOutputStatisticLogExpression>(this, this.GetPeriodicOutputStatisticLogExpressions(), DelegateCache.Instance.SelectDerivedCollectionM, null, null);
         this.PeriodicStateStatistics = new LogExpressionContainer<PeriodicStateLogExpression>(this, this.GetWorkSet(), DelegateCache.Instance.SelectDerivedCollectionN, null, null);
-        this.PeriodicTallyStatistics = new LogExpressionContainer<PeriodicTallyLogExpression>(this, this.GetElementSet(), DelegateCache.Instance.SelectDerivedCollectionO, null, null);
+        this.PeriodicTallyStatistics = new LogExpressionContainer<PeriodicTallyLogExpression>(this, this.GetPeriodicTallyLogExpressions(), DelegateCache.Instance.SelectDerivedCollectionO, null, null);
         // When no parent is given, CreateNewBaseClassDefinition supplies one. The base
         // implementation returns null, so a subclass must override it before this constructor is
         // used with a null parent. Otherwise the Initialize, IsRootClass and CopyFrom calls that
@@ -185,7 +185,7 @@ namespace App.Facility
         this.TallyObservationLog = new ExpressionTableSource<TallyObservationLogExpression>("Tally Observation Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectDerivedCollectionL), this.GetTallyObservationLogExpressions(), this.TallyObservations, new Func<IRowFilter, object>(DelegateCache.Instance.SelectDerivedCollectionL));
         this.PeriodicOutputStatisticLog = new ExpressionTableSource<PeriodicOutputStatisticLogExpression>("Periodic Output Statistic Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectDerivedCollectionM), this.GetPeriodicOutputStatisticLogExpressions(), this.PeriodicOutputStatistics, new Func<IRowFilter, object>(DelegateCache.Instance.SelectDerivedCollectionM));
         this.PeriodicStateStatisticLog = new ExpressionTableSource<PeriodicStateLogExpression>("Periodic State Statistic Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectDerivedCollectionN), this.GetWorkSet(), this.PeriodicStateStatistics, new Func<IRowFilter, object>(DelegateCache.Instance.SelectDerivedCollectionN));
-        this.PeriodicTallyStatisticLog = new ExpressionTableSource<PeriodicTallyLogExpression>("Periodic Tally Statistic Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectDerivedCollectionO), this.GetElementSet(), this.PeriodicTallyStatistics, new Func<IRowFilter, object>(DelegateCache.Instance.SelectDerivedCollectionO));
+        this.PeriodicTallyStatisticLog = new ExpressionTableSource<PeriodicTallyLogExpression>("Periodic Tally Statistic Log", this, new Func<IModelLogs, object>(DelegateCache.Instance.SelectDerivedCollectionO), this.GetPeriodicTallyLogExpressions(), this.PeriodicTallyStatistics, new Func<IRowFilter, object>(DelegateCache.Instance.SelectDerivedCollectionO));
         // Only non-root parents track their derived models in ChildModels.
         if (!parentClass.IsRootClass())
           parentClass.ChildModels.Add(this);

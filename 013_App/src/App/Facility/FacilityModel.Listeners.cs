@@ -475,7 +475,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (PeriodicTallyLogExpression expression in GetElementSet())
+      foreach (PeriodicTallyLogExpression expression in GetPeriodicTallyLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -633,7 +633,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (PeriodicTallyLogExpression expression in GetElementSet())
+      foreach (PeriodicTallyLogExpression expression in GetPeriodicTallyLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }

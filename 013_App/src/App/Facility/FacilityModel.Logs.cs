@@ -147,7 +147,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return DisplayHelper;
 	}
 
-	public PeriodicTallyLogExpressions GetElementSet()
+	public PeriodicTallyLogExpressions GetPeriodicTallyLogExpressions()
 	{
 		return EventHelper;
 	}
@@ -416,7 +416,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public InventoryReviewExpressions Co() => GetInventoryReviewExpressions();
 
-	public PeriodicTallyLogExpressions CR() => GetElementSet();
+	public PeriodicTallyLogExpressions CR() => GetPeriodicTallyLogExpressions();
 
 	public global::Constraints.TaskStateLogExpressionCollection CM() => GetTaskStateLogExpressions();
 
