@@ -58,7 +58,7 @@ namespace App.Definitions
             {
                 if(m_saeModel != null && m_saeModel.GetUserDataSource() != null)
                 {
-                    var expressions = m_saeModel.GetUserDataSource().GetRunSetup();
+                    var expressions = m_saeModel.GetUserDataSource().GetTransporterUsageLogExpressions();
                     expressions.ListChanged += LogSchemaChanged;
                     m_saeModel.GetUserDataSource().TransporterUsages.AddInsertedHandler(LogSchemaChanged);
                     m_saeModel.GetUserDataSource().TransporterUsages.AddChangedHandler(LogSchemaAboutToChange);
@@ -92,7 +92,7 @@ namespace App.Definitions
             {
                 // For ItemChanged, NewIndex is used as the position of the changed expression in
                 // the run setup.
-                var modifiedExpression = m_saeModel.GetUserDataSource().GetRunSetup()[e.NewIndex];
+                var modifiedExpression = m_saeModel.GetUserDataSource().GetTransporterUsageLogExpressions()[e.NewIndex];
 
                 foreach (TransporterRideRecord row in this)
                 {
@@ -203,7 +203,7 @@ namespace App.Definitions
             if (m_saeModel != null)
             {
                 // One column per log expression, in run-setup order, after the fixed columns.
-                foreach (TransporterUsageLogExpression expression in m_saeModel.GetUserDataSource().GetRunSetup())
+                foreach (TransporterUsageLogExpression expression in m_saeModel.GetUserDataSource().GetTransporterUsageLogExpressions())
                 {
                     retval.Add(new ExpressionPropertyDescriptor<TransporterUsageLogExpression, TransporterRideRecord>(expression, m_saeModel));
                 }
@@ -263,7 +263,7 @@ namespace App.Definitions
                 // Returns null when the system requirements do not make expression handlers
                 // available.
                 if (ExportSettings.For(m_saeModel.GetSystemRequirements()).IsExpressionHandlersAvailable())
-                    return m_saeModel.GetUserDataSource().GetRunSetup();
+                    return m_saeModel.GetUserDataSource().GetTransporterUsageLogExpressions();
 
                 return null;
             }

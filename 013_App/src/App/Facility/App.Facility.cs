@@ -117,7 +117,7 @@ namespace App.Facility
 			internal global::Logs.ConstraintExpressionList SelectDerivedCollectionG(FacilityModel model) => SelectCollectionG(model);
 			internal object SelectDerivedCollectionG(IModelLogs logs) => SelectCollectionG(logs);
 			internal object SelectDerivedCollectionG(IRowFilter filter) => null;
-			internal App.Definitions.TransporterUsageLogExpressionList SelectCollectionH(FacilityModel model) => model.GetRunSetup();
+			internal App.Definitions.TransporterUsageLogExpressionList SelectCollectionH(FacilityModel model) => model.GetTransporterUsageLogExpressions();
 			internal object SelectCollectionH(IModelLogs logs) => logs.E();
 			internal object SelectCollectionH(IRowFilter filter) => null;
 			internal App.Definitions.TransporterUsageLogExpressionList SelectDerivedCollectionH(FacilityModel model) => SelectCollectionH(model);

@@ -139,13 +139,13 @@ namespace App.Facility
 
     public TransporterUsageLogExpression CreateSink()
     {
-      return GetRunSetup().AddNew();
+      return GetTransporterUsageLogExpressions().AddNew();
     }
 
     public void DeleteSink( TransporterUsageLogExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetRunSetup().Remove( expression );
+        GetTransporterUsageLogExpressions().Remove( expression );
     }
 
     public MaterialUsageExpression CreateQueue()

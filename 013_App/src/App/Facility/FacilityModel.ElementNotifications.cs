@@ -1013,9 +1013,9 @@ namespace App.Facility
             {
                 this.GetConstraintExpressions().Add(current);
             }
-            foreach (var current in source.GetRunSetup())
+            foreach (var current in source.GetTransporterUsageLogExpressions())
             {
-                this.GetRunSetup().Add(current);
+                this.GetTransporterUsageLogExpressions().Add(current);
             }
             foreach (var current in source.GetMaterialUsageLogExpressions())
             {

@@ -426,7 +426,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (TransporterUsageLogExpression expression in GetRunSetup())
+      foreach (TransporterUsageLogExpression expression in GetTransporterUsageLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -598,7 +598,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (TransporterUsageLogExpression expression in GetRunSetup())
+      foreach (TransporterUsageLogExpression expression in GetTransporterUsageLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }

@@ -112,7 +112,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return NodeHelper;
 	}
 
-	public TransporterUsageLogExpressionList GetRunSetup()
+	public TransporterUsageLogExpressionList GetTransporterUsageLogExpressions()
 	{
 		return ExperimentHelper;
 	}
@@ -420,7 +420,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public global::Constraints.TaskStateLogExpressionCollection CM() => GetTaskStateLogExpressions();
 
-	public TransporterUsageLogExpressionList Cn() => GetRunSetup();
+	public TransporterUsageLogExpressionList Cn() => GetTransporterUsageLogExpressions();
 
 	public StateObservationLogExpressionList CP() => GetStateObservationLogExpressions();
 
@@ -628,7 +628,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public CapacityLogExpressionCollection GetCapacityLogs() => GetCapacityLogExpressions();
 
-	public TransporterUsageLogExpressionList GetExpressions() => GetRunSetup();
+	public TransporterUsageLogExpressionList GetExpressions() => GetTransporterUsageLogExpressions();
 
 	public ExportableLogBase GetStateStatisticLog() => GetPeriodicStateStatisticLog();
 

@@ -17,14 +17,14 @@ namespace App.Tables
 
         protected override int GetLogExpressionCount(Facility.FacilityModel model)
         {
-            return model.GetRunSetup().Count;
+            return model.GetTransporterUsageLogExpressions().Count;
         }
 
         protected override bool HasNamedExpression(Facility.FacilityModel model, string name)
         {
             // Names are compared with ordinal string equality, unlike the NameComparer used when
             // reading binary logs.
-            return model.GetRunSetup().Find(e => e.GetName() == name) != null;
+            return model.GetTransporterUsageLogExpressions().Find(e => e.GetName() == name) != null;
         }
 
         protected override bool SupportsGanttShowInTooltips => true;
