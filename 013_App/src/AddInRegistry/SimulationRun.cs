@@ -679,7 +679,7 @@ namespace AddInRegistry
                     sequenceRecorder = new TaskStateLogTracker(modelObject.PlanResultsWriter().H(), GetModelObject().GetFacilityModel().GetTaskStateLogExpressions(), modelObject);
                     objectEventRecorder = new ResourceInfoLogger(modelObject.PlanResultsWriter().h(), GetModelObject().GetFacilityModel().GetInfoLogExpressions(), modelObject);
                     periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.PlanResultsWriter().I(), GetModelObject().GetFacilityModel().GetPeriodicOutputStatisticLogExpressions(), modelObject);
-                    statisticRecordSink = new StatisticRecordSink(modelObject.PlanResultsWriter().i(), GetModelObject().GetFacilityModel().GetWorkSet(), modelObject);
+                    statisticRecordSink = new StatisticRecordSink(modelObject.PlanResultsWriter().i(), GetModelObject().GetFacilityModel().GetPeriodicStateLogExpressions(), modelObject);
                     periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.PlanResultsWriter().J(), GetModelObject().GetFacilityModel().GetPeriodicTallyLogExpressions(), modelObject);
                 }
 
@@ -714,7 +714,7 @@ namespace AddInRegistry
                         if (logStatistics)
                         {
                             periodicStatisticLoader = new PeriodicStatisticLoader(modelObject.ResultsWriter().I(), GetModelObject().GetFacilityModel().GetPeriodicOutputStatisticLogExpressions(), modelObject);
-                            statisticRecordSink = new StatisticRecordSink(modelObject.ResultsWriter().i(), GetModelObject().GetFacilityModel().GetWorkSet(), modelObject);
+                            statisticRecordSink = new StatisticRecordSink(modelObject.ResultsWriter().i(), GetModelObject().GetFacilityModel().GetPeriodicStateLogExpressions(), modelObject);
                             periodicTallyRecordSink = new PeriodicTallyRecordSink(modelObject.ResultsWriter().J(), GetModelObject().GetFacilityModel().GetPeriodicTallyLogExpressions(), modelObject);
                         }
                     }

@@ -44,7 +44,7 @@ namespace Logs
             // skipSubscriptions lets a log be built without hooking the expression set's events.
             if (!skipSubscriptions && _runner != null && _runner.GetFacilityModel() != null)
             {
-                _runner.GetFacilityModel().GetWorkSet().ListChanged += OnLogExpressionsListChanged;
+                _runner.GetFacilityModel().GetPeriodicStateLogExpressions().ListChanged += OnLogExpressionsListChanged;
                 _runner.GetFacilityModel().PeriodicStateStatistics.AddInsertedHandler(OnLogExpressionInserted);
                 _runner.GetFacilityModel().PeriodicStateStatistics.AddChangedHandler(OnLogExpressionRemoved);
             }
@@ -60,7 +60,7 @@ namespace Logs
             if (e.ListChangedType == ListChangedType.ItemChanged)
             {
                 // The changed expression is looked up by the event's NewIndex in the work set.
-                PeriodicStateLogExpression expression = _runner.GetFacilityModel().GetWorkSet()[e.NewIndex];
+                PeriodicStateLogExpression expression = _runner.GetFacilityModel().GetPeriodicStateLogExpressions()[e.NewIndex];
                 foreach (PeriodicStateStatisticRecord record in this)
                 {
                     // Stale results for that expression are dropped from every row before the grid
@@ -149,7 +149,7 @@ namespace Logs
         
         public ILogExpressions RuntimeLogExpressions
         {
-            get { return _runner.GetFacilityModel().GetWorkSet(); }
+            get { return _runner.GetFacilityModel().GetPeriodicStateLogExpressions(); }
         }
         
         public void Save(BinaryWriter writer, PeriodicStateLogExpressions expressions)
@@ -232,7 +232,7 @@ namespace Logs
             // Expression columns exist only when there is a runner to supply the expression set.
             if (_runner != null)
             {
-                foreach (PeriodicStateLogExpression expression in _runner.GetFacilityModel().GetWorkSet())
+                foreach (PeriodicStateLogExpression expression in _runner.GetFacilityModel().GetPeriodicStateLogExpressions())
                 {
                     properties.Add(new ExpressionPropertyDescriptor<PeriodicStateLogExpression, PeriodicStateStatisticRecord>(expression, _runner));
                 }

@@ -270,7 +270,7 @@ namespace Logs
             }
             // Column names match the runner's expression work set case-insensitively. An unknown
             // name yields null, not an error.
-            PeriodicStateLogExpression expression = _log.GetLog().GetFacilityModel().GetWorkSet().Find(candidate => string.Compare(candidate.GetName(), columnName, true) == 0);
+            PeriodicStateLogExpression expression = _log.GetLog().GetFacilityModel().GetPeriodicStateLogExpressions().Find(candidate => string.Compare(candidate.GetName(), columnName, true) == 0);
             if (expression == null)
             {
                 return null;

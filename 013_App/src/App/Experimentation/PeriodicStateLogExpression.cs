@@ -19,14 +19,14 @@ namespace App.Experimentation
         
         protected override int GetLogExpressionCount(FacilityModel model)
         {
-            return model.GetWorkSet().Count;
+            return model.GetPeriodicStateLogExpressions().Count;
         }
         
         protected override bool HasNamedExpression(FacilityModel model, string name)
         {
             // Name check here is an exact, case-sensitive comparison, unlike the case-insensitive
             // column lookup on records.
-            return model.GetWorkSet().Find(expression => expression.GetName() == name) != null;
+            return model.GetPeriodicStateLogExpressions().Find(expression => expression.GetName() == name) != null;
         }
         
         protected override string WarningNomenPrefix

@@ -153,7 +153,7 @@ namespace App.Facility
 			internal global::Logs.PeriodicOutputStatisticLogExpressionCollection SelectDerivedCollectionM(FacilityModel model) => SelectCollectionM(model);
 			internal object SelectDerivedCollectionM(IModelLogs logs) => SelectCollectionM(logs);
 			internal object SelectDerivedCollectionM(IRowFilter filter) => null;
-			internal global::Logs.PeriodicStateLogExpressions SelectCollectionN(FacilityModel model) => model.GetWorkSet();
+			internal global::Logs.PeriodicStateLogExpressions SelectCollectionN(FacilityModel model) => model.GetPeriodicStateLogExpressions();
 			internal object SelectCollectionN(IModelLogs logs) => logs.i();
 			internal object SelectCollectionN(IRowFilter filter) => null;
 			internal global::Logs.PeriodicStateLogExpressions SelectDerivedCollectionN(FacilityModel model) => SelectCollectionN(model);

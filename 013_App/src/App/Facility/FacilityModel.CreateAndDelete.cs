@@ -205,13 +205,13 @@ namespace App.Facility
 
     public PeriodicStateLogExpression CreateBuffer()
     {
-      return GetWorkSet().AddNew();
+      return GetPeriodicStateLogExpressions().AddNew();
     }
 
     public void DeleteBuffer( PeriodicStateLogExpression expression )
     {
       if ( expression.GetOwner() == this )
-        GetWorkSet().Remove( expression );
+        GetPeriodicStateLogExpressions().Remove( expression );
     }
 
     public PeriodicTallyLogExpression CreateCounter()

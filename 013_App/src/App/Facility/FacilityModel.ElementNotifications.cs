@@ -1037,9 +1037,9 @@ namespace App.Facility
             {
                 this.GetPeriodicOutputStatisticLogExpressions().Add(current);
             }
-            foreach (var current in source.GetWorkSet())
+            foreach (var current in source.GetPeriodicStateLogExpressions())
             {
-                this.GetWorkSet().Add(current);
+                this.GetPeriodicStateLogExpressions().Add(current);
             }
             foreach (var current in source.GetPeriodicTallyLogExpressions())
             {

@@ -468,7 +468,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (PeriodicStateLogExpression expression in GetWorkSet())
+      foreach (PeriodicStateLogExpression expression in GetPeriodicStateLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -628,7 +628,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (PeriodicStateLogExpression expression in GetWorkSet())
+      foreach (PeriodicStateLogExpression expression in GetPeriodicStateLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }

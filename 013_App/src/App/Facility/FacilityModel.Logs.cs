@@ -142,7 +142,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return ProcessHelper;
 	}
 
-	public PeriodicStateLogExpressions GetWorkSet()
+	public PeriodicStateLogExpressions GetPeriodicStateLogExpressions()
 	{
 		return DisplayHelper;
 	}
@@ -736,7 +736,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public StateObservationLogExpressionList GetStateObservationExpressions() => GetStateObservationLogExpressions();
 
-	public PeriodicStateLogExpressions GetStateStatisticExpressions() => GetWorkSet();
+	public PeriodicStateLogExpressions GetStateStatisticExpressions() => GetPeriodicStateLogExpressions();
 
 	public PeriodicOutputStatisticLogExpressionCollection GetOutputStatisticExpressions() => GetPeriodicOutputStatisticLogExpressions();
 
