@@ -29,9 +29,6 @@ using GalteZa.Extensions;
 using TransformScopes;
 using ValueProviders;
 using Properties;
-using ElementCostCenterList = global::Engine.RateTableCollection;
-using ElementFactoryList = global::App.Collections.NeuralNetworkModelList;
-using ConnectorList = global::ValueProviders.NamedListCollection;
 
 namespace App.Facility;
 
@@ -291,17 +288,17 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	/// The collections below are created lazily on first use and then kept for the life of the
 	/// model.
 	/// </summary>
-	public ElementCostCenterList GetRateTables()
+	public RateTableCollection GetRateTables()
 	{
 		return ElementCostCenterSet ??= new(this);
 	}
 
-	public ElementFactoryList GetNeuralNetworks()
+	public NeuralNetworkModelList GetNeuralNetworks()
 	{
 		return ElementFactory ??= new(this);
 	}
 
-	public ConnectorList GetLists()
+	public NamedListCollection GetLists()
 	{
 		return ConnectorSet ??= new(this);
 	}
@@ -317,20 +314,20 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	}
 
 	// The same four lists under the short names other callers use.
-	public ElementCostCenterList ca() => GetRateTables();
+	public RateTableCollection ca() => GetRateTables();
 
-	public ElementFactoryList cB() => GetNeuralNetworks();
+	public NeuralNetworkModelList cB() => GetNeuralNetworks();
 
-	public ConnectorList cb() => GetLists();
+	public NamedListCollection cb() => GetLists();
 
 	public Parsing.TokenDefinitionCollection cc() => GetTokenDefinitions();
 
-	public ElementFactoryList GetNeuralNetworkModels() => GetNeuralNetworks();
+	public NeuralNetworkModelList GetNeuralNetworkModels() => GetNeuralNetworks();
 
 	/// <summary>The neural network models whose training data a run generates.</summary>
-	public ElementFactoryList GetTrainingData() => GetNeuralNetworks();
+	public NeuralNetworkModelList GetTrainingData() => GetNeuralNetworks();
 
-	public ConnectorList GetListDefinitions() => GetLists();
+	public NamedListCollection GetListDefinitions() => GetLists();
 
 	public ChildQuery GetChildQueries()
 	{
@@ -620,7 +617,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public GridExporterCollection GetExportDataConnectors() => GetGridExporters();
 
-	public ConnectorList GetNamedLists() => GetLists();
+	public NamedListCollection GetNamedLists() => GetLists();
 
 	public Parsing.TokenDefinitionCollection GetTokenClasses() => GetTokenDefinitions();
 
@@ -722,7 +719,7 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public ChangeoverMatrixCollection GetChangeovers() => GetChangeoverMatrices();
 
-	public ConnectorList GetListRegistry() => GetLists();
+	public NamedListCollection GetListRegistry() => GetLists();
 
 	public AddInContexts.ScriptedStepList GetScriptedSteps() => ShapeCache;
 
