@@ -74,7 +74,7 @@ namespace Displays
             if ( _vertexNode == null )
             {
                 _vertexNode = _editor.ArtRender.CreateNode();
-                _vertexNode.SetParameters( _nodeObject.GetFixedInstance() );
+                _vertexNode.SetParameters( _nodeObject.GetFillColor() );
             }
 
             _vertexNode.MoveTo( end );

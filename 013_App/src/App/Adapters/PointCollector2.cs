@@ -88,7 +88,7 @@ namespace App.Adapters
                 // present. It is never re-parameterised afterwards, even if the node changes.
                 if (node != null && node.NodeClassName != null)
                 {
-                    trackingShape.SetParameters(node.NodeClassName.GetFixedInstance());
+                    trackingShape.SetParameters(node.NodeClassName.GetFillColor());
                 }
                 else
                 {

@@ -255,7 +255,7 @@ namespace App.Containers
 
     public override bool DefaultResourceLogic => false;
 
-    public Color GetFixedInstance() => this.fillColor;
+    public Color GetFillColor() => this.fillColor;
 
     public void SetFillColor(Color value)
     {
@@ -335,7 +335,7 @@ namespace App.Containers
     {
       base.GetAdditionalProperties(customPropertyContainer, objectDefinition);
       PropertyGridItem ls = customPropertyContainer.AddCategory(ResourceStrings.DE());
-      customPropertyContainer.Add(new PropertyGridItem(ResourceStrings.xj(), ls, (object) this.GetFixedInstance(), (object) NodeObject.DefaultFillColor, PropertyGridFeel.color, ResourceStrings.xJ(), (IGridProperty) new GridPropertyBase<Color>(new Func<Color>(this.GetGridFillColor), new Action<Color>(this.SetGridFillColor), (PropertyValidator<Color>) null, (Func<string[]>) null, (Func<string>) null, (Func<bool>) null, (Func<bool>) null, (Func<IObjectCollection>) null, (Func<Color>) null)));
+      customPropertyContainer.Add(new PropertyGridItem(ResourceStrings.xj(), ls, (object) this.GetFillColor(), (object) NodeObject.DefaultFillColor, PropertyGridFeel.color, ResourceStrings.xJ(), (IGridProperty) new GridPropertyBase<Color>(new Func<Color>(this.GetGridFillColor), new Action<Color>(this.SetGridFillColor), (PropertyValidator<Color>) null, (Func<string[]>) null, (Func<string>) null, (Func<bool>) null, (Func<bool>) null, (Func<IObjectCollection>) null, (Func<Color>) null)));
       customPropertyContainer.Add(new PropertyGridItem(ResourceStrings.xk(), ls, (object) this.GetShapeType(), (object) NodeObject.DefaultShapeType, PropertyGridFeel.none, ResourceStrings.xK(), (IGridProperty) new GridPropertyBase<NodeShapeType>(new Func<NodeShapeType>(this.GetGridShapeType), new Action<NodeShapeType>(this.SetGridShapeType), (PropertyValidator<NodeShapeType>) null, (Func<string[]>) null, (Func<string>) null, (Func<bool>) null, (Func<bool>) null, (Func<IObjectCollection>) null, (Func<Color>) null)));
     }
 
@@ -364,7 +364,7 @@ namespace App.Containers
       base.WriteAttributesToXml(writer, writeContext);
       // The color is always written. The shape is written only when it differs from the diamond
       // default, and on read a missing ShapeType attribute leaves the default in place.
-      XmlHelper.A(writer, "Color", this.GetFixedInstance());
+      XmlHelper.A(writer, "Color", this.GetFillColor());
       if (this.GetShapeType() == NodeObject.DefaultShapeType)
         return;
       XmlHelper.A<NodeShapeType>(writer, "ShapeType", this.GetShapeType());
@@ -807,7 +807,7 @@ namespace App.Containers
       base.DoVersionUpgradeAfterReadFromXML(version);
     }
 
-    private Color GetGridFillColor() => this.GetFixedInstance();
+    private Color GetGridFillColor() => this.GetFillColor();
 
     private void SetGridFillColor(Color value) => this.SetFillColor(value);
 
