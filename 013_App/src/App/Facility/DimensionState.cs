@@ -18,7 +18,7 @@ namespace App.Facility
 		{
 			return new DimensionModel(this, aa);
 		}
-		public double GetSummaryText()
+		public double GetLength()
 		{
 			return GetParameterValue(0);
 		}
@@ -43,7 +43,7 @@ namespace App.Facility
 			AssignParameterInitialValue(2, aa);
 		}
 		// Short names callers use: c/A the length (0), D/a the width (1), d/B the height (2).
-		public double c() => GetSummaryText();
+		public double c() => GetLength();
 		public void A(double aa) => SetWidth(aa);
 		public double D() => GetHeight();
 		public void a(double aa) => SetHeight(aa);
@@ -76,11 +76,11 @@ namespace App.Facility
 		}
 		public double GetVolume()
 		{
-			return GetSummaryText() * GetHeight() * GetDepth();
+			return GetLength() * GetHeight() * GetDepth();
 		}
 		public Scale GetDimensions()
 		{
-			return new Scale(GetSummaryText(), GetHeight(), GetDepth());
+			return new Scale(GetLength(), GetHeight(), GetDepth());
 		}
 		public void SetDimensions(double aa, double ab, double ac)
 		{
