@@ -22,33 +22,33 @@ namespace App.Facility
 		{
 			return GetParameterValue(0);
 		}
-		public void SetWidth(double aa)
+		public void SetLength(double aa)
 		{
 			AssignParameterInitialValue(0, aa);
 		}
-		public double GetHeight()
+		public double GetWidth()
 		{
 			return GetParameterValue(1);
 		}
-		public void SetHeight(double aa)
+		public void SetWidth(double aa)
 		{
 			AssignParameterInitialValue(1, aa);
 		}
-		public double GetDepth()
+		public double GetHeight()
 		{
 			return GetParameterValue(2);
 		}
-		public void SetDepth(double aa)
+		public void SetHeight(double aa)
 		{
 			AssignParameterInitialValue(2, aa);
 		}
 		// Short names callers use: c/A the length (0), D/a the width (1), d/B the height (2).
 		public double c() => GetLength();
-		public void A(double aa) => SetWidth(aa);
-		public double D() => GetHeight();
-		public void a(double aa) => SetHeight(aa);
-		public double d() => GetDepth();
-		public void B(double aa) => SetDepth(aa);
+		public void A(double aa) => SetLength(aa);
+		public double D() => GetWidth();
+		public void a(double aa) => SetWidth(aa);
+		public double d() => GetHeight();
+		public void B(double aa) => SetHeight(aa);
 		public double GetCachedLength() => GetParameterValue(0);
 		public double GetCachedWidth() => GetParameterValue(1);
 		public double GetCachedHeight() => GetParameterValue(2);
@@ -76,18 +76,18 @@ namespace App.Facility
 		}
 		public double GetVolume()
 		{
-			return GetLength() * GetHeight() * GetDepth();
+			return GetLength() * GetWidth() * GetHeight();
 		}
 		public Scale GetDimensions()
 		{
-			return new Scale(GetLength(), GetHeight(), GetDepth());
+			return new Scale(GetLength(), GetWidth(), GetHeight());
 		}
 		public void SetDimensions(double aa, double ab, double ac)
 		{
 			// Each setter notifies on its own, so the owner may see up to three changes.
-			SetWidth(aa);
-			SetHeight(ab);
-			SetDepth(ac);
+			SetLength(aa);
+			SetWidth(ab);
+			SetHeight(ac);
 		}
 		protected override string SummaryValue
 		{
