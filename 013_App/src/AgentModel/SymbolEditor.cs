@@ -725,7 +725,7 @@ namespace AgentModel
                 DimensionState location = this.group.Cm().GetSizeState();
                 // The location is copied into a fresh value so later writes to the live state
                 // cannot alter what Undo restores.
-                this.previousLocation = new Location2(location.c(), location.D(), location.d());
+                this.previousLocation = new Location2(location.GetLength(), location.GetWidth(), location.GetHeight());
                 this.record = this.group.ReplaceLookSymbol(this.symbol, this.name, null);
             }
 

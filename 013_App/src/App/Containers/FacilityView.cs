@@ -1978,7 +1978,7 @@ namespace App.Containers
         this.target = target;
         // Vector components are stored with Y and Z swapped relative to the instance setter, which
         // takes x, z, y in that order.
-        this.original = new Vector3( (float) this.item.Cm().GetSizeState().c() , (float) this.item.Cm().GetSizeState().d() , (float) this.item.Cm().GetSizeState().D() );
+        this.original = new Vector3( (float) this.item.Cm().GetSizeState().GetLength() , (float) this.item.Cm().GetSizeState().GetHeight() , (float) this.item.Cm().GetSizeState().GetWidth() );
       }
 
       public void Do()

@@ -261,8 +261,8 @@ namespace App.Containers
 
 		public NetworkLink(LinkElement definition, string name, ElementScope scope) : base(definition, name, scope)
 		{
-			base.GetSizeState().B(definition.GetDefaultHeight());
-			base.GetSizeState().a(definition.GetDefaultWidth());
+			base.GetSizeState().SetHeight(definition.GetDefaultHeight());
+			base.GetSizeState().SetWidth(definition.GetDefaultWidth());
 		}
 
 		/// <summary>
@@ -779,7 +779,7 @@ namespace App.Containers
 				{
 					this.CumulativeLengths()[this.SegmentCount - 1] = this.TotalLength();
 				}
-				base.GetSizeState().A(this.TotalLength());
+				base.GetSizeState().SetLength(this.TotalLength());
 			}
 			if (runtime != null)
 			{
@@ -1552,7 +1552,7 @@ namespace App.Containers
 			}
 			else
 			{
-				result = LinkElement.CrossSectionFactory.CreateCrossSection((LinkCrossSectionShape)this.CrossSectionShapeProperty().SelectedEnumValue, base.GetSizeState().D(), base.GetSizeState().d(), this.CrossSectionHeight()).ShapeApproximationForHeight(base.GetSizeState().d());
+				result = LinkElement.CrossSectionFactory.CreateCrossSection((LinkCrossSectionShape)this.CrossSectionShapeProperty().SelectedEnumValue, base.GetSizeState().GetWidth(), base.GetSizeState().GetHeight(), this.CrossSectionHeight()).ShapeApproximationForHeight(base.GetSizeState().GetHeight());
 			}
 			return result;
 		}

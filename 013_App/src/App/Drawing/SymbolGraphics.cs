@@ -302,10 +302,10 @@ namespace App.Drawing
                 if (_flowMaterialEllipse != null)
                 {
                     _flowMaterialEllipse.MoveTo(GeometryConverter.FromEqVector(this.GetAnchorLocation(animation, run_space)) + Offset);
-                    var ellipse_size = Math.Min(ModelObject.Cm().GetSizeState().c(), ModelObject.Cm().GetSizeState().D());
+                    var ellipse_size = Math.Min(ModelObject.Cm().GetSizeState().GetLength(), ModelObject.Cm().GetSizeState().GetWidth());
                     // Axes are the c() and D() sizes times 1.5 and the line width 5% of the
                     // smaller one; e.g. sizes 4 and 2 give axes 6 and 3 and width 0.1.
-                    _flowMaterialEllipse.SetParameters(ModelObject.Cm().GetSizeState().c() * _flowMaterialEllipseScale, ModelObject.Cm().GetSizeState().D() * _flowMaterialEllipseScale,
+                    _flowMaterialEllipse.SetParameters(ModelObject.Cm().GetSizeState().GetLength() * _flowMaterialEllipseScale, ModelObject.Cm().GetSizeState().GetWidth() * _flowMaterialEllipseScale,
                         System.UInt32.MaxValue, (double)0.0, ellipse_size * 0.05, EvlaRex.LineStyle.Solid, System.UInt32.MinValue, (double)0.0,
                         true);
                     var flow_mat_dis = _flowMaterialEllipse as IMaterialAssigner;
@@ -351,7 +351,7 @@ namespace App.Drawing
                 }
                 // flow material mode should adjust scale:
                 AldaLix.Vector3 s_prime = ModelObject.gDq?.a(
-                    ModelObject.Cm().GetSizeState().c(), ModelObject.Cm().GetSizeState().D(), ModelObject.Cm().GetSizeState().d()) ?? CurrentScale;
+                    ModelObject.Cm().GetSizeState().GetLength(), ModelObject.Cm().GetSizeState().GetWidth(), ModelObject.Cm().GetSizeState().GetHeight()) ?? CurrentScale;
                 // Scale is reapplied only on change to avoid redundant transform updates.
                 if (CurrentScale != s_prime)
                 {

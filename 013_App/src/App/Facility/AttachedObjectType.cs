@@ -387,7 +387,7 @@ namespace App.Facility
         /// <summary>The object's size state changed (from the previous dimensions): the object takes its new length, width and height.</summary>
         public void OnDimensionsChanged(DimensionState state, global::Parsing.Scale previous)
         {
-            SetSize(state.c(), state.D(), state.d());
+            SetSize(state.GetLength(), state.GetWidth(), state.GetHeight());
         }
 
         /// <summary>

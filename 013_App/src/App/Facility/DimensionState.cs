@@ -42,13 +42,6 @@ namespace App.Facility
 		{
 			AssignParameterInitialValue(2, aa);
 		}
-		// Short names callers use: c/A the length (0), D/a the width (1), d/B the height (2).
-		public double c() => GetLength();
-		public void A(double aa) => SetLength(aa);
-		public double D() => GetWidth();
-		public void a(double aa) => SetWidth(aa);
-		public double d() => GetHeight();
-		public void B(double aa) => SetHeight(aa);
 		public double GetCachedLength() => GetParameterValue(0);
 		public double GetCachedWidth() => GetParameterValue(1);
 		public double GetCachedHeight() => GetParameterValue(2);

@@ -563,10 +563,10 @@ namespace App.Facility
 
             eer2MergedVec.A(toClone.InteriorPoints);
             var linkDefinition = toClone.definition as LinkElement;
-            if (linkDefinition == null || toClone.GetSizeState().D() != linkDefinition.GetDefaultWidth() || toClone.GetSizeState().d() != linkDefinition.GetDefaultHeight())
+            if (linkDefinition == null || toClone.GetSizeState().GetWidth() != linkDefinition.GetDefaultWidth() || toClone.GetSizeState().GetHeight() != linkDefinition.GetDefaultHeight())
             {
-                eer2MergedVec.GetSizeState().a(toClone.GetSizeState().D());
-                eer2MergedVec.GetSizeState().B(toClone.GetSizeState().d());
+                eer2MergedVec.GetSizeState().SetWidth(toClone.GetSizeState().GetWidth());
+                eer2MergedVec.GetSizeState().SetHeight(toClone.GetSizeState().GetHeight());
             }
 
             var heapC = ((FacilityModel)toClone.definition).FindCommonAncestor((FacilityModel)eer2MergedVec.definition);

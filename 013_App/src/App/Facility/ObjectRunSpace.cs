@@ -1685,7 +1685,7 @@ namespace App.Facility
         {
             var owningDefinition = this.Definition.definition as FacilityModel;
             if (aDefinitionalElement.Parent == owningDefinition)
-                (((global::App.Elements.Element)aDefinitionalElement).GetRunSpace(this) as ObjectRunSpace).GetHierarchicalNameWithDisplay().SetBounds(aDefinitionalElement.GetSizeState().c(), aDefinitionalElement.GetSizeState().D(), aDefinitionalElement.GetSizeState().d());
+                (((global::App.Elements.Element)aDefinitionalElement).GetRunSpace(this) as ObjectRunSpace).GetHierarchicalNameWithDisplay().SetBounds(aDefinitionalElement.GetSizeState().GetLength(), aDefinitionalElement.GetSizeState().GetWidth(), aDefinitionalElement.GetSizeState().GetHeight());
             else
                 foreach (var cRunSpace in this.EnumerateChildRunSpaces())
                     cRunSpace.ApplySizeSpecification(aDefinitionalElement);
