@@ -67,7 +67,7 @@ namespace AddInContexts
 			{
 				return null;
 			}
-			return owner.ObjectProcesses[table.Parent.cC().IndexOf(table)].GetRunSpace(row - 1);
+			return owner.ObjectProcesses[table.Parent.GetTables().IndexOf(table)].GetRunSpace(row - 1);
 		}
 
 		public override bool Equals(object obj)

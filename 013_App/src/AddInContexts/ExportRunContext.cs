@@ -44,7 +44,7 @@ internal class ExportRunContext : IDisposable
     /// </summary>
     public void StartScriptHostIfUsed()
     {
-        if (model.EY().Any<ImportScriptItem>(item => item.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
+        if (model.GetImportScripts().Any<ImportScriptItem>(item => item.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
             || model.Eu().Any(step => step.ParentObjDef != null && Enumerable.Any(step.ParentObjDef.Experiments2, process => process.Steps().Any(instance => (object)instance.definition == step))))
             GetScriptRunner();
     }

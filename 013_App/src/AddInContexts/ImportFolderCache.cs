@@ -25,7 +25,7 @@ namespace AddInContexts
             // equality; the default would compare references and never match.
             ParameterValuesComparer comparer = new ParameterValuesComparer();
             this.foldersByParameters = new Dictionary<List<Dictionary<string, string>>, ExportFolder>(comparer);
-            List<Dictionary<string, string>> defaultParameters = model.EY()
+            List<Dictionary<string, string>> defaultParameters = model.GetImportScripts()
                 .Where<ImportScriptItem>(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
                 .Select(script => script.GetParameterValuesFrom((ObjectInstance)null))
                 .ToList();
@@ -52,7 +52,7 @@ namespace AddInContexts
                 path = folder?.GetPath() ?? experiment.ModelDocument().GetFacilityModel().GetImportDirectory();
                 return true;
             }
-            List<Dictionary<string, string>> parameters = experiment.ModelDocument().GetFacilityModel().EY()
+            List<Dictionary<string, string>> parameters = experiment.ModelDocument().GetFacilityModel().GetImportScripts()
                 .Where<ImportScriptItem>(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
                 .Select(script => script.GetParameterValuesFrom((ObjectInstance)scenario))
                 .ToList();
@@ -72,7 +72,7 @@ namespace AddInContexts
         {
             Experiment2 experiment = (Experiment2)scenario.Experiment;
             ExportFolder folder = new ExportFolder(experiment.ModelDocument().GetFacilityModel().Ev(), "Imports");
-            List<Dictionary<string, string>> parameters = experiment.ModelDocument().GetFacilityModel().EY()
+            List<Dictionary<string, string>> parameters = experiment.ModelDocument().GetFacilityModel().GetImportScripts()
                 .Where<ImportScriptItem>(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
                 .Select(script => script.GetParameterValuesFrom((ObjectInstance)scenario))
                 .ToList();

@@ -86,7 +86,7 @@ namespace AddInContexts
 				return null;
 			}
 			RowLookup lookup = this.table.ResolveReference(tokenRunSpace, owner, tableElementRunSpace, this.elementRunSpace, this.elementRunSpace != null, ((ElementRunSpace)owner).GetRunSpaceContext(), errorReporter);
-			return lookup.index < 0 ? null : owner.ObjectProcesses[this.table.Parent.cC().IndexOf(this.table)].GetRunSpace(lookup.index);
+			return lookup.index < 0 ? null : owner.ObjectProcesses[this.table.Parent.GetTables().IndexOf(this.table)].GetRunSpace(lookup.index);
 		}
 	}
 }

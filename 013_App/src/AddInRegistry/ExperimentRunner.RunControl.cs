@@ -34,7 +34,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
     {
         // The handler receives an integer value read from the application; it fires only in
         // interactive mode and when the first check holds.
-        if (GetFacilityModel().EW() && runMode == RunMode.InteractiveMode && changedHandlers != null)
+        if (GetFacilityModel().IsDebuggingEnabled() && runMode == RunMode.InteractiveMode && changedHandlers != null)
         {
             if (changedHandlers != null)
                 changedHandlers(this, new IntValueEventArgs(GetFacilityModel().GetScriptEnvironment().GetOptions().GetPort()));
@@ -48,7 +48,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
     {
         // A run counts as having pending items if any script item has no run frequency or any
         // scripted step has items.
-        if (ActiveModel.GetModelObject().GetFacilityModel().EY().Any<global::App.Experimentation.ImportScriptItem>(DelegateCache.Instance.HasNoRunFrequency))
+        if (ActiveModel.GetModelObject().GetFacilityModel().GetImportScripts().Any<global::App.Experimentation.ImportScriptItem>(DelegateCache.Instance.HasNoRunFrequency))
         {
             return true;
         }
@@ -171,7 +171,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
         // Planning runs, with or without animation, pass the model to a separate step before the
         // run is finished and released.
         if (ActiveModel?.GetRunMode() == RunMode.OperationalPlanningMode || ActiveModel?.GetRunMode() == RunMode.OperationalPlanningModeWithAnimation)
-            GetFacilityModel().dW().B(Model, GetFacilityModel());
+            GetFacilityModel().GetProjectSaver().B(Model, GetFacilityModel());
 
         DetachEndingCondition();
 
@@ -741,13 +741,13 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 
                 {
                     var start = DateTime.Now;
-                    foreach (Table2 row in GetFacilityModel().cC())
+                    foreach (Table2 row in GetFacilityModel().GetTables())
                     {
                         // The result bound and revision depend on the run mode, so planning and
                         // interactive results are tracked apart; bindings reset only when a column
                         // changed.
                         var changeDay = GetRunMode() == ExperimentRunner.RunMode.OperationalPlanningMode ? TargetResultCache.ResultBound.Range : TargetResultCache.ResultBound.Upper;
-                        int effectiveRevision = GetRunMode() == RunMode.OperationalPlanningMode ? GetFacilityModel().cM() : GetFacilityModel().cL();
+                        int effectiveRevision = GetRunMode() == RunMode.OperationalPlanningMode ? GetFacilityModel().GetPendingCountC() : GetFacilityModel().GetPendingCountA();
                         if (row.GetExportTracker().UpdateColumn(ActiveModel.GetRootRunSpace(), changeDay, effectiveRevision))
                             row.NotifyBindingsReset();
                     }
@@ -769,12 +769,12 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
                 RefreshStatistics(GetSecondaryDispatcher().GetReturnValues());
                 GetResourceStatistics().a();
                 GetStatisticsCollector().B();
-                previousIndex = GetFacilityModel().cM();
+                previousIndex = GetFacilityModel().GetPendingCountC();
             }
             else
             {
                 RefreshStatistics(GetPrimaryDispatcher().GetReturnValues());
-                selectedIndex = GetFacilityModel().cL();
+                selectedIndex = GetFacilityModel().GetPendingCountA();
             }
         }
 
@@ -782,7 +782,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
         // old value, such as -1.
         if (cancelSource != null)
         {
-            currentIndex = GetFacilityModel().cm();
+            currentIndex = GetFacilityModel().GetPendingCountD();
         }
     }
 
@@ -1124,7 +1124,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
     /// A non-null value from GOG's check takes priority. Otherwise the interactive results are
     /// stale only when a revision has been recorded (not -1) and it differs from the current one.
     /// </summary>
-    public string InteractiveStaleReason => GetFacilityModel().ParentElement != null && GetFacilityModel().ParentElement.HasDefinitionChanges() ? ResourceStrings.rV() : selectedIndex != -1 && selectedIndex != GetFacilityModel().cL() ? ResourceStrings.rv() : null;
+    public string InteractiveStaleReason => GetFacilityModel().ParentElement != null && GetFacilityModel().ParentElement.HasDefinitionChanges() ? ResourceStrings.rV() : selectedIndex != -1 && selectedIndex != GetFacilityModel().GetPendingCountA() ? ResourceStrings.rv() : null;
 
     /// <summary>
     /// Unique ID of the last interactive run.
@@ -1179,14 +1179,14 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
     /// </summary>
     public int GetPlanningVersion() => previousIndex;
 
-    public string PlanningStaleReason => previousIndex != -1 && previousIndex != GetFacilityModel().cM() ? ResourceStrings.aBj() : null;
+    public string PlanningStaleReason => previousIndex != -1 && previousIndex != GetFacilityModel().GetPendingCountC() ? ResourceStrings.aBj() : null;
 
     /// <summary>
     /// The revision number recorded for the data
     /// </summary>
     public int GetDataVersion() => currentIndex;
 
-    public string DataStaleReason => currentIndex != -1 && currentIndex != GetFacilityModel().cm() ? ResourceStrings.aGi() : null;
+    public string DataStaleReason => currentIndex != -1 && currentIndex != GetFacilityModel().GetPendingCountD() ? ResourceStrings.aGi() : null;
 
     public string StaleReason
     {
@@ -1213,12 +1213,12 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
     /// <summary>
     /// Indicates if the planning revision has changed since the last planning run.
     /// </summary>
-    public bool HasPlanningChanged() => previousIndex != GetFacilityModel().cM();
+    public bool HasPlanningChanged() => previousIndex != GetFacilityModel().GetPendingCountC();
 
     /// <summary>
     /// Indicates if the data revision has changed since it was last recorded.
     /// </summary>
-    public bool HasDataChanged() => currentIndex != -1 && currentIndex != GetFacilityModel().cm();
+    public bool HasDataChanged() => currentIndex != -1 && currentIndex != GetFacilityModel().GetPendingCountD();
 
     /// <summary>
     /// Indicates if the recorded data revision is current.
@@ -1264,7 +1264,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 
     void ResetPlanningViews()
     {
-        foreach (Table2 row in GetFacilityModel().cC())
+        foreach (Table2 row in GetFacilityModel().GetTables())
         {
             row.GetExportTracker().ResetRange();
             row.GetNameStore().d().ResetBindings();
@@ -1273,7 +1273,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 
     void ResetViews()
     {
-        foreach (Table2 row in GetFacilityModel().cC())
+        foreach (Table2 row in GetFacilityModel().GetTables())
         {
             row.GetExportTracker().ResetLower();
             row.GetNameStore().d().ResetBindings();
@@ -1282,7 +1282,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
 
     void ClearViews()
     {
-        foreach (Table2 row in GetFacilityModel().cC())
+        foreach (Table2 row in GetFacilityModel().GetTables())
         {
             row.GetExportTracker().ResetUpper();
             row.GetNameStore().d().ResetBindings();

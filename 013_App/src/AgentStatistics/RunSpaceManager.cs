@@ -49,7 +49,7 @@ namespace AgentStatistics {
             RunSpaces = ItemSetFactory.A<Agent2>(runSpaceList);
             // The context exists only while the initial count, maximum, view and network settings
             // are read, and it is disposed when this block ends.
-            using (ElementRunSpaceProxy context = ((ElementRunSpace)agent).GetRunSpaceContext().GetRunSpacePool().A((ObjectRunSpace)agent, agent.ParentObjectRunSpace2, agent.ParentObjectRunSpace2, facility.cC().BuildRunSpaceWithModel(agent.Name, ((ElementRunSpace)agent).GetRunSpaceContext(), agent.ParentObjectRunSpace2))) {
+            using (ElementRunSpaceProxy context = ((ElementRunSpace)agent).GetRunSpaceContext().GetRunSpacePool().A((ObjectRunSpace)agent, agent.ParentObjectRunSpace2, agent.ParentObjectRunSpace2, facility.GetTables().BuildRunSpaceWithModel(agent.Name, ((ElementRunSpace)agent).GetRunSpaceContext(), agent.ParentObjectRunSpace2))) {
                 initialCount = (double)definition.InitialCostProperty().A(context, context.ParentRunSpace, owner, null);
                 // The initial count is a double, so a fractional value such as 2.5 creates three
                 // agents, and zero or a negative value creates none.

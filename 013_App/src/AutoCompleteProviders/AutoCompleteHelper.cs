@@ -248,7 +248,7 @@ namespace AutoCompleteProviders
 						choices.Add(choice);
 					}
 				}
-				foreach (Table2 table in this.model.cC())
+				foreach (Table2 table in this.model.GetTables())
 				{
 					AutoCompleteChoice choice = new AutoCompleteChoice(table.Name, AutoCompleteChoiceType.Table, 12, table.Description);
 					choice.a(true);
@@ -276,7 +276,7 @@ namespace AutoCompleteProviders
 			{
 				return definitionByName;
 			}
-			ElementDefinitionBase definition = ctx.cc().FindByName(identifier);
+			ElementDefinitionBase definition = ctx.GetTokenDefinitions().FindByName(identifier);
 			if (definition != null)
 			{
 				return definition;
@@ -289,7 +289,7 @@ namespace AutoCompleteProviders
 					return definition;
 				}
 			}
-			Table2 table = this.model.cC().FindTable(identifier);
+			Table2 table = this.model.GetTables().FindTable(identifier);
 			if (table != null)
 			{
 				return table;
@@ -519,7 +519,7 @@ namespace App.Memory
 					}
 					else if (context is TokenDefinition)
 					{
-						foreach (TokenDefinition token in ctx.cc())
+						foreach (TokenDefinition token in ctx.GetTokenDefinitions())
 						{
 							AutoCompleteChoice choice = new AutoCompleteChoice(token.Name, AutoCompleteChoiceType.TokenReference, 16, token.Description);
 							choice.a(true);
@@ -568,7 +568,7 @@ namespace App.Memory
 				}
 				else if (context is TokenDefinition)
 				{
-					foreach (TokenDefinition token in ctx.cc())
+					foreach (TokenDefinition token in ctx.GetTokenDefinitions())
 					{
 						AutoCompleteChoice choice = new AutoCompleteChoice(token.Name, AutoCompleteChoiceType.TokenReference, 16, token.Description);
 						choice.a(true);
@@ -620,7 +620,7 @@ namespace App.Memory
 						// Of the tokens matching the identifier, only one owned by ctx or the
 						// token resolved from ctx.HXo is accepted. The first such token in
 						// enumeration order is returned.
-						TokenDefinition token = ctx.cc().a(identifier).Where((TokenDefinition x) => (object)x.GetOwner() == (object)ctx || (object)x == (object)TokenDefinition.Resolve(ctx.HXo)).FirstOrDefault();
+						TokenDefinition token = ctx.GetTokenDefinitions().a(identifier).Where((TokenDefinition x) => (object)x.GetOwner() == (object)ctx || (object)x == (object)TokenDefinition.Resolve(ctx.HXo)).FirstOrDefault();
 						if (token != null)
 						{
 							return token;

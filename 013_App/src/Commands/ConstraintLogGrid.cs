@@ -49,12 +49,12 @@ namespace Commands
         }
 
         public override IBindingList Log => this.GetLogsFrom( this.GetProject() ).d();
-        public override ExportableLogBase ExportableLog => this.GetProject().GetFacilityModel().CW();
+        public override ExportableLogBase ExportableLog => this.GetProject().GetFacilityModel().GetConstraintLog();
         
-        public override LogExpressionCollection<ConstraintLogExpression> LogExpressions => this.GetProject().GetFacilityModel().CN();
+        public override LogExpressionCollection<ConstraintLogExpression> LogExpressions => this.GetProject().GetFacilityModel().GetConstraintExpressions();
 
         public override void AddExpression() => this.GetAppUI().g()
-            .HUX.Execute(new AddItemCommand<ConstraintLogExpression>(this.GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().CN() , LocalizedStrings.AddConstraintLogExpression()));
+            .HUX.Execute(new AddItemCommand<ConstraintLogExpression>(this.GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().GetConstraintExpressions() , LocalizedStrings.AddConstraintLogExpression()));
 
         /// <summary>
         /// Only expressions owned by this view's selection context may be removed.
@@ -66,7 +66,7 @@ namespace Commands
             if (this.CanRemoveActiveExpression)
             {
                 this.GetAppUI().g()
-                    .HUX.Execute(new RemoveItemCommand<ConstraintLogExpression>(this.GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().CN(), this.activeExpression as ConstraintLogExpression, LocalizedStrings.RemoveConstraintLogExpression()));
+                    .HUX.Execute(new RemoveItemCommand<ConstraintLogExpression>(this.GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().GetConstraintExpressions(), this.activeExpression as ConstraintLogExpression, LocalizedStrings.RemoveConstraintLogExpression()));
                 this.activeExpression = null;
             }
         }
@@ -77,7 +77,7 @@ namespace Commands
             this.activeExpression = null;
             if (columnName != null && this.GetEnvironment().P())
             {
-                foreach (var expression in this.GetProject().GetFacilityModel().CN())
+                foreach (var expression in this.GetProject().GetFacilityModel().GetConstraintExpressions())
                 {
                     if (expression.GetName() == columnName)
                     {

@@ -734,7 +734,7 @@ namespace Commands
                             ConstraintRecord item = new ConstraintRecord(itemLabel, itemLabel, priority, facLocLabel, stationLabel, constraintType.ToString(), constraintItem, constraintItem, "This is a description", start, end, true, null);
                             // Each sample record receives every log expression defined on the
                             // active run's model, so expression columns appear in the designer.
-                            foreach (ConstraintLogExpression obj in ActiveRun.GetFacilityModel().CN())
+                            foreach (ConstraintLogExpression obj in ActiveRun.GetFacilityModel().GetConstraintExpressions())
                             {
                                 item.ExpressionLog.SetResult(obj, obj.CreateRandomValue());
                             }
@@ -768,7 +768,7 @@ namespace Commands
                 // The owner number picks the colour, so the array must hold at least 5 colours for
                 // the 5 owners.
                 ResourceUsageRecord m = new ResourceUsageRecord(resourceName, resourceName, string.Empty, ownerName, ownerName, priority, false, true, start, end, resouceColors[ownerNum - 1], resouceColors[ownerNum - 1], (string)null, (double)r.Next(0, 100) / 100.0, 0.0, 1.0, ActiveRun, (string)null, (string)null, (string)null, (string)null, false, null);
-                foreach (ResourceUsageLogExpression aAndRiObject in ActiveRun.GetFacilityModel().Ci())
+                foreach (ResourceUsageLogExpression aAndRiObject in ActiveRun.GetFacilityModel().GetResourceLogExpressions())
                 {
                     m.Expressions.SetResult(aAndRiObject, aAndRiObject.CreateRandomValue());
                 }
@@ -808,7 +808,7 @@ namespace Commands
                 DateTime start = now + TimeSpan.FromHours((double)random.Next(0, 100));
                 DateTime end = start + TimeSpan.FromHours((double)random.Next(0, 100));
                 IResourceStateRecordImpl yl = new IResourceStateRecordImpl(str1, str1, string.Empty, str2, str3, index3, start, end);
-                foreach (ResourceStateLogExpression aAndRiObject in ActiveRun.GetFacilityModel().CK())
+                foreach (ResourceStateLogExpression aAndRiObject in ActiveRun.GetFacilityModel().GetResourceStateExpressions())
                     yl.HXT.A(aAndRiObject, aAndRiObject.CreateRandomValue());
                 objectsAndRiLog.Add(yl);
             }

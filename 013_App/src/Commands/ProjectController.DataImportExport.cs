@@ -55,13 +55,13 @@ namespace Commands
 								// First checks the table collection by the provider's UniqueID,
 								// and only when that finds nothing scans each table for the
 								// provider. The scan stops at the first match.
-								if (ActiveRun.GetFacilityModel().cC().ContainsGuid(provider.UniqueID))
+								if (ActiveRun.GetFacilityModel().GetTables().ContainsGuid(provider.UniqueID))
 								{
 									include = true;
 								}
 								else
 								{
-									foreach (Table2 table in ActiveRun.GetFacilityModel().cC())
+									foreach (Table2 table in ActiveRun.GetFacilityModel().GetTables())
 									{
 										if (table.ContainsProvider(provider))
 										{
@@ -80,7 +80,7 @@ namespace Commands
 				}
 			}
 
-			if (ActiveRun != null && ActiveRun.GetFacilityModel().cE().Count > 0)
+			if (ActiveRun != null && ActiveRun.GetFacilityModel().GetImportDataConnectors().Count > 0)
 			{
 				// Existing import bindings are offered only when a table is selected, because each
 				// entry carries that table as its target in the tuple.
@@ -88,7 +88,7 @@ namespace Commands
 				{
 					items.Add(new CommandMenuItem(LocalizedStrings.ApplyExistingImportBindingMenuHeader()));
 
-					foreach (DataImporter importer in ActiveRun.GetFacilityModel().cE())
+					foreach (DataImporter importer in ActiveRun.GetFacilityModel().GetImportDataConnectors())
 					{
 						// The command parameter pairs the importer with the selected table. The
 						// same ApplyTableBinding command is reused for exporters in the export
@@ -223,14 +223,14 @@ namespace Commands
 			{
 				if (ActiveRun != null)
 				{
-					if (ActiveRun.GetFacilityModel().ce().Count > 0)
+					if (ActiveRun.GetFacilityModel().GetGridExporters().Count > 0)
 					{
 						if (GetGridDataViewForType9()?.ad() != null || FindActiveExpressionTarget()?.IsPlanning == false)
 						{
 							if (GetEngine().Bk())
 							{
 								items.Add(new CommandMenuItem(LocalizedStrings.ApplyExistingExportBindingMenuHeader()));
-								foreach (GridDataExporter exporter in ActiveRun.GetFacilityModel().ce())
+								foreach (GridDataExporter exporter in ActiveRun.GetFacilityModel().GetGridExporters())
 								{
 									// With an expression target but no selected table, the tuple
 									// carries a null table.
@@ -568,18 +568,18 @@ namespace Commands
 				switch (command.GetCommand())
 				{
 					case DorvetecCommand.ExportAllBoundGridData:
-						int tableCount = ActiveRun.GetFacilityModel().cC().OfType<Table2>().Count(IsOwnedByModel); // Table Binding Export
-						int logCount = ActiveRun.GetFacilityModel().Cr().Count(DelegateCache.Instance.HasActiveExportBinding); // Log Export
+						int tableCount = ActiveRun.GetFacilityModel().GetTables().OfType<Table2>().Count(IsOwnedByModel); // Table Binding Export
+						int logCount = ActiveRun.GetFacilityModel().EnumerateElements().Count(DelegateCache.Instance.HasActiveExportBinding); // Log Export
 						// For example, 0 owned tables and 2 logs with active export bindings gives
 						// 2, so the command stays enabled.
 						command.SetEnabled((tableCount + logCount) > 0);
 						break;
 					case DorvetecCommand.ExportBoundTableGridData:
-						int boundTableCount = ActiveRun.GetFacilityModel().cC().OfType<Table2>().Count(IsOwnedByModelCheck); // Table Binding Export
+						int boundTableCount = ActiveRun.GetFacilityModel().GetTables().OfType<Table2>().Count(IsOwnedByModelCheck); // Table Binding Export
 						command.SetEnabled((boundTableCount) > 0);
 						break;
 					case DorvetecCommand.ExportBoundLogGridData:
-						int boundLogCount = ActiveRun.GetFacilityModel().Cr().Count(DelegateCache.Instance.IsExportBindingActive); // Log Export
+						int boundLogCount = ActiveRun.GetFacilityModel().EnumerateElements().Count(DelegateCache.Instance.IsExportBindingActive); // Log Export
 						command.SetEnabled((boundLogCount) > 0);
 						break;
 				}
@@ -636,12 +636,12 @@ namespace Commands
 				// When EW() holds and Ey() has entries, the export gets an interactive run context
 				// built on the first entry, and the run is notified of the interactive mode. The
 				// context is disposed in finally even if the export throws.
-				if (ActiveRun.GetFacilityModel().EW())
+				if (ActiveRun.GetFacilityModel().IsDebuggingEnabled())
 				{
-					if (ActiveRun.GetFacilityModel().Ey().Count > 0)
+					if (ActiveRun.GetFacilityModel().GetExportScripts().Count > 0)
 					{
 						runContext = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, ActiveRun.GetFacilityModel());
-						runContext.GetRunState(ActiveRun.GetFacilityModel().Ey()[0]);
+						runContext.GetRunState(ActiveRun.GetFacilityModel().GetExportScripts()[0]);
 						ActiveRun.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
 					}
 				}
@@ -801,12 +801,12 @@ namespace Commands
 
 			try
 			{
-				if (ActiveRun.GetFacilityModel().EW())
+				if (ActiveRun.GetFacilityModel().IsDebuggingEnabled())
 				{
-					if (ActiveRun.GetFacilityModel().Ey().Count > 0)
+					if (ActiveRun.GetFacilityModel().GetExportScripts().Count > 0)
 					{
 						runContext = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, ActiveRun.GetFacilityModel());
-						runContext.GetRunState(ActiveRun.GetFacilityModel().Ey()[0]);
+						runContext.GetRunState(ActiveRun.GetFacilityModel().GetExportScripts()[0]);
 						ActiveRun.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
 					}
 				}
@@ -929,7 +929,7 @@ namespace Commands
 			command.SetEnabled(runner != null);
 			// With a runner, the checked state reflects the table collection's flag. The ?? true
 			// fallback applies only if the chain yields null.
-			if (command.IsEnabled()) { command.SetCurrentValue(runner?.GetFacilityModel().cC().EnableAutomaticBoundTableImporting ?? true); }
+			if (command.IsEnabled()) { command.SetCurrentValue(runner?.GetFacilityModel().GetTables().EnableAutomaticBoundTableImporting ?? true); }
 		}
 		private void ApplyAutomaticTableImporting(CommandItem command)
 		{
@@ -939,7 +939,7 @@ namespace Commands
 				return;
 			}
 
-			GetProjectContext().HUX.ChangeValue<bool, TableCollection>(runner.GetFacilityModel().cC(), "Enable Automatic Table Importing", runner.GetFacilityModel().cC().EnableAutomaticBoundTableImporting, !runner.GetFacilityModel().cC().EnableAutomaticBoundTableImporting, DelegateCache.Instance.SetAutomaticBoundTableImporting);
+			GetProjectContext().HUX.ChangeValue<bool, TableCollection>(runner.GetFacilityModel().GetTables(), "Enable Automatic Table Importing", runner.GetFacilityModel().GetTables().EnableAutomaticBoundTableImporting, !runner.GetFacilityModel().GetTables().EnableAutomaticBoundTableImporting, DelegateCache.Instance.SetAutomaticBoundTableImporting);
 		}
 		private void UpdateImportTypeUpdateAppend(CommandItem command)
 		{

@@ -1279,7 +1279,7 @@ namespace Commands
                 {
                     return;
                 }
-                ModelHelperAddInManager manager = ActiveRun.GetFacilityModel().dW();
+                ModelHelperAddInManager manager = ActiveRun.GetFacilityModel().GetProjectSaver();
                 // The command acts as a toggle: an enabled add-in is disabled and the method
                 // returns, otherwise it is enabled for the model.
                 if (manager.IsAddInEnabled(addInId))
@@ -1328,7 +1328,7 @@ namespace Commands
                     IModelHelperAddIn addIn = GetModelHelpers()[i];
                     // The checked state of each item is read from the active run's manager, so the
                     // menu shows the current enabled state each time it is built.
-                    bool enabled = ActiveRun.GetFacilityModel().dW().IsAddInEnabled(addIn.UniqueID);
+                    bool enabled = ActiveRun.GetFacilityModel().GetProjectSaver().IsAddInEnabled(addIn.UniqueID);
                     items.Add(new CommandMenuItem(GetModelHelperAddInName(addIn), DorvetecCommand.EnableModelingHelperAddIn, addIn.UniqueID, enabled, GetModelHelperAddInDescription(addIn), true, GetModelHelperAddInIcon(addIn)));
                 }
                 return items;
@@ -1421,7 +1421,7 @@ namespace Commands
         {
             // Both dialogs need an active run; ActiveRun is dereferenced without a check, so the
             // enabling state methods below must keep the commands off when there is no run.
-            ViewRowList rows = new ViewRowList(this, ActiveRun.GetFacilityModel().cC().GetImportOrderedTables());
+            ViewRowList rows = new ViewRowList(this, ActiveRun.GetFacilityModel().GetTables().GetImportOrderedTables());
             // Without a close callback the row editor is shown as a dialog and lets go of the
             // rows once it closes.
             new RepeatingPropertyController(this, rows).Show((Action<bool>)null);
@@ -1429,7 +1429,7 @@ namespace Commands
 
         private void OpenSecondSelectionDialog(CommandItem context)
         {
-            TableExportCollection exports = new TableExportCollection(this, ActiveRun.GetFacilityModel().cC().GetExportOrderedTables());
+            TableExportCollection exports = new TableExportCollection(this, ActiveRun.GetFacilityModel().GetTables().GetExportOrderedTables());
             new RepeatingPropertyController(this, exports).Show((Action<bool>)null);
         }
 
@@ -1437,13 +1437,13 @@ namespace Commands
         {
             // If ActiveRun or aY() is null the comparison is false, so the command is disabled
             // instead of failing.
-            context.SetEnabled(ActiveRun?.GetFacilityModel()?.cC().Count > 0);
+            context.SetEnabled(ActiveRun?.GetFacilityModel()?.GetTables().Count > 0);
         }
 
         private void SetHasSecondItemsState(CommandItem context)
         {
             // Uses the same count test as the first dialog.
-            context.SetEnabled(ActiveRun?.GetFacilityModel()?.cC().Count > 0);
+            context.SetEnabled(ActiveRun?.GetFacilityModel()?.GetTables().Count > 0);
         }
 
         /// <summary>

@@ -317,7 +317,7 @@ namespace Commands
         }
         private object GetCategoryList(CommandItem oa)
         {
-            return new List<string>(ActiveRun.GetFacilityModel().CG().GetDayPatterns().Select<DayPattern2, string>(DelegateCache.Instance.GetSourceName));
+            return new List<string>(ActiveRun.GetFacilityModel().GetEnvironment().GetDayPatterns().Select<DayPattern2, string>(DelegateCache.Instance.GetSourceName));
         }
         /// <summary>
         /// The binding carries the owner and the source command, so the per-row callback can read
@@ -843,11 +843,11 @@ namespace Commands
             }
             // With automatic importing on, bound tables import by themselves, so there is nothing
             // to ask.
-            if (oa.Connector.cC().EnableAutomaticBoundTableImporting)
+            if (oa.Connector.GetTables().EnableAutomaticBoundTableImporting)
             {
                 return false;
             }
-            TableCollection ob = oa.Connector.cC();
+            TableCollection ob = oa.Connector.GetTables();
             bool oc = ob != null && ob.Any<Table2>(oa.IsAutomaticImport);
             if (!oc)
             {

@@ -229,18 +229,18 @@ namespace Logs
 		{
 			get
 			{
-				return ExportSettings.A(this.model.aZ()).Bk() ? this.model.GetFacilityModel().CW() : null;
+				return ExportSettings.A(this.model.aZ()).Bk() ? this.model.GetFacilityModel().GetConstraintLog() : null;
 			}
 		}
 
 		public IDataExportResult ExportForInteractive()
 		{
-			return this.model.GetFacilityModel().CW().A(TableExportReason.InteractiveVisualization, null, null);
+			return this.model.GetFacilityModel().GetConstraintLog().A(TableExportReason.InteractiveVisualization, null, null);
 		}
 
 		public IDataExportResult ExportForPlan()
 		{
-			return this.model.GetFacilityModel().CW().A(TableExportReason.PlanVisualization, null, null);
+			return this.model.GetFacilityModel().GetConstraintLog().A(TableExportReason.PlanVisualization, null, null);
 		}
 
 		private const string XmlElementName = "ConstraintLog";

@@ -131,7 +131,7 @@ namespace Logs
                 // null.
                 if (ExportSettings.A(_runner.aZ()).Bk())
                 {
-                    return _runner.GetFacilityModel().Cz();
+                    return _runner.GetFacilityModel().GetPeriodicStateStatisticLog();
                 }
                 return null;
             }
@@ -139,12 +139,12 @@ namespace Logs
         
         public IDataExportResult ExportForInteractive()
         {
-            return _runner.GetFacilityModel().Cz().A(TableExportReason.InteractiveViewer, null, null);
+            return _runner.GetFacilityModel().GetPeriodicStateStatisticLog().A(TableExportReason.InteractiveViewer, null, null);
         }
         
         public IDataExportResult ExportForPlan()
         {
-            return _runner.GetFacilityModel().Cz().A(TableExportReason.PlanServerLogs, null, null);
+            return _runner.GetFacilityModel().GetPeriodicStateStatisticLog().A(TableExportReason.PlanServerLogs, null, null);
         }
         
         public ILogExpressions RuntimeLogExpressions

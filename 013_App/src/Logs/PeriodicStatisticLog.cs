@@ -130,15 +130,15 @@ namespace Logs {
         public IDataExportBindings ExportBindings {
             // Returns the export bindings only when the export settings enable them, and null
             // otherwise.
-            get { return ExportSettings.A(this.runContext.aZ()).Bk() ? this.runContext.GetFacilityModel().CZ() : (IDataExportBindings)null; }
+            get { return ExportSettings.A(this.runContext.aZ()).Bk() ? this.runContext.GetFacilityModel().GetPeriodicOutputStatisticLog() : (IDataExportBindings)null; }
         }
 
         public IDataExportResult ExportForInteractive() {
-            return this.runContext.GetFacilityModel().CZ().A(TableExportReason.InteractiveRun, null, null);
+            return this.runContext.GetFacilityModel().GetPeriodicOutputStatisticLog().A(TableExportReason.InteractiveRun, null, null);
         }
 
         public IDataExportResult ExportForPlan() {
-            return this.runContext.GetFacilityModel().CZ().A(TableExportReason.WideInteractivePlan, null, null);
+            return this.runContext.GetFacilityModel().GetPeriodicOutputStatisticLog().A(TableExportReason.WideInteractivePlan, null, null);
         }
 
         public ILogExpressions RuntimeLogExpressions {

@@ -149,11 +149,11 @@ namespace Logs
 
         IEnumerator<IPeriodicTallyStatisticRecord> IEnumerable<IPeriodicTallyStatisticRecord>.GetEnumerator() => Items.GetEnumerator();
 
-        public IDataExportBindings? ExportBindings => ExportSettings.A(owner.aZ()).Bk() ? owner.GetFacilityModel().cA() : null;
+        public IDataExportBindings? ExportBindings => ExportSettings.A(owner.aZ()).Bk() ? owner.GetFacilityModel().GetPeriodicTallyStatisticLog() : null;
 
-        public IDataExportResult ExportForInteractive() => owner.GetFacilityModel().cA().A(TableExportReason.ExportForInteractive, null, null);
+        public IDataExportResult ExportForInteractive() => owner.GetFacilityModel().GetPeriodicTallyStatisticLog().A(TableExportReason.ExportForInteractive, null, null);
 
-        public IDataExportResult ExportForPlan() => owner.GetFacilityModel().cA().A(TableExportReason.ExportForPlan, null, null);
+        public IDataExportResult ExportForPlan() => owner.GetFacilityModel().GetPeriodicTallyStatisticLog().A(TableExportReason.ExportForPlan, null, null);
 
         public ILogExpressions RuntimeLogExpressions => owner.GetFacilityModel().GetPeriodicTallyLogExpressions();
 

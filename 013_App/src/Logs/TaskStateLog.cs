@@ -210,16 +210,16 @@ namespace Logs
 
 		public ILogExpressions RuntimeLogExpressions => ExportSettings.A(taskStateLogbook.aZ()).Bj() ? taskStateLogbook.GetFacilityModel().GetTaskStateLogExpressions() : null;
 
-		public IDataExportBindings ExportBindings => ExportSettings.A(taskStateLogbook.aZ()).Bk() ? taskStateLogbook.GetFacilityModel().CV() : null;
+		public IDataExportBindings ExportBindings => ExportSettings.A(taskStateLogbook.aZ()).Bk() ? taskStateLogbook.GetFacilityModel().GetTaskStateLog() : null;
 
 		public IDataExportResult ExportForInteractive()
 		{
-			return taskStateLogbook.GetFacilityModel().CV().A(TableExportReason.InteractiveTablesTab, null, null);
+			return taskStateLogbook.GetFacilityModel().GetTaskStateLog().A(TableExportReason.InteractiveTablesTab, null, null);
 		}
 
 		public IDataExportResult ExportForPlan()
 		{
-			return taskStateLogbook.GetFacilityModel().CV().A(TableExportReason.PlanTablesTab, null, null);
+			return taskStateLogbook.GetFacilityModel().GetTaskStateLog().A(TableExportReason.PlanTablesTab, null, null);
 		}
 
 		public void WriteXml(XmlWriter xW, XmlWriteContext writeContext)

@@ -104,7 +104,7 @@ namespace Targets
 
 			// The table's run space manager is found by the table's position in its parent's table
 			// list.
-			var table_column_states = objectRunSpace.ObjectProcesses[this.table.Parent.cC().IndexOf( this.table )];
+			var table_column_states = objectRunSpace.ObjectProcesses[this.table.Parent.GetTables().IndexOf( this.table )];
 			ElementRunSpace rowInstance = table_column_states.GetRunSpace( rowId );
 			valueStack[sp3] = new ExpressionValue( rowInstance );
 			return Handle.Zero;

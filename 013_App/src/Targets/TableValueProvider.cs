@@ -26,7 +26,7 @@ namespace Targets
                 return null;
 
             var values = new List<string>();
-            foreach (Table2 table in model.cC())
+            foreach (Table2 table in model.GetTables())
                 values.Add(table.Name);
             values.Sort();
 

@@ -16,7 +16,7 @@ namespace Targets
 
             List<string> names = [];
 
-            foreach (TokenDefinition definition in facility.cc())
+            foreach (TokenDefinition definition in facility.GetTokenDefinitions())
             {
                 names.Add(definition.Name);
             }

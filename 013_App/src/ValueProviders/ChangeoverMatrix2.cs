@@ -464,7 +464,7 @@ namespace ValueProviders
 			{
 				// The rename is applied only when no matrix in the owner already has this exact
 				// name. Otherwise it is silently ignored.
-				if (Owner().Cg().Find((ChangeoverMatrix2 matrix) => matrix.Name == value) == null)
+				if (Owner().GetChangeoverMatrices().Find((ChangeoverMatrix2 matrix) => matrix.Name == value) == null)
 				{
 					string oldName = name;
 					name = value;
@@ -561,7 +561,7 @@ namespace ValueProviders
 			List<string> list = new List<string>();
 			if (Owner() != null)
 			{
-				foreach (ListDefinition current in Owner().cb())
+				foreach (ListDefinition current in Owner().GetLists())
 				{
 					if (current.ListType == ListType.String)
 					{

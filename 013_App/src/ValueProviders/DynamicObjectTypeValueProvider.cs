@@ -62,7 +62,7 @@ namespace ValueProviders
             // Token reference paths are offered only when the property belongs to a step.
             if (_propertyDef.duy != null && _propertyDef.duy.dvG is Step2)
             {
-                list.AddRange(model.cc().SelectMany(GetTokenReferenceNames).OrderBy(name => name));
+                list.AddRange(model.GetTokenDefinitions().SelectMany(GetTokenReferenceNames).OrderBy(name => name));
             }
             List<string> list2 = new List<string>(model.GetElementNames(IsMatchingProperty));
             list2.Sort();

@@ -134,7 +134,7 @@ namespace ValueProviders
 			FacilityModel facility = owner;
 			// A global list is matched before any table column, so a global list with the same
 			// name hides a column reference.
-			foreach (ListDefinition candidate in facility.cb())
+			foreach (ListDefinition candidate in facility.GetLists())
 			{
 				if (NameComparer.a(candidate.Name, name))
 				{

@@ -153,7 +153,7 @@ namespace ValueProviders
                 .SelectMany(GetReferenceNames));
             if (propertyDescriptorImpl.duy != null && propertyDescriptorImpl.duy.dvG is Step2)
             {
-                names.AddRange(model.cc()
+                names.AddRange(model.GetTokenDefinitions()
                     .SelectMany(GetTokenStateNames).OrderBy(name => name));
             }
             List<string> columns = new List<string>(model.GetElementNames(IsMatchingProperty));

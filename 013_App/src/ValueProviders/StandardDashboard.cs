@@ -29,7 +29,7 @@ namespace ValueProviders
         {
             // Adding, removing or renaming tables changes the "Table." entries, so any list change
             // triggers a refresh.
-            this.GetModel().GetFacilityModel().cC().ListChanged += new ListChangedEventHandler(this.ListChangedHandler);
+            this.GetModel().GetFacilityModel().GetTables().ListChanged += new ListChangedEventHandler(this.ListChangedHandler);
             modelEntity.AddStateChanged2(new System.EventHandler(this.Model_ModelStateChanged));
         }
 
@@ -104,7 +104,7 @@ namespace ValueProviders
             }
             // Keys are "Table." plus the table name, so two tables with the same name leave only
             // the last one in the map.
-            foreach (Table2 table in this.GetModel().GetFacilityModel().cC())
+            foreach (Table2 table in this.GetModel().GetFacilityModel().GetTables())
             {
                 nameToDataSourceMap["Table." + table.Name] = new DashboardDataStore.DatasourceAdapter<TableInnerJoinView>(objSenderObj => new TableInnerJoinView(table, DefinitionVisibility.CrM), objSenderObj => new TableInnerJoinView(table, DefinitionVisibility.Crm));
             }

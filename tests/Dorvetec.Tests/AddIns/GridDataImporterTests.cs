@@ -47,7 +47,7 @@ namespace Dorvetec.Tests.AddIns
             // licence or the maker's signature.
             var importer = new DataImporter(new ImporterWrapper(definition, facility.ModelContext), definition.UniqueID, facility, facility.ModelContext);
             importer.Name = definition.Name;
-            facility.cE().Add(importer);
+            facility.GetImportDataConnectors().Add(importer);
             return (importer, table.AddImportBinding(importer));
         }
 

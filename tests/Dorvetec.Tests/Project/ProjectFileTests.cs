@@ -65,8 +65,8 @@ namespace Dorvetec.Tests.Project
         internal static AttachedObjectType Drop(ProjectController controller, AddInDataSource project, FacilityModel definition, double x)
         {
             ExperimentRunner model = project.Models[0];
-            if (!(model.GetFacilityModel().co() is DorvetecApp::App.Tokens.ObjectView graphics))
-                model.GetFacilityModel().A((DorvetecApp::PropertyGrid.IErrorTracker)(graphics = new DorvetecApp::App.Tokens.ObjectView(model, controller.GetOptionsLink())));
+            if (!(model.GetFacilityModel().GetPrimaryContext() is DorvetecApp::App.Tokens.ObjectView graphics))
+                model.GetFacilityModel().SetPrimaryContext((DorvetecApp::PropertyGrid.IErrorTracker)(graphics = new DorvetecApp::App.Tokens.ObjectView(model, controller.GetOptionsLink())));
             var view = new FacilityView(graphics, project.bd());
             view.SetEditorContext(controller);
             var ray = new AldaLix.Ray(new AldaLix.Vector3(x, 10, 0), AldaLix.Vector3.NEGATIVE_UNIT_Y);
@@ -208,7 +208,7 @@ namespace Dorvetec.Tests.Project
             // view makes when shown, and the first link's desired speed in units other than its default.
             ExperimentRunner model = SimulationRunTests.Linked(controller, null, ("Source", 0), ("Server", 0.2), ("Sink", 0.4));
             FacilityModel facility = model.GetFacilityModel();
-            facility.A((DorvetecApp::PropertyGrid.IErrorTracker)new DorvetecApp::App.Tokens.ObjectView(model, controller.GetOptionsLink()));
+            facility.SetPrimaryContext((DorvetecApp::PropertyGrid.IErrorTracker)new DorvetecApp::App.Tokens.ObjectView(model, controller.GetOptionsLink()));
             var speed = (DorvetecApp::App.Storage.ExpressionProperty)facility.Elements2.Single(o => o.Name == "Link1").propertyGroup.GetProperty("InitialDesiredSpeed");
             speed.SetStringValue("7.2", null, DorvetecApp::App.Model.PropertyInstance.ChangeArgs.A());
             speed.D(speed.GetUnitsIndex() + 1);

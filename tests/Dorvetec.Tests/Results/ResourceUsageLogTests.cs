@@ -52,7 +52,7 @@ namespace Dorvetec.Tests.Results
             model = runner.GetFacilityModel();
             // As the facility view places a class dragged from the library (see Project/ProjectFileTests).
             var graphics = new DorvetecApp::App.Tokens.ObjectView(runner, controller.GetOptionsLink());
-            model.A((DorvetecApp::PropertyGrid.IErrorTracker)graphics);
+            model.SetPrimaryContext((DorvetecApp::PropertyGrid.IErrorTracker)graphics);
             FacilityModel definition = project.GetModel().ObjectDefinitionFor(project.Models[1].GetFacilityModel().GetModelId().ToString());
             graphics.X().A(definition, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public, new Location2(1, 0, 0), null);
             graphics.X().A(definition, DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public, new Location2(2, 0, 0), null);
@@ -106,7 +106,7 @@ namespace Dorvetec.Tests.Results
         [Fact]
         public void A_log_expression_is_computed_in_the_run_when_the_usage_ends_and_shows_as_a_column_of_the_log()
         {
-            ResourceUsageLogExpression expression = model.Ci().AddNew();
+            ResourceUsageLogExpression expression = model.GetResourceLogExpressions().AddNew();
             expression.Expression = "Run.TimeNow * 10";
             expression.EvaluationType = GalteZa.LogExpressionEvaluationType.EndTimeValue;
 

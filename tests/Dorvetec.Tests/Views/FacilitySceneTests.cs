@@ -60,7 +60,7 @@ namespace Dorvetec.Tests.Views
                     AddInDataSource project = ProjectFileTests.NewProject(controller);
                     ExperimentRunner model = project.Models[0];
                     var graphics = new ObjectView(model, controller.GetOptionsLink());
-                    model.GetFacilityModel().A((DorvetecApp::PropertyGrid.IErrorTracker)graphics);
+                    model.GetFacilityModel().SetPrimaryContext((DorvetecApp::PropertyGrid.IErrorTracker)graphics);
                     var view = new FacilityView(graphics, project.bd());
                     view.SetEditorContext(controller);
                     graphics.Host = scene;
@@ -185,7 +185,7 @@ namespace Dorvetec.Tests.Views
             var controller = new ProjectController(null, context);
             ExperimentRunner model = ProjectFileTests.NewProject(controller).Models[0];
             var graphics = new ObjectView(model, controller.GetOptionsLink());
-            model.GetFacilityModel().A((DorvetecApp::PropertyGrid.IErrorTracker)graphics);
+            model.GetFacilityModel().SetPrimaryContext((DorvetecApp::PropertyGrid.IErrorTracker)graphics);
 
             // As the Import New Sky Box command adds a sky box file to the project and applies it.
             var sky = new DorvetecApp::AgentModel.CubicSkybox((System.Drawing.Bitmap[])null, "Sky", context);

@@ -67,10 +67,10 @@ namespace App.Adapters2
 		/// on every enumeration, so callers should not rely on descriptor identity across
 		/// enumerations.
 		/// </summary>
-		public IEnumerable<IScheduleObject> ExistingResourceObjects => from obj in runner.GetFacilityModel().CE().Concat(runner.GetFacilityModel().Ce())
+		public IEnumerable<IScheduleObject> ExistingResourceObjects => from obj in runner.GetFacilityModel().GetElements().Concat(runner.GetFacilityModel().GetProcesses())
                                                           select CreateObjectDescriptor(obj);
 
-        public IEnumerable<ITable> ExistingTables => runner.GetFacilityModel().cC();
+        public IEnumerable<ITable> ExistingTables => runner.GetFacilityModel().GetTables();
 
 		public DateTime ModelEndTime => runner.GetSettings().EndTime;
 
@@ -229,7 +229,7 @@ namespace App.Adapters2
 				{
 					// The query is deferred, so the expression list and display types are read
 					// when the caller enumerates, not when this property is read.
-					IEnumerable<IResultExpression> result = from exp in runner.GetFacilityModel().Ci().OfType<ResourceUsageLogExpression>()
+					IEnumerable<IResultExpression> result = from exp in runner.GetFacilityModel().GetResourceLogExpressions().OfType<ResourceUsageLogExpression>()
                                              where exp.GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.ResourceGantt
                                              select new ExpressionAdapter(exp);
                     return result;
@@ -244,7 +244,7 @@ namespace App.Adapters2
 			{
 				if (exportSettings.aT())
 				{
-					IEnumerable<IResultExpression> result = from exp in runner.GetFacilityModel().Ci().OfType<ResourceUsageLogExpression>()
+					IEnumerable<IResultExpression> result = from exp in runner.GetFacilityModel().GetResourceLogExpressions().OfType<ResourceUsageLogExpression>()
                                              where exp.GetGanttDisplayType() == LogExpressionBase.ExpressionGanttDisplayType.EntityGantt
                                              select new ExpressionAdapter(exp);
                     return result;
@@ -375,7 +375,7 @@ namespace App.Adapters2
 		public string[] GetListContents(string listCategory, IResourceUsageRecord rur)
 		{
 			// A named list definition takes precedence over the "Table.Column" form.
-			ListDefinition listDefinition = runner.GetFacilityModel().cb().d(listCategory);
+			ListDefinition listDefinition = runner.GetFacilityModel().GetLists().d(listCategory);
 			if (listDefinition != null)
 			{
 				return listDefinition.bv();
@@ -387,7 +387,7 @@ namespace App.Adapters2
 			{
 				string tableName = parts[0];
 				string columnName = parts[1];
-				Table2 table = runner.GetFacilityModel().cC().FindTable(tableName);
+				Table2 table = runner.GetFacilityModel().GetTables().FindTable(tableName);
 				if (table == null)
 				{
 					return null;
@@ -470,7 +470,7 @@ namespace App.Adapters2
 			// With advanced logs disallowed the source is empty, so the result is an empty array;
 			// otherwise only expressions flagged for tooltips contribute a (name, value, units)
 			// triple. The same shape repeats for every log kind below.
-			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<ResourceUsageLogExpression>() : runner.GetFacilityModel().Ci()).OfType<ResourceUsageLogExpression>().Where((ResourceUsageLogExpression c) => c.GetShowInTooltips()).Select(delegate (ResourceUsageLogExpression c)
+			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<ResourceUsageLogExpression>() : runner.GetFacilityModel().GetResourceLogExpressions()).OfType<ResourceUsageLogExpression>().Where((ResourceUsageLogExpression c) => c.GetShowInTooltips()).Select(delegate (ResourceUsageLogExpression c)
             {
                 // The cast above is not checked; evaluation here relies on the record being of the
                 // concrete type.
@@ -484,7 +484,7 @@ namespace App.Adapters2
 		public Tuple<string, object, string>[] GetTaskLogCustomColumns(ITaskRecord tr)
 		{
 			TaskRecord taskRI = tr as TaskRecord;
-			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<TaskLogExpression>() : runner.GetFacilityModel().CL()).OfType<TaskLogExpression>().Where((TaskLogExpression c) => c.GetShowInTooltips()).Select(delegate (TaskLogExpression c)
+			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<TaskLogExpression>() : runner.GetFacilityModel().GetTaskLogExpressions()).OfType<TaskLogExpression>().Where((TaskLogExpression c) => c.GetShowInTooltips()).Select(delegate (TaskLogExpression c)
             {
                 object expressionValue = taskRI.GetExpressionValue(c, runner);
                 string narrative = c.GetFormattedUnits(runner);
@@ -496,7 +496,7 @@ namespace App.Adapters2
 		public Tuple<string, object, string>[] GetResourceInfoLogCustomColumns(IResourceInfoRecord rir)
 		{
 			ResourceRecord2 infoRecord = rir as ResourceRecord2;
-			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<InfoLogExpression>() : runner.GetFacilityModel().Cm()).OfType<InfoLogExpression>().Where((InfoLogExpression c) => c.GetShowInTooltips()).Select(delegate (InfoLogExpression c)
+			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<InfoLogExpression>() : runner.GetFacilityModel().GetInfoLogExpressions()).OfType<InfoLogExpression>().Where((InfoLogExpression c) => c.GetShowInTooltips()).Select(delegate (InfoLogExpression c)
             {
                 object expressionValue = infoRecord.GetExpressionValue(c, runner);
                 string narrative = c.GetFormattedUnits(runner);
@@ -508,7 +508,7 @@ namespace App.Adapters2
 		public Tuple<string, object, string>[] GetConstraintLogCustomColumns(IConstraintRecord cr)
 		{
 			ConstraintRecord constraintRecord = cr as ConstraintRecord;
-			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<ConstraintLogExpression>() : runner.GetFacilityModel().CN()).OfType<ConstraintLogExpression>().Where((ConstraintLogExpression c) => c.GetShowInTooltips()).Select(delegate (ConstraintLogExpression c)
+			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<ConstraintLogExpression>() : runner.GetFacilityModel().GetConstraintExpressions()).OfType<ConstraintLogExpression>().Where((ConstraintLogExpression c) => c.GetShowInTooltips()).Select(delegate (ConstraintLogExpression c)
             {
                 object expressionValue = constraintRecord.GetExpressionValue(c, runner);
                 string narrative = c.GetFormattedUnits(runner);
@@ -520,7 +520,7 @@ namespace App.Adapters2
 		public Tuple<string, object, string>[] GetResourceStateLogCustomColumns(IResourceStateRecord rsr)
 		{
 			IResourceStateRecordImpl stateRecord = rsr as IResourceStateRecordImpl;
-			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<ResourceStateLogExpression>() : runner.GetFacilityModel().CK()).OfType<ResourceStateLogExpression>().Where((ResourceStateLogExpression c) => c.GetShowInTooltips()).Select(delegate (ResourceStateLogExpression c)
+			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<ResourceStateLogExpression>() : runner.GetFacilityModel().GetResourceStateExpressions()).OfType<ResourceStateLogExpression>().Where((ResourceStateLogExpression c) => c.GetShowInTooltips()).Select(delegate (ResourceStateLogExpression c)
 			{
                 object expressionValue = stateRecord.GetExpressionValue(c, runner);
                 string narrative = c.GetFormattedUnits(runner);
@@ -532,7 +532,7 @@ namespace App.Adapters2
 		public Tuple<string, object, string>[] GetResourceCapacityLogCustomColumns(IResourceCapacityRecord rcr)
 		{
 			ResourceCapacityRecord capacityRecord = rcr as ResourceCapacityRecord;
-			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<CapacityLogExpression>() : runner.GetFacilityModel().Ck()).OfType<CapacityLogExpression>().Where((CapacityLogExpression c) => c.GetShowInTooltips()).Select(delegate (CapacityLogExpression c)
+			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<CapacityLogExpression>() : runner.GetFacilityModel().GetCapacityLogExpressions()).OfType<CapacityLogExpression>().Where((CapacityLogExpression c) => c.GetShowInTooltips()).Select(delegate (CapacityLogExpression c)
 			{
                 object expressionValue = capacityRecord.GetExpressionValue(c, runner);
                 string narrative = c.GetFormattedUnits(runner);
@@ -544,7 +544,7 @@ namespace App.Adapters2
 		public Tuple<string, object, string>[] GetTransporterUsageLogCustomColumns(ITransporterUsageRecord tur)
 		{
 			TransporterRideRecord transporterRecord = tur as TransporterRideRecord;
-			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<TransporterUsageLogExpression>() : runner.GetFacilityModel().Cn()).OfType<TransporterUsageLogExpression>().Where((TransporterUsageLogExpression c) => c.GetShowInTooltips()).Select(delegate (TransporterUsageLogExpression c)
+			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<TransporterUsageLogExpression>() : runner.GetFacilityModel().GetTransporterUsageLogExpressions()).OfType<TransporterUsageLogExpression>().Where((TransporterUsageLogExpression c) => c.GetShowInTooltips()).Select(delegate (TransporterUsageLogExpression c)
             {
                 object expressionValue = transporterRecord.GetExpressionValue(c, runner);
                 string narrative = c.GetFormattedUnits(runner);
@@ -556,7 +556,7 @@ namespace App.Adapters2
 		public Tuple<string, object, string>[] GetTaskStateLogCustomColumns(ITaskStateRecord tsr)
 		{
 			TaskStateRecord taskStateRI = tsr as TaskStateRecord;
-			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<ProcessCollection>() : runner.GetFacilityModel().CM()).OfType<ProcessCollection>().Where((ProcessCollection c) => c.GetShowInTooltips()).Select(delegate (ProcessCollection c)
+			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<ProcessCollection>() : runner.GetFacilityModel().GetTaskStateLogExpressions()).OfType<ProcessCollection>().Where((ProcessCollection c) => c.GetShowInTooltips()).Select(delegate (ProcessCollection c)
             {
                 object expressionValue = taskStateRI.GetExpressionValue(c, runner);
                 string narrative = c.GetFormattedUnits(runner);
@@ -568,7 +568,7 @@ namespace App.Adapters2
 		public Tuple<string, object, string>[] GetStateObservationLogCustomColumns(IStateObservationRecord sor)
 		{
 			StateRecord observationRecord = sor as StateRecord;
-			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<StateObservationLogExpression>() : runner.GetFacilityModel().CP()).OfType<StateObservationLogExpression>().Where((StateObservationLogExpression c) => c.GetShowInTooltips()).Select(delegate (StateObservationLogExpression c)
+			IEnumerable<Tuple<string, object, string>> result = ((!exportSettings.aT()) ? Enumerable.Empty<StateObservationLogExpression>() : runner.GetFacilityModel().GetStateObservationLogExpressions()).OfType<StateObservationLogExpression>().Where((StateObservationLogExpression c) => c.GetShowInTooltips()).Select(delegate (StateObservationLogExpression c)
 			{
                 object expressionValue = observationRecord.GetExpressionValue(c, runner);
                 string narrative = c.GetFormattedUnits(runner);

@@ -515,7 +515,7 @@ namespace App.Bindings
     private static int CountTableItems(FacilityModel model)
     {
       int count = 0;
-      foreach (Table2 table in model.cC())
+      foreach (Table2 table in model.GetTables())
         count += table.GetScopeContext().bG().Count;
       return count;
     }
@@ -531,7 +531,7 @@ namespace App.Bindings
     private static int CountTableValues(FacilityModel model)
     {
       int count = 0;
-      foreach (Table2 table in model.cC())
+      foreach (Table2 table in model.GetTables())
         count += table.GetScopeContext().bF();
       return count;
     }
@@ -548,7 +548,7 @@ namespace App.Bindings
     {
       int count = 0;
       // A table counts as writable when its scope context's q() is false.
-      foreach (Table2 table in model.cC())
+      foreach (Table2 table in model.GetTables())
         count += !table.GetScopeContext().IsInput() ? 1 : 0;
       return count;
     }

@@ -69,7 +69,7 @@ namespace App.Bindings
             string ownerName = (string)state;
             // If no expression matches the saved name, or none was saved, the current definition
             // becomes null.
-            Model.SetCurrentDefinition(Model.Ci().FirstOrDefault<App.Tables.ResourceUsageLogExpression>(
+            Model.SetCurrentDefinition(Model.GetResourceLogExpressions().FirstOrDefault<App.Tables.ResourceUsageLogExpression>(
                 expression => NameComparer.a(expression.GetName(), ownerName)));
             base.AfterReadXml(state);
         }

@@ -202,11 +202,11 @@ namespace App.Bindings {
     /// </summary>
     public GalteZa.ILogExpressions RuntimeLogExpressions => ExportSettings.A(_parent.aZ()).Bj() ? _parent.GetFacilityModel().GetResourceStateExpressions() : null;
 
-    public GalteZa.IDataExportBindings ExportBindings => ExportSettings.A(_parent.aZ()).Bk() ? _parent.GetFacilityModel().Ct() : null;
+    public GalteZa.IDataExportBindings ExportBindings => ExportSettings.A(_parent.aZ()).Bk() ? _parent.GetFacilityModel().GetResourceStateLog() : null;
 
-    public GalteZa.IDataExportResult ExportForInteractive() => _parent.GetFacilityModel().Ct().A(TableExportReason.InteractiveCaptureData, (IAddInDataCache)null, (AttachedObjectType)null);
+    public GalteZa.IDataExportResult ExportForInteractive() => _parent.GetFacilityModel().GetResourceStateLog().A(TableExportReason.InteractiveCaptureData, (IAddInDataCache)null, (AttachedObjectType)null);
 
-    public GalteZa.IDataExportResult ExportForPlan() => _parent.GetFacilityModel().Ct().A(TableExportReason.PlanRunCaptureData, (IAddInDataCache)null, (AttachedObjectType)null);
+    public GalteZa.IDataExportResult ExportForPlan() => _parent.GetFacilityModel().GetResourceStateLog().A(TableExportReason.PlanRunCaptureData, (IAddInDataCache)null, (AttachedObjectType)null);
 
     #endregion interface implementations
 

@@ -37,7 +37,7 @@ internal class TableExportCollection : IObjectCollection, IEnumerable<IGridObjec
 	public void SaveSequenceNames()
 	{
 		// Writes the current order of names to the active run, so each swap is saved at once.
-		controller.ActiveRun.GetFacilityModel().cC().SetExportSequence(GetItems().Select(item => item.GetName()));
+		controller.ActiveRun.GetFacilityModel().GetTables().SetExportSequence(GetItems().Select(item => item.GetName()));
 	}
 
 	protected List<TableExportItem> GetItems()

@@ -244,13 +244,13 @@ namespace App.ResourceLogs
 
         public override IBindingList Log => GetLogsFrom(GetProject()).h();
 
-        public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().Cv();
+        public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().GetResourceInfoLog();
 
-        public override LogExpressionCollection<InfoLogExpression> LogExpressions => GetProject().GetFacilityModel().Cm();
+        public override LogExpressionCollection<InfoLogExpression> LogExpressions => GetProject().GetFacilityModel().GetInfoLogExpressions();
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<InfoLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Cm(), LocalizedStrings.AddResourceInfoLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<InfoLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetInfoLogExpressions(), LocalizedStrings.AddResourceInfoLogExpression()));
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace App.ResourceLogs
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<InfoLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Cm(), activeExpression as InfoLogExpression, LocalizedStrings.RemoveResourceInfoLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<InfoLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetInfoLogExpressions(), activeExpression as InfoLogExpression, LocalizedStrings.RemoveResourceInfoLogExpression()));
                 // The selection is cleared after the remove command is queued, so a removed
                 // expression is never still held as the active one.
                 activeExpression = null;
@@ -276,7 +276,7 @@ namespace App.ResourceLogs
             // check passes; otherwise the selection stays cleared.
             if (columnName != null && GetEnvironment().P())
             {
-                foreach (InfoLogExpression expression in GetProject().GetFacilityModel().Cm())
+                foreach (InfoLogExpression expression in GetProject().GetFacilityModel().GetInfoLogExpressions())
                 {
                     if (expression.GetName() == columnName)
                     {
@@ -462,13 +462,13 @@ namespace App.ResourceLogs
 
         public override IBindingList Log => GetLogsFrom(GetProject()).c();
 
-        public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().Ct();
+        public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().GetResourceStateLog();
 
-        public override LogExpressionCollection<ResourceStateLogExpression> LogExpressions => GetProject().GetFacilityModel().CK();
+        public override LogExpressionCollection<ResourceStateLogExpression> LogExpressions => GetProject().GetFacilityModel().GetResourceStateExpressions();
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<ResourceStateLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().CK(), LocalizedStrings.AddResourceStateLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<ResourceStateLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetResourceStateExpressions(), LocalizedStrings.AddResourceStateLogExpression()));
         }
 
         public override bool CanRemoveActiveExpression => activeExpression != null && activeExpression.IsOwnedBy(SelectionContext);
@@ -477,7 +477,7 @@ namespace App.ResourceLogs
         {
             if (CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<ResourceStateLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().CK(), activeExpression as ResourceStateLogExpression, LocalizedStrings.RemoveResourceStateLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<ResourceStateLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetResourceStateExpressions(), activeExpression as ResourceStateLogExpression, LocalizedStrings.RemoveResourceStateLogExpression()));
                 activeExpression = null;
             }
         }
@@ -487,7 +487,7 @@ namespace App.ResourceLogs
             activeExpression = null;
             if (columnName != null && GetEnvironment().P())
             {
-                foreach (ResourceStateLogExpression expression in GetProject().GetFacilityModel().CK())
+                foreach (ResourceStateLogExpression expression in GetProject().GetFacilityModel().GetResourceStateExpressions())
                 {
                     if (expression.GetName() == columnName)
                     {

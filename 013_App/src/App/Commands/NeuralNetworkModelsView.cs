@@ -170,7 +170,7 @@ namespace App.ResourceLogs
         {
             this.facility = run.GetFacilityModel();
             facility.Runtime.AddModelChanged(new EventHandler(OnInstanceNamesChanged));
-            Items = new App.ListViews.DescriptorBindingList(controller, facility, new IBindingList[] { facility.cB() });
+            Items = new App.ListViews.DescriptorBindingList(controller, facility, new IBindingList[] { facility.GetNeuralNetworks() });
         }
 
         protected override IBindingList ListViewItemsCore
@@ -210,7 +210,7 @@ namespace App.ResourceLogs
         /// </summary>
         private void OnInstanceNamesChanged(object sender, EventArgs e)
         {
-            foreach (App.FunctionBases.NeuralNetworkModel nnm in facility.cB())
+            foreach (App.FunctionBases.NeuralNetworkModel nnm in facility.GetNeuralNetworks())
             {
                 nnm.OnInstanceNamesChanged();
             }
@@ -997,11 +997,11 @@ namespace App.Drawing
             candidate = this.Unwrap(candidate);
             if ((candidate is App.Containers.FacilityNode))
             {
-                return ((ObjectHost)this.RenameLayer()).X().Ce().Contains(candidate as App.Containers.FacilityNode);
+                return ((ObjectHost)this.RenameLayer()).X().GetProcesses().Contains(candidate as App.Containers.FacilityNode);
             }
             if ((candidate is App.Facility.AttachedObjectType))
             {
-                return ((ObjectHost)this.RenameLayer()).X().CE().Contains(candidate as App.Facility.AttachedObjectType);
+                return ((ObjectHost)this.RenameLayer()).X().GetElements().Contains(candidate as App.Facility.AttachedObjectType);
             }
             if ((candidate is AgentModel.ChartSettings))
             {
@@ -1093,7 +1093,7 @@ namespace App.Drawing
                 List<App.Caching.GridObjectWrapper> newSelections = new List<App.Caching.GridObjectWrapper>();
                 foreach (App.Facility.AttachedObjectType obj in filteredSelection)
                 {
-                    App.Definitions.RefSetCache references = EditorContext.ActiveRun.GetFacilityModel().cC().BuildRunSpace(obj.InstanceName);
+                    App.Definitions.RefSetCache references = EditorContext.ActiveRun.GetFacilityModel().GetTables().BuildRunSpace(obj.InstanceName);
                     newSelections.Add(new App.Caching.GridObjectWrapper(obj, references.GetRows()));
                 }
                 return newSelections;

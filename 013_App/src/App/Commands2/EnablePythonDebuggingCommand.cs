@@ -34,7 +34,7 @@ namespace App.Commands2
             if (runner != null)
             {
                 command.SetEnabled(true);
-                command.SetCurrentValue(runner.GetFacilityModel().EW());
+                command.SetCurrentValue(runner.GetFacilityModel().IsDebuggingEnabled());
             }
         }
     
@@ -46,9 +46,9 @@ namespace App.Commands2
             {
                 // The change is recorded through the undo-capable changer on the run's facility.
                 // The callback applies whichever value undo or redo supplies.
-                command.GetCommandManager().GetContext().GetProjectContext().HUX.ChangeValue(runner.GetFacilityModel(), LocalizedStrings.EnablePythonDebugging(), runner.GetFacilityModel().EW(), !runner.GetFacilityModel().EW(), (FacilityModel facility, bool enabled) =>
+                command.GetCommandManager().GetContext().GetProjectContext().HUX.ChangeValue(runner.GetFacilityModel(), LocalizedStrings.EnablePythonDebugging(), runner.GetFacilityModel().IsDebuggingEnabled(), !runner.GetFacilityModel().IsDebuggingEnabled(), (FacilityModel facility, bool enabled) =>
                 {
-                    facility.L(enabled);
+                    facility.SetDebuggingEnabled(enabled);
                 });
             }
         }

@@ -60,7 +60,7 @@ namespace App.Commands2
                     // passes the facility's value to the run's other component.
                     if (runner.GetFacilityModel().IsNetworkAccessEnabled())
                     {
-                        runner.GetFacilityModel().Ex();
+                        runner.GetFacilityModel().EditScriptsHash();
                         ReadOnlyGuard.SetReadOnly("", runner.GetFacilityModel());
                     }
                     else

@@ -67,7 +67,7 @@ namespace App.Commands2
             {
                 // When EW() holds, the script is attached to the context and the runtime is
                 // switched to interactive mode before the script runs.
-                if (facility.EW())
+                if (facility.IsDebuggingEnabled())
                 {
                     context.GetRunState(script);
                     facility.Runtime.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
@@ -108,7 +108,7 @@ namespace App.Commands2
             // Same context setup and interactive switch as the import path.
             using (ExportRunContext context = new(null, facility))
             {
-                if (facility.EW())
+                if (facility.IsDebuggingEnabled())
                 {
                     context.GetRunState(script);
                     facility.Runtime.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);

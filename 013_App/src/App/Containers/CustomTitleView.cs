@@ -169,12 +169,12 @@ namespace App.Gauges {
             ILibraryCollection libraries) : base(parent) {
             // The ObjectView is reused when the model already has one, and only its options link
             // is refreshed. This keeps the facility and runtime hosts on the same object.
-            ObjectView objectView = model.GetFacilityModel().co() as ObjectView;
+            ObjectView objectView = model.GetFacilityModel().GetPrimaryContext() as ObjectView;
             if (objectView == null) {
                 objectView = new ObjectView(model, controller.GetOptionsLink());
                 // The new ObjectView is stored on the model so that the next host finds and shares
                 // it.
-                model.GetFacilityModel().A((IErrorTracker)objectView);
+                model.GetFacilityModel().SetPrimaryContext((IErrorTracker)objectView);
             }
             else {
                 ((ChangeKind)objectView).SetSelectionHandler(controller.GetOptionsLink());
@@ -226,10 +226,10 @@ namespace App.Gauges {
     /// </summary>
     internal class FacilityRuntimeViewHost : ItemViewBase {
         public FacilityRuntimeViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
-            ObjectView objectView = model.GetFacilityModel().co() as ObjectView;
+            ObjectView objectView = model.GetFacilityModel().GetPrimaryContext() as ObjectView;
             if (objectView == null) {
                 objectView = new ObjectView(model, controller.GetOptionsLink());
-                model.GetFacilityModel().A((IErrorTracker)objectView);
+                model.GetFacilityModel().SetPrimaryContext((IErrorTracker)objectView);
             }
             else {
                 ((ChangeKind)objectView).SetSelectionHandler(controller.GetOptionsLink());
@@ -278,10 +278,10 @@ namespace App.Gauges {
     internal class ExternalViewHost : ItemViewBase {
         public ExternalViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
             // ExternalInfo is created and stored once per model, and later hosts reuse it.
-            ExternalInfo externalInfo = model.GetFacilityModel().cP() as ExternalInfo;
+            ExternalInfo externalInfo = model.GetFacilityModel().GetSecondaryContext() as ExternalInfo;
             if (externalInfo == null) {
                 externalInfo = new ExternalInfo(model.GetFacilityModel(), controller.GetOptionsLink());
-                model.GetFacilityModel().a((IErrorTracker)externalInfo);
+                model.GetFacilityModel().SetSecondaryContext((IErrorTracker)externalInfo);
             }
             else {
                 ((ChangeKind)externalInfo).SetSelectionHandler(controller.GetOptionsLink());
@@ -323,10 +323,10 @@ namespace App.Gauges {
 
     internal class ExternalSymbolsViewHost : ItemViewBase {
         public ExternalSymbolsViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
-            ExternalInfo externalInfo = model.GetFacilityModel().cP() as ExternalInfo;
+            ExternalInfo externalInfo = model.GetFacilityModel().GetSecondaryContext() as ExternalInfo;
             if (externalInfo == null) {
                 externalInfo = new ExternalInfo(model.GetFacilityModel(), controller.GetOptionsLink());
-                model.GetFacilityModel().a((IErrorTracker)externalInfo);
+                model.GetFacilityModel().SetSecondaryContext((IErrorTracker)externalInfo);
             }
 
             ((ChangeKind)externalInfo.ak()).SetSelectionHandler(controller.GetOptionsLink());
@@ -404,11 +404,11 @@ namespace App.Gauges {
         public DashboardViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
             // A new AdditionalInfo is linked to the model before being stored, and a reused one
             // only has its options link refreshed.
-            AdditionalInfo additionalInfo = model.GetFacilityModel().cp() as AdditionalInfo;
+            AdditionalInfo additionalInfo = model.GetFacilityModel().GetTertiaryContext() as AdditionalInfo;
             if (additionalInfo == null) {
                 additionalInfo = new AdditionalInfo(model.GetFacilityModel(), controller.GetOptionsLink());
                 additionalInfo.AttachRunner(model);
-                model.GetFacilityModel().B((IErrorTracker)additionalInfo);
+                model.GetFacilityModel().SetTertiaryContext((IErrorTracker)additionalInfo);
             }
             else {
                 ((ChangeKind)additionalInfo).SetSelectionHandler(controller.GetOptionsLink());
@@ -688,7 +688,7 @@ namespace App.Gauges {
     internal class ExpressionFunctionViewHost : ItemViewBase {
         public ExpressionFunctionViewHost(ViewHostBase parent, ProjectController controller, ExperimentRunner model) : base(parent) {
             // The function view edits the expression function collection that the model returns.
-            functionView = new ExpressionFunctionSource(controller, model.GetFacilityModel().cD(), model);
+            functionView = new ExpressionFunctionSource(controller, model.GetFacilityModel().GetChildQueries(), model);
         }
 
         [System.Runtime.CompilerServices.SpecialName]

@@ -1078,7 +1078,7 @@ namespace App.Containers
         yield break;
       }
 
-      foreach ( var list in ((ObjectHost) this.GetFacilityHost()).X().cb() )
+      foreach ( var list in ((ObjectHost) this.GetFacilityHost()).X().GetLists() )
       {
         if ( this.SelectedInstances().All( instance => list.P( instance.InstanceName ) ) )
         {

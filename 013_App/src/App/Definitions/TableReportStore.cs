@@ -22,7 +22,7 @@ namespace App.Definitions
 			runner = simModel;
 			// Any change to the table list drops the cached view factories, so the next lookup
 			// rebuilds them from the current tables.
-			runner.GetFacilityModel().cC().ListChanged += delegate (object sender, ListChangedEventArgs e)
+			runner.GetFacilityModel().GetTables().ListChanged += delegate (object sender, ListChangedEventArgs e)
 			{
 				viewFactories = null;
 			};
@@ -309,7 +309,7 @@ namespace App.Definitions
 			if (viewFactories == null)
 			{
 				viewFactories = new Dictionary<string, Tuple<Func<object>, Func<object>>>();
-				foreach (var t in runner.GetFacilityModel().cC())
+				foreach (var t in runner.GetFacilityModel().GetTables())
 				{
 					// Item1 builds the filtered view and Item2 the unfiltered one.
 					viewFactories["Table." + t.Name] = Tuple.Create(

@@ -573,7 +573,7 @@ namespace App.Drawing
 
             // Add custom entity tokens
             
-            var tokenClassDefinition = entity.cc().AddNew();
+            var tokenClassDefinition = entity.GetTokenDefinitions().AddNew();
             tokenClassDefinition.Name = "FreeSpaceSteeringToken";
             // Create the Token state variables
             var token_EnteredFreeSpaceState = new StateVariable2("EnteredFreeSpaceFromNode", false, false, NumericDataType.Boolean);
@@ -667,13 +667,13 @@ namespace App.Drawing
             tokenProcess.StartExpression().HXJ = TokenProcessingAction.EndProcess.ToString();
             tokenProcess.SetStepsChanged(true);
 
-            var fragment = (ExternalInfo)entity.cP();
+            var fragment = (ExternalInfo)entity.GetSecondaryContext();
             // The graphics container is created on first use, so later calls reuse the one already
             // attached.
             if (fragment == null)
             {
                 fragment = new ExternalInfo(entity, null);
-                ((FacilityModel)entity).a((IErrorTracker)fragment);
+                ((FacilityModel)entity).SetSecondaryContext((IErrorTracker)fragment);
             }
             SymbolDefinition.DrawFlowGraphics(fragment);
         }
@@ -683,13 +683,13 @@ namespace App.Drawing
         {
             // Runs only when the parent facility has a graphics container. The target container is
             // created even when the flag below skips the copy.
-            if (runner.GetFacilityModel().ParentFacility?.cP() is ExternalInfo source)
+            if (runner.GetFacilityModel().ParentFacility?.GetSecondaryContext() is ExternalInfo source)
             {
-                var target = runner.GetFacilityModel().cP() as ExternalInfo;
+                var target = runner.GetFacilityModel().GetSecondaryContext() as ExternalInfo;
                 if (target == null)
                 {
                     target = new ExternalInfo(runner.GetFacilityModel(), null);
-                    runner.GetFacilityModel().a((IErrorTracker)target);
+                    runner.GetFacilityModel().SetSecondaryContext((IErrorTracker)target);
                 }
 
                 if (options.HasFlag(AddInDataSource.ModelSetupOptions.FPg))

@@ -31,20 +31,20 @@ namespace App.EditHelpers
             this.model = model;
             // The index is captured at construction. The command must therefore be created before
             // the connection leaves the list.
-            this.index = this.GetModel().cF().IndexOf(this.GetConnection());
+            this.index = this.GetModel().GetFileConnections().IndexOf(this.GetConnection());
         }
 
         public void Do()
         {
             // The same instance is kept, so undo restores identity and not a copy.
-            this.GetModel().cF().Remove(this.GetConnection());
+            this.GetModel().GetFileConnections().Remove(this.GetConnection());
         }
 
         public void Undo()
         {
             // Reinserting at the captured index reproduces the original order, provided later
             // edits were undone first.
-            this.GetModel().cF().Insert(this.index, this.GetConnection());
+            this.GetModel().GetFileConnections().Insert(this.index, this.GetConnection());
         }
 
         public override string ToString()

@@ -22,22 +22,22 @@ namespace App.EditHelpers
             this.model = model;
             // The position is captured at construction, so the command must be built while the
             // script is still listed.
-            index = this.model.EY().IndexOf(this.script);
+            index = this.model.GetImportScripts().IndexOf(this.script);
         }
 
         public void Do()
         {
-            model.EY().Remove(script);
+            model.GetImportScripts().Remove(script);
             // The returned file content is kept so that undo can recreate the backing file.
             savedContent = script.RemoveBackingScriptFile();
             // Ex runs only when IsNetworkAccessEnabled is true after the removal.
             if (model.IsNetworkAccessEnabled())
-                model.Ex();
+                model.EditScriptsHash();
         }
 
         public void Undo()
         {
-            model.EY().Insert(index, script);
+            model.GetImportScripts().Insert(index, script);
             // If no content was saved, the file falls back to the script's InitialContent.
             script.SetBackingScriptFileContent(savedContent ?? script.InitialContent);
         }

@@ -22,19 +22,19 @@ namespace App.EditHelpers
             this.model = model;
             // The position is captured at construction, so the command must be built while the
             // script is still in the list.
-            index = this.model.Ey().IndexOf(this.script);
+            index = this.model.GetExportScripts().IndexOf(this.script);
         }
 
         public void Do()
         {
-            model.Ey().Remove(script);
+            model.GetExportScripts().Remove(script);
             // RemoveBackingScriptFile returns the content, which is kept for undo.
             savedContent = script.RemoveBackingScriptFile();
         }
 
         public void Undo()
         {
-            model.Ey().Insert(index, script);
+            model.GetExportScripts().Insert(index, script);
             // If Do returned no content, the file is recreated from the script's InitialContent.
             script.SetBackingScriptFileContent(savedContent ?? script.InitialContent);
         }

@@ -34,20 +34,20 @@ namespace App.Edits
             // The index is set only by Undo, so its presence marks a redo.
             if (removedIndex.HasValue)
             {
-                model.cE().Insert(removedIndex.Value, importer);
+                model.GetImportDataConnectors().Insert(removedIndex.Value, importer);
             }
             else
             {
                 // On the first Do, the list creates the importer from the id.
-                importer = model.cE().A(id);
+                importer = model.GetImportDataConnectors().A(id);
             }
         }
 
         public void Undo()
         {
             // The position is recorded before removal for the next redo.
-            removedIndex = model.cE().IndexOf(importer);
-            model.cE().Remove(importer);
+            removedIndex = model.GetImportDataConnectors().IndexOf(importer);
+            model.GetImportDataConnectors().Remove(importer);
         }
 
         public override string ToString()

@@ -34,20 +34,20 @@ namespace App.Edits
             // The index is set only by Undo, so its presence marks a redo.
             if (removedIndex.HasValue)
             {
-                model.ce().Insert(removedIndex.Value, exporter);
+                model.GetGridExporters().Insert(removedIndex.Value, exporter);
             }
             else
             {
                 // On the first Do, the exporter is created from the id and kept.
-                exporter = model.ce().A(id);
+                exporter = model.GetGridExporters().A(id);
             }
         }
 
         public void Undo()
         {
             // The index is taken before removal so a redo can reinsert at the same position.
-            removedIndex = model.ce().IndexOf(exporter);
-            model.ce().Remove(exporter);
+            removedIndex = model.GetGridExporters().IndexOf(exporter);
+            model.GetGridExporters().Remove(exporter);
         }
 
 

@@ -30,12 +30,12 @@ namespace App.Edits
             // A saved index together with an existing connection means this is a redo.
             if (removedIndex.HasValue && connection != null)
             {
-                model.cF().Insert(removedIndex.Value, connection);
+                model.GetFileConnections().Insert(removedIndex.Value, connection);
             }
             else
             {
                 // On the first Do, the list creates the connection from the id.
-                connection = model.cF().CreateConnection(id);
+                connection = model.GetFileConnections().CreateConnection(id);
             }
         }
 
@@ -45,8 +45,8 @@ namespace App.Edits
             if (connection != null)
             {
                 // The index is recorded before removal so a redo can reinsert at the same spot.
-                removedIndex = model.cF().IndexOf(connection);
-                model.cF().Remove(connection);
+                removedIndex = model.GetFileConnections().IndexOf(connection);
+                model.GetFileConnections().Remove(connection);
             }
         }
 

@@ -26,11 +26,11 @@ namespace App.Edits
             // A saved index with an existing script means this is a redo.
             if (removedIndex.HasValue && script != null)
             {
-                model.EY().Insert(removedIndex.Value, script);
+                model.GetImportScripts().Insert(removedIndex.Value, script);
             }
             else
             {
-                script = model.EY().CreateImportScript();
+                script = model.GetImportScripts().CreateImportScript();
             }
             // Runs on both paths, so the backing file exists again after a redo.
             script.ResetScriptContent();
@@ -43,12 +43,12 @@ namespace App.Edits
                 // The file is removed while the script is still listed, then the index is recorded
                 // before the entry goes.
                 script.RemoveBackingScriptFile();
-                removedIndex = model.EY().IndexOf(script);
-                model.EY().Remove(script);
+                removedIndex = model.GetImportScripts().IndexOf(script);
+                model.GetImportScripts().Remove(script);
                 // After removal the model is refreshed through Ex, but only when IsNetworkAccessEnabled is true.
                 if (model.IsNetworkAccessEnabled())
                 {
-                    model.Ex();
+                    model.EditScriptsHash();
                 }
             }
         }

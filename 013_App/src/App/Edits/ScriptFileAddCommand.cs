@@ -27,12 +27,12 @@ namespace App.Edits
             // old slot.
             if (removedIndex.HasValue && script != null)
             {
-                model.Ey().Insert(removedIndex.Value, script);
+                model.GetExportScripts().Insert(removedIndex.Value, script);
             }
             else
             {
                 // On the first Do the list creates the script, and the created instance is kept.
-                script = model.Ey().CreateExportScript();
+                script = model.GetExportScripts().CreateExportScript();
             }
             // Runs on both paths, so a redone script gets its backing file content back.
             script.ResetScriptContent();
@@ -45,8 +45,8 @@ namespace App.Edits
                 // The backing file is removed before the entry, while the script is still in the
                 // list.
                 script.RemoveBackingScriptFile();
-                removedIndex = model.Ey().IndexOf(script);
-                model.Ey().Remove(script);
+                removedIndex = model.GetExportScripts().IndexOf(script);
+                model.GetExportScripts().Remove(script);
             }
         }
 

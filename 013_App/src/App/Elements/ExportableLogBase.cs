@@ -601,7 +601,7 @@ namespace App.Elements
                 {
                     // Bindings that fail to read are not added, and the callback reports false for
                     // them.
-                    NamedDataBinding lgb = NamedDataBinding.ReadBinding(bindings, result, null, this, "Exporter", this.Parent.ce(), out var _, out var _);
+                    NamedDataBinding lgb = NamedDataBinding.ReadBinding(bindings, result, null, this, "Exporter", this.Parent.GetGridExporters(), out var _, out var _);
 
                     if (lgb != null)
                     {

@@ -62,7 +62,7 @@ namespace App.Elements {
 				return ResourceStrings.nK();
 			}
 			// The first pattern whose name matches wins. With no match, the nx error is returned.
-			using (var enumerator = SequenceHelper.A<DayPattern2>(HXm.CG().GetDayPatterns()).A())
+			using (var enumerator = SequenceHelper.A<DayPattern2>(HXm.GetEnvironment().GetDayPatterns()).A())
 			{
 				while (enumerator.MoveNext())
 				{

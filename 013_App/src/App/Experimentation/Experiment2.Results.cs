@@ -517,7 +517,7 @@ namespace App.Experimentation
             // -1 means no current scenario. Otherwise the scenario is flagged when it differs from
             // the model's current selection.
             if (CurrentScenarioIndex != -1
-             && CurrentScenarioIndex != ModelDocument().GetFacilityModel().cl())
+             && CurrentScenarioIndex != ModelDocument().GetFacilityModel().GetPendingCountB())
             {
                 return ResourceStrings.ov();
             }
@@ -529,7 +529,7 @@ namespace App.Experimentation
             InputUncertaintyAnalysis analysis = this.GetOrAddExperimentInput(scenario);
             if (analysis != null
              && analysis.GetSelectedBootstrap() != -1
-             && analysis.GetSelectedBootstrap() != ModelDocument().GetFacilityModel().cl())
+             && analysis.GetSelectedBootstrap() != ModelDocument().GetFacilityModel().GetPendingCountB())
             {
                 return ResourceStrings.of();
             }
@@ -692,7 +692,7 @@ namespace App.Experimentation
             ResponseStatistics.RaiseListChangedEvents = false;
             Constraints.RaiseListChangedEvents = false;
             RunStartTime = DateTime.Now;
-            if (Model2.GetFacilityModel().cC().Where<global::App.Tables.Table2>(DelegateCache.Instance.IsReadyToRun).Any())
+            if (Model2.GetFacilityModel().GetTables().Where<global::App.Tables.Table2>(DelegateCache.Instance.IsReadyToRun).Any())
                 OnRunUpdate(
                     this,
                     new StatusMessageEventArgs(
@@ -727,7 +727,7 @@ namespace App.Experimentation
                     ,   message
                     )
                 );
-            if (Model2.GetFacilityModel().cC().Where<global::App.Tables.Table2>(DelegateCache.Instance.IsComplete).Any())
+            if (Model2.GetFacilityModel().GetTables().Where<global::App.Tables.Table2>(DelegateCache.Instance.IsComplete).Any())
                 MessagePosted?.Invoke(
                     this,
                     new StatusMessageEventArgs(

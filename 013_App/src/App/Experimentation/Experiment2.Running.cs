@@ -624,7 +624,7 @@ namespace App.Experimentation
         internal bool IsAsyncRunning() { return cancellation != null && !isCancelRequested; }
         private IEnumerable<InputParameter2> GetSamplesFor(ObjectInstance r)
         {
-            return Model2.GetFacilityModel().cd().Where(rp => rp.CanBootstrapFrom(r));
+            return Model2.GetFacilityModel().GetInputParameters().Where(rp => rp.CanBootstrapFrom(r));
         }
         public int Replications() { return nextId; }
         /// <summary>
@@ -829,14 +829,14 @@ namespace App.Experimentation
             if (rowHost == null)
             {
                 Statistics().c();
-                CurrentScenarioIndex = ModelDocument().GetFacilityModel().cl();
+                CurrentScenarioIndex = ModelDocument().GetFacilityModel().GetPendingCountB();
             }
             else
             {
                 var analysis = GetOrAddExperimentInput(rowHost);
                 if (analysis != null)
                 {
-                    analysis.SetSelectedBootstrap(ModelDocument().GetFacilityModel().cl());
+                    analysis.SetSelectedBootstrap(ModelDocument().GetFacilityModel().GetPendingCountB());
                 }
             }
 

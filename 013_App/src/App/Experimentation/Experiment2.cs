@@ -399,7 +399,7 @@ namespace App.Experimentation
 
 		public IEnumerable<global::App.Tables.Table2> EnumerateNodes()
 		{
-			return from table in Model2.GetFacilityModel().cC().OfType<global::App.Tables.Table2>()
+			return from table in Model2.GetFacilityModel().GetTables().OfType<global::App.Tables.Table2>()
 				   where DelegateCache.Instance.IsBootstrapEligible(table)
 				   select table;
 		}
@@ -413,7 +413,7 @@ namespace App.Experimentation
 
 		public IEnumerable<global::App.Tables.Table2> EnumerateCollectionItems()
 		{
-			return from table in Model2.GetFacilityModel().cC().OfType<global::App.Tables.Table2>()
+			return from table in Model2.GetFacilityModel().GetTables().OfType<global::App.Tables.Table2>()
 				   where DelegateCache.Instance.IsCalibrated(table)
 				   select table;
 		}
@@ -512,7 +512,7 @@ namespace App.Experimentation
 
 		public IEnumerable<global::App.Properties.DataImporter> EnumerateResponses()
 		{
-			return from importer in Model2.GetFacilityModel().cE().OfType<global::App.Properties.DataImporter>()
+			return from importer in Model2.GetFacilityModel().GetImportDataConnectors().OfType<global::App.Properties.DataImporter>()
 				   where DelegateCache.Instance.IsSupported(importer)
 				   select importer;
 		}

@@ -521,7 +521,7 @@ namespace App.Experimentation
 		{
 			get
 			{
-				var table = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().FindTable(tableName);
+				var table = (definition as Experiment2).ModelDocument().GetFacilityModel().GetTables().FindTable(tableName);
 				if (table == null)
 				{
 					throw new ArgumentException(null, "tableName");
@@ -538,7 +538,7 @@ namespace App.Experimentation
 			}
 			set
 			{
-				var tableDefinition = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().FindTable(tableName);
+				var tableDefinition = (definition as Experiment2).ModelDocument().GetFacilityModel().GetTables().FindTable(tableName);
 				if (tableDefinition == null)
 				{
 					throw new ArgumentException(null, "tableName");
@@ -557,7 +557,7 @@ namespace App.Experimentation
 		{
 			get
 			{
-                var addIn = (definition as Experiment2).ModelDocument().GetFacilityModel().cE().OfType<DataImporter>().FirstOrDefault(ai => ai.Name == addInName);
+                var addIn = (definition as Experiment2).ModelDocument().GetFacilityModel().GetImportDataConnectors().OfType<DataImporter>().FirstOrDefault(ai => ai.Name == addInName);
 				if (addIn == null)
 				{
 					throw new ArgumentException(null, "addInName");
@@ -574,7 +574,7 @@ namespace App.Experimentation
 			}
 			set
 			{
-                var addInDefinition = (definition as Experiment2).ModelDocument().GetFacilityModel().cE().OfType<DataImporter>().FirstOrDefault(ai => ai.Name == addInName);
+                var addInDefinition = (definition as Experiment2).ModelDocument().GetFacilityModel().GetImportDataConnectors().OfType<DataImporter>().FirstOrDefault(ai => ai.Name == addInName);
 				if (addInDefinition == null)
 				{
 					throw new ArgumentException(null, "addInName");
@@ -774,7 +774,7 @@ namespace App.Experimentation
 
 		public string GetTableBindingError(string tableName)
 		{
-			var tableDef = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().FindTable(tableName);
+			var tableDef = (definition as Experiment2).ModelDocument().GetFacilityModel().GetTables().FindTable(tableName);
 			if (tableDef == null)
 			{
 				return null;
@@ -863,7 +863,7 @@ namespace App.Experimentation
 
 		public string GetAddInConfigurationError(string addInName)
 		{
-            var addIn = (definition as Experiment2).ModelDocument().GetFacilityModel().cE().OfType<DataImporter>().FirstOrDefault(ai => ai.Name == addInName);
+            var addIn = (definition as Experiment2).ModelDocument().GetFacilityModel().GetImportDataConnectors().OfType<DataImporter>().FirstOrDefault(ai => ai.Name == addInName);
 			if (addIn == null)
 			{
 				return null;
@@ -1361,7 +1361,7 @@ namespace App.Experimentation
                                     XmlHelper.A(hwt_s444ss, "TableName", (string A8value) => aaname = A8value);
                                     string bindingName = null;
                                     XmlHelper.A(hwt_s444ss, "BindingName", (string A8value) => bindingName = A8value);
-                                    var tableDef = (definition as Experiment2).ModelDocument().GetFacilityModel().cC().FindTable(aaname);
+                                    var tableDef = (definition as Experiment2).ModelDocument().GetFacilityModel().GetTables().FindTable(aaname);
                                     if (tableDef != null)
                                     {
                                         // IfMissing keeps a binding that already exists for the
@@ -1384,7 +1384,7 @@ namespace App.Experimentation
                                     XmlHelper.A(hwt_s444ss, "AddInName", (string A8value) => aaname = A8value);
                                     string configName = null;
                                     XmlHelper.A(hwt_s444ss, "ConfigurationName", (string A8value) => configName = A8value);
-                                    var addIn = (definition as Experiment2).ModelDocument().GetFacilityModel().cE().OfType<DataImporter>().FirstOrDefault(ai => ai.Name == aaname);
+                                    var addIn = (definition as Experiment2).ModelDocument().GetFacilityModel().GetImportDataConnectors().OfType<DataImporter>().FirstOrDefault(ai => ai.Name == aaname);
                                     if (addIn != null)
                                     {
                                         this.SetAddInConfigurationValue(addIn, configName, ValueSetMode.IfMissing);

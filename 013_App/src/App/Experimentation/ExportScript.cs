@@ -48,7 +48,7 @@ internal class ExportScript : ScriptObjectBase
                 return;
             }
 
-            if (ParentObjDef.Ey().FindByName(value) != null)
+            if (ParentObjDef.GetExportScripts().FindByName(value) != null)
             {
                 return;
             }
@@ -65,7 +65,7 @@ internal class ExportScript : ScriptObjectBase
 
     private protected override void AddToParent()
     {
-        ParentObjDef.Ey().Add(this);
+        ParentObjDef.GetExportScripts().Add(this);
     }
 
     public bool GetOnManualExport()

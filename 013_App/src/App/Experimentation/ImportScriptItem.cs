@@ -40,7 +40,7 @@ namespace App.Experimentation
                 // rather than rejected.
                 if (string.IsNullOrEmpty(value))
                     return;
-                if (ParentObjDef?.EY().FindByName(value) != null)
+                if (ParentObjDef?.GetImportScripts().FindByName(value) != null)
                     return;
                 var oldName = scriptFileName;
                 scriptFileName = value;
@@ -81,7 +81,7 @@ namespace App.Experimentation
 
         private protected override void AddToParent()
 		{
-            ParentObjDef.EY().Add(this);
+            ParentObjDef.GetImportScripts().Add(this);
 		}
 
 		public override string GetGridObjectClassName()

@@ -44,7 +44,7 @@ namespace App.Experimentation {
 				return null;
 			}
 
-			foreach (NeuralNetworkModel model in HXm.cB()) {
+			foreach (NeuralNetworkModel model in HXm.GetNeuralNetworks()) {
 				// The first model whose name matches wins; later duplicates are never reached.
 				if (NameComparer.a(o(model.Name), asObjectName)) {
 					resolvedModel = model;

@@ -39,7 +39,7 @@ namespace App.Expressions {
                 // The facility's comparison mode chooses between exact, approximate, and exact
                 // with a warning. A mode outside these three cases leaves the left slot unchanged,
                 // so the left operand stays on the stack as the result.
-                switch (facility.Eo()) {
+                switch (facility.GetComparisonMode()) {
                     case Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode.Exact: {
                             valueStack[leftIndex] = (Engine.ExpressionValue)(leftNumber <= rightNumber ? 1.0 : 0.0);
                         }
@@ -113,7 +113,7 @@ namespace App.Expressions {
                 double leftNumber = left.GetNumber();
                 double rightNumber = right.GetNumber();
                 App.Facility.FacilityModel facility = (App.Facility.FacilityModel)objectRunSpace.Definition.dVy;
-                switch (facility.Eo()) {
+                switch (facility.GetComparisonMode()) {
                     case Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode.Exact: {
                             valueStack[leftIndex] = (Engine.ExpressionValue)(leftNumber > rightNumber ? 1.0 : 0.0);
                         }
@@ -181,7 +181,7 @@ namespace App.Expressions {
                 double leftNumber = left.GetNumber();
                 double rightNumber = right.GetNumber();
                 App.Facility.FacilityModel facility = (App.Facility.FacilityModel)objectRunSpace.Definition.dVy;
-                switch (facility.Eo()) {
+                switch (facility.GetComparisonMode()) {
                     case Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode.Exact: {
                             valueStack[leftIndex] = (Engine.ExpressionValue)(leftNumber < rightNumber ? 1.0 : 0.0);
                         }
@@ -243,7 +243,7 @@ namespace App.Expressions {
                 double leftNumber = left.GetNumber();
                 double rightNumber = right.GetNumber();
                 App.Facility.FacilityModel facility = (App.Facility.FacilityModel)objectRunSpace.Definition.dVy;
-                switch (facility.Eo()) {
+                switch (facility.GetComparisonMode()) {
                     case Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode.Exact: {
                             valueStack[leftIndex] = (Engine.ExpressionValue)(leftNumber != rightNumber ? 1.0 : 0.0);
                         }

@@ -765,7 +765,7 @@ namespace App.Expressions
                 // run space, so the same expression can give different results in different
                 // models.
                 var exprRoot = (FacilityModel)(object)objectRunSpace.Definition.dVy;
-                switch (exprRoot.Eo())
+                switch (exprRoot.GetComparisonMode())
                 {
                     case Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode.Exact:
                         {
@@ -869,7 +869,7 @@ namespace App.Expressions
             {
                 double operand1Val = operand1.GetNumber(), operand2Val = operand2.GetNumber();
                 var exprRoot = (FacilityModel)(object)objectRunSpace.Definition.dVy;
-                switch (exprRoot.Eo())
+                switch (exprRoot.GetComparisonMode())
                 {
                     case Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode.Exact:
                         {

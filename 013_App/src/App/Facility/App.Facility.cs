@@ -1241,7 +1241,7 @@ namespace App.Facility
 				XmlHelper.A(reader, "AutomaticallyExportBoundTableLog", this.BoundTableLogSetter ?? (this.BoundTableLogSetter = new Action<bool>(this.SetBoundTableLogExporting)));
 				// The creation date is cleared first so it stays null when the attribute is
 				// missing.
-				this.Model.A(default(DateTime?));
+				this.Model.SetLastModified(default(DateTime?));
 				XmlHelper.a(reader, "CreationDateTime", this.CreationDateSetter ?? (this.CreationDateSetter = new Action<DateTime>(this.SetCreationDateTime)));
 				// The base attributes are read last, after the header fields above have been set.
 				this.Model.ReadAttributesFromXml(reader, this.Context);
@@ -1256,7 +1256,7 @@ namespace App.Facility
 			}
 			internal void SetCreationDateTime(DateTime time)
 			{
-				this.Model.A(new DateTime?(time));
+				this.Model.SetLastModified(new DateTime?(time));
 			}
 		}
 	}

@@ -192,7 +192,7 @@ namespace App.Facility
             FacilityModel facility = HXD;
             if (facility != null)
             {
-                foreach (global::App.Properties.ListDefinition item in facility.cb())
+                foreach (global::App.Properties.ListDefinition item in facility.GetLists())
                 {
                     list.Add(item.InstanceName);
                 }

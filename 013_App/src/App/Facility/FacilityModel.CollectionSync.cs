@@ -54,7 +54,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
         // The comparer passed in decides which items are the same in the two lists.
         ListFunctionEditor editor = new ListFunctionEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.Synchronize(current.cb(), source.cb(), (global::ValueProviders.NamedListCollection list) => list.Count, (global::ValueProviders.NamedListCollection list, int index) => list[index], editor.Insert, editor.Move, (ListDefinition x, ListDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::ValueProviders.NamedListCollection list) { });
+        global::Resources.ListSynchronizer.Synchronize(current.GetLists(), source.GetLists(), (global::ValueProviders.NamedListCollection list) => list.Count, (global::ValueProviders.NamedListCollection list, int index) => list[index], editor.Insert, editor.Move, (ListDefinition x, ListDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::ValueProviders.NamedListCollection list) { });
     }
 
     private static void SyncEdgeCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -86,35 +86,35 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
     {
         ExpressionListEditor editor = new ExpressionListEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.Synchronize(current.cD(), source.cD(), (ChildQuery functions) => functions.Count, (ChildQuery functions, int index) => functions[index], editor.Insert, editor.Move, (ExpressionFunctionItem x, ExpressionFunctionItem y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(ChildQuery functions) { });
+        global::Resources.ListSynchronizer.Synchronize(current.GetChildQueries(), source.GetChildQueries(), (ChildQuery functions) => functions.Count, (ChildQuery functions, int index) => functions[index], editor.Insert, editor.Move, (ExpressionFunctionItem x, ExpressionFunctionItem y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(ChildQuery functions) { });
     }
 
     private static void SyncServerCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
         InputParameterListEditor editor = new InputParameterListEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.Synchronize(current.cd(), source.cd(), (InputParameterList parameters) => parameters.Count, (InputParameterList parameters, int index) => parameters[index], editor.Insert, editor.Move, (InputParameter2 x, InputParameter2 y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(InputParameterList parameters) { });
+        global::Resources.ListSynchronizer.Synchronize(current.GetInputParameters(), source.GetInputParameters(), (InputParameterList parameters) => parameters.Count, (InputParameterList parameters, int index) => parameters[index], editor.Insert, editor.Move, (InputParameter2 x, InputParameter2 y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(InputParameterList parameters) { });
     }
 
     private static void SyncQueueCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
         QueueSyncContext editor = new QueueSyncContext();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.Synchronize(current.ca(), source.ca(), (global::Engine.RateTableCollection rates) => rates.Count, (global::Engine.RateTableCollection rates, int index) => rates[index], editor.Insert, editor.Move, (RateTable x, RateTable y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Engine.RateTableCollection rates) { });
+        global::Resources.ListSynchronizer.Synchronize(current.GetRateTables(), source.GetRateTables(), (global::Engine.RateTableCollection rates) => rates.Count, (global::Engine.RateTableCollection rates, int index) => rates[index], editor.Insert, editor.Move, (RateTable x, RateTable y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Engine.RateTableCollection rates) { });
     }
 
     private static void SyncTransporterCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
         NeuralNetworkListEditor editor = new NeuralNetworkListEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.Synchronize(current.cB(), source.cB(), (global::App.Collections.NeuralNetworkModelList networks) => networks.Count, (global::App.Collections.NeuralNetworkModelList networks, int index) => networks[index], editor.Insert, editor.Move, (NeuralNetworkModel x, NeuralNetworkModel y) => string.Compare(x.GetName(), y.GetName(), StringComparison.Ordinal), editor.Remove, editor.Replace, delegate(global::App.Collections.NeuralNetworkModelList networks) { });
+        global::Resources.ListSynchronizer.Synchronize(current.GetNeuralNetworks(), source.GetNeuralNetworks(), (global::App.Collections.NeuralNetworkModelList networks) => networks.Count, (global::App.Collections.NeuralNetworkModelList networks, int index) => networks[index], editor.Insert, editor.Move, (NeuralNetworkModel x, NeuralNetworkModel y) => string.Compare(x.GetName(), y.GetName(), StringComparison.Ordinal), editor.Remove, editor.Replace, delegate(global::App.Collections.NeuralNetworkModelList networks) { });
     }
 
     private static void SyncVehicleCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
         TokenListEditor editor = new TokenListEditor();
         editor.Owner = owner;
-        global::Resources.ListSynchronizer.Synchronize(current.cc(), source.cc(), (global::Parsing.TokenDefinitionCollection tokens) => tokens.Count, (global::Parsing.TokenDefinitionCollection tokens, int index) => tokens[index], editor.Insert, editor.Move, (TokenDefinition x, TokenDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Parsing.TokenDefinitionCollection tokens) { });
+        global::Resources.ListSynchronizer.Synchronize(current.GetTokenDefinitions(), source.GetTokenDefinitions(), (global::Parsing.TokenDefinitionCollection tokens) => tokens.Count, (global::Parsing.TokenDefinitionCollection tokens, int index) => tokens[index], editor.Insert, editor.Move, (TokenDefinition x, TokenDefinition y) => x.Name.CompareTo(y.Name), editor.Remove, editor.Replace, delegate(global::Parsing.TokenDefinitionCollection tokens) { });
     }
 
     private static void SyncResourceCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
@@ -159,58 +159,58 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
 
     private static void SyncConnectorCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.Synchronize(current.CH(), source.CH(), DelegateCache.Instance.CountItems, DelegateCache.Instance.ItemAt, delegate(int index, UserFunctionTable item)
+        global::Resources.ListSynchronizer.Synchronize(current.GetUserFunctionTables(), source.GetUserFunctionTables(), DelegateCache.Instance.CountItems, DelegateCache.Instance.ItemAt, delegate(int index, UserFunctionTable item)
         {
-            owner.CH().Insert(index, item);
+            owner.GetUserFunctionTables().Insert(index, item);
         }, delegate(int from, int to)
         {
-            UserFunctionTable item = owner.CH()[from];
-            owner.CH().RemoveAt(from);
-            owner.CH().Insert(to, item);
+            UserFunctionTable item = owner.GetUserFunctionTables()[from];
+            owner.GetUserFunctionTables().RemoveAt(from);
+            owner.GetUserFunctionTables().Insert(to, item);
         }, DelegateCache.Instance.CompareItemNames, delegate(int index)
         {
-            owner.CH().RemoveAt(index);
+            owner.GetUserFunctionTables().RemoveAt(index);
         }, delegate(UserFunctionTable item, int index)
         {
-            owner.CH().ReplaceAt(index, item);
+            owner.GetUserFunctionTables().ReplaceAt(index, item);
         }, DelegateCache.Instance.DoNothingWithItems);
     }
 
     private static void SyncFlowCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.Synchronize(current.cC(), source.cC(), DelegateCache.Instance.CountNodes, DelegateCache.Instance.NodeAt, delegate(int index, Table2 item)
+        global::Resources.ListSynchronizer.Synchronize(current.GetTables(), source.GetTables(), DelegateCache.Instance.CountNodes, DelegateCache.Instance.NodeAt, delegate(int index, Table2 item)
         {
-            owner.cC().Insert(index, item);
+            owner.GetTables().Insert(index, item);
         }, delegate(int from, int to)
         {
-            Table2 item = owner.cC()[from];
-            owner.cC().RemoveAt(from);
-            owner.cC().Insert(to, item);
+            Table2 item = owner.GetTables()[from];
+            owner.GetTables().RemoveAt(from);
+            owner.GetTables().Insert(to, item);
         }, DelegateCache.Instance.CompareNodeNames, delegate(int index)
         {
-            owner.cC().RemoveAt(index);
+            owner.GetTables().RemoveAt(index);
         }, delegate(Table2 item, int index)
         {
-            owner.cC().ReplaceAt(index, item);
+            owner.GetTables().ReplaceAt(index, item);
         }, DelegateCache.Instance.ReinitializeNodes);
     }
 
     private static void SyncStationCollection(FacilityModel owner, FacilityModel source, FacilityModel current)
     {
-        global::Resources.ListSynchronizer.Synchronize(current.Cg(), source.Cg(), DelegateCache.Instance.CountLinks, DelegateCache.Instance.LinkAt, delegate(int index, ChangeoverMatrix2 item)
+        global::Resources.ListSynchronizer.Synchronize(current.GetChangeoverMatrices(), source.GetChangeoverMatrices(), DelegateCache.Instance.CountLinks, DelegateCache.Instance.LinkAt, delegate(int index, ChangeoverMatrix2 item)
         {
-            owner.Cg().Insert(index, item);
+            owner.GetChangeoverMatrices().Insert(index, item);
         }, delegate(int from, int to)
         {
-            ChangeoverMatrix2 item = owner.Cg()[from];
-            owner.Cg().RemoveAt(from);
-            owner.Cg().Insert(to, item);
+            ChangeoverMatrix2 item = owner.GetChangeoverMatrices()[from];
+            owner.GetChangeoverMatrices().RemoveAt(from);
+            owner.GetChangeoverMatrices().Insert(to, item);
         }, DelegateCache.Instance.CompareLinkNames, delegate(int index)
         {
-            owner.Cg().RemoveAt(index);
+            owner.GetChangeoverMatrices().RemoveAt(index);
         }, delegate(ChangeoverMatrix2 item, int index)
         {
-            owner.Cg().ReplaceAt(index, item);
+            owner.GetChangeoverMatrices().ReplaceAt(index, item);
         }, DelegateCache.Instance.DoNothingWithLinks);
     }
 

@@ -858,7 +858,7 @@ namespace App.Facility {
 			{
 				// Copies the existing bindings so the appended entry does not alter the source
 				// list.
-				List<TokenDefinition> bindings = new List<TokenDefinition>(cc());
+				List<TokenDefinition> bindings = new List<TokenDefinition>(GetTokenDefinitions());
 				bindings.Add(TokenDefinition.Resolve(HXo));
 				return bindings;
 			}

@@ -49,22 +49,22 @@ namespace App.Facility
         action((ISearchable)definition);
       }
 
-      foreach (TokenDefinition token in cc())
+      foreach (TokenDefinition token in GetTokenDefinitions())
       {
         action((ISearchable)token);
       }
 
-      foreach (Table2 table in cC())
+      foreach (Table2 table in GetTables())
       {
         action((ISearchable)table);
       }
 
-      foreach (RateTable rateTable in ca())
+      foreach (RateTable rateTable in GetRateTables())
       {
         action((ISearchable)rateTable);
       }
 
-      foreach (NeuralNetworkModel network in cB())
+      foreach (NeuralNetworkModel network in GetNeuralNetworks())
       {
         action((ISearchable)network);
       }
@@ -79,22 +79,22 @@ namespace App.Facility
         action((ISearchable)schedule);
       }
 
-      foreach (ChangeoverMatrix2 matrix in Cg())
+      foreach (ChangeoverMatrix2 matrix in GetChangeoverMatrices())
       {
         action((ISearchable)matrix);
       }
 
-      foreach (UserFunctionTable functionTable in CH())
+      foreach (UserFunctionTable functionTable in GetUserFunctionTables())
       {
         action((ISearchable)functionTable);
       }
 
-      foreach (ExpressionFunctionItem function in cD())
+      foreach (ExpressionFunctionItem function in GetChildQueries())
       {
         action((ISearchable)function);
       }
 
-      foreach (InputParameter2 parameter in cd())
+      foreach (InputParameter2 parameter in GetInputParameters())
       {
         action((ISearchable)parameter);
       }
@@ -106,7 +106,7 @@ namespace App.Facility
       visitor.Visitor = rowAction;
       visitor.Condition = repeatCondition;
       ForEachObject(new Action<ObjectInstance>(visitor.Visit));
-      foreach (Table2 table in cC())
+      foreach (Table2 table in GetTables())
       {
         using (table.GetNameStore().C())
         {
@@ -154,7 +154,7 @@ namespace App.Facility
         action(node);
       }
 
-      foreach (ListDefinition list in cb())
+      foreach (ListDefinition list in GetLists())
       {
         action(list);
       }
@@ -288,7 +288,7 @@ namespace App.Facility
       {
         ForEachObject(dispatcher.Handler);
       }
-      foreach (Table2 table in cC())
+      foreach (Table2 table in GetTables())
       {
         action(table);
         action(table.GetScopeContext());
@@ -309,7 +309,7 @@ namespace App.Facility
           }
         }
       }
-      foreach (ChangeoverMatrix2 matrix in Cg())
+      foreach (ChangeoverMatrix2 matrix in GetChangeoverMatrices())
       {
         if (scope == ListenerScope.IncludingInherited || matrix.IsOwnedBy(this))
         {
@@ -323,7 +323,7 @@ namespace App.Facility
           action(state);
         }
       }
-      foreach (Table2 table in cC())
+      foreach (Table2 table in GetTables())
       {
         if (scope == ListenerScope.IncludingInherited || table.IsOwnedBy(this))
         {
@@ -377,7 +377,7 @@ namespace App.Facility
           }
         }
       }
-      foreach (ResourceUsageLogExpression expression in Ci())
+      foreach (ResourceUsageLogExpression expression in GetResourceLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -391,7 +391,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (CapacityLogExpression expression in Ck())
+      foreach (CapacityLogExpression expression in GetCapacityLogExpressions())
       {
         if (scope == ListenerScope.IncludingInherited || expression.IsOwnedBy(this))
         {
@@ -482,7 +482,7 @@ namespace App.Facility
           action(expression);
         }
       }
-      foreach (ExpressionFunctionItem function in cD())
+      foreach (ExpressionFunctionItem function in GetChildQueries())
       {
         if (scope == ListenerScope.IncludingInherited || function.IsOwnedBy(this))
         {
@@ -493,7 +493,7 @@ namespace App.Facility
           }
         }
       }
-      foreach (InputParameter2 parameter in cd())
+      foreach (InputParameter2 parameter in GetInputParameters())
       {
         if (scope == ListenerScope.IncludingInherited || parameter.IsOwnedBy(this))
         {
@@ -558,12 +558,12 @@ namespace App.Facility
 
     internal void ReleaseAll()
     {
-      foreach (Table2 table in cC())
+      foreach (Table2 table in GetTables())
       {
         table.ResetRunSpace();
       }
 
-      foreach (ResourceUsageLogExpression expression in Ci())
+      foreach (ResourceUsageLogExpression expression in GetResourceLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }
@@ -573,7 +573,7 @@ namespace App.Facility
         expression.NotifyUnitsChanged();
       }
 
-      foreach (CapacityLogExpression expression in Ck())
+      foreach (CapacityLogExpression expression in GetCapacityLogExpressions())
       {
         expression.NotifyUnitsChanged();
       }

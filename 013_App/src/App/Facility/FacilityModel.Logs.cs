@@ -313,15 +313,6 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		return ProcessCollection ??= new(this);
 	}
 
-	// The same four lists under the short names other callers use.
-	public RateTableCollection ca() => GetRateTables();
-
-	public NeuralNetworkModelList cB() => GetNeuralNetworks();
-
-	public NamedListCollection cb() => GetLists();
-
-	public Parsing.TokenDefinitionCollection cc() => GetTokenDefinitions();
-
 	public NeuralNetworkModelList GetNeuralNetworkModels() => GetNeuralNetworks();
 
 	/// <summary>The neural network models whose training data a run generates.</summary>
@@ -383,8 +374,6 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 
 	public TableCollection GetTableList() => GetTables();
 
-	public TableCollection cC() => GetTables();
-
 	/// <summary>The model's tables, as the expression compiler looks a table up by name.</summary>
 	public TableCollection GetTableCatalog() => GetTables();
 
@@ -399,92 +388,13 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	/// <summary>The tables, whose run spaces an object's run space holds one per table (ObjectProcesses).</summary>
 	public TableCollection GetObjectProcesses() => GetTables();
 
-	public ResourceLogExpressionList Ci() => GetResourceLogExpressions();
-
-	public ResourceStateExpressionList CK() => GetResourceStateExpressions();
-
-	public ConstraintExpressionList CN() => GetConstraintExpressions();
-
-	public InfoLogExpressionCollection Cm() => GetInfoLogExpressions();
-
-	public CapacityLogExpressionCollection Ck() => GetCapacityLogExpressions();
-
-	public TallyObservationLogExpressionList Cp() => GetTallyObservationLogExpressions();
-
-	public InventoryReviewExpressions Co() => GetInventoryReviewExpressions();
-
-	public PeriodicTallyLogExpressions CR() => GetPeriodicTallyLogExpressions();
-
-	public global::Constraints.TaskStateLogExpressionCollection CM() => GetTaskStateLogExpressions();
-
-	public TransporterUsageLogExpressionList Cn() => GetTransporterUsageLogExpressions();
-
-	public StateObservationLogExpressionList CP() => GetStateObservationLogExpressions();
-
-	public ExportableLogBase CT() => GetResourceUsageLog();
-
-	public ExportableLogBase Cx() => GetInventoryReviewLog();
-
-	public ExportableLogBase Cy() => GetTallyObservationLog();
-
-	public ExportableLogBase Ct() => GetResourceStateLog();
-
-	public ExportableLogBase Cv() => GetResourceInfoLog();
-
-	public ExportableLogBase CW() => GetConstraintLog();
-
-	public ExportableLogBase cA() => GetPeriodicTallyStatisticLog();
-
-	public ExportableLogBase Cz() => GetPeriodicStateStatisticLog();
-
-	public ExportableLogBase CZ() => GetPeriodicOutputStatisticLog();
-
-	public ExportableLogBase CV() => GetTaskStateLog();
-
-	public App.ModelHelper.ModelHelperAddInManager dW() => GetProjectSaver();
-
 	public PackageScanner GetDependencyHandler() => ConnectionRegistry;
-
-	public TaskLogExpressionCollection CL() => GetTaskLogExpressions();
-
-	public UserFunctionTableCollection CH() => GetUserFunctionTables();
-
-	public IList<AttachedObjectType> CE() => GetElements();
 
 	/// <summary>The model's elements, the ones it offers as its element objects.</summary>
 	public global::AgentStatistics.ElementList GetAllElements() => Elements3;
 
-	public IList<App.Containers.FacilityNode> Ce() => GetProcesses();
-
-	public Parsing.ModelSchedules CG() => GetEnvironment();
-
 	/// <summary>The schedules of the model, as the schedule views take them.</summary>
 	public Parsing.ModelSchedules GetSchedule() => GetEnvironment();
-
-	public IEnumerable<ExportableLogBase> Cr() => EnumerateElements();
-
-	// The three views bound to the model, under the short names their callers use.
-	public IErrorTracker co() => GetPrimaryContext();
-
-	public void A(IErrorTracker context) => SetPrimaryContext(context);
-
-	public IErrorTracker cP() => GetSecondaryContext();
-
-	public void a(IErrorTracker context) => SetSecondaryContext(context);
-
-	public void B(IErrorTracker context) => SetTertiaryContext(context);
-
-	public IErrorTracker cp() => GetTertiaryContext();
-
-	public ChangeoverMatrixCollection Cg() => GetChangeoverMatrices();
-
-	public InputParameterList cd() => GetInputParameters();
-
-	public ImportDataConnectorCollection cE() => GetImportDataConnectors();
-
-	public GridExporterCollection ce() => GetGridExporters();
-
-	public FileConnectionList cF() => GetFileConnections();
 
 	public AddInContexts.ScriptedStepList Eu() => ShapeCache;
 
@@ -497,10 +407,6 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	{
 		return exportScripts ??= new(this);
 	}
-
-	public ImportScriptCollection EY() => GetImportScripts();
-
-	public ExportScriptCollection Ey() => GetExportScripts();
 
 	public bool HasImportScripts() => GetImportScripts().Count > 0;
 
@@ -519,10 +425,6 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	{
 		protectedViews = views;
 	}
-
-	public bool EW() => IsDebuggingEnabled();
-
-	public void L(bool value) => SetDebuggingEnabled(value);
 
 	/// <summary>Whether the model's scripts may reach the network.</summary>
 	public bool IsNetworkAccessEnabled() => networkAccessEnabled;
@@ -550,8 +452,6 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 			scriptsHash = Convert.ToBase64String(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(content.ToString())));
 	}
 
-	public void Ex() => EditScriptsHash();
-
 	public string GetScriptsHash() => scriptsHash;
 
 	/// <summary>
@@ -567,8 +467,6 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	public GridExporterCollection GetDataSources() => GetGridExporters();
 
 	public IList<AttachedObjectType> GetAttachedObjects() => GetElements();
-
-	public Dorvetec.Engine.Expressions.Instructions.FloatingPointComparisonMode Eo() => GetComparisonMode();
 
 	/// <summary>The relative tolerance of approximate floating-point comparisons.</summary>
 	public double EP() => tolerance;
@@ -638,8 +536,6 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	/// <summary>The model's creation time (null when a loaded model gave none).</summary>
 	public void SetCreationTime(DateTime? time) => SetLastModified(time);
 
-	public void A(DateTime? time) => SetLastModified(time);
-
 	public void SetSavedInFutureVersion(bool value)
 	{
 		savedInFutureVersion = value;
@@ -708,8 +604,6 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	private void NotifyListRemoved(ListDefinition list) => RaiseListRemoved(list);
 
 	private void NotifyListAdded(ListDefinition list) => RaiseListChanged(list);
-
-	public ChildQuery cD() => GetChildQueries();
 
 	public ChildQuery GetFunctions() => GetChildQueries();
 
@@ -1044,6 +938,11 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 		}
 	}
 
+	/// <summary>
+	/// The four counts as the runs and experiments read them: a run's interactive results hold
+	/// the first (the targets' upper bound), its planning results the third (the range), its
+	/// risk-analysis results the fourth (the lower bound), and an experiment's scenario the second.
+	/// </summary>
 	public int GetPendingCountA()
 	{
 		return pendingCountA;
@@ -1063,19 +962,6 @@ internal partial class FacilityModel : ElementDefinitionBase, IModel, IElementOb
 	{
 		return pendingCountD;
 	}
-
-	/// <summary>
-	/// The four counts as the runs and experiments read them: a run's interactive results hold
-	/// the first (the targets' upper bound), its planning results the third (the range), its
-	/// risk-analysis results the fourth (the lower bound), and an experiment's scenario the second.
-	/// </summary>
-	public int cL() => GetPendingCountA();
-
-	public int cl() => GetPendingCountB();
-
-	public int cM() => GetPendingCountC();
-
-	public int cm() => GetPendingCountD();
 
 	/// <summary>
 	/// Clears all four pending counters at once.

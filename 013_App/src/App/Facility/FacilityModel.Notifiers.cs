@@ -667,7 +667,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.cC().Insert(index, table);
+                model.GetTables().Insert(index, table);
             }
         }
 
@@ -702,7 +702,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.cC().Remove(table);
+                model.GetTables().Remove(table);
             }
         }
 
@@ -721,7 +721,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.cC().SetTable(index, newTable);
+                model.GetTables().SetTable(index, newTable);
             }
         }
 
@@ -985,7 +985,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.EY().Insert(index, script);
+                model.GetImportScripts().Insert(index, script);
             }
         }
 
@@ -995,7 +995,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.EY().Remove(script);
+                model.GetImportScripts().Remove(script);
             }
         }
 
@@ -1007,7 +1007,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.EY().ReplaceAt(index, script);
+                model.GetImportScripts().ReplaceAt(index, script);
             }
         }
 
@@ -1022,7 +1022,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.Ey().Insert(index, script);
+                model.GetExportScripts().Insert(index, script);
             }
         }
 
@@ -1032,7 +1032,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.Ey().Remove(script);
+                model.GetExportScripts().Remove(script);
             }
         }
 
@@ -1044,7 +1044,7 @@ namespace App.Facility
 
             internal void Apply(FacilityModel model)
             {
-                model.Ey().ReplaceAt(index, script);
+                model.GetExportScripts().ReplaceAt(index, script);
             }
         }
 

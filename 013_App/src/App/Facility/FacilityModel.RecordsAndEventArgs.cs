@@ -820,7 +820,7 @@ namespace App.Facility
 				foreach (string current in functionNames)
 				{
 					string description = null;
-					ExpressionFunctionItem function = model.cD().A(prefix + current);
+					ExpressionFunctionItem function = model.GetChildQueries().A(prefix + current);
 					if (function != null)
 					{
 						description = function.Description;
@@ -872,7 +872,7 @@ namespace App.Facility
 				{
 					text = text.Substring(0, num);
 				}
-				ExpressionFunctionItem function = model.cD().A(prefix + text);
+				ExpressionFunctionItem function = model.GetChildQueries().A(prefix + text);
 				if (function != null && (function.GetResultType() == Dorvetec.ExpressionResultType.ElementReference || function.GetResultType() == Dorvetec.ExpressionResultType.Any))
 				{
 					functionSource = new ExpressionAutoComplete(function);

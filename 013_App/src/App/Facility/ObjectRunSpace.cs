@@ -193,18 +193,18 @@ namespace App.Facility
                 // Cache the various interface processes
                 CacheInterfaceProcessRunSpaces();
             }
-            if (aIntelligentObjectSchema.cC().Count > 0)
+            if (aIntelligentObjectSchema.GetTables().Count > 0)
             {
-                this.ObjectProcesses = aIntelligentObjectSchema.cC().Count > 0 ? new global::App.Expressions3.RunSpaceManager[aIntelligentObjectSchema.cC().Count] : System.Array.Empty<global::App.Expressions3.RunSpaceManager>();
+                this.ObjectProcesses = aIntelligentObjectSchema.GetTables().Count > 0 ? new global::App.Expressions3.RunSpaceManager[aIntelligentObjectSchema.GetTables().Count] : System.Array.Empty<global::App.Expressions3.RunSpaceManager>();
                 int runSpaceIx = 0;
-                foreach (global::App.Tables.Table2 aTableDefinition in aIntelligentObjectSchema.cC())
+                foreach (global::App.Tables.Table2 aTableDefinition in aIntelligentObjectSchema.GetTables())
                     this.ObjectProcesses[runSpaceIx++] = new global::App.Expressions3.RunSpaceManager(aTableDefinition.GetChildCollection(), this, ab);
             }
-            if (aIntelligentObjectSchema.cd().Count > 0)
+            if (aIntelligentObjectSchema.GetInputParameters().Count > 0)
             {
-                this.ConnectionSlots = aIntelligentObjectSchema.cd().Count > 0 ? new global::PropertyGrid.ParameterAccumulator[aIntelligentObjectSchema.cd().Count] : System.Array.Empty<global::PropertyGrid.ParameterAccumulator>();
+                this.ConnectionSlots = aIntelligentObjectSchema.GetInputParameters().Count > 0 ? new global::PropertyGrid.ParameterAccumulator[aIntelligentObjectSchema.GetInputParameters().Count] : System.Array.Empty<global::PropertyGrid.ParameterAccumulator>();
                 int runSpaceIx = 0;
-                foreach (global::ValueProviders.InputParameter2 aLinkClassDefinition in aIntelligentObjectSchema.cd())
+                foreach (global::ValueProviders.InputParameter2 aLinkClassDefinition in aIntelligentObjectSchema.GetInputParameters())
                     this.ConnectionSlots[runSpaceIx++] = aLinkClassDefinition.CreateAccumulator();
             }
 
@@ -935,8 +935,8 @@ namespace App.Facility
                 EvaluateSizeIndex();
 
                 FacilityModel methodDefinition = this.Definition.definition as FacilityModel;
-                if (methodDefinition.cC().Count > 0)
-                    foreach (var table in methodDefinition.cC())
+                if (methodDefinition.GetTables().Count > 0)
+                    foreach (var table in methodDefinition.GetTables())
                         table.PropagateToRunSpace(this);
 
                 // Tracked resource objects log an exit during initialization; AfterInitialize logs

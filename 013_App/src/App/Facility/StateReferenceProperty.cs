@@ -824,7 +824,7 @@ namespace App.Facility
 								// match by plain name.
 								if (path.A()?.Length == 2 && path.A()[0].Kind == ItemState.Member1 && path.A()[1].Kind == ItemState.Member1)
 								{
-									Table2 parentTable = _owner.HXb?.Parent.cC().FindTable(path.A()[0].Text);
+									Table2 parentTable = _owner.HXb?.Parent.GetTables().FindTable(path.A()[0].Text);
 									if (parentTable != null)
 										_referencedProperty = parentTable.GetScopeContext().GetPropertyColumns().A(path.A()[1].Text, RuleOrigin.Cod) as TDefinition;
 								}

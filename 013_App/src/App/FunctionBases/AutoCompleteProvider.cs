@@ -42,7 +42,7 @@ namespace App.FunctionBases
 			// Token-qualified names are offered only when the context sits under a Step2.
 			if (this.context.duy != null && this.context.duy.dvG is Step2)
 			{
-				list.AddRange(facility.cc()
+				list.AddRange(facility.GetTokenDefinitions()
 					.SelectMany((TokenDefinition token) => token.GetStates().OfType<ExpressionVariable>()
 						.Select((ExpressionVariable variable) => token.Name + "." + variable.Name))
 					.OrderBy((string c) => c));
@@ -54,7 +54,7 @@ namespace App.FunctionBases
 			List<string> list2 = new List<string>(facility.GetElementNames((PropertyDefinition property) => property.GetType() == typeof(ContextEntry)));
 			list2.Sort();
 			list.AddRange(list2);
-			List<string> list3 = facility.cC().Cast<Table2>()
+			List<string> list3 = facility.GetTables().Cast<Table2>()
 				.SelectMany((Table2 table) => table.GetScopeContext().GetStateColumns().OfType<ExpressionVariable>()
 					.Select((ExpressionVariable variable) => table.Name + "." + variable.Name))
 				.ToList<string>();

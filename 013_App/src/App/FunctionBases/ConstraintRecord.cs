@@ -321,7 +321,7 @@ namespace App.FunctionBases
 
             // The column name is matched without regard to case. SetTimeOrigin must have been
             // called before this, because the provider is read with no null check.
-            ConstraintLogExpression k = this.mCachedTimeOffsetCreator.Source().GetFacilityModel().CN().Find(x => string.Compare(x.GetName(), columnName, true) == 0);
+            ConstraintLogExpression k = this.mCachedTimeOffsetCreator.Source().GetFacilityModel().GetConstraintExpressions().Find(x => string.Compare(x.GetName(), columnName, true) == 0);
 
             return k == null ? null : mLogValues.GetValue(k, null, HasEnded);
         }

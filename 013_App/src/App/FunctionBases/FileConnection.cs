@@ -173,7 +173,7 @@ namespace App.FunctionBases
                 }
                 // Uniqueness is checked case-insensitively against the owner's connections; the
                 // lookup matches on the candidate passed in.
-                if (!NameValidator.TryValidateUniqueName(arenameTo, ref asuggestRenameTo, (string candidate) => this.GetOwner().cF().FirstOrDefault(xp => xp.Name.Equals(candidate, StringComparison.OrdinalIgnoreCase))))
+                if (!NameValidator.TryValidateUniqueName(arenameTo, ref asuggestRenameTo, (string candidate) => this.GetOwner().GetFileConnections().FirstOrDefault(xp => xp.Name.Equals(candidate, StringComparison.OrdinalIgnoreCase))))
                 {
                     return false;
                 }

@@ -406,7 +406,7 @@ namespace App.FunctionBases
 
             // Column names are compared ignoring case. This throws when no log has been attached
             // through SetTimeBase.
-            TaskLogExpression expression = taskLog.GetOwner().GetFacilityModel().CL().Find(
+            TaskLogExpression expression = taskLog.GetOwner().GetFacilityModel().GetTaskLogExpressions().Find(
                 e => string.Compare(e.GetName(), columnName, true) == 0);
             // This throws for an unknown name. The IRuntimeLogRecord version below returns null
             // for the same case.
@@ -421,7 +421,7 @@ namespace App.FunctionBases
             if (columnName == null)
                 throw new ArgumentNullException(nameof(columnName));
 
-            TaskLogExpression expression = taskLog.GetOwner().GetFacilityModel().CL().Find(
+            TaskLogExpression expression = taskLog.GetOwner().GetFacilityModel().GetTaskLogExpressions().Find(
                 e => string.Compare(e.GetName(), columnName, true) == 0);
             if (expression == null)
                 return null;

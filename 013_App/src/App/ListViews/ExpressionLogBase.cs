@@ -70,17 +70,17 @@ namespace App.ListViews
 
         public override ExportableLogBase ExportableLog
         {
-            get { return GetProject().GetFacilityModel().Cx(); }
+            get { return GetProject().GetFacilityModel().GetInventoryReviewLog(); }
         }
 
         public override LogExpressionCollection<InventoryReviewExpression> LogExpressions
         {
-            get { return GetProject().GetFacilityModel().Co(); }
+            get { return GetProject().GetFacilityModel().GetInventoryReviewExpressions(); }
         }
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<InventoryReviewExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Co(), LocalizedStrings.AddInventoryReviewLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<InventoryReviewExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetInventoryReviewExpressions(), LocalizedStrings.AddInventoryReviewLogExpression()));
         }
 
         public override bool CanRemoveActiveExpression
@@ -93,7 +93,7 @@ namespace App.ListViews
         {
             if (CanRemoveActiveExpression == true)
             {
-                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<InventoryReviewExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Co(), activeExpression as InventoryReviewExpression, LocalizedStrings.RemoveInventoryReviewLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<InventoryReviewExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetInventoryReviewExpressions(), activeExpression as InventoryReviewExpression, LocalizedStrings.RemoveInventoryReviewLogExpression()));
                 // Clears the selection after queueing removal so it never points at a removed
                 // expression.
                 activeExpression = null;
@@ -109,7 +109,7 @@ namespace App.ListViews
             // stops there.
             if (column != null && GetEnvironment().P())
             {
-                foreach (InventoryReviewExpression tagStatistic in GetProject().GetFacilityModel().Co())
+                foreach (InventoryReviewExpression tagStatistic in GetProject().GetFacilityModel().GetInventoryReviewExpressions())
                 {
                     if (tagStatistic.GetName() == column)
                     {

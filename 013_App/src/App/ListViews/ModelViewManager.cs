@@ -83,7 +83,7 @@ namespace App.ListViews
 			{
 				if (runner != null && runner.GetFacilityModel() != null)
 				{
-					foreach (Table2 table in runner.GetFacilityModel().cC())
+					foreach (Table2 table in runner.GetFacilityModel().GetTables())
 					{
 						if (table.GetScopeContext().bG().Count > 0)
 							return true;

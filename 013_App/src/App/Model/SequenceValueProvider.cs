@@ -27,7 +27,7 @@ namespace App.Model
 
             var names = new List<string>();
 
-            foreach ( Table2 entry in owner.cC() )
+            foreach ( Table2 entry in owner.GetTables() )
             {
                 // Tables whose scope value is -1 are left out of the list.
                 if ( entry.GetScopeContext().GetKeyPropertyIndex() != -1 )

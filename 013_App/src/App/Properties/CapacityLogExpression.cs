@@ -17,9 +17,9 @@ namespace App.Properties
         {
         }
 
-        protected override int GetLogExpressionCount(FacilityModel processOrContainer) => processOrContainer.Ck().Count;
+        protected override int GetLogExpressionCount(FacilityModel processOrContainer) => processOrContainer.GetCapacityLogExpressions().Count;
 
-        protected override bool HasNamedExpression(FacilityModel processOrContainer, string name) => processOrContainer.Ck().Find(lf => lf.GetName() == name) != null;
+        protected override bool HasNamedExpression(FacilityModel processOrContainer, string name) => processOrContainer.GetCapacityLogExpressions().Find(lf => lf.GetName() == name) != null;
 
         protected override string WarningNomenPrefix => "ResourceCapacityLogExpression_";
 
@@ -325,13 +325,13 @@ namespace App.Bindings
           ExportSettings.A(site.aZ()).Bj() ? site.GetFacilityModel().GetInfoLogExpressions() : (ILogExpressions)null;
 
         public IDataExportBindings ExportBindings =>
-          ExportSettings.A(site.aZ()).Bk() ? site.GetFacilityModel().Cv() : (IDataExportBindings)null;
+          ExportSettings.A(site.aZ()).Bk() ? site.GetFacilityModel().GetResourceInfoLog() : (IDataExportBindings)null;
 
         public IDataExportResult ExportForInteractive() =>
-          site.GetFacilityModel().Cv().A(TableExportReason.ResourceInfoLogForInteractive, (IAddInDataCache)null, (AttachedObjectType)null);
+          site.GetFacilityModel().GetResourceInfoLog().A(TableExportReason.ResourceInfoLogForInteractive, (IAddInDataCache)null, (AttachedObjectType)null);
 
         public IDataExportResult ExportForPlan() =>
-          site.GetFacilityModel().Cv().A(TableExportReason.ResourceInfoLogForPlan, (IAddInDataCache)null, (AttachedObjectType)null);
+          site.GetFacilityModel().GetResourceInfoLog().A(TableExportReason.ResourceInfoLogForPlan, (IAddInDataCache)null, (AttachedObjectType)null);
         #endregion
 
         private const string XmlRootName = "ResourceInfoLog";

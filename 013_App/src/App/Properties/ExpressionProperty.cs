@@ -167,7 +167,7 @@ namespace App.Properties
                 ExpressionProperty expression = new ExpressionProperty(pModel);
                 // The parameter is added to the model before its XML is read. The setter, run
                 // while reading, compiles against GetOwner() and reports through it.
-                pModel.cd().Add(expression);
+                pModel.GetInputParameters().Add(expression);
                 expression.ReadXml(pReader, pFormat);
                 return expression;
             }

@@ -126,7 +126,7 @@ namespace App.Properties
 			if (reader.Name == DistributionXmlName)
 			{
 				InputDistribution distribution = new InputDistribution(facility);
-				facility.cd().Add(distribution);
+				facility.GetInputParameters().Add(distribution);
 				distribution.ReadXml(reader, context);
 				return distribution;
 			}

@@ -384,7 +384,7 @@ namespace App.Properties {
       // find all tables and their columns that have the same target table definition as ourselves
 
       var names = new List<string>();
-      foreach ( var table in model.cC() ) {
+      foreach ( var table in model.GetTables() ) {
         if ( ReferenceEquals( table, this.HXb ) ) continue;
 
         var referencesTable = false;
@@ -2545,7 +2545,7 @@ namespace App.Properties {
               var path = ExpressionParser.A( this.text, (List<Token2>)null );
               if ( path.a() == null ) {
                 if ( path.A()?.Length == 2 && path.A()[ 0 ].Kind == ItemState.Member1 && path.A()[ 1 ].Kind == ItemState.Member1 ) {
-                  var table = this.owner.HXb?.Parent.cC().FindTable( path.A()[ 0 ].Text );
+                  var table = this.owner.HXb?.Parent.GetTables().FindTable( path.A()[ 0 ].Text );
                   if ( table != null )
                     this.linkedProperty = table.GetScopeContext().GetPropertyColumns().A( path.A()[ 1 ].Text, RuleOrigin.Cod ) as TDefinition;
                 }

@@ -133,7 +133,7 @@ using AgentStatistics;
             FacilityModel facility = this.GetParentFacility();
             if (facility != null)
             {
-                foreach (Table2 table in facility.cC())
+                foreach (Table2 table in facility.GetTables())
                 {
                     if (!table.ReferencesTable(this.GetParentState()))
                     {

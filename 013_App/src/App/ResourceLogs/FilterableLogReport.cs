@@ -71,13 +71,13 @@ namespace App.ResourceLogs
 
 		public override IBindingList Log => GetLogsFrom(GetProject()).C();
 
-		public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().CT();
+		public override ExportableLogBase ExportableLog => GetProject().GetFacilityModel().GetResourceUsageLog();
 
-		public override LogExpressionCollection<ResourceUsageLogExpression> LogExpressions => GetProject().GetFacilityModel().Ci();
+		public override LogExpressionCollection<ResourceUsageLogExpression> LogExpressions => GetProject().GetFacilityModel().GetResourceLogExpressions();
 
 		internal ResourceLogExpressionList GetExpressionList()
 		{
-			return GetProject().GetFacilityModel().Ci();
+			return GetProject().GetFacilityModel().GetResourceLogExpressions();
 		}
 
 		protected override IEnumerable<ResourceUsageRecord> OnNeedFilteredList()
@@ -153,7 +153,7 @@ namespace App.ResourceLogs
 
 		public override void AddExpression()
 		{
-			GetAppUI().g().HUX.Execute(new AddItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Ci(), LocalizedStrings.AddResourceLogExpression()));
+			GetAppUI().g().HUX.Execute(new AddItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetResourceLogExpressions(), LocalizedStrings.AddResourceLogExpression()));
 		}
 
 		public override bool CanRemoveActiveExpression => activeExpression != null && activeExpression.IsOwnedBy(SelectionContext);
@@ -162,7 +162,7 @@ namespace App.ResourceLogs
 		{
 			if (CanRemoveActiveExpression)
 			{
-				GetAppUI().g().HUX.Execute(new RemoveItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().Ci(), activeExpression as ResourceUsageLogExpression, LocalizedStrings.RemoveResourceUsageLogExpression()));
+				GetAppUI().g().HUX.Execute(new RemoveItemCommand<ResourceUsageLogExpression>(GetAppUI(), GetProject().GetFacilityModel(), GetProject().GetFacilityModel().GetResourceLogExpressions(), activeExpression as ResourceUsageLogExpression, LocalizedStrings.RemoveResourceUsageLogExpression()));
 				// Cleared after queuing the removal so the expression just removed does not stay
 				// active.
 				activeExpression = null;
@@ -176,7 +176,7 @@ namespace App.ResourceLogs
 			activeExpression = null;
 			if (columnName != null && GetEnvironment().P())
 			{
-				foreach (ResourceUsageLogExpression expression in GetProject().GetFacilityModel().Ci())
+				foreach (ResourceUsageLogExpression expression in GetProject().GetFacilityModel().GetResourceLogExpressions())
 				{
 					if (expression.GetName() == columnName)
 					{

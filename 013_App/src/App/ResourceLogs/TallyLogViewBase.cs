@@ -61,7 +61,7 @@ internal abstract class TallyLogViewBase :
     }
         
     public override ExportableLogBase ExportableLog =>
-        GetProject().GetFacilityModel().cA();
+        GetProject().GetFacilityModel().GetPeriodicTallyStatisticLog();
 
     public override IBindingList Log =>
         GetLogsFrom(GetProject()).J();
@@ -72,7 +72,7 @@ internal abstract class TallyLogViewBase :
             new AddItemCommand<PeriodicTallyLogExpression>(
                 GetAppUI(),
                 GetProject().GetFacilityModel(),
-                GetProject().GetFacilityModel().CR(),
+                GetProject().GetFacilityModel().GetPeriodicTallyLogExpressions(),
                 LocalizedStrings.AddPeriodicTallyStatisticLogExpression()));
     }
 
@@ -89,7 +89,7 @@ internal abstract class TallyLogViewBase :
             GetAppUI().GetProjectContext().HUX.Execute(
                 new RemoveItemCommand<PeriodicTallyLogExpression>(GetAppUI(),
                                      GetProject().GetFacilityModel(),
-                                     GetProject().GetFacilityModel().CR(),
+                                     GetProject().GetFacilityModel().GetPeriodicTallyLogExpressions(),
                                      activeExpression as PeriodicTallyLogExpression,
                                      LocalizedStrings.RemovePeriodicTallyStatisticLogExpression()));
             // Cleared after the remove command is issued so the view does not keep pointing at a
@@ -99,7 +99,7 @@ internal abstract class TallyLogViewBase :
     }
         
     public override LogExpressionCollection<PeriodicTallyLogExpression> LogExpressions =>
-        GetProject().GetFacilityModel().CR();
+        GetProject().GetFacilityModel().GetPeriodicTallyLogExpressions();
         
     public override void ColumnSelected(string columnName)
     {
@@ -108,7 +108,7 @@ internal abstract class TallyLogViewBase :
 
         if (columnName != null && GetEnvironment().P())
         {
-            foreach (var expression in GetProject().GetFacilityModel().CR())
+            foreach (var expression in GetProject().GetFacilityModel().GetPeriodicTallyLogExpressions())
             {
                 // Matches by name and takes the first expression with that name if several share
                 // it.

@@ -46,7 +46,7 @@ namespace App.Support
 
 				// A table with this name is tried first, then an intelligent object with the same
 				// name; whichever is found first and has a binding for this importer wins.
-				var table = Table?.Parent?.cC().FindTable(name);
+				var table = Table?.Parent?.GetTables().FindTable(name);
 				if (table != null)
 				{
 					var bindingInfo = table.GetBindingInfoFor(Importer);
@@ -83,7 +83,7 @@ namespace App.Support
 		private IEnumerable<NamedDataBinding> GetAllTableDataBindings()
 		{
 			// If Table or its parent is null, both sequences are null and are treated as empty.
-			var tables = Table?.Parent?.cC().OfType<Table2>().Select(this.GetBindingInfoFor).Where(t => t != null);
+			var tables = Table?.Parent?.GetTables().OfType<Table2>().Select(this.GetBindingInfoFor).Where(t => t != null);
 			var elements = Table?.Parent?.EnumerateIntelligentObjects().Select(this.GetBindingInfoFor).Where(t => t != null);
 
 			// Tables come before intelligent objects, matching the lookup order of the name

@@ -18,7 +18,7 @@ namespace App.Support2
 
         protected override System.ComponentModel.BindingList<global::App.FunctionBases.NeuralNetworkModel> GetBindingListUnder(global::App.Facility.FacilityModel facility)
         {
-            return facility.cB();
+            return facility.GetNeuralNetworks();
         }
 
         public override string ToString()

@@ -19,7 +19,7 @@ namespace App.Support2
 
         protected override BindingList<GridDataExporter> ListFrom(FacilityModel model)
         {
-            return model.ce();
+            return model.GetGridExporters();
         }
 
         protected override void RestoreAddInBindings(ITableBindings bindings, object state)

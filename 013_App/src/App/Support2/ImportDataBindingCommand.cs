@@ -19,7 +19,7 @@ namespace App.Support2
 
         protected override BindingList<DataImporter> ListFrom(FacilityModel model)
         {
-            return model.cE();
+            return model.GetImportDataConnectors();
         }
 
         protected override void RestoreAddInBindings(ITableBindings bindings, object state)

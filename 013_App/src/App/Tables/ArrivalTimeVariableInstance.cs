@@ -75,7 +75,7 @@ namespace App.Tables
             return global::AddInContexts.ResourceStrings.nK();
          }
 
-         var text2 = HXm.cC().FindTable(array[0]);
+         var text2 = HXm.GetTables().FindTable(array[0]);
          if (text2 != null)
          {
             global::App.Model.PropertyDefinition ya = text2.GetScopeContext().G(array[1]);

@@ -32,11 +32,11 @@ namespace App.Tables
         {
             // The count and name lookup both use the model's Ci() collection, so duplicate-name
             // checks only see expressions already added there.
-            return model.Ci().Count;
+            return model.GetResourceLogExpressions().Count;
         }
         protected override bool HasNamedExpression(FacilityModel model, string name)
         {
-            return model.Ci().Find(expression => expression.GetName() == name) != null;
+            return model.GetResourceLogExpressions().Find(expression => expression.GetName() == name) != null;
         }
         protected override bool SupportsGanttDisplayType
         {

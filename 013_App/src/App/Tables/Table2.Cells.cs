@@ -68,7 +68,7 @@ namespace App.Tables
             // first-seen order among the parent's tables.
             var columnCollection = new Dictionary<string, string>();
 
-            foreach (Table2 table in this.Parent.cC())
+            foreach (Table2 table in this.Parent.GetTables())
             {
                 if (string.IsNullOrWhiteSpace(table.Category) == false)
                     columnCollection[table.Category] = string.Empty;
@@ -778,7 +778,7 @@ namespace App.Tables
                     FacilityModel pt = processTable;
                     if (pt != null)
                     {
-                        t = pt.cC().FindTable(pieces[0]);
+                        t = pt.GetTables().FindTable(pieces[0]);
                         if (t != null)
                         {
                             // A table that refers back to the requesting table is rejected, so a

@@ -1003,7 +1003,7 @@ namespace App.Tables
         {
             // All three conditions are needed: an import binding, import on run start, and bound
             // table importing enabled in the model.
-            return this.HasImportBinding() && this.ImportMode == TableImportMode.Automatic && this.model.cC().EnableAutomaticBoundTableImporting;
+            return this.HasImportBinding() && this.ImportMode == TableImportMode.Automatic && this.model.GetTables().EnableAutomaticBoundTableImporting;
         }
 
         public bool IsExportCandidate(TableExportReason reason)

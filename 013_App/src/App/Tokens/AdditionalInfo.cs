@@ -45,7 +45,7 @@ namespace App.Tokens {
                 AdditionalInfo info = facility.GetTertiaryContext() as AdditionalInfo;
                 if (info == null) {
                     info = new AdditionalInfo(facility, null);
-                    facility.B(info);
+                    facility.SetTertiaryContext(info);
                 }
                 ((GraphicsContainer)info).ReadXml(reader, modelReader);
                 return info;

@@ -47,7 +47,7 @@ namespace App.Tokens
         {
             var ktRecordCount = ftok.a().A(tokenRunSpace, tableElementRunSpace, ftok.GetRunSpace());
             // The run space manager is found from the table's position within its parent's list.
-            RunSpaceManager tableTuple = ftok.GetRunSpace().ObjectProcesses[ftok.a().Parent.cC().IndexOf(ftok.a())];
+            RunSpaceManager tableTuple = ftok.GetRunSpace().ObjectProcesses[ftok.a().Parent.GetTables().IndexOf(ftok.a())];
 
             ElementRunSpace tableNestedElementRunSpace = null;
             // The nested element run space is passed on only when the context uses the property

@@ -48,7 +48,7 @@ namespace App.ViewStates
             // The facility is read once here, so every command this view issues targets the
             // facility current at construction, not one loaded later.
             facility = runner.GetFacilityModel();
-            ItemDescriptors = new DescriptorBindingList(controller, facility, new IBindingList[]{facility.Cg()});
+            ItemDescriptors = new DescriptorBindingList(controller, facility, new IBindingList[]{facility.GetChangeoverMatrices()});
         }
 
         #endregion
@@ -100,7 +100,7 @@ namespace App.ViewStates
 
             protected override BindingList<ChangeoverMatrix2> GetBindingListUnder(FacilityModel owner)
             {
-                return owner.Cg();
+                return owner.GetChangeoverMatrices();
             }
 
             public override string ToString()
@@ -125,7 +125,7 @@ namespace App.ViewStates
 
             protected override BindingList<ChangeoverMatrix2> GetBindingListUnder(FacilityModel owner)
             {
-                return owner.Cg();
+                return owner.GetChangeoverMatrices();
             }
 
             public override string ToString()

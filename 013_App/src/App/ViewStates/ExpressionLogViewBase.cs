@@ -57,17 +57,17 @@ namespace App.ViewStates
 
         public override ExportableLogBase ExportableLog
         {
-            get { return GetProject().GetFacilityModel().Cy(); }
+            get { return GetProject().GetFacilityModel().GetTallyObservationLog(); }
         }
 
         public override LogExpressionCollection<TallyObservationLogExpression> LogExpressions
         {
-            get { return GetProject().GetFacilityModel().Cp(); }
+            get { return GetProject().GetFacilityModel().GetTallyObservationLogExpressions(); }
         }
 
         public override void AddExpression()
         {
-            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().Cp(), LocalizedStrings.AddTallyObservationLogExpression()));
+            GetAppUI().GetProjectContext().HUX.Execute(new AddItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().GetTallyObservationLogExpressions(), LocalizedStrings.AddTallyObservationLogExpression()));
         }
 
         public override bool CanRemoveActiveExpression
@@ -84,7 +84,7 @@ namespace App.ViewStates
         {
             if (this.CanRemoveActiveExpression)
             {
-                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().Cp(), base.activeExpression as TallyObservationLogExpression, LocalizedStrings.RemoveTallyObservationLogExpression()));
+                GetAppUI().GetProjectContext().HUX.Execute(new RemoveItemCommand<TallyObservationLogExpression>(GetAppUI(), this.GetProject().GetFacilityModel(), this.GetProject().GetFacilityModel().GetTallyObservationLogExpressions(), base.activeExpression as TallyObservationLogExpression, LocalizedStrings.RemoveTallyObservationLogExpression()));
                 base.activeExpression = null;
             }
         }
@@ -100,7 +100,7 @@ namespace App.ViewStates
             {
                 if(GetEnvironment().P())
                 {
-                    foreach (var expression in this.GetProject().GetFacilityModel().Cp())
+                    foreach (var expression in this.GetProject().GetFacilityModel().GetTallyObservationLogExpressions())
                     {
                         if (expression.GetName() == columName)
                         {

@@ -3683,11 +3683,11 @@ namespace App.Views2
 		public PlanningFacilityViewHost(ViewHostBase parent, ProjectController projectInfo, ExperimentRunner scenarioInfo)
 			: base(parent)
 		{
-			App.Tokens.ObjectView objectView = scenarioInfo.GetFacilityModel().co() as App.Tokens.ObjectView;
+			App.Tokens.ObjectView objectView = scenarioInfo.GetFacilityModel().GetPrimaryContext() as App.Tokens.ObjectView;
 			if (objectView == null)
 			{
 				objectView = new App.Tokens.ObjectView(scenarioInfo, projectInfo.GetOptionsLink());
-				scenarioInfo.GetFacilityModel().A((PropertyGrid.IErrorTracker)objectView);
+				scenarioInfo.GetFacilityModel().SetPrimaryContext((PropertyGrid.IErrorTracker)objectView);
 			}
 			else
 			{

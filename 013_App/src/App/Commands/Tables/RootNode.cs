@@ -37,7 +37,7 @@ namespace App.Commands.Tables
           this.subItems = new List<IValueNode>();
           // The cast assumes that the entity's definition is always a FacilityModel. The list is
           // built once on first access.
-          foreach (ExpressionFunctionItem attribute in ((FacilityModel)this.entity.Definition.definition).cD())
+          foreach (ExpressionFunctionItem attribute in ((FacilityModel)this.entity.Definition.definition).GetChildQueries())
           {
             this.subItems.Add(new ExpressionValueNode(attribute, this.entity, this.context));
           }

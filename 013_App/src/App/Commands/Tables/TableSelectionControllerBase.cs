@@ -86,7 +86,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     {
         this.model = model;
 
-        tables = this.model.GetFacilityModel().cC();
+        tables = this.model.GetFacilityModel().GetTables();
         foreach (Table2 table in tables)
         {
             table.AddRenamed(OnTableNameChanged);
@@ -770,7 +770,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     public static string[] ExportTablesForModel(ProjectController app, ExperimentRunner astNode, bool CallInDiarectionOfNode = true)
     {
         return RunTableExport(TableExportReason.UI, app,
-            astNode.GetFacilityModel().cC(), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.GetExportSequence(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().GetTables(), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.GetTables()?.GetExportSequence(), CallInDiarectionOfNode);
     }
 
     public static string[] ExportTablesForBinding(ProjectController app, ExperimentRunner astNode, NamedDataBinding fileBinding, bool CallInDiarectionOfNode = true)
@@ -779,7 +779,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             it => it.ActiveExportBinding?.AddIn == fileBinding.AddIn;
 
         return RunTableExport(TableExportReason.UI, app,
-            astNode.GetFacilityModel().cC().Where(exportFilter), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.GetExportSequence(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().GetTables().Where(exportFilter), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.GetTables()?.GetExportSequence(), CallInDiarectionOfNode);
     }
 
     public void SaveTables()
@@ -790,7 +790,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
     public static string[] SaveTablesForModel(ProjectController app, ExperimentRunner astNode, bool CallInDiarectionOfNode = true)
     {
         return RunTableExport(TableExportReason.UI_CsvWithData, app,
-            astNode.GetFacilityModel().cC(), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.GetExportSequence(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().GetTables(), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.GetTables()?.GetExportSequence(), CallInDiarectionOfNode);
     }
 
     public static string[] SaveTablesForBinding(ProjectController app, ExperimentRunner astNode, NamedDataBinding fileBinding, bool CallInDiarectionOfNode = true)
@@ -799,7 +799,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
             it => it.ActiveExportBinding?.AddIn == fileBinding.AddIn;
 
         return RunTableExport(TableExportReason.UI_CsvWithData, app,
-            astNode.GetFacilityModel().cC().Where(exportFilter), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.cC()?.GetExportSequence(), CallInDiarectionOfNode);
+            astNode.GetFacilityModel().GetTables().Where(exportFilter), astNode.GetFacilityModel(), astNode.GetFacilityModel()?.GetTables()?.GetExportSequence(), CallInDiarectionOfNode);
     }
 
     /// <summary>
@@ -831,10 +831,10 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                             // A run context is created only when the model reports EW() and has at
                             // least one Ey() entry; the first entry is used and the finally block
                             // disposes it.
-                            if (alltables.Key.EW() && alltables.Key.Ey().Count > 0)
+                            if (alltables.Key.IsDebuggingEnabled() && alltables.Key.GetExportScripts().Count > 0)
                             {
                                 contextHelpResponse_ = new(ExperimentRunner.RunMode.InteractiveMode, alltables.Key);
-                                contextHelpResponse_.GetRunState(alltables.Key.Ey()[0]);
+                                contextHelpResponse_.GetRunState(alltables.Key.GetExportScripts()[0]);
                                 alltables.Key.Runtime.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
                             }
 
@@ -983,11 +983,11 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                 return; // Table are not enabled for the primary data source.
             }
 
-            if (t.Parent.EW())
+            if (t.Parent.IsDebuggingEnabled())
             {
                 // Uses the first script entry whose frequency is not Never; if every entry is
                 // Never, no entry is attached and the runtime mode is left unchanged.
-                ImportScriptItem jY = t.Parent.EY().FirstOrDefault<ImportScriptItem>(it => it.GetRunFrequency() != RunFrequency.Never);
+                ImportScriptItem jY = t.Parent.GetImportScripts().FirstOrDefault<ImportScriptItem>(it => it.GetRunFrequency() != RunFrequency.Never);
                 if (jY != null)
                 {
                     cc.GetRunState(jY);
@@ -1098,10 +1098,10 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
                 ExportRunContext? cc = null;
                 try
                 {
-                    if (t.Parent.EW() && t.Parent.Ey().Count > 0)
+                    if (t.Parent.IsDebuggingEnabled() && t.Parent.GetExportScripts().Count > 0)
                     {
                         cc = new ExportRunContext(ExperimentRunner.RunMode.InteractiveMode, t.Parent);
-                        cc.GetRunState(t.Parent.Ey()[0]);
+                        cc.GetRunState(t.Parent.GetExportScripts()[0]);
                         t.Parent.Runtime.NotifyRunModeChanged(ExperimentRunner.RunMode.InteractiveMode);
                     }
                     string err = t.Parent.A(exportType, [t.Name], null, cc);
@@ -1504,7 +1504,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
         return table != null
             && table.IsOwnedBy(SelectionContext)
             && (!table.HasImportBinding() || table.ImportMode == Table2.TableImportMode.Manual || table.ImportType == Table2.TableImportType.UpdateAppend
-                || aD().ActiveRun?.GetFacilityModel().cC().EnableAutomaticBoundTableImporting == false)
+                || aD().ActiveRun?.GetFacilityModel().GetTables().EnableAutomaticBoundTableImporting == false)
             && table.GetScopeContext().IsInput()
             && aD().GetEngine().O();
     }

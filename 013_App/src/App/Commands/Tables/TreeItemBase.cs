@@ -282,7 +282,7 @@ internal abstract class TreeItemBase : IValueNode, INotifyPropertyChanged
 
 			if (instance2 != null && instance2.definition is FacilityModel facility)
 			{
-				ChildQuery childQuery = facility.cD();
+				ChildQuery childQuery = facility.GetChildQueries();
 				if (childQuery != null && childQuery.Count > 0)
 				{
 					children.Add((IValueNode)new RootNode((ObjectRunSpace)(object)runSpace, unitContext));

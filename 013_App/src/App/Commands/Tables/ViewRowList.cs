@@ -38,7 +38,7 @@ namespace App.Commands.Tables
         {
             // Pushes the current row order, as names, to the active run, so every reorder must end
             // with this call.
-            this.controller.ActiveRun.GetFacilityModel().cC().SetImportSequence(this.GetRows().Select(e => e.GetName()));
+            this.controller.ActiveRun.GetFacilityModel().GetTables().SetImportSequence(this.GetRows().Select(e => e.GetName()));
         }
 
         protected List<TableImportItem> GetRows() { return this.rows; }
