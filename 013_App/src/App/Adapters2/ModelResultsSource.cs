@@ -281,7 +281,7 @@ namespace App.Adapters2
 			{
 				return null;
 			}
-			return runner.GetFacilityModel().p(resourceOrTransporterName)?.GetName();
+			return runner.GetFacilityModel().FindObject(resourceOrTransporterName)?.GetName();
 		}
 
 		public string ActiveTaskLogExpressionFor(string taskSequenceName)
@@ -290,7 +290,7 @@ namespace App.Adapters2
 			{
 				return null;
 			}
-			return runner.GetFacilityModel().Q(taskSequenceName)?.GetName();
+			return runner.GetFacilityModel().FindElement(taskSequenceName)?.GetName();
 		}
 
 		/// <summary>

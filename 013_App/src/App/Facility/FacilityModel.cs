@@ -381,9 +381,6 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
         return null;
     }
 
-    /// <summary>The active resource-usage log expression of a resource or transporter, as the results read it.</summary>
-    public App.Tables.ResourceUsageLogExpression p(string purpose) => FindObject(purpose);
-
     /// <summary>
     /// Lazily projects the live dictionary. Enumerating it while SetObject or
     /// TakeMatchingUsageExpressions changes the dictionary would throw, so callers should
@@ -558,9 +555,6 @@ internal partial class FacilityModel : App.Elements.ElementDefinitionBase, IMode
         }
         return null;
     }
-
-    /// <summary>The active task log expression of a task sequence, as the results read it.</summary>
-    public App.Elements.TaskLogExpression Q(string purpose) => FindElement(purpose);
 
     /// <summary>
     /// Lazy view over the live dictionary; materialise it before changing task log choices during
