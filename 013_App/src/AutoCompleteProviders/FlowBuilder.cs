@@ -323,7 +323,7 @@ namespace AutoCompleteProviders
 			{
 				if (_requestedObjectLevel == -1)
 				{
-					nodeToReturn = Model.A(ElementName, Scope, false);
+					nodeToReturn = Model.AddProcess(ElementName, Scope, false);
 				}
 				else
 				{

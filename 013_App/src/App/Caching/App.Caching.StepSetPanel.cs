@@ -650,7 +650,7 @@ namespace App.Caching
         {
             if (this.Document.GetSingleSelectedProcess() != null)
             {
-                var process = this.Document.Model.A(this.Document.GetSingleSelectedProcess());
+                var process = this.Document.Model.OverrideProcess(this.Document.GetSingleSelectedProcess());
                 this.Host.GetProjectContext().HUX.Record(new LinkStepCommand(this.Document.Model, process), null, null);
             }
         }
@@ -919,13 +919,13 @@ namespace App.Caching
             /// </summary>
             public void Do()
             {
-                this.model.A(this.undo);
+                this.model.UndoProcessRevert(this.undo);
                 this.undo = null;
             }
 
             public void Undo()
             {
-                this.undo = this.model.b(this.process);
+                this.undo = this.model.RevertProcessWithUndo(this.process);
             }
 
             public void Dispose()
@@ -959,12 +959,12 @@ namespace App.Caching
 
             public void Do()
             {
-                this.undo = this.model.b(this.process);
+                this.undo = this.model.RevertProcessWithUndo(this.process);
             }
 
             public void Undo()
             {
-                this.model.A(this.undo);
+                this.model.UndoProcessRevert(this.undo);
                 this.undo = null;
             }
 

@@ -36,7 +36,7 @@ namespace App.Commands2
             {
                 FacilityModel facility = projectController.CurrentStepSetPanel().Document.Model;
                 // Flips the suspended state, then refreshes the view so the change shows.
-                facility.f(!facility.GetSuspended());
+                facility.SetSuspended(!facility.GetSuspended());
                 projectController.CurrentStepSetPanel().Document.RefreshProcesses();
             }
         }

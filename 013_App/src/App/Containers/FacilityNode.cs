@@ -251,7 +251,7 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
             // Per-node overrides from the owner's definition take precedence over the base
             // default, but only for a node that is both attached and bound; a null override value
             // falls back to the base.
-            global::ValueProviders.PendingOperation overrides = ((global::App.Facility.FacilityModel)this.AttachedObject.definition).b(this.BoundExternalNode, false);
+            global::ValueProviders.PendingOperation overrides = ((global::App.Facility.FacilityModel)this.AttachedObject.definition).GetInitialValues(this.BoundExternalNode, false);
             if (overrides != null)
             {
                 string value = overrides.GetValueText(property.Name);
@@ -405,7 +405,7 @@ internal class FacilityNode : global::AgentModel.BreakpointElement, GalteZa.INod
 
     public override bool ShouldAlwaysWriteOutPropertyValue(global::App.Model.PropertyInstance property) {
         if (AttachedObject != null && BoundExternalNode != null) {
-            global::ValueProviders.PendingOperation overrides = ((global::App.Facility.FacilityModel)AttachedObject.definition).b(BoundExternalNode, false);
+            global::ValueProviders.PendingOperation overrides = ((global::App.Facility.FacilityModel)AttachedObject.definition).GetInitialValues(BoundExternalNode, false);
             // Properties that the owner's definition overrides for this node are always written
             // out, so the saved value does not depend on that override.
             if (overrides != null && overrides.GetValueText(property.Name) != null) return true;

@@ -319,7 +319,7 @@ namespace App.Containers
     bool CanCreateInstanceOf( FacilityModel definition )
     {
       return ( ((DrawingViewBase) this).GetLicenseInfo().V() || definition.IsFullyResolved() ) &&
-              ((ObjectHost) this.GetFacilityHost()).X().F( definition );
+              ((ObjectHost) this.GetFacilityHost()).X().CanPlace( definition );
     }
 
     /// <summary>

@@ -561,11 +561,11 @@ namespace App.Edits
             {
                 // Removals run before additions in Do, and Undo mirrors this by removing the added
                 // models first.
-                facility.d(model);
+                facility.RemoveChildModel(model);
             }
             foreach (global::App.Facility.FacilityModel model in addedModels)
             {
-                facility.E(model);
+                facility.AddChildModel(model);
             }
         }
 
@@ -573,11 +573,11 @@ namespace App.Edits
         {
             foreach (global::App.Facility.FacilityModel model in addedModels)
             {
-                facility.d(model);
+                facility.RemoveChildModel(model);
             }
             foreach (global::App.Facility.FacilityModel model in removedModels)
             {
-                facility.E(model);
+                facility.AddChildModel(model);
             }
         }
 

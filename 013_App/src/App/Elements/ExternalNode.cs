@@ -145,7 +145,7 @@ namespace App.Elements
             FacilityModel model = context as FacilityModel;
             // Rows kept by the model for this node take priority. Without a FacilityModel context,
             // the node's own lazily created rows are used.
-            PendingOperation rows = model?.b(this, true) ?? GetInitialValues();
+            PendingOperation rows = model?.GetInitialValues(this, true) ?? GetInitialValues();
 
             // Reads the rows again each time, so the button text follows later edits. The two
             // static strings below are only the starting text.
@@ -298,7 +298,7 @@ namespace App.Elements
         public GalteZa.IElementReferenceInitialValuesCollection GetInitialPropertyValues(GalteZa.IModel model)
         {
             var facilityModel = model as FacilityModel;
-            return facilityModel?.b(this, true);
+            return facilityModel?.GetInitialValues(this, true);
         }
 
         public string GetId()
@@ -418,11 +418,11 @@ namespace App.Elements
             // Uses the model that defines the target node. If it is not a FacilityModel, each side
             // falls back to its own cached initial values.
             var model = node.HIX.definition as FacilityModel;
-            PendingOperation ownValues = model?.b(this, false) ?? GetInitialValues();
+            PendingOperation ownValues = model?.GetInitialValues(this, false) ?? GetInitialValues();
             PendingOperation sourceValues;
             if (model is not null)
             {
-                sourceValues = model.b(source, false);
+                sourceValues = model.GetInitialValues(source, false);
             }
             else
             {

@@ -932,7 +932,7 @@ namespace App.Facility
 			}
 			internal void SetReorderProcesses(bool enableProcessReordering)
 			{
-				this.Model.f(enableProcessReordering);
+				this.Model.SetSuspended(enableProcessReordering);
 			}
 			internal void SetOrderText(string value)
 			{
@@ -1100,7 +1100,7 @@ namespace App.Facility
 					return false;
 				}
 				ExternalNode v = this.Reader.Model.Nodes[this.EntityIndex];
-				return this.Reader.Reader.Name == "InitialValues" && this.Reader.Model.b(v, true).ReadXml(r, "InitialValues", "InitialValue");
+				return this.Reader.Reader.Name == "InitialValues" && this.Reader.Model.GetInitialValues(v, true).ReadXml(r, "InitialValues", "InitialValue");
 			}
 		}
 		private sealed class NameFilter

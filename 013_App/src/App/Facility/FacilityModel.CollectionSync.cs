@@ -446,7 +446,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                 // external node here and with Gqx[index] on each instance, so all these lists must
                 // share the same order.
                 ExternalNode externalNode = GetObjects()[index];
-                PendingOperation currentValues = b(externalNode, true);
+                PendingOperation currentValues = GetInitialValues(externalNode, true);
                 // The original values are copied into an array before E() runs on the live set, so
                 // the record stored at the end still holds the state from before the capture.
                 NameValueProperty[] originalValues = currentValues.GetValues().ToArray();

@@ -119,11 +119,6 @@ namespace App.Facility
             GetDefinitionRegistry().RemoveReference(model);
         }
 
-        /// <summary>The removal and addition the bulk move command and its undo make.</summary>
-        public void d(FacilityModel model) => RemoveChildModel(model);
-
-        public void E(FacilityModel model) => AddChildModel(model);
-
         public bool HasChildModel(FacilityModel model)
         {
             return childModels.Contains(model);
@@ -143,10 +138,6 @@ namespace App.Facility
             var inherited = RevertProcessOverride(process);
             return new ProcessWrap(this, process, inherited);
         }
-
-        public ProcessUndo b(ProcessElement process) => RevertProcessWithUndo(process);
-
-        public ProcessElement A(ProcessUndo undo) => UndoProcessRevert(undo);
 
         public ProcessElement UndoProcessRevert(ProcessUndo undo)
         {
@@ -304,8 +295,6 @@ namespace App.Facility
             return AddProcess(name, scope, null, autoCreated);
         }
 
-        public ProcessElement A(string name, Dorvetec.DorvetecEnums.ElementScope scope, bool autoCreated) => AddProcess(name, scope, autoCreated);
-
         /// <summary>
         /// Copies a process by writing it to an XML fragment and reading that into the target, so
         /// the target receives its own copy rather than shared step objects.
@@ -331,10 +320,6 @@ namespace App.Facility
         {
             return OverrideProcess(process, true, true);
         }
-
-        public ProcessElement A(ProcessElement process) => OverrideProcess(process);
-
-        public ProcessElement a(ProcessElement process, bool apply) => OverrideProcessEmpty(process, apply);
 
         public ProcessElement OverrideProcessEmpty(ProcessElement process, bool apply = true)
         {
@@ -487,8 +472,6 @@ namespace App.Facility
             return context.IsOn(ModelContext.Switch.dqF);
         }
 
-        internal void B(ProcessElement oldProcess, ProcessElement newProcess) => ApplyProcessReplacement(oldProcess, newProcess);
-
         internal void ApplyProcessReplacement(ProcessElement oldProcess, ProcessElement newProcess)
         {
             var swapper = new ObjectPairSwapper();
@@ -533,9 +516,6 @@ namespace App.Facility
             suspended = value;
         }
 
-        /// <summary>Whether the processes may be reordered, as read with the model and toggled by its command.</summary>
-        public void f(bool value) => SetSuspended(value);
-
         /// <summary>
         /// Node names come from a counter that only grows, so a deleted node's name is not handed
         /// out again by this method.
@@ -549,9 +529,6 @@ namespace App.Facility
             AddNode(node);
             return node;
         }
-
-        /// <summary>A new transfer point of the model (as AddNode), under the name the point collector calls it by.</summary>
-        public ExternalNode Dj() => AddNode();
 
         public void DeleteExternalNode(ExternalNode node)
         {
@@ -909,8 +886,6 @@ namespace App.Facility
             return false;
         }
 
-        public PendingOperation b(ExternalNode node, bool create) => GetInitialValues(node, create);
-
         /// <summary>
         /// With create set, an inherited node always gets its own list in this model; without it,
         /// an empty override is skipped and the parent's values are used.
@@ -1133,7 +1108,5 @@ namespace App.Facility
             return true;
         }
 
-        /// <summary>The same check, under the name the facility view asks it by before placing.</summary>
-        public bool F(FacilityModel definition) => CanPlace(definition);
     }
 }

@@ -1331,7 +1331,7 @@ namespace App.Facility
                                 ProcessElement existingProcess = parent.Experiments2.Find(item => item.InstanceName == name);
                                 if (existingProcess != null)
                                 {
-                                    process = parent.a(existingProcess, false);
+                                    process = parent.OverrideProcessEmpty(existingProcess, false);
                                     overriddenProcess = existingProcess;
                                 }
                             }
@@ -1366,7 +1366,7 @@ namespace App.Facility
                         process.ReadXml3(reader, context);
                         if (overriddenProcess != null)
                         {
-                            parent.B(overriddenProcess, process);
+                            parent.ApplyProcessReplacement(overriddenProcess, process);
                         }
                     }
                 }
