@@ -471,7 +471,7 @@ namespace ValueProviders
 					RaisePropertyChanged(PropertyNameResolver<ChangeoverMatrix2>.A(m => m.Name));
 					if (Owner() != null)
 					{
-						Owner().A(this, oldName);
+						Owner().RenameChangeoverMatrix(this, oldName);
 					}
 				}
 			}

@@ -89,7 +89,7 @@ abstract class InputParameter2 : IItemDescriptor, PropertyGrid.IOwnershipCheck, 
 
 			// The owner is told before listeners are, and gets the old name, which it needs to
 			// find references to the previous name.
-			owner.A(this, oldName);
+			owner.RenameInputParameter(this, oldName);
 
 			OnPropertyChanged("Name");
 		}

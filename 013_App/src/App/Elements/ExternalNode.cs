@@ -226,7 +226,7 @@ namespace App.Elements
                 var oldName = InstanceName;
                 base.InstanceName = value;
                 if (Parent is not null)
-                    Parent.A(this, oldName);
+                    Parent.RenameExternalNode(this, oldName);
                 RaisePropertyChanged(ResourceStrings.Ri());
             }
         }

@@ -462,12 +462,6 @@ namespace App.Facility
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
 
-        public void a(PropertyDefinition ec, Table2 ed, string ee) => OnTablePropertyRenamed(ec, ed, ee);
-
-        public void A(StateVariable2 ec, Table2 ed, string ee) => OnTableStateRenamed(ec, ed, ee);
-
-        public void A(TableRow ec, PropertyInstance ed, Table2 ee) => OnTableRowValueChanged(ec, ed, ee);
-
         public void OnTablePropertyRenamed(PropertyDefinition ec, Table2 ed, string ee)
         {
             PropertyChangeState ef = new PropertyChangeState();
@@ -513,8 +507,6 @@ namespace App.Facility
             ForEachObject(new Action<FacilityModel>(ef.Apply));
         }
 
-        public void a(NamedDataBinding ec, Table2 ed, string ee) => OnTableBindingChanged(ec, ed, ee);
-
         public void OnTableBindingChanged(NamedDataBinding ec, Table2 ed, string ee)
         {
             ConnectionState ef = new ConnectionState();
@@ -553,7 +545,6 @@ namespace App.Facility
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ee.Apply));
         }
-        public void A(ChangeoverMatrix2 ec, string ed) => RenameChangeoverMatrix(ec, ed);
 
         public void RenameChangeoverMatrix(ChangeoverMatrix2 ec, string ed)
         {
@@ -634,7 +625,6 @@ namespace App.Facility
             RequestUpdate();
             ForEachObject(new Action<FacilityModel>(ed.Apply));
         }
-        public void A(InputParameter2 ec, string ed) => RenameInputParameter(ec, ed);
 
         public void RenameInputParameter(InputParameter2 ec, string ed)
         {
@@ -748,8 +738,6 @@ namespace App.Facility
         /// <summary>
         /// The notifier's OldName is not set here. Matching of local nodes relies on ee.Matches.
         /// </summary>
-        public void A(ExternalNode ec, string ed) => RenameExternalNode(ec, ed);
-
         public void RenameExternalNode(ExternalNode ec, string ed)
         {
             InstanceRenameState ee = new InstanceRenameState();

@@ -494,7 +494,7 @@ namespace App.Tables
 
         internal void NotifyParentBindingChange(NamedDataBinding binding, string message)
         {
-            Parent.a(binding, this, message);
+            Parent.OnTableBindingChanged(binding, this, message);
         }
 
         public string GetCellText(int tableRow)

@@ -180,7 +180,7 @@ namespace App.Tables
             this.RemoveCachedRows(value.Bv());
             if (this.model != null)
             {
-                this.model.A(row, value, this);
+                this.model.OnTableRowValueChanged(row, value, this);
             }
         }
 

@@ -805,7 +805,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
     {
         if (model != null)
         {
-            model.a(property, this, oldName);
+            model.OnTablePropertyRenamed(property, this, oldName);
         }
 
         foreach (NamedDataBinding item in importBindings)
@@ -983,7 +983,7 @@ internal partial class Table2 : IAutoCompleteSource, IItemDescriptor, IGridObjec
         ElementCollection.A(state, (IUnitContext)Parent.Runtime, new Action<PropertyDescriptor>(GetNameStore().Rows.ReplaceDescriptor));
         if (model != null)
         {
-            model.A(state, this, oldName);
+            model.OnTableStateRenamed(state, this, oldName);
         }
 
         foreach (NamedDataBinding item in importBindings)
