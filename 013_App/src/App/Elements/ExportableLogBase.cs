@@ -826,7 +826,7 @@ namespace App.Elements
         
         private void ReportScriptError(string message)
         {
-            this.Parent.a(message, ScriptLanguage.Python);
+            this.Parent.WriteLog(message, ScriptLanguage.Python);
         }
     }
 }

@@ -948,19 +948,19 @@ namespace App.Experimentation
 		public override void NotifyRepeatGroupRowRemoved(RepeatGroup group, TableRow row)
 		{
 			base.NotifyRepeatGroupRowRemoved(group, row);
-			((Experiment2)definition).ModelDocument().GetFacilityModel().b(row);
+			((Experiment2)definition).ModelDocument().GetFacilityModel().HandleElementAdded(row);
 		}
 
 		public override void NotifyRepeatGroupClearing(RepeatGroup group)
 		{
 			base.NotifyRepeatGroupClearing(group);
-			((Experiment2)definition).ModelDocument().GetFacilityModel().B(group.fdk);
+			((Experiment2)definition).ModelDocument().GetFacilityModel().ForwardConnectorAdded(group.fdk);
 		}
 
 		public override void NotifyRepeatGroupCleared(RepeatGroup group)
 		{
 			base.NotifyRepeatGroupCleared(group);
-			((Experiment2)definition).ModelDocument().GetFacilityModel().b(group.fdk);
+			((Experiment2)definition).ModelDocument().GetFacilityModel().HandleConnectorRemoved(group.fdk);
 		}
 		#endregion
 

@@ -168,12 +168,6 @@ namespace App.Facility
             RaiseConnectorAdded(rows);
         }
 
-        public void b(TableRow row) => HandleElementAdded(row);
-
-        public void B(RowCollection rows) => ForwardConnectorAdded(rows);
-
-        public void b(RowCollection rows) => HandleConnectorRemoved(rows);
-
         public void HandleConnectorRemoved(RowCollection rows)
         {
             // The search entry used is the owner of the table's first row. Nothing is removed if
@@ -347,8 +341,6 @@ namespace App.Facility
         {
             ReportStatus(message, messageType);
         }
-
-        internal void a(string message, ScriptLanguage messageType) => WriteLog(message, messageType);
 
         /// <summary>The model's own log of an export, when the caller gives none.</summary>
         private void LogExportMessage(string message) => WriteLog(message, ScriptLanguage.Default);

@@ -304,7 +304,7 @@ namespace App.Tables
 
         private void ShowParentMessage(string message)
         {
-            Parent.a(message, ScriptLanguage.Python);
+            Parent.WriteLog(message, ScriptLanguage.Python);
         }
 
         private static void AddBindingChain(NamedDataBinding binding, GridItemList items, Func<NamedDataBinding, ColumnImporterSettingsCache> getSettingsCache, FacilityModel facility, string suffix = null)
