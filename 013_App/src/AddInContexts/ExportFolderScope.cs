@@ -35,7 +35,7 @@ internal class ExportFolderScope : IDisposable
     /// Creates a new folder under the model's export location and records it, so that disposing the
     /// scope disposes it too. Returns the folder's path for the script to use.
     /// </summary>
-    internal string CreateExportFolder() { var folder = new ExportFolder(model.Ev(), "Exports"); folders.Add(folder); return folder.GetPath(); }
+    internal string CreateExportFolder() { var folder = new ExportFolder(model.GetProjectFolder(), "Exports"); folders.Add(folder); return folder.GetPath(); }
 
     /// <summary>
     /// Disposes every export folder created so far

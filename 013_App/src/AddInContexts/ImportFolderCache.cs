@@ -71,7 +71,7 @@ namespace AddInContexts
         private string CreateFolder(IScenario scenario)
         {
             Experiment2 experiment = (Experiment2)scenario.Experiment;
-            ExportFolder folder = new ExportFolder(experiment.ModelDocument().GetFacilityModel().Ev(), "Imports");
+            ExportFolder folder = new ExportFolder(experiment.ModelDocument().GetFacilityModel().GetProjectFolder(), "Imports");
             List<Dictionary<string, string>> parameters = experiment.ModelDocument().GetFacilityModel().GetImportScripts()
                 .Where<ImportScriptItem>(script => script.GetRunFrequency() == Dorvetec.DorvetecEnums.RunFrequency.Always)
                 .Select(script => script.GetParameterValuesFrom((ObjectInstance)scenario))

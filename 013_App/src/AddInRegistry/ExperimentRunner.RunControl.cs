@@ -725,7 +725,7 @@ internal sealed partial class ExperimentRunner : IGridObject, IReselectNotifier,
     {
         if (ActiveModel != null && ActiveModel.GetRootRunSpace() != null)
         {
-            using (GetFacilityModel().ck())
+            using (GetFacilityModel().BeginUpdateScope())
             {
                 {
                     var start = DateTime.Now;

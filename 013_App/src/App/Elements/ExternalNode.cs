@@ -410,7 +410,7 @@ namespace App.Elements
 
         internal void NotifyRemoved()
         {
-            Parent.D(this);
+            Parent.RemoveNode(this);
         }
 
         internal void ResolveReferences(FacilityNode node, ExternalNode source)

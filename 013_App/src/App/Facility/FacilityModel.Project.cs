@@ -95,12 +95,6 @@ namespace App.Facility
 
 		internal void OnProjectOpened() => projectOpened?.Invoke(this, EventArgs.Empty);
 
-		/// <summary>
-		/// The folder the scripts' own import and export folders are made under ("Imports",
-		/// "Exports"), as the interactive ones are: the project's folder.
-		/// </summary>
-		public string Ev() => GetProjectFolder();
-
 		public string GetImportDirectory()
 		{
 			// The folder is built and created on first use and then cached. Later calls do not
@@ -190,12 +184,6 @@ namespace App.Facility
 			scriptDirectory = null;
 			scriptEnvironment = null;
 		}
-
-		/// <summary>The node is taken out of the model's transfer points (its definition went away).</summary>
-		public void D(ExternalNode node) => RemoveNode(node);
-
-		/// <summary>Updates made inside the scope are sent once, when it ends (harvesting table states).</summary>
-		public IDisposable ck() => BeginUpdateScope();
 
 		public IPropertyDefinitions PropertyDefinitions
 		{
@@ -394,9 +382,6 @@ namespace App.Facility
 			}
 			return RefreshResources.CreateNest();
 		}
-
-		/// <summary>The bulk update, under the name the table selection's bulk loaders take it by.</summary>
-		public IDisposable Dp() => BeginBulkUpdate();
 
 		/// <summary>
 		/// Performs multiple, related updates to the model using a single bulk update.

@@ -1335,7 +1335,7 @@ internal abstract class TableSelectionControllerBase : ListViewBase<Table2>, IVi
 
     public void AddBulkLoader(List<IDisposable> bulkSymLoaders)
     {
-        bulkSymLoaders.Add(model.GetFacilityModel().Dp());
+        bulkSymLoaders.Add(model.GetFacilityModel().BeginBulkUpdate());
     }
 
     #region Table View State
