@@ -540,10 +540,6 @@ namespace App.Facility
 			}
 		}
 
-		internal void A(global::App.Inventory.NetworkElementInstance node, global::App.Containers.NetworkLink link) => this.RaiseNodeConnected(node, link);
-
-		internal void a(global::App.Inventory.NetworkElementInstance node, global::App.Containers.NetworkLink link) => this.RaiseNodeDisconnected(node, link);
-
 		public void AddChangedHandler(System.EventHandler<ObjectFlagEventArgs> handler)
 		{
 			System.EventHandler<ObjectFlagEventArgs> current = this.snapshotTakenHandler;

@@ -599,7 +599,7 @@ namespace App.Inventory
 
 			// The parent is told about the new link whether or not a row was added, so one-way
 			// networks still get the notification.
-			Parent?.A(this, link);
+			Parent?.RaiseNodeConnected(this, link);
 			FacilityModel facility = link.Parent;
 			// While a run is active and resource usage is being logged, the running copy of the
 			// network gets the link as well, so edits made during a run are reflected in its link
@@ -632,7 +632,7 @@ namespace App.Inventory
 			if (!GetMemberLinks().IsAReference() && (NetworkLinksType)GetLinksType().GetRealValue() != NetworkLinksType.All && ContainsLink(link))
 				RemoveMemberLink(link);
 
-			Parent?.a(this, link);
+			Parent?.RaiseNodeDisconnected(this, link);
 
 			var facility = link.Parent;
 			if (facility.Runtime != null && facility.Runtime.UpdateLogResourceUsage())
