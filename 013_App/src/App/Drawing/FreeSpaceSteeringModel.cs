@@ -529,7 +529,7 @@ namespace App.Drawing
             entity.Bw().A().Add(advancedCategory);
 
             // Add custom properties
-            var behaviorTypeList = entity.U((string)null);
+            var behaviorTypeList = entity.CreateStringList((string)null);
             behaviorTypeList.InstanceName ="FreeSpaceSteeringBehaviorType";
             // These internal names are the ones the decide expression compares against through
             // List.FreeSpaceSteeringBehaviorType.

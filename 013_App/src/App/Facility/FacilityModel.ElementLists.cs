@@ -289,8 +289,6 @@ namespace App.Facility
 			return this.RegisterElement((ListObject)StringListProperty.Get(this.Context).CreateInstance(name ?? this.GetUniqueName("StringList")));
 		}
 
-		public ListObject U(string name) => CreateStringList(name);
-
 		public ObjectListObject CreateObjectList(string name = null)
 		{
 			return this.RegisterElement((ObjectListObject)ObjectListProperty.Get(this.Context).CreateInstance(name ?? this.GetUniqueName("ObjectList")));
@@ -642,9 +640,6 @@ namespace App.Facility
 			}
 			return null;
 		}
-
-		/// <summary>The object a removal record brings back (a node insert puts a connector back this way).</summary>
-		public AttachedObjectType A(RemovalRecord removal) => RestoreObjectInstance(removal);
 
 		public AttachedObjectType RestoreObjectInstance(RemovalRecord removal)
 		{

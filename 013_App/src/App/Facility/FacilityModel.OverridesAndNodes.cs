@@ -607,7 +607,7 @@ namespace App.Facility
                     // owner.
                     if (lookup.Binding.gMc != null)
                     {
-                        if (owner.A(lookup.Binding.gMc) is FacilityNode existing)
+                        if (owner.RestoreObjectInstance(lookup.Binding.gMc) is FacilityNode existing)
                         {
                             existing.HIw = node;
                             existing.HIX = lookup.Binding.gMa;
