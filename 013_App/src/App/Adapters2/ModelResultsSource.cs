@@ -337,7 +337,7 @@ namespace App.Adapters2
 			{
 				return stateRecord.DisplayCategory;
 			}
-			if (runner.GetFacilityModel().A(stateType, typeof(StateStatisticElement)) is StateStatisticElement stateStatistic)
+			if (runner.GetFacilityModel().FindElement(stateType, typeof(StateStatisticElement)) is StateStatisticElement stateStatistic)
 			{
 				return stateStatistic.GetDisplayCategory().HXJ;
 			}

@@ -854,8 +854,6 @@ namespace App.Facility
             return this.FindElementById(elementName, elementType, Guid.Empty);
         }
 
-        public global::App.Elements.Element A(string elementName, Type elementType) => this.FindElement(elementName, elementType);
-
         public global::App.Elements.Element FindElementById(string elementName, Type elementType, Guid id)
         {
             return this.EnumerateElements(elementName, elementType, id).FirstOrDefault();
