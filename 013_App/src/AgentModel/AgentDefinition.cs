@@ -60,7 +60,7 @@ namespace AgentModel
         protected AgentDefinition(string definitionName, global::AddInRegistry.ExperimentRunner modelObject, System.Guid guid, global::AgentStatistics.ModelContext appContext)
           : base(definitionName, modelObject, guid, appContext)
         {
-            this.n(global::AddInContexts.ResourceStrings.al());
+            this.SetDescription(global::AddInContexts.ResourceStrings.al());
             this.ResourceLogic = false;
         }
         /// <summary>

@@ -151,7 +151,7 @@ namespace App.Containers
         {
             // Only the built-in constructor chain sets this resource string; definitions built
             // from a unique name skip it.
-            this.n(global::AddInContexts.ResourceStrings.JY());
+            this.SetDescription(global::AddInContexts.ResourceStrings.JY());
         }
 
         private EntityDefinition(global::AddInRegistry.ExperimentRunner appSource, global::AgentStatistics.ModelContext appContext) :

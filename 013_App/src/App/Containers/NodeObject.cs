@@ -213,7 +213,7 @@ namespace App.Containers
     protected NodeObject(string name, ExperimentRunner parentContainer, Guid guid, ModelContext appContext = null)
       : base(name, parentContainer, guid, appContext)
     {
-      this.n(ResourceStrings.XW());
+      this.SetDescription(ResourceStrings.XW());
       // Every node definition built through this constructor owns a public parking station, and it
       // is created with its bool value set to true.
       StationElement parkingStation = this.A<StationElement>(StationDefinition.CreateStation("ParkingStation", HXo), ElementScope.Public);

@@ -1221,7 +1221,7 @@ namespace App.Facility
 				string attribute2 = reader.GetAttribute("Description");
 				if (!string.IsNullOrEmpty(attribute2))
 				{
-					this.Model.n(attribute2);
+					this.Model.SetDescription(attribute2);
 				}
 				XmlHelper.A(reader, "Version", this.VersionSetter ?? (this.VersionSetter = new Action<double>(this.SetVersion)));
 				// ResourceLogic is read only for models with no parent facility or a root parent.

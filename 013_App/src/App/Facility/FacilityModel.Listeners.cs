@@ -704,8 +704,6 @@ namespace App.Facility
       ApplyUpdate(ChangeKind.glR, false);
     }
 
-    public void n(string value) => SetDescription(value);
-
     public void SetDescriptionText(string value) => SetDescription(value);
 
     public string Localize(string text) => GetNameRegistry().GetDuplicateNameError(text);

@@ -75,7 +75,7 @@ namespace App.Transporters
         // =================================================================================================
         private TransporterDefinition (ExperimentRunner runner, ModelContext context = null) : base(ObjectClassName, runner, ClassId, context)
         {
-            this.n(ResourceStrings.aWy());
+            this.SetDescription(ResourceStrings.aWy());
 
             // RideStation
             StationElement rideStation = ((FacilityModel)this).A<StationElement>(StationDefinition.CreateStation("RideStation", HXo), ElementScope.Public);
