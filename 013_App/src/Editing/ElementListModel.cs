@@ -417,12 +417,12 @@ internal partial class ElementListModel
 	{
 		if (syncContext == null || syncContext == SynchronizationContext.Current)
 		{
-			RemoveTracked(args.A());
+			RemoveTracked(args.Agent());
 			return;
 		}
 		lock (pendingConnectors)
 		{
-			pendingConnectors.Add(args.A());
+			pendingConnectors.Add(args.Agent());
 			if (!postPending)
 			{
 				postPending = true;

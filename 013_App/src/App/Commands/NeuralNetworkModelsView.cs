@@ -711,14 +711,14 @@ namespace App.ResourceLogs
         {
             if (this.context is App.Facility.ProcessElement2)
             {
-                int originalIndex = this.items.IndexOf((App.Model.ObjectInstance)e.A());
+                int originalIndex = this.items.IndexOf((App.Model.ObjectInstance)e.First());
 
                 int previousIndex = originalIndex;
                 // When the element is not listed, it goes before the first later process, or at
                 // the end when there is none.
                 if (previousIndex == -1)
                 {
-                    int oldIdx = Csv.SequenceHelper.A(this.items.OfType<App.Facility.ProcessElement>(), (o => (o.RunSpaceIndex > e.a().RunSpaceIndex)));
+                    int oldIdx = Csv.SequenceHelper.A(this.items.OfType<App.Facility.ProcessElement>(), (o => (o.RunSpaceIndex > e.Second().RunSpaceIndex)));
                     previousIndex = oldIdx != -1 ? oldIdx : this.items.Count;
                 }
 
@@ -730,31 +730,31 @@ namespace App.ResourceLogs
                 // back.
                 if (previousIndex != -1)
                 {
-                    if (!e.a().IsInterfaceProcessBound())
-                        this.items.Insert(previousIndex, (App.Model.ObjectInstance)e.a());
+                    if (!e.Second().IsInterfaceProcessBound())
+                        this.items.Insert(previousIndex, (App.Model.ObjectInstance)e.Second());
                 }
             }
             else if (this.context is App.Tables.Step2)
             {
-                this.RemoveSteps(e.A());
-                if (!e.a().IsInterfaceProcessBound())
-                    this.AddSteps(e.a());
+                this.RemoveSteps(e.First());
+                if (!e.Second().IsInterfaceProcessBound())
+                    this.AddSteps(e.Second());
             }
         }
 
         void OnContextItemAdded(object sender, App.Facility.FacilityModel.FunctionEventArgs arg)
         {
-            if (this.context is App.Tables.Step2 && arg.A().definition.GetType() == this.context.GetType())
+            if (this.context is App.Tables.Step2 && arg.Step().definition.GetType() == this.context.GetType())
             {
-                this.items.Add((App.Model.ObjectInstance)arg.A());
+                this.items.Add((App.Model.ObjectInstance)arg.Step());
             }
         }
 
         void OnContextItemRemoved(object sender, App.Facility.FacilityModel.FunctionEventArgs arg)
         {
-            if (this.context is App.Tables.Step2 && arg.A().definition.GetType() == this.context.GetType())
+            if (this.context is App.Tables.Step2 && arg.Step().definition.GetType() == this.context.GetType())
             {
-                this.items.Remove((App.Model.ObjectInstance)arg.A());
+                this.items.Remove((App.Model.ObjectInstance)arg.Step());
             }
         }
 

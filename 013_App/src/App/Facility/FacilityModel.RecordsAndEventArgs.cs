@@ -646,7 +646,6 @@ namespace App.Facility
 
 			public Agent2 Object() => Agent();
 
-			public Agent2 A() => Agent();
 		}
 
 		public class PairChangedArgs : EventArgs
@@ -676,9 +675,6 @@ namespace App.Facility
 
 			public ProcessElement NewProcess() => Second();
 
-			public ProcessElement A() => First();
-
-			public ProcessElement a() => Second();
 		}
 
 		public class FunctionEventArgs : EventArgs
@@ -694,8 +690,6 @@ namespace App.Facility
 			{
 				return step;
 			}
-
-			public StepBase A() => Step();
 
 			public StepBase Object() => Step();
 		}
