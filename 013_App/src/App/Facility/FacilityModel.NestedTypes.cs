@@ -607,8 +607,6 @@ namespace App.Facility
 			return Engine.PropertyNames.ColorName;
 		}
 
-		public static string A() => GetName();
-
 		public static string GetDescription()
 		{
 			return AddInContexts.ResourceStrings.ColorNamespaceDescription();

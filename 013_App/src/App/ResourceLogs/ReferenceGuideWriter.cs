@@ -107,7 +107,7 @@ namespace App.ResourceLogs
             {
                 // In the color namespace, entries without a description move to the end. The
                 // ordering is stable, so each group stays sorted by name.
-                var isColorNamespace = builtinFuncNamespace == ModelObjectReference.A();
+                var isColorNamespace = builtinFuncNamespace == ModelObjectReference.GetName();
                 if (isColorNamespace)
                 {
                     acNamespaceMembers = (from i in acNamespaceMembers orderby string.IsNullOrWhiteSpace(i.Item2) ? 1 : 0 select i).ToList();
