@@ -1253,7 +1253,7 @@ internal class CapacityTracker
 
 	private bool IsHeldByOwner(ObjectRunSpace runSpace)
 	{
-		if (runSpace is TravelingEntity traveler && traveler.bH()?.ParentObjectRunSpace2 == Owner && traveler.BV())
+		if (runSpace is TravelingEntity traveler && traveler.CurrentStation()?.ParentObjectRunSpace2 == Owner && traveler.IsParked())
 		{
 			return true;
 		}

@@ -505,9 +505,9 @@ namespace ProcessSteps
 				{
 					ErrorReporter.Report((IRunSpaceContext)token, string.Format(ResourceStrings.lz(), theThing.HierarchicalName, theThing.CurrentLocationDescriptionString));
 				}
-				else if ((int)theThing.bG() != 0)
+				else if ((int)theThing.LocationState() != 0)
 				{
-					ErrorReporter.Report((IRunSpaceContext)token, string.Format(ResourceStrings.lZ(), theThing.HierarchicalName, theThing.bG()));
+					ErrorReporter.Report((IRunSpaceContext)token, string.Format(ResourceStrings.lZ(), theThing.HierarchicalName, theThing.LocationState()));
 				}
 
 				TransferNode transferNode = ElementResolver.ResolveSpecificElement<TransferNode>((IRunSpaceContext)token, this.NodeName, false, false);

@@ -211,9 +211,9 @@ namespace ProcessSteps
             TravelingEntity et = ElementResolver.ResolveElement<TravelingEntity>(iet, ElementResolver.ObjectType.AssociatedObject, null, false, false);
             // Both checks report an error and complete the token at once, so OutgoingNode is
             // never null further down.
-            if (et.bG() != 0)
+            if (et.LocationState() != 0)
             {
-                ErrorReporter.Report(iet, String.Format(ResourceStrings.MQ(), et.HierarchicalName, et.bG().ToString()));
+                ErrorReporter.Report(iet, String.Format(ResourceStrings.MQ(), et.HierarchicalName, et.LocationState().ToString()));
                 PrimaryExit.A(iet, false);
                 return;
             }
@@ -292,7 +292,7 @@ namespace ProcessSteps
                 PrimaryExit.A(iet, et.GetHierarchicalDisplayName());
             }
 
-            et.A(Dorvetec.EntityLocationTransitionState.WaitingToTransferToStation);
+            et.SetLocationState(Dorvetec.EntityLocationTransitionState.WaitingToTransferToStation);
 
             if (iet.TraceFlag)
             {

@@ -104,12 +104,12 @@ namespace StepDefinitions
             }
             // For the other categories the entity must be in its default state (zero). It also
             // must not already sit in a batch members queue or on a link.
-            bool stateIsDefault = entity.bG() == 0;
+            bool stateIsDefault = entity.LocationState() == 0;
             if (!stateIsDefault)
             {
                 // The error is only reported; execution still falls through. The entity is
                 // enqueued and passed on even after this report.
-                App.Bindings.ErrorReporter.Report((AutoCompleteProviders.IRunSpaceContext)token, string.Format(AddInContexts.ResourceStrings.kA(), (object)entity.HierarchicalName, (object)entity.bG().ToString()));
+                App.Bindings.ErrorReporter.Report((AutoCompleteProviders.IRunSpaceContext)token, string.Format(AddInContexts.ResourceStrings.kA(), (object)entity.HierarchicalName, (object)entity.LocationState().ToString()));
             }
             else if (entity.CurrentLocationType == Dorvetec.EntityLocationType.BatchMembersQueue || entity.CurrentLocationType == Dorvetec.EntityLocationType.Link)
             {

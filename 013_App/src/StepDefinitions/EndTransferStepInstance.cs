@@ -78,15 +78,15 @@ namespace StepDefinitions
             {
                 // During a location transition, only flow through a regulator that has a link (bj)
                 // and where HasFlowReceiver is false can end a transfer. Any other state is just traced.
-                if (entity.bG() != Dorvetec.EntityLocationTransitionState.None)
+                if (entity.LocationState() != Dorvetec.EntityLocationTransitionState.None)
                 {
-                    if (entity.bG() == Dorvetec.EntityLocationTransitionState.FlowingThroughRegulator && entity.bj() != null && !entity.HasFlowReceiver())
+                    if (entity.LocationState() == Dorvetec.EntityLocationTransitionState.FlowingThroughRegulator && entity.bj() != null && !entity.HasFlowReceiver())
                     {
                         this.EndLinkTransfer(token, entity);
                     }
                     else if (token.TraceFlag)
                     {
-                        string message = string.Format(ResourceStrings.ara(), entity.HierarchicalName, entity.bG().ToString());
+                        string message = string.Format(ResourceStrings.ara(), entity.HierarchicalName, entity.LocationState().ToString());
                         token.traceMethod(token, ExperimentPhase.Member0, message);
                     }
                 }
@@ -150,17 +150,17 @@ namespace StepDefinitions
         {
             // Only the station's own pending entity (aR) is cleared through aS. Any other entity
             // falls back to ending the transfer at its location.
-            if (entity.bH().aR() == entity)
+            if (entity.CurrentStation().aR() == entity)
             {
                 if (token.TraceFlag)
                 {
-                    string message = string.Format(ResourceStrings.aRZ(), entity.HierarchicalName, entity.bH().HierarchicalName);
+                    string message = string.Format(ResourceStrings.aRZ(), entity.HierarchicalName, entity.CurrentStation().HierarchicalName);
                     token.traceMethod(token, ExperimentPhase.Member0, message);
                 }
-                entity.bH().aS();
+                entity.CurrentStation().aS();
                 if (((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject() != null && ((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject().BW())
                 {
-                    ((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject().RaiseStatus(string.Format(ResourceStrings.aqS(), entity.bH() != null ? entity.bH().Definition.InstanceName : "[Unknown]"));
+                    ((ElementRunSpace)entity).GetRunSpaceContext().GetModelObject().RaiseStatus(string.Format(ResourceStrings.aqS(), entity.CurrentStation() != null ? entity.CurrentStation().Definition.InstanceName : "[Unknown]"));
                 }
             }
             else

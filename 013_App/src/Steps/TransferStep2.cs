@@ -348,9 +348,9 @@ namespace Steps
         /// </summary>
         private void DoRuntimeValidations(Dorvetec.DorvetecEnums.TransferFromType fromType, TravelingEntity movable, TokenRunSpace exc)
         {
-            if (movable.bG() != 0)
+            if (movable.LocationState() != 0)
             {
-                ErrorReporter.Report(exc, this.GetFromType(), string.Format(ResourceStrings.Ne(), movable.HierarchicalName, movable.bG()));
+                ErrorReporter.Report(exc, this.GetFromType(), string.Format(ResourceStrings.Ne(), movable.HierarchicalName, movable.LocationState()));
                 return;
             }
 
@@ -594,7 +594,7 @@ namespace Steps
             entity.LeaveCurrentLocation(exc, throughRegulator, false);
             if (fromType == Dorvetec.DorvetecEnums.TransferFromType.CurrentStation)
             {
-                entity.bH().b(entity);
+                entity.CurrentStation().b(entity);
             }
         }
 
@@ -657,7 +657,7 @@ namespace Steps
             // The transition state stays TransferringToFreeSpace while the entity is between
             // locations and is reset to None only after SetNewLocation, so code called in between
             // can see that a move is in progress.
-            entity.A(Dorvetec.EntityLocationTransitionState.TransferringToFreeSpace);
+            entity.SetLocationState(Dorvetec.EntityLocationTransitionState.TransferringToFreeSpace);
 
             if (exc.TraceFlag)
             {
@@ -680,14 +680,14 @@ namespace Steps
                 return;
             }
 
-            entity.bH()?.a(entity);
+            entity.CurrentStation()?.a(entity);
             entity.CurrentContainer()?.A(entity);
 
             // Set the entity's new location
             entity.SetNewLocation(transferToLocation, Dorvetec.EntityLocationType.FreeSpace, travelEndpoint);
 
             entity.GetHierarchicalDisplayName().A((ObjectRunSpace)entity);
-            entity.A(Dorvetec.EntityLocationTransitionState.None);
+            entity.SetLocationState(Dorvetec.EntityLocationTransitionState.None);
             entity.ClearLinkMovementFlags();
             entity.EnterFreeSpace();
         }
@@ -1103,7 +1103,7 @@ namespace Steps
 
             this.LeaveCurrentLocation(Dorvetec.DorvetecEnums.TransferFromType.CurrentNode, entity, exc);
             this.ApplyTokenWaitAction(exc, entity);
-            entity.A(someLink, targetNode);
+            entity.PlaceOnLink(someLink, targetNode);
             targetNode.AcceptEntity(entity, exc);
         }
 
@@ -1289,12 +1289,12 @@ namespace Steps
 
             // The turnaround flag is set before the block check because IsBlockedByLink reads it.
             // It is cleared when the link is blocked so the flag does not carry over.
-            exitingE.f(isTurnaround);
+            exitingE.SetTurnedAround(isTurnaround);
 
             if (this.IsBlockedByLink(someLink, exc, entity))
             {
                 // Link is blocked
-                entity.f(false);
+                entity.SetTurnedAround(false);
                 AlternateExit.A(exc, false);
                 return;
             }
@@ -1328,7 +1328,7 @@ namespace Steps
             if (this.IsBlockedByLink(forcedLink, exc, movable))
             {
                 // Link is blocked
-                movable.f(false);
+                movable.SetTurnedAround(false);
                 AlternateExit.A(exc, false);
                 return;
             }

@@ -79,13 +79,13 @@ namespace Steps
 			{
 				// Both conditions report an error, but execution carries on regardless and still
 				// attempts the transfer.
-				if (!entity.bm())
+				if (!entity.IsParked())
 				{
 					ErrorReporter.Report((IRunSpaceContext)token, string.Format(ResourceStrings.Nl(), entity.HierarchicalName));
 				}
-				else if ((int)entity.bG() != 0)
+				else if ((int)entity.LocationState() != 0)
 				{
-					ErrorReporter.Report((IRunSpaceContext)token, string.Format(ResourceStrings.NM(), entity.HierarchicalName, entity.bG()));
+					ErrorReporter.Report((IRunSpaceContext)token, string.Format(ResourceStrings.NM(), entity.HierarchicalName, entity.LocationState()));
 				}
 				// When a(token) on the outgoing node is true, the method returns at once. Neither
 				// exit is taken and the entity is not moved.
@@ -94,7 +94,7 @@ namespace Steps
 					return;
 				}
 				entity.EnqueueEntity(token);
-				entity.bH().b(entity);
+				entity.CurrentStation().b(entity);
 				// Only wait actions 1 and 2 pass the token to the primary exit, and they pass
 				// different second arguments. Any other value leaves the token at this step while
 				// the entity is transferred.

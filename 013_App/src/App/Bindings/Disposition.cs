@@ -405,7 +405,7 @@ namespace App.Model
                 regulator.OnAllocationChanged(this);
             }
         }
-        protected override double EntityDensity => entity.br();
+        protected override double EntityDensity => entity.GetDensity();
         protected override void OnConstrainingVolumeFlow(double? oldFlow, double newFlow)
         {
             if (((ElementRunSpace)GetEffectiveVolumeFlow())?.GetRunSpaceContext().TraceFlag ?? false)
@@ -456,9 +456,9 @@ namespace App.Model
         /// </summary>
         protected override void UpdateDonorAndReceiverRates()
         {
-            if (entity != null && !entity.IsAgentPopulationMemberOnFreeList && !entity.CC() && entity.GetOutflowRate() != GetCurrentWeightRate())
+            if (entity != null && !entity.IsAgentPopulationMemberOnFreeList && !entity.IsDestroyed() && entity.GetOutflowRate() != GetCurrentWeightRate())
             {
-                entity.G(GetCurrentWeightRate());
+                entity.SetOutflowRate(GetCurrentWeightRate());
                 entity?.OnDonorRateChanged(this);
             }
             if (regulator != null)
@@ -552,7 +552,7 @@ namespace App.Model
         {
             return entity;
         }
-        protected override double EntityDensity => entity.br();
+        protected override double EntityDensity => entity.GetDensity();
         protected override void OnConstrainingVolumeFlow(double? oldFlow, double newFlow)
         {
             if (((ElementRunSpace)ClearConstrainingVolumeFlow())?.GetRunSpaceContext().TraceFlag ?? false)

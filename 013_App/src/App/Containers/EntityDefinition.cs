@@ -391,7 +391,7 @@ namespace App.Containers
                 return global::Engine.ExpressionValue.ElementReferenceValue;
             }
 
-            return entity.bK();
+            return entity.GetTailLink();
         }
 
         [Dorvetec.Containers.ElementFunction("CurrentConnectorLink", ElementReferenceReturnType = typeof(LinkElement))]
@@ -403,7 +403,7 @@ namespace App.Containers
         [Dorvetec.Containers.ElementFunction("LastLinkUsed", ElementReferenceReturnType = typeof(LinkElement))]
         public static global::Engine.ExpressionValue PopulationTimeInSystemMaximum(global::App.Elements.ElementRunSpace expressible, global::AutoCompleteProviders.IRunSpaceContext context)
         {
-            return ((TravelingEntity)expressible).bL();
+            return ((TravelingEntity)expressible).PreviousLink();
         }
 
         [Dorvetec.Containers.ElementFunction("NextEntityAheadOnLink", ElementReferenceReturnType = typeof(EntityDefinition))]
@@ -421,13 +421,13 @@ namespace App.Containers
         [Dorvetec.Containers.ElementFunction("CurrentStation", ElementReferenceReturnType = typeof(global::App.Facility.StationDefinition))]
         public static global::Engine.ExpressionValue PopulationCostPerItemAverage(global::App.Elements.ElementRunSpace expressible, global::AutoCompleteProviders.IRunSpaceContext context)
         {
-            return ((TravelingEntity)expressible).bH();
+            return ((TravelingEntity)expressible).CurrentStation();
         }
 
         [Dorvetec.Containers.ElementFunction("IsParked")]
         public static double PopulationCostPerItemMinimum(global::App.Elements.ElementRunSpace expressible, global::AutoCompleteProviders.IRunSpaceContext context)
         {
-            return ((TravelingEntity)expressible).bm() ? 1 : 0;
+            return ((TravelingEntity)expressible).IsParked() ? 1 : 0;
         }
 
         [Dorvetec.Containers.ElementFunction("IsBatchMember")]
@@ -470,7 +470,7 @@ namespace App.Containers
             // Traveling in reverse holds when BZ() is set, or when j() is negative, or when j() is
             // exactly 0 and k() is negative. The k() check only breaks the tie when j() is zero.
             bool isTravelingInReverse =
-             entity.BZ()
+             entity.IsTurnedAround()
              || ((global::AgentModel.Agent2)entity).IsReportable().j() < 0
              || (((global::AgentModel.Agent2)entity).IsReportable().j() == 0 && ((global::AgentModel.Agent2)entity).IsReportable().k() < 0);
 

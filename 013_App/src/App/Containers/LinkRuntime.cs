@@ -747,7 +747,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
                         // FIFO inbound queue is on
 
-                        if (t.bG() != EntityLocationTransitionState.WaitingToTransferToLink)
+                        if (t.LocationState() != EntityLocationTransitionState.WaitingToTransferToLink)
                         {
                             if (isTrafficOwner == false || this.GetNameWithDisplay().GetItemList().First().E().GetRunSpace().IsTurnedAround())
                             {
@@ -895,7 +895,7 @@ internal class LinkRuntime : BreakpointRunSpace
     {
         if (requiresDelayAtNodeA)
         {
-            traveler.A(EntityLocationTransitionState.WaitingToTransferToLink);
+            traveler.SetLocationState(EntityLocationTransitionState.WaitingToTransferToLink);
 
             if (token.TraceFlag)
             {
@@ -912,7 +912,7 @@ internal class LinkRuntime : BreakpointRunSpace
             if (traveler.IsTurnedAround())
                 TryAdmitNextEntity();
 
-            if (traveler.bG() == EntityLocationTransitionState.WaitingToTransferToLink)
+            if (traveler.LocationState() == EntityLocationTransitionState.WaitingToTransferToLink)
                 traveler.OutgoingNode?.CheckTransferDeadlock(token, traveler, this);
         }
         else
@@ -1033,8 +1033,8 @@ internal class LinkRuntime : BreakpointRunSpace
 
         t.bj().AdvanceHead();
 
-        if (t.bK() != t.bj())
-            t.bK().AdvanceHead();
+        if (t.GetTailLink() != t.bj())
+            t.GetTailLink().AdvanceHead();
         t.RescheduleHeadCrossing();
 
         t.RescheduleTailCrossing();
@@ -1074,9 +1074,9 @@ internal class LinkRuntime : BreakpointRunSpace
 
             if (inQueue)
             {
-                if (PendingEntity().bH() != null && PendingEntity().bH().aR() != PendingEntity())
+                if (PendingEntity().CurrentStation() != null && PendingEntity().CurrentStation().aR() != PendingEntity())
                 {
-                    PendingEntity().bH().a(PendingEntity());
+                    PendingEntity().CurrentStation().a(PendingEntity());
                     PendingEntity().StartCellRange(0, 0, ((ElementRunSpace)this).GetRunSpaceContext().GetRootRunSpace());
                 }
 
@@ -1109,8 +1109,8 @@ internal class LinkRuntime : BreakpointRunSpace
         traveler.GetRunSpace().GetHierarchicalDisplayName().a(traveler.GetLink());
         traveler.GetLink().GetProcessFlow().d(traveler.GetLink());
 
-        traveler.GetRunSpace().A(EntityLocationTransitionState.None);
-        traveler.GetRunSpace().bH()?.C(traveler.GetRunSpace());
+        traveler.GetRunSpace().SetLocationState(EntityLocationTransitionState.None);
+        traveler.GetRunSpace().CurrentStation()?.C(traveler.GetRunSpace());
 
         traveler.Finish();
     }
@@ -1330,7 +1330,7 @@ internal class LinkRuntime : BreakpointRunSpace
         // The inbound movement item is removed before the leader is nudged, so the leader no
         // longer sees it as following.
         this.MovementItems().Remove(link_Data.GetEntity().ApplyPendingCostTransfers());
-        if (csLeadTraveler != null && csLeadTraveler.bj() == link_Data.GetEntity().bK())
+        if (csLeadTraveler != null && csLeadTraveler.bj() == link_Data.GetEntity().GetTailLink())
         {
             if (csLeadTraveler.IsReadyToTransfer())
             {
@@ -1550,7 +1550,7 @@ internal class LinkRuntime : BreakpointRunSpace
             t.UpdateLogResourceUsage();
         }
 
-        if (t.bK() == this && t.ApplyPendingCostTransfers()?.GetQueue() == this.MovementItems())
+        if (t.GetTailLink() == this && t.ApplyPendingCostTransfers()?.GetQueue() == this.MovementItems())
         {
             next = t.ApplyPendingCostTransfers().g();
             if (next != null)
@@ -2395,14 +2395,14 @@ internal class LinkRuntime : BreakpointRunSpace
         double n3 = 0;
         if (this.IsInTransfer())
         {
-            var entityArea = t.bY();
+            var entityArea = t.GetCurrentVolume();
             var entityDimen = t.GetOutflowRate();
 
             n = entityArea;
-            n2 = entityArea * t.br();
+            n2 = entityArea * t.GetDensity();
 
             n1 = entityDimen;
-            n3 = entityDimen * t.br();
+            n3 = entityDimen * t.GetDensity();
         }
         else
         {
@@ -2413,14 +2413,14 @@ internal class LinkRuntime : BreakpointRunSpace
                 {
                     t = outboundMovement.GetEntity();
 
-                    var entityArea = t.bY();
+                    var entityArea = t.GetCurrentVolume();
                     var entityDimen = t.GetOutflowRate();
 
                     n += entityArea;
-                    n2 += entityArea * t.br();
+                    n2 += entityArea * t.GetDensity();
 
                     n1 += entityDimen;
-                    n3 += entityDimen * t.br();
+                    n3 += entityDimen * t.GetDensity();
                 }
             }
         }
@@ -2445,7 +2445,7 @@ internal class LinkRuntime : BreakpointRunSpace
                 case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:
                     return n;
                 case Dorvetec.DorvetecEnums.FlowRateUnitType.WeightFlowRate:
-                    return n * t.br();
+                    return n * t.GetDensity();
             }
         }
         return double.PositiveInfinity;
@@ -2460,11 +2460,11 @@ internal class LinkRuntime : BreakpointRunSpace
         {
             case Dorvetec.DorvetecEnums.FlowRateUnitType.VolumeFlowRate:
                 this.NeedsDefaultCostCenter().SetValue(totalFlowRate);
-                this.IsParentCostCenterStale().SetValue(totalFlowRate * t.br());
+                this.IsParentCostCenterStale().SetValue(totalFlowRate * t.GetDensity());
                 break;
 
             case Dorvetec.DorvetecEnums.FlowRateUnitType.WeightFlowRate:
-                this.NeedsDefaultCostCenter().SetValue(totalFlowRate / t.br());
+                this.NeedsDefaultCostCenter().SetValue(totalFlowRate / t.GetDensity());
                 this.IsParentCostCenterStale().SetValue(totalFlowRate);
                 break;
         }

@@ -1007,7 +1007,7 @@ namespace App.Containers
 						if (useEdgeDirection != null && !useEdgeDirection(traveler))
 						{
 							direction = traveler.FrontEdgeDirection;
-							if (traveler.BZ())
+							if (traveler.IsTurnedAround())
 							{
 								direction = -direction;
 							}

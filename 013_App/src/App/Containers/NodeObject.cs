@@ -451,7 +451,7 @@ namespace App.Containers
           // An entity that is already headed to this node, and meets both of the other conditions,
           // is counted as part of the load. Adding one back keeps it from blocking its own entry,
           // so with exactly zero room left it still gets 1.
-          if (entity.BB() == null && (object) entity.DestinationNode == (object) node && entity.IsRoutingInToEnter())
+          if (entity.CurrentStation() == null && (object) entity.DestinationNode == (object) node && entity.IsRoutingInToEnter())
             ++num1;
           // The result is a yes or no flag. Only a strictly positive room count gives 1, and zero
           // or negative room gives 0.

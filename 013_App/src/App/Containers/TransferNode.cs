@@ -155,7 +155,7 @@ internal class TransferNode : BreakpointRunSpace
             var message = string.Format(ResourceStrings.avb(), entity.HierarchicalName, entity.CurrentLocationDescriptionString, HierarchicalName);
             token.traceMethod(token, ExperimentPhase.Member0, message);
         }
-        entity.A(EntityLocationTransitionState.WaitingToTransferToNode);
+        entity.SetLocationState(EntityLocationTransitionState.WaitingToTransferToNode);
         var traveler = ((ElementRunSpace) this).GetRunSpaceContext()!.GetEntryTravelerFactory()!.Create(token, entity, this);
         GetHierarchicalDisplayName().InsertItem(((ElementRunSpace) this).GetRunSpaceContext()!.SignalSet!.A(traveler), GetTimeSource()!.d());
     }
@@ -255,7 +255,7 @@ internal class TransferNode : BreakpointRunSpace
 
         // A new arrival is compared against the queue head by ranking. An entity already waiting
         // is admitted only if it is at the head.
-        if (entity.bG() is not EntityLocationTransitionState.WaitingToTransferToNode)
+        if (entity.LocationState() is not EntityLocationTransitionState.WaitingToTransferToNode)
         {
             var ranking = GetHierarchicalDisplayName().GetItemList()!.Ranking();
             switch (ranking) {
@@ -330,10 +330,10 @@ internal class TransferNode : BreakpointRunSpace
         traveler.GetEntity()!.GetRunSpaceContext()!.a((IRunSpaceContext) traveler.GetToken()!);
         traveler.GetEntity()!.GetHierarchicalDisplayName()!.a((IRunSpaceContext) traveler.GetToken()!);
         traveler.GetToken()!.GetProcessFlow()!.d(traveler.GetToken()!);
-        traveler.GetEntity()!.A(EntityLocationTransitionState.None);
-        if (traveler.GetEntity()!.bH() is not null)
+        traveler.GetEntity()!.SetLocationState(EntityLocationTransitionState.None);
+        if (traveler.GetEntity()!.CurrentStation() is not null)
         {
-            traveler.GetEntity()!.bH()!.C(traveler.GetEntity()!);
+            traveler.GetEntity()!.CurrentStation()!.C(traveler.GetEntity()!);
         }
         traveler.Clear();
     }
@@ -456,7 +456,7 @@ internal class TransferNode : BreakpointRunSpace
     {
         var count = ReleaseChildrenOnRun();
         SetRoutingInCount(count + 1);
-        entity.SetRoutingInToEnter(NeedsDefaultCostCenter() && entity.A(IsTracked()!.GetParentElement()));
+        entity.SetRoutingInToEnter(NeedsDefaultCostCenter() && entity.CanEnterObject(IsTracked()!.GetParentElement()));
 
         if (entity.IsRoutingInToEnter()) { count = ResetStateFlags(); SetRoutingInToEnterCount(count + 1); }
 

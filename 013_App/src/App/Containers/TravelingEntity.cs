@@ -237,8 +237,6 @@ namespace App.Containers
             return (Definition as VolumetricEntityElement).GetDensity();
         }
 
-        public double br() => GetDensity();
-
         /// <summary>
         /// The node the traveler is headed for; null when it has none. Those following the traveler
         /// hear when it changes.
@@ -367,8 +365,6 @@ namespace App.Containers
         {
             currentStation = station;
         }
-
-        public Station2 bH() => CurrentStation();
 
         public Station2 GetCurrentElement() => CurrentStation();
 
@@ -516,14 +512,8 @@ namespace App.Containers
 
         public void SetTransitionState(EntityLocationTransitionState state) => SetLocationState(state);
 
-        public EntityLocationTransitionState bG() => LocationState();
-
-        public void A(EntityLocationTransitionState state) => SetLocationState(state);
-
         /// <summary>The link the traveler was on before its current one; null while it has been on one link at most.</summary>
         public LinkRuntime PreviousLink() => previousLink;
-
-        public LinkRuntime bL() => PreviousLink();
 
         /// <summary>
         /// The link the traveler's tail is on: the last of the links it lies on; null when it lies
@@ -533,9 +523,6 @@ namespace App.Containers
         {
             return linkList.Count > 0 ? linkList[linkList.Count - 1] : null;
         }
-
-        /// <summary>The traveler's trailing link (TrailingLink): its tail link.</summary>
-        public LinkRuntime bK() => GetTailLink();
 
         /// <summary>
         /// The run space of the traveler's OnVisitingNode process (the one a visit node step runs);
@@ -569,8 +556,6 @@ namespace App.Containers
         {
             return currentStation != null && currentStation.ParentObjectRunSpace2 is TransferNode node && ReferenceEquals(node.IsReportable(), currentStation);
         }
-
-        public bool bm() => IsParked();
 
         /// <summary>True while the traveler's head is on a link and moving.</summary>
         public bool IsHeadMoving()
@@ -726,7 +711,7 @@ namespace App.Containers
         {
             destroyed = true;
             // The traveler leaves the station it is in, which admits the next one waiting to enter.
-            bH()?.a(this);
+            CurrentStation()?.a(this);
             base.Destroy();
         }
 
@@ -759,15 +744,11 @@ namespace App.Containers
             A(link);
         }
 
-        public void A(LinkRuntime link, TransferNode node) => PlaceOnLink(link, node);
-
         /// <summary>Marks that the traveler turned around to go back the way it came.</summary>
         public void SetTurnedAround(bool value)
         {
             turnedAround = value;
         }
-
-        public void f(bool value) => SetTurnedAround(value);
 
         /// <summary>True while the traveler is turned around to go back the way it came.</summary>
         public bool IsTurnedAround() => turnedAround;
@@ -1017,7 +998,7 @@ namespace App.Containers
         /// <summary>The traveler's movement changed: its trailing edge's crossing on its tail link (when another than the head's) is scheduled again.</summary>
         public void RescheduleTailCrossing()
         {
-            LinkRuntime tail = bK();
+            LinkRuntime tail = GetTailLink();
             if (tail != null && tail != bj())
             {
                 tail.AdvanceHead();
@@ -1027,7 +1008,7 @@ namespace App.Containers
         /// <summary>The traveler's tail has moved onto the next link it lies on: its crossing there is scheduled.</summary>
         public void ScheduleTailCrossing()
         {
-            bK()?.AdvanceHead();
+            GetTailLink()?.AdvanceHead();
         }
 
         /// <summary>The traveler's movement state takes up the changed link rate or position.</summary>
@@ -1053,7 +1034,7 @@ namespace App.Containers
             {
                 return ((ObjectRunSpace)bj()).GetMaximumSize() - position;
             }
-            LinkRuntime tail = bK();
+            LinkRuntime tail = GetTailLink();
             if (tail == null || tail == bj())
             {
                 return ((ObjectRunSpace)bj()).GetMaximumSize() - position + ((ObjectRunSpace)this).GetMaximumSize();
@@ -1115,12 +1096,6 @@ namespace App.Containers
             autoClearDestination = value;
         }
 
-        /// <summary>True while the traveler is turned around to go back along its link (IsTurnedAround): it travels in reverse.</summary>
-        public bool BZ() => IsTurnedAround();
-
-        /// <summary>The station the traveler is in (CurrentStation); null while it is in none, as when it is still on its way to a node.</summary>
-        public Station2 BB() => CurrentStation();
-
         /// <summary>True when the traveler's destination is cleared as it visits another node (see SetAutoClearDestination).</summary>
         public bool GetAutoClearDestination() => autoClearDestination;
 
@@ -1178,20 +1153,11 @@ namespace App.Containers
         /// <summary>True when the traveler's flow is held back by a link's cross-section (a volumetric traveler, see IsVolumetric).</summary>
         public bool IsHeldByLinkCrossSection() => IsVolumetric();
 
-        /// <summary>The volume the traveler holds now (GetCurrentVolume).</summary>
-        public double bY() => GetCurrentVolume();
-
         /// <summary>The rate at which the traveler's flow leaves it.</summary>
         public double GetOutflowRate() => outflowRate;
 
-        /// <summary>Sets the rate at which the traveler's flow leaves it (SetOutflowRate).</summary>
-        public void G(double rate) => SetOutflowRate(rate);
-
         /// <summary>The share of the link's cross-section the traveler's flow fills: all of it.</summary>
         public double GetCrossSectionShare() => 1d;
-
-        /// <summary>True once the traveler has been destroyed (IsDestroyed): its rates are no longer updated.</summary>
-        public bool CC() => IsDestroyed();
 
         /// <summary>True while the traveler is a piece of a flow (SetFlowPiece): it keeps its link's transfer blocked and waits for the piece ahead at the link's end.</summary>
         public bool IsFlowPiece() => flowPiece;
@@ -1205,9 +1171,6 @@ namespace App.Containers
         /// <summary>The connector link the traveler's flow comes by (its donor link, bM); null when none.</summary>
         public LinkRuntime bl() => donorLink;
 
-        /// <summary>True while the traveler's node is holding it (it is parked there).</summary>
-        public bool BV() => IsParked();
-
         /// <summary>
         /// True when the traveler may enter the given object (the object a node's input belongs to,
         /// a transporter to ride, a touchpoint): as its population read the entity's
@@ -1217,9 +1180,6 @@ namespace App.Containers
         {
             return target == null || ((Agent2)this).GetHierarchicalDisplayName().GetNetworkEnabled();
         }
-
-        /// <summary>True when the traveler may enter the given object (see CanEnterObject).</summary>
-        public bool A(ObjectRunSpace target) => CanEnterObject(target);
 
         /// <summary>True when the traveler is not drawn while it holds nothing off the links: a volumetric (flow) traveler.</summary>
         public bool IsHidden() => IsVolumetric();
@@ -1416,12 +1376,6 @@ namespace App.Containers
 
         /// <summary>The weight inflow rate the traveler takes, as the container's limits let it.</summary>
         public double GetEffectiveWeightInflowRate() => EffectiveInflowRate() * GetDensity();
-
-        /// <summary>The rate at which volume flows into the traveler (GetInflowVolumeRate).</summary>
-        public double Ck() => GetInflowVolumeRate();
-
-        /// <summary>The rate at which weight flows into the traveler (GetInflowWeightRate).</summary>
-        public double Cm() => GetInflowWeightRate();
 
         /// <summary>The rate at which volume flows out of the traveler: its volume's rate while it falls, else 0.</summary>
         public double GetVolumeOutflowRate()

@@ -39,9 +39,9 @@ namespace App.FunctionBases
                 // When a station is present, the location is the station's parent and the
                 // station's display name is used. Otherwise the entity's current parent is used
                 // and the station is null.
-                ObjectRunSpace location = entity.bH() != null ? entity.bH().ParentObjectRunSpace2 : entity.CurrentLocationParent;
+                ObjectRunSpace location = entity.CurrentStation() != null ? entity.CurrentStation().ParentObjectRunSpace2 : entity.CurrentLocationParent;
 
-                var created = new ConstraintRecord(entity, taskId, location, entity.bH() != null ? entity.bH().DisplayName : null, constraintType, constraintItemId, constraintItemName, constraintDescription, timeWaited, translator, parentTranslationProvider);
+                var created = new ConstraintRecord(entity, taskId, location, entity.CurrentStation() != null ? entity.CurrentStation().DisplayName : null, constraintType, constraintItemId, constraintItemName, constraintDescription, timeWaited, translator, parentTranslationProvider);
                 events.Add(created);
                 // Add throws if the same record is already present, so each record may be opened
                 // only once.

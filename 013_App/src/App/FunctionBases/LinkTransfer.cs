@@ -83,7 +83,7 @@ namespace App.FunctionBases {
 			SetTokenContext(token);
 			Entity = entity;
 			Entity.TraversalHandler?.D();
-			Entity.A(EntityLocationTransitionState.WaitingToTransferToLink);
+			Entity.SetLocationState(EntityLocationTransitionState.WaitingToTransferToLink);
 			Route = Entity.RaiseInitialized();
 			SetCurrentNode(Entity.OutgoingNode);
 			ExitNode = Entity.DestinationNode;
@@ -356,7 +356,7 @@ namespace App.FunctionBases {
 			// entity is dispatched from its node instead.
 			if (ExitNode == null || ExitNode == GetCurrentNode()) {
 				SetFinished(true);
-				Entity.A(EntityLocationTransitionState.None);
+				Entity.SetLocationState(EntityLocationTransitionState.None);
 				GetFacilityContext().GetRequestQueue().a(transferCallback);
 				((TransferStep2)GetTokenContext().simulationHost).DispatchFromNode(TransferFromType.CurrentNode, GetTokenContext(), Entity);
 				ScheduleRelease();
@@ -498,7 +498,7 @@ namespace App.FunctionBases {
 				GetTokenContext().traceMethod(GetTokenContext(), ExperimentPhase.Member0, message);
 			}
 			SetFinished(true);
-			Entity.A(EntityLocationTransitionState.None);
+			Entity.SetLocationState(EntityLocationTransitionState.None);
 			GetFacilityContext().GetRequestQueue().a(transferCallback);
 			GetTokenContext().simulationHost.AlternateExit.A(GetTokenContext(), true);
 			ScheduleRelease();

@@ -146,7 +146,7 @@ namespace App.FunctionBases
                 return false;
             }
 
-            if (!this.Node.A(this.Batch.AssociatedObject))
+            if (!this.Node.CanEnterObject(this.Batch.AssociatedObject))
             {
                 if (this.Batch.Token.TraceFlag)
                 {

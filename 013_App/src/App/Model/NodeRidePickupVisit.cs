@@ -406,7 +406,7 @@ namespace App.Model
 			((ElementRunSpace)this.entity).GetRunSpaceContext().CloseInterval(this.constraintRecord);
 			// Only cancellation resets the entity's transition state and, when a token was kept,
 			// detaches and disposes it.
-			this.entity.A(EntityLocationTransitionState.None);
+			this.entity.SetLocationState(EntityLocationTransitionState.None);
 			this.entity.OutgoingNode?.GetRunSpaceContext().RemoveQueueItem(this.entity);
 			this.queueItem?.RemoveFromParentQueueState(false);
 			this.queueItem = null;

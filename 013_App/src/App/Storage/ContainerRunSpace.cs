@@ -243,9 +243,9 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 			entity.CurrentContainer().Leave(entity);
 		}
 
-		if (entity.bH() != null)
+		if (entity.CurrentStation() != null)
 		{
-			entity.bH().a(entity);
+			entity.CurrentStation().a(entity);
 		}
 
 		entity.LeaveNetwork();
@@ -821,7 +821,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList())
 		{
 			var m = q.E();
-			total += m.Ck();
+			total += m.GetInflowVolumeRate();
 		}
 		return total;
 	}
@@ -832,7 +832,7 @@ internal class ContainerRunSpace : ElementRunSpace, IStateTracker
 		foreach (var q in this.ContentQueue().GetItemList())
 		{
 			var m = q.E();
-			total += m.Cm();
+			total += m.GetInflowWeightRate();
 		}
 		return total;
 	}

@@ -60,7 +60,7 @@ namespace App.Transporters
         // ---
         public void StartLoading (TokenRunSpace token, TransferToken transfer)
         {
-            transfer.GetAssociatedRunSpace().A(EntityLocationTransitionState.WaitingToTransferToStation);
+            transfer.GetAssociatedRunSpace().SetLocationState(EntityLocationTransitionState.WaitingToTransferToStation);
             transfer.GetAssociatedRunSpace().SetLoadingOntoTransporter(true);
             transfer.GetAssociatedRunSpace().ReserveTransporter(this);
             numberRidersLoading++;
@@ -129,7 +129,7 @@ namespace App.Transporters
         public void StartUnloading (TransferToken transfer)
         {
             transfer.GetAssociatedRunSpace().DestinationNode = transfer.GetDestination();
-            transfer.GetAssociatedRunSpace().A(EntityLocationTransitionState.WaitingToTransferToNode);
+            transfer.GetAssociatedRunSpace().SetLocationState(EntityLocationTransitionState.WaitingToTransferToNode);
             transfer.GetAssociatedRunSpace().SetUnloadingFromTransporter(true);
             numberRidersUnloading++;
             ((ElementRunSpace)this.ParentObjectRunSpace2).GetRunSpaceContext().LogTokenStart(this, transfer.GetAssociatedRunSpace());
@@ -166,7 +166,7 @@ namespace App.Transporters
             transfer.GetAssociatedRunSpace().GetHierarchicalDisplayName().A(riderUnloadedHandler);
             // When the destination node needs routing and accepts the rider, the rider is routed
             // on from the node; otherwise the node takes it directly.
-            if (transfer.GetDestination().NeedsDefaultCostCenter() && transfer.GetAssociatedRunSpace().A(transfer.GetDestination().IsTracked().A()))
+            if (transfer.GetDestination().NeedsDefaultCostCenter() && transfer.GetAssociatedRunSpace().CanEnterObject(transfer.GetDestination().IsTracked().A()))
             {
                 transfer.GetAssociatedRunSpace().OutgoingNode = transfer.GetDestination();
                 transfer.GetAssociatedRunSpace().SetRoutedOnFromNode(true);

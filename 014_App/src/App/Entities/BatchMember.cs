@@ -80,7 +80,7 @@ namespace ValueProviders
             Entity = entity;
             // The transition state is marked before the member is added to the queue, so the
             // entity reads as waiting once it is listed.
-            Entity.A(Dorvetec.EntityLocationTransitionState.WaitingToTransferToBatchMembersQueue);
+            Entity.SetLocationState(Dorvetec.EntityLocationTransitionState.WaitingToTransferToBatchMembersQueue);
             SetLocation(queue);
             if (RunSpaceToken().TraceFlag)
             {
@@ -162,7 +162,7 @@ namespace ValueProviders
 
             Entity?.aS().LogObjectExit((global::App.Facility.ObjectRunSpace)Entity);
             Entity?.LeaveNetwork();
-            Entity?.bH()?.a(Entity);
+            Entity?.CurrentStation()?.a(Entity);
             Entity?.CurrentContainer()?.A(Entity);
             // The waiting token resumes and the member's release is scheduled even if the join
             // below fails, because the member has already left the queue.
@@ -202,7 +202,7 @@ namespace ValueProviders
             // Marking the member queued stops any later match from picking it.
             SetIsQueued(true);
 
-            Entity.A(Dorvetec.EntityLocationTransitionState.None);
+            Entity.SetLocationState(Dorvetec.EntityLocationTransitionState.None);
             Location().aB().a(ListNode());
 
             RunSpaceToken().GetProcessFlow().d(RunSpaceToken());
