@@ -49,7 +49,7 @@ namespace Commands {
 				var manager = controller.GetModelViewContainer();
 				// With no view container the result is an empty array, not null. Items whose owner
 				// has the Fixed object class are replaced by their facility object.
-				return manager?.FacilityModelView.aZ().Select<AttachedObjectType, IIntelligentObject>(item => (item.dVy as FacilityModel).MyObjectClass == Dorvetec.ObjectClass.Fixed ? ((BreakpointElement) item).GetFacilityObject() : item).ToArray() ?? Array.Empty<IIntelligentObject>();
+				return manager?.FacilityModelView.SelectedInstances().Select<AttachedObjectType, IIntelligentObject>(item => (item.dVy as FacilityModel).MyObjectClass == Dorvetec.ObjectClass.Fixed ? ((BreakpointElement) item).GetFacilityObject() : item).ToArray() ?? Array.Empty<IIntelligentObject>();
 			}
 		}
 

@@ -357,17 +357,17 @@ namespace Commands
             oa.SetEnabled(false);
             return;
         }
-        if (this.GetActiveLink().V().GetSelection().IsSingle() == false)
+        if (this.GetActiveLink().GetFacilityHost().GetSelection().IsSingle() == false)
         {
             oa.SetEnabled(false);
             return;
         }
-        if ((!(this.GetActiveLink().V().GetSelection().GetFirst() is ChartSettings)))
+        if ((!(this.GetActiveLink().GetFacilityHost().GetSelection().GetFirst() is ChartSettings)))
         {
             oa.SetEnabled(false);
             return;
         }
-        if (((ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst()).HasCurrentLook() == false)
+        if (((ChartSettings)this.GetActiveLink().GetFacilityHost().GetSelection().GetFirst()).HasCurrentLook() == false)
         {
             oa.SetEnabled(false);
             return;
@@ -385,16 +385,16 @@ namespace Commands
         // leaving the item enabled only when aY() holds a ChartSettings view.
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().GetFacilityHost().GetSelection().GetFirst();
             oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
         int index = 0;
         int total = 1;
         if (this.GetActiveLink() != null)
         {
-            if (this.GetActiveLink().V().GetSelection().IsSingle() == true && (this.GetActiveLink().V().GetSelection().GetFirst() is ChartSettings))
+            if (this.GetActiveLink().GetFacilityHost().GetSelection().IsSingle() == true && (this.GetActiveLink().GetFacilityHost().GetSelection().GetFirst() is ChartSettings))
             {
-                ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
+                ChartSettings aKBView = (ChartSettings)this.GetActiveLink().GetFacilityHost().GetSelection().GetFirst();
                 // Clamped so a negative CurrentSymbolIndex shows as symbol 1 and a count of zero
                 // shows as a total of 1, which keeps the label from reading "0 of 0".
                 index = Math.Max(0, aKBView.CurrentSymbolIndex);
@@ -440,17 +440,17 @@ namespace Commands
             return symbolContextItemList;
         }
 
-        if (GetActiveLink().V().GetSelection().IsSingle() == false)
+        if (GetActiveLink().GetFacilityHost().GetSelection().IsSingle() == false)
         {
             return symbolContextItemList;
         }
 
-        if ((GetActiveLink().V().GetSelection().GetFirst() is ChartSettings) == false)
+        if ((GetActiveLink().GetFacilityHost().GetSelection().GetFirst() is ChartSettings) == false)
         {
             return symbolContextItemList;
         }
 
-        ChartSettings aKBView = (ChartSettings)GetActiveLink().V().GetSelection().GetFirst();
+        ChartSettings aKBView = (ChartSettings)GetActiveLink().GetFacilityHost().GetSelection().GetFirst();
         string[] mappedSymbols = null;
         string stypeName = aKBView.GetLookNamesSource();
         if (string.IsNullOrWhiteSpace(stypeName) == false && aKBView.Cm() != null)
@@ -523,7 +523,7 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().GetFacilityHost().GetSelection().GetFirst();
             oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
     }
@@ -543,7 +543,7 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().GetFacilityHost().GetSelection().GetFirst();
             oa.SetEnabled(((aKBView.Ct() > 1) && (aKBView.HasCurrentLook())));
         }
     }
@@ -566,7 +566,7 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().GetFacilityHost().GetSelection().GetFirst();
             oa.SetVisible((aKBView.CurrentLookSymbol != null));
             oa.SetEnabled(((aKBView.CurrentLookSymbol != null) && (!aKBView.ShowsExternalSymbol())));
         }
@@ -579,17 +579,17 @@ namespace Commands
             return;
         }
 
-        if (GetActiveLink().V().GetSelection().IsSingle() == false)
+        if (GetActiveLink().GetFacilityHost().GetSelection().IsSingle() == false)
         {
             return;
         }
 
-        if ((!(GetActiveLink().V().GetSelection().GetFirst() is ChartSettings)))
+        if ((!(GetActiveLink().GetFacilityHost().GetSelection().GetFirst() is ChartSettings)))
         {
             return;
         }
 
-        ChartSettings aKBView = (ChartSettings)GetActiveLink().V().GetSelection().GetFirst();
+        ChartSettings aKBView = (ChartSettings)GetActiveLink().GetFacilityHost().GetSelection().GetFirst();
         // Needs both the animation list and a host to prompt through; otherwise the command does
         // nothing.
         if (aKBView.hAK == null || host == null)
@@ -611,7 +611,7 @@ namespace Commands
         SetLayerFromFilter(oa);
         if (oa.IsEnabled() == true)
         {
-            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().V().GetSelection().GetFirst();
+            ChartSettings aKBView = (ChartSettings)this.GetActiveLink().GetFacilityHost().GetSelection().GetFirst();
             bool hasAnimations = aKBView.hAK != null;
             oa.SetEnabled(hasAnimations);
             oa.SetVisible(hasAnimations);

@@ -826,7 +826,7 @@ namespace Commands
         /// </summary>
         private void SetNetworkAvailableForType1(CommandItem context)
         {
-            context.SetEnabled(IsModelViewActive(ModelViewType.Facility) && GetModelViewContainer().cJe.V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelObject)));
+            context.SetEnabled(IsModelViewActive(ModelViewType.Facility) && GetModelViewContainer().cJe.GetFacilityHost().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelObject)));
         }
 
         private void AddNetworkMenuItems(CommandItem context)
@@ -837,7 +837,7 @@ namespace Commands
             // The collector turns each selected object into undoable actions, and all of them go
             // into one composite command, so a single undo reverts the whole step. Here the
             // composite is issued even when the list is empty.
-            GetModelViewContainer().cJe.V().GetSelection().ForEach(new Action<IPositionedObject>(collector.AddItem));
+            GetModelViewContainer().cJe.GetFacilityHost().GetSelection().ForEach(new Action<IPositionedObject>(collector.AddItem));
             GetProjectContext().HUX.Execute(new CompositeCommand(collector.Items, (Func<IDisposable>)null));
         }
 
@@ -855,7 +855,7 @@ namespace Commands
                 // can attach objects to it as their parent.
                 collector.Parent = NetworkElementDefinition.CreateNetworkElement(name, GetServices());
                 collector.Items = new List<IUndoableAction>();
-                GetModelViewContainer().cJe.V().GetSelection().ForEach(new Action<IPositionedObject>(collector.AddItem));
+                GetModelViewContainer().cJe.GetFacilityHost().GetSelection().ForEach(new Action<IPositionedObject>(collector.AddItem));
                 // A composite is issued only when at least one action was collected, so an empty
                 // selection leaves no empty undo step.
                 if (collector.Items.Count > 0)
@@ -889,7 +889,7 @@ namespace Commands
 
         private void SetNetworkVisibleState(CommandItem context)
         {
-            bool available = IsModelViewActive(ModelViewType.Facility) && GetModelViewContainer().cJe.V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelSlot));
+            bool available = IsModelViewActive(ModelViewType.Facility) && GetModelViewContainer().cJe.GetFacilityHost().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelSlot));
             context.SetVisible(available);
             context.SetEnabled(available);
         }
@@ -900,13 +900,13 @@ namespace Commands
             collector.Owner = this;
             // The menu is built only when the selection is non-empty (a()) and the owner predicate
             // holds; otherwise null is returned.
-            if (GetModelViewContainer().cJe.V().GetSelection().HasItems())
+            if (GetModelViewContainer().cJe.GetFacilityHost().GetSelection().HasItems())
             {
-                if (GetModelViewContainer().cJe.V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelOwner)))
+                if (GetModelViewContainer().cJe.GetFacilityHost().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelOwner)))
                 {
                     collector.Commands = new List<IMenuItem>();
                     collector.Candidates = new List<NetworkElementInstance>();
-                    GetModelViewContainer().cJe.V().GetSelection().ForEach(new Action<IPositionedObject>(collector.CollectCandidates));
+                    GetModelViewContainer().cJe.GetFacilityHost().GetSelection().ForEach(new Action<IPositionedObject>(collector.CollectCandidates));
                     collector.Candidates.ForEach(new Action<NetworkElementInstance>(collector.AddLinkCommand));
                     // A placeholder item stands in for an empty candidate list, so the menu never
                     // shows only the create command.
@@ -926,7 +926,7 @@ namespace Commands
 
         private void SetQuickAddAvailable(CommandItem context)
         {
-            context.SetEnabled(IsModelViewActive(ModelViewType.Facility) && GetModelViewContainer().cJe.V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelHost)));
+            context.SetEnabled(IsModelViewActive(ModelViewType.Facility) && GetModelViewContainer().cJe.GetFacilityHost().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelHost)));
         }
 
         private void AddNetworkCommandItems(CommandItem context)
@@ -934,7 +934,7 @@ namespace Commands
             LinkItemCollector collector = new LinkItemCollector();
             collector.Context = context;
             collector.Items = new List<IUndoableAction>();
-            GetModelViewContainer().cJe.V().GetSelection().ForEach(new Action<IPositionedObject>(collector.AddItem));
+            GetModelViewContainer().cJe.GetFacilityHost().GetSelection().ForEach(new Action<IPositionedObject>(collector.AddItem));
             if (collector.Items.Count > 0)
             {
                 GetProjectContext().HUX.Execute(new CompositeCommand(collector.Items, (Func<IDisposable>)null));
@@ -947,7 +947,7 @@ namespace Commands
         /// </summary>
         private void SetNetworkListAvailable(CommandItem context)
         {
-            bool available = IsModelViewActive(ModelViewType.Facility) && GetModelViewContainer().cJe.V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelLink));
+            bool available = IsModelViewActive(ModelViewType.Facility) && GetModelViewContainer().cJe.GetFacilityHost().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelLink));
             context.SetVisible(available);
             if (available)
             {
@@ -960,12 +960,12 @@ namespace Commands
 
         private object BuildNetworkListItems(CommandItem context)
         {
-            if (GetModelViewContainer().cJe.V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelRef)))
+            if (GetModelViewContainer().cJe.GetFacilityHost().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsLabelRef)))
             {
                 RemovableLinkCollector collector = new RemovableLinkCollector();
                 collector.Commands = new List<IMenuItem>();
                 collector.Links = new List<NetworkElementInstance>();
-                GetModelViewContainer().cJe.V().GetSelection().ForEach(new Action<IPositionedObject>(collector.CollectLinks));
+                GetModelViewContainer().cJe.GetFacilityHost().GetSelection().ForEach(new Action<IPositionedObject>(collector.CollectLinks));
                 collector.Links.ForEach(new Action<NetworkElementInstance>(collector.AddRemoveCommand));
                 if (collector.Commands.Count == 0)
                 {

@@ -43,7 +43,7 @@ namespace Commands
         /// </summary>
         private bool IsNotModelRoot(FacilityModel definition)
         {
-            return (object)definition != (object)((ObjectHost)GetActiveLink().ao()).X();
+            return (object)definition != (object)((ObjectHost)GetActiveLink().GetFacilityHost()).X();
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace Commands
             if (HasMatchingItem())
             {
                 items = new List<IMenuItem>();
-                foreach (LinkElement link in GetActiveLink().aN().GetLibraries().ListOfAll<LinkElement>(false, false))
+                foreach (LinkElement link in GetActiveLink().GetLibraryManager().GetLibraries().ListOfAll<LinkElement>(false, false))
                 {
                     LinkMatchCounter counter = new LinkMatchCounter();
                     counter.Owner = this;
@@ -69,8 +69,8 @@ namespace Commands
                         // The counter is reset for each candidate. The candidate is kept only when
                         // the match count equals the size of the whole selection.
                         counter.Count = 0;
-                        GetActiveLink().V().GetSelection().ForEach(new Action<IPositionedObject>(counter.CountMatches));
-                        if (counter.Count == GetActiveLink().V().GetSelection().GetCount())
+                        GetActiveLink().GetFacilityHost().GetSelection().ForEach(new Action<IPositionedObject>(counter.CountMatches));
+                        if (counter.Count == GetActiveLink().GetFacilityHost().GetSelection().GetCount())
                         {
                             items.Add(new CommandMenuItem(counter.Link.Name, DorvetecCommand.ReplaceInstanceWithDefinition, counter.Link));
                         }
@@ -80,7 +80,7 @@ namespace Commands
             else if (HasMatchingOwner())
             {
                 items = new List<IMenuItem>();
-                foreach (NodeObject node in GetActiveLink().aN().GetLibraries().ListOfAll<NodeObject>(false, false))
+                foreach (NodeObject node in GetActiveLink().GetLibraryManager().GetLibraries().ListOfAll<NodeObject>(false, false))
                 {
                     ObjectMatchCounter counter = new ObjectMatchCounter();
                     counter.Owner = this;
@@ -88,8 +88,8 @@ namespace Commands
                     if (!counter.Link.IsRootClass())
                     {
                         counter.Count = 0;
-                        GetActiveLink().V().GetSelection().ForEach(new Action<IPositionedObject>(counter.CountMatches));
-                        if (counter.Count == GetActiveLink().V().GetSelection().GetCount())
+                        GetActiveLink().GetFacilityHost().GetSelection().ForEach(new Action<IPositionedObject>(counter.CountMatches));
+                        if (counter.Count == GetActiveLink().GetFacilityHost().GetSelection().GetCount())
                         {
                             items.Add(new CommandMenuItem(counter.Link.Name, DorvetecCommand.ReplaceInstanceWithDefinition, counter.Link));
                         }
@@ -101,7 +101,7 @@ namespace Commands
                 items = new List<IMenuItem>();
                 // Only definitions that pass the delegate filter and are not the model root are
                 // considered.
-                foreach (FacilityModel definition in GetActiveLink().aN().GetLibraries().ListOfAll<FacilityModel>(false, false)
+                foreach (FacilityModel definition in GetActiveLink().GetLibraryManager().GetLibraries().ListOfAll<FacilityModel>(false, false)
                              .Where(new Func<FacilityModel, bool>(DelegateCache.Instance.IsFilteredObject))
                              .Where(new Func<FacilityModel, bool>(IsNotModelRoot)))
                 {
@@ -111,8 +111,8 @@ namespace Commands
                     if (!counter.Link.IsRootClass())
                     {
                         counter.Count = 0;
-                        GetActiveLink().V().GetSelection().ForEach(new Action<IPositionedObject>(counter.CountMatches));
-                        if (counter.Count == GetActiveLink().V().GetSelection().GetCount())
+                        GetActiveLink().GetFacilityHost().GetSelection().ForEach(new Action<IPositionedObject>(counter.CountMatches));
+                        if (counter.Count == GetActiveLink().GetFacilityHost().GetSelection().GetCount())
                         {
                             items.Add(new CommandMenuItem(counter.Link.Name, DorvetecCommand.ReplaceInstanceWithDefinition, counter.Link));
                         }
@@ -134,7 +134,7 @@ namespace Commands
             collector.Items = new List<AttachedObjectType>();
             collector.Results = new List<AttachedObjectType>();
             collector.Link = command.GetCurrentValue() as FacilityModel;
-            collector.Connector = ((ObjectHost)GetActiveLink().ao()).X();
+            collector.Connector = ((ObjectHost)GetActiveLink().GetFacilityHost()).X();
             collector.Commands = new List<IUndoableAction>();
             string description = null;
             collector.Flag = false;
@@ -150,7 +150,7 @@ namespace Commands
 
             // Everything from here on runs inside the scope returned by s() on the active link's
             // owner. The replacements below all happen within it.
-            using (GetActiveLink().ao().s())
+            using (GetActiveLink().GetFacilityHost().s())
             {
                 if (HasMatchingItem())
                 {
@@ -192,7 +192,7 @@ namespace Commands
                 // Nothing is called when no replacement was made.
                 if (collector.Results.Count > 0)
                 {
-                    GetActiveLink().V().ClearSelection();
+                    GetActiveLink().GetFacilityHost().ClearSelection();
                     collector.Results.ForEach(new Action<AttachedObjectType>(collector.RemoveNode));
                 }
             }
@@ -200,7 +200,7 @@ namespace Commands
             // Nothing is recorded if no commands were gathered or if HUX is absent.
             if (collector.Commands.Count > 0 && GetProjectContext().HUX != null)
             {
-                GetProjectContext().HUX.Record(new ActionRequest(collector.Commands, description, collector.Connector.Runtime, GetActiveLink().ao(), collector.Items, collector.Results), null, null);
+                GetProjectContext().HUX.Record(new ActionRequest(collector.Commands, description, collector.Connector.Runtime, GetActiveLink().GetFacilityHost(), collector.Items, collector.Results), null, null);
             }
         }
 
@@ -211,13 +211,13 @@ namespace Commands
         private void UpdateCanEditState(CommandItem command)
         {
             command.SetEnabled(false);
-            if (GetActiveLink() != null && GetActiveLink().V().GetSelection().IsSingle() &&
-                ResolveTarget(GetActiveLink().V().GetSelection().GetFirst()) != null)
+            if (GetActiveLink() != null && GetActiveLink().GetFacilityHost().GetSelection().IsSingle() &&
+                ResolveTarget(GetActiveLink().GetFacilityHost().GetSelection().GetFirst()) != null)
             {
                 command.SetEnabled(true);
                 // The as-cast assumes the selected object's dVy is a FacilityModel. Any other type
                 // makes this call fail on null.
-                if ((ResolveTarget(GetActiveLink().V().GetSelection().GetFirst()).dVy as FacilityModel).HasPendingName())
+                if ((ResolveTarget(GetActiveLink().GetFacilityHost().GetSelection().GetFirst()).dVy as FacilityModel).HasPendingName())
                 {
                     command.SetEnabled(false);
                 }
@@ -238,13 +238,13 @@ namespace Commands
                 return;
             }
 
-            if (GetActiveLink() == null || !GetActiveLink().V().GetSelection().IsSingle() ||
-                ResolveTarget(GetActiveLink().V().GetSelection().GetFirst()) == null)
+            if (GetActiveLink() == null || !GetActiveLink().GetFacilityHost().GetSelection().IsSingle() ||
+                ResolveTarget(GetActiveLink().GetFacilityHost().GetSelection().GetFirst()) == null)
             {
                 return;
             }
 
-            AttachedObjectType selected = ResolveTarget(GetActiveLink().V().GetSelection().GetFirst());
+            AttachedObjectType selected = ResolveTarget(GetActiveLink().GetFacilityHost().GetSelection().GetFirst());
             if ((selected.dVy as FacilityModel).HasPendingName())
             {
                 return;
@@ -260,7 +260,7 @@ namespace Commands
                 List<AttachedObjectType> originals = new List<AttachedObjectType>();
                 List<AttachedObjectType> replacements = new List<AttachedObjectType>();
                 string description = null;
-                FacilityModel facility = ((ObjectHost)GetActiveLink().ao()).X();
+                FacilityModel facility = ((ObjectHost)GetActiveLink().GetFacilityHost()).X();
                 originals.Add(selected);
                 // The definition creation, its placement and the swap all share one undo scope, so
                 // they undo together.
@@ -295,7 +295,7 @@ namespace Commands
 
                     if (actions.Count > 0)
                     {
-                        GetProjectContext().HUX.Record(new ActionRequest(actions, description, facility.Runtime, GetActiveLink().ao(), originals, replacements), null, null);
+                        GetProjectContext().HUX.Record(new ActionRequest(actions, description, facility.Runtime, GetActiveLink().GetFacilityHost(), originals, replacements), null, null);
                     }
                 }
             }
@@ -308,10 +308,10 @@ namespace Commands
         private void UpdateHasReferencesState(CommandItem command)
         {
             command.SetEnabled(false);
-            if (GetActiveLink() != null && GetActiveLink().V().GetSelection().IsSingle())
+            if (GetActiveLink() != null && GetActiveLink().GetFacilityHost().GetSelection().IsSingle())
             {
                 ReferenceCheckContext context = new ReferenceCheckContext();
-                context.Node = ResolveTarget(GetActiveLink().V().GetSelection().GetFirst());
+                context.Node = ResolveTarget(GetActiveLink().GetFacilityHost().GetSelection().GetFirst());
                 if (context.Node != null && Enumerable.Any<ExperimentRunner>(GetProjectContext().A().DXe, new Func<ExperimentRunner, bool>(context.IsSameParent)))
                 {
                     command.SetCaption(string.Format(LocalizedStrings.UpdateDefinitionPropertyDefaultsFromInstanceCaption(), context.Node.dVy.Name));
@@ -343,13 +343,13 @@ namespace Commands
 
         private void ShowSelectedProperties(CommandItem command)
         {
-            if (GetActiveLink() == null || !GetActiveLink().V().GetSelection().IsSingle() ||
-                ResolveTarget(GetActiveLink().V().GetSelection().GetFirst()) == null)
+            if (GetActiveLink() == null || !GetActiveLink().GetFacilityHost().GetSelection().IsSingle() ||
+                ResolveTarget(GetActiveLink().GetFacilityHost().GetSelection().GetFirst()) == null)
             {
                 return;
             }
 
-            AttachedObjectType selected = ResolveTarget(GetActiveLink().V().GetSelection().GetFirst());
+            AttachedObjectType selected = ResolveTarget(GetActiveLink().GetFacilityHost().GetSelection().GetFirst());
             // The update-lock scope is optional. It is disposed in the finally block even if the
             // command throws.
             UpdateLock.UpdateScope? scope = GetPropertyGridController()?.refreshGuard.b();
@@ -373,10 +373,10 @@ namespace Commands
         private void UpdateHasDependentsState(CommandItem command)
         {
             command.SetEnabled(false);
-            if (GetActiveLink() != null && GetActiveLink().V().GetSelection().IsSingle())
+            if (GetActiveLink() != null && GetActiveLink().GetFacilityHost().GetSelection().IsSingle())
             {
                 DependencyCheckContext context = new DependencyCheckContext();
-                context.Node = ResolveTarget(GetActiveLink().V().GetSelection().GetFirst());
+                context.Node = ResolveTarget(GetActiveLink().GetFacilityHost().GetSelection().GetFirst());
                 if (context.Node != null)
                 {
                     FacilityModel definition = context.Node.dVy as FacilityModel;
@@ -399,12 +399,12 @@ namespace Commands
         private void ReplaceInstancesOfDefinition(CommandItem command)
         {
             ReplaceDefinitionContext context = new ReplaceDefinitionContext();
-            if (GetActiveLink() == null || !GetActiveLink().V().GetSelection().IsSingle())
+            if (GetActiveLink() == null || !GetActiveLink().GetFacilityHost().GetSelection().IsSingle())
             {
                 return;
             }
 
-            context.Node = ResolveTarget(GetActiveLink().V().GetSelection().GetFirst());
+            context.Node = ResolveTarget(GetActiveLink().GetFacilityHost().GetSelection().GetFirst());
             if (context.Node == null)
             {
                 return;
@@ -567,10 +567,10 @@ namespace Commands
         {
             command.SetEnabled(IsModelViewActive(ModelViewType.Facility)
                                && GetActiveLink() != null
-                               && ((ObjectHost)GetActiveLink().ao()).X().GetType() == typeof(FixedDefinition)
-                               && GetActiveLink().V().GetSelection().IsSingle()
-                               && GetActiveLink().V().GetSelection().GetFirst() is ChartSettings
-                               && ((ChartSettings)GetActiveLink().V().GetSelection().GetFirst()).Cm() is VolumetricEntityElement);
+                               && ((ObjectHost)GetActiveLink().GetFacilityHost()).X().GetType() == typeof(FixedDefinition)
+                               && GetActiveLink().GetFacilityHost().GetSelection().IsSingle()
+                               && GetActiveLink().GetFacilityHost().GetSelection().GetFirst() is ChartSettings
+                               && ((ChartSettings)GetActiveLink().GetFacilityHost().GetSelection().GetFirst()).Cm() is VolumetricEntityElement);
             command.SetVisible(command.IsEnabled());
         }
 
@@ -578,13 +578,13 @@ namespace Commands
         {
             if (GetActiveLink() != null)
             {
-                FixedDefinition definition = ((ObjectHost)GetActiveLink().ao()).X() as FixedDefinition;
+                FixedDefinition definition = ((ObjectHost)GetActiveLink().GetFacilityHost()).X() as FixedDefinition;
                 if (definition != null)
                 {
                     VolumetricEntityElement entity = null;
-                    if (GetActiveLink().V().GetSelection().IsSingle() && GetActiveLink().V().GetSelection().GetFirst() is ChartSettings)
+                    if (GetActiveLink().GetFacilityHost().GetSelection().IsSingle() && GetActiveLink().GetFacilityHost().GetSelection().GetFirst() is ChartSettings)
                     {
-                        entity = ((ChartSettings)GetActiveLink().V().GetSelection().GetFirst()).Cm() as VolumetricEntityElement;
+                        entity = ((ChartSettings)GetActiveLink().GetFacilityHost().GetSelection().GetFirst()).Cm() as VolumetricEntityElement;
                     }
 
                     if (entity != null)
@@ -1493,7 +1493,7 @@ namespace Commands
             internal void CountMatches(IPositionedObject item)
             {
                 IPathSegment segment = item as IPathSegment;
-                if (segment != null && ((ObjectHost)Owner.GetActiveLink().ao()).X().CanConnect(segment.ObjectInstance, Link))
+                if (segment != null && ((ObjectHost)Owner.GetActiveLink().GetFacilityHost()).X().CanConnect(segment.ObjectInstance, Link))
                 {
                     Count++;
                 }
@@ -1511,7 +1511,7 @@ namespace Commands
             {
                 ChartSettings settings = item as ChartSettings;
                 FacilityNode node = settings != null ? settings.Cm() as FacilityNode : null;
-                if (node != null && ((ObjectHost)Owner.GetActiveLink().ao()).X().CanConnect(node, Link))
+                if (node != null && ((ObjectHost)Owner.GetActiveLink().GetFacilityHost()).X().CanConnect(node, Link))
                 {
                     Count++;
                 }
@@ -1528,7 +1528,7 @@ namespace Commands
             internal void CountMatches(IPositionedObject item)
             {
                 AttachedObjectType target = Owner.ResolveTarget(item);
-                if (target != null && ((ObjectHost)Owner.GetActiveLink().ao()).X().CanConnect(target, Link))
+                if (target != null && ((ObjectHost)Owner.GetActiveLink().GetFacilityHost()).X().CanConnect(target, Link))
                 {
                     Count++;
                 }
@@ -1574,7 +1574,7 @@ namespace Commands
             /// <summary>Adds a replacement to the selection of the active view.</summary>
             internal void RemoveNode(AttachedObjectType item)
             {
-                Owner.GetActiveLink().V().RedrawObject(item);
+                Owner.GetActiveLink().GetFacilityHost().RedrawObject(item);
             }
         }
 
@@ -1703,7 +1703,7 @@ namespace Commands
         /// <summary>The link definitions of the libraries, each item carrying its definition to the given command.</summary>
         private List<IMenuItem> BuildLinkDefinitionItems(DorvetecCommand command)
         {
-            return GetActiveLink()?.aN().GetLibraries().ListOfAll<LinkElement>(false, false).Where(link => !link.IsRootClass()).Select(link => (IMenuItem)new CommandMenuItem(link.Name, command, link)).ToList();
+            return GetActiveLink()?.GetLibraryManager().GetLibraries().ListOfAll<LinkElement>(false, false).Where(link => !link.IsRootClass()).Select(link => (IMenuItem)new CommandMenuItem(link.Name, command, link)).ToList();
         }
 
         private object BuildPlacedNodesLinkItems(CommandItem command) => BuildLinkDefinitionItems(DorvetecCommand.CreateLinksBetweenPlacedNodes);

@@ -140,9 +140,9 @@ namespace Commands
                 return null;
             }
 
-            if (GetActiveLink() != null && GetActiveLink().V().GetSelection().IsSingle() && GetActiveLink().V().GetSelection().GetFirst() is IAttachable && (GetActiveLink().V().GetSelection().GetFirst() as IAttachable).IsAttached)
+            if (GetActiveLink() != null && GetActiveLink().GetFacilityHost().GetSelection().IsSingle() && GetActiveLink().GetFacilityHost().GetSelection().GetFirst() is IAttachable && (GetActiveLink().GetFacilityHost().GetSelection().GetFirst() as IAttachable).IsAttached)
             {
-                return new AutoCompleteProvider((GetActiveLink().V().GetSelection().GetFirst() as IAttachable).AttachedObject.dVy as FacilityModel, this);
+                return new AutoCompleteProvider((GetActiveLink().GetFacilityHost().GetSelection().GetFirst() as IAttachable).AttachedObject.dVy as FacilityModel, this);
             }
 
             if (!elementViews.TryGetValue(oa, out AutoCompleteProvider ob))

@@ -1432,7 +1432,7 @@ namespace Commands
         {
             if (this.GetActiveLink() != null)
             {
-                return this.GetActiveLink().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsNonAutoCreatedObject));
+                return this.GetActiveLink().GetFacilityHost().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsNonAutoCreatedObject));
             }
 
             return false;
@@ -1473,9 +1473,9 @@ namespace Commands
         {
             // Requires B() on the selection, and then that a selected object passes the instance
             // predicate.
-            if (this.GetActiveLink() != null && this.GetActiveLink().V().GetSelection().IsSingle())
+            if (this.GetActiveLink() != null && this.GetActiveLink().GetFacilityHost().GetSelection().IsSingle())
             {
-                return this.GetActiveLink().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsNonAutoCreatedInstance));
+                return this.GetActiveLink().GetFacilityHost().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.IsNonAutoCreatedInstance));
             }
 
             return false;
@@ -1533,9 +1533,9 @@ namespace Commands
         /// <returns>True if the Remove Node and Join Links command is enabled</returns>
         private bool HasRemoveNodePredicate()
         {
-            if (this.GetActiveLink() != null && this.GetActiveLink().V().GetSelection().IsSingle())
+            if (this.GetActiveLink() != null && this.GetActiveLink().GetFacilityHost().GetSelection().IsSingle())
             {
-                return this.GetActiveLink().V().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.AllChildrenNotAutoCreated));
+                return this.GetActiveLink().GetFacilityHost().GetSelection().A(new Predicate<IPositionedObject>(DelegateCache.Instance.AllChildrenNotAutoCreated));
             }
 
             return false;
@@ -1558,9 +1558,9 @@ namespace Commands
         private object GetRemoveNodeChoices(CommandItem commandEventArgs)
         {
             List<IMenuItem> items = new List<IMenuItem>();
-            if (this.GetActiveLink()?.V().GetSelection().IsSingle() ?? false)
+            if (this.GetActiveLink()?.GetFacilityHost().GetSelection().IsSingle() ?? false)
             {
-                ChartSettings settings = this.GetActiveLink().V().GetSelection().GetFirst() as ChartSettings;
+                ChartSettings settings = this.GetActiveLink().GetFacilityHost().GetSelection().GetFirst() as ChartSettings;
                 if (settings != null)
                 {
                     FacilityNode node = settings.ObjectInstance as FacilityNode;

@@ -78,9 +78,6 @@ namespace App.Containers
       return this.libraryManager;
     }
 
-    // The library manager under the name callers use.
-    public LibraryManager aN() => this.GetLibraryManager();
-
     internal NamedViewsFactory GetViewHelper()
     {
       return this.viewHelper;
@@ -109,10 +106,6 @@ namespace App.Containers
     public ObjectView GetObjectHost() => this.GetFacilityHost();
 
     public ObjectView GetObjectView() => this.GetFacilityHost();
-
-    public ObjectView V() => this.GetFacilityHost();
-
-    public ObjectView ao() => this.GetFacilityHost();
 
     /// <summary>
     /// The edition and licence capabilities of the model the view shows (its model context's
@@ -1061,8 +1054,6 @@ namespace App.Containers
     }
 
     public IEnumerable<AttachedObjectType> GetSelectedObjects() => this.SelectedInstances();
-
-    public IEnumerable<AttachedObjectType> aZ() => this.SelectedInstances();
 
     public IEnumerable<ListDefinition> GetSelectedLists() => this.EnumerateAvailableObjects();
 
