@@ -32,7 +32,7 @@ namespace App.Edits
             if (exit != null && exit.LinkedEntryPoint != null && connector.LinkedEntryPoint.FXe.Count > 1)
             {
                 // The returned previous target is kept so undo can reconnect to it.
-                removedTarget = process.A(step, connector, (StepBase)null);
+                removedTarget = process.ReconnectExit(step, connector, (StepBase)null);
             }
         }
 
@@ -41,7 +41,7 @@ namespace App.Edits
             ProcessElement process = step.Process;
             if (removedTarget != null)
             {
-                process.A(step, connector, removedTarget);
+                process.ReconnectExit(step, connector, removedTarget);
                 // The target is cleared so a second Undo without a Do does nothing.
                 removedTarget = null;
             }

@@ -946,11 +946,11 @@ namespace App.Facility
 				{
 					return XmlHelper.A(this.Reader, this.Context, this.FileRefFunc ?? (this.FileRefFunc = new Func<XmlReader, LoadContext, bool>(this.ReadObjectSection)), false);
 				}
-				return ProcessElement.A(this.Reader, this.Context, this.Model, ProcessElement.PasteMode.gvF) != null;
+				return ProcessElement.LoadProcess(this.Reader, this.Context, this.Model, ProcessElement.PasteMode.gvF) != null;
 			}
 			internal bool ReadObjectSection(XmlReader reader, LoadContext context)
 			{
-				return ProcessElement.A(reader, context, this.Model, ProcessElement.PasteMode.gvF) != null;
+				return ProcessElement.LoadProcess(reader, context, this.Model, ProcessElement.PasteMode.gvF) != null;
 			}
 			internal bool ReadPropertySection(XmlReader reader)
 			{

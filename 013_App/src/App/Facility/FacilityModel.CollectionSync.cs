@@ -317,7 +317,7 @@ internal partial class FacilityModel : global::App.Elements.ElementDefinitionBas
                 // instance name, so the process keeps its shape even though the original
                 // definition is gone.
                 PlaceholderStepDefinition placeholder = TypedStep<PlaceholderStepDefinition>.LoadSteps(owner.HXo);
-                StepBase replacement = process.A(placeholder, step.InstanceName);
+                StepBase replacement = process.AddStep(placeholder, step.InstanceName);
                 // The replacement is placed relative to the old step before that step is removed,
                 // so it has to happen first; removing the old step first would leave nothing to
                 // anchor on.

@@ -1170,7 +1170,7 @@ namespace App.Facility
             {
                 process.interfaceProcessIndex = processIndex;
                 process.ObjectClassKind = objectClass;
-                process.G(false);
+                process.SetShowAsUserExecutableProcess(false);
             }
         }
 

@@ -360,7 +360,7 @@ namespace App.Facility
                 replacement.propertyGroup.Bz();
                 replacement.interfaceProcessIndex = current.interfaceProcessIndex;
                 replacement.ObjectClassKind = current.ObjectClassKind;
-                replacement.G(current.ShowAsUserExecutableProcess());
+                replacement.SetShowAsUserExecutableProcess(current.ShowAsUserExecutableProcess());
             }
             // Begin and End steps are added only to a freshly built process; a supplied
             // replacement is taken as it is, so it keeps whatever steps it already holds.

@@ -408,8 +408,6 @@ namespace App.Facility
             return step;
         }
 
-        public StepBase A(Step2 type, string instanceName) => AddStep(type, instanceName);
-
         /// <summary>
         /// The index is cached after the first lookup. ResetStepIndices must be called whenever the
         /// order of Steps() changes, or the cast here may hit the wrong step. An index of -1 means
@@ -777,8 +775,6 @@ namespace App.Facility
             return ReconnectExit(predecessorStep, exit, newSuccessorStep);
         }
 
-        public StepBase A(StepBase predecessorStep, Connector exit, StepBase newSuccessorStep) => ReconnectExit(predecessorStep, exit, newSuccessorStep);
-
         public StepBase ReconnectExit(StepBase predecessorStep, Connector exit, StepBase newSuccessorStep)
         {
             StepBase oldSuccessorStep = null;
@@ -891,14 +887,10 @@ namespace App.Facility
             NotifyStepsChanged();
         }
 
-        internal void A(StepBase step, string instanceName) => OnStepRenamed(step, instanceName);
-
         internal void OnStepChanged(StepBase step)
         {
             NotifyStepsChanged();
         }
-
-        internal void C(StepBase step) => OnStepChanged(step);
 
         internal void NotifyRepeatGroupB(StepBase step)
         {
@@ -909,8 +901,6 @@ namespace App.Facility
         {
             NotifyStepsChanged();
         }
-
-        internal void B(StepBase step) => OnStepPropertyChanged(step);
 
         internal void OnStepTypeChanged(Step2 type)
         {
@@ -943,8 +933,6 @@ namespace App.Facility
         {
             return showAsUserExecutableProcess;
         }
-
-        public void G(bool value) => SetShowAsUserExecutableProcess(value);
 
         /// <summary>Marks the process as read from the clipboard (the selection's paste sets it).</summary>
         public void SetPasted(bool value)
@@ -1296,6 +1284,8 @@ namespace App.Facility
             return candidate;
         }
 
+        public static ProcessElement CreateFromXml(XmlReader reader, LoadContext context, FacilityModel parent, PasteMode mode) => LoadProcess(reader, context, parent, mode);
+
         /// <summary>
         /// Everything runs inside the parent's suspend scope. Change notification is raised only
         /// once, after the scope ends and the process is fully loaded. In desktop copy-paste, an
@@ -1305,10 +1295,6 @@ namespace App.Facility
         /// context.K() allows it, and then the partly built process is removed and null is
         /// returned.
         /// </summary>
-        public static ProcessElement A(XmlReader reader, LoadContext context, FacilityModel parent, PasteMode mode) => LoadProcess(reader, context, parent, mode);
-
-        public static ProcessElement CreateFromXml(XmlReader reader, LoadContext context, FacilityModel parent, PasteMode mode) => LoadProcess(reader, context, parent, mode);
-
         public static ProcessElement LoadProcess(XmlReader reader, LoadContext context, FacilityModel parent, PasteMode mode)
         {
             ProcessElement process = null;

@@ -395,7 +395,7 @@ namespace App.Model2
                             {
                                 // For a normal commit the step instance is created in the process
                                 // here, and the outcome tells the caller where to connect it.
-                                aProcessCanvasModelHostTooltipData.Target(this.process.A(step, null));
+                                aProcessCanvasModelHostTooltipData.Target(this.process.AddStep(step, null));
                                 if (this.selectionManager != null)
                                 {
                                     this.selectionManager.ApplyPendingStep(aProcessCanvasModelHostTooltipData.Target());

@@ -185,7 +185,7 @@ namespace App.Tables
             {
                 color = value;
                 RaisePropertyChanged("Color");
-                Process.C(this);
+                Process.OnStepChanged(this);
             }
         }
 
@@ -215,7 +215,7 @@ namespace App.Tables
         {
             if (Process != null)
             {
-                Process.A(this, newName);
+                Process.OnStepRenamed(this, newName);
             }
 
             RaisePropertyChanged("Name");
@@ -232,7 +232,7 @@ namespace App.Tables
             // further.
             if (Process != null)
             {
-                Process.B(this);
+                Process.OnStepPropertyChanged(this);
             }
 
             base.NotifyPropertyChanged(propertyName, propertyValue);
@@ -726,7 +726,7 @@ namespace App.Tables
                         }
                     }
 
-                    StepBase newStep = process.A(stepDefinition, name);
+                    StepBase newStep = process.AddStep(stepDefinition, name);
 
                     if (onStepRead != null)
                     {
