@@ -660,7 +660,7 @@ namespace AddInRegistry
             completionItem = null;
             if (IsFinished())
             {
-                Token().GetProcessFlow().d(Token());
+                Token().GetProcessFlow().DisposeToken(Token());
             }
             else
             {

@@ -25,7 +25,7 @@ namespace StepDefinitions
                 token.traceMethod(token, ExperimentPhase.Member0, message);
             }
             // The token goes to its owner here instead of through PrimaryExit.
-            token.GetProcessFlow().d(token);
+            token.GetProcessFlow().DisposeToken(token);
         }
         
         /// <summary>

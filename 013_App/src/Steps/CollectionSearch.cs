@@ -1038,7 +1038,7 @@ namespace Steps
             // pool, which is why every field tied to the last run is cleared here.
             if (rowEvaluationToken != null)
             {
-                Token.GetProcessFlow().d(rowEvaluationToken);
+                Token.GetProcessFlow().DisposeToken(rowEvaluationToken);
                 rowEvaluationToken = null;
             }
 

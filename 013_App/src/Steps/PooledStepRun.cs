@@ -335,7 +335,7 @@ internal class PooledStepRun : IDisposable
 		}
 		if (Token().IsDeferred())
 		{
-			Token().GetProcessFlow().d(Token());
+			Token().GetProcessFlow().DisposeToken(Token());
 		}
 		SetToken(null);
 		SetElement(null);

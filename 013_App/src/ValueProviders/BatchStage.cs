@@ -440,7 +440,7 @@ namespace ValueProviders
 
             this.SetCompleted(true);
             this.GetRunSpace().ParentQueue.a(this.GetCompletionToken());
-            this.GetToken().GetProcessFlow().d(this.GetToken());
+            this.GetToken().GetProcessFlow().DisposeToken(this.GetToken());
             this.ScheduleReevaluation();
         }
 

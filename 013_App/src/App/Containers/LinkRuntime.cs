@@ -1107,7 +1107,7 @@ internal class LinkRuntime : BreakpointRunSpace
 
         traveler.GetRunSpace().GetRunSpaceContext().a(traveler.GetLink());
         traveler.GetRunSpace().GetHierarchicalDisplayName().a(traveler.GetLink());
-        traveler.GetLink().GetProcessFlow().d(traveler.GetLink());
+        traveler.GetLink().GetProcessFlow().DisposeToken(traveler.GetLink());
 
         traveler.GetRunSpace().SetLocationState(EntityLocationTransitionState.None);
         traveler.GetRunSpace().CurrentStation()?.C(traveler.GetRunSpace());

@@ -329,7 +329,7 @@ internal class TransferNode : BreakpointRunSpace
         item.RemoveFromParentQueueState(false);
         traveler.GetEntity()!.GetRunSpaceContext()!.a((IRunSpaceContext) traveler.GetToken()!);
         traveler.GetEntity()!.GetHierarchicalDisplayName()!.a((IRunSpaceContext) traveler.GetToken()!);
-        traveler.GetToken()!.GetProcessFlow()!.d(traveler.GetToken()!);
+        traveler.GetToken()!.GetProcessFlow()!.DisposeToken(traveler.GetToken()!);
         traveler.GetEntity()!.SetLocationState(EntityLocationTransitionState.None);
         if (traveler.GetEntity()!.CurrentStation() is not null)
         {

@@ -656,7 +656,6 @@ namespace App.Facility
 		public TokenRunSpace A(TokenRunSpace parentToken, StepBase startStep, ObjectRunSpace associatedObject, ObjectRunSpace contextObject, Entity2 entity, LotAllocation lot, RefSetCache references)
 			=> CreateToken(parentToken, startStep, associatedObject, contextObject, entity, lot, references);
 
-		public void d(TokenRunSpace token) => DisposeToken(token);
 		#endregion Token Creation and Destruction
 
 		#region Suspend and Resume

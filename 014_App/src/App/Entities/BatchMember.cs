@@ -205,7 +205,7 @@ namespace ValueProviders
             Entity.SetLocationState(Dorvetec.EntityLocationTransitionState.None);
             Location().aB().a(ListNode());
 
-            RunSpaceToken().GetProcessFlow().d(RunSpaceToken());
+            RunSpaceToken().GetProcessFlow().DisposeToken(RunSpaceToken());
             ScheduleRelease();
         }
 
