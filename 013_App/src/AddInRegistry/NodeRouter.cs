@@ -482,7 +482,7 @@ namespace AddInRegistry
                 }
                 else
                 {
-                    Policy().RouteQueue.an();
+                    Policy().RouteQueue.Refresh();
                 }
 
                 Policy().AssignDestination(Token(), AssociatedObject(), desinationNode, request.GetNodeList());

@@ -223,7 +223,7 @@ namespace AgentStatistics
             )
             {
                 LinkedQueue<MemberEntity>.QueueEnumerator e
-                    = this.stage.GetRunSpace().MemberQueue.aM().Enumerate();
+                    = this.stage.GetRunSpace().MemberQueue.GetItemList().Enumerate();
                 try
                 {
                     while ( e.MoveNext() )
@@ -249,7 +249,7 @@ namespace AgentStatistics
                 this.valueCounts.Clear();
 
                 LinkedQueue<MemberEntity>.QueueEnumerator e
-                    = this.stage.GetRunSpace().MemberQueue.aM().Enumerate();
+                    = this.stage.GetRunSpace().MemberQueue.GetItemList().Enumerate();
                 try
                 {
                     while 
@@ -316,7 +316,7 @@ namespace AgentStatistics
             if (this.matchValue != ExpressionValue.AnyValue)
             {
                 LinkedQueue<MemberEntity>.QueueEnumerator e
-                    = this.stage.GetRunSpace().MemberQueue.aM().Enumerate();
+                    = this.stage.GetRunSpace().MemberQueue.GetItemList().Enumerate();
                 try
                 {
                     while ( e.MoveNext() )

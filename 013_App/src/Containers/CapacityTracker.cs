@@ -182,7 +182,7 @@ internal class CapacityTracker
 		}
 		if (resetStatistics)
 		{
-			Owner.IsRoot().aN();
+			Owner.IsRoot().ClearStatistics();
 			MinCapacity = Capacity;
 			MaxCapacity = Capacity;
 			capacityIntegral = 0.0;
@@ -971,7 +971,7 @@ internal class CapacityTracker
 						// outer loop starts over.
 						queueChanged = false;
 						int rank = 0;
-						using (LinkedQueue<ResourceAvailabilityChecker>.QueueEnumerator enumerator = Owner.IsRoot().aM().Enumerate())
+						using (LinkedQueue<ResourceAvailabilityChecker>.QueueEnumerator enumerator = Owner.IsRoot().GetItemList().Enumerate())
 						{
 							while (enumerator.MoveNext())
 							{
@@ -1011,7 +1011,7 @@ internal class CapacityTracker
 						int rank = 0;
 						using (Owner.GetTimeSource().HTx?.a("Determining candidate allocation queue items (" + Owner.HierarchicalName + ")", Owner.Definition))
 						{
-							using (LinkedQueue<ResourceAvailabilityChecker>.QueueEnumerator enumerator = Owner.IsRoot().aM().Enumerate())
+							using (LinkedQueue<ResourceAvailabilityChecker>.QueueEnumerator enumerator = Owner.IsRoot().GetItemList().Enumerate())
 							{
 								while (enumerator.MoveNext())
 								{
@@ -1091,7 +1091,7 @@ internal class CapacityTracker
 		{
 			item.E().Context().G().StatusChanged += constraintChangedHandler;
 		}
-		Owner.IsRoot().A(item, Owner.GetTimeSource().d());
+		Owner.IsRoot().InsertItem(item, Owner.GetTimeSource().d());
 		UpdateAllocationRegistration();
 		queueChanged = true;
 	}
@@ -1102,7 +1102,7 @@ internal class CapacityTracker
 		{
 			item.E().Context().G().StatusChanged -= constraintChangedHandler;
 		}
-		Owner.IsRoot().a(item);
+		Owner.IsRoot().RemoveItem(item);
 		queueChanged = true;
 	}
 

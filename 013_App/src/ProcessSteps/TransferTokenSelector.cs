@@ -311,7 +311,7 @@ namespace ProcessSteps
             // The request is registered at the outgoing node at the current time, before
             // candidates are looked at. A later queue subscription or acceptance therefore refers
             // to a request that is already known.
-            et.OutgoingNode.GetRunSpaceContext().A(((ElementRunSpace)iet).GetRunSpaceContext().QueueSet.A(pr), iet.GetTimeSource().d());
+            et.OutgoingNode.GetRunSpaceContext().InsertItem(((ElementRunSpace)iet).GetRunSpaceContext().QueueSet.A(pr), iet.GetTimeSource().d());
 
             List<Candidate> ssv = new List<Candidate>();
             switch (transporterType)

@@ -185,7 +185,7 @@ namespace StepDefinitions
                 // this node or has no destination.
                 TravelingEntity rider = null;
                 TravelingEntity selected = null;
-                using (LinkedQueue<TravelingEntity>.QueueEnumerator riders = transporter.IsReportable().am().aM().Enumerate())
+                using (LinkedQueue<TravelingEntity>.QueueEnumerator riders = transporter.IsReportable().am().GetItemList().Enumerate())
                 {
                     while (riders.MoveNext())
                     {

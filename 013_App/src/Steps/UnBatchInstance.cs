@@ -183,7 +183,7 @@ namespace Steps
 					// With order 0, index counts from the front of the queue. Otherwise it counts
 					// from the back. For example, with 5 queued members and index 1, order 0 reads
 					// position 1 and any other order reads position 3.
-					TravelingEntity member = parentEntity.GetElementData().aM().GetAt((order == (UnBatchRemovalOrder)0) ? index : (parentEntity.GetElementData().NumberInQueue - 1 - index)).E();
+					TravelingEntity member = parentEntity.GetElementData().GetItemList().GetAt((order == (UnBatchRemovalOrder)0) ? index : (parentEntity.GetElementData().NumberInQueue - 1 - index)).E();
 					if (!hasMatchCondition || (double)this.GetMatchCondition().A((IRunSpaceContext)token, token.ParentObjectRunSpace2, (ElementRunSpace)null, (ElementRunSpace)member) > 0.0)
 					{
 						if (token.TraceFlag)

@@ -413,7 +413,7 @@ namespace ValueProviders
                 // The stage is marked completed before its token leaves the parent queue and the
                 // token is handed on, so reentrant calls see it as done.
                 this.SetCompleted(true);
-                this.GetRunSpace().ParentQueue.a(this.GetCompletionToken());
+                this.GetRunSpace().ParentQueue.RemoveItem(this.GetCompletionToken());
                 this.GetToken().simulationHost.ffS.A(this.GetToken());
                 this.ScheduleReevaluation();
                 return true;
@@ -439,7 +439,7 @@ namespace ValueProviders
             }
 
             this.SetCompleted(true);
-            this.GetRunSpace().ParentQueue.a(this.GetCompletionToken());
+            this.GetRunSpace().ParentQueue.RemoveItem(this.GetCompletionToken());
             this.GetToken().GetProcessFlow().DisposeToken(this.GetToken());
             this.ScheduleReevaluation();
         }
@@ -666,7 +666,7 @@ namespace ValueProviders
             {
                 return;
             }
-            this.GetRunSpace().ParentQueue.a(this.GetCompletionToken());
+            this.GetRunSpace().ParentQueue.RemoveItem(this.GetCompletionToken());
             this.SetCompleted(true);
             this.LocationObject = null;
             this.GetToken().simulationHost.ffS.A(this.GetToken());

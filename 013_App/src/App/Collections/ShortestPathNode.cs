@@ -638,7 +638,7 @@ namespace App.Collections
 
                 if (link.PendingCount() == 0)
                 {
-                    if (link.IsTracked().NumberInQueue == 1 && link.IsTracked().aM().First().E().IsAtEndOfLink())
+                    if (link.IsTracked().NumberInQueue == 1 && link.IsTracked().GetItemList().First().E().IsAtEndOfLink())
                     {
                         return true;
                     }

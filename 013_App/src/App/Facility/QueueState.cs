@@ -49,8 +49,6 @@ namespace App.Facility
             return _maintainer;
         }
 
-        public LinkedQueue<T> aM() => GetItemList();
-
         public LinkedQueue<T> Items() => GetItemList();
 
         /// <summary>The queue's items, as the arrive step walks them to find the requests waiting for an entity.</summary>
@@ -164,8 +162,6 @@ namespace App.Facility
         {
             InsertItem( allocInstance as QueueItem<T> , rankValue );
         }
-
-        public void A( QueueItem<T> allocInstance , double rankValue ) => InsertItem( allocInstance , rankValue );
 
         public void Enqueue( QueueItem<T> allocInstance , double rankValue ) => InsertItem( allocInstance , rankValue );
 
@@ -288,8 +284,6 @@ namespace App.Facility
             RemoveItem( item , false );
         }
 
-        public void a( QueueItem<T> item ) => RemoveItem( item );
-
         public void Remove( QueueItem<T> item ) => RemoveItem( item );
 
         public void RemoveItem( QueueItem<T> item , bool prioritized )
@@ -390,8 +384,6 @@ namespace App.Facility
 #pragma warning restore 0618
         }
 
-        public void an() => Refresh();
-
         public void NotifyAvailabilityChanged() => Refresh();
 
         protected virtual void NotifyQueueItemRemovedCore( QueueItem<T> item )
@@ -488,8 +480,6 @@ namespace App.Facility
         {
             _timeMonitor?.RecordArrival();
         }
-
-        public void aN() => ClearStatistics();
 
         /// <summary>
         /// Every statistic returns NaN while statistics are not enabled.

@@ -252,7 +252,7 @@ namespace App.FunctionBases {
 		internal bool TryComplete() {
 			if (TryAcquireRoute(false)) {
 				SetFinished(true);
-				GetFacilityContext().GetRequestQueue().a(transferCallback);
+				GetFacilityContext().GetRequestQueue().RemoveItem(transferCallback);
 				// Entity can already be null here if initialization fired earlier. The request
 				// still has to be released.
 				if (Entity != null) {
@@ -357,7 +357,7 @@ namespace App.FunctionBases {
 			if (ExitNode == null || ExitNode == GetCurrentNode()) {
 				SetFinished(true);
 				Entity.SetLocationState(EntityLocationTransitionState.None);
-				GetFacilityContext().GetRequestQueue().a(transferCallback);
+				GetFacilityContext().GetRequestQueue().RemoveItem(transferCallback);
 				((TransferStep2)GetTokenContext().simulationHost).DispatchFromNode(TransferFromType.CurrentNode, GetTokenContext(), Entity);
 				ScheduleRelease();
 				return;
@@ -428,7 +428,7 @@ namespace App.FunctionBases {
 			if (link.IsInTransfer()) {
 				return true;
 			}
-			if (link.PendingCount() == 0 && link.IsTracked().NumberInQueue == 1 && ReferenceEquals(link.IsTracked().aM().First().E(), transfer.Entity)) {
+			if (link.PendingCount() == 0 && link.IsTracked().NumberInQueue == 1 && ReferenceEquals(link.IsTracked().GetItemList().First().E(), transfer.Entity)) {
 				return true;
 			}
 			// The link cannot be entered against its direction. From the start node, Reverse
@@ -499,7 +499,7 @@ namespace App.FunctionBases {
 			}
 			SetFinished(true);
 			Entity.SetLocationState(EntityLocationTransitionState.None);
-			GetFacilityContext().GetRequestQueue().a(transferCallback);
+			GetFacilityContext().GetRequestQueue().RemoveItem(transferCallback);
 			GetTokenContext().simulationHost.AlternateExit.A(GetTokenContext(), true);
 			ScheduleRelease();
 		}

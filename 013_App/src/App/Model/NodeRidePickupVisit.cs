@@ -352,7 +352,7 @@ namespace App.Model
 		public  void SubscribeToQueue()
 		{
 			this.queueItem = ((ElementRunSpace)this.entity).GetRunSpaceContext().ItemSet.A(this);
-			((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().GetRootRunSpace()).GetHierarchicalDisplayName().aF().A(this.queueItem, this.entity.GetTimeSource().d());
+			((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().GetRootRunSpace()).GetHierarchicalDisplayName().aF().InsertItem(this.queueItem, this.entity.GetTimeSource().d());
 		}
 
 		/// <summary>
@@ -374,16 +374,16 @@ namespace App.Model
 				// runs instead of removing a specific item.
 				if (this.queueItem == null)
 				{
-					((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().GetRootRunSpace()).GetHierarchicalDisplayName().aF().an();
+					((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().GetRootRunSpace()).GetHierarchicalDisplayName().aF().Refresh();
 				}
 				else
 				{
-					((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().GetRootRunSpace()).GetHierarchicalDisplayName().aF().a(this.queueItem);
+					((ObjectRunSpace)((ElementRunSpace)this.entity).GetRunSpaceContext().GetRootRunSpace()).GetHierarchicalDisplayName().aF().RemoveItem(this.queueItem);
 				}
 				// A new queue item is created for the transporter's queue; the old one is not
 				// reused after it was taken from the shared queue.
 				this.queueItem = ((ElementRunSpace)this.entity).GetRunSpaceContext().ItemSet.A(this);
-				touchpoint.IsRoot().A(this.queueItem, this.entity.GetTimeSource().d());
+				touchpoint.IsRoot().InsertItem(this.queueItem, this.entity.GetTimeSource().d());
 				touchpoint.FireReservationAccepted(this.entity);
 			}
 		}

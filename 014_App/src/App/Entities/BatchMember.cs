@@ -158,7 +158,7 @@ namespace ValueProviders
             // The member is marked and taken off the queue before the entity events run, so a
             // removal raised during them finds it already handled.
             SetIsQueued(true);
-            Location().aB().a(ListNode());
+            Location().aB().RemoveItem(ListNode());
 
             Entity?.aS().LogObjectExit((global::App.Facility.ObjectRunSpace)Entity);
             Entity?.LeaveNetwork();
@@ -173,7 +173,7 @@ namespace ValueProviders
             // that case the member counts as handled but not joined.
             if (Entity != null && batchMembersQueue.LocationObject != null)
             {
-                batchMembersQueue.LocationObject.GetBatchQueue().A(owner.EntitySet.A(Entity), Location().r().d());
+                batchMembersQueue.LocationObject.GetBatchQueue().InsertItem(owner.EntitySet.A(Entity), Location().r().d());
                 Entity?.SetNewLocation(batchMembersQueue.LocationObject, Dorvetec.EntityLocationType.BatchMembersQueue,
                   global::Engine.Location2.Zero);
                 Entity?.GetHierarchicalDisplayName().A((global::App.Facility.ObjectRunSpace)Entity);
@@ -203,7 +203,7 @@ namespace ValueProviders
             SetIsQueued(true);
 
             Entity.SetLocationState(Dorvetec.EntityLocationTransitionState.None);
-            Location().aB().a(ListNode());
+            Location().aB().RemoveItem(ListNode());
 
             RunSpaceToken().GetProcessFlow().DisposeToken(RunSpaceToken());
             ScheduleRelease();
@@ -263,7 +263,7 @@ namespace ValueProviders
             {
                 return;
             }
-            Location().aB().a(ListNode());
+            Location().aB().RemoveItem(ListNode());
 
             RunSpaceToken().dSI.DOV.A(RunSpaceToken());
             ScheduleRelease();
