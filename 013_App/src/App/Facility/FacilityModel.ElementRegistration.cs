@@ -742,7 +742,7 @@ namespace App.Facility
                 this.Attachments.Add(connector);
             }
 
-            this.GetNameRegistry().a(elementArg.InstanceName, elementArg);
+            this.GetNameRegistry().Register(elementArg.InstanceName, elementArg);
             elementArg.propertyGroup.Bz();
             this.NotifyElementChanged(elementArg);
         }
@@ -756,7 +756,7 @@ namespace App.Facility
             this.Experiments2.Add(objectTemplate);
             objectTemplate.ObjectClassKind = this.MyObjectClass;
             objectTemplate.Parent = this;
-            this.GetNameRegistry().a(objectTemplate.InstanceName, objectTemplate);
+            this.GetNameRegistry().Register(objectTemplate.InstanceName, objectTemplate);
             objectTemplate.propertyGroup.Bz();
             this.NotifyElementChanged(objectTemplate);
         }
@@ -784,7 +784,7 @@ namespace App.Facility
             }
 
             objectTemplate.Parent = this;
-            this.GetNameRegistry().a(objectTemplate.InstanceName, objectTemplate);
+            this.GetNameRegistry().Register(objectTemplate.InstanceName, objectTemplate);
             if (updateSmartText)
             {
                 objectTemplate.propertyGroup.Bz();
@@ -912,19 +912,19 @@ namespace App.Facility
         {
             // Only elements that pass the cached filter are returned. The first match wins, and
             // null is returned when none pass.
-            return this.GetNameRegistry().C(instanceName).OfType<AttachedObjectType>().Where(DelegateCache.notNodeFilter ?? (DelegateCache.notNodeFilter = new Func<AttachedObjectType, bool>(DelegateCache.Instance.IsNotNode))).FirstOrDefault();
+            return this.GetNameRegistry().GetItemsWithName(instanceName).OfType<AttachedObjectType>().Where(DelegateCache.notNodeFilter ?? (DelegateCache.notNodeFilter = new Func<AttachedObjectType, bool>(DelegateCache.Instance.IsNotNode))).FirstOrDefault();
         }
 
         public AttachedObjectType FindElement2(string instanceName)
         {
             // Several objects may share a name; the first element of that name is returned, or
             // null.
-            return this.GetNameRegistry().C(instanceName).OfType<AttachedObjectType>().FirstOrDefault();
+            return this.GetNameRegistry().GetItemsWithName(instanceName).OfType<AttachedObjectType>().FirstOrDefault();
         }
 
         public IEnumerable<AttachedObjectType> FindElements2(string instanceName)
         {
-            return this.GetNameRegistry().C(instanceName).OfType<AttachedObjectType>();
+            return this.GetNameRegistry().GetItemsWithName(instanceName).OfType<AttachedObjectType>();
         }
 
         private void RegisterConnector(NetworkLink linkArg)
@@ -933,13 +933,13 @@ namespace App.Facility
             this.Elements2.Add(linkArg);
             this.Links.Add(linkArg);
             linkArg.Parent = this;
-            this.GetNameRegistry().a(linkArg.InstanceName, linkArg);
+            this.GetNameRegistry().Register(linkArg.InstanceName, linkArg);
             this.NotifyElementChanged(linkArg);
         }
 
         public NetworkLink FindConnector(string instanceName)
         {
-            return this.GetNameRegistry().C(instanceName).OfType<NetworkLink>().FirstOrDefault();
+            return this.GetNameRegistry().GetItemsWithName(instanceName).OfType<NetworkLink>().FirstOrDefault();
         }
 
         /// <summary>
@@ -964,7 +964,7 @@ namespace App.Facility
             }
 
             nodeArg.Parent = this;
-            this.GetNameRegistry().a(nodeArg.InstanceName, nodeArg);
+            this.GetNameRegistry().Register(nodeArg.InstanceName, nodeArg);
             if (updateSmartText)
             {
                 nodeArg.propertyGroup.Bz();

@@ -588,7 +588,7 @@ namespace App.Facility
         public void InsertNodeAt(ExternalNode node, int index, IEnumerable<NodeLink> links)
         {
             Nodes.Insert(index, node);
-            GetNameRegistry().a(node.InstanceName, node);
+            GetNameRegistry().Register(node.InstanceName, node);
             foreach (var instance in BX())
             {
                 var connector = new ConnectorState();
@@ -651,7 +651,7 @@ namespace App.Facility
             // After removal the remaining nodes are renumbered so each node's index again matches
             // its position and its slots in the per-node lists.
             Nodes.Remove(node);
-            GetNameRegistry().B(node.InstanceName, node);
+            GetNameRegistry().Unregister(node.InstanceName, node);
             if (node.elementIndex != -1)
             {
                 nodeLocations.RemoveAt(node.elementIndex);

@@ -127,12 +127,6 @@ namespace App.Facility
 
         // The names other pieces of the model use for the same operations.
 
-        internal void a(string name, object item) => Register(name, item);
-
-        internal void B(string name, object item) => Unregister(name, item);
-
-        internal IEnumerable<object> C(string name) => GetItemsWithName(name);
-
         public void Add(string name, object item) => Register(name, item);
 
         public string MakeUniqueName(string name, bool alwaysNumbered) => GetUniqueName(name, alwaysNumbered);
