@@ -51,7 +51,7 @@ namespace App.Definitions
             foreach (var kvp in references)
             {
                 var rowRef = kvp.Value;
-                if (rowRef.Context()?.aM() != false)
+                if (rowRef.Context()?.HasOwner() != false)
                 {
                     continue;
                 }
@@ -780,7 +780,7 @@ namespace App.Definitions
             }
             if (references.TryGetValue(table, out var value))
             {
-                if (value.Context()?.aM() == false && reporter != null)
+                if (value.Context()?.HasOwner() == false && reporter != null)
                 {
                     reporter.ReportError(string.Format(ResourceStrings.aHi(), table.Name, value.RowIndex() + 1), context, runSpace, null);
                 }

@@ -244,7 +244,7 @@ namespace App.Expressions3
                 {
                     var current = this.runSpaces[i];
                     var other = source.runSpaces[i];
-                    current.A(other);
+                    current.CopyFrom(other);
                     this.version += 1;
                 }
                 this.indexCache.Clear();

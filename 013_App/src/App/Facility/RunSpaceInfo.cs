@@ -18,8 +18,6 @@ namespace App.Facility
         /// <summary>HasOwner under the names the row references ask it by: a row no longer owned is not active.</summary>
         public bool IsActive() => HasOwner();
 
-        internal bool aM() => HasOwner();
-
         public override string HierarchicalName
         {
             get
@@ -30,9 +28,6 @@ namespace App.Facility
                 return definition.Table().GetNameResolver().GetHierarchicalName(this.ParentObjectRunSpace2, (ElementRunSpace)this);
             }
         }
-
-        /// <summary>The state copy under the name the run space manager's copy calls it.</summary>
-        internal void A(RunSpaceInfo other) => CopyFrom(other);
 
         internal void CopyFrom(RunSpaceInfo other)
         {
