@@ -290,7 +290,7 @@ namespace App.Facility
             RegulatorBlock runSpace = (RegulatorBlock)instance;
             if (runSpace.BranchCount > 0)
             {
-                return (ExpressionValue)(ElementRunSpace)runSpace.c(0);
+                return (ExpressionValue)(ElementRunSpace)runSpace.GetBranchEntity(0);
             }
             else
                 return ExpressionValue.ElementReferenceValue;
@@ -307,7 +307,7 @@ namespace App.Facility
             {
                 // BranchCount() - 1 is the last 0-based position. The count check above keeps this
                 // from becoming -1.
-                return (ExpressionValue)(ElementRunSpace)runSpace.c(runSpace.BranchCount - 1);
+                return (ExpressionValue)(ElementRunSpace)runSpace.GetBranchEntity(runSpace.BranchCount - 1);
             }
             else
                 return ExpressionValue.ElementReferenceValue;
@@ -333,7 +333,7 @@ namespace App.Facility
                     return ExpressionValue.ElementReferenceValue;
             }
             // Converts the 1-based index to the 0-based position used by c.
-            return (ExpressionValue)(ElementRunSpace)runSpace.c(index - 1);
+            return (ExpressionValue)(ElementRunSpace)runSpace.GetBranchEntity(index - 1);
         }
 
         /// <summary>
@@ -348,7 +348,7 @@ namespace App.Facility
             {
                 for (int index = 0; index < runSpace.BranchCount; index++)
                 {
-                    if (object.ReferenceEquals(runSpace.c(index), runSpaceItem))
+                    if (object.ReferenceEquals(runSpace.GetBranchEntity(index), runSpaceItem))
                     {
                         // Adds 1 so the result uses the same 1-based numbering as ItemAtIndex.
                         return index + 1;
@@ -370,7 +370,7 @@ namespace App.Facility
             {
                 for (int index = 0; index < runSpace.BranchCount; index++)
                 {
-                    if (object.ReferenceEquals(runSpace.c(index), runSpaceItem))
+                    if (object.ReferenceEquals(runSpace.GetBranchEntity(index), runSpaceItem))
                     {
                         return 1;
                     }

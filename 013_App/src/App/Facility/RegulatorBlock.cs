@@ -1488,8 +1488,6 @@ namespace App.Facility
             return branches[index].GetDestination();
         }
 
-        public TravelingEntity c(int index) => GetBranchEntity(index);
-
         private void ClearBranches()
         {
             if (isStopping)
