@@ -81,7 +81,7 @@ namespace App.Expressions3
                 return default(Nullable);
             }
             // The initial date is stored as its span from the base of the run space's time source.
-            return new Nullable(TimeSpanConverter.A(initial.Value - runSpace.r().f()));
+            return new Nullable(TimeSpanConverter.A(initial.Value - runSpace.GetTimeSource().f()));
         }
 
         public bool Equals(Nullable first, Nullable second)

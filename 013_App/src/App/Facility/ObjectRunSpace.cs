@@ -742,8 +742,6 @@ namespace App.Facility
         /// </summary>
         public void RemoveObject(global::AgentModel.Agent2 aa) => this.UnregisterToken(aa);
 
-        /// <summary>The clock of the run this object runs in (GetTimeSource).</summary>
-        public global::AgentStatistics.CalendarCore r() => this.GetTimeSource();
         #endregion
 
         #region Interface Processes

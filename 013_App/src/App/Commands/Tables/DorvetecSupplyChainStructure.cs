@@ -558,17 +558,17 @@ namespace App.Commands.Tables
                 if (_SubItems == null)
                 {
                     _SubItems = new System.Collections.Generic.List<IValueNode>();
-                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "IDNumber", (t) => t.GetId().ToString(), StockReservation.GetTarget().r()));
-                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "Owner", (t) => t.GetTarget().ToString(), StockReservation.GetTarget().r()));
+                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "IDNumber", (t) => t.GetId().ToString(), StockReservation.GetTarget().GetTimeSource()));
+                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "Owner", (t) => t.GetTarget().ToString(), StockReservation.GetTarget().GetTimeSource()));
                     // Optional references are rendered as an empty string when absent instead of
                     // throwing, unlike the other fields which call ToString directly.
-                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "Material", (t) => t.Product?.ToString() ?? string.Empty, StockReservation.GetTarget().r()));
-                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "SiteObject", (t) => t.Details?.ToString() ?? string.Empty, StockReservation.GetTarget().r()));
-                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "BillOfMaterialsGroup", (t) => t.BillOfMaterialsGroup?.ToString() ?? string.Empty, StockReservation.GetTarget().r()));
-                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "BillOfMaterials", (t) => t.BillOfMaterials?.ToString() ?? string.Empty, StockReservation.GetTarget().r()));
-                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "ComponentID", (t) => t.GetReference().ToString(), StockReservation.GetTarget().r()));
-                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "LotID", (t) => t.GetNote().ToString(), StockReservation.GetTarget().r()));
-                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "Quantity", (t) => t.GetQuantity().ToString(), StockReservation.GetTarget().r()));
+                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "Material", (t) => t.Product?.ToString() ?? string.Empty, StockReservation.GetTarget().GetTimeSource()));
+                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "SiteObject", (t) => t.Details?.ToString() ?? string.Empty, StockReservation.GetTarget().GetTimeSource()));
+                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "BillOfMaterialsGroup", (t) => t.BillOfMaterialsGroup?.ToString() ?? string.Empty, StockReservation.GetTarget().GetTimeSource()));
+                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "BillOfMaterials", (t) => t.BillOfMaterials?.ToString() ?? string.Empty, StockReservation.GetTarget().GetTimeSource()));
+                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "ComponentID", (t) => t.GetReference().ToString(), StockReservation.GetTarget().GetTimeSource()));
+                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "LotID", (t) => t.GetNote().ToString(), StockReservation.GetTarget().GetTimeSource()));
+                    _SubItems.Add(new PropertyNode<StockReservation>(StockReservation, "Quantity", (t) => t.GetQuantity().ToString(), StockReservation.GetTarget().GetTimeSource()));
                 }
                 return _SubItems;
             }
