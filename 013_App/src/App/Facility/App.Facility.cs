@@ -971,7 +971,7 @@ namespace App.Facility
 				// Runs after the objects are loaded, so each one can check against the full set.
 				foreach (AttachedObjectType current in this.Model.Elements2)
 				{
-					current.CY();
+					current.ResolveDefinition();
 				}
 			}
 			internal bool ReadItemSections(XmlReader reader)

@@ -64,9 +64,6 @@ namespace App.Facility
             resolvedDefinition = Parent?.GetDefinitionRegistry()?.GetDefinitionByName(definition.Name);
         }
 
-        /// <summary>After the model's objects are loaded, each resolves its definition against the full set.</summary>
-        public void CY() => ResolveDefinition();
-
         /// <summary>
         /// Makes the object an instance of the replacement definition (a definition replaced by
         /// another, as the reference store swaps them): it leaves the old definition's instances for
