@@ -253,7 +253,7 @@ namespace App.Facility
 			DefaultIndex[] defaultIndexArrayCopy = null;
 			var table = element as StateReference;
 			// With no cells, both arrays stay null, and a later restore clears the indices.
-			if (table.Ca()?.Length > 0)
+			if (table.GetIndexExpressions()?.Length > 0)
 			{
 				var indexValues = GetIndexValuesFor(propertyBag);
 
@@ -265,9 +265,9 @@ namespace App.Facility
 				var map = defaultIndexArray.ToDictionary(p => p.Dimension, p => new DefaultIndex(indexValues) { DefaultIndexValue = p.DefaultIndexValue });
 				// Cell i of the instance becomes the default for dimension i + 1. Dimensions
 				// beyond the instance's length keep their earlier value.
-				for (int i = 0; i < table.Ca().Length; i++)
+				for (int i = 0; i < table.GetIndexExpressions().Length; i++)
 				{
-					var value = table.Ca()[i];
+					var value = table.GetIndexExpressions()[i];
 					if (map.ContainsKey(i + 1))
 						map[i + 1].DefaultIndexValue = value.Text;
 					else
@@ -1147,8 +1147,6 @@ namespace App.Facility
 			}
 			return indices.ToArray();
 		}
-
-		public App.Expressions3.IndexExpression[] Ca() => GetIndexExpressions();
 
 		/// <summary>
 		/// The parameter of the state the value names ("Name.Parameter"), as its position among the
