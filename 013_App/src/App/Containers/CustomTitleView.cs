@@ -236,7 +236,7 @@ namespace App.Gauges {
             }
 
             runtimeView = new FacilityRuntime(objectView);
-            runtimeView.A(controller);
+            runtimeView.SetEditorContext(controller);
         }
 
         [System.Runtime.CompilerServices.SpecialName]

@@ -20,11 +20,6 @@ namespace App.Containers
 		}
 
 		/// <summary>
-		/// The project controller the view edits through.
-		/// </summary>
-		public void A(ProjectController controller) => SetEditorContext(controller);
-
-		/// <summary>
 		/// The object view the facility is drawn from.
 		/// </summary>
 		public ObjectView GetPrimaryObjectView() => GetProject() as ObjectView;
