@@ -77,7 +77,7 @@ namespace Commands
 		A(DelegateCache.Instance.SetTertiaryFlag, DelegateCache.Instance.IsQuaternaryFlag, true);
 		if (GetActiveDashboardElement().V() is ObjectView)
 		{
-			(GetActiveDashboardElement().V() as ObjectView).SetAnimationEnabled(GetActiveDashboardElement().y());
+			(GetActiveDashboardElement().V() as ObjectView).SetAnimationEnabled(GetActiveDashboardElement().GetLinkLabelsVisible());
 		}
 	}
 

@@ -15,10 +15,5 @@ namespace App.Containers {
 			this.host = host;
 		}
 
-		/// <summary>
-		/// Whether the view shows its link labels: the setting the link label toggle flips (read as
-		/// the toggle reads it back), which the object view's link animation then follows.
-		/// </summary>
-		public bool y() => GetLinkLabelsVisible();
 	}
 }
