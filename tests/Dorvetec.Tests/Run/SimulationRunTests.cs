@@ -459,6 +459,26 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void Clear_interactive_results_leaves_a_tables_target_with_no_interactive_value()
+        {
+            // A table whose target Enough is Served, at least 5: the run sets its interactive value, Clear Interactive Results takes it away.
+            var controller = NewController();
+            ExperimentRunner model = Build(ProjectFileTests.NewProject(controller).Models[0]);
+            var goals = model.GetFacilityModel().AddNewTable();
+            goals.Name = "Goals";
+            var enough = goals.GetScopeContext().CreateTarget("Enough");
+            ((ITarget)enough).ValueExpression = "Served";
+            ((ITarget)enough).LowerBoundExpression = "5";
+            goals.GetNameStore().GetRows().AddNew();
+            model.RunFast(null);
+            controller.RunCommand(DorvetecCommand.Stop);
+            Assert.True(goals.GetExportTracker().GetResult(0, enough).HasInteractive());
+
+            controller.RunCommand(DorvetecCommand.ClearInteractiveResults);
+            Assert.False(goals.GetExportTracker().GetResult(0, enough).HasInteractive());
+        }
+
+        [Fact]
         public void A_state_statistics_stopping_condition_that_holds_later_in_the_run_stops_the_run_then()
         {
             ExperimentRunner model = NewModel();

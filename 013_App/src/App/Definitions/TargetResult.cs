@@ -373,7 +373,7 @@ namespace App.Definitions {
         /// <summary>
         /// Creates a copy of this <see cref="TargetResult"/> but with no interactive run data
         /// </summary>
-        internal TargetResult WithoutInteractive() => new TargetResult(Target, PlanValue, PlanStatus, UpperBound, LowerBound, PlanBounds, 0, null, TotalValue, NumberBelowLowerBound, NumberAboveUpperBound, NumberInBounds, observations);
+        internal TargetResult WithoutInteractive() => new TargetResult(Target, PlanValue, PlanStatus, UpperBound, LowerBound, PlanBounds, double.NaN, null, TotalValue, NumberBelowLowerBound, NumberAboveUpperBound, NumberInBounds, observations);
 
         /// <summary>
         /// Get the half width and the bounds of the confidence interval as text
