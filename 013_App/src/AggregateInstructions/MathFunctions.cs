@@ -190,10 +190,11 @@ namespace AggregateInstructions {
                     errorReporter.ReportError(AddInContexts.ResourceStrings.nf(), context, objectRunSpace, elementRunSpace);
                 }
                 double digitsNumber = digitsValue.GetNumber();
-                // Math.Round accepts 0 to 15 digits. An out-of-range value is reported, but
-                // execution still continues to the conversion below.
+                // Math.Round accepts 0 to 15 digits. An out-of-range value is reported, and the
+                // value below it is left unrounded.
                 if (double.IsNaN(digitsNumber) || double.IsInfinity(digitsNumber) || digitsNumber < 0.0 || digitsNumber > 15.0) {
                     errorReporter.ReportError(AddInContexts.ResourceStrings.nf(), context, objectRunSpace, elementRunSpace);
+                    return App.ModelHelper.Handle.Zero;
                 }
                 // Convert.ToInt32 rounds to the nearest integer, with ties going to the even
                 // value, so 2.5 becomes 2.

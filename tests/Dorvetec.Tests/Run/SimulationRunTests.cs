@@ -500,6 +500,21 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void A_repeating_table_schedule_whose_interval_rounds_to_more_digits_than_it_takes_reports_the_error_and_keeps_the_interval_unrounded()
+        {
+            ExperimentRunner model = NewModel();
+            var schedule = new DorvetecApp::App.Experimentation.TableSchedule(model.GetFacilityModel());
+            schedule.SetRepeating(true);
+            schedule.RepeatingIntervalSize = "Math.Round(2.5, 16)";
+            var errors = new System.Collections.Generic.List<string>();
+            model.Dtf = (time, context, instance, property, message, element) => errors.Add(message);
+            model.RunFast(null);
+
+            Assert.Equal(System.TimeSpan.FromHours(2.5), schedule.GetCycleLength(null, model.ActiveModel.GetRootRunSpace()));
+            Assert.Single(errors);
+        }
+
+        [Fact]
         public void The_windows_Run_button_runs_a_model_with_no_end_while_the_window_takes_its_messages_so_Pause_Run_and_Stop_work()
         {
             Views.ViewFactoryTests.InWindow(window =>
