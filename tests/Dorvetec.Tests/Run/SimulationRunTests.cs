@@ -71,6 +71,18 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void A_profiled_runs_sample_closing_a_fast_period_is_not_flagged_animated()
+        {
+            var recorder = new DorvetecApp::App.Collections.PerformanceRecorder();
+            var clock = new CalendarCore(new System.DateTime(2000, 1, 1), new System.DateTime(2000, 1, 2), false, () => false, CalendarCore.QueueContents.dpf);
+            var monitor = new DorvetecApp::Resources.PerformanceMonitor(null, () => 0.0);
+            recorder.ChangeState(ExperimentRunner.ModelItem.Fast, clock, monitor);
+            recorder.ChangeState(ExperimentRunner.ModelItem.Interactive, clock, monitor);
+
+            Assert.False(recorder.Records().Last().IsAnimated);
+        }
+
+        [Fact]
         public void A_run_paused_at_three_hours_steps_one_event_resumes_to_its_end_and_stops()
         {
             ExperimentRunner model = NewModel();

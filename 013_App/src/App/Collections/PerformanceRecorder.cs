@@ -124,13 +124,13 @@ namespace App.Collections
 		}
 
 		/// <summary>
-		/// A state change closes the current period with a sample under the new state, so the flag
-		/// reflects the state after the change.
+		/// A state change closes the current period with a sample under the old state, so the flag
+		/// reflects the state the period ran in.
 		/// </summary>
 		public void ChangeState(ExperimentRunner.ModelItem state, CalendarCore executive, PerformanceMonitor callBacks)
 		{
-			this.state = state;
 			this.RecordSample(executive, callBacks);
+			this.state = state;
 		}
 	}
 }
