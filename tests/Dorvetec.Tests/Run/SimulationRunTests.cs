@@ -427,6 +427,51 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void A_newcomer_ranked_above_the_head_of_a_two_way_links_entry_queue_enters_ahead_of_it_under_largest_value_first()
+        {
+            // Nodes A and B 1400 m apart (1000 s at 1.4 m/s) joined by a two-way link whose entry
+            // queue ranks by the time of entry, largest first; one-way links of 14 m lead on from B
+            // to C and from A to Y. An entity sent A to C at 0 holds the two-way link forward; one
+            // sent B to Y at 0.05 waits in its entry queue; one sent A to C at 0.1 ranks above it,
+            // so it follows the first onto the link and reaches C 1010 s after 0.1.
+            var controller = NewController();
+            controller.RunCommand(DorvetecCommand.NewProject);
+            controller.GetProjectContext().A().CreateFirstModel(null);
+            controller.RunCommand(DorvetecCommand.AddNewNodeModel);
+            ExperimentRunner model = controller.GetProjectContext().A().Models.Single(m => m.Name == "Model1");
+            var classes = controller.GetProjectContext().A().Models.Select(m => m.GetFacilityModel()).ToList();
+            FacilityModel facility = model.GetFacilityModel(), nodeClass = classes.OfType<NodeObject>().Single();
+            nodeClass.GetStates().Add(new StateVariable2("EnteredAt", false, false));
+            FlowBuilder.StartBuilder(nodeClass, DorvetecApp::Dorvetec.ObjectClass.Node, (int)DorvetecApp::Dorvetec.Containers.NodeInterfaceProcess.OnEntered, ElementScope.Private, null).Begin
+                .Assign("EnteredAt", "Run.TimeNow").End();
+            var objects = (IIntelligentObjects)facility;
+            string[] nodes = new[] { -14, 0, 1400, 1414 }.Select(x => objects.CreateObject(nodeClass.Name, new FacilityLocation(x, 0, 0)).ObjectName).ToArray();
+            string y = nodes[0], a = nodes[1], b = nodes[2], c = nodes[3];
+            NetworkLink Link(string from, string to) => facility.AddConnector(LinkElement.GetFromContext(controller.GetServices()), facility.Connectors.Single(n => n.Name == from), facility.Connectors.Single(n => n.Name == to), ElementScope.Public);
+            var twoWay = (IPropertyObject)Link(a, b);
+            Link(b, c);
+            Link(a, y);
+            twoWay.Properties["Type"].Value = "Bidirectional";
+            twoWay.Properties["EntryRankingRule"].Value = "LargestValueFirst";
+            twoWay.Properties["EntryRankingExpression"].Value = "Run.TimeNow";
+            string entity = objects.CreateObject(classes.OfType<EntityDefinition>().Single().Name, new FacilityLocation(0, 0, 0)).ObjectName;
+            FlowBuilder.StartBuilder(facility, DorvetecApp::Dorvetec.ObjectClass.Object, (int)DorvetecApp::Dorvetec.Containers.ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Create(entity).BranchTo(created => created.SetNode(c).Transfer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, a).GoTo("End"))
+                .Delay("0.05")
+                .Create(entity).BranchTo(created => created.SetNode(y).Transfer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, b).GoTo("End"))
+                .Delay("0.05")
+                .Create(entity).BranchTo(created => created.SetNode(c).Transfer(Dorvetec.DorvetecEnums.TransferFromType.FreeSpace, Dorvetec.DorvetecEnums.TransferToType.Node, a).GoTo("End"))
+                .Label("End")
+                .Delay("0")
+                .End();
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 2;
+            model.RunFast(null);
+
+            Assert.Equal(0.1 + 1010 / 3600.0, System.Convert.ToDouble(((ObjectRunSpace)facility.FindElements2(c).Single().GetRunSpace(model.ActiveModel.GetRootRunSpace())).StateRunSpaces.Single(state => state.Name == "EnteredAt").ExportTableValue()), 6);
+        }
+
+        [Fact]
         public void A_link_longer_than_the_gap_between_arrivals_holds_several_entities_at_once()
         {
             // Each entity takes two hours along the 14,400 metres, one entering every hour once the

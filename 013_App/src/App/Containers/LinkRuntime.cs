@@ -775,11 +775,11 @@ internal class LinkRuntime : BreakpointRunSpace
                                             double tRank = (double)link.GetReverseDistanceSource().F(inputs, ParentObjectRunSpace2);
                                             double sRank = this.GetNameWithDisplay().GetItemList().First().GetOrderingRank();
 
-                                            // Example: HighestRankFirst, newcomer rank 3 and head
-                                            // rank 5 gives 3 < 5, so the newcomer is admitted.
+                                            // Example: HighestRankFirst, newcomer rank 7 and head
+                                            // rank 5 gives 7 > 5, so the newcomer is admitted.
                                             return this.GetNameWithDisplay().GetItemList().Ranking() == Dorvetec.DorvetecEnums.QueueRanking.LargestValueFirst
-                                                ? tRank < sRank
-                                                : tRank > sRank;
+                                                ? tRank > sRank
+                                                : tRank < sRank;
                                         }
                                     }
                                 }
