@@ -221,8 +221,8 @@ internal static class AssemblyLoader
 				return false;
 			}
 
-		    // Subject must name the expected publisher
-		    if (!certificate.Subject.Contains("Contoso"))
+		    // Subject's common name must be the expected publisher
+		    if (certificate.GetNameInfo(X509NameType.SimpleName, false) != "Contoso")
 		    {
 			    if (log != null)
 			    {
