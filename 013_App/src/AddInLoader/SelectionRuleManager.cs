@@ -427,7 +427,8 @@ internal static class AssemblyLoader
 				return null;
 			}
 
-			return blob; // PKCS#7 / CMS SignedData DER
+			// PKCS#7 / CMS SignedData DER, without the zero bytes that pad the entry to 8 bytes
+			return new Org.BouncyCastle.Asn1.Asn1InputStream(blob).ReadObject().GetEncoded();
 		}
 	}
 
