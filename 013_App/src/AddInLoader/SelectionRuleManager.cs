@@ -108,12 +108,22 @@ internal static class AssemblyLoader
 	{
 		try
 		{
-			// extract certificate - this does not verify the signature
 			if (log != null)
 			{
 				log.LogMessage("Checking '" + path + "' for valid signature...");
 			}
 
+			// the signature must verify and its digest must be that of the file as it is now
+			if (!IsSignedContentIntact(path))
+			{
+				if (log != null)
+				{
+					log.LogMessage($"Signature of '{path}' does not match its content. Rejecting '{path}'.");
+				}
+				return false;
+			}
+
+			// extract certificate - this does not verify the signature, which was verified above
 			X509Certificate2 certificate;
 			try
 			{
@@ -277,6 +287,46 @@ internal static class AssemblyLoader
 		}
 
 		return null;
+	}
+
+	/// <summary>
+	/// True when every signer of the file's signature verifies with its certificate and the digest
+	/// that they sign is the digest of the file, which leaves out the checksum, the certificate table
+	/// entry and the certificate table.
+	/// </summary>
+	private static bool IsSignedContentIntact(string path)
+	{
+		byte[] blob = ReadSignatureBlob(path);
+		if (blob == null)
+			return false;
+
+		var cms = new Org.BouncyCastle.Cms.CmsSignedData(blob);
+		var signers = cms.GetSignerInfos().GetSigners();
+		if (signers.Count == 0)
+			return false;
+		foreach (Org.BouncyCastle.Cms.SignerInformation signer in signers)
+		{
+			var cert = cms.GetCertificates().EnumerateMatches(signer.SignerID).FirstOrDefault();
+			if (cert == null || !signer.Verify(cert))
+				return false;
+		}
+
+		// The signed content is a sequence whose second element holds the file's digest.
+		var digestInfo = Org.BouncyCastle.Asn1.X509.DigestInfo.GetInstance(
+			Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(
+				Org.BouncyCastle.Asn1.Cms.SignedData.GetInstance(cms.ContentInfo.Content).EncapContentInfo.Content)[1]);
+		var digest = Org.BouncyCastle.Security.DigestUtilities.GetDigest(digestInfo.DigestAlgorithm.Algorithm);
+
+		byte[] file = File.ReadAllBytes(path);
+		int optionalHeaderStart = BitConverter.ToInt32(file, 60) + 24;
+		int checksumStart = optionalHeaderStart + 64;
+		int certDirStart = optionalHeaderStart + (BitConverter.ToUInt16(file, optionalHeaderStart) == 0x20B ? 112 : 96) + 32;
+		int certTableStart = BitConverter.ToInt32(file, certDirStart);
+		digest.BlockUpdate(file, 0, checksumStart);
+		digest.BlockUpdate(file, checksumStart + 4, certDirStart - checksumStart - 4);
+		digest.BlockUpdate(file, certDirStart + 8, certTableStart - certDirStart - 8);
+		return Org.BouncyCastle.Utilities.Arrays.FixedTimeEquals(
+			Org.BouncyCastle.Security.DigestUtilities.DoFinal(digest), digestInfo.GetDigest());
 	}
 
 	private static byte[] ReadSignatureBlob(string filePath, ILogSink log = null)
