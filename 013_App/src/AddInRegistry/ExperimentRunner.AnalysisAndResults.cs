@@ -987,8 +987,8 @@ namespace AddInRegistry
 			if (String.IsNullOrEmpty(aa))
 				return null;
 
-			// The saved name is the model id encrypted with aa used as the password, so the same
-			// model and password always give the same text.
+			// The saved name is the model id encrypted with aa used as the password; it is checked
+			// by decrypting it with the password given.
 			var lg = Encrypt(GetFacility().GetModelId().ToString(), aa);
 			SaveTo(lg);
 			return lg;
@@ -1129,6 +1129,16 @@ namespace AddInRegistry
 		private const int EncryptionKeyLength = 32;
 
 		/// <summary>
+		/// Marks text that Encrypt writes as a random salt and IV followed by the ciphertext, with the
+		/// key drawn from the password and that salt; DecryptString reads text without it the earlier
+		/// way, salted by the password length with the IV drawn from the password.
+		/// </summary>
+		private const string SaltedPrefix = "2$";
+
+		/// <summary>The rounds of the password derivation of salted text.</summary>
+		private const int KeyDerivationIterations = 10000;
+
+		/// <summary>
 		///    <para>Encrypt a string using the provided password</para>
 		/// </summary>
 		public static String Encrypt(String aa, String Password = null)
@@ -1138,19 +1148,21 @@ namespace AddInRegistry
 
 			using (var rijndaelManaged = new System.Security.Cryptography.RijndaelManaged())
 			{
-				// The salt is the ASCII text of the password length. For example, an 8-character
-				// password gives the salt bytes of "8", so passwords of equal length share a salt.
+				// Each call draws a new random salt, and the cipher's IV is random too, so equal
+				// values and passwords give different text. Salt and IV are written before the
+				// ciphertext for DecryptString.
 				var bytes = System.Text.Encoding.Unicode.GetBytes(aa);
-				var bytes2 = System.Text.Encoding.ASCII.GetBytes(Password.Length.ToString());
-				var passwordDeriveBytes = new System.Security.Cryptography.PasswordDeriveBytes(Password, bytes2);
-				// The key and the IV are drawn from the same derivation, so the key must be taken
-				// first. Changing the order or EncryptionKeyLength makes earlier output impossible
-				// to decrypt.
-				using (var cryptoTransform = rijndaelManaged.CreateEncryptor(passwordDeriveBytes.GetBytes(EncryptionKeyLength), passwordDeriveBytes.GetBytes(16)))
+				var bytes2 = new byte[16];
+				using (var random = System.Security.Cryptography.RandomNumberGenerator.Create())
+					random.GetBytes(bytes2);
+				using (var passwordDeriveBytes = new System.Security.Cryptography.Rfc2898DeriveBytes(Password, bytes2, KeyDerivationIterations))
+				using (var cryptoTransform = rijndaelManaged.CreateEncryptor(passwordDeriveBytes.GetBytes(EncryptionKeyLength), rijndaelManaged.IV))
 				{
 					MemoryStream memoryStream;
 					using (memoryStream = new MemoryStream())
 					{
+						memoryStream.Write(bytes2, 0, bytes2.Length);
+						memoryStream.Write(rijndaelManaged.IV, 0, rijndaelManaged.IV.Length);
 						System.Security.Cryptography.CryptoStream cryptoStream;
 						using (cryptoStream = new System.Security.Cryptography.CryptoStream(memoryStream, cryptoTransform, System.Security.Cryptography.CryptoStreamMode.Write))
 						{
@@ -1161,7 +1173,7 @@ namespace AddInRegistry
 							var array = memoryStream.ToArray();
 						    cryptoStream.Close();
 						    memoryStream.Close();
-							return Convert.ToBase64String(array);
+							return SaltedPrefix + Convert.ToBase64String(array);
 						}
 					}
 				}

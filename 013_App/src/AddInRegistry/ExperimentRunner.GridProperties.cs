@@ -11,13 +11,24 @@ namespace AddInRegistry {
                 Password = global::Parsing.StringHolder.ComposedValue;
             }
             using (System.Security.Cryptography.RijndaelManaged encryptor = new System.Security.Cryptography.RijndaelManaged()) {
-                byte[] rawData = System.Convert.FromBase64String(encrypted);
-                byte[] passwordBytes = System.Text.Encoding.ASCII.GetBytes(Password.Length.ToString());
-                System.Security.Cryptography.PasswordDeriveBytes passPhrase = new System.Security.Cryptography.PasswordDeriveBytes(Password, passwordBytes);
+                // Salted text holds its salt and IV before the ciphertext; earlier text is salted by
+                // the password length, and its key and IV are drawn from the password in that order.
+                bool salted = encrypted.StartsWith(SaltedPrefix, System.StringComparison.Ordinal);
+                byte[] rawData = System.Convert.FromBase64String(salted ? encrypted.Substring(SaltedPrefix.Length) : encrypted);
+                int dataStart = salted ? 32 : 0;
+                byte[] passwordBytes = salted ? new byte[16] : System.Text.Encoding.ASCII.GetBytes(Password.Length.ToString());
+                byte[] iv = new byte[16];
+                if (salted) {
+                    System.Buffer.BlockCopy(rawData, 0, passwordBytes, 0, 16);
+                    System.Buffer.BlockCopy(rawData, 16, iv, 0, 16);
+                }
+                System.Security.Cryptography.DeriveBytes passPhrase = salted
+                    ? new System.Security.Cryptography.Rfc2898DeriveBytes(Password, passwordBytes, KeyDerivationIterations)
+                    : (System.Security.Cryptography.DeriveBytes)new System.Security.Cryptography.PasswordDeriveBytes(Password, passwordBytes);
 
-                System.Security.Cryptography.ICryptoTransform decryptor = encryptor.CreateDecryptor(passPhrase.GetBytes(EncryptionKeyLength), passPhrase.GetBytes(16));
+                System.Security.Cryptography.ICryptoTransform decryptor = encryptor.CreateDecryptor(passPhrase.GetBytes(EncryptionKeyLength), salted ? iv : passPhrase.GetBytes(16));
                 try {
-                    using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream(rawData)) {
+                    using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream(rawData, dataStart, rawData.Length - dataStart)) {
                         System.Security.Cryptography.CryptoStream cryptoStream = new System.Security.Cryptography.CryptoStream(memoryStream, decryptor, System.Security.Cryptography.CryptoStreamMode.Read);
 
                         // Since at this point we don't know what the size of decrypted data

@@ -283,5 +283,15 @@ namespace Dorvetec.Tests.Project
                 string.Format(DorvetecApp::App.Support2.LocalizedStrings.FailedToLoadFile_UnknownExtension(), notes) }, messages);
             Assert.Null(withHost.GetProjectContext().A());
         }
+
+        [Fact]
+        public void A_value_encrypted_twice_with_one_password_gives_two_texts_that_both_decrypt_as_does_text_written_the_earlier_way()
+        {
+            string first = ExperimentRunner.Encrypt("Line 4 password", "model password"), second = ExperimentRunner.Encrypt("Line 4 password", "model password");
+            Assert.NotEqual(first, second);
+            Assert.Equal("Line 4 password", ExperimentRunner.Decrypt(first, "model password"));
+            Assert.Equal("Line 4 password", ExperimentRunner.Decrypt(second, "model password"));
+            Assert.Equal("Line 4 password", ExperimentRunner.Decrypt("AAf+OdQzo2uInT6R3gvhOJQAXoz2NHAjRM64BVB/GD8=", "model password"));
+        }
     }
 }
