@@ -224,9 +224,9 @@ namespace AgentModel
         }
 
         /// <summary>
-        /// Returns true only when the run was halted here. It returns false when no break applies,
-        /// and also when the halt request itself returns true. In that second case
-        /// ScheduleActivation is deferred to resume the token.
+        /// Returns true when the run was halted here, so the caller stops the token; it returns
+        /// false when no break applies. On a halt, ScheduleActivation is deferred to resume the
+        /// token when the run goes on.
         /// </summary>
         public bool TryTriggerBreakpoint(TokenRunSpace thisToken, ObjectRunSpace parentRunSpace)
         {
@@ -254,9 +254,9 @@ namespace AgentModel
                 // The lambda is given to RequestHalt and runs later, not at this point.
                 if (thisToken.GetTimeSource().RequestHalt(() => ScheduleActivation(thisToken), breakpoint))
                 {
-                    return false;
+                    return true;
                 }
-                return true;
+                return false;
             }
 
             return false;

@@ -288,6 +288,23 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void An_entity_halted_by_a_breakpoint_on_a_node_goes_on_once_the_run_resumes_and_is_destroyed_once()
+        {
+            // The source's output node holds a breakpoint: the run halts as the entity of 0 hours
+            // comes to it, and run on, takes the entity along the link to be destroyed at 0.1 hours.
+            ExperimentRunner model = Linked(NewController(), null, ("Source", 0), ("Sink", 720));
+            model.GetFacilityModel().Connectors.Single(node => node.Name == "Output@Source1").SetBreakpoint();
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 0.5;
+            model.RunFast(null);
+            Assert.Equal(0.0, Clock(model).CurrentTime(), 9);
+
+            model.RunFast(null);
+            Assert.Equal(0.5, Clock(model).CurrentTime(), 9);
+            Assert.Equal(1.0, Destroyed(model));
+        }
+
+        [Fact]
         public void A_travel_step_takes_an_entity_of_a_new_project_straight_to_its_destination_at_its_speed()
         {
             // New's project with the standard library, its first model as New makes it: as the run

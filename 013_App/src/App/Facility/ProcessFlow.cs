@@ -1022,7 +1022,7 @@ namespace App.Facility
 
 		/// <summary>
 		/// When the time source accepts the deferral, the token is queued to restart later and the
-		/// caller keeps going without halting.
+		/// caller stops it here without asking for another halt.
 		/// </summary>
 		private bool TryDeferToken(TokenRunSpace token, object state)
 		{
@@ -1051,7 +1051,7 @@ namespace App.Facility
 				&& this.CanInterrupt)
 			{
 				if (this.TryDeferToken(token, null))
-					return false;
+					return true;
 
 				// The halted token goes on from its step when the run resumes.
 				this.GetTimeSource().RequestHalt(() => this.QueueTokenStart(token));
@@ -1065,7 +1065,7 @@ namespace App.Facility
 				&& this.CanInterrupt)
 			{
 				if (this.TryDeferToken(token, null))
-					return false;
+					return true;
 
 				this.GetTimeSource().RequestHalt(null);
 				if (this.TraceFlag && !string.IsNullOrEmpty(this.GetRunSpaceContext().GetModelObject().HaltReason))
@@ -1087,7 +1087,7 @@ namespace App.Facility
 				if (this.GetTimeSource().IsPauseRequested())
 				{
 					if (this.TryDeferToken(token, null))
-						return false;
+						return true;
 
 					return true;
 				}
@@ -1110,7 +1110,7 @@ namespace App.Facility
 							}
 
 							if (this.TryDeferToken(token, nextStep.Breakpoint))
-								return false;
+								return true;
 
 							// The run halts here; the token goes on from this step, past its
 							// breakpoint, when the run resumes.
