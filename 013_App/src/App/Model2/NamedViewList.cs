@@ -37,7 +37,7 @@ namespace App.Model2
             // call runs.
             var removed = this[index];
             base.RemoveItem(index);
-            view.OnViewAdded(removed);
+            view.OnViewDeleted(removed);
         }
     }
 }
