@@ -103,6 +103,15 @@ namespace Dorvetec.Tests.Model
         }
 
         [Fact]
+        public void A_network_reference_saved_with_a_translated_no_network_value_before_version_88_loads_as_no_network()
+        {
+            var network = new DorvetecApp::App.Elements.ElementReferenceProperty("Network", typeof(DorvetecApp::App.Inventory.NetworkElementInstance));
+            var context = new LoadContext(new ModelContext(), LoadContext.ExperimentFormat.Default) { FileVersion = 80 };
+
+            Assert.Equal("No Network", network.GetPropertyValueFixup(context, "Pas de réseau (espace libre)"));
+        }
+
+        [Fact]
         public void A_renamed_property_is_found_by_its_new_name_and_cannot_take_a_name_in_use()
         {
             var definitions = ServerProperties();

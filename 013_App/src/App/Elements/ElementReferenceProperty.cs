@@ -540,7 +540,8 @@ internal class ElementReferenceProperty : App.Model.PropertyDefinition, GalteZa.
 			case "Pas de réseau (espace libre)":
 			case "いいえネットワーク（フリースペース）":
 			case "没有网络（自由空间）":
-				return "No Network (Free Space)";
+				value = "No Network (Free Space)";
+				break;
 			}
 		}
 		// Runs after the localized mapping above, so a value translated by that step is also
