@@ -241,6 +241,18 @@ namespace Dorvetec.Tests.Definitions
             Assert.Equal(DorvetecApp::App.Properties.NumericPropertyDefinition.NumericPropertyUnitType.Length, speed.GetUnitType());
         }
 
+        [Fact]
+        public void A_unit_set_through_the_default_unit_of_no_definitions_leaves_the_default_unit_as_it_was()
+        {
+            var speed = new DorvetecApp::App.Properties.NumericPropertyDefinition("Speed", DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType.Real);
+            new PropertyDefinitionSet("Vehicle").Add(speed);
+            speed.SetUnitType(DorvetecApp::App.Properties.NumericPropertyDefinition.NumericPropertyUnitType.Length);
+
+            ((GalteZa.ILengthUnit)speed.GetDefaultUnit(null)).Length = GalteZa.LengthUnit.Feet;
+
+            Assert.Equal(0, speed.GetDefaultUnitSubType());
+        }
+
         // An edit that counts its undos.
         private sealed class CountedEdit : IUndoableAction
         {

@@ -369,9 +369,8 @@ namespace App.Properties
             }
             else
             {
-                // The owner is dereferenced here before the null check below, so a null owner
-                // throws at this line rather than skipping the registration.
-                owner.dvF[dup].SetDefaultUnitSubType(value);
+                // A null owner has no override to set, so both steps are skipped.
+                owner?.dvF[dup].SetDefaultUnitSubType(value);
                 if (owner != null)
                 {
                     // Register owner-specific version
