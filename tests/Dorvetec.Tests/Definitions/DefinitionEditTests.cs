@@ -253,6 +253,22 @@ namespace Dorvetec.Tests.Definitions
             Assert.Equal(0, speed.GetDefaultUnitSubType());
         }
 
+        [Fact]
+        public void Updating_a_classs_defaults_from_an_object_takes_the_objects_expression_value()
+        {
+            AddInDataSource project = NewProject();
+            FacilityModel definition = project.Models[1].GetFacilityModel();
+            var time = new DorvetecApp::App.Storage.ExpressionPropertyDefinition("Time") { DefaultString = "1" };
+            UndoManager actions = controller.GetProjectContext().AppActions;
+            actions.Do(new DorvetecApp::App.ResourceLogs.PropertySource.AddPropertyAction(controller, definition.Bw(), time));
+            AttachedObjectType placed = Drop(project, definition);
+            ((GalteZa.IIntelligentObject)placed).Properties["Time"].Value = "3";
+
+            actions.Do(new DorvetecApp::App.EditHelpers.RunWithSessionCommand(controller, null, placed));
+
+            Assert.Equal("3", time.DefaultString);
+        }
+
         // An edit that counts its undos.
         private sealed class CountedEdit : IUndoableAction
         {

@@ -791,10 +791,10 @@ namespace App.Properties
             var baseValue = base.LoadDefaultValueFrom(defaultValue, requester);
 
             var cnum = defaultValue as NumericProperty;
-            // A value equal to its default leaves every subtype untouched. The tuple returned uses
-            // -1 and a null requester so that RestoreDefaultValue skips the subtype step and only
-            // restores the base data.
-            if (cnum.GetIntegerValue() == cnum.GetDefaultIntegerValue())
+            // A value of another kind than NumericProperty, or one equal to its default, leaves
+            // every subtype untouched. The tuple returned uses -1 and a null requester so that
+            // RestoreDefaultValue skips the subtype step and only restores the base data.
+            if (cnum == null || cnum.GetIntegerValue() == cnum.GetDefaultIntegerValue())
             {
                 return Tuple.Create<int, int, PropertyDefinitionSet, object>(-1, -1, null, baseValue);
             }
