@@ -21,6 +21,23 @@ namespace Dorvetec.Tests.Model
         }
 
         [Fact]
+        public void Undoing_a_default_taken_from_an_object_that_names_a_state_without_an_index_keeps_the_default_indices()
+        {
+            var definitions = new PropertyDefinitionSet("Server");
+            var level = new DorvetecApp::App.Facility.StateReferenceProperty("Level");
+            definitions.Add(level);
+            DefaultIndexCollection indices = level.GetIndexValuesFor(definitions);
+            indices.Add(new DefaultIndex(indices) { DefaultIndexValue = "2" });
+            var row = new TableRow(definitions, null, null, 0);
+            row["Level"].StringValue = "Levels";
+
+            level.RestoreDefaultValue(level.LoadDefaultValueFrom(row["Level"], definitions));
+
+            Assert.Equal(1, indices.Count);
+            Assert.Equal("2", indices[0].DefaultIndexValue);
+        }
+
+        [Fact]
         public void A_states_dimension_sizes_are_kept_when_its_dimension_count_is_chosen_again()
         {
             var state = new StateVariable2("Levels", false, false);

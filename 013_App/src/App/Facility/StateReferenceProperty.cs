@@ -252,7 +252,7 @@ namespace App.Facility
 			DefaultIndex[] defaultIndexArray = null;
 			DefaultIndex[] defaultIndexArrayCopy = null;
 			var table = element as StateReference;
-			// With no cells, both arrays stay null, and a later restore clears the indices.
+			// With no cells, both arrays stay null, and a later restore leaves the indices as they are.
 			if (table.GetIndexExpressions()?.Length > 0)
 			{
 				var indexValues = GetIndexValuesFor(propertyBag);
@@ -304,10 +304,10 @@ namespace App.Facility
 
 				// Replace the current indices with the saved ones.
 				var actualIndices = GetIndexValuesFor(propertyBag);
-				// A null saved array leaves the collection empty rather than unchanged.
-				actualIndices.Clear();
+				// A null saved array leaves the collection unchanged.
 				if (indices != null)
 				{
+					actualIndices.Clear();
 					actualIndices.AddRange(indices);
 				}
 
