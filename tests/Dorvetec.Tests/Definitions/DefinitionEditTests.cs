@@ -269,6 +269,18 @@ namespace Dorvetec.Tests.Definitions
             Assert.Equal("3", time.DefaultString);
         }
 
+        [Fact]
+        public void An_activitys_comparison_expression_is_offered_for_the_same_or_different_duration_and_not_for_a_specific_one()
+        {
+            AddInDataSource project = NewProject();
+            var activity = (DorvetecApp::App.Inventory.ActivityElement)project.Models[0].GetFacilityModel().CreateElement(
+                DorvetecApp::App.Elements.ElementDefinitionBase.GetDefinition<DorvetecApp::App.Inventory.ActivityDefinition>(project.ay()), "Cutting", DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public);
+
+            Assert.False(activity.GetComparisonExpression().bH());
+            activity.GetDurationType().HXJ = "ChangeDependent";
+            Assert.True(activity.GetComparisonExpression().bH());
+        }
+
         // An edit that counts its undos.
         private sealed class CountedEdit : IUndoableAction
         {

@@ -59,9 +59,10 @@ namespace App.Inventory
 				SwitchProperty = durationTypeDef
 			};
 			comparisonExpressionDef.SetSwitchValue( 0 );
-			// With Equal, the comparison expression stays tied to switch value 0 like Duration, not
-			// to the other duration types.
-			comparisonExpressionDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.Equal;
+			// With NotEqual, the comparison expression shows for every duration type but the
+			// specific one (switch value 0): the same/different pair and the changeover matrix
+			// compare its values.
+			comparisonExpressionDef.SwitchNumericCondition = Dorvetec.DorvetecEnums.SwitchNumericConditions.NotEqual;
 
 			ExpressionPropertyDefinition durationIfSameDef = new ExpressionPropertyDefinition( "DurationIfSame" )
 			{
