@@ -241,6 +241,31 @@ namespace Dorvetec.Tests.Views
         }
 
         [Fact]
+        public void A_thin_line_of_a_camera_relative_scene_is_hit_where_a_ray_crosses_it()
+        {
+            MainWindowTests.OnWindowThread(() =>
+            {
+                using (var form = new Form { ClientSize = new System.Drawing.Size(800, 600) })
+                {
+                    var view3D = new View3DControl { Dock = DockStyle.Fill };
+                    form.Controls.Add(view3D);
+                    form.Show();
+                    var engine = new RenderEngine(new WindowHost(form), new InputControllerFactory());
+                    var scene = new SceneDisplay(engine, new ChartHostFactory(engine), false, HostKind.Standard, true);
+                    view3D.ViewportWidth().A(scene, null);
+                    var line = (DorvetecApp::App.Elements2.Polyline)scene.CreateLine();
+                    line.SetVertices(new[] { new Vector3(0, 0, 0), new Vector3(10, 0, 0) });
+                    // Once drawn, the line's points are kept relative to a node of its own, at their mean (105, 0, 0).
+                    line.SetVertices(new[] { new Vector3(100, 0, 0), new Vector3(110, 0, 0) });
+
+                    SceneDisplay.HitResult hit = line.IntersectedBy(new Ray(new Vector3(102, 10, 0), Vector3.NEGATIVE_UNIT_Y), view3D.ViewportWidth().ViewportObject);
+                    Assert.True(hit.IsHit);
+                    Assert.Equal(0, (hit.HitPoint - new Vector3(102, 0, 0)).Length, 6);
+                }
+            });
+        }
+
+        [Fact]
         public void A_path_smoothed_for_its_repeated_objects_runs_along_each_span_after_a_repeated_point()
         {
             // Points at x 0, 0, 10 and 20: the curve runs from 0 to 10 as well as from 10 to 20.

@@ -913,9 +913,12 @@ namespace App.Elements2
 						lineExtent = ( this.thickness_ / 2 ) + CameraGeometry.PixelsToWorldDistance( SMALL_HIT_EXTENT_PIXELS, points.Select( skipParentTranslation ), vp );
 					}
 
+					// The ray is in world space, so points kept relative to the instance node are
+					// tested at their world positions.
+					IList<ST.Vector3> worldPoints = parentSceneNodeForInstances_ == null ? points : points.Select( skipParentTranslation ).ToList();
 					for ( int i = 0; i < points.Count - 1; ++i )
 					{
-						if ( CameraGeometry.ClosestPointsOnRay( ray, points[i], points[i + 1] ).distToSegment <= lineExtent )
+						if ( CameraGeometry.ClosestPointsOnRay( ray, worldPoints[i], worldPoints[i + 1] ).distToSegment <= lineExtent )
 						{
 							AldaLix.Vector3 mydir = ( points[i + 1] - points[i] );
 
@@ -924,7 +927,7 @@ namespace App.Elements2
 							AldaLix.Vector3 cp = ( -ray.Direction ).CrossProduct( mydir.NormalisedCopy );
 							AldaLix.Vector3 normalToLine = mydir.CrossProduct( cp.NormalisedCopy );
 
-							var res = ray.Intersects( new AldaLix.Plane( normalToLine, points[i] ) );
+							var res = ray.Intersects( new AldaLix.Plane( normalToLine, worldPoints[i] ) );
 							if ( res.first )
 							{
 								return new SceneDisplay.HitResult( (IList<IDrawingElement>)null, 0, ray.GetPoint( res.second ) );
