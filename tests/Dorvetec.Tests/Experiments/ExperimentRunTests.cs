@@ -137,6 +137,24 @@ namespace Dorvetec.Tests.Experiments
         }
 
         [Fact]
+        public void A_control_renamed_inside_nested_edits_reaches_the_scenario_grid_when_the_outermost_edit_ends()
+        {
+            ExperimentRunner model = SimulationRunTests.NewModel();
+            Experiment2 experiment = NewExperiment("Served", model);
+            var changes = new System.Collections.Generic.List<System.ComponentModel.ListChangedType>();
+            ((System.ComponentModel.IBindingList)experiment).ListChanged += (sender, e) => changes.Add(e.ListChangedType);
+
+            experiment.BeginEdit();
+            experiment.BeginEdit();
+            model.GetFacilityModel().Bw()["Increment"].Name = "Step";
+            experiment.EndEdit();
+            Assert.Empty(changes);
+            experiment.EndEdit();
+
+            Assert.NotEmpty(changes);
+        }
+
+        [Fact]
         public void After_an_experiment_runs_its_results_grid_in_the_window_shows_the_experiments_statistics()
         {
             Views.ViewFactoryTests.InWindow(window =>

@@ -706,10 +706,8 @@ internal sealed partial class Experiment2 : PropertyGridContext, IBindingList, I
 			{
 				action();
 			}
+			deferredActions.Clear();
 		}
-		// The queue is emptied on every release. Any action queued while an outer edit is still
-		// held is therefore dropped rather than replayed later.
-		deferredActions.Clear();
 	}
 
 	private void RefreshBindings() {
