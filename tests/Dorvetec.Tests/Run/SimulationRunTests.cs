@@ -567,6 +567,25 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void A_tally_statistics_minimum_maximum_and_average_in_an_expression_are_those_of_its_observations()
+        {
+            ExperimentRunner model = NewModel();
+            FacilityModel facility = model.GetFacilityModel();
+            facility.CreateElement(ElementDefinitionBase.GetDefinition<TallyStatisticDefinition>(model.Model.ay()), "Counts", ElementScope.Public);
+            foreach (string name in new[] { "Low", "High", "Mean" })
+                facility.GetStates().Add(new StateVariable2(name, false, false));
+            FlowBuilder.StartBuilder(facility, "Count", ElementScope.Public, "Arrivals.Event", null).Begin
+                .Tally("Counts", "Served")
+                .Assign("Low", "Counts.Minimum").Assign("High", "Counts.Maximum").Assign("Mean", "Counts.Average")
+                .End();
+            model.RunFast(null);
+
+            // Each arrival, at 0 to 10 hours, counts the 0 to 10 entities served before it.
+            double State(string name) => System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().StateRunSpaces.Single(state => state.Name == name).ExportTableValue());
+            Assert.Equal((0.0, 10.0, 5.0), (State("Low"), State("High"), State("Mean")));
+        }
+
+        [Fact]
         public void A_run_of_a_process_whose_triggering_event_names_nothing_is_refused_with_the_run_error()
         {
             ExperimentRunner model = NewModel("Missing.Event");

@@ -137,16 +137,14 @@ namespace App.Storage
 		public static double Minimum(ElementRunSpace elementRunSpace, IRunSpaceContext runSpaceContext)
 		{
 			var tally = (StatisticRunSpace)elementRunSpace;
-			// Returns the run space's Average value under the name Minimum.
-			return tally.Average();
+			return tally.Minimum();
 		}
 
 		[ElementFunction("Maximum", IsStatisticFunction = true, HasDynamicUnits = true)]
 		public static double Maximum(ElementRunSpace elementRunSpace, IRunSpaceContext runSpaceContext)
 		{
 			var tally = (StatisticRunSpace)elementRunSpace;
-			// Returns the run space's Minimum value under the name Maximum.
-			return tally.Minimum();
+			return tally.Maximum();
 		}
 
 		[ElementFunction("NumberObservations", IsStatisticFunction = true)]
@@ -161,8 +159,7 @@ namespace App.Storage
 		public static double Average(ElementRunSpace elementRunSpace, IRunSpaceContext runSpaceContext)
 		{
 			var tally = (StatisticRunSpace)elementRunSpace;
-			// Returns the run space's Maximum value under the name Average.
-			return tally.Maximum();
+			return tally.Average();
 		}
 
 		[ElementFunction("LastRecordedValue", IsStatisticFunction = true, HasDynamicUnits = true)]
