@@ -258,6 +258,25 @@ namespace Dorvetec.Tests.Run
         }
 
         [Fact]
+        public void A_planning_runs_end_taken_twice_keeps_one_open_constraint_record_for_each_wait_still_open()
+        {
+            // An entity every quarter hour, each served half an hour in turn: at 2.1 hours four wait for the server.
+            ExperimentRunner model = Linked(NewController(), library =>
+                ((IPropertyObject)library.FindObjectDefinitionByName("Source").Elements3.Single(e => e.Name == "EntityArrivals")).Properties["TimeInterval"].Value = "0.25",
+                ("Source", 0), ("Server", 0.2), ("Sink", 0.4));
+            model.GetSettings().RunEndType = RunEndType.RunLength;
+            model.GetSettings().EndTimeHours = 2.1;
+            Assert.True(model.ExecuteRun(runMode: ExperimentRunner.RunMode.OperationalPlanningMode));
+            model.RunFast(null, ExperimentRunner.RunMode.OperationalPlanningMode);
+            var log = model.PlanResultsWriter().d();
+            // The end closes the four waits and opens a copy of each from there; taken again, it keeps the copies.
+            model.ActiveModel.FinishRun();
+            int once = log.Count;
+            model.ActiveModel.FinishRun();
+            Assert.Equal(once, log.Count);
+        }
+
+        [Fact]
         public void An_entity_in_a_station_with_costs_is_charged_its_cost_per_use_once_and_its_holding_cost_rate_while_there()
         {
             // The server's processing station charges 3 a use and 10 an hour. Each entity enters it

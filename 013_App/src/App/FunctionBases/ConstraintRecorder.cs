@@ -95,10 +95,9 @@ namespace App.FunctionBases
                 // If the wait starts exactly at the simulation end, it is removed as zero-length.
                 EndRecord(kvp.Key, simulationEndTime);
                 events.Add(constraintCompleted);
-                // The closed record is placed back in the cache with default metadata, which stops
-                // a later simulation end from adding it again through Add. Calling this twice
-                // throws, because EndRecord has already removed the record.
-                cachedConstraintMetadata.Add(kvp.Key, default);
+                // The copy takes the closed record's place in the cache with its entity and
+                // location, so a later simulation end closes the copy and not the closed record.
+                cachedConstraintMetadata.Add(constraintCompleted, kvp.Value);
             }
             // Returns true when at least one open wait was closed.
             return entries.Length > 0;
