@@ -1086,9 +1086,7 @@ namespace App.Facility
 			{
 				if (this.GetTimeSource().IsPauseRequested())
 				{
-					if (this.TryDeferToken(token, null))
-						return true;
-
+					this.TryDeferToken(token, null);
 					return true;
 				}
 				if (nextStep?.Breakpoint != null && nextStep.Breakpoint.Enabled)
