@@ -901,6 +901,10 @@ namespace App.Elements2
 				if ( polygons_ == null || this.polygonPixelWidth_ == 0 )
 				{
 					// Special case, faster and includes arrow heads (as we are single-line)
+					// The ray is in world space, so points kept relative to the instance node are
+					// tested at their world positions.
+					IList<ST.Vector3> worldPoints = parentSceneNodeForInstances_ == null ? points : points.Select( skipParentTranslation ).ToList();
+
 					double lineExtent = 0.0;
 
 					if ( parentSceneNodeForInstances_ == null )
@@ -910,12 +914,9 @@ namespace App.Elements2
 					else
 					{
 						// Need to set extents in world space
-						lineExtent = ( this.thickness_ / 2 ) + CameraGeometry.PixelsToWorldDistance( SMALL_HIT_EXTENT_PIXELS, points.Select( skipParentTranslation ), vp );
+						lineExtent = ( this.thickness_ / 2 ) + CameraGeometry.PixelsToWorldDistance( SMALL_HIT_EXTENT_PIXELS, worldPoints, vp );
 					}
 
-					// The ray is in world space, so points kept relative to the instance node are
-					// tested at their world positions.
-					IList<ST.Vector3> worldPoints = parentSceneNodeForInstances_ == null ? points : points.Select( skipParentTranslation ).ToList();
 					for ( int i = 0; i < points.Count - 1; ++i )
 					{
 						if ( CameraGeometry.ClosestPointsOnRay( ray, worldPoints[i], worldPoints[i + 1] ).distToSegment <= lineExtent )
