@@ -53,12 +53,14 @@ internal class CodeDomReportConverter : IDisposable
             });
             try
             {
+                // Standard error is read before the wait, so a converter that fills the pipe is
+                // not left blocked on its write while this waits for it to exit.
+                var standardError = process?.StandardError.ReadToEnd();
                 process?.WaitForExit();
                 // A non-zero exit code is reported to the user, with any standard error traced,
                 // and returns false.
                 if (process != null && process.ExitCode != 0)
                 {
-                    var standardError = process?.StandardError.ReadToEnd();
                     if (!string.IsNullOrWhiteSpace(standardError))
                     {
                         Trace.TraceError("Failed to convert CodeDOM file to XML. Message: " + standardError);
