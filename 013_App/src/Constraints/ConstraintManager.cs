@@ -82,10 +82,10 @@ namespace Constraints
     /// </summary>
     private readonly Stack<List<ConstraintBase>> listPool = new();
     /// <summary>
-    /// Maps a repeat-group row index to its allocation. Dictionary.Add throws if the same index is
-    /// requested twice before Reset.
+    /// Maps a constraint-logic element and its repeat-group row index to the row's allocation.
+    /// Dictionary.Add throws if the same pair is requested twice before Reset.
     /// </summary>
-    private readonly Dictionary<int, BomGroupAllocation> materialRequests = [];
+    private readonly Dictionary<(ConstraintLogicRunSpace2?, int), BomGroupAllocation> materialRequests = [];
     private TokenRunSpace? ownerRunSpace;
     private SeizeRequest? seizeRequest;
     private int materialConstraintCount;
@@ -284,13 +284,13 @@ namespace Constraints
     internal void a(EventHandler<ConstraintEventArgs> handler) => this.StatusChanged -= handler;
 
     /// <summary>
-    /// The key must be unique until Reset. A second request for the same row index throws from
-    /// Dictionary.Add.
+    /// The key must be unique until Reset. A second request for the same row index of the same
+    /// constraint-logic element throws from Dictionary.Add.
     /// </summary>
-    internal BomGroupAllocation CreateMaterialRequest(int repeatGroupIndex, TokenRunSpace tokenRunSpace, ObjectRunSpace ownerObjectRunSpace, BillOfMaterialsGroupRunSpace? billOfMaterialsGroupRunSpace, string lotID)
+    internal BomGroupAllocation CreateMaterialRequest(ConstraintLogicRunSpace2? constraintLogicRunSpace, int repeatGroupIndex, TokenRunSpace tokenRunSpace, ObjectRunSpace ownerObjectRunSpace, BillOfMaterialsGroupRunSpace? billOfMaterialsGroupRunSpace, string lotID)
     {
       BomGroupAllocation allocation = this.Context.GetLocationTracker().Rent(tokenRunSpace, ownerObjectRunSpace, billOfMaterialsGroupRunSpace, lotID);
-      this.materialRequests.Add(repeatGroupIndex, allocation);
+      this.materialRequests.Add((constraintLogicRunSpace, repeatGroupIndex), allocation);
       return allocation;
     }
 
@@ -298,10 +298,10 @@ namespace Constraints
     /// Returns null when no request was created for this index, for example when the BOM or BOM
     /// group did not resolve.
     /// </summary>
-    internal BomGroupAllocation? GetMaterialRequest(int repeatGroupIndex)
+    internal BomGroupAllocation? GetMaterialRequest(ConstraintLogicRunSpace2? constraintLogicRunSpace, int repeatGroupIndex)
     {
       BomGroupAllocation? allocation;
-      this.materialRequests.TryGetValue(repeatGroupIndex, out allocation);
+      this.materialRequests.TryGetValue((constraintLogicRunSpace, repeatGroupIndex), out allocation);
       return allocation;
     }
 
@@ -573,7 +573,7 @@ namespace Constraints
         case BOMActionRules.BillOfMaterials:
           if (billOfMaterials != null)
           {
-            AllocationRequest request = this.CreateMaterialRequest(repeatGroupIndex, this.OwnerRunSpace!, ownerObjectRunSpace, (BillOfMaterialsGroupRunSpace?) null, lotID).AddRequest(billOfMaterials.GetDefaultEntry());
+            AllocationRequest request = this.CreateMaterialRequest(constraintLogicRunSpace, repeatGroupIndex, this.OwnerRunSpace!, ownerObjectRunSpace, (BillOfMaterialsGroupRunSpace?) null, lotID).AddRequest(billOfMaterials.GetDefaultEntry());
             using (ReadOnlyList<ComponentRequirement>.ItemEnumerator enumerator = billOfMaterials.Boms.GetEnumerator())
             {
               while (enumerator.MoveNext())
@@ -603,7 +603,7 @@ namespace Constraints
           {
             // One allocation per row holds one request per group requirement. Components of each
             // group share that group's request.
-            BomGroupAllocation allocation = this.CreateMaterialRequest(repeatGroupIndex, this.OwnerRunSpace!, ownerObjectRunSpace, billOfMaterialsGroup, lotID);
+            BomGroupAllocation allocation = this.CreateMaterialRequest(constraintLogicRunSpace, repeatGroupIndex, this.OwnerRunSpace!, ownerObjectRunSpace, billOfMaterialsGroup, lotID);
             using (ReadOnlyList<QuantityRangeRequirement>.ItemEnumerator groupEnumerator = billOfMaterialsGroup.Groups.GetEnumerator())
             {
               while (groupEnumerator.MoveNext())

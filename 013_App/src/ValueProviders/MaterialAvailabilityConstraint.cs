@@ -148,7 +148,7 @@ internal sealed class MaterialAvailabilityConstraint : ConstraintBase, IMaterial
     // The check result is cached, so stock is evaluated only once until the result is cleared.
     if (!StockAvailabilityCheckResult.HasValue)
     {
-      BomGroupAllocation allocation = base.ConstraintHost().GetMaterialRequest(RepeatGroupRowIndex);
+      BomGroupAllocation allocation = base.ConstraintHost().GetMaterialRequest(LogicRunSpace, RepeatGroupRowIndex);
       if (allocation != null)
       {
         // A group allocation decides the outcome itself and this path leaves the cached result

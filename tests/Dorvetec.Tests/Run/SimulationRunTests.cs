@@ -352,6 +352,42 @@ namespace Dorvetec.Tests.Run
             Assert.Equal(new[] { 30.0, 0.0, 40.0 }, new[] { traveller.Location.X, traveller.Location.Y, traveller.Location.Z }.Select(v => System.Math.Round(v, 9)));
         }
 
+        [Fact]
+        public void A_set_node_step_routing_by_two_constraint_logics_each_with_a_bill_of_materials_row_first_sends_the_entity_on()
+        {
+            // Two constraint logic elements each ask in their first row for the bill of materials
+            // Bom1, which has no components; a Set Node step routes the created entity to a sink's
+            // input node under both, so nothing holds the entity and the step after it runs.
+            var controller = NewController();
+            controller.RunCommand(DorvetecCommand.NewProject);
+            AddInDataSource project = controller.GetProjectContext().A();
+            project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
+            project.CreateFirstModel(null);
+            ExperimentRunner model = project.Models.Single(m => m.Name == "Model1");
+            ModelContext context = model.Model.ay();
+            FacilityModel facility = model.GetFacilityModel();
+            ((IIntelligentObjects)facility).CreateObject("Sink", new FacilityLocation(30, 0, 40));
+            IIntelligentObject entity = ((IIntelligentObjects)facility).CreateObject("ModelEntity1", new FacilityLocation(0, 0, 0));
+            facility.GetStates().Add(new StateVariable2("Routed", false, false));
+            facility.CreateElement(ElementDefinitionBase.GetDefinition<DorvetecApp::App.Inventory.BillOfMaterialsDefinition>(context), "Bom1", ElementScope.Public);
+            string[] logics = { "Logic1", "Logic2" };
+            foreach (string name in logics)
+            {
+                var logic = (DorvetecApp::App.Inventory.ConstraintElement)facility.CreateElement(ElementDefinitionBase.GetDefinition<DorvetecApp::App.Inventory.ConstraintLogicDefinition>(context), name, ElementScope.Public);
+                TableRow row = logic.Constraints().AddRow();
+                row["MaterialConsumptionType"].StringValue = "BillOfMaterials";
+                row["BOMName"].StringValue = "Bom1";
+            }
+            RunCreating(model, entity.ObjectName, 1, created => created.Step<DorvetecApp::Steps.SetNodeInstance, DorvetecApp::Steps.SetNodeStep>(setNode =>
+            {
+                setNode.NodeNameProperty.StringValue = "Input@Sink1";
+                foreach (string name in logics)
+                    setNode.RouteConstraintLogicProperty.AddRow()["ConstraintLogicName"].StringValue = name;
+            }).Assign("Routed", "1").GoTo("End"));
+
+            Assert.Equal(1.0, System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().StateRunSpaces.Single(state => state.Name == "Routed").ExportTableValue()));
+        }
+
         /// <summary>
         /// As the run starts the model creates an entity of the class given and sends it by the steps
         /// given (ending at "End"); the run lasts the hours given.
