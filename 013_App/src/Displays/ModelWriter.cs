@@ -77,13 +77,13 @@ namespace Displays
                     aa.WriteStartElement("Materials");
                     for (int af = ac; af < Materials.Count; ++af)
                     {
-                        // Null materials are skipped and not counted, so mWrote can stay below
-                        // Materials.Count and MoreToWrite then keeps reporting more to write.
+                        // Null materials are skipped but still counted, so mWrote reaches
+                        // Materials.Count and the next pass starts after them.
                         if (Materials[af] != null)
                         {
                             Materials[af].WriteXml(aa, this);
-                            ac++;
                         }
+                        ac++;
                     }
                     ab["mWrote"] = ac;
                     aa.WriteEndElement();
