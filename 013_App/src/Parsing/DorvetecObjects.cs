@@ -131,10 +131,10 @@ namespace Parsing {
                 }
             }
 
-            // An empty or all-whitespace input throws here, because trimmed has no first
-            // character. A leading dot moves into the prefix so the tokenizer does not reject it
-            // as an empty segment.
-            if (trimmed[0] == '.') {
+            // An empty or all-whitespace input has no first character and gives no tokens. A
+            // leading dot moves into the prefix so the tokenizer does not reject it as an empty
+            // segment.
+            if (trimmed.Length > 0 && trimmed[0] == '.') {
                 trimmed = trimmed.Substring(1);
                 prefix += ".";
                 string rest = trimmed.TrimStart();

@@ -2,6 +2,8 @@ extern alias DorvetecApp;
 
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::Engine;
+using DorvetecApp::Parsing;
+using System.Collections.Generic;
 using Xunit;
 
 namespace Dorvetec.Tests.Model
@@ -36,6 +38,16 @@ namespace Dorvetec.Tests.Model
             Assert.False(Location2.TryParse("1 2", out _));
             Assert.True(Location2.Unset == Location2.Unknown);
             Assert.False(Location2.Unset == Location2.Zero);
+        }
+
+        [Fact]
+        public void A_blank_load_value_gives_no_tokens_and_no_error()
+        {
+            var tokens = new List<Token2>();
+
+            Assert.Null(Token2.ParseInto("", tokens));
+            Assert.Null(Token2.ParseInto("   ", tokens));
+            Assert.Empty(tokens);
         }
     }
 }
