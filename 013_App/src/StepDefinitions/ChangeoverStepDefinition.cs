@@ -277,7 +277,12 @@ namespace StepDefinitions
             App.Inventory.ConstraintLogicRunSpace changeoverLogic = snapshot.Resource;
             App.Facility.ObjectRunSpace entity = snapshot.ToOperation;
             double elapsed = snapshot.Duration + (token.GetTimeSource().d() - snapshot.StartTime);
-            changeoverLogic.EndConstraint(resource);
+            // Setup time already run means a resumption began a skip constraint; else the one
+            // begun in Execute is in effect.
+            if (snapshot.Duration > 0.0)
+                changeoverLogic.EndSkipConstraint(resource);
+            else
+                changeoverLogic.EndConstraint(resource);
             // A fresh snapshot is built so its start time resets. Elapsed time is then counted
             // again from the next resumption.
             item.State(new Constraints.ChangeoverSnapshot(token, resource, changeoverLogic, entity, elapsed));
@@ -288,8 +293,8 @@ namespace StepDefinitions
             }
         }
         /// <summary>
-        /// On resumption the duration so far is carried over unchanged, and a skip constraint
-        /// begins in place of the normal one.
+        /// On resumption the duration so far is carried over unchanged, and once some setup time
+        /// has run a skip constraint begins in place of the normal one.
         /// </summary>
         private void OnResumed(AgentStatistics.ScheduledItem item)
         {
@@ -299,7 +304,10 @@ namespace StepDefinitions
             App.Inventory.ConstraintLogicRunSpace changeoverLogic = snapshot.Resource;
             App.Facility.ObjectRunSpace entity = snapshot.ToOperation;
             double value = snapshot.Duration;
-            changeoverLogic.BeginSkipConstraint(resource);
+            if (value > 0.0)
+                changeoverLogic.BeginSkipConstraint(resource);
+            else
+                changeoverLogic.BeginConstraint(resource);
             item.State(new Constraints.ChangeoverSnapshot(token, resource, changeoverLogic, entity, value));
             if (token.TraceFlag)
             {
@@ -320,9 +328,12 @@ namespace StepDefinitions
             App.Facility.ObjectRunSpace resource = snapshot.FromOperation;
             App.Inventory.ConstraintLogicRunSpace changeoverLogic = snapshot.Resource;
             double elapsed = snapshot.Duration + (token.GetTimeSource().d() - snapshot.StartTime);
-            // This ends the skip constraint. In a run with no interruption, the constraint begun
-            // in Execute is the one in effect here.
-            changeoverLogic.EndSkipConstraint(resource);
+            // This ends the constraint in effect: the skip constraint a resumption began after
+            // some setup time had run, else the one begun in Execute.
+            if (snapshot.Duration > 0.0)
+                changeoverLogic.EndSkipConstraint(resource);
+            else
+                changeoverLogic.EndConstraint(resource);
             token.RemoveScheduledItem(item);
             // The recorded setup time is the accumulated running time across interruptions, not
             // the span from first start to finish.

@@ -17,6 +17,8 @@ using DorvetecApp::Dorvetec.DorvetecEnums;
 using DorvetecApp::Dorvetec.Subdermal;
 using DorvetecApp::Editing;
 using DorvetecApp::Steps;
+using DorvetecApp::StepDefinitions;
+using DorvetecApp::App.Inventory;
 using Dorvetec.Tests.MainWindow;
 using Dorvetec.Tests.Project;
 using GalteZa;
@@ -112,6 +114,31 @@ namespace Dorvetec.Tests.Processes
             Assert.True(model.ExecuteRun());
             model.RunSilent(() => { });
             Assert.Equal(3.5, model.ActiveModel.GetRunClock().CurrentTime(), 9);
+        }
+
+        [Fact]
+        public void A_changeover_that_runs_to_its_end_leaves_its_resource_with_no_changeover_active()
+        {
+            var model = EmptyModel(out var project);
+            var definition = model.GetFacilityModel();
+            // A changeover logic Setups whose one transition, from any value to any value, takes 2.
+            var logic = (ChangeoverLogic2)definition.CreateElement(ElementDefinitionBase.GetDefinition<ChangeoverLogicDefinition>(project.ay()), "Setups", ElementScope.Public);
+            TableRow transition = logic.GetConfig().AddRow();
+            transition["OperationAttribute"].StringValue = "1";
+            transition["UseChangeoverMatrix"].StringValue = "False";
+            transition["FromValueType"].StringValue = "Any";
+            transition["ToValueType"].StringValue = "Any";
+            transition["SetupTime"].StringValue = "2";
+            logic.propertyGroup.Bz();
+            // The model changes itself over for itself, with no interruption.
+            FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Step<ChangeoverStepInstance, ChangeoverStep>(step => { step.ResourceProperty.StringValue = definition.Name; step.ChangeoverLogicProperty.StringValue = "Setups"; step.EntityTypeProperty.StringValue = "ParentObject"; }).End()
+                .Steps().ForEach(step => step.propertyGroup.Bz());
+
+            Assert.True(model.ExecuteRun());
+            model.RunSilent(() => { });
+            Assert.Equal(2.0, model.ActiveModel.GetRunClock().CurrentTime());
+            Assert.Equal(0.0, FacilityModel.HasActiveChangeover(model.ActiveModel.GetRootRunSpace(), null));
         }
 
         [Fact]
