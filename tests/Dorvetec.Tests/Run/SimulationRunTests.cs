@@ -331,16 +331,7 @@ namespace Dorvetec.Tests.Run
             // sends it by a Travel step, on the step's own steering (Direct To Destination), to a
             // sink's input node 50 metres away, at a speed of 2 (the steering's speed has no units:
             // metres an hour), so it arrives at 25 hours.
-            var controller = NewController();
-            controller.RunCommand(DorvetecCommand.NewProject);
-            AddInDataSource project = controller.GetProjectContext().A();
-            project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
-            project.CreateFirstModel(null);
-            ExperimentRunner model = project.Models.Single(m => m.Name == "Model1");
-            FacilityModel facility = model.GetFacilityModel();
-            ((IIntelligentObjects)facility).CreateObject("Sink", new FacilityLocation(30, 0, 40));
-            IIntelligentObject entity = ((IIntelligentObjects)facility).CreateObject("ModelEntity1", new FacilityLocation(0, 0, 0));
-            facility.GetStates().Add(new StateVariable2("Arrived", false, false));
+            ExperimentRunner model = NewModelWithSinkAndEntity("Arrived", out IIntelligentObject entity);
             RunCreating(model, entity.ObjectName, 30, created => created.Step<DorvetecApp::Steps.TravelInstance, DorvetecApp::Steps.TravelStep>(travel =>
             {
                 travel.GetSteeringBehavior().c().SetStringValue("DestinationObject", "Input@Sink1");
@@ -358,17 +349,9 @@ namespace Dorvetec.Tests.Run
             // Two constraint logic elements each ask in their first row for the bill of materials
             // Bom1, which has no components; a Set Node step routes the created entity to a sink's
             // input node under both, so nothing holds the entity and the step after it runs.
-            var controller = NewController();
-            controller.RunCommand(DorvetecCommand.NewProject);
-            AddInDataSource project = controller.GetProjectContext().A();
-            project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
-            project.CreateFirstModel(null);
-            ExperimentRunner model = project.Models.Single(m => m.Name == "Model1");
+            ExperimentRunner model = NewModelWithSinkAndEntity("Routed", out IIntelligentObject entity);
             ModelContext context = model.Model.ay();
             FacilityModel facility = model.GetFacilityModel();
-            ((IIntelligentObjects)facility).CreateObject("Sink", new FacilityLocation(30, 0, 40));
-            IIntelligentObject entity = ((IIntelligentObjects)facility).CreateObject("ModelEntity1", new FacilityLocation(0, 0, 0));
-            facility.GetStates().Add(new StateVariable2("Routed", false, false));
             facility.CreateElement(ElementDefinitionBase.GetDefinition<DorvetecApp::App.Inventory.BillOfMaterialsDefinition>(context), "Bom1", ElementScope.Public);
             string[] logics = { "Logic1", "Logic2" };
             foreach (string name in logics)
@@ -386,6 +369,26 @@ namespace Dorvetec.Tests.Run
             }).Assign("Routed", "1").GoTo("End"));
 
             Assert.Equal(1.0, System.Convert.ToDouble(model.ActiveModel.GetRootRunSpace().StateRunSpaces.Single(state => state.Name == "Routed").ExportTableValue()));
+        }
+
+        /// <summary>
+        /// New's project with the standard library and its first model as New makes it, holding a
+        /// sink at (30, 0, 40), an entity of the project's entity class at the origin and a state of
+        /// the name given.
+        /// </summary>
+        static ExperimentRunner NewModelWithSinkAndEntity(string state, out IIntelligentObject entity)
+        {
+            var controller = NewController();
+            controller.RunCommand(DorvetecCommand.NewProject);
+            AddInDataSource project = controller.GetProjectContext().A();
+            project.GetExternalLibraries().LoadFromFile(BuiltOutput.App("Libraries", "StandardLibrary.spfx"), null);
+            project.CreateFirstModel(null);
+            ExperimentRunner model = project.Models.Single(m => m.Name == "Model1");
+            FacilityModel facility = model.GetFacilityModel();
+            ((IIntelligentObjects)facility).CreateObject("Sink", new FacilityLocation(30, 0, 40));
+            entity = ((IIntelligentObjects)facility).CreateObject("ModelEntity1", new FacilityLocation(0, 0, 0));
+            facility.GetStates().Add(new StateVariable2(state, false, false));
+            return model;
         }
 
         /// <summary>
