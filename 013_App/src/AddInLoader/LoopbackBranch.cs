@@ -420,10 +420,14 @@ internal class LoopbackBranch
         SetToSequenceNumber(StepDefinitions.SequenceNumber.Unset());
         SetName(null);
         routeSelector = null;
-        // Tasks are removed from the lists but their handlers stay subscribed. The lists are
+        // The from-tasks are unsubscribed before they are removed from the lists. The lists are
         // cleared in place, so the read-only views stay valid.
         conditionOrProbability = global::App.Bindings.ResolvedSlot<App.Storage.ExpressionProperty>.Empty;
         SetOrdinal(-1);
+        foreach (StepDefinitions.Entity2 task in fromTasks)
+        {
+            task.RemoveStateChangedHandler(taskStateChangedHandler);
+        }
         fromTasks.Clear();
         toTasks.Clear();
     }

@@ -246,6 +246,11 @@ namespace StepDefinitions
 
         public void AddStateChangedHandler(EventHandler<TaskStateChangedEventArgs> handler) => A(handler);
 
+        public void RemoveStateChangedHandler(EventHandler<TaskStateChangedEventArgs> handler)
+        {
+            stateChanged -= handler;
+        }
+
         private void SetState(Dorvetec.Engine.TaskSequences.TaskState value)
         {
             if (state == value)

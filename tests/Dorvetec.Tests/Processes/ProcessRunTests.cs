@@ -117,6 +117,46 @@ namespace Dorvetec.Tests.Processes
         }
 
         [Fact]
+        public void A_loopback_row_naming_a_missing_task_leaves_the_next_row_looping_only_on_its_own_from_task()
+        {
+            var model = EmptyModel(out var project);
+            var definition = model.GetFacilityModel();
+            definition.GetStates().b(new StateVariable2("Count", false, false));
+            // Task 1 works 1 and then counts, and task 2 follows it and works 1. The first loopback
+            // goes from task 1 to a task 9 that is not there; the second goes from task 2 back to
+            // task 1 while Count is below 3.
+            var sequence = (TaskSequenceElement)definition.CreateElement(ElementDefinitionBase.GetDefinition<TaskSequenceDefinition>(project.ay()), "Sequence", ElementScope.Public);
+            sequence.SequenceTypeSetting().StringValue = global::Dorvetec.DorvetecEnums.TaskPrecedenceMethod.ImmediateSuccessorsMethod.ToString();
+            FlowBuilder.StartBuilder(definition, "Work1", ElementScope.Public, null, null).Begin.Delay("1").Assign("Count", "Count + 1").End().Steps().ForEach(step => step.propertyGroup.Bz());
+            FlowBuilder.StartBuilder(definition, "Work2", ElementScope.Public, null, null).Begin.Delay("1").End().Steps().ForEach(step => step.propertyGroup.Bz());
+            foreach (var (id, successors) in new[] { ("1", "2"), ("2", "") })
+            {
+                TableRow task = sequence.PredecessorsExpression().AddRow();
+                task["TaskIDNumber"].StringValue = id;
+                task["TaskProcessName"].StringValue = "Work" + id;
+                task["TaskImmediateSuccessors"].StringValue = successors;
+            }
+            foreach (var (from, to) in new[] { ("1", "9"), ("2", "1") })
+            {
+                TableRow loopback = sequence.SuccessorsExpression().AddRow();
+                loopback["LoopbackFromTaskIDNumber"].StringValue = from;
+                loopback["LoopbackToTaskIDNumber"].StringValue = to;
+                loopback["LoopbackBranchType"].StringValue = global::Dorvetec.DorvetecEnums.LoopbackBranchType.Conditional.ToString();
+                loopback["LoopbackConditionOrProbability"].StringValue = "Count < 3";
+            }
+            FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Step<StartTasksInstance, StartTasksStep>(step => { step.GetTaskSequenceNameProperty().StringValue = "Sequence"; step.GetObjectTypeProperty().StringValue = "ParentObject"; }).End()
+                .Steps().ForEach(step => step.propertyGroup.Bz());
+            sequence.propertyGroup.Bz();
+
+            Assert.True(model.ExecuteRun());
+            model.RunSilent(() => { });
+            // Task 2 finishing sends task 1 round once more; task 1 finishing again starts nothing.
+            Assert.Equal(2.0, Count(model).StateValue);
+            Assert.Equal(3.0, model.ActiveModel.GetRunClock().CurrentTime(), 9);
+        }
+
+        [Fact]
         public void A_changeover_that_runs_to_its_end_leaves_its_resource_with_no_changeover_active()
         {
             var model = EmptyModel(out var project);
