@@ -87,11 +87,10 @@ namespace ValueProviders
 
 		protected PropertyValueStore CreateUserPropertyValues(GridDataSchema schema)
 		{
-			// These are the default values (fill: true); the handler makes their edits
-			// reach the bound list's default column and, when no configuration is active, this
-			// importer's listeners.
+			// These are the default values (fill: true); the handler SetUserPropertyValues attaches
+			// makes their edits reach the bound list's default column and, when no configuration is
+			// active, this importer's listeners.
 			PropertyValueStore values = new PropertyValueStore(schema?.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, fill: true);
-			values.PropertyChanged += OnUserPropertyValuesChanged;
 			return values;
 		}
 
@@ -239,6 +238,7 @@ namespace ValueProviders
 		protected void SetUserPropertyValues(PropertyValueStore values)
 		{
 			userPropertyValues = values;
+			values.PropertyChanged += OnUserPropertyValuesChanged;
 		}
 
 		private readonly Dictionary<Configuration2, PropertyValueStore> configurationValues = new Dictionary<Configuration2, PropertyValueStore>();
@@ -587,8 +587,18 @@ namespace ValueProviders
 					Configuration2 configuration = new(this, configurationName);
 					configurations.Add(configuration);
 					// A configuration without stored values gets an empty, non-default store, so
-					// lookups always find one.
-					configurationValues[configuration] = values ?? new PropertyValueStore(Schema.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, fill: false);
+					// lookups always find one. Either store gets the same change handler as one
+					// made on request.
+					PropertyValueStore store = values ?? new PropertyValueStore(Schema.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, fill: false);
+					store.PropertyChanged += delegate (object? sender, PropertyChangedEventArgs propertyChangedEventArgs)
+					{
+						propertyBindings.SetColumnName(configuration, propertyChangedEventArgs.PropertyName);
+						if ((object)activeConfiguration == configuration)
+						{
+							this.RaisePropertyChanged(propertyChangedEventArgs.PropertyName);
+						}
+					};
+					configurationValues[configuration] = store;
 					propertyBindings.AddColumn(configuration);
 					return true;
 				}

@@ -1,10 +1,12 @@
 extern alias DorvetecApp;
 
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Xml;
 using DorvetecApp::AddInRegistry;
 using DorvetecApp::AgentStatistics;
 using DorvetecApp::App.Definitions;
@@ -98,6 +100,33 @@ namespace Dorvetec.Tests.AddIns
             Assert.False(result.Complete);
             Assert.Contains("missing.xlsx", result.Message);
             Assert.Empty(GridDataProviderTests.Rows(table));
+        }
+
+        [Fact]
+        public void An_importer_read_back_passes_on_edits_of_its_default_and_its_configurations_values()
+        {
+            Type[] addIn = GridDataProviderTests.LoadAddIn(folder, "ExcelGridData");
+            var (saved, _) = Bind(GridDataProviderTests.NewTable("Id"), addIn, "ImporterDefinition");
+            saved.GetConfigurationPropertyValues(saved.GetOrAddConfiguration("Weekly"));
+            var text = new StringWriter();
+            using (XmlWriter writer = XmlWriter.Create(text))
+                saved.WriteXml(writer);
+            // Read back as the project's loading reads an importer's element.
+            var (importer, _) = Bind(GridDataProviderTests.NewTable("Id"), addIn, "ImporterDefinition");
+            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
+            {
+                reader.MoveToContent();
+                typeof(DataImporter).GetMethod("ReadBody", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(importer, new object[] { reader });
+            }
+            var changed = new List<string>();
+            importer.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            importer.GetUserPropertyValues().RaisePropertyChanged("FileName");
+            Configuration2 weekly = importer.GetConfigurations().Single();
+            importer.SetActiveConfiguration(weekly);
+            importer.GetConfigurationPropertyValues(weekly).RaisePropertyChanged("FileName");
+
+            Assert.Equal(new[] { "FileName", "FileName" }, changed);
         }
 
         [Fact]
