@@ -52,8 +52,8 @@ namespace Bindings
                 dictionary.TryGetValue("mWrote", out num);
                 dictionary.TryGetValue("sWrote", out num2);
                 dictionary.TryGetValue("pWrote", out num3);
-                // Null material entries are skipped and do not advance the counter, so a list with
-                // nulls keeps its count below Materials.Count.
+                // Null material entries are skipped but still counted, so the counter reaches
+                // Materials.Count and the next pass starts after them.
                 if (num < this.Materials.Count)
                 {
                     xmlWriter.WriteStartElement("Materials");
@@ -62,8 +62,8 @@ namespace Bindings
                         if (this.Materials[i] != null)
                         {
                             this.Materials[i].B(xmlWriter, this);
-                            num++;
                         }
+                        num++;
                     }
                     dictionary["mWrote"] = num;
                     xmlWriter.WriteEndElement();
