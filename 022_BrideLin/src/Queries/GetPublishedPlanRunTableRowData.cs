@@ -92,6 +92,6 @@ namespace BrideLin.Queries
         public bool ExcludeErrors { get; set; }
 
         /// <inheritdoc/>
-        public PermissionEnum RequiredPermission => PermissionEnum.QueryPlanStuffCatchAll; // Used by the User who wants to view a published plan
+        public PermissionEnum RequiredPermission => PermissionEnum.QueryPublishedPlanResults; // Used by the User who wants to view a published plan
     }
 }

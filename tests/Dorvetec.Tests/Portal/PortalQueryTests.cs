@@ -77,6 +77,12 @@ namespace Dorvetec.Tests.Portal
         }
 
         [Fact]
+        public void A_published_plans_table_rows_need_the_permission_that_lists_its_tables()
+        {
+            Assert.Equal(new GetPublishedPlanResultTableReports().RequiredPermission, new GetPublishedPlanRunTableRowData().RequiredPermission);
+        }
+
+        [Fact]
         public void Results_tell_failed_from_not_found_and_share_reference_arrays_but_box_values()
         {
             var failed = QueryResult<TraitDTO>.Failed();
