@@ -283,12 +283,12 @@ namespace Csv
 
         /// <summary>
         /// Index 0 is the base unit of every table type, and converting zero is a no-op, so both
-        /// return the value unchanged. Currency is excluded from the index-0 rule because its
-        /// factors come from CurrencyUnits.
+        /// return the value unchanged. Currency and currency per time are excluded from the
+        /// index-0 rule because their factors come from CurrencyUnits.
         /// </summary>
         private static bool IsConvertible(UnitType unitType, int index, double value)
         {
-            if (unitType == UnitType.Unspecified || (index == 0 && unitType != UnitType.Currency || value == 0.0))
+            if (unitType == UnitType.Unspecified || (index == 0 && unitType != UnitType.Currency && unitType != UnitType.CurrencyPerTimeUnit || value == 0.0))
             {
                 return false;
             }

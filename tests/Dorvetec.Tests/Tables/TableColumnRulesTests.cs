@@ -33,5 +33,17 @@ namespace Dorvetec.Tests.Tables
             Assert.Equal(GalteZa.DorvetecUnitType.Mass, UnitConverter.ToApiUnitType(Dorvetec.DorvetecEnums.UnitType.Weight));
             Assert.Equal(Dorvetec.DorvetecEnums.UnitType.WeightFlowRate, UnitConverter.A(GalteZa.DorvetecUnitType.MassFlowRate));
         }
+
+        [Fact]
+        public void The_first_currency_per_hour_converts_by_its_currency_factor()
+        {
+            var units = new DorvetecApp::AutoCompleteProviders.UnitConversionsSet(() => null);
+            var first = new DorvetecApp::AutoCompleteProviders.ProjectContext.CurrencyConversion(DorvetecApp::App.Support2.CurrencyConverter.FindCurrency(DorvetecApp::App.Support2.CurrencyConverter.GetCodes()[0]));
+            first.SetConversionFactor(4.0);
+            units.CurrencyConversions.Conversions.Add(first);
+
+            Assert.Equal(8.0, DorvetecApp::Csv.UnitConverter.ConvertToBase(Dorvetec.DorvetecEnums.UnitType.Currency, 0, units, 2.0));
+            Assert.Equal(8.0, DorvetecApp::Csv.UnitConverter.ConvertToBase(Dorvetec.DorvetecEnums.UnitType.CurrencyPerTimeUnit, 0, units, 2.0));
+        }
     }
 }
