@@ -16,6 +16,7 @@ using Dorvetec.Tests.Project;
 using Dorvetec.Tests.Run;
 using GalteZa;
 using Xunit;
+using BoundsType = DorvetecApp::Dorvetec.Containers.BoundsType;
 using NumericDataType = DorvetecApp::Dorvetec.DorvetecEnums.NumericDataType;
 using ReplicationRunType = DorvetecApp::App.Experimentation.Experiment2.ReplicationRunType;
 
@@ -23,6 +24,20 @@ namespace Dorvetec.Tests.Plans
 {
     public class RiskAnalysisTests
     {
+        [Fact]
+        public void An_observation_added_to_a_result_leaves_the_result_and_its_earlier_copies_as_they_were()
+        {
+            TargetResult first = TargetResult.Initial.WithObservation(2, BoundsType.WithinBounds);
+            TargetResult copy = first.WithInteractive(7, null);
+            TargetResult second = first.WithObservation(10, BoundsType.BelowBounds);
+
+            Assert.Equal(new[] { 2.0 }, first.GetObservations());
+            Assert.Equal(new[] { 2.0 }, copy.GetObservations());
+            Assert.Equal(2, copy.Mean());
+            Assert.Equal(1, copy.InBoundsRatio());
+            Assert.Equal(new[] { 2.0, 10.0 }, second.GetObservations());
+        }
+
         [Fact]
         public void A_risk_analysis_gives_each_rows_target_an_observation_of_each_replication_and_the_probability_they_make()
         {

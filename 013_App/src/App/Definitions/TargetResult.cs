@@ -315,10 +315,9 @@ namespace App.Definitions {
         /// Creates a copy of <see cref="TargetResult"/> with accumulated data
         /// </summary>
         public TargetResult WithObservation(double value, BoundsType boundsType) {
-            // The list is shared, not copied: adding here also changes the list held by this
-            // instance and by every copy made with WithTarget, WithPlan or WithInteractive, so an
-            // older value sees the new observation while its counts and TotalValue stay behind.
-            var values = observations;
+            // The list is copied, not shared, so this instance and every copy made with WithTarget,
+            // WithPlan or WithInteractive keep their own observations, counts and TotalValue.
+            var values = observations?.ToList();
             if (values == null) { values = new List<double>(); }
             values.Add(value);
             // Observations are kept sorted after each add so the percentile calculation receives
