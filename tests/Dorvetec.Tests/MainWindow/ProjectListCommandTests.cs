@@ -15,6 +15,8 @@ using DorvetecApp::Displays;
 using DorvetecApp::App.ListViews;
 using DorvetecApp::App.ResourceLocations;
 using DorvetecApp::App.ResourceLogs;
+using DorvetecApp::App.Tables;
+using DorvetecApp::AutoCompleteProviders;
 using DorvetecApp::Commands;
 using DorvetecApp::Dorvetec;
 using DorvetecApp::Dorvetec.Subdermal;
@@ -103,6 +105,25 @@ namespace Dorvetec.Tests.MainWindow
                 Assert.True(restore.IsEnabled());
                 controller.RunCommand(DorvetecCommand.RestoreProcess);
                 Assert.Same(process, InPlaceOf(subclass, process));
+            });
+        }
+
+        [Fact]
+        public void In_the_process_view_selecting_a_step_that_is_in_no_process_selects_nothing()
+        {
+            InWindow(window =>
+            {
+                ProjectController controller = Field<ProjectController>(window, "sessionManager");
+                ExperimentRunner model = NewModel(controller);
+                ProcessElement process = FlowBuilder.StartBuilder(model.GetFacilityModel(), "KneadDough", DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public, null, null).Begin.Delay("1").End();
+                var processes = new ProcessListView(null, controller, model, controller.GetHostWindow());
+                controller.GetModelViewContainer().ProcessView = processes.Model();
+                ShowActive(window, controller, processes);
+
+                // A Delay step made as a process makes its steps, but not placed in any process.
+                StepBase placed = process.Steps().Single(step => step.InstanceName == "Delay");
+                StepBase loose = ((Step2)placed.definition).CreateStep("Loose", null);
+                Assert.False(controller.CurrentStepSetPanel().SelectObject(loose, null));
             });
         }
     }

@@ -418,7 +418,7 @@ namespace App.Caching
         {
             var step = item as global::App.Tables.StepBase;
             var process = step != null ? step.Process : (item as global::App.Facility.ProcessElement);
-            if (step != null || process != null)
+            if (process != null)
             {
                 var grid = this.Document.FindEntry(process);
                 this.viewStateStore.ClearFilter(process.Name);
