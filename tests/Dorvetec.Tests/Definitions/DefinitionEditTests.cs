@@ -281,6 +281,19 @@ namespace Dorvetec.Tests.Definitions
             Assert.True(activity.GetComparisonExpression().bH());
         }
 
+        [Fact]
+        public void A_destroyed_network_leaves_the_models_networks()
+        {
+            FacilityModel facility = NewProject().Models[0].GetFacilityModel();
+            var network = (DorvetecApp::App.Inventory.NetworkElementInstance)facility.CreateElement(
+                DorvetecApp::App.Elements.ElementDefinitionBase.GetDefinition<DorvetecApp::App.Inventory.NetworkElementDefinition>(controller.GetServices()), "Network1", DorvetecApp::Dorvetec.DorvetecEnums.ElementScope.Public);
+            Assert.Contains(network, facility.Attachments);
+
+            facility.DestroyElement(network);
+
+            Assert.DoesNotContain(network, facility.Attachments);
+        }
+
         // An edit that counts its undos.
         private sealed class CountedEdit : IUndoableAction
         {

@@ -550,6 +550,12 @@ namespace App.Facility
 			// collection before any reindexing elsewhere.
 			int index = RemoveFromCollectionWithIndex<Element>(this.Elements3, element);
 
+			var instance = element as NetworkElementInstance;
+			if (instance != null)
+			{
+				this.Attachments.Remove(instance);
+			}
+
 			element.definition.DestroyInstance(element);
 			((ObjectInstance)element).Parent = null;
 			this.GetNameRegistry().Remove(element.InstanceName, element);
