@@ -266,6 +266,29 @@ namespace Dorvetec.Tests.Views
         }
 
         [Fact]
+        public void A_line_given_its_arrows_before_its_points_is_drawn_once_the_points_come()
+        {
+            MainWindowTests.OnWindowThread(() =>
+            {
+                using (var form = new Form { ClientSize = new System.Drawing.Size(800, 600) })
+                {
+                    var view3D = new View3DControl { Dock = DockStyle.Fill };
+                    form.Controls.Add(view3D);
+                    form.Show();
+                    var engine = new RenderEngine(new WindowHost(form), new InputControllerFactory());
+                    var scene = new SceneDisplay(engine, new ChartHostFactory(engine), false, HostKind.Standard, false);
+                    view3D.ViewportWidth().A(scene, null);
+                    var line = (DorvetecApp::App.Elements2.Polyline)scene.CreateLine();
+                    line.SetAttachedLines(new Vector3(1, 1, 0), new Vector3(1, -1, 0), Vector3.ZERO, Vector3.ZERO);
+                    line.SetVertices(new[] { new Vector3(0, 0, 0), new Vector3(10, 0, 0) });
+
+                    SceneDisplay.HitResult hit = line.IntersectedBy(new Ray(new Vector3(5, 10, 0), Vector3.NEGATIVE_UNIT_Y), view3D.ViewportWidth().ViewportObject);
+                    Assert.True(hit.IsHit);
+                }
+            });
+        }
+
+        [Fact]
         public void A_path_smoothed_for_its_repeated_objects_runs_along_each_span_after_a_repeated_point()
         {
             // Points at x 0, 0, 10 and 20: the curve runs from 0 to 10 as well as from 10 to 20.

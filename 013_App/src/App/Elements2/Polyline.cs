@@ -629,7 +629,10 @@ namespace App.Elements2
 				attachedLinesArrow2_ = ArrowCorners2;
 
 				destroyMyMesh();
-				UpdateMeshAndOrEntity( true, true );
+				if ( cumulPoints_ != null )
+				{
+					UpdateMeshAndOrEntity( true, true );
+				}
 			}
 		}
 
