@@ -182,6 +182,24 @@ namespace Dorvetec.Tests.Processes
         }
 
         [Fact]
+        public void A_move_step_asking_a_resource_that_does_not_travel_to_visit_reports_the_error_and_the_run_goes_on()
+        {
+            var model = EmptyModel(out _);
+            var definition = model.GetFacilityModel();
+            // The model seizes itself, then asks itself, a fixed object, to move to a node.
+            FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Seize(Dorvetec.DorvetecEnums.OwnerType.ParentObject, Dorvetec.DorvetecEnums.ObjectSeizeType.Specific, definition.Name)
+                .Step<DorvetecApp::ProcessSteps.MoveStepInstance, DorvetecApp::ProcessSteps.MoveStep>(step => step.ResourceMoveRequestsProperty.AddRow()["ResourceName"].StringValue = definition.Name).End()
+                .Steps().ForEach(step => step.propertyGroup.Bz());
+            var errors = new System.Collections.Generic.List<string>();
+            model.Dtf = (time, context, instance, property, message, element) => errors.Add(message);
+
+            Assert.True(model.ExecuteRun());
+            model.RunSilent(() => { });
+            Assert.Single(errors);
+        }
+
+        [Fact]
         public void A_breakpoint_on_a_step_stops_the_window_s_run_there_the_watch_shows_the_value_then_and_running_on_ends_the_run()
         {
             Views.ViewFactoryTests.InWindow(window =>

@@ -51,15 +51,19 @@ namespace App.FunctionBases
 
 
         /// <summary>
-        /// A null destination or a resource that is not a TravelingEntity is reported but does not
-        /// stop the method, so the lines after each report still run with those values.
+        /// A resource that is not a TravelingEntity is reported and ends the method. A null
+        /// destination is reported but does not stop the method, so the lines after that report
+        /// still run with it.
         /// </summary>
         internal void Start(ObjectRunSpace resource, ConstraintFilter plan, SeizeResourceRequirement requirement)
         {
             this.Node = resource as TravelingEntity;
             if (this.Node == null)
+            {
                 ErrorReporter.Report((IRunSpaceContext)this.Batch.Token, string.Format(
                     ResourceStrings.VisitableModelObjectNotFound(), resource.HierarchicalName));
+                return;
+            }
             this.Plan = plan;
             this.requirement = requirement;
             if (this.DestinationNodeRunSpace == null)
