@@ -50,17 +50,21 @@ namespace Dorvetec.Tests.Training
             readonly CancellationTokenSource cancellation = new CancellationTokenSource();
             readonly Outcome outcome = new Outcome();
             int? cancelAtEpoch;
+            bool failFirstReport;
 
             public void Report(TrainingProgressArgs value)
             {
                 outcome.TrainingLosses.Add(value.TrainLoss);
                 if (value.Epochs == cancelAtEpoch)
                     cancellation.Cancel();
+                if (failFirstReport && outcome.TrainingLosses.Count == 1)
+                    throw new InvalidOperationException();
             }
 
-            public Outcome Train(int maxEpochs, int? cancelAtEpoch)
+            public Outcome Train(int maxEpochs, int? cancelAtEpoch, bool failFirstReport)
             {
                 this.cancelAtEpoch = cancelAtEpoch;
+                this.failFirstReport = failFirstReport;
                 var random = new Random(5);
                 // Early stopping's patience is the whole run, so a cancel that reaches a busy machine's trainer late still ends it.
                 TrainingResult result = TrainingRunner.Train(Samples(random, 200), Samples(random, 50), Samples(random, 50),
@@ -77,7 +81,7 @@ namespace Dorvetec.Tests.Training
             }
         }
 
-        static Outcome TrainInHost(int maxEpochs, int? cancelAtEpoch = null)
+        static Outcome TrainInHost(int maxEpochs, int? cancelAtEpoch = null, bool failFirstReport = false)
         {
             string trainerDirectory = BuiltOutput.App("NeuralNetworkTrainer");
 
@@ -98,7 +102,7 @@ namespace Dorvetec.Tests.Training
             {
                 domain.ExecuteAssembly(Path.Combine(hostDirectory, "TrainingHost.exe"));
                 var training = (HostedTraining)domain.CreateInstanceAndUnwrap(typeof(HostedTraining).Assembly.FullName, typeof(HostedTraining).FullName);
-                return training.Train(maxEpochs, cancelAtEpoch);
+                return training.Train(maxEpochs, cancelAtEpoch, failFirstReport);
             }
             finally
             {
@@ -126,6 +130,15 @@ namespace Dorvetec.Tests.Training
 
             Assert.Equal(nameof(TrainingStopReason.Cancelled), outcome.StopReason);
             Assert.InRange(outcome.Epochs, 2, 19999);
+        }
+
+        [Fact]
+        public void A_progress_report_that_throws_leaves_the_later_epochs_still_reported()
+        {
+            Outcome outcome = TrainInHost(20, failFirstReport: true);
+
+            // The losses before training, then those of each of the 20 epochs.
+            Assert.Equal(21, outcome.TrainingLosses.Count);
         }
 
         [Fact]

@@ -143,11 +143,10 @@ namespace App.Support2
         // on a full pipe while this thread waits for it to exit.
         outputThread.Start(Tuple.Create((Action<IProgress<TrainingProgressArgs>>)(progReporter =>
         {
-          string message = string.Empty;
-          try
+          string message = stdout.ReadLine();
+          while (message != null)
           {
-            message = stdout.ReadLine();
-            while (message != null)
+            try
             {
               if (!string.IsNullOrWhiteSpace(message))
               {
@@ -171,23 +170,23 @@ namespace App.Support2
                   }
                 }
               }
-              
-              message = stdout.ReadLine();
             }
-          }
-          catch (RegexMatchTimeoutException)
-          {
-            Trace.WriteLine(
-              "Could not regex match '" + message + "' for neural network training status updates. Regex timed out.");
-            exeStdOutMessage?.Invoke(
-              "Could not regex match '" + message + "' for neural network training status updates. Regex timed out.");
-          }
-          catch (Exception e)
-          {
-            Trace.WriteLine(
-              $"Exception with when handling '{message}'. Exception message: '{e.Message}'");
-            exeStdOutMessage?.Invoke(
-              $"Exception with when handling '{message}'. Exception message: '{e.Message}'");
+            catch (RegexMatchTimeoutException)
+            {
+              Trace.WriteLine(
+                "Could not regex match '" + message + "' for neural network training status updates. Regex timed out.");
+              exeStdOutMessage?.Invoke(
+                "Could not regex match '" + message + "' for neural network training status updates. Regex timed out.");
+            }
+            catch (Exception e)
+            {
+              Trace.WriteLine(
+                $"Exception with when handling '{message}'. Exception message: '{e.Message}'");
+              exeStdOutMessage?.Invoke(
+                $"Exception with when handling '{message}'. Exception message: '{e.Message}'");
+            }
+
+            message = stdout.ReadLine();
           }
         }), progress));
         if (cancellationToken.IsCancellationRequested)
