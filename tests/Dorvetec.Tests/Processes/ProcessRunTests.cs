@@ -260,5 +260,25 @@ namespace Dorvetec.Tests.Processes
                 Assert.Equal(new object[] { 0.0, 7.0, 4.0 }, table.StateRows.Select(row => row.StateValues["Done"].PlanValue));
             });
         }
+
+        [Fact]
+        public void Two_selected_steps_whose_exits_both_lead_to_one_outside_step_leave_through_that_step()
+        {
+            var model = EmptyModel(out _);
+            FacilityModel definition = model.GetFacilityModel();
+            definition.GetStates().b(new StateVariable2("Count", false, false));
+            ProcessElement process = FlowBuilder.StartBuilder(definition, "Steps", ElementScope.Public, null, null).Begin
+                .Assign("Count", "1").Decide("Count == 1").Assign("Count", "2").End();
+            var assigns = process.Steps().OfType<AssignStepInstance>().ToArray();
+            DecideStep2 decide = process.Steps().OfType<DecideStep2>().Single();
+            // The decide's false exit joins its true exit at the last assign.
+            decide.AlternateExit.A(assigns[1]);
+            var selection = new DorvetecApp::Displays.SelectionManager(definition, null);
+            selection.SelectItem(process, assigns[0], StepExitType.None, false);
+            selection.SelectItem(process, decide, StepExitType.None, false, toggle: true);
+
+            Assert.True(selection.FindEntry(process).TryGetSelectionExit(false, out _, out _, out _, out _, out DorvetecApp::App.Tables.StepBase end));
+            Assert.Same(assigns[1], end);
+        }
     }
 }

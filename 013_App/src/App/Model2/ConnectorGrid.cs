@@ -589,7 +589,7 @@ namespace App.Model2
                 StepBase aStepInstance1 = aStepInstance.PrimaryExit.LinkedEntryPoint?.FXF;
                 if (aStepInstance1 != null && !aCanvasSelectedStepInstanceSet.A(aStepInstance1))
                 {
-                    if (!allowMultiple && endStep != null)
+                    if (!allowMultiple && endStep != null && endStep != aStepInstance1)
                     {
                         return false;
                     }
@@ -598,7 +598,7 @@ namespace App.Model2
                 aStepInstance1 = aStepInstance.AlternateExit?.LinkedEntryPoint?.FXF;
                 if (aStepInstance1 != null && !aCanvasSelectedStepInstanceSet.A(aStepInstance1))
                 {
-                    if (!allowMultiple && endStep != null)
+                    if (!allowMultiple && endStep != null && endStep != aStepInstance1)
                     {
                         return false;
                     }
