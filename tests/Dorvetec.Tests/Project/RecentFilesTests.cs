@@ -28,6 +28,9 @@ namespace Dorvetec.Tests.Project
         // The start page's list of recent projects as the main window makes it, over the saved setting.
         private static RecentFileList List(StringCollection saved) => new RecentFileList(null, new PanelControl(), saved, null, null, null, false, false, new string[0]);
 
+        // The start page's list of recent folders, which shows full paths.
+        private static RecentFileList Places(StringCollection saved) => new RecentFileList(null, new PanelControl(), saved, null, null, null, true, false, new string[0]);
+
         private string Project(int number)
         {
             string path = Path.Combine(folder, "Project" + number + ".spfx");
@@ -69,6 +72,28 @@ namespace Dorvetec.Tests.Project
             Assert.Equal(recent.Cast<string>(), next.Cast<string>());
             Assert.True(next.IsPinned(Project(0)));
             Assert.False(next.IsPinned(Project(12)));
+        });
+
+        [Fact]
+        public void The_folder_list_restores_its_saved_folders_and_the_folders_of_the_projects_in_the_log_file() => MainWindowTests.OnWindowThread(() =>
+        {
+            string project = Project(1);
+            RecentFileList places = Places(new StringCollection { folder });
+            places.LoadRecentFiles();
+            Assert.Equal(new[] { folder }, places.Cast<string>());
+
+            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "DorvetecRecentFiles.ini");
+            File.WriteAllText(log, project + Environment.NewLine);
+            try
+            {
+                RecentFileList logged = Places(new StringCollection());
+                logged.LoadRecentFiles();
+                Assert.Equal(new[] { folder }, logged.Cast<string>());
+            }
+            finally
+            {
+                File.Delete(log);
+            }
         });
     }
 }

@@ -244,7 +244,7 @@ namespace App.Resources
         {
           // The pinned marker is trimmed only for the existence check; AddRecentFile still needs
           // it to restore the pin state.
-          if ( !string.IsNullOrWhiteSpace( savedFile ) && File.Exists( savedFile.TrimStart( PinnedPrefix.ToCharArray() ) ) )
+          if ( !string.IsNullOrWhiteSpace( savedFile ) && this.EntryExists( savedFile.TrimStart( PinnedPrefix.ToCharArray() ) ) )
           {
             if ( this.AddRecentFile( savedFile ) )
             {
@@ -272,7 +272,7 @@ namespace App.Resources
           {
             // Recent list type requires project paths instead of file paths
             string entryPath = this.showFullPath ? Path.GetDirectoryName( line ) : line;
-            if ( File.Exists( entryPath ) )
+            if ( this.EntryExists( entryPath ) )
             {
               if ( this.AddRecentFile( entryPath ) )
               {
@@ -383,6 +383,12 @@ namespace App.Resources
         this.boldFont.Dispose();
         this.boldFont = null;
       }
+    }
+
+    // With full paths shown the entries are project folders, otherwise project files.
+    private bool EntryExists( string path )
+    {
+      return this.showFullPath ? Directory.Exists( path ) : File.Exists( path );
     }
 
     private void AddPinned( string path )
