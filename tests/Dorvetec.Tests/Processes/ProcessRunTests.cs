@@ -60,6 +60,18 @@ namespace Dorvetec.Tests.Processes
         static IState Count(DorvetecApp::AddInRegistry.ExperimentRunner model) =>
             ((IElementData)((DorvetecApp::App.Elements.ElementRunSpace)model.ActiveModel.GetRootRunSpace()).GetElementData()).States["Count"];
 
+        // Starts the task sequence from the model's run-initialized process, then runs the model to its end.
+        static void StartSequenceAndRun(DorvetecApp::AddInRegistry.ExperimentRunner model, TaskSequenceElement sequence)
+        {
+            FlowBuilder.StartBuilder(model.GetFacilityModel(), ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
+                .Step<StartTasksInstance, StartTasksStep>(step => { step.GetTaskSequenceNameProperty().StringValue = "Sequence"; step.GetObjectTypeProperty().StringValue = "ParentObject"; }).End()
+                .Steps().ForEach(step => step.propertyGroup.Bz());
+            sequence.propertyGroup.Bz();
+
+            Assert.True(model.ExecuteRun());
+            model.RunSilent(() => { });
+        }
+
         [Fact]
         public void A_process_of_assign_delay_and_decide_steps_runs_on_the_model_and_leaves_the_values_its_steps_set()
         {
@@ -106,13 +118,7 @@ namespace Dorvetec.Tests.Processes
                 task["TaskProcessName"].StringValue = "Work" + id;
                 task["TaskImmediateSuccessors"].StringValue = successors;
             }
-            FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
-                .Step<StartTasksInstance, StartTasksStep>(step => { step.GetTaskSequenceNameProperty().StringValue = "Sequence"; step.GetObjectTypeProperty().StringValue = "ParentObject"; }).End()
-                .Steps().ForEach(step => step.propertyGroup.Bz());
-            sequence.propertyGroup.Bz();
-
-            Assert.True(model.ExecuteRun());
-            model.RunSilent(() => { });
+            StartSequenceAndRun(model, sequence);
             Assert.Equal(3.5, model.ActiveModel.GetRunClock().CurrentTime(), 9);
         }
 
@@ -144,13 +150,7 @@ namespace Dorvetec.Tests.Processes
                 loopback["LoopbackBranchType"].StringValue = global::Dorvetec.DorvetecEnums.LoopbackBranchType.Conditional.ToString();
                 loopback["LoopbackConditionOrProbability"].StringValue = "Count < 3";
             }
-            FlowBuilder.StartBuilder(definition, ObjectClass.Object, (int)ObjectInterfaceProcess.OnRunInitialized, ElementScope.Private, null).Begin
-                .Step<StartTasksInstance, StartTasksStep>(step => { step.GetTaskSequenceNameProperty().StringValue = "Sequence"; step.GetObjectTypeProperty().StringValue = "ParentObject"; }).End()
-                .Steps().ForEach(step => step.propertyGroup.Bz());
-            sequence.propertyGroup.Bz();
-
-            Assert.True(model.ExecuteRun());
-            model.RunSilent(() => { });
+            StartSequenceAndRun(model, sequence);
             // Task 2 finishing sends task 1 round once more; task 1 finishing again starts nothing.
             Assert.Equal(2.0, Count(model).StateValue);
             Assert.Equal(3.0, model.ActiveModel.GetRunClock().CurrentTime(), 9);

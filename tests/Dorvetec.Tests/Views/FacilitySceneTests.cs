@@ -240,8 +240,8 @@ namespace Dorvetec.Tests.Views
             });
         }
 
-        [Fact]
-        public void A_thin_line_of_a_camera_relative_scene_is_hit_where_a_ray_crosses_it()
+        // Shows a window whose 3D view holds a new scene, and hands the test a line of that scene and the view.
+        static void OnSceneLine(bool cameraRelative, Action<DorvetecApp::App.Elements2.Polyline, View3DControl> test)
         {
             MainWindowTests.OnWindowThread(() =>
             {
@@ -251,40 +251,38 @@ namespace Dorvetec.Tests.Views
                     form.Controls.Add(view3D);
                     form.Show();
                     var engine = new RenderEngine(new WindowHost(form), new InputControllerFactory());
-                    var scene = new SceneDisplay(engine, new ChartHostFactory(engine), false, HostKind.Standard, true);
+                    var scene = new SceneDisplay(engine, new ChartHostFactory(engine), false, HostKind.Standard, cameraRelative);
                     view3D.ViewportWidth().A(scene, null);
-                    var line = (DorvetecApp::App.Elements2.Polyline)scene.CreateLine();
-                    line.SetVertices(new[] { new Vector3(0, 0, 0), new Vector3(10, 0, 0) });
-                    // Once drawn, the line's points are kept relative to a node of its own, at their mean (105, 0, 0).
-                    line.SetVertices(new[] { new Vector3(100, 0, 0), new Vector3(110, 0, 0) });
-
-                    SceneDisplay.HitResult hit = line.IntersectedBy(new Ray(new Vector3(102, 10, 0), Vector3.NEGATIVE_UNIT_Y), view3D.ViewportWidth().ViewportObject);
-                    Assert.True(hit.IsHit);
-                    Assert.Equal(0, (hit.HitPoint - new Vector3(102, 0, 0)).Length, 6);
+                    test((DorvetecApp::App.Elements2.Polyline)scene.CreateLine(), view3D);
                 }
+            });
+        }
+
+        [Fact]
+        public void A_thin_line_of_a_camera_relative_scene_is_hit_where_a_ray_crosses_it()
+        {
+            OnSceneLine(true, (line, view3D) =>
+            {
+                line.SetVertices(new[] { new Vector3(0, 0, 0), new Vector3(10, 0, 0) });
+                // Once drawn, the line's points are kept relative to a node of its own, at their mean (105, 0, 0).
+                line.SetVertices(new[] { new Vector3(100, 0, 0), new Vector3(110, 0, 0) });
+
+                SceneDisplay.HitResult hit = line.IntersectedBy(new Ray(new Vector3(102, 10, 0), Vector3.NEGATIVE_UNIT_Y), view3D.ViewportWidth().ViewportObject);
+                Assert.True(hit.IsHit);
+                Assert.Equal(0, (hit.HitPoint - new Vector3(102, 0, 0)).Length, 6);
             });
         }
 
         [Fact]
         public void A_line_given_its_arrows_before_its_points_is_drawn_once_the_points_come()
         {
-            MainWindowTests.OnWindowThread(() =>
+            OnSceneLine(false, (line, view3D) =>
             {
-                using (var form = new Form { ClientSize = new System.Drawing.Size(800, 600) })
-                {
-                    var view3D = new View3DControl { Dock = DockStyle.Fill };
-                    form.Controls.Add(view3D);
-                    form.Show();
-                    var engine = new RenderEngine(new WindowHost(form), new InputControllerFactory());
-                    var scene = new SceneDisplay(engine, new ChartHostFactory(engine), false, HostKind.Standard, false);
-                    view3D.ViewportWidth().A(scene, null);
-                    var line = (DorvetecApp::App.Elements2.Polyline)scene.CreateLine();
-                    line.SetAttachedLines(new Vector3(1, 1, 0), new Vector3(1, -1, 0), Vector3.ZERO, Vector3.ZERO);
-                    line.SetVertices(new[] { new Vector3(0, 0, 0), new Vector3(10, 0, 0) });
+                line.SetAttachedLines(new Vector3(1, 1, 0), new Vector3(1, -1, 0), Vector3.ZERO, Vector3.ZERO);
+                line.SetVertices(new[] { new Vector3(0, 0, 0), new Vector3(10, 0, 0) });
 
-                    SceneDisplay.HitResult hit = line.IntersectedBy(new Ray(new Vector3(5, 10, 0), Vector3.NEGATIVE_UNIT_Y), view3D.ViewportWidth().ViewportObject);
-                    Assert.True(hit.IsHit);
-                }
+                SceneDisplay.HitResult hit = line.IntersectedBy(new Ray(new Vector3(5, 10, 0), Vector3.NEGATIVE_UNIT_Y), view3D.ViewportWidth().ViewportObject);
+                Assert.True(hit.IsHit);
             });
         }
 
