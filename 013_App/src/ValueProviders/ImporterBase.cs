@@ -261,19 +261,24 @@ namespace ValueProviders
 			if (!configurationValues.TryGetValue(configuration, out values))
 			{
 				values = new PropertyValueStore(Schema.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, fill: false);
-				values.PropertyChanged += delegate (object? sender, PropertyChangedEventArgs propertyChangedEventArgs)
-				{
-					// Edits update this configuration's column; the importer itself raises only
-					// when this configuration is active, so the grid follows the active one alone.
-					propertyBindings.SetColumnName(configuration, propertyChangedEventArgs.PropertyName);
-					if ((object)activeConfiguration == configuration)
-					{
-						this.RaisePropertyChanged(propertyChangedEventArgs.PropertyName);
-					}
-				};
-				configurationValues[configuration] = values;
+				SetConfigurationPropertyValues(configuration, values);
 			}
 			return values;
+		}
+
+		private void SetConfigurationPropertyValues(Configuration2 configuration, PropertyValueStore values)
+		{
+			values.PropertyChanged += delegate (object? sender, PropertyChangedEventArgs propertyChangedEventArgs)
+			{
+				// Edits update this configuration's column; the importer itself raises only
+				// when this configuration is active, so the grid follows the active one alone.
+				propertyBindings.SetColumnName(configuration, propertyChangedEventArgs.PropertyName);
+				if ((object)activeConfiguration == configuration)
+				{
+					this.RaisePropertyChanged(propertyChangedEventArgs.PropertyName);
+				}
+			};
+			configurationValues[configuration] = values;
 		}
 
 		internal void NotifyConfigurationNameChanged(Configuration2 configuration, string text)
@@ -589,16 +594,7 @@ namespace ValueProviders
 					// A configuration without stored values gets an empty, non-default store, so
 					// lookups always find one. Either store gets the same change handler as one
 					// made on request.
-					PropertyValueStore store = values ?? new PropertyValueStore(Schema.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, fill: false);
-					store.PropertyChanged += delegate (object? sender, PropertyChangedEventArgs propertyChangedEventArgs)
-					{
-						propertyBindings.SetColumnName(configuration, propertyChangedEventArgs.PropertyName);
-						if ((object)activeConfiguration == configuration)
-						{
-							this.RaisePropertyChanged(propertyChangedEventArgs.PropertyName);
-						}
-					};
-					configurationValues[configuration] = store;
+					SetConfigurationPropertyValues(configuration, values ?? new PropertyValueStore(Schema.GetOverallProperties(), GetAddInDataCache(), GetModelContext()!, GetModelContext()!.Runtime?.HWG, fill: false));
 					propertyBindings.AddColumn(configuration);
 					return true;
 				}
